@@ -1,0 +1,17 @@
+using PRIROLOR.BasicEnv.Data;
+using PRIROLOR.BasicEnv.Utilities;
+
+
+namespace PRIROLOR.BasicEnv.Presentation
+{
+    /// <summary>
+    /// How entries in a drop-down are presented: caption, image, or both.
+    /// </summary>
+    public enum DropDownType
+    {
+        TextOnly,
+        ImageOnly,
+        TextAndImage
+    }
+
+}

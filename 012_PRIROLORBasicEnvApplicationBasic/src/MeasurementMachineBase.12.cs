@@ -1,0 +1,687 @@
+namespace PRIROLOR.BasicEnv.Application.BasicEnv
+{
+    using System;
+    using System.Diagnostics;
+    using System.Windows.Forms;
+    using System.Text;
+
+    using PRIROLOR.BasicEnv;
+    using PRIROLOR.BasicEnv.Application;
+    using PRIROLOR.BasicEnv.Application.BasicEnv.StorageDiskDescriptor;
+    using PRIROLOR.BasicEnv.Application.BasicEnv.StorageDisk;
+    using PRIROLOR.BasicEnv.Data;
+    using PRIROLOR.BasicEnv.Hardware;
+    using PRIROLOR.BasicEnv.PersistentData;
+    using PRIROLOR.BasicEnv.Tools;
+    using PRIROLOR.BasicEnv.DataDescriptors;
+    using PRIROLOR.BasicEnv.Frontend2270;
+    using PRIROLOR.Platform.Calculations;
+    using PRIROLOR.Platform.Data;
+    using PRIROLOR.Platform.Data.DataTypes;
+    using PRIROLOR.Platform.FileFormat;
+    using PRIROLOR.Platform.Serialization;
+    using PRIROLOR.Platform.Utility;
+    using PRIROLOR.Platform.Utility.Serial;
+    using PRIROLOR.Platform.Utility.NMTStreamer;
+
+    // This class contains code that is common for both analyzer and recorder
+    public abstract partial class MeasurementMachineBase : IMeasurementMachine, IDisposable
+    {
+        // The out parameters "ch2Changed" and "newCorrectionCh2" hold the result for channel 2.
+
+        protected void CheckWindScreen(out WindScreenCorrection newCorrection, out bool ch1Changed,
+            out WindScreenCorrection newCorrectionCh2, out bool ch2Changed)
+        {
+            ch1Changed = false;
+            ch2Changed = false;
+            WindScreenCorrection currentCorrection = (WindScreenCorrection)setupParameters["WindScreenCorrection"].Value;
+            WindScreenCorrection currentCorrectionCh2 = (WindScreenCorrection)setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Input2)].Value;
+            bool enabled = setupParameters["WindScreenAutoDetect"].Enabled;
+            enabled = enabled || setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Input2)].Enabled;
+
+            ChannelUsed channel = (ChannelUsed)setupParameters["ChannelUsed"].Value;
+            bool detected1 = false;
+            bool detected2 = false;
+            newCorrection = currentCorrection;
+            newCorrectionCh2 = currentCorrectionCh2;
+            switch (channel)
+            {
+                case ChannelUsed.Input1:
+                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect"].Value == WindScreenAutoDetect.On)
+                    {
+                        if (enabled)
+                        {
+                            frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
+                            if (detected1)
+                            {
+                                if (currentCorrection != WindScreenCorrection.On)
+                                {
+                                    newCorrection = WindScreenCorrection.On;
+                                    ch1Changed = true;
+                                }
+                            }
+                            else
+                            {
+                                if (currentCorrection != WindScreenCorrection.Off)
+                                {
+                                    newCorrection = WindScreenCorrection.Off;
+                                    ch1Changed = true;
+                                }
+                            }
+                        }
+                    }
+                    break;
+                case ChannelUsed.Input2:
+                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Input2)].Value == WindScreenAutoDetect.On)
+                    {
+                        if (enabled)
+                        {
+                            frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
+                            if (detected2)
+                            {
+                                if (currentCorrectionCh2 != WindScreenCorrection.On)
+                                {
+                                    newCorrectionCh2 = WindScreenCorrection.On;
+                                    ch2Changed = true;
+                                }
+                            }
+                            else
+                            {
+                                if (currentCorrectionCh2 != WindScreenCorrection.Off)
+                                {
+                                    newCorrectionCh2 = WindScreenCorrection.Off;
+                                    ch2Changed = true;
+                                }
+                            }
+                        }
+                    }
+                    break;
+                case ChannelUsed.Both:
+                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect"].Value == WindScreenAutoDetect.On)
+                    {
+                        if (enabled)
+                        {
+                            frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
+                            if (detected1)
+                            {
+                                if (currentCorrection != WindScreenCorrection.On)
+                                {
+                                    newCorrection = WindScreenCorrection.On;
+                                    ch1Changed = true;
+                                }
+                            }
+                            else
+                            {
+                                if (currentCorrection != WindScreenCorrection.Off)
+                                {
+                                    newCorrection = WindScreenCorrection.Off;
+                                    ch1Changed = true;
+                                }
+                            }
+                        }
+                    }
+                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Input2)].Value == WindScreenAutoDetect.On)
+                    {
+                        if (enabled)
+                        {
+                            frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
+                            if (detected2)
+                            {
+                                if (currentCorrectionCh2 != WindScreenCorrection.On)
+                                {
+                                    newCorrectionCh2 = WindScreenCorrection.On;
+                                    ch2Changed = true;
+                                }
+                            }
+                            else
+                            {
+                                if (currentCorrectionCh2 != WindScreenCorrection.Off)
+                                {
+                                    newCorrectionCh2 = WindScreenCorrection.Off;
+                                    ch2Changed = true;
+                                }
+                            }
+                        }
+                    }
+                    break;
+            }
+            if (!ch2Changed)
+            {
+                newCorrectionCh2 = currentCorrectionCh2;
+            }
+            if (!ch1Changed)
+            {
+                newCorrection = currentCorrection;
+            }
+        }
+
+        protected virtual bool ConfirmWindScreenCorrection()
+        {
+            if (SetupChangeWarningNeeded())
+            {
+                string msg = ((IModel)model).Localization.GetString("GUI.Warning.WindscreenChanged");
+                PopUpAnswer answer = model.QueryUser(msg, PopUpButtons.OkCancel, PopUpSeverity.Question);
+                if (answer == PopUpAnswer.Cancel)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        protected void TraceOutputParameterUsage(string text)
+        {
+            if (traceParameterUsage.TraceInfo)
+            {
+                PRIROLOR.Platform.Tools.Debug.Trace("ParameterUsage - {0}", text);
+
+                int i = 0;
+                int collectionCount = outputParameters.Count;
+                IParameter outputParameter;
+
+                while (i < collectionCount)
+                {
+                    outputParameter = outputParameters[i];
+                    if (outputParameter.NumberAfterChangeEventHandlers > 0 || outputParameter.NumberBeforeChangeEventHandlers > 0)
+                    {
+                        PRIROLOR.Platform.Tools.Debug.Trace("   Parameter: {0}, After Change: {1}, Before Change: {2}",
+                            outputParameter.Name, outputParameter.NumberAfterChangeEventHandlers, outputParameter.NumberBeforeChangeEventHandlers);
+                    }
+                    i++;
+                }
+            }
+        }
+
+        protected void Enter()
+        {
+            criticalSection.Enter();
+            innerCriticalSection.Enter();
+        }
+
+        protected void Leave()
+        {
+            innerCriticalSection.Leave();
+            criticalSection.Leave();
+        }
+
+        protected void EnterAnnotationCriticalSection()
+        {
+            annotationCriticalSection.Enter();
+        }
+
+        protected void LeaveAnnotationCriticalSection()
+        {
+            annotationCriticalSection.Leave();
+        }
+
+        protected bool TryEnter()
+        {
+            if (criticalSection.TryEnter())
+            {
+                return true;
+            }
+            else
+            {
+                innerCriticalSection.Enter();
+                return false;
+            }
+        }
+
+        protected void TryLeave(bool enter)
+        {
+            if (enter)
+            {
+                criticalSection.Leave();
+            }
+            else
+            {
+                innerCriticalSection.Leave();
+            }
+        }
+
+        protected bool Unlock
+        {
+            set
+            {
+                if (value)
+                {
+                    innerCriticalSection.Leave();
+                }
+                else
+                {
+                    innerCriticalSection.Enter();
+                }
+            }
+        }
+
+        #region Friend methods
+        ////------------------------------------------------------------------------
+        //// FRIEND METHODS
+        ////------------------------------------------------------------------------
+
+        internal void SetNoiseGenerator(bool on)
+        {
+            IParameter parameter = ((IModel)model).OutputParameters["NoiseGenerator"];
+            if (parameter != null)
+            {
+                parameter.SetValue(on);
+            }
+        }
+        #endregion
+
+        #region Public Methods / Properties
+        ////------------------------------------------------------------------------
+        //// PUBLIC METHODS
+        ////------------------------------------------------------------------------
+
+        [CLSCompliant(false)]
+        public virtual FrontendBase Frontend
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        #region Protected Methods
+
+        ////------------------------------------------------------------------------
+        //// PROTECTED METHODS
+        ////------------------------------------------------------------------------
+
+        internal void SetGuiFullScale()
+        {
+            bool excludeCh1 = false;
+            ChannelUsed channelUsed = (ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value;
+            string channel = "";
+            short number = 14000;
+
+            if (channelUsed == ChannelUsed.Input1 || channelUsed == ChannelUsed.Input2)
+            {
+                channel = Model.ChannelName(channelUsed == ChannelUsed.Input1 ? TChannels.Input1 : TChannels.Input2);
+
+                IParameter paramFamily = ((IModel)model).SystemParameters["TransducerFamily" + channel];
+                IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
+
+                if (paramFamily.Undefined || paramMicType.Undefined)
+                {
+                    return;
+                }
+
+                if ((int)(FamilyEnum)paramFamily.Value == (int)FamilyEnum.Microphone)
+                {
+                    if (MicrophoneType.G4_470kPolarized == (MicrophoneType)paramMicType.Value || MicrophoneType.G4_47kPolarized == (MicrophoneType)paramMicType.Value ||
+                        MicrophoneType.G1_51Polarized == (MicrophoneType)paramMicType.Value)
+                    {
+                        excludeCh1 = true;
+                    }
+                }
+                if (!excludeCh1)
+                {
+                    number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + channel].Value + 0.5));
+                }
+            }
+            else
+            {
+                channel = Model.ChannelName(TChannels.Input1);
+                IParameter paramType = ((IModel)model).SystemParameters["TransducerFamily" + channel];
+                IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
+                if (paramType.Undefined || paramMicType.Undefined)
+                {
+                    return;
+                }
+
+                if ((int)(FamilyEnum)paramType.Value == (int)FamilyEnum.Microphone)
+                {
+                    if (MicrophoneType.G4_470kPolarized == (MicrophoneType)paramMicType.Value || MicrophoneType.G4_47kPolarized == (MicrophoneType)paramMicType.Value ||
+                        MicrophoneType.G1_51Polarized == (MicrophoneType)paramMicType.Value)
+                    {
+                        if (measurementsSupported)
+                        {
+                            if (frontend.Settings.GetInputgain(TChannels.Input1) == 0)
+                            {
+                                excludeCh1 = true;
+                            }
+                        }
+                        else
+                        {
+                            excludeCh1 = true;
+                        }
+                    }
+                }
+
+                channel = Model.ChannelName(TChannels.Input2);
+                paramType = ((IModel)model).SystemParameters["TransducerFamily" + channel];
+                paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
+                if (paramType.Undefined || paramMicType.Undefined)
+                {
+                    return;
+                }
+
+                if ((int)(FamilyEnum)paramType.Value == (int)FamilyEnum.Microphone)
+                {
+                    if (MicrophoneType.G4_470kPolarized == (MicrophoneType)paramMicType.Value || MicrophoneType.G4_47kPolarized == (MicrophoneType)paramMicType.Value ||
+                        MicrophoneType.G1_51Polarized == (MicrophoneType)paramMicType.Value)
+                    {
+                        if (measurementsSupported)
+                        {
+                            if (frontend.Settings.GetInputgain(TChannels.Input2) != 0)
+                            {
+                                excludeCh1 = false;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        excludeCh1 = false;
+                    }
+                }
+                else
+                {
+                    excludeCh1 = false;
+                }
+
+                if (!excludeCh1)
+                {
+                    if ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input1)].Value >=
+                        (double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input2)].Value)
+                    {
+                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input1)].Value + 0.5));
+                    }
+                    else
+                    {
+                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input2)].Value + 0.5));
+                    }
+                }
+            }
+
+            ((IModel)model).OutputParameters["GuiFullScale"].SetValue(number);
+        }
+
+        private void SetGuiTransducerIcon(ChannelUsed channels, TChannels channel)
+        {
+            string strChannel = Model.ChannelName(channel);
+
+            bool addSpacer = false;
+            TransducerIcon icon = TransducerIcon.NotDefined;
+            IParameter paramType = ((IModel)model).SystemParameters["TransducerFamily" + strChannel];
+            IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + strChannel];
+            IParameter paramWind = ((IModel)model).SetupParameters["WindScreenCorrection" + strChannel];
+            IParameter paramSoundField = ((IModel)model).SetupParameters["SoundField" + strChannel];
+            IParameter paramMicPart = ((IModel)model).SystemParameters["MicrophonePart" + strChannel];
+
+
+            if (paramType == null || paramType.Undefined || paramMicType == null || paramMicType.Undefined || paramWind == null || paramWind.Undefined
+                || paramSoundField == null || paramSoundField.Undefined || paramMicPart == null)
+            {
+                return;
+            }
+
+            if (((IModel)model).SetupParameters["Spacer"] != null && !((IModel)model).SetupParameters["Spacer"].Undefined)
+            {
+                if ((double)((IModel)model).SetupParameters["Spacer"].Value > 0.012)
+                {
+                    addSpacer = true;
+                }
+            }
+
+
+            FamilyEnum transducerFamily = (FamilyEnum)paramType.Value;
+            MicrophoneType microphoneType = (MicrophoneType)paramMicType.Value;
+            WindScreenCorrection windCorrection = (WindScreenCorrection)paramWind.Value;
+            SoundField soundField = (SoundField)paramSoundField.Value;
+            MicrophonePartType microphonePart = (MicrophonePartType)paramMicPart.Value;
+
+            if (channels == ChannelUsed.Both || (channels == ChannelUsed.Input1 && channel == TChannels.Input1)
+                    || (channels == ChannelUsed.Input2 && channel == TChannels.Input2))
+            {
+                if ((int)transducerFamily == (int)FamilyEnum.Microphone)
+                {
+                    if (microphonePart != MicrophonePartType.Ca214)
+                    {
+                        switch (microphonePart)
+                        {
+                            case MicrophonePartType.Ca214:
+                                break;
+                            case MicrophonePartType.TypeWithProtectionRough:
+                                if (addSpacer)
+                                {
+                                    if (windCorrection == WindScreenCorrection.On5)
+                                    {
+                                        icon = TransducerIcon.ExtendWithWSRough2cm;
+                                    }
+                                    else
+                                    {
+                                        icon = TransducerIcon.ExtendRough2cm;
+                                    }
+                                }
+                                else
+                                {
+                                    if (windCorrection == WindScreenCorrection.On5)
+                                    {
+                                        icon = TransducerIcon.WSTransducerRough;
+                                    }
+                                    else
+                                    {
+                                        icon = TransducerIcon.TransducerRough;
+                                    }
+                                }
+                                break;
+                            case MicrophonePartType.TypeWithoutProtection:
+                                if (addSpacer)
+                                {
+                                    if (windCorrection == WindScreenCorrection.On5)
+                                    {
+                                        icon = TransducerIcon.ExtendWSWithoutProtection2cm;
+                                    }
+                                    else
+                                    {
+                                        icon = TransducerIcon.ExtendWithoutProtection2cm;
+                                    }
+                                }
+                                else
+                                {
+                                    if (windCorrection == WindScreenCorrection.On5)
+                                    {
+                                        icon = TransducerIcon.WSTransducerWithoutProtection;
+                                    }
+                                    else
+                                    {
+                                        icon = TransducerIcon.TransducerWithoutProtection;
+                                    }
+                                }
+                                break;
+                            default:
+                                break;
+                        }
+                    }
+                    else
+                    {
+                        if (microphoneType == MicrophoneType.Small)
+                        {
+                            icon = TransducerIcon.SmallTranducer;
+                        }
+                        else if (windCorrection == WindScreenCorrection.Off)
+                        {
+                            if (soundField == SoundField.Free)
+                            {
+                                icon = TransducerIcon.BK4165WithMicrophoneProtectionOff;
+                            }
+                            else if (SoundField.Diffuse == soundField)
+                            {
+                                icon = TransducerIcon.BK4165WithMicrophoneProtectionOffDiffuse;
+                            }
+                        }
+                        else if (soundField == SoundField.Free)
+                        {
+                            if (windCorrection == WindScreenCorrection.DY0810 ||
+                                windCorrection == WindScreenCorrection.UA0237 ||
+                                windCorrection == WindScreenCorrection.DB0637)
+                            {
+                                icon = TransducerIcon.BK4165_WindScreenProtectionFree;
+                            }
+                            else
+                            {
+                                icon = TransducerIcon.BK41265WithMicrophoneProtectionFree;
+                            }
+                        }
+                        else if (SoundField.Diffuse == soundField)
+                        {
+                            if (windCorrection == WindScreenCorrection.DY0810 ||
+                                windCorrection == WindScreenCorrection.UA0237 ||
+                                windCorrection == WindScreenCorrection.DB0637)
+                            {
+                                icon = TransducerIcon.BK4165_WindScreenProtectionDiffuse;
+                            }
+                            else
+                            {
+                                icon = TransducerIcon.BK41265WithMicrophoneProtectionDiffuse;
+                            }
+                        }
+                    }
+                }
+                else if (FamilyEnum.Noise == transducerFamily)
+                {
+                    icon = TransducerIcon.MicrohoneNoise;
+                }
+                else if (FamilyEnum.Accelerometer == transducerFamily)
+                {
+                    icon = TransducerIcon.Accelerometer;
+                }
+            }
+
+            String otherChannel;
+            if (((IModel)model).InstrumentType != InstrumentTypes.AO1477T)
+            {
+                // The icon channels are swapped, except on the 2270/T instrument
+                otherChannel = (strChannel == Model.ChannelName(TChannels.Input1)) ? Model.ChannelName(TChannels.Input2) : Model.ChannelName(TChannels.Input1);
+            }
+            else
+            {
+                otherChannel = strChannel;
+            }
+            ((IModel)model).OutputParameters["TransducerIcon" + otherChannel].SetValue(icon);
+        }
+
+        internal void SetGuiTransducerIcons()
+        {
+            ChannelUsed channel = (ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value;
+            SetGuiTransducerIcon(channel, TChannels.Input1);
+            SetGuiTransducerIcon(channel, TChannels.Input2);
+        }
+
+        protected virtual void AdjustAxisdescriptor(AxisDescriptor axisDescriptor)
+        {
+            // nothing to adjust if the axisdescriptor is missing or not a frequency axis
+            if (axisDescriptor != null && axisDescriptor.AxisType == AxisType.Frequency)
+            {
+                if (axisDescriptor.Delta == 1)
+                {
+                    // 1/1 oct
+                    if (axisDescriptor.FirstValue < 6 || axisDescriptor.FirstValue > 13)
+                    {
+                        axisDescriptor.FirstValue = 6;
+                    }
+                    if (axisDescriptor.Count < 1 || axisDescriptor.Count > 8)
+                    {
+                        axisDescriptor.Count = 13 - axisDescriptor.FirstValue + 1;
+                    }
+                }
+                else if (axisDescriptor.Delta == 3)
+                {
+                    // 1/3 oct
+                    if (axisDescriptor.FirstValue < 17 || axisDescriptor.FirstValue > 40)
+                    {
+                        axisDescriptor.FirstValue = 17;
+                    }
+                    if (axisDescriptor.Count < 1 || axisDescriptor.Count > 24)
+                    {
+                        axisDescriptor.Count = 40 - axisDescriptor.FirstValue + 1;
+                    }
+                }
+            }
+        }
+        // Determines if a CCLD powered transducer is connected to the top socket of a used input.
+        protected virtual bool CCLDTransducerOnTopSocket()
+        {
+            InputEnum input1 = InputEnum.NotDefined;
+            IParameter systemParam1 = null;
+            bool isCCLDpowered1 = false;
+
+            InputEnum input2 = InputEnum.NotDefined;
+            IParameter systemParam2 = null;
+            bool isCCLDpowered2 = false;
+            switch ((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
+            {
+                case ChannelUsed.Input1:
+                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input1)].Value;
+                    systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input1)];
+                    isCCLDpowered1 = systemParam1.ValueBoolean;
+                    break;
+                case ChannelUsed.Input2:
+                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input2)].Value;
+                    systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input2)];
+                    isCCLDpowered2 = systemParam2.ValueBoolean;
+                    break;
+                case ChannelUsed.Both:
+                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input1)].Value;
+                    systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input1)];
+                    isCCLDpowered1 = systemParam1.ValueBoolean;
+
+                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input2)].Value;
+                    systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input2)];
+                    isCCLDpowered2 = systemParam2.ValueBoolean;
+                    break;
+            }
+
+
+            // the system parameter for CCLD is not enough => use also the InputEnum
+            if ((input1 == InputEnum.Top && isCCLDpowered1 != false) ||
+                (input2 == InputEnum.Top && isCCLDpowered2 != false))
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        // Determines if at least one of the 2 inputs are CCLD powered
+        protected virtual bool TransducerCCLDPowered()
+        {
+            bool retValue = false;
+            IPersistentDataTransducer tran1 = ((IModel)model).GetCurrentTransducer(TChannels.Input1);
+            IPersistentDataTransducer tran2 = ((IModel)model).GetCurrentTransducer(TChannels.Input2);
+
+            switch ((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
+            {
+                case ChannelUsed.Input1:
+                    if (tran1 != null && tran1.IsCCLDPowered)
+                    {
+                        retValue = true;
+                    }
+                    break;
+                case ChannelUsed.Input2:
+                    if (tran2 != null && tran2.IsCCLDPowered)
+                    {
+                        retValue = true;
+                    }
+                    break;
+                case ChannelUsed.Both:
+                    if (tran1 != null && tran1.IsCCLDPowered)
+                    {
+                        retValue = true;
+                    }
+                    if (tran2 != null && tran2.IsCCLDPowered)
+                    {
+                        retValue = true;
+                    }
+                    break;
+            }
+
+            return retValue;
+        }
+
+        #endregion Protected Methods
+        #endregion Public
+    }
+}

@@ -1,0 +1,852 @@
+#region
+
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+using NMTStreamer;
+using PRIROLOR.PCLibrary.GpsParsing;
+using PRIROLOR.BasicEnv.Hardware;
+using PRIROLOR.BasicEnv.Application.Platform;
+using PRIROLOR.BasicEnv.Domain.Utilities;
+using PRIROLOR.BasicEnv.Domain.Parameters;
+using PRIROLOR.BasicEnv.Domain.DataHandling;
+using PRIROLOR.BasicEnv.Domain.Models;
+using PRIROLOR.BasicEnv.Domain.Calculations.Parameters;
+using PRIROLOR.BasicEnv.Domain.GPS;
+using PRIROLOR.BasicEnv.Tools;
+using PRIROLOR.BasicEnv.Domain.GenericState.Contracts;
+using PRIROLOR.BasicEnv.Domain.GenericState.States;
+using NMTStreamer.Output.Settings.Data;
+using NMTStreamer.Hardware;
+
+using PRIROLOR.Platform.Core;
+using PRIROLOR.Platform.Core.Parameters;
+using PRIROLOR.Platform.Localization;
+using PRIROLOR.Platform.StateMachineFramework;
+using PRIROLOR.Platform.Utility;
+using PRIROLOR.Platform.Utility.Debug;
+#endregion
+
+namespace PRIROLOR.BasicEnv.Application.BasicEnv
+{
+  #region imports
+
+  using PRIROLOR.BasicEnv.Application.Platform.Licensing;
+  using PRIROLOR.BasicEnv.Domain.Hardware;
+  using PRIROLOR.BasicEnv.Domain.Localization;
+  using PRIROLOR.BasicEnv.Domain.Enums.NMT;
+  using PRIROLOR.BasicEnv.Domain.Measurements.NMT.DataOutputs;
+
+  #endregion
+
+  //This is the main class handling the NMT measure exceed & recording measurements
+  internal partial class MeasurementMachineNMT : MeasurementMachineBase, IDatasourceNotification, IStreamerNotification, IConnectionInfo
+  {
+    /// <summary>
+    /// Free-disk threshold in bytes (512000, about 500 KB).
+    /// </summary>
+    private const int MinAvailableSpace = 512000; // The minimum space available on the disk, below which the streamer should stop the measurement
+
+    protected NMTMeasurementStateMachine stateMachine;
+
+    private SetupInfo setupInfo = new SetupInfo();
+    /// <summary>
+    /// A pending setup is kept apart from the active one and guarded by newSetupInfoLock, because
+    /// it is written and read from different contexts.
+    /// </summary>
+    private SetupInfo newSetupInfo = new SetupInfo();
+    private object newSetupInfoLock = new object();
+
+    protected BroadBandFreqWeight oldBroadBandFreqWeightParameter;
+    protected TOnOff oldStopModeParameter;
+    protected float oldSensitivityParameter;
+    protected THpfFrequency oldHighPassFilter;
+    protected AccelerometerType oldAcceleromterType;
+    protected MicrophoneType oldMicrophoneType;
+    protected SoundRecordingMode oldSoundRecordingMode;
+
+    protected bool stopCalibrationInProgress = false;
+    protected bool startCalibrationInProgress = false;
+
+    private DateTime currentTime;  // current time received from startTime event or GPS
+
+    protected DisplayBufferBase fastDisplayBuffer;
+    protected DisplayBufferBase slowDisplayBuffer;
+
+    // my blocks
+    protected WatchDogBlock watchdog;
+    protected TimeSynchronization timeSynchronization;
+    protected SetupData setupData;
+    protected NMTLeqAverager nmtLeqAverager;
+    protected NMTMax nmtMax;
+    protected OneMinuteData oneMinuteData;
+    protected VariableMinuteData variableMinuteData;
+    protected ContinuousSoundRecordingControl continuousSoundRecordingControl;
+    protected OneHourData oneHourData;
+    protected CicData cicData;
+    protected EventData eventData;
+    protected WeatherData weatherData;
+    protected WeatherUpdate weatherUpdate;
+    protected NMTSoundRecording nmtSoundRecordingBlock;
+
+    /// <summary>
+    /// Two samples per second.
+    /// </summary>
+    private int samplesPerSecond = 2;
+
+    // streaming
+    private IStreamerManager m_StreamerManager;
+    private StreamerInfo m_StreamerInfo;
+    private bool newSetup = false;
+    private bool newTimeSynchronization = false;
+    private uint newTimeSynchronizationLatency = 0;
+
+    private AutomaticCalibrationReminder automaticCalibrationReminder;
+    private UtilityBoardHandler utilityBoardHandler;
+    private AlarmData alarmData;
+    private INoiseAcquisition m_NoiseAcquisition;
+
+    private NMTStreamer.EnmResourceInfoReport.GPSType m_gpsType = EnmResourceInfoReport.GPSType.NoGPS;
+    private NMTStreamer.EnmResourceInfoReport.WeatherStationType m_weatherStationType = EnmResourceInfoReport.WeatherStationType.NoPortable;
+
+    /// <summary>
+    /// volatile because it is read from the parameter handlers while it may be set from the
+    /// streaming side.
+    /// </summary>
+    private volatile bool m_IsSetupNotified;
+
+    #region Construction/Destruction/Initialization
+    public MeasurementMachineNMT(ITemplateModelSupport model, IBasicEnvTemplateModel templateModel, IParameterCollection outputParameters, bool measurementsSupported)
+      : base(model, templateModel, outputParameters, measurementsSupported)
+    {
+      // The state machine exists only when measurements are supported; code that uses it must
+      // check measurementsSupported.
+      if (measurementsSupported)
+      {
+        stateMachine = new NMTMeasurementStateMachine();
+        stateMachine.MeasurementControl += UpdateState;
+      }
+
+      // Localized yes, no and paused texts are captured once at construction, so a later UI
+      // language change does not update them (see UILanguageParam_AfterChange).
+      m_StreamerInfo = new StreamerInfo();
+      m_StreamerInfo.GuiGeneralYes = model.Localization.GetString("GUI.General.Yes");
+      m_StreamerInfo.GuiGeneralNo = model.Localization.GetString("GUI.General.No");
+      m_StreamerInfo.GuiGeneralPaused = model.Localization.GetString("GUI.General.Paused");
+    }
+    #endregion
+
+    #region Parameter Event Handlers
+    protected override void UILanguageParam_AfterChange(object sender, ParameterEventArgs eventArgs)
+    {
+      // no need to do anything
+    }
+
+    protected virtual void CpbBandwidthAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
+    {
+      IParameter parameter = sender as IParameter;
+      if (parameter == null)
+      {
+        return;
+      }
+
+      switch (eventArgs.Part)
+      {
+        case ParameterChange.Value:
+        // The hardware-handled notification is treated the same as a plain value change.
+        case ParameterChange.ValueAfterHardwareHandling:
+          CpbBandwidth CpbBandwidth = (CpbBandwidth)parameter.Value;
+          DSPCpbBandwidth cpbBandwidth;
+          // Only the IEC619722007 bandwidth selects that DSP program; every other value falls back
+          // to the original filter.
+          if (CpbBandwidth == CpbBandwidth.IEC619722007)
+          {
+            cpbBandwidth = DSPCpbBandwidth.IEC619722007;
+          }
+          else
+          {
+            cpbBandwidth = DSPCpbBandwidth.OriginalFilter;
+          }
+          if (measurementsSupported)
+          {
+            frontend.Settings.DSPProgram = cpbBandwidth;
+          }
+          ActionsAfterChange();
+          break;
+
+        // A change of list alone only marks the setup as changed; nothing is sent to hardware.
+        case ParameterChange.List:
+          SetupParameterChanged(true);
+          break;
+      }
+    }
+
+    protected override void ExtendedLowFrequencyAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
+    {
+      IParameter parameter = sender as IParameter;
+      if (parameter == null)
+      {
+        return;
+      }
+
+      switch (eventArgs.Part)
+      {
+        case ParameterChange.Value:
+        case ParameterChange.ValueAfterHardwareHandling:
+          ActionsAfterChange();
+          break;
+
+        case ParameterChange.List:
+          SetupParameterChanged(true);
+          break;
+      }
+    }
+
+    /// <summary>
+    /// Without measurement support, sensitivity changes are neither applied nor reported.
+    /// </summary>
+    protected override void SensitivityAfterChangeHandlerDerived(float value, TChannels channel)
+    {
+      if(measurementsSupported)
+      {
+        base.SensitivityAfterChangeHandlerDerived(value, channel);
+  
+        PushEnmResourceInfoReport();
+      }
+    }
+
+    protected override void TransducerFamily(TInputSignal inputSignal, TChannels channel, FamilyEnum family)
+    {
+      if (measurementsSupported)
+      {
+        base.TransducerFamily(inputSignal, channel, family);
+
+        PushEnmResourceInfoReport();
+      }
+    }
+
+    /// <summary>
+    /// Publishes a fresh resource report to streaming clients, but only after the setup has been
+    /// notified once; before that, changes are not pushed. The report is stored and the change
+    /// stopwatch restarted under the report lock, so a reader never sees a new report paired with
+    /// an old timestamp.
+    /// </summary>
+    public void PushEnmResourceInfoReport()
+    {
+      if (m_IsSetupNotified)
+      {
+        // Guid.Empty is passed because this report is not tied to a specific client request.
+        EnmResourceInfoReport resourceInfoReport = CreateEnmResourceInfoReport(Guid.Empty);
+        lock (m_StreamerInfo.LastEnmResourceInfoReportLock)
+        {
+          m_StreamerInfo.LastEnmResourceInfoReport = resourceInfoReport;
+          m_StreamerInfo.ResourceInfoReportChange.Reset();
+          m_StreamerInfo.ResourceInfoReportChange.Start();
+        }
+      }
+    }
+
+    protected override void TransducerIdAfterChangeHandlerDerived(object sender, ParameterEventArgs eventArgs)
+    {
+      PushEnmResourceInfoReport();
+    }
+
+    protected override void WindScreenCorrectionAfterChangeHandlerDerived(object sender, ParameterEventArgs eventArgs)
+    {
+      PushEnmResourceInfoReport();
+    }
+
+    protected override void SoundFieldAfterChangeHandlerDerived(object sender, ParameterEventArgs eventArgs)
+    {
+      PushEnmResourceInfoReport();
+    }
+
+    protected override void InputAfterChangeHandlerDerived(TInputSignal inputSignal, TChannels channel)
+    {
+      if(measurementsSupported)
+      {
+        base.InputAfterChangeHandlerDerived(inputSignal, channel);
+    
+        PushEnmResourceInfoReport();
+      }
+    }
+
+    protected virtual void BroadBandFreqWeightAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
+    {
+      IParameter parameter = sender as IParameter;
+      if (parameter == null)
+      {
+        return;
+      }
+
+      switch (eventArgs.Part)
+      {
+        case ParameterChange.Value:
+        case ParameterChange.ValueAfterHardwareHandling:
+          BroadBandFreqWeight freqWeight = (BroadBandFreqWeight) parameter.Value;
+
+          // Dependent setting lists are adjusted before the hardware is set, so the AuxOutput and
+          // HeadphoneOutput values read below are already remapped to the new weighting.
+          AdjustParametersToNewBBFreqWeight(freqWeight);
+
+          if (measurementsSupported)
+          {
+            frontend.Settings.BroadBandFreqWeight = freqWeight;
+            // The value is read back from the frontend, so the blocks and outputs below follow
+            // what the hardware actually accepted rather than the requested value.
+            freqWeight = frontend.Settings.BroadBandFreqWeight;
+
+            frontend.Settings.AUXOutput = (AUXOutputType) setupParameters["AuxOutput"].Value;
+            frontend.Settings.HeadphoneOutput = (HeadphoneOutputType) systemParameters["HeadphoneOutput"].Value;
+
+            FreqWeight fwFreqWeighting = FreqWeight.a;
+            FreqWeight fwFreqWeighting2 = FreqWeight.c;
+
+            // Main and second weighting per broadband choice: ac gives A and C, lin gives A and Z,
+            // Cc gives CCeq and C, CC gives CCeq and Z. An unmatched value keeps the defaults A
+            // and C.
+            switch (freqWeight)
+            {
+              case BroadBandFreqWeight.ac:
+                fwFreqWeighting = FreqWeight.a;
+                fwFreqWeighting2 = FreqWeight.c;
+                break;
+
+              case BroadBandFreqWeight.lin:
+                fwFreqWeighting = FreqWeight.a;
+                fwFreqWeighting2 = FreqWeight.z;
+                break;
+
+              case BroadBandFreqWeight.Cc:
+                fwFreqWeighting = FreqWeight.Cceq;
+                fwFreqWeighting2 = FreqWeight.c;
+                break;
+
+              case BroadBandFreqWeight.CC:
+                fwFreqWeighting = FreqWeight.Cceq;
+                fwFreqWeighting2 = FreqWeight.z;
+                break;
+            }
+
+            ((NMTDisplayBuffer) slowDisplayBuffer).FrequencyWeighting = fwFreqWeighting;
+            oneMinuteData.FrequencyWeighting = fwFreqWeighting;
+            variableMinuteData.FrequencyWeighting = fwFreqWeighting;
+            oneHourData.FrequencyWeighting = fwFreqWeighting;
+            eventData.FrequencyWeighting = fwFreqWeighting;
+            cicData.FrequencyWeighting = fwFreqWeighting;
+            ((NMTDisplayBuffer) slowDisplayBuffer).FrequencyWeighting2 = fwFreqWeighting2;
+            oneMinuteData.FrequencyWeighting2 = fwFreqWeighting2;
+            eventData.FrequencyWeighting2 = fwFreqWeighting2;
+          }
+
+          // Output descriptions are updated even when measurements are not supported, so the
+          // displayed labels still follow the parameter.
+          DisplayBufferBase.SetBroadBandFreqWeight(model, slowMeasurementOutputs, freqWeight);
+          DisplayBufferBase.SetBroadBandFreqWeight(model, fastMeasurementOutputs, freqWeight);
+
+          ActionsAfterChange();
+          SetupParameterChanged(true);
+          break;
+
+        case ParameterChange.List:
+          SetupParameterChanged(true);
+          break;
+      }
+    }
+
+    protected virtual void PeakFreqWeightAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
+    {
+      IParameter parameter = sender as IParameter;
+      if (parameter == null)
+      {
+        return;
+      }
+
+      switch (eventArgs.Part)
+      {
+        case ParameterChange.Value:
+        case ParameterChange.ValueAfterHardwareHandling:
+          FreqWeight freqWeight = (FreqWeight) parameter.Value;
+
+          if (measurementsSupported)
+          {
+            frontend.Settings.PeakFreqWeight = freqWeight;
+            // Read back from the frontend for the same reason as the broadband weighting.
+            freqWeight = frontend.Settings.PeakFreqWeight;
+            ((NMTDisplayBuffer) slowDisplayBuffer).PeakFrequencyWeighting = freqWeight;
+            oneMinuteData.PeakFrequencyWeighting = freqWeight;
+          }
+
+          DisplayBufferBase.SetPeakFreqWeight(model, slowMeasurementOutputs, freqWeight);
+          DisplayBufferBase.SetPeakFreqWeight(model, fastMeasurementOutputs, freqWeight);
+
+          ActionsAfterChange();
+          SetupParameterChanged(true);
+          break;
+
+        case ParameterChange.List:
+          SetupParameterChanged(true);
+          break;
+      }
+    }
+
+    /// <summary>
+    /// Swaps A-weighted choices for CCeq choices, or back, in every setting that depends on the
+    /// broadband weighting, so no setting offers a weighting the measurement cannot deliver. Each
+    /// setting gets a rewritten list, and its current value is remapped when it held a swapped
+    /// entry. Lists keep their length and order except for headphone output. BroadBandFreqWeight
+    /// values other than the four handled leave every list unchanged.
+    /// </summary>
+    protected void AdjustParametersToNewBBFreqWeight(BroadBandFreqWeight freqWeight)
+    {
+      IParameter parameter;
+      FreqWeight parameterValue;
+      IValueDomainExplicitList element;
+      object[] newList;
+      int i;
+      FreqWeight fw;
+
+      // Cc and CC both use CCeq as the main weighting (see BroadBandFreqWeightAfterChangeHandler),
+      // so A-weighted entries are replaced.
+      if (freqWeight == BroadBandFreqWeight.Cc || freqWeight == BroadBandFreqWeight.CC)
+      {
+        // reject A-weighting
+        parameter = setupParameters["PeakFreqWeight"];
+        parameterValue = (FreqWeight) parameter.Value;
+        // Only the first value-domain element is assumed to be an explicit list; the list is
+        // rewritten in place by position, so index i in newList matches index i in the old list.
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          fw = (FreqWeight) parameter.List[i].Value;
+          if (fw == FreqWeight.a)
+          {
+            newList[i] = FreqWeight.Cceq;
+          }
+          else
+          {
+            newList[i] = fw;
+          }
+        }
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+        model.Localization.Localize(parameter, parameter.Name);
+
+        if (parameterValue == FreqWeight.a)
+        {
+          parameter.Value = FreqWeight.Cceq;
+        }
+
+        parameter = systemParameters["HeadphoneOutput"];
+        HeadphoneOutputType parameterValue2 = (HeadphoneOutputType) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        // The full list is restored before filtering so the mapping always starts from the same
+        // five entries, whichever weighting was active before; filtering the current list would
+        // compound earlier substitutions.
+        var fullList2 = new object[] {
+          HeadphoneOutputType.Off,
+          HeadphoneOutputType.OnABMetering,
+          HeadphoneOutputType.OnLinear,
+          HeadphoneOutputType.OnCMetering,
+          HeadphoneOutputType.OnCCeqMetering
+        };
+        ((IValueDomainExplicitList) element).ListValues = (fullList2);
+        // Room for one entry fewer than the full five-entry list: OnCCeqMetering is dropped and
+        // OnABMetering becomes OnABCeqMetering, so with a C/CCeq weighting the headphone choices
+        // are Off, OnABCeqMetering, OnLinear and OnCMetering.
+        newList = new object[parameter.List.Count - 1];
+        int count = 0;
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          HeadphoneOutputType hp = (HeadphoneOutputType) parameter.List[i].Value;
+          if (hp == HeadphoneOutputType.OnABMetering)
+          {
+            newList[count++] = HeadphoneOutputType.OnABCeqMetering;
+          }
+          else if (hp != HeadphoneOutputType.OnCCeqMetering)
+          {
+            newList[count++] = hp;
+          }
+        }
+
+        // The value is moved off OnCCeqMetering before the shortened list is installed, because
+        // that entry no longer exists in the new list.
+        if (parameterValue2 == HeadphoneOutputType.OnCCeqMetering)
+        {
+          parameter.Value = HeadphoneOutputType.OnCMetering;
+        }
+
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+
+        // The AB value is moved only after the new list is installed, since OnABCeqMetering exists
+        // only in the new list.
+        if (parameterValue2 == HeadphoneOutputType.OnABMetering)
+        {
+          parameter.Value = HeadphoneOutputType.OnABCeqMetering;
+        }
+        model.Localization.Localize(parameter, parameter.Name);
+
+        parameter = setupParameters["SoundRecordingFrequencyWeighting"];
+        parameterValue = (FreqWeight) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          fw = (FreqWeight) parameter.List[i].Value;
+          if (fw == FreqWeight.a)
+          {
+            newList[i] = FreqWeight.Cceq;
+          }
+          else
+          {
+            newList[i] = fw;
+          }
+        }
+
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+
+        if (parameterValue == FreqWeight.a)
+        {
+          parameter.Value = FreqWeight.Cceq;
+        }
+
+        model.Localization.Localize(parameter, parameter.Name);
+
+        parameter = setupParameters["AuxOutput"];
+        AUXOutputType parameterValue3 = (AUXOutputType) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          AUXOutputType aux = (AUXOutputType) parameter.List[i].Value;
+          if (aux == AUXOutputType.OnABMetering)
+          {
+            aux = AUXOutputType.OnABCeqMetering;
+            newList[i] = aux;
+          }
+          else if (aux == AUXOutputType.OnCMetering)
+          {
+            aux = AUXOutputType.OnCCeqMetering;
+            newList[i] = aux;
+          }
+          else
+          {
+            newList[i] = aux;
+          }
+        }
+
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+
+        if (parameterValue3 == AUXOutputType.OnABMetering)
+        {
+          parameter.Value = AUXOutputType.OnABCeqMetering;
+        }
+        else if (parameterValue3 == AUXOutputType.OnCMetering)
+        {
+          parameter.Value = AUXOutputType.OnCCeqMetering;
+        }
+
+        model.Localization.Localize(parameter, parameter.Name);
+
+        // Statistics mapping: AWeighted to CCeqFree, AWeightedExceedance to CCeqExceedance, Flat
+        // to CWeighted. The reverse branch undoes exactly this mapping.
+        parameter = setupParameters["StatisticsBase"];
+        StatisticsBase parameterValue4 = (StatisticsBase) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          StatisticsBase stats = (StatisticsBase) parameter.List[i].Value;
+          if (stats == StatisticsBase.AWeighted)
+          {
+            newList[i] = StatisticsBase.CCeqFree;
+          }
+          else if (stats == StatisticsBase.AWeightedExceedance)
+          {
+            newList[i] = StatisticsBase.CCeqExceedance;
+          }
+          else if (stats == StatisticsBase.Flat)
+          {
+            newList[i] = StatisticsBase.CWeighted;
+          }
+          else
+          {
+            newList[i] = stats;
+          }
+        }
+
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+
+        if (parameterValue4 == StatisticsBase.AWeighted)
+        {
+          parameter.Value = StatisticsBase.CCeqFree;
+        }
+        else if (parameterValue4 == StatisticsBase.AWeightedExceedance)
+        {
+          parameter.Value = StatisticsBase.CCeqExceedance;
+        }
+        else if (parameterValue4 == StatisticsBase.Flat)
+        {
+          parameter.Value = StatisticsBase.CWeighted;
+        }
+
+        model.Localization.Localize(parameter, parameter.Name);
+
+        // CpbFreqWeight may be absent from the setup collection, so it is the only setting here
+        // checked for null.
+        parameter = setupParameters["CpbFreqWeight"];
+        if (parameter != null)
+        {
+          parameterValue = (FreqWeight) parameter.Value;
+          element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+          newList = new object[parameter.List.Count];
+          for (i = 0; i < parameter.List.Count; i++)
+          {
+            fw = (FreqWeight) parameter.List[i].Value;
+            if (fw == FreqWeight.a)
+            {
+              newList[i] = FreqWeight.Cceq;
+            }
+            else
+            {
+              newList[i] = fw;
+            }
+          }
+          ((IValueDomainExplicitList) element).ListValues = (newList);
+          model.Localization.Localize(parameter, parameter.Name);
+
+          if (parameterValue == FreqWeight.a)
+          {
+            parameter.Value = FreqWeight.Cceq;
+          }
+        }
+      }
+      else if (freqWeight == BroadBandFreqWeight.ac || freqWeight == BroadBandFreqWeight.lin)
+      {
+        // need to modify parameters
+        parameter = setupParameters["PeakFreqWeight"];
+        parameterValue = (FreqWeight) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          fw = (FreqWeight) parameter.List[i].Value;
+          if (fw == FreqWeight.Cceq)
+          {
+            newList[i] = FreqWeight.a;
+          }
+          else
+          {
+            newList[i] = fw;
+          }
+        }
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+        if (parameterValue == FreqWeight.Cceq)
+        {
+          parameter.Value = FreqWeight.a;
+        }
+        model.Localization.Localize(parameter, parameter.Name);
+
+        parameter = systemParameters["HeadphoneOutput"];
+        HeadphoneOutputType parameterValue2 = (HeadphoneOutputType) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        var fullList = new object[] {
+          HeadphoneOutputType.Off,
+          HeadphoneOutputType.OnABMetering,
+          HeadphoneOutputType.OnLinear,
+          HeadphoneOutputType.OnCMetering,
+          HeadphoneOutputType.OnCCeqMetering
+        };
+
+        ((IValueDomainExplicitList) element).ListValues = (fullList);
+        // Same five-entry rebuild as the C/CCeq branch, but here OnABCeqMetering maps back to
+        // OnABMetering and OnCCeqMetering is dropped, leaving Off, OnABMetering, OnLinear and
+        // OnCMetering.
+        newList = new object[parameter.List.Count - 1];
+        int count = 0;
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          HeadphoneOutputType hp = (HeadphoneOutputType) parameter.List[i].Value;
+          if (hp == HeadphoneOutputType.OnABCeqMetering)
+          {
+            newList[count++] = HeadphoneOutputType.OnABMetering;
+          }
+          else if (hp != HeadphoneOutputType.OnCCeqMetering)
+          {
+            newList[count++] = hp;
+          }
+        }
+        // The value must leave OnCCeqMetering before the list without it is installed.
+        if (parameterValue2 == HeadphoneOutputType.OnCCeqMetering)
+        {
+          parameter.Value = HeadphoneOutputType.OnCMetering;
+        }
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+        // The value is mapped back only after the new list holds OnABMetering.
+        if (parameterValue2 == HeadphoneOutputType.OnABCeqMetering)
+        {
+          parameter.Value = HeadphoneOutputType.OnABMetering;
+        }
+        model.Localization.Localize(parameter, parameter.Name);
+
+        parameter = setupParameters["SoundRecordingFrequencyWeighting"];
+        parameterValue = (FreqWeight) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          fw = (FreqWeight) parameter.List[i].Value;
+          if (fw == FreqWeight.Cceq)
+          {
+            newList[i] = FreqWeight.a;
+          }
+          else
+          {
+            newList[i] = fw;
+          }
+        }
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+        if (parameterValue == FreqWeight.Cceq)
+        {
+          parameter.Value = FreqWeight.a;
+        }
+        model.Localization.Localize(parameter, parameter.Name);
+
+        parameter = setupParameters["AuxOutput"];
+        AUXOutputType parameterValue3 = (AUXOutputType) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          AUXOutputType aux = (AUXOutputType) parameter.List[i].Value;
+          if (aux == AUXOutputType.OnABCeqMetering)
+          {
+            aux = AUXOutputType.OnABMetering;
+            newList[i] = aux;
+          }
+          else if (aux == AUXOutputType.OnCCeqMetering)
+          {
+            aux = AUXOutputType.OnCMetering;
+            newList[i] = aux;
+          }
+          else
+          {
+            newList[i] = aux;
+          }
+        }
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+        if (parameterValue3 == AUXOutputType.OnABCeqMetering)
+        {
+          parameter.Value = AUXOutputType.OnABMetering;
+        }
+        else if (parameterValue3 == AUXOutputType.OnCCeqMetering)
+        {
+          parameter.Value = AUXOutputType.OnCMetering;
+        }
+        model.Localization.Localize(parameter, parameter.Name);
+
+        parameter = setupParameters["StatisticsBase"];
+        StatisticsBase parameterValue4 = (StatisticsBase) parameter.Value;
+        element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+        newList = new object[parameter.List.Count];
+        for (i = 0; i < parameter.List.Count; i++)
+        {
+          StatisticsBase stats = (StatisticsBase) parameter.List[i].Value;
+          if (stats == StatisticsBase.CCeqFree)
+          {
+            newList[i] = StatisticsBase.AWeighted;
+          }
+          else if (stats == StatisticsBase.CCeqExceedance)
+          {
+            newList[i] = StatisticsBase.AWeightedExceedance;
+          }
+          else if (stats == StatisticsBase.CWeighted)
+          {
+            newList[i] = StatisticsBase.Flat;
+          }
+          else
+          {
+            newList[i] = stats;
+          }
+        }
+        ((IValueDomainExplicitList) element).ListValues = (newList);
+        if (parameterValue4 == StatisticsBase.CCeqFree)
+        {
+          parameter.Value = StatisticsBase.AWeighted;
+        }
+        else if (parameterValue4 == StatisticsBase.CCeqExceedance)
+        {
+          parameter.Value = StatisticsBase.AWeightedExceedance;
+        }
+        else if (parameterValue4 == StatisticsBase.CWeighted)
+        {
+          parameter.Value = StatisticsBase.Flat;
+        }
+        model.Localization.Localize(parameter, parameter.Name);
+
+        parameter = setupParameters["CpbFreqWeight"];
+        if (parameter != null)
+        {
+          parameterValue = (FreqWeight) parameter.Value;
+          element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
+          newList = new object[parameter.List.Count];
+          for (i = 0; i < parameter.List.Count; i++)
+          {
+            fw = (FreqWeight) parameter.List[i].Value;
+            if (fw == FreqWeight.Cceq)
+            {
+              newList[i] = FreqWeight.a;
+            }
+            else
+            {
+              newList[i] = fw;
+            }
+          }
+          ((IValueDomainExplicitList) element).ListValues = (newList);
+          if (parameterValue == FreqWeight.Cceq)
+          {
+            parameter.Value = FreqWeight.a;
+          }
+          model.Localization.Localize(parameter, parameter.Name);
+        }
+      }
+    }
+
+    protected virtual void CpbFreqWeightAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
+    {
+      IParameter parameter = sender as IParameter;
+      if (parameter == null)
+      {
+        return;
+      }
+
+      switch (eventArgs.Part)
+      {
+        case ParameterChange.Value:
+        case ParameterChange.ValueAfterHardwareHandling:
+          FreqWeight freqWeight = (FreqWeight) parameter.Value;
+          if (measurementsSupported)
+          {
+            frontend.Settings.CpbFreqWeight = freqWeight;
+            // Read back so the averager and max blocks use the weighting the hardware applied.
+            freqWeight = frontend.Settings.CpbFreqWeight;
+            nmtLeqAverager.FrequencyWeighting = freqWeight;
+            nmtMax.FrequencyWeighting = freqWeight;
+          }
+
+          DisplayBufferBase.SetCPBFreqWeight(model, slowMeasurementOutputs, freqWeight);
+          DisplayBufferBase.SetCPBFreqWeight(model, fastMeasurementOutputs, freqWeight);
+
+          ActionsAfterChange();
+          SetupParameterChanged(true);
+          break;
+
+        case ParameterChange.List:
+          SetupParameterChanged(true);
+          break;
+      }
+    }
+    #endregion
+  }
+}

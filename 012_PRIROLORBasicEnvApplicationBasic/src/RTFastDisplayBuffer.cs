@@ -1,0 +1,344 @@
+using System;
+using System.Collections;
+using PRIROLOR.Platform.Data;
+using PRIROLOR.Platform.Utility;
+
+namespace PRIROLOR.BasicEnv.Application.BasicEnv
+{
+    /// <summary>
+    /// Buffer which handles data in for displaying in reverberation time.
+    /// </summary>
+    public class RTFastDisplayBuffer: DisplayBufferBase, IDisposable
+    {
+        /// <summary>
+        /// Values double as signal-group numbers stored in each MeasurementOutput, and Compute
+        /// switches on them, so renumbering breaks routing of inputs to outputs.
+        /// </summary>
+        public enum MeasurementInputSelector
+        {
+            Linst = 0,
+            LCPBinst = 1,
+            /// <summary>
+            /// Count of selectors; it is not a signal group and matches no case in Compute.
+            /// </summary>
+            noOfMeasurementInputSelectors
+        }
+        /// <summary>
+        /// LInst from FE. Used for WB.
+        /// </summary>
+        private Int16[] linstInput;
+
+        /// <summary>
+        /// Cpb LInst's from FE.
+        /// </summary>
+        Int16[,] lCPBinstInput;
+        /// <summary>
+        /// Number of data-processing ticks between CPB updates; DSPBandwidth rewrites it, so it
+        /// stays 10 until that setter runs.
+        /// </summary>
+        int lInstUpdatesPerSec = 10;
+        private int CPBLACZFInst1SecCounter;
+        private int CPBLACZSInst1SecCounter;
+        /// <summary>
+        /// Kept only to pick the update rate; Compute does not read it.
+        /// </summary>
+        private DSPCpbBandwidth dSPCpbBandwidth;
+        /// <summary>
+        /// WB Linst data.
+        /// </summary>
+        public Int16[] LinstInput
+        {
+            set
+            {
+                linstInput = value;
+            }
+        }
+
+        /// <summary>
+        /// Cpb Linst data.
+        /// </summary>
+        public Int16[,] LCPBinstInput
+        {
+            set
+            {
+                lCPBinstInput = value;
+            }
+        }
+
+        /// <summary>
+        /// Setting the bandwidth restarts both CPB throttle counters so the first update after a
+        /// change waits a full period at the new rate.
+        /// </summary>
+        public DSPCpbBandwidth DSPBandwidth
+        {
+            set
+            {
+                dSPCpbBandwidth = value;
+                CPBLACZFInst1SecCounter = 0;
+                CPBLACZSInst1SecCounter = 0;
+                // 1/3-octave bandwidths, or any reverberation-time template, refresh CPB every 5
+                // ticks; 1/1-octave bandwidths every 10. Any other bandwidth keeps the previous
+                // rate.
+                if (dSPCpbBandwidth == DSPCpbBandwidth.CPB33_16kHz || dSPCpbBandwidth == DSPCpbBandwidth.CPB33_50kHz
+                    || (model.TemplateModel is ReverberationTimeModel))
+                {
+                    lInstUpdatesPerSec = 5;
+                }
+                else if (dSPCpbBandwidth == DSPCpbBandwidth.CPB133_16kHz || dSPCpbBandwidth == DSPCpbBandwidth.CPB133_50kHz)
+                {
+                    lInstUpdatesPerSec = 10;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Builds the outputs this buffer fills: two wideband instantaneous levels from the Linst
+        /// group and two CPB band vectors from the LCPBinst group.
+        /// </summary>
+        public static ArrayList CreateMeasurementOutputs(IParameterCollection outputParameters, bool measurementsSupported)
+        {
+            ArrayList list = new ArrayList();
+
+            list.Add(new MeasurementOutput(outputParameters,
+                "LACF(100ms)", // Name
+                null, // Resource name
+                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                (int)MeasurementInputSelector.Linst, //Signal Group
+                0, // signal
+                0, // Count
+                AnalysisType.SlowPeakLevel, // Analysis Type
+                DetectorType.Fast, //detector type
+                EParameterType.Inst, // Parameter type
+                EParameterGroup.MeasurementData, // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.Level, // Display type
+                PRIROLOR.BasicEnv.Application.OutputParameters.LACF, //name in output dialog
+                null, // Relates To
+                null, // enumerator indication name
+                1, // Count per instance
+                measurementsSupported,
+                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+
+
+            // Signal 3 selects element 3 of the wideband Linst array, where the first output uses
+            // element 0.
+            list.Add(new MeasurementOutput(outputParameters,
+                "LCZF(100ms)", // Name
+                null, // Resource name
+                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                (int)MeasurementInputSelector.Linst, //Signal Group
+                3, // signal
+                0, // Count
+                AnalysisType.SlowPeakLevel, // Analysis Type
+                DetectorType.Fast, //detector type
+                EParameterType.Inst, // Parameter type
+                EParameterGroup.MeasurementData, // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.Level, // Display type
+                PRIROLOR.BasicEnv.Application.OutputParameters.LCZF, //name in output dialog
+                null, // relates to parameter name
+                null, // enumerator indication name
+                1, // Count per instance
+                measurementsSupported,
+                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+
+            // The parameter group is offset past the regular 1/3-octave band sets; unchecked lets
+            // the sum become an enum value that need not be declared.
+            list.Add(new MeasurementOutput(outputParameters,
+                "CPBLACZF(100ms)", // Name
+                null, // Resource name
+                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                (int)MeasurementInputSelector.LCPBinst, //Signal Group
+                0, // signal
+                OctaveBandConstants.CPBNoOfBands, // Count
+                AnalysisType.APeakCPBThirdBand, // Analysis Type
+                DetectorType.Fast, //detector type
+                EParameterType.Inst, // Parameter type
+                unchecked((EParameterGroup)((int)EParameterGroup.CPBThirdBands + OctaveBandConstants.CPBNoOf3rdBandSets)), // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.CPB, // Display type
+                OutputParameters.CPBLACZF, // name in output dialog
+                "LACF(100ms)", // Relates To
+                "LCZF(100ms)", // enumerator indication name
+                1, // Count per instance
+                measurementsSupported,
+                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+
+            // Same CPB source as above, but published in the measurement data group under the
+            // display name itself.
+            list.Add(new MeasurementOutput(outputParameters,
+                OutputParameters.CPBLACZF, // Name
+                null, // Resource name
+                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                (int)MeasurementInputSelector.LCPBinst, //Signal Group
+                0, // signal
+                OctaveBandConstants.CPBNoOfBands, // Count
+                AnalysisType.APeakCPBThirdBand, // Analysis Type
+                DetectorType.Fast, //detector type
+                EParameterType.Inst, // Parameter type
+                EParameterGroup.MeasurementData, // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.CPB, // Display type
+                OutputParameters.CPBLACZF, // name in output dialog
+                null, // Relates To
+                null, // enumerator indication name
+                1, // Count per instance
+                measurementsSupported,
+                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+            return list;
+        }
+
+        public RTFastDisplayBuffer(IMeasurementMachine measurementMachine,
+            PRIROLOR.BasicEnv.Application.ITemplateModelSupport model, IParameterCollection outputParameters)
+            : base(measurementMachine, model, "RTFastDisplayBuffer")
+        {
+        }
+
+        /// <summary>
+        /// Holds the same critical section as CommandHandler, so parameters are not rebuilt while
+        /// Compute is filling them.
+        /// </summary>
+        protected internal override void UpdateParameters()
+        {
+            try
+            {
+                criticalSectionupdateParameters.Enter();
+                base.UpdateParameters();
+            }
+            finally { criticalSectionupdateParameters.Leave(); }
+        }
+
+        /// <summary>
+        /// Perform FastDisplayBuffer commands
+        /// </summary>
+        /// <param name="command"></param>
+        /// <param name="data"></param>
+        public override void CommandHandler(CommandType command, object data)
+        {
+            // Enter and Leave are not in try/finally here, so the unknown-command exception leaves
+            // with the section still entered.
+            criticalSectionupdateParameters.Enter();
+            switch (command)
+            {
+                case CommandType.Start:
+                case CommandType.ChangeState:
+                case CommandType.Measure:
+                case CommandType.ActivateContinous:
+                case CommandType.Pause:
+                case CommandType.Continue:
+                case CommandType.Store:
+                case CommandType.BackErase:
+                case CommandType.Stop:
+                    break;
+                case CommandType.ResetData:
+                    // Skipped while updates are suspended so displayed values are not cleared
+                    // during that time.
+                    if (!SuspendUpdate)
+                        ResetParameters();
+                    break;
+                case CommandType.CBAxisDescriptor:
+                    // Stored as a clone so later changes to the sender's descriptor do not reach
+                    // the parameters.
+                    axisDescriptor = (AxisDescriptor)((AxisDescriptor)data).Clone();
+                    ForceAxisDescriptorUpdate();
+                    break;
+                case CommandType.ActivateTime:
+                    // Only the data-processing timer drives display updates; other timer ticks are
+                    // ignored.
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.DataProcessing)
+                    {
+                        Compute();
+                    }
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("FastDisplayBuffer: Unknown command:" + command);
+            }
+            criticalSectionupdateParameters.Leave();
+        }
+
+        /// <summary>
+        /// Updates the axis for Cpb-Signals 
+        /// </summary>
+        protected override void ForceAxisDescriptorUpdate()
+        {
+            // With no descriptor received yet, CPB outputs keep their current vector count and
+            // axis.
+            if (axisDescriptor != null)
+            {
+                int newVectorCount = axisDescriptor.Count;
+                int len = measurementOutputs.Length;
+                for (int i = 0; i < len; i++)
+                {
+                    MeasurementOutput measurementOutput = measurementOutputs[i];
+                    //Check item for Cpb parameter.
+                    if (measurementOutput.IsCpb)
+                    {
+                        // Set parameter count of measurement output item
+                        measurementOutput.VectorCount = newVectorCount;
+                        //Replace the current axis descriptor of the parameter with new one
+                        IDescriptor axisDescriptorL =
+                            measurementOutput.Parameter.Descriptors[(long)PST.AxisDescriptor,
+                            axisDescriptor.Category];
+                        // Any descriptor of the same category is removed first so each CPB
+                        // parameter holds only one axis descriptor per category.
+                        if (axisDescriptorL != null)
+                        {
+                            measurementOutput.Parameter.Descriptors.Remove(axisDescriptorL);
+                        }
+                        measurementOutput.Parameter.Descriptors.Add(axisDescriptor);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Called once per data-processing tick under the critical section; the input arrays must
+        /// already be set, as they are read without null checks.
+        /// </summary>
+        private void Compute()
+        {
+            int len = measurementOutputs.Length;
+            for (int i = 0; i < len; i++)
+            {
+                MeasurementOutput measurementOutput = measurementOutputs[i];
+                switch (measurementOutput.SignalGroup)
+                {
+                    case (int)MeasurementInputSelector.LCPBinst:
+                        // The CPB outputs are throttled by separate counters; with a rate of 5 the
+                        // band vector refreshes on ticks 5, 10, 15 and so on.
+                        if (measurementOutput.Parameter.Name == OutputParameters.CPBLACZF)
+                        {
+                            CPBLACZFInst1SecCounter++;
+                            // This break leaves only the switch, so the loop goes on to the next
+                            // output.
+                            if (CPBLACZFInst1SecCounter < lInstUpdatesPerSec)
+                                break;
+
+                            measurementOutput.SetDB100(lCPBinstInput, measurementOutput.Signal, measurementOutput.Count);
+                            CPBLACZFInst1SecCounter = 0;
+                        }
+                        else if (measurementOutput.Parameter.Name == OutputParameters.CPBLACZS)
+                        {
+                            CPBLACZSInst1SecCounter++;
+                            if (CPBLACZSInst1SecCounter < lInstUpdatesPerSec)
+                                break;
+
+                            measurementOutput.SetDB100(lCPBinstInput, measurementOutput.Signal, measurementOutput.Count);
+                            CPBLACZSInst1SecCounter = 0;
+                        }
+                        else
+                        {
+                            // CPB outputs with any other name refresh on every tick.
+                            measurementOutput.SetDB100(lCPBinstInput, measurementOutput.Signal,
+                                measurementOutput.Count);
+                        }
+                        break;
+                    case (int)MeasurementInputSelector.Linst:
+                        // Signal is used as an index into the wideband array, so it must be below
+                        // that array's length.
+                        measurementOutput.SetDB100(linstInput[measurementOutput.Signal]);
+                        break;
+                }
+            }
+            // Raised once per tick after all outputs are set, including when the CPB outputs were
+            // held back.
+            OnNewData();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+
+namespace PRIROLOR.BasicEnv.Application.BasicEnv
+{
+    /// <summary>
+    /// Starts field check measuring. On any machine other than MeasurementMachineSI it does
+    /// nothing, and it is always enabled.
+    /// </summary>
+    class StartFieldCheckCommand : BasicEnvModelCommand
+    {
+        public StartFieldCheckCommand(PRIROLOR.BasicEnv.Application.ITemplateModelSupport model,
+            IMeasurementMachine measMachine)
+            : base("StartFieldCheck", model, measMachine)
+        {
+        }
+
+        public override void Execute()
+        {
+            // Other machine types are skipped silently rather than failing the cast.
+            if (measMachine is MeasurementMachineSI)
+            {
+                ((MeasurementMachineSI)measMachine).StartFieldCheck();
+            }
+        }
+
+
+        #region IDisposable Members
+
+        public override void Dispose() { }
+
+        #endregion
+
+        public override bool Enabled
+        {
+            get
+            {
+                return true;
+            }
+        }
+    }
+}

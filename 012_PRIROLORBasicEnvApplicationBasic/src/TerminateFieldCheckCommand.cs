@@ -1,0 +1,40 @@
+using System;
+
+namespace PRIROLOR.BasicEnv.Application.BasicEnv
+{
+    /// <summary>
+    /// Ends the field check. On any machine other than MeasurementMachineSI it does nothing, and it
+    /// is always enabled.
+    /// </summary>
+    class TerminateFieldCheckCommand : BasicEnvModelCommand
+    {
+        public TerminateFieldCheckCommand(PRIROLOR.BasicEnv.Application.ITemplateModelSupport model,
+            IMeasurementMachine measMachine)
+            : base("TerminateFieldCheck", model, measMachine)
+        {
+        }
+
+        public override void Execute()
+        {
+            // Other machine types are skipped silently rather than failing the cast.
+            if (measMachine is MeasurementMachineSI)
+            {
+                ((MeasurementMachineSI)measMachine).TerminateFieldCheck();
+            }
+        }
+
+        #region IDisposable Members
+
+        public override void Dispose() { }
+
+        #endregion
+
+        public override bool Enabled
+        {
+            get
+            {
+                return true;
+            }
+        }
+    }
+}

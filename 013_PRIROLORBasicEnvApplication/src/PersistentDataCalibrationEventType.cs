@@ -1,0 +1,11 @@
+namespace PRIROLOR.BasicEnv.Application
+{
+    public enum PersistentDataCalibrationEventType
+    {
+        /// <summary>
+        /// Events raised for calibration data.
+        /// </summary>
+        Created,
+        Changed
+    }
+}

@@ -1,0 +1,11 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// Continuous is 0 and the default.
+        /// </summary>
+        public enum SignalType {
+            Continuous = 0,
+            Transient
+        }
+}

@@ -1,0 +1,11 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// Simultaneously is 0 and the default.
+        /// </summary>
+        public enum SimmultaneousSeparate {
+            Simultaneously = 0,
+            Separately
+        }
+}

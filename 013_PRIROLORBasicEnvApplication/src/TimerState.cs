@@ -1,0 +1,11 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// Enabled is 0 and the default.
+        /// </summary>
+        public enum TimerState {
+            Enabled = 0,
+            Disabled
+        }
+}

@@ -1,0 +1,12 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// Off is 0 and the default.
+        /// </summary>
+        public enum ToneAtCursorState
+        {
+            Off = 0,
+            On
+        }
+}

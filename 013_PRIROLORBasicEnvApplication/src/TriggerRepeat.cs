@@ -1,0 +1,11 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// off is 0 and the default.
+        /// </summary>
+        public enum TriggerRepeat {
+            off = 0,
+            on
+        }
+}

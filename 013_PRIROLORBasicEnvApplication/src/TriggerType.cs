@@ -1,0 +1,11 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// Internal is 0 and the default.
+        /// </summary>
+        public enum TriggerType {
+            Internal = 0,
+            External
+        }
+}

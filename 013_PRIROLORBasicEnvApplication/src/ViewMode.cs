@@ -1,0 +1,11 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// Map is 0 and the default.
+        /// </summary>
+        public enum ViewMode {
+            Map = 0,
+            Table
+        }
+}

@@ -1,0 +1,11 @@
+using PRIROLOR.Localization.Providers;
+
+namespace PRIROLOR.BasicEnv.Application {
+        /// <summary>
+        /// Hanning is 0 and the default.
+        /// </summary>
+        public enum WindowType {
+            Hanning = 0,
+            Rectangular
+        }
+}

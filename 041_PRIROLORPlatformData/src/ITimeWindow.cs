@@ -1,0 +1,5 @@
+using PRIROLOR.Platform.Utility;
+
+namespace PRIROLOR.Platform.Data
+{
+}

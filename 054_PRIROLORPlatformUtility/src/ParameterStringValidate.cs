@@ -1,0 +1,159 @@
+#region Using Directives
+
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
+using System.Xml.Serialization;
+using PRIROLOR.NonUi.Debug;
+using PRIROLOR.NonUi.DataFlow.Interfaces;
+using PRIROLOR.NonUi.ErrorHandling.Interfaces;
+using PRIROLOR.NonUi.Unit.Interfaces;
+using PRIROLOR.NonUi.ErrorHandling;
+using PRIROLOR.NonUi.Unit;
+using PRIROLOR.NonUi.Utility;
+
+#endregion
+
+namespace PRIROLOR.Platform.Utility
+{
+	/// <summary>
+	/// A validate parameter of type 'String'
+	/// </summary>
+	[ClassInterface( ClassInterfaceType.None )]
+	[Guid( "6FB2B988-FD0B-4308-8C6B-8C1F75F61373" )]
+	[Serializable()]
+	internal class ParameterStringValidate :
+		ParameterString, IParameterValidate
+	{
+		#region Private Members
+
+		/// <summary>
+		/// Base validate parameter. Used to handle non specific ValidateParameter calls.
+		/// </summary>
+		private ParameterValidate		baseValidateParameter = null;
+
+		#endregion
+		#region Public Members
+
+		/// <summary>
+		/// Clone
+		/// </summary>
+		public override object Clone()
+		{
+			// The copy constructor also clones the inner ParameterValidate, so the clone gets its
+			// own change tracking.
+			return new ParameterStringValidate( this );
+		}
+
+		#region IParameterValidate Members
+
+		/// <summary>
+		/// Validate Context
+		/// </summary>
+		public virtual IValidateContext Context
+		{
+			get { return this.baseValidateParameter.Context; }
+		}
+
+		/// <summary>
+		/// Determines if the parameter has changed since the last time it was validated the actual parameter.
+		/// </summary>
+		public virtual bool Changed
+		{
+			get { return this.baseValidateParameter.Changed; }
+		}
+
+		/// <summary>
+		/// The actual parameter this parameter is a validate of
+		/// </summary>
+		public virtual IParameter ActualParameter
+		{
+			get { return this.baseValidateParameter.ActualParameter; }
+		}
+
+		/// <summary>
+		/// Mode of parameter.
+		/// </summary>
+		public virtual ParameterContextMode Mode
+		{
+			get
+			{
+				// Read from base validate parameter
+				return this.baseValidateParameter.Mode;
+			}
+			set
+			{
+				this.baseValidateParameter.Mode = value;
+			}
+		}
+
+		/// <summary>
+		/// Resets the change marker - potentially transfering the changes to the actual parameter
+		/// </summary>
+		public virtual void ClearChanges()
+		{
+			this.baseValidateParameter.ClearChanges();
+		}
+
+		/// <summary>
+		/// Resets all fields to the state they were in when the validate object was created.
+		/// </summary>
+		public virtual void ResetChanges()
+		{
+			this.baseValidateParameter.ResetChanges();
+		}
+
+		/// <summary>
+		/// Transfers changes to the actual parameter
+		/// </summary>
+		public virtual void TransferChanges()
+		{
+			this.baseValidateParameter.TransferChanges();
+		}
+		#endregion
+
+		#region Constructors
+
+		/// <summary>
+		/// Default constructor. Used for (de)serialization only.
+		/// </summary>
+		public ParameterStringValidate() : base() { }
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		/// <param name="context">Validate context</param>
+		/// <param name="actualParameter">The actual validate parameter</param>
+		/// <param name="mode">Parameter context mode</param>
+		public ParameterStringValidate( IValidateContext context, ParameterString actualParameter, ParameterContextMode mode ) :
+			base(actualParameter)
+		{
+			// Mode cannot contain ConvertUnit
+			if ((mode & ParameterContextMode.ConvertUnit) != 0)
+			{
+				// A text value has no numeric unit to convert, so ConvertUnit is refused before
+				// any tracking is set up.
+				throw new System.ArgumentException("ParameterStringValidate constructor - the 'ParameterContextMode.ConvertUnit' cannot be specified for a 'String' parameter");
+			}
+			// Created after the base copy and the mode check, so a rejected mode leaves no event
+			// handlers registered.
+			this.baseValidateParameter = new ParameterValidate(context, actualParameter, this, mode );
+		}
+
+		/// <summary>
+		/// Copy constructor
+		/// </summary>
+		/// <param name="par">Copy to use</param>
+		public ParameterStringValidate( ParameterStringValidate par ) :
+			base(par)
+		{
+			// The cloned ParameterValidate still refers to the source's actual and validate
+			// parameters.
+			this.baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+		}
+
+		#endregion
+		#endregion
+	}
+}

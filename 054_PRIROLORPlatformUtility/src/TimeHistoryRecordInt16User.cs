@@ -1,0 +1,98 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters;
+using System.Runtime.Serialization.Formatters.Binary;
+using PRIROLOR.Platform;
+
+namespace PRIROLOR.Platform.Utility
+{
+    /// <summary>
+    ///  This represents a record in a 'TimeHistory' parameter.  Each of 
+    ///  'TimeHistory' records contains timestamp (represented as a 'DateTimeZone'.  
+    ///  The timestamp indicates when the corresponding the value is in effect.  A 
+    ///  'TimeHistory' parameter represents the value(s) of a single parameter 
+    ///  value over a period of time;  Typically the value represents the value of a 
+    ///  quantity on a particular schedule.  You can think of the timestamp in the 
+    ///  'TimeHistoryRecord' as the time at the start of the period over which the value 
+    ///  is scheduled to apply;  The end of the period is the timestamp in the next
+    ///  'TimeHistoryRecord'  in the series
+    ///  
+    ///  'TimeHistoryRecord's can contain an additional 'DateTimeZone' representing the 
+    ///  'end' of the period over which the value is applicable;  Based on the 'EntryType'
+    ///  you can have varying applications of the 'DateTimeZone'/s in the record objects.
+    /// </summary>
+    [ClassInterface(ClassInterfaceType.None), GuidAttribute("0B429D0A-41B0-4fd1-976E-BC9B97008777")]
+    public class TimeHistoryRecordInt16User : TimeHistoryRecordUser, ITimeHistoryRecordInt16
+    {
+        /// <summary>
+        /// Holds the value for a detached copy; no parameter is attached, so there is no validation
+        /// or change notification here.
+        /// </summary>
+        protected Int16 val;
+
+        public override object Value
+        {
+            get { return val; }
+            // Converts untyped input first, so the allowChanges check below applies to it too.
+            set { ValueInt16 = ParameterUtil.ValueToInt16(value); }
+        }
+
+        public override Int16 ValueInt16
+        {
+            get { return val; }
+            set
+            {
+                // Copies made by CreateDeletedRecord pass allowChanges false, so a deleted
+                // record's value is read-only.
+                if (!allowChanges)
+                {
+                    throw new NotSupportedException("TimeHistoryRecordInt16User.ValueInt16 - cannot change property");
+                }
+                val = (Int16)value;
+            }
+        }
+
+        /// <summary>
+        /// This is for COM only
+        /// </summary>
+        Int16 ITimeHistoryRecordInt16.Value
+        {
+            get { return val; }
+            // Goes through SetValue rather than ValueInt16, so a COM write does not pass the
+            // allowChanges check above.
+            set { SetValue(value); }
+        } 
+
+        internal override void SetInfo(TimeHistoryRecord rec)
+        {
+            base.SetInfo(rec);
+            TimeHistoryRecordInt16 recInt16 = (TimeHistoryRecordInt16)rec;
+            // An undefined source leaves val at 0, because the typed getter would return the
+            // undefined value or throw.
+            if (!undefined) val = recInt16.ValueInt16;
+        }
+
+
+        public TimeHistoryRecordInt16User()
+            : base()
+        {
+        }
+
+        public TimeHistoryRecordInt16User(
+            DateTimeZone dateTimeZone,
+            Int16 value,
+            bool undefined,
+            bool dataBreak, 
+            object userObject)
+            : base(dateTimeZone, undefined, dataBreak, userObject)
+        {
+            val = (Int16)value;
+        }
+
+        internal TimeHistoryRecordInt16User(
+            bool allowChanges)
+            : base(allowChanges)
+        {
+        }
+    }
+}

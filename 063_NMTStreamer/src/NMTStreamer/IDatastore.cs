@@ -1,0 +1,20 @@
+namespace NMTStreamer
+{
+	/// <summary>
+	/// A platform interface that allows the caller to schedule work
+	/// on a background thread.
+	/// </summary>
+	public interface IDatastore
+	{
+		/// <summary>
+		/// Jobs run later on a background thread, not during Enqueue.
+		/// </summary>
+		void Enqueue(DatastoreJob job);
+		void Pause();
+		void Resume();
+		bool IsPaused { get; }
+		bool Working { get; }
+		void RegisterDatasource(IDatasourceNotification ds);
+		void UnregisterDatasource();
+	}
+}

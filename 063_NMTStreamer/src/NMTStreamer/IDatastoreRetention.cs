@@ -1,0 +1,9 @@
+using System;
+
+namespace NMTStreamer
+{
+	internal interface IDatastoreRetention : IDisposable
+	{
+		uint DatastoreRetention { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace NMTStreamer
+{
+	public interface INoiseAcquisition
+	{
+		void PushData(EnmReportBase Data);
+	}
+}

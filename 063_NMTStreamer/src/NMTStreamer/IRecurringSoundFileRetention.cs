@@ -1,0 +1,9 @@
+using System;
+
+namespace NMTStreamer
+{
+	public interface IRecurringSoundFileRetention : IDisposable
+	{
+		uint RetentionDays { get; set; }
+	}
+}

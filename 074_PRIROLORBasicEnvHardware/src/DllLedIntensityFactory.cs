@@ -1,0 +1,25 @@
+namespace PRIROLOR.BasicEnv.Hardware
+{
+	public static class DllLedIntensityFactory
+	{
+		internal static IDllLedIntensity Create()
+		{
+			string msg = "DllLedIntensityFactory.Create() returns ";
+			IDllLedIntensity ip;
+			SlmGeneration generation = SystemInfoFactory.CreateSystemInfo().SlmGeneration;
+			// The comparison relies on SlmGeneration being declared in hardware order, with Gen4
+			// and later above Gen3Slm52XX.
+			if (generation <= SlmGeneration.Gen3Slm52XX)
+			{
+				PRIROLOR.BasicEnv.DebugTraces.DebugPrint.Trace(msg + "DllLedIntensityG0G1G2G3");
+				ip = new DllLedIntensityG0G1G2G3();
+			}
+			else
+			{
+				PRIROLOR.BasicEnv.DebugTraces.DebugPrint.Trace(msg + "DllLedIntensityG4");
+				ip = new DllLedIntensityG4();
+			}
+			return ip;
+		}
+	}
+}
