@@ -10,6 +10,7 @@ namespace Start_PDA_Test {
     /// </summary>
     public class frmMain : System.Windows.Forms.Form {
         #region Process Class
+        [StructLayout(LayoutKind.Sequential)]
         private class ProcessInfo {
             public int Process = 0, Thread = 0, ProcessID = 0, ThreadID = 0;
         }
@@ -40,9 +41,8 @@ namespace Start_PDA_Test {
             KillTime = 20;
             timerProgress.Enabled = true;
             string DWLpath = Assembly.GetExecutingAssembly().GetName().CodeBase;
-            // Removes the file name from CodeBase, leaving only the launcher's folder. This
-            // requires a backslash in the path.
-            DWLpath = DWLpath.Substring(0, DWLpath.LastIndexOf("\\"));
+            // Removes the file name from CodeBase (a file URI), leaving only the launcher's folder.
+            DWLpath = Path.GetDirectoryName(new Uri(DWLpath).LocalPath);
             ProcessInfo oProcInfo = new ProcessInfo();
             if (File.Exists(DWLpath + "\\PDA-Test.exe"))
                 CreateProcess(DWLpath + "\\PDA-Test.exe", "", IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero, new byte[128], oProcInfo);

@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Builds everything into bin/: the native stand-ins of stubs/native (one lib<folder>.so per folder,
+# linked under every spelling of the DLL name that the code imports) and the solution.
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p bin
+for dir in stubs/native/*/; do
+  name=$(basename "$dir")
+  gcc -shared -fPIC -O1 -o "bin/lib$name.so" "$dir"*.c -lpthread
+  # Mono looks for lib<Name>.so with the case of the DllImport string: link each spelling used.
+  grep -rhoiE "\"$name(\\.dll)?\"" --include=*.cs . 2>/dev/null | tr -d '"' | sort -u |
+    while read -r spelling; do
+      for link in "$spelling" "${spelling%.[dD][lL][lL]}"; do
+        [ "$link" = "$name" ] || ln -sf "lib$name.so" "bin/lib$link.so"
+      done
+    done
+done
+dotnet build BasicEnv.slnx -nologo -v q -clp:ErrorsOnly
