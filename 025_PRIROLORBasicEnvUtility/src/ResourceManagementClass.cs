@@ -441,7 +441,7 @@ namespace PRIROLOR.BasicEnv.Utility
 									if (moveInfo.State == LicenseEEPROMManagementClass.LicenseEEPROMState.MovedOut)
 										((RESOURCE_INFO)licenses [iMasterLoop]).State = ResourceType.MovedOut;
 									else
-										if ((moveInfo.State == LicenseEEPROMManagementClass.LicenseEEPROMState.Normal) && (rInfo.State == ResourceFileManagerClass.ResourceType.Moved))
+										if ((moveInfo.State == LicenseEEPROMManagementClass.LicenseEEPROMState.MovedIn) && (rInfo.State == ResourceFileManagerClass.ResourceType.Moved))
 											((RESOURCE_INFO)licenses [iMasterLoop]).State = ResourceType.Valid;
 									break;
 								}
@@ -652,7 +652,7 @@ namespace PRIROLOR.BasicEnv.Utility
 						if (desiredAction == DesiredActions.MoveInUpgrade)
 							target = "BZ" + application [4] + application [5] + requirement [4] + requirement [5];
 						LicenseEEPROMManagementClass.MovingResult		eepromResult = eeprom.MoveIn (target, version);
-						if (eepromResult == LicenseEEPROMManagementClass.MovingResult.Success)
+						if (eepromResult == LicenseEEPROMManagementClass.MovingResult.Succeeded)
 						{
 							Refresh ();
 							return true;
@@ -725,7 +725,7 @@ namespace PRIROLOR.BasicEnv.Utility
 								// If the removal then fails, the move is undone on the key so the
 								// license is not lost from both places.
 								LicenseEEPROMManagementClass.MovingResult		moveResult = eeprom.MoveOut (target, version);
-								if (moveResult == LicenseEEPROMManagementClass.MovingResult.Success)
+								if (moveResult == LicenseEEPROMManagementClass.MovingResult.Succeeded)
 								{
 									if (resourceFileHandler.RemoveResource (resource, version, true))
 									{
@@ -996,7 +996,7 @@ namespace PRIROLOR.BasicEnv.Utility
 						}
 						if ((resApp == checkApp) && (info.Version == version))
 						{
-							if (info.State == LicenseEEPROMManagementClass.LicenseEEPROMState.Normal)
+							if (info.State == LicenseEEPROMManagementClass.LicenseEEPROMState.MovedIn)
 							{
 								if (requirement == "")
 									eepromResult = MovingLicenseStates.MovedInFullVersion;

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using PRIROLOR.Platform.Utility;
 using Power = PRIROLOR.Platform.Utility.Win32.Power;
+using Win32 = PRIROLOR.Platform.Utility.Win32;
 
 namespace PRIROLOR.BasicEnv.Hardware
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.CrossPlatform;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Hardware
@@ -1261,16 +1260,16 @@ namespace PRIROLOR.BasicEnv.Hardware
                 // stay at 8 kHz. Open errors are swallowed, and the result is always 0.
                 switch (soundSampleFrequency)
                 {
-                    case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF16kHz:
+                    case TSoundSampleFrequency.SF16kHz:
                         samplingFrequency *= 2;
                         break;
-                    case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF24kHz:
+                    case TSoundSampleFrequency.SF24kHz:
                         samplingFrequency *= 3;
                         break;
-                    case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF48kHz:
+                    case TSoundSampleFrequency.SF48kHz:
                         samplingFrequency *= 6;
                         break;
-                    case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF8kHz:
+                    case TSoundSampleFrequency.SF8kHz:
                     default:
                         break;
                 }
@@ -1296,16 +1295,16 @@ namespace PRIROLOR.BasicEnv.Hardware
             double samples = (double)samplingFrequency * (double)ms;
             switch (soundSampleFrequency)
             {
-                case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF16kHz:
+                case TSoundSampleFrequency.SF16kHz:
                     samples *= 2;
                     break;
-                case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF24kHz:
+                case TSoundSampleFrequency.SF24kHz:
                     samples *= 3;
                     break;
-                case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF48kHz:
+                case TSoundSampleFrequency.SF48kHz:
                     samples *= 6;
                     break;
-                case PRIROLOR.CrossPlatform.TSoundSampleFrequency.SF8kHz:
+                case TSoundSampleFrequency.SF8kHz:
                 default:
                     break;
             }

@@ -1694,6 +1694,16 @@ namespace PRIROLOR.BasicEnv.Hardware
 			return DLLFlushSoundFile();
 		}
 
+		public int CloseSoundFile(string ChunkName, byte[] Chunk, int ChunkLength)
+		{
+			return DLLCloseSoundFile(ChunkName, Chunk, ChunkLength);
+		}
+
+		public int AppendChunk(string ChunkName, byte[] Chunk, int ChunkLength)
+		{
+			return DLLAppendChunk(ChunkName, Chunk, ChunkLength);
+		}
+
 		/// <summary>
 		/// The return code is passed through unchecked. StartTime and StopTime are only meaningful
 		/// when it is zero.

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using PRIROLOR.Platform.Utility.Win32;
 
 namespace PRIROLOR.BasicEnv.Hardware
 {
@@ -93,15 +94,15 @@ namespace PRIROLOR.BasicEnv.Hardware
 				IntPtr pReadBuf = new IntPtr(&readBuf);
         IntPtr pioctlSize = new IntPtr(&ioctlSize);
 
-				int retVal = Win32.KernelIoControl(IOCTL_OEM_GET_BOOTKEYS,
+				int retVal = Kernel.KernelIoControl(IOCTL_OEM_GET_BOOTKEYS,
 					IntPtr.Zero, 0, pReadBuf, Marshal.SizeOf(readBuf.GetType()), pioctlSize);
 
 				// A zero return means failure; the system error text goes into the exception so a
 				// failed read is never taken as no keys pressed.
 				if (retVal == 0)
 				{
-					int errorCode = Win32.GetLastError();
-					string fmtMsg = Win32.GetFormatMessage(errorCode);
+					int errorCode = Error.GetLastError();
+					string fmtMsg = Error.GetFormatMessage(errorCode);
 
 					string msg = "KernelIoControl(IOCTL_OEM_GET_BOOTKEYS, ...) failed. GetLastError = \"" + fmtMsg + "\"";
 					throw new System.InvalidOperationException(msg);

@@ -1,3 +1,5 @@
+using PRIROLOR.Platform.Utility.DotNETExtensions.System;
+
 namespace PRIROLOR.BasicEnv.Hardware
 {
 	public class SystemInfoFactory
@@ -8,12 +10,12 @@ namespace PRIROLOR.BasicEnv.Hardware
 		/// </summary>
 		public static ISystemInfo CreateSystemInfo()
 		{
-      if (Win32.Is22x1)
+      if (BKOperatingSystem.IsType22x1)
       {
         return new SystemInfo2271();
       }
 
-      if (Win32.Is22x0)
+      if (BKOperatingSystem.IsType22x0)
       {
         return new SystemInfo2270();
       }

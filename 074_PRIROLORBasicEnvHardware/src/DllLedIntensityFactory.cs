@@ -7,9 +7,9 @@ namespace PRIROLOR.BasicEnv.Hardware
 			string msg = "DllLedIntensityFactory.Create() returns ";
 			IDllLedIntensity ip;
 			SlmGeneration generation = SystemInfoFactory.CreateSystemInfo().SlmGeneration;
-			// The comparison relies on SlmGeneration being declared in hardware order, with Gen4
-			// and later above Gen3Slm52XX.
-			if (generation <= SlmGeneration.Gen3Slm52XX)
+			// The comparison relies on SlmGeneration being declared in hardware order, with G4
+			// and later above G3.
+			if (generation <= SlmGeneration.G3)
 			{
 				PRIROLOR.BasicEnv.DebugTraces.DebugPrint.Trace(msg + "DllLedIntensityG0G1G2G3");
 				ip = new DllLedIntensityG0G1G2G3();

@@ -1,5 +1,4 @@
 using System;
-using Microsoft.Win32.Controls;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.Platform.Utility.Win32;
 using System.Runtime.InteropServices;

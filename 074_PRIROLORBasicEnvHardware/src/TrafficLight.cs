@@ -1,4 +1,3 @@
-using Microsoft.Win32.Controls;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility.Win32;

@@ -1,0 +1,54 @@
+using System;
+
+namespace PRIROLOR.BasicEnv.Hardware
+{
+	/// <summary>
+	/// System info of a 22x0 instrument (generations up to G3, boards read over uLan).
+	/// </summary>
+	public class SystemInfo2270 : ISystemInfo
+	{
+		public string InstrumentType
+		{
+			get {return "Type2270";}
+		}
+
+		public SlmGeneration SlmGeneration
+		{
+			get {return SlmGeneration.G3;}
+		}
+
+		public int InstrumentSerialNumber
+		{
+			get {return 0;}
+		}
+
+		public BuildVersion WindowsBuildVersion
+		{
+			get
+			{
+				Version version = Environment.OSVersion.Version;
+				return new BuildVersion(version.Major, version.Minor, version.Build);
+			}
+		}
+
+		public HardwareVersion HardwareVersion
+		{
+			get {return new HardwareVersion(0, 0);}
+		}
+
+		public int CpuClockFrequencyMhz
+		{
+			get {return 0;}
+		}
+
+		public IPcbInfoCollection PcbInfos
+		{
+			get {return new PcbInfoCollection();}
+		}
+
+		public string ServiceCode
+		{
+			get {return "";}
+		}
+	}
+}
