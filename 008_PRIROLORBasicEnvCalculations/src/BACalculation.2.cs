@@ -14,7 +14,7 @@ namespace PRIROLOR.BasicEnv.Calculations
         public void GetReductionRatingParameters(SuppStd standard, SuppTask task, Object formular, out Object[] ratingParameters, out short[] defaultRatingParameter)            // retrieves the RatingParameters (label-array) for the DropDownList and the default one
         {
             String strFormular = "";
-            if (task == SuppTask.Airborn)
+            if (task == SuppTask.Airborne)
                 strFormular = ((Airb_Formula)formular).ToString();
             else if (task == SuppTask.Facade)
                 strFormular = ((Facade_Formula)formular).ToString();

@@ -1,6 +1,5 @@
 using System;
 using PRIROLOR.Platform.Data;
-using CalculationsWrapper;
 
 namespace PRIROLOR.BasicEnv.Calculations
 {
@@ -47,7 +46,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 // Starts far below any real deviation so the first compared band always replaces
                 // it.
                 hxMaxUnfDev = -10000;
-                if (BW == BandwidthCpb._3) //One-Third Octave bands computation
+                if (BW == BandwidthCpb.ThirdOctaves) //One-Third Octave bands computation
                 {
                     // Result index of band 20, the first third-octave band that is folded into
                     // octaves. The 18 bands from 20 to 37 make the six octaves.

@@ -735,9 +735,9 @@ namespace PRIROLOR.BasicEnv.Calculations
             private void Calc_Iluk_RoomToRoom(double SingleValue, short SingleVal, int Volume, int Area, short T0,
             out short pSingleValue)
             {
-                pSingleValue = BACalculation.CalculationSupport.BAUNASSIGNEDINT16;
+                pSingleValue = CalculationSupport.BAUNASSIGNEDINT16;
 
-                if ((SingleValue != BACalculation.CalculationSupport.BAUNASSIGNEDINT16) && (Volume > 0) && (Area > 0) && (T0 > 0))
+                if ((SingleValue != CalculationSupport.BAUNASSIGNEDINT16) && (Volume > 0) && (Area > 0) && (T0 > 0))
                 {
                     double r;
 
@@ -771,9 +771,9 @@ namespace PRIROLOR.BasicEnv.Calculations
             private void NEN_Characteristic_ToRoom(double SingleValue, short SingleVal, int Volume, int Area, short T0,
             out short pSingleValue)
             {
-                pSingleValue = BACalculation.CalculationSupport.BAUNASSIGNEDINT16;
+                pSingleValue = CalculationSupport.BAUNASSIGNEDINT16;
 
-                if ((SingleValue != BACalculation.CalculationSupport.BAUNASSIGNEDINT16) && (Volume > 0) && (Area > 0) && (T0 > 0))
+                if ((SingleValue != CalculationSupport.BAUNASSIGNEDINT16) && (Volume > 0) && (Area > 0) && (T0 > 0))
                 {
                     double iCharacteristic = Area;
 

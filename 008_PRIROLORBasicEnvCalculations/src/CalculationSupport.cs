@@ -1,5 +1,4 @@
 using System;
-using ChannelDataDescriptor;
 
 namespace PRIROLOR.BasicEnv.Calculations
 {
@@ -16,6 +15,10 @@ namespace PRIROLOR.BasicEnv.Calculations
         /// Value used for underrange
         /// </summary>
         public const short UnderrangeValue = -32768;
+        /// <summary>
+        /// Value of a building acoustics result that is not assigned (not calculated)
+        /// </summary>
+        public const short BAUNASSIGNEDINT16 = short.MinValue;
 
         /// <summary>
         /// bit mask for status word

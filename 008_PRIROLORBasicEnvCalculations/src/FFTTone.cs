@@ -69,7 +69,7 @@ namespace PRIROLOR.BasicEnv.Calculations {
         /// Needs a subscriber whenever DoToneAssessment is called with isNoisySignalMsgRequired
         /// set.
         /// </summary>
-        public EventHandler tonelineProgress;
+        public System.EventHandler tonelineProgress;
         protected short oldToneAssProgressPercent;
         public short tAprogressPercent;
 
@@ -191,12 +191,12 @@ namespace PRIROLOR.BasicEnv.Calculations {
                         idx0 = (short)(m_currentToneLineIndex - 1);
                         m_spectrumClassification[m_currentToneLineIndex] = (int)SpectrumClassifier.Tone;
                         while (idx0 >= 0 && m_spectrumClassification[idx0] != (int)SpectrumClassifier.Noise) {
-                            m_spectrumClassification[idx0--] = (int)SpectrumClassifier.Marked;
+                            m_spectrumClassification[idx0--] = (int)SpectrumClassifier.ToneContent;
                         }
 
                         idx0 = (short)(m_currentToneLineIndex + 1);
                         while (idx0 < NumberOfFFTLines && m_spectrumClassification[idx0] != (int)SpectrumClassifier.Noise) {
-                            m_spectrumClassification[idx0++] = (int)SpectrumClassifier.Marked;
+                            m_spectrumClassification[idx0++] = (int)SpectrumClassifier.ToneContent;
                         }
 
                         m_isRemoveToneCandidate = false;
@@ -225,7 +225,7 @@ namespace PRIROLOR.BasicEnv.Calculations {
                 else {
                     // The tone with the highest audibility fixes the band to search; the exact
                     // float match works because maxAudibility was copied from these fields. Within
-                    // that band, the CheckedTone line with the highest PureToneLevel becomes the
+                    // that band, the ToneCandidate line with the highest PureToneLevel becomes the
                     // most prominent tone, and on a tie the higher line wins.
                     foreach (FFTToneData fty in m_toneObject.ToneResultData) {
                         if (fty.Audibility == maxAudibility) {
@@ -234,7 +234,7 @@ namespace PRIROLOR.BasicEnv.Calculations {
                             referenceLevel = (float)LOWEST_LEVEL_VALUE;
 
                             for (referenceLine = fty.CriticalBandStartIndex; referenceLine <= fty.CriticalBandEndIndex; referenceLine++) {
-                                if ((byte)SpectrumClassifier.CheckedTone == m_spectrumClassification[referenceLine]) {
+                                if ((byte)SpectrumClassifier.ToneCandidate == m_spectrumClassification[referenceLine]) {
                                     foreach (FFTToneData fty2 in m_toneObject.ToneResultData) {
 
                                         if (fty2.ToneLineIndex == referenceLine) {
@@ -801,11 +801,11 @@ namespace PRIROLOR.BasicEnv.Calculations {
                                     toneLevelNP[arrayIdx] += DB100.FromdB100((short)m_fftData[j]);
 
                                     // Only the run holding the current tone line sets
-                                    // maxToneIndex2 and gets its non-peak lines marked Checked.
+                                    // maxToneIndex2 and gets its non-peak lines marked ToneContent.
                                     if (m_currentToneLineIndex >= index1 && m_currentToneLineIndex <= index2) {
                                         maxToneIndex2 = arrayIdx;
                                         if (j != maxLevelIndexOfNP[arrayIdx]) {
-                                            m_spectrumClassification[j] = (int)SpectrumClassifier.Checked;
+                                            m_spectrumClassification[j] = (int)SpectrumClassifier.ToneContent;
                                         }
                                     }
                                 }
@@ -854,8 +854,8 @@ namespace PRIROLOR.BasicEnv.Calculations {
             float startFreqOfEnclosingBand = 0;
             float endFreqOfEnclosingBand = 0;
 
-            // The candidate line is Tone while being checked and becomes CheckedTone only on
-            // success. DoToneAssessment later picks the most prominent tone among CheckedTone
+            // The candidate line is Tone while being checked and becomes ToneCandidate only on
+            // success. DoToneAssessment later picks the most prominent tone among ToneCandidate
             // lines.
             m_spectrumClassification[m_toneData.ToneLineIndex] = (int)SpectrumClassifier.Tone;
 
@@ -875,7 +875,7 @@ namespace PRIROLOR.BasicEnv.Calculations {
             endFreqOfEnclosingBand = LowestFrequency + m_frequencyResolution * endIndexOfEnclosingBand;
 
             if (endFreqOfEnclosingBand - startFreqOfEnclosingBand <= m_toneData.CriticalBandWidth * 0.1) {
-                m_spectrumClassification[m_toneData.ToneLineIndex] = (int)SpectrumClassifier.CheckedTone;
+                m_spectrumClassification[m_toneData.ToneLineIndex] = (int)SpectrumClassifier.ToneCandidate;
                 returnValue = true;
             }
 

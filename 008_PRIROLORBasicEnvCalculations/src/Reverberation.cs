@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Calculations
         /// </summary>
         private short MinimumPoints(BandwidthCpb BW, short FreqIndex)
         {
-            if (BW == BandwidthCpb.Cpb_3oct)	// in case of 1/3 octave band
+            if (BW == BandwidthCpb.ThirdOctaves)	// in case of 1/3 octave band
                 FreqIndex = (short)Math.Round((FreqIndex / 3.0));
 
             short minNoOfPointsInSlope;
@@ -1035,7 +1035,7 @@ namespace PRIROLOR.BasicEnv.Calculations
             double sample2Sec = 1.0 / 600000.0;
             int filterDelayIndex = 0;
             double[] cpbDelay;
-            if (BW == BandwidthCpb.Cpb_3oct)
+            if (BW == BandwidthCpb.ThirdOctaves)
             {
                  // The filter delay table is indexed from 31.5 Hz for 1/3 octaves and from 1000 Hz
                  // for octaves.

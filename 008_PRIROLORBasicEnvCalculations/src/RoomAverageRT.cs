@@ -1,5 +1,4 @@
 using PRIROLOR.BasicEnv;
-using PRIROLOR.Utilities.Calculations;
 
 namespace PRIROLOR.BasicEnv.Calculations
 {
