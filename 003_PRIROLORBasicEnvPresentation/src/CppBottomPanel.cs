@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using PRIROLOR.Platform.Utility.GuiManagement.CppControls;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
-using PRIROLOR.Platform.Utility.GuiManagement.CppControls;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {
@@ -35,7 +34,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		private IColorScale colorScale;
 
 		bool showColorScale = true;
-		ColorScaleScheme colorScaleScheme = ColorScaleScheme.ArcticFromGreenToRed;
+		ColorScaleScheme colorScaleScheme = ColorScaleScheme.MultiColor;
 
 		PRIROLOR.Platform.Utility.ILocalizationManager lm;
 		#endregion

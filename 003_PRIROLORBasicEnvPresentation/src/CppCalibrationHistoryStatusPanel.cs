@@ -1,4 +1,3 @@
-using PRIROLOR.Platform.Utility.GuiManagement.CppControls;
 using System;
 
 namespace PRIROLOR.BasicEnv.Presentation

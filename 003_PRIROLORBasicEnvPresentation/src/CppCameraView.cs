@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;
-using PRIROLOR.CppControls;
-using PRIROLOR.EnvControl;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

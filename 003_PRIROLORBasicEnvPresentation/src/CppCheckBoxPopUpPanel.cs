@@ -4,12 +4,7 @@ using System.Runtime;
 using System.Runtime.CompilerServices;
 using System.Drawing;
 using System.Windows.Forms;
-using PRIROLOR.Platform.CppControls;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.CppExternal;
-using PRIROLOR.Platform.CppArguments;
-using PRIROLOR.Platform.GdiUtility;
-using PRIROLOR.Platform.BasicEnvironment;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {
@@ -40,7 +35,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// A null array marks the single-checkbox form; ShowPanel and the click handler rely on
 			// this.
 			myCheckBoxes = null;
-			measurementList.AddCheckBox("chk1", "Do not ask again", "", PRIROLOR.Platform.CppExternal.StatusCategory.Unavailable, false, false, true, "");
+			measurementList.AddCheckBox("chk1", "Do not ask again", "", CppExternal.StatusCategory.none, false, false, true, "");
 			measurementList.MeasurementClick += new EventHandler(blnShowMsg_MeasurementClick);
 
 		}
@@ -58,7 +53,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			for (int i=0;i<checkBoxes;i++)
 			{
 				myCheckBoxes[i] = true;
-				measurementList.AddCheckBox("chk" + i.ToString(), "", "", PRIROLOR.Platform.CppExternal.StatusCategory.Unavailable, false, false, myCheckBoxes[i], "");
+				measurementList.AddCheckBox("chk" + i.ToString(), "", "", CppExternal.StatusCategory.none, false, false, myCheckBoxes[i], "");
 			}
 			measurementList.MeasurementClick += new EventHandler(checkBoxes_MeasurementClick);
 		}
@@ -214,7 +209,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				(CppMeasurementList.MeasurementClickEventArgs) e;
 
 			// Only clicks on the checkbox graphic toggle; clicks on the text part are ignored.
-			if (ee.Part != CppMeasurementList.MeasurementClickParts.Graphics)
+			if (ee.Part != CppMeasurementList.MeasurementClickParts.Excluded)
 				return;
 			strName = ee.Name;
 			nID = ee.Measurement;
@@ -260,6 +255,21 @@ namespace PRIROLOR.BasicEnv.Presentation
 						break;
 				}
 			}
+		}
+
+		/// <summary>
+		/// One step of the spin wheel: the parameter's value moved up or down by the step and kept
+		/// within the limits is handed to Applying. Further steps wait until the spin is acknowledged.
+		/// </summary>
+		private void Spin(bool up)
+		{
+			float value = parameter.ValueSingle + (up ? fStep : -fStep);
+			if (value > fHighest)
+				value = fHighest;
+			if (value < fLowest)
+				value = fLowest;
+			hasSpinned = true;
+			Apply(value);
 		}
 
 		protected override void ResizePopUp(int lines)

@@ -4,11 +4,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.Parameter;
 using System.IO;
-using PRIROLOR.Globalization;
-using PRIROLOR.CppControlLib;
-using PRIROLOR.NObjects;
 #endregion Using Directives
 namespace PRIROLOR.BasicEnv.Presentation
 {
@@ -629,7 +625,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             path.Bounds = new Rectangle(CppControlStyle.Margin, 0, 150, CppControlStyle.LineHeight);
             path.ActivePossible = true;
             this.CppControls.Add(path);
-            path.TextAlign = CppTextAlign.LeftCenter;		// by default the text is center-aligned.
+            path.TextAlign = CppTextAlign.MiddleLeft;		// by default the text is center-aligned.
             // This placeholder text is not localized, because it is always replaced with the real
             // path.
             path.Text = "Project path";   // This text should not be localized, because this is a message, which gets substituted with the correct one.
@@ -640,7 +636,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             projectSmiley.ActivePossible = true;
             // The smiley starts right after the path label: margin + 150.
             projectSmiley.Bounds = new Rectangle(CppControlStyle.Margin + path.Width, 2, 13, 13);
-            projectSmiley.ImageAlign = CppTextAlign.CenterLeft;
+            projectSmiley.ImageAlign = CppTextAlign.MiddleLeft;
             projectSmiley.ImageName = "SMILEY_HAPPY";
             projectSmiley.Visible = true;
 
@@ -650,7 +646,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             volumeLabel.Column = 0;
             volumeLabel.ActivePossible = true;
             volumeLabel.Bounds = new Rectangle(CppControlStyle.Margin, CppControlStyle.LineHeight, 126, CppControlStyle.LineHeight);
-            volumeLabel.TextAlign = CppTextAlign.LeftCenter;
+            volumeLabel.TextAlign = CppTextAlign.MiddleLeft;
             volumeLabel.Visible = true;
 
             areaLabel = new CppLabel(this);
@@ -896,7 +892,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
             paramLabel = new CppLabel(cursorPanel);
             paramLabel.Bounds = new Rectangle(CppControlStyle.Margin, 0, labelWidth, lineHeight);
-            paramLabel.TextAlign = CppTextAlign.LeftCenter;
+            paramLabel.TextAlign = CppTextAlign.MiddleLeft;
             // The row and column are copied once, when the label is built. Later changes to this
             // panel's Row or Column do not reach it.
             paramLabel.Row = Row;
@@ -1089,7 +1085,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     String[] strArray = new String[3];
                     for (int i = 0; i < 3; i++)
                     {
-                        strArray[i] = unitsPrefix.ValueToPrefixUnitsCursorValue(dbArray[i], unitsPrefix.precision, FormatType.FractionalValue, 0);
+                        strArray[i] = unitsPrefix.ValueToPrefixUnitsCursorValue(dbArray[i], unitsPrefix.precision, FormatType.Eng, 0);
                     }
                     tickmarks = strArray[0] + "/ / /" + strArray[1] + "/ / /" + strArray[2];
                 }

@@ -91,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
             titleLabel = new CppMultiLineLabel(titlePanel);
             titleLabel.Size = new System.Drawing.Size(this.Width - 2, titlePanelHeight - 2);
-            titleLabel.TextAlign = CppTextAlign.CenterHorizontal;
+            titleLabel.TextAlign = CppTextAlign.MiddleCenter;
             titleLabel.ActivePossible = false;
             titlePanel.CppControls.Add(titleLabel);
 
@@ -112,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 numericLabels[c].Bounds = new Rectangle(c % 3 * (keyWidth - 1), c / 3 * (keyHeight - 1), keyWidth, keyHeight);
                 numericLabels[c].Text = digitArray[c].ToString();
                 numericLabels[c].Click += new EventHandler(cppDigitalInputPanel_Click);
-                numericLabels[c].TextAlign = CppTextAlign.CenterHorizontalVertical;
+                numericLabels[c].TextAlign = CppTextAlign.MiddleCenter;
                 numericLabels[c].InvertAtClick = true;
                 numericLabels[c].Border = MasterStyles.ControlBorderStyle;
                 keyPanel.CppControls.Add(numericLabels[c]);
@@ -122,13 +122,13 @@ namespace PRIROLOR.BasicEnv.Presentation
             okLabel = new CppButton(keyPanel);
             okLabel.InvertAtClick = true;
             okLabel.ImageName = "ACCEPT";
-            okLabel.ImageAlign = CppTextAlign.CenterHorizontalVertical;
+            okLabel.ImageAlign = CppTextAlign.MiddleCenter;
             keyPanel.CppControls.Add(okLabel);
 
             // Cancel
             cancelLabel = new CppButton(keyPanel);
             cancelLabel.InvertAtClick = true;
-            cancelLabel.ImageAlign = CppTextAlign.CenterHorizontalVertical;
+            cancelLabel.ImageAlign = CppTextAlign.MiddleCenter;
             cancelLabel.ImageName = "CANCEL";
             keyPanel.CppControls.Add(cancelLabel);
 
@@ -156,7 +156,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 dataLabels[c].Row = 0;
                 dataLabels[c].Column = c;
                 dataLabels[c].Size = new Size(19, ySize);
-                dataLabels[c].TextAlign = CppTextAlign.RightVertical;
+                dataLabels[c].TextAlign = CppTextAlign.MiddleRight;
                 dataLabels[c].LeftMargin = 1;
                 dataLabels[c].RightMargin = 1;
                 // Only the six value fields select on click; the am/pm label at index 6 gets no
@@ -179,7 +179,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 delimiterLabels[c].Row = 0;
                 delimiterLabels[c].Column = c;
                 delimiterLabels[c].Size = new Size(xSize, ySize);
-                delimiterLabels[c].TextAlign = CppTextAlign.RightVertical;
+                delimiterLabels[c].TextAlign = CppTextAlign.MiddleRight;
                 delimiterLabels[c].LeftMargin = 1;
                 delimiterLabels[c].RightMargin = 1;
             }

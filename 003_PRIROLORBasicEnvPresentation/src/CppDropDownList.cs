@@ -972,7 +972,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 myLabels[0].ActivePossible = false;
                 myLabels[0].Text = title;
                 myLabels[0].TextAlign = CppTextAlign.MiddleCenter;
-                myLabels[0].Border = BorderStyle.Fixed3D;
+                myLabels[0].Border = BorderStyle.BorderAll;
 
                 myPanels[0].ActivePossible = false;
                 myPanels[0].Enabled = false;
@@ -983,7 +983,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             }
             else
             {
-                myLabels[0].Border = BorderStyle.None;
+                myLabels[0].Border = BorderStyle.BorderNone;
                 myPanels[0].ActivePossible = true;
                 myPanels[0].Enabled = true;
                 currentIndex = 0;
@@ -1043,7 +1043,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 myLabels[0].ActivePossible = false;
                 myLabels[0].Text = title;
                 myLabels[0].TextAlign = CppTextAlign.MiddleCenter;
-                myLabels[0].Border = BorderStyle.Fixed3D;
+                myLabels[0].Border = BorderStyle.BorderAll;
 
                 myPanels[0].ActivePossible = false;
                 myPanels[0].Enabled = false;
@@ -1054,7 +1054,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             }
             else
             {
-                myLabels[0].Border = BorderStyle.None;
+                myLabels[0].Border = BorderStyle.BorderNone;
                 myPanels[0].ActivePossible = true;
                 myPanels[0].Enabled = true;
                 currentIndex = 0;

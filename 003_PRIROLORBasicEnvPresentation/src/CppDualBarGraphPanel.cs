@@ -643,7 +643,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     // past the array.
                     if (i % 3 == 0)
                     {
-                        this.tickmarks += uPrefix.ValueToPrefixUnitsCursorValue(dBValues[i / 3], uPrefix.precision, FormatType.Symbol, 0);
+                        this.tickmarks += uPrefix.ValueToPrefixUnitsCursorValue(dBValues[i / 3], uPrefix.precision, FormatType.Eng, 0);
                     }
                     else
                     {

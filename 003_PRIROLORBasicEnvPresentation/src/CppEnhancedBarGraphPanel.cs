@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Localization;
 using System.Drawing;
 using System.Drawing.Design;
 
@@ -96,7 +95,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
             paramLabel = new CppLabel(cursorPanel);
             paramLabel.Bounds = new Rectangle(CppControlStyle.Margin, 0, widthText1, lineHeight);
-            paramLabel.TextAlign = CppTextAlign.CenterLeft;
+            paramLabel.TextAlign = CppTextAlign.MiddleLeft;
             paramLabel.Row = this.Row;
             paramLabel.Column = this.Column;
             cursorPanel.CppControls.Add(paramLabel);
@@ -104,7 +103,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             //Label Value
             valueLabel = new CppLabel(cursorPanel);
             valueLabel.Bounds = new Rectangle(widthText1 + 2 * CppControlStyle.Margin, 0, this.Width - widthText1 - 3 * CppControlStyle.Margin, lineHeight);
-            valueLabel.TextAlign = CppTextAlign.CenterRight;
+            valueLabel.TextAlign = CppTextAlign.MiddleRight;
             cursorPanel.CppControls.Add(valueLabel);
 
             backPanel = new CppCompositeControl(this);
@@ -668,7 +667,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     // With 7 ticks, i = 0, 3 and 6 map to tickValues 0, 1 and 2. Other tick counts
                     // would index outside the 3-element array.
                     if (i % 3 == 0)
-                        tickmarks += unit.ValueToPrefixUnitsCursorValue(tickValues[i / 3], unit.precision, FormatType.FormatLoadOrStressRxAC, 0);
+                        tickmarks += unit.ValueToPrefixUnitsCursorValue(tickValues[i / 3], unit.precision, FormatType.Eng, 0);
                     else
                         tickmarks += ' ';
                     if (i != noOfTicks - 1)
@@ -694,7 +693,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 {
 
                     if (i % 3 == 0)
-                        tickmarks += unit.ValueToPrefixUnitsCursorValue(val[i], unit.precision, FormatType.FormatLoadOrStressRxAC, 0);
+                        tickmarks += unit.ValueToPrefixUnitsCursorValue(val[i], unit.precision, FormatType.Eng, 0);
                     else
                         tickmarks += ' ';
                     if (i != noOfTicks - 1)

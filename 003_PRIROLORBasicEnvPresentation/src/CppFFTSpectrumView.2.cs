@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Collections;
 using System.Windows.Forms;
 using PRIROLOR.Platform.Utility;
-using BKCorLib;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {
@@ -113,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			spectrumDisplay = new CppLabel(parameterPanel);
 			parameterPanel.CppControls.Add(spectrumDisplay);
 			spectrumDisplay.Bounds=new Rectangle(0,0,symbolWidth,15);
-			spectrumDisplay.TextAlign = CppTextAlign.Middle;
+			spectrumDisplay.TextAlign = CppTextAlign.MiddleCenter;
 			spectrumDisplay.Column = 0;
 			spectrumDisplay.ActivePossible = true;
 			spectrumDisplay.Click += new EventHandler(this.spectrumDisplay_Click);
@@ -128,7 +127,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// the same way on the other image buttons.
 			jumpLeftImage.Border = (BorderStyle)0xFFFF;
 			jumpLeftImage.ImageName = "PREVIOUSLOGGING";
-			jumpLeftImage.ImageAlign = CppTextAlign.Left;
+			jumpLeftImage.ImageAlign = CppTextAlign.MiddleLeft;
 			jumpLeftImage.ActivePossible = true;
 			jumpLeftImage.Visible = false;
 			jumpLeftImage.Click += new EventHandler (this.jumpLeft_Click);
@@ -140,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			jumpRightImage.Bounds = new Rectangle (jumpLeftImage.Location.X+ jumpLeftImage.Width+CppControlStyle.Margin, 0, 15, 15);
 			jumpRightImage.Border = (BorderStyle)0xFFFF;
 			jumpRightImage.ImageName = "NEXTLOGGING";
-			jumpRightImage.ImageAlign = CppTextAlign.Left;
+			jumpRightImage.ImageAlign = CppTextAlign.MiddleLeft;
 			jumpRightImage.ActivePossible = true;
 			jumpRightImage.Visible = false;
 			jumpRightImage.Click += new EventHandler (this.jumpRight_Click);
@@ -149,7 +148,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			this.scalingType = new CppLabel(parameterPanel);
 			parameterPanel.CppControls.Add(scalingType);
 			this.scalingType.Bounds=new Rectangle(symbolWidth,0,symbolWidth,15);
-			scalingType.TextAlign = CppTextAlign.Middle;
+			scalingType.TextAlign = CppTextAlign.MiddleCenter;
 			this.scalingType.Column = 3;
 			this.scalingType.ActivePossible = true;
 			this.scalingType.Click += new EventHandler (this.ScalingType_Click);
@@ -158,7 +157,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			this.postWeighing = new CppLabel(parameterPanel);
 			parameterPanel.CppControls.Add(postWeighing);
 			this.postWeighing.Bounds=new Rectangle(2*symbolWidth,0,symbolWidth,15);
-			postWeighing.TextAlign = CppTextAlign.Middle;
+			postWeighing.TextAlign = CppTextAlign.MiddleCenter;
 			this.postWeighing.Column = 4;
 			this.postWeighing.ActivePossible = true;
             this.postWeighing.Click += new EventHandler(this.PostWeighing_Click);
@@ -167,7 +166,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			this.frequencyCorrection = new CppLabel(parameterPanel);
 			parameterPanel.CppControls.Add(frequencyCorrection);
 			this.frequencyCorrection.Bounds=new Rectangle(3*symbolWidth,0,symbolWidth,15);
-			frequencyCorrection.TextAlign = CppTextAlign.Middle;
+			frequencyCorrection.TextAlign = CppTextAlign.MiddleCenter;
 			this.frequencyCorrection.Column = 5;
 			this.frequencyCorrection.ActivePossible = true;
 			this.frequencyCorrection.Click += new EventHandler (this.frequencyCorrection_Click);
@@ -177,7 +176,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			this.averagingType = new CppLabel(parameterPanel);
 			parameterPanel.CppControls.Add(averagingType);
 			this.averagingType.Bounds=new Rectangle(4*symbolWidth,0,symbolWidth,15);
-			averagingType.TextAlign = CppTextAlign.Middle;
+			averagingType.TextAlign = CppTextAlign.MiddleCenter;
 			averagingType.Column = 6;
 			this.averagingType.ActivePossible = true;
 			this.averagingType.Click += new EventHandler (this.SpectrumAveraging_Click);
@@ -246,36 +245,36 @@ namespace PRIROLOR.BasicEnv.Presentation
 			this.CursorLabel.Column=1;
 			this.CursorLabel.Bounds = new Rectangle (95+11+CppControlStyle.Margin,0,46,18);
 			this.CursorLabel.ActiveElementWidth=2;
-			this.CursorLabel.Border= BorderStyle.None;
+			this.CursorLabel.Border= BorderStyle.BorderNone;
 			this.CursorLabel.ActivePossible=true;
 			this.CursorLabel.Click +=new EventHandler (this.CursorLabel_Click);
 
             this.selectedCursorName = "Main";
             this.CursorLabel.Text = this.selectedCursorName;
-			this.CursorLabel.TextAlign = CppTextAlign.Left;
+			this.CursorLabel.TextAlign = CppTextAlign.MiddleLeft;
 
 			// The Averaging display line
 			this.avgNumberLabel=new CppLabel(this.cursorSelectionPanel);			
 			this.cursorSelectionPanel.CppControls.Add(avgNumberLabel);
 			this.avgNumberLabel.Bounds = new Rectangle (CppControlStyle.Margin,0,88,18);
 			this.avgNumberLabel.ActiveElementWidth=2;
-			this.avgNumberLabel.Border=BorderStyle.None;
+			this.avgNumberLabel.Border=BorderStyle.BorderNone;
 			this.avgNumberLabel.ActivePossible=false;
 			
             this.averagingText = "Av#";
             this.avgNumberLabel.Text = this.averagingText;
-			this.avgNumberLabel.TextAlign = CppTextAlign.Left;	
+			this.avgNumberLabel.TextAlign = CppTextAlign.MiddleLeft;	
 			
 			// The trigger display line
 			this.triggerNumberLabel=new CppLabel(this.cursorSelectionPanel);
 			this.cursorSelectionPanel.CppControls.Add(triggerNumberLabel);
 			this.triggerNumberLabel.Bounds = new Rectangle (161+13+CppControlStyle.Margin,0,80,18);
 			this.triggerNumberLabel.ActiveElementWidth=2;
-			this.triggerNumberLabel.Border=BorderStyle.None;
+			this.triggerNumberLabel.Border=BorderStyle.BorderNone;
 			this.triggerNumberLabel.ActivePossible=false;			
             this.triggerText = "Tr#";
             this.triggerNumberLabel.Text = this.triggerText;
-			this.triggerNumberLabel.TextAlign = CppTextAlign.Middle;			
+			this.triggerNumberLabel.TextAlign = CppTextAlign.MiddleCenter;			
 		
 			nextImage=new CppButton(cursorSelectionPanel);
 			cursorSelectionPanel.CppControls.Add(nextImage); 

@@ -451,7 +451,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 int number = signatureLabels.Count;
                 for (int i = 0; i < number; i++)
                 {
-                    signatureLabels[i].ImageScheme = value;
+                    ((CppButton)signatureLabels[i]).ImageScheme = value;
                 }
                 previousImage.ImageScheme = value;
                 nextImage.ImageScheme = value;
@@ -477,7 +477,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 int number = signatureLabels.Count;
                 for (int i = 0; i < number; i++)
                 {
-                    signatureLabels[i].ImageVariant = value;
+                    ((CppButton)signatureLabels[i]).ImageVariant = value;
                 }
             }
         }
@@ -1061,10 +1061,10 @@ namespace PRIROLOR.BasicEnv.Presentation
         {
             // The graph index is 0 or 1, matching the two entries of isGraphOff and the Graphs
             // count.
-            valueLabels[graph].Visible = false;
-            frequencyLabels[graph].Visible = false;
-            totalLabels[graph].Visible = false;
-            totalTitleLabels[graph].Visible = false;
+            ((CppLabel)valueLabels[graph]).Visible = false;
+            ((CppLabel)frequencyLabels[graph]).Visible = false;
+            ((CppLabel)totalLabels[graph]).Visible = false;
+            ((CppLabel)totalTitleLabels[graph]).Visible = false;
             isGraphOff[graph] = true;
         }
 
@@ -1074,11 +1074,11 @@ namespace PRIROLOR.BasicEnv.Presentation
         /// <param name="graph">graph to be enabled</param>
         public void EnableGraph(int graph)
         {
-            valueLabels[graph].Visible = true;
-            frequencyLabels[graph].Visible = true;
-            signatureLabels[graph].Visible = true;
-            totalLabels[graph].Visible = true;
-            totalTitleLabels[graph].Visible = true;
+            ((CppLabel)valueLabels[graph]).Visible = true;
+            ((CppLabel)frequencyLabels[graph]).Visible = true;
+            ((CppButton)signatureLabels[graph]).Visible = true;
+            ((CppLabel)totalLabels[graph]).Visible = true;
+            ((CppLabel)totalTitleLabels[graph]).Visible = true;
             isGraphOff[graph] = false;
         }
 
@@ -1100,7 +1100,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 int count = graphLabels.Count;
                 for (int i = 0; i < count; i++)
                 {
-                    graphLabels[i].Row = value + graphPositions[i];
+                    ((CppLabel)graphLabels[i]).Row = value + graphPositions[i];
                 }
                 base.Row = value;
                 toneParamsLabel.Row = value + count+1;

@@ -2,8 +2,6 @@ namespace PRIROLOR.BasicEnv.Presentation
 {
     using System.Collections;
     using PRIROLOR.Platform.Utility;
-    using Specification;
-    using PRIROLOR.Platform.Utility.Localization;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 
     /// <summary>
@@ -151,7 +149,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     // In linear mode the total is formatted with a unit prefix, using 12 and
                     // noOfDecimals as the formatting arguments.
                     unitsPrefix = new UnitsPrefix();
-                    totalString = unitsPrefix.ValueToPrefixUnitsCursorValue(totalValue, 12, FormatType.Local, noOfDecimals);
+                    totalString = unitsPrefix.ValueToPrefixUnitsCursorValue(totalValue, 12, FormatType.Eng, noOfDecimals);
                 }
             }
             ((CppLabel)this.totalLabels[graphNumber]).Text = totalString;

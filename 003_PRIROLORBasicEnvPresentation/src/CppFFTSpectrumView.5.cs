@@ -1,10 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Parameters;
-using PRIROLOR.BasicEnvCppControls.Parameters;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Interfaces;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {
@@ -687,7 +684,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 {
                     amplitudeValue = ampValue[(int)Graph0FFTLineNo];
                     ampWithCorFreqOn[graph] = amplitudeValue;
-                    valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 4, FormatType.VALUE_ENGINEERING, noOfDecimals);
+                    valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 4, FormatType.Eng, noOfDecimals);
                 }
                 ((CppLabel)valueLabels[graph]).Text = valueText;
             }
@@ -710,7 +707,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             if (value != short.MinValue)
             {
                 amplitudeValue = value;
-                valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.VALUE_ENGINEERING, noOfDecimals);
+                valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.Eng, noOfDecimals);
                 if (graph == 3)
                 {
                     auxCursorValueLabel.Text = "c" + valueText;
@@ -786,7 +783,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     }
                     else
                     {
-                        valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.VALUE_ENGINEERING, noOfDecimals);
+                        valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.Eng, noOfDecimals);
                     }
                 }
             }
@@ -825,7 +822,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                         {
                             amplitudeValue = ((double[])fftValues[0])[(int)selectedCursor.CurrentCursorFFTLineNo];
                             ampWithCorFreqOn[1] = amplitudeValue;
-                            valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.VALUE_ENGINEERING, noOfDecimals);
+                            valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.Eng, noOfDecimals);
                         }
                     }
                     else
@@ -893,7 +890,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             else
             {
                 amplitudeValue = ((double[])fftValues[0])[(int)cursorProperties.HarmonicCursorFFTLineNo[(int)cursorProperties.MainHarmonicIndex - 1]];
-                valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.VALUE_ENGINEERING, noOfDecimals);
+                valueText = unitsPrefix.ValueToPrefixUnitsCursorValue(amplitudeValue, 12, FormatType.Eng, noOfDecimals);
             }
 
             if (amplitudeValue != short.MinValue && amplitudeValue != -327.68)

@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.Platform.Parameter;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Modules;
 namespace PRIROLOR.BasicEnv.Presentation
 {
     public partial class CppFFTSpectrumView :CppCompositeControl, ILocalizable
@@ -297,7 +295,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 					if( selectedCursor != harmonicCursor )
 					{
 	 					tmpStr = unitsPrefix.ValueToPrefixUnitsCursorValue( tmpVal, 12,
-							PRIROLOR.Platform.Utility.FormatType.FULL_STRING,	noOfDecimals );
+							FormatType.Eng,	noOfDecimals );
 					}
 					else
 					{

@@ -1,12 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Presentation.Properties;
-using PRIROLOR.CommonUtilities;
 using PRIROLOR.Platform.Presentation;
-using PRIROLOR.Platform.Presentation.DataInterfaces;
-using PRIROLOR.Platform.Presentation.ViewInterfaces;
-using PRIROLOR.Platform.PresentationFramework;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Presentation

@@ -3,14 +3,8 @@ namespace PRIROLOR.BasicEnv.Presentation
     using System;
     using System.Collections;
     using System.Windows.Forms;
-    using BKCorLib.Delegation;
     using PRIROLOR.Platform;
-    using PRIROLOR.Platform.TimeData;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.GraphicsUtility;
-    using PRIROLOR.Platform.Effects;
-    using BKCorLib.Collections;
-    using PRIROLOR.PC.Compatibility;
 
     /// <summary>
     /// Summary description for Spectrum.

@@ -3,14 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.CrossPlatform.Utility;
 using PRIROLOR.BasicEnv.Utility;
-using PRIROLOR.BasicEnv.Services.Models;
-using PRIROLOR.BasicEnv.Services.Types;
-using PRIROLOR.BasicEnv.Services.Interfaces;
-using PRIROLOR.BasicEnv.Services.EventHandlers;
-using PRIROLOR.BasicEnv.Configuration;
-using PRIROLOR.Platform.Utility.Consumers;
 
 namespace PRIROLOR.BasicEnv.Presentation {
 	public partial class CppFFTSpectrumView : CppCompositeControl, ILocalizable {

@@ -4,7 +4,6 @@ namespace PRIROLOR.BasicEnv.Presentation
     using System.Drawing;
     using PRIROLOR.Platform.Utility;
 	using PRIROLOR.Platform;
-	using PRIROLOR.Platform.GraphicsUtility;
 
 	/// <summary>
     /// Panel showing the current file explorer path together with its navigation buttons.

@@ -19,7 +19,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// The 117 by 177 size drives the whole layout. The key panel gets 177 - 20 - 40 = 117
 			// pixels of height, which holds four key rows on a 29-pixel pitch (3 * 29 + 30 = 117).
 			base.Size = new Size(117, 177);
-			base.Border = BorderStyle.Ribbed;
+			base.Border = BorderStyle.BorderAll;
 
 			// titlePanel -----------------------
 			this.titlePanel = new CppPanel(this as CppControl);
@@ -56,24 +56,24 @@ namespace PRIROLOR.BasicEnv.Presentation
 				numericLabels[i].Click += new System.EventHandler(this.CppGainInputPanel_Click);
 				numericLabels[i].InvertAtClick = true;
 				numericLabels[i].TextAlign = CppTextAlign.MiddleCenter;
-				numericLabels[i].Border = BorderStyle.Ribbed;
+				numericLabels[i].Border = BorderStyle.BorderAll;
 				keyPanel.CppControls.Add(numericLabels[i]);
 			}
 			
 			// Spezial Alternativ Tasten:
 			okLabel = new CppButton(keyPanel as CppControl);
 			okLabel.InvertAtClick = true;
-			okLabel.Border = BorderStyle.Ribbed;
+			okLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(okLabel);
 
 			cancelLabel = new CppButton(keyPanel as CppControl);
 			cancelLabel.InvertAtClick = true;
-			cancelLabel.Border = BorderStyle.Ribbed;
+			cancelLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(cancelLabel);
 
 			backspaceLabel = new CppButton(keyPanel as CppControl);
 			backspaceLabel.InvertAtClick = true;
-			backspaceLabel.Border = BorderStyle.Ribbed;
+			backspaceLabel.Border = BorderStyle.BorderAll;
 			backspaceLabel.ImageAlign = CppTextAlign.MiddleCenter;
 			keyPanel.CppControls.Add(backspaceLabel);
 
@@ -527,6 +527,25 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// This releases the latch that blocks further Up or Down spins until the spin wheel
 			// event has been processed.
 			hasSpinned = false;
+		}
+
+		/// <summary>
+		/// One step of the spin wheel: the number in the input field goes up or down by the step,
+		/// kept within the limits, and Applying tells the owner. Further steps wait for UpdateDone.
+		/// </summary>
+		private void Spin(bool up)
+		{
+			double number;
+			if (!double.TryParse(inputLabel.Text, NumberStyles.Float, numberFormatInfo, out number))
+				return;
+			number += up ? fStep : -fStep;
+			if (number > fHighest)
+				number = fHighest;
+			if (number < fLowest)
+				number = fLowest;
+			inputLabel.Text = number.ToString(numberFormatInfo);
+			hasSpinned = true;
+			Apply(true);
 		}
 
 		#endregion CppKeypad members

@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Windows.Forms;
-using PRIROLOR.Parameters;
-using PRIROLOR.BasicEnv.Localization;
 
 namespace PRIROLOR.BasicEnv.Presentation {
     public partial class CppKeyboardPanel : CppCompositeControl, IModalControl {

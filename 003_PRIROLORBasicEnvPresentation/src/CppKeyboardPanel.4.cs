@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Windows.Forms;
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.Presentation.Interop;
 
 namespace PRIROLOR.BasicEnv.Presentation {
 	public partial class CppKeyboardPanel : CppCompositeControl, IModalControl {

@@ -1,12 +1,6 @@
 using System.Collections;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Configuration;
-using PRIROLOR.BasicEnv.DataTypes;
-using PRIROLOR.BasicEnv.Interfaces;
-using PRIROLOR.BasicEnv.Interfaces.Commands;
-using PRIROLOR.BasicEnv.Parameters;
-using PRIROLOR.BasicEnv.Resources;
 
 
 namespace PRIROLOR.BasicEnv.Presentation

@@ -1,8 +1,6 @@
 namespace PRIROLOR.BasicEnv.Presentation
 {
-	using PRIROLOR.BasicEnv.AssemblyCommon;
 	using PRIROLOR.BasicEnv.Presentation;
-	using PRIROLOR.BasicEnv.Common.Windows;
 	using System.Drawing;
 
 	public partial class CppKeyboardPanel : CppCompositeControl, IModalControl

@@ -4,7 +4,6 @@ namespace PRIROLOR.BasicEnv.Presentation
 	using System.Collections;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using Localization;
 
 	/// <summary>
 	/// An on-screen keyboard. It can be drawn towards the bottom of the parent.
@@ -158,7 +157,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 						// below it.
 						Location = new Point(0, inputLocation.Y - this.Height + 20);
 
-						inputPanel.Border = BorderStyle.None;
+						inputPanel.Border = BorderStyle.BorderNone;
 						keyPanel.Location = new Point(0, 0);
 						inputPanel.Location = new Point(1, this.Height - 38);
 						titlePanel.Location = new Point(0, inputPanel.Location.Y + 18);
@@ -167,7 +166,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 					{
 						Location = new Point(0, inputLocation.Y);
 						inputPanel.Location = new Point(0, inputLocation.Y - 1);
-						inputPanel.Border = BorderStyle.Top;
+						inputPanel.Border = BorderStyle.BorderTop;
 						keyPanel.Location = new Point(0, inputPanel.Location.Y + inputPanel.Size.Height);
 						titlePanel.Location = new Point(0, inputPanel.Location.Y - titlePanel.Size.Height );
 					}
@@ -224,35 +223,35 @@ namespace PRIROLOR.BasicEnv.Presentation
 			backSpaceLabel.ImageName = "BACKSPACE";
 			backSpaceLabel.Click += new System.EventHandler(backSpaceLabel_Click);
 			backSpaceLabel.MouseDown +=new EventHandler(backSpaceLabel_MouseDown);
-			backSpaceLabel.Border = BorderStyle.Full;
+			backSpaceLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(backSpaceLabel);
 			
 			tabLabel = new CppLabel(keyPanel);
 			tabLabel.Bounds = new Rectangle(0, 20, (int)(0.5 * (this.Width - 192)), keyHeight);
 			tabLabel.Text = "Tab";
-			tabLabel.TextAlign = CppTextAlign.Right;
+			tabLabel.TextAlign = CppTextAlign.MiddleRight;
 			tabLabel.Click += new System.EventHandler(tabLabel_Click);
 			tabLabel.LeftMargin = 1;
 			tabLabel.RightMargin = 1;
-			tabLabel.Border = BorderStyle.Full;
+			tabLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(tabLabel);
 			tabLabel.InvertAtClick = true;
 
 			capsLockLabel = new CppLabel(keyPanel);
 			capsLockLabel.Bounds = new Rectangle(0, 40, (int)(0.7 * (this.Width - 192)), keyHeight);
 			capsLockLabel.Text = "CAP";
-			capsLockLabel.TextAlign = CppTextAlign.Right;
+			capsLockLabel.TextAlign = CppTextAlign.MiddleRight;
 			capsLockLabel.Click += new System.EventHandler(capsLockLabel_Click);
 			capsLockLabel.LeftMargin = 1;
 			capsLockLabel.RightMargin = 1;
-			capsLockLabel.Border = BorderStyle.Full;
+			capsLockLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(capsLockLabel);
 			
 			leftShiftLabel = new CppButton(keyPanel);
 			leftShiftLabel.Bounds = new Rectangle(0, 60, (int)(0.5 * (this.Width - 176) + 0.5), keyHeight);
 			leftShiftLabel.ImageName = "SHIFT";
 			leftShiftLabel.Click += new System.EventHandler(shiftLabel_Click);
-			leftShiftLabel.Border = BorderStyle.Full;
+			leftShiftLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(leftShiftLabel);
 			
 			rightShiftLabel = new CppButton(keyPanel);
@@ -260,47 +259,47 @@ namespace PRIROLOR.BasicEnv.Presentation
 			rightShiftLabel.Bounds = new Rectangle(this.Width - w, 60, w, keyHeight);
 			rightShiftLabel.ImageName = "SHIFT";
 			rightShiftLabel.Click += new System.EventHandler(shiftLabel_Click);
-			rightShiftLabel.Border = BorderStyle.Full;
+			rightShiftLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(rightShiftLabel);
 			
 			leftControlLabel = new CppLabel(keyPanel);
 			leftControlLabel.Bounds = new Rectangle(0, 80, 34, keyHeight);
 			leftControlLabel.Text = "Ctl";
-			leftControlLabel.TextAlign = CppTextAlign.Right;
+			leftControlLabel.TextAlign = CppTextAlign.MiddleRight;
 			leftControlLabel.Click += new System.EventHandler(ControlLabel_Click);
 			leftControlLabel.LeftMargin = 1;
 			leftControlLabel.RightMargin = 1;
-			leftControlLabel.Border = BorderStyle.Full;
+			leftControlLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(leftControlLabel);
 
 			leftAltLabel = new CppLabel(keyPanel);
 			leftAltLabel.Bounds = new Rectangle(32, 80, 34, keyHeight);
 			leftAltLabel.Text = "Alt";
-			leftAltLabel.TextAlign = CppTextAlign.Right;
+			leftAltLabel.TextAlign = CppTextAlign.MiddleRight;
 			leftAltLabel.Click += new System.EventHandler(altLabel_Click);
 			leftAltLabel.LeftMargin = 1;
 			leftAltLabel.RightMargin = 1;
-			leftAltLabel.Border = BorderStyle.Full;
+			leftAltLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(leftAltLabel);
 
 			rightControlLabel = new CppLabel(keyPanel);
 			rightControlLabel.Bounds = new Rectangle(this.Width - 32, 80, 32, keyHeight);
 			rightControlLabel.Text = "Ctl";
-			rightControlLabel.TextAlign = CppTextAlign.Right;
+			rightControlLabel.TextAlign = CppTextAlign.MiddleRight;
 			rightControlLabel.Click += new System.EventHandler(ControlLabel_Click);
 			rightControlLabel.LeftMargin = 1;
 			rightControlLabel.RightMargin = 1;
-			rightControlLabel.Border = BorderStyle.Full;
+			rightControlLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(rightControlLabel);
 			
 			altGrLabel = new CppLabel(keyPanel);
 			altGrLabel.Bounds = new Rectangle(this.Width - 64 - 4, 80, 38, keyHeight);
 			altGrLabel.Text = "Alt gr";
-			altGrLabel.TextAlign = CppTextAlign.Right;
+			altGrLabel.TextAlign = CppTextAlign.MiddleRight;
 			altGrLabel.Click += new System.EventHandler(altGrLabel_Click);
 			altGrLabel.LeftMargin = 1;
 			altGrLabel.RightMargin = 1;
-			altGrLabel.Border = BorderStyle.Full;
+			altGrLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(altGrLabel);
 
 			enterLabel = new CppButton(keyPanel);
@@ -310,7 +309,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			enterLabel.ImageName = "ENTER";
 			enterLabel.Click += new System.EventHandler(enterLabel_Click);
 			enterLabel.MouseDown +=new EventHandler(enterLabel_MouseDown);
-			enterLabel.Border = BorderStyle.Full;
+			enterLabel.Border = BorderStyle.BorderAll;
 			keyPanel.CppControls.Add(enterLabel);
 		}
 		

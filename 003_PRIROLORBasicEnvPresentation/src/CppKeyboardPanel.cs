@@ -104,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				inputLabel.Size = inputPanel.Size;
 				inputLabel.LeftMargin = 1;
 				inputLabel.RightMargin = 1;
-				this.Border = BorderStyle.All;
+				this.Border = BorderStyle.BorderAll;
 
 				keyPanel.Location = new Point(0, 180);
 
@@ -133,7 +133,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				titleLabel.Size = titlePanel.Size;
 				titleLabel.LeftMargin = 1;
 				titleLabel.RightMargin = 1;
-				this.Border = BorderStyle.All;
+				this.Border = BorderStyle.BorderAll;
 			}
 
 		}
@@ -172,7 +172,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 			titleLabel = new CppLabel(titlePanel) ;
 			titleLabel.Location = new Point(1,1);
-			titleLabel.Border = BorderStyle.All ;
+			titleLabel.Border = BorderStyle.BorderAll ;
 			titlePanel.CppControls.Add(titleLabel);
 
 			// Fixed keys must exist before the dynamic loop, which reads tabLabel, capsLockLabel
@@ -204,12 +204,12 @@ namespace PRIROLOR.BasicEnv.Presentation
 					lbl.Bounds = new Rectangle(64, 80, this.Width - 128+1-4, keyHeight);
 				}
 				lbl.Click += new EventHandler (label_Click);
-				lbl.TextAlign = CppTextAlign.Center;
+				lbl.TextAlign = CppTextAlign.MiddleCenter;
 				lbl.BringToFront();
 				lbl.InvertAtClick = true;
 				lbl.LeftMargin = 1;
 				lbl.RightMargin = 1;
-				lbl.Border = BorderStyle.All;
+				lbl.Border = BorderStyle.BorderAll;
 				keyPanel.CppControls.Add(lbl);
 				dynamicKeyLabels[i] = lbl;
 			}

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using PRIROLOR.Parameters.Descriptions;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

@@ -31,7 +31,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// One pixel down so the top of the border stays visible.
 			clear.Bounds = new Rectangle(CppControlStyle.Margin, 1, 150, CppControlStyle.LineHeight);
 			clear.ActivePossible = true;
-			clear.Border = BorderStyle.TopLeftRightBottom;
+			clear.Border = BorderStyle.BorderAll;
 			this.CppControls.Add(clear);
 			clear.TextAlign = CppTextAlign.MiddleLeft;
 			clear.Text = "Clear";

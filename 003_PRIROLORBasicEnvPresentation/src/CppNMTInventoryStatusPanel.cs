@@ -38,7 +38,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			update.ActivePossible = true;
 
 			CppControls.Add(update);
-			update.TextAlign = CppTextAlign.LeftCenter;
+			update.TextAlign = CppTextAlign.MiddleLeft;
             update.Text = "Update";
 			
 			#endregion update label
@@ -58,7 +58,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			updateTime.ActivePossible = true;
 
 			CppControls.Add(updateTime);
-			updateTime.TextAlign = CppTextAlign.LeftCenter;
+			updateTime.TextAlign = CppTextAlign.MiddleLeft;
 
 			// Starts empty; callers fill in the time through the UpdateTime property.
 			updateTime.Text = "";
@@ -187,17 +187,5 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 	}
 
-	#region enumerations
-	/// <summary>
-	/// Numeric values are explicit; keep them fixed if they are stored or compared as numbers.
-	/// </summary>
-	public enum SurfaceView
-	{
-		Undefined = 0,
-		Measurement = 1,
-		Result = 2
-
-	}
-	#endregion enumerations
 
 }

@@ -67,7 +67,7 @@ namespace PRIROLOR.BasicEnv.Presentation {
         public CppNumberInputPanel(CppControl parent)
             : base(parent) {
             Size = new Size(117, 197);
-            Border = BorderStyle.ThickSimpColor3D;
+            Border = BorderStyle.BorderAll;
 
             // Title
             titlePanel = new CppPanel(this);
@@ -109,24 +109,24 @@ namespace PRIROLOR.BasicEnv.Presentation {
                 numericLabels[i].Click += new EventHandler(CppNumberInputPanel_Click);
                 numericLabels[i].InvertAtClick = true;
                 numericLabels[i].TextAlign = CppTextAlign.MiddleLeft;
-                numericLabels[i].Border = BorderStyle.ThickSimpColor3D;
+                numericLabels[i].Border = BorderStyle.BorderAll;
                 keyPanel.CppControls.Add(numericLabels[i]);
             }
 
             okLabel = new CppButton(keyPanel);
             okLabel.InvertAtClick = true;
-            okLabel.Border = BorderStyle.ThickSimpColor3D;
+            okLabel.Border = BorderStyle.BorderAll;
             keyPanel.CppControls.Add(okLabel);
 
             cancelLabel = new CppButton(keyPanel);
             cancelLabel.InvertAtClick = true;
-            cancelLabel.Border = BorderStyle.ThickSimpColor3D;
+            cancelLabel.Border = BorderStyle.BorderAll;
             keyPanel.CppControls.Add(cancelLabel);
 
             backspaceLabel = new CppButton(keyPanel);
             backspaceLabel.InvertAtClick = true;
             backspaceLabel.ImageAlign = CppTextAlign.MiddleLeft;
-            backspaceLabel.Border = BorderStyle.ThickSimpColor3D;
+            backspaceLabel.Border = BorderStyle.BorderAll;
             keyPanel.CppControls.Add(backspaceLabel);
 
             // Input 
@@ -167,7 +167,7 @@ namespace PRIROLOR.BasicEnv.Presentation {
             // Revert Input
             revertLabel = new CppButton(inputPanel);
             revertLabel.InvertAtClick = true;
-            revertLabel.Border = BorderStyle.ThickSimpColor3D;
+            revertLabel.Border = BorderStyle.BorderAll;
             revertLabel.Bounds = new Rectangle(1, 1, 20, 18);
             revertLabel.Click += new EventHandler(revertLabel_Click);
             revertLabel.ImageName = "BACKERASEKEY";
@@ -435,7 +435,7 @@ namespace PRIROLOR.BasicEnv.Presentation {
             // rows are added only when they are shown.
             this.Height = 137 + titleHeight + validationHeight;
             validPanel.Visible = isTriggerLevelValidationReqd;
-            validLabel.Border = BorderStyle.ThickSimpColor3D;
+            validLabel.Border = BorderStyle.BorderAll;
 
             int keysY = location.Y - (keyPanel.Height + titleHeight + validationHeight);
             if (keysY <= 0) {

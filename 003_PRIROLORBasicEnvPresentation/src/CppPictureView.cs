@@ -1,10 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using PRIROLOR.WinLibrary;
-using PRIROLOR.CAT.Presentation;
-using PRIROLOR.BasicIntegr.Specific;
-using PRIROLOR.BasicEnv.Specific;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

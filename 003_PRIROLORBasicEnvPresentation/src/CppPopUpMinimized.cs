@@ -3,9 +3,6 @@ using System.Runtime;
 using System.Runtime.CompilerServices;
 using System.Drawing;
 using System.Windows.Forms;
-using PRIROLOR.Platform.CppArguments;
-using PRIROLOR.Platform.CppControls;
-using PRIROLOR.Platform.GdiUtility;
 using PRIROLOR.Platform.Utility;
 
 
@@ -64,7 +61,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// Fixed 60x23 bar; the buttons below are placed right to left from its width with
 			// 4-pixel gaps.
 			Location = new System.Drawing.Point(158,0);
-			Border = BorderStyle.RectEdges;
+			Border = BorderStyle.BorderAll;
 			BorderWidth = 1;
 
 
@@ -78,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// 39, y = Location.Y + (23 - 18) / 2.
 			this.returnButton.Location = new System.Drawing.Point(Width - 4 - this.returnButton.Width, Location.Y + (Height - this.returnButton.Height)/2);
 			this.returnButton.ImageName = "RETURN";
-			this.returnButton.Border = BorderStyle.RectEdges;
+			this.returnButton.Border = BorderStyle.BorderAll;
 			this.returnButton.GotActive += new EventHandler(returnButton_GotActive);
 			this.returnButton.LostActive += new EventHandler(returnButton_LostActive);
 			this.returnButton.BorderWidth = 1;
@@ -94,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// Placed left of the return button with a 4-pixel gap, e.g. x = 39 - 4 - 17 = 18.
 			this.maximizeButton.Location = new System.Drawing.Point(returnButton.Location.X - 4 - this.maximizeButton.Width, Location.Y + (Height - this.maximizeButton.Height)/2);
 			this.maximizeButton.ImageName = "MAXIMIZE";
-			this.maximizeButton.Border = BorderStyle.RectEdges;
+			this.maximizeButton.Border = BorderStyle.BorderAll;
 			this.maximizeButton.GotActive += new EventHandler(maximizeButton_GotActive);
 			this.maximizeButton.LostActive += new EventHandler(maximizeButton_LostActive);
 			this.maximizeButton.BorderWidth = 1;
@@ -266,6 +263,22 @@ namespace PRIROLOR.BasicEnv.Presentation
 		public void UpdateDone()
 		{
 			hasSpinned = false;
+		}
+
+		/// <summary>
+		/// One step of the spin wheel: the parameter's value moved up or down by the step and kept
+		/// within the limits is handed to Applying. Further steps wait until the owner has applied it
+		/// and released the latch.
+		/// </summary>
+		private void Spin(bool up)
+		{
+			float value = parameter.ValueSingle + (up ? fStep : -fStep);
+			if (value > fHighest)
+				value = fHighest;
+			if (value < fLowest)
+				value = fLowest;
+			hasSpinned = true;
+			Apply(value);
 		}
 
 		private void popup_KeyDownSpin(object sender, KeyEventArgs e)

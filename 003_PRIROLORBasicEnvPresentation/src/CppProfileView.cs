@@ -260,7 +260,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			timeLabel = new CppLabel(cursorPanel);
 			timeLabel.Bounds = new Rectangle(parameterLabel.Location.X + parameterLabel.Width + CppControlStyle.Margin, 0 , 80, cursorLineHeight);
 			timeLabel.Font = this.Font;
-			timeLabel.TextAlign = CppTextAlign.TopDown;
+			timeLabel.TextAlign = CppTextAlign.TopLeft;
 			timeLabel.Visible = false;
 			cursorPanel.CppControls.Add(timeLabel);
 			timeLabel.BringToFront();
@@ -268,7 +268,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			valueLabel = new CppLabel(cursorPanel);
 			valueLabel.Bounds = new Rectangle(Width - CppControlStyle.Margin - 68, 0, 68, cursorLineHeight);
 			valueLabel.Font = this.Font;
-			valueLabel.TextAlign = CppTextAlign.TopDown;
+			valueLabel.TextAlign = CppTextAlign.TopLeft;
 			valueLabel.Click += new EventHandler(doClick);
 			cursorPanel.CppControls.Add(valueLabel);
 

@@ -74,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				if (receiverNode.sources.Count == 0)
 					Border = PresentationConstants.CppBorder;
 				else
-					Border = BorderStyle.AllLines;
+					Border = BorderStyle.BorderAll;
 
 				ActiveElementColor = parent.ActiveElementColor;
 				ActiveElementWidth = 2;
@@ -109,9 +109,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 				relationSmiley.ActiveElementWidth = 1;
 				relationSmiley.ForeColor = parent.ForeColor;
 				relationSmiley.BackColor = parent.BackColor;
-				relationSmiley.ImageAlign = CppTextAlign.MiddleMiddle;
+				relationSmiley.ImageAlign = CppTextAlign.MiddleCenter;
 				relationSmiley.ImageScheme = parent.ImageScheme;
-				relationSmiley.SetSmiley(CppExternal.StatusCategory.nodata, true);
+				relationSmiley.SetSmiley(CppExternal.StatusCategory.none, true);
 			}
 		}
 
@@ -1407,7 +1407,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 					RelationNode relationNode = (RelationNode)receiverNode.sources[k];
 					
 					relationNode.relationLabel.Text = undefText;
-					relationNode.relationSmiley.SetSmiley(CppExternal.StatusCategory.nodata, true);
+					relationNode.relationSmiley.SetSmiley(CppExternal.StatusCategory.none, true);
 				}
 			}
 		}

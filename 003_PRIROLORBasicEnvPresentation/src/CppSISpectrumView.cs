@@ -141,7 +141,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 			if (Smileys == true)
 			{
-				SetBBStatusValue(CppExternal.StatusCategory.statusUndefined, bbNo, graph);
+				SetBBStatusValue(CppExternal.StatusCategory.none, bbNo, graph);
 			}
 		}
 		
@@ -181,7 +181,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 			if (Smileys == true)
 			{
-				((CppButton) smileyButtons[graph]).SetSmiley(CppExternal.StatusCategory.statusUndefined, false);
+				((CppButton) smileyButtons[graph]).SetSmiley(CppExternal.StatusCategory.none, false);
 			}
 		}
 
@@ -322,12 +322,12 @@ namespace PRIROLOR.BasicEnv.Presentation
 				for (int i = 0; i < numberStatus; i++)
 				{
 					tempStatusArray[i] = (int) ((CppExternal.StatusCategory[]) myBBStatusValues[graph])[i];
-					if (tempStatusArray[i] == (int)CppExternal.StatusCategory.statusOverRange)
+					if (tempStatusArray[i] == (int)CppExternal.StatusCategory.exclude)
 					{
 						tempStatusArray[i] = 0;
 					}
 					tempStatusArrayRef[i] = (int) ((CppExternal.StatusCategory[]) myBBStatusValues[graph ^ 1])[i];
-					if (tempStatusArrayRef[i] == (int)CppExternal.StatusCategory.statusOverRange)
+					if (tempStatusArrayRef[i] == (int)CppExternal.StatusCategory.exclude)
 					{
 						tempStatusArrayRef[i] = 0;
 					}
@@ -357,12 +357,12 @@ namespace PRIROLOR.BasicEnv.Presentation
 				for (int i = 0; i < numberStatus; i++)
 				{
 					tempStatusArray[i] = (int)((CppExternal.StatusCategory[])(myStatusValues[graph]))[i];
-					if (tempStatusArray[i] == (int)CppExternal.StatusCategory.statusOverRange)
+					if (tempStatusArray[i] == (int)CppExternal.StatusCategory.exclude)
 					{
 						tempStatusArray[i] = 0;
 					}
 					tempStatusArrayRef[i] = (int)((CppExternal.StatusCategory[])(myStatusValues[graph ^ 1]))[i];
-					if (tempStatusArrayRef[i] == (int)CppExternal.StatusCategory.statusOverRange)
+					if (tempStatusArrayRef[i] == (int)CppExternal.StatusCategory.exclude)
 					{
 						tempStatusArrayRef[i] = 0;
 					}
@@ -465,7 +465,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				string newText;
 				// The label is written only when the text changes, which avoids repaints.
 				string oldText = ((CppControl)(CppLabel)valueLabels[graph]).Text;
-				CppExternal.StatusCategory tempSmileyValue = CppExternal.StatusCategory.statusUndefined;
+				CppExternal.StatusCategory tempSmileyValue = CppExternal.StatusCategory.none;
 
 				// Falls back to the base label when the cursor array matches neither layout (lines
 				// values, or lines values followed by lines statuses) or the cursor is past the

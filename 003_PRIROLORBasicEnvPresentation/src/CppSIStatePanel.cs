@@ -35,29 +35,29 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 			// The 240x60 box is split into a 35 px icon, a 58 px scan number above a 23 px time
 			// row, a 1 px divider, and a 144 px information area.
-			Border=BorderStyle.All;
+			Border=BorderStyle.BorderAll;
 			Bounds = new Rectangle(0, 20, 240, 60);
 			Row = 1;
 			Column = 0;
 
 			measstate = new CppButton(this);
 			measstate.ActivePossible = false;
-			measstate.Border = BorderStyle.None;
+			measstate.Border = BorderStyle.BorderNone;
 			measstate.Bounds = new Rectangle(1, 1, 35, 35);
-			measstate.ImageAlign = CppTextAlign.Center;
+			measstate.ImageAlign = CppTextAlign.MiddleCenter;
 			CppControls.Add(measstate);
 
 			scanno = new CppLabel(this);
 			scanno.ActivePossible = false;
-			scanno.Border = BorderStyle.Right;
+			scanno.Border = BorderStyle.BorderRight;
 			scanno.Bounds = new Rectangle(36, 1, 58, 35);
 			scanno.Font = xLargeFont;
-			scanno.TextAlign = CppTextAlign.Center;
+			scanno.TextAlign = CppTextAlign.MiddleCenter;
 			CppControls.Add(scanno);
 
 			scantime = new CppLabel(this);
 			scantime.ActivePossible = false;
-			scantime.Border = BorderStyle.Top;
+			scantime.Border = BorderStyle.BorderTop;
 			scantime.Bounds = new Rectangle(1, 36, 93, 23);
 			scantime.Font = boldFont;
 			scantime.TextAlign = CppTextAlign.TopLeft;
@@ -65,7 +65,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 			supplement = new CppPanel(this);
 			supplement.ActivePossible = false;
-			supplement.Border = BorderStyle.None;
+			supplement.Border = BorderStyle.BorderNone;
 			// This one-pixel-wide panel acts as the vertical divider line. Its colour comes from
 			// its BackColor.
 			supplement.Bounds = new Rectangle(94, 1, 1, 58);
@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			information.ActivePossible = false;
 			information.Bounds = new Rectangle(95, 1, 144, 58);
 			information.Font = largeFont;
-			information.TextAlign = CppTextAlign.WrapLeft;
+			information.TextAlign = CppTextAlign.TopLeft;
 			CppControls.Add(information);
 		}
 

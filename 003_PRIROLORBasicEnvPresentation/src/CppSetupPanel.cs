@@ -36,13 +36,13 @@ namespace PRIROLOR.BasicEnv.Presentation
             valueLabel = new CppLabel(this);
             this.CppControls.Add(valueLabel);
 
-            paramLabel.TextAlign = CppTextAlign.Left;
+            paramLabel.TextAlign = CppTextAlign.MiddleLeft;
             // Both labels must exist before the Update calls, because each one measures and places
             // its label.
             UpdateParameterLabel();
 
             valueLabel.ActivePossible = true;
-            valueLabel.TextAlign = CppTextAlign.Right;
+            valueLabel.TextAlign = CppTextAlign.MiddleRight;
             UpdateValueLabel();
 
             // Row and Column are assigned after the labels are created because their setters also

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Threading;
 
-using PRIROLOR.CorLib.Parameters;
 
 
 namespace PRIROLOR.BasicEnv.Presentation
@@ -189,7 +188,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             this.scrollLabel.Bounds = new Rectangle(0, 0, 240, this.totalHeight);
             this.scrollLabel.Column = 1;
             this.scrollLabel.Row = 2;
-            this.scrollLabel.TextAlign = CppTextAlign.Middle;
+            this.scrollLabel.TextAlign = CppTextAlign.MiddleCenter;
 
             // maxRow is how many value rows fit under the heading line: with the label height 280,
             // the line height and 15 pixels per text row. If lineHeight were 25, this gives (280 -
@@ -199,7 +198,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             this.activeCursorButton = new CppButton(this.scrollLabel);
             this.activeCursorButton.Width = 7;
             this.activeCursorButton.Height = 12;
-            this.activeCursorButton.ImageAlign = CppTextAlign.Right;
+            this.activeCursorButton.ImageAlign = CppTextAlign.MiddleRight;
             this.activeCursorButton.ImageName = "SUBMENU";
             this.activeCursorButton.Visible = false;
             this.scrollLabel.CppControls.Add(this.activeCursorButton);
@@ -352,7 +351,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                         // 0, and in wrap mode only column 1, because the second pair's frequency
                         // and value columns are not selectable.
                         headLabel.ActivePossible = ((colCount == 0) || (wrap && colCount != 1)) ? false : true;
-                        headLabel.TextAlign = CppTextAlign.Right;
+                        headLabel.TextAlign = CppTextAlign.MiddleRight;
                         headLabel.Column = colCount;
                         headLabel.Row = 1;
 
@@ -433,7 +432,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                                         // value, so it is left-aligned and cannot become active.
                                         headLabel.ActivePossible = false;
                                         headLabel.Bounds = new Rectangle(130, 0, 106, this.lineHeight);
-                                        headLabel.TextAlign = CppTextAlign.Left;
+                                        headLabel.TextAlign = CppTextAlign.MiddleLeft;
                                         break;
                                 }
 								break;

@@ -3,7 +3,6 @@ using System;
 using System.Drawing;
 
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.CppControls;
 #endregion
 
 

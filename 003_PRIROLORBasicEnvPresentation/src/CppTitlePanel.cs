@@ -1,6 +1,5 @@
 using System.Drawing;
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.CppControls;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

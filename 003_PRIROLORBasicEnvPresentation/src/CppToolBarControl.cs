@@ -1,9 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using PRIROLOR.WinLibrary;
-using PRIROLOR.CAT.Specific;
-using PRIROLOR.CAT.Localization;
 
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 
-using PRIROLOR.BasicEnv.External;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Presentation
@@ -258,7 +257,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				// The source and receiver buttons sit side by side, each 18 wide. For example,
 				// with a margin m the receiver starts at m+18 and the parameter label at m+36.
 				addSourceButton.Bounds = new Rectangle(CppControlStyle.Margin,1,18,(CppControlStyle.LineHeight-2));
-				addSourceButton.ImageAlign = CppTextAlign.center;
+				addSourceButton.ImageAlign = CppTextAlign.MiddleCenter;
 				addSourceButton.ImageName = "ADDSOURCE";
 			
 				// Button to enable adding receiver
@@ -268,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				addReceiverButton.Column = columnCounter++;
 				addReceiverButton.ActivePossible = true;
 				addReceiverButton.Bounds = new Rectangle(addSourceButton.Location.X+addSourceButton.Width,1,18,(CppControlStyle.LineHeight-2));
-				addReceiverButton.ImageAlign = CppTextAlign.center;
+				addReceiverButton.ImageAlign = CppTextAlign.MiddleCenter;
 				addReceiverButton.ImageName = "ADDRECEIVER";
 				// The parameter label is narrower in overview (36 wide) to leave room for the two
 				// buttons in front of it.
@@ -301,7 +300,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				signatureLabel.Row = rowCounter;
 				signatureLabel.Column = columnCounter++;
 				signatureLabel.ActivePossible = false;
-				signatureLabel.ImageAlign = CppTextAlign.middle;
+				signatureLabel.ImageAlign = CppTextAlign.MiddleCenter;
 				signatureLabel.ImageName = signatureImageName;
 			}
 
@@ -323,7 +322,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			frequencySelector.Row = rowCounter;
 			frequencySelector.Column = columnCounter++;
 			frequencySelector.ActivePossible = true;
-			frequencySelector.TextAlign = CppTextAlign.left;						
+			frequencySelector.TextAlign = CppTextAlign.MiddleLeft;						
 						
 			// Button to next measurement position
 			if(toolBarPanelType == ToolBarPanelType.decay ||
@@ -343,7 +342,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			valueLabel.Row = rowCounter;
 			valueLabel.Column = columnCounter++;
 			valueLabel.ActivePossible = false;
-			valueLabel.TextAlign = CppTextAlign.right;						
+			valueLabel.TextAlign = CppTextAlign.MiddleRight;						
 			// The panel starts with undefText plus unit text, for example "- - - s", until the
 			// first SetValue call.
 			valueLabel.Text = undefText + unitText;
@@ -359,8 +358,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 				// The smiley is 13x13 at x = Width-14, so it is 1 pixel from the right edge. With
 				// width 240 it starts at 226.
 				currentSmiley.Bounds = new Rectangle(Width-14,4,13,13);
-				currentSmiley.ImageAlign = CppTextAlign.middle;
-				currentSmiley.SetSmiley(CppExternal.StatusCategory.undefined,false);					
+				currentSmiley.ImageAlign = CppTextAlign.MiddleCenter;
+				currentSmiley.SetSmiley(CppExternal.StatusCategory.none,false);					
 			}
 
 			// Bounds are set here, after all children exist, because each position is chained from

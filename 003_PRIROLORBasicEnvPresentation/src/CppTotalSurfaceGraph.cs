@@ -1,4 +1,3 @@
-using PRIROLOR.BasicEnv.External;
 
 using PRIROLOR.Platform.Utility;
 

@@ -32,7 +32,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// Brought to front so the label draws above the current panel, which it overlaps at
 			// x=86.
 			channel.BringToFront ();
-			channel.TextAlign = CppTextAlign.Center;
+			channel.TextAlign = CppTextAlign.MiddleCenter;
 			channel.ActivePossible = true;
 			input = new CppSetupPanel (this);
 			CppControls.Add (input);

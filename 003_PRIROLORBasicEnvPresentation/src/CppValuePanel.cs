@@ -151,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             {
                 editButton = new CppButton(this);
                 editButton.ActivePossible = true;
-                editButton.Border = BorderStyle.None;
+                editButton.Border = BorderStyle.BorderNone;
                 editButton.Bounds = new Rectangle(1, 2, 19, 16);
                 editButton.ImageAlign = CppTextAlign.MiddleCenter;
                 editButton.Visible = true;
@@ -662,8 +662,8 @@ namespace PRIROLOR.BasicEnv.Presentation
             this.status = status;
             smileyButton.SetSmiley(status, false);
             // The smiley is shown for every status except clear and stale.
-            smileyButton.Visible = (status != (CppExternal.StatusCategory)CppExternal.ValueStatus.CPP_VALUE_CLEAR &&
-                                    status != (CppExternal.StatusCategory)CppExternal.ValueStatus.CPP_VALUE_STALE);
+            smileyButton.Visible = (status != CppExternal.StatusCategory.none &&
+                                    status != CppExternal.StatusCategory.exclude);
         }
 
         /// <summary>
@@ -686,8 +686,8 @@ namespace PRIROLOR.BasicEnv.Presentation
                     this.status = status;
                     this.smileyButton.SetSmiley(status, false);
                     // Here the smiley is shown only for the bad and good statuses.
-                    smileyButton.Visible = (status == (CppExternal.StatusCategory)CppExternal.ValueStatus.CPP_VALUE_BAD || 
-                                            status == (CppExternal.StatusCategory)CppExternal.ValueStatus.CPP_VALUE_GOOD);
+                    smileyButton.Visible = (status == CppExternal.StatusCategory.red || 
+                                            status == CppExternal.StatusCategory.green);
                     // The value is in hundredths: 1234 is shown as "12.34".
                     this.ValueText = ((float)value / 100).ToString("f2");
                 }

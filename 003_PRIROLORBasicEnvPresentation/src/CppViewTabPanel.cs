@@ -1,7 +1,5 @@
 using System;
 using System.Drawing;
-using PRIROLOR.BasicEnv.Data;
-using PRIROLOR.BasicEnv.Utilities;
 
 
 namespace PRIROLOR.BasicEnv.Presentation
@@ -57,7 +55,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             // The left border is one pixel wider than the right one, matching the extra pixel of
             // label inset on the first tab.
             leftTabBorder.Size = new Size(this.tabBorderWidth + 1, 20);
-            leftTabBorder.Border = BorderStyle.FixedSingle;
+            leftTabBorder.Border = BorderStyle.BorderAll;
             this.CppControls.Add(leftTabBorder);
             leftTabBorder.ImageName = "LEFTTABBORDER";
 

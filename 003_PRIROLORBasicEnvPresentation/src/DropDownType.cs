@@ -1,5 +1,3 @@
-using PRIROLOR.BasicEnv.Data;
-using PRIROLOR.BasicEnv.Utilities;
 
 
 namespace PRIROLOR.BasicEnv.Presentation

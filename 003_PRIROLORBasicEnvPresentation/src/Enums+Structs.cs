@@ -1,10 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using PRIROLOR.CAT.Presentation;
-using PRIROLOR.CAT.Parameter;
-using PRIROLOR.CAT.Specific;
-using PRIROLOR.WinLibrary;
-using PRIROLOR.BasicIntegr.Specific;
 
 
 

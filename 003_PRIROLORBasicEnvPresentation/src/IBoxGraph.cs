@@ -1,4 +1,3 @@
-using PRIROLOR.BasicEnv.Data;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

@@ -1,5 +1,4 @@
 using System.Drawing;
-using PRIROLOR.BasicEnv.Data;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

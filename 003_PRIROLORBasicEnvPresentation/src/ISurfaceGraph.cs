@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Data;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

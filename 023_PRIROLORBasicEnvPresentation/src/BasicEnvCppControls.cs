@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using PRIROLOR.BasicEnv.BKCamera;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

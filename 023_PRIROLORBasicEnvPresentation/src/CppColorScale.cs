@@ -2,12 +2,10 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-using PRIROLOR.BasicEnv.Services;
 using Microsoft.Win32;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {
-	using PRIROLOR.NonUI.Presentation;
 
 	/// <summary>
 	/// Color scale control drawn by the C++ control library.

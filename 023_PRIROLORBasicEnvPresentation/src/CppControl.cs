@@ -12,7 +12,7 @@ using Microsoft.Win32;
 
 using Keys = System.Windows.Forms.Keys;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.Platform.Utility.Win32.Rectangles;
+using static PRIROLOR.Platform.Utility.Win32.Rectangles;
 using PRIROLOR.BasicEnv.DebugTraces;
 
 namespace PRIROLOR.BasicEnv.Presentation
@@ -918,6 +918,19 @@ namespace PRIROLOR.BasicEnv.Presentation
 			{
 				resizeEvent -= value;
 			}
+		}
+
+		/// <summary>
+		/// Positions of the colours in the array given to SetGraphColors.
+		/// </summary>
+		public enum ColorIndex
+		{
+			Grid,
+			Cursor,
+			SegmentText,
+			Running,
+			Paused,
+			Stored
 		}
 
 		public virtual void SetGraphColors(Color[] colors)

@@ -3,12 +3,8 @@ using System.Text;
 using System.Runtime.InteropServices; // for DllImport
 using System.Windows.Forms;
 using System.Drawing;
-using PRIROLOR.CorLib;
 using PRIROLOR.Platform.Utility.Win32;
 using Win32 = PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.CorLib10.Delegates;
-using PRIROLOR.Platform.Utility.BKCorLibExtensions;
-using Camera;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

@@ -4,11 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.Collections;
-using PRIROLOR.NonConfigurables.Utilities.DebugPrint;
-using PRIROLOR.NonConfigurables.Utilities.Plotting;
-using PRIROLOR.CmnPresentation;
-using PRIROLOR.CmnUtilities;
-using PRIROLOR.CmnChartControls;
 /// <summary>
 /// Axis for spectrum amplitudes. dB and log values arrive in hundredths of a dB and are divided by
 /// 100 before they are compared with the axis limits. Linear engineering values are used as they

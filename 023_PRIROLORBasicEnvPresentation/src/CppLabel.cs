@@ -155,7 +155,7 @@ namespace PRIROLOR.BasicEnv.Presentation
       /// <summary>
       /// Border settings are cached so the inactive border can be restored on LostActive.
       /// </summary>
-      private BorderStyle border = BorderStyle.None;
+      private BorderStyle border = BorderStyle.BorderNone;
       public BorderStyle Border 
       {
          set 

@@ -153,11 +153,11 @@ namespace PRIROLOR.BasicEnv.Presentation {
 						break;
 					case (int) WMs.MESSAGE_KEYDOWN:
 						if ( cppControl != null )
-							cppControl.OnKeyDown ( new KeyEventArgs ( (Keys) *(parameters + 2) ) );
+							cppControl.OnKeyDown ( new KeyEventArgs ( (Keys)(*(parameters + 2)) ) );
 						break;
 					case (int) WMs.MESSAGE_KEYUP:
 						if ( cppControl != null )
-							cppControl.OnKeyUp ( new KeyEventArgs ( (Keys) *(parameters + 2) ) );
+							cppControl.OnKeyUp ( new KeyEventArgs ( (Keys)(*(parameters + 2)) ) );
 						break;
 					case (int) WMs.MESSAGE_LOADED:
 						if ( cppControl != null )

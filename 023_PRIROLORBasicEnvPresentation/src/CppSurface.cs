@@ -624,7 +624,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 		bool showNothing = false;
 		bool showMaxima = false;
-		RenderMode renderMode = RenderMode.RenderMode3D;
+		RenderMode renderMode = RenderMode.Curve;
 
 		#region Properties
 		float ISurface.Width

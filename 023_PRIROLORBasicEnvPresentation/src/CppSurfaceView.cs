@@ -376,7 +376,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             if (IsActive)
             {
                 if (CppExternal.CppSetBorder(cppControl,
-                    (int)BorderStyle.Fixed3D,
+                    (int)BorderStyle.BorderAll,
                     ActiveElementWidth,
                     ActiveElementColor.ToArgb()&0xffffff,
                     ActiveElementColor.ToArgb()&0xffffff) == 0)
@@ -386,7 +386,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             else
             {
                 if (CppExternal.CppSetBorder(cppControl,
-                    (int)BorderStyle.None,
+                    (int)BorderStyle.BorderNone,
                     ActiveElementWidth,
                     ActiveElementColor.ToArgb()&0xffffff,
                     ActiveElementColor.ToArgb()&0xffffff) == 0)

@@ -1,5 +1,5 @@
 using System.Drawing;
-using CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 
 namespace PRIROLOR.BasicEnv.Presentation
 {

@@ -56,7 +56,7 @@ namespace PRIROLOR
 						yLocation=60;
 						Location= new Point(20,yLocation);
 					}
-					Border=BorderStyle.ALL;
+					Border=BorderStyle.BorderAll;
 					BorderWidth=2;
 
 					int xInitial=margin*2;
@@ -81,7 +81,7 @@ namespace PRIROLOR
 					severityLabel.Width=labelWidth;
 					severityLabel.Height=lineHeight;
 					severityLabel.Location= new Point(xInitial,yFix);
-					severityLabel.TextAlign=CppTextAlign.Left;
+					severityLabel.TextAlign=CppTextAlign.MiddleLeft;
 					
 					yFix=yFix+severityLabel.Height;
 
@@ -99,7 +99,7 @@ namespace PRIROLOR
 					// The extra pixel keeps the last text line from being clipped at the bottom
 					// edge.
 					messageLabel.Bounds= new Rectangle(xInitial,yFix,labelWidth,textHeight*noOfLines+1);
-					messageLabel.TextAlign=CppTextAlign.Left;
+					messageLabel.TextAlign=CppTextAlign.MiddleLeft;
 					messageLabel.MultiLine=true;
 
 					yFix=yFix+messageLabel.Height;
@@ -116,7 +116,7 @@ namespace PRIROLOR
 						measurementList.Height= textHeight*(noOfCheckBoxes+1);
 						measurementList.ActivePossible=true;
 						measurementList.Location= new Point(xInitial+2, yFix-2);
-						measurementList.ElementClass=CppElementClass.MeasurementList;
+						measurementList.ElementClass=PRIROLOR.BasicEnv.Application.ElementClass.MeasurementList;
 						measurementList.BringToFront();
 						measurementList.Enabled=true;
 						measurementList.KeyDown+=new KeyEventHandler(popup_KeyDown);
@@ -134,8 +134,8 @@ namespace PRIROLOR
 					okButton.Bounds= new Rectangle(xOk,yFix,buttonWidth,lineHeight*2);
 					okButton.Visible=true;
 					okButton.ActivePossible=true;
-					okButton.TextAlign=CppTextAlign.Left;
-					okButton.Border=BorderStyle.ALL;
+					okButton.TextAlign=CppTextAlign.MiddleLeft;
+					okButton.Border=BorderStyle.BorderAll;
 					okButton.KeyDown+=new KeyEventHandler(popup_KeyDown);
 
 					xInitial=xInitial+buttonWidth+margin*2;
@@ -147,8 +147,8 @@ namespace PRIROLOR
 					cancelButton.Bounds= new Rectangle(xCancel,yFix,buttonWidth,lineHeight*2);
 					cancelButton.Visible=true;
 					cancelButton.ActivePossible=true;
-					cancelButton.TextAlign=CppTextAlign.Left;
-					cancelButton.Border=BorderStyle.ALL;
+					cancelButton.TextAlign=CppTextAlign.MiddleLeft;
+					cancelButton.Border=BorderStyle.BorderAll;
 					cancelButton.KeyDown+=new KeyEventHandler(popup_KeyDown);
 
 					// stdLow and stdHigh keep the base heights without and with the button row;
@@ -840,6 +840,22 @@ namespace PRIROLOR
 				public void UpdateDone()
 				{
 					hasSpinned=false;
+				}
+
+				/// <summary>
+				/// One step of the spin wheel: the parameter's value moved up or down by the step and kept
+				/// within the limits is handed to Applying. Further steps wait until the owner has applied it
+				/// and released the latch.
+				/// </summary>
+				private void Spin(bool up)
+				{
+					float value = parameter.ValueSingle + (up ? fStep : -fStep);
+					if (value > fHighest)
+						value = fHighest;
+					if (value < fLowest)
+						value = fLowest;
+					hasSpinned = true;
+					Apply(value);
 				}
 
 				public string Title
