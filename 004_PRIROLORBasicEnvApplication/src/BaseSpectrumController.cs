@@ -8,6 +8,7 @@ using System.Xml;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Data;
+using EventHandler = System.EventHandler;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application

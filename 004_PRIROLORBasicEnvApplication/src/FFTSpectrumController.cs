@@ -11,6 +11,7 @@ using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Data;
+using EventHandler = System.EventHandler;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.DebugTraces;
 

@@ -6,6 +6,7 @@ using PRIROLOR.BasicEnv.Common;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Data;
+using EventHandler = System.EventHandler;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application

@@ -8,6 +8,7 @@ using PRIROLOR.BasicEnv.Frontend2270;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Data;
+using EventHandler = System.EventHandler;
 using PRIROLOR.Platform.Utility.UserDisplayNames;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.LanguageTags;

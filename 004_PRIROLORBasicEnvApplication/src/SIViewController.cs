@@ -8,6 +8,7 @@ namespace PRIROLOR.BasicEnv.Application
     using PRIROLOR.BasicEnv.Presentation;
     using PRIROLOR.BasicEnv.Presentation.CppExternal;
     using PRIROLOR.Platform.Data;
+    using EventHandler = System.EventHandler;
     using PRIROLOR.Platform.Utility;
 
     #region Class Documentation

@@ -10,6 +10,7 @@ namespace PRIROLOR.BasicEnv.Application
 	using PRIROLOR.BasicEnv.Presentation;
 	using PRIROLOR.CppWrapper;
 	using PRIROLOR.Platform.Data;
+	using EventHandler = System.EventHandler;
 	using PRIROLOR.Platform.Utility;
 	using PRIROLOR;
 	using EParameterGroup = Globals.EParameterGroup;

@@ -922,8 +922,8 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
             // Button down, then button up, both sent synchronously, so the control handles the
             // pair as a left click. wParam 1 is MK_LBUTTON (left button held), and lParam carries
             // the click position built by General.MakeInt.
-            Messages.SendMessage(this.Handle, Constants.WM_LBUTTONDOWN, 1, General.MakeInt(1, 1));
-            Messages.SendMessage(this.Handle, Constants.WM_LBUTTONUP, 1, General.MakeInt(1, 1));
+            Messages.SendMessage(this.Handle, Messages.WM_LBUTTONDOWN, 1, General.MakeInt(1, 1));
+            Messages.SendMessage(this.Handle, Messages.WM_LBUTTONUP, 1, General.MakeInt(1, 1));
         }
 
         private void DoRefresh(object sender, System.EventArgs e) {

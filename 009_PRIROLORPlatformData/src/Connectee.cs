@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 
-using PRIROLOR.Platform.DataFlowInterfaces;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.DataDescriptors;
 
 
 namespace PRIROLOR.Platform.Data
@@ -48,7 +46,7 @@ namespace PRIROLOR.Platform.Data
 			valuePointers = new IntPtr[databuffer.SignalGroup.Signals.Count];
 			timeAxis = databuffer.SignalGroup.DataBufferTimeAxis as TimeAxis;
 			myCondition = false;
-			conditionFlags = ConditionFlags.NoCondition;
+			conditionFlags = ConditionFlags.None;
 			entriesThreshold = int.MaxValue;
 			timeThreshold = long.MaxValue;
 			cachedNumberOfSignals = databuffer.SignalGroup.Signals.Count;
@@ -389,7 +387,7 @@ namespace PRIROLOR.Platform.Data
 		/// </summary>
 		protected bool UpdateCondition()
 		{
-			if (conditionFlags == ConditionFlags.NoCondition) {
+			if (conditionFlags == ConditionFlags.None) {
 				myCondition = false;
 				return true;
 			}
@@ -398,9 +396,9 @@ namespace PRIROLOR.Platform.Data
 			// Met when either enabled threshold is reached: enough entries in the window, or at
 			// least timeThreshold elapsed since the last release. Entries are checked first
 			// because the || short-circuits.
-			myCondition = (conditionFlags & ConditionFlags.EntriesThreshold) != 0 &&
+			myCondition = (conditionFlags & ConditionFlags.Entries) != 0 &&
 				windowLength >= entriesThreshold ||
-					(conditionFlags & ConditionFlags.TimeThreshold) != 0 &&
+					(conditionFlags & ConditionFlags.Time) != 0 &&
 						!(databuffer.ActualTime - consumedTime < timeThreshold);
 
 			return !oldMyCondition && myCondition;
@@ -415,10 +413,10 @@ namespace PRIROLOR.Platform.Data
 				if (length > 0) {
 					// The reported window is cut down to the first limit hit: the entry threshold,
 					// then the next descriptor change, then the next fixed time.
-					if ((conditionFlags & ConditionFlags.EntriesThreshold) != 0 && length > entriesThreshold)
+					if ((conditionFlags & ConditionFlags.Entries) != 0 && length > entriesThreshold)
 						length = entriesThreshold;
 
-					if ((conditionFlags & ConditionFlags.NewDataDescriptor) != 0) {
+					if ((conditionFlags & ConditionFlags.Descriptor) != 0) {
 						// Searching from 1 lets a change at index 0 still belong to this window; a
 						// change at index k ends the window just before it, so its length becomes
 						// k.
@@ -427,7 +425,7 @@ namespace PRIROLOR.Platform.Data
 							length = index;
 					}
 
-					if ((conditionFlags & ConditionFlags.NewFixedTime) != 0) {
+					if ((conditionFlags & ConditionFlags.FixedTime) != 0) {
 						index = GetNextFixedTimeIndex(1);
 						if (index > 0 && index < length)
 							length = index;

@@ -1,7 +1,6 @@
 using System;
 
 
-using PRIROLOR.Platform.DataFlowInterfaces;
 
 
 namespace PRIROLOR.Platform.Data

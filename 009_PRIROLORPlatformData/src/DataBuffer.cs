@@ -703,7 +703,7 @@ namespace PRIROLOR.Platform.Data
 			// Values are only stored here, and UpdateSignalOutputs applies them on its next run. A
 			// descriptor has no visible effect until an update passes the interval check.
 			// Parameter descriptors indexed beyond the signal count are ignored.
-			if (descriptor.Category == DataDescriptorCategory.Parameter && descriptor.Type == DataDescriptorType.Interpretation
+			if (descriptor.Category == DataDescriptorCategory.Signal && descriptor.Type == InterpretationDescriptor.DescriptorType
 				&& descriptor.Index < ((ICollection)((ISignalGroup)signalGroup).Signals).Count )
 			{
 				InterpretationDescriptor iDesc = descriptor as InterpretationDescriptor;
@@ -716,7 +716,7 @@ namespace PRIROLOR.Platform.Data
 				units[idx] = iDesc.UnitString;
 
 			}
-			else if (descriptor.Category == DataDescriptorCategory.Axis && descriptor.Index == 0 && descriptor.Type == DataDescriptorType.Interpretation)
+			else if (descriptor.Category == DataDescriptorCategory.Axis && descriptor.Index == 0 && descriptor.Type == InterpretationDescriptor.DescriptorType)
 			{
 				// Axis descriptors are kept only for index 0.
 				axisDescriptor = descriptor as InterpretationDescriptor;
@@ -756,7 +756,7 @@ namespace PRIROLOR.Platform.Data
 
 					case 0:
 						par = ParameterFactory.CreateScalarParameter("Signal" + idx.ToString(), ((ISignalGroup)signalGroup).DataType);
-						par.Descriptors.Add(new InterpretationDescriptor(DataDescriptorCategory.Parameter, 0, 0, PhysicalQuantityType.Voltage, ConversionType.Linear, 1, 0, 1));
+						par.Descriptors.Add(new InterpretationDescriptor(DataDescriptorCategory.Signal, 0, 0, PhysicalQuantityType.Voltage, ConversionType.Linear, 1, 0, 1));
 						break;
 					case 1:
 						// This native scratch vector of Dimensions[0] elements is used only when a
@@ -783,7 +783,7 @@ namespace PRIROLOR.Platform.Data
 				// which keeps the index alignment.
 				if (par == null)
 				{
-					par = ParameterFactory.CreateScalarParameter("Dummy" + idx.ToString(), DataType.I32);
+					par = ParameterFactory.CreateScalarParameter("Dummy" + idx.ToString(), DataType.Int);
 				}
 				signalParameters.Add(par);
 				// Volts is the default unit; a unit from a descriptor replaces it at the next
@@ -830,15 +830,15 @@ namespace PRIROLOR.Platform.Data
 					// Scalar source and destination
 					switch (((ISignalGroup)signalGroup).DataType)
 					{
-					case DataType.F64:
+					case DataType.Double:
 						// Scalar floats publish (raw + offset) * scale. Example: raw 2.0, offset
 						// 0.5 and scale 10 give 25.0.
 						par.ValueDouble = (*(double*)src + offsets[sig]) * scaleFactors[sig];
 						break;
-					case DataType.F32:
+					case DataType.Float:
 						par.ValueSingle = (*(float*)src + offsets[sig]) * scaleFactors[sig];
 						break;
-					case DataType.I32:
+					case DataType.Int:
 						// Integer values are published raw. Instead, a pending descriptor becomes
 						// the parameter's first descriptor, once, and is then cleared.
 						par.ValueInt32 = *(int*)src;
@@ -848,7 +848,7 @@ namespace PRIROLOR.Platform.Data
                             signalDescriptors[sig] = null;
                         }
 						break;
-					case DataType.I64:
+					case DataType.Long:
 						par.ValueInt64 = *(long*)src;
                         if (signalDescriptors[sig] != null)
                         {
@@ -856,7 +856,7 @@ namespace PRIROLOR.Platform.Data
                             signalDescriptors[sig] = null;
                         }
                         break;
-					case DataType.I16:
+					case DataType.Short:
 						par.ValueInt16 = *(short*)src;
                         if (signalDescriptors[sig] != null)
                         {
@@ -877,7 +877,7 @@ namespace PRIROLOR.Platform.Data
 					{
 						switch (((ISignalGroup)signalGroup).DataType)
 						{
-						case DataType.F64:
+						case DataType.Double:
 
 							// The copy is direct when scale is 1 and offset 0. Otherwise the
 							// scratch vector receives raw * scale + offset; for example, raw 2,
@@ -898,7 +898,7 @@ namespace PRIROLOR.Platform.Data
 							}
 							((IParameterVectorDouble)par).Value = (double[]) ((IParameterVectorDouble)par).Value;
 							break;
-						case DataType.F32:
+						case DataType.Float:
 							if (scaleFactors[sig] == 1.0F && offsets[sig] == 0.0F)
 							{
 								Marshal.Copy(src, (float[])((IParameterVectorSingle)par).Value, 0, length);
@@ -915,7 +915,7 @@ namespace PRIROLOR.Platform.Data
 							((IParameterVectorSingle)par).Value = (float[])((IParameterVectorSingle)par).Value; // Signal that we have updated in a way GUI should be able to recognize
 							break;
 
-						case DataType.I32:
+						case DataType.Int:
 							if (signalDescriptors[sig] != null)
 							{
 								par.Descriptors[0] = signalDescriptors[sig];
@@ -925,7 +925,7 @@ namespace PRIROLOR.Platform.Data
 							((IParameterVectorInt32)par).Value = (int[])((IParameterVectorInt32)par).Value;
 							break;
 
-						case DataType.I64:
+						case DataType.Long:
 							if (signalDescriptors[sig] != null)
 							{
 								par.Descriptors[0] = signalDescriptors[sig];
@@ -935,7 +935,7 @@ namespace PRIROLOR.Platform.Data
 							((IParameterVectorInt64)par).Value = (long[])((IParameterVectorInt64)par).Value;
 							break;
 
-						case DataType.I16:
+						case DataType.Short:
 							if (signalDescriptors[sig] != null)
 							{
 								par.Descriptors[0] = signalDescriptors[sig];

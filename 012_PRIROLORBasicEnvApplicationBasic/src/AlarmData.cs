@@ -1,8 +1,6 @@
 using PRIROLOR.BasicEnv.DebugTraces;
 using System;
-using PRIROLOR.BasicEnv.Hardware.UtilityBoard;
 
-using PRIROLOR.Platform.Localization;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

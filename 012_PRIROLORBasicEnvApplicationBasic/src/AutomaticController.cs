@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using PRIROLOR.Platform.Data.StorageDisk;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Application;
 

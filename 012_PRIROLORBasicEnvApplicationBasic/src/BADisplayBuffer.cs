@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.DescriptorTypes;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Application;

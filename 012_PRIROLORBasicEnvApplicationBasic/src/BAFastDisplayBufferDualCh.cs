@@ -5,7 +5,6 @@ using PRIROLOR.BasicEnv.Application.BasicEnv;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Types;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -11,8 +11,6 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using System.Runtime.InteropServices;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.IO.Serialization;
-using PRIROLOR.Platform.SerialPortLib;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;

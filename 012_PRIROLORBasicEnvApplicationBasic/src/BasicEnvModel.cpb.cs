@@ -10,7 +10,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using PRIROLOR.BasicEnv.DebugTraces;
     using PRIROLOR.Platform.Data;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.Data.DataTypes;
 
 	/// <summary>
 	/// A SLM model for the BasicEnv.

@@ -13,8 +13,6 @@ using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.NMTStreamer;
-using PRIROLOR.BasicEnv.Serialization;
 using PRIROLOR.BasicEnv.Storage;
 
 /// <summary>

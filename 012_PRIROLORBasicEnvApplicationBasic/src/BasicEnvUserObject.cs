@@ -4,13 +4,7 @@ using System.Xml;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
-using PRIROLOR.Platform.Data.DataFormat;
-using PRIROLOR.Platform.Data.DataFormat.Binary;
-using PRIROLOR.Platform.Data.DataFormat.DataDescriptors;
-using PRIROLOR.Platform.Unit;
-using PRIROLOR.Platform.Data.StorageDisk;
 
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.BasicEnv.Application;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

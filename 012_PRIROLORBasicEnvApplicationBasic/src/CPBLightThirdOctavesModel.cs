@@ -6,7 +6,6 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Basics;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
 

@@ -1,17 +1,9 @@
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.Files;
-using PRIROLOR.Platform.Data.Requests;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.Parameter;
 using System.Xml;
 using PRIROLOR.Platform.Utility;
 using System;
 using PRIROLOR.BasicEnv.Application;
-using ModelParameter;
 using System.IO;
-using PRIROLOR.Platform.Frontends.Frontend2270;
-using PRIROLOR.Platform.Frontends.Frontend2270.BasicEnv;
-using PRIROLOR.Platform.Data.Storagedisk;
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
     //===================================================

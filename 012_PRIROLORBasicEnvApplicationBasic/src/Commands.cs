@@ -1,6 +1,5 @@
 using System;
 
-using PRIROLOR.Platform.Data.DataFormat.DataDescriptors;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 

@@ -6,8 +6,6 @@ using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.CommonFacilities;
-using PRIROLOR.BasicEnv.Localization;
 
 // NOTE ALWAYS make sure src/util/BasicEnvLib/CurrentVersion.cs has the version number aligned with anything done in
 // this model. e.g. adding a parameter require a minor version update.

@@ -1,8 +1,4 @@
-using PRIROLOR.Platform.CalculationsPnltEpnl;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.SoundAnnotation;
-using PRIROLOR.Platform.StateMachine;
-using PRIROLOR.Platform.Unit;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;

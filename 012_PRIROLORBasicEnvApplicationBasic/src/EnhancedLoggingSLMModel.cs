@@ -3,12 +3,10 @@ using System.Collections;
 using System.IO;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Debugging;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

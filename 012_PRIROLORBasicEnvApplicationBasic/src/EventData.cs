@@ -3,7 +3,6 @@ using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.DataFormat;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

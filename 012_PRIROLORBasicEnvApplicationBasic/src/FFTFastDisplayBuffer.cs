@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using PRIROLOR.BasicEnv.Application.FrontendBase;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Debug;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

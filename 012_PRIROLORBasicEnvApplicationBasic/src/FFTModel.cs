@@ -3,16 +3,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using PRIROLOR.BasicEnv.DebugTraces;
     using PRIROLOR.Platform.Data;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.Parameter.Support;
     using System.Collections;
     using System;
     using System.IO;
-    using PRIROLOR.BasicEnv.Application.BasicEnv.ToleranceSetup;
     using PRIROLOR.BasicEnv.Storage;
-    using PRIROLOR.BasicEnv.Application.BasicEnv.ToleranceSetup.FFT;
-    using PRIROLOR.BasicEnv.Application.BasicEnv.GUISetups.FFT;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.Platform.Device;
 
     /// <summary>
     /// Default implementation class of the FFT environment

@@ -1,8 +1,5 @@
 using System.IO;
-using PRIROLOR.Platform.Description;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.SPLConverterLib;
-using PRIROLOR.SPLDataFormat;
 
 #pragma warning disable 1591
 

@@ -1,6 +1,5 @@
 using System;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.FrontendBase;
 using PRIROLOR.Platform.Data;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

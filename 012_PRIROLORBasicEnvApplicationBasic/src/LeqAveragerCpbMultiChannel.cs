@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.FrontendBase;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

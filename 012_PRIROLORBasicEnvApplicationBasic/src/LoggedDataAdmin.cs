@@ -10,7 +10,6 @@ using Trace = PRIROLOR.Platform.Tools.Debug;
 using TraceSwitch = PRIROLOR.Platform.Tools.Debug.TraceSwitch;
 
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.Utility.Serialization;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Storage;
 

@@ -3,16 +3,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	using System;
 	using PRIROLOR.BasicEnv.Application;
 	using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Hardware.Frontend2270Env;
 	using PRIROLOR.BasicEnv.Storage;
-	using PRIROLOR.BasicEnv.Streams;
-    using PRIROLOR.BasicEnv.Trace;
-    using PRIROLOR.BasicEnv.XmlSupport.Xml;
-    using PRIROLOR.CalcEngine.Programs;
 	using PRIROLOR.Platform.Data;
 	using PRIROLOR.Platform.Utility;
-	using PRIROLOR.BasicEnv.Hardware.UtilityBoard;
-    using PRIROLOR.Platform.OS;
 
 	/// <summary>
 	/// This class ties all the parts together into a Logging CPB model. It instantiates

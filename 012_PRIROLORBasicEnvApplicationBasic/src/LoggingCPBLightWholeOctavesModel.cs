@@ -7,7 +7,6 @@ using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Tools;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using FrontEnd2270BasicEnv;
 
 #endregion
 

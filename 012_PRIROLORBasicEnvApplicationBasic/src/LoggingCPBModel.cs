@@ -2,10 +2,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
 	using System;
 	
-	using PRIROLOR.Platform.Data.DataTypes;
-	using PRIROLOR.Platform.Localization;
 	using PRIROLOR.Platform.Utility;
-	using PRIROLOR.BasicEnv.Application.Declarations;
 	using PRIROLOR.BasicEnv.Hardware;
 	using PRIROLOR.BasicEnv.Storage;
 	#if _precompiler

@@ -2,17 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using PRIROLOR.Platform.Config;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Data.DataTypes.Units;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.SystemInfo2270;
-using PRIROLOR.Platform.UserInterface;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Data;
-using PRIROLOR.Platform.Utility.Localization.Resources;
 using PRIROLOR.Platform.Utility.StateMachine;
-using PRIROLOR.Platform.Utility.Unit;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

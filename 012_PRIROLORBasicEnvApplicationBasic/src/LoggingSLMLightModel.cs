@@ -3,12 +3,9 @@ using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Frontend2270.Storage;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
-using PRIROLOR.Platform.Calculations;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using PRIROLOR.Platform.Utility.Tools;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.Platform.Calculations;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -3,13 +3,9 @@ using System.Collections;
 using System.IO;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Data.NamedGuid;
 using PRIROLOR.Platform.Utility.Win32;
 
-using PRIROLOR.Frontend.Wrapper;
 
-using PRIROLOR.BasicEnv.FrontendBasicEnv;
-using PRIROLOR.BasicEnv.DiskToolsWrapper;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Storage;
 

@@ -1,9 +1,6 @@
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
-    using PRIROLOR.BasicEnv.Application.Frontend;
-    using PRIROLOR.Platform.StateMachines;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.Utility.Measurement;
 
     /// <summary>
     /// (Very) basic measurement machine - used fo display redirection when no measurement takes place.

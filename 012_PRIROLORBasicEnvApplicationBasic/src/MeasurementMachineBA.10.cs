@@ -2,13 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.CorLib;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.DataFormat;
-using PRIROLOR.BasicEnv.Calculation;
-using PRIROLOR.BasicEnv.StorageDisk;
-using PRIROLOR.BasicEnv.Localization;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Data.DataTypes;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

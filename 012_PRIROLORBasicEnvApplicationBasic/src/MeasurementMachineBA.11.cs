@@ -1,20 +1,11 @@
 #region using
 using System;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Frontend;
-using PRIROLOR.Platform.Utility.Data;
-using PRIROLOR.Platform.Utility.Localization;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
-using PRIROLOR.BasicEnv.Frontend.BasicEnv2270Wrapper;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Streamable;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.Application.Commands;
-using PRIROLOR.BasicEnv.Application.SettingsTool;
-using PRIROLOR.BasicEnv.Frontend;
 
-using DataFormat;
 #endregion
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -1,7 +1,5 @@
 using System;
 
-using Localization;
-using PRIROLOR.Observer;
 
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Calculations;

@@ -5,34 +5,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using System.Runtime.CompilerServices;
     using System.Threading;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Globalization;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
     using PRIROLOR.Platform.Utility.Win32;
     using PRIROLOR.BasicEnv;
     using PRIROLOR.BasicEnv.Application;
-    using PRIROLOR.BasicEnv.Application.Exceptions;
-    using PRIROLOR.BasicEnv.Application.StateMachine;
     using PRIROLOR.BasicEnv.DebugTraces;
-    using PRIROLOR.BasicEnv.DebugTraces.States;
-    using PRIROLOR.BasicEnv.DiskToolsWrapper;
-    using PRIROLOR.BasicEnv.HomepageWrapper;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Hardware.Frontend2270;
-    using PRIROLOR.BasicEnv.Hardware.Frontend2270.Common;
-    using PRIROLOR.BasicEnv.Hardware.Frontend2270.Wrapper;
-    using PRIROLOR.BasicEnv.Hardware.Wrapper.Exceptions;
-    using PRIROLOR.BasicEnv.Hardware.WindowsCeWatchdogWrapper;
-    using PRIROLOR.BasicEnv.MajorVersionStatus;
-    using PRIROLOR.BasicEnv.NMTStreamer;
-    using PRIROLOR.BasicEnv.Persistence.Serialization;
-    using PRIROLOR.BasicEnv.SoundAnnotation;
-    using PRIROLOR.BasicEnv.SystemInfo2270;
-    using PRIROLOR.BasicEnv.CalculationsPnltEpnl;
-    using ST = PRIROLOR.BasicEnv.Hardware.Frontend2270.LocalAddressMap;
     using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
-    using PRIROLOR.BasicEnv.CalculationsDelegates;
     using PRIROLOR.BasicEnv.Calculations;
-    using PRIROLOR.BasicEnv.DTD.ProjectDescriptor;
 
     public partial class MeasurementMachineBA : MeasurementMachineBase, IMeasurementMachine
     {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using PRIROLOR.Platform.Data.DataTypes;
 using DataTypes = PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.Platform.Utility;
 

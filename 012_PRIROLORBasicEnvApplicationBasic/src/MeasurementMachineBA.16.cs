@@ -1,25 +1,11 @@
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Unit;
-using PRIROLOR.Platform.Data.DataFormat.DataDescriptors;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Data.DataFormat;
-using PRIROLOR.Platform.Data.StorageDisk;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Parameter;
-using PRIROLOR.BasicEnv.Application.BasicEnv.SensorUpdate;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
 	public partial class MeasurementMachineBA : MeasurementMachineBase, IMeasurementMachine
 	{
-		internal enum AdjustFreqType
-		{
-			SetLower,
-			SetHigher,
-			SetBandwidth
-		}
-
 		/// <summary>
 		/// Copies the reverberation setup values from the project setup into the active setup,
 		/// inside the ActionsBeforeChange/Enter and Leave/ActionsAfterChange bracket. Init is

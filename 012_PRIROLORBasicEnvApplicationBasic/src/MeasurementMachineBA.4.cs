@@ -1,18 +1,9 @@
 using System;
- using PRIROLOR.BasicEnv.SNV2270.AcousticsLevelAndBand;
- using PRIROLOR.BasicEnv.SNV2270.PluginService;
- using PRIROLOR.Platform.Data.DataTypes;
  using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Modules;
 using PRIROLOR.BasicEnv.Calculations;
- using PRIROLOR.BasicEnv.Calculations.DSP;
- using PRIROLOR.BasicEnv.Calculations.PnltEpnl;
  using PRIROLOR.BasicEnv.Utility;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Frontend2270BasicEnv;
-using PRIROLOR.BasicEnv.Version;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.NMTUtility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv {
     public partial class MeasurementMachineBA : MeasurementMachineBase, IMeasurementMachine {

@@ -4,7 +4,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 	using PRIROLOR.BasicEnv;
 	using PRIROLOR.BasicEnv.Application;
 	using PRIROLOR.BasicEnv.Calculations;
-	using PRIROLOR.BasicEnv.Calculations.BACalculation;
 	using PRIROLOR.BasicEnv.DebugTraces;
 	using PRIROLOR.BasicEnv.Storage;
 	using PRIROLOR.Platform;

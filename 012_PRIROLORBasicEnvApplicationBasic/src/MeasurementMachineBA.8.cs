@@ -2,19 +2,12 @@ using System;
 
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Parameters.Settings;
-using PRIROLOR.BasicEnv.Hardware.SerialPort;
-using PRIROLOR.BasicEnv.Automation;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.Debug;
-using PRIROLOR.BasicEnv.Application.Debug.Model;
-using PRIROLOR.BasicEnv.SerialPortCommunication;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 using System.Collections;
 
-using PRIROLOR.BasicEnv.Application.Unit;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
@@ -114,7 +107,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       // The project is saved before the error is shown, so the save does not depend on the dialog
       // being answered.
-      Model.SaveProject( false );
+      model.SaveProject( false );
       model.QueryUser(model.Localization.GetString( "GUI.BufferOverrun" ), PopUpButtons.Ok, PopUpSeverity.Error );
     }
     #endregion
@@ -216,8 +209,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                   // The detected value goes to the general setting and the nominal value to the
                   // left-channel setting.
-                  Model.SetupParameters[ "WindScreenCorrection" ].Value = detected;
-                  Model.SetupParameters[ "WindScreenCorrection" + Model.ChannelName( TChannels.BoardLeft ) ].Value = nominal;
+                  model.SetupParameters[ "WindScreenCorrection" ].Value = detected;
+                  model.SetupParameters[ "WindScreenCorrection" + Model.ChannelName( TChannels.BoardLeft ) ].Value = nominal;
                 }
                 else
                 {
@@ -245,7 +238,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         if ( disposing )
         {
           // Reset the working project Value to allow containers to be deleted
-          Model.SetupParameters[ "WorkingProject" ].Value = null;
+          model.SetupParameters[ "WorkingProject" ].Value = null;
 
           if ( stateMachine != null )
           {
@@ -470,7 +463,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
 
       // Get the working project and check if the function has data
-      IPersistentDataFunctionProject project = Model.SetupParameters[ "WorkingProject" ].Value as IPersistentDataFunctionProject;
+      IPersistentDataFunctionProject project = model.SetupParameters[ "WorkingProject" ].Value as IPersistentDataFunctionProject;
 
       if ( project != null )
       {
@@ -493,7 +486,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       // The out value is set before the scan because the scan can return early.
       unsavedData = false;
-      IPersistentDataFunctionProject project = Model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
+      IPersistentDataFunctionProject project = model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
 
       if (project != null)
       {
@@ -535,7 +528,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     #region SavedDataInProject(string function), checks the saved data for the measurement and for unsaved data
     public bool SavedDataInProject(string function)
     {
-      IPersistentDataFunctionProject project = Model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
+      IPersistentDataFunctionProject project = model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
 
       if (project != null)
       {
@@ -558,7 +551,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       get
       {
-        IPersistentDataFunctionProject project = Model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
+        IPersistentDataFunctionProject project = model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
 
         if (project != null)
         {
@@ -670,7 +663,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       if ( DataInProject( parameter ) )
       {
         string str = model.Localization.GetString( "GUI.Warning.CannotChangeSetup" );
-        Model.QueryUser( str, PopUpButtons.Ok, PopUpSeverity.Warning );
+        model.QueryUser( str, PopUpButtons.Ok, PopUpSeverity.Warning );
         return false;
       }
       return true;
@@ -711,7 +704,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           IPersistentDataFunctionProject currentProject = null;
           // The saved current project is remembered if there is one. Otherwise the temporary
           // project is remembered.
-          IPersistentDataFunctionProject curest = Model.CurrentProject as IPersistentDataFunctionProject;
+          IPersistentDataFunctionProject curest = model.CurrentProject as IPersistentDataFunctionProject;
           if ( curest != null )
             currentProject = curest;
           else
@@ -772,7 +765,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           // should be performed. If the flag is set before this warning dialog then the change of the setup parameter
           // will be blocked for all BA-applications. This is now compesesated for in the wfEnvMessageReceiver and the
           // F parameter in the 2270 app is prevented from changing when entering the Installation menu.
-          else if ( Model.CurrentProject != null && change == ConfirmedChange.OpenProject && systemParameters[ "ProjectDirty" ].ValueBoolean && templateModel.CurrentProjectIsSaved )
+          else if ( model.CurrentProject != null && change == ConfirmedChange.OpenProject && systemParameters[ "ProjectDirty" ].ValueBoolean && templateModel.CurrentProjectIsSaved )
           {
             // Save any stopped measurements when leaving a project
             if ( stateMachine.CurrentState == States.Stopped ||

@@ -5,21 +5,9 @@ using System.Text;
 using System.Windows.Forms;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Application;
-using PRIROLOR.Platform.Rff.Device;
-using PRIROLOR.Platform.Alu;
-using PRIROLOR.Platform.Rff.Filter;
-using PRIROLOR.Platform.Utility.Math;
-using PRIROLOR.Platform.Persistent;
-using PRIROLOR.Platform.Report;
-using PRIROLOR.Platform.Application.Recording;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.Frontend;
-using PRIROLOR.BasicEnv.Application.Serializer;
-using PRIROLOR.Platform.Audio;
 
-using PRIROLOR.BasicEnv.Platform.Audio;
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
     /// <summary>

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Delegates;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.StateMachine.Base;
-using PRIROLOR.BasicEnv.Application.Delegates;
 using PRIROLOR.BasicEnv.Calculations;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -1,20 +1,9 @@
 using System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.Platform.Data.DataModel;
-using PRIROLOR.Platform.SoundAnnotation.DataModel;
-using PRIROLOR.Platform.Data.DataModel.Description;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Data.Acoustic;
-using PRIROLOR.Platform.Data.Acoustic.DataModel;
-using PRIROLOR.Platform.SoundAnnotation.Voice;
-using PRIROLOR.Platform.UpgradeManager;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.StateMachine;
-using PRIROLOR.BasicEnv.Application.Filters;
-using PRIROLOR.BasicEnv.Application.Calculations;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Hardware.Frontend2270Wrapper;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -1,22 +1,12 @@
 namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
     using System;
-    using PRIROLOR.BasicEnv.Application.PnltEpnlCalculations;
-    using PRIROLOR.BasicEnv.BasicEnvironment;
-    using PRIROLOR.BasicEnv.BasicEnvironment.Frontend;
-    using PRIROLOR.BasicEnv.CalculationsPnltEpnlData;
     using PRIROLOR.BasicEnv.DataDescriptors;
-    using PRIROLOR.BasicEnv.DataFormat;
     using PRIROLOR.BasicEnv.DebugTraces;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Translations;
-    using PRIROLOR.BasicEnv.Unit_Interfaces;
     using PRIROLOR.BasicEnv.Utility;
-    using PRIROLOR.BasicEnv.WatchdogEnvironmentIFC;
-    using PRIROLOR.Platform.Utility.BasicTypes;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Globalization;
     using PRIROLOR.Platform.Utility.Win32;
     using Microsoft.Win32;
 

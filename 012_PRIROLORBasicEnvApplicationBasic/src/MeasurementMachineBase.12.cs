@@ -7,22 +7,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     using PRIROLOR.BasicEnv;
     using PRIROLOR.BasicEnv.Application;
-    using PRIROLOR.BasicEnv.Application.BasicEnv.StorageDiskDescriptor;
-    using PRIROLOR.BasicEnv.Application.BasicEnv.StorageDisk;
-    using PRIROLOR.BasicEnv.Data;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.PersistentData;
     using PRIROLOR.BasicEnv.Tools;
     using PRIROLOR.BasicEnv.DataDescriptors;
-    using PRIROLOR.BasicEnv.Frontend2270;
-    using PRIROLOR.Platform.Calculations;
     using PRIROLOR.Platform.Data;
-    using PRIROLOR.Platform.Data.DataTypes;
-    using PRIROLOR.Platform.FileFormat;
-    using PRIROLOR.Platform.Serialization;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.Utility.Serial;
-    using PRIROLOR.Platform.Utility.NMTStreamer;
 
     // This class contains code that is common for both analyzer and recorder
     public abstract partial class MeasurementMachineBase : IMeasurementMachine, IDisposable

@@ -5,9 +5,7 @@ using PRIROLOR;
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.DiskTools;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.Platform.CoreLibrary;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.Win32;
 

@@ -2,18 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.Platform.DataDescriptors;
-using PRIROLOR.Platform.DataFormat;
-using PRIROLOR.Platform.StateMachine;
-using PRIROLOR.Platform.UnitInterface;
-using PRIROLOR.BasicEnv.Application.Model;
-using PRIROLOR.UtilityBoard;
-using PRIROLOR.Platform.WatchdogWrapper;
-using PRIROLOR.Platform.Calculations;
-using PRIROLOR.BasicEnv.Frontend2270BasicEnv;
 using PRIROLOR.Platform;
-using PRIROLOR.BasicEnvLocalization;
-using Debug = PRIROLOR.Platform.Debug.Debug;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -1,14 +1,6 @@
 using System;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.StateMachines;
-using PRIROLOR.Platform.Data.Localization;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.BasicEnv.ApplicationDebugPrint;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.Platform.SysInfo2270;
-using PRIROLOR.BasicEnv.Frontend;
-using PRIROLOR.BasicEnv.Frontend.Frontend2270;
-using PRIROLOR.Platform.Data.DataTypes;
 using Localization = PRIROLOR.BasicEnv.Application.Localization;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

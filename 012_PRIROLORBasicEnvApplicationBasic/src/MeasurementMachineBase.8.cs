@@ -1,7 +1,6 @@
 using System;
 
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.Platform.Base.Data;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

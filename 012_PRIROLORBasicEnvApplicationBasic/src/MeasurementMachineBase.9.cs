@@ -1,21 +1,12 @@
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
-	using global::PRIROLOR.Decibel.Implementation.BasicEnvironment;
 	using System;
 	using System.Collections.Generic;
 	using Application;
-	using Application.Diagnostics;
-	using Application.Localization;
-	using Application.Platform.Libraries;
-	using Implementation;
-	using Platform.Application;
-	using Platform.Libraries;
 	using Platform.Utility;
-	using Platform.Utility.SerialPort;
 	using Platform.Utility.Win32;
 	using Hardware = Hardware;
 	using Win32Synchronisation = Platform.Utility.Win32.Synchronisation;
-	using Win32SerialPort = Platform.Utility.Win32.SerialPort;
 
 	public abstract partial class MeasurementMachineBase : IMeasurementMachine, IDisposable
 	{

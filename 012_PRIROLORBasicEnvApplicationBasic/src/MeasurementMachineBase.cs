@@ -4,7 +4,6 @@ using System.Threading;
 
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.Platform.Tools.Debug;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using Microsoft.Win32;

@@ -2,14 +2,9 @@ using System;
 using System.Text;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Application;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.DSPData;
-using PRIROLOR.BasicEnv.Frontend2270;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Modelling;
-using PRIROLOR.BasicEnv.NMT;
 using PRIROLOR.BasicEnv.Calculations;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

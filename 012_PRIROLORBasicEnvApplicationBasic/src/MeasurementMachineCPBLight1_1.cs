@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 
-using PRIROLOR.BasicEnv.Application.Globals;
 using PRIROLOR.Platform.Utility;
 
 using Calc = PRIROLOR.BasicEnv.Calculations;

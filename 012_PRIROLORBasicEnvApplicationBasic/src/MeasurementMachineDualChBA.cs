@@ -3,14 +3,11 @@ using System.Collections;
 using System.IO;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Data.PersistentData;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Timer;
-using PRIROLOR.Platform.ThreadSynch;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

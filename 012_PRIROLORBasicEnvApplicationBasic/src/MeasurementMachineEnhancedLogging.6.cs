@@ -10,7 +10,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 	/// Measurement machine that reloads logged report data into the enhanced logging buffers,
 	/// either for a period around a current time or for one parameter's history.
 	/// </summary>
-	internal class MeasurementMachineEnhancedLogging:MeasurementMachineLoggingCPB,IMeasurementMachine {
+	internal partial class MeasurementMachineEnhancedLogging:MeasurementMachineLoggingCPB,IMeasurementMachine {
 	    protected ReportLoggingDisplayBuffer reportLoggingDisplayBuffer;
 		protected MeasurementOutput[] enhancedLoggingMeasurementOutputs;
 		LoggedDataBuffer enhancedLoggedDataBuffer;

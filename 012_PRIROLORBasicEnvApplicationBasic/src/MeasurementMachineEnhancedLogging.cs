@@ -2,7 +2,6 @@ using System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Frontend2270BasicEnv;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

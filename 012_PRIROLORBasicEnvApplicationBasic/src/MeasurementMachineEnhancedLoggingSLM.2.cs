@@ -3,11 +3,7 @@ using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Measurements;
-using PRIROLOR.BasicEnv.State;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Streamer;
-using PRIROLOR.BasicEnv.SystemInfo;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -3,19 +3,8 @@
 using System;
 using System.Text;
 
-using PRIROLOR.NMT;
-using PRIROLOR.NMT.ApplConfig;
-using PRIROLOR.NMT.HomepageConfig;
-using PRIROLOR.NMT.Lwl;
-using PRIROLOR.NMT.SystemInfoConfig;
-using PRIROLOR.NMT.UnitConfig;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.LogFile;
-using PRIROLOR.Measurement;
-using PRIROLOR.Measurement.Template;
-using PRIROLOR.Unit;
-using PRIROLOR.Support.PostProcessing;
 
 using PRIROLOR.BasicEnv.Application;
 

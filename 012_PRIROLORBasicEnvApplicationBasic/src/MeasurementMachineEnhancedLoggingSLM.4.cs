@@ -6,7 +6,6 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Diagnostics;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Application;
 

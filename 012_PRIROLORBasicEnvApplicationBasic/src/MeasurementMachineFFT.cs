@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.DataTypes;
 using System.Configuration;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using XThread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 
-using PRIROLOR.BasicEnv.Application.DataStorage;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Application.Commands;
-using PRIROLOR.BasicEnv.Application.Postprocessing;
-using PRIROLOR.BasicEnv.Wrapper.FrontendWrapper;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
@@ -235,7 +230,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     setupParameters["PullUp"].AfterChange -= TachoPullUpEnableDisableAfterChangeHandler;
                     // Tone Assessment
                     setupParameters["Gain"].AfterChange -= ToneGainAfterChangeHandler;
-                    Model.SetupParameters["ToneAssessmentStatus"].AfterChange-=ToneAssesmentStatusAfterChangeHandler;
+                    model.SetupParameters["ToneAssessmentStatus"].AfterChange-=ToneAssesmentStatusAfterChangeHandler;
                     setupParameters["ToneSeekCriterion"].AfterChange -= ToneSeekCriterionAfterChangeHandler;
                     setupParameters["ToneStandard"].AfterChange -= ToneStandardAfterChangeHandler;
                     setupParameters["ToneAtCursorStatus"].AfterChange -= ToneAtCursorStatusAfterChangeHandler;
@@ -445,7 +440,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Must exist before the ToneAssessmentStatus handler is attached, because that handler
             // calls its Update.
             toneAssessmentParamEnableDisable = new Application.BasicEnv.ToneAssessmentParamEnableDisable(setupParameters);
-            Model.SetupParameters["ToneAssessmentStatus"].AfterChange += ToneAssesmentStatusAfterChangeHandler;
+            model.SetupParameters["ToneAssessmentStatus"].AfterChange += ToneAssesmentStatusAfterChangeHandler;
             setupParameters["ToneSeekCriterion"].AfterChange += ToneSeekCriterionAfterChangeHandler;
             setupParameters["ToneStandard"].AfterChange += ToneStandardAfterChangeHandler;
             setupParameters["ToneAtCursorStatus"].AfterChange += ToneAtCursorStatusAfterChangeHandler;
@@ -561,7 +556,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             TChannels channel = Model.GetChannel(parameter.Name);
 
-            if (!Model.ValidChannelUsed(channel))
+            if (!model.ValidChannelUsed(channel))
             {
                 return;
             }
@@ -581,15 +576,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Undefined:
                     if (!postProcessing.SuspendTransducerParameters)
                     {
-                        IParameter procFFTOutput = Model.OutputParameters["Proc_FFT"];
-                        IParameter procMaxOutput = Model.OutputParameters["Proc_MAX"];
+                        IParameter procFFTOutput = model.OutputParameters["Proc_FFT"];
+                        IParameter procMaxOutput = model.OutputParameters["Proc_MAX"];
 
-                        IParameter spanTemp = Model.SetupParameters["Span"];
-                        IParameter centreTemp = Model.SetupParameters["CentreFrequency"];
-                        IParameter linesTemp = Model.SetupParameters["Lines"];
+                        IParameter spanTemp = model.SetupParameters["Span"];
+                        IParameter centreTemp = model.SetupParameters["CentreFrequency"];
+                        IParameter linesTemp = model.SetupParameters["Lines"];
                         // Unlike lines, span and centre, this value is read without a null check,
                         // so the PreWeighting parameter must exist.
-                        short preweighting = (short)(PreWeighting)Model.SetupParameters["PreWeighting"].Value;
+                        short preweighting = (short)(PreWeighting)model.SetupParameters["PreWeighting"].Value;
                         if (linesTemp != null)
                         {
                             lines = linesTemp.ValueInt32; 
@@ -625,11 +620,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ForceAxisDescriptor(procMaxOutput, lines, span, yMax, transducerType, span100percent, preweighting);
 
                         postProcessing.SuspendInputType = false;
-                        postProcessing.InputType = Model.GetCurrentTransducer(channel).Family;
+                        postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
                     }
                     // The input type is set even when transducer parameters are suspended, so
                     // post-processing units always follow the live transducer.
-                    postProcessing.InputType = Model.GetCurrentTransducer(channel).Family;
+                    postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
                     break;
             }
         }
@@ -638,7 +633,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (!postProcessing.SuspendTransducerParameters)
             {
-                postProcessing.InputType = Model.GetCurrentTransducer(channel).Family;
+                postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
                 UpdateInputSignalParameters(inputSignal, channel);
             }
         }
@@ -647,9 +642,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected override void ChannelUsedAfterChangeHandlerDerived(Application.ChannelUsed channelUsed)
         {
             // updating the same value by force cause this will update the axis
-            Model.SetupParameters["PreWeighting"].AlwaysUpdate = true;
-            Model.SetupParameters["PreWeighting"].Value = Model.SetupParameters["PreWeighting"].Value;
-            Model.SetupParameters["PreWeighting"].AlwaysUpdate = false;
+            model.SetupParameters["PreWeighting"].AlwaysUpdate = true;
+            model.SetupParameters["PreWeighting"].Value = model.SetupParameters["PreWeighting"].Value;
+            model.SetupParameters["PreWeighting"].AlwaysUpdate = false;
         }
 
         /// <summary>
@@ -660,14 +655,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             string channelName = Model.ChannelName(channel);
 
-            if (!Model.ValidChannelUsed(channel))
+            if (!model.ValidChannelUsed(channel))
             {
                 return;
             }
 
-            Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
+            model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
 
-            IParameter toneStatusIndicator = Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.ToneStatusIndicator];
+            IParameter toneStatusIndicator = model.OutputParameters[Application.BasicEnv.CommonParametersSupport.ToneStatusIndicator];
             toneStatusIndicator.SetValue((short)Application.BasicEnv.CommonParametersSupport.ToneStatusIndicatorFlag.StatusIndicatorClear);
             if (!postProcessing.SuspendTransducerParameters)
             {
@@ -677,19 +672,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Both branches disable tone assessment and tone-at-cursor. The branches differ only
             // in whether the transducer is marked as a microphone, which decides what the user may
             // re-enable.
-            if (Model.GetCurrentTransducer(channel).Family != FamilyEnum.MicPhone)
+            if (model.GetCurrentTransducer(channel).Family != FamilyEnum.MicPhone)
             {
                 toneAssessmentParamEnableDisable.isTransducerMicrophone = false;                
-                Model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.ToneAssessmentDiabled;
-                Model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.ToneAtCursorDisabled;    
+                model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.ToneAssessmentDiabled;
+                model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.ToneAtCursorDisabled;    
             }
             else
             {
                 toneAssessmentParamEnableDisable.isTransducerMicrophone = true;                
-                Model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.ToneAssessmentDiabled;
-                Model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.ToneAtCursorDisabled;    
+                model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.ToneAssessmentDiabled;
+                model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.ToneAtCursorDisabled;    
             }
-            if (Model.GetCurrentTransducer(channel).Family == FamilyEnum.VdtMeasurement)
+            if (model.GetCurrentTransducer(channel).Family == FamilyEnum.VdtMeasurement)
             {
                 // Vibration transducers get a wider, shifted range: -70..280 against -50..150.
                 yMin = -70f;
@@ -701,7 +696,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 yMax = 150;
             }
             toneAssessmentParamEnableDisable.Update();
-            Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(false);
+            model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(false);
         }
 
         /// <summary>
@@ -717,7 +712,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter2 = setupParameters["MaxInputLevel" + channelName];
             float calibrationValue = 0;
 
-            if (Model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+            if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
             {
                 // value must be positive, or Log10 returns NaN or −∞.
                 calibrationValue = (float)(93.98 - 20 * System.Math.Log10(value));
@@ -748,7 +743,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             frontend.Settings.SetSensitivity(channel, calibrationValue);
-            postProcessing.InputType = Model.GetCurrentTransducer(channel).Family;
+            postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
             float fmsl = frontend.Settings.GetMaxInputLevel(channel);
             outputParameters["MaxInputLevel" + Model.ChannelName(channel)].SetValue(fmsl);
 
@@ -809,7 +804,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public override void ZoomOut()
         {
             float currentFrequency = 0;
-            IParameter parameter = Model.SetupParameters["Span"];
+            IParameter parameter = model.SetupParameters["Span"];
 
             switch ((Application.FFTSpan)parameter.Value)
             {
@@ -892,7 +887,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public override void NoZoom()
         {
-            Model.SetupParameters["Span"].SetValue(Application.FFTSpan.FreqSpan20kHz);
+            model.SetupParameters["Span"].SetValue(Application.FFTSpan.FreqSpan20kHz);
         }
 
         /// <summary>
@@ -944,7 +939,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected override void UpdateState(Object o, MeasurementStateMachine.TransitionArgs args)
         {
             Application.SoundRecordingMode soundRecordingMode =
-                (Application.SoundRecordingMode)Model.SetupParameters["SoundRecordingMode"].Value;
+                (Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value;
 
             // Cleared on every transition. Only the start, reset and continue paths set it back to
             // true.
@@ -974,11 +969,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         frontend.Reset();
                         Unlock = false;
                         postProcessing.ResetParameters();
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetYAxisParameters].SetValue(true);
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetYAxisParameters].SetValue(true);
 
                         TChannels channel1 = TChannels.cA;
-                        switch ((Application.ChannelUsed)(int)Model.SetupParameters["ChannelUsed"].Value)
+                        switch ((Application.ChannelUsed)(int)model.SetupParameters["ChannelUsed"].Value)
                         {
                             case Application.ChannelUsed.Cable1:
                                 channel1 = TChannels.cA;
@@ -996,12 +991,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         var availableChannel = Model.ChannelName(channel1);
                         outputParameters["FullScaleLevel" + availableChannel].SetValue(frontend.Settings.GetFullScaleLevel(channel1));
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetYAxisParameters].SetValue(false);
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(false);
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetYAxisParameters].SetValue(false);
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(false);
                     }
                     else
                     {
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetXAxis].SetValue(true);
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetXAxis].SetValue(true);
                         CopyNoResetSaveParameters();
                         Unlock = true;
                         frontend.Reset();
@@ -1011,7 +1006,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     ((FFTModel)this.templateModel).isMeasurementStarted = false;
                     if (postProcessing.ToneAssessmentSpectrumType != "Proc_RefSpectrum")
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
 
                     if (((FFTModel)this.templateModel).isRecall)
                     {
@@ -1044,10 +1039,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     currentTriggerState = TriggerState.TriggerWait;
 
-                    Model.CurrentProject = null;
+                    model.CurrentProject = null;
 
                     if (postProcessing.ToneAssessmentSpectrumType != "Proc_RefSpectrum")
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;   
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;   
                     postProcessing.isMeasurementRunning = true;
                     postProcessing.SuspendUpdate = false;
 
@@ -1128,7 +1123,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     Unlock = true;
 
                     frontend.Reset();
-                    Model.CurrentProject = null;
+                    model.CurrentProject = null;
                     suspendSoundRecording = false;
                     postProcessing.ResetParameters();
                     SetDspAverageNumber();
@@ -1141,7 +1136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     postProcessing.isMeasurementRunning = true;
                     postProcessing.UpdateStatusIndicator();
                     if (postProcessing.ToneAssessmentSpectrumType != "Proc_RefSpectrum")
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;   
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;   
                     postProcessing.SuspendUpdate = false;
 
                     break;
@@ -1192,9 +1187,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Restarting after a store mirrors ResetStart. The extra Reset before Start clears
                 // firmware state left over from the stored measurement.
                 case MeasurementStateMachine.StateOutputs.ResetStartFromStored:     // after a store-state and reset has been pressed
-                    if ((Model.SoundPlayer != null))
+                    if ((model.SoundPlayer != null))
                     {
-                        Model.SoundPlayer.StopPlaying();
+                        model.SoundPlayer.StopPlaying();
                     }
 
                     postProcessing.SuspendUpdate = true;
@@ -1217,13 +1212,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Start();
                     Unlock = false;
 
-                    Model.CurrentProject = null;
+                    model.CurrentProject = null;
                     SetProjectPrefixFromDate(new DateTimeZone(frontend.startDateTime));
 
                     currentTriggerState = TriggerState.TriggerWait;
 
                     if (postProcessing.ToneAssessmentSpectrumType != "Proc_RefSpectrum")
-                        Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;   
+                        model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;   
                     postProcessing.SuspendUpdate = false;
                     break;
 
@@ -1254,8 +1249,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Reset();
                     Unlock = false;
 
-                    Model.CurrentProject = null;
-                    Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;//WF-0201-0010 If reset is pressed the ToneDetected parameter has to be false
+                    model.CurrentProject = null;
+                    model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;//WF-0201-0010 If reset is pressed the ToneDetected parameter has to be false
                     currentTrigger = 0;
                     isResetMeasurement = false;
                     break;
@@ -1267,7 +1262,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Start();
                     Unlock = false;
 
-                    Model.CurrentProject = null;
+                    model.CurrentProject = null;
                     break;
 
                case MeasurementStateMachine.StateOutputs.NoFunction:
@@ -1297,19 +1292,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         private void ResetstatusIndicator()
         {
-            IParameter toneStatusIndicator = Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.ToneStatusIndicator];
+            IParameter toneStatusIndicator = model.OutputParameters[Application.BasicEnv.CommonParametersSupport.ToneStatusIndicator];
             toneStatusIndicator.SetValue((short)Application.BasicEnv.CommonParametersSupport.ToneStatusIndicatorFlag.StatusIndicatorClear);
         }
         private void CopyNoResetSaveParameters()
         {
             postProcessing.CopyNoResetSaveParameters();
-            currSpectrumNumber = Model.OutputParameters["CurrentAverageNumber"].ValueInt32;
+            currSpectrumNumber = model.OutputParameters["CurrentAverageNumber"].ValueInt32;
         }
 
         private void RecallNoResetSaveParameters()
         {
             postProcessing.RecallNoResetSaveParameters();
-            Model.OutputParameters["CurrentAverageNumber"].SetValue(currSpectrumNumber);
+            model.OutputParameters["CurrentAverageNumber"].SetValue(currSpectrumNumber);
         }
 
         #endregion ParameterChanged_eventhandler
@@ -1333,7 +1328,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             refCount = 0;
             Start();
 
-            bool isStoreClicked = Model.Timers.TimerStart;
+            bool isStoreClicked = model.Timers.TimerStart;
             if (isStoreClicked == true && autoStarter != null)
             {
                 this.autoStarter.Start();
@@ -1358,9 +1353,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // PauseContinue()-command from User during Measurement-States 'Paused' and 'Stored'.
         protected override void LinearPauseMeasurementControl()  // called from a thread
         {
-            if (Model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)Model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
+            if (model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
             {
-                Model.Commands["Save"].Execute(new object());
+                model.Commands["Save"].Execute(new object());
             }
             else
             {
@@ -1418,24 +1413,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     stateMachine.CurrentState == MeasurementStateMachine.States.Stored)
             {
                 // Sound recording on the main device is refused outright, with a warning.
-                if (Model.CurrentDevice.IsMainDevice && (Application.SoundRecordingMode)Model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Disabled)
+                if (model.CurrentDevice.IsMainDevice && (Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Disabled)
                 {
-                    model.QueryUser(Model.Localization.GetString("GUI.SoundSDCardRequired"),
+                    model.QueryUser(model.Localization.GetString("GUI.SoundSDCardRequired"),
                                      Application.PopUpButtons.OK,
                                      Application.PopUpSeverity.Warning);
                     return;
                 }
 
-                if (!Model.Timers.TimerStart)
+                if (!model.Timers.TimerStart)
                 {
-                    if ((Application.SoundRecordingMode)Model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Disabled &&
-                        (Application.AutomaticGainControlType)Model.SetupParameters["SoundRecordingAutomaticGainControl"].Value == Application.AutomaticGainControlType.OnorOff &&
-                        Model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean)
+                    if ((Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Disabled &&
+                        (Application.AutomaticGainControlType)model.SetupParameters["SoundRecordingAutomaticGainControl"].Value == Application.AutomaticGainControlType.OnorOff &&
+                        model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean)
                     {
-                        Application.PopUpAnswer answer = model.QueryUser(Model.Localization.GetString("GUI.SoundAutomaticGainQuery"),
+                        Application.PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.SoundAutomaticGainQuery"),
                                                                           Application.PopUpButtons.YesNoCancel,
                                                                           Application.PopUpSeverity.Info, 
-                                                                          Model.Localization.GetString("GUI.General.MessageBoxPrompt"));
+                                                                          model.Localization.GetString("GUI.General.MessageBoxPrompt"));
 
                         // Timeout and Cancel both abort the start. No starts, and suppresses this
                         // question from then on.
@@ -1451,13 +1446,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         if (answer == Application.PopUpAnswer.No)   // remove dialog box
                         {
-                            Model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean = false;
+                            model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean = false;
                             SetupParameterChanged(true);
                         }
                     }
                 }
 
-                Application.ChannelUsed currentInput = (Application.ChannelUsed)Model.SetupParameters["ChannelUsed"].Value;
+                Application.ChannelUsed currentInput = (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
                 TChannels channel = Hardware.TChannels.cA;
                 string channelName = "";
 
@@ -1481,7 +1476,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // tolerance setup. A resumed one keeps them.
                 if (fftDisplayBuffer.ElapsedTime == 0)
                 {
-                    Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
+                    model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
 
                     postProcessing.ResetParameters();
                     double span100percent = 0;
@@ -1495,7 +1490,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.Model.UpdateCurrentTransducer(channel);
                     }
 
-                    postProcessing.InputType = Model.GetCurrentTransducer(channel).Family;
+                    postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
 
                     string transducerType = GetTypeOfTransducer(channel);
                     UpdateSpectrumDisplayAndYaxisParameters(transducerType);
@@ -1505,38 +1500,38 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // zeroed and then restored, forces the tolerance to be recalculated.
                     // TemplateDirty is saved and restored so this toggle does not mark the
                     // template changed.
-                    if ((Application.ToleranceCheck)Model.SetupParameters["ToleranceCheck"].Value != Application.ToleranceCheck.On &&
-                                    (Application.ToleranceFor)Model.SetupParameters["ToleranceFor"].Value == Application.ToleranceFor.CurrentChannel)
+                    if ((Application.ToleranceCheck)model.SetupParameters["ToleranceCheck"].Value != Application.ToleranceCheck.On &&
+                                    (Application.ToleranceFor)model.SetupParameters["ToleranceFor"].Value == Application.ToleranceFor.CurrentChannel)
                     {
                         bool isTemplateDirty = systemParameters["TemplateDirty"].ValueBoolean;
-                        Model.SetupParameters["ToleranceCheck"].Value = Application.ToleranceCheck.On;
+                        model.SetupParameters["ToleranceCheck"].Value = Application.ToleranceCheck.On;
 
 
-                        span100percent = Model.SetupParameters["ToleranceWindowUpperLimit"].ValueDouble;
-                        cbMinimumSpan = Model.SetupParameters["ToleranceWindowLowerLimit"].ValueDouble;
-                        Model.SetupParameters["ToleranceSetupBatchMode"].SetValue(true);
-                        Model.SetupParameters["ToleranceWindowUpperLimit"].SetValue(0);      // without this tolerance will not be recalculated
-                        Model.SetupParameters["ToleranceWindowLowerLimit"].SetValue(0);      // without this tolerance will not be recalculated
-                        Model.SetupParameters["ToleranceSetupBatchMode"].SetValue(false);
-                        Model.SetupParameters["ToleranceCheck"].Value = Application.ToleranceCheck.Off;
-                        Model.SetupParameters["ToleranceSetupBatchMode"].SetValue(true);
-                        Model.SetupParameters["ToleranceWindowUpperLimit"].SetValue(span100percent);
-                        Model.SetupParameters["ToleranceWindowLowerLimit"].SetValue(cbMinimumSpan);
-                        Model.SetupParameters["ToleranceSetupBatchMode"].SetValue(false);
+                        span100percent = model.SetupParameters["ToleranceWindowUpperLimit"].ValueDouble;
+                        cbMinimumSpan = model.SetupParameters["ToleranceWindowLowerLimit"].ValueDouble;
+                        model.SetupParameters["ToleranceSetupBatchMode"].SetValue(true);
+                        model.SetupParameters["ToleranceWindowUpperLimit"].SetValue(0);      // without this tolerance will not be recalculated
+                        model.SetupParameters["ToleranceWindowLowerLimit"].SetValue(0);      // without this tolerance will not be recalculated
+                        model.SetupParameters["ToleranceSetupBatchMode"].SetValue(false);
+                        model.SetupParameters["ToleranceCheck"].Value = Application.ToleranceCheck.Off;
+                        model.SetupParameters["ToleranceSetupBatchMode"].SetValue(true);
+                        model.SetupParameters["ToleranceWindowUpperLimit"].SetValue(span100percent);
+                        model.SetupParameters["ToleranceWindowLowerLimit"].SetValue(cbMinimumSpan);
+                        model.SetupParameters["ToleranceSetupBatchMode"].SetValue(false);
                         systemParameters["TemplateDirty"].SetValue(isTemplateDirty);
                     }
 
                     //hardware and iCCLD incompatible 
-                    if (HardwareCCLDIncompatible && !Model.Timers.TimerStart)
+                    if (HardwareCCLDIncompatible && !model.Timers.TimerStart)
                     {
-                        model.QueryUser(Model.Localization.GetString("GUI.CCLDRequireUpdate"),
+                        model.QueryUser(model.Localization.GetString("GUI.CCLDRequireUpdate"),
                                                                         Application.PopUpButtons.OK,
                                                                         Application.PopUpSeverity.Problem);
                     }
 
-                    if (CCLDTransducerOnTopSocket() && !Model.Timers.TimerStart)
+                    if (CCLDTransducerOnTopSocket() && !model.Timers.TimerStart)
                     {
-                        Application.PopUpAnswer popUpAnswer = model.QueryUser(Model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
+                        Application.PopUpAnswer popUpAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
                                                                 Application.PopUpButtons.OKCancel,
                                                                 Application.PopUpSeverity.Problem);
 
@@ -1546,22 +1541,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                     //hardware and iCCLD incompatible
-                    Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(false);
+                    model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(false);
                 }
 
                 // Zero means the free space is at or below the reserve from
                 // AvailableDiskSpace(true).
                 if (AvailableDiskSpace(true) == 0)
                 {
-                    model.QueryUser(Model.Localization.GetString("GUI.NoDiskSpaceForMeas"),
+                    model.QueryUser(model.Localization.GetString("GUI.NoDiskSpaceForMeas"),
                                     Application.PopUpButtons.OK,
                                     Application.PopUpSeverity.Problem);
                     return;
                 }
 
-                if (Model.CurrentTemplate == null)  // open setup has to this point called it,but just in case this is # reached
+                if (model.CurrentTemplate == null)  // open setup has to this point called it,but just in case this is # reached
                 {
-                    Model.Commands["SaveTemplate"].Execute();
+                    model.Commands["SaveTemplate"].Execute();
                 }
             }
             Enter();
@@ -1627,9 +1622,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             bool wasCalibratingAtBeginning = calibration.CalibrationActive;
             Leave();
 
-            if (Model.SoundPlayer != null)
+            if (model.SoundPlayer != null)
             {
-                Model.SoundPlayer.StopPlaying();
+                model.SoundPlayer.StopPlaying();
             }
             // Calibration is checked under the lock but acted on after releasing it. The sound
             // player is stopped either way.
@@ -1682,7 +1677,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 postProcessing.SuspendInputType = false;
 
                 Application.ChannelUsed currentInput =
-                        (Application.ChannelUsed)Model.SetupParameters["ChannelUsed"].Value;
+                        (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
                 TChannels channel = Hardware.TChannels.cA;
                 string channelName = "";
 
@@ -1709,7 +1704,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     this.Model.UpdateCurrentTransducer(channel);//CCLD detection
                 }
-                postProcessing.InputType = Model.GetCurrentTransducer(channel).Family;
+                postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
 
                 string transducerType = GetTypeOfTransducer(channel);
                 UpdateSpectrumDisplayAndYaxisParameters(transducerType);
@@ -1737,7 +1732,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             System.TimeSpan AvgTimeWithOutBackgroundNoise = new System.TimeSpan(0, 1, 0);// SW00145294, fix, parameter's default can't be trusted so avoid using them
 
             PreWeighting PreWeight = PreWeighting.Invalid;
-            IParameter toneStandard = Model.SetupParameters[Application.BasicEnv.CommonParametersSupport.ToneStandard];
+            IParameter toneStandard = model.SetupParameters[Application.BasicEnv.CommonParametersSupport.ToneStandard];
 
             // Any standard other than Epnl or Pnlt leaves PreWeight Invalid, so the comparison
             // below fails and a restore is always judged required.
@@ -1752,10 +1747,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
             }
 
-            if ((PreWeighting)Model.SetupParameters["PreWeighting"].Value == PreWeight &&
-                     (Application.AveragingType)Model.SetupParameters["AveragingType"].Value == Application.AveragingType.Linear &&
-                     (Application.WindowType)Model.SetupParameters["WindowType"].Value == Application.WindowType.Rectangular
-                     && System.TimeSpan.Compare(Model.SetupParameters["TotalAveragingTime"].ValueTimeSpan,
+            if ((PreWeighting)model.SetupParameters["PreWeighting"].Value == PreWeight &&
+                     (Application.AveragingType)model.SetupParameters["AveragingType"].Value == Application.AveragingType.Linear &&
+                     (Application.WindowType)model.SetupParameters["WindowType"].Value == Application.WindowType.Rectangular
+                     && System.TimeSpan.Compare(model.SetupParameters["TotalAveragingTime"].ValueTimeSpan,
                                                                AvgTimeWithOutBackgroundNoise) > 0 // SW00145294, fix, parameter's default can't be trusted so avoid using them
                 )
             {
@@ -1785,8 +1780,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // The question is asked only while tone assessment is enabled and the dialog is
                 // not suppressed. Otherwise DefaultSetupAction stays None and nothing is reset.
                 if (isChkBoxClicked == true && (Application.ToneAssessmentState)this.Model.SetupParameters["ToneAssessmentStatus"].Value == Application.ToneAssessmentState.ToneAssessmentEnable)
-                    DefaultSetupAction = model.QueryUser(Model.Localization.GetString("GUI.ToneAssessmentMessages.RestoreDefaultSettings"), Application.PopUpButtons.YesNoCancel,
-                                                                     Application.PopUpSeverity.Info, Model.Localization.GetString("GUI.General.MessageBoxPrompt"));
+                    DefaultSetupAction = model.QueryUser(model.Localization.GetString("GUI.ToneAssessmentMessages.RestoreDefaultSettings"), Application.PopUpButtons.YesNoCancel,
+                                                                     Application.PopUpSeverity.Info, model.Localization.GetString("GUI.General.MessageBoxPrompt"));
                 // Yes and No both apply the defaults. No and Timeout also suppress further
                 // prompts, so a Timeout suppresses the prompt without resetting.
                 if (DefaultSetupAction == Application.PopUpAnswer.Yes)
@@ -1800,7 +1795,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (resetFlag == true)
                 {
                     PreWeighting PreWeight = PreWeighting.Invalid;
-                    IParameter standardparameter = Model.SetupParameters["ToneStandard"];
+                    IParameter standardparameter = model.SetupParameters["ToneStandard"];
 
                     switch ((Application.ToneStandard)standardparameter.Value)
                     {
@@ -1816,18 +1811,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     
                     // The current setup is captured before any default is written, so a cancel can
                     // restore it exactly.
-                    PostWeighting PostW = (PostWeighting)Model.SetupParameters["PostWeighting"].Value;
-                    PreWeighting PreW = (PreWeighting)Model.SetupParameters["PreWeighting"].Value;
-                    WindowType WinType = (WindowType)Model.SetupParameters["WindowType"].Value;
-                    AveragingType AvgType = (AveragingType)Model.SetupParameters["AveragingType"].Value;
-                    Scaling Scale = (Scaling)Model.SetupParameters["Scaling"].Value;
-                    FFTSpan Fspan = (FFTSpan)Model.SetupParameters["Span"].Value;
-                    FFTLines FLines = (FFTLines)Model.SetupParameters["Lines"].Value;
-                    double transCriterion = Model.SetupParameters["ToneSeekCriterion"].ValueDouble;
-                    int backGroundNoiseSpectraPriortoExceed = Model.SetupParameters["NumberOfAverageSpectra"].ValueInt32;
-                    Application.BroadBandFreqWeight BroadBandWeight = (Application.BroadBandFreqWeight)Model.SetupParameters["BroadBandFreqWeight"].Value;
+                    PostWeighting PostW = (PostWeighting)model.SetupParameters["PostWeighting"].Value;
+                    PreWeighting PreW = (PreWeighting)model.SetupParameters["PreWeighting"].Value;
+                    WindowType WinType = (WindowType)model.SetupParameters["WindowType"].Value;
+                    AveragingType AvgType = (AveragingType)model.SetupParameters["AveragingType"].Value;
+                    Scaling Scale = (Scaling)model.SetupParameters["Scaling"].Value;
+                    FFTSpan Fspan = (FFTSpan)model.SetupParameters["Span"].Value;
+                    FFTLines FLines = (FFTLines)model.SetupParameters["Lines"].Value;
+                    double transCriterion = model.SetupParameters["ToneSeekCriterion"].ValueDouble;
+                    int backGroundNoiseSpectraPriortoExceed = model.SetupParameters["NumberOfAverageSpectra"].ValueInt32;
+                    Application.BroadBandFreqWeight BroadBandWeight = (Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value;
 
-                    Application.MeasMode MeasMode = (Application.MeasMode)Model.SetupParameters["MeasurementMode"].Value;
+                    Application.MeasMode MeasMode = (Application.MeasMode)model.SetupParameters["MeasurementMode"].Value;
                     int setupParameterarrayindex = 0;
                     // Each iteration applies one step, and setupParameterarrayindex moves to the
                     // next. The final step leaves the index unchanged, so the surplus iterations
@@ -1837,43 +1832,43 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (IsCancelClicked)
                         {
                             returnValue = 2;
-                            Model.SetupParameters["MeasurementMode"].SetValue(MeasMode);//restoring the user previous settings if he selects cancel option
-                            Model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandWeight);
-                            if (!Model.SetupParameters["PreWeighting"].Undefined)
-                                Model.SetupParameters["PreWeighting"].SetValue(PreW);
-                            if (!Model.SetupParameters["PostWeighting"].Undefined)
-                                Model.SetupParameters["PostWeighting"].SetValue(PostW);
-                            Model.SetupParameters["WindowType"].SetValue(WinType);
-                            Model.SetupParameters["AveragingType"].SetValue(AvgType);
-                            Model.SetupParameters["NumberOfAverageSpectra"].SetValue(backGroundNoiseSpectraPriortoExceed);
-                            Model.SetupParameters["Scaling"].SetValue(Scale);
-                            Model.SetupParameters["Span"].SetValue(Fspan);
-                            Model.SetupParameters["Lines"].SetValue(FLines);
-                            Model.SetupParameters["ToneSeekCriterion"].SetValue(transCriterion);
+                            model.SetupParameters["MeasurementMode"].SetValue(MeasMode);//restoring the user previous settings if he selects cancel option
+                            model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandWeight);
+                            if (!model.SetupParameters["PreWeighting"].Undefined)
+                                model.SetupParameters["PreWeighting"].SetValue(PreW);
+                            if (!model.SetupParameters["PostWeighting"].Undefined)
+                                model.SetupParameters["PostWeighting"].SetValue(PostW);
+                            model.SetupParameters["WindowType"].SetValue(WinType);
+                            model.SetupParameters["AveragingType"].SetValue(AvgType);
+                            model.SetupParameters["NumberOfAverageSpectra"].SetValue(backGroundNoiseSpectraPriortoExceed);
+                            model.SetupParameters["Scaling"].SetValue(Scale);
+                            model.SetupParameters["Span"].SetValue(Fspan);
+                            model.SetupParameters["Lines"].SetValue(FLines);
+                            model.SetupParameters["ToneSeekCriterion"].SetValue(transCriterion);
                             break;
                         }
 
                         switch (setupParameterarrayindex)
                         {
                             case MM_MODE:
-                                if ((Application.MeasMode)Model.SetupParameters["MeasurementMode"].Value == Application.MeasMode.Multiple)
+                                if ((Application.MeasMode)model.SetupParameters["MeasurementMode"].Value == Application.MeasMode.Multiple)
                                 {
                                     currentTriggerState = TriggerState.Stop;
-                                    Model.SetupParameters["MeasurementMode"].SetValue(Application.MeasMode.Continuous);
+                                    model.SetupParameters["MeasurementMode"].SetValue(Application.MeasMode.Continuous);
                                 }
                                 setupParameterarrayindex = PW_WEIGHTING;
                                 break;
 
                             case PW_WEIGHTING:
-                                if ((PreWeighting)Model.SetupParameters["PreWeighting"].Value != PreWeight && !IsCancelClicked)
+                                if ((PreWeighting)model.SetupParameters["PreWeighting"].Value != PreWeight && !IsCancelClicked)
                                 {
-                                    if ((Application.BroadBandFreqWeight)Model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.ALwCLf225Hz)
-                                        Model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.AllwCFlat);
-                                    else if ((Application.BroadBandFreqWeight)Model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.ALwCLf225HzInfra20Hz)
-                                        Model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.ALwLowFAsOff);
+                                    if ((Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.ALwCLf225Hz)
+                                        model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.AllwCFlat);
+                                    else if ((Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.ALwCLf225HzInfra20Hz)
+                                        model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.ALwLowFAsOff);
                                     if (!IsCancelClicked)
                                     {
-                                        Model.SetupParameters["PreWeighting"].SetValue(PreWeight);//set 'A' as pre-weighting filter if the standard is EPNL
+                                        model.SetupParameters["PreWeighting"].SetValue(PreWeight);//set 'A' as pre-weighting filter if the standard is EPNL
                                         setupParameterarrayindex = WINDOW_TYPE;
                                         break;
                                     }
@@ -1883,12 +1878,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 break;
 
                             case WINDOW_TYPE:
-                                Model.SetupParameters["WindowType"].SetValue(Application.WindowType.Rectangular);
+                                model.SetupParameters["WindowType"].SetValue(Application.WindowType.Rectangular);
                                 setupParameterarrayindex = AVERAGING_TYPE;
                                 break;
 
                             case AVERAGING_TYPE:
-                                Model.SetupParameters["AveragingType"].SetValue(Application.AveragingType.Linear);
+                                model.SetupParameters["AveragingType"].SetValue(Application.AveragingType.Linear);
                                 setupParameterarrayindex = NOOF_SPECTRA;
                                 break;
 
@@ -1897,28 +1892,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // IsRestoreDefaultSetupRequired this gives the standard's
                                 // averaging length.
                                 if (!IsCancelClicked)
-                                    Model.SetupParameters["NumberOfAverageSpectra"].SetValue(600);
+                                    model.SetupParameters["NumberOfAverageSpectra"].SetValue(600);
                                 setupParameterarrayindex = SCALING;
                                 break;
 
                             case SCALING:
-                                Model.SetupParameters["Scaling"].SetValue(Application.Scaling.Mag);
+                                model.SetupParameters["Scaling"].SetValue(Application.Scaling.Mag);
                                 setupParameterarrayindex = SPAN;
                                 break;
 
                             case SPAN:
-                                Model.SetupParameters["Span"].SetValue(Application.FFTSpan.FreqSpan20kHz);
+                                model.SetupParameters["Span"].SetValue(Application.FFTSpan.FreqSpan20kHz);
                                 setupParameterarrayindex = LINES;
                                 break;
 
                             case LINES:
-                                Model.SetupParameters["Lines"].SetValue(Application.FFTLines.FFTLines6400);
+                                model.SetupParameters["Lines"].SetValue(Application.FFTLines.FFTLines6400);
                                 setupParameterarrayindex = TONESEEKCRITERIAN;
                                 break;
 
                             case TONESEEKCRITERIAN:
 
-                                Model.SetupParameters["ToneSeekCriterion"].SetValue(1);
+                                model.SetupParameters["ToneSeekCriterion"].SetValue(1);
                                 break;
 
                             default:
@@ -2035,7 +2030,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Reset warning
                     if (SetupChangeWarningNeeded())
                     {
-                        question = Model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
+                        question = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
                         result = model.QueryUser(question, Application.PopUpButtons.OKCancel, Application.PopUpSeverity.Problem);
 
                         if (result == Application.PopUpAnswer.Cancel)
@@ -2046,7 +2041,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (postProcessing.ToneAssessmentSpectrumType != "Proc_RefSpectrum")
                             ResetstatusIndicator();
                     }
-                    else if (Model.CurrentProject != null)
+                    else if (model.CurrentProject != null)
                     {
                         if (change == Application.ConfirmedChange.ResetOrStart ||
                             change == Application.ConfirmedChange.TriggerInputTypeOnly)
@@ -2073,12 +2068,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // No reset warning
                     if (SetupChangeWarningNeeded())
                     {
-                        string message; message = Model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
+                        string message; message = model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
                         model.ShowMessage(message, Application.PopUpSeverity.Problem,5);
 
                         return false;
                     }
-                    else if (Model.CurrentProject != null)
+                    else if (model.CurrentProject != null)
                     {
                         if (change == Application.ConfirmedChange.ResetOrStart ||
                             change == Application.ConfirmedChange.TriggerInputTypeOnly)
@@ -2117,7 +2112,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         return true;
                     }
 
-                    string message1 = Model.Localization.GetString(message2);
+                    string message1 = model.Localization.GetString(message2);
 
 
                     model.ShowMessage(message1, Application.PopUpSeverity.Problem);
@@ -2135,7 +2130,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case Application.ConfirmedChange.TimeZoneChange: text1 = "GUI.Warning.NoTimeZoneChangeWhenMeasuring"; break;
                         }
 
-                        string text2 = Model.Localization.GetString(text1);
+                        string text2 = model.Localization.GetString(text1);
                         model.ShowMessage(text2, Application.PopUpSeverity.Problem);
                         return false;
                     }
@@ -2170,7 +2165,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // by default, give it 2.0MB (1 min 20 sec of recording); also pads with 5% in case of configurations with small disk space
                 model.SystemParameters["AvailableSpace"].ValueInt64 = model.CurrentDevice.AvailableSpace;
-                if ((SoundRecordingMode)Model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Disabled)
+                if ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Disabled)
                 {
                     requiredFreeSpace = MINAVAILABLESPACEWITHSOUND;
                 }
@@ -2228,10 +2223,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             IsRunning())
             {
                 if ((stateMachine.CurrentState == MeasurementStateMachine.States.WaitForTrigger &&
-                    ((int)Model.OutputParameters["CurrentTrigger"].ValueInt32 <= 0)) ||
+                    ((int)model.OutputParameters["CurrentTrigger"].ValueInt32 <= 0)) ||
                     (stateMachine.CurrentState == MeasurementStateMachine.States.Paused &&
-                    Application.MeasMode.Multiple == (Application.MeasMode)Model.SetupParameters["MeasurementMode"].Value &&
-                    (int)Model.OutputParameters["CurrentTrigger"].ValueInt32 <= 0))
+                    Application.MeasMode.Multiple == (Application.MeasMode)model.SetupParameters["MeasurementMode"].Value &&
+                    (int)model.OutputParameters["CurrentTrigger"].ValueInt32 <= 0))
                 {
                     WarningNeeded = false;
                 }
@@ -2263,9 +2258,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (parameterName)
             {
 
-                case "FFTYAxisScaleCounterName": Model.SetupParameters["FFTYAxisScaleCounter"].SetValue(parameterValue); break;
-                case "FFTYAxisZoomInCounterName": Model.SetupParameters["FFTYAxisZoominCounter"].SetValue(parameterValue); break;
-                case "FFTYAxisLinLogName": Model.SetupParameters["IsFFTYAxisLinear"].SetValue(parameterValue); break;
+                case "FFTYAxisScaleCounterName": model.SetupParameters["FFTYAxisScaleCounter"].SetValue(parameterValue); break;
+                case "FFTYAxisZoomInCounterName": model.SetupParameters["FFTYAxisZoominCounter"].SetValue(parameterValue); break;
+                case "FFTYAxisLinLogName": model.SetupParameters["IsFFTYAxisLinear"].SetValue(parameterValue); break;
 
             }
 
@@ -2279,8 +2274,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (parameterName)
             {
 
-                case "FFTYAxisMaxValName": Model.SetupParameters["YAxisMaxValueOfBothGraphs"].SetValue((double)parameterValue); break;
-                case "FFTYAxisMinValName": Model.SetupParameters["YAxisMinValueOfBothGraphs"].SetValue((double)parameterValue); break;
+                case "FFTYAxisMaxValName": model.SetupParameters["YAxisMaxValueOfBothGraphs"].SetValue((double)parameterValue); break;
+                case "FFTYAxisMinValName": model.SetupParameters["YAxisMinValueOfBothGraphs"].SetValue((double)parameterValue); break;
 
             }
         }
@@ -2293,9 +2288,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (parameterName)
             {
 
-                case "FFTYAxisAutoZoomedName": Model.SetupParameters["FFTYAxisAutoZoomed"].SetValue(parameterValue); break;
-                case "FFTYAxisAutoScaledName": Model.SetupParameters["FFTYAxisAutoScaled"].SetValue(parameterValue); break;
-                case "IsFFTXAxisLogName": Model.SetupParameters["IsFFTXAxisLog"].SetValue(parameterValue); break;
+                case "FFTYAxisAutoZoomedName": model.SetupParameters["FFTYAxisAutoZoomed"].SetValue(parameterValue); break;
+                case "FFTYAxisAutoScaledName": model.SetupParameters["FFTYAxisAutoScaled"].SetValue(parameterValue); break;
+                case "IsFFTXAxisLogName": model.SetupParameters["IsFFTXAxisLog"].SetValue(parameterValue); break;
 
             }
 
@@ -2336,12 +2331,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Same as Paused
                     case MeasurementStateMachine.States.Error:
                         outputParameters["MeasState"].Value = Application.States.Paused;
-                        Model.CurrentUser.LastMeasState = Application.States.Paused;
+                        model.CurrentUser.LastMeasState = Application.States.Paused;
                         break;
 
                     case MeasurementStateMachine.States.Halted:
                         outputParameters["MeasState"].Value = Application.States.Paused;
-                        Model.CurrentUser.LastMeasState = Application.States.Paused;
+                        model.CurrentUser.LastMeasState = Application.States.Paused;
                         break;
 
                     case MeasurementStateMachine.States.Paused:
@@ -2351,29 +2346,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (fftDisplayBuffer.ElapsedTime == 0)
                         {
                             outputParameters["MeasState"].Value = Application.States.Paused;
-                            Model.CurrentUser.LastMeasState = Application.States.Paused;
+                            model.CurrentUser.LastMeasState = Application.States.Paused;
                         }
                         else
                         {
                             outputParameters["MeasState"].Value = Application.States.Pending;
-                            Model.CurrentUser.LastMeasState = Application.States.Pending;
+                            model.CurrentUser.LastMeasState = Application.States.Pending;
                         }
 
                         break;
 
                     case MeasurementStateMachine.States.Running:
                         outputParameters["MeasState"].Value = Application.States.Running;
-                        Model.CurrentUser.LastMeasState = Application.States.Running;
+                        model.CurrentUser.LastMeasState = Application.States.Running;
                         break;
 
                     case MeasurementStateMachine.States.Stored:
                         outputParameters["MeasState"].Value = Application.States.Paused; //continue button need change to pause button ..
-                        Model.CurrentUser.LastMeasState = Application.States.Paused;
+                        model.CurrentUser.LastMeasState = Application.States.Paused;
                         break;
 
                     case MeasurementStateMachine.States.WaitForTrigger:
                         outputParameters["MeasState"].Value = Application.States.WaitForTrigger;
-                        Model.CurrentUser.LastMeasState = Application.States.WaitForTrigger;
+                        model.CurrentUser.LastMeasState = Application.States.WaitForTrigger;
                         break;
                 }
             }
@@ -2463,7 +2458,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             try
             {
                 // Thin and Easy instruments ignore the voltage trigger.
-                switch (Model.InstrumentType)
+                switch (model.InstrumentType)
                 {
                     // SN10
                     case InstrumentTypes.ThinInstrument:
@@ -2473,10 +2468,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     default: // SN9
                         if (TriggerInputType.VoltageSignal == triggerInputSource)
                         {
-                            if (Application.States.Running == (Application.States)Model.OutputParameters["MeasState"].Value &&
-                                Model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)Model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
+                            if (Application.States.Running == (Application.States)model.OutputParameters["MeasState"].Value &&
+                                model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
                             {
-                                Model.Commands["Save"].Execute(new object());
+                                model.Commands["Save"].Execute(new object());
                             }
                             else
                             {
@@ -2506,12 +2501,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             try
             {
-                switch (Model.InstrumentType)
+                switch (model.InstrumentType)
                 {
                     // SN10
                     case InstrumentTypes.ThinInstrument:
                         // Thin instruments older than generation 4 ignore this event.
-                        if ((int)Model.SlmGeneration < 4)
+                        if ((int)model.SlmGeneration < 4)
                         {
                             return;
                         }
@@ -2525,10 +2520,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // pause or save does not go through.
                             ZH0666On = !ZH0666On;
 
-                            if (Application.States.Running == (Application.States)Model.OutputParameters["MeasState"].Value &&
-                                Model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)Model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
+                            if (Application.States.Running == (Application.States)model.OutputParameters["MeasState"].Value &&
+                                model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
                             {
-                                Model.Commands["Save"].Execute(new object());
+                                model.Commands["Save"].Execute(new object());
                             }
                             else
                             {
@@ -2581,7 +2576,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 // perform 'Start', but set 'running' after startup, hence not calling 'PauseContinue'
-                Application.ChannelUsed currentInput = (Application.ChannelUsed)Model.SetupParameters["ChannelUsed"].Value;
+                Application.ChannelUsed currentInput = (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
                 TChannels channel = Hardware.TChannels.cA;
                 switch (currentInput)
                 {
@@ -2604,7 +2599,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 postProcessing.CalibrationActive = true;   // not effective in PostProcessing
 
                 postProcessing.SuspendInputType = false;
-                postProcessing.InputType = Model.GetCurrentTransducer(channel).Family;
+                postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
 
                 string transducerType = GetTypeOfTransducer(channel);
                 UpdateSpectrumDisplayAndYaxisParameters(transducerType);
@@ -2612,7 +2607,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 templateModel.PostProcessingResumeUpdate(false);
                 postProcessing.SuspendTransducerParameters = false;
 
-                InputEnum currentInputSignal = (InputEnum)Model.SetupParameters["Input" + channelName].Value;
+                InputEnum currentInputSignal = (InputEnum)model.SetupParameters["Input" + channelName].Value;
                 IParameter cCLDParam = systemParameters["TransducerIsCCLDPowered" + channelName];
                 bool currentCCLD = cCLDParam.ValueBoolean;
 
@@ -2623,7 +2618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // if the transducer is CCLD powered, display a warning message
                             if (currentCCLD)
                             {
-                                PopUpAnswer result = model.QueryUser(Model.Localization.GetString("GUI.Warning.CCLDCalibration"),
+                                PopUpAnswer result = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCalibration"),
                                                                      Application.PopUpButtons.OKCancel,
                                                                      Application.PopUpSeverity.Problem);
 
@@ -2655,7 +2650,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Init is true while the calibration settings are written, so their change
                 // handlers do not ask for confirmation or reset the measurement.
                 Init = true;
-                calibration.TransducerFamily = Model.GetCurrentTransducer(channel).Family;
+                calibration.TransducerFamily = model.GetCurrentTransducer(channel).Family;
                 CalibrationSettings(true);
                 Init = false;
 
@@ -2737,7 +2732,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         */
         protected void CalibrationSettings(bool storeCurrentSettings)
         {
-            Application.ChannelUsed currentInput = (Application.ChannelUsed)Model.SetupParameters["ChannelUsed"].Value;
+            Application.ChannelUsed currentInput = (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
             TChannels channel = Hardware.TChannels.cA;
             switch (currentInput)
             {
@@ -2754,7 +2749,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             string channelName = Model.ChannelName(channel);
-            inputSignal = (InputEnum)Model.SetupParameters["Input" + channelName].Value;
+            inputSignal = (InputEnum)model.SetupParameters["Input" + channelName].Value;
 
             switch (inputSignal)
             {
@@ -2771,7 +2766,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // do we register a problem here?
-            if (Model.GetCurrentTransducer(channel) == null)
+            if (model.GetCurrentTransducer(channel) == null)
             {
                 throw new InvalidOperationException(string.Format("MeasurementMachineFFT.CalibrationSettings - unknown transducer serial no: '{0}'", transducer.SerialNo));
             }
@@ -2783,11 +2778,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // preparing measurement framework for calibration measurement and
                 // setting up sound/vibration recording for a new calibration session
-                oldBroadBandFreqWeightParameter = (Application.BroadBandFreqWeight)Model.SetupParameters["BroadBandFreqWeight"].Value;
+                oldBroadBandFreqWeightParameter = (Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value;
                 oldStopModeParameter = frontend.Settings.PresetTimeMode;
-                oldSensitivityParameter = Model.SetupParameters["Sensitivity" + channelName].ValueSingle;
+                oldSensitivityParameter = model.SetupParameters["Sensitivity" + channelName].ValueSingle;
 
-                switch (Model.GetCurrentTransducer(channel).Family)
+                switch (model.GetCurrentTransducer(channel).Family)
                 {
                     case FamilyEnum.VdtMeasurement:
                         oldAccelerometerType = frontend.Settings.GetAccelerometerType(channel);
@@ -2801,18 +2796,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 oldHighPassFilter = frontend.Settings.GetHighPassFilter(channel);
-                oldSoundRecordingMode = (Application.SoundRecordingMode)Model.SetupParameters["SoundRecordingMode"].Value;
+                oldSoundRecordingMode = (Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value;
 
-                Model.SetupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Disabled;
+                model.SetupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Disabled;
 
                 if (inputSignal == InputEnum.TopSocket && calibrator.CalibratorType == PersistentDataCalibratorType.Ext162)
                 {
                     calibration.FrequencyWeight = Application.FreqWeight.A;
-                    Model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.ALwLowFAsOff;     // 'A' -> 'z'
+                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.ALwLowFAsOff;     // 'A' -> 'z'
                     calibration.AutomaticCalibration = true;
 
-                    if (Model.GetCurrentTransducer(channel) is IPersistentDataMicrophoneTransducer &&
-                            ((IPersistentDataMicrophoneTransducer)Model.GetCurrentTransducer(channel)).IsFreeField)
+                    if (model.GetCurrentTransducer(channel) is IPersistentDataMicrophoneTransducer &&
+                            ((IPersistentDataMicrophoneTransducer)model.GetCurrentTransducer(channel)).IsFreeField)
                     {
                         // Free-field microphones are calibrated 0.15 dB below the calibrator level
                         // to correct for the pressure-response difference.
@@ -2823,17 +2818,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         calibration.CalibratorLevel = calibrator.ReferenceLevel;
                     }
                 }
-                else if (Model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                else if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
                 {
                     calibration.AutomaticCalibration = false;
                     calibration.CalibratorLevel = calibrator.ReferenceLevel;
                     calibration.FrequencyWeight = Application.FreqWeight.A;
-                    Model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.ALwLowFAsOff;             // 'A' -> 'z'
+                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.ALwLowFAsOff;             // 'A' -> 'z'
                 }
                 else
                 {
                     calibration.FrequencyWeight = Application.FreqWeight.Z;
-                    Model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.AllwCFlat;
+                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.AllwCFlat;
                     calibration.AutomaticCalibration = false;
                     calibration.CalibratorLevel = vibrationUnitConversionScaled.GetdBValueFromAcc(calibrator.ReferenceLevel);
                 }
@@ -2841,23 +2836,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 frontend.Settings.PresetTimeMode = Hardware.TOnOff.Off;
 
                 // setting sensitivity value for the dB reference value in full scale mic/acc calibration
-                Model.SetupParameters["Sensitivity" + channelName].ValueSingle = (float)Model.GetCurrentTransducer(channel).NominalSensitivity;
+                model.SetupParameters["Sensitivity" + channelName].ValueSingle = (float)model.GetCurrentTransducer(channel).NominalSensitivity;
 
-                if (Model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
                 {
                     frontend.Settings.SetMicrophoneType(channel, Application.MicrophoneType.Inverted);
                     // Same dB conversion as SensitivityAfterChangeHandlerDerived: 93.98 dB
                     // reference for microphones, 120 dB for others.
-                    calibration.CurrentSensitivity = (93.98 - 20 * System.Math.Log10(Model.GetCurrentTransducer(channel).NominalSensitivity));
+                    calibration.CurrentSensitivity = (93.98 - 20 * System.Math.Log10(model.GetCurrentTransducer(channel).NominalSensitivity));
                 }
                 else
                 {
-                    if (FamilyEnum.VdtMeasurement == Model.GetCurrentTransducer(channel).Family)
+                    if (FamilyEnum.VdtMeasurement == model.GetCurrentTransducer(channel).Family)
                     {
                         frontend.Settings.SetAccelerometerType(channel, Application.AccelerometerType.Standard);
                     }
 
-                    calibration.CurrentSensitivity = 120 - 20 * System.Math.Log10(Model.GetCurrentTransducer(channel).NominalSensitivity);
+                    calibration.CurrentSensitivity = 120 - 20 * System.Math.Log10(model.GetCurrentTransducer(channel).NominalSensitivity);
                 }
 
                 frontend.Settings.SetHighPassFilter(channel, Hardware.THpfFrequency.hz7);
@@ -2881,23 +2876,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.Stop);
                     Init = backupInit;
                     succeeded = false;
-                    Model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = oldSensitivityParameter;
-                    Model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
+                    model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = oldSensitivityParameter;
+                    model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
                     calibration.CalibrationSuccess = false;
                     calibration.CurrentCalibrationState = Application.CalibrationState.Failed;
                 }
                 else if (calibration.CurrentCalibrationState == Application.CalibrationState.OutOfRange)  // protect for HW-calibration level over max limit
                 {
-                    Model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
+                    model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
                     calibration.CalibrationSuccess = false;
                     calibration.CurrentCalibrationState = Application.CalibrationState.Failed;
                     succeeded = false;
 
-                    string str = Model.Localization.GetString("CalibrationState.Enum.Failed");
+                    string str = model.Localization.GetString("CalibrationState.Enum.Failed");
                     str += ".\r\n";
-                    if (Model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                    if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
                     {
-                        str += Model.Localization.GetString("GUI.Warning.CalibrationLevelOutOfRange");
+                        str += model.Localization.GetString("GUI.Warning.CalibrationLevelOutOfRange");
                     }
                     model.QueryUser(str, Application.PopUpButtons.OK, Application.PopUpSeverity.Warning);
 
@@ -2908,7 +2903,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else if (calibrationHistory.InitialCalibration != null && inputSignal == InputEnum.TopSocket &&
                               calibrationHistory.InitialCalibration.Input == InputEnum.TopSocket &&
-                                   Model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                                   model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
                 {
                     double initialSensitivity = calibrationHistory.InitialCalibration.Sensitivity;
                     initialSensitivity = 93.98 - 20 * System.Math.Log10(initialSensitivity);
@@ -2917,14 +2912,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (calibration.CalculatedSensitivity > initialSensitivity + 1.5 ||
                                 calibration.CalculatedSensitivity < initialSensitivity - 1.5)
                     {
-                        Model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
+                        model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
                         calibration.CalibrationSuccess = false;
                         calibration.CurrentCalibrationState = Application.CalibrationState.Failed;
                         succeeded = false;
 
-                        string str = Model.Localization.GetString("CalibrationState.Enum.Failed");
+                        string str = model.Localization.GetString("CalibrationState.Enum.Failed");
                         str += ".\r\n";
-                        str += Model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
+                        str += model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
 
                         model.QueryUser(str, Application.PopUpButtons.OK, Application.PopUpSeverity.Warning);
 
@@ -2938,11 +2933,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // ask context questions: 'If succeeded'
                 if (succeeded)
                 {
-                    IParameter parameter = Model.SystemParameters["CalibrationDeviationFromInitial" + channelName];
+                    IParameter parameter = model.SystemParameters["CalibrationDeviationFromInitial" + channelName];
                     string text1 = (parameter.UnitOutput != null && parameter.UnitOutput.UnitText != null) ?
                                         " " + parameter.UnitOutput.UnitText : "";
 
-                    IParameter parameter2 = Model.SystemParameters["CalibrationSensitivity" + channelName];
+                    IParameter parameter2 = model.SystemParameters["CalibrationSensitivity" + channelName];
                     string text4 = (parameter2.UnitOutput != null && parameter2.UnitOutput.UnitText != null) ?
                                         " " + parameter2.UnitOutput.UnitText : "";
 
@@ -2953,7 +2948,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     sensitivityParameter.Unit = parameter2.Unit;
                     sensitivityParameter.UnitOutput = parameter2.UnitOutput;
 
-                    if (Model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                    if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
                     {
                         // Inverse of the dB conversion. A calculated 120.0 dB on a microphone
                         // gives 10^((93.98−120)/20) ≈ 0.05.
@@ -2966,21 +2961,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     sensitivityParameter.SetValue(newSensitivity);
 
-                    question = string.Format(CultureInfo.InvariantCulture, Model.Localization.GetString("GUI.Calibration.NewSensitivity"), sensitivityParameter.Text("f2"));
+                    question = string.Format(CultureInfo.InvariantCulture, model.Localization.GetString("GUI.Calibration.NewSensitivity"), sensitivityParameter.Text("f2"));
                     question += text4 + "\r\n";
 
                     double deviation = 0;
                     // A positive deviation means the transducer became more sensitive. For
                     // example, 0.05 → 0.056 gives about +0.98 dB.
                     deviation = 20 * System.Math.Log10(newSensitivity / oldSensitivityParameter);
-                    question += string.Format(XThread.CurrentThread.CurrentCulture, Model.Localization.GetString("GUI.Calibration.Deviation"), deviation);
+                    question += string.Format(XThread.CurrentThread.CurrentCulture, model.Localization.GetString("GUI.Calibration.Deviation"), deviation);
                     question += text1 + "\r\n\r\n";
-                    question += Model.Localization.GetString("GUI.Calibration.AcceptCalibration");
+                    question += model.Localization.GetString("GUI.Calibration.AcceptCalibration");
 
                     // The candidate sensitivity is applied before the question is asked. A No
                     // answer puts the saved value back.
-                    Model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = newSensitivity;
-                    Model.SetupParameters["Sensitivity" + channelName].ValueSingle = newSensitivity;
+                    model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = newSensitivity;
+                    model.SetupParameters["Sensitivity" + channelName].ValueSingle = newSensitivity;
 
                     PopUpAnswer result = model.QueryUser(question, Application.PopUpButtons.YesNo, Application.PopUpSeverity.Info);
 
@@ -2991,13 +2986,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (result == Application.PopUpAnswer.Yes)
                     {
-                        Model.SetupParameters["Sensitivity" + channelName].ValueSingle = newSensitivity;
+                        model.SetupParameters["Sensitivity" + channelName].ValueSingle = newSensitivity;
                         calibration.CalibrationSuccess = true;
                         calibration.CurrentCalibrationState = Application.CalibrationState.Successfull;
                     }
                     else
                     {
-                        Model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
+                        model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
                         calibration.CalibrationSuccess = false;
                         calibration.CurrentCalibrationState = Application.CalibrationState.Rejected;
                     }
@@ -3007,10 +3002,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // This restore runs after every calibration outcome, including failure and rejection.
             postProcessing.SuspendUpdate = false;
 
-            Model.SetupParameters["BroadBandFreqWeight"].Value = oldBroadBandFreqWeightParameter;
+            model.SetupParameters["BroadBandFreqWeight"].Value = oldBroadBandFreqWeightParameter;
             frontend.Settings.PresetTimeMode = oldStopModeParameter;
 
-            switch (Model.GetCurrentTransducer(channel).Family)
+            switch (model.GetCurrentTransducer(channel).Family)
             {
                 case FamilyEnum.VdtMeasurement:
                     frontend.Settings.SetAccelerometerType(channel, oldAccelerometerType);
@@ -3024,7 +3019,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             frontend.Settings.SetHighPassFilter(channel, oldHighPassFilter);
-            Model.SetupParameters["SoundRecordingMode"].Value = oldSoundRecordingMode;
+            model.SetupParameters["SoundRecordingMode"].Value = oldSoundRecordingMode;
         }
 
         public override void CreateSetMeasurementOutputs(bool measurementsSupported)
@@ -3203,10 +3198,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // store parameter to the framework
                     ((Application.SettingsFFT)frontend.Settings).TriggerType = (short)triggerType.GetHashCode();
 
-                    IParameter level = Model.SetupParameters["Level"];
-                    IParameter externalLevel = Model.SetupParameters["ExternalLevel"];
-                    IParameter tacho = Model.SetupParameters["Tacho"];
-                    IParameter pullUp = Model.SetupParameters["PullUp"];
+                    IParameter level = model.SetupParameters["Level"];
+                    IParameter externalLevel = model.SetupParameters["ExternalLevel"];
+                    IParameter tacho = model.SetupParameters["Tacho"];
+                    IParameter pullUp = model.SetupParameters["PullUp"];
                     IParameter hysterisis = setupParameters["Hysterisis"];
 
                     postProcessing.UpdateUnit();
@@ -3314,14 +3309,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                 case ParameterChange.Undefined:
-                    IParameter triggerType = Model.SetupParameters["TriggerType"];
-                    IParameter pullUp = Model.SetupParameters["PullUp"];
+                    IParameter triggerType = model.SetupParameters["TriggerType"];
+                    IParameter pullUp = model.SetupParameters["PullUp"];
 
                     if ((Application.TachoEnable)parameter.Value == Application.TachoEnable.EnableTachoOverride)
                     {
                         // MinValue marks the RPM outputs as unavailable while tacho is overridden.
-                        Model.OutputParameters["Proc_LRPM"].SetValue(Double.MinValue);
-                        Model.OutputParameters["Proc_IRPM"].SetValue(Double.MinValue);
+                        model.OutputParameters["Proc_LRPM"].SetValue(Double.MinValue);
+                        model.OutputParameters["Proc_IRPM"].SetValue(Double.MinValue);
 
                         if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                         {
@@ -3335,7 +3330,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                         }
 
-                        Model.SetupParameters["GearRatio"].Enabled = false;
+                        model.SetupParameters["GearRatio"].Enabled = false;
                     }
                     else if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
@@ -3346,13 +3341,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             UpdateTachoParameters();
                         }
 
-                        Model.SetupParameters["GearRatio"].Enabled = true;
+                        model.SetupParameters["GearRatio"].Enabled = true;
 
                         ProcessLRPM();
 
                         // Must come after UpdateTachoParameters and ProcessLRPM, so IRPM uses the
                         // current gear ratio.
-                        Model.OutputParameters["Proc_IRPM"].SetValue(ProcessIRPM(Model.OutputParameters["Raw_IRPM"].ValueDouble));        // must be run after 'gearRatio' handling
+                        model.OutputParameters["Proc_IRPM"].SetValue(ProcessIRPM(model.OutputParameters["Raw_IRPM"].ValueDouble));        // must be run after 'gearRatio' handling
                     }
 
                     if (measurementsSupported)
@@ -3387,7 +3382,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Zero or negative ratios are rejected before the reset confirmation is asked.
                     if (gearRatio <= 0)
                     {
-                        string message = Model.Localization.GetString("GUI.Warning.InvalidGearRatio");
+                        string message = model.Localization.GetString("GUI.Warning.InvalidGearRatio");
                         model.QueryUser(message, Application.PopUpButtons.OK, Application.PopUpSeverity.Problem);
                         eventArgs.Fail = true;    // fail param change
                     }
@@ -3590,7 +3585,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Value:
                 case ParameterChange.Undefined:
                     // skip tacho handling though
-                    IParameter triggerType = Model.SetupParameters["TriggerType"];
+                    IParameter triggerType = model.SetupParameters["TriggerType"];
 
                     if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value &&
                          Application.TriggerType.Internal == (Application.TriggerType)triggerType.Value &&
@@ -3628,7 +3623,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Undefined:
                     double extlevel = 0;
                     // skip tacho handling though
-                    IParameter triggerType = Model.SetupParameters["TriggerType"];
+                    IParameter triggerType = model.SetupParameters["TriggerType"];
 
                     if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
@@ -3939,7 +3934,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if ((Application.ToneAtCursorState)parameter.Value == Application.ToneAtCursorState.ToneAtCursorEnable)
                     {
-                        frontend.Settings.ToneGeneratorLevel = (float)Model.SetupParameters["Gain"].Value;
+                        frontend.Settings.ToneGeneratorLevel = (float)model.SetupParameters["Gain"].Value;
                         frontend.Settings.GeneratorSignalInHeadphone = true;
 
                     }
@@ -3991,7 +3986,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
+                    model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
                     postProcessing.Standard = (Application.ToneStandard)parameter.Value;
                     postProcessing.toneAssessmentPerformedOnGraph = 0; //initializing the Tone Assessment Performed reference to zero, so that the setup changes invokes a tone assessment. 
                     DoToneAssessment();
@@ -4015,7 +4010,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
+                    model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
                     postProcessing.toneAssessmentPerformedOnGraph = 0; //initializing the Tone Assessment Performed reference to zero, so that the setup changes invokes a tone assessment. 
                     DoToneAssessment();
                     SetupParameterNotCriticalChanged(true);
@@ -4040,7 +4035,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                     channel = TChannels.cA;
-                    switch ((Application.ChannelUsed)(int)Model.SetupParameters["ChannelUsed"].Value)
+                    switch ((Application.ChannelUsed)(int)model.SetupParameters["ChannelUsed"].Value)
                     {
                         case Application.ChannelUsed.Cable1:
                             channel = TChannels.cA;
@@ -4054,7 +4049,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             throw new NotImplementedException();
                     }
                     // Tone assessment is forced off for any transducer that is not a microphone.
-                    if (Model.GetCurrentTransducer(channel).Family != FamilyEnum.MicPhone)
+                    if (model.GetCurrentTransducer(channel).Family != FamilyEnum.MicPhone)
                     {
                         parameter.SetValue(Application.ToneAssessmentState.ToneAssessmentDiabled);
 
@@ -4066,9 +4061,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                        
                         SetupParameterNotCriticalChanged(true);
                         
-                        if ((bool)Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value)
+                        if ((bool)model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value)
                         {
-                            Model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
+                            model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;
                         }
                         DoToneAssessment();
                     }
@@ -4091,7 +4086,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             soundRecordingBlock.PostRecordingOffset = 1;
 
             //if ONLINEIMAGICA support is disabled then remove ONLINEIMAGICA option
-            if (Model.InstrumentType != InstrumentTypes.OnlineInstrument)
+            if (model.InstrumentType != InstrumentTypes.OnlineInstrument)
             {
                 record = parameter.List[(int)SoundRecordingMode.OnlyWhenOnline];
                 parameter.List.Remove(record);
@@ -4256,7 +4251,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Substring(9) strips the 9-character "TOTAL_RMS" prefix to get the window
                         // number, 1..10.
                         winnumber = short.Parse(parameter.Name.Substring(9));
-                        Model.OutputParameters["ToleranceResult" + winnumber].SetValue(postProcessing.CalculateToleranceResultForDeltaWindow(winnumber, parameter.ValueDouble));
+                        model.OutputParameters["ToleranceResult" + winnumber].SetValue(postProcessing.CalculateToleranceResultForDeltaWindow(winnumber, parameter.ValueDouble));
                         postProcessing.CalculateOverallAndPersistentResults(IsRunning(), fftDisplayBuffer.LatchedToleranceResultInput[0]);
                         break;
                     }

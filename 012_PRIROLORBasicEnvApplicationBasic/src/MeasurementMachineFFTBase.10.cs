@@ -1,29 +1,9 @@
 using System;
-using PRIROLOR.Platform.DiskToolsWrapper;
 using PRIROLOR.Platform;
-using PRIROLOR.Platform.Serialization;
-using PRIROLOR.Platform.Serialization.Migration;
-using Localization;
-using PRIROLOR.BasicEnv.Analysis;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.DataFormat.Model.DataDescriptors;
-using PRIROLOR.BasicEnv.DataFormat;
-using PRIROLOR.BasicEnv.Analysis.FFT;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Hardware.Model;
-using PRIROLOR.BasicEnv.Hardware.BrownBoardIO;
-using PRIROLOR.BasicEnv.Hardware.BrownBoardIO.RPM;
-using PRIROLOR.BasicEnv.Hardware.BrownBoardIO.Frontend_Wrapper;
-using PRIROLOR.BasicEnv.Hardware.BrownBoardIO.SystemInfo;
-using PRIROLOR.BasicEnv.Hardware.Generator;
-using PRIROLOR.BasicEnv.PhysicalUnits;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.Toleranceassessment;
-using PRIROLOR.BasicEnv.Application.Options;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Serialization.ConfigurationAttributes;
-using PRIROLOR.Platform.Serialization.Migration.Log;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
@@ -46,7 +26,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             bool toleranceSetupChanged = false;
 
             // Per-window changes are ignored unless tolerance is assessed for windows.
-            ToleranceFor toleranceFor = (ToleranceFor)Model.SetupParameters["ToleranceFor"].Value;
+            ToleranceFor toleranceFor = (ToleranceFor)model.SetupParameters["ToleranceFor"].Value;
 
             if (toleranceFor == ToleranceFor.Windows)
             {
@@ -56,7 +36,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Stored keys are the base name plus the window number, so window 3 reads
                         // "ToleranceCheck3". The unboxing casts require NewValue to hold exactly
                         // the stored type, otherwise they throw InvalidCastException.
-                        if ((ToleranceCheck)Model.SetupParameters["ToleranceCheck" + winNumber].Value
+                        if ((ToleranceCheck)model.SetupParameters["ToleranceCheck" + winNumber].Value
                                                     == (ToleranceCheck)eventArgs.NewValue)
                         {
                         }
@@ -65,14 +45,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // This reads the window's current tolerance value, not the pending
                             // one, so a check change counts only for a window that is already a
                             // single-frequency window.
-                            if (((ToleranceValue)Model.SetupParameters["ToleranceValue" + winNumber].Value)
+                            if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
                                                                             == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
                                 toleranceSetupChanged = true;
                         }
                         break;
 
                     case "ToleranceValue":
-                        if ((ToleranceValue)Model.SetupParameters["ToleranceValue" + winNumber].Value
+                        if ((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value
                                                             == (ToleranceValue)eventArgs.NewValue)
                         {
                         }
@@ -88,26 +68,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // "TopFrequency" maps to the frequency-range upper limit, while
                         // "UpperLimit" further down maps to the window's level limit. The two
                         // pairs must not be swapped.
-                        if ((float)Model.SetupParameters["ToleranceFreqRangeUpperLimit" + winNumber].Value
+                        if ((float)model.SetupParameters["ToleranceFreqRangeUpperLimit" + winNumber].Value
                                                             == (float)eventArgs.NewValue)
                         {
                         }
                         else
                         {
-                            if (((ToleranceValue)Model.SetupParameters["ToleranceValue" + winNumber].Value)
+                            if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
                                                                             == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
                                 toleranceSetupChanged = true;
                         }
                         break;
 
                     case "BottomFrequency":
-                        if ((float)Model.SetupParameters["ToleranceFreqRangeLowerLimit" + winNumber].Value
+                        if ((float)model.SetupParameters["ToleranceFreqRangeLowerLimit" + winNumber].Value
                             == (float)eventArgs.NewValue)
                         {
                         }
                         else
                         {
-                            if (((ToleranceValue)Model.SetupParameters["ToleranceValue" + winNumber].Value)
+                            if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
                                                                             == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
                                 toleranceSetupChanged = true;
                         }
@@ -115,26 +95,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         break;
 
                     case "UpperLimit":
-                        if ((double)Model.SetupParameters["ToleranceWindowUpperLimit" + winNumber].Value
+                        if ((double)model.SetupParameters["ToleranceWindowUpperLimit" + winNumber].Value
                             == (double)eventArgs.NewValue)
                         {
                         }
                         else
                         {
-                            if (((ToleranceValue)Model.SetupParameters["ToleranceValue" + winNumber].Value)
+                            if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
                                                                             == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
                                 toleranceSetupChanged = true;
                         }
                         break;
 
                     case "LowerLimit":
-                        if ((double)Model.SetupParameters["ToleranceWindowLowerLimit" + winNumber].Value
+                        if ((double)model.SetupParameters["ToleranceWindowLowerLimit" + winNumber].Value
                             == (double)eventArgs.NewValue)
                         {
                         }
                         else
                         {
-                            if (((ToleranceValue)Model.SetupParameters["ToleranceValue" + winNumber].Value)
+                            if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
                                                                             == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
                                 toleranceSetupChanged = true;
                         }
@@ -157,15 +137,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Read before knowing whether it is needed, so the "ToleranceSetupBatchMode" key
                 // must exist whenever measurements are supported.
                 bool ToleranceSetupBatchMode =
-                    (bool)Model.SetupParameters["ToleranceSetupBatchMode"].Value;
+                    (bool)model.SetupParameters["ToleranceSetupBatchMode"].Value;
 
                 if (HasSetupChanged(changedParameter, winNumber, eventArgs))
                 {
                     // A restart matters only if a measurement has already run (non-zero elapsed
                     // time) and peak averaging is active; in every other case the change goes
                     // through with no prompt and false is returned.
-                    if ((Model.OutputParameters["ElapsedTime"].ValueTimeSpan.Ticks != 0)  &&
-                        ((AveragingType)Model.SetupParameters["AveragingType"].Value == AveragingType.Peak))
+                    if ((model.OutputParameters["ElapsedTime"].ValueTimeSpan.Ticks != 0)  &&
+                        ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Peak))
                     {
                         if (ToleranceSetupBatchMode && SetupChangeWarningNeeded())
                         {
@@ -297,8 +277,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // These two are reached through Model.OutputParameters, not the
                     // outputParameters field used elsewhere here.
-                    Model.OutputParameters["Raw_LRPM"].AfterChange -= LatchedRPM_AfterChangeHandler;
-                    Model.OutputParameters["Raw_IRPM"].AfterChange -= InstantaneousRPM_AfterChangeHandler;
+                    model.OutputParameters["Raw_LRPM"].AfterChange -= LatchedRPM_AfterChangeHandler;
+                    model.OutputParameters["Raw_IRPM"].AfterChange -= InstantaneousRPM_AfterChangeHandler;
 
 
                     outputParameters["FullScaleLevel"].
@@ -343,7 +323,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     postProcessing.Dispose();
 
-                    Model.OutputParameters["LACF"].AfterChange -= LACFAfterChangeHandler;
+                    model.OutputParameters["LACF"].AfterChange -= LACFAfterChangeHandler;
                 }
                 // Called after all unhooking and the generator stop, so the base class releases
                 // its resources last.

@@ -6,7 +6,6 @@ using PRIROLOR.Platform.Data;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.Platform.Environment.Application;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -2,12 +2,8 @@ using System;
 using System.Linq;
 using System.Text;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.DataTypes;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Statemachine;
 using System.Timers;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.Data.ProcessingEngine;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

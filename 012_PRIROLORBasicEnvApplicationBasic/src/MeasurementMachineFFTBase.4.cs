@@ -1,12 +1,9 @@
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.DataModels;
 using PRIROLOR.Platform.Utility;
 using System;
 using System.Linq;
-using PRIROLOR.BasicEnv.Platform.Utility;
-using PRIROLOR.Platform.Data.Transformations;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

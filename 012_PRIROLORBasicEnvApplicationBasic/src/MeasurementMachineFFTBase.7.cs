@@ -7,7 +7,6 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.PostProcessingDataTypes;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Utility;
 using PRIROLOR.BasicEnv.Application.BasicEnv;

@@ -4,7 +4,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using PRIROLOR.Platform.Utility;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
     using System.Collections.Generic;
-using PRIROLOR.Platform.Utility.DataTypes;
 
     /// <summary>
     /// Basic functionality of the 2270-J FFT measurement.

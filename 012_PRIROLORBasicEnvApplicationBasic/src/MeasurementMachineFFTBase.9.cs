@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PRIROLOR.BasicEnv.DataStructures;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -2,13 +2,9 @@ using System;
 
 using PRIROLOR.BasicEnv.Hardware ;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Types;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.DataTypes;
-using h = PRIROLOR.BasicEnv.Debug.Helper;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
-using PRIROLOR.Platform.Calculations;
 using SC = System.Collections.Generic;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -2,17 +2,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
     #region Using Directives (alphabetic)
 
-    using Localization;
 
-    using PRIROLOR.BasicEnv.Frontend2270Wrapper;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Hardware.Wrapper;
     
-    using Platform.DataDescriptor;
     using Platform.Storage;
     using Platform.Utility;
 
-    using Win32.Multimedia.Native;
 
     using System;
 

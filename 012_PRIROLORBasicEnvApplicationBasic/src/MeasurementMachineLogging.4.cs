@@ -6,7 +6,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using Tools = PRIROLOR.Platform.Tools;
     using PRIROLOR.Platform.Utility;
     using PRIROLOR.Platform.Data;
-    using PRIROLOR.Platform.Data.Serialization;
     using PRIROLOR.Platform.Tools;
 
     internal partial class MeasurementMachineLogging : MeasurementMachineSLMCPB

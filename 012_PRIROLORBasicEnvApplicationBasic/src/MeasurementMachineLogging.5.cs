@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.Platform.Utility.Threading;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

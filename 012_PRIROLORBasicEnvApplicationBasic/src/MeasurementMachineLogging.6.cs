@@ -5,7 +5,6 @@ using PRIROLOR.Platform.Storage;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Diagnostic;
 using PRIROLOR.BasicEnv.Hardware;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -4,15 +4,7 @@ using System.Threading;
 
 using PRIROLOR.Platform.Storage;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Parameter;
-using PRIROLOR.Platform.OperatingSystem;
-using PRIROLOR.Platform.Parameter.BasicEnv;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.DebugSupport;
-using PRIROLOR.Platform.Unit;
-using PRIROLOR.Platform.Frontend.Frontend2270BasicEnv;
-using PRIROLOR.Platform.Environment;
-using PRIROLOR.Platform.HAL.Application;
 
 using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 

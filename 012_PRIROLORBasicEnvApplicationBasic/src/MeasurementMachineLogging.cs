@@ -2,30 +2,9 @@ using System;
 using System.Runtime.InteropServices;
 
 using PRIROLOR.Platform;
-using PRIROLOR.Platform.Application;
 using PRIROLOR.Platform.Tools;
 using PRIROLOR.Platform.Storage;
-using PRIROLOR.Platform.Storage.Xml;
-using PRIROLOR.Platform.Statistics;
-using PRIROLOR.Platform.MaskingSounds;
-using PRIROLOR.Platform.Application.Europe;
-using PRIROLOR.Platform.DataFormat;
-using PRIROLOR.Platform.Parameter.Europe;
-using PRIROLOR.Platform.Tools.StateMachine;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Tools.Debug;
-using PRIROLOR.Platform.Serialization.Utility;
-using PRIROLOR.Platform.Frontend2270BasicEnv.Europe;
-using PRIROLOR.Platform.Messaging.Europe;
-using PRIROLOR.Platform.WatchdogWrapper.Europe;
-using PRIROLOR.Platform.DotNETWrapper;
-using PRIROLOR.Platform.DotNETWrapper.System;
-using PRIROLOR.Platform.DotNETWrapper.System.Threading;
-using PRIROLOR.Platform.DotNETWrapper.BK.Platform.Tools.Debug;
-using PRIROLOR.Platform.DotNETWrapper.BK.Platform.Parameter.Europe;
-using PRIROLOR.Platform.DotNETWrapper.System.Xml;
-using PRIROLOR.Platform.DotNETWrapper.System.Xml.Serialization;
-using PRIROLOR.Platform.DotNETWrapper.BK.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

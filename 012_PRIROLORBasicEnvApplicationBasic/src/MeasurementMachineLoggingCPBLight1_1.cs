@@ -1,9 +1,7 @@
 using System;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.UI;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.Measurements;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Storage;
 

@@ -1,17 +1,8 @@
 #define _ALLOW_PARALLELLOGGING
 using System;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Calculation;
-using PRIROLOR.BasicEnv.BasicEnvironment.DataDescriptors;
-using PRIROLOR.BasicEnv.UtilityBoard;
-using PRIROLOR.BasicEnv.Application.Audio;
-using PRIROLOR.BasicEnv.Application.Trace;
-using PRIROLOR.BasicEnv.Frontend2270Wrapper;
-using PRIROLOR.BasicEnv.Frontend2270Basic;
-using PRIROLOR.Platform.Config;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.Localization;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.BasicEnv.Storage;
 

@@ -1,24 +1,5 @@
-using PRIROLOR.Platform.Math;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.Calculations;
-using PRIROLOR.BasicEnv.Application.Calculations.PnltEpnl;
-using PRIROLOR.BasicEnv.Application.DataDescriptors;
-using PRIROLOR.BasicEnv.Application.DataFormat;
-using PRIROLOR.BasicEnv.Application.NMTStreamer;
-using PRIROLOR.BasicEnv.Application.StorageDisk;
-using PRIROLOR.BasicEnv.Application.Serialization;
-using PRIROLOR.BasicEnv.Application.Frontend2270;
-using PRIROLOR.BasicEnv.Application.FrontendS2270;
-using PRIROLOR.BasicEnv.Application.SystemInfo2270;
-using PRIROLOR.BasicEnv.Application.Debug;
-using PRIROLOR.BasicEnv.Application.DebugPrint;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.StateMachine;
-using PRIROLOR.Platform.BKWin32Wrappers.UtilityBoard;
-using PRIROLOR.Platform.BKWin32Wrappers.SerialPort;
-using PRIROLOR.Environmental.Platform.BKWin32Wrappers.Watchdog;
-using PRIROLOR.Platform.Utility.DiskTools;
 
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

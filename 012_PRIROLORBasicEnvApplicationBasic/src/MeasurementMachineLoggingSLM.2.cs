@@ -2,15 +2,8 @@ using System;
 using PRIROLOR;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.CalculationsPnltEpnl;
-using PRIROLOR.BasicEnv.Frontend2270;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Frontend2270Wrapper;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Sound;
-using PRIROLOR.BasicEnv.Localization;
-using PRIROLOR.BasicEnv.SlmSpecificDriver;
-using PRIROLOR.BasicEnv.Unit;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 

@@ -1,22 +1,9 @@
 using System;
 using System.Collections.Generic;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.CalculationsPnltEpnl;
-using PRIROLOR.BasicEnv.Application.DataDescriptor;
-using PRIROLOR.BasicEnv.Application.Log;
-using PRIROLOR.BasicEnv.Application.Localization;
-using PRIROLOR.BasicEnv.Application.Parameter;
-using PRIROLOR.Platform.Calculations;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.DataStreamer;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.Frequency;
-using PRIROLOR.Platform.HomepageWrapper;
-using PRIROLOR.Platform.Localization;
-using PRIROLOR.Platform.StorageDisk;
 using PRIROLOR.Platform.Tools;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.DiskToolsWrapper;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

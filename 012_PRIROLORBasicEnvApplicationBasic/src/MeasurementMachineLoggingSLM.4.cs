@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Platform.Model;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Application;
@@ -10,8 +9,6 @@ using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Diagnostics;
-using PRIROLOR.BasicEnv.Utility.DiskTools;
-using PRIROLOR.BasicEnv.Utility.NMTStreamer;
 using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.IO;
-using PRIROLOR.BasicEnv.Application.Data.DataTypes;
 using PRIROLOR.BasicEnv.Application;
 
 using PRIROLOR.BasicEnv.Hardware;

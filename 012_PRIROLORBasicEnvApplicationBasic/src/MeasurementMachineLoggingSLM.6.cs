@@ -6,15 +6,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     using PRIROLOR.BasicEnv.Storage;
     using PRIROLOR.Platform.Data;
-    using PRIROLOR.Platform.Data.DataTypes;
-    using PRIROLOR.Platform.Debug;
-    using PRIROLOR.Platform.StateMachine;
-    using PRIROLOR.Platform.Unit;
     using PRIROLOR.Platform.Utility;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Hardware.SLM.Services;
 
     /*!
          *  \brief

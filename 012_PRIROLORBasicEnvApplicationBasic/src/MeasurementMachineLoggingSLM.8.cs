@@ -9,7 +9,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 	/// Represents the measurement machine in case the application is running in
 	/// logging single-level measurement mode.
 	/// </summary>
-	internal class MeasurementMachineLoggingSLM : MeasurementMachineSLM, IMeasurementMachine
+	internal partial class MeasurementMachineLoggingSLM : MeasurementMachineSLM, IMeasurementMachine
 	{
 		/// <summary>
 		/// Array of open recordings holding the fast logged data.

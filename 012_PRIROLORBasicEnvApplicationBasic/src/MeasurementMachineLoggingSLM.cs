@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Text;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Data.DataFormat;
-using PRIROLOR.BasicEnv.Data.DataDescriptors;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Sound;
-using CSConvNMTStreamer;
-using StorageCSharpWrapper;
 using PRIROLOR.Platform.Data;
-using CSConvUtilityBoard;
 using STRING_LIST = System.Collections.Generic.List<string>;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -1,12 +1,5 @@
-using PRIROLOR.BasicEnv.Application.BkOs;
-using PRIROLOR.BasicEnv.Application.Localization;
-using PRIROLOR.BasicEnv.Application.Models;
-using PRIROLOR.BasicEnv.Application.BasicEnv.ParameterViewport;
-using PRIROLOR.BasicEnv.Frontend;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.EnvModel;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Exception;
 using NMTStreamer;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

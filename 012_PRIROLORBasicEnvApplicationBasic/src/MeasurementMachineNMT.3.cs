@@ -2,31 +2,17 @@ using System;
 using System.Text;
 
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.DatastoreInterface;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.HardwareInterface;
-using PRIROLOR.BasicEnv.NmtInterface;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Timing;
-using PRIROLOR.BasicEnv.UiInterface;
-using PRIROLOR.BasicEnv.UtilityBoardInterface;
-using PRIROLOR.BasicEnv.WindScreenInterface;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.Frontend;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Localization;
 using NMTStreamer;
 
-using PRIROLOR.BasicEnvironment.Frontend2270.Interfaces2270;
 
-using PRIROLOR.Platform.Data.Parameter;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.Platform.Utility.Win32.WinSockDeclaration;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 
-using PRIROLOR.Platform.Data.Types;
-using PRIROLOR.Platform.Data.Units;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

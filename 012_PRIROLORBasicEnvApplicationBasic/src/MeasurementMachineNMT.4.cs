@@ -4,26 +4,14 @@ using System.Configuration;
 using System.IO;
 using System.Text;
 using System.Threading;
-using PRIROLOR.BasicEnv.Application.Data;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Cell;
-using PRIROLOR.BasicEnv.DataFormat;
-using PRIROLOR.BasicEnv.DataTypes;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.Diagnostics;
-using PRIROLOR.BasicEnv.Localization;
-using PRIROLOR.BasicEnv.Model;
-using PRIROLOR.BasicEnv.Settings;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using BK.SoundCalc;
-using BKLocales = PRIROLOR.BasicEnv.Localization.BK;
 using Math = System.Math;
 using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 using NMTStreamer;
-using PRIROLOR.BasicEnv.Stream;
-using StorageDisk;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

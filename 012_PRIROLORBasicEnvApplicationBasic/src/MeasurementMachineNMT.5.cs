@@ -7,7 +7,6 @@ using PRIROLOR.Platform.Data;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.Localization;
 using NMTStreamer;
 using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 

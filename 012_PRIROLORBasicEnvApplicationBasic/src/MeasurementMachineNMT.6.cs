@@ -4,35 +4,17 @@ using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.Data;
-using PRIROLOR.BasicEnv.Application.DataDescriptors;
-using PRIROLOR.BasicEnv.Application.Frontend2270Basic;
-using PRIROLOR.BasicEnv.Application.Localization;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Units;
 using PRIROLOR.Platform;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using HMS=PRIROLOR.Platform.Utility.Time.HMSTimeOnly;
 
 using NMTStreamer;
-using PRIROLOR.Platform.Utility.Win32.FileHelpers;
 using System.Diagnostics;
 using System.IO;
 using System.Xml.Xsl;
-using PRIROLOR.BasicEnv.Application.Common;
-using PRIROLOR.BasicEnv.Application.CalculationsWrapper;
-using PRIROLOR.BasicEnv.Application.Serialization;
-using PRIROLOR.Platform.Win32.USB;
-using PRIROLOR.BasicEnv.Application.WatchdogWrapper;
-using PRIROLOR.BasicEnv.Application.DiskToolsWrapper;
-using PRIROLOR.BasicEnv.Application.HomepageWrapper;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.Platform.Utility.Filesystem;
-using PRIROLOR.BasicEnv.Application.SerialPortWrapper;
-using PRIROLOR.BasicEnv.Application.XmlSupport;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -5,38 +5,16 @@ using System.Collections.Generic;
 using System.Data;
 
 using NMTStreamer;
-using PRIROLOR.PCLibrary.GpsParsing;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Application.Platform;
-using PRIROLOR.BasicEnv.Domain.Utilities;
-using PRIROLOR.BasicEnv.Domain.Parameters;
-using PRIROLOR.BasicEnv.Domain.DataHandling;
-using PRIROLOR.BasicEnv.Domain.Models;
-using PRIROLOR.BasicEnv.Domain.Calculations.Parameters;
-using PRIROLOR.BasicEnv.Domain.GPS;
 using PRIROLOR.BasicEnv.Tools;
-using PRIROLOR.BasicEnv.Domain.GenericState.Contracts;
-using PRIROLOR.BasicEnv.Domain.GenericState.States;
-using NMTStreamer.Output.Settings.Data;
-using NMTStreamer.Hardware;
 
-using PRIROLOR.Platform.Core;
-using PRIROLOR.Platform.Core.Parameters;
-using PRIROLOR.Platform.Localization;
-using PRIROLOR.Platform.StateMachineFramework;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Debug;
 #endregion
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
   #region imports
 
-  using PRIROLOR.BasicEnv.Application.Platform.Licensing;
-  using PRIROLOR.BasicEnv.Domain.Hardware;
-  using PRIROLOR.BasicEnv.Domain.Localization;
-  using PRIROLOR.BasicEnv.Domain.Enums.NMT;
-  using PRIROLOR.BasicEnv.Domain.Measurements.NMT.DataOutputs;
 
   #endregion
 

@@ -8,29 +8,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
   /// <summary>
   /// Implementation of the Measurement machine shared by ReverberationTime and ReverberationTimeSLM.
   /// </summary>
-  public class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
+  public partial class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
   {
     #region Protected and private fields
-
-    /// <summary>
-    /// Reverberation time state machine
-    /// </summary>
-    protected RTMeasurementStateMachine stateMachine;
-
-    /// <summary>
-    /// From Project of an open operation
-    /// </summary>
-    IPersistentDataFunctionProject changedFromProject;
-
-    /// <summary>
-    /// Backing field for EnsembleAveraging
-    /// </summary>
-    protected EnsembleAveraging ensembleAveraging;
-
-    /// <summary>
-    /// Backing field for buildup time
-    /// </summary>
-    protected int buildUpTime;
 
     /// <summary>
     /// Descriptor category of axis descriptors

@@ -4,13 +4,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
     using System.Threading;
     using PRIROLOR.BasicEnv.Application;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Serial;
     using PRIROLOR.BasicEnv.Storage;
     using PRIROLOR.BasicEnv.Utility;
     using PRIROLOR.Platform.Utility;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-    using PRIROLOR.Platform.Utility.SystemInfo;
-    using PRIROLOR.Platform.Utility.SaveAndLoad;
 
     public partial class MeasurementMachineReverberationTime : MeasurementMachineBase,IMeasurementMachine {
 

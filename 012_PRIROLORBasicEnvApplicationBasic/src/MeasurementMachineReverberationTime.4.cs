@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility;
-using DataIO;
 using System;
-using PRIROLOR.Platform.Utility.Documents;
-using PRIROLOR.Platform.Utility.Documents.Serializers;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

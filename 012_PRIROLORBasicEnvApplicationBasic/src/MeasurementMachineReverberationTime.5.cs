@@ -1,12 +1,7 @@
 using System;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.Platform.Exceptions;
 using PRIROLOR.Platform.Utility;
-using SR = PRIROLOR.Platform.Localization.StringResource;
-using PRIROLOR.Platform.HMI;
-using DTW = PRIROLOR.Platform.DiskToolsWrapper.DiskToolsNative;
-using PRIROLOR.Frontend2270.BasicEnv;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

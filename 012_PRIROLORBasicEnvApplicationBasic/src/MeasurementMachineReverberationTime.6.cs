@@ -1,17 +1,8 @@
 using System;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Localization;
-using PRIROLOR.Platform.NMTStreamer.NMTStreamer;
-using PRIROLOR.Platform.StateMachine;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Parameter;
-using PRIROLOR.BasicEnv.Application.UtilityBoard;
-using PRIROLOR.BasicEnv.Application.Calculations;
-using PRIROLOR.BasicEnv.Application.CalculationsPnltEpnl;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility.Win32;
 
-using PRIROLOR.Platform.PlatformSoundAnnotation;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
@@ -20,34 +11,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	/// which is responsible to measure reverberation time. To perdorm that a number of
 	/// additional blocks are handled in addition to those handeled by IMeasurementMachine.
 	/// </summary>
-	public class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
+	public partial class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
 	{
-        #region Handling of variables/properties/enums needed by machine
-
-        private short BkIndexToMeasureSerially
-        {
-            get;
-            set;
-        }
-
-        private Int32 SerialFrequencyBandIndex 
-        { 
-            get; 
-            set; 
-        }
-
-        #endregion
-        #region Fields
-
-        protected RTStateFunctionBlock rtStateFunctionBlock;
-
-        /// <summary>
-        /// Controller of the logic flow in the measurement machine
-        /// </summary>
-        protected RTMeasurementStateMachine stateMachine;
-
-        #endregion
-
         #region Reaction on data from NMT-stream
 
         /// <summary>
@@ -167,12 +132,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         #endregion
 
         #region Setup
-
-
-        /// <summary>
-        /// Time used for the noise buildup before each decay
-        /// </summary>
-        protected int buildUpTime;
 
 		#endregion
 

@@ -4,9 +4,6 @@ using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Application.Parameters;
-using PRIROLOR.BasicEnv.Database;
-using PRIROLOR.BasicEnv.Application.LPT.Spectrum;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using System.Globalization;
 
@@ -15,35 +12,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     /// <summary>
     /// Provides the central part of the model handling the actual measurement.
     /// </summary>
-    public class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
+    public partial class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
     {
-        #region Enumerations
-
-        internal enum AdjustFreqType
-        {
-            SetLower,
-            SetHigher,
-            SetBandwidth,
-            SetWBLower,
-            SetWBHigher,
-        }
-
-        #endregion Enumerations
-
-        #region Variables
-
-        protected BroadBandFreqWeight oldBroadBandFreqWeightParameter;
-        protected TOnOff oldStopModeParameter;
-        protected float oldSensitivityParameter;
-        protected THpfFrequency oldHighPassFilter;
-        protected MicrophoneType oldMicrophoneType;
-        protected AccelerometerType oldAccelerometerType;
-        protected SoundRecordingMode oldSoundRecordingMode;
-
-        protected RTMeasurementStateMachine stateMachine;
-
-        #endregion Variables
-
         #region Private/protected methods
 
         /// <summary>

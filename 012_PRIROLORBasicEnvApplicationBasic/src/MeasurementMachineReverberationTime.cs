@@ -3,22 +3,10 @@ using PRIROLOR.Platform;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Storage;
-using PRIROLOR.Platform.Measurement;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Localization;
-using PRIROLOR.BasicEnv.PersistentData;
 
-using PRIROLOR.Platform.Xml.BasicEnv;
-using PRIROLOR.Platform.Storage.BasicEnv;
-using PRIROLOR.Platform.Storage.DiskTools;
-using PRIROLOR.Platform.Data.NodeDescriptors;
-using PRIROLOR.Platform.Data.DataDescriptors;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.Debug.BasicEnv;
-using PRIROLOR.Platform.NMTStreamer;
-using PRIROLOR.Platform.DebugPrint;
 
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -2,17 +2,10 @@ using System;
 using System.Configuration;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.ProcessStarting;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.SoundTransducers;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Hardware.Frontend2270;
-using PRIROLOR.BasicEnv.Hardware.Frontend2270.BasicEnv;
-using PRIROLOR.BasicEnv.Application.BasicEnv.CalculationsPnltEpnl;
-using PRIROLOR.BasicEnv.Application.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Logging;
 using System.Diagnostics;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.NMTStreamer;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
 using System.IO;
-using PRIROLOR.Platform.Data.DataTypes;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

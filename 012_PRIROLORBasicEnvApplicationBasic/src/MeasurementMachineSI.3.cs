@@ -2,19 +2,7 @@ using System;
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.Mobile.PC.SystemInfo2270;
-using PRIROLOR.BasicEnv.DataFormat;
-using PRIROLOR.BasicEnv.Frontend2270Wrapper;
-using frontInt = PRIROLOR.BasicEnv.Frontend2270Wrapper;
-using PRIROLOR.Debug;
-using PRIROLOR.Platform.NMTStreamer;
-using PRIROLOR.BasicEnv.Application.Debug;
-using PRIROLOR.Platform.Parameter;
-using PRIROLOR.BasicEnv.Application.Automation;
-using NetSupport;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.SystemInfo2270;  
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -4,24 +4,12 @@ using System.Threading;
 using System.Resources;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.ProcessingBlocks;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Hardware.Drivers;
-using PRIROLOR.BasicEnv.Instrumentation;
-using PRIROLOR.BasicEnv.Instrumentation.Transducers;
-using PRIROLOR.BasicEnv.System;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Debug;
-using PRIROLOR.BasicEnv.Instrumentation.Conditioning;
-using PRIROLOR.Platform.Data.DataFormat;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.Platform.Utility.UserInterface;
-using PRIROLOR.Platform.Utility.UserInterface.Localization;
 
-using block = PRIROLOR.BasicEnv.ProcessingBlocks;
 using file = System.IO;
 using App2270 = PRIROLOR.BasicEnv.Application.BasicEnv;
 

@@ -2,8 +2,6 @@ using System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Log;
-using PRIROLOR.BasicEnv.Utilities;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The MeasurementMachine of pluginboards access members below
 {

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.CalculationCore.Calculations;
 
 using PRIROLOR.BasicEnv.Hardware;
 
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.Core.PInvokeWrappers.DiskToolsWrapper;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.Platform.Utility;
 
 

@@ -8,15 +8,9 @@ using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Data.DataTypes.Codecs;
-using PRIROLOR.Platform.DiskTools;
-using PRIROLOR.Platform.Data.DataDescriptors;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.CorLib;
 using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
-using PRIROLOR.BasicEnv.Calculations.Extensions;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

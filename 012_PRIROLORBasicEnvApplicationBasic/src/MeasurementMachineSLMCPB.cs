@@ -5,11 +5,9 @@ using System;
 using System.Diagnostics;
 using System.Collections;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.General;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.BasicEnv.Persistence;
 using System.Configuration;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

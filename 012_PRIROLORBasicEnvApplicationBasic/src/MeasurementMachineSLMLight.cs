@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Timers;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Localization;
-using PRIROLOR.BasicEnv.Serialization;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

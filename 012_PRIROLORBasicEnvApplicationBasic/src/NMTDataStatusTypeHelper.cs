@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Platform.Data.DataTypes;
 using NMTStreamer;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.Platform.Data.DataTypes;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -1,10 +1,5 @@
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Undo;
-using PRIROLOR.Platform.Utility.Data.NamedGuid;
 
-using PRIROLOR.BasicEnv.Frontend;
-using PRIROLOR.BasicEnv.FrontendBasicEnv;
-using PRIROLOR.BasicEnv.DiskToolsWrapper;
 using PRIROLOR.BasicEnv.Storage;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

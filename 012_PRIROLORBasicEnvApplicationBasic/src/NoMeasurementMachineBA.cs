@@ -1,11 +1,6 @@
 using System;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Data.DataFormat.DataDescriptors;
-using PRIROLOR.Platform.Data.StorageDisk;
-using PRIROLOR.Platform.Data.DataFormat;
-using PRIROLOR.Platform.Unit;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Data.DataTypes;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -1,9 +1,5 @@
 using Parameter = PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Frontend2270Wrapper;
-using PRIROLOR.Frontend2270.Interface;
-using PRIROLOR.StorageDisk;
-using StateMachine;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

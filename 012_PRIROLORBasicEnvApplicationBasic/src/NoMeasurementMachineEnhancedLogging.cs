@@ -1,5 +1,4 @@
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.BasicEnv.Application;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv {

@@ -1,25 +1,5 @@
 using PRIROLOR.BasicEnv.Application.BasicEnv;
-using PRIROLOR.BasicEnv.Application.BasicEnv.FrontendSupport;
-using PRIROLOR.BasicEnv.Application.ExtAppBasicEnv;
-using PRIROLOR.BasicEnv.Frontend2270BasicEnv;
-using PRIROLOR.CallControl.BasicCalculations.Common.Tools;
-using PRIROLOR.CallControl.DataDescriptors;
-using PRIROLOR.Core.Localization;
-using PRIROLOR.Platform.AdministratedDiskSystem.Data;
-using PRIROLOR.Platform.AdministratedDiskSystem.Data.Reader;
-using PRIROLOR.Platform.AdministratedDiskSystem.Data.Writer;
-using PRIROLOR.Platform.DataFormat.String;
-using PRIROLOR.Platform.DataHandling;
-using PRIROLOR.Platform.SerialPort;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Description.Frontend.OnBoard;
-using PRIROLOR.Platform.Utility.Description.Frontend.Settings;
-using PRIROLOR.Platform.Utility.Description.Frontend.Settings.Default;
-using PRIROLOR.Platform.Utility.Description.Frontend.TransducerOverload;
-using PRIROLOR.Platform.Utility.Description.Frontend.Trigger;
-using PRIROLOR.Platform.Utility.Parameter;
-using PRIROLOR.Platform.Utility.Sound;
-using FrontendCollection = PRIROLOR.Platform.Utility.Description.Frontend.FrontendCollection;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

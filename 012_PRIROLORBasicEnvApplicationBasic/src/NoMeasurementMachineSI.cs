@@ -1,45 +1,10 @@
 using System.Runtime.Serialization.Formatters.Binary;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.CaptureLog;
-using PRIROLOR.BasicEnv.DifferentialDataFormat.Classes;
-using PRIROLOR.BasicEnv.GPS;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.I2S;
-using PRIROLOR.BasicEnv.Interface;
-using PRIROLOR.BasicEnv.SI.Averager;
-using PRIROLOR.BasicEnv.SI.Instantaneous;
-using PRIROLOR.BasicEnv.SI.ScanAverager;
-using PRIROLOR.BasicEnv.SI.SITempVar;
-using PRIROLOR.BasicEnv.SI.SITempVarPCT;
-using PRIROLOR.BasicEnv.Strings;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Handlers;
-using PRIROLOR.Platform.SI.Utility;
-using PRIROLOR.Platform.SI.Utility.Parameter;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.DotNETExtensions.Environment;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.Platform.Verification.Parameter;
-using PRIROLOR.Testrun.Hardware.Types;
-using PRIROLOR.Testrun.Hardware.Types.GPS.Enums;
-using PRIROLOR.Testrun.Hardware.Types.GPS.Structs;
-using PRIROLOR.BasicEnv.Downloader;
-using PRIROLOR.Platform.Verification;
-using PRIROLOR.Platform.SI.Utility.Resampler;
-using PRIROLOR.BasicEnv.ClassMapping;
-using PRIROLOR.BasicEnv.DifferentialDataFormat.DataTypes;
-using PRIROLOR.BasicEnv.DifferentialDataFormat.Enums;
-using PRIROLOR.BasicEnv.Utilities.PCT;
-using PRIROLOR.Platform.SI.Hardware.ERM;
-using PRIROLOR.Platform.Utility.DotNETExtensions.Windows.Forms;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.Platform.Utility.Parameter;
-using PRIROLOR.Platform.Utility.Verifications;
-using PRIROLOR.Platform.SI.Hardware;
-using PRIROLOR.BasicEnv.UtilityBoard;
 
-using PRIROLOR.BasicEnv.DebugLog;
-using PRIROLOR.BasicEnv.Win32Declarations;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

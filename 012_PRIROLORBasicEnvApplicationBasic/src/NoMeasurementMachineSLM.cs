@@ -2,7 +2,6 @@ using System;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Hardware.Plugins;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

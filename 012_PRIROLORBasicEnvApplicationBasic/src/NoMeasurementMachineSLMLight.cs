@@ -1,5 +1,4 @@
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Serialization;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -6,7 +6,6 @@ using System.IO;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.BasicEnv.Localization;
 using PRIROLOR.BasicEnv.DebugTraces;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -1,13 +1,9 @@
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
-using PRIROLOR.BasicEnv.Calculations.SIUtility;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Calculations.BACalculation;
-using PRIROLOR.Platform.DigitalDevice.Data;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.Platform.Utility;
 using System;
-using PRIROLOR.Platform.DigitalDevice;
 using System.Collections.Generic;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -4,7 +4,6 @@ using System.Threading;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

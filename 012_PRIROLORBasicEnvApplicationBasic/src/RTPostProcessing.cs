@@ -1,9 +1,7 @@
 using System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Comm;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.Platform.Diagnostics;
 using PRIROLOR.BasicEnv.Calculations;
 
 using System.Xml.Serialization;

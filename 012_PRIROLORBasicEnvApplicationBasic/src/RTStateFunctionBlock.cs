@@ -1,7 +1,5 @@
 using System;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Comm;
-using PRIROLOR.Platform.Parameter;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Storage;
 

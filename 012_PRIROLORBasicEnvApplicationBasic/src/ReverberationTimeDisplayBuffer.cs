@@ -3,7 +3,6 @@ using System.Collections;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Application.FrontendCommon.TimeZone;
 
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
@@ -47,7 +46,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// arrives.
 			momentaryOverloadParameter.UndefinedValue = false;
 
-			calibrationStateParameter = Model.SystemParameters["CalibrationState"];
+			calibrationStateParameter = model.SystemParameters["CalibrationState"];
 			// Until a calibration state arrives from input, the display shows no calibration.
 			calibrationStateParameter.SetValue(CalibrationState.noCalibration);
 			calibrationStateParameter.Undefined = false;
@@ -56,7 +55,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Set true after each update or reset so the display knows a full parameter set is
 			// ready.
-			IParameterArray updateFinishedArray = Model.OutputParameters["UpdateFinished-Group"] as IParameterArray;
+			IParameterArray updateFinishedArray = model.OutputParameters["UpdateFinished-Group"] as IParameterArray;
 
 			updateFinished = updateFinishedArray[0];
 		}
@@ -291,7 +290,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			string channelString = "";
 
-			switch ((ChannelUsed)Model.SetupParameters["ChannelUsed"].Value)
+			switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
 			{
 				case ChannelUsed.A:
 					channelString = Model.ChannelName(Hardware.TChannels.A);
@@ -381,19 +380,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								// parameter of the chosen channel, whose name is the base name
 								// followed by the channel name.
 								case 10:
-									measurementOutput.SetDouble(Model.SystemParameters["CalibrationSensitivity" + channelString].ValueDouble);
+									measurementOutput.SetDouble(model.SystemParameters["CalibrationSensitivity" + channelString].ValueDouble);
 									break;
 
 								case 11:
-									measurementOutput.SetString(Model.SystemParameters["TransducerSerialNo" + channelString].ValueString);
+									measurementOutput.SetString(model.SystemParameters["TransducerSerialNo" + channelString].ValueString);
 									break;
 
 								case 12:
-									measurementOutput.SetDateTimeZoneValue((DateTimeZone)Model.SystemParameters["CalibrationTime" + channelString].Value);
+									measurementOutput.SetDateTimeZoneValue((DateTimeZone)model.SystemParameters["CalibrationTime" + channelString].Value);
 									break;
 
 								case 13:
-									measurementOutput.SetString(Model.SystemParameters["TransducerPreampSerialNo" + channelString].ValueString);
+									measurementOutput.SetString(model.SystemParameters["TransducerPreampSerialNo" + channelString].ValueString);
 									break;
 							}
 							break;
@@ -456,15 +455,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			momentaryOverloadParameter.Undefined = true;
 
-			if (Model.TemplateModel == null)
+			if (model.TemplateModel == null)
 			{
 				return;
 			}
-			foreach (var parameter in ((ReverberationTimeModel)Model.TemplateModel).SaveParameters)
+			foreach (var parameter in ((ReverberationTimeModel)model.TemplateModel).SaveParameters)
 			{
 				parameter.Undefined = true;
 			}
-			Model.OutputParameters["PersistentOverload"].ValueBoolean = false;
+			model.OutputParameters["PersistentOverload"].ValueBoolean = false;
 		}
 
 		protected internal override void UpdateParameters()

@@ -7,7 +7,6 @@ using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Status;
 using PRIROLOR.Platform.Data;
 
 

@@ -1,10 +1,7 @@
 using System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Interface;
-using PRIROLOR.BasicEnv.UtilityBoard;
 using System.Threading;
-using PRIROLOR.Platform.SI.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -1,10 +1,8 @@
 using System;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.ExternalDevices;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Application.ChildSurfaces;
 using TPart = PRIROLOR.BasicEnv.Application.EParameterGroup;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -5,8 +5,6 @@ using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.SIAnnotations;
-using PRIROLOR.BasicEnv.Application.ParameterTools;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 

@@ -5,12 +5,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using PRIROLOR.Platform.Utility;
     using PRIROLOR.Platform.Data;
     using PRIROLOR.BasicEnv.Application;
-    using PRIROLOR.BasicEnv.Application.Resources;
     using PRIROLOR.BasicEnv.Storage;
     using PRIROLOR.BasicEnv.DebugTraces;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Measurements;
-    using PRIROLOR.BasicEnv.Xml;
 
     public partial class SIModel : BasicEnvModel, IBasicEnvTemplateModel
     {

@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.BasicEnv.Application.Localization;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility;
 

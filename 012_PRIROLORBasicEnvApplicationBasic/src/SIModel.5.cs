@@ -1,7 +1,4 @@
 // Common Energy Classes.
-using PRIROLOR.Calculations.CommonEnergy;
-using PRIROLOR.Calculations.BasicEnv.Report.Sections;
-using PRIROLOR.NMT.Serialization;
 
 // Application Framework.
 using PRIROLOR.BasicEnv.Application;
@@ -10,28 +7,14 @@ using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 
 // Local Data.
-using PRIROLOR.BasicEnv.CalcObjects;
-using PRIROLOR.BasicEnv.Application.CommonEnergy;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Parameters;
-using PRIROLOR.BasicEnv.Application.Serialization;
 
-using PRIROLOR.Calculations.BasicEnv;
 
 
 
 // Common Energy Data Files 
-using PRIROLOR.Calculations.CommonEnergy;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Application.BasicEnv.SignalProcessing.Statistics;
-using PRIROLOR.BasicEnv.Application.BasicEnv.SignalProcessing;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Export.StatusElements.Indexes;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Export.StatusElements;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Export.Status;
 
-using PRIROLOR.BasicEnv.Application.Plots;
-using PRIROLOR.BasicEnv.Application.Plots.Plot2D;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.DataFormat;
 
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

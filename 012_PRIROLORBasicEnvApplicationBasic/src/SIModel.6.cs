@@ -1,6 +1,3 @@
-using PRIROLOR.BasicEnv.Application.BasicEnv.Commands;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Generated;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Generated.SetupReports;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;

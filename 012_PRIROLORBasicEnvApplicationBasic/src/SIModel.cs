@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Measurement;
 using PRIROLOR.Platform;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.PlatformForm;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.PlatformTools;
-using PRIROLOR.PlatformForm.Handler;
-using PRIROLOR.BasicEnv.Debug;
-using PRIROLOR.BasicEnv.WatchdogWrapper;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

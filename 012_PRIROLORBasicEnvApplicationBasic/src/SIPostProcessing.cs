@@ -1,13 +1,8 @@
 using System;
 using System.Collections;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.Settings.Classic;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Common;
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.DebugPrint;
-using PRIROLOR.BasicEnv.Domain;
-using PRIROLOR.BasicEnv.SoundAnnotation;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 

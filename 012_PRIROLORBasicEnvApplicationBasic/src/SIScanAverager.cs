@@ -1,7 +1,6 @@
 using System;
 using PRIROLOR.BasicEnv.Calculations;
 
-using PRIROLOR.Platform.MeasurementData;
 using PRIROLOR.Platform.Data;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

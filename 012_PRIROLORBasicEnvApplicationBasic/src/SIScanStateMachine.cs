@@ -1,7 +1,6 @@
 using System;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.Platform.Utility.StateMachine;
-using PRIROLOR.Platform.DebugPrint;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

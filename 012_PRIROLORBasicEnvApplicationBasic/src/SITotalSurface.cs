@@ -7,7 +7,6 @@ using System.Xml;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Storage;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Comm;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;

@@ -1,21 +1,11 @@
 using System;
-using PRIROLOR.Platform.ComponentModel.DotNETExtensions.System;
-using PRIROLOR.Platform.Files.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Collections.Generic;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.IO;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Text;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
-using PRIROLOR.BasicEnv.Application.BasicEnv.StdDepUnits;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Frontend.Wrapper;
-using PRIROLOR.BasicEnv.Frontend.Wrapper.MeasurementExtensions;
-using PRIROLOR.BasicEnv.NMTStreamer.Wrapper;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.DotNETExtensions;
-using PRIROLOR.Platform.Data.DotNETExtensions.System;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

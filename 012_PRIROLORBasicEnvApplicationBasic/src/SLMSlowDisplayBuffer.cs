@@ -6,7 +6,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using PRIROLOR.BasicEnv.Hardware;
     using PRIROLOR.Platform.Data;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.Serialization;
 
     /// <summary>
     /// Display buffer for basic environment.

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
-using SystemInfo2270;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Data.DataTypes;
-using PRIROLOR.Platform.Localization;
 using System.Threading;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

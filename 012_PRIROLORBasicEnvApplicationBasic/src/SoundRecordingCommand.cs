@@ -5,7 +5,6 @@ using System.IO;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.BasicEnv.Application.BasicEnv.Licensing;
 using Win32 = PRIROLOR.Platform.Utility.Win32;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -1,19 +1,6 @@
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Hardware;
-using PRIROLOR.Platform.StateMachine;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Math;
-using PRIROLOR.Platform.Action.Audio;
-using PRIROLOR.Platform.Serialization.SerializationInfo;
-using PRIROLOR.Platform.Serialization.Serializer;
-using PRIROLOR.Platform.Audio.UI;
-using PRIROLOR.Platform.Math.UnitConversion;
-using PRIROLOR.Platform.Math.Calculations;
-using PRIROLOR.Platform.Math.UnitConversionToolkit;
-using PRIROLOR.Platform.Action;
-using PRIROLOR.Platform.Display.UIElements;
-using PRIROLOR.Platform.Utility.Calibration;
-using PRIROLOR.Platform.Env.ModelBase;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.Platform.Utility;
 

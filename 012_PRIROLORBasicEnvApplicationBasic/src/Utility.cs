@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using PRIROLOR.BasicEnv.Hardware.Plugins;
 using PRIROLOR.BasicEnv.Hardware;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -3,18 +3,12 @@ using System.Diagnostics;
 using System.Text;
 using System.Reflection;
 
-using PRIROLOR.Platform.Threading;
-using PRIROLOR.Platform.Runtime;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Hardware;
-using PRIROLOR.Platform.IO;
-using PRIROLOR.Platform.Xml;
 
-using PRIROLOR.BasicEnv.Localization;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.Library.DataFormat;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {

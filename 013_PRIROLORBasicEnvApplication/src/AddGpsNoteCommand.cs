@@ -1,5 +1,4 @@
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Persistence.Data;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -1,20 +1,7 @@
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.Audio.Tones;
-using PRIROLOR.BasicEnv.Calculations.EnvBasic.CPB;
-using PRIROLOR.BasicEnv.CentralValues;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.OccHealth;
-using PRIROLOR.BasicEnv.OccHealth.Doses;
-using PRIROLOR.BasicEnv.OccHealth.Exposures;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.Platform.Hardware.Keys;
 using PRIROLOR.Platform.Hardware;
-using PRIROLOR.Platform.Localization;
-using PRIROLOR.Platform.Measurement.Capabilities;
-using PRIROLOR.Platform.Measurement.Annotations;
-using PRIROLOR.Platform.Measurement.Channel;
-using PRIROLOR.Platform.Skins;
-using PRIROLOR.Platform.StateMachine;
 using PRIROLOR.BasicEnv.Application;
 
 namespace PRIROLOR.BasicEnv.Application

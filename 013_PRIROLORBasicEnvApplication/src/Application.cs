@@ -1,56 +1,17 @@
 using System;
 
 using PRIROLOR.BasicEnv.Storage;
-using TD = PRIROLOR.Platform.Typedef;
-using PRIROLOR.BasicEnv.Application.Reporting;
-using PRIROLOR.BasicEnv.DB;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Utility;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.CentralValues;
-using PRIROLOR.BasicEnv.Report.Statistics;
-using PRIROLOR.BasicEnv.Doses;
-using PRIROLOR.BasicEnv.OccHealth;
-using BC=PRIROLOR.Platform.Controls;
-using PRIROLOR.BasicEnv.Audio;
 using PRIROLOR.Platform;
-using PRIROLOR.Platform.StateMachine;
-using PRIROLOR.Platform.Skins;
 
-using PRIROLOR.BasicEnv.Audio.Tones;
-using PRIROLOR.BasicEnv.ToolBox;
-using PRIROLOR.BasicEnv.CharacteristicsManagement;
 
-using PRIROLOR.BasicEnv.Calculations.EnvBasic;
-using PRIROLOR.BasicEnv.Calculations.EnvBasic.CPB;
-using PRIROLOR.Platform.ReportGenerator.Builder;
-using PRIROLOR.Platform.Localization;
 using System.Collections.Generic;
-using PRIROLOR.Platform.Hardware.Keys;
-using PRIROLOR.BasicEnv.Measurement;
-using PRIROLOR.BasicEnv.Measurement.Results;
 using PRIROLOR.Platform.Hardware;
-using PRIROLOR.Platform.Measurement.Annotations;
-using PRIROLOR.Platform.Connectivity;
-using PRIROLOR.Platform.Connectivity.UPnP;
-using PRIROLOR.BasicEnv.Measurement.Reports;
-using PRIROLOR.BasicEnv.ConfigurationManagement;
-using PRIROLOR.Platform.Hardware.Battery;
-using PRIROLOR.Platform.Utility.DataDescriptors;
-using PRIROLOR.Platform.Measurement.Capabilities;
-using PRIROLOR.Platform.Measurement.Channel;
-using PRIROLOR.BasicEnv.Security.BZ5503;
-using PRIROLOR.HardwareDevices.LocationModule;
-using PRIROLOR.BasicEnv.Web;
 
-using PRIROLOR.BasicEnv.CentralValues.OccHealth.Doses;
-using PRIROLOR.BasicEnv.OccHealth.Exposures;
-using PRIROLOR.BasicEnv.OccHealth.Doses;
-using PRIROLOR.Platform.ResourceManagement;
-using PRIROLOR.BasicEnv.LicenseManagement;
-using PRIROLOR.Platform.Hardware.Network;
 
 namespace PRIROLOR.BasicEnv.Application
 {

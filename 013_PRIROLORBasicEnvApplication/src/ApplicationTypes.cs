@@ -1,5 +1,3 @@
-using Localization;
-using PRIROLOR.Localization.Providers;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -1,9 +1,6 @@
 using System;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Curves;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Utility;
-using PRIROLOR.Platform.Utility.State;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -63,7 +60,7 @@ namespace PRIROLOR.BasicEnv.Application
             param.DefaultValue = GeneratorSetupParameterGroup.FrequencyList[0];
             
             // Working project
-            param = ParameterFactory.CreateParameter(WorkingProjectName, ParameterDataType.Int, 0, true);
+            param = ParameterFactory.CreateParameter(WorkingProjectName, ParameterDataType.Int32, 0, true);
             Parameters.Add(param);
 
             // Relation pointer
@@ -73,16 +70,16 @@ namespace PRIROLOR.BasicEnv.Application
 
             // SelectedRTParameterName
             param = ParameterFactory.CreateScalarParameter(SelectedRTParameterName, ParameterDataType.String,
-                    BuildingAcousticsSetupParameterGroup.rtRefParamNames);
+                    ReverberationTimeSetupParameterGroup.rtRefParamNames);
             lm.Localize(param, param.Name);
-            param.DefaultValue = BuildingAcousticsSetupParameterGroup.rtRefParamNames[0];
+            param.DefaultValue = ReverberationTimeSetupParameterGroup.rtRefParamNames[0];
             Parameters.Add(param);
 
             // SelectedRTRefParameterName
             param = ParameterFactory.CreateScalarParameter(SelectedRTRefParameterName, ParameterDataType.String,
-                    BuildingAcousticsSetupParameterGroup.rtRefParamNames);
+                    ReverberationTimeSetupParameterGroup.rtRefParamNames);
             lm.Localize(param, param.Name);
-            param.DefaultValue = BuildingAcousticsSetupParameterGroup.rtRefParamNames[0];
+            param.DefaultValue = ReverberationTimeSetupParameterGroup.rtRefParamNames[0];
             Parameters.Add(param);
 
             // RTDataAvailable
@@ -99,17 +96,17 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(param);
 
             // Manual Data - to save if to be used or not
-            param = ParameterFactory.CreateScalarParameter(ManualDataName, ParameterDataType.Int);
+            param = ParameterFactory.CreateScalarParameter(ManualDataName, ParameterDataType.Int32);
             param.AlwaysUpdate = true;
             Parameters.Add(param);
 
             // SelectedLevelParameterName
             param = ParameterFactory.CreateScalarParameter(SelectedLevelParameterName, ParameterDataType.Enum,
-                            new object[] { BACalculation.SuppFunc.BandSpectrum, BACalculation.SuppFunc.OneThirdOctaveSpectrum });
+                            new object[] { BACalculation.SuppFunc.L1, BACalculation.SuppFunc.L2 });
             // This uses the key "BAFunction" instead of the parameter name; RemoveAutoLocalization
             // must map the name to the same key.
             lm.Localize(param, "BAFunction");
-            param.DefaultValue = BACalculation.SuppFunc.BandSpectrum;
+            param.DefaultValue = BACalculation.SuppFunc.L1;
             Parameters.Add(param);
 
             // SelectedChannelParameterName

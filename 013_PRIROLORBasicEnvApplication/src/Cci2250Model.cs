@@ -4,17 +4,10 @@ using System.Collections;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Validation;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.BasicEnv.DataFormat;
-using PRIROLOR.BasicEnv.Components;
 using PRIROLOR.BasicEnv.DataDescriptors;
 using PRIROLOR.BasicEnv.DebugTraces;
-using NAlarm_2250 = PRIROLOR.BasicEnv.DataDescriptors.TriggerDataDescriptor.NumericalAlarmDataDescriptor;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.DataDescriptors.TriggerDataDescriptor;
-using PRIROLOR.BasicEnv.Models.TriggerModel;
-using PRIROLOR.BasicEnv.Models.SystemModel;
 
 
 namespace PRIROLOR.BasicEnv.Application
@@ -23,7 +16,7 @@ namespace PRIROLOR.BasicEnv.Application
     /// A unit whose conversion to particular target units is replaced by a registered custom
     /// conversion. Targets that are not registered fall back to the base unit's conversion.
     /// </summary>
-    public class UnitWithCustomConversion : Unit
+    public class UnitWithCustomConversion : PRIROLOR.Platform.Utility.Unit
     {
         Hashtable customConversions = new Hashtable();
 
@@ -35,7 +28,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
         }
 
-        public UnitWithCustomConversion(Unit unit) : base(unit)
+        public UnitWithCustomConversion(PRIROLOR.Platform.Utility.Unit unit) : base(unit)
         {
         }
 
@@ -931,7 +924,7 @@ namespace PRIROLOR.BasicEnv.Application
             try 
             {
                 string filename = Path.Combine(Path.Combine(StorageRootFolder, UpdateSoftwareDirectoryName), ResultTextFileName);
-                if (File.Exists(filename))
+                if (System.IO.File.Exists(filename))
                 {
                     using (StreamReader sr = new StreamReader(filename))
                     {
@@ -1005,7 +998,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             try
             {
-                File.Copy(Path.Combine(SourceFolder, fileName), Path.Combine(DestinationFolder, fileName), true);
+                System.IO.File.Copy(Path.Combine(SourceFolder, fileName), Path.Combine(DestinationFolder, fileName), true);
             }
             catch (Exception e)
             {
@@ -1026,7 +1019,7 @@ namespace PRIROLOR.BasicEnv.Application
                     // Setting only the archive attribute clears read-only and hidden flags, which
                     // would otherwise make the delete fail.
                     SetAttributes(filename, FileAttributeArchive);
-                    File.Delete(filename);
+                    System.IO.File.Delete(filename);
                 }
                 // Files go first, then subfolders recursively, then the folder itself, because
                 // Directory.Delete without recursion needs an empty folder.

@@ -204,15 +204,15 @@ namespace PRIROLOR.BasicEnv.Application
             //Version == 1
             Version = 1;
 
-            p = ParameterFactory.CreateScalarParameter(DayStartHourName, ParameterDataType.Hour);
+            p = ParameterFactory.CreateScalarParameter(DayStartHourName, ParameterDataType.DateTime);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
 
-            p = ParameterFactory.CreateScalarParameter(EveningStartHourName, ParameterDataType.Hour);
+            p = ParameterFactory.CreateScalarParameter(EveningStartHourName, ParameterDataType.DateTime);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
 
-            p = ParameterFactory.CreateScalarParameter(NightStartHourName, ParameterDataType.Hour);
+            p = ParameterFactory.CreateScalarParameter(NightStartHourName, ParameterDataType.DateTime);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
 
@@ -243,7 +243,7 @@ namespace PRIROLOR.BasicEnv.Application
             Version = 3;
 
             // SetupLoaded resets this to its default for groups saved before version 3.
-            p = ParameterFactory.CreateScalarParameter(SaveLoggedDataAtName, ParameterDataType.Hour);
+            p = ParameterFactory.CreateScalarParameter(SaveLoggedDataAtName, ParameterDataType.DateTime);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
 

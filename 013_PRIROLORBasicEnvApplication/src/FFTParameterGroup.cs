@@ -134,7 +134,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// Version is raised step by step as parameters are added, so the order of
 				// additions is the save layout. New parameters go after the last Version line,
 				// followed by a higher Version and an upgrade step in SetupLoaded.
-				GroupId = (int)ModelDeviceGroups.FFT;
+				GroupId = (int)ParameterGroupId.FFTParameterGroupId;
 
 				Version = 0;
 
@@ -146,7 +146,7 @@ namespace PRIROLOR.BasicEnv.Application
 				p.DefaultValue=FFTSpan.KHz20;
 				Parameters.Add(p);
 
-				p=ParameterFactory.CreateScalarParameter(CentreFrequencyName, ParameterDataType.Float);
+				p=ParameterFactory.CreateScalarParameter(CentreFrequencyName, ParameterDataType.Single);
 				lm.Localize(p, p.Name);
 				p.Enabled=true;
 				p.UnitOutput = ModelUnits.UnitHz;
@@ -168,13 +168,13 @@ namespace PRIROLOR.BasicEnv.Application
 				p.DefaultValue=FFTLines.Lines400;
 				Parameters.Add(p);
 
-				p=ParameterFactory.CreateScalarParameter(XMinName, ParameterDataType.Float);
+				p=ParameterFactory.CreateScalarParameter(XMinName, ParameterDataType.Single);
 				lm.Localize(p, p.Name);
 				p.Enabled=true;
 				p.DefaultValue=0;
 				Parameters.Add(p);
 
-				p=ParameterFactory.CreateScalarParameter(XMaxName, ParameterDataType.Float);
+				p=ParameterFactory.CreateScalarParameter(XMaxName, ParameterDataType.Single);
 				lm.Localize(p, p.Name);
 				p.Enabled=true;
 				// The default XMax of 20000 Hz matches the KHz20 default span, so the default view
@@ -220,7 +220,7 @@ namespace PRIROLOR.BasicEnv.Application
                 p.UserObject = ro2;
                 Parameters.Add(p);
 
-				p=ParameterFactory.CreateScalarParameter(SaveAsRefName, ParameterDataType.Integer);
+				p=ParameterFactory.CreateScalarParameter(SaveAsRefName, ParameterDataType.Int32);
 				lm.Localize(p, p.Name);
 				p.Enabled=true;
 				// An empty string is the default of an Integer parameter here.
@@ -233,7 +233,7 @@ namespace PRIROLOR.BasicEnv.Application
 				p.DefaultValue=FrequencyCorrection.Off;
 				Parameters.Add(p);
 
-				p=ParameterFactory.CreateScalarParameter(GearRatioName, ParameterDataType.Float);
+				p=ParameterFactory.CreateScalarParameter(GearRatioName, ParameterDataType.Single);
 				lm.Localize(p, p.Name);
 				p.Enabled=false;
 				p.DefaultValue=1;
@@ -271,12 +271,12 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // The obsolete broadband weighting is kept, unlocalized, only so that a version 1
                 // setup can copy its value into the new parameter.
-                p = ParameterFactory.CreateScalarParameter(FFTBroadBandFreqWeightObsoleteName, ParameterDataType.Enum, BroadBandFreqWeight.C);
+                p = ParameterFactory.CreateScalarParameter(FFTBroadBandFreqWeightObsoleteName, ParameterDataType.Enum, BroadBandFreqWeight.CZ);
                 Parameters.Add(p);
 
                 Version = 2;
 
-                p = ParameterFactory.CreateScalarParameter(FFTBroadBandFreqWeightName, ParameterDataType.Enum, BroadBandFreqWeight.C, BroadBandFreqWeight.Z);
+                p = ParameterFactory.CreateScalarParameter(FFTBroadBandFreqWeightName, ParameterDataType.Enum, BroadBandFreqWeight.CZ, BroadBandFreqWeight.BZ);
                 lm.Localize(p, p.Name);
                 Parameters.Add(p);
                 
@@ -320,8 +320,8 @@ namespace PRIROLOR.BasicEnv.Application
             // upgrade branches run according to Version.
             if (Version < 1)
             {
-                // Setups older than version 1 had no broadband weighting, so it is set to C.
-                Parameters[FFTBroadBandFreqWeightName].Value = BroadBandFreqWeight.C;
+                // Setups older than version 1 had no broadband weighting, so it is set to CZ.
+                Parameters[FFTBroadBandFreqWeightName].Value = BroadBandFreqWeight.CZ;
             }
             else if (Version < 2)
             {

@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Platform.Aps;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -24,14 +23,14 @@ namespace PRIROLOR.BasicEnv.Application
             // parameters are set.
             if (lm != null)
             {
-                GroupId = (int)StaticModelParameterGroups.FFTSpectrumLimitGroup;
+                GroupId = (int)ParameterGroupId.FFTSpectrumLimitParameterGroupId;
                 Version = 0;
 
                 IParameter p = null;
 
                 // Only the limit-check switch is enabled; the range bounds, level and range type
                 // start disabled.
-                p = ParameterFactory.CreateScalarParameter(FrequencyRangeUpperLimitName, ParameterDataType.Float);
+                p = ParameterFactory.CreateScalarParameter(FrequencyRangeUpperLimitName, ParameterDataType.Single);
                 lm.Localize(p, p.Name);
                 p.Enabled = false;
                 // Upper bound defaults to 20000 Hz and the lower to 0 Hz, so the default band is 0
@@ -41,7 +40,7 @@ namespace PRIROLOR.BasicEnv.Application
                 p.UnitOutput = ModelUnits.UnitHz;
                 this.Parameters.Add(p);
 
-                p = ParameterFactory.CreateScalarParameter(FrequencyRangeLowerLimitName, ParameterDataType.Float);
+                p = ParameterFactory.CreateScalarParameter(FrequencyRangeLowerLimitName, ParameterDataType.Single);
                 lm.Localize(p, p.Name);
                 p.Enabled = false;
                 p.Unit = ModelUnits.UnitHz;
@@ -49,7 +48,7 @@ namespace PRIROLOR.BasicEnv.Application
                 p.DefaultValue = 0;
                 this.Parameters.Add(p);
 
-                p = ParameterFactory.CreateScalarParameter(SpectrumLimitName, ParameterDataType.Integer);
+                p = ParameterFactory.CreateScalarParameter(SpectrumLimitName, ParameterDataType.Int32);
                 lm.Localize(p, p.Name);
                 p.Enabled = false;
                 p.Unit = ModelUnits.UnitPercent;

@@ -67,7 +67,7 @@ namespace PRIROLOR.BasicEnv.Application
 			if (lm!=null)
 			{
 				// Parameters are added in save order, and Version records the last block added.
-				GroupId = (int)ModelDeviceGroups.FFTYAxis;
+				GroupId = (int)ParameterGroupId.FFTYAxisParameterGroupId;
 
 				// Initial version
 				// Version increases with any new parameters
@@ -76,7 +76,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 				IParameter p=null;
 
-				p=ParameterFactory.CreateScalarParameter(FFTYAxisZoomInCounterName, ParameterDataType.Counter);
+				p=ParameterFactory.CreateScalarParameter(FFTYAxisZoomInCounterName, ParameterDataType.Int32);
 				lm.Localize(p, p.Name);
 				p.Enabled=false;
 				// The zoom and scale counters use -1 for both default and undefined, meaning no
@@ -85,7 +85,7 @@ namespace PRIROLOR.BasicEnv.Application
 				p.UndefinedValue = -1;
 				Parameters.Add(p);
 
-				p=ParameterFactory.CreateScalarParameter(FFTYAxisScaleCounterName, ParameterDataType.Counter);
+				p=ParameterFactory.CreateScalarParameter(FFTYAxisScaleCounterName, ParameterDataType.Int32);
 				lm.Localize(p, p.Name);
 				p.Enabled=false;
 				p.DefaultValue = -1;
@@ -127,7 +127,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 				// Despite its boolean-style name, the linear/log flag is a Counter with 0 for
 				// default and undefined.
-				p=ParameterFactory.CreateScalarParameter(FFTYAxisLinLogName, ParameterDataType.Counter);
+				p=ParameterFactory.CreateScalarParameter(FFTYAxisLinLogName, ParameterDataType.Int32);
 				lm.Localize(p, p.Name);
 				p.Enabled=false;
 				p.DefaultValue = 0;

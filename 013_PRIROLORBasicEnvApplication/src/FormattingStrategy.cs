@@ -133,7 +133,7 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         public double GetAbsValueFromdB(double dB100Value, TAmpOrPower amplitudeOrPower, double dBToAbs)
         {
-            dB100Value = (TAmpOrPower.Amplitude == amplitudeOrPower) ? (dB100Value / (2.0 * 1000.0)) : (dB100Value / (1.0 * 1000.0));
+            dB100Value = (TAmpOrPower.AmplitudeUnit == amplitudeOrPower) ? (dB100Value / (2.0 * 1000.0)) : (dB100Value / (1.0 * 1000.0));
             double paramValue;
 
             int index = (int)dB100Value;
@@ -156,7 +156,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             dBToAbs = 1.0 / dBToAbs;
 
-            int divideFactor = (TAmpOrPower.Amplitude == amplitudeOrPower) ? (2 * 1000) : (1 * 1000);
+            int divideFactor = (TAmpOrPower.AmplitudeUnit == amplitudeOrPower) ? (2 * 1000) : (1 * 1000);
             for (int i = 0; i < noOfLines; i++)
             {
                 double dB100Value = dB100Values[i] + RoundingErrorFactor;
@@ -188,7 +188,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             dBToAbs = 1.0 / dBToAbs;
 
-            int divideFactor = (TAmpOrPower.Amplitude == amplitudeOrPower) ? (2 * 1000) : (1 * 1000);
+            int divideFactor = (TAmpOrPower.AmplitudeUnit == amplitudeOrPower) ? (2 * 1000) : (1 * 1000);
             for (int i = lowerLimit; i <= upperLimit; i++)
             {
                 double dB100Value = dB100Values[i] + RoundingErrorFactor;
@@ -223,7 +223,7 @@ namespace PRIROLOR.BasicEnv.Application
             double linValue;
             double tempVal =(double) dB100Value;
             linValue = Math.Pow(10.0,tempVal / 1e3);
-            if (TAmpOrPower.Amplitude == amplitudeOrPower) linValue = Math.Sqrt(linValue);
+            if (TAmpOrPower.AmplitudeUnit == amplitudeOrPower) linValue = Math.Sqrt(linValue);
             return linValue / (1.0 / dBToAbs);
         }
         /// <summary>
@@ -234,7 +234,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             double dB100Value;
             double linValue = absValue / dBToAbs;
-            if (TAmpOrPower.Amplitude == amplitudeOrPower)
+            if (TAmpOrPower.AmplitudeUnit == amplitudeOrPower)
                 linValue *= linValue;
             dB100Value = (double)(1e3 * Math.Log10(linValue));
             return dB100Value;

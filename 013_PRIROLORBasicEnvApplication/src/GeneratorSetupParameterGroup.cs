@@ -1,5 +1,4 @@
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.State;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -113,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Application
             param.DefaultValue = NoiseType.White;
 
             // Noise level
-            param = ParameterFactory.CreateScalarParameter(NoiseLevelName + addToNames, ParameterDataType.Float,
+            param = ParameterFactory.CreateScalarParameter(NoiseLevelName + addToNames, ParameterDataType.Single,
                     -80.0f, 0.0f);
             param.UnitOutput = ModelUnits.UnitdB;
             param.Unit = ModelUnits.UnitdB;
@@ -122,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(param);
 
             // EscapeTime         
-            param = ParameterFactory.CreateScalarParameter(EscapeTimeName + addToNames, ParameterDataType.UInt, 
+            param = ParameterFactory.CreateScalarParameter(EscapeTimeName + addToNames, ParameterDataType.Int32, 
                 0, (60));
             param.DefaultValue = (3);
             param.Unit = ModelUnits.Units;
@@ -133,7 +132,7 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(param);
 
             // BuildUpTime
-            param = ParameterFactory.CreateScalarParameter(BuildUpTimeName + addToNames, ParameterDataType.UInt, 
+            param = ParameterFactory.CreateScalarParameter(BuildUpTimeName + addToNames, ParameterDataType.Int32, 
                 1, 10);
             param.DefaultValue = (1);
             param.Unit = ModelUnits.Units;
@@ -167,12 +166,12 @@ namespace PRIROLOR.BasicEnv.Application
             // SoundSourceEqualizationType
             param = ParameterFactory.CreateScalarParameter(SoundSourceEqualizationTypeName + addToNames, ParameterDataType.Enum,
                     new object[] { SoundSourceEqualizationType.Off, 
-                        SoundSourceEqualizationType.EQ125, 
-                        SoundSourceEqualizationType.EQ250, 
-                        SoundSourceEqualizationType.EQ500, 
-                        SoundSourceEqualizationType.EQ1000, 
-                        SoundSourceEqualizationType.EQ2000, 
-                        SoundSourceEqualizationType.EQ4000, 
+                        SoundSourceEqualizationType.Type4292opt, 
+                        SoundSourceEqualizationType.Type4295opt, 
+                        SoundSourceEqualizationType.Type4296opt, 
+                        SoundSourceEqualizationType.Type4292, 
+                        SoundSourceEqualizationType.Type4295, 
+                        SoundSourceEqualizationType.Type4296, 
                     });
             param.DefaultValue = SoundSourceEqualizationType.Off;
             lm.Localize(param, param.Name);

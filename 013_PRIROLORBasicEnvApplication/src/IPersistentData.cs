@@ -1,22 +1,11 @@
-using PRIROLOR.Platform.Audio.SoundCard;
-using PRIROLOR.Platform.Measurement.Database;
-using PRIROLOR.Platform.Localization;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv;
 using PRIROLOR.Platform.Hardware;
-using PRIROLOR.Platform.Typedef;
 using System;
 using PRIROLOR.Platform;
-using PRIROLOR.Platform.ReportGenerator.Builder;
-using PRIROLOR.Platform.Measurement.Lba;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.Platform.Geometry;
-using PRIROLOR.Platform.Utility.HttpDownload;
-using PRIROLOR.BasicEnv.Security;
-using PRIROLOR.BasicEnv.Security.BZ5503;
 using System.Collections.Generic;
-using PRIROLOR.HardwareDevices.LocationModule;
 
 namespace PRIROLOR.BasicEnv.Application
 {

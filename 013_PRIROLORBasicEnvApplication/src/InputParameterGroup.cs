@@ -118,11 +118,11 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // The group id and the name suffix are chosen together. Every later parameter name and
             // every lookup in SetupLoaded depends on channelName being set here first.
-            if (channel == TChannels.Channel1)
-                GroupId = ModelParameterGroupIds.Input;
+            if (channel == TChannels.Ch1)
+                GroupId = (int)ParameterGroupId.InputParameterGroupId;
             else
             {
-                GroupId = ModelParameterGroupIds.Input2;
+                GroupId = (int)ParameterGroupId.InputParameterGroupIdChannel2;
                 channelName = "-Ch2";
             }
             // Version is raised step by step after each batch of parameters is added. The value
@@ -144,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         target = ParameterFactory.CreateScalarParameter(
                             InputName + channelName,
-                            ParameterDataType.Enumeration, new object[] { InputEnum.Microphone, InputEnum.PreciseIon });
+                            ParameterDataType.Enum, new object[] { InputEnum.TopSocket, InputEnum.Direct });
                         break;
                     }
                 case InstrumentTypes.Type2250Light:                 // Intentional fall-through
@@ -152,7 +152,7 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         target = ParameterFactory.CreateScalarParameter(
                             InputName + channelName,
-                            ParameterDataType.Enumeration, new object[] { InputEnum.Microphone });
+                            ParameterDataType.Enum, new object[] { InputEnum.TopSocket });
                         break;
                     }
             }
@@ -166,14 +166,14 @@ namespace PRIROLOR.BasicEnv.Application
 
             target = ParameterFactory.CreateScalarParameter(
                 SoundFieldName + channelName,
-                ParameterDataType.Enumeration, new object[] { SoundField.Free, SoundField.Diffuse });
+                ParameterDataType.Enum, new object[] { SoundField.FreeField, SoundField.DifuseField });
 
             lm.Localize(target, SoundFieldName + channelName);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 SensitivityName + channelName,
-                ParameterDataType.Physical);
+                ParameterDataType.Single);
             target.UnitOutput = ModelUnits.UnitdB;
             target.Unit = ModelUnits.UnitdB;
             // Sensitivity is localized with the base name and no channel suffix, so both channels
@@ -186,14 +186,14 @@ namespace PRIROLOR.BasicEnv.Application
             // and SetupLoaded copies its value into WindScreenCorrection.
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrectionObsoleteName + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen1, WindScreenCorrection.WindScreen2 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA1650, WindScreenCorrection.UA1404 });
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetectName + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetectName + channelName);
             Parameters.Add(target);
             // Everything above belongs to version 0 and everything below to later versions, as
@@ -204,80 +204,80 @@ namespace PRIROLOR.BasicEnv.Application
             // settings saved before version 5.
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrectionObsolete2Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen1, WindScreenCorrection.WindScreen2, WindScreenCorrection.WindScreen3 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA1650, WindScreenCorrection.UA1404, WindScreenCorrection.UA1679 });
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4189Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen1, WindScreenCorrection.WindScreen2 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA1650, WindScreenCorrection.UA1404 });
             lm.Localize(target, WindScreenCorrection4189Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4191Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen1 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA1650 });
             lm.Localize(target, WindScreenCorrection4191Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4193Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen1 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA1650 });
             lm.Localize(target, WindScreenCorrection4193Name);
             Parameters.Add(target);
 
-            // This type and 495290 offer WindScreen3 as their only choice, so their value cannot
+            // This type and 495290 offer UA1679 as their only choice, so their value cannot
             // be switched off.
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection49520Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreen3 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.UA1679 });
             lm.Localize(target, WindScreenCorrection49520Name);
             Parameters.Add(target);
 
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection495290Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreen3 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.UA1679 });
             lm.Localize(target, WindScreenCorrection495290Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4189Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4189Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4191Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4191Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4193Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4193Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect49520Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect49520Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect495290Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect495290Name);
             Parameters.Add(target);
             // Version 2 is reached here, so settings saved at version 1 lack
@@ -286,8 +286,8 @@ namespace PRIROLOR.BasicEnv.Application
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrectionUnknownName + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection });
             lm.Localize(target, WindScreenCorrectionUnknownName);
             Parameters.Add(target);
             // Version 3: parameters added after this line are treated as missing for settings
@@ -296,15 +296,15 @@ namespace PRIROLOR.BasicEnv.Application
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4950Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off });
             lm.Localize(target, WindScreenAutoDetect4950Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4950Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen4 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA0237 });
             lm.Localize(target, WindScreenCorrection4950Name);
             Parameters.Add(target);
             // No parameters are added between versions 4 and 5, so version 4 and 5 saves contain
@@ -312,18 +312,18 @@ namespace PRIROLOR.BasicEnv.Application
             // on, which matches the savedVersion < 5 branch.
             Version = 4;
             Version = 5;
-            // Combined correction parameter covering every windscreen value WindScreenOff through
-            // WindScreen6. It is localized with the channel-suffixed name, unlike the per-type
+            // Combined correction parameter covering every windscreen value NoCorrection through
+            // UA1070. It is localized with the channel-suffixed name, unlike the per-type
             // parameters, which use the base name.
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrectionName + channelName,
-                ParameterDataType.Enumeration,
+                ParameterDataType.Enum,
                 new object[]
                                     {
-                                        WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen1,
-                                        WindScreenCorrection.WindScreen2, WindScreenCorrection.WindScreen3,
-                                        WindScreenCorrection.WindScreen4, WindScreenCorrection.WindScreen5,
-                                        WindScreenCorrection.WindScreen6
+                                        WindScreenCorrection.NoCorrection, WindScreenCorrection.UA1650,
+                                        WindScreenCorrection.UA1404, WindScreenCorrection.UA1679,
+                                        WindScreenCorrection.UA0237, WindScreenCorrection.UA0781,
+                                        WindScreenCorrection.UA1070
                                     });
             lm.Localize(target, WindScreenCorrectionName + channelName);
             Parameters.Add(target);
@@ -331,10 +331,10 @@ namespace PRIROLOR.BasicEnv.Application
 
             target = ParameterFactory.CreateScalarParameter(
                 ChannelName + channelName,
-                ParameterDataType.Enumeration,
+                ParameterDataType.Enum,
                 new object[]
                         {
-                            TChannels.Channel1, TChannels.Channel2
+                            TChannels.Ch1, TChannels.Ch2
                         });
             lm.Localize(target, ChannelName);
             Parameters.Add(target);
@@ -348,7 +348,7 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     target = ParameterFactory.CreateScalarParameter(
                         ChannelUsedName + channelName,
-                        ParameterDataType.Enumeration,
+                        ParameterDataType.Enum,
                         new object[]
                             {
                                 ChannelUsed.Channel1, ChannelUsed.Channel2, ChannelUsed.BothChannels
@@ -359,7 +359,7 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     target = ParameterFactory.CreateScalarParameter(
                         ChannelUsedName + channelName,
-                        ParameterDataType.Enumeration,
+                        ParameterDataType.Enum,
                         new object[]
                             {
                                 ChannelUsed.Channel1, ChannelUsed.Channel2
@@ -371,7 +371,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 target = ParameterFactory.CreateScalarParameter(
                     ChannelUsedName + channelName,
-                    ParameterDataType.Enumeration,
+                    ParameterDataType.Enum,
                     new object[]
                         {
                             ChannelUsed.Channel1
@@ -385,22 +385,22 @@ namespace PRIROLOR.BasicEnv.Application
             Version = 7;
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4190Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen1, WindScreenCorrection.WindScreen2 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA1650, WindScreenCorrection.UA1404 });
             lm.Localize(target, WindScreenCorrection4190Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4190Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4190Name);
             Parameters.Add(target);
             Version = 8;
 
             target = ParameterFactory.CreateScalarParameter(
                 RangeSettingName + channelName,
-                ParameterDataType.Enumeration,
+                ParameterDataType.Enum,
                 new object[] { RangeSetting.Low, RangeSetting.High });
             // High is the default range. SetupLoaded reads this DefaultValue for saves below
             // version 8, so changing it here also changes the value given to upgraded settings.
@@ -412,35 +412,35 @@ namespace PRIROLOR.BasicEnv.Application
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4197Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen5 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA0781 });
             lm.Localize(target, WindScreenCorrection4197Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4939Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen5 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA0781 });
             lm.Localize(target, WindScreenCorrection4939Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4939Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4939Name);
             // The value is set to the default explicitly as well, so a new group starts with
             // auto-detection off for this type.
-            target.DefaultValue = WindScreenAutoDetect.WindScreenAutoDetectOff;
+            target.DefaultValue = WindScreenAutoDetect.Off;
             target.Value = target.DefaultValue;
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4197Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4197Name);
-            target.DefaultValue = WindScreenAutoDetect.WindScreenAutoDetectOff;
+            target.DefaultValue = WindScreenAutoDetect.Off;
             target.Value = target.DefaultValue;
             Parameters.Add(target);
             // Version 10 is assigned here, but the 4181 parameters follow it. SetupLoaded fills
@@ -449,50 +449,50 @@ namespace PRIROLOR.BasicEnv.Application
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4181Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreenOff, WindScreenCorrection.WindScreen5 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.NoCorrection, WindScreenCorrection.UA0781 });
             lm.Localize(target, WindScreenCorrection4181Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4181Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4181Name);
-            target.DefaultValue = WindScreenAutoDetect.WindScreenAutoDetectOff;
+            target.DefaultValue = WindScreenAutoDetect.Off;
             target.Value = target.DefaultValue;
             Parameters.Add(target);
             // Version 11 is the final version of this group. The 4184 parameters added below are
             // filled in by the savedVersion < 11 branch.
             Version = 11;
 
-            // Both 4184 variants offer only WindScreen6. SetupLoaded assigns that same value on
+            // Both 4184 variants offer only UA1070. SetupLoaded assigns that same value on
             // upgrade.
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4184A0Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreen6 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.UA1070 });
             lm.Localize(target, WindScreenCorrection4184A0Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenCorrection4184A90Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenCorrection.WindScreen6 });
+                ParameterDataType.Enum,
+                new object[] { WindScreenCorrection.UA1070 });
             lm.Localize(target, WindScreenCorrection4184A90Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4184A0Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4184A0Name);
             Parameters.Add(target);
 
             target = ParameterFactory.CreateScalarParameter(
                 WindScreenAutoDetect4184A90Name + channelName,
-                ParameterDataType.Enumeration,
-                new object[] { WindScreenAutoDetect.WindScreenAutoDetectOff, WindScreenAutoDetect.WindScreenAutoDetectOn });
+                ParameterDataType.Enum,
+                new object[] { WindScreenAutoDetect.Off, WindScreenAutoDetect.On });
             lm.Localize(target, WindScreenAutoDetect4184A90Name);
             Parameters.Add(target);
         }
@@ -582,31 +582,31 @@ namespace PRIROLOR.BasicEnv.Application
                 // New parameters introduced: WindScreenCorrection, WindScreenAutoDetect
                 Parameters[WindScreenCorrectionName + channelName].Value = Parameters[WindScreenCorrectionObsoleteName + channelName].Value;
                 // Driver Version? to 5.3.2
-                Parameters[WindScreenCorrection4189Name + channelName].Value = WindScreenCorrection.WindScreenOff;
-                Parameters[WindScreenCorrection4191Name + channelName].Value = WindScreenCorrection.WindScreenOff;
-                Parameters[WindScreenCorrection4193Name + channelName].Value = WindScreenCorrection.WindScreenOff;
-                // These two types only allow WindScreen3, so they are set to that single allowed
+                Parameters[WindScreenCorrection4189Name + channelName].Value = WindScreenCorrection.NoCorrection;
+                Parameters[WindScreenCorrection4191Name + channelName].Value = WindScreenCorrection.NoCorrection;
+                Parameters[WindScreenCorrection4193Name + channelName].Value = WindScreenCorrection.NoCorrection;
+                // These two types only allow UA1679, so they are set to that single allowed
                 // choice rather than to off.
-                Parameters[WindScreenCorrection49520Name + channelName].Value = WindScreenCorrection.WindScreen3;
-                Parameters[WindScreenCorrection495290Name + channelName].Value = WindScreenCorrection.WindScreen3;
+                Parameters[WindScreenCorrection49520Name + channelName].Value = WindScreenCorrection.UA1679;
+                Parameters[WindScreenCorrection495290Name + channelName].Value = WindScreenCorrection.UA1679;
 
-                Parameters[WindScreenAutoDetect4189Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
-                Parameters[WindScreenAutoDetect4191Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
-                Parameters[WindScreenAutoDetect4193Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
-                Parameters[WindScreenAutoDetect49520Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
-                Parameters[WindScreenAutoDetect495290Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
+                Parameters[WindScreenAutoDetect4189Name + channelName].Value = WindScreenAutoDetect.Off;
+                Parameters[WindScreenAutoDetect4191Name + channelName].Value = WindScreenAutoDetect.Off;
+                Parameters[WindScreenAutoDetect4193Name + channelName].Value = WindScreenAutoDetect.Off;
+                Parameters[WindScreenAutoDetect49520Name + channelName].Value = WindScreenAutoDetect.Off;
+                Parameters[WindScreenAutoDetect495290Name + channelName].Value = WindScreenAutoDetect.Off;
             }
 
             if (savedVersion < 2)
             {
                 // New parameters introduced: WindScreenCorrectionUnknown
-                Parameters[WindScreenCorrectionUnknownName + channelName].Value = WindScreenCorrection.WindScreenOff;
+                Parameters[WindScreenCorrectionUnknownName + channelName].Value = WindScreenCorrection.NoCorrection;
             }
 
             if (savedVersion < 3)
             {
-                Parameters[WindScreenCorrection4950Name + channelName].Value = WindScreenCorrection.WindScreenOff;
-                Parameters[WindScreenAutoDetect4950Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
+                Parameters[WindScreenCorrection4950Name + channelName].Value = WindScreenCorrection.NoCorrection;
+                Parameters[WindScreenAutoDetect4950Name + channelName].Value = WindScreenAutoDetect.Off;
             }
 
             if (savedVersion < 5)
@@ -619,8 +619,8 @@ namespace PRIROLOR.BasicEnv.Application
 
             if (savedVersion < 7)
             {
-                Parameters[WindScreenCorrection4190Name + channelName].Value = WindScreenCorrection.WindScreenOff;
-                Parameters[WindScreenAutoDetect4190Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
+                Parameters[WindScreenCorrection4190Name + channelName].Value = WindScreenCorrection.NoCorrection;
+                Parameters[WindScreenAutoDetect4190Name + channelName].Value = WindScreenAutoDetect.Off;
             }
 
             if (savedVersion < 8)
@@ -632,26 +632,26 @@ namespace PRIROLOR.BasicEnv.Application
 
             if (savedVersion < 9)
             {
-                Parameters[WindScreenCorrection4197Name + channelName].Value = WindScreenCorrection.WindScreenOff;
-                Parameters[WindScreenCorrection4939Name + channelName].Value = WindScreenCorrection.WindScreenOff;
+                Parameters[WindScreenCorrection4197Name + channelName].Value = WindScreenCorrection.NoCorrection;
+                Parameters[WindScreenCorrection4939Name + channelName].Value = WindScreenCorrection.NoCorrection;
 
-                Parameters[WindScreenAutoDetect4939Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
-                Parameters[WindScreenAutoDetect4197Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
+                Parameters[WindScreenAutoDetect4939Name + channelName].Value = WindScreenAutoDetect.Off;
+                Parameters[WindScreenAutoDetect4197Name + channelName].Value = WindScreenAutoDetect.Off;
             }
 
             if (savedVersion < 10)
             {
-                Parameters[WindScreenCorrection4181Name + channelName].Value = WindScreenCorrection.WindScreenOff;
-                Parameters[WindScreenAutoDetect4181Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
+                Parameters[WindScreenCorrection4181Name + channelName].Value = WindScreenCorrection.NoCorrection;
+                Parameters[WindScreenAutoDetect4181Name + channelName].Value = WindScreenAutoDetect.Off;
             }
 
             if (savedVersion < 11)
             {
-                // WindScreen6 is the only allowed choice for both 4184 variants.
-                Parameters[WindScreenCorrection4184A0Name + channelName].Value = WindScreenCorrection.WindScreen6;
-                Parameters[WindScreenCorrection4184A90Name + channelName].Value = WindScreenCorrection.WindScreen6;
-                Parameters[WindScreenAutoDetect4184A0Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
-                Parameters[WindScreenAutoDetect4184A90Name + channelName].Value = WindScreenAutoDetect.WindScreenAutoDetectOff;
+                // UA1070 is the only allowed choice for both 4184 variants.
+                Parameters[WindScreenCorrection4184A0Name + channelName].Value = WindScreenCorrection.UA1070;
+                Parameters[WindScreenCorrection4184A90Name + channelName].Value = WindScreenCorrection.UA1070;
+                Parameters[WindScreenAutoDetect4184A0Name + channelName].Value = WindScreenAutoDetect.Off;
+                Parameters[WindScreenAutoDetect4184A90Name + channelName].Value = WindScreenAutoDetect.Off;
             }
         }
 

@@ -7,10 +7,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading;
 using PRIROLOR.Platform.Communication;
-using PRIROLOR.Platform.DebugPrint;
-using PRIROLOR.Platform.Instrument.Localization;
-using PRIROLOR.Platform.Persistence;
-using PRIROLOR.Platform.Resources;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.Win32;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
@@ -1598,7 +1594,7 @@ namespace PRIROLOR.BasicEnv.Application
                   break;
                }
 
-            case ParameterChange.RemoteInvocation:
+            case ParameterChange.Extension:
                {
                   // get the new value
                   webServerEnabled = parameter.ValueBoolean;
@@ -1761,7 +1757,7 @@ namespace PRIROLOR.BasicEnv.Application
                   break;
                }
 
-            case ParameterChange.RemoteInvocation:
+            case ParameterChange.Extension:
                {
                   // get the new value
                   webServerGuestProtectionEnabled = parameter.ValueBoolean;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Persistence.Data;
 using PRIROLOR.BasicEnv.DebugTraces;
 
 namespace PRIROLOR.BasicEnv.Application

@@ -1,6 +1,5 @@
 using System;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Persistence.Data;
 using PRIROLOR.BasicEnv.DebugTraces;
 
 namespace PRIROLOR.BasicEnv.Application

@@ -4,23 +4,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Collections.Generic;
-using PRIROLOR.BasicEnv.Assemblies;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.IO;
-using PRIROLOR.BasicEnv.SoundCardControl;
-using PRIROLOR.BasicEnv.CalculationLib;
-using PRIROLOR.BasicEnv.Units;
-using PRIROLOR.BasicEnv.Resources;
-using PRIROLOR.BasicEnv.Parameter;
-using PRIROLOR.BasicEnv.Exceptions;
-using PRIROLOR.BasicEnv.Transducer;
 using PRIROLOR.BasicEnv.ENVStreamer;
 
-using PRIROLOR.BasicEnv.Data;
-using PRIROLOR.BasicEnv.LogSystem;
 
-using PRIROLOR.Xml.Schemas;
-using PRIROLOR.CommonResources;
 
 namespace PRIROLOR.BasicEnv.Application
 {

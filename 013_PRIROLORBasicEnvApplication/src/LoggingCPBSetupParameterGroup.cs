@@ -1,7 +1,6 @@
 using System;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Utility;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -55,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application
             // Logging
             par = ParameterFactory.CreateScalarParameter(
                 CpbLoggingSelectorName,
-                ParameterDataType.enumByte,
+                ParameterDataType.Enum,
                 ParametersToLog.All, ParametersToLog.Selected, ParametersToLog.None);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
@@ -63,17 +62,17 @@ namespace PRIROLOR.BasicEnv.Application
             // The three CPB parameters use the list documented on CpbLoggingParameter1Name. They
             // only matter when the selector is Selected.
             par = ParameterFactory.CreateScalarParameter(
-                CpbLoggingParameter1Name, ParameterDataType.enumByteList);
+                CpbLoggingParameter1Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                CpbLoggingParameter2Name, ParameterDataType.enumByteList);
+                CpbLoggingParameter2Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                CpbLoggingParameter3Name, ParameterDataType.enumByteList);
+                CpbLoggingParameter3Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
@@ -83,7 +82,7 @@ namespace PRIROLOR.BasicEnv.Application
             // parameters.
             par = ParameterFactory.CreateScalarParameter(
                 StatisticsCpbLoggingSelectorName,
-                ParameterDataType.boolean, booleanList);
+                ParameterDataType.Boolean, booleanList);
             // The default must be set before loading so that SetupLoaded can copy it in for
             // version-0 setups.
             par.DefaultValue = false;

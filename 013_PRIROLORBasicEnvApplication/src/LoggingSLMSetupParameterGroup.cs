@@ -111,7 +111,7 @@ namespace PRIROLOR.BasicEnv.Application
             // Logging
             par = ParameterFactory.CreateScalarParameter(
                 BroadbandLoggingSelectorName,
-                ParameterDataType.enumByte,
+                ParameterDataType.Enum,
                 ParametersToLog.All, ParametersToLog.Selected);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
@@ -120,64 +120,64 @@ namespace PRIROLOR.BasicEnv.Application
             // BroadbandLoggingParameter1Name. They only matter when the selector is set to
             // Selected.
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter1Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter1Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter2Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter2Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter3Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter3Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter4Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter4Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter5Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter5Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter6Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter6Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter7Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter7Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter8Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter8Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter9Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter9Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                BroadbandLoggingParameter10Name, ParameterDataType.enumByteList);
+                BroadbandLoggingParameter10Name, ParameterDataType.String);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                Leq100msLoggedName, ParameterDataType.boolean, booleanList);
+                Leq100msLoggedName, ParameterDataType.Boolean, booleanList);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             // Kept only so that its value in old setups can be carried over to Inst100msLoggedFast
             // in SetupLoaded. Removing it would break that upgrade.
             par = ParameterFactory.CreateScalarParameter(
-                Inst100msLoggedObsoleteName, ParameterDataType.boolean, booleanList);
+                Inst100msLoggedObsoleteName, ParameterDataType.Boolean, booleanList);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
@@ -187,7 +187,7 @@ namespace PRIROLOR.BasicEnv.Application
             // is set here.
             par = ParameterFactory.CreateScalarParameter(
                 LAeqTrendPeriods,
-                ParameterDataType.byte1, min, max);
+                ParameterDataType.Int16, min, max);
             Parameters.Add(par);
             // The default of 15 is what SetupLoaded copies in for setups saved before version 1.
             // It must stay within min and max (1 to 60).
@@ -197,12 +197,12 @@ namespace PRIROLOR.BasicEnv.Application
             Version = 2;
 
             par = ParameterFactory.CreateScalarParameter(
-                Inst100msLoggedFastName, ParameterDataType.boolean, booleanList);
+                Inst100msLoggedFastName, ParameterDataType.Boolean, booleanList);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
 
             par = ParameterFactory.CreateScalarParameter(
-                Inst100msLoggedSlowName, ParameterDataType.boolean, booleanList);
+                Inst100msLoggedSlowName, ParameterDataType.Boolean, booleanList);
             lm.Localize(par, par.Name);
             Parameters.Add(par);
         }

@@ -1,7 +1,5 @@
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.State;
 using System;
-using PRIROLOR.Utility;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -53,7 +51,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(param);
 
                 // Number Of Average Spectra
-                param = ParameterFactory.CreateScalarParameter(NumberOfAverageSpectraName, ParameterDataType.UInt, 0x000000, 0x7fffff);
+                param = ParameterFactory.CreateScalarParameter(NumberOfAverageSpectraName, ParameterDataType.Int32, 0x000000, 0x7fffff);
                 // Turned off so the number is shown as it is and not looked up as a localized
                 // value.
                 param.ValueDomain.EnableLocalization = false;

@@ -2,8 +2,6 @@ using System;
 
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.CF;
-using PRIROLOR.Platform.Utility.CF.Shell;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -571,7 +569,7 @@ namespace PRIROLOR.BasicEnv.Application
       // Find type and setup data contents for measurement task ////
       switch (mdParam.DataType)
       {
-        case ParameterDataType.Float32:
+        case ParameterDataType.Single:
           {
             // Float
             preferences.mdType = MetaDataType.Number;
@@ -585,13 +583,13 @@ namespace PRIROLOR.BasicEnv.Application
             preferences.mdCurrentIndex = mdParam.ValueInt32;
             // The first domain element is cast as both an interval and a stepped list. A parameter
             // whose domain lacks either of these throws InvalidCastException here.
-            IValueDomainElementContainer container = mdParam.ValueDomain.Elements[0];
+            IValueDomainElement container = mdParam.ValueDomain.Elements[0];
             preferences.mdLowLimit = (int)((IValueDomainInterval)container).Min;
             preferences.mdHighLimit = (int)((IValueDomainInterval)container).Max;
             preferences.mdStep = (int)((IValueDomainSteppedList)container).Step;
             break;
           }
-        case ParameterDataType.FixedString:
+        case ParameterDataType.String:
           {
             // Text/picker
             string currvalue = mdParam.ValueString;
@@ -646,7 +644,7 @@ namespace PRIROLOR.BasicEnv.Application
           case MetaDataType.Text:
             {
               string defaultarg = (string)model.SystemParameters["MetaDataEntryText"].DefaultValue;
-              mdparam = ParameterFactory.CreateScalarParameter(mdnumber, ParameterDataType.FixedString,
+              mdparam = ParameterFactory.CreateScalarParameter(mdnumber, ParameterDataType.String,
                 defaultarg);
               mdparam.ValueString = preferences.mdEntryText;
               break;
@@ -672,7 +670,7 @@ namespace PRIROLOR.BasicEnv.Application
               else
                 for (int j = 0; j <= i; j++)
                   valueargs[j] = preferences.mdEntryValues[j];
-              mdparam = ParameterFactory.CreateScalarParameter(mdnumber, ParameterDataType.FixedString,
+              mdparam = ParameterFactory.CreateScalarParameter(mdnumber, ParameterDataType.String,
                 valueargs);
               mdparam.DefaultValue = defaultarg;
               mdparam.ValueString = preferences.mdEntryValues[preferences.mdEntryNo - 1];
@@ -681,7 +679,7 @@ namespace PRIROLOR.BasicEnv.Application
           case MetaDataType.Number:
             {
               double defaultarg = (double)model.SystemParameters["MetaDataCurrentNumber"].DefaultValue;
-              mdparam = ParameterFactory.CreateScalarParameter(mdnumber, ParameterDataType.Float32,
+              mdparam = ParameterFactory.CreateScalarParameter(mdnumber, ParameterDataType.Single,
                 defaultarg);
               mdparam.ValueDouble = preferences.mdCurrentNo;
               break;

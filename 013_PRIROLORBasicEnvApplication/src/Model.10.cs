@@ -3,11 +3,7 @@ using System.Diagnostics;
 
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.BasicEnv.StateMachines.BasicState.BasicState;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.DirectInput;
-using PRIROLOR.BasicEnv.Localization;
-using PRIROLOR.BasicEnv.ChangedEventHandler;
 using PRIROLOR.BasicEnv.Application.MessageSystem;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Hardware;
@@ -43,7 +39,7 @@ namespace PRIROLOR.BasicEnv.Application
       {
           case ChannelUsed.Channel1:
             {
-              if (channel == TChannels.Channel1)
+              if (channel == TChannels.Ch1)
               {
                 return true;
               }
@@ -54,7 +50,7 @@ namespace PRIROLOR.BasicEnv.Application
             }
           case ChannelUsed.Channel2:
             {
-              if (channel == TChannels.Channel2)
+              if (channel == TChannels.Ch2)
               {
                 return true;
               }
@@ -313,8 +309,8 @@ namespace PRIROLOR.BasicEnv.Application
           case PersistentDataObjectType.CalibrationHistory:
             {
               // A calibration history change may affect either channel, so both are refreshed.
-              this.UpdateCurrentCalibration(TChannels.Channel1);
-              this.UpdateCurrentCalibration(TChannels.Channel2);
+              this.UpdateCurrentCalibration(TChannels.Ch1);
+              this.UpdateCurrentCalibration(TChannels.Ch2);
 
               return;
             }
@@ -407,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application
               IPersistentDataTransducer transducer = (IPersistentDataTransducer)changedObject;
 
               // Calibration type
-              InputEnum calibrationMethod = InputEnum.Top;
+              InputEnum calibrationMethod = InputEnum.TopSocket;
               // Direct and accelerometer transducers record calibrations with the rear input on
               // Type2250 and Type2270, and with the top input on the light models. Unknown
               // instrument types keep the default, which is Top.
@@ -418,13 +414,13 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     case InstrumentTypes.Type2250:
                     case InstrumentTypes.Type2270:
-                        calibrationMethod = InputEnum.Rear;
+                        calibrationMethod = InputEnum.Direct;
                         break;
                     case InstrumentTypes.Type2250Light:
-                        calibrationMethod = InputEnum.Top;
+                        calibrationMethod = InputEnum.TopSocket;
                         break;
                     case InstrumentTypes.Type2250MatronLight:
-                        calibrationMethod = InputEnum.Top;
+                        calibrationMethod = InputEnum.TopSocket;
                         break;
                     default:
                       break;
@@ -434,7 +430,7 @@ namespace PRIROLOR.BasicEnv.Application
               else
               {
                 // Normal transducers always has top input
-                calibrationMethod = InputEnum.Top;
+                calibrationMethod = InputEnum.TopSocket;
               }
 
               switch (type)
@@ -477,14 +473,14 @@ namespace PRIROLOR.BasicEnv.Application
 
                       // A channel is refreshed only when its current transducer is the changed
                       // one.
-                      if ((this.GetCurrentTransducer(TChannels.Channel1) != null) && (this.GetCurrentTransducer(TChannels.Channel1).Equals(transducer) == true))
+                      if ((this.GetCurrentTransducer(TChannels.Ch1) != null) && (this.GetCurrentTransducer(TChannels.Ch1).Equals(transducer) == true))
                       {
-                        this.UpdateCurrentTransducer(TChannels.Channel1);
+                        this.UpdateCurrentTransducer(TChannels.Ch1);
                       }
 
-                      if ((this.GetCurrentTransducer(TChannels.Channel2) != null) && (this.GetCurrentTransducer(TChannels.Channel2).Equals(transducer) == true))
+                      if ((this.GetCurrentTransducer(TChannels.Ch2) != null) && (this.GetCurrentTransducer(TChannels.Ch2).Equals(transducer) == true))
                       {
-                        this.UpdateCurrentTransducer(TChannels.Channel2);
+                        this.UpdateCurrentTransducer(TChannels.Ch2);
                       }
 
                       this.UpdateTransducers();
@@ -532,8 +528,8 @@ namespace PRIROLOR.BasicEnv.Application
             }
           case PersistentDataObjectType.CICCalibration:
             {
-              this.UpdateCurrentTransducer(TChannels.Channel1);
-              this.UpdateCurrentTransducer(TChannels.Channel2);
+              this.UpdateCurrentTransducer(TChannels.Ch1);
+              this.UpdateCurrentTransducer(TChannels.Ch2);
 
               break;
             }
@@ -543,13 +539,13 @@ namespace PRIROLOR.BasicEnv.Application
               PersistentDataTransducerDatabaseEventType type = (PersistentDataTransducerDatabaseEventType)eventType;
               // Socket events are ignored until the Input, second-channel Input and ChannelUsed
               // parameters all exist, which may not yet be true during setup.
-              if ((setupParameters["Input"] == null) || (setupParameters["Input" + ChannelName(TChannels.Channel2)] == null) ||
+              if ((setupParameters["Input"] == null) || (setupParameters["Input" + ChannelName(TChannels.Ch2)] == null) ||
                   (setupParameters["ChannelUsed"] == null))
               {
                 break;
               }
               InputEnum s1 = (InputEnum)setupParameters["Input"].Value;
-              InputEnum s2 = (InputEnum)setupParameters["Input" + ChannelName(TChannels.Channel2)].Value;
+              InputEnum s2 = (InputEnum)setupParameters["Input" + ChannelName(TChannels.Ch2)].Value;
               ChannelUsed used = (ChannelUsed)setupParameters["ChannelUsed"].Value;
               switch (type)
               {
@@ -561,53 +557,53 @@ namespace PRIROLOR.BasicEnv.Application
                       switch (used)
                       {
                           case ChannelUsed.Channel1:
-                            if (s1 != InputEnum.Top)
+                            if (s1 != InputEnum.TopSocket)
                               return;
                             else
                             {
-                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Channel1, UseProbe());
-                              if ((this.GetCurrentTransducer(TChannels.Channel1) == null) || (this.GetCurrentTransducer(TChannels.Channel1).Equals(transducer) == false))
+                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch1, UseProbe());
+                              if ((this.GetCurrentTransducer(TChannels.Ch1) == null) || (this.GetCurrentTransducer(TChannels.Ch1).Equals(transducer) == false))
                               {
                                 return;
                               }
 
-                              this.UpdateCurrentTransducer(TChannels.Channel1);
+                              this.UpdateCurrentTransducer(TChannels.Ch1);
                               break;
                             }
                           case ChannelUsed.Channel2:
-                            if (s2 != InputEnum.Top)
+                            if (s2 != InputEnum.TopSocket)
                               return;
                             else
                             {
-                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Channel2, UseProbe());
-                              if ((this.GetCurrentTransducer(TChannels.Channel2) == null) || (this.GetCurrentTransducer(TChannels.Channel2).Equals(transducer) == false))
+                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch2, UseProbe());
+                              if ((this.GetCurrentTransducer(TChannels.Ch2) == null) || (this.GetCurrentTransducer(TChannels.Ch2).Equals(transducer) == false))
                               {
                                 return;
                               }
 
-                              this.UpdateCurrentTransducer(TChannels.Channel2);
+                              this.UpdateCurrentTransducer(TChannels.Ch2);
                               break;
                             }
                           case ChannelUsed.BothChannels:
                             {
-                              if (s1 == InputEnum.Top)
+                              if (s1 == InputEnum.TopSocket)
                               {
-                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Channel1, UseProbe());
-                                if ((this.GetCurrentTransducer(TChannels.Channel1) != null) && (this.GetCurrentTransducer(TChannels.Channel1).Equals(transducer) == true))
+                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch1, UseProbe());
+                                if ((this.GetCurrentTransducer(TChannels.Ch1) != null) && (this.GetCurrentTransducer(TChannels.Ch1).Equals(transducer) == true))
                                 {
-                                  this.UpdateCurrentTransducer(TChannels.Channel1);
+                                  this.UpdateCurrentTransducer(TChannels.Ch1);
                                 }
                               }
-                              if (s2 != InputEnum.Top)
+                              if (s2 != InputEnum.TopSocket)
                                 return;
                               else
                               {
-                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Channel2, UseProbe());
-                                if ((this.GetCurrentTransducer(TChannels.Channel2) == null) || (this.GetCurrentTransducer(TChannels.Channel2).Equals(transducer) == false))
+                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch2, UseProbe());
+                                if ((this.GetCurrentTransducer(TChannels.Ch2) == null) || (this.GetCurrentTransducer(TChannels.Ch2).Equals(transducer) == false))
                                 {
                                   return;
                                 }
-                                this.UpdateCurrentTransducer(TChannels.Channel2);
+                                this.UpdateCurrentTransducer(TChannels.Ch2);
                                 break;
                               }
                             }
@@ -622,55 +618,55 @@ namespace PRIROLOR.BasicEnv.Application
                       switch (used)
                       {
                           case ChannelUsed.Channel1:
-                            if (s1 != InputEnum.Rear)
+                            if (s1 != InputEnum.Direct)
                               return;
                             else
                             {
-                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Channel1, UseProbe());
-                              if ((this.GetCurrentTransducer(TChannels.Channel1) == null) || (this.GetCurrentTransducer(TChannels.Channel1).Equals(transducer) == false))
+                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch1, UseProbe());
+                              if ((this.GetCurrentTransducer(TChannels.Ch1) == null) || (this.GetCurrentTransducer(TChannels.Ch1).Equals(transducer) == false))
                               {
                                 return;
                               }
 
-                              this.UpdateCurrentTransducer(TChannels.Channel1);
+                              this.UpdateCurrentTransducer(TChannels.Ch1);
                               break;
                             }
                           case ChannelUsed.Channel2:
-                            if (s2 != InputEnum.Rear)
+                            if (s2 != InputEnum.Direct)
                               return;
                             else
                             {
-                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Channel2, UseProbe());
-                              if ((this.GetCurrentTransducer(TChannels.Channel2) == null) || (this.GetCurrentTransducer(TChannels.Channel2).Equals(transducer) == false))
+                              IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch2, UseProbe());
+                              if ((this.GetCurrentTransducer(TChannels.Ch2) == null) || (this.GetCurrentTransducer(TChannels.Ch2).Equals(transducer) == false))
                               {
                                 return;
                               }
 
-                              this.UpdateCurrentTransducer(TChannels.Channel2);
+                              this.UpdateCurrentTransducer(TChannels.Ch2);
                               break;
                             }
                           case ChannelUsed.BothChannels:
                             {
-                              if (s1 == InputEnum.Rear)
+                              if (s1 == InputEnum.Direct)
                               {
-                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Channel1, UseProbe());
-                                if ((this.GetCurrentTransducer(TChannels.Channel1) != null) && (this.GetCurrentTransducer(TChannels.Channel1).Equals(transducer) == true))
+                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch1, UseProbe());
+                                if ((this.GetCurrentTransducer(TChannels.Ch1) != null) && (this.GetCurrentTransducer(TChannels.Ch1).Equals(transducer) == true))
                                 {
-                                  this.UpdateCurrentTransducer(TChannels.Channel1);
+                                  this.UpdateCurrentTransducer(TChannels.Ch1);
                                 }
                               }
 
-                              if (s2 != InputEnum.Rear)
+                              if (s2 != InputEnum.Direct)
                                 return;
                               else
                               {
-                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Channel2, UseProbe());
-                                if ((this.GetCurrentTransducer(TChannels.Channel2) == null) || (this.GetCurrentTransducer(TChannels.Channel2).Equals(transducer) == false))
+                                IPersistentDataTransducer transducer = this.PersistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch2, UseProbe());
+                                if ((this.GetCurrentTransducer(TChannels.Ch2) == null) || (this.GetCurrentTransducer(TChannels.Ch2).Equals(transducer) == false))
                                 {
                                   return;
                                 }
 
-                                this.UpdateCurrentTransducer(TChannels.Channel2);
+                                this.UpdateCurrentTransducer(TChannels.Ch2);
                                 break;
                               }
                             }
@@ -951,17 +947,17 @@ namespace PRIROLOR.BasicEnv.Application
 
     private void SwitchToCurrentTransducer()
     {
-      IPersistentDataTransducer transducer = GetCurrentTransducer(TChannels.Channel1);
+      IPersistentDataTransducer transducer = GetCurrentTransducer(TChannels.Ch1);
       // A temporary transducer is replaced in the TransducerId parameter by the permanent one it
       // stands for. Channel 2 uses its own channel-suffixed parameter.
       if (transducer != null && transducer.IsTemporaryTransducer == true)
       {
         this.SystemParameters["TransducerId"].Value = transducer.NotTemporaryTransducerId;
       }
-      transducer = GetCurrentTransducer(TChannels.Channel2);
+      transducer = GetCurrentTransducer(TChannels.Ch2);
       if (transducer != null && transducer.IsTemporaryTransducer == true)
       {
-        this.SystemParameters["TransducerId" + ChannelName(TChannels.Channel2)].Value = transducer.NotTemporaryTransducerId;
+        this.SystemParameters["TransducerId" + ChannelName(TChannels.Ch2)].Value = transducer.NotTemporaryTransducerId;
       }
     }
 

@@ -2,10 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.SerialInterface;
-using PRIROLOR.BasicEnv.WatchdogWrapper;
 using PRIROLOR.Platform.Utility;
-using Frontend2270Wrapper;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -68,7 +65,6 @@ namespace PRIROLOR.BasicEnv.Application
                   oldModemMode = (ModemModeType)p.Value;
                   p.Active = false;
                   break;
-               case ModemModeType.EnabledForGPRS:
                case ModemModeType.EnabledForGPRS_3GDialup:
                   break; 
 

@@ -12,8 +12,6 @@ using System.IO;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.BasicEnv.Application.DataFormatExchange;
-using PRIROLOR.BasicEnv.StateMachine;
 
 using PRIROLOR.BasicEnv.DebugTraces;
 
@@ -339,7 +337,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			IParameter parameterInput = setupParameters["Input"];
 			// Channel CH0 reads "Input" and CH1 reads "Input" plus the channel name. The two
 			// sockets are selected per channel.
-			IParameter parameterInput1 = setupParameters["Input" + ChannelName(TChannels.CH1)];
+			IParameter parameterInput1 = setupParameters["Input" + ChannelName(TChannels.Ch2)];
  			IParameter parameterChannelUsed = setupParameters["ChannelUsed"];
 			// Missing set-up parameters are an error only when a template model is loaded. Without
 			// one, the method returns null.
@@ -351,27 +349,27 @@ namespace PRIROLOR.BasicEnv.Application {
 			}
 			InputEnum input;
 			switch (channel) {
-			  case TChannels.CH0:
+			  case TChannels.Ch1:
 				input = (InputEnum)parameterInput.Value;
 				switch (input) {
-				  case InputEnum.Top:{
-						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.CH0, UseProbe());
+				  case InputEnum.TopSocket:{
+						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch1, UseProbe());
 					}
-				  case InputEnum.Rear:{
-						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.CH0, UseProbe());
+				  case InputEnum.Direct:{
+						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch1, UseProbe());
 					}
 				  default:
 					throw new System.InvalidOperationException(string.Format("Model.CurrentTransducer - unknown value for 'Input' parameter: '{0}'", input.ToString()));
 				}
 
-			  case TChannels.CH1:
+			  case TChannels.Ch2:
 				input = (InputEnum)parameterInput1.Value;
 				switch (input) {
-				  case InputEnum.Top:{
-						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.CH1, UseProbe());
+				  case InputEnum.TopSocket:{
+						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch2, UseProbe());
 					}
-				  case InputEnum.Rear:{
-						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.CH1, UseProbe());
+				  case InputEnum.Direct:{
+						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch2, UseProbe());
 					}
 				  default:
 					throw new System.InvalidOperationException(string.Format("Model.CurrentTransducer - unknown value for 'Input' parameter: '{0}'", input.ToString()));
@@ -394,25 +392,25 @@ namespace PRIROLOR.BasicEnv.Application {
 				throw new System.InvalidOperationException(string.Format("Model.CurrentTransducer - cannot return the current transducer instance when viewing a project"));
 			}
 			switch (channel) {
-			  case TChannels.CH0:
+			  case TChannels.Ch1:
 				switch (input) {
-				  case InputEnum.Top:{
-						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.CH0, UseProbe());
+				  case InputEnum.TopSocket:{
+						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch1, UseProbe());
 					}
-				  case InputEnum.Rear:{
-						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.CH0, UseProbe());
+				  case InputEnum.Direct:{
+						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch1, UseProbe());
 					}
 				  default:
 					throw new System.InvalidOperationException(string.Format("Model.CurrentTransducer - unknown value for 'Input' parameter: '{0}'", input.ToString()));
 				}
 
-			  case TChannels.CH1:
+			  case TChannels.Ch2:
 				switch (input) {
-				  case InputEnum.Top:{
-						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.CH1, UseProbe());
+				  case InputEnum.TopSocket:{
+						return persistentData.TransducerDatabase.GetTopSocketTransducer(TChannels.Ch2, UseProbe());
 					}
-				  case InputEnum.Rear:{
-						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.CH1, UseProbe());
+				  case InputEnum.Direct:{
+						return persistentData.TransducerDatabase.GetRearSocketTransducer(TChannels.Ch2, UseProbe());
 					}
 				  default:
 					throw new System.InvalidOperationException(string.Format("Model.CurrentTransducer - unknown value for 'Input' parameter: '{0}'", input.ToString()));
@@ -442,7 +440,7 @@ namespace PRIROLOR.BasicEnv.Application {
 					throw new System.InvalidOperationException(string.Format("Model.CurrentTransducer - cannot change the current transducer when viewing a project"));
 				}
 				IParameter parameterInput = setupParameters["Input"];
-				IParameter parameterInput1 = setupParameters["Input" + ChannelName(TChannels.CH1)];
+				IParameter parameterInput1 = setupParameters["Input" + ChannelName(TChannels.Ch2)];
 				if (parameterInput == null || parameterInput1 == null) {
 					if (templateModel != null) {
 						throw new System.InvalidOperationException(string.Format("Model.CurrentTransducer (set) - set-up parameter: '{0}' does not exist", "Input"));
@@ -453,14 +451,14 @@ namespace PRIROLOR.BasicEnv.Application {
 				// CH0 and CH1 change nothing.
 				InputEnum input = (InputEnum)unchecked((Int32)(-1));
 				switch (channel) {
-				  case TChannels.CH0:
+				  case TChannels.Ch1:
 					input = (InputEnum)parameterInput.Value;
 					switch (input) {
-					  case InputEnum.Top: {
+					  case InputEnum.TopSocket: {
 							persistentData.TransducerDatabase.SetTopSocketTransducer(channel, transducer, UseProbe());
 							break;
 						}
-					  case InputEnum.Rear: {
+					  case InputEnum.Direct: {
 							persistentData.TransducerDatabase.SetRearSocketTransducer(channel, transducer, UseProbe());
 							break;
 						}
@@ -469,14 +467,14 @@ namespace PRIROLOR.BasicEnv.Application {
 					}
 					break;
 
-				  case TChannels.CH1:
+				  case TChannels.Ch2:
 					input = (InputEnum)parameterInput1.Value;
 					switch (input) {
-					  case InputEnum.Top: {
+					  case InputEnum.TopSocket: {
 							persistentData.TransducerDatabase.SetTopSocketTransducer(channel, transducer, UseProbe());
 							break;
 						}
-					  case InputEnum.Rear: {
+					  case InputEnum.Direct: {
 							persistentData.TransducerDatabase.SetRearSocketTransducer(channel, transducer, UseProbe());
 							break;
 						}
@@ -542,14 +540,14 @@ namespace PRIROLOR.BasicEnv.Application {
 		}
 
 		public void StartSoundRecordingIcon() {
-			if (ad != null) {
-				ad(this, null);
+			if (StartingSoundRecordingIcon != null) {
+				StartingSoundRecordingIcon(this, null);
 			}
 		}
 
 		public void StopSoundRecordingIcon() {
-			if (ae != null) {
-				ae(this, null);
+			if (StoppingSoundRecordingIcon != null) {
+				StoppingSoundRecordingIcon(this, null);
 			}
 		}
 
@@ -738,10 +736,10 @@ namespace PRIROLOR.BasicEnv.Application {
 					case "LOGGINGCPBLIGHT1_3":
 						result = true;
 						break;
-					// NMT on this type requires SLM generation IIIPlus or later. On Type2250 it is
+					// NMT on this type requires SLM generation G3 or later. On Type2250 it is
 					// accepted unconditionally.
 					case "NMT":
-						if (SlmGeneration >= SlmGeneration.IIIPlus) {
+						if (SlmGeneration >= SlmGeneration.G3) {
 							result = true;
 						}
 						break;
@@ -779,7 +777,7 @@ namespace PRIROLOR.BasicEnv.Application {
 						result = true;
 						break;
 					case "NMT":
-						if (SlmGeneration >= SlmGeneration.IIIPlus) {
+						if (SlmGeneration >= SlmGeneration.G3) {
 							result = true;
 						}
 						break;

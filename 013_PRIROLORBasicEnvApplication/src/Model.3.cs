@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Resources;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.BasicEnv.Hardware;
@@ -515,8 +514,8 @@ namespace PRIROLOR.BasicEnv.Application
             // channel 0.
             if (30 == transducerParameterGroup.GroupId)
             {
-                channelName = ChannelName(TChannels.ChB);
-                channel = TChannels.ChB;
+                channelName = ChannelName(TChannels.Ch2);
+                channel = TChannels.Ch2;
             }
 
             IPersistentDataTransducer transducer = null;
@@ -529,7 +528,7 @@ namespace PRIROLOR.BasicEnv.Application
                     transducer = PersistentData.TransducerDatabase.CreateTransducer(
                         (AccelerometerType)transducerParameterGroup.Parameters["AccelerometerType" + channelName].Value);
                     break;
-                case FamilyEnum.Source:
+                case FamilyEnum.Auxiliary:
                     transducer = PersistentData.TransducerDatabase.CreateTransducer();
                     break;
                 case FamilyEnum.Microphone:
@@ -1016,7 +1015,7 @@ namespace PRIROLOR.BasicEnv.Application
                 }
 
                 //And here the dlls for the 22x0 models are deleted
-                for (InstrumentTypes i = InstrumentTypes.Type2250Light; i < InstrumentTypes.PreAppInstrument; i++)
+                for (InstrumentTypes i = InstrumentTypes.Type2250Light; i < InstrumentTypes.NoOfValues; i++)
                 {
                     string fileToDelete = Path.Combine(dir, (i).ToString() + ".dll");
                     if (File.Exists(fileToDelete))
@@ -1073,7 +1072,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // In Instrument mode the directory structure is verified when the data is created.
                 PersistentDataFlags flags = (modelMode == ModelMode.Instrument) ?
-                    PersistentDataFlags.VerifyDirectoryStructureWhenCreate : 0;
+                    PersistentDataFlags.IsInstrument : 0;
 
                 if ((modelFlags & ModelFlags.IgnoreWriteOnReadOnlyDevice) != 0)
                 {
@@ -1139,7 +1138,7 @@ namespace PRIROLOR.BasicEnv.Application
             // The mode is fixed for the life of the model; the parameter is read-only after this.
             IParameter parameter = systemParameters["ModelMode"];
             parameter.SetValue(modelMode);
-            parameter.Access = ParameterAccess.ReadOnly;
+            parameter.Access = ParameterAccess.Read;
             ModelPerformance.End("Model Create System Parameters");
 
             // Create setup objects
@@ -1169,7 +1168,7 @@ namespace PRIROLOR.BasicEnv.Application
                 IValueDomainExplicitList transducerGroup = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
                 parameter.ValueDomain.Elements.Remove(transducerGroup);
 
-                parameter = systemParameters["TransducerId" + ChannelName(TChannels.ChB)];
+                parameter = systemParameters["TransducerId" + ChannelName(TChannels.Ch2)];
                 transducerGroup = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
                 parameter.ValueDomain.Elements.Remove(transducerGroup);
             }
@@ -1190,7 +1189,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 soundPlayer = new SoundAnnotationPlayer();
             }
-            if (isPrimaryModel && modelMode == ModelMode.Instrument && slmGeneration < SLMGeneration.BZ7240_3)
+            if (isPrimaryModel && modelMode == ModelMode.Instrument && slmGeneration < SlmGeneration.G4)
             {
                 imageRecorder = new CameraWrapper();
             }

@@ -36,7 +36,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                     PRIROLOR.BasicEnv.Hardware.BKPowerManager.PowerUpCause powerUpCause;
                     PRIROLOR.BasicEnv.Hardware.BKPowerManager.GetPowerUpCause(out powerUpCause);
-                    if (powerUpCause == PRIROLOR.BasicEnv.Hardware.BKPowerManager.PowerUpCause.Timer)
+                    if (powerUpCause == PRIROLOR.BasicEnv.Hardware.BKPowerManager.PowerUpCause.PowerUpCauseExternalRTC)
                     {
                         PRIROLOR.BasicEnv.DebugTraces.DebugPrint.Trace("Timer Start");
                     }
@@ -430,21 +430,21 @@ namespace PRIROLOR.BasicEnv.Application
 			transducerIdParameter.BeforeChange += transducerId_BeforeChange;
 			transducerIdParameter.AfterChange += transducerId_AfterChange;
 			// Channel A and channel B parameters share the same handlers.
-			transducerIdParameter = systemParameters["TransducerId" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.ChannelB)];
+			transducerIdParameter = systemParameters["TransducerId" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)];
 			transducerIdParameter.BeforeChange += transducerId_BeforeChange;
 			transducerIdParameter.AfterChange += transducerId_AfterChange;
 
 			PRIROLOR.Platform.Utility.IParameter transducerFamilyParameter = systemParameters["TransducerFamily"];
 			transducerFamilyParameter.AfterChange += transducerFamilyParam_AfterChange;
-     		transducerFamilyParameter = systemParameters["TransducerFamily" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.ChannelB)];
+     		transducerFamilyParameter = systemParameters["TransducerFamily" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)];
 			transducerFamilyParameter.AfterChange += transducerFamilyParam_AfterChange;
 
 			PRIROLOR.Platform.Utility.IParameter calibrationParam = SystemParameters["CalibrationSensitivity"];
 			calibrationParam.AfterChange += calibrationSensitivityParam_AfterChange;
-     		calibrationParam = SystemParameters["CalibrationSensitivity" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.ChannelB)];
+     		calibrationParam = SystemParameters["CalibrationSensitivity" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)];
 			calibrationParam.AfterChange += calibrationSensitivityParam_AfterChange;
 
-			string ch = ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.ChannelB);
+			string ch = ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2);
 
 			systemParameters["TransducerSerialNo"].AfterChange += Transducer_AfterChange;
 			systemParameters["TransducerName"].AfterChange += Transducer_AfterChange;
@@ -490,8 +490,8 @@ namespace PRIROLOR.BasicEnv.Application
             }
 
             // Update the current transducer
-			UpdateCurrentTransducer (PRIROLOR.BasicEnv.Hardware.TChannels.ChannelA);
-			UpdateCurrentTransducer (PRIROLOR.BasicEnv.Hardware.TChannels.ChannelB);
+			UpdateCurrentTransducer (PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
+			UpdateCurrentTransducer (PRIROLOR.BasicEnv.Hardware.TChannels.Ch2);
 
 			ModelPerformance.End(ModelPerformanceType.ModelInitializeTransducer);
 		}

@@ -8,34 +8,14 @@ namespace PRIROLOR.BasicEnv.Application {
 	using System.Threading;
 	using System.Windows.Forms;
 	using System.Text;
-	using PRIROLOR.BasicEnv.ApplicationExtensions;
-	using PRIROLOR.BasicEnv.AutoExportExtensions;
 	using PRIROLOR.BasicEnv.DebugTraces;
-	using PRIROLOR.BasicEnv.DiskToolsWrapper;
-	using PRIROLOR.BasicEnv.Frontend2270BasicEnv;
-	using PRIROLOR.BasicEnv.Frontend2270Wrapper;
 	using PRIROLOR.BasicEnv.Hardware;
-	using PRIROLOR.BasicEnv.Interfaces;
-	using PRIROLOR.BasicEnv.Localization;
-	using PRIROLOR.BasicEnv.LocalizationProviders;
-	using PRIROLOR.BasicEnv.MailAgentCF;
-	using PRIROLOR.BasicEnv.Placeholders;
-	using PRIROLOR.BasicEnv.PowerManager;
-	using PRIROLOR.BasicEnv.ResourceManagement;
-	using PRIROLOR.BasicEnv.Settings;
-	using PRIROLOR.BasicEnv.SystemInformation;
 	using PRIROLOR.BasicEnv.Storage;
-	using PRIROLOR.BasicEnv.StringResourceIDDataTypes;
-	using PRIROLOR.BasicEnv.StateMachine;
 	using PRIROLOR.Platform.Utility;
 	using PRIROLOR.Platform.Utility.Win32;
-	using PRIROLOR.BasicEnv.Application.Ftp;
 	using PRIROLOR.BasicEnv.Application.MessageSystem;
-	using PRIROLOR.BasicEnv.Application.AutoExportHandler;
-	using PRIROLOR.BasicEnv.Application.FTPCreateFolderDescription;
 
 #if (!M2601) && (!M2231)
-	using PRIROLOR.Shared.Debug; // PulseDebug
 	using PRIROLOR.Platform.Utility.Win32;
 #endif
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System; // Hide that we are using older version of .NET when compiling for Toptuna
@@ -178,9 +158,7 @@ namespace PRIROLOR.BasicEnv.Application {
 						userLastTemplate = topTemplates[0];
 					}
 				}
-				autoLoadProject = userLastTemplate;
-
-				return autoLoadProject;
+				return userLastTemplate;
 			} finally {
 				if (modelMode == ModelMode.Instrument) {
 					// Power On Alarm
@@ -292,14 +270,14 @@ namespace PRIROLOR.BasicEnv.Application {
 				}
 				UpdateSetupLockMode(setupLocked);
 
-				if (!GetCurrentTransducer(TChannels.Left).IsTemporaryTransducer) {
+				if (!GetCurrentTransducer(TChannels.Ch1).IsTemporaryTransducer) {
 					// temporary Transducer must not be restored to data base, but it may be needed again at the end of the project
-					UpdateCurrentTransducer(TChannels.Left);
+					UpdateCurrentTransducer(TChannels.Ch1);
 				}
 
 
-				if (!GetCurrentTransducer(TChannels.Right).IsTemporaryTransducer) {
-					UpdateCurrentTransducer(TChannels.Right);
+				if (!GetCurrentTransducer(TChannels.Ch2).IsTemporaryTransducer) {
+					UpdateCurrentTransducer(TChannels.Ch2);
 				}
 				// update transducer information at the time when this project was saved
 				loadingProject = true;  // to avoid DetachOccupation in case the transducer is in 'temporary mode'
@@ -398,8 +376,8 @@ namespace PRIROLOR.BasicEnv.Application {
 				this.CurrentProject = null;
 				templateModel.LoadFromTemplate(newTemplate);
 				this.CurrentTemplate = newTemplate;
-				UpdateCurrentTransducer(TChannels.Left);
-				UpdateCurrentTransducer(TChannels.Right);
+				UpdateCurrentTransducer(TChannels.Ch1);
+				UpdateCurrentTransducer(TChannels.Ch2);
 
 				LogMessage("ModelLoadTemplate: Template Loaded: " + newTemplate.StorageFolder.FullPath + " - " + newTemplate.ApplicationDescription + ", EnvVersion: " + newTemplate.EnvVersion);
 

@@ -7,7 +7,6 @@ namespace PRIROLOR.BasicEnv.Application {
 	using System.Reflection;
 	using System.Threading;
 	using PRIROLOR.Platform.Utility;
-	using PRIROLOR.Platform.Utility.IO;
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 	using PRIROLOR.BasicEnv.DebugTraces;
 	using PRIROLOR.BasicEnv.Storage;

@@ -12,18 +12,13 @@ namespace PRIROLOR.BasicEnv.Application
 
     using PRIROLOR.BasicEnv;
     using PRIROLOR.BasicEnv.DebugTraces;
-    using PRIROLOR.BasicEnv.Distribution;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.PersistentData;
-    using PRIROLOR.BasicEnv.Pulsing;
     using PRIROLOR.BasicEnv.Storage;
-    using PRIROLOR.Platform.Distribution;
     using PRIROLOR.Platform.Tools;
     using PRIROLOR.Platform.Utility;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System;
     using PRIROLOR.Platform.Utility.Win32;
     using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
-    using UltraSound = PRIROLOR.ModelData.UltraSound;
 
     #endregion
 
@@ -346,12 +341,12 @@ namespace PRIROLOR.BasicEnv.Application
             int removeState = 0;
             // An indicator of 0 means the first attempt failed. It is followed by one reset and
             // one retry, and a second 0 aborts the format.
-            int indicator = DiskToolsWrapper.FormatStorageDevice(storageDeviceName, ref removeState);
+            int indicator = DiskToolsWrapper.FormatStorageDevice(storageDeviceName, out removeState);
             if (indicator == 0)
             {
                 // This would mean that file operations are in process.
                 // Try to close all file handles and call this method again
-                indicator = DiskToolsWrapper.ResetStorageDevice(storageDeviceName, ref removeState);
+                indicator = DiskToolsWrapper.ResetStorageDevice(storageDeviceName, out removeState);
                 // A non-zero removeState means the card must be physically removed and reinserted.
                 // The wait window is stopped so that the prompt can be seen, and restarted while
                 // the device is awaited.
@@ -365,7 +360,7 @@ namespace PRIROLOR.BasicEnv.Application
                     // the second format attempt.
                     DiskToolsWrapper.WaitForStorageDevice(storageDeviceName, 5);
                 }
-                indicator = DiskToolsWrapper.FormatStorageDevice(storageDeviceName, ref removeState);
+                indicator = DiskToolsWrapper.FormatStorageDevice(storageDeviceName, out removeState);
                 if (indicator == 0)
                 {
                     StopGeneralWaitThread(t);
@@ -385,8 +380,8 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 systemParameterGroup = new SystemParameterGroup(localizationManager);
                 systemSaveParameterGroup = new SystemSaveParameterGroup(localizationManager);
-                transducerParameterGroup = new TransducerParameterGroup(localizationManager, instrumentType, TChannels.ChannelA);
-                transducerParameterGroupCh2 = new TransducerParameterGroup(localizationManager, instrumentType, TChannels.ChannelB);
+                transducerParameterGroup = new TransducerParameterGroup(localizationManager, instrumentType, TChannels.Ch1);
+                transducerParameterGroupCh2 = new TransducerParameterGroup(localizationManager, instrumentType, TChannels.Ch2);
                 unitParametergroup = new UnitParameterGroup(localizationManager);
                 systemParameterGroup.ConnectTo(systemParameters);
                 systemSaveParameterGroup.ConnectTo(systemParameters);
@@ -395,7 +390,7 @@ namespace PRIROLOR.BasicEnv.Application
                 unitParametergroup.ConnectTo(systemParameters);
 
                 // Create self-dependent system parameters
-                Version modelVersion = this.Version;
+                System.Version modelVersion = this.Version;
                 int numberOfDigits = 4;
                 if (modelVersion.Revision == 0)
                 {
@@ -407,7 +402,7 @@ namespace PRIROLOR.BasicEnv.Application
                 }
                 IParameter modelVersionParameter = systemParameters["ModelVersion"];
                 modelVersionParameter.ValueString = Version.ToString(numberOfDigits);
-                modelVersionParameter.Access = ParameterAccess.ReadOnly;
+                modelVersionParameter.Access = ParameterAccess.Read;
 
                 IParameter pDevice = systemParameters["Device"];
                 pDevice.AfterChange += new ParameterEventHandler(this.deviceParam_AfterChange);
@@ -453,10 +448,10 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // An undefined change is handled like a value change, so both channels' transducers
             // are refreshed in either case.
-            if (e.Part == ParameterChangePart.Value || e.Part == ParameterChangePart.Undefined)
+            if (e.Part == ParameterChange.Value || e.Part == ParameterChange.Undefined)
             {
-                UpdateCurrentTransducer(TChannels.ChannelA);
-                UpdateCurrentTransducer(TChannels.ChannelB);
+                UpdateCurrentTransducer(TChannels.Ch1);
+                UpdateCurrentTransducer(TChannels.Ch2);
             }
         }
 

@@ -6,32 +6,17 @@ using System.Threading;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Helper;
 using System.Runtime.Remoting;
-using PRIROLOR.Platform.Desktop.Utility;
-using PRIROLOR.Platform.Desktop.Debugging;
 
-using PRIROLOR.Platform.Core.Runtime.InteropServices;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.Platform.Security;
 
 
-using PRIROLOR.BasicEnv.SysInfo;
-using PRIROLOR.Modules.BKPowerManager;
 
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.Frontend;
-using PRIROLOR.BasicEnv.Unit;
-using PRIROLOR.BasicEnv.DiskTools;
-using PRIROLOR.BasicEnv.RemoteControl;
-using PRIROLOR.BasicEnv.Watchdog;
-using PRIROLOR.BasicEnv.SystemInfo;
 
-using PRIROLOR.BasicEnv.SoundAnnotation;
 using PRIROLOR.BasicEnv.Hardware;
 
 
-using PRIROLOR.BasicEnv.DebugPrint;
 
 
 namespace PRIROLOR.BasicEnv.Application
@@ -119,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application
                                 break;
                             case SensitivityUnitEnum.V_ms2: unit = ModelUnits.UnitVPermPers2;
                                 PRIROLOR.Platform.Utility.IParameter physUnit = this.SystemParameters["PhysicalUnit"];
-                                if ((PhysicalUnit)physUnit.Value == PhysicalUnit.PhysicalUnitIso)
+                                if ((PhysicalUnit)physUnit.Value == PhysicalUnit.SI)
                                     unitOutput = ModelUnits.UnitmVPermPers2;
                                 else
                                     unitOutput = ModelUnits.UnitmVPerg;
@@ -336,8 +321,8 @@ namespace PRIROLOR.BasicEnv.Application
         {
             PRIROLOR.Platform.Utility.IParameter param = null;
 
-            bool enablePreCross = (myTransducer is IPersistentDataMicrophoneTransducer && ((IPersistentDataMicrophoneTransducer)myTransducer).MicrophoneType == MicrophoneType.NormalPolarizedMicrophone
-            || myTransducer is IPersistentDataAccelerometerTransducer && ((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType == AccelerometerType.CCLD
+            bool enablePreCross = (myTransducer is IPersistentDataMicrophoneTransducer && ((IPersistentDataMicrophoneTransducer)myTransducer).MicrophoneType == MicrophoneType.Unknown
+            || myTransducer is IPersistentDataAccelerometerTransducer && ((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType == AccelerometerType.Unknown
             || myTransducer is IPersistentDataDirectTransducer);
 
             // Only the 2250 Light variants skip the weight, CCLD-power and polarization fields. A
@@ -367,7 +352,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 if (myTransducer is IPersistentDataMicrophoneTransducer)
                 {
-                    if (minimumModel || (InstrumentType == InstrumentTypes.Type2250Light && slmGeneration >= SlmGeneration.Generation4))
+                    if (minimumModel || (InstrumentType == InstrumentTypes.Type2250Light && slmGeneration >= SlmGeneration.G4))
                     {
                         param = systemParameters["TransducerUsePolarizationVoltage" + channelName];
                         param.Enabled = enablePreCross;
@@ -383,7 +368,7 @@ namespace PRIROLOR.BasicEnv.Application
                     if (minimumModel)
                     {
                         param = systemParameters["TransducerWeight" + channelName];
-                        if (((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType == AccelerometerType.CCLD)
+                        if (((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType == AccelerometerType.Unknown)
                             param.Enabled = true;
                         else
                             param.Enabled = false;
@@ -408,14 +393,14 @@ namespace PRIROLOR.BasicEnv.Application
                 switch ((PRIROLOR.BasicEnv.Hardware.FamilyEnum)param.Value)
                 {
                     case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone:
-                        if (systemParameters["MicrophoneType" + channelName].Undefined || (MicrophoneType)systemParameters["MicrophoneType" + channelName].Value == MicrophoneType.NormalPolarizedMicrophone)
+                        if (systemParameters["MicrophoneType" + channelName].Undefined || (MicrophoneType)systemParameters["MicrophoneType" + channelName].Value == MicrophoneType.Unknown)
                             enablePreCross = true;
                         break;
                     case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Accelerometer:
-                        if (systemParameters["AccelerometerType" + channelName].Undefined || (AccelerometerType)systemParameters["AccelerometerType" + channelName].Value == AccelerometerType.CCLD)
+                        if (systemParameters["AccelerometerType" + channelName].Undefined || (AccelerometerType)systemParameters["AccelerometerType" + channelName].Value == AccelerometerType.Unknown)
                             enablePreCross = true;
                         break;
-                    case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Free:
+                    case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Auxiliary:
                         enablePreCross = true;
                         break;
                 }
@@ -427,7 +412,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             if (myTransducer is IPersistentDataMicrophoneTransducer)
             {
-                if (minimumModel || (InstrumentType == InstrumentTypes.Type2250Light && slmGeneration >= SlmGeneration.Generation4))
+                if (minimumModel || (InstrumentType == InstrumentTypes.Type2250Light && slmGeneration >= SlmGeneration.G4))
                 {
                     param = systemParameters["TransducerUsePolarizationVoltage" + channelName];
                     param.Enabled = enablePreCross;
@@ -446,7 +431,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                     // Weight can be edited only for CCLD accelerometers, whatever the family
                     // parameter says.
-                    if (((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType == AccelerometerType.CCLD)
+                    if (((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType == AccelerometerType.Unknown)
                         param.Enabled = true;
                     else
                         param.Enabled = false;
@@ -471,8 +456,8 @@ namespace PRIROLOR.BasicEnv.Application
             string name = param.Name;
             // The Channel2 suffix is stripped so both channels share the same case labels. The
             // channel itself is derived from the full name.
-            if (name.EndsWith(ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Channel2)))
-                name = name.Substring(0, name.Length - ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Channel2).Length);
+            if (name.EndsWith(ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)))
+                name = name.Substring(0, name.Length - ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2).Length);
             PRIROLOR.BasicEnv.Hardware.TChannels channel = GetChannel(param.Name);
             // The transducer is used without a null check, so a value edit with no current
             // transducer fails here.
@@ -503,13 +488,13 @@ namespace PRIROLOR.BasicEnv.Application
                         case "MicrophoneType":
                             if (transducer is IPersistentDataMicrophoneTransducer)
                             {
-                                ((IPersistentDataMicrophoneTransducer)transducer).MicrophoneType = (PRIROLOR.BasicEnv.Hardware.MicrophoneType)param.Value;
+                                ((IPersistentDataMicrophoneTransducer)transducer).MicrophoneType = (MicrophoneType)param.Value;
                             }
                             break;
                         case "AccelerometerType":
                             if (transducer is IPersistentDataAccelerometerTransducer)
                             {
-                                ((IPersistentDataAccelerometerTransducer)transducer).AccelerometerType = (PRIROLOR.BasicEnv.Hardware.AccelerometerType)param.Value;
+                                ((IPersistentDataAccelerometerTransducer)transducer).AccelerometerType = (AccelerometerType)param.Value;
                             }
                             break;
                         case "TransducerNominalSensitivity":
@@ -537,9 +522,9 @@ namespace PRIROLOR.BasicEnv.Application
                             transducer.IsCCLDPowered = param.ValueBoolean;
                             break;
                         case "TransducerWeight":
-                            if (transducer is PRIROLOR.BasicEnv.Hardware.IPersistentDataAccelerometerTransducer)
+                            if (transducer is IPersistentDataAccelerometerTransducer)
                             {
-                                ((PRIROLOR.BasicEnv.Hardware.IPersistentDataAccelerometerTransducer)transducer).Weight = param.ValueDouble;
+                                ((IPersistentDataAccelerometerTransducer)transducer).Weight = param.ValueDouble;
                             }
                             break;
                         default: break;
@@ -605,7 +590,7 @@ namespace PRIROLOR.BasicEnv.Application
                         break;
                     case SensitivityUnitEnum.V_ms2: unit = ModelUnits.UnitVPermPers2;
                         PRIROLOR.Platform.Utility.IParameter physUnit = this.SystemParameters["PhysicalUnit"];
-                        if ((PhysicalUnit)physUnit.Value == PhysicalUnit.PhysicalUnitIso)
+                        if ((PhysicalUnit)physUnit.Value == PhysicalUnit.SI)
                             unitOutput = ModelUnits.UnitmVPermPers2;
                         else
                             unitOutput = ModelUnits.UnitmVPerg;
@@ -732,14 +717,14 @@ namespace PRIROLOR.BasicEnv.Application
                 return;
 
             ModelPerformance.Start(ModelPerformanceType.ModelUpdateTransducers);
-            PRIROLOR.BasicEnv.Hardware.IPersistentDataTransducerCollection transducers = persistentData.TransducerDatabase.Transducers;
+            IPersistentDataTransducerCollection transducers = persistentData.TransducerDatabase.Transducers;
 
             int cnt = transducers.Count;
             string[] transIds = new string[cnt];
             string[] transNames = new string[cnt];
             for (int i = 0; i < cnt; i++)
             {
-                PRIROLOR.BasicEnv.Hardware.IPersistentDataTransducer transducer = transducers[i];
+                IPersistentDataTransducer transducer = transducers[i];
                 transIds[i] = transducer.Id;
                 transNames[i] = transducer.FriendlyName;
             }
@@ -747,19 +732,12 @@ namespace PRIROLOR.BasicEnv.Application
             PRIROLOR.Platform.Utility.IValueDomainExplicitList transNamesChildDomain = (PRIROLOR.Platform.Utility.IValueDomainExplicitList)param.ValueDomain.Elements[0];
             transNamesChildDomain.ListValues = (object[])transIds;
             transNamesChildDomain.ListTexts = transNames;
-            param = systemParameters["TransducerId" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Channel2)];
+            param = systemParameters["TransducerId" + ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)];
             transNamesChildDomain = (PRIROLOR.Platform.Utility.IValueDomainExplicitList)param.ValueDomain.Elements[0];
             transNamesChildDomain.ListValues = (object[])transIds;
             transNamesChildDomain.ListTexts = transNames;
 
             ModelPerformance.End(ModelPerformanceType.ModelUpdateTransducers);
-        }
-
-        private enum WaitMessageType
-        {
-            None,
-            WaitMessageCheckingFileSystem,
-            WaitMessageFormatting
         }
 
         /// <summary>
@@ -796,23 +774,23 @@ namespace PRIROLOR.BasicEnv.Application
 
         private void UpdatePersistentData()
         {
-            ((PRIROLOR.BasicEnv.Hardware.PersistentData)persistentData).UpdateRemovableDevices();
+            ((PersistentData)persistentData).UpdateRemovableDevices();
 
             if (persistentData.Users != null)
             {
                 int usrCnt = persistentData.Users.Count;
                 for (int i = 0; i < usrCnt; i++)
                 {
-                    ((PRIROLOR.BasicEnv.Hardware.PersistentDataUser)persistentData.Users[i]).RefreshDevices();
+                    ((PersistentDataUser)persistentData.Users[i]).RefreshDevices();
                 }
             }
         }
 
         protected internal virtual void OnCultureChanged(CultureChanges cultureChanges)
         {
-            if (ac != null)
+            if (CultureChanged != null)
             {
-                ac(this, new CultureEventArgs(cultureChanges));
+                CultureChanged(this, new CultureEventArgs(cultureChanges));
             }
             if (viewModel != null)
                 viewModel.OnCultureChanged(cultureChanges);
@@ -838,7 +816,7 @@ namespace PRIROLOR.BasicEnv.Application
                     if (CurrentDevice != null && CurrentDevice != device)
                         param.ValueString = CurrentDevice.Guid.ToString();
                     break;
-                case PRIROLOR.Platform.Utility.ParameterChange.Undef:
+                case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
                     // An Undef event clears the selection only when the parameter is now
                     // undefined.
                     if (param.Undefined)
@@ -865,7 +843,7 @@ namespace PRIROLOR.BasicEnv.Application
                 case PRIROLOR.Platform.Utility.ParameterChange.Value:
                     CurrentTemplate = currentUser.GetTemplateFromPath(param.ValueString);
                     break;
-                case PRIROLOR.Platform.Utility.ParameterChange.Undef:
+                case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
                     if (param.Undefined)
                     {
                         this.CurrentTemplate = null;
@@ -894,7 +872,7 @@ namespace PRIROLOR.BasicEnv.Application
                     if (CurrentJob != null && CurrentJob != newJob)
                         param.ValueString = CurrentJob.Path;
                     break;
-                case PRIROLOR.Platform.Utility.ParameterChange.Undef:
+                case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
                     if (param.Undefined)
                     {
                         this.CurrentJob = null;
@@ -921,7 +899,7 @@ namespace PRIROLOR.BasicEnv.Application
                     if (CurrentProject != null && CurrentProject != project)
                         param.ValueString = CurrentProject.Name;
                     break;
-                case PRIROLOR.Platform.Utility.ParameterChange.Undef:
+                case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
                     if (param.Undefined)
                     {
                         this.CurrentProject = null;
@@ -954,7 +932,7 @@ namespace PRIROLOR.BasicEnv.Application
                         projectParam.SetValue(projectName);
                     }
                     break;
-                case PRIROLOR.Platform.Utility.ParameterChange.Undef:
+                case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
                     break;
                 default:
                     break;

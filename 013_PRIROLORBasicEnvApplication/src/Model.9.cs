@@ -4,12 +4,8 @@ namespace PRIROLOR.BasicEnv.Application
     using System.Reflection;
     using System.Xml.Schema;
 
-    using PRIROLOR.Platform.Transducer;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.Utility.Serialization;
-    using PRIROLOR.BasicEnv.Constants;
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Upgrade;
 
     public partial class Model : ITemplateModelSupport, IModel, IDisposable
     {
@@ -27,7 +23,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 IParameter channelSetupParam = this.setupParameters["ChannelUsed"];
 
-                TChannels channel = this.GetChannel(transducerIdParam.Name);
+                TChannels channel = GetChannel(transducerIdParam.Name);
 
                 if (channelSetupParam != null && this.templateModel != null)
                 {
@@ -50,7 +46,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             IParameter transducerIdParam = (IParameter)sender;
 
-            TChannels channel = this.GetChannel(transducerIdParam.Name);
+            TChannels channel = GetChannel(transducerIdParam.Name);
 
             switch (eventArgs.Part)
             {
@@ -156,9 +152,9 @@ namespace PRIROLOR.BasicEnv.Application
         {
             IParameter calibrationSensitivityParam = (IParameter)sender;
 
-            TChannels channel = this.GetChannel(calibrationSensitivityParam.Name);
+            TChannels channel = GetChannel(calibrationSensitivityParam.Name);
 
-            string currentChannel = this.ChannelName(channel);
+            string currentChannel = ChannelName(channel);
 
             switch (eventArgs.Part)
             {
@@ -250,8 +246,8 @@ namespace PRIROLOR.BasicEnv.Application
                         TChannels firstChannel = TChannels.Ch1;
                         TChannels secondChannel = TChannels.Ch2;
 
-                        string firstChannelName = this.ChannelName(firstChannel);
-                        string secondChannelName = this.ChannelName(secondChannel);
+                        string firstChannelName = ChannelName(firstChannel);
+                        string secondChannelName = ChannelName(secondChannel);
 
                         IPersistentDataTransducer firstTransducer = this.GetCurrentTransducer(TChannels.Ch1);
 
@@ -435,7 +431,7 @@ namespace PRIROLOR.BasicEnv.Application
                                 break;
                         }
 
-                        string currentChannel = this.ChannelName(channel);
+                        string currentChannel = ChannelName(channel);
 
                         IPersistentDataTransducer transducer = this.GetCurrentTransducer(channel);
                         if (transducer == null) return;

@@ -16,12 +16,8 @@ namespace PRIROLOR.BasicEnv.Application
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System.Security.Cryptography;
 	
-    using PRIROLOR.Platform.Tools.Debug;
-    using PRIROLOR.PowerManager;
 	using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.BasicEnv.Hardware.Camera;
     using PRIROLOR.BasicEnv.Application.MessageSystem;
-	using PRIROLOR.BasicEnv.Hardware.FrontEnds;
 
 	using Math = System.Math;
 
@@ -55,7 +51,7 @@ namespace PRIROLOR.BasicEnv.Application
 		private static readonly string defaultPersistentDataPath = null;
 		private static SlmGeneration slmGeneration;
 		private static Hashtable versionInformation = null;
-		private static TraceSwitch traceParameterUsage;
+		private static System.Diagnostics.TraceSwitch traceParameterUsage;
 		protected bool disposed;
 		private bool templateModelNeedsRestart;
 		private bool templateModelRestartEnabled;
@@ -144,11 +140,11 @@ namespace PRIROLOR.BasicEnv.Application
       // "-Ch1" and names with no suffix at all.
       if (parameterName.EndsWith("-Ch2"))
       {
-        return TChannels.Channel2;
+        return TChannels.Ch2;
       }
       else
       {
-        return TChannels.Channel1;
+        return TChannels.Ch1;
       }
     }
 
@@ -180,12 +176,12 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			switch(channel)
 			{
-				case TChannels.Channel1:
+				case TChannels.Ch1:
 					// Channel 1 parameters have no suffix, so Channel 1 gives an empty string. For
 					// example, a Channel 1 parameter built from "LAeq" stays "LAeq", while the
 					// Channel 2 parameter becomes "LAeq-Ch2".
 					return "";			// historical "feature", Ch1 is not specified in Ch1 parameters
-				case TChannels.Channel2:
+				case TChannels.Ch2:
 					// The casing must match exactly, because EndsWith below is case sensitive and
 					// "-ch2" would not be recognised.
 					return "-Ch2";		// renamed from "-ch2" to make one keyboard "exception". Other parameters already had the "-Ch2" ending
@@ -203,16 +199,16 @@ namespace PRIROLOR.BasicEnv.Application
       // suffix still maps to Channel 1.
       if (parameterName.EndsWith("-Ch1"))
       {
-        return TChannels.Channel1;
+        return TChannels.Ch1;
       }
       else if (parameterName.EndsWith("-Ch2"))
       {
-        return TChannels.Channel2;
+        return TChannels.Ch2;
       }
       else
       {
         // This should never happen!
-				return TChannels.Channel1;
+				return TChannels.Ch1;
       }
     }
 
@@ -360,7 +356,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		//-- Dummy old style constructor - just for C++ tools,etc ---------
 		public Model(bool measurementsSupported)
-    : this(null, null, measurementsSupported ? ModelMode.Normal : ModelMode.Testing)
+    : this(null, null, measurementsSupported ? ModelMode.Instrument : ModelMode.NoMeasurement)
 		{
 		}
     #endregion Constructors
@@ -433,7 +429,7 @@ namespace PRIROLOR.BasicEnv.Application
 					versionInformation.Add("BZ7229", "4.1.1");	// "FFT Analyser" is not supported in the 2270, but _is_ needed for UI text elements
 					versionInformation.Add("BZ7230", "4.1.1");
 					versionInformation.Add("BZ7231", "4.1.1");
-					if (slmGeneration >= SlmGeneration.V4)
+					if (slmGeneration >= SlmGeneration.G4)
 					{
 						versionInformation.Add("BZ7232", "4.1.1");
 					}
@@ -446,7 +442,7 @@ namespace PRIROLOR.BasicEnv.Application
 					versionInformation.Add("BZ7133", "4.1.1");
 					versionInformation.Add("BZ7226", "4.1.1");
 					versionInformation.Add("BZ7231", "4.1.1");
-					if (slmGeneration >= SlmGeneration.V4)
+					if (slmGeneration >= SlmGeneration.G4)
 					{
 						versionInformation.Add("BZ7232", "4.1.1");	// New octave analysers on 2250L
 					}
@@ -459,7 +455,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 
 			// Debugging
-			traceParameterUsage = new TraceSwitch("ModelParameterUsage", "Parameter use");
+			traceParameterUsage = new System.Diagnostics.TraceSwitch("ModelParameterUsage", "Parameter use");
 		}
 
 		// Clean-up
@@ -1164,8 +1160,8 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 
 					// Pulse 17: Update the currentTransducer based on the new template
-					UpdateCurrentTransducer(TChannels.Channel1);
-					UpdateCurrentTransducer(TChannels.Channel2);
+					UpdateCurrentTransducer(TChannels.Ch1);
+					UpdateCurrentTransducer(TChannels.Ch2);
 				}
 			}
 		}

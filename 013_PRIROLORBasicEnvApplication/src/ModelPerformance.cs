@@ -6,13 +6,6 @@ using PRIROLOR.BasicEnv.DataDescriptors;
 
 namespace PRIROLOR.BasicEnv.Application
 {
-   public enum ModelPerformanceType
-   {
-      TemplateSelection,
-      SystemChecks,
-      StandardAcquisition
-   }
-
    /// <summary>
    /// Measures how long named operations take with the high-resolution counter. Start and End are
    /// marked Conditional, so their calls are compiled in only when MODEL_PERFORMANCE is defined.

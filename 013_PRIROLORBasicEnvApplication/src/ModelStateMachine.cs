@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Platform.Utility.BKTimer;
 using PRIROLOR.Platform.Utility.StateMachine;
 
 using PRIROLOR.BasicEnv.DebugTraces;

@@ -3,20 +3,6 @@ using System.Collections;
 
 namespace PRIROLOR.BasicEnv.Application
 {
-   public interface IModelUserCollection
-   {
-      IModelUserEnumerator GetEnumerator();
-      IModelUser this[int index] { get; set; }
-      int Count { get; }
-   }
-
-   public interface IModelUserEnumerator
-   {
-      IModelUser Current { get; }
-      bool MoveNext();
-      void Reset();
-   }
-
    /// <summary>
    /// A typed list of IModelUser that raises Added and Removed for changes made through Add and
    /// Remove only. The indexer setter and the constructors change the list without raising either

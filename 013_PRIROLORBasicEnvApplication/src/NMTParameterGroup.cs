@@ -2,7 +2,6 @@
 
 using System;
 
-using PRIROLOR.Platform.Model;
 using PRIROLOR.Platform.Utility;
 
 #endregion
@@ -149,7 +148,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Parameters.Add(parameter);
 
                 // PortNumber: Int: Unit:- Output:-
-                parameter = ParameterFactory.CreateScalarParameter(PortNumberName, ParameterDataType.Int, 0, 65535);
+                parameter = ParameterFactory.CreateScalarParameter(PortNumberName, ParameterDataType.Int32, 0, 65535);
                 // Port numbers are bounded 0..65535, the range of a TCP port.
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "80" etc.
                 lm.Localize(parameter, parameter.Name);
@@ -172,7 +171,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // 24xx: 2400..2499
                 // 72xx: 7200..7299
                 //
-                parameter = ParameterFactory.CreateScalarParameter(BKTypeName, ParameterDataType.Int, 0, 9999);
+                parameter = ParameterFactory.CreateScalarParameter(BKTypeName, ParameterDataType.Int32, 0, 9999);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "3639" etc.
                 lm.Localize(parameter, parameter.Name);
                 // Identity settings are created disabled, so they can hold values but are not
@@ -197,7 +196,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // Ten decimal digits: the largest serial 9999999999 does not fit in 32 bits, hence
                 // the long bounds and the ULong type.
                 long bkMax = 9999999999;
-                parameter = ParameterFactory.CreateScalarParameter(BKSerialNumberName, ParameterDataType.ULong, bkMin, bkMax);
+                parameter = ParameterFactory.CreateScalarParameter(BKSerialNumberName, ParameterDataType.Int64, bkMin, bkMax);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "1234567890" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -218,7 +217,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Parameters.Add(parameter);
 
                 // EventTriggerLevel: Short: Unit:dB Output:dB
-                parameter = ParameterFactory.CreateScalarParameter(EventTriggerLevelName, ParameterDataType.Short);
+                parameter = ParameterFactory.CreateScalarParameter(EventTriggerLevelName, ParameterDataType.Int16);
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
                 parameter.Unit = ModelUnits.UnitdB;
@@ -226,7 +225,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Parameters.Add(parameter);
 
                 // EventMinDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(EventMinDurationName, ParameterDataType.Short, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(EventMinDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "5" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -236,7 +235,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 
                 // EventMaxDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(EventMaxDurationName, ParameterDataType.Short, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(EventMaxDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "10000" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -263,14 +262,14 @@ namespace PRIROLOR.BasicEnv.Application
                 // CicTimesN: TimeParameterType: Unit:- Output:- s, min, h, d
                 for (int i = 0; i < 4; i++)
                 {
-                    parameter = ParameterFactory.CreateScalarParameter(CicTimesName + i.ToString(), ParameterDataType.Time);
+                    parameter = ParameterFactory.CreateScalarParameter(CicTimesName + i.ToString(), ParameterDataType.TimeSpan);
                     lm.Localize(parameter, parameter.Name);
                     parameter.Enabled = false;
                     this.Parameters.Add(parameter);        
                 }
         
                 // ShortReportDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(ShortReportDurationName, ParameterDataType.Short, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(ShortReportDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "300" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -283,7 +282,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Version = 2;
 
                 // EventEndDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(EventEndDurationName, ParameterDataType.Short, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(EventEndDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "5" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -342,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Parameters.Add(parameter);
 
                 // ModemPowerInterval: Int: Unit:s Output:d
-                parameter = ParameterFactory.CreateScalarParameter(ModemPowerIntervalName, ParameterDataType.Int, (Int32)86400, (Int32)604800);
+                parameter = ParameterFactory.CreateScalarParameter(ModemPowerIntervalName, ParameterDataType.Int32, (Int32)86400, (Int32)604800);
                 parameter.Enabled = true;
                 parameter.DefaultValue = 259200;
                 parameter.Unit = ModelUnits.Units;
@@ -374,7 +373,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Version = 6;
 
                 // DatastoreRetention: Int: Unit:s Output:d
-                parameter = ParameterFactory.CreateScalarParameter(DatastoreRetentionName, ParameterDataType.Int, (Int32)86400*10, (Int32)86400*30);
+                parameter = ParameterFactory.CreateScalarParameter(DatastoreRetentionName, ParameterDataType.Int32, (Int32)86400*10, (Int32)86400*30);
                 parameter.Enabled = true;
                 parameter.DefaultValue = 86400*15;
                 parameter.Unit = ModelUnits.Units;

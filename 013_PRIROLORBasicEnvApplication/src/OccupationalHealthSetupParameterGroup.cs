@@ -85,7 +85,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // time weighting US 
             param = ParameterFactory.CreateScalarParameter(TimeWeightingUSTypeName, ParameterDataType.Enum,
-                new object[] { TimeWeight.Off , TimeWeight.Fast, });
+                new object[] { TimeWeight.NoTimeWeight , TimeWeight.Fast, });
             lm.Localize(param, param.Name);
             Parameters.Add(param);
             param.DefaultValue = TimeWeight.Fast;  

@@ -79,10 +79,10 @@ namespace PRIROLOR.BasicEnv.Application
             // saves still have a slot to load into.
             p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName, ParameterDataType.Enum, new object[]
 	        {
-                AUXOutputObsoleteType.SigGen,
-                AUXOutputObsoleteType.IEPE,
-                AUXOutputObsoleteType.Busy,
-                AUXOutputObsoleteType.LinearBlockADC
+                AUXOutputObsoleteType.Off,
+                AUXOutputObsoleteType.InputAWeighted,
+                AUXOutputObsoleteType.InputCWeighted,
+                AUXOutputObsoleteType.InputZWeighted
 	        });
 
 			this.Parameters.Add(p);
@@ -106,32 +106,32 @@ namespace PRIROLOR.BasicEnv.Application
 
             this.Version = 1;
 
-            // In the validation model, DCAmplifier and IEPEwReferenceInput are left out of every
+            // In the validation model, InputBWeighted and LBF are left out of every
             // signal type list.
             if (validation)
             {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName2, ParameterDataType.Enum, new object[] 
                 {            
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage
                 });
             }
             else
             {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName2, ParameterDataType.Enum, new object[] 
                 {                                
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,
-                    AUXOutputType.DCAmplifier,
-                    AUXOutputType.IEPEwReferenceInput
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,
+                    AUXOutputType.InputBWeighted,
+                    AUXOutputType.LBF
                 });
             }
 
@@ -160,32 +160,32 @@ namespace PRIROLOR.BasicEnv.Application
 		    {
 		        p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName3, ParameterDataType.Enum, new object[]
 		        {
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input
                 });
 		    }
 		    else
 		    {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName3, ParameterDataType.Enum, new object[]
                 {            
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,
-                    AUXOutputType.DCAmplifier,
-                    AUXOutputType.IEPEwReferenceInput,
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,
+                    AUXOutputType.InputBWeighted,
+                    AUXOutputType.LBF,
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input
                 });
 		    }
 
@@ -199,36 +199,36 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName4, ParameterDataType.Enum, new object[]
 		        {
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,  
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,  
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger,
-                    AUXOutputType.DigitalSource,
-                    AUXOutputType.DigitalSource2
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input,
+                    AUXOutputType.ToleranceCheck,
+                    AUXOutputType.LatchedToleranceCheck
                 });
             }
             else
             {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName4, ParameterDataType.Enum, new object[]
                 {            
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,
-                    AUXOutputType.DCAmplifier,
-                    AUXOutputType.IEPEwReferenceInput, 
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,
+                    AUXOutputType.InputBWeighted,
+                    AUXOutputType.LBF, 
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger,
-                    AUXOutputType.DigitalSource,
-                    AUXOutputType.DigitalSource2
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input,
+                    AUXOutputType.ToleranceCheck,
+                    AUXOutputType.LatchedToleranceCheck
                 });
             }
             
@@ -239,38 +239,38 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName5, ParameterDataType.Enum, new object[]
 		        {            
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,  
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,  
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger,
-                    AUXOutputType.DigitalSource,
-                    AUXOutputType.DigitalSource2,
-                    AUXOutputType.TimeSignal
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input,
+                    AUXOutputType.ToleranceCheck,
+                    AUXOutputType.LatchedToleranceCheck,
+                    AUXOutputType.OffTrafficNoise
                 });
             }
             else
 		    {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName5, ParameterDataType.Enum, new object[]
 		        {            
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,
-                    AUXOutputType.DCAmplifier,
-                    AUXOutputType.IEPEwReferenceInput, 
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,
+                    AUXOutputType.InputBWeighted,
+                    AUXOutputType.LBF, 
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger,
-                    AUXOutputType.DigitalSource,
-                    AUXOutputType.DigitalSource2,
-                    AUXOutputType.TimeSignal
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input,
+                    AUXOutputType.ToleranceCheck,
+                    AUXOutputType.LatchedToleranceCheck,
+                    AUXOutputType.OffTrafficNoise
                 });
 		    }
 			
@@ -286,46 +286,46 @@ namespace PRIROLOR.BasicEnv.Application
                 // which is what lets those values be copied across directly.
                 p = ParameterFactory.CreateScalarParameter(AuxOutputName, ParameterDataType.Enum, new object[] 
                 {
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger,
-                    AUXOutputType.DigitalSource,
-                    AUXOutputType.DigitalSource2,
-                    AUXOutputType.TimeSignal,
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input,
+                    AUXOutputType.ToleranceCheck,
+                    AUXOutputType.LatchedToleranceCheck,
+                    AUXOutputType.OffTrafficNoise,
 
-                    AUXOutputType.RCA13,
-                    AUXOutputType.RCA14,
-                    AUXOutputType.RCA15
+                    AUXOutputType.IntensityAWeighted,
+                    AUXOutputType.IntensityCWeighted,
+                    AUXOutputType.IntensityZWeighted
                 });
             }
             else
             {
                 p = ParameterFactory.CreateScalarParameter(AuxOutputName, ParameterDataType.Enum, new object[] 
                 {
-                    AUXOutputType.SigGen,
-                    AUXOutputType.IEPE,
-                    AUXOutputType.Busy,
-                    AUXOutputType.LinearBlockADC,
-                    AUXOutputType.LinearBlockRefInput,
-                    AUXOutputType.TTLIN,
-                    AUXOutputType.DCAmplifier,
-                    AUXOutputType.IEPEwReferenceInput,
+                    AUXOutputType.Off,
+                    AUXOutputType.InputAWeighted,
+                    AUXOutputType.InputCWeighted,
+                    AUXOutputType.InputZWeighted,
+                    AUXOutputType.LAF,
+                    AUXOutputType.DCVoltage,
+                    AUXOutputType.InputBWeighted,
+                    AUXOutputType.LBF,
 
-                    AUXOutputType.VCC,
-                    AUXOutputType.Trigger,
-                    AUXOutputType.DigitalSource,
-                    AUXOutputType.DigitalSource2,
-                    AUXOutputType.TimeSignal,
+                    AUXOutputType.Generator,
+                    AUXOutputType.Input,
+                    AUXOutputType.ToleranceCheck,
+                    AUXOutputType.LatchedToleranceCheck,
+                    AUXOutputType.OffTrafficNoise,
 
-                    AUXOutputType.RCA13,
-                    AUXOutputType.RCA14,
-                    AUXOutputType.RCA15
+                    AUXOutputType.IntensityAWeighted,
+                    AUXOutputType.IntensityCWeighted,
+                    AUXOutputType.IntensityZWeighted
                 });
             }
 
@@ -362,17 +362,17 @@ namespace PRIROLOR.BasicEnv.Application
 
                 switch ((AUXOutputObsoleteType)p.Value)
                 {
-                    case AUXOutputObsoleteType.SigGen:
-                        pNew.Value = AUXOutputType.SigGen;
+                    case AUXOutputObsoleteType.Off:
+                        pNew.Value = AUXOutputType.Off;
                         break;
-                    case AUXOutputObsoleteType.IEPE:
-                        pNew.Value = AUXOutputType.IEPE;
+                    case AUXOutputObsoleteType.InputAWeighted:
+                        pNew.Value = AUXOutputType.InputAWeighted;
                         break;
-                    case AUXOutputObsoleteType.Busy:
-                        pNew.Value = AUXOutputType.Busy;
+                    case AUXOutputObsoleteType.InputCWeighted:
+                        pNew.Value = AUXOutputType.InputCWeighted;
                         break;
-                    case AUXOutputObsoleteType.LinearBlockADC:
-                        pNew.Value = AUXOutputType.LinearBlockADC;
+                    case AUXOutputObsoleteType.InputZWeighted:
+                        pNew.Value = AUXOutputType.InputZWeighted;
                         break;
                 }
             }
@@ -391,7 +391,7 @@ namespace PRIROLOR.BasicEnv.Application
                 pNew.Value = p.Value;
             }
 
-            // AuxOutputObsolete3 adds VCC and Trigger to the list, and this step carries a version
+            // AuxOutputObsolete3 adds Generator and Input to the list, and this step carries a version
             // 2 value forward into AuxOutput.
             if (savedVersion < 3)
             {
@@ -401,7 +401,7 @@ namespace PRIROLOR.BasicEnv.Application
                 pNew.Value = p.Value;
             }
 
-            // AuxOutputObsolete4 adds DigitalSource and DigitalSource2.
+            // AuxOutputObsolete4 adds ToleranceCheck and LatchedToleranceCheck.
             if (savedVersion < 4)
             {
                 IParameter p = this.Parameters[OutputParameterGroup.AuxOutputObsoleteName4];
@@ -410,7 +410,7 @@ namespace PRIROLOR.BasicEnv.Application
                 pNew.Value = p.Value;
             }
 
-            // AuxOutputObsolete5 adds TimeSignal. Only a saved version of 5 or higher skips every
+            // AuxOutputObsolete5 adds OffTrafficNoise. Only a saved version of 5 or higher skips every
             // step and keeps AuxOutput as loaded.
             if (savedVersion < 5)
             {

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Globalization;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Frontend2270.BasicEnv.Environment;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -73,7 +73,7 @@ namespace PRIROLOR.BasicEnv.Application
 			this.sensitivity = 0;
 			this.preampSerialNo = "";
 			this.user = "";
-			this.input = InputEnum.DirectInput;
+			this.input = InputEnum.Direct;
 			this.calibrationType = PersistentDataCalibrationType.Internal;
 			this.isCalibrated = false;
 			this.calibratorSerialNo = "";
@@ -189,7 +189,7 @@ namespace PRIROLOR.BasicEnv.Application
 										// DirectInput; the other inputs are written as their enum
 										// names.
 										if (readString == "Direct")
-											this.input = InputEnum.DirectInput;
+											this.input = InputEnum.Direct;
 										else if (readString == "TopSocket")
 											this.input = InputEnum.TopSocket;
 										else
@@ -384,7 +384,7 @@ namespace PRIROLOR.BasicEnv.Application
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("Input");
-			if (input == InputEnum.DirectInput)
+			if (input == InputEnum.Direct)
 				writer.WriteString("Direct"); 
 			else
 				writer.WriteString(input.ToString()); 

@@ -3,7 +3,6 @@ using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.Platform.Utility;
 using System.Collections;
 using System.Text;
-using PRIROLOR.BasicEnv.Application.Localization;
 using System.Xml;
 using System.IO;
 using PRIROLOR.BasicEnv.Hardware;
@@ -410,7 +409,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// time and level. Any other status stores the default reference instead.
 				if (cicCalibration == null)
 				{
-				    if (cicStatus == CICStatusInformation.Ok)
+				    if (cicStatus == CICStatusInformation.Success)
                     {
                             cic = new PersistentDataCICCalibration(
                                     cicTimeZone, 
@@ -445,7 +444,7 @@ namespace PRIROLOR.BasicEnv.Application
                     // like having no reference, so the next Ok result sets one.
                     if(cicCalibration.CICReferenceLevel == PersistentDataCICCalibration.CICDefaultReferenceLevel)
                     {
-                        if (cicStatus == CICStatusInformation.Ok)
+                        if (cicStatus == CICStatusInformation.Success)
                         {
                             cic = new PersistentDataCICCalibration(
                                     cicTimeZone, 

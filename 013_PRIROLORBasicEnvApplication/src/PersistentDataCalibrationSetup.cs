@@ -247,51 +247,51 @@ namespace PRIROLOR.BasicEnv.Application
         // If an existing calibration setup was loaded we need to add the new ones if they don't already exist
         private void AddNewCalibrators()
         {
-            if (!CalibratorCollectionContains(FamilyEnum.Type4930, false, PersistentDataCalibratorType.Type4231))
+            if (!CalibratorCollectionContains(FamilyEnum.Microphone, false, PersistentDataCalibratorType.Type4231))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, false, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, false, false));
             }
-            if (!CalibratorCollectionContains(FamilyEnum.Type4930, false, PersistentDataCalibratorType.Custom))
+            if (!CalibratorCollectionContains(FamilyEnum.Microphone, false, PersistentDataCalibratorType.Custom))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, false, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, false, false));
             }
-            SetDefaultCalibratorSelected(FamilyEnum.Type4930, false, PersistentDataCalibratorType.Type4231);
+            SetDefaultCalibratorSelected(FamilyEnum.Microphone, false, PersistentDataCalibratorType.Type4231);
 
-            if (!CalibratorCollectionContains(FamilyEnum.Type4950, false, PersistentDataCalibratorType.Type4294))
+            if (!CalibratorCollectionContains(FamilyEnum.Accelerometer, false, PersistentDataCalibratorType.Type4294))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4950, PersistentDataCalibratorType.Type4294, "4294", true, "", 10, false, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Accelerometer, PersistentDataCalibratorType.Type4294, "4294", true, "", 10, false, false));
             }
-            if (!CalibratorCollectionContains(FamilyEnum.Type4950, false, PersistentDataCalibratorType.Custom))
+            if (!CalibratorCollectionContains(FamilyEnum.Accelerometer, false, PersistentDataCalibratorType.Custom))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4950, PersistentDataCalibratorType.Custom, "Custom", false, "", 10, false, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Accelerometer, PersistentDataCalibratorType.Custom, "Custom", false, "", 10, false, false));
             }
-            SetDefaultCalibratorSelected(FamilyEnum.Type4950, false, PersistentDataCalibratorType.Type4294);
+            SetDefaultCalibratorSelected(FamilyEnum.Accelerometer, false, PersistentDataCalibratorType.Type4294);
             
-            if (!CalibratorCollectionContains(FamilyEnum.TypeOther, false, PersistentDataCalibratorType.Custom))
+            if (!CalibratorCollectionContains(FamilyEnum.Auxiliary, false, PersistentDataCalibratorType.Custom))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.TypeOther, PersistentDataCalibratorType.Custom, "Custom", false, "", 1, false, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Auxiliary, PersistentDataCalibratorType.Custom, "Custom", false, "", 1, false, false));
             }
-            SetDefaultCalibratorSelected(FamilyEnum.TypeOther, false, PersistentDataCalibratorType.Custom);
+            SetDefaultCalibratorSelected(FamilyEnum.Auxiliary, false, PersistentDataCalibratorType.Custom);
 
-            if (!CalibratorCollectionContains(FamilyEnum.Type4930, true, PersistentDataCalibratorType.Type3541))
+            if (!CalibratorCollectionContains(FamilyEnum.Microphone, true, PersistentDataCalibratorType.Type3541))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type3541, "3541", false, "", 118, true, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type3541, "3541", false, "", 118, true, false));
             }
-            if (!CalibratorCollectionContains(FamilyEnum.Type4930, true, PersistentDataCalibratorType.Type4231))
+            if (!CalibratorCollectionContains(FamilyEnum.Microphone, true, PersistentDataCalibratorType.Type4231))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, true, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, true, false));
             }
-            if (!CalibratorCollectionContains(FamilyEnum.Type4930, true, PersistentDataCalibratorType.Type4297))
+            if (!CalibratorCollectionContains(FamilyEnum.Microphone, true, PersistentDataCalibratorType.Type4297))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type4297, "4297", false, "", 94, true, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type4297, "4297", false, "", 94, true, false));
             }
-            if (!CalibratorCollectionContains(FamilyEnum.Type4930, true, PersistentDataCalibratorType.Custom))
+            if (!CalibratorCollectionContains(FamilyEnum.Microphone, true, PersistentDataCalibratorType.Custom))
             {
-                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, true, false));
+                calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, true, false));
             }
             // In the part group the default is 4297, not 4231, which matches the selected flags in
             // CreateCalibrationSetup.
-            SetDefaultCalibratorSelected(FamilyEnum.Type4930, true, PersistentDataCalibratorType.Type4297);
+            SetDefaultCalibratorSelected(FamilyEnum.Microphone, true, PersistentDataCalibratorType.Type4297);
 
             // Saves on every call, even when nothing was added, so each construction and each lazy
             // reload rewrites the file.
@@ -547,15 +547,15 @@ namespace PRIROLOR.BasicEnv.Application
         private void CreateCalibrationSetup()
         {
             calibrators = new PersistentDataCalibratorCollection();
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, false, true));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, false, false));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4950, PersistentDataCalibratorType.Type4294, "4294", true, "", 10, false, true));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4950, PersistentDataCalibratorType.Custom, "Custom", false, "", 10, false, false));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.TypeOther, PersistentDataCalibratorType.Custom, "Custom", false, "", 1, false, true));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type3541, "3541", false, "", 118, true, false));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, true, false));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Type4297, "4297", false, "", 94, true, true));
-            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Type4930, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, true, false));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, false, true));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, false, false));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Accelerometer, PersistentDataCalibratorType.Type4294, "4294", true, "", 10, false, true));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Accelerometer, PersistentDataCalibratorType.Custom, "Custom", false, "", 10, false, false));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Auxiliary, PersistentDataCalibratorType.Custom, "Custom", false, "", 1, false, true));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type3541, "3541", false, "", 118, true, false));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type4231, "4231", true, "", 94, true, false));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Type4297, "4297", false, "", 94, true, true));
+            calibrators.Add(new PersistentDataCalibrator(this, FamilyEnum.Microphone, PersistentDataCalibratorType.Custom, "Custom", false, "", 124, true, false));
         }
 
         /// <summary>

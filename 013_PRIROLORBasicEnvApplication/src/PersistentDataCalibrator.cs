@@ -152,7 +152,7 @@ namespace PRIROLOR.BasicEnv.Application
 										this.family = FamilyEnum.Microphone;
 									else
 									{
-										this.family = FamilyEnum.Undefined;
+										this.family = FamilyEnum.Unknown;
 										this.isValid = false;
 									}
 								}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using PRIROLOR.BasicEnv.Hardware;
 
 namespace PRIROLOR.BasicEnv.Application
 {

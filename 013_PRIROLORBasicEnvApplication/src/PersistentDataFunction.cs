@@ -3,7 +3,6 @@ using System.IO;
 
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.SystemInfo;
 
 
 namespace PRIROLOR.BasicEnv.Application

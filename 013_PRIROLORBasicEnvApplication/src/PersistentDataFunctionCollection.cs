@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Collections;
 
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.SystemInfo;
 
 
 namespace PRIROLOR.BasicEnv.Application

@@ -576,13 +576,13 @@ namespace PRIROLOR.BasicEnv.Application
                             if (functionType == "")
                                 functionType = "L1";
                             PersistentDataFunctionCollection functions = (PersistentDataFunctionCollection)newChildProject.Functions;
-                            PersistentDataFunction newFunction = newChildProject.CreateFunctionBegin(BACalculation.SuppFunc.PP.ToString(), true) as PersistentDataFunction;
+                            PersistentDataFunction newFunction = newChildProject.CreateFunctionBegin(BACalculation.SuppFunc.B2.ToString(), true) as PersistentDataFunction;
                             functions.Add(newFunction);
                             newFunction = newChildProject.CreateFunctionBegin(BACalculation.SuppFunc.L1.ToString(), true) as PersistentDataFunction;
                             functions.Add(newFunction);
                             newFunction = newChildProject.CreateFunctionBegin(BACalculation.SuppFunc.L2.ToString(), true) as PersistentDataFunction;
                             functions.Add(newFunction);
-                            newFunction = newChildProject.CreateFunctionBegin(BACalculation.SuppFunc.LA.ToString(), true) as PersistentDataFunction;
+                            newFunction = newChildProject.CreateFunctionBegin(BACalculation.SuppFunc.T2.ToString(), true) as PersistentDataFunction;
                             functions.Add(newFunction);
                         }
                         break;
@@ -674,11 +674,11 @@ namespace PRIROLOR.BasicEnv.Application
             string deviceFolder = project.StorageFolder.Device.DevicePath + project.StorageFolder.FullPath;
             // Only the last path segment is kept, so two projects with the same folder name under
             // one guid would collide.
-            string suspendFolder = Path.Combine(SuspendedProjectsDirectory, guid + "\\" + Path.GetFileName(deviceFolder));
+            string suspendFolder = System.IO.Path.Combine(SuspendedProjectsDirectory, guid + "\\" + System.IO.Path.GetFileName(deviceFolder));
             if (Directory.Exists(deviceFolder))
             {
-                if (!Directory.Exists(Path.GetDirectoryName(suspendFolder)))
-                    Directory.CreateDirectory(Path.GetDirectoryName(suspendFolder));
+                if (!Directory.Exists(System.IO.Path.GetDirectoryName(suspendFolder)))
+                    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(suspendFolder));
                 Directory.Move(deviceFolder, suspendFolder);
             }
         }
@@ -690,7 +690,7 @@ namespace PRIROLOR.BasicEnv.Application
         public void ResumeCreateProject(IPersistentDataProject project, string guid)
         {
             string deviceFolder = project.StorageFolder.Device.DevicePath + project.StorageFolder.FullPath;
-            string suspendFolder = Path.Combine(SuspendedProjectsDirectory, guid + "\\" + Path.GetFileName(deviceFolder));
+            string suspendFolder = System.IO.Path.Combine(SuspendedProjectsDirectory, guid + "\\" + System.IO.Path.GetFileName(deviceFolder));
             if (Directory.Exists(suspendFolder))
             {
                 Directory.Delete(deviceFolder, true);

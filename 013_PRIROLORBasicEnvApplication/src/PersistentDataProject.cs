@@ -542,8 +542,8 @@ namespace PRIROLOR.BasicEnv.Application
 			ArrayList list = new ArrayList(10);
 			for (int mdIndex = 0; mdIndex < 10; mdIndex++) {
 				MetaDataPreferences m = md[mdIndex];
-				if (m.mdType != MetaDataType.None &&
-					m.mdValue == MetaDataStatus.AddedOrChanged) {
+				if (m.mdType != MetaDataType.Undefined &&
+					m.mdValue == MetaDataValue.Enabled) {
 					string[] keyvalue = new string[3];
 					// The key is built from the entry number, e.g. mdNumber 3 gives "MetaData3".
 					keyvalue[0] = "MetaData" + m.mdNumber.ToString();

@@ -2,13 +2,11 @@ using System;
 using System.Text;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.UI;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility.Win32;
 using Threading = System.Threading;
-using Win32Declarations;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -236,7 +234,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			PowerOffSuspendMode currentState;
 
-			// Environment.TickCount is in milliseconds and wraps around. The elapsed values below
+			// System.Environment.TickCount is in milliseconds and wraps around. The elapsed values below
 			// rely on int subtraction.
 			int tickCountKeyDown = 0;
 
@@ -273,7 +271,7 @@ namespace PRIROLOR.BasicEnv.Application
 				case PowerOffSuspendMode.PowerOffSuspendStart:
 					Model.LogMessage("PowerOffSuspendThread - Power key down, model state: '{0}'", this.model.StateMachine.CurrentState.ToString());
 
-					tickCountKeyDown = Environment.TickCount;
+					tickCountKeyDown = System.Environment.TickCount;
 					msgShownSuspend = -1;
 					msgShownPowerOff = -1;
 
@@ -321,7 +319,7 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					else
 					{
-						float sleepTimeInSeconds = (Environment.TickCount - tickCountKeyDown) / 1000F;
+						float sleepTimeInSeconds = (System.Environment.TickCount - tickCountKeyDown) / 1000F;
 						// Example: 1.3 s after key down, the power off value is Round(2.7) = 3 and
 						// the standby value is Round(-0.8) = -1, so the power off wait message is
 						// shown with 3.
@@ -368,7 +366,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 					// Hold time in seconds, used only to choose between the standby cancelled and
 					// power off cancelled messages.
-					float sleepTime1 = (Environment.TickCount - tickCountKeyDown) / 1000F;
+					float sleepTime1 = (System.Environment.TickCount - tickCountKeyDown) / 1000F;
 					
 					string message2 = null;
 

@@ -1,6 +1,5 @@
 using System;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Persistence.Data;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -74,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // A single empty entry is the allowed-value list for the position selector.
             string[] empty = new string[] {""};
-            p = ParameterFactory.CreateScalarParameter(RelationSelectorName, ParameterDataType.Integer, empty);
+            p = ParameterFactory.CreateScalarParameter(RelationSelectorName, ParameterDataType.String, empty);
             Parameters.Add(p);
             lm.Localize(p, p.Name);
 
@@ -85,7 +85,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // The frequency selector offers the same list as the generator setup and defaults to
             // its first entry, so that list must never be empty.
-            p = ParameterFactory.CreateScalarParameter(FrequencySelectorName, ParameterDataType.Integer, GeneratorSetupParameterGroup.FrequencyList);
+            p = ParameterFactory.CreateScalarParameter(FrequencySelectorName, ParameterDataType.String, GeneratorSetupParameterGroup.FrequencyList);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
             p.DefaultValue = GeneratorSetupParameterGroup.FrequencyList[0];
@@ -103,11 +103,11 @@ namespace PRIROLOR.BasicEnv.Application
             
             // Both RT selectors use rtRefParamNames as their list, including the plain RT
             // parameter, and both start on its first entry.
-            p = ParameterFactory.CreateScalarParameter(SelectedRTParameterName, ParameterDataType.Integer, ReverberationTimeSetupParameterGroup.rtRefParamNames);
+            p = ParameterFactory.CreateScalarParameter(SelectedRTParameterName, ParameterDataType.String, ReverberationTimeSetupParameterGroup.rtRefParamNames);
             Parameters.Add(p);
             p.DefaultValue = ReverberationTimeSetupParameterGroup.rtRefParamNames[0];
 
-            p = ParameterFactory.CreateScalarParameter(SelectedRTRefParameterName, ParameterDataType.Integer, ReverberationTimeSetupParameterGroup.rtRefParamNames);
+            p = ParameterFactory.CreateScalarParameter(SelectedRTRefParameterName, ParameterDataType.String, ReverberationTimeSetupParameterGroup.rtRefParamNames);
             Parameters.Add(p);
             p.DefaultValue = ReverberationTimeSetupParameterGroup.rtRefParamNames[0];
 

@@ -183,20 +183,20 @@ namespace PRIROLOR.BasicEnv.Application
 
             // Both frequency limits choose from the generator frequency list. By default they span
             // the whole list, from the first entry to the last.
-            p = ParameterFactory.CreateScalarParameter(LowerFrequencyName, ParameterDataType.Frequency, GeneratorSetupParameterGroup.FrequencyList);
+            p = ParameterFactory.CreateScalarParameter(LowerFrequencyName, ParameterDataType.String, GeneratorSetupParameterGroup.FrequencyList);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
             p.DefaultValue = GeneratorSetupParameterGroup.FrequencyList[0];
 
-            p = ParameterFactory.CreateScalarParameter(HigherFrequencyName, ParameterDataType.Frequency, GeneratorSetupParameterGroup.FrequencyList);
+            p = ParameterFactory.CreateScalarParameter(HigherFrequencyName, ParameterDataType.String, GeneratorSetupParameterGroup.FrequencyList);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
             p.DefaultValue = GeneratorSetupParameterGroup.FrequencyList[GeneratorSetupParameterGroup.FrequencyList.Length - 1];
 
-            p = ParameterFactory.CreateScalarParameter(CPBBandwidthName, ParameterDataType.Enum, CpbBandwidth.OneThird, CpbBandwidth.OneOne);
+            p = ParameterFactory.CreateScalarParameter(CPBBandwidthName, ParameterDataType.Enum, CpbBandwidth.ThirdOctaves, CpbBandwidth.Octaves);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
-            p.DefaultValue = CpbBandwidth.OneOne;
+            p.DefaultValue = CpbBandwidth.Octaves;
 
             // Unlike the other on/off settings, this is set to AlwaysUpdate.
             p = ParameterFactory.CreateScalarParameter(EnsembleAveragingName, ParameterDataType.Enum, EnsembleAveraging.on, EnsembleAveraging.off);
@@ -226,12 +226,12 @@ namespace PRIROLOR.BasicEnv.Application
             p.DefaultValue = TriggerRepeat.on;
             Parameters.Add(p);
 
-            p = ParameterFactory.CreateScalarParameter(WBLowerFrequencyName, ParameterDataType.Frequency, GeneratorSetupParameterGroup.FrequencyList);
+            p = ParameterFactory.CreateScalarParameter(WBLowerFrequencyName, ParameterDataType.String, GeneratorSetupParameterGroup.FrequencyList);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
             p.DefaultValue = GeneratorSetupParameterGroup.FrequencyList[0];
 
-            p = ParameterFactory.CreateScalarParameter(WBHigherFrequencyName, ParameterDataType.Frequency, GeneratorSetupParameterGroup.FrequencyList);
+            p = ParameterFactory.CreateScalarParameter(WBHigherFrequencyName, ParameterDataType.String, GeneratorSetupParameterGroup.FrequencyList);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
             p.DefaultValue = GeneratorSetupParameterGroup.FrequencyList[GeneratorSetupParameterGroup.FrequencyList.Length - 1];

@@ -2,9 +2,7 @@
 
 using System;
 
-using PRIROLOR.Platform.Model;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.CalcUtil;
 
 
 #endregion
@@ -153,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(parameter);
 
                 //Current total rows of current surface
-                parameter = ParameterFactory.CreateScalarParameter(RowsName, ParameterDataType.Int, 1, 15);
+                parameter = ParameterFactory.CreateScalarParameter(RowsName, ParameterDataType.Int32, 1, 15);
                 parameter.ValueDomain.EnableLocalization = false;
                 lm.Localize(parameter, parameter.Name);
                 parameter.DefaultValue = 1;
@@ -161,7 +159,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(parameter);
 
                 //Current total columns of current surface
-                parameter = ParameterFactory.CreateScalarParameter(ColumnsName, ParameterDataType.Int, 1, 15);
+                parameter = ParameterFactory.CreateScalarParameter(ColumnsName, ParameterDataType.Int32, 1, 15);
                 parameter.ValueDomain.EnableLocalization = false;
                 lm.Localize(parameter, parameter.Name);
                 parameter.DefaultValue = 1;
@@ -174,12 +172,12 @@ namespace PRIROLOR.BasicEnv.Application
                 parameter.AlwaysUpdate = true;
                 Parameters.Add(parameter);
 
-                parameter = ParameterFactory.CreateVectorParameter(SurfaceImageSelectionName, ParameterDataType.Int);
+                parameter = ParameterFactory.CreateVectorParameter(SurfaceImageSelectionName, ParameterDataType.Int32);
                 parameter.Enabled = true;
                 Parameters.Add(parameter);
 
                 //Height of current surface
-                parameter = ParameterFactory.CreateScalarParameter(SurfaceHeightName, ParameterDataType.Float, 0.01f, 500.0f);
+                parameter = ParameterFactory.CreateScalarParameter(SurfaceHeightName, ParameterDataType.Single, 0.01f, 500.0f);
                 lm.Localize(parameter, parameter.Name);
                 parameter.Unit = ModelUnits.Unitm;
                 parameter.UnitOutput = ModelUnits.Unitm;
@@ -191,7 +189,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(parameter);
 
                 //Width of current surface
-                parameter = ParameterFactory.CreateScalarParameter(SurfaceWidthName, ParameterDataType.Float, 0.01f, 500.0f);
+                parameter = ParameterFactory.CreateScalarParameter(SurfaceWidthName, ParameterDataType.Single, 0.01f, 500.0f);
                 lm.Localize(parameter, parameter.Name);
                 parameter.Unit = ModelUnits.Unitm;
                 parameter.UnitOutput = ModelUnits.Unitm;
@@ -203,7 +201,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(parameter);
 
                 //Height of current segment
-                parameter = ParameterFactory.CreateScalarParameter(SegmentHeightName, ParameterDataType.Float, 1.0f);
+                parameter = ParameterFactory.CreateScalarParameter(SegmentHeightName, ParameterDataType.Single, 1.0f);
                 lm.Localize(parameter, parameter.Name);
                 parameter.Unit = ModelUnits.Unitm;
                 parameter.UnitOutput = ModelUnits.Unitm;
@@ -214,7 +212,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(parameter);
 
                 //Width of current segment
-                parameter = ParameterFactory.CreateScalarParameter(SegmentWidthName, ParameterDataType.Float, 1.0f);
+                parameter = ParameterFactory.CreateScalarParameter(SegmentWidthName, ParameterDataType.Single, 1.0f);
                 lm.Localize(parameter, parameter.Name);
                 parameter.Unit = ModelUnits.Unitm;
                 parameter.UnitOutput = ModelUnits.Unitm;
@@ -232,7 +230,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(parameter);
 
                 //Number of surfaces in total model
-                parameter = ParameterFactory.CreateScalarParameter(NumberOfSurfacesName, ParameterDataType.Int, 1, 25);
+                parameter = ParameterFactory.CreateScalarParameter(NumberOfSurfacesName, ParameterDataType.Int32, 1, 25);
                 lm.Localize(parameter, parameter.Name);
                 parameter.DefaultValue = 1;
                 Parameters.Add(parameter);
@@ -240,7 +238,7 @@ namespace PRIROLOR.BasicEnv.Application
                 //Current number of surface
                 object[] numbers = {
                         1};
-                parameter = ParameterFactory.CreateScalarParameter(SurfaceNumberName, ParameterDataType.Int, numbers);
+                parameter = ParameterFactory.CreateScalarParameter(SurfaceNumberName, ParameterDataType.Int32, numbers);
                 lm.Localize(parameter, parameter.Name);
                 parameter.DefaultValue = numbers[0];
                 Parameters.Add(parameter);
@@ -299,11 +297,11 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // The blend modes get no range and no default here, so any Short value is
                 // accepted.
-                parameter = ParameterFactory.CreateScalarParameter(SurfaceMeasurementImageBlendModeName, ParameterDataType.Short);
+                parameter = ParameterFactory.CreateScalarParameter(SurfaceMeasurementImageBlendModeName, ParameterDataType.Int16);
                 parameter.Enabled = true;
                 Parameters.Add(parameter);
 
-                parameter = ParameterFactory.CreateScalarParameter(SurfaceResultImageBlendModeName, ParameterDataType.Short);
+                parameter = ParameterFactory.CreateScalarParameter(SurfaceResultImageBlendModeName, ParameterDataType.Int16);
                 parameter.Enabled = true;
                 Parameters.Add(parameter);
 

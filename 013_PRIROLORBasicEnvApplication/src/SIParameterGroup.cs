@@ -64,7 +64,7 @@ namespace PRIROLOR.BasicEnv.Application
       GroupId = 57;
       Version = 0;
       bool[] initialband = new bool[SINoSaveParameterGroup.FrequencyList.Length];
-      IParameter parameter = ParameterFactory.CreateVectorParameter(ExcludedBandsName, ParameterDataType.Bool,
+      IParameter parameter = ParameterFactory.CreateVectorParameter(ExcludedBandsName, ParameterDataType.Boolean,
         initialband);
       parameter.AlwaysUpdate = true;          // always update when process object have subscribed
       lm.Localize(parameter, parameter.Name);
@@ -157,19 +157,19 @@ namespace PRIROLOR.BasicEnv.Application
       param.Enabled = true;
       Parameters.Add(param);
 
-      param = ParameterFactory.CreateScalarParameter(SurfaceMeasurementImageVisibleObsoleteName, ParameterDataType.Bool, false);
+      param = ParameterFactory.CreateScalarParameter(SurfaceMeasurementImageVisibleObsoleteName, ParameterDataType.Boolean, false);
       param.DefaultValue = false;
       Parameters.Add(param);
 
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultImageVisibleObsoleteName, ParameterDataType.Bool, false);
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultImageVisibleObsoleteName, ParameterDataType.Boolean, false);
       param.DefaultValue = false;
       Parameters.Add(param);
 
-      param = ParameterFactory.CreateScalarParameter(SurfaceMeasurementGridVisibleName, ParameterDataType.Bool, false);
+      param = ParameterFactory.CreateScalarParameter(SurfaceMeasurementGridVisibleName, ParameterDataType.Boolean, false);
       param.DefaultValue = true;
       Parameters.Add(param);
 
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultGridVisibleName, ParameterDataType.Bool, false);
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultGridVisibleName, ParameterDataType.Boolean, false);
       param.DefaultValue = true;
       Parameters.Add(param);
       #endregion
@@ -177,7 +177,7 @@ namespace PRIROLOR.BasicEnv.Application
       #region Version 3
       Version = 3;
       bool[] initialbandO = new bool[SINoSaveParameterGroup.FrequencyListO.Length];
-      param = ParameterFactory.CreateVectorParameter(OctExcludedBandsName, ParameterDataType.Bool,
+      param = ParameterFactory.CreateVectorParameter(OctExcludedBandsName, ParameterDataType.Boolean,
         initialbandO);
       param.AlwaysUpdate = true;
       lm.Localize(param, param.Name);
@@ -198,7 +198,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 5
       Version = 5;
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultColorScaleVisibleName, ParameterDataType.Bool, false);
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultColorScaleVisibleName, ParameterDataType.Boolean, false);
       param.DefaultValue = false;
       Parameters.Add(param);
       #endregion
@@ -243,11 +243,11 @@ namespace PRIROLOR.BasicEnv.Application
       #region Version 9
       Version = 9;
       param = ParameterFactory.CreateScalarParameter(StandardName, ParameterDataType.String, new object[] { 
-        SIStandard.AS, SIStandard.NEN, SIStandard.DIN, 
-        SIStandard.NS, SIStandard.SS });
+        SIStandard.None, SIStandard.ISO9614_1, SIStandard.ISO9614_2, 
+        SIStandard.ANSIs12_2, SIStandard.ECMA160 });
       lm.Localize(param, param.Name);
       param.AlwaysUpdate = true;
-      param.DefaultValue = SIStandard.AS;
+      param.DefaultValue = SIStandard.None;
       param.Enabled = true;
       Parameters.Add(param);
       #endregion
@@ -255,7 +255,7 @@ namespace PRIROLOR.BasicEnv.Application
       #region Version 10
       Version = 10;
       param = ParameterFactory.CreateScalarParameter(GradeName, ParameterDataType.String, new object[] { 
-        SIGradeType.Survey, SIGradeType.Engineering, SIGradeType.Laboratory});
+        SIGradeType.Survey, SIGradeType.Engineering, SIGradeType.Presision});
       lm.Localize(param, param.Name);
       param.Enabled = true;
       param.DefaultValue = SIGradeType.Engineering;
@@ -275,7 +275,7 @@ namespace PRIROLOR.BasicEnv.Application
       #region Version 12
       Version = 12;
       param = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName, ParameterDataType.String, new object[] { 
-        AUXOutputType.None, AUXOutputType.SPLA, AUXOutputType.SPLC, AUXOutputType.Leq });
+        AUXOutputType.Off, AUXOutputType.InputAWeighted, AUXOutputType.InputCWeighted, AUXOutputType.InputZWeighted });
       Parameters.Add(param);
       param = ParameterFactory.CreateScalarParameter(ZeroVoltagedBValueName, ParameterDataType.Int16, (short)-20, (short)160);
       lm.Localize(param, param.Name);
@@ -296,7 +296,7 @@ namespace PRIROLOR.BasicEnv.Application
       param.DefaultValue = AutoScale.Always;
       Parameters.Add(param);
 
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultMaximaVisibleName, ParameterDataType.Bool, false);
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultMaximaVisibleName, ParameterDataType.Boolean, false);
       param.DefaultValue = true;
       Parameters.Add(param);
       
@@ -334,11 +334,11 @@ namespace PRIROLOR.BasicEnv.Application
       Version = 15;
       param = ParameterFactory.CreateScalarParameter(SITaskName, ParameterDataType.String, new object[] 
       { 
-        SITask.SurfacePressure, SITask.TimeVariant, SITask.LongTerm
+        SITask.SP, SITask.TV, SITask.CP
       });
       lm.Localize(param, param.Name);
       param.Enabled = true;
-      param.DefaultValue = SITask.SurfacePressure;
+      param.DefaultValue = SITask.SP;
       param.AlwaysUpdate = true;
       Parameters.Add(param);
       #endregion
@@ -393,7 +393,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 19
       Version = 19;
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultCursorVisibleName, ParameterDataType.Bool, true);
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultCursorVisibleName, ParameterDataType.Boolean, true);
       lm.Localize(param, param.Name);
       param.Enabled = true;
       param.DefaultValue = true;
@@ -507,7 +507,7 @@ namespace PRIROLOR.BasicEnv.Application
               GradeTypeObsolete old = (GradeTypeObsolete)param.Value;
               if (old == GradeTypeObsolete.Survey)
               {
-                  Parameters[GradeName].Value = SIGradeType.Laboratory;
+                  Parameters[GradeName].Value = SIGradeType.Presision;
               }
               else if (old == GradeTypeObsolete.Engineering)
               {
@@ -565,7 +565,7 @@ namespace PRIROLOR.BasicEnv.Application
                 GradeTypeObsolete old = (GradeTypeObsolete)param.Value;
                 if (old == GradeTypeObsolete.Survey)
                 {
-                    Parameters[GradeName].Value = SIGradeType.Laboratory;
+                    Parameters[GradeName].Value = SIGradeType.Presision;
                 }
                 else if (old == GradeTypeObsolete.Engineering)
                 {

@@ -1,5 +1,4 @@
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.Localization.Providers;
 
 namespace PRIROLOR.BasicEnv.Application {
         /// <summary>

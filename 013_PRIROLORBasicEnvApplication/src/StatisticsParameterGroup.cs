@@ -46,27 +46,27 @@ namespace PRIROLOR.BasicEnv.Application
       IParameter p = null;
 
       IParameter pBase;
-      // The validation model offers only the first three statistics modes. The LEQ, percentile and
-      // octave modes are available only when validation is false.
+      // The validation model offers only the first three statistics bases. The B-weighted bases
+      // are available only when validation is false.
       if (validation)
       {
         pBase = ParameterFactory.CreateScalarParameter(StatisticsBaseName, ParameterDataType.Enum, new object[]
         {            
-          StatisticsBase.MAX_ONLY,
-          StatisticsBase.MAX_MIN,
-          StatisticsBase.MAX_MIN_PEAK       
+          StatisticsBase.Leq,
+          StatisticsBase.LAF,
+          StatisticsBase.LAS       
         });
       }
       else
       {
         pBase = ParameterFactory.CreateScalarParameter(StatisticsBaseName, ParameterDataType.Enum, new object[]
         {            
-          StatisticsBase.MAX_ONLY,
-          StatisticsBase.MAX_MIN,
-          StatisticsBase.MAX_MIN_PEAK,
-          StatisticsBase.MAX_MIN_PEAK_LEQ,
-          StatisticsBase.MAX_MIN_PEAK_LEQ_PERCENTILE,
-          StatisticsBase.OCTAVE
+          StatisticsBase.Leq,
+          StatisticsBase.LAF,
+          StatisticsBase.LAS,
+          StatisticsBase.LBeq,
+          StatisticsBase.LBF,
+          StatisticsBase.LBS
         });
       }
       lm.Localize(pBase, pBase.Name);
@@ -89,13 +89,12 @@ namespace PRIROLOR.BasicEnv.Application
       this.Version = 1;
       p = ParameterFactory.CreateScalarParameter(StatisticsBaseCpbName, ParameterDataType.Enum, new object[]
       {            
-        StatisticsBaseCpb.NONE,
-        StatisticsBaseCpb.PEXTREME
+        StatisticsBaseCpb.Fast,
+        StatisticsBaseCpb.Slow
       });
-      p.DefaultValue = StatisticsBaseCpb.NONE;
-      // NONE serves as both the default and the undefined value, so an unset or cleared value
-      // means that no spectrum statistics are selected.
-      p.UndefinedValue = StatisticsBaseCpb.NONE;
+      p.DefaultValue = StatisticsBaseCpb.Fast;
+      // Fast serves as both the default and the undefined value.
+      p.UndefinedValue = StatisticsBaseCpb.Fast;
       lm.Localize(p, p.Name);
       this.Parameters.Add(p);
     }
@@ -115,7 +114,7 @@ namespace PRIROLOR.BasicEnv.Application
     {
       if (savedVersion < 1)
       {
-        // StatisticsBaseCpb is absent from a version 0 save, so it is reset to its default (NONE)
+        // StatisticsBaseCpb is absent from a version 0 save, so it is reset to its default (Fast)
         // rather than keeping whatever value it held before loading.
         this.Parameters[StatisticsBaseCpbName].Value = this.Parameters[StatisticsBaseCpbName].DefaultValue;
       }

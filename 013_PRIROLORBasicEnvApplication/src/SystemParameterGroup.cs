@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Globalization;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Measurement;
 using PRIROLOR.Platform.Utility;
 #endregion
 
@@ -814,7 +813,7 @@ namespace PRIROLOR.BasicEnv.Application
             p.ValueBoolean = true;
 
 			// Model Mode
-			p = ParameterFactory.CreateScalarParameter(ModelModeName, ParameterDataType.Option,
+			p = ParameterFactory.CreateScalarParameter(ModelModeName, ParameterDataType.Enum,
 			  ModelMode.Instrument, ModelMode.NoMeasurement, ModelMode.Pulse);
 			Parameters.Add(p);
             lm.Localize(p, p.Name);
@@ -841,7 +840,7 @@ namespace PRIROLOR.BasicEnv.Application
             #endregion system params
             #region Battery params
             // BatteryStatus
-			p = ParameterFactory.CreateScalarParameter(BatteryStatusName, ParameterDataType.Option,
+			p = ParameterFactory.CreateScalarParameter(BatteryStatusName, ParameterDataType.Enum,
 			  BatteryMonitor.BatteryStatus.Charging, BatteryMonitor.BatteryStatus.Critical, BatteryMonitor.BatteryStatus.Full,
 			  BatteryMonitor.BatteryStatus.High, BatteryMonitor.BatteryStatus.Low, BatteryMonitor.BatteryStatus.Unknown);
 			// BatteryStatus has no initial value. It is expected to be set from the battery
@@ -881,7 +880,7 @@ namespace PRIROLOR.BasicEnv.Application
            
 
 			// ExternalPowerList
-			p = ParameterFactory.CreateScalarParameter(ExternalPowerName, ParameterDataType.Option,
+			p = ParameterFactory.CreateScalarParameter(ExternalPowerName, ParameterDataType.Enum,
 			  new object[] { ExternalPowerType.ChargeOnly, ExternalPowerType.TurnOnAndCharge });
 			Parameters.Add(p);
 			lm.Localize(p, p.Name);
@@ -927,7 +926,7 @@ namespace PRIROLOR.BasicEnv.Application
 			p.Undefined = true;
 
             // Project prefix selector
-            p = ParameterFactory.CreateScalarParameter(ProjectPrefixSelectorName, ParameterDataType.Option, new object[] { ProjectPrefixSelectorType.UserDefined,
+            p = ParameterFactory.CreateScalarParameter(ProjectPrefixSelectorName, ParameterDataType.Enum, new object[] { ProjectPrefixSelectorType.UserDefined,
               ProjectPrefixSelectorType.FromDate });
             Parameters.Add(p);
             lm.Localize(p, p.Name);
@@ -969,7 +968,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // The calibration state domain lists every state the calibration flow can report. A
             // state missing from this list cannot be set as a valid option.
-            p = ParameterFactory.CreateScalarParameter(CalibrationStateName, ParameterDataType.Option,
+            p = ParameterFactory.CreateScalarParameter(CalibrationStateName, ParameterDataType.Enum,
           CalibrationState.Stopped,
           CalibrationState.InternalCalibration,
           CalibrationState.LevelDetect,
@@ -1051,14 +1050,14 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(p);
 
             // Headphone output list
-            p = ParameterFactory.CreateScalarParameter(HeadphoneOutputName, ParameterDataType.Option,
-              HeadphoneOutputType.Microphone,
-              HeadphoneOutputType.Generator,
-              HeadphoneOutputType.Loopback,
-              HeadphoneOutputType.MP3Track,
-              HeadphoneOutputType.MP3Player);
-            // The headphone source options are listed in this order: microphone, generator,
-            // loopback, MP3 track, MP3 player.
+            p = ParameterFactory.CreateScalarParameter(HeadphoneOutputName, ParameterDataType.Enum,
+              HeadphoneOutputType.AnnotationsOnly,
+              HeadphoneOutputType.InputAWeighted,
+              HeadphoneOutputType.InputCWeighted,
+              HeadphoneOutputType.InputZWeighted,
+              HeadphoneOutputType.Input);
+            // The headphone source options are listed in the order of HeadphoneOutputType, without
+            // the later InputBWeighted.
             lm.Localize(p, p.Name);
             Parameters.Add(p);
 
@@ -1100,7 +1099,7 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(p);
 
             // Headphone Gain annotation
-            p = ParameterFactory.CreateScalarParameter(HeadphoneGainAnnotationName, ParameterDataType.Single, ParameterSteppedList.IntegerList,
+            p = ParameterFactory.CreateScalarParameter(HeadphoneGainAnnotationName, ParameterDataType.Single, ParameterSteppedList.Linear,
               -60f, 60f, 1.5f);
             p.UnitOutput = ModelUnits.UnitdB;
             p.Unit = ModelUnits.UnitdB;
@@ -1112,7 +1111,7 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(p);
 
             // Automatic gain control status
-            p = ParameterFactory.CreateScalarParameter(HeadphoneAutomaticGainControlName, ParameterDataType.Option,
+            p = ParameterFactory.CreateScalarParameter(HeadphoneAutomaticGainControlName, ParameterDataType.Enum,
               new object[] { AutomaticGainControlType.Off, AutomaticGainControlType.On });
             // AGC lists Off before On.
             lm.Localize(p, p.Name);
@@ -1153,7 +1152,7 @@ namespace PRIROLOR.BasicEnv.Application
             lm.Localize(p, p.Name);
 
             // ModemModeList
-            p = ParameterFactory.CreateScalarParameter(ModemModeName, ParameterDataType.Option, new object[] { ModemModeType.Disabled,
+            p = ParameterFactory.CreateScalarParameter(ModemModeName, ParameterDataType.Enum, new object[] { ModemModeType.Disabled,
               ModemModeType.EnabledForGPRS_3GDialup });
             // The modem mode lists Disabled first, then GPRS/3G dial-up.
             Parameters.Add(p);
@@ -1195,7 +1194,7 @@ namespace PRIROLOR.BasicEnv.Application
             lm.Localize(p, p.Name);
 
             // LAN connection type
-            p = ParameterFactory.CreateScalarParameter(LANConnectionName, ParameterDataType.Option, new object[] { LANConnectionType.DHCP,
+            p = ParameterFactory.CreateScalarParameter(LANConnectionName, ParameterDataType.Enum, new object[] { LANConnectionType.DHCP,
               LANConnectionType.StaticIP });
             p.Undefined = true;
             // While undefined, the connection type reports DHCP.
@@ -1219,7 +1218,7 @@ namespace PRIROLOR.BasicEnv.Application
             lm.Localize(p, p.Name);
 
 			// DNS type
-            p = ParameterFactory.CreateScalarParameter(LANDnsTypeName, ParameterDataType.Option, new object[] { LANDnsType.Automatically,
+            p = ParameterFactory.CreateScalarParameter(LANDnsTypeName, ParameterDataType.Enum, new object[] { LANDnsType.Automatically,
 				LANDnsType.Manually });
 			// The DNS type starts inactive and undefined. Until it is set, it reports
 			// Automatically.
@@ -1285,7 +1284,7 @@ namespace PRIROLOR.BasicEnv.Application
 			Parameters.Add(p);
 
 			// LANSecurityType
-            p = ParameterFactory.CreateScalarParameter(LANSecurityTypeName, ParameterDataType.Option, WLANSecurityType.Open, WLANSecurityType.Shared,
+            p = ParameterFactory.CreateScalarParameter(LANSecurityTypeName, ParameterDataType.Enum, WLANSecurityType.Open, WLANSecurityType.Shared,
 				WLANSecurityType.WPAPSK, WLANSecurityType.WPA2PSK);
 			// The security type is undefined until set and reports Open meanwhile. AlwaysUpdate
 			// makes a repeated selection register as an update.
@@ -1296,7 +1295,7 @@ namespace PRIROLOR.BasicEnv.Application
 			lm.Localize(p, p.Name);
 
 			// LANEncryptionTypeList
-            p = ParameterFactory.CreateScalarParameter(LANEncryptionTypeName, ParameterDataType.Option, WLANEncryptionType.WEPDisabled,
+            p = ParameterFactory.CreateScalarParameter(LANEncryptionTypeName, ParameterDataType.Enum, WLANEncryptionType.WEPDisabled,
               WLANEncryptionType.WEPEnabled, WLANEncryptionType.TKIPEnabled, WLANEncryptionType.AESEnabled);
 			// The encryption type reports WEPDisabled while undefined.
 			p.Undefined = true;
@@ -1331,7 +1330,7 @@ namespace PRIROLOR.BasicEnv.Application
             #region calculation params
 
             // ImageControl
-			p = ParameterFactory.CreateScalarParameter(ImageControlName, ParameterDataType.Option,
+			p = ParameterFactory.CreateScalarParameter(ImageControlName, ParameterDataType.Enum,
 			  new object[] { ImageControlMode.ViewFinder, ImageControlMode.ManualEvent });
 			Parameters.Add(p);
 			// Order matters here. The parameter starts at ViewFinder, but DefaultValue is
@@ -1344,7 +1343,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 
 			// ChannelUsed
-			p = ParameterFactory.CreateScalarParameter(TransducerChannelUsedName, ParameterDataType.Option,
+			p = ParameterFactory.CreateScalarParameter(TransducerChannelUsedName, ParameterDataType.Enum,
 			  new object[] { ChannelUsed.Channel1, ChannelUsed.Channel2 });
 			Parameters.Add(p);
 			lm.Localize(p, p.Name);
@@ -1506,7 +1505,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             #region notification params
             // Notification
-			p = ParameterFactory.CreateScalarParameter(NotificationName, ParameterDataType.Option, Notifications.None, Notifications.EMail, Notifications.SMS);
+			p = ParameterFactory.CreateScalarParameter(NotificationName, ParameterDataType.Enum, Notifications.None, Notifications.EMail, Notifications.SMS);
 			// Notification defaults to None. EMail and SMS are the alternatives.
 			p.DefaultValue = Notifications.None;
             lm.Localize(p, p.Name);
@@ -1532,7 +1531,7 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(p);
 
             // DailyNotificationAlarmTime
-            p = ParameterFactory.CreateScalarParameter(DailyNotificationAlarmTimeName, ParameterDataType.Time, new TimeSpan(0), 
+            p = ParameterFactory.CreateScalarParameter(DailyNotificationAlarmTimeName, ParameterDataType.TimeSpan, new TimeSpan(0), 
                 new TimeSpan(23, 59, 59));
             lm.Localize(p, p.Name);
             Parameters.Add(p);
@@ -1598,7 +1597,7 @@ namespace PRIROLOR.BasicEnv.Application
             Parameters.Add(p);
 
             // Internal battery alarm limit parameter
-            p = ParameterFactory.CreateScalarParameter(InternalBatteryAlarmLimitName, ParameterDataType.Option,
+            p = ParameterFactory.CreateScalarParameter(InternalBatteryAlarmLimitName, ParameterDataType.Enum,
               BatteryMonitor.BatteryStatus.High, BatteryMonitor.BatteryStatus.Low, BatteryMonitor.BatteryStatus.Critical);
             Parameters.Add(p);
             // The battery alarm limit offers only High, Low and Critical, and starts at Critical.
@@ -1694,7 +1693,7 @@ namespace PRIROLOR.BasicEnv.Application
 			Parameters.Add(p);
 
             // MetaDataValue
-			p = ParameterFactory.CreateScalarParameter(mdValueName, ParameterDataType.Option,
+			p = ParameterFactory.CreateScalarParameter(mdValueName, ParameterDataType.Enum,
 			  new object[] { MetaDataValue.Enabled, MetaDataValue.Disabled });
 			// Metadata is disabled by default.
 			p.DefaultValue = MetaDataValue.Disabled;
@@ -1707,7 +1706,7 @@ namespace PRIROLOR.BasicEnv.Application
 			Parameters.Add(p);
 
             // MetaDataType
-            p = ParameterFactory.CreateScalarParameter(mdTypeName, ParameterDataType.Option,
+            p = ParameterFactory.CreateScalarParameter(mdTypeName, ParameterDataType.Enum,
               MetaDataType.Undefined, MetaDataType.Text, MetaDataType.PickList, MetaDataType.Number, MetaDataType.Index);
             // The type starts as Undefined until the user picks Text, PickList, Number or Index.
             p.DefaultValue = MetaDataType.Undefined;
@@ -1762,7 +1761,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // Transducer channel parameter
 			IParameter transdChangedPar = ParameterFactory.CreateScalarParameter("TransducerChanged",
-			  ParameterDataType.Option, new object[] { ChannelUsed.Channel1, ChannelUsed.Channel2 });
+			  ParameterDataType.Enum, new object[] { ChannelUsed.Channel1, ChannelUsed.Channel2 });
 			// TranducerChanged uses a literal name. AlwaysUpdate lets a repeated change on the
 			// same channel still register as an update.
 			lm.Localize(transdChangedPar, transdChangedPar.Name);
@@ -1783,7 +1782,7 @@ namespace PRIROLOR.BasicEnv.Application
             #region Cpr parameters
 
             // Velocity Unit
-            p = ParameterFactory.CreateScalarParameter(VelocityUnitName, ParameterDataType.Option,
+            p = ParameterFactory.CreateScalarParameter(VelocityUnitName, ParameterDataType.Enum,
               new object[] { PhysicalUnit.SI,
               PhysicalUnit.USUK });
             Parameters.Add(p);
@@ -1793,7 +1792,7 @@ namespace PRIROLOR.BasicEnv.Application
             p.UndefinedValue = PhysicalUnit.SI;
 
             // Temperature Unit
-            p = ParameterFactory.CreateScalarParameter(TemperatureUnitName, ParameterDataType.Option,
+            p = ParameterFactory.CreateScalarParameter(TemperatureUnitName, ParameterDataType.Enum,
               new object[] { PhysicalUnit.SI,
               PhysicalUnit.USUK });
             Parameters.Add(p);
@@ -1802,7 +1801,7 @@ namespace PRIROLOR.BasicEnv.Application
             p.UndefinedValue = PhysicalUnit.SI;
 
             // Length Unit
-            p = ParameterFactory.CreateScalarParameter(LengthUnitName, ParameterDataType.Option,
+            p = ParameterFactory.CreateScalarParameter(LengthUnitName, ParameterDataType.Enum,
               new object[] { PhysicalUnit.SI,
               PhysicalUnit.USUK });
             Parameters.Add(p);
@@ -1837,7 +1836,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 
 			//Mode
-			IParameter p1 = ParameterFactory.CreateScalarParameter(AutoConnectName, ParameterDataType.Option,
+			IParameter p1 = ParameterFactory.CreateScalarParameter(AutoConnectName, ParameterDataType.Enum,
 				new object[] { NMTAutoConnect.Yes, NMTAutoConnect.No });
 			// Auto connect defaults to Yes.
 			p1.DefaultValue = NMTAutoConnect.Yes;

@@ -1,9 +1,5 @@
 using System;
-using PRIROLOR.BasicEnv.AdapterInterfaces;
-using PRIROLOR.BasicEnv.Calibration;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Math;
-using PRIROLOR.BasicEnv.Preference;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -70,7 +66,7 @@ namespace PRIROLOR.BasicEnv.Application
       #region Since Version 2
       Version = 2;
       parameter = ParameterFactory.CreateScalarParameter(
-        SlmGenerationName, ParameterDataType.StringEnum, new object[] {
+        SlmGenerationName, ParameterDataType.Enum, new object[] {
     SlmGeneration.UnknownGeneration, SlmGeneration.G1, SlmGeneration.G2, SlmGeneration.G3, SlmGeneration.G4
   }
       );
@@ -159,7 +155,7 @@ namespace PRIROLOR.BasicEnv.Application
       Version = 0;
       IParameter parameter = null;
 
-      parameter = ParameterFactory.CreateScalarParameter(StopModeName, ParameterDataType.StringEnum, new object[] { StopMode.Manual, StopMode.Preset });
+      parameter = ParameterFactory.CreateScalarParameter(StopModeName, ParameterDataType.Enum, new object[] { StopMode.Manual, StopMode.Preset });
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
 
@@ -179,7 +175,7 @@ namespace PRIROLOR.BasicEnv.Application
       #endregion
       #region Since Version 1
       Version = 1;
-      parameter = ParameterFactory.CreateScalarParameter(AutorangeName, ParameterDataType.StringEnum, new object[] { Autorange.Off, Autorange.On });
+      parameter = ParameterFactory.CreateScalarParameter(AutorangeName, ParameterDataType.Enum, new object[] { Autorange.Off, Autorange.On });
       parameter.DefaultValue = Autorange.Off;
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
@@ -252,22 +248,22 @@ namespace PRIROLOR.BasicEnv.Application
       Version = 0;
       IParameter parameter = null;
 
-      parameter = ParameterFactory.CreateScalarParameter(BroadBandFreqWeightName, ParameterDataType.StringEnum, new object[] {
-                                                         BroadBandFreqWeight.Off , BroadBandFreqWeight.A , BroadBandFreqWeight.C , BroadBandFreqWeight.Z });
+      parameter = ParameterFactory.CreateScalarParameter(BroadBandFreqWeightName, ParameterDataType.Enum, new object[] {
+                                                         BroadBandFreqWeight.AZ , BroadBandFreqWeight.AC , BroadBandFreqWeight.CZ , BroadBandFreqWeight.BZ });
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
 
-      // With validation on, the peak weighting list omits Z. Without validation, Z is also
+      // With validation on, the peak weighting list omits B. Without validation, B is also
       // accepted.
       if (validation)
       {
-        parameter = ParameterFactory.CreateScalarParameter(PeakFreqWeightName, ParameterDataType.StringEnum, new object[] {
-                                                           FreqWeight.Off , FreqWeight.A , FreqWeight.C });
+        parameter = ParameterFactory.CreateScalarParameter(PeakFreqWeightName, ParameterDataType.Enum, new object[] {
+                                                           FreqWeight.A , FreqWeight.C , FreqWeight.Z });
       }
       else
       {
-        parameter = ParameterFactory.CreateScalarParameter(PeakFreqWeightName, ParameterDataType.StringEnum, new object[] {
-                                                           FreqWeight.Off , FreqWeight.A , FreqWeight.C , FreqWeight.Z });
+        parameter = ParameterFactory.CreateScalarParameter(PeakFreqWeightName, ParameterDataType.Enum, new object[] {
+                                                           FreqWeight.A , FreqWeight.C , FreqWeight.Z , FreqWeight.B });
       }
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
@@ -327,7 +323,7 @@ namespace PRIROLOR.BasicEnv.Application
       Version = 0;
       IParameter parameter = null;
 
-      parameter = ParameterFactory.CreateScalarParameter(CPBLoudnessName, ParameterDataType.StringEnum, new object[] {
+      parameter = ParameterFactory.CreateScalarParameter(CPBLoudnessName, ParameterDataType.Enum, new object[] {
                                                          Loudness.FreeField, Loudness.DifuseField , Loudness.Auto });
       lm.Localize(parameter, parameter.Name);
       parameter.Enabled = true;
@@ -419,13 +415,13 @@ namespace PRIROLOR.BasicEnv.Application
       Parameters.Add(parameter);
 
       // PreMarkerTime is an integer from 0 to 5.
-      parameter = ParameterFactory.CreateScalarParameter(PreMarkerTimeName, ParameterDataType.Int, 0, 5);
+      parameter = ParameterFactory.CreateScalarParameter(PreMarkerTimeName, ParameterDataType.Int32, 0, 5);
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
       #endregion
       #region Since Version 1
       Version = 1;
-      parameter = ParameterFactory.CreateScalarParameter(CICCheckName, ParameterDataType.StringEnum, new object[] {
+      parameter = ParameterFactory.CreateScalarParameter(CICCheckName, ParameterDataType.Enum, new object[] {
                                                          OffOn.off , OffOn.on });
       parameter.DefaultValue = OffOn.off;
       // The current value is set as well as the default, so a new group starts with off before any
@@ -549,13 +545,13 @@ namespace PRIROLOR.BasicEnv.Application
       parameter.ValueDateTime = DateTime.UtcNow;
       Parameters.Add(parameter);
 
-      parameter = ParameterFactory.CreateScalarParameter(LoadLoggingModeName, ParameterDataType.StringEnum,
+      parameter = ParameterFactory.CreateScalarParameter(LoadLoggingModeName, ParameterDataType.Enum,
                                                          new object[] { LoadLoggingMode.None , LoadLoggingMode.Relative, LoadLoggingMode.RelativeLess, LoadLoggingMode.RelativeGreater, LoadLoggingMode.Absolute });
       // Absolute is set as the initial load mode.
       parameter.Value = LoadLoggingMode.Absolute;
       Parameters.Add(parameter);
 
-      parameter = ParameterFactory.CreateScalarParameter(ResultSelectorName, ParameterDataType.StringEnum,
+      parameter = ParameterFactory.CreateScalarParameter(ResultSelectorName, ParameterDataType.Enum,
                                                          new object[] { OutputParameterGroupIndex.Total, OutputParameterGroupIndex.Logged, OutputParameterGroupIndex.Fast });
       Parameters.Add(parameter);
       lm.Localize(parameter, parameter.Name);
@@ -566,7 +562,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       // Builds a reference array named like the period parameters. Localization of each entry uses
       // the shared LoggingPeriodTimespan label, which RemoveAutoLocalization maps back to.
-      parameter = ParameterFactory.CreateParameter(LoggingSetupParameterGroup.LoggingPeriodTimespanNameGroup, ParameterDataType.ParameterReferenceArray, 1, false);
+      parameter = ParameterFactory.CreateParameter(LoggingSetupParameterGroup.LoggingPeriodTimespanNameGroup, ParameterDataType.Parameter, 1, false);
       Parameters.Add(parameter);
       lm.Localize(parameter, LoggingSetupParameterGroup.LoggingPeriodTimespanName);
       // Fills the first three slots of the reference array with the saved Total, Logged and Fast
@@ -588,7 +584,7 @@ namespace PRIROLOR.BasicEnv.Application
       parameter.Value = false;
       Parameters.Add(parameter);
 
-      parameter = ParameterFactory.CreateScalarParameter(RecordedLoggingPerSecondName, ParameterDataType.Scalar);
+      parameter = ParameterFactory.CreateScalarParameter(RecordedLoggingPerSecondName, ParameterDataType.Double);
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
     }

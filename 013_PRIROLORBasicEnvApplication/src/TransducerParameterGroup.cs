@@ -85,9 +85,9 @@ namespace PRIROLOR.BasicEnv.Application
             if (lm != null)
             {
                 if (channelName == "")
-                    GroupId = (short)GroupIdEnum.TransducerGroup1;
+                    GroupId = (short)ParameterGroupId.TransducerParameterGroupId;
                 else
-                    GroupId = (short)GroupIdEnum.TransducerGroup2;
+                    GroupId = (short)ParameterGroupId.TransducerParameterGroupIdChannel2;
                 // Version counts up as the blocks below are added. Only append new parameters at
                 // the end, under a new Version assignment, and add a matching default fill-in in
                 // SetupLoaded.
@@ -133,36 +133,36 @@ namespace PRIROLOR.BasicEnv.Application
                     case InstrumentTypes.Type2270:
                         p = ParameterFactory.CreateScalarParameter(MicrophoneTypeName + channelName, ParameterDataType.Enum,
                                         MicrophoneType.Unknown,
-                                        MicrophoneType.FirstMicrophoneType,
-                                        MicrophoneType.Type0,
-                                        MicrophoneType.Type2,
-                                        MicrophoneType.Type3,
-                                        MicrophoneType.Type4,
-                                        MicrophoneType.Type5,
-                                        MicrophoneType.Type1,
-                                        MicrophoneType.Type9,
-                                        MicrophoneType.Type10,
-                                        MicrophoneType.Type7_6mm,
-                                        MicrophoneType.Type8,
-                                        MicrophoneType.ArrayMicrophone
+                                        MicrophoneType.M4189,
+                                        MicrophoneType.M4191,
+                                        MicrophoneType.M4193,
+                                        MicrophoneType.M49520,
+                                        MicrophoneType.M495290,
+                                        MicrophoneType.M4950,
+                                        MicrophoneType.M4190,
+                                        MicrophoneType.M4184A0,
+                                        MicrophoneType.M4197,
+                                        MicrophoneType.M4939,
+                                        MicrophoneType.M4181,
+                                        MicrophoneType.M4184A90
                             );
                         break;
                     case InstrumentTypes.Type2250Light:
                         p = ParameterFactory.CreateScalarParameter(MicrophoneTypeName + channelName, ParameterDataType.Enum,
                                         MicrophoneType.Unknown,
-                                        MicrophoneType.Type1,
-                                        MicrophoneType.Type4,
-                                        MicrophoneType.Type5,
-                                        MicrophoneType.Type8,
-                                        MicrophoneType.ArrayMicrophone
+                                        MicrophoneType.M4190,
+                                        MicrophoneType.M495290,
+                                        MicrophoneType.M4950,
+                                        MicrophoneType.M4181,
+                                        MicrophoneType.M4184A90
                             );
                         break;
                     case InstrumentTypes.Type2250MatronLight:
                         p = ParameterFactory.CreateScalarParameter(MicrophoneTypeName + channelName, ParameterDataType.Enum,
                                         MicrophoneType.Unknown,
-                                        MicrophoneType.Type1,
-                                        MicrophoneType.Type4,
-                                        MicrophoneType.Type5
+                                        MicrophoneType.M4190,
+                                        MicrophoneType.M495290,
+                                        MicrophoneType.M4950
                             );
                         break;
                 }
@@ -198,13 +198,13 @@ namespace PRIROLOR.BasicEnv.Application
                 uo = new UserObject(); uo.AffixDDNotRequired = true;
                 p.UserObject = uo;
                 Parameters.Add(p);
-                p = ParameterFactory.CreateScalarParameter(TransducerUsePolarizationVoltageName + channelName, ParameterDataType.Bool, booleanList);
+                p = ParameterFactory.CreateScalarParameter(TransducerUsePolarizationVoltageName + channelName, ParameterDataType.Boolean, booleanList);
                 lm.Localize(p, TransducerUsePolarizationVoltageName);
                 Parameters.Add(p);
-                p = ParameterFactory.CreateScalarParameter(TransducerIsFreeFieldName + channelName, ParameterDataType.Bool, booleanList);
+                p = ParameterFactory.CreateScalarParameter(TransducerIsFreeFieldName + channelName, ParameterDataType.Boolean, booleanList);
                 lm.Localize(p, TransducerIsFreeFieldName);
                 Parameters.Add(p);
-                p = ParameterFactory.CreateScalarParameter(TransducerIsCCLDPoweredName + channelName, ParameterDataType.Bool, booleanList);
+                p = ParameterFactory.CreateScalarParameter(TransducerIsCCLDPoweredName + channelName, ParameterDataType.Boolean, booleanList);
                 lm.Localize(p, TransducerIsCCLDPoweredName);
                 Parameters.Add(p);
                 p = ParameterFactory.CreateScalarParameter(TransducerPreampSerialNoName + channelName, ParameterDataType.String);
@@ -239,11 +239,11 @@ namespace PRIROLOR.BasicEnv.Application
                     case InstrumentTypes.TypeUnknown:
                     case InstrumentTypes.Type2250:
                     case InstrumentTypes.Type2270:
-                        p = ParameterFactory.CreateScalarParameter(CalibrationInputName + channelName, ParameterDataType.Enum, InputEnum.Input1, InputEnum.Input2);
+                        p = ParameterFactory.CreateScalarParameter(CalibrationInputName + channelName, ParameterDataType.Enum, InputEnum.TopSocket, InputEnum.Direct);
                         break;
                     case InstrumentTypes.Type2250Light:
                     case InstrumentTypes.Type2250MatronLight:
-                        p = ParameterFactory.CreateScalarParameter(CalibrationInputName + channelName, ParameterDataType.Enum, InputEnum.Input1);
+                        p = ParameterFactory.CreateScalarParameter(CalibrationInputName + channelName, ParameterDataType.Enum, InputEnum.TopSocket);
                         break;
                 }
                 // Localizes whichever calibration input parameter the switch above created.
@@ -278,16 +278,16 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(p);
                 p = ParameterFactory.CreateScalarParameter(AccelerometerTypeName + channelName, ParameterDataType.Enum,
                                 AccelerometerType.Unknown,
-                                AccelerometerType.Type0,
-                                AccelerometerType.Type1,
-                                AccelerometerType.Type2,
-                                AccelerometerType.Type3,
-                                AccelerometerType.Type4,
-                                AccelerometerType.Type5,
-                                AccelerometerType.Type6,
-                                AccelerometerType.Type7,
-                                AccelerometerType.Type8,
-                                AccelerometerType.Type9
+                                AccelerometerType.A4397A,
+                                AccelerometerType.A4513,
+                                AccelerometerType.A4513_001,
+                                AccelerometerType.A4513_002,
+                                AccelerometerType.A8324,
+                                AccelerometerType.A6233C_10,
+                                AccelerometerType.A4514,
+                                AccelerometerType.A4514_001,
+                                AccelerometerType.A4514_002,
+                                AccelerometerType.A8341
                                 );
 
                 lm.Localize(p, AccelerometerTypeName);
@@ -401,7 +401,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // Version 7 block. SetupLoaded sets the value to false for older groups rather
                 // than copying DefaultValue.
                 Version = 7;
-                p = ParameterFactory.CreateScalarParameter(IsCalibratedName + channelName, ParameterDataType.Bool, booleanList);
+                p = ParameterFactory.CreateScalarParameter(IsCalibratedName + channelName, ParameterDataType.Boolean, booleanList);
                 lm.Localize(p, IsCalibratedName);
                 Parameters.Add(p);
             }
@@ -417,7 +417,7 @@ namespace PRIROLOR.BasicEnv.Application
             for (int i = 0; i < c; i++)
             {
                 IParameter p = Parameters[i];
-                string name = p.Name.Replace(Model.ChannelName(TChannels.Input2), "");
+                string name = p.Name.Replace(Model.ChannelName(TChannels.Ch2), "");
                 // The phase calibration time was localized under the CalibrationTime key, so it is
                 // removed under that key.
                 if (name == PhaseCalibrationTimeName)

@@ -1,6 +1,5 @@
 using System;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.State;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -38,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // number of triggers
                 param = ParameterFactory.CreateScalarParameter(NumberOfTriggersName, 
-                        ParameterDataType.Short, (Int16)0, (Int16)0x7fff);
+                        ParameterDataType.Int16, (Int16)0, (Int16)0x7fff);
                 param.ValueDomain.EnableLocalization = false;
                 lm.Localize(param, param.Name);
                 param.Enabled = false;
@@ -47,7 +46,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // number of spectra per trigger
                 param = ParameterFactory.CreateScalarParameter(NumberOfSpectraPerTriggerName, 
-                        ParameterDataType.Short, (Int16)0, (Int16)0x7fff);
+                        ParameterDataType.Int16, (Int16)0, (Int16)0x7fff);
                 param.ValueDomain.EnableLocalization = false;
                 lm.Localize(param, param.Name);
                 param.Enabled = false;

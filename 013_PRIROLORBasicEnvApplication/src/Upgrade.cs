@@ -644,28 +644,28 @@ namespace PRIROLOR.BasicEnv.Application
 			string errorMessage;
 			switch (errorCode)
 			{
-				case HttpDownload.HttpDownloadErrorCode.NoError:                errorMessage = model.Localization.GetString("GUI.Upgrade.Success");                          break;
-				case HttpDownload.HttpDownloadErrorCode.AlreadyDownloaded:      errorMessage = model.Localization.GetString("GUI.Upgrade.DownloadStopped");                  break;
+				case HttpDownload.HttpDownloadErrorCode.Success:                errorMessage = model.Localization.GetString("GUI.Upgrade.Success");                          break;
+				case HttpDownload.HttpDownloadErrorCode.DownloadStopped:      errorMessage = model.Localization.GetString("GUI.Upgrade.DownloadStopped");                  break;
 				case HttpDownload.HttpDownloadErrorCode.Http404NotFound:        errorMessage = model.Localization.GetString("GUI.Upgrade.Http404NotFound");                  break;
 				case HttpDownload.HttpDownloadErrorCode.InvalidHttpResponse:    errorMessage = model.Localization.GetString("GUI.Upgrade.InvalidHttpResponse");              break;
 				case HttpDownload.HttpDownloadErrorCode.IOError:                errorMessage = model.Localization.GetString("GUI.Upgrade.IOError");                          break;
 				case HttpDownload.HttpDownloadErrorCode.SocketError:            errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError");                      break;
-				case HttpDownload.HttpDownloadErrorCode.SocketConnectionRefused:errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_ConnectionRefused");     break;
-				case HttpDownload.HttpDownloadErrorCode.SocketConnectionTimedOut:errorMessage= model.Localization.GetString("GUI.Upgrade.SocketError_ConnectionTimedOut");     break;
-				case HttpDownload.HttpDownloadErrorCode.SocketHostNotFound:     errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_HostNotFound");         break;
-				case HttpDownload.HttpDownloadErrorCode.SocketNetworkIsDown:    errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_NetworkIsDown");        break;
-				case HttpDownload.HttpDownloadErrorCode.SocketNetworkUnreachable:errorMessage= model.Localization.GetString("GUI.Upgrade.SocketError_NetworkUnreachable");     break;
-				case HttpDownload.HttpDownloadErrorCode.SocketNoRouteToHost:    errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_NoRouteToHost");        break;
+				case HttpDownload.HttpDownloadErrorCode.SocketError_ConnectionRefused:errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_ConnectionRefused");     break;
+				case HttpDownload.HttpDownloadErrorCode.SocketError_ConnectionTimedOut:errorMessage= model.Localization.GetString("GUI.Upgrade.SocketError_ConnectionTimedOut");     break;
+				case HttpDownload.HttpDownloadErrorCode.SocketError_HostNotFound:     errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_HostNotFound");         break;
+				case HttpDownload.HttpDownloadErrorCode.SocketError_NetworkIsDown:    errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_NetworkIsDown");        break;
+				case HttpDownload.HttpDownloadErrorCode.SocketError_NetworkUnreachable:errorMessage= model.Localization.GetString("GUI.Upgrade.SocketError_NetworkUnreachable");     break;
+				case HttpDownload.HttpDownloadErrorCode.SocketError_NoRouteToHost:    errorMessage = model.Localization.GetString("GUI.Upgrade.SocketError_NoRouteToHost");        break;
 				case HttpDownload.HttpDownloadErrorCode.UnexpectedHttpStatusCode:errorMessage= model.Localization.GetString("GUI.Upgrade.UnexpectedHttpStatusCode");         break;
-				case HttpDownload.HttpDownloadErrorCode.InternalError:
-				case HttpDownload.HttpDownloadErrorCode.ArgumentError:
-				case HttpDownload.HttpDownloadErrorCode.ProgramError:           errorMessage = model.Localization.GetString("GUI.Upgrade.ProgramError");                     break;
+				case HttpDownload.HttpDownloadErrorCode.Error:
+				case HttpDownload.HttpDownloadErrorCode.InvalidUsage:
+				case HttpDownload.HttpDownloadErrorCode.InvalidTask:           errorMessage = model.Localization.GetString("GUI.Upgrade.ProgramError");                     break;
 				default:                                                        errorMessage = model.Localization.GetString("GUI.Upgrade.ProgramError");                     break;
 			}
 			model.SystemParameters["UpgradeMessage"].ValueString = errorMessage;
             model.SystemParameters["UpgradeState"].Value = false;
 			completedFailed = true;
-			if( errorCode != HttpDownload.HttpDownloadErrorCode.NoError )
+			if( errorCode != HttpDownload.HttpDownloadErrorCode.Success )
 			{
 				DebugPrint.Trace( errorMessage );
 			}
@@ -700,7 +700,7 @@ namespace PRIROLOR.BasicEnv.Application
                 case "FirmwareG4": model.SystemParameters["UpgradeMessage"].ValueString = model.Localization.GetString("GUI.Upgrade.GettingFirmware"); break;
                 default:        model.SystemParameters["UpgradeMessage"].ValueString = ""; break;
 			}
-			if( ErrorCode == HttpDownload.HttpDownloadErrorCode.AlreadyDownloaded )
+			if( ErrorCode == HttpDownload.HttpDownloadErrorCode.DownloadStopped )
 			{
 				model.SystemParameters["UpgradeMessage"].ValueString = model.Localization.GetString("GUI.Upgrade.DownloadStopped");
 			}

@@ -1,5 +1,4 @@
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Frontend2270.Persistence;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -1,4 +1,3 @@
-using PRIROLOR.Localization.Providers;
 
 namespace PRIROLOR.BasicEnv.Application {
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Localization.Providers;
 
 namespace PRIROLOR.BasicEnv.Application {
         /// <summary>

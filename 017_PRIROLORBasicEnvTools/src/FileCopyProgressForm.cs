@@ -58,6 +58,8 @@ namespace PRIROLOR.BasicEnv.Tools
 			abortCopying = false;
 
 			workerThread = new Thread(new ThreadStart(WorkerThread));
+			// The thread updates this form through Invoke, which needs the window handle.
+			CreateHandle();
 			workerThread.Start();
 		}
 
@@ -86,7 +88,7 @@ namespace PRIROLOR.BasicEnv.Tools
 				}
 				string status = "Found " + numberOfFilesAndDirs + " source files/dirs.";
 				FileCopyProgressUpdate(status);
-				testReport.Log(TestResult.PassInfo, status);
+				testReport.Log(TestResult.Information, status);
 
 				// first, ensure no destination directory exists
 				for (int i=0; i<numDirs; i++)
@@ -97,7 +99,7 @@ namespace PRIROLOR.BasicEnv.Tools
 					{
 						FileCopyProgressUpdate("Removing destination directory\r\n"
 							+ sourceDirs[i]);
-						testReport.Log(TestResult.PassInfo,
+						testReport.Log(TestResult.Information,
 							"Removing destination directory " + sourceDirs[i]);
 						System.IO.Directory.Delete(destinationRoot + "\\" + sourceDirs[i],
 							true);	// recursive delete
@@ -113,11 +115,11 @@ namespace PRIROLOR.BasicEnv.Tools
 			}
 			catch (System.Exception ex)
 			{
-				testReport.Log(TestResult.Fail, title + " failed: " + ex.Message);
+				testReport.Log(TestResult.Failed, title + " failed: " + ex.Message);
 			}
 			catch	// should catch non-CLS compliant exceptions
 			{
-				testReport.Log(TestResult.Fail,
+				testReport.Log(TestResult.Failed,
 					title + " failed with a non-CLS compliant exception");
 			}
 			finally
@@ -127,18 +129,18 @@ namespace PRIROLOR.BasicEnv.Tools
 				if (abortCopying)
 				{
 					FileCopyProgressUpdate("Operation aborted.\r\nPress OK to continue.");
-					testReport.Log(TestResult.PassInfo, "Copying operation aborted.");
+					testReport.Log(TestResult.Information, "Copying operation aborted.");
 				}
 				else if (count == numberOfFilesAndDirs)
 				{
 					FileCopyProgressUpdate("Done.\r\nPress OK to continue.");
-					testReport.Log(TestResult.PassInfo, "Copying operation completed.");
+					testReport.Log(TestResult.Information, "Copying operation completed.");
 				}
 				else
 				{
 					FileCopyProgressUpdate(
 						"Copying failed.\r\nExamine log for details.\r\nPress OK to continue.");
-					testReport.Log(TestResult.Fail,
+					testReport.Log(TestResult.Failed,
 						"Copying operation failed. Examine log for details.");
 				}
 
@@ -180,10 +182,10 @@ namespace PRIROLOR.BasicEnv.Tools
 			if (abortCopying)
 				return;	// stop recursion
 
-			testReport.Log(TestResult.PassInfo, "Creating directory " + destinationDirectory);
+			testReport.Log(TestResult.Information, "Creating directory " + destinationDirectory);
 			// extract last directory name from destination path
 			string dirName = destinationDirectory.Substring(
-				1 + destinationDirectory.LastIndexOf("\\"));
+				1 + destinationDirectory.LastIndexOfAny(new char[] { '\\', '/' }));
 			FileCopyProgressUpdate("Creating directory\r\n" + dirName);
 			System.IO.Directory.CreateDirectory(destinationDirectory);
 			count ++;
@@ -198,9 +200,9 @@ namespace PRIROLOR.BasicEnv.Tools
 				string SourceName = filenames[i];
 				// extract the filename from fully qualified path
 				string filename = filenames[i].Substring(
-					1 + filenames[i].LastIndexOf("\\"));
+					1 + filenames[i].LastIndexOfAny(new char[] { '\\', '/' }));
 				string DestName = destinationDirectory + "\\" + filename;
-				testReport.Log(TestResult.PassInfo, "Copying " + SourceName + " -> " + DestName);
+				testReport.Log(TestResult.Information, "Copying " + SourceName + " -> " + DestName);
 				FileCopyProgressUpdate("Copying file\r\n" + filename);
 				// Throws if DestName already exists; the whole copy then ends through the worker's
 				// catch.

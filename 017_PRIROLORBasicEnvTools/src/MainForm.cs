@@ -635,7 +635,7 @@ namespace PRIROLOR.BasicEnv.Tools
         /// </summary>
         static void Main() 
         {
-            Application.Run(new MainForm());            
+            System.Windows.Forms.Application.Run(new MainForm());            
         }
     }
 }

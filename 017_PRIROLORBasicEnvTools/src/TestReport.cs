@@ -57,14 +57,14 @@ namespace PRIROLOR.BasicEnv.Tools
 
             // Failure subscribers are notified before the verbosity filter, so failures are
             // counted even when nothing else is shown.
-            if (testResult == TestResult.FAILED && OnTestFailed != null)
+            if (testResult == TestResult.Failed && OnTestFailed != null)
                 OnTestFailed(this, new TestFailedEventArgs(description));
 
-            // Outside verbose mode only ALARM, TEXT and FAILED entries are shown and logged;
-            // START, END, INFO and WARNING are dropped.
+            // Outside verbose mode only Always and Failed entries are shown and logged;
+            // Passed, Started, Finished, Information and Warning are dropped.
             if (!logVerbose)
             {
-                if (testResult != TestResult.ALARM && testResult != TestResult.TEXT && testResult != TestResult.FAILED)
+                if (testResult != TestResult.Always && testResult != TestResult.Failed)
                     return;
             }
 
@@ -74,10 +74,10 @@ namespace PRIROLOR.BasicEnv.Tools
             {
                 switch (testResult)
                 {
-                    case TestResult.START:
+                    case TestResult.Started:
                         s = "Starting " + description;
                         break;
-                    case TestResult.END:
+                    case TestResult.Finished:
                         s = "Finished " + description;
                         break;
                     default:

@@ -39,7 +39,7 @@ namespace PRIROLOR.BasicEnv.Tools
 				(TCresult ? ""
 				: "GetLastError() = 0x" + GetLastError().ToString("x8"));
 			// The result is logged as WARNING, so it is hidden unless verbose logging is on.
-			testReport.Log(TestResult.WARNING, message);
+			testReport.Log(TestResult.Warning, message);
 		}
 
 		// Root directory of Compact Flash card
@@ -58,10 +58,10 @@ namespace PRIROLOR.BasicEnv.Tools
 		public static void SysInfo(ITestReport testReport)
 		{
 			ReadFile(testReport, "\\Proc\\About.txt");
-			testReport.Log(TestResult.TEXT, "\r\nPcb information:");
+			testReport.Log(TestResult.Always, "\r\nPcb information:");
 			// This notice is logged before the Pcb file is read, so the wait message appears
 			// first.
-			testReport.Log(TestResult.TEXT, "(please wait a few seconds)");
+			testReport.Log(TestResult.Always, "(please wait a few seconds)");
 			ReadFile(testReport, "\\Proc\\Pcb.txt");
 		}
 
@@ -80,7 +80,7 @@ namespace PRIROLOR.BasicEnv.Tools
 		/// <param name="testReport">reference to the current test report</param>
 		public static void BackUp(ITestReport testReport)
 		{
-			testReport.Log(TestResult.START, "Backup of user data started");
+			testReport.Log(TestResult.Started, "Backup of user data started");
 
 			// The loop repeats until a card is present or the user cancels; a cancel still logs
 			// END, so every START has a matching END.
@@ -90,8 +90,8 @@ namespace PRIROLOR.BasicEnv.Tools
 					"CF card not found", MessageBoxButtons.OKCancel);
 				if (response == System.Windows.Forms.DialogResult.Cancel)
 				{
-					testReport.Log(TestResult.WARNING, "Backup of user data cancelled by user");
-					testReport.Log(TestResult.END, "Backup of user data finished");
+					testReport.Log(TestResult.Warning, "Backup of user data cancelled by user");
+					testReport.Log(TestResult.Finished, "Backup of user data finished");
 					return;
 				}
 			}
@@ -103,7 +103,7 @@ namespace PRIROLOR.BasicEnv.Tools
 
 			FileCopyProgressForm progressForm = new FileCopyProgressForm(testReport, sourceRoot, destRoot, SourceDirs, "Backing up user data");
 			progressForm.ShowDialog();
-			testReport.Log(TestResult.END, "Backup of user data finished");
+			testReport.Log(TestResult.Finished, "Backup of user data finished");
 		}
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Tools
 		/// <param name="testReport">reference to the current test report</param>
 		public static void Restore(ITestReport testReport)
 		{
-			testReport.Log(TestResult.START, "Restoration of user data started");
+			testReport.Log(TestResult.Started, "Restoration of user data started");
 
 			while (!Directory.Exists(CfRoot))
 			{
@@ -120,8 +120,8 @@ namespace PRIROLOR.BasicEnv.Tools
 					"CF card not found", MessageBoxButtons.OKCancel);
 				if (response == System.Windows.Forms.DialogResult.Cancel)
 				{
-					testReport.Log(TestResult.WARNING, "Restoration of user data cancelled by user");
-					testReport.Log(TestResult.END, "Restoration of user data finished");
+					testReport.Log(TestResult.Warning, "Restoration of user data cancelled by user");
+					testReport.Log(TestResult.Finished, "Restoration of user data finished");
 					return;
 				}
 			}
@@ -154,9 +154,9 @@ namespace PRIROLOR.BasicEnv.Tools
 				}
 			}
 			if (found)
-				testReport.Log(TestResult.END, "Restoration of user data finished");
+				testReport.Log(TestResult.Finished, "Restoration of user data finished");
 			else
-				testReport.Log(TestResult.END, "No user data restored");
+				testReport.Log(TestResult.Finished, "No user data restored");
 		}
 
 		/// <summary>
@@ -250,12 +250,12 @@ namespace PRIROLOR.BasicEnv.Tools
 					s = reader.ReadToEnd();
 				}
 				// The whole file is logged as one TEXT entry.
-				testReport.Log(TestResult.TEXT, s);
+				testReport.Log(TestResult.Always, s);
 			}
 			catch (Exception e)
 			{
 				// A read failure is logged as FAILED, so it also raises the failure event.
-				testReport.Log(TestResult.FAILED, "Could not read file \"" + filename + "\".\r\n" + e.Message);
+				testReport.Log(TestResult.Failed, "Could not read file \"" + filename + "\".\r\n" + e.Message);
 			}
 		}
 

@@ -78,6 +78,8 @@ namespace PRIROLOR.BasicEnv.Tools
 			// The tests run on a worker thread so the form stays responsive and Abort can be
 			// clicked during the run.
 			workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(WorkerThread));
+			// The thread updates this form through Invoke, which needs the window handle.
+			CreateHandle();
 			workerThread.Start();
 		}
 
@@ -92,7 +94,7 @@ namespace PRIROLOR.BasicEnv.Tools
 		{
 			UpdateUI(uatStatus1Label, "Testing in progress...");
 			string s = "Unattended testing on " + Tools.GetDateTime();
-			testReport.Log(TestResult.START, s);
+			testReport.Log(TestResult.Started, s);
 			bool looping = nLoops == -1;
 			bool unlimtd = nMaxErrors == -1;
 			int numberOfTests = testSuite.Count;
@@ -101,7 +103,7 @@ namespace PRIROLOR.BasicEnv.Tools
 			// for example, a maximum of 2 stops the run after the third error.
 			for (int loopct = 1; !abortTesting && (looping || loopct <= nLoops) && (unlimtd || nErrors <= nMaxErrors); loopct++)
 			{
-				testReport.Log(TestResult.INFO, "Loop " + loopct);
+				testReport.Log(TestResult.Information, "Loop " + loopct);
 				// The inner condition is checked again before each test, so an abort or the error
 				// limit takes effect between tests rather than only between loops.
 				for (int testct = 0; !abortTesting && testct < numberOfTests && (unlimtd || nErrors <= nMaxErrors); testct++)
@@ -119,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Tools
 				}
 			}
 			string t = "Unattended testing on " + Tools.GetDateTime();
-			testReport.Log(TestResult.END, t);
+			testReport.Log(TestResult.Finished, t);
 
 			UpdateUI(numberOfErrorsLabel, "Total number of errors: " + nErrors);
 			EnableButton(uatAbortButton, false);

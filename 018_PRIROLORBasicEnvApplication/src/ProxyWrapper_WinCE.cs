@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using PRIROLOR.Platform.Utility.Win32;
+using Thread = System.Threading.Thread;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -70,7 +70,7 @@ namespace DiskPerformance
                 string name = ConstructTestFileName(path,i);
                 try
                 {
-                    File.Delete(name);
+                    System.IO.File.Delete(name);
                     deleted++;
                     if (log)
                     {

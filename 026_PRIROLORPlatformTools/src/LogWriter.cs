@@ -8,6 +8,7 @@ using System.Text;
 
 using PRIROLOR.Platform.Utility.DotNETExtensions;
 using PRIROLOR.Platform.Utility.Win32;
+using File = System.IO.File;
 
 namespace PRIROLOR.Platform.Tools
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using ProtoBuf;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     public class FileAdapter : IENVDataAdapter
     {

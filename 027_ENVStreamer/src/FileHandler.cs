@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     public class FileOutput
     {

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 
 using ProtoBuf;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     public class FileWriter : IDataReceiver
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     /// <summary>
     /// Why a connection ended; passed to Disconnected handlers.

@@ -1,4 +1,4 @@
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     /// <summary>
     /// Handles incoming messages; Types lists the message codes it wants.

@@ -1,6 +1,6 @@
 using System;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     public delegate void ProgressChangedHandler (IENVDataAdapter adapter, int progress);
 

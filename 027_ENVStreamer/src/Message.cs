@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using ProtoBuf;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     #region Messages
 

@@ -1,7 +1,7 @@
 using System;
 using ProtoBuf;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     /// <summary>
     /// Values are fixed in the protobuf contract. Renaming members keeps the wire format, but
@@ -38,6 +38,14 @@ namespace ENVStreamer
         // File transfer specifics
         public const UInt16 FILE_HEADER      = 128;
         public const UInt16 FILE_FRAGMENT    = 129;
+
+        // Names the file transfer code uses for the codes above: the header starts a transfer,
+        // the fragments carry its data, the receiver answers the header with INIT and ends an
+        // unfinished transfer with CANCEL (both carry the adapter ID).
+        public const UInt16 FILE_TRANSFER_MESSAGE       = FILE_HEADER;
+        public const UInt16 FILE_DATA_MESSAGE           = FILE_FRAGMENT;
+        public const UInt16 FILE_REQUEST_MORE_FRAGMENTS = INIT;
+        public const UInt16 FILE_END_TRANSFER           = CANCEL;
 
         // Dir transfer specifics
         public const UInt16 LIST_DIR         = 130;

@@ -1,6 +1,6 @@
 using System.Net.Sockets;
 
-namespace ENVStreamer
+namespace PRIROLOR.BasicEnv.ENVStreamer
 {
     /// <summary>
     /// Signatures for the ICommunicator transfer events; same shape as the Action events on

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using PRIROLOR.Platform;
-using PRIROLOR.Platform.XmlSerializationExtensions;
 
 namespace PRIROLOR.Platform.Data
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using Localization;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Globalization;

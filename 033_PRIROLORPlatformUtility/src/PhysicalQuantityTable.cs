@@ -1,6 +1,4 @@
 using System;
-using PRIROLOR.Platform.Utility.Debugging;
-using PRIROLOR.Platform.Diagnostics.Runtime;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 

@@ -26,16 +26,16 @@ namespace PRIROLOR.Platform.Utility
         #region Public Fields
 
         public const string UnitClassName = "Unit";
-        public const string DefaultUnitImplementation = "PRIROLOR.Platform.Utility.Unit, Unit-Standard";
+        public const string DefaultUnitImplementation = "PRIROLOR.Platform.Utility.Unit, PRIROLOR.Platform";
 
         public const string UnitInfoClassName = "UnitInfo";
-        public const string DefaultUnitInfoImplementation = "PRIROLOR.Platform.Utility.UnitInfo, Unit-Interfaces";
+        public const string DefaultUnitInfoImplementation = "PRIROLOR.Platform.Utility.UnitInfo, PRIROLOR.Platform";
 
         public const string UnitParserClassName = "UnitParser";
-        public const string DefaultUnitParserImplementation = "PRIROLOR.Platform.Utility.UnitParser, Unit-Standard";
+        public const string DefaultUnitParserImplementation = "PRIROLOR.Platform.Utility.UnitParser, PRIROLOR.Platform";
 
         public const string UnitPrefixClassName = "UnitPrefix";
-        public const string DefaultUnitPrefixImplementation = "PRIROLOR.Platform.Utility.UnitPrefix, Unit-Interfaces";
+        public const string DefaultUnitPrefixImplementation = "PRIROLOR.Platform.Utility.UnitPrefix, PRIROLOR.Platform";
 
         public const string ConfigurationSectionNameUnit = "PlatformUnit";
 
@@ -148,7 +148,7 @@ namespace PRIROLOR.Platform.Utility
             set
             {
                 // Verify no invalid flags were set
-                if ((value & ~(UnitModes.CalculateAndUsePhysicalQuantityExponents | UnitModes.AlwaysCalculateNormalizedUnits | UnitModes.AlwaysCalculateSIUnitsAndExponents | UnitModes.DisallowGIsAcceleration | UnitModes.GIsAcceleration)) != 0)
+                if ((value & ~UnitModes.All) != 0)
                 {
                     throw ErrorUtility.Argument("Modes", "{0} - 'Modes' contains unknown flags: '{1:G}'", "UnitFactory.Modes (set)", value);
                 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
-using Debug;
-using FactoryPlatform;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.Platform.Utility

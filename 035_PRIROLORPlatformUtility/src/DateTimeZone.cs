@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Diagnostics;
-using PRIROLOR.Platform.Utility.Win32.Time;
+using static PRIROLOR.Platform.Utility.Win32.Time;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 using PRIROLOR.Platform.Utility.COM;
 

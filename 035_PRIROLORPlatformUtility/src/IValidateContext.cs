@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using PRIROLOR.Platform.Localization;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using PRIROLOR.Platform.Presentation;
-using PRIROLOR.Platform.Localization;
 
 namespace PRIROLOR.Platform.Utility
 {

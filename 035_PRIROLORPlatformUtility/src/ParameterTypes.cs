@@ -94,6 +94,9 @@ namespace PRIROLOR.Platform.Utility
 
         // System.Int16.
         Int16 = 5,
+
+        // System.Array (a general array, ParameterArray).
+        Array = 6,
         
         // System.Int32.
         Int32 = 7,

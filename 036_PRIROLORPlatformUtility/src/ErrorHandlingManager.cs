@@ -4,6 +4,7 @@ using System.Text;
 using System.ComponentModel;
 using System.IO;
 using Microsoft.Win32;
+using Registry = Microsoft.Win32.Registry;
 using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
@@ -11,7 +12,6 @@ using System.Security;
 using PRIROLOR.Platform.Utility.DotNETExtensions;
 using PRIROLOR.Platform.Utility.Win32;
 using System.Globalization;
-using PRIROLOR.Platform.Utility.Applications;
 using System.Configuration;
 
 namespace PRIROLOR.Platform.Utility

@@ -41,7 +41,7 @@ namespace PRIROLOR.Platform.Utility
 		/// </summary>
 		/// <param name="type">The <see cref="ErrorLogType"/> value to register.</param>
 		/// <param name="extension">The file extension to register for the <paramref name="type"/> value.</param>
-		/// <exception cref="ArgumentOutOfRangeException"><paramref name="type"/> is neither <see cref="ErrorLogType.Text"/> nor <see cref="ErrorLogType.Xml"/>.</exception>
+		/// <exception cref="ArgumentOutOfRangeException"><paramref name="type"/> is neither <see cref="ErrorLogType.Text"/> nor <see cref="ErrorLogType.Zip"/>.</exception>
 		/// <exception cref="ArgumentNullException"><paramref name="extension"/> is a null reference (Nothing in Visual Basic).</exception>
 		/// <exception cref="ArgumentException"><paramref name="extension"/> is an empty <see cref="String"/> -or- 
 		/// there is an extension already registered for the specified <paramref name="type"/> value.</exception>
@@ -49,11 +49,11 @@ namespace PRIROLOR.Platform.Utility
 		/// and cannot be changed afterwards.</remarks>
 		public virtual void Create(ErrorLogType type, string @extension)
 		{
-			// Only Text and Xml can have an extension, so GetErrorLogType never returns any type
+			// Only Text and Zip can have an extension, so GetErrorLogType never returns any type
 			// other than these two or None.
-			if (ErrorLogType.Text != type && ErrorLogType.Xml != type)
+			if (ErrorLogType.Text != type && ErrorLogType.Zip != type)
 				throw ErrorUtility.ArgumentRange("type",
-					"{0} - The 'type' must be 'Text' or 'Xml' (specified value is: '{1}')",
+					"{0} - The 'type' must be 'Text' or 'Zip' (specified value is: '{1}')",
 					"ErrorLogExtensionCollection.Create(ErrorLogType, string)",
 					type);
 

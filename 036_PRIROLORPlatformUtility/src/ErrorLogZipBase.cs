@@ -7,7 +7,6 @@ using System.Text;
 using System.Xml;
 using System.IO;
 
-using Platform;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 
 using ICSharpCode.SharpZipLib.Zip;
 
-using Platform;
 
 namespace PRIROLOR.Platform.Utility
 {

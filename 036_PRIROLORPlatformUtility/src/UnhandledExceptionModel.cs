@@ -14,8 +14,9 @@ using System.Text;
 using System.Windows.Forms;
 
 using Microsoft.Win32;
+using Registry = Microsoft.Win32.Registry;
+using File = System.IO.File;
 
-using PRIROLOR.Platform.DotNETServices;
 using PRIROLOR.Platform.Tools;
 using PRIROLOR.Platform.Utility.DotNETExtensions;
 using PRIROLOR.Platform.Utility.Win32;

@@ -169,7 +169,7 @@ namespace PRIROLOR.Platform.Utility {
                                 }
                             }
                             var newLocalUnit = new Unit(name);
-                            result.Add(law.Third.Key, law.Third.Value, newLocalUnit.Normalize(UnitType.Stable) as Unit);
+                            result.Add(law.Third.Key, law.Third.Value, newLocalUnit.Normalize(UnitType.Other) as Unit);
                             loopAgain = true;
                             // Each applied law uses up one unit of the time exponent, so
                             // Velocity*Time^2 folds at most twice before the loop ends.

@@ -413,12 +413,12 @@ namespace PRIROLOR.Platform.Utility
 
 				// The translations are applied in order: first Labshop conversion, then powers.
 				// Both run before parsing, and the translated value is what gets stored.
-				if ((UnitFactory.Modes & UnitOptions.LabshopConvert) != 0)
+				if ((UnitFactory.Modes & UnitModes.ParseLabshopTranslation) != 0)
 				{
 					// A Labshop expression must be converted before we can use it
 					value = UnitFactory.Factory.TranslateLabshopUnitString(value);
 				}
-				if ((UnitFactory.Modes & UnitOptions.PowersToLabshopUnitString) != 0)
+				if ((UnitFactory.Modes & UnitModes.ConstructLabshopUnits) != 0)
 				{
 					// A Labshop expression must be converted before we can use it
 					value = UnitFactory.TranslatePowersToLabshopUnitString(value);
@@ -521,12 +521,12 @@ namespace PRIROLOR.Platform.Utility
 				{
 					throw new InvalidOperationException("Unit.UnitText - Unit cannot be changed as it has been marked 'ReadOnly'");
 				}
-				if ((UnitFactory.Modes & UnitOptions.LabshopConvert) != 0)
+				if ((UnitFactory.Modes & UnitModes.ParseLabshopTranslation) != 0)
 				{
 					// A Labshop expression must be converted before we can use it
 					value = UnitFactory.Factory.TranslateLabshopUnitString(value);
 				}
-				if ((UnitFactory.Modes & UnitOptions.PowersToLabshopUnitString) != 0)
+				if ((UnitFactory.Modes & UnitModes.ConstructLabshopUnits) != 0)
 				{
 					// A Labshop expression must be converted before we can use it
 					value = UnitFactory.TranslatePowersToLabshopUnitString(value);
@@ -683,7 +683,7 @@ namespace PRIROLOR.Platform.Utility
 		{
 			get
 			{
-				UnitType type = UnitType.Base;
+				UnitType type = UnitType.SIBasic;
 				if (this.Parts != null)
 				{
 					// The type is the highest UnitType among all parts; with no parts it stays
@@ -719,7 +719,7 @@ namespace PRIROLOR.Platform.Utility
 		{
 			get
 			{
-				UnitSIPrefix siPrefix = UnitSIPrefix.None;
+				UnitSIPrefix siPrefix = UnitSIPrefix.none;
 				// A prefix is reported only for a single-part unit.
 				if (IsSimple == false)
 					return siPrefix;
@@ -1034,7 +1034,7 @@ namespace PRIROLOR.Platform.Utility
 		/// <returns>A normalized version of the Unit</returns>
 		public virtual IUnit Normalize(UnitType type)
 		{
-			return this.Normalize(type, UnitPrefixReduction.Combined, null);
+			return this.Normalize(type, UnitPrefixReduction.Important, null);
 		}
 
 		/// <summary>
@@ -1065,10 +1065,10 @@ namespace PRIROLOR.Platform.Utility
 				double conversionFactor;
 				switch (PhysicalQuantity.Characteristics)
 				{
-					case PhysicalQuantityCharacteristics.PowerOf10:
+					case PhysicalQuantityCharacteristics.Power:
 						conversionFactor = System.Math.Pow(10, NumberInternal / 10);
 						break;
-					case PhysicalQuantityCharacteristics.DoublePowerOf10:
+					case PhysicalQuantityCharacteristics.Amplitude:
 						conversionFactor = System.Math.Pow(10, NumberInternal / 20);
 						break;
 					default:
@@ -1078,14 +1078,14 @@ namespace PRIROLOR.Platform.Utility
 				// To compensate for the conversionFactor, we create a new Unit from the normalized parts.
 				// This forces the original number to 1 and moving it into the conversionFactor
 				//
-				Unit thisNormalized = (Unit)this.Reference.Normalize(UnitType.Derived, UnitPrefixReduction.None, null);
+				Unit thisNormalized = (Unit)this.Reference.Normalize(UnitType.SIBasic, UnitPrefixReduction.None, null);
 				UnitParser parse = new UnitParser(m_cultureInfo);
 				string textInternal = parse.Construct(false, conversionFactor*thisNormalized.SIScaleFactor, thisNormalized.Parts);
 				thisConversionUnit = new Unit(textInternal);
 			}
 			else
 			{
-				thisConversionUnit = (Unit)Normalize(UnitType.Derived, UnitPrefixReduction.None, null);
+				thisConversionUnit = (Unit)Normalize(UnitType.SIBasic, UnitPrefixReduction.None, null);
 			}
 
 
@@ -1105,7 +1105,7 @@ namespace PRIROLOR.Platform.Utility
 			}
 			
 
-			Unit referenceConversionUnit = (Unit)referenceUnit.Normalize(UnitType.Derived, UnitPrefixReduction.None, null);
+			Unit referenceConversionUnit = (Unit)referenceUnit.Normalize(UnitType.SIBasic, UnitPrefixReduction.None, null);
 			double referenceNumber = referenceConversionUnit.NumberInternal;
 			ArrayList referenceParts = referenceConversionUnit.Parts;
 
@@ -1154,10 +1154,10 @@ namespace PRIROLOR.Platform.Utility
 		    {
                 switch (unit.PhysicalQuantity.Characteristics)
                 {
-                    case PhysicalQuantityCharacteristics.PowerOf10:
+                    case PhysicalQuantityCharacteristics.Power:
                         conversionFactor2 = 10 * System.Math.Log10(this.SIScaleFactor / unit.Reference.SIScaleFactor);
                         break;
-                    case PhysicalQuantityCharacteristics.DoublePowerOf10:
+                    case PhysicalQuantityCharacteristics.Amplitude:
                         conversionFactor2 = 20 * System.Math.Log10(this.SIScaleFactor / unit.Reference.SIScaleFactor);
                         break;
                     default:
@@ -1893,7 +1893,7 @@ namespace PRIROLOR.Platform.Utility
 
 			// After normalizing down to Derived type, only base units and undefined units should
 			// remain. newNumber is the factor to SI.
-			Normalize(UnitType.Derived, UnitPrefixReduction.None, null, false, out newNumber, out newUnitText, out standardParts);
+			Normalize(UnitType.SIBasic, UnitPrefixReduction.None, null, false, out newNumber, out newUnitText, out standardParts);
 
 			// Initialize array
 			//
@@ -1923,25 +1923,25 @@ namespace PRIROLOR.Platform.Utility
 				switch (name)
 				{
 					case "kg":
-						basicSI = UnitSIBasic.Kilogram;
+						basicSI = UnitSIBasic.kg;
 						break;
 					case "m":
-						basicSI = UnitSIBasic.Length;
+						basicSI = UnitSIBasic.m;
 						break;
 					case "s":
-						basicSI = UnitSIBasic.Time;
+						basicSI = UnitSIBasic.s;
 						break;
 					case "A":
-						basicSI = UnitSIBasic.ElectricCurrent;
+						basicSI = UnitSIBasic.A;
 						break;
 					case "K":
-						basicSI = UnitSIBasic.Temperature;
+						basicSI = UnitSIBasic.K;
 						break;
 					case "mol":
-						basicSI = UnitSIBasic.AmountOfSubstance;
+						basicSI = UnitSIBasic.mol;
 						break;
 					case "cd":
-						basicSI = UnitSIBasic.LuminousIntensity;
+						basicSI = UnitSIBasic.cd;
 						break;
 					default:
 						improperUnitsPresent = true;
@@ -2227,16 +2227,16 @@ namespace PRIROLOR.Platform.Utility
 
 					switch( prefixReduction )
 					{
-						case UnitPrefixReduction.New:
+						case UnitPrefixReduction.Big:
 							useNewPrefix = currentPrefix.Scale < newPrefix.Scale;
 							break;
-						case UnitPrefixReduction.Old:
+						case UnitPrefixReduction.Small:
 							useNewPrefix = currentPrefix.Scale > newPrefix.Scale;
 							break;
 						case UnitPrefixReduction.None:
 							useNewPrefix = false;
 							break;
-						case UnitPrefixReduction.Combined:
+						case UnitPrefixReduction.Important:
 						default:
 							// Combined keeps the prefix that weighs more, measured as scale times
 							// the exponent's size. For example, for m·km: 0 ≤ 3, so km wins, and
@@ -2325,7 +2325,7 @@ namespace PRIROLOR.Platform.Utility
 			string newUnitText;
 			ArrayList standardParts;
 
-			Normalize(UnitType.Derived, UnitPrefixReduction.None, null, false, out newNumber, out newUnitText, out standardParts);
+			Normalize(UnitType.SIBasic, UnitPrefixReduction.None, null, false, out newNumber, out newUnitText, out standardParts);
 
 			int count = standardParts.Count;
 			for (int i = 0; i < 7; i++)

@@ -98,11 +98,11 @@ namespace PRIROLOR.Platform.Utility {
       // they are normalised directly and compared as they are.
       if ((unitFrom.Reference != null) && (UnitTo.Reference == null)) {
         switch (unitFrom.PhysicalQuantity.Characteristics) {
-        case(PhysicalQuantityCharacteristics.Absolute):
+        case(PhysicalQuantityCharacteristics.Power):
           // Absolute quantities use tenths of a decade: Number 30 gives 10^3 = 1000.
           valFrom = Math.Pow(10.0,unitFrom.Number/10.0);
           break;
-        case(PhysicalQuantityCharacteristics.Relative):
+        case(PhysicalQuantityCharacteristics.Amplitude):
           // Relative quantities use twentieths of a decade: Number 20 gives 10^1 = 10.
           valFrom = Math.Pow(10.0,unitFrom.Number/20.0);
           break;

@@ -218,7 +218,7 @@ namespace PRIROLOR.Platform.Utility {
 
               // With implicit prefixes, a number followed directly by a prefix is scaled. For
               // example, 5 followed by a prefix of scale 3 gives 5000.0, which is always Floating.
-              if ((UnitFactory.Modes & UnitParseModes.ImplicitPrefixes) != 0)
+              if ((UnitFactory.Modes & UnitModes.ParseLabshopPrefixWithNumber) != 0)
                 {
                 object prevTokenValue = m_tokenValue;
                 UnitToken prevToken = token;

@@ -187,7 +187,7 @@ namespace PRIROLOR.Platform.Utility {
       }
       // In this mode both texts are translated after the marker substitution. This way the
       // reference text is translated as part of the whole string.
-      if ( ( UnitFactory.Modes & UnitModes.OutputLabshopPowerStrings ) != 0 ) {
+      if ( ( UnitFactory.Modes & UnitModes.ConstructLabshopUnits ) != 0 ) {
         m_textNoNumber = UnitFactory.TranslatePowersToLabshopUnitString( m_textNoNumber );
         if ( this.ReferenceTextNoNumber != null ) {
           this.ReferenceTextNoNumber = UnitFactory.TranslatePowersToLabshopUnitString( this.ReferenceTextNoNumber );
@@ -338,7 +338,7 @@ namespace PRIROLOR.Platform.Utility {
               // with ReferenceText when no reference parts were passed.
               if ( unitPart3.Parameters != null ) {
                 for ( int addedUnitParameterIndex = 0; addedUnitParameterIndex < unitPart3.Parameters.Length; addedUnitParameterIndex++ ) {
-                  if ( (ParseParameters)unitPart3.Parameters[ addedUnitParameterIndex ] == ParseParameters.ReferenceTypePosition ) {
+                  if ( (ParseParameters)unitPart3.Parameters[ addedUnitParameterIndex ] == ParseParameters.Reference ) {
                     unitName.AppendFormat( " {0}", referenceString );
                   }
                 }
@@ -445,7 +445,7 @@ namespace PRIROLOR.Platform.Utility {
           }
         }
         string unitString = unitName.ToString();
-        if ( ( UnitFactory.Modes & UnitModes.OutputLabshopPowerStrings ) != UnitModes.None ) {
+        if ( ( UnitFactory.Modes & UnitModes.ConstructLabshopUnits ) != UnitModes.None ) {
           unitString = UnitFactory.TranslatePowersToLabshopUnitString( unitString );
         }
         // Only the reference text is built with this flag set. This keeps the default factor of 1
@@ -746,7 +746,7 @@ namespace PRIROLOR.Platform.Utility {
         // ReferenceText.
         if ( m_currentPart.Parameters != null ) {
           for ( int parameterIndex = 0; parameterIndex < m_currentPart.Parameters.Length; parameterIndex++ ) {
-            if ( (ParseParameters)m_currentPart.Parameters[ parameterIndex ] == ParseParameters.ReferenceTypePosition ) {
+            if ( (ParseParameters)m_currentPart.Parameters[ parameterIndex ] == ParseParameters.Reference ) {
               NewParseContext();
               ParseGroupingOfUnitParts();
               m_reference = PopParseContextAndReturnValue();
@@ -980,7 +980,7 @@ namespace PRIROLOR.Platform.Utility {
       } else {
         // A unit with no prefix gets the name of the table's None prefix, so Prefix is never left
         // unset.
-        m_currentPart.Prefix = m_prefixTable[ UnitSIPrefix.None ].Name;
+        m_currentPart.Prefix = m_prefixTable[ UnitSIPrefix.none ].Name;
       }
       if ( m_nextToken == UnitToken.SIBasic ||
            m_nextToken == UnitToken.SIDerived ||
@@ -1000,7 +1000,7 @@ namespace PRIROLOR.Platform.Utility {
         // reference text is known.
         if ( m_currentPart.Parameters != null ) {
           for ( int referenceIndex = 0; referenceIndex < m_currentPart.Parameters.Length; referenceIndex++ ) {
-            if ( (ParseParameters)m_currentPart.Parameters[ referenceIndex ] == ParseParameters.ReferenceTypePosition ) {
+            if ( (ParseParameters)m_currentPart.Parameters[ referenceIndex ] == ParseParameters.Reference ) {
               m_currentContext.TextNoNumber += " %Reference%";
             }
           }

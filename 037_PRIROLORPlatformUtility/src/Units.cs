@@ -440,7 +440,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     // The flag test uses a bitwise AND against zero, so other bits in Modes do not
                     // affect the choice.
-                    if ((UnitFactory.Modes & UnitFactoryModes.gAsAcceleration) == 0)
+                    if ((UnitFactory.Modes & UnitModes.GIsAcceleration) == 0)
                     {
                         // A cached unit whose quantity does not match the current mode is dropped,
                         // outside the lock, so that the block below rebuilds it. For example, flip
@@ -465,7 +465,7 @@ namespace PRIROLOR.Platform.Utility
                         {
                             // The mode is read again inside the lock, so the quantity reflects
                             // Modes at creation time, not at the earlier check.
-                            if ((UnitFactory.Modes & UnitFactoryModes.gAsAcceleration) == 0)
+                            if ((UnitFactory.Modes & UnitModes.GIsAcceleration) == 0)
                                 m_unit_g = new Unit("1 g", PhysicalQuantities.Mass);
                             else
                                 m_unit_g = new Unit("1 g", PhysicalQuantities.Acceleration);

@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Collections;
 using System.Runtime.InteropServices;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.FactoryPlatform;
-using PRIROLOR.Platform.Utility.PureVirtual;
 using System.Collections.Generic;
 
 namespace PRIROLOR.Platform.Data
@@ -179,13 +177,13 @@ namespace PRIROLOR.Platform.Data
 		/// names no other implementation for DataBufferSignalGroupFactory; the created object is
 		/// cast to SignalGroupFactory, so any configured replacement must derive from it.
 		/// </summary>
-		private const string DefaultSignalGroupImplementation="PRIROLOR.Platform.Data.SignalGroupFactory, DataFlowInterfaces";
+		private const string DefaultSignalGroupImplementation="PRIROLOR.Platform.Data.SignalGroupFactory, PRIROLOR.Platform";
 		private const string DataBufferName="DataBuffer";
 		/// <summary>
 		/// Default implementation for the data buffer; whatever is configured must implement
 		/// IDataInitialize, because Create casts to it before initializing.
 		/// </summary>
-		private const string DefaultDataBufferImplementation="PRIROLOR.Platform.Data.DataBuffer, DataBuffer";
+		private const string DefaultDataBufferImplementation="PRIROLOR.Platform.Data.DataBuffer, PRIROLOR.Platform";
 
 		/// <summary>
 		/// Created lazily by TheFactory on first access and kept for the life of the process.
@@ -226,10 +224,10 @@ namespace PRIROLOR.Platform.Data
 			// rather than through SignalGroupFactory.TheFactory, so a configured replacement takes
 			// effect.
 			SignalGroupFactory signalGroupFactory=
-				(SignalGroupFactory)FactoryConfigurationFile.CreateInstance(SignalGroupFactoryName,DefaultSignalGroupImplementation);
+				(SignalGroupFactory)FactoryPlatform.FactoryConfigurationFile.CreateInstance(SignalGroupFactoryName,DefaultSignalGroupImplementation);
 			IDataBufferSignalGroup dataBufferSignalGroup=signalGroupFactory.Create(signalGroupParams,timeAxisParams,signalParams);
 			IDataInitialize dataBuffer=
-				(IDataInitialize)FactoryConfigurationFile.CreateInstance(DataBufferName,DefaultDataBufferImplementation);
+				(IDataInitialize)FactoryPlatform.FactoryConfigurationFile.CreateInstance(DataBufferName,DefaultDataBufferImplementation);
 			// The buffer must be initialized with the signal group before it is handed out as
 			// IDataConnect.
 			dataBuffer.Initialize(dataBufferSignalGroup);
@@ -271,9 +269,9 @@ namespace PRIROLOR.Platform.Data
 		/// Default used when the configuration file names no TimeAxisFactory; the result is cast to
 		/// TimeAxisFactory.
 		/// </summary>
-		private const string DefaultTimeAxisImplementation="PRIROLOR.Platform.Data.TimeAxisFactory, DataFlowInterfaces";
+		private const string DefaultTimeAxisImplementation="PRIROLOR.Platform.Data.TimeAxisFactory, PRIROLOR.Platform";
 		private const string SignalFactoryName="SignalFactory";
-		private const string DefaultSignalImplementation="PRIROLOR.Platform.Data.SignalFactory, DataFlowInterfaces";
+		private const string DefaultSignalImplementation="PRIROLOR.Platform.Data.SignalFactory, PRIROLOR.Platform";
 		private const string SignalGroupName="DataBufferSignalGroup";
 		/// <summary>
 		/// Default signal group implementation; the result is cast to IDataBufferSignalGroup.
@@ -303,12 +301,12 @@ namespace PRIROLOR.Platform.Data
 					"parameter objects must be equal");
 			}
             TimeAxisFactory timeAxisFactory =
-				(TimeAxisFactory)FactoryConfigurationFile.CreateInstance(TimeAxisFactoryName,DefaultTimeAxisImplementation);
+				(TimeAxisFactory)FactoryPlatform.FactoryConfigurationFile.CreateInstance(TimeAxisFactoryName,DefaultTimeAxisImplementation);
 			// The time axis is built first but attached to the group only after the signals exist,
 			// through the second Initialize call.
 			IDataBufferTimeAxis dataBufferTimeAxis=timeAxisFactory.Create(timeAxisParams);
 			IDataBufferSignalGroup dataBufferSignalGroup=
-				(IDataBufferSignalGroup)FactoryConfigurationFile.CreateInstance(
+				(IDataBufferSignalGroup)FactoryPlatform.FactoryConfigurationFile.CreateInstance(
 				SignalGroupName,DefaultDataBufferSignalGroupImplementation);
 			// First initialization: TimeAxis and Signals in signalGroupParams may still be null
 			// here, but the group's dimensions become available to SignalFactory.Create, which
@@ -318,7 +316,7 @@ namespace PRIROLOR.Platform.Data
 			// assignment changes the caller's signalParams object.
 			signalParams.SignalGroup=dataBufferSignalGroup;
 			SignalFactory signalFactory=
-				(SignalFactory)FactoryConfigurationFile.CreateInstance(SignalFactoryName,DefaultSignalImplementation);
+				(SignalFactory)FactoryPlatform.FactoryConfigurationFile.CreateInstance(SignalFactoryName,DefaultSignalImplementation);
 			ISignalCollection signalCollection=new SignalCollection();
 			// NumberOfSignals of zero or less produces an empty collection; every signal is
 			// created from the same signalParams instance.
@@ -419,11 +417,11 @@ namespace PRIROLOR.Platform.Data
 			switch (signalParams.SignalGroup.Dimensions.Length)
 			{
 				case 0:
-					signal=(IDataBufferSignal)FactoryConfigurationFile.CreateInstance(
+					signal=(IDataBufferSignal)FactoryPlatform.FactoryConfigurationFile.CreateInstance(
 						ScalarSignalName,DefaultScalarSignalImplementation);
 					break;
 				case 1:
-					signal=(IDataBufferSignal)FactoryConfigurationFile.CreateInstance(
+					signal=(IDataBufferSignal)FactoryPlatform.FactoryConfigurationFile.CreateInstance(
 						VectorSignalName,DefaultVectorSignalImplementation);
 					break;
 				default:
@@ -474,7 +472,7 @@ namespace PRIROLOR.Platform.Data
 				// without parameters receives the same object.
 				timeAxisParams=defaultTimeAxisParams;
 			}
-			IDataBufferTimeAxis timeAxis=(IDataBufferTimeAxis)FactoryConfigurationFile.CreateInstance(
+			IDataBufferTimeAxis timeAxis=(IDataBufferTimeAxis)FactoryPlatform.FactoryConfigurationFile.CreateInstance(
 				EquidistantTimeAxisName,DefaultEquidistantTimeAxisImplementation);
 			timeAxis.Initialize(timeAxisParams);
 			return timeAxis;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Localization;
 
 namespace PRIROLOR.Platform.Data
 {

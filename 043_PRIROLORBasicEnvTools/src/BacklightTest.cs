@@ -40,7 +40,7 @@ namespace PRIROLOR.BasicEnv.Tools
             {
                 // OpenSubKey returns null if the key is missing. SetValue then throws, and the
                 // catch logs the step as Failed.
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey("ControlPanel\\BackLight", true))
+                using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("ControlPanel\\BackLight", true))
                 {
                     // Maps the 0-100 slider onto 0-127 with integer division, e.g. 50% gives
                     // 50*127/100 = 63 (63.5 truncated), 100% gives 127, 0% gives 0.

@@ -60,6 +60,8 @@ namespace PRIROLOR.BasicEnv.Tools
 
 			exitThread = false;
 			batteryChargeThread = new Thread( new System.Threading.ThreadStart( BatteryChargeThread ) );
+			// The thread updates this form through Invoke, which needs the window handle.
+			CreateHandle();
 			batteryChargeThread.Start();
 		}
 

@@ -71,16 +71,16 @@ namespace PRIROLOR.BasicEnv.Tools {
                 fe.SetDspPar("Par_GenP", 12582912);
                 fe.SetDspPar("Par_GenGC", 0x7FFFFF);
                 fe.SetDspPar("Par_GenGS", 0);
-                fe.SetInput(TChannels.Ch1, TInputSignal.AuxIn);
-                fe.SetInput(TChannels.Ch2, TInputSignal.FrontCh1);
-                fe.SetHpf(TChannels.Ch1, THpfFrequency.Hpf0_1);
-                fe.SetHpf(TChannels.Ch2, THpfFrequency.Hpf0_1);
-                fe.SetGain(TChannels.Ch2, TGain.Gain100);
-                fe.AuxOut = TOnOff.Off;
+                fe.SetInput(TChannels.Ch1, TInputSignal.Tacho);
+                fe.SetInput(TChannels.Ch2, TInputSignal.Direct);
+                fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz01);
+                fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz01);
+                fe.SetGain(TChannels.Ch2, TGain.Gain30dB);
+                fe.AuxOut = TOnOff.EOff;
             } catch(Exception e) {
                 // A setup failure is only logged, and the measurement below still runs on whatever
                 // state the frontend is left in.
-                fe.TachoEnable = TOnOff.On;
+                fe.TachoEnable = TOnOff.EOn;
                 testReport.Log(TestResult.Failed, 
                     "Setup for \"AUX to ch2-direct\" failed: " + e.Message);
             }
@@ -124,13 +124,13 @@ namespace PRIROLOR.BasicEnv.Tools {
             try {
                 fe.SetInput(TChannels.Ch1, TInputSignal.Tacho);
                 fe.SetInput(TChannels.Ch2, TInputSignal.Tacho);
-                fe.SetHpf(TChannels.Ch1, THpfFrequency.Hpf0_1);
-                fe.SetHpf(TChannels.Ch2, THpfFrequency.Hpf0_1);
-                fe.SetGain(TChannels.Ch1, TGain.Gain1);
-                fe.SetGain(TChannels.Ch2, TGain.Gain1);
-                fe.AuxOut = TOnOff.Off;
+                fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz01);
+                fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz01);
+                fe.SetGain(TChannels.Ch1, TGain.Gain0dB);
+                fe.SetGain(TChannels.Ch2, TGain.Gain0dB);
+                fe.AuxOut = TOnOff.EOff;
             } catch(Exception e) {
-                fe.TachoEnable = TOnOff.On;
+                fe.TachoEnable = TOnOff.EOn;
                 testReport.Log(TestResult.Failed,
                     "Setup for \"AUX to Tacho\" failed: " + e.Message);
             }
@@ -174,18 +174,18 @@ namespace PRIROLOR.BasicEnv.Tools {
                 fe.SetDspPar("Par_GenP", 0x00C0 << 16);
                 fe.SetDspPar("Par_GenGC", 0x7FFFFF);
                 fe.SetDspPar("Par_GenGS", 0);
-                fe.SetInput(TChannels.Ch1, TInputSignal.Gen);
-                fe.SetInput(TChannels.Ch2, TInputSignal.Gen);
-                fe.SetHpf(TChannels.Ch1, THpfFrequency.Hpf0_1);
-                fe.SetHpf(TChannels.Ch2, THpfFrequency.Hpf0_1);
-                fe.SetGain(TChannels.Ch1, TGain.Gain10);
-                fe.SetGain(TChannels.Ch2, TGain.Gain10);
-                fe.AuxOut = TOnOff.On;
+                fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+                fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+                fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz01);
+                fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz01);
+                fe.SetGain(TChannels.Ch1, TGain.Gain20dB);
+                fe.SetGain(TChannels.Ch2, TGain.Gain20dB);
+                fe.AuxOut = TOnOff.EOn;
                 // The CIC is switched off on both channels for this path.
-                fe.SetCIC(TChannels.Ch1, TOnOff.Off);
-                fe.SetCIC(TChannels.Ch2, TOnOff.Off);
+                fe.SetCIC(TChannels.Ch1, TOnOff.EOff);
+                fe.SetCIC(TChannels.Ch2, TOnOff.EOff);
             } catch (Exception e) {
-                fe.TachoEnable = TOnOff.On;
+                fe.TachoEnable = TOnOff.EOn;
                 testReport.Log(TestResult.Failed, 
                     "Setup for \"CIC to front ch1_2\" failed: " + e.Message);
             }

@@ -358,11 +358,11 @@ namespace PRIROLOR.BasicEnv.Tools
 			try
 			{
 				fe.DoInternalCalibration();
-				fe.SetCalibrationRelTodBV(TChannels.cCh1, 0);
-				fe.SetCalibrationRelTodBV(TChannels.cCh2, 0);
+				fe.SetCalibrationRelTodBV(TChannels.Ch1, 0);
+				fe.SetCalibrationRelTodBV(TChannels.Ch2, 0);
 
-				fe.GetdBCorrection(TChannels.cCh1, out ReadoutAdjust1);
-				fe.GetdBCorrection(TChannels.cCh2, out ReadoutAdjust2);
+				fe.GetdBCorrection(TChannels.Ch1, out ReadoutAdjust1);
+				fe.GetdBCorrection(TChannels.Ch2, out ReadoutAdjust2);
 			}
             catch (System.Exception ex)
             {
@@ -374,8 +374,8 @@ namespace PRIROLOR.BasicEnv.Tools
 		{
 			try
 			{
-				if(fe.TachoEnable == TOnOff.cOn)
-					fe.TachoEnable = TOnOff.cOff;
+				if(fe.TachoEnable == TOnOff.EOn)
+					fe.TachoEnable = TOnOff.EOff;
 			}
 			catch(Exception ex)
 			{
@@ -414,31 +414,31 @@ namespace PRIROLOR.BasicEnv.Tools
 			//Set power on to both analogue channels
 			try
 			{
-				fe.SetChPower(TChannels.cCh1, TOnOff.cOn);
-				fe.SetChPower(TChannels.cCh2, TOnOff.cOn);
+				fe.SetChPower(TChannels.Ch1, TOnOff.EOn);
+				fe.SetChPower(TChannels.Ch2, TOnOff.EOn);
 				//Set Powerbridge on
-				fe.ADCPower = TOnOff.cOn;
-				fe.DACPower = TOnOff.cOn;
+				fe.ADCPower = TOnOff.EOn;
+				fe.DACPower = TOnOff.EOn;
 
 				//Set ULan off
-				fe.uLanPower = TOnOff.cOff;
+				fe.uLanPower = TOnOff.EOff;
 
 				//Set tacho on
-				if(fe.TachoEnable == TOnOff.cOff)
-					fe.TachoEnable = TOnOff.cOn;
+				if(fe.TachoEnable == TOnOff.EOff)
+					fe.TachoEnable = TOnOff.EOn;
 
-				fe.SetCIC(TChannels.cCh1, TOnOff.cOff);
-				fe.SetCIC(TChannels.cCh2, TOnOff.cOff);
+				fe.SetCIC(TChannels.Ch1, TOnOff.EOff);
+				fe.SetCIC(TChannels.Ch2, TOnOff.EOff);
 								
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDACLoop);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDACLoop);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cHz5);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cHz5);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_10dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_10dB);
-				fe.AuxOut = TOnOff.cOff;
-				fe.PolVolt = TOnOff.cOff;
-                fe.uLanSelect = TuLanSelector.cDSP; 
+				fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+				fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz5);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz5);
+				fe.SetGain(TChannels.Ch1, TGain.Gain10dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain10dB);
+				fe.AuxOut = TOnOff.EOff;
+				fe.PolVolt = TOnOff.EOff;
+                fe.uLanSelect = TuLanSelector.Direct1; 
 				fe.TachoTrigLevelInt  = 10500;
 				fe.TachoHysteresisInt = 50;
 
@@ -483,7 +483,7 @@ namespace PRIROLOR.BasicEnv.Tools
 			{
 				// A setup failure still falls through to the measurement, which is then expected
 				// to fail against the preloaded 200.
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"Internal 2\r\n channel loopback\" failed: " + ex.Message);
 			}
 			try
@@ -523,18 +523,18 @@ namespace PRIROLOR.BasicEnv.Tools
             double TestGain = -10;
 			try
 			{
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDACLoop);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDACLoop);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cHz5);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cHz5);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_0dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_0dB);
+				fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+				fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz5);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz5);
+				fe.SetGain(TChannels.Ch1, TGain.Gain0dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain0dB);
 				fe.SetDspPar("Par_GenGC", 	8388607);
 				fe.SetDspPar("Par_GenGS", 	0);
 			}
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"gain 0dB" + "\" failed: " + ex.Message);
 			}
 			try
@@ -574,12 +574,12 @@ namespace PRIROLOR.BasicEnv.Tools
 			double TestGain = 0;
 			try
 			{
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDACLoop);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDACLoop);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cHz5);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cHz5);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_20dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_20dB);
+				fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+				fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz5);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz5);
+				fe.SetGain(TChannels.Ch1, TGain.Gain20dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain20dB);
 				// The generator amplitude is lowered for the higher gain steps so that the
 				// expected reading stays at 0 dB.
 				fe.SetDspPar("Par_GenGC", 	2652710);
@@ -587,7 +587,7 @@ namespace PRIROLOR.BasicEnv.Tools
 			}
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"gain 20dB" + "\" failed: " + ex.Message);
 			}
 			try
@@ -627,18 +627,18 @@ namespace PRIROLOR.BasicEnv.Tools
 			double TestGain = 0;
 			try
 			{
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDACLoop);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDACLoop);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cHz5);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cHz5);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_30dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_30dB);
+				fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+				fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz5);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz5);
+				fe.SetGain(TChannels.Ch1, TGain.Gain30dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain30dB);
 				fe.SetDspPar("Par_GenGC", 	838861);
 				fe.SetDspPar("Par_GenGS", 	0);
 			}
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"gain 30dB" + "\" failed: " + ex.Message);
 			}
 			try
@@ -681,18 +681,18 @@ namespace PRIROLOR.BasicEnv.Tools
 			double TestRange=0.05;
 			try
 			{
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDACLoop);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDACParallel);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_10dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_10dB);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cHz5);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cFlat);
+				fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+				fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+				fe.SetGain(TChannels.Ch1, TGain.Gain10dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain10dB);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz5);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Cross);
 				fe.SetDspPar("Par_GenGC", 	8388607);
 				fe.SetDspPar("Par_GenGS", 	0);
 			}
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"ch1 to ch2 cross\" failed: " + ex.Message);
 			}
 			try
@@ -733,14 +733,14 @@ namespace PRIROLOR.BasicEnv.Tools
 			double TestRange=0.05;
 			try
 			{
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDACParallel);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDACLoop);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cFlat);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cHz5);
+				fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+				fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Cross);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz5);
 			}
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"ch2 to ch1 cross" + "\" failed: " + ex.Message);
 			}
 			try
@@ -780,12 +780,12 @@ namespace PRIROLOR.BasicEnv.Tools
 
 			try
 			{
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDACLoop);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDACLoop);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_10dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_10dB);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cHz5);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cHz5);
+				fe.SetInput(TChannels.Ch1, TInputSignal.Generator);
+				fe.SetInput(TChannels.Ch2, TInputSignal.Generator);
+				fe.SetGain(TChannels.Ch1, TGain.Gain10dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain10dB);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz5);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz5);
 				fe.SetDspPar("Par_GenF", 	1748);
 				fe.SetDspPar("Par_GenP", 	12582912);
 				fe.SetDspPar("Par_GenGC", 	8388607);
@@ -793,12 +793,12 @@ namespace PRIROLOR.BasicEnv.Tools
 
                 // The dB correction is reread after the filter and generator changes, so the later
                 // tests use these values instead of those from Calibration.
-                fe.GetdBCorrection(TChannels.cCh1, out ReadoutAdjust1);
-                fe.GetdBCorrection(TChannels.cCh2, out ReadoutAdjust2);
+                fe.GetdBCorrection(TChannels.Ch1, out ReadoutAdjust1);
+                fe.GetdBCorrection(TChannels.Ch2, out ReadoutAdjust2);
             }
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"5 Hz" + "\" failed: " + ex.Message);
 			}
 			try
@@ -849,16 +849,16 @@ namespace PRIROLOR.BasicEnv.Tools
 				Thread.Sleep(200);
 				fe.SetDspPar("Par_KhpfL", 	0);
 				fe.SetDspPar("Par_KhpfR", 	0);
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDC);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDC);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_10dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_10dB);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cDC);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cDC);
+				fe.SetInput(TChannels.Ch1, TInputSignal.VRef);
+				fe.SetInput(TChannels.Ch2, TInputSignal.VRef);
+				fe.SetGain(TChannels.Ch1, TGain.Gain10dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain10dB);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.DC);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.DC);
 			}
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"DC" + "\" failed: " + ex.Message);
 			}
 			try
@@ -903,16 +903,16 @@ namespace PRIROLOR.BasicEnv.Tools
 			double TestGain=8;
 			try
 			{
-				fe.SetInput(TChannels.cCh1, TInputSignal.cDC);
-				fe.SetInput(TChannels.cCh2, TInputSignal.cDC);
-				fe.SetGain(TChannels.cCh1, TGain.cGain_10dB);
-				fe.SetGain(TChannels.cCh2, TGain.cGain_10dB);
-				fe.SetHpf(TChannels.cCh1, THpfFrequency.cHz01);
-				fe.SetHpf(TChannels.cCh2, THpfFrequency.cHz01);
+				fe.SetInput(TChannels.Ch1, TInputSignal.VRef);
+				fe.SetInput(TChannels.Ch2, TInputSignal.VRef);
+				fe.SetGain(TChannels.Ch1, TGain.Gain10dB);
+				fe.SetGain(TChannels.Ch2, TGain.Gain10dB);
+				fe.SetHpf(TChannels.Ch1, THpfFrequency.Hz01);
+				fe.SetHpf(TChannels.Ch2, THpfFrequency.Hz01);
 			}
 			catch(Exception ex)
 			{
-				fe.TachoEnable = TOnOff.cOff;
+				fe.TachoEnable = TOnOff.EOff;
 				testReport.Log(TestResult.Failed, "Setup for \"0.1 Hz" + "\" failed: " + ex.Message);
 			}
 			try

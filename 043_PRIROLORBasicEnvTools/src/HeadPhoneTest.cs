@@ -84,6 +84,8 @@ namespace PRIROLOR.BasicEnv.Tools
             this.TestHeadphoneThread = new System.Threading.Thread(
                 new System.Threading.ThreadStart(this.TestHeadphone));
 
+            // The thread updates this form through Invoke, which needs the window handle.
+            CreateHandle();
             this.TestHeadphoneThread.Start();
         }
 
@@ -439,11 +441,11 @@ namespace PRIROLOR.BasicEnv.Tools
                 // still calls KillSetup in its finally block.
                 DSPGeneratorInitilized = true;
                 // Disconnect all other sources
-                fe.SetChPower(TChannels.LEFT, TOnOff.OFF);
-                fe.SetChPower(TChannels.RIGHT, TOnOff.OFF);
-                fe.ADCPower = TOnOff.OFF;
-                fe.DACPower = TOnOff.OFF;
-                fe.AuxOut = TOnOff.OFF;
+                fe.SetChPower(TChannels.Ch1, TOnOff.EOff);
+                fe.SetChPower(TChannels.Ch2, TOnOff.EOff);
+                fe.ADCPower = TOnOff.EOff;
+                fe.DACPower = TOnOff.EOff;
+                fe.AuxOut = TOnOff.EOff;
                 // Select generator and volume
                 fe.SetDspPar("Par_GaiOR1", HTVolume << 17);
                 testStatus = "Connect HeadPhone.\r\nOutput is sine wave";

@@ -70,6 +70,8 @@ namespace PRIROLOR.BasicEnv.Tools
 
 			// Start switch monitor thread
 			switchMonitorThread = new Thread(new ThreadStart(SwitchMonitorThread));
+			// The thread updates this form through Invoke, which needs the window handle.
+			CreateHandle();
 			switchMonitorThread.Start();
 		}
 
@@ -85,7 +87,7 @@ namespace PRIROLOR.BasicEnv.Tools
 			try
 			{
 				// Turn Matron led on or off
-				fe.MatronLed = matronTestLedCheckBox.Checked == true ? TOnOff.eOff : TOnOff.eOn;
+				fe.MatronLed = matronTestLedCheckBox.Checked == true ? TOnOff.EOff : TOnOff.EOn;
 			}
 			catch (Exception ex)
 			{
@@ -108,9 +110,9 @@ namespace PRIROLOR.BasicEnv.Tools
 				fe.InitSetup("\\Flash Disk\\BKAPPS\\BasicEnv\\Dsp\\");
 
 				// Disable Matron switch
-				fe.MatronEnable = TOnOff.eOff;
+				fe.MatronEnable = TOnOff.EOff;
 				// Turn Matron led on
-				fe.MatronLed = TOnOff.eOn;
+				fe.MatronLed = TOnOff.EOn;
 				// Enable the LED checkbox
 				UpdateLedCheckBox(true);
 
@@ -142,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Tools
 						break;
 
 					string s = "Matron switch is ";
-					s += (fe.MatronSwitch == TOnOff.eOff ? "pressed" : "released");
+					s += (fe.MatronSwitch == TOnOff.EOff ? "pressed" : "released");
 					UpdateSwitchStatus(s);
 					Thread.Sleep(100);
 				}
@@ -181,7 +183,7 @@ namespace PRIROLOR.BasicEnv.Tools
 				Thread.Sleep(1);
 
 				// Enable Matron switch
-				fe.MatronEnable = TOnOff.eOn;
+				fe.MatronEnable = TOnOff.EOn;
 				// Kill frontend
 				fe.KillSetup();
 			}

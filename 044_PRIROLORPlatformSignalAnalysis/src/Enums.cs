@@ -2,7 +2,6 @@ namespace PRIROLOR.Platform.SignalAnalysis
 {
 	using System;
 	using PRIROLOR.Platform.Data;
-	using PRIROLOR.Platform.MetaData;
 	
 	/// <summary>
 	/// Normalise flag used by FFT forward and inverse methods.

@@ -1,4 +1,4 @@
-using PRIROLOR.Platform.Utility.FactoryPlatform;
+using static PRIROLOR.Platform.Utility.FactoryPlatform;
 
 namespace PRIROLOR.Platform.SignalAnalysis
 {
@@ -16,7 +16,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// CreateInstance together with the SignalAnalysisClassName key.
 		/// </summary>
 		private const string DefaultSignalAnalysisFunctionsImplementation =
-			"PRIROLOR.Platform.SignalAnalysis.FunctionsImpl, SignalAnalysisFunctionsImpl";
+			"PRIROLOR.Platform.SignalAnalysis.FunctionsImpl, PRIROLOR.Platform";
 
 		#endregion
 

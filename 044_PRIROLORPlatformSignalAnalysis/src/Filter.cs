@@ -36,12 +36,12 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			iirFunctions = new Hashtable();
 			// The delegates bind to the engine instance captured here, so replacing functionsImpl
 			// later does not update these tables.
-			iirFunctions.Add(DataType.Float32, new IIRDelegate(functionsImpl.IIR_32f));
-			iirFunctions.Add(DataType.Int16, new IIRDelegate(functionsImpl.IIR_16s));
+			iirFunctions.Add(DataType.Float, new IIRDelegate(functionsImpl.IIR_32f));
+			iirFunctions.Add(DataType.Short, new IIRDelegate(functionsImpl.IIR_16s));
 
 			firFunctions = new Hashtable();
-			firFunctions.Add(DataType.Float32, new FIRDelegate(functionsImpl.FIR_32f));
-			firFunctions.Add(DataType.Int16, new FIRDelegate(functionsImpl.FIR_16s));			
+			firFunctions.Add(DataType.Float, new FIRDelegate(functionsImpl.FIR_32f));
+			firFunctions.Add(DataType.Short, new FIRDelegate(functionsImpl.FIR_16s));			
 		}
 
 		/// <summary>

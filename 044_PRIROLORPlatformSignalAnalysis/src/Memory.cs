@@ -29,12 +29,12 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		private static void CreateTables()
 		{
 			mallocFunctions = new Hashtable();
-			mallocFunctions.Add(DataType.Int16, new MallocDelegate(functionsImpl.Malloc_16s));
-			mallocFunctions.Add(DataType.Int32, new MallocDelegate(functionsImpl.Malloc_32s));
-			mallocFunctions.Add(DataType.Float32, new MallocDelegate(functionsImpl.Malloc_32f));
-			mallocFunctions.Add(DataType.Complex32, new MallocDelegate(functionsImpl.Malloc_32fc));
-			mallocFunctions.Add(DataType.Float64, new MallocDelegate(functionsImpl.Malloc_64f));
-			mallocFunctions.Add(DataType.Int64, new MallocDelegate(functionsImpl.Malloc_64s));
+			mallocFunctions.Add(DataType.Short, new MallocDelegate(functionsImpl.Malloc_16s));
+			mallocFunctions.Add(DataType.Int, new MallocDelegate(functionsImpl.Malloc_32s));
+			mallocFunctions.Add(DataType.Float, new MallocDelegate(functionsImpl.Malloc_32f));
+			mallocFunctions.Add(DataType.ComplexFloat, new MallocDelegate(functionsImpl.Malloc_32fc));
+			mallocFunctions.Add(DataType.Double, new MallocDelegate(functionsImpl.Malloc_64f));
+			mallocFunctions.Add(DataType.Long, new MallocDelegate(functionsImpl.Malloc_64s));
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		public static IntPtr MallocPointer(int n)
 		{
 			// This allocates with the Int32 allocator, so each slot is four bytes wide.
-			return Malloc(DataType.Int32, n);
+			return Malloc(DataType.Int, n);
 		}
 
 		/// <summary>

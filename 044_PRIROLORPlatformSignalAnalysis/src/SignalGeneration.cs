@@ -29,7 +29,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			sineFunctions = new Hashtable();
 			// Only Int16 buffers are registered, and they use the 16sc routine, so every other
 			// type throws in Sine.
-			sineFunctions.Add(DataType.Int16, new SineDelegate(functionsImpl.Sine_16sc));
+			sineFunctions.Add(DataType.Short, new SineDelegate(functionsImpl.Sine_16sc));
 		}
 
 		/// <summary>

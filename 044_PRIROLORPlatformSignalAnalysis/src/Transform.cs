@@ -44,7 +44,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			if(outputBuffer == null) throw new ArgumentNullException("outputBuffer", "Outputbuffer null");
 
 			//Check that real- and complex databuffers are of correct type
-			if(inputBuffer.DataType != DataType.Float32 || outputBuffer.DataType != DataType.Complex32)
+			if(inputBuffer.DataType != DataType.Float || outputBuffer.DataType != DataType.ComplexFloat)
 			{
 				String error = "Input- and output buffer must be float's (real and complex, respectively) "
 					+ "InputBuffer contains " + inputBuffer.DataType.ToString() + ", OutputBuffer contains " + outputBuffer.DataType.ToString();

@@ -68,7 +68,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			// Each delegate binds to the override in the configured subclass. A type whose
 			// override is missing throws NotImplementedException only when Add is called, not
 			// here.
-			addFunctions.Add(DataType.Int16, new AddDelegate(functionsImpl.Add_16s));
+			addFunctions.Add(DataType.Short, new AddDelegate(functionsImpl.Add_16s));
 			addFunctions.Add(DataType.Float, new AddDelegate(functionsImpl.Add_32f));
 			addFunctions.Add(DataType.Double, new AddDelegate(functionsImpl.Add_64f));
 

@@ -204,7 +204,7 @@ namespace PRIROLOR.Platform.Data
 		}
 
 		public AnalysisDescriptor()
-            : base("AnalysisDescriptor", DataDescriptorCategory.UserData, 0, 0)
+            : base("AnalysisDescriptor", DataDescriptorCategory.Other, 0, 0)
 		{
 		}
 

@@ -206,7 +206,7 @@ namespace PRIROLOR.Platform.Data
 		/// without null checks.
 		/// </summary>
 		public ApplicationDataDescriptor()
-            : this(DataDescriptorCategory.UserData, 0, 0, "", "")
+            : this(DataDescriptorCategory.Other, 0, 0, "", "")
 		{
         }
 
@@ -262,9 +262,9 @@ namespace PRIROLOR.Platform.Data
 				// over 32767 bytes wrap.
 				return (short)((short)descriptorDataLength
 					+ Marshal.SizeOf((int)applicationName.Length)
-					+ System.Runtime.InteropServices.Marshal.SystemDefaultCharSize * applicationName.Length
+					+ sizeof(char) * applicationName.Length
 					+ Marshal.SizeOf((int)applicationDataInfo.Length)
-					+ System.Runtime.InteropServices.Marshal.SystemDefaultCharSize * applicationDataInfo.Length);
+					+ sizeof(char) * applicationDataInfo.Length);
 			}
 		}
 		#endregion DataLength

@@ -127,7 +127,7 @@ namespace PRIROLOR.Platform.Data
         /// Parameterless form used before Read fills the fields from a stream. Category starts as
         /// Group and both indices start at 0.
         /// </summary>
-        public AveragingDescriptor() : base("AveragingDescriptor", DataDescriptorCategory.Group, 0, 0)
+        public AveragingDescriptor() : base("AveragingDescriptor", DataDescriptorCategory.SignalGroup, 0, 0)
         {
         }
 

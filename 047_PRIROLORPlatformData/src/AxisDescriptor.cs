@@ -66,7 +66,7 @@ namespace PRIROLOR.Platform.Data
         /// <summary>
         /// Parameterless form used by Read and the deserializers. It bypasses the axis type check.
         /// </summary>
-        public AxisDescriptor() : base("AxisDescriptor", DataDescriptorCategory.Group, 0, 0)
+        public AxisDescriptor() : base("AxisDescriptor", DataDescriptorCategory.SignalGroup, 0, 0)
         {
         }
 

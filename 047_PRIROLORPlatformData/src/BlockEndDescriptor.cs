@@ -34,7 +34,7 @@ namespace PRIROLOR.Platform.Data
             return new BlockEndDescriptor(category, groupIndex, index);
         }
 
-        public BlockEndDescriptor() : base("BlockEndDescriptor", DataDescriptorCategory.Group, 0, 0)
+        public BlockEndDescriptor() : base("BlockEndDescriptor", DataDescriptorCategory.SignalGroup, 0, 0)
         {
         }
 

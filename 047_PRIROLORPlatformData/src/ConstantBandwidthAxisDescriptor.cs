@@ -56,7 +56,7 @@ namespace PRIROLOR.Platform.Data
             return new ConstantBandwidthAxisDescriptor(this.fftLines, this.span, this.centerFrequency, this.transducer, this.preWeightingType);
         }
 
-        public ConstantBandwidthAxisDescriptor() : base("ConstantBandwidthAxisDescriptor", DataDescriptorCategory.Group, 0, 0)
+        public ConstantBandwidthAxisDescriptor() : base("ConstantBandwidthAxisDescriptor", DataDescriptorCategory.SignalGroup, 0, 0)
         {
         }
 
@@ -256,7 +256,7 @@ namespace PRIROLOR.Platform.Data
         {
             get
             {
-                return (short)(descriptorDataLength + Marshal.SizeOf ( this.transducer.Length ) + Marshal.SystemDefaultCharSize *this.transducer.Length);
+                return (short)(descriptorDataLength + Marshal.SizeOf ( this.transducer.Length ) + sizeof(char) * this.transducer.Length);
             }
         }
 

@@ -463,10 +463,9 @@ namespace PRIROLOR.Platform.Data
 			int len = this.GetInt32();
 			if (len > 0)
 			{
-				// .Net marshling specifies that all strings are converted to UNICODE on the unmanaged side
-				// so the size of a managed char is given by Marshal.SystemDefaultCharSize
-				// (which is 2 on 'Whidbeys only OS so far - win2000)
-				long requiredBytes = (long)Marshal.SystemDefaultCharSize * len;
+				// Strings are stored as UTF-16, two bytes per char (Marshal.SystemDefaultCharSize is 1
+				// on Mono under Unix, so it cannot give the size here)
+				long requiredBytes = (long)sizeof(char) * len;
 				long availableBytes = this.RecordSpaceAvailable();
 				// When the stream can seek, the size is checked before allocating, so a corrupt
 				// length cannot force a huge array. For example, len 1e9 means 2e9 bytes against a
@@ -616,10 +615,9 @@ namespace PRIROLOR.Platform.Data
 			PutInt32(len);
 			if (len > 0)
 			{
-				// .Net marshling specifies that all strings are converted to UNICODE on the unmanaged side
-				// so the size of a managed char is given by Marshal.SystemDefaultCharSize
-				// (which is 2 on 'Whidbeys only OS so far - win2000)
-				int totalLenInByte = System.Runtime.InteropServices.Marshal.SystemDefaultCharSize * len;
+				// Strings are stored as UTF-16, two bytes per char (Marshal.SystemDefaultCharSize is 1
+				// on Mono under Unix, so it cannot give the size here)
+				int totalLenInByte = sizeof(char) * len;
 				byte[] tempArray = new byte[totalLenInByte];
 
 				unsafe

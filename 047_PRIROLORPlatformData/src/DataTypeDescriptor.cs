@@ -79,7 +79,7 @@ namespace PRIROLOR.Platform.Data
             return new DataTypeDescriptor(category, groupIndex, index, dataType, dimensions);
         }
 
-        public DataTypeDescriptor() : base("DataTypeDescriptor", DataDescriptorCategory.Group, 0, 0)
+        public DataTypeDescriptor() : base("DataTypeDescriptor", DataDescriptorCategory.SignalGroup, 0, 0)
         {
         }
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Xml;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Debug;
 using PRIROLOR.Platform.Utility;
 using SerializationException = PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization.SerializationException;
 
@@ -316,7 +315,7 @@ namespace PRIROLOR.Platform.Data
     /// Default Timedomain
     /// </summary>
     public TimeDomainDescriptor()
-      : base("TimeDomainDescriptor", DataDescriptorCategory.Data, 0, 0)
+      : base("TimeDomainDescriptor", DataDescriptorCategory.Signal, 0, 0)
     {
     }
 
@@ -573,7 +572,7 @@ namespace PRIROLOR.Platform.Data
     /// Default constructor
     /// </summary>
     public UnknownDescriptor()
-      : base("UnknownDescriptor", DataDescriptorCategory.Data, 0, 0)
+      : base("UnknownDescriptor", DataDescriptorCategory.Signal, 0, 0)
     {
     }
 

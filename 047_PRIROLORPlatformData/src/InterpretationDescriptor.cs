@@ -648,7 +648,7 @@ namespace PRIROLOR.Platform.Data
         /// Initializes a new instance of the InterpretationDescriptor class that is empty.
         /// </summary>
         public InterpretationDescriptor()
-            : base("InterpretationDescriptor", DataDescriptorCategory.PresentationData, 0, 0)
+            : base("InterpretationDescriptor", DataDescriptorCategory.Signal, 0, 0)
         {
         }
 

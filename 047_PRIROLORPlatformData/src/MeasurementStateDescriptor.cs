@@ -517,7 +517,7 @@ namespace PRIROLOR.Platform.Data
         /// Initializes a new instance of the MeasurementStateDescriptor class that is empty.
         /// </summary>
         public MeasurementStateDescriptor()   
-            : base("MeasurementStateDescriptor", DataDescriptorCategory.MeasurementState, 0, 0)
+            : base("MeasurementStateDescriptor", DataDescriptorCategory.Recording, 0, 0)
         {
         }
 

@@ -7,7 +7,6 @@ namespace PRIROLOR.Platform.Data
 	using System.Xml;
 
 	using PRIROLOR.Platform.Utility;
-	using PRIROLOR.Platform.Utility.Debug;
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 
 	/// <summary>Describes data coming from devices, files or whatsoever
@@ -274,7 +273,7 @@ namespace PRIROLOR.Platform.Data
 		#endregion
 		#region PostProcessingDescriptor
 		/// <summary>Constructor</summary>
-		public PostProcessingDescriptor() : base("PostProcessingDescriptor", DataDescriptorCategory.Logging, 0, 0)
+		public PostProcessingDescriptor() : base("PostProcessingDescriptor", DataDescriptorCategory.Recording, 0, 0)
 		{
 		}
 		#endregion

@@ -7,7 +7,6 @@ namespace PRIROLOR.Platform.Data
 	using System.Xml;
 
    using PRIROLOR.Platform.Utility;
-   using PRIROLOR.Platform.Utility.Debug;
    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 
    /// <summary>Indicates quality informations about data logged</summary>
@@ -267,7 +266,7 @@ namespace PRIROLOR.Platform.Data
 		#endregion
 		#region QualityDescriptor
 		/// <summary>Constructor</summary>
-		public QualityDescriptor() : base("QualityDescriptor", DataDescriptorCategory.Logging, 0, 0)
+		public QualityDescriptor() : base("QualityDescriptor", DataDescriptorCategory.Recording, 0, 0)
 		{
 		}
 		#endregion

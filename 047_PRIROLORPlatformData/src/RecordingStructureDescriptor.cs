@@ -7,7 +7,6 @@ namespace PRIROLOR.Platform.Data
 	using System.Xml;
 
    using PRIROLOR.Platform.Utility;
-   using PRIROLOR.Platform.Utility.Debug;
    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 
 
@@ -266,7 +265,7 @@ namespace PRIROLOR.Platform.Data
       #endregion
       #region RecordingStructureDescriptor
       /// <summary>Constructor</summary>
-      public RecordingStructureDescriptor() : base("RecordingStructureDescriptor", DataDescriptorCategory.Logging, 0, 0)
+      public RecordingStructureDescriptor() : base("RecordingStructureDescriptor", DataDescriptorCategory.Recording, 0, 0)
       {
       }
       #endregion

@@ -7,7 +7,6 @@ namespace PRIROLOR.Platform.Data
    using System.Xml;
 
    using PRIROLOR.Platform.Utility;
-   using PRIROLOR.Platform.Utility.Debug;
    using PRIROLOR.Platform.Utility.DotNETExtensions.System;
    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 
@@ -324,7 +323,7 @@ namespace PRIROLOR.Platform.Data
 		#endregion
 		#region TimeAxisDescriptor
 		/// <summary>Constructor</summary>
-		public TimeAxisDescriptor() : base("TimeAxisDescriptor", DataDescriptorCategory.Logging, 0, 0)
+		public TimeAxisDescriptor() : base("TimeAxisDescriptor", DataDescriptorCategory.Recording, 0, 0)
 		{
 		}
 		#endregion

@@ -58,9 +58,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public int Open()
         {
-                hPort = File.CreateFile(portName, FileReadWriteAccess.GenericRead | FileReadWriteAccess.GenericWrite, FileShareMode.None,
-                                    null, (int)FileCreationDisposition.OpenExisting,
-                                    (int)FileAttributes.Normal, IntPtr.Zero);
+                hPort = File.CreateFile(portName, File.GENERIC_READ | File.GENERIC_WRITE, 0,
+                                    null, File.OPEN_EXISTING,
+                                    File.FILE_ATTRIBUTE_NORMAL, IntPtr.Zero);
                 // Read the error right after CreateFile, before any other Win32 call overwrites
                 // it; it is returned when the port did not open.
                 int err = Error.GetLastError();
@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     dcb.dCBLength = Marshal.SizeOf(typeof(IO.WIN32_DCB));
                     dcb.baudRate = this.baudRate;
                     dcb.byteSize = 8;
-                    dcb.parity = (int)IO.NOPARITY;
+                    dcb.parity = (int)IO.PARITY.NOPARITY;
                     // In the Win32 DCB, 0 selects one stop bit.
                     dcb.stopBits = 0;
                     dcb.fBitFields = 0;

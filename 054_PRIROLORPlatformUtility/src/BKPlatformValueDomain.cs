@@ -12,7 +12,6 @@ namespace PRIROLOR.Platform.Utility
     using System.Runtime.InteropServices;
     using System.Runtime.Serialization;
     using System.Security.Permissions;
-	using PRIROLOR.Platform.DataFlowInterfaces;
 	using PRIROLOR.Platform.Tools;
 
     [ClassInterface(ClassInterfaceType.None)]
@@ -667,7 +666,7 @@ namespace PRIROLOR.Platform.Utility
 					return;
 				}
 
-				case ParameterDataType.Float:
+				case ParameterDataType.Single:
 				{
 					float min = (float)this.min;
 					float max = (float)this.max;

@@ -107,7 +107,7 @@ namespace PRIROLOR.Platform.Utility
 		public override bool Validate(ParameterConstraintMode mode, IParameter param, object value)
 		{
 			// The constraint applies only in its own mode, and a call in any other mode passes.
-			// Unlike the two other constraints, ParameterConstraintMode.All gets no special
+			// Unlike the two other constraints, ParameterConstraintMode.Transaction gets no special
 			// treatment here.
 			if (this.mode != mode)
 				return true;

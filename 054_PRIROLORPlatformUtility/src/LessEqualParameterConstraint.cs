@@ -89,9 +89,9 @@ namespace PRIROLOR.Platform.Utility
 		/// <returns></returns>
 		public override bool Validate(ParameterConstraintMode mode, IParameter param, object value)
 		{
-			// With ParameterConstraintMode.All the constraint always runs. Otherwise it runs only
+			// With ParameterConstraintMode.Transaction the constraint always runs. Otherwise it runs only
 			// in its own mode, and a mismatch passes.
-			if (mode != ParameterConstraintMode.All && this.mode != mode)
+			if (mode != ParameterConstraintMode.Transaction && this.mode != mode)
 				return true;
 
 			CheckObjectInitialized();

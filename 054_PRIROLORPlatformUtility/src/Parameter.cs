@@ -9,16 +9,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Versioning;
 using System.Threading;
 
-using PRIROLOR.NET;
-using PRIROLOR.NET.Debug;
-using PRIROLOR.NET.Utility;
-using PRIROLOR.NET.ComponentModel;
-using PRIROLOR.NET.Serialization;
-using PRIROLOR.NET.Localization;
-using PRIROLOR.NET.Messages;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.Units;
-using PRIROLOR.Platform.ValueDomain;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -174,7 +164,7 @@ namespace PRIROLOR.Platform.Utility
                     // handed to the typed setter.
                     if ((value == null) && (Parameter<T>.m_typeT.IsClass == false) && (Parameter<T>.m_typeT.IsInterface == false))
                     {
-                        if ((base.access & ParameterAccess.Set) == 0)	             this.ObjectNoChange("Parameter<T>.UndefinedValue (set)");
+                        if ((base.access & ParameterAccess.Write) == 0)	             this.ObjectNoChange("Parameter<T>.UndefinedValue (set)");
                         // An unchanged value returns early unless alwaysUpdate is set, so no
                         // change events are raised.
                         if ((base.alwaysUpdate == false) && (object.Equals(undefinedValue, value) == true)) return;
@@ -349,7 +339,7 @@ namespace PRIROLOR.Platform.Utility
                 if (this.synchronized) lockTaken = this.AcquireWriteLock(ref lockCookie);
                 try
                 {
-                        if ((base.access & ParameterAccess.Set) == 0) throw new InvalidOperationException("Parameter.UndefinedValue - property cannot be changed");
+                        if ((base.access & ParameterAccess.Write) == 0) throw new InvalidOperationException("Parameter.UndefinedValue - property cannot be changed");
                     if ((base.alwaysUpdate == false) && (object.Equals(undefinedValue, value) == true)) return;
                     // A true result from OnBeforeChange cancels the change.
                     if (this.OnBeforeChange(ParameterChange.UndefinedValue, value) == true)	return;
@@ -389,7 +379,7 @@ namespace PRIROLOR.Platform.Utility
                     // type T. For reference data types it returns null. Otherwise the read throws.
                     if (this.undefined == false) return (this.m_val);
                     if (this.undefinedValue is T) return((T) this.undefinedValue);
-                    if ((undefinedValue == null) && (this.DataType == ParameterDataType.Reference)) return ((T)(object) null);
+                    if ((undefinedValue == null) && (this.DataType == ParameterDataType.Object)) return ((T)(object) null);
                     throw ErrorUtility.InvalidOperation("{0} - value of parameter: '{1}' is undefined, but no 'UndefinedValue' has been defined - so a value cannot be returned", "Parameter<T>.Value (get)", name);
                 }finally
                 {
@@ -433,7 +423,7 @@ namespace PRIROLOR.Platform.Utility
             try
             {
                 if ((this.valueDomain != null)  && (valueDomain.Validate(value) == false))											return(false);
-                if ((this.constraints != null) && (constraints.Validate(ParameterConstraintMode.pre, this, value) == false)) return(false);
+                if ((this.constraints != null) && (constraints.Validate(ParameterConstraintMode.Immediate, this, value) == false)) return(false);
                 return(true);
             }finally
             {
@@ -456,7 +446,7 @@ namespace PRIROLOR.Platform.Utility
         public Parameter(SerializationInfo info, StreamingContext context) : base(info, context)
         {
             // After deserialization, reference parameters need the value domain's type set to T.
-            if (base.DataType == ParameterDataType.Reference) base.ValueDomain.Type = Parameter<T>.m_typeT;
+            if (base.DataType == ParameterDataType.Object) base.ValueDomain.Type = Parameter<T>.m_typeT;
             // The deserialized default value is converted to T using the invariant culture, so the
             // result does not depend on the current culture.
             defaultValue = Convert.ChangeType(defaultValue, Parameter<T>.m_typeT, CultureInfo.InvariantCulture);
@@ -468,7 +458,7 @@ namespace PRIROLOR.Platform.Utility
         }
         public Parameter(BKXmlTextReader xmlReader) : base(xmlReader)
         {
-            if (base.DataType == ParameterDataType.Reference) base.ValueDomain.Type = Parameter<T>.m_typeT;
+            if (base.DataType == ParameterDataType.Object) base.ValueDomain.Type = Parameter<T>.m_typeT;
             if ((this is IParameterObject) && !(this is IParameterObject<T>))                   m_val = (T)(object) BKXmlSerializationUtil.ReadElementWithType       (xmlReader, "Value");
             else if (Parameter<T>.m_typeT == ParameterUtil.typeString)                          m_val = (T)(object) BKXmlSerializationUtil.ReadElementStringWithNull (xmlReader, "Value");
             else if ((Parameter<T>.m_typeT.IsClass == true) || (Parameter<T>.m_typeT.IsInterface == true))
@@ -520,7 +510,7 @@ namespace PRIROLOR.Platform.Utility
             if (this.synchronized) lockTaken = this.AcquireWriteLock(ref lockCookie);
             try
             {
-                        if ((base.access & ParameterAccess.Set) == 0)       throw ErrorUtility.InvalidOperation("{0} - property cannot be changed", "Parameter<T>.SetValueT");
+                        if ((base.access & ParameterAccess.Write) == 0)       throw ErrorUtility.InvalidOperation("{0} - property cannot be changed", "Parameter<T>.SetValueT");
                 if ((validating == true) && (this.Validate(value) == false)) throw ErrorUtility.ArgumentRange("value", "{0} - New value: {1} for parameter: {2} is not valid", "Parameter<T>.SetValueT", value, this.Name);
                 if ((this.IsSetting == true) && (this.settingIsLoaded == false)) ((ISetting) this).Load();
                 // The equality shortcut is skipped while the parameter is undefined, so the first

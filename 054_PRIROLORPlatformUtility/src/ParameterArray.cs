@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Globalization;
 using System.Xml;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.ErrorHandling;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -349,7 +347,7 @@ namespace PRIROLOR.Platform.Utility
 
                 // optional the Constraints
                 if (constraints != null &&
-                    !constraints.Validate(ParameterConstraintMode.AddValue, this, value))
+                    !constraints.Validate(ParameterConstraintMode.Immediate, this, value))
                 {
                     return false;
                 }
@@ -636,7 +634,7 @@ namespace PRIROLOR.Platform.Utility
                 }
                 // A handler vetoing the add returns before anything changes. In that case no
                 // after-change event is raised.
-                if (OnBeforeChange(ParameterArrayChange.ElementAdd, index, null, ParameterChange.None))
+                if (OnBeforeChange(ParameterArrayChange.Assign, index, null, ParameterChange.None))
                 {
                     return;
                 }
@@ -684,7 +682,7 @@ namespace PRIROLOR.Platform.Utility
             }
             // Raised after the lock is released, so after-change handlers can read or change this
             // array without running inside the write lock.
-            OnAfterChange(ParameterArrayChange.ElementAdd, index, ParameterChange.None, null);
+            OnAfterChange(ParameterArrayChange.Assign, index, ParameterChange.None, null);
         }
 
         void IParameterArray.Clear(int index)
@@ -720,7 +718,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     return;
                 }
-                if (OnBeforeChange(ParameterArrayChange.ElementClear, index, null, ParameterChange.None))
+                if (OnBeforeChange(ParameterArrayChange.Clear, index, null, ParameterChange.None))
                 {
                     return;
                 }
@@ -747,7 +745,7 @@ namespace PRIROLOR.Platform.Utility
                     }
                 }
             }
-            OnAfterChange(ParameterArrayChange.ElementClear, index, ParameterChange.None, null);
+            OnAfterChange(ParameterArrayChange.Clear, index, ParameterChange.None, null);
         }
 
         /// <summary>
@@ -1038,17 +1036,17 @@ namespace PRIROLOR.Platform.Utility
         /// </summary>
         /// <param name="partArray">one of the constants of enum <see cref="ParameterArrayChange"/>, identify what is
         /// or has been changed</param>
-        /// <param name="index">if <see cref="ParameterArrayChange.ElementAdd"/> or
-        /// <see cref="ParameterArrayChange.ElementClear"/> or <see cref="ParameterArrayChange.ElementChange"/> then the
+        /// <param name="index">if <see cref="ParameterArrayChange.Assign"/> or
+        /// <see cref="ParameterArrayChange.Clear"/> or <see cref="ParameterArrayChange.Change"/> then the
         /// element's index; otherwise -1</param>
-        /// <param name="partElement">if part is <see cref="ParameterArrayChange.ElementChange"/> then the element's
+        /// <param name="partElement">if part is <see cref="ParameterArrayChange.Change"/> then the element's
         /// <see cref="ParameterChange"/>, as communicated in 
         /// <see cref="Parameter.OnBeforeChange(ParameterChange,object)"/> or <see cref="ParameterChange.None"/></param>
-        /// <param name="eventArgsElement">if part is <see cref="ParameterArrayChange.ElementChange"/> then the element's original
+        /// <param name="eventArgsElement">if part is <see cref="ParameterArrayChange.Change"/> then the element's original
         /// <see cref="ParameterEventArgs"/> or null</param>
         protected internal virtual void OnAfterChange(ParameterArrayChange partArray, int index, ParameterChange partElement, ParameterEventArgs eventArgsElement)
         {
-            OnAfterChange(new ParameterArrayEventArgs(ParameterChange.All, partArray, index, partElement, eventArgsElement));
+            OnAfterChange(new ParameterArrayEventArgs(ParameterChange.Value, partArray, index, partElement, eventArgsElement));
         }
 
         /// <summary>
@@ -1056,10 +1054,10 @@ namespace PRIROLOR.Platform.Utility
         /// attached event handler will be called afterwards
         /// </summary>
         /// <param name="partArray">one of the constants of enum <see cref="ParameterArrayChange"/>, identify what is changing</param>
-        /// <param name="index">if <see cref="ParameterArrayChange.ElementAdd"/> or <see cref="ParameterArrayChange.ElementClear"/> or
-        /// <see cref="ParameterArrayChange.ElementChange"/> then the element's index; otherwise -1</param>
+        /// <param name="index">if <see cref="ParameterArrayChange.Assign"/> or <see cref="ParameterArrayChange.Clear"/> or
+        /// <see cref="ParameterArrayChange.Change"/> then the element's index; otherwise -1</param>
         /// <param name="newElementValue">the new value of the element or null</param>
-        /// <param name="partElement">if part is <see cref="ParameterArrayChange.ElementChange"/> then the element's
+        /// <param name="partElement">if part is <see cref="ParameterArrayChange.Change"/> then the element's
         /// <see cref="ParameterChange"/>, as communicated in 
         /// <see cref="Parameter.OnBeforeChange(ParameterChange,object)"/> or <see cref="ParameterChange.None"/></param>
         /// <returns>true if an event handler rejected the change</returns>
@@ -1068,7 +1066,7 @@ namespace PRIROLOR.Platform.Utility
             // The before-change event reports the whole parameter as changing (All), with the
             // array-specific details carried in the event args. Fail set by any handler means the
             // change is vetoed.
-            ParameterArrayBeforeChangeEventArgs eventArgs = new ParameterArrayBeforeChangeEventArgs(ParameterChange.All, newElementValue, false, partArray, index, partElement);
+            ParameterArrayBeforeChangeEventArgs eventArgs = new ParameterArrayBeforeChangeEventArgs(ParameterChange.Value, newElementValue, false, partArray, index, partElement);
             OnBeforeChange(eventArgs);
             return eventArgs.Fail;
         }
@@ -1094,7 +1092,7 @@ namespace PRIROLOR.Platform.Utility
         {
             IParameter parameter = sender as IParameter;
             int index = GetIndex(parameter);
-            OnAfterChange(ParameterArrayChange.ElementChange, index, eventArgs.Part, eventArgs);
+            OnAfterChange(ParameterArrayChange.Change, index, eventArgs.Part, eventArgs);
         }
 
         private void Parameter_BeforeChange(object sender, ParameterBeforeChangeEventArgs eventArgs)
@@ -1103,7 +1101,7 @@ namespace PRIROLOR.Platform.Utility
             int index = GetIndex(parameter);
             // A veto from this array's listeners is pushed back into the child's event, so the
             // child's change is rejected too.
-            if (OnBeforeChange(ParameterArrayChange.ElementChange, index, eventArgs.NewValue, eventArgs.Part))
+            if (OnBeforeChange(ParameterArrayChange.Change, index, eventArgs.NewValue, eventArgs.Part))
             {
                 eventArgs.Fail = true;
             }

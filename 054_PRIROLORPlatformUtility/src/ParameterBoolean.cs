@@ -4,10 +4,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 
-using PRIROLOR.NET;
-using PRIROLOR.NET.Debug;
-using PRIROLOR.NET.Utility;
-using PRIROLOR.NET.Serialization;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -2,10 +2,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.NET;
-using PRIROLOR.NET.Debug;
-using PRIROLOR.NET.Utility;
-using PRIROLOR.NET.ComponentModel;
 
 namespace PRIROLOR.Platform.Utility
 {

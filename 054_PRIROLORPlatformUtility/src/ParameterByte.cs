@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Xml;
 
 namespace PRIROLOR.Platform.Utility {
 	/// <summary>

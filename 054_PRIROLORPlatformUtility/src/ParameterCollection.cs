@@ -4,10 +4,8 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Globalization;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Reflection;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Xml;
 
 namespace PRIROLOR.Platform.Utility {
 	/// <summary>
@@ -23,7 +21,7 @@ namespace PRIROLOR.Platform.Utility {
 	/// collection or just access the parent object directly
 	/// </summary>
 	[Serializable, ClassInterface(ClassInterfaceType.None), Guid("0E0FC735-090A-461f-B708-2CD1B153936D"), ProgId("BKPlatform.ParameterCollection")]
-	public class ParameterCollection : CollectionBase, IParameterCollection, ICloneable, ISerializable, IDisposable, IBKXmlSerializable, ILocalizable {
+	public class ParameterCollection : CollectionBase, IParameterCollection, IParameterReadonlyCollection, ICloneable, ISerializable, IDisposable, IBKXmlSerializable, ILocalizable {
 		#region virtual IParameterCollection Members
 
 		/// <summary>
@@ -530,9 +528,9 @@ namespace PRIROLOR.Platform.Utility {
 		/// The default type is HashName only, while the ArrayList constructors default to Flat |
 		/// HashName.
 		/// </summary>
-		public ParameterCollection() : this(ParameterCollectionType.HashName) {}
+		public ParameterCollection() : this(ParameterCollectionType.Name) {}
 
-		public ParameterCollection(object parent) : this(ParameterCollectionType.HashName) {
+		public ParameterCollection(object parent) : this(ParameterCollectionType.Name) {
 			this.parent = parent;
 		}
 
@@ -544,8 +542,8 @@ namespace PRIROLOR.Platform.Utility {
 			this.collectionType = collectionType;
 						
 			// Create lookup tables if wanted
-			hashTableName = ((ParameterCollectionType.HashName & collectionType) != 0) ? new Hashtable() : null;
-			hashTableId   = ((ParameterCollectionType.HashId   & collectionType) != 0) ? new Hashtable() : null;
+			hashTableName = ((ParameterCollectionType.Name & collectionType) != 0) ? new Hashtable() : null;
+			hashTableId   = ((ParameterCollectionType.Id   & collectionType) != 0) ? new Hashtable() : null;
 		}
 
 		public ParameterCollection(object parent, ParameterCollectionType collectionType) {			
@@ -553,15 +551,15 @@ namespace PRIROLOR.Platform.Utility {
 			this.collectionType = collectionType;
 
 			// Create lookup tables if wanted
-			hashTableName = ((ParameterCollectionType.HashName & collectionType) != 0) ? new Hashtable() : null;
-			hashTableId   = ((ParameterCollectionType.HashId   & collectionType) != 0) ? new Hashtable() : null;
+			hashTableName = ((ParameterCollectionType.Name & collectionType) != 0) ? new Hashtable() : null;
+			hashTableId   = ((ParameterCollectionType.Id   & collectionType) != 0) ? new Hashtable() : null;
 		}
 
 		/// <summary>
 		/// Constructor instantiating collection from an array of IParameters
 		/// </summary>
 		/// <param name="pars"></param>
-		public ParameterCollection(IParameter[] pars) : this(pars, ParameterCollectionType.HashName) {}
+		public ParameterCollection(IParameter[] pars) : this(pars, ParameterCollectionType.Name) {}
 
 		/// <summary>
 		/// Constructor instantiating collection from an array of IParameters with specified collection type
@@ -578,7 +576,7 @@ namespace PRIROLOR.Platform.Utility {
 		/// Constructor instantiating collection from array list of IParameters
 		/// </summary>
 		/// <param name="pars"></param>
-		public ParameterCollection(ArrayList pars) : this(pars, ParameterCollectionType.Flat | ParameterCollectionType.HashName) {}
+		public ParameterCollection(ArrayList pars) : this(pars, ParameterCollectionType.List | ParameterCollectionType.Name) {}
 
 		/// <summary>
 		/// Constructor instantiating collection from array list of IParameters with specified collection type
@@ -623,8 +621,8 @@ namespace PRIROLOR.Platform.Utility {
 			string deserVersion = info.GetString("Version");
 			if (deserVersion == version) {
 				collectionType = (ParameterCollectionType)info.GetInt32("CollectionType");
-				hashTableName = ((ParameterCollectionType.HashName & collectionType) != 0) ? new Hashtable() : null;
-				hashTableId  = ((ParameterCollectionType.HashId   & collectionType) != 0) ? new Hashtable() : null;
+				hashTableName = ((ParameterCollectionType.Name & collectionType) != 0) ? new Hashtable() : null;
+				hashTableId  = ((ParameterCollectionType.Id   & collectionType) != 0) ? new Hashtable() : null;
 				int count = info.GetInt32("Count");
 				for (int i=0; i<count; i++) {
 					Add((IParameter)info.GetValue("Parameter" + i, typeof(IParameter)));
@@ -644,8 +642,8 @@ namespace PRIROLOR.Platform.Utility {
 			string deserVersion = BKXmlSerializationUtil.ReadElementString(xmlReader, "Version");
 			if (deserVersion == version) {
 				collectionType = (ParameterCollectionType)BKXmlSerializationUtil.ReadElementInt32(xmlReader, "CollectionType");
-				hashTableName = ((ParameterCollectionType.HashName & collectionType) != 0) ? new Hashtable() : null;
-				hashTableId  = ((ParameterCollectionType.HashId   & collectionType) != 0) ? new Hashtable() : null;
+				hashTableName = ((ParameterCollectionType.Name & collectionType) != 0) ? new Hashtable() : null;
+				hashTableId  = ((ParameterCollectionType.Id   & collectionType) != 0) ? new Hashtable() : null;
 				int count = BKXmlSerializationUtil.ReadElementInt32(xmlReader, "Count");
 				for (int i=0; i<count; i++) {
 					Add((IParameter)BKXmlSerializationUtil.ReadElementWithType(xmlReader, "Parameter" + i));

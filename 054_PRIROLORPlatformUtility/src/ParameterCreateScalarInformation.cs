@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PRIROLOR.Platform.Unit.Interfaces;
-using PRIROLOR.Platform.Unit.Standard;
-using PRIROLOR.Platform.Utility.ErrorHandling;
-using PRIROLOR.Platform.Utility.Localization;
-using ErrorUtility = PRIROLOR.Platform.Utility.ErrorHandling.ErrorUtility;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -4,13 +4,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 
-using PRIROLOR.NET;
-using PRIROLOR.NET.Debug;
-using PRIROLOR.NET.Utility;
-using PRIROLOR.NET.Serialization;
 
-using PRIROLOR.Platform.Units;
-using PRIROLOR.Platform.ValueDomain;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -47,7 +41,7 @@ namespace PRIROLOR.Platform.Utility
                 if (this.synchronized) lockCookie = this.AcquireReadLock();
                 try
                 {
-                    if ((base.access & ParameterAccess.Set) == 0) 												this.ObjectNoChange("ParameterDataTime.Unit (set)");
+                    if ((base.access & ParameterAccess.Write) == 0) 												this.ObjectNoChange("ParameterDataTime.Unit (set)");
                     if ((base.alwaysUpdate == false) && ((object) this.valueDomain.Unit == (object) value)) return;
                     throw ErrorUtility.InvalidOperation("{0} - unit cannot be changed for a DateTime", "ParameterDataTime.Unit (set)");
                 }finally

@@ -5,9 +5,7 @@ using System.Globalization;
 using System.Threading;
 using System.Xml;
 
-using PRIROLOR.Platform.Utility.DataFormat;
 
-using PRIROLOR.Platform.Utility.Unit;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.Platform.Utility.Unit;
 
 namespace PRIROLOR.Platform.Utility
 {

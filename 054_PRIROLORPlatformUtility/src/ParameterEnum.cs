@@ -256,7 +256,7 @@ namespace PRIROLOR.Platform.Utility
                 try
                 {
                     // need to set undefined value also if not validatingValue
-                    if ((access & ParameterAccessRight.Write) == 0)
+                    if ((access & ParameterAccess.Write) == 0)
                     {
                         throw new InvalidOperationException("ParameterDouble.UndefinedValue - property cannot be changed");
                     }
@@ -268,7 +268,7 @@ namespace PRIROLOR.Platform.Utility
                         return;
                     }
                     // see if the value can change
-                    if (OnBeforeChange(ParameterChange.ChangeUndefinedValue, value))
+                    if (OnBeforeChange(ParameterChange.UndefinedValue, value))
                         return;	// change denied
 
                     // Null clears the undefined value; anything else is normalised to the enum
@@ -288,7 +288,7 @@ namespace PRIROLOR.Platform.Utility
                         ReleaseWriteLock(restoreLock, ref cookie);
                 }
                 // notify changes
-                OnAfterChange(ParameterChange.ChangeUndefinedValue);
+                OnAfterChange(ParameterChange.UndefinedValue);
             }
         }
         /// <summary>
@@ -353,7 +353,7 @@ namespace PRIROLOR.Platform.Utility
                 try
                 {
                     // A read-only parameter throws here even if the value would be unchanged.
-                    if ((access & ParameterAccessRight.Write) == 0)
+                    if ((access & ParameterAccess.Write) == 0)
                     {
                         throw new InvalidOperationException("ParameterEnum.Value - property cannot be changed");
                     }
@@ -383,7 +383,7 @@ namespace PRIROLOR.Platform.Utility
                     }
 
                     // The veto is only consulted while validating.
-                    if ((validating) && (OnBeforeChange(ParameterChange.ChangeValue, newValue)))
+                    if ((validating) && (OnBeforeChange(ParameterChange.Value, newValue)))
                         return;	// setting the value is denied
 
                     // changed:
@@ -413,7 +413,7 @@ namespace PRIROLOR.Platform.Utility
                         ReleaseWriteLock(restoreLock, ref cookie);
                 }
                 // notify changes
-                OnAfterChange(ParameterChange.ChangeValue, value);
+                OnAfterChange(ParameterChange.Value, value);
             }
         }
         /// <summary>
@@ -491,8 +491,8 @@ namespace PRIROLOR.Platform.Utility
                 // Without a domain, any value passes this step.
                 if (valueDomain != null && valueDomain.Validate(value) == false) return false;
 
-                // With AnyConstraint, at least one constraint has to accept the value.
-                if (constraints != null && constraints.Validate(ParameterConstraintMode.AnyConstraint, this, value) == false)
+                // Every immediate constraint has to accept the value.
+                if (constraints != null && constraints.Validate(ParameterConstraintMode.Immediate, this, value) == false)
                     return false;
 
                 return true;

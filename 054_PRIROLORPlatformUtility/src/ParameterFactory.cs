@@ -931,7 +931,7 @@ namespace PRIROLOR.Platform.Utility
                 case ParameterDataType.Enum:
                 case ParameterDataType.Array:
                 case ParameterDataType.Marker:
-                case ParameterDataType.Group:
+                case ParameterDataType.Parameter:
                     // Falls through to the null check that follows.
                     break;
 
@@ -1046,7 +1046,7 @@ namespace PRIROLOR.Platform.Utility
                     // The unsupported types follow.
                     break;
 
-                // Unlike the scalar creator, date and time types have no vector form, and Group is
+                // Unlike the scalar creator, date and time types have no vector form, and Parameter is
                 // not listed so it reaches the default case.
                 case ParameterDataType.Char:
                 case ParameterDataType.Decimal:
@@ -1059,7 +1059,7 @@ namespace PRIROLOR.Platform.Utility
                     break;
 
                 default:
-                    // Unknown data types, Group among them, throw here.
+                    // Unknown data types, Parameter among them, throw here.
                     throw new ArgumentOutOfRangeException("dataType", string.Format("Invalid parameter data type: '{0}' supplied to 'CreateParameter'", dataType.ToString()));
             }
 
@@ -1869,7 +1869,7 @@ namespace PRIROLOR.Platform.Utility
                     // The unsupported types follow.
                     break;
 
-                // Byte, along with these others, has no range-limited scalar and Group reaches the
+                // Byte, along with these others, has no range-limited scalar and Parameter reaches the
                 // default case.
                 case ParameterDataType.Char:
                 case ParameterDataType.Byte:
@@ -2210,9 +2210,9 @@ namespace PRIROLOR.Platform.Utility
                         valueDomain5.ValueFormats.Add(valueFormat5);
                         // "G" output.
                         valueDomain5.FormatOutput = "G";
-                        // Adapt exact to find default nearest value to zero, choosing one of the end values
+                        // Nearest to find default nearest value to zero, choosing one of the end values
                         // if the single element is outside the interval.
-                        object actual5 = steppedList5.Find((short)0, ParameterAdjust.Adapt);
+                        object actual5 = steppedList5.Find((short)0, ParameterAdjust.Nearest);
                         // The search key is a short 0 so that it compares with the list's Int16
                         // values.
                         short value5 = ParameterUtil.ValueToInt16(actual5);
@@ -2235,9 +2235,9 @@ namespace PRIROLOR.Platform.Utility
                         valueDomain7.ValueFormats.Add(valueFormat7);
                         // "G" output.
                         valueDomain7.FormatOutput = "G";
-                        // Adapt exact to find default nearest value to zero, choosing one of the end values
+                        // Nearest to find default nearest value to zero, choosing one of the end values
                         // if the single element is outside the interval.
-                        object actual7 = steppedList7.Find(0, ParameterAdjust.Adapt);
+                        object actual7 = steppedList7.Find(0, ParameterAdjust.Nearest);
                         // The found object is converted to Int32.
                         int value7 = ParameterUtil.ValueToInt32(actual7);
                         // Built with the value found.
@@ -2259,9 +2259,9 @@ namespace PRIROLOR.Platform.Utility
                         valueDomain8.ValueFormats.Add(valueFormat8);
                         // "G" output.
                         valueDomain8.FormatOutput = "G";
-                        // Adapt exact to find default nearest value to zero, choosing one of the end values
+                        // Nearest to find default nearest value to zero, choosing one of the end values
                         // if the single element is outside the interval.
-                        object actual8 = steppedList8.Find(0L, ParameterAdjust.Adapt);
+                        object actual8 = steppedList8.Find(0L, ParameterAdjust.Nearest);
                         // The search key 0L matches the list's Int64 values.
                         Int64 value8 = ParameterUtil.ValueToInt64(actual8);
                         // Built with the value found.
@@ -2285,9 +2285,9 @@ namespace PRIROLOR.Platform.Utility
                         valueDomain11.ValueFormats.Add(valueFormat11);
                         // "G" output.
                         valueDomain11.FormatOutput = "G";
-                        // Adapt exact to find default nearest value to zero, choosing one of the end values
+                        // Nearest to find default nearest value to zero, choosing one of the end values
                         // if the single element is outside the interval.
-                        object actual11 = steppedList11.Find(0f, ParameterAdjust.Adapt);
+                        object actual11 = steppedList11.Find(0f, ParameterAdjust.Nearest);
                         // The search key 0f matches Single values.
                         float value11 = ParameterUtil.ValueToSingle(actual11);
                         // Built with the value found.
@@ -2309,9 +2309,9 @@ namespace PRIROLOR.Platform.Utility
                         valueDomain12.ValueFormats.Add(valueFormat12);
                         // "G" output.
                         valueDomain12.FormatOutput = "G";
-                        // Adapt exact to find default nearest value to zero, choosing one of the end values
+                        // Nearest to find default nearest value to zero, choosing one of the end values
                         // if the single element is outside the interval.
-                        object actual12 = steppedList12.Find(0d, ParameterAdjust.Adapt);
+                        object actual12 = steppedList12.Find(0d, ParameterAdjust.Nearest);
                         // The search key 0d matches Double values.
                         double value12 = ParameterUtil.ValueToDouble(actual12);
                         // Built with the value found.
@@ -2526,7 +2526,7 @@ namespace PRIROLOR.Platform.Utility
                         valueDomain15.ValueFormats.Add(valueFormat15);
                         // "G" output.
                         valueDomain15.FormatOutput = "G";
-                        // Adapt exact to find default nearest value to "", choosing one of the end values
+                        // Nearest to find default nearest value to "", choosing one of the end values
                         // if the single element is outside the interval.
                         string defaultStringValue = "";
                         // The scan runs only when the empty string is not a list member.
@@ -3056,7 +3056,7 @@ namespace PRIROLOR.Platform.Utility
                     break;
 
                 default:
-                    // Unknown types, Group among them, throw.
+                    // Unknown types, Parameter among them, throw.
                     throw new ArgumentOutOfRangeException("dataType", string.Format("Invalid parameter data type: '{0}' supplied to 'CreateParameter'", dataType.ToString()));
             }
 

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Xml;
 
 namespace PRIROLOR.Platform.Utility {
 	/// <summary>
@@ -152,7 +151,7 @@ namespace PRIROLOR.Platform.Utility {
 				}
 
 				// Test in constraints
-				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Set, this, value)) {
+				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Immediate, this, value)) {
 					return false;
 				}
 			} catch (InvalidCastException) {
@@ -213,7 +212,7 @@ namespace PRIROLOR.Platform.Utility {
 
 			// Must exist before SetupParameters hooks its events. With no members yet, the domain
 			// starts with rank -1 and the Object data type.
-			this.parameters = new ParameterCollection(ParameterCollectionType.Flat);
+			this.parameters = new ParameterCollection(ParameterCollectionType.List);
 
 			SetupParameters();
 
@@ -230,7 +229,7 @@ namespace PRIROLOR.Platform.Utility {
 			
 			// Members are shared with the source group, not cloned. They are added before
 			// SetupParameters, so the domain is built once from the full list.
-			this.parameters = new ParameterCollection(ParameterCollectionType.Flat);
+			this.parameters = new ParameterCollection(ParameterCollectionType.List);
 			for (int n=((ICollection)par.Parameters).Count, i=0; i<n; i++) {
 				parameters.Add(par.Parameters[i]);
 			}
@@ -252,7 +251,7 @@ namespace PRIROLOR.Platform.Utility {
 			defaultValue = info.GetValue("DefaultValue", ParameterUtil.typeObject);
 			val          = info.GetValue("Value", ParameterUtil.typeObject);
 
-			this.parameters = new ParameterCollection(ParameterCollectionType.Flat);
+			this.parameters = new ParameterCollection(ParameterCollectionType.List);
 
 			SetupParameters();
 
@@ -266,7 +265,7 @@ namespace PRIROLOR.Platform.Utility {
 		public ParameterGroupIntersection(BKXmlTextReader xmlReader) : base(xmlReader) {
 			val = BKXmlSerializationUtil.ReadElementWithType(xmlReader, "Value");
 
-			this.parameters = new ParameterCollection(ParameterCollectionType.Flat);
+			this.parameters = new ParameterCollection(ParameterCollectionType.List);
 
 			SetupParameters();
 
@@ -437,8 +436,8 @@ namespace PRIROLOR.Platform.Utility {
 		/// </summary>
 		/// <param name="value"></param>
 		protected virtual void InternalSetLocalValue(object value) {
-			// Rejected when access lacks Set, even when called from DetermineValue.
-			if((this.access & ParameterAccess.Set) == 0) {
+			// Rejected when access lacks Write, even when called from DetermineValue.
+			if((this.access & ParameterAccess.Write) == 0) {
 				throw new InvalidOperationException("ParameterGroupIntersection.Value - property cannot be changed");
 			}
 			if (validating && !Validate(value)) {

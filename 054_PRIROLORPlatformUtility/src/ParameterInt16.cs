@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Xml;
 
-using PRIROLOR.Platform.Utility.Unit;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -387,12 +387,12 @@ namespace PRIROLOR.Platform.Utility
                 // The proposed state is built lazily, at most once, and shared by the record and
                 // the handlers.
                 if (newData == null) newData = new ParameterMarkerData(newStartTime, newEndTime);
-                if (record.OnChanging(ParameterTimeHistoryChange.StartTimeChange, newData)) return true;
+                if (record.OnChanging(ParameterTimeHistoryChange.EntryValue, newData)) return true;
             }
             if (this.changing != null)
             {
                 if (newData == null) newData = new ParameterMarkerData(newStartTime, newEndTime);
-                ParameterBeforeChangeEventArgs eventArgs = new ParameterBeforeChangeEventArgs(ParameterChange.StartTimeChange, newData, false);
+                ParameterBeforeChangeEventArgs eventArgs = new ParameterBeforeChangeEventArgs(ParameterChange.Value, newData, false);
                 OnChanging(eventArgs);
                 // True means the change must be abandoned. The setters return without storing
                 // anything or raising Changed.
@@ -430,11 +430,11 @@ namespace PRIROLOR.Platform.Utility
             // The record is notified before the instance subscribers.
             if (record != null && !record.ignoreEvents)
             {
-                record.OnChanged(ParameterTimeHistoryChange.StartTimeChange);
+                record.OnChanged(ParameterTimeHistoryChange.EntryValue);
             }
             if (this.changed != null)
             {
-                OnChanged(new ParameterEventArgs(ParameterChange.StartTimeChange));
+                OnChanged(new ParameterEventArgs(ParameterChange.Value));
             }
         }
 

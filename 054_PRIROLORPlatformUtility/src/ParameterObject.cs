@@ -7,12 +7,9 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
-using PRIROLOR.Platform.ErrorHandling;
 
 namespace PRIROLOR.Platform.Utility
 {
-    using PRIROLOR.Platform.Debug;
-    using PRIROLOR.Platform.Collections;
 
     [
     Serializable,
@@ -182,7 +179,7 @@ namespace PRIROLOR.Platform.Utility
                 }
 
                 // Trigger before change event if validating:
-                if (this.validating && this.OnBeforeChange(ParameterChange.ValueChanged, value)) {
+                if (this.validating && this.OnBeforeChange(ParameterChange.Value, value)) {
                     return; // Change cancelled
                 }
 
@@ -201,7 +198,7 @@ namespace PRIROLOR.Platform.Utility
             }
 
             // Trigger after change event:
-            this.OnAfterChange(ParameterChange.ValueChanged, value);
+            this.OnAfterChange(ParameterChange.Value, value);
         }
 
         #endregion
@@ -291,7 +288,7 @@ namespace PRIROLOR.Platform.Utility
                 if (this.valueDomain != null && !this.valueDomain.Validate(value)) {
                     return false;
                 }
-                if (this.constraints != null && !this.constraints.Validate(ParameterConstraintMode.Validate, this, value)) {
+                if (this.constraints != null && !this.constraints.Validate(ParameterConstraintMode.Immediate, this, value)) {
                     return false;
                 }
                 return true;

@@ -444,7 +444,7 @@ namespace PRIROLOR.Platform.Utility
 		/// <returns></returns>
 		public static IParameterCollection Create(string[] names, string[] excludeNames)
 		{
-			return Create(names, excludeNames, ParameterCollectionType.NonEditing);
+			return Create(names, excludeNames, ParameterCollectionType.Name);
 		}
 
 		/// <summary>

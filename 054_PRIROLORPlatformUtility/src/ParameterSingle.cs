@@ -11,13 +11,6 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
-using PRIROLOR.NonUi.Debug;
-using PRIROLOR.NonUi.DataFlow.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling.Interfaces;
-using PRIROLOR.NonUi.Unit.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling;
-using PRIROLOR.NonUi.Unit;
-using PRIROLOR.NonUi.Utility;
 
 
 #endregion

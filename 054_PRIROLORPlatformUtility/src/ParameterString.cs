@@ -9,13 +9,6 @@ using System.Security.Permissions;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using PRIROLOR.NonUi.Debug;
-using PRIROLOR.NonUi.DataFlow.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling.Interfaces;
-using PRIROLOR.NonUi.Unit.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling;
-using PRIROLOR.NonUi.Unit;
-using PRIROLOR.NonUi.Utility;
 
 #endregion
 

@@ -5,13 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Xml.Serialization;
-using PRIROLOR.NonUi.Debug;
-using PRIROLOR.NonUi.DataFlow.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling.Interfaces;
-using PRIROLOR.NonUi.Unit.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling;
-using PRIROLOR.NonUi.Unit;
-using PRIROLOR.NonUi.Utility;
 
 #endregion
 

@@ -8,9 +8,6 @@ namespace PRIROLOR.Platform.Utility
 	using System.Xml;
 	using System.Threading;
 	
-	using PRIROLOR.Platform.DataFlowInterfaces;
-	using PRIROLOR.Platform.Localization;
-	using PRIROLOR.Platform.Parameter.Internal;
 
 	/// <summary>
 	/// Implements time history parameter that stores time history records (triplets: value+time+invalid).
@@ -300,9 +297,9 @@ namespace PRIROLOR.Platform.Utility
 						readerWriterLock.AcquireWriterLock(Timeout.Infinite);
 				}
 				try {
-					// Changes are allowed only when access contains ReadOnly or Calculated.
+					// Changes are allowed only when access contains Write or WriteNoValue.
 					// Otherwise the setter throws.
-					if((access & (ParameterAccess.ReadOnly | ParameterAccess.Calculated)) == 0)
+					if((access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("ParameterTimeHistory.AllowEqualTimes - property cannot be changed");
 					// Changing this flag with records present could break the time ordering
 					// already stored.
@@ -363,7 +360,7 @@ namespace PRIROLOR.Platform.Utility
 						readerWriterLock.AcquireWriterLock(Timeout.Infinite);
 				}
 				try {
-					if((access & (ParameterAccess.ReadOnly | ParameterAccess.Calculated)) == 0)
+					if((access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("ParameterTimeHistory.CapacityTime - property cannot be changed");
 
 					// Raise 'BeforeChange' event
@@ -443,7 +440,7 @@ namespace PRIROLOR.Platform.Utility
 						readerWriterLock.AcquireWriterLock(Timeout.Infinite);
 				}
 				try {
-					if((access & (ParameterAccess.ReadOnly | ParameterAccess.Calculated)) == 0)
+					if((access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("ParameterTimeHistory.Period - property cannot be changed");
 					// Steps already counted against the old period would no longer match a new
 					// period.
@@ -804,7 +801,7 @@ namespace PRIROLOR.Platform.Utility
 			bool beginUpdateRaised = false;
 			int addedIndex = -1;
 			try {
-				addedIndex = InsertEntry(time, value, false, dataBreak, userObject, ParameterTimeHistoryChange.Insert, ref beginUpdateRaised);
+				addedIndex = InsertEntry(time, value, false, dataBreak, userObject, ParameterTimeHistoryChange.Create, ref beginUpdateRaised);
 			} finally {
 				if(synchronized) {
 					if(readerLockHeld)
@@ -837,7 +834,7 @@ namespace PRIROLOR.Platform.Utility
 			bool beginUpdateRaised = false;
 			int addedIndex = -1;
 			try {
-				addedIndex = InsertEntry(time, null, true, dataBreak, userObject, ParameterTimeHistoryChange.Insert, ref beginUpdateRaised);
+				addedIndex = InsertEntry(time, null, true, dataBreak, userObject, ParameterTimeHistoryChange.Create, ref beginUpdateRaised);
 			} finally {
 				if(synchronized) {
 					if(readerLockHeld)
@@ -879,7 +876,7 @@ namespace PRIROLOR.Platform.Utility
 			bool beginUpdateRaised = false;
 			int addedIndex = -1;
 			try {
-				addedIndex = InsertEntries(records, numberRecords, ParameterTimeHistoryChange.Insert, ref beginUpdateRaised);
+				addedIndex = InsertEntries(records, numberRecords, ParameterTimeHistoryChange.Create, ref beginUpdateRaised);
 			} finally {
 				if(synchronized) {
 					if(readerLockHeld)

@@ -4,13 +4,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Xml;
-using PRIROLOR.Platform.DataFormat;
-using PRIROLOR.Platform.DataFlowInterfaces;
-using PRIROLOR.Platform.ErrorHandlingInterfaces;
-using PRIROLOR.Platform.Unit;
-using PRIROLOR.Platform.XmlSupport;
-using PRIROLOR.Platform.XmlTextReaderLinearization;
-using PRIROLOR.Platform.BKSystemInterface;
 
 namespace PRIROLOR.Platform.Utility
 	{
@@ -22,7 +15,7 @@ namespace PRIROLOR.Platform.Utility
 	[Serializable()]
 	[ClassInterface(ClassInterfaceType.None)]
 	[Guid("6AD21DC1-E43A-49ce-874F-CFCCACE69A07")]
-	internal class ParameterTimeHistoryBoolean : ParameterTimeHistory, IParameterTimeHistoryBoolean
+	internal class ParameterTimeHistoryBoolean : ParameterTimeHistory, IParameterTimeHistoryBoolean, IParameterBoolean
 		{
 		// constant with which strings which are generated for object serialization need to be consistent
 		private const string versionTimeHistoryBoolean = "1";
@@ -176,7 +169,7 @@ namespace PRIROLOR.Platform.Utility
 			try
 			{
 				// see in ParameterBoolean.SetValue
-				if ((access & Access.SimpleWrite) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryBoolean.SetValue - property cannot be changed");
 				if (validating && !Validate(value))
 					throw new ArgumentOutOfRangeException(string.Format("New value: {0} for parameter: {1} is not valid", value, Name));
@@ -198,7 +191,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					// Either listener can veto. A 'true' result cancels the write before anything
 					// is modified.
-					if (OnBeforeChange(ParameterTimeHistoryChange.Value, value, index, 1))
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, index, 1))
 						return;
 					if (OnBeforeChange(ParameterChange.Value, value))
 						return;
@@ -227,7 +220,7 @@ namespace PRIROLOR.Platform.Utility
 				}
 			// callbacks are issued only after the lock has been released
 
-			OnAfterChange(ParameterTimeHistoryChange.Value, index, 1);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
 			OnAfterChange(ParameterChange.Value, value);
 			} // public override void SetValue(bool value)
 		public override object UndefinedValue
@@ -528,7 +521,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 					{
 					// throw exception
-					if ((access & Access.SimpleWrite) == 0)
+					if ((access & ParameterAccess.Write) == 0)
 						throw new InvalidOperationException("ParameterTimeHistoryBoolean.UndefinedValue - property cannot be changed");
 					// no change
 					if (!alwaysUpdate && object.Equals(undefinedValue, value))
@@ -624,7 +617,7 @@ namespace PRIROLOR.Platform.Utility
 				// constraints object imposes no rule.
 				if (valueDomain != null && !valueDomain.Validate(value))
 					return false;
-				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Get, this, value))
+				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Immediate, this, value))
 					return false;
 				return true;
 				}
@@ -653,18 +646,18 @@ namespace PRIROLOR.Platform.Utility
 			bool beginUpdateRaised = false;
 			// AddEntry reports through 'beginUpdateRaised' whether it started an update.
 			// SamplesAvailable is raised only then, and only after AddEntry has released the lock.
-			AddEntry(time, ParameterUtil.ValueToBoolean(value), dataBreak, false, userObject, ParameterTimeHistoryChange.AddEvent, ref beginUpdateRaised);
+			AddEntry(time, ParameterUtil.ValueToBoolean(value), dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.SamplesAvailable, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			} // public override void Add(DateTimeZone time, object value, bool dataBreak, object userObject)
 		public override void Add (DateTimeZone time, bool value, bool dataBreak, object userObject)
 			{
 			// see in ParameterTimeHistoryDouble.Add(DateTimeZone, double, ...)
 			// lock is upgraded later if an entry is added
 			bool beginUpdateRaised = false;
-			AddEntry(time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.AddEvent, ref beginUpdateRaised);
+			AddEntry(time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.SamplesAvailable, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			} // public override void Add(DateTimeZone time, bool value, bool dataBreak, object userObject)
 		public override void Add (DateTimeZone time, bool dataBreak, object userObject)
 			{
@@ -672,9 +665,9 @@ namespace PRIROLOR.Platform.Utility
 			// lock is upgraded later if an entry is added
 			bool beginUpdateRaised = false;
 			// An undefined sample stores false as a placeholder. AddEntry skips validation for it.
-			AddEntry(time, false, dataBreak, true, userObject, ParameterTimeHistoryChange.AddEvent, ref beginUpdateRaised);
+			AddEntry(time, false, dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.SamplesAvailable, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			} // public override void Add(DateTimeZone time, bool dataBreak, object userObject)
 		public override int Insert (DateTimeZone time, object value, bool dataBreak, object userObject)
 			{
@@ -913,7 +906,7 @@ namespace PRIROLOR.Platform.Utility
 			{
 				// see in ParameterBoolean.SetValue for locking and some discussion
 				// mimic 'SetValue'
-				if ((access & Access.SimpleWrite) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryBoolean.Add - parameter cannot be changed");
 				// Undefined samples bypass validation because their value is only a placeholder.
 				if (validating && !undefined && !Validate(value))
@@ -954,10 +947,10 @@ namespace PRIROLOR.Platform.Utility
 						readerWriterLock.ReleaseWriterLock();
 					}
 				}
-			// UpdateBegin is raised only when AddBefore reported a record for it, and it carries
+			// Remove is raised only when AddBefore reported a removed record, and it carries
 			// that record.
 			if (indexUpdateBegin >= 0)
-				OnAfterChange(ParameterTimeHistoryChange.UpdateBegin,
+				OnAfterChange(ParameterTimeHistoryChange.Remove,
 					0, 1, new ITimeHistoryRecord[] {updateBeginData});
 
 			// The new sample is always the last logical entry.

@@ -5,16 +5,6 @@ using System.Xml;
 using System.Globalization;
 using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
-using PRIROLOR.Platform.DateTimeUtility;
-using PRIROLOR.Platform.DataFlow.DataFlowUtility;
-using PRIROLOR.Platform.UnitUtility;
-using PRIROLOR.Platform.UnitStandard;
-using PRIROLOR.Platform.XmlSupport;
-using PRIROLOR.Platform.ValueDomain.ValueDomainUtility;
-using PRIROLOR.Platform.Serialization.SerializationUtility;
-using PRIROLOR.Platform.Parameter.ParameterInterfaces;
-using PRIROLOR.Platform.ErrorHandling;
-using PRIROLOR.Platform.TextResources;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -23,7 +13,7 @@ namespace PRIROLOR.Platform.Utility
 [ClassInterface( ClassInterfaceType.None )]
 internal class ParameterTimeHistoryDateTime :
 			ParameterTimeHistory,		
-			IParameterTimeHistoryDateTime
+			IParameterTimeHistoryDateTime, IParameterDateTime
 {
 	private TimeHistoryRecordDateTime [] values;
 
@@ -212,7 +202,7 @@ internal class ParameterTimeHistoryDateTime :
 		{
 			// Any value without the writeOnly bit counts as read-only, so the write is refused
 			// before validation or events.
-			if ( ( (ParameterAccess) access & ParameterAccess.writeOnly ) == 0 )
+			if ( ( (ParameterAccess) access & ParameterAccess.Write ) == 0 )
 			{
 				throw new InvalidOperationException(
 					"ParameterTimeHistoryDateTime.SetValue - property cannot be changed" );
@@ -253,7 +243,7 @@ internal class ParameterTimeHistoryDateTime :
 			// short-circuit, so a cancel on the entry event keeps the Value event from being asked
 			// at all.
 			if ( validating &&
-				(	OnBeforeChange( ParameterTimeHistoryChange.EntryValueChange, value, index, 1 ) ||
+				(	OnBeforeChange( ParameterTimeHistoryChange.EntryValue, value, index, 1 ) ||
 					OnBeforeChange( ParameterChange.Value, value ) ) )
 			{
 				return;
@@ -288,7 +278,7 @@ internal class ParameterTimeHistoryDateTime :
 		} // finally
 
 		// Entry event first, then the Value event, the same order as the before-change checks.
-		OnAfterChange( ParameterTimeHistoryChange.EntryValueChange, index, 1 );
+		OnAfterChange( ParameterTimeHistoryChange.EntryValue, index, 1 );
 		OnAfterChange( ParameterChange.Value, value );
 	} // SetValue
 
@@ -727,7 +717,7 @@ internal class ParameterTimeHistoryDateTime :
 
 			try
 			{
-				if ( ( (ParameterAccess) access & ParameterAccess.writeOnly ) == 0 )
+				if ( ( (ParameterAccess) access & ParameterAccess.Write ) == 0 )
 				{
 					throw new InvalidOperationException(
 						"ParameterTimeHistoryDateTime.UndefinedValue - property cannot be changed" );
@@ -879,7 +869,7 @@ internal class ParameterTimeHistoryDateTime :
 			} // if
 
 			if ( constraints != null && 
-					! constraints.Validate( ParameterConstraintMode.value, 
+					! constraints.Validate( ParameterConstraintMode.Immediate, 
 											this,
 											value ) )
 			{
@@ -923,11 +913,11 @@ internal class ParameterTimeHistoryDateTime :
 		// Value events come from AddEntry; only the end-of-history event raised here depends on
 		// AddBefore having begun an update.
 		AddEntry( time, ParameterUtil.ValueToDateTime( value ), dataBreak,
-			false/*undefined*/, userObject, ParameterTimeHistoryChange.EntryAdd, ref raiseAfterChange );
+			false/*undefined*/, userObject, ParameterTimeHistoryChange.Add, ref raiseAfterChange );
 
 		if ( raiseAfterChange )
 		{
-			OnAfterChange( ParameterTimeHistoryChange.TimeHistoryEnd, -1, 0 );
+			OnAfterChange( ParameterTimeHistoryChange.EndUpdate, -1, 0 );
 		} // if
 
 	} // Add
@@ -940,11 +930,11 @@ internal class ParameterTimeHistoryDateTime :
 	{
 		bool	raiseAfterChange = false;
 		AddEntry( time, value, dataBreak,
-			false/*undefined*/, userObject, ParameterTimeHistoryChange.EntryAdd, ref raiseAfterChange );
+			false/*undefined*/, userObject, ParameterTimeHistoryChange.Add, ref raiseAfterChange );
 
 		if ( raiseAfterChange )
 		{
-			OnAfterChange( ParameterTimeHistoryChange.TimeHistoryEnd, -1, 0 );
+			OnAfterChange( ParameterTimeHistoryChange.EndUpdate, -1, 0 );
 		} // if
 	} // Add
 
@@ -952,11 +942,11 @@ internal class ParameterTimeHistoryDateTime :
 	{
 		bool	raiseAfterChange = false;
 		AddEntry( time, DateTime.MinValue, dataBreak,
-			true/*undefined*/, userObject, ParameterTimeHistoryChange.EntryAdd, ref raiseAfterChange );
+			true/*undefined*/, userObject, ParameterTimeHistoryChange.Add, ref raiseAfterChange );
 
 		if ( raiseAfterChange )
 		{
-			OnAfterChange( ParameterTimeHistoryChange.TimeHistoryEnd, -1, 0 );
+			OnAfterChange( ParameterTimeHistoryChange.EndUpdate, -1, 0 );
 		} // if
 	} // Add
 
@@ -1124,7 +1114,7 @@ internal class ParameterTimeHistoryDateTime :
 		ITimeHistoryRecord	removedRecord = null;
 		try
 		{
-			if ( ( (ParameterAccess) access & ParameterAccess.writeOnly ) == 0 )
+			if ( ( (ParameterAccess) access & ParameterAccess.Write ) == 0 )
 			{
 				throw new InvalidOperationException(
 					"ParameterTimeHistoryDateTime.Add - parameter cannot be changed" );
@@ -1186,7 +1176,7 @@ internal class ParameterTimeHistoryDateTime :
 		// raised, for position 0, before the add event so listeners see the removal first.
 		if ( index >= 0 )
 		{
-			OnAfterChange( ParameterTimeHistoryChange.EntryRemove, 0, 1, new ITimeHistoryRecord[] { removedRecord } );
+			OnAfterChange( ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { removedRecord } );
 		} // if
 
 		// After-change events are raised outside the lock so listeners can read or write this

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.Platform.Utility.Xml;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 
 namespace PRIROLOR.Platform.Utility
@@ -14,7 +13,7 @@ namespace PRIROLOR.Platform.Utility
 	/// Time History parameter whose entries hold DateTimeZone values.
 	/// </summary>
 	[Serializable, ClassInterface(ClassInterfaceType.None), Guid("CE646491-6AC4-42f1-90CF-12A76D85E2C4")]
-	internal class ParameterTimeHistoryDateTimeZone : ParameterTimeHistory, IParameterTimeHistoryDateTimeZone
+	internal class ParameterTimeHistoryDateTimeZone : ParameterTimeHistory, IParameterTimeHistoryDateTimeZone, IParameterDateTimeZone
 	{
 		/// <summary>
 		/// Version string for marshalling
@@ -808,7 +807,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Writes are refused unless the access mode includes Writeable.
-					if ((access & AccessModeFlags.Writeable) == 0)
+					if ((access & ParameterAccess.Write) == 0)
 						throw new InvalidOperationException("ParameterTimeHistoryDateTimeZone.UndefinedValue - property cannot be changed");
 				
 					// Setting an equal value does nothing and raises no events unless alwaysUpdate
@@ -818,7 +817,7 @@ namespace PRIROLOR.Platform.Utility
 				
 					// A true result from OnBeforeChange cancels the change. The early return also
 					// skips the after-change event below.
-					if (OnBeforeChange(ParameterChange.UNDEFINED_VALUE, value))
+					if (OnBeforeChange(ParameterChange.UndefinedValue, value))
 						return;
 
 					// A clone is stored so that later changes to the caller's object do not reach
@@ -838,7 +837,7 @@ namespace PRIROLOR.Platform.Utility
 
 				// The after-change event is raised only after the lock is released, so handlers
 				// can read or write the parameter without holding it.
-				OnAfterChange(ParameterChange.UNDEFINED_VALUE);
+				OnAfterChange(ParameterChange.UndefinedValue);
 			}
 		}
 
@@ -935,7 +934,7 @@ namespace PRIROLOR.Platform.Utility
 						return false;
 
 				if (constraints != null)
-					if (!constraints.Validate(ParameterConstraintMode.METHOD, this, value))
+					if (!constraints.Validate(ParameterConstraintMode.Immediate, this, value))
 						return false;
 
 				return true;
@@ -1012,10 +1011,10 @@ namespace PRIROLOR.Platform.Utility
 			// AddEntry sets this flag when it has raised a begin-bulk-update event. The matching
 			// BULK_UPDATE after-event is raised here, after AddEntry has released the lock.
 			bool beginUpdateRaised = false;
-			AddEntry(time, value as DateTimeZone, dataBreak, false, userObject, ParameterTimeHistoryChange.ADD, ref beginUpdateRaised);
+			AddEntry(time, value as DateTimeZone, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.BULK_UPDATE, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 		}
 
 		/// <summary>
@@ -1029,10 +1028,10 @@ namespace PRIROLOR.Platform.Utility
 			bool beginUpdateRaised = false;
 			// The value is a placeholder and the entry is added as undefined, so this placeholder
 			// is never validated.
-			AddEntry(time, new DateTimeZone(), dataBreak, true, userObject, ParameterTimeHistoryChange.ADD, ref beginUpdateRaised);
+			AddEntry(time, new DateTimeZone(), dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.BULK_UPDATE, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 		}
 
 		/// <summary>
@@ -1227,7 +1226,7 @@ namespace PRIROLOR.Platform.Utility
 			{
 				// The checks run in this order: access, then value validity, then time order. None
 				// of them change state, so a rejected add leaves the history as it was.
-				if ((access & AccessModeFlags.Writeable) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryDateTimeZone.Add - parameter cannot be changed");
 
 				// Validate the value if the parameter is set to do so
@@ -1279,13 +1278,13 @@ namespace PRIROLOR.Platform.Utility
 			
 			// Raise the individual update event before sending out the general update
 			if (beforeIndex >= 0)
-				OnAfterChange(ParameterTimeHistoryChange.UPDATE, 0, 1, updatedEntry);
+				OnAfterChange(ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { updatedEntry });
 
 			// Raise some events when everything is finished...
 			OnAfterChange(addEvent, numberEntries - 1, 1);			
 			// The add event gives the new entry's logical position, numberEntries - 1, after the
 			// entry has been counted.
-			OnAfterChange(ParameterChange.VALUE, value);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 
 		/// <summary>
@@ -1351,7 +1350,7 @@ namespace PRIROLOR.Platform.Utility
 			{
 				// The whole value is validated before the latest entry is looked up. An invalid
 				// value is therefore reported even when the history is empty.
-				if ((access & AccessModeFlags.Writeable) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryDateTimeZone.SetValue - property cannot be changed");
 
 				// Validate the value if the parameter is set to do so
@@ -1382,10 +1381,10 @@ namespace PRIROLOR.Platform.Utility
 					// Before-change events are raised only when validating is on. If either
 					// handler cancels, the method returns without changing anything and without
 					// raising the after-change events.
-					if (OnBeforeChange(ParameterTimeHistoryChange.BEFORE_UPDATE, value, index, 1))
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, index, 1))
 						return;
 
-					if (OnBeforeChange(ParameterChange.VALUE, value))
+					if (OnBeforeChange(ParameterChange.Value, value))
 						return;
 				}
 
@@ -1413,10 +1412,10 @@ namespace PRIROLOR.Platform.Utility
 			}
 
 			// Raise the after value changed event
-			OnAfterChange(ParameterTimeHistoryChange.BEFORE_UPDATE, index, 1);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
 			// The after-change events are raised after the lock is released, in the order index
 			// event, then value event.
-			OnAfterChange(ParameterChange.VALUE, value);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 
 		/// <summary>
@@ -1447,7 +1446,7 @@ namespace PRIROLOR.Platform.Utility
 
 			try
 			{
-				if ((access & AccessModeFlags.Writeable) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryDateTimeZone.InternalSetValue - property cannot be changed");
 		
 				// Get the last entry...
@@ -1480,10 +1479,10 @@ namespace PRIROLOR.Platform.Utility
 				// Raise the individual update add before update event, and just before the value event
 				if (validating)
 				{
-					if (OnBeforeChange(ParameterTimeHistoryChange.BEFORE_UPDATE, newValue, index, 1))
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, newValue, index, 1))
 						return;
 
-					if (OnBeforeChange(ParameterChange.VALUE, newValue))
+					if (OnBeforeChange(ParameterChange.Value, newValue))
 						return;
 				}
 
@@ -1510,9 +1509,9 @@ namespace PRIROLOR.Platform.Utility
 			}
 
 			// Raise the after value changed event
-			OnAfterChange(ParameterTimeHistoryChange.BEFORE_UPDATE, index, 1);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
 			// The value event carries the DateTime that was passed in, not the whole DateTimeZone.
-			OnAfterChange(ParameterChange.VALUE, value);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 
 		/// <summary>
@@ -1544,7 +1543,7 @@ namespace PRIROLOR.Platform.Utility
 
 			try
 			{
-				if ((access & AccessModeFlags.Writeable) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryDateTimeZone.InternalSetValue - property cannot be changed");
 			
 				// Get the last entry...
@@ -1574,10 +1573,10 @@ namespace PRIROLOR.Platform.Utility
 				// Raise the individual update add before update event, and just before the value event
 				if (validating)
 				{
-					if (OnBeforeChange(ParameterTimeHistoryChange.BEFORE_UPDATE, newValue, index, 1))
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, newValue, index, 1))
 						return;
 
-					if (OnBeforeChange(ParameterChange.VALUE, newValue))
+					if (OnBeforeChange(ParameterChange.Value, newValue))
 						return;
 				}
 
@@ -1603,9 +1602,9 @@ namespace PRIROLOR.Platform.Utility
 			}
 
 			// Raise the after value changed event
-			OnAfterChange(ParameterTimeHistoryChange.BEFORE_UPDATE, index, 1);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
 			// The value event carries the time zone index that was passed in.
-			OnAfterChange(ParameterChange.VALUE, value);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 
 		/// <summary>
@@ -1636,7 +1635,7 @@ namespace PRIROLOR.Platform.Utility
 
 			try
 			{
-				if ((access & AccessModeFlags.Writeable) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryDateTimeZone.InternalSetValue - property cannot be changed");
 			
 				// Get the last entry...
@@ -1664,10 +1663,10 @@ namespace PRIROLOR.Platform.Utility
 				// Raise the individual update add before update event, and just before the value event
 				if (validating)
 				{
-					if (OnBeforeChange(ParameterTimeHistoryChange.BEFORE_UPDATE, newValue, index, 1))
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, newValue, index, 1))
 						return;
 
-					if (OnBeforeChange(ParameterChange.VALUE, newValue))
+					if (OnBeforeChange(ParameterChange.Value, newValue))
 						return;
 				}
 
@@ -1693,9 +1692,9 @@ namespace PRIROLOR.Platform.Utility
 			}
 
 			// Raise the after value changed event
-			OnAfterChange(ParameterTimeHistoryChange.BEFORE_UPDATE, index, 1);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
 			// The value event carries the flag that was passed in.
-			OnAfterChange(ParameterChange.VALUE, value);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 
 		/// <summary>

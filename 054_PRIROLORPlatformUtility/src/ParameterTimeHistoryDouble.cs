@@ -5,8 +5,6 @@ using System.Threading;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Globalization;
-using BKParameterControlData;
-using PRIROLOR.Platform.DataFlowInterfaces;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -17,7 +15,7 @@ namespace PRIROLOR.Platform.Utility
 	[ClassInterface(ClassInterfaceType.None)]
 	[Guid("227EB375-8C5A-4827-AAF7-307220613E21")]
 	internal class ParameterTimeHistoryDouble : ParameterTimeHistory,
-		IParameterTimeHistoryDouble
+		IParameterTimeHistoryDouble, IParameterDouble
 	{
 		/// <summary>
 		/// Version string - saved during serialization, to ensure serialization is not done between
@@ -218,7 +216,7 @@ namespace PRIROLOR.Platform.Utility
 			try
 			{
 				// ParameterTimeHistory.Add
-				if ((access & ParameterAccess.Writeable) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryDouble.SetValue - property cannot be changed");
 				// A value is checked only while validating is on. Otherwise any double is stored.
 				if (validating && !Validate(value))
@@ -241,9 +239,9 @@ namespace PRIROLOR.Platform.Utility
 					// Either before-change handler may veto the write by returning true. The
 					// method then returns without changing anything and without raising any
 					// after-change event.
-					if (OnBeforeChange(ParameterTimeHistoryChange.Value, value, index, 1))
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, index, 1))
 						return;
-					if (base.OnBeforeChange(ParameterChange.ParValue, value))
+					if (base.OnBeforeChange(ParameterChange.Value, value))
 						return;
 				}
 				// ParameterTimeHistory.OnChanged
@@ -272,8 +270,8 @@ namespace PRIROLOR.Platform.Utility
 
 			// After-change events run outside the lock, so that handlers can read or write this
 			// parameter from other threads without deadlocking.
-			OnAfterChange(ParameterTimeHistoryChange.Value, index, 1);
-			OnAfterChange(ParameterChange.ParValue, value);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 
 		/// <summary>
@@ -643,14 +641,14 @@ namespace PRIROLOR.Platform.Utility
 
 				try
 				{
-					if ((access & ParameterAccess.Writeable) == 0)
+					if ((access & ParameterAccess.Write) == 0)
 						throw new InvalidOperationException("ParameterTimeHistoryDouble.UndefinedValue - property cannot be changed");
 					// Assigning the current undefined value again raises no events, unless
 					// alwaysUpdate forces it.
 					if (!alwaysUpdate && object.Equals(undefinedValue, value))
 						return;
 					// A before-change handler returning true vetoes the change.
-					if (OnBeforeChange(ParameterChange.ParDefaultValue, value))
+					if (OnBeforeChange(ParameterChange.DefaultValue, value))
 						return;
 					undefinedValue = value;
 				}
@@ -669,7 +667,7 @@ namespace PRIROLOR.Platform.Utility
 
 				// The event is raised after the lock has been released, and only when the value
 				// was actually stored.
-				OnAfterChange(ParameterChange.ParDefaultValue);
+				OnAfterChange(ParameterChange.DefaultValue);
 			}
 		}
 
@@ -765,7 +763,7 @@ namespace PRIROLOR.Platform.Utility
 				if (valueDomain != null && !valueDomain.Validate(value))
 					return false;
 
-				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Value, this, value))
+				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Immediate, this, value))
 					return false;
 
 				return true;
@@ -836,7 +834,7 @@ namespace PRIROLOR.Platform.Utility
 			// A BeginUpdate raised while adding is closed here with a DataFile event over the
 			// whole list (index -1, count 0).
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.DataFile, -1, 0);			// Update entire list
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);			// Update entire list
 		}
 
 		/// <summary>
@@ -855,7 +853,7 @@ namespace PRIROLOR.Platform.Utility
 			AddEntry(time, value, dataBreak, false, userObject,
 						ParameterTimeHistoryChange.Add, ref beginUpdateRaised);		// Type conversion; may throw exception
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.DataFile, -1, 0);			// Update entire list
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);			// Update entire list
 		}
 
 		/// <summary>
@@ -871,7 +869,7 @@ namespace PRIROLOR.Platform.Utility
 			// a double. The undefined flag is true, so validation is skipped.
 			AddEntry(time, false, dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);	// Type conversion; may throw exception
 			if (beginUpdateRaised)
-				OnAfterChange(ParameterTimeHistoryChange.DataFile, -1, 0);			// Update entire lis
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);			// Update entire lis
 		}
 
 		/// <summary>
@@ -1004,7 +1002,7 @@ namespace PRIROLOR.Platform.Utility
 		/// <param name="dataBreak">whether a data break occurred.</param>
 		/// <param name="undefined">whether the parameter value is flagged as undefined.</param>
 		/// <param name="userObject">user defined data associated with the parameter.</param>
-		/// <param name="addEvent">type of event ParameterTimeHistoryChange.Add (add to end of time history) or ParameterTimeHistoryChange.Insert (add before last entry)</param>
+		/// <param name="addEvent">type of event ParameterTimeHistoryChange.Add (add to end of time history) or ParameterTimeHistoryChange.Create (add before last entry)</param>
 		/// <param name="beginUpdateRaised">Was begin update (e.g. a script run) raised?</param>
 		protected internal override void AddEntry(DateTimeZone time, object value, bool dataBreak, bool undefined, object userObject,
 							ParameterTimeHistoryChange addEvent, ref bool beginUpdateRaised)
@@ -1024,7 +1022,7 @@ namespace PRIROLOR.Platform.Utility
 		/// <param name="dataBreak">whether a data break occurred.</param>
 		/// <param name="undefined">whether the parameter value is flagged as undefined.</param>
 		/// <param name="userObject">user defined data associated with the parameter.</param>
-		/// <param name="addEvent">type of event ParameterTimeHistoryChange.Add (add to end of time history) or ParameterTimeHistoryChange.Insert (add before last entry)</param>
+		/// <param name="addEvent">type of event ParameterTimeHistoryChange.Add (add to end of time history) or ParameterTimeHistoryChange.Create (add before last entry)</param>
 		/// <param name="beginUpdateRaised">Was begin update (e.g. a script run) raised?</param>
 		protected internal void AddEntry(DateTimeZone time, double value, bool dataBreak, bool undefined, object userObject,
 							ParameterTimeHistoryChange addEvent, ref bool beginUpdateRaised)
@@ -1049,7 +1047,7 @@ namespace PRIROLOR.Platform.Utility
 			try
 			{
 				// ParameterTimeHistory.Add
-				if ((access & ParameterAccess.Writeable) == 0)
+				if ((access & ParameterAccess.Write) == 0)
 					throw new InvalidOperationException("ParameterTimeHistoryDouble.Add - parameter cannot be changed");
 				// Undefined entries skip validation, so the placeholder value they carry is never
 				// checked against the value domain or the constraints.
@@ -1096,12 +1094,12 @@ namespace PRIROLOR.Platform.Utility
 				}
 			}
 
-			// Event Handling: ParameterTimeHistoryChange.EndUpdate (lower layer parameters MUST be raised first)
+			// Event Handling: ParameterTimeHistoryChange.Remove of the oldest entry (lower layer parameters MUST be raised first)
 			if (beginEditIndex >= 0)
-				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, 0, 1, clone);
+				OnAfterChange(ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { clone });
 			// The new entry is always the newest, so its logical index is numberEntries-1.
 			OnAfterChange(addEvent, numberEntries-1, 1);
-			OnAfterChange(ParameterChange.ParValue, value);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 
 		/// <summary>

@@ -5,12 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml;
 using PRIROLOR.Platform;
-using PRIROLOR.Platform.DataFlow;
-using PRIROLOR.Platform.DataFlow.Domain;
-using PRIROLOR.Platform.Error;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Resource;
-using PRIROLOR.Platform.Support.Xml;
 
 
 #pragma warning disable 1591
@@ -26,7 +21,7 @@ namespace PRIROLOR.Platform.Utility
     [Guid("E32DD78B-0364-44c2-AB36-498E0D5B5D89")]
     class ParameterTimeHistoryInt16 : 
          ParameterTimeHistory, 
-         IParameterTimeHistoryInt16
+         IParameterTimeHistoryInt16, IParameterInt16
     {
         //**************************
         // Private Constants
@@ -496,14 +491,14 @@ namespace PRIROLOR.Platform.Utility
                 if (validating)
                 {
                     if (OnBeforeChange(
-                        ParameterTimeHistoryChange.ValuesBeforeEntrySet,
+                        ParameterTimeHistoryChange.EntryValue,
                         value, index, 1))
                     {
                         return;
                     }
 
                     if (OnBeforeChange(
-                        ParameterChange.ValueBeforeSet,
+                        ParameterChange.Value,
                         value))
                     {
                         return;
@@ -538,8 +533,8 @@ namespace PRIROLOR.Platform.Utility
 
             // After-change events are raised outside the lock, after any downgrade or release, and
             // only when the set got past the cancel and no-change checks.
-            OnAfterChange(ParameterTimeHistoryChange.ValuesAfterEntrySet, index, 1);
-            OnAfterChange(ParameterChange.ValueAfterSet, value);
+            OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
+            OnAfterChange(ParameterChange.Value, value);
         }
 
         /// <summary>
@@ -994,7 +989,7 @@ namespace PRIROLOR.Platform.Utility
                     // A before-change handler returning true cancels the change; the after event
                     // then is not raised, since the method returns early.
                     if (OnBeforeChange(
-                        ParameterChange.UndefinedValueBeforeSet,
+                        ParameterChange.UndefinedValue,
                         value))
                     {
                         return;
@@ -1018,7 +1013,7 @@ namespace PRIROLOR.Platform.Utility
                     }
                 }
 
-                OnAfterChange(ParameterChange.UndefinedValueAfterSet);
+                OnAfterChange(ParameterChange.UndefinedValue);
             }
         }
 
@@ -1136,7 +1131,7 @@ namespace PRIROLOR.Platform.Utility
                 }
 
                 if (constraints != null && !constraints.Validate(
-                    ParameterConstraintMode.Value,
+                    ParameterConstraintMode.Immediate,
                     this,
                     value))
                 {
@@ -1221,13 +1216,13 @@ namespace PRIROLOR.Platform.Utility
 
             AddEntry(time, ParameterUtil.ValueToInt16(value), 
                 dataBreak, false, userObject, 
-                ParameterTimeHistoryChange.ValuesBeforeEntryAdd, ref beginUpdateRaised);
+                ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 
             // The end-update event is raised here, after AddEntry has released its lock, and only
             // if AddEntry started an update group.
             if (beginUpdateRaised)
             {
-                OnAfterChange(ParameterTimeHistoryChange.AfterEndUpdateChange,
+                OnAfterChange(ParameterTimeHistoryChange.EndUpdate,
                     -1, 0);
             }
         }
@@ -1255,11 +1250,11 @@ namespace PRIROLOR.Platform.Utility
 
             AddEntry(time, value, 
                 dataBreak, false, userObject, 
-                ParameterTimeHistoryChange.ValuesBeforeEntryAdd, ref beginUpdateRaised);
+                ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 
             if (beginUpdateRaised)
             {
-                OnAfterChange(ParameterTimeHistoryChange.AfterEndUpdateChange,
+                OnAfterChange(ParameterTimeHistoryChange.EndUpdate,
                     -1, 0);
             }
         }
@@ -1287,11 +1282,11 @@ namespace PRIROLOR.Platform.Utility
             // validation.
             AddEntry(time, (short)0, 
                 dataBreak, true, userObject, 
-                ParameterTimeHistoryChange.ValuesBeforeEntryAdd, ref beginUpdateRaised);
+                ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 
             if (beginUpdateRaised)
             {
-                OnAfterChange(ParameterTimeHistoryChange.AfterEndUpdateChange,
+                OnAfterChange(ParameterTimeHistoryChange.EndUpdate,
                     -1, 0);
             }
         }
@@ -1601,7 +1596,7 @@ namespace PRIROLOR.Platform.Utility
             if (index >= 0)
             {
                 OnAfterChange(
-                    ParameterTimeHistoryChange.ValuesAfterEntryRemove,
+                    ParameterTimeHistoryChange.Remove,
                     0, 1, new ITimeHistoryRecord[] { savedEntry });
             }
 
@@ -1610,7 +1605,7 @@ namespace PRIROLOR.Platform.Utility
             // reports index 4, count 1.
             OnAfterChange(addEvent, numberEntries - 1, 1);
 
-            OnAfterChange(ParameterChange.ValueAfterSet, value);
+            OnAfterChange(ParameterChange.Value, value);
         }
 
         protected override void ExpandCircularBuffer(int extraSize)

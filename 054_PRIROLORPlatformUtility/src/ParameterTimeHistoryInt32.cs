@@ -7,14 +7,13 @@ namespace PRIROLOR.Platform.Utility
     using System.Runtime.Serialization;
     using System.Threading;
     using System.Xml;
-    using PRIROLOR.Debug;
 
     /// <summary>
     /// Holds a time history of Int32 readings in a ring buffer of records. Slots beyond
     /// numberEntries are pre-built empty records, so every slot in values is always non-null.
     /// </summary>
     [Serializable, ClassInterface(ClassInterfaceType.None), Guid("5E0295C7-9E86-4006-B9C1-7FC238D10957")]
-    internal class ParameterTimeHistoryInt32 : ParameterTimeHistory, IParameterTimeHistoryInt32
+    internal class ParameterTimeHistoryInt32 : ParameterTimeHistory, IParameterTimeHistoryInt32, IParameterInt32
     {
         // The version of ParameterTimeHistoryInt32
         private const string versionTimeHistoryInt32 = "1";
@@ -214,7 +213,7 @@ namespace PRIROLOR.Platform.Utility
             try
             {
                 // Only allow modification in the project
-                if ((access & Access.Write) == 0)
+                if ((access & ParameterAccess.Write) == 0)
                     throw new InvalidOperationException("ParameterTimeHistoryInt32.SetValue - property cannot be changed");
 
                 // just to be safe (never know who might decide to change a static default field!)
@@ -240,7 +239,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     // A handler can veto the change by returning true. The history-level event is
                     // asked first, then the plain parameter event.
-                    if (OnBeforeChange( ParameterTimeHistoryChange.ValueChanged, value, changeIndex, 1))
+                    if (OnBeforeChange( ParameterTimeHistoryChange.EntryValue, value, changeIndex, 1))
                         return;
                     if (OnBeforeChange( ParameterChange.Value, value))
                         return;
@@ -280,7 +279,7 @@ namespace PRIROLOR.Platform.Utility
             // The after-change events are raised only once the lock is released, so handlers can
             // read or write this parameter without deadlocking. They are skipped when the method
             // returned early or threw.
-            OnAfterChange( ParameterTimeHistoryChange.ValueChanged, changeIndex, 1 );
+            OnAfterChange( ParameterTimeHistoryChange.EntryValue, changeIndex, 1 );
             OnAfterChange( ParameterChange.Value, value );
         }
 
@@ -636,7 +635,7 @@ namespace PRIROLOR.Platform.Utility
                 try
                 {
                     // Only allow modification in the project
-                    if ((access & Access.Write) == 0)
+                    if ((access & ParameterAccess.Write) == 0)
                         throw new InvalidOperationException("ParameterTimeHistoryInt32.UndefinedValue - property cannot be changed");
 
                     // If the value has not changed, then we're done!
@@ -751,7 +750,7 @@ namespace PRIROLOR.Platform.Utility
                 if (valueDomain != null && !valueDomain.Validate(value))
                     return false;
 
-                if (constraints != null && !constraints.Validate(ParameterConstraintMode.Individual, this, value))
+                if (constraints != null && !constraints.Validate(ParameterConstraintMode.Immediate, this, value))
                     return false;
 
                 return true;
@@ -798,7 +797,7 @@ namespace PRIROLOR.Platform.Utility
             bool beginUpdateRaised = false;
             // AddEntry sets beginUpdateRaised when it raised BeginUpdate. The matching EndUpdate
             // is raised here, after all the AddEntry events.
-            AddEntry( time, ParameterUtil.ValueToInt32( value ), dataBreak, false, userObject, ParameterTimeHistoryChange.ValueAdded, ref beginUpdateRaised );
+            AddEntry( time, ParameterUtil.ValueToInt32( value ), dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised );
 
             // fire EndUpdate if BeginUpdate was fired
             if( beginUpdateRaised )
@@ -808,7 +807,7 @@ namespace PRIROLOR.Platform.Utility
         public override void Add( DateTimeZone time, int value, bool dataBreak, object userObject )
         {
             bool beginUpdateRaised = false;
-            AddEntry( time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.ValueAdded, ref beginUpdateRaised );
+            AddEntry( time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised );
 
             // fire EndUpdate if BeginUpdate was fired
             if( beginUpdateRaised )
@@ -819,7 +818,7 @@ namespace PRIROLOR.Platform.Utility
         {
             bool beginUpdateRaised = false;
             // Records an undefined reading. The 0 stored is a placeholder and is never validated.
-            AddEntry( time, 0, dataBreak, true, userObject, ParameterTimeHistoryChange.ValueAdded, ref beginUpdateRaised );
+            AddEntry( time, 0, dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised );
 
             // fire EndUpdate if BeginUpdate was fired
             if( beginUpdateRaised )
@@ -955,7 +954,7 @@ namespace PRIROLOR.Platform.Utility
             try
             {
                 // Only allow modification in the project
-                if ((access & Access.Write) == 0)
+                if ((access & ParameterAccess.Write) == 0)
                     throw new InvalidOperationException("ParameterTimeHistoryInt32.Add - parameter cannot be changed");
 
                 // Undefined entries are not validated, since their value is only a placeholder.
@@ -1010,7 +1009,7 @@ namespace PRIROLOR.Platform.Utility
 
             // Fire the change event for the delete entry (if any)
             if( changeIndex >= 0 )
-        OnAfterChange( ParameterTimeHistoryChange.ValueDeleted, 0, 1, new ITimeHistoryRecord[] { deleteRecord } );
+        OnAfterChange( ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { deleteRecord } );
 
             // Fire the second event
             OnAfterChange(addEvent, numberEntries-1, 1);

@@ -8,12 +8,7 @@ using System.Runtime.Serialization;
 using System.Threading;
 using System.Xml;
 
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.Localization;
-using PRIROLOR.Platform.Serialization;
 using PRIROLOR.Platform.Utility;
-using BKDataFormat;
-using BKDataFormat.XML;
 
 
 namespace PRIROLOR.Platform.Utility
@@ -343,12 +338,12 @@ namespace PRIROLOR.Platform.Utility
 				value.GetType().ToString()));
 			bool beginUpdateRaised = false;
 			// The time argument is ignored. The marker is always added at its own start time.
-			AddEntry(val.StartTime, val, dataBreak, false, userObject, ParameterTimeHistoryChange.TimeHistoryAdded, ref beginUpdateRaised);
+			AddEntry(val.StartTime, val, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 			// EndChange is raised only if AddEntry raised BeginChange, so the two events always
 			// come in pairs.
 			if (beginUpdateRaised)
 			{ // Call EndChange after all operations have been completed.
-				OnAfterChange(ParameterTimeHistoryChange.TimeHistoryEndChange, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			}
 		}
 
@@ -361,10 +356,10 @@ namespace PRIROLOR.Platform.Utility
 			bool beginUpdateRaised = false;
 			// The cast to IParameterMarkerData picks the typed overload, which rejects a null
 			// value. An undefined entry therefore cannot be added this way.
-			AddEntry(time, (IParameterMarkerData)null, dataBreak, true, userObject, ParameterTimeHistoryChange.TimeHistoryAdded, ref beginUpdateRaised);
+			AddEntry(time, (IParameterMarkerData)null, dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 			if (beginUpdateRaised)
 			{ // Call EndChange after all operations have been completed.
-				OnAfterChange(ParameterTimeHistoryChange.TimeHistoryEndChange, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			}
 		}
 		
@@ -522,8 +517,8 @@ namespace PRIROLOR.Platform.Utility
 				}
 				// Just delete all the entries, then add any left over at the beginning or end
 				if (entries.Length > 0) DeleteEntries(entries[0].Index, entries.Length, ref beginUpdateRaised);
-				if (val1 != null) InsertEntry(val1.StartTime, val1, false, false, user1, ParameterTimeHistoryChange.TimeHistoryEditInserted, ref beginUpdateRaised);
-				if (val2 != null) InsertEntry(val2.StartTime, val2, false, false, user2, ParameterTimeHistoryChange.TimeHistoryEditInserted, ref beginUpdateRaised);
+				if (val1 != null) InsertEntry(val1.StartTime, val1, false, false, user1, ParameterTimeHistoryChange.Create, ref beginUpdateRaised);
+				if (val2 != null) InsertEntry(val2.StartTime, val2, false, false, user2, ParameterTimeHistoryChange.Create, ref beginUpdateRaised);
 			}
 			finally
 			{
@@ -541,7 +536,7 @@ namespace PRIROLOR.Platform.Utility
 			}
 			if (beginUpdateRaised)
 			{ // Call EndChange after all operations have been completed.
-				OnAfterChange(ParameterTimeHistoryChange.TimeHistoryEndChange, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			}
 		}
 		
@@ -604,7 +599,7 @@ namespace PRIROLOR.Platform.Utility
 				}
 				if (entries.Length > 0) DeleteEntries(entries[0].Index, length, ref beginUpdateRaised);
 				// Add the new entry to it's logical (perhaps not it's physical) position in the time history parameter 
-				InsertEntry(val.StartTime, val, false, dataBreak, userObject, ParameterTimeHistoryChange.TimeHistoryEditInserted, ref beginUpdateRaised);
+				InsertEntry(val.StartTime, val, false, dataBreak, userObject, ParameterTimeHistoryChange.Create, ref beginUpdateRaised);
 			}
 			finally
 			{
@@ -622,7 +617,7 @@ namespace PRIROLOR.Platform.Utility
 			}
 			if (beginUpdateRaised)
 			{ // Call EndChange after all operations have been completed.
-				OnAfterChange(ParameterTimeHistoryChange.TimeHistoryEndChange, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			}
 		}
 
@@ -667,9 +662,9 @@ namespace PRIROLOR.Platform.Utility
 				oldValues = RemoveEntries(entry.Index, 1);
 				// This removal event is raised while the write lock is still held. The later
 				// insert events are queued through beginUpdateRaised.
-				OnAfterChange(ParameterTimeHistoryChange.TimeHistoryEditDeleted, index, 1, oldValues);
+				OnAfterChange(ParameterTimeHistoryChange.Delete, index, 1, oldValues);
 				// Send a new value into the history.
-				InsertEntry(val.StartTime, val, false, false, user, ParameterTimeHistoryChange.TimeHistoryEditInserted, ref beginUpdateRaised);
+				InsertEntry(val.StartTime, val, false, false, user, ParameterTimeHistoryChange.Create, ref beginUpdateRaised);
 			}
 			finally
 			{
@@ -687,7 +682,7 @@ namespace PRIROLOR.Platform.Utility
 			}
 			if (beginUpdateRaised)
 			{ // Call EndChange after all operations have been completed.
-				OnAfterChange(ParameterTimeHistoryChange.TimeHistoryEndChange, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			}
 		}
 
@@ -769,11 +764,11 @@ namespace PRIROLOR.Platform.Utility
 			{
 				// A listener that returns true from the before-change event cancels the move. The
 				// method then returns -1 before BeginChange is raised or anything has changed.
-				if (OnBeforeChange(ParameterTimeHistoryChange.MoveWait,
+				if (OnBeforeChange(ParameterTimeHistoryChange.Move,
 					InternalValues(GetEntry(index)), index, 1)) return -1;
 				if (!beginUpdateRaised)
 				{ // Call BeginChange before any actual changes.
-					OnAfterChange(ParameterTimeHistoryChange.TimeHistoryBeginChange, -1, 0);
+					OnAfterChange(ParameterTimeHistoryChange.BeginUpdate, -1, 0);
 					beginUpdateRaised = true;
 				}
 				// Move the entry to the correct place in the list
@@ -813,7 +808,7 @@ namespace PRIROLOR.Platform.Utility
 			OnAfterChange(finalIndex, 1, oldValue);
 			if (beginUpdateRaised)
 			{ // Call EndChange after all operations have been completed.
-				OnAfterChange(ParameterTimeHistoryChange.TimeHistoryEndChange, -1, 0);
+				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
 			}
 			return finalIndex;
 		}
@@ -933,9 +928,9 @@ namespace PRIROLOR.Platform.Utility
 				}
 			}
 			// Now let any interested parties know what has happened
-			if (initialIndex >= 0) OnAfterChange(ParameterTimeHistoryChange.TimeHistoryRemoved, 0, 1, oldValue);
+			if (initialIndex >= 0) OnAfterChange(ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { oldValue });
 			OnAfterChange(addEvent, numberEntries - 1, 1);
-			OnAfterChange(ParameterChange.ValueSet, value);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 		
 		/// <summary>Expands the circular buffer by the specified amount.</summary>
@@ -1075,7 +1070,7 @@ namespace PRIROLOR.Platform.Utility
 			try
 			{
 				if (valueDomain != null && !valueDomain.Validate(value)) return false;
-				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Range, this, value)) return false;
+				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Immediate, this, value)) return false;
 			}
 			finally
 			{
@@ -1138,7 +1133,7 @@ namespace PRIROLOR.Platform.Utility
 			// event carries the record's old contents.
 			oldValue.Valid = false;
 			// Now let any interested parties know what has happenned
-			OnAfterChange(ParameterTimeHistoryChange.TimeHistoryRemoved, tempIndex, 1, oldValues);
+			OnAfterChange(ParameterTimeHistoryChange.Remove, tempIndex, 1, oldValues);
 			return tempIndex;
 		}
 
@@ -1189,8 +1184,8 @@ namespace PRIROLOR.Platform.Utility
 				if (validating)
 				{
 					// Let any interested parties know what is about to happen
-					if (OnBeforeChange(ParameterTimeHistoryChange.ValueSetWait, value, indexOfChange, 1)) return;
-					if (OnBeforeChange(ParameterChange.ValueSet, value)) return;
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, indexOfChange, 1)) return;
+					if (OnBeforeChange(ParameterChange.Value, value)) return;
 				}
 				// Ensure the events raised in the Time and Value do not cause this
 				// method to recurse
@@ -1218,8 +1213,8 @@ namespace PRIROLOR.Platform.Utility
 				}
 			}
 			// Now let any interested parties know what has happenned
-			OnAfterChange(ParameterTimeHistoryChange.ValueSetWait, indexOfChange, 1);
-			OnAfterChange(ParameterChange.ValueSet, value);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, indexOfChange, 1);
+			OnAfterChange(ParameterChange.Value, value);
 		}
 		
 		/// <summary>Get and set the value of the parameter.</summary>

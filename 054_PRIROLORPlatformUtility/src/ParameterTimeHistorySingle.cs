@@ -15,7 +15,7 @@ namespace PRIROLOR.Platform.Utility
   /// <para>Describes a Time History of signal values - as single precision floats.</para>
   /// </summary>
   [Serializable, ClassInterface(ClassInterfaceType.None), Guid("A7B0F6A5-139D-492a-ADA9-7F0FB65BF1B6")]
-  internal class ParameterTimeHistorySingle : ParameterTimeHistory, IParameterTimeHistorySingle
+  internal class ParameterTimeHistorySingle : ParameterTimeHistory, IParameterTimeHistorySingle, IParameterSingle
     {
     #region Private Fields
 
@@ -183,7 +183,7 @@ namespace PRIROLOR.Platform.Utility
 
       try
         {
-        if ((this.access & ParameterAccess.WriteMask) == 0)
+        if ((this.access & ParameterAccess.Write) == 0)
           throw new InvalidOperationException("ParameterTimeHistorySingle.SetValue - property cannot be changed");
 
         // Only do this if there is to be validation
@@ -209,10 +209,10 @@ namespace PRIROLOR.Platform.Utility
         // only when validating is set.
         if (this.validating)
           {
-          if (OnBeforeChange(ParameterTimeHistoryChange.SetValue, value, index, 1))
+          if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, index, 1))
             return;
 
-          if (((Parameter) this).OnBeforeChange(ParameterChange.SetValue, value))
+          if (((Parameter) this).OnBeforeChange(ParameterChange.Value, value))
             return;          
           }
 
@@ -243,8 +243,8 @@ namespace PRIROLOR.Platform.Utility
 
       // Raised outside the lock. If the change was skipped or cancelled, index is still -1, or the
       // value is unchanged.
-      OnAfterChange(ParameterTimeHistoryChange.SetValue, index, 1);
-      OnAfterChange(ParameterChange.SetValue, value);           
+      OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
+      OnAfterChange(ParameterChange.Value, value);           
       }
 
     public override Object UndefinedValue
@@ -608,7 +608,7 @@ namespace PRIROLOR.Platform.Utility
 
         try
           {
-          if ((this.access & ParameterAccess.WriteMask) == 0)
+          if ((this.access & ParameterAccess.Write) == 0)
             throw new InvalidOperationException("ParameterTimeHistorySingle.UndefinedValue - property cannot be changed");
 
           // Setting the same undefined value again raises no events unless alwaysUpdate is set.
@@ -616,7 +616,7 @@ namespace PRIROLOR.Platform.Utility
             if (Object.Equals(undefinedValue, value))
               return;
 
-          if (((Parameter) this).OnBeforeChange(ParameterChange.SetUndefinedValue, value))
+          if (((Parameter) this).OnBeforeChange(ParameterChange.UndefinedValue, value))
             return;
 
           undefinedValue = value;
@@ -633,7 +633,7 @@ namespace PRIROLOR.Platform.Utility
             } // if                    
           } // finally
 
-        ((Parameter) this).OnAfterChange(ParameterChange.SetUndefinedValue);           
+        ((Parameter) this).OnAfterChange(ParameterChange.UndefinedValue);           
         }
     }
 
@@ -725,7 +725,7 @@ namespace PRIROLOR.Platform.Utility
           if (!valueDomain.Validate(value))
             return false;
         if (constraints != null)
-          if (!constraints.Validate(ParameterConstraintMode.Set, this, value))
+          if (!constraints.Validate(ParameterConstraintMode.Immediate, this, value))
             return false;
         return true;
         } // try
@@ -926,7 +926,7 @@ namespace PRIROLOR.Platform.Utility
 
       try
         {
-        if ((this.access & ParameterAccess.WriteMask) == 0)
+        if ((this.access & ParameterAccess.Write) == 0)
           throw new InvalidOperationException("ParameterTimeHistorySingle.Add - parameter cannot be changed");
 
         // Undefined entries are not checked, because their value argument carries no meaning.
@@ -986,7 +986,7 @@ namespace PRIROLOR.Platform.Utility
         } // finally            
 
       if (index >= 0)
-        OnAfterChange(ParameterTimeHistoryChange.RemoveRange, 0, 1, valuesRemoved);           
+        OnAfterChange(ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { valuesRemoved });           
 
       // The new entry is always the last one, so its sample number is numberEntries-1. For
       // example, with 5 entries after the add it is reported as sample 4.
@@ -994,7 +994,7 @@ namespace PRIROLOR.Platform.Utility
       // Events are raised only after the lock is released, so handlers can read or change this
       // parameter without blocking on it. A RemoveRange at sample 0 comes before the add event:
       // index is set to 0 or more only when AddBefore had to drop the oldest entry to make room.
-      OnAfterChange(ParameterChange.SetValue, value);
+      OnAfterChange(ParameterChange.Value, value);
       }
 
     /// <summary>

@@ -9,9 +9,6 @@ using System.Xml.Schema;
 using PRIROLOR;
 using PRIROLOR.Platform;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Localization;
-using PRIROLOR.Platform.Utility.ErrorHandling;
-using PRIROLOR.Platform.Utility.DataFormat;
 
 namespace PRIROLOR.Platform.Utility {
 #region Class: ParameterTimeHistoryTimeSpan - represents a time history
@@ -22,7 +19,7 @@ namespace PRIROLOR.Platform.Utility {
 	[ClassInterface(ClassInterfaceType.None)]
 	[Guid("F34758CE-1E93-4415-BB48-09EB98D2ED9C")]
 	[Serializable]
-	internal class ParameterTimeHistoryTimeSpan : ParameterTimeHistory, IParameterTimeHistoryTimeSpan {
+	internal class ParameterTimeHistoryTimeSpan : ParameterTimeHistory, IParameterTimeHistoryTimeSpan, IParameterTimeSpan {
 
 	#region Implementation - constants
 
@@ -218,7 +215,7 @@ namespace PRIROLOR.Platform.Utility {
 			}
 			int index = -1;
 			try {
-				if ((access & AccessType.Change) == 0) {
+				if ((access & ParameterAccess.Write) == 0) {
 					throw new InvalidOperationException("ParameterTimeHistoryTimeSpan.SetValue - property cannot be changed");
 				}
 				if (validating && !Validate(value)) {
@@ -242,7 +239,7 @@ namespace PRIROLOR.Platform.Utility {
 				if (validating) {
 					// A true result from either before-change handler cancels the update, and
 					// nothing is modified. These handlers run only while validating is set.
-					if (OnBeforeChange(ParameterTimeHistoryChange.TimeSpanValue, value, index, 1)) {
+					if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, index, 1)) {
 						return;
 					}
 					if (OnBeforeChange(ParameterChange.Value, value)) {
@@ -274,7 +271,7 @@ namespace PRIROLOR.Platform.Utility {
 			// After-change events are raised once the lock is released, so handlers can read or
 			// change the parameter without deadlocking. index stays -1 only when an early return
 			// skipped the update.
-			OnAfterChange(ParameterTimeHistoryChange.TimeSpanValue, index, 1);
+			OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
 			OnAfterChange(ParameterChange.Value, value);
 		}
 
@@ -595,7 +592,7 @@ namespace PRIROLOR.Platform.Utility {
 					}
 				}
 				try {
-					if ((access & AccessType.Change) == 0) {
+					if ((access & ParameterAccess.Write) == 0) {
 						throw new InvalidOperationException("ParameterTimeHistoryTimeSpan.UndefinedValue - property cannot be changed");
 					}
 					// object.Equals boxes the TimeSpan, so setting the same value again is a no-op
@@ -701,7 +698,7 @@ namespace PRIROLOR.Platform.Utility {
 				}
 				// Constraints receive this parameter as context, so they may read other state of
 				// it while this thread holds the lock.
-				if (constraints != null && !constraints.Validate(ParameterConstraintMode.VALUE_SETTING, this, value)) {
+				if (constraints != null && !constraints.Validate(ParameterConstraintMode.Immediate, this, value)) {
 					return false;
 				}
 				return true;
@@ -1006,7 +1003,7 @@ namespace PRIROLOR.Platform.Utility {
 			int overwrittenEntry = -1;
 			ITimeHistoryRecord overwritten = null;
 			try {
-				if ((access & AccessType.Change) == 0) {
+				if ((access & ParameterAccess.Write) == 0) {
 					throw new InvalidOperationException("ParameterTimeHistoryTimeSpan.Add - parameter cannot be changed");
 				}
 				// Undefined entries skip validation, since their stored TimeSpan.MinValue carries
@@ -1049,7 +1046,7 @@ namespace PRIROLOR.Platform.Utility {
 			// An overwritten oldest entry is reported as logical index 0 along with the removed
 			// record, before the add event.
 			if (overwrittenEntry >= 0) {
-				OnAfterChange(ParameterTimeHistoryChange.OverWritten, 0, 1, new ITimeHistoryRecord[] { overwritten });
+				OnAfterChange(ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { overwritten });
 			}
 			// The new entry is always the newest, at logical index numberEntries - 1.
 			OnAfterChange(addEvent, numberEntries - 1, 1);

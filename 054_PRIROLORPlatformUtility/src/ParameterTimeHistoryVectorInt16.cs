@@ -6,18 +6,14 @@ using System.Globalization;
 using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 
-using BKConstants;
-using BKCorLib;
 
-using PRIROLOR.Platform.Error;
-using PRIROLOR.Platform.Utility.Resources;
 
 namespace PRIROLOR.Platform.Utility
 {
     [Serializable()]
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("298281FA-262A-4a8d-BF7C-819DD4DFC0ED")]
-    internal class ParameterTimeHistoryVectorInt16 : ParameterTimeHistory, IParameterTimeHistoryVectorInt16
+    internal class ParameterTimeHistoryVectorInt16 : ParameterTimeHistory, IParameterTimeHistoryVectorInt16, IParameterVectorInt16
     {
         #region fields
         /// <summary>
@@ -670,7 +666,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     // Writing needs the Set access bit. A get-only parameter throws before any
                     // validation or change.
-                    if ((access & ParameterAccess.Set) == 0)
+                    if ((access & ParameterAccess.Write) == 0)
                         throw new InvalidOperationException("ParameterVectorInt16[int] - property cannot be changed");
 
                     // Only the new element is validated, not the whole vector.
@@ -688,7 +684,7 @@ namespace PRIROLOR.Platform.Utility
                         return;
 
                     // This is triggered before OnChange is called
-                    if (validating && (OnBeforeChange(ParameterChange.ValueChange, value)))  // Quit making changes if the OnBeforeChange wants us to
+                    if (validating && (OnBeforeChange(ParameterChange.Value, value)))  // Quit making changes if the OnBeforeChange wants us to
                         return;
 
                     // The element is written in place inside the latest record's array, so the
@@ -718,7 +714,7 @@ namespace PRIROLOR.Platform.Utility
                 }
 
                 // This is triggered after OnChange is called
-                OnAfterChange(ParameterChange.ValueChange, value);
+                OnAfterChange(ParameterChange.Value, value);
             }
         }
 
@@ -756,7 +752,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     // The constraints receive this parameter, so they can compare the value
                     // against its state.
-                    if (!(constraints.Validate(ParameterConstraintMode.ValueChange, this, value)))
+                    if (!(constraints.Validate(ParameterConstraintMode.Immediate, this, value)))
                         return false;
                 }
                 return true;
@@ -806,7 +802,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     for (i = 0; i < value.Length; ++i)
                     {
-                        if (!(constraints.Validate(ParameterConstraintMode.ValueChange, this, value[i])))
+                        if (!(constraints.Validate(ParameterConstraintMode.Immediate, this, value[i])))
                             return false;
                     }
                 }
@@ -874,12 +870,12 @@ namespace PRIROLOR.Platform.Utility
 
             bool upgradeRaised = false;
             // A non-array value fails the cast with an InvalidCastException.
-            AddEntry(time, (short[])value, dataBreak, false, userObject, ParameterTimeHistoryChange.NewEntry, ref upgradeRaised);
+            AddEntry(time, (short[])value, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref upgradeRaised);
             // The Upgrade notification is raised once, after AddEntry has released the lock, and
             // only if a begin-update was raised during the add. The index -1 and count 0 mean it
             // refers to no single entry.
             if (upgradeRaised)
-                OnAfterChange(ParameterTimeHistoryChange.Upgrade, -1, 0);
+                OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
         }
 
         /// <summary>
@@ -895,9 +891,9 @@ namespace PRIROLOR.Platform.Utility
         {
             bool upgradeRaised = false;
             // A null array reaches AddEntry, which does not check it for null.
-            AddEntry(time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.NewEntry, ref upgradeRaised);
+            AddEntry(time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref upgradeRaised);
             if (upgradeRaised)
-                OnAfterChange(ParameterTimeHistoryChange.Upgrade, -1, 0);
+                OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
         }
 
         /// <summary>
@@ -913,9 +909,9 @@ namespace PRIROLOR.Platform.Utility
             bool upgradeRaised = false;
             // An undefined entry still takes a time slot. The empty array keeps the value
             // non-null, and because undefined is true, validation of the value is skipped.
-            AddEntry(time, new short[0], dataBreak, true, userObject, ParameterTimeHistoryChange.NewEntry, ref upgradeRaised);
+            AddEntry(time, new short[0], dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref upgradeRaised);
             if (upgradeRaised)
-                OnAfterChange(ParameterTimeHistoryChange.Upgrade, -1, 0);
+                OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
         }
 
         /// <summary>
@@ -1117,7 +1113,7 @@ namespace PRIROLOR.Platform.Utility
             try
             {
                 // Check for Write permission on the parameter
-                if ((access & ParameterAccess.Set) == 0)
+                if ((access & ParameterAccess.Write) == 0)
                     throw new InvalidOperationException("ParameterTimeHistoryVectorInt16.Add - parameter cannot be changed");
 
                 // Undefined entries are not validated, because their value holds no measurement.
@@ -1171,12 +1167,12 @@ namespace PRIROLOR.Platform.Utility
             // previousNumberEntries means AddBefore reported an entry leaving the buffer. That
             // removal is announced before the new entry.
             if (previousNumberEntries >= 0)
-                OnAfterChange(ParameterTimeHistoryChange.RemoveEntry, 0, 1, new ITimeHistoryRecord[] { previousTimeHistoryRecordVectorInt16 });
+                OnAfterChange(ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] { previousTimeHistoryRecordVectorInt16 });
 
             // The new entry always sits at logical index numberEntries - 1, because entries are
             // kept in time order and appended at the end.
             OnAfterChange(addEvent, numberEntries - 1, 1);
-            OnAfterChange(ParameterChange.ValueChange, value);
+            OnAfterChange(ParameterChange.Value, value);
         }
 
         protected override bool Validate()
@@ -1256,7 +1252,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 // Access is checked before validation, so a get-only parameter reports the access
                 // error even when the value is also invalid.
-                if ((access & ParameterAccess.Set) == 0)
+                if ((access & ParameterAccess.Write) == 0)
                     throw new InvalidOperationException("ParameterTimeHistoryVectorInt16.SetValue - property cannot be changed");
 
                 if (validating && (!Validate(value)))
@@ -1282,11 +1278,11 @@ namespace PRIROLOR.Platform.Utility
                     // When validating, either before-change handler can veto the change by
                     // returning true. The method then returns without modifying the record, but
                     // the after-change events below still fire, because they are outside the try.
-                    if (OnBeforeChange(ParameterTimeHistoryChange.ModifyEntry, value, iLast, 1))
+                    if (OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, iLast, 1))
                         return;
 
                     // This is triggered before OnChange is called
-                    if (OnBeforeChange(ParameterChange.ValueChange, value))
+                    if (OnBeforeChange(ParameterChange.Value, value))
                         return;
                 }
 
@@ -1318,8 +1314,8 @@ namespace PRIROLOR.Platform.Utility
 
             // This is raised after the lock is released. iLast stays at -1 if the method returned
             // before it reached the entry.
-            OnAfterChange(ParameterTimeHistoryChange.ModifyEntry, iLast, 1);
-            OnAfterChange(ParameterChange.ValueChange, value);
+            OnAfterChange(ParameterTimeHistoryChange.EntryValue, iLast, 1);
+            OnAfterChange(ParameterChange.Value, value);
         }
         #endregion
     }

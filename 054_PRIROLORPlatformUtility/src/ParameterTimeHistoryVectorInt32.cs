@@ -11,7 +11,7 @@ namespace PRIROLOR.Platform.Utility
     /// a time and value.</summary>
     /// <remarks>The entries are ordered by time.</remarks>
     [Serializable, ClassInterface(ClassInterfaceType.None), Guid("02CD5660-4841-4112-988C-C94F10903A25")]
-    internal class ParameterTimeHistoryVectorInt32 : ParameterTimeHistory, IParameterTimeHistoryVectorInt32,
+    internal class ParameterTimeHistoryVectorInt32 : ParameterTimeHistory, IParameterTimeHistoryVectorInt32, IParameterVectorInt32,
         ISerializable, IBKXmlSerializable
     {
         // VERSION TO BE USED WHEN SERIALIZING AND DESERIALING TIME HISTORY PARAMETERS
@@ -666,7 +666,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     // Write access is checked before validation, so a read-only parameter is
                     // rejected even for a valid value.
-                    if((access & BKAccess.Write) == 0)
+                    if((access & ParameterAccess.Write) == 0)
                     {
                         throw new InvalidOperationException("ParameterVectorInt16[int] - property cannot be changed");
                     }
@@ -756,7 +756,7 @@ namespace PRIROLOR.Platform.Utility
                     return false;
                 }
 
-                if(!(constraints == null || constraints.Validate(ParameterConstraintMode.Value, this, value)))
+                if(!(constraints == null || constraints.Validate(ParameterConstraintMode.Immediate, this, value)))
                 {
                     return false;
                 }
@@ -807,7 +807,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     for(int i = 0; i < value.Length; i++)
                     {
-                        if(!constraints.Validate(ParameterConstraintMode.Value, this, value[i]))
+                        if(!constraints.Validate(ParameterConstraintMode.Immediate, this, value[i]))
                         {
                             return false;
                         }
@@ -857,7 +857,7 @@ namespace PRIROLOR.Platform.Utility
             bool beginUpdateRaised = false;
             // The end of an update is raised only when adding this entry started one, so every
             // BeginUpdate is paired with one EndUpdate.
-            AddEntry(time, (int[])value, dataBreak, false, userObject, ParameterTimeHistoryChange.Added, ref beginUpdateRaised);
+            AddEntry(time, (int[])value, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
             if(beginUpdateRaised)
             {
                 OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
@@ -867,7 +867,7 @@ namespace PRIROLOR.Platform.Utility
         public override void Add(DateTimeZone time, int[] value, bool dataBreak, object userObject)
         {
             bool beginUpdateRaised = false;
-            this.AddEntry(time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.Added, ref beginUpdateRaised);
+            this.AddEntry(time, value, dataBreak, false, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
             if(beginUpdateRaised)
             {
                 OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
@@ -878,7 +878,7 @@ namespace PRIROLOR.Platform.Utility
         {
             bool beginUpdateRaised = false;
             // An undefined entry is stored with an empty array, so its Value has no elements.
-            AddEntry(time, new int[0], dataBreak, true, userObject, ParameterTimeHistoryChange.Added, ref beginUpdateRaised);
+            AddEntry(time, new int[0], dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
             if(beginUpdateRaised)
             {
                 OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
@@ -1029,7 +1029,7 @@ namespace PRIROLOR.Platform.Utility
 
             try
             {
-                if((access & BKAccess.Write) == 0)
+                if((access & ParameterAccess.Write) == 0)
                 {
                     throw new InvalidOperationException("ParameterTimeHistoryVectorInt32.Add - parameter cannot be changed");
                 }
@@ -1094,7 +1094,7 @@ namespace PRIROLOR.Platform.Utility
             // handlers that read this parameter from another thread are not blocked by this call.
             if(beginEntry >= 0)
             {
-                OnAfterChange(ParameterTimeHistoryChange.BeginUpdate, 0, 1, new ITimeHistoryRecord[] {beginRecord});
+                OnAfterChange(ParameterTimeHistoryChange.Remove, 0, 1, new ITimeHistoryRecord[] {beginRecord});
             }
             // The new entry is always the last one, so its logical index is numberEntries - 1 once
             // AddAfter has counted it.
@@ -1188,7 +1188,7 @@ namespace PRIROLOR.Platform.Utility
             int index = -1;
             try
             {
-                if((access & BKAccess.Write) == 0)
+                if((access & ParameterAccess.Write) == 0)
                 {
                     throw new InvalidOperationException("ParameterTimeHistoryVectorInt32.SetValue - property cannot be changed");
                 }
@@ -1220,7 +1220,7 @@ namespace PRIROLOR.Platform.Utility
                 // handler returns true the update is cancelled and nothing is written.
                 if(validating)
                 {
-                    if(OnBeforeChange(ParameterTimeHistoryChange.ValueUpdated, value, index, 1))
+                    if(OnBeforeChange(ParameterTimeHistoryChange.EntryValue, value, index, 1))
                     {
                         return;
                     }
@@ -1259,7 +1259,7 @@ namespace PRIROLOR.Platform.Utility
             // validation or empty-history checks threw; those paths never reach here, so these
             // events fire only after a value was stored or the update was skipped as unchanged or
             // cancelled.
-            OnAfterChange(ParameterTimeHistoryChange.ValueUpdated, index, 1);
+            OnAfterChange(ParameterTimeHistoryChange.EntryValue, index, 1);
             OnAfterChange(ParameterChange.Value, value);
         }
 

@@ -3,7 +3,6 @@ using System.Text;
 using System.Resources;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
-using PRIROLOR.Platform.ErrorHandling;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Collections;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Tools;
@@ -29,7 +28,7 @@ namespace PRIROLOR.Platform.Utility
 			
 			// Char, SByte, Decimal and the unsigned types have no data-format counterpart and map
 			// to Unknown rather than throwing. Only values outside every case throw.
-			result = DataType.Unknown;
+			result = DataType.Undefined;
 			switch( dataType )
 			{
 				case ParameterDataType.Boolean:
@@ -38,17 +37,17 @@ namespace PRIROLOR.Platform.Utility
 
 					
 				case ParameterDataType.Int16:
-					result = DataType.Int16;
+					result = DataType.Short;
 					break;
 					
 
 				case ParameterDataType.Int32:
-					result = DataType.Int32;
+					result = DataType.Int;
 					break;
 					
 
 				case ParameterDataType.Int64:
-					result = DataType.Int64;
+					result = DataType.Long;
 					break;
 					
 
@@ -58,7 +57,7 @@ namespace PRIROLOR.Platform.Utility
 					
 
 				case ParameterDataType.Single:
-					result = DataType.Single;
+					result = DataType.Float;
 					break;
 					
 
@@ -68,7 +67,7 @@ namespace PRIROLOR.Platform.Utility
 					
 
 				case ParameterDataType.Char:
-					result = DataType.Unknown;
+					result = DataType.Undefined;
 					break;
 					
 
@@ -77,7 +76,7 @@ namespace PRIROLOR.Platform.Utility
 					break;
 					
 				case ParameterDataType.SByte:
-					result = DataType.Unknown;
+					result = DataType.Undefined;
 					break;
 					
 
@@ -95,44 +94,44 @@ namespace PRIROLOR.Platform.Utility
 					
 
 				case ParameterDataType.Decimal:
-					result = DataType.Unknown;
+					result = DataType.Undefined;
 					break;
 					
 
 				case ParameterDataType.Enum:
 					// Enum is stored as Int32. The reverse mapping turns Int32 back into Int32, so
 					// a round trip loses the enum marking.
-					result = DataType.Int32;
+					result = DataType.Int;
 					break;
 					
 
 				case ParameterDataType.UInt16:
-					result = DataType.Unknown;
+					result = DataType.Undefined;
 					break;
 					
 
 				case ParameterDataType.UInt32:
-					result = DataType.Unknown;
+					result = DataType.Undefined;
 					break;
 					
 
 				case ParameterDataType.UInt64:
-					result = DataType.Unknown;
+					result = DataType.Undefined;
 					break;
 					
 					
 				case ParameterDataType.Object:
 					// Object, Parameter and Marker all collapse to Data. The reverse mapping gives
 					// Object for all three.
-					result = DataType.Data;
+					result = DataType.Object;
 					break;
 					
 				case ParameterDataType.Parameter:
-					result = DataType.Data;
+					result = DataType.Object;
 					break;
 					
 				case ParameterDataType.Marker:
-					result = DataType.Data;
+					result = DataType.Object;
 					break;
 					
 				default:
@@ -153,11 +152,11 @@ namespace PRIROLOR.Platform.Utility
 			
 			// The unsigned types and Decimal map to NotSet, so the two methods together round-trip
 			// only the shared types.
-			result = ParameterDataType.NotSet;
+			result = ParameterDataType.None;
 			switch( dataFormatDataType )
 			{
-				case DataType.Unknown:
-					result = ParameterDataType.NotSet;
+				case DataType.Undefined:
+					result = ParameterDataType.None;
 					break;
 														
 					
@@ -166,34 +165,25 @@ namespace PRIROLOR.Platform.Utility
 					break;
 					
 					
-				case DataType.Int16:
+				case DataType.Short:
 					result = ParameterDataType.Int16;
 					break;
 					
 					
-				case DataType.Int32:
+				case DataType.Int:
 					result = ParameterDataType.Int32;
 					break;
 					
 					
-				case DataType.Int64:
+				case DataType.Long:
 					result = ParameterDataType.Int64;
 					break;
 					
 					
-				case DataType.UInt16:
-					result = ParameterDataType.NotSet;
-					break;
 					
 					
-				case DataType.UInt32:
-					result = ParameterDataType.NotSet;
-					break;
 					
 					
-				case DataType.UInt64:
-					result = ParameterDataType.NotSet;
-					break;
 					
 					
 				case DataType.Byte:
@@ -201,12 +191,9 @@ namespace PRIROLOR.Platform.Utility
 					break;
 					
 					
-				case DataType.Decimal:
-					result = ParameterDataType.NotSet;
-					break;
 					
 					
-				case DataType.Single:
+				case DataType.Float:
 					result = ParameterDataType.Single;
 					break;
 					
@@ -234,7 +221,7 @@ namespace PRIROLOR.Platform.Utility
 					break;
 					
 					
-				case DataType.Data:
+				case DataType.Object:
 					result = ParameterDataType.Object;
 					break;
 					
@@ -268,7 +255,7 @@ namespace PRIROLOR.Platform.Utility
 				// NotSet behaves as a wildcard and yields the other type unchanged. DateTimeZone
 				// and NotSet as dataType1 are not matched with an equal partner elsewhere, so
 				// DateTimeZone with DateTimeZone gives Object.
-				case ParameterDataType.NotSet:
+				case ParameterDataType.None:
 					result = dataType2;
 					break;
 					
@@ -421,7 +408,7 @@ namespace PRIROLOR.Platform.Utility
 			if( value == null )
 			{
 				// A null value has no type, so NotSet is returned instead of throwing.
-				return ParameterDataType.NotSet;
+				return ParameterDataType.None;
 			}
 			
 			return DataTypeOfType( value.GetType() );
@@ -440,7 +427,7 @@ namespace PRIROLOR.Platform.Utility
 			if( type == null )
 				throw new ArgumentNullException( "type", "ParameterUtil.DataTypeOfType - a 'type' argument must be specified" );
 				
-			result = ParameterDataType.NotSet;
+			result = ParameterDataType.None;
 			// Decimal is not a primitive in .NET, so the typeDecimal test inside this branch never
 			// matches. Decimal falls to the value-type branch and yields Object. SByte, IntPtr and
 			// similar types yield NotSet.
@@ -500,7 +487,7 @@ namespace PRIROLOR.Platform.Utility
 				}
 				else
 				{
-					result = ParameterDataType.NotSet;
+					result = ParameterDataType.None;
 				}
 			}
 			else if( type.IsEnum )
@@ -3023,7 +3010,7 @@ namespace PRIROLOR.Platform.Utility
 		
 		private static void Parameter_EnsureDefined( object sender, ParameterBeforeChangeEventArgs e )
 		{
-			if( e.Part == ParameterFieldCode.Value )
+			if( e.Part == ParameterChange.Value )
 			{
 				IParameter	parameter;
 				
@@ -3044,7 +3031,7 @@ namespace PRIROLOR.Platform.Utility
 		private static void Parameter_NoValueChange( object sender, ParameterBeforeChangeEventArgs e )
 		{
 			// Both Value and DefaultValue changes are vetoed. All other fields remain changeable.
-			if( ( e.Part == ParameterFieldCode.Value ) || ( e.Part == ParameterFieldCode.DefaultValue ) )
+			if( ( e.Part == ParameterChange.Value ) || ( e.Part == ParameterChange.DefaultValue ) )
 			{
 				IParameter		parameter;
 

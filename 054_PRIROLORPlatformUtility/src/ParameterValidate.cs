@@ -5,9 +5,6 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Xml.Serialization;
-using PRIROLOR.NonUi.DataFlow.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling.Interfaces;
-using PRIROLOR.NonUi.Unit.Interfaces;
 
 #endregion
 
@@ -178,8 +175,8 @@ namespace PRIROLOR.Platform.Utility
 		/// </summary>
 		public virtual void TransferChanges()
 		{
-			// Should we copy everything after all - because of 'ParameterContextMode.CopyAll'?
-			bool copyAll = (this.mode & ParameterContextMode.CopyAll) != 0;
+			// Should we copy everything after all - because of 'ParameterContextMode.Unchanged'?
+			bool copyAll = (this.mode & ParameterContextMode.Unchanged) != 0;
 
 			// Has an actual change been detected?
 			if (!changed && partsChanged == 0 && !copyAll)
@@ -350,7 +347,7 @@ namespace PRIROLOR.Platform.Utility
 		/// <param name="actualParameter">The actual validate parameter</param>
 		/// <param name="validateParameter">The validate parameter to use for validation</param>
 		public ParameterValidate(IValidateContext context, IParameter actualParameter, IParameter validateParameter ) :
-			this( context, actualParameter, validateParameter, ParameterContextMode.CopyProperties)
+			this( context, actualParameter, validateParameter, ParameterContextMode.Copy)
 		{
 		}
 
@@ -387,9 +384,9 @@ namespace PRIROLOR.Platform.Utility
 				throw new System.ArgumentException("When creating an instance of 'ParameterValidate' - the validate parameter must implement 'IParameterValidate'");
 			}
 
-			// At least one of CopyProperties or Follow must be set; for example, a mode of
+			// At least one of Copy or Follow must be set; for example, a mode of
 			// ConvertUnit alone is refused.
-			if ((mode & ParameterContextMode.CopyProperties) == 0 && (mode & ParameterContextMode.Follow) == 0)
+			if ((mode & ParameterContextMode.Copy) == 0 && (mode & ParameterContextMode.Follow) == 0)
 			{
 				throw new ArgumentOutOfRangeException( String.Format("The 'mode' argument of the 'ParameterValidate' constructor must contain 'Copy' or 'Follow' - not: '{0}'", mode.ToString() ) );
 			}
@@ -566,7 +563,7 @@ namespace PRIROLOR.Platform.Utility
 					// These parts have no counterpart to copy into the validate parameter.
 					case ParameterChange.Name:
 					case ParameterChange.Synchronized:
-					case ParameterChange.Culture:
+					case ParameterChange.Text:
 					{
 						// Nothing to copy
 						break;
@@ -610,7 +607,7 @@ namespace PRIROLOR.Platform.Utility
 			}
 
 			// Was this a 'keep in sync'-change?
-			if (eventArgs.Part == ParameterChange.InSync)
+			if (eventArgs.Part == ParameterChange.Synchronized)
 			{
 				// Yes - don't consider this a real change
 				return;

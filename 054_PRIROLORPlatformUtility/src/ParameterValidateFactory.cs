@@ -4,13 +4,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Permissions;
 using System.Xml.Serialization;
-using PRIROLOR.NonUi.Debug;
-using PRIROLOR.NonUi.DataFlow.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling.Interfaces;
-using PRIROLOR.NonUi.Unit.Interfaces;
-using PRIROLOR.NonUi.ErrorHandling;
-using PRIROLOR.NonUi.Unit;
-using PRIROLOR.NonUi.Utility;
 
 #endregion
 

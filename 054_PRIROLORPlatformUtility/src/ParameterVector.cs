@@ -6,7 +6,6 @@ using System.Threading;
 using System.Xml;
 using System.Text;
 
-using PRIROLOR.Platform.Domain;
 
 namespace PRIROLOR.Platform.Utility {
   // *****************************************************
@@ -468,8 +467,8 @@ namespace PRIROLOR.Platform.Utility {
         }
         try {
           // Check access
-          AccessConfiguration access = this.access;
-          if ((access & AccessConfiguration.ChangeValue) == 0) {
+          ParameterAccess access = this.access;
+          if ((access & ParameterAccess.Write) == 0) {
             // Access denied to change UndefinedValue
             throw new InvalidOperationException("Parameter.UndefinedValue - property cannot be changed");
           }
@@ -555,7 +554,7 @@ namespace PRIROLOR.Platform.Utility {
           }
 
           // Check access
-          if ((access & AccessConfiguration.ChangeValue) == 0) {
+          if ((access & ParameterAccess.Write) == 0) {
             // Access denied to change value
             ObjectNoChange("ParameterVector<T>.Value (set)");
           }
@@ -635,7 +634,7 @@ namespace PRIROLOR.Platform.Utility {
         }
         try {
           // Check access
-          if ((access & AccessConfiguration.ChangeValue) == 0) {
+          if ((access & ParameterAccess.Write) == 0) {
             // Access denied to change value
             throw new InvalidOperationException("ParameterVector<T>[int] - property cannot be changed");
           }
@@ -702,7 +701,7 @@ namespace PRIROLOR.Platform.Utility {
         }
         // Check general additional constraints
         if ((constraints != null) &&
-         !constraints.Validate(ParameterConstraintMode.Value, this, value)) {
+         !constraints.Validate(ParameterConstraintMode.Immediate, this, value)) {
           return (false);
         }
         return (true);
@@ -738,7 +737,7 @@ namespace PRIROLOR.Platform.Utility {
         // Check general additional constraints
         if (constraints != null) {
           for (i = 0; i < value.Length; i++) {
-            if (!constraints.Validate(ParameterConstraintMode.Value, this, value[i])) {
+            if (!constraints.Validate(ParameterConstraintMode.Immediate, this, value[i])) {
               return (false);
             }
           }

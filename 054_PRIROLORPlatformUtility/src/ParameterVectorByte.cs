@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 
-using PRIROLOR.Platform.Domain;
 
 namespace PRIROLOR.Platform.Utility {
   // *****************************************************

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Threading;
 
-using PRIROLOR.Platform.Domain;
 
 namespace PRIROLOR.Platform.Utility {
   // *****************************************************
@@ -90,7 +89,7 @@ namespace PRIROLOR.Platform.Utility {
           throw new ArgumentNullException("SetValue", "ParameterVectorObject.Value - value must not be 'null'");
         }
         // Check access
-        if ((access & AccessConfiguration.ChangeValue) == 0) {
+        if ((access & ParameterAccess.Write) == 0) {
           // Access denied to change value
           throw new InvalidOperationException("ParameterVectorObject.SetValue - property cannot be changed");
         }
@@ -143,7 +142,7 @@ namespace PRIROLOR.Platform.Utility {
         // Check general additional constraints
         if (constraints != null) {
           for (i = 0; i < value.Length; i++) {
-            if (!constraints.Validate(ParameterConstraintMode.Value, this, value[i])) {
+            if (!constraints.Validate(ParameterConstraintMode.Immediate, this, value[i])) {
               return (false);
             }
           }

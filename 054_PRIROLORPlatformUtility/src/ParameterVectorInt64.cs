@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 
 using PRIROLOR.Platform;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Unit;
 
 
 namespace PRIROLOR.Platform.Utility

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 
 using PRIROLOR.Platform;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Unit;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -67,7 +66,7 @@ namespace PRIROLOR.Platform.Utility
       try
       {
         if ( value == null ) throw new ArgumentNullException( "SetValue", "ParameterVectorObject.Value - value must not be 'null'" );
-        if ( ( access & AccessMode.WriteAccess ) == 0 )
+        if ( ( access & ParameterAccess.Write ) == 0 )
           throw new InvalidOperationException( "ParameterVectorObject.SetValue - property cannot be changed" );
         // Array input is only allowed for rank-1 parameters.
         if ( Rank != 1 ) throw ErrorUtility.Argument( "value", "{0} - parameter: '{1}' is not a vector, this is required when using 'Array' argument", "ParameterVectorObject.SetValue(Array)", name );
@@ -106,7 +105,7 @@ namespace PRIROLOR.Platform.Utility
           for ( int i = 0; i < value.Length; i++ )
           {
             // Each element is checked on its own in Value mode, with this parameter as context.
-            if ( !constraints.Validate( ParameterConstraintMode.Value, this, value[ i ] ) ) return false;
+            if ( !constraints.Validate( ParameterConstraintMode.Immediate, this, value[ i ] ) ) return false;
           }
         }
         return true;

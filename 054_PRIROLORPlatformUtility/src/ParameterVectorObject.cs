@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 
 using PRIROLOR.Platform;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Unit;
 
 
 namespace PRIROLOR.Platform.Utility
@@ -68,7 +67,7 @@ namespace PRIROLOR.Platform.Utility
         // Checks run inside the lock, so a rejected value leaves the current value untouched and
         // the lock is still released by finally.
         if ( value == null ) throw new ArgumentNullException( "SetValue", "ParameterVectorObject.Value - value must not be 'null'" );
-        if ( ( access & AccessMode.WriteAccess ) == 0 )
+        if ( ( access & ParameterAccess.Write ) == 0 )
           throw new InvalidOperationException( "ParameterVectorObject.SetValue - property cannot be changed" );
         // Only rank-1 parameters can take an Array argument; other ranks are rejected before
         // validation.

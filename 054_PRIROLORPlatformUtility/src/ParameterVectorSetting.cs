@@ -489,7 +489,7 @@ namespace PRIROLOR.Platform.Utility {
 					return false;
 				
 				// The constraint check runs only after the value domain accepts the element.
-				if ( constraints != null && !constraints.Validate( ParameterConstraintMode.Exists, this, value ) )
+				if ( constraints != null && !constraints.Validate( ParameterConstraintMode.Immediate, this, value ) )
 					return false;
 				
 				return true;
@@ -525,7 +525,7 @@ namespace PRIROLOR.Platform.Utility {
 
 				if ( constraints != null ) {
 					for ( int i = 0; i < value.Length ; i++ )
-						if ( !constraints.Validate( ParameterConstraintMode.Exists, this, value[ i ] ) )
+						if ( !constraints.Validate( ParameterConstraintMode.Immediate, this, value[ i ] ) )
 							return false;
 				}
 				return true;
@@ -591,7 +591,7 @@ namespace PRIROLOR.Platform.Utility {
 			
 			try {
 				// The write-access check runs under the write lock, before validation or loading.
-				if ( ( access & Access.WRITE ) == 0 )
+				if ( ( access & ParameterAccess.Write ) == 0 )
 					throw new InvalidOperationException( "ParameterBoolean.Value - property cannot be changed" );
 
 				// This calls Validate(object), which takes the read lock while the write lock is
@@ -621,7 +621,7 @@ namespace PRIROLOR.Platform.Utility {
 				}
 
 				// Recommended but not mandatory: Always call default BeforeChange.
-				if ( validating && OnBeforeChange( ParameterChange.Property, value ) )
+				if ( validating && OnBeforeChange( ParameterChange.Value, value ) )
 					return;
 
 				// The array is stored by reference, not copied; later changes by the caller to the
@@ -641,7 +641,7 @@ namespace PRIROLOR.Platform.Utility {
 
 			// AfterChange is raised after the write lock is released, so handlers may read the
 			// parameter without deadlocking; it is skipped on the early returns above.
-			OnAfterChange( ParameterChange.Property, value );
+			OnAfterChange( ParameterChange.Value, value );
 		}
 
 		/// <summary>

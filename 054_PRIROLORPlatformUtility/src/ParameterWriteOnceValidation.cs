@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.ErrorHandling;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -169,7 +167,7 @@ namespace PRIROLOR.Platform.Utility
             /// </summary>
             internal void ParameterWriteOnceBeforeChange(Object sender, ParameterBeforeChangeEventArgs e)
             {
-                if (e.Part == ParameterChange.PropertyValue)
+                if (e.Part == ParameterChange.Undefined)
                 {
                     IParameter p = (IParameter)sender;
                     // For a property-value change, a parameter that is still undefined is left

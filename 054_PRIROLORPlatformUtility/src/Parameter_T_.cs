@@ -293,9 +293,9 @@ namespace PRIROLOR.Platform.Utility
 			// Raise BeforeChange event
 			if (nbrBeforeChangeEventHandlers > 0)
 			{
-				// Setting changes travel as ParameterChange.Setting, with the specific setting
+				// Setting changes travel as ParameterChange.Extension, with the specific setting
 				// part carried in the args.
-				ParameterBeforeChangeEventArgs	newArgs	= new ParameterSettingBeforeChangeEventArgs(ParameterChange.Setting, newValue, false, part);
+				ParameterBeforeChangeEventArgs	newArgs	= new ParameterSettingBeforeChangeEventArgs(ParameterChange.Extension, newValue, false, part);
 
 				this.OnBeforeChange(newArgs);
 
@@ -373,10 +373,10 @@ namespace PRIROLOR.Platform.Utility
 		{
 			// Test if there are any event handlers
 			if (nbrAfterChangeEventHandlers > 0)
-				OnAfterChange(new ParameterSettingEventArgs(ParameterChange.Setting, part));
+				OnAfterChange(new ParameterSettingEventArgs(ParameterChange.Extension, part));
 
 			else if (attachedParameters != null)
-				UpdateAttachedParameters(new ParameterSettingEventArgs(ParameterChange.Setting, part));
+				UpdateAttachedParameters(new ParameterSettingEventArgs(ParameterChange.Extension, part));
 		}
 
 		/// <summary>
@@ -651,13 +651,13 @@ namespace PRIROLOR.Platform.Utility
 		private void		AttachedParam_AfterChange(object sender, ParameterEventArgs e)
 		{
 			// Only Undefined, Value, Active and Enabled flow back from an attached parameter to
-			// its master. Every other part, including OnCreation, is ignored.
+			// its master. Every other part, including the Synchronized event sent when a handler is added, is ignored.
 			IParameter	attachedParam	= (IParameter)sender;
 
 			switch (e.Part)
 			{
 			case ParameterChange.None:
-			case ParameterChange.Setting:
+			case ParameterChange.Extension:
 			case ParameterChange.Owner:
 			case ParameterChange.Access:
 			case ParameterChange.Unit:
@@ -703,7 +703,7 @@ namespace PRIROLOR.Platform.Utility
 			// Validate(object) must therefore be supported by the master's class.
 			switch (e.Part)
 			{
-			case ParameterChange.Setting:
+			case ParameterChange.Extension:
 
 				break;
 
@@ -775,13 +775,13 @@ namespace PRIROLOR.Platform.Utility
 			// Register event hanlders to tell the attached parameter about changes in this parameter
 			newParam.BeforeChange				+= new ParameterBeforeChangeEventHandler(AttachedParam_BeforeChange);
 			// Hooked only after syncing, so the assignments above do not echo back into the
-			// master. Adding the AfterChange handler fires OnCreation at once, which
+			// master. Adding the AfterChange handler fires Synchronized at once, which
 			// AttachedParam_AfterChange ignores.
 			newParam.AfterChange				+= new ParameterEventHandler(AttachedParam_AfterChange);
 
 			// Raise the AfterChange event (if someone is listening)
 			if (nbrAfterChangeEventHandlers > 0)
-				OnAfterChange(new ParameterAttachedEventArgs(ParameterChange.Attached, ParameterAttachedChange.Add, newParam));
+				OnAfterChange(new ParameterAttachedEventArgs(ParameterChange.AttachedParameters, ParameterAttachedChange.Attach, newParam));
 		}
 		
 		/// <summary>
@@ -795,7 +795,7 @@ namespace PRIROLOR.Platform.Utility
 			ParameterAccess			previousAccess		= attachedParam.Access;
 
 			// Allow parameter to be modified
-			if ((previousAccess & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+			if ((previousAccess & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 				attachedParam.Access = ParameterAccess.ReadWrite;
 
 			// Remove event handlers
@@ -819,7 +819,7 @@ namespace PRIROLOR.Platform.Utility
 
 			// Raise the AfterChange event (if someone is listening)
 			if (nbrAfterChangeEventHandlers > 0)
-				OnAfterChange(new ParameterAttachedEventArgs(ParameterChange.Attached, ParameterAttachedChange.Remove, attachedParam));
+				OnAfterChange(new ParameterAttachedEventArgs(ParameterChange.AttachedParameters, ParameterAttachedChange.Detach, attachedParam));
 		}
 
 		/// <summary>
@@ -852,7 +852,7 @@ namespace PRIROLOR.Platform.Utility
 			// A compatible parameter can still be refused by a BeforeChange handler on the master.
 			if (nbrBeforeChangeEventHandlers > 0)
 			{
-				ParameterBeforeChangeEventArgs	newEvent	= new ParameterAttachedBeforeChangeEventArgs(ParameterChange.Attached, ParameterAttachedChange.Add, attachParam, false);
+				ParameterBeforeChangeEventArgs	newEvent	= new ParameterAttachedBeforeChangeEventArgs(ParameterChange.AttachedParameters, ParameterAttachedChange.Attach, attachParam, false);
 
 				this.OnBeforeChange(newEvent);
 
@@ -870,7 +870,7 @@ namespace PRIROLOR.Platform.Utility
 
 			if (nbrBeforeChangeEventHandlers > 0)
 			{
-				ParameterBeforeChangeEventArgs	newEvent	= new ParameterAttachedBeforeChangeEventArgs(ParameterChange.Attached, ParameterAttachedChange.Remove, attachParam, false);
+				ParameterBeforeChangeEventArgs	newEvent	= new ParameterAttachedBeforeChangeEventArgs(ParameterChange.AttachedParameters, ParameterAttachedChange.Detach, attachParam, false);
 
 				this.OnBeforeChange(newEvent);
 

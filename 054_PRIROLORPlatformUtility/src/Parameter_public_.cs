@@ -626,7 +626,7 @@ namespace PRIROLOR.Platform.Utility
 			OnAfterChange(ParameterChange.ValueDomain);
 			// Both events are raised after access is restored. The ValueDomain event before this
 			// one also copies the localized domain elements into attached parameters.
-			OnAfterChange(ParameterChange.Localize);
+			OnAfterChange(ParameterChange.Text);
 
 			// The result is true on every path that does not throw.
 			return true;
@@ -956,7 +956,7 @@ namespace PRIROLOR.Platform.Utility
 		[Description("Event raised after all parameter property changes")]
 		public virtual event ParameterEventHandler		AfterChange
 		{
-			// A new AfterChange handler is called at once with ParameterChange.OnCreation, so a
+			// A new AfterChange handler is called at once with ParameterChange.Synchronized, so a
 			// subscriber gets an event while subscribing. If that call throws, the handler stays
 			// registered.
 			add
@@ -985,8 +985,8 @@ namespace PRIROLOR.Platform.Utility
 				// Add handler to the collection
 				afterChangeEventHandlers[nbrAfterChangeEventHandlers++] = value;
 
-				// Inform the event handler that the parameter already has a value assigned (a "after set" event with all parameter part changed)
-				OnAfterChangeDirect(value, new ParameterEventArgs(ParameterChange.OnCreation), false);
+				// Inform the event handler that the parameter already has a value assigned (a "keep in sync" event, ParameterChange.Synchronized)
+				OnAfterChangeDirect(value, new ParameterEventArgs(ParameterChange.Synchronized), false);
 
 				// Raise EventChanged event
 				OnEventChanged(ParameterEvent.AfterChange, ParameterEventChange.Add);
@@ -1151,7 +1151,7 @@ namespace PRIROLOR.Platform.Utility
 						ParameterAccess	paramAccess = this.access;
 						// A read-only parameter is opened just long enough to store the new GUID.
 						// Those Access changes raise their own AfterChange events.
-						if ((paramAccess & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+						if ((paramAccess & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 							this.Access = ParameterAccess.ReadWrite;
 
 						this.Id = Guid.NewGuid();
@@ -1187,7 +1187,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Id - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -1195,7 +1195,7 @@ namespace PRIROLOR.Platform.Utility
 						return;
 
 					// Test if event handlers deny the new value
-					if (OnBeforeChange(ParameterChange.ParameterId, value))
+					if (OnBeforeChange(ParameterChange.Id, value))
 						// Cancel the change
 						return;
 
@@ -1208,7 +1208,7 @@ namespace PRIROLOR.Platform.Utility
 				}
 
 				// Raised outside the lock, so handlers may read or write the parameter.
-				OnAfterChange(ParameterChange.ParameterId);
+				OnAfterChange(ParameterChange.Id);
 			}
 		}
 
@@ -1269,7 +1269,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Description - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -1352,7 +1352,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.LocalName - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -1474,7 +1474,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Owner - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -1639,7 +1639,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Adjust - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -1722,7 +1722,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.AlwaysUpdate - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -1766,7 +1766,7 @@ namespace PRIROLOR.Platform.Utility
 			{
 				if (attachedParameters == null)
 				{
-					attachedParameters = new ParameterCollection(ParameterCollectionType.Attached);
+					attachedParameters = new ParameterCollection(ParameterCollectionType.Name);
 
 					// Register event handlers to test when a vector is added/removed from the collection
 					attachedParameters.BeforeAdd	+= new ParameterCollectionBeforeEventHandler(AttachedParameters_BeforeAdd);
@@ -1872,7 +1872,7 @@ namespace PRIROLOR.Platform.Utility
 						throw new ArgumentException("EventScheduler", "Parameter.EventScheduler - value must support the IScheduler interface");
 
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.EventScheduler - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -1991,7 +1991,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Synchronized - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -2081,7 +2081,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Validating - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -2189,7 +2189,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Active - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -2271,7 +2271,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.Enabled - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -2357,7 +2357,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.UserObject - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -2654,7 +2654,7 @@ namespace PRIROLOR.Platform.Utility
 					}
 
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.ValueDomain - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -3692,7 +3692,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.FormatOutput - property cannot be changed");
 
 					// Make sure that the specification isn't null
@@ -3780,7 +3780,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.FormatInput - property cannot be changed");
 
 					// Make sure that the specification isn't null
@@ -3869,7 +3869,7 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// Make sure the parameter isn't locked
-					if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+					if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 						throw new InvalidOperationException("Parameter.UnitOutput - property cannot be changed");
 
 					// Test if 'value' equals current value
@@ -4239,7 +4239,7 @@ namespace PRIROLOR.Platform.Utility
 					ObjectDisposed("ValueDomain");
 
 				// Make sure the parameter isn't locked
-				if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+				if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 					throw new InvalidOperationException("Parameter.AddValidation - parameter cannot be changed");
 
 				// Test if event handlers deny the new value
@@ -4287,7 +4287,7 @@ namespace PRIROLOR.Platform.Utility
 					ObjectDisposed("ValueDomain");
 
 				// Make sure the parameter isn't locked
-				if ((this.access & (ParameterAccess.Write | ParameterAccess.Modify)) == 0)
+				if ((this.access & (ParameterAccess.Write | ParameterAccess.WriteNoValue)) == 0)
 					throw new InvalidOperationException("Parameter.ReplaceValidation - parameter cannot be changed");
 
 				// Test if event handlers deny the new value
@@ -4460,7 +4460,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					for (i = 0; i < length; i++)
 					{
-						if (!constraints.Validate(ParameterConstraintMode.OnAssignment, this, value.GetValue(i)))
+						if (!constraints.Validate(ParameterConstraintMode.Immediate, this, value.GetValue(i)))
 							return false;
 					}
 				}

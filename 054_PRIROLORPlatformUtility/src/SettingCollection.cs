@@ -12,7 +12,7 @@ namespace PRIROLOR.Platform.Utility
 	/// <seealso cref="ISettingCollection"/>
 	[ComVisible(false)]
 	[Serializable]
-	public class SettingCollection : ParameterCollection, ISettingCollection
+	public class SettingCollection : ParameterCollection, ISettingCollection, ISettingReadonlyCollection
 	{
 		#region Local Variables
 		/// <summary>
@@ -170,7 +170,7 @@ namespace PRIROLOR.Platform.Utility
 
 		#region Constructors
 		public SettingCollection()
-			: base(ParameterCollectionType.NonEditing)
+			: base(ParameterCollectionType.Name)
 		{
 		}
 

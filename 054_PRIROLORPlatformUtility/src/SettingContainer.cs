@@ -266,7 +266,7 @@ namespace PRIROLOR.Platform.Utility
 			{
 				ObjectDisposed("InternalSetSavedNames");
 			}
-			if (settingType == SettingType.NotSetting)
+			if (settingType == SettingType.None)
 			{
 				NotSetting("InternalSetSavedNames");
 			}
@@ -319,7 +319,7 @@ namespace PRIROLOR.Platform.Utility
 			{
 				ObjectDisposed("SetIsDirty");
 			}
-			if (settingType == SettingType.NotSetting)
+			if (settingType == SettingType.None)
 			{
 				NotSetting("SetIsDirty");
 			}
@@ -342,7 +342,7 @@ namespace PRIROLOR.Platform.Utility
 					return;
 				}
 				// OnBeforeChange may re-entrantly modify value field.
-				if (OnBeforeChange(ParameterSettingChange.SettingIsDirty, value))
+				if (OnBeforeChange(ParameterSettingChange.IsDirty, value))
 				{
 					return; // cancelled
 				}
@@ -382,7 +382,7 @@ namespace PRIROLOR.Platform.Utility
 			// OnAfterChange and propagation run after the lock is released. A contained container
 			// passes the new state to its parent's IsDirty, and a top-level one reports it to
 			// settingsService.
-			OnAfterChange(ParameterSettingChange.SettingIsDirty);
+			OnAfterChange(ParameterSettingChange.IsDirty);
 			if (isContained)
 			{
 				settingContainer.IsDirty = changed;

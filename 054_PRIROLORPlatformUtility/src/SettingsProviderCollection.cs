@@ -177,16 +177,16 @@ namespace PRIROLOR.Platform.Utility {
             /// <include file='doc\SettingsProviderCollection.uex' path='docs/doc[@for="SettingsProviderCollection.SettingsProviderEnumerator.MoveNext"]/*' />
             public bool MoveNext(){
                 //--this indicates the end of the enumeration
-                if ((posType == SettingType.Combined) && 
-                    (posSource == SettingSource.External)) {
+                if ((posType == SettingType.Last) && 
+                    (posSource == SettingSource.Last)) {
                         return false;
                 }
 
                 //--This skips the 'None' posType on the first iteration through
                 if (posType == SettingType.None){
-                    // The walk starts at Media; provider pairs whose type or source fall outside
-                    // the range Media..Combined and File..External are never yielded.
-                    posType = SettingType.Media;
+                    // The walk starts at Domain; provider pairs whose type or source fall outside
+                    // the range Domain..Last and Project..Last are never yielded.
+                    posType = SettingType.Domain;
                 }
 
                 bool finished = false;
@@ -195,16 +195,16 @@ namespace PRIROLOR.Platform.Utility {
                 //  so we need to skip past the next one and keep going, while still guaranteeing
                 //  proper ordering of the return values.
                 while(!finished) {
-                    if (posSource == SettingSource.External){
+                    if (posSource == SettingSource.Last){
                         // We've read all of the sources, now advance to the 
                         //  next settingType
                         posType = (SettingType) ((int)posType << 1);
-                        posSource = SettingSource.File;
+                        posSource = SettingSource.Project;
                     }
                     else if (posSource == SettingSource.None){
                         //--This skips the 'None' posType on the first iteration through
                         //  This should never be executed more than once.
-                        posSource = SettingSource.File;
+                        posSource = SettingSource.Project;
                     }
                     else{
                         // move to the next required source
@@ -218,8 +218,8 @@ namespace PRIROLOR.Platform.Utility {
                     
                     //--check to see if we're at the end of the provider list;
                     //  this will cause the loop to exit and return 'false'
-                    finished = (posType == SettingType.Combined) &&
-                        (posSource == SettingSource.External);
+                    finished = (posType == SettingType.Last) &&
+                        (posSource == SettingSource.Last);
                 }
 
                 return !finished;

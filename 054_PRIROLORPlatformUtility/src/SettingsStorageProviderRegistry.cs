@@ -463,7 +463,7 @@ namespace PRIROLOR.Platform.Utility
 					return;
 				}
 				// The service may refuse the change; the old key then stays in place.
-				if (settingsService.RaiseBeforeChange(SettingAction.PropertyChanged, this) == false)
+				if (settingsService.RaiseBeforeChange(SettingAction.None, this) == false)
 				{
 					return;
 				}
@@ -486,7 +486,7 @@ namespace PRIROLOR.Platform.Utility
 				currentVersion = SettingsStorageSupport.StringToVersion(loadedVersion);
 				// Reset so the version value is written into the new key on the next Save.
 				topRegistryKeySaved = false;
-				settingsService.RaiseAfterChange(SettingAction.PropertyChanged, this);
+				settingsService.RaiseAfterChange(SettingAction.None, this);
 			}
 		}
 		#endregion // Public SettingsStorageProviderRegistry properties

@@ -8,9 +8,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Globalization;
 
-using PRIROLOR.Platform.Utility.DotNETExtensions.Data;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Xml;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Reflection;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 
@@ -292,7 +290,7 @@ namespace PRIROLOR.Platform.Utility
 					{
 					// Assigning a document can be vetoed by the service. A veto returns here
 					// without changing any state. A null assignment is never vetoed.
-					if(!this.settingsService.RaiseBeforeChange(SettingAction.Read, this))
+					if(!this.settingsService.RaiseBeforeChange(SettingAction.Load, this))
 						{
 						return;
 						}
@@ -343,7 +341,7 @@ namespace PRIROLOR.Platform.Utility
 
 					// event
 
-					this.settingsService.RaiseAfterChange(SettingAction.Read, this);
+					this.settingsService.RaiseAfterChange(SettingAction.Load, this);
 					}
 				}
 			}
@@ -363,7 +361,7 @@ namespace PRIROLOR.Platform.Utility
 
 				if(value != null)
 					{
-					if(!this.settingsService.RaiseBeforeChange(SettingAction.Read, this))
+					if(!this.settingsService.RaiseBeforeChange(SettingAction.Load, this))
 						{
 						return;
 						}
@@ -410,7 +408,7 @@ namespace PRIROLOR.Platform.Utility
 
 					// event
 
-					this.settingsService.RaiseAfterChange(SettingAction.Read, this);
+					this.settingsService.RaiseAfterChange(SettingAction.Load, this);
 					}
 				}
 			}

@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using PRIROLOR.Core.LibraryExplorer;
-using PRIROLOR.Core.Localization;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -719,7 +717,7 @@ namespace PRIROLOR.Platform.Utility
 				valueType = ParameterUtil.typeInt64;
 				value = ( (TimeSpan)value ).Ticks;
 			}
-			else if ( setting.DataType == ParameterDataType.Real32 || setting.DataType == ParameterDataType.Real64 )
+			else if ( setting.DataType == ParameterDataType.Single || setting.DataType == ParameterDataType.Double )
 			{
 				// The "R" round-trip format writes enough digits that the float or double parses
 				// back to the same value.

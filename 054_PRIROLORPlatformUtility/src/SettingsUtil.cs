@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using PRIROLOR.Core.LibraryExplorer;
-using PRIROLOR.Core.Localization;
 using System.Collections;
 
 namespace PRIROLOR.Platform.Utility
@@ -32,20 +30,20 @@ namespace PRIROLOR.Platform.Utility
 			SettingSource result = SettingSource.None;
 			switch ( settingType )
 			{
-				case SettingType.Global:
-					result = SettingSource.Global;
+				case SettingType.Background:
+					result = SettingSource.Machine;
 					break;
-				case SettingType.Application:
-					result = SettingSource.Generator;
+				case SettingType.Behaviour:
+					result = SettingSource.Application;
 					break;
-				case SettingType.User:
-					result = SettingSource.Global;
+				case SettingType.Preferences:
+					result = SettingSource.Machine;
 					break;
-				case SettingType.Workspace:
-					result = SettingSource.Repository;
+				case SettingType.GUI:
+					result = SettingSource.Template;
 					break;
-				case SettingType.Project:
-					result = SettingSource.Solution;
+				case SettingType.Domain:
+					result = SettingSource.Project;
 					break;
 				default:
 					break;

@@ -92,9 +92,9 @@ namespace PRIROLOR.Platform.Utility
 		/// <returns></returns>
 		public override bool Validate(ParameterConstraintMode mode, IParameter param, object value)
 		{
-			// ParameterConstraintMode.All always runs the check. Any other mode runs only when it
+			// ParameterConstraintMode.Transaction always runs the check. Any other mode runs only when it
 			// matches this constraint's mode.
-			if (mode != ParameterConstraintMode.All && this.mode != mode)
+			if (mode != ParameterConstraintMode.Transaction && this.mode != mode)
 				return true;
 
 			// This throws if any of the three parameters is missing, so the Undefined checks below
@@ -148,9 +148,9 @@ namespace PRIROLOR.Platform.Utility
 			bool integralSum =  ParameterUtil.IsIntegralDataType(firstParameter.DataType) && ParameterUtil.IsIntegralDataType(secondParameter.DataType)  && ParameterUtil.IsIntegralDataType(sumParameter.DataType);
 			// This is true for any mix of DateTime and TimeSpan operands. The valid pairings are
 			// worked out below.
-			bool dateTimeAndTimeSpanSum = ((firstParameter.DataType == ParameterDataType.TYPE_DATETIME || firstParameter.DataType == ParameterDataType.TYPE_TIMESPAN) &&
-				(secondParameter.DataType == ParameterDataType.TYPE_DATETIME || secondParameter.DataType == ParameterDataType.TYPE_TIMESPAN) &&
-				(sumParameter.DataType == ParameterDataType.TYPE_DATETIME || sumParameter.DataType == ParameterDataType.TYPE_TIMESPAN));
+			bool dateTimeAndTimeSpanSum = ((firstParameter.DataType == ParameterDataType.DateTime || firstParameter.DataType == ParameterDataType.TimeSpan) &&
+				(secondParameter.DataType == ParameterDataType.DateTime || secondParameter.DataType == ParameterDataType.TimeSpan) &&
+				(sumParameter.DataType == ParameterDataType.DateTime || sumParameter.DataType == ParameterDataType.TimeSpan));
 
 			// This flag is set whenever the types cannot be added, and once set it makes Validate
 			// throw instead of returning false.
@@ -183,11 +183,11 @@ namespace PRIROLOR.Platform.Utility
 			}
 			else if(dateTimeAndTimeSpanSum)
 			{
-				if(firstParameter.DataType == ParameterDataType.TYPE_DATETIME)
+				if(firstParameter.DataType == ParameterDataType.DateTime)
 				{
 					// Only DateTime + TimeSpan = DateTime is accepted when the first operand is a
 					// DateTime. DateTime + DateTime and any TimeSpan result throw.
-					if(secondParameter.DataType == ParameterDataType.TYPE_TIMESPAN && sumParameter.DataType == ParameterDataType.TYPE_DATETIME)
+					if(secondParameter.DataType == ParameterDataType.TimeSpan && sumParameter.DataType == ParameterDataType.DateTime)
 					{
 						DateTime firstDateTime = ParameterUtil.ValueToDateTime(firstParameterValue);
 						TimeSpan firstTimeSpan = ParameterUtil.ValueToTimeSpan(secondParameterValue);
@@ -205,13 +205,13 @@ namespace PRIROLOR.Platform.Utility
 						mixedIntegralAndFloatingPointSum = true;
 					}
 				}
-				else if(firstParameter.DataType == ParameterDataType.TYPE_TIMESPAN)
+				else if(firstParameter.DataType == ParameterDataType.TimeSpan)
 				{
 					// TimeSpan + DateTime is accepted in that order too, and is checked as the
 					// date plus the span.
-					if(secondParameter.DataType == ParameterDataType.TYPE_DATETIME)// first timespan, second datetime
+					if(secondParameter.DataType == ParameterDataType.DateTime)// first timespan, second datetime
 					{
-						if(sumParameter.DataType == ParameterDataType.TYPE_DATETIME)
+						if(sumParameter.DataType == ParameterDataType.DateTime)
 						{
 							TimeSpan firstTimeSpan = ParameterUtil.ValueToTimeSpan(firstParameterValue);
 							DateTime secondDateTime = ParameterUtil.ValueToDateTime(secondParameterValue);
@@ -231,7 +231,7 @@ namespace PRIROLOR.Platform.Utility
 					{
 						// TimeSpan + TimeSpan has to give a TimeSpan. For example, 1:30 + 0:45 has
 						// to equal 2:15.
-						if(sumParameter.DataType == ParameterDataType.TYPE_TIMESPAN)
+						if(sumParameter.DataType == ParameterDataType.TimeSpan)
 						{
 							TimeSpan firstTimeSpan = ParameterUtil.ValueToTimeSpan(firstParameterValue);
 							TimeSpan secondTimeSpan = ParameterUtil.ValueToTimeSpan(secondParameterValue);
@@ -335,8 +335,8 @@ namespace PRIROLOR.Platform.Utility
 					ParameterDataType dataType = value.DataType;
 					if( ! ParameterUtil.IsIntegralDataType(dataType) && 
 						! ParameterUtil.IsFloatingPointDataType(dataType) &&
-						dataType != ParameterDataType.TYPE_DATETIME &&
-						dataType != ParameterDataType.TYPE_TIMESPAN )
+						dataType != ParameterDataType.DateTime &&
+						dataType != ParameterDataType.TimeSpan )
 					{
 						throw new System.ArgumentException("SumConstraint.FirstParameter - Parameters used with 'SumConstraint' must be numeric, a DateTime, or a TimeSpan");
 					}	
@@ -380,8 +380,8 @@ namespace PRIROLOR.Platform.Utility
 					ParameterDataType dataType = value.DataType;
 					if( ! ParameterUtil.IsIntegralDataType(dataType) && 
 						! ParameterUtil.IsFloatingPointDataType(dataType) &&
-						dataType != ParameterDataType.TYPE_DATETIME &&
-						dataType != ParameterDataType.TYPE_TIMESPAN )
+						dataType != ParameterDataType.DateTime &&
+						dataType != ParameterDataType.TimeSpan )
 					{
 						throw new System.ArgumentException("SumConstraint.FirstParameter - Parameters used with 'SumConstraint' must be numeric, a DateTime, or a TimeSpan");
 					}	
@@ -423,8 +423,8 @@ namespace PRIROLOR.Platform.Utility
 					ParameterDataType dataType = value.DataType;
 					if( ! ParameterUtil.IsIntegralDataType(dataType) && 
 						! ParameterUtil.IsFloatingPointDataType(dataType) &&
-						dataType != ParameterDataType.TYPE_DATETIME &&
-						dataType != ParameterDataType.TYPE_TIMESPAN )
+						dataType != ParameterDataType.DateTime &&
+						dataType != ParameterDataType.TimeSpan )
 					{
 						throw new System.ArgumentException("SumConstraint.FirstParameter - Parameters used with 'SumConstraint' must be numeric, a DateTime, or a TimeSpan");
 					}	

@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Platform.DataFormat;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 
@@ -14,7 +13,7 @@ namespace PRIROLOR.Platform.Utility
 	internal abstract class TimeHistoryRecord :
 		ITimeHistoryRecord,
 		ICloneable,
-		ISerializable,
+		System.Runtime.Serialization.ISerializable,
 		IBKXmlSerializable
 	{
 		// Summary:
@@ -168,12 +167,12 @@ namespace PRIROLOR.Platform.Utility
 			// The XML reader constructor reads elements in sequence. The order Version,
 			// DateTimeZone, Undefined, DataBreak, Valid must stay the same as the reading order,
 			// and derived classes append their own elements after these.
-			xmlTextWriter.WriteElement("Version", version);
-			xmlTextWriter.WriteElementWithKnownType("DateTimeZone", ParameterUtil.typeDateTimeZone,
+			BKXmlSerializationUtil.WriteElement(xmlTextWriter, "Version", version);
+			BKXmlSerializationUtil.WriteElementWithKnownType(xmlTextWriter, "DateTimeZone", ParameterUtil.typeDateTimeZone,
 				dateTimeZone);
-			xmlTextWriter.WriteElement("Undefined", undefined);
-			xmlTextWriter.WriteElement("DataBreak", dataBreak);
-			xmlTextWriter.WriteElement("Valid", valid);
+			BKXmlSerializationUtil.WriteElement(xmlTextWriter, "Undefined", undefined);
+			BKXmlSerializationUtil.WriteElement(xmlTextWriter, "DataBreak", dataBreak);
+			BKXmlSerializationUtil.WriteElement(xmlTextWriter, "Valid", valid);
 		}
 		#endregion
 
@@ -257,7 +256,7 @@ namespace PRIROLOR.Platform.Utility
 				// See if we are currently allowing validation
 				if (param.Validating) {
 					// We are validating
-					if (OnChanging(ParameterTimeHistoryChange.DataBreak, (bool) value))
+					if (OnChanging(ParameterTimeHistoryChange.EntryDataBreak, (bool) value))
 						// The change is blocked
 						return;
 				}
@@ -266,7 +265,7 @@ namespace PRIROLOR.Platform.Utility
 				dataBreak = value;
 
 				// We want to notify the world that this part has changed
-				OnChanged(ParameterTimeHistoryChange.DataBreak);
+				OnChanged(ParameterTimeHistoryChange.EntryDataBreak);
 			}
 		}
 
@@ -298,7 +297,7 @@ namespace PRIROLOR.Platform.Utility
 				// See if the time is not set
 				if (null == dateTimeZone)
 					// Set it to its default
-					dateTimeZone = DateTime.MinValue;
+					dateTimeZone = (DateTimeZone)DateTime.MinValue;
 
 				// Return time
 				return dateTimeZone;
@@ -344,7 +343,7 @@ namespace PRIROLOR.Platform.Utility
 				// See if we are currently allowing validation
 				if (param.Validating) {
 					// We are validating
-					if (OnChanging(ParameterTimeHistoryChange.Undefined, (bool) value))
+					if (OnChanging(ParameterTimeHistoryChange.EntryUndefined, (bool) value))
 						// The change is blocked
 						return;
 				}
@@ -353,7 +352,7 @@ namespace PRIROLOR.Platform.Utility
 				undefined = value;
 
 				// We want to notify the world that this part has changed
-				OnChanged(ParameterTimeHistoryChange.Undefined);
+				OnChanged(ParameterTimeHistoryChange.EntryUndefined);
 			}
 		}
 
@@ -384,7 +383,7 @@ namespace PRIROLOR.Platform.Utility
 				// See if we are currently allowing validation
 				if (param.Validating) {
 					// We are validating
-					if (OnChanging(ParameterTimeHistoryChange.UserData, value))
+					if (OnChanging(ParameterTimeHistoryChange.EntryUserObject, value))
 						// The change is blocked
 						return;
 				}
@@ -393,7 +392,7 @@ namespace PRIROLOR.Platform.Utility
 				userObject = value;
 
 				// We want to notify the world that this part has changed
-				OnChanged(ParameterTimeHistoryChange.UserData);
+				OnChanged(ParameterTimeHistoryChange.EntryUserObject);
 			}
 		}
 
@@ -902,7 +901,7 @@ namespace PRIROLOR.Platform.Utility
 			// See if we are currently allowing validation
 			if (param.Validating) {
 				// We are validating
-				if (OnChanging(ParameterTimeHistoryChange.Time, (System.Object) value))
+				if (OnChanging(ParameterTimeHistoryChange.EntryTime, (System.Object) value))
 					// Validation has failed
 					return;
 			}
@@ -926,7 +925,7 @@ namespace PRIROLOR.Platform.Utility
 			}
 
 			// We want to notify the world that the time has changed
-			OnChanged(ParameterTimeHistoryChange.Time);
+			OnChanged(ParameterTimeHistoryChange.EntryTime);
 
 			// See if the entry was the first entry
 			if (null != startTime)
@@ -1056,7 +1055,7 @@ namespace PRIROLOR.Platform.Utility
 		//		BKXmlTextReader that contains the serialized object data 
 		public TimeHistoryRecord(BKXmlTextReader xmlReader) {
 			// Check the Version number
-			string versionS = xmlReader.ReadElementString("Version");
+			string versionS = BKXmlSerializationUtil.ReadElementString(xmlReader, "Version");
 			// The version is compared by value, since string == compares contents. Any version
 			// other than "1" throws SerializationException.
 			if ("1" == versionS) {
@@ -1064,13 +1063,13 @@ namespace PRIROLOR.Platform.Utility
 				param = null;
 
 				// Extract the serialized info
-				dateTimeZone = (DateTimeZone) xmlReader.ReadElementWithKnownType("DateTimeZone", ParameterUtil.typeDateTimeZone);
+				dateTimeZone = (DateTimeZone) BKXmlSerializationUtil.ReadElementWithKnownType(xmlReader, "DateTimeZone", ParameterUtil.typeDateTimeZone);
 				// These reads must follow the order the elements were written in BKXmlSerialize.
-				undefined = xmlReader.ReadElementBoolean("Undefined");
-				dataBreak = xmlReader.ReadElementBoolean("DataBreak");
+				undefined = BKXmlSerializationUtil.ReadElementBoolean(xmlReader, "Undefined");
+				dataBreak = BKXmlSerializationUtil.ReadElementBoolean(xmlReader, "DataBreak");
 				// The record is left without a parameter and with an index of -1, the same as
 				// after .NET deserialization.
-				valid = xmlReader.ReadElementBoolean("Valid");
+				valid = BKXmlSerializationUtil.ReadElementBoolean(xmlReader, "Valid");
 
 				// Set internal index to that not belonging to a parameter
 				indexInternal = -1;
@@ -1206,7 +1205,7 @@ namespace PRIROLOR.Platform.Utility
 				return;
 
 			// Create change event argument
-			ParameterTimeHistoryEventArgs eventArgs = new ParameterTimeHistoryEventArgs((ParameterChange) ParameterChange.ChangeAll, part, param.GetUserIndex(indexInternal), 0);
+			ParameterTimeHistoryEventArgs eventArgs = new ParameterTimeHistoryEventArgs((ParameterChange) ParameterChange.None, part, param.GetUserIndex(indexInternal), 0);
 
 			// Before allowing the derived classes the opportunity to process the event, let the parameter
 			// process the event
@@ -1279,7 +1278,7 @@ namespace PRIROLOR.Platform.Utility
 			base.BKXmlSerialize(xmlTextWriter);
 
 			// Add local member value
-			xmlTextWriter.WriteElement("Value", val);
+			BKXmlSerializationUtil.WriteElement(xmlTextWriter, "Value", val);
 		}
 		#endregion
 
@@ -1406,7 +1405,7 @@ namespace PRIROLOR.Platform.Utility
 			CheckValid();
 
 			// See if the parameter can be written to
-			if (0 == ((int) param.Access & (int) Access.Write))
+			if (0 == ((int) param.Access & (int) ParameterAccess.Write))
 				// Cannot set
 				throw new System.InvalidOperationException("TimeHistoryRecordBoolean.Value - property cannot be changed");
 
@@ -1436,7 +1435,7 @@ namespace PRIROLOR.Platform.Utility
 			// See if we are currently allowing validation
 			if (param.Validating && !param.ignoreEvents) {
 				// We are validating
-				if (OnChanging(ParameterTimeHistoryChange.Value, value))
+				if (OnChanging(ParameterTimeHistoryChange.EntryValue, value))
 					// The change was cancelled
 					return;
 
@@ -1445,7 +1444,7 @@ namespace PRIROLOR.Platform.Utility
 				// The last entry raises an additional parameter-level veto for LastRecordValue,
 				// and only while validating with events enabled. A cancelled change returns
 				// silently, while a value that fails Validate throws.
-				if (recordChange && ((Parameter) param).OnBeforeChange(ParameterChange.LastRecordValue, value))
+				if (recordChange && ((Parameter) param).OnBeforeChange(ParameterChange.Value, value))
 					// The change was cancelled
 					return;
 			}
@@ -1459,11 +1458,11 @@ namespace PRIROLOR.Platform.Utility
 			// Check for value changed event to send
 			if (!param.ignoreEvents) {
 				// Call event
-				OnChanged(ParameterTimeHistoryChange.Value);
+				OnChanged(ParameterTimeHistoryChange.EntryValue);
 
 				// Change parameter object's 'LastRecordValue'
 				if (recordChange)
-					param.OnAfterChange(ParameterChange.LastRecordValue, value);
+					param.OnAfterChange(ParameterChange.Value, value);
 			}
 		}
 		# endregion
@@ -1546,7 +1545,7 @@ namespace PRIROLOR.Platform.Utility
 		public TimeHistoryRecordBoolean(BKXmlTextReader xmlReader)
 			: base(xmlReader) {
 			// Extract local serialized info
-			val = xmlReader.ReadElementBoolean("Value");
+			val = BKXmlSerializationUtil.ReadElementBoolean(xmlReader, "Value");
 		}
 		#endregion
 

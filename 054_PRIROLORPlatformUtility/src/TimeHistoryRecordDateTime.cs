@@ -141,10 +141,10 @@ namespace PRIROLOR.Platform.Utility
             {
                 // A true result from the changing handler cancels the write; val and undefined
                 // stay as they were.
-                if (OnChanging(ParameterTimeHistoryChange.TimeHistoryValues, value))
+                if (OnChanging(ParameterTimeHistoryChange.EntryValue, value))
                     return;
                 changeTip = (param.GetUserIndex(indexInternal) == (param.NumberEntries - 1));
-                if (changeTip && ((Parameter)param).OnBeforeChange(ParameterChange.TimeHistoryValuesTip, value))
+                if (changeTip && ((Parameter)param).OnBeforeChange(ParameterChange.Value, value))
                     return;
             }
 
@@ -156,11 +156,11 @@ namespace PRIROLOR.Platform.Utility
             // call amount we have changed
             if (!param.ignoreEvents)
             {
-                OnChanged(ParameterTimeHistoryChange.TimeHistoryValues);
+                OnChanged(ParameterTimeHistoryChange.EntryValue);
 
                 // finally we might need to make the change callbacks
                 if (changeTip)
-                    param.OnAfterChange(ParameterChange.TimeHistoryValuesTip, value);
+                    param.OnAfterChange(ParameterChange.Value, value);
             }
         }
 

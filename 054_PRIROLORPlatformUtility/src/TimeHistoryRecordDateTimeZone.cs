@@ -151,11 +151,11 @@ namespace PRIROLOR.Platform.Utility
             if (param.Validating && !param.ignoreEvents)
             {
                 // A true result from the changing handler cancels the write; val stays untouched.
-                if (OnChanging(ParameterTimeHistoryChange.TimeHistoryValues, value))
+                if (OnChanging(ParameterTimeHistoryChange.EntryValue, value))
                     return;
                 // True only when this record is the last user-visible entry, the tip.
                 changeTip = (param.GetUserIndex(indexInternal) == (param.NumberEntries - 1));
-                if (changeTip && ((Parameter)param).OnBeforeChange(ParameterChange.TimeHistoryValuesTip, value))
+                if (changeTip && ((Parameter)param).OnBeforeChange(ParameterChange.Value, value))
                     return;
             }
 
@@ -179,11 +179,11 @@ namespace PRIROLOR.Platform.Utility
             // call amount we have changed
             if (!param.ignoreEvents)
             {
-                OnChanged(ParameterTimeHistoryChange.TimeHistoryValues);
+                OnChanged(ParameterTimeHistoryChange.EntryValue);
 
                 // finally we might need to make the change callbacks
                 if (changeTip)
-                    param.OnAfterChange(ParameterChange.TimeHistoryValuesTip, value);
+                    param.OnAfterChange(ParameterChange.Value, value);
             }
         }
 

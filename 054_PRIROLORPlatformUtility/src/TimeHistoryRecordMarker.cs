@@ -263,7 +263,7 @@ namespace PRIROLOR.Platform.Utility
             // OnChanging or OnBeforeChange cancels the change with nothing altered.
             if (param.Validating && !param.ignoreEvents)
             {
-                if (OnChanging(ParameterTimeHistoryChange.Value, value))
+                if (OnChanging(ParameterTimeHistoryChange.EntryValue, value))
                     return;
 
                 // check if is last entry in TimeHistory
@@ -310,7 +310,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 // The record event is raised before the parameter event, and both are skipped when
                 // the parameter is suppressing events.
-                OnChanged(ParameterTimeHistoryChange.Value);
+                OnChanged(ParameterTimeHistoryChange.EntryValue);
                 if (paramChangedDone)
                     param.OnAfterChange(ParameterChange.Value, value);
             }

@@ -147,7 +147,7 @@ namespace PRIROLOR.Platform.Utility
             // leaves the value untouched.
             if (param.Validating && !param.ignoreEvents)
             {
-                if (OnChanging(ParameterTimeHistoryChange.Value, value))
+                if (OnChanging(ParameterTimeHistoryChange.EntryValue, value))
                     return;
 
                 // check if is last entry in TimeHistory
@@ -166,7 +166,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 // The record event is raised before the parameter event, and neither is raised
                 // while the parameter suppresses events.
-                OnChanged(ParameterTimeHistoryChange.Value);
+                OnChanged(ParameterTimeHistoryChange.EntryValue);
                 if (paramChangedDone)
                     param.OnAfterChange(ParameterChange.Value, value);
             }

@@ -146,7 +146,7 @@ namespace PRIROLOR.Platform.Utility
             // leaves the record untouched.
             if (param.Validating && !param.ignoreEvents)
             {
-                if (OnChanging(ParameterTimeHistoryChange.Value, value))
+                if (OnChanging(ParameterTimeHistoryChange.EntryValue, value))
                     return;
 
                 // check if is last entry in TimeHistory
@@ -165,7 +165,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 // The record event is raised before the parameter event, and both are skipped
                 // while the parameter suppresses events.
-                OnChanged(ParameterTimeHistoryChange.Value);
+                OnChanged(ParameterTimeHistoryChange.EntryValue);
                 if (paramChangedDone)
                     param.OnAfterChange(ParameterChange.Value, value);
             }

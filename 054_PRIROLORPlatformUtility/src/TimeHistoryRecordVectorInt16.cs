@@ -171,7 +171,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 // Watchers can cancel the change: a true return from OnChanging or OnBeforeChange
                 // leaves the array untouched.
-                if (OnChanging(ParameterTimeHistoryChange.Value, value))
+                if (OnChanging(ParameterTimeHistoryChange.EntryValue, value))
                     return;
 
                 // check if is last entry in TimeHistory
@@ -207,7 +207,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 // The record event is raised before the parameter event, and both are skipped
                 // while the parameter suppresses events.
-                OnChanged(ParameterTimeHistoryChange.Value);
+                OnChanged(ParameterTimeHistoryChange.EntryValue);
                 if (paramChangedDone)
                     param.OnAfterChange(ParameterChange.Value, value);
             }

@@ -4,9 +4,6 @@ using System.Data;
 using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.Platform.DateTime;
-using PRIROLOR.Platform.SigProc;
-using PRIROLOR.Platform.DataUtil;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -196,14 +193,14 @@ namespace PRIROLOR.Platform.Utility
             {
                 // A true result from the changing handler cancels the update before anything is
                 // stored.
-                if (this.OnChanging(ParameterTimeHistoryChange.Value, value))
+                if (this.OnChanging(ParameterTimeHistoryChange.EntryValue, value))
                 {
                     return;
                 }
 
                 // If this time History record is the last time history record in the array of records then call the Parameter OnChange event
                 propertyEventCalled = param.GetUserIndex(indexInternal) == (param.NumberEntries - 1);
-                if (propertyEventCalled && param.OnBeforeChange(ParameterChange.UpdatedAfterUndefined, value)) { return; }
+                if (propertyEventCalled && param.OnBeforeChange(ParameterChange.Value, value)) { return; }
             }
 
             // Update value without copying if possible.
@@ -228,12 +225,12 @@ namespace PRIROLOR.Platform.Utility
             // Call parameter post-change events
             if (!param.ignoreEvents)
             {
-                OnChanged(ParameterTimeHistoryChange.Value); // notify any time history event consumers of parameter value change
+                OnChanged(ParameterTimeHistoryChange.EntryValue); // notify any time history event consumers of parameter value change
                 // The parameter's after-change event fires only when its before-change event fired
                 // for this same update.
                 if (propertyEventCalled)
                 {
-                    param.OnAfterChange(ParameterChange.UpdatedAfterUndefined, value);
+                    param.OnAfterChange(ParameterChange.Value, value);
                 }
             }
         }

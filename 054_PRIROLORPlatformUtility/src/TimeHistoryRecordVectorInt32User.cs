@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.Platform.DateTime;
-using PRIROLOR.Platform.SigProc;
-using PRIROLOR.Platform.DataUtil;
 
 namespace PRIROLOR.Platform.Utility
 {

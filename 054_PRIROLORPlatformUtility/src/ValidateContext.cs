@@ -396,8 +396,8 @@ namespace PRIROLOR.Platform.Utility
 			owner = null;
 			// Both collections are SelfValidating. Parameters holds the wrappers, and
 			// changedParameters holds the subset reported through AddChanged.
-			parameters = new ParameterCollection(ParameterCollectionType.SelfValidating);
-			changedParameters = new ParameterCollection(ParameterCollectionType.SelfValidating);
+			parameters = new ParameterCollection(ParameterCollectionType.Name);
+			changedParameters = new ParameterCollection(ParameterCollectionType.Name);
 		}
 		public		ValidateContext(string name) : this()
 		{

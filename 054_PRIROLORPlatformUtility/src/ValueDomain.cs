@@ -1324,7 +1324,7 @@ namespace PRIROLOR.Platform.Utility
 			// if units are equal, nothing to do
 			if (m_unit == null || m_unitOutput == null || m_unit == m_unitOutput)
 				return;
-			if (!ParameterUtil.IsDataTypeAssignable(ParameterDataType.Float, m_dataType))
+			if (!ParameterUtil.IsDataTypeAssignable(ParameterDataType.Double, m_dataType))
 				return;
 			// The cache is static and shared by every ValueDomain in the process, so a unit pair
 			// is asked for its conversion once and then reused by later domains with the same

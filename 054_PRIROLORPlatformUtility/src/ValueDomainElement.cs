@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Diagnostics;
 using System.Xml;
 
-using PRIROLOR.Platform.Utility.ValueDomain;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization;
 using SerializationException = PRIROLOR.Platform.Utility.DotNETExtensions.System.Runtime.Serialization.SerializationException;
 
@@ -366,7 +365,7 @@ namespace PRIROLOR.Platform.Utility
 
         protected virtual bool IsObjectInitialised()
         {
-            return !(valueDomain == null || valueDomain.DataType == ParameterDataType.Unknown || valueDomain.Type == null);
+            return !(valueDomain == null || valueDomain.DataType == ParameterDataType.None || valueDomain.Type == null);
         }
 
         #endregion

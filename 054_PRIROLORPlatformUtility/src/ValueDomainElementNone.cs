@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
-using PRIROLOR.Platform.Interface;
 
 namespace PRIROLOR.Platform.Utility
 {

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.ComponentModel;
 
-using PRIROLOR.Platform.Interface;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -209,7 +208,7 @@ public class ValueDomainEnumList: ValueDomainExplicitList
         // Only the enum data type is allowed for enum lists
         switch (dataType)
         {
-            case ParameterDataType.ENUM :
+            case ParameterDataType.Enum :
                 // Only ENUM is accepted; integer types must use the general explicit list.
                 return true;
             default :

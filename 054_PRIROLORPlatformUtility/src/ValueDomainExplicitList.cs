@@ -6,7 +6,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Reflection;
 using System.Globalization;
 using System.Xml;
-using PRIROLOR.Platform.Interface;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -158,7 +157,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 
 		// Only numeric types have a distance; for any other type, or when no adjustment is asked,
 		// the search is an exact match through Find(value).
-		if (adjust == ParameterAdjust.NONE || 
+		if (adjust == ParameterAdjust.None || 
 			(! ParameterUtil.IsFloatingPointDataType(dataType) && ! ParameterUtil.IsIntegralDataType(dataType)))
 			// For enums, string, boolean (easy types): simply search the value
 			return Find(value);
@@ -190,7 +189,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 			// value within the range or the closest value
 			switch(adjust)
 			{
-				case ParameterAdjust.UP:
+				case ParameterAdjust.Up:
 					// For UP a list value at or below the given value is preferred. Example: list
 					// {10, 20, 30}, value 25 gives 20; value 5 gives 10, the nearest from the
 					// other side.
@@ -199,7 +198,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 					{
 						// Candiate is found
 						dist = Math.Abs(ParameterUtil.Distance(dataType, o, value));
-						if (dist < min)
+						if (dist < min || !bUpBeforeDown)
 						{
 							// The new result is better then the current one
 							result = o;
@@ -226,7 +225,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 						}
 					}
 					break;
-				case ParameterAdjust.DOWN:
+				case ParameterAdjust.Down:
 					// For DOWN a list value at or above the given value is preferred. Example:
 					// list {10, 20, 30}, value 25 gives 30; value 35 gives 30.
 					comp = ParameterUtil.Compare(dataType, o, value,"Find");
@@ -234,7 +233,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 					{
 						// Candiate is found
 						dist = Math.Abs(ParameterUtil.Distance(dataType, o, value));
-						if (dist < min)
+						if (dist < min || !bUpBeforeDown)
 						{
 							// The new result is better then the current one
 							result = o;
@@ -261,7 +260,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 						}
 					}
 					break;
-				case ParameterAdjust.NEAREST:
+				case ParameterAdjust.Nearest:
 					// NEAREST ignores direction; on equal distance the earlier list entry is kept
 					// because the test is strictly less than.
 					dist = Math.Abs(ParameterUtil.Distance(dataType, o, value));
@@ -479,7 +478,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 			{
 				// A true return is a veto: the old list, texts and bounds are restored. The size
 				// field and the cleared cache keep the new state.
-				if (((Parameter)parameter).OnBeforeChange(ParameterChange.VALUE_DOMAIN_ELEMENT_LIST, valueDomain))
+				if (((Parameter)parameter).OnBeforeChange(ParameterChange.ValueDomain, valueDomain))
 				{
 					// Reset the list, with the current one (this reverts to the old one)
 					this.listValues = oldListValues;
@@ -489,7 +488,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 				}
 				else
 				{
-					((Parameter)parameter).OnAfterChange(ParameterChange.VALUE_DOMAIN_ELEMENT_LIST);
+					((Parameter)parameter).OnAfterChange(ParameterChange.ValueDomain);
 
 					// It still pays to check the current value, negative test is cheaper
 					if (! parameter.Undefined)
@@ -568,13 +567,13 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 			{
 				// A veto restores the previous texts; the cache has already been cleared either
 				// way.
-				if (parameter.OnBeforeChange(ParameterChange.VALUE_DOMAIN_ELEMENT_LIST, valueDomain))
+				if (parameter.OnBeforeChange(ParameterChange.ValueDomain, valueDomain))
 				{
 					listTexts = oldListTexts;
 				}
 				else
 				{
-					parameter.OnAfterChange(ParameterChange.VALUE_DOMAIN_ELEMENT_LIST);
+					parameter.OnAfterChange(ParameterChange.ValueDomain);
 				}
 			}
 		}
@@ -649,8 +648,8 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
         ParameterDataType dataType = valueDomain.DataType;
 
         // Determine the special cases
-        bool isString = dataType == ParameterDataType.STRING;
-        bool isBool = dataType == ParameterDataType.BOOLEAN;
+        bool isString = dataType == ParameterDataType.String;
+        bool isBool = dataType == ParameterDataType.Boolean;
         bool isInteger = ParameterUtil.IsIntegralDataType(dataType);
 
         // Loop through all explicit list texts and

@@ -7,13 +7,6 @@ using System.Resources;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 
-using PRIROLOR.Platform.DataTypes;
-using PRIROLOR.Platform.Debug;
-using PRIROLOR.Platform.Localization;
-using PRIROLOR.Platform.Resources;
-using PRIROLOR.Platform.Serialization;
-using PRIROLOR.Platform.Validation;
-using PRIROLOR.Platform.XmlSupport;
 
 namespace PRIROLOR.Platform.Utility
 {
@@ -330,19 +323,19 @@ namespace PRIROLOR.Platform.Utility
             {
               break;
             }
-          case ParameterAdjust.RoundUp:
+          case ParameterAdjust.Up:
             {
               compareResult = ParameterUtil.Compare(dataType,
                                                     formatted,
                                                     value,
                                                     "Find");
-              // RoundUp keeps the nearest list value at or below the input; a value above is kept
+              // Up keeps the nearest list value at or below the input; a value above is kept
               // only while none at or below has been seen.
               if (compareResult <= 0)
               {
                 // The list value is at or below the value: keep the closest one.
                 diff = Math.Abs(ParameterUtil.Distance(dataType, formatted, value));
-                if (diff < minDiff)
+                if (diff < minDiff || !increasing)
                 {
                   closest = formatted;
                   minDiff = diff;
@@ -364,19 +357,19 @@ namespace PRIROLOR.Platform.Utility
               }
               break;
             }
-          case ParameterAdjust.RoundDown:
+          case ParameterAdjust.Down:
             {
               compareResult = ParameterUtil.Compare(dataType,
                                                     formatted,
                                                     value,
                                                     "Find");
-              // RoundDown keeps the nearest list value at or above the input; a value below is
+              // Down keeps the nearest list value at or above the input; a value below is
               // kept only while none at or above has been seen.
               if (compareResult >= 0)
               {
                 // The list value is at or above the value: keep the closest one.
                 diff = Math.Abs(ParameterUtil.Distance(dataType, formatted, value));
-                if (diff < minDiff)
+                if (diff < minDiff || !increasing)
                 {
                   closest = formatted;
                   minDiff = diff;
@@ -398,7 +391,7 @@ namespace PRIROLOR.Platform.Utility
               }
               break;
             }
-          case ParameterAdjust.RoundNearest:
+          case ParameterAdjust.Nearest:
             {
               diff = Math.Abs(ParameterUtil.Distance(dataType, formatted, value));
               if (diff < minDiff)
@@ -717,8 +710,8 @@ namespace PRIROLOR.Platform.Utility
 
       ParameterDataType dataType = valueDomain.DataType;
 
-      bool isEnum     = (dataType == ParameterDataType.Enumeration);
-      bool isBool     = (dataType == ParameterDataType.Bool);
+      bool isEnum     = (dataType == ParameterDataType.Enum);
+      bool isBool     = (dataType == ParameterDataType.Boolean);
       bool isIntegral = ParameterUtil.IsIntegralDataType(dataType);
       for (int i = 0; i < numElements; ++i)
       {

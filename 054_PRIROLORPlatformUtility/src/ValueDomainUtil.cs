@@ -45,7 +45,7 @@ namespace PRIROLOR.Platform.Utility
                                 (element1.ValueDomain.DataType, element2.ValueDomain.DataType);
             // A String result counts as non-intersectable in the same way as no common type at
             // all, so string domains always yield false.
-            if (datatype == ParameterDataType.__None__ || datatype == ParameterDataType.String)
+            if (datatype == ParameterDataType.None || datatype == ParameterDataType.String)
             {
                 return false;
             }

@@ -7,10 +7,6 @@ using System.Text;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.DebugNamespace;
-using PRIROLOR.Platform.Utility.ErrorHandling;
-using PRIROLOR.Platform.Utility.Localization;
-using PRIROLOR.Platform.Utility.Serialization;
 
 
 namespace PRIROLOR.Platform.Utility {
@@ -106,7 +102,7 @@ namespace PRIROLOR.Platform.Utility {
                 //
                 // Condition 1: Parameter can be changed
                 //
-                if((access & ParameterAccess.Set) == 0) {
+                if((access & ParameterAccess.Write) == 0) {
                     ObjectNoChange("ParameterDataTimeZone.Unit (set)");
                 }
 
@@ -169,7 +165,7 @@ namespace PRIROLOR.Platform.Utility {
                 //
                 // Condition 1: Parameter can be set
                 //
-                if((access & ParameterAccess.Set) == 0) {
+                if((access & ParameterAccess.Write) == 0) {
                     throw new InvalidOperationException("ParameterDateTimeZone.Value - property cannot be changed");
                 }
 
@@ -276,7 +272,7 @@ namespace PRIROLOR.Platform.Utility {
                 //
                 // Condition 1: Parameter can be set
                 //
-                if((access & ParameterAccess.Set) == 0) {
+                if((access & ParameterAccess.Write) == 0) {
                     throw new InvalidOperationException("ParameterDateTimeZone.Value - property cannot be changed");
                 }
 
@@ -384,7 +380,7 @@ namespace PRIROLOR.Platform.Utility {
                 //
                 // Condition 1: Parameter can be set
                 //
-                if((access & ParameterAccess.Set) == 0) {
+                if((access & ParameterAccess.Write) == 0) {
                     throw new InvalidOperationException("ParameterDateTimeZone.Value - property cannot be changed");
                 }
 

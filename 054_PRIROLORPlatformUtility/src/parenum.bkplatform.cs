@@ -2,9 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.Platform.Utility.ErrorHandling;
-using PRIROLOR.Platform.Utility.Localization;
-using PRIROLOR.Platform.Utility.Serialization;
 
 namespace PRIROLOR.Platform.Utility {
     #region class 'ParameterEnum<T>'

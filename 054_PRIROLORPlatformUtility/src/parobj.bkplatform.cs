@@ -4,8 +4,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 
-using PRIROLOR.Platform.Utility.ErrorHandling;
-using PRIROLOR.Platform.Utility.Serialization;
 
 namespace PRIROLOR.Platform.Utility {
     #region class 'ParameterObject'

@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using Thread = System.Threading.Thread;
 using System.Windows.Forms;
 using PRIROLOR.Platform.Tools;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
@@ -1512,7 +1513,7 @@ namespace PRIROLOR.Platform.Utility {
                 catch (Exception exc) {
                     // ignore exceptions raised by the event handler
                     if (logger.TraceError) {
-                        logger.Log(string.Format(CultureInfo.InvariantCulture,"{0} - Error raising event 'UILanguageChanged'" + Environment.NewLine,LocalizationErrorUtility.GetCompleteExceptionAndStackTraceMessage(exc,"    ")));
+                        logger.Log(string.Format(CultureInfo.InvariantCulture,"{0} - Error raising event 'UILanguageChanged'" + DotNETExtensions.System.Environment.NewLine,LocalizationErrorUtility.GetCompleteExceptionAndStackTraceMessage(exc,"    ")));
                     }
                 }
             }

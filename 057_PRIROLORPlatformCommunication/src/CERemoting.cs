@@ -6,7 +6,6 @@ using PRIROLOR.Platform.Communication;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Tools;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.Platform.Exceptions;
 
 namespace PRIROLOR.Platform.Communication
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using PRIROLOR.Platform.Diagnostics;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.Platform.Exceptions;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 
 namespace PRIROLOR.Platform.Communication
@@ -147,7 +145,7 @@ namespace PRIROLOR.Platform.Communication
             }
             listenThread = null;
             OnStopListen();
-            foreach (ChannelTcp ch in channelTcps)
+            foreach (ChannelTcp ch in channelTcps.ToArray())
             {
                 if (ch != null)
                     ch.Dispose();

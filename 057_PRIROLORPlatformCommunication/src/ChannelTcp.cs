@@ -558,7 +558,7 @@ namespace PRIROLOR.Platform.Communication
                             {
                                 bytesRead = socket.Receive(buffer, 0, buffer.Length, SocketFlags.None);
 
-                                if(bytesRead >= 5 && lengthFieldRead == false)  // Keep track of when we have the length field read
+                                if(bytesRead >= 5 && lengthFieldRead == false && workBufferIdx == 0)  // Keep track of when we have the length field read (only a read that starts a packet holds it)
                                 {
                                     int off=1;
                                     int bufLen = Formatter.ReadInt(buffer, ref off);
@@ -584,6 +584,13 @@ namespace PRIROLOR.Platform.Communication
                                         workBuffer = new byte[bufLen+maxMessageLength];
                                     }
                                     lengthFieldRead = true;
+                                }
+                                if(workBufferIdx + bytesRead > workBuffer.Length)
+                                {
+                                    // Enlargen buffer, keeping the bytes of the packet(s) not yet handled
+                                    byte[] largerBuffer = new byte[workBufferIdx + bytesRead + maxMessageLength];
+                                    Array.Copy(workBuffer, 0, largerBuffer, 0, workBufferIdx);
+                                    workBuffer = largerBuffer;
                                 }
                                 Array.Copy(buffer, 0, workBuffer, workBufferIdx, bytesRead);
                             }

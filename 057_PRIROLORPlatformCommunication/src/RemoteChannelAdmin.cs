@@ -5,7 +5,6 @@ using System.Threading;
 using PRIROLOR.Platform.Communication;
 using PRIROLOR.Platform.Tools;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.Platform.Exceptions;
 using System.Runtime.Serialization;
 using System.IO;
 

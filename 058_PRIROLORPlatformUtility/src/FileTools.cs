@@ -95,8 +95,8 @@ namespace PRIROLOR.Platform.Utility
 		#region File Functions
 		public void OpenFile(string fileName)
 		{
-			OpenFile(fileName, Win32.FileAccess.GENERIC_WRITE | Win32.FileAccess.GENERIC_READ, 
-				FileCreation.CREATE_ALWAYS);
+			OpenFile(fileName, Win32.File.GENERIC_WRITE | Win32.File.GENERIC_READ, 
+				Win32.File.CREATE_ALWAYS);
 		}
 
 		public void OpenFile(string fileName, int accessMode, int creationMode)
@@ -106,7 +106,7 @@ namespace PRIROLOR.Platform.Utility
 			if(fd != (IntPtr)0)
 				throw new Exception("An open file already exists");
 			fd = Win32.File.CreateFile(fileName,accessMode,0,null,creationMode,
-				Win32.FileAttributes.FILE_ATTRIBUTE_NORMAL,(IntPtr)0);
+				Win32.File.FILE_ATTRIBUTE_NORMAL,(IntPtr)0);
 			if(fd == (IntPtr)0)
 				throw new Exception(Error.GetFormatMessage(Error.GetLastError()));
 		}
@@ -245,11 +245,11 @@ namespace PRIROLOR.Platform.Utility
 				// The RIFF size field sits at byte 4 and equals the file length minus 8; with the
 				// fixed 44-byte header that is data bytes + 36. The factor 2 assumes 16-bit mono,
 				// e.g. 1000 samples gives 2036.
-				SetFilePointer(4,FileSeek.SEEK_SET);
+				SetFilePointer(4,Win32.File.FILE_BEGIN);
 				Write(noOfSamples * 2 + 36);
 				// The data chunk size field sits at byte 40: 12 bytes of RIFF/WAVE, 24 bytes of
 				// fmt chunk, then "data" and its 4-byte size. Here 1000 samples gives 2000.
-				SetFilePointer(40,FileSeek.SEEK_SET);
+				SetFilePointer(40,Win32.File.FILE_BEGIN);
 				Write(noOfSamples * 2);
 				CloseFile();
 			}

@@ -191,7 +191,7 @@ namespace PRIROLOR.BasicEnv.Application
             this.name = name;
             instrument2270 = Instrument2270;
             startDateTime = new DateTimeZone(DateTime.UtcNow, Platform.Utility.DotNETExtensions.System.BKTimeZone.CurrentTimeZone, Platform.Utility.DotNETExtensions.System.BKTimeZone.DaylightSavingsActive);
-            presetTimeMode = TOnOff.alwyays_on;
+            presetTimeMode = TOnOff.EOff;
             presetTime = backEraseTime;
             presetTimeCounter = 0;
             presetTimeReached = false;
@@ -370,7 +370,7 @@ namespace PRIROLOR.BasicEnv.Application
         }
 
         /// <summary>
-        /// Takes backEraseTime off the preset count, only in on_between mode; listeners get
+        /// Takes backEraseTime off the preset count, only with the preset time on (EOn); listeners get
         /// backEraseDesc in every mode. PresetTimeCheck zeroes the count when the preset is
         /// reached. So here the count is set from presetTime, leaving backEraseTime to run: preset
         /// 60 gives 55, and presetTimeReached stays true. A count at or below backEraseTime
@@ -382,7 +382,7 @@ namespace PRIROLOR.BasicEnv.Application
             lock (this)
             {
                 OnMeasurementChanged(measurementDescState.backEraseDesc);
-                if (presetTimeMode == TOnOff.on_between)
+                if (presetTimeMode == TOnOff.EOn)
                 {
                     if (presetTimeReached)
                     {
@@ -448,13 +448,13 @@ namespace PRIROLOR.BasicEnv.Application
                 }
                 return Mode;
             }
-            // Only alwyays_on to on_between restarts the count; every other change keeps the count
+            // Only EOff to EOn (preset time switched on) restarts the count; every other change keeps the count
             // and the reached flag.
             set
             {
                 lock (this)
                 {
-                    if ((TOnOff.alwyays_on == presetTimeMode) && (value == TOnOff.on_between))
+                    if ((TOnOff.EOff == presetTimeMode) && (value == TOnOff.EOn))
                     {
                         presetTimeMode = value;
                         presetTimeCounter = 0;
@@ -473,7 +473,7 @@ namespace PRIROLOR.BasicEnv.Application
                 lock (this) { PresetTime = presetTime; }
                 return PresetTime;
             }
-            // In on_between mode, a new preset equal to the count restarts it. A preset below the
+            // With the preset time on (EOn), a new preset equal to the count restarts it. A preset below the
             // count clamps the count, so the next Running check trips at once: count 40 with new
             // preset 30 gives 30 >= 30.
             set
@@ -481,7 +481,7 @@ namespace PRIROLOR.BasicEnv.Application
                 lock (this)
                 {
                     presetTime = value;
-                    if (presetTimeMode == TOnOff.on_between)
+                    if (presetTimeMode == TOnOff.EOn)
                     {
                         if (presetTime == presetTimeCounter)
                         {
@@ -745,11 +745,11 @@ namespace PRIROLOR.BasicEnv.Application
                 // be set.
                 case measurementDescState.startDesc:
                     DateTime startTime = DateTime.UtcNow;
-                    Int64 Rest = startTime.Ticks % DateTime.TicksPerSecond;
-                    if (Rest < DateTime.TicksPerSecond / 2)
+                    Int64 Rest = startTime.Ticks % TimeSpan.TicksPerSecond;
+                    if (Rest < TimeSpan.TicksPerSecond / 2)
                         startTime = startTime.AddTicks(-Rest);
                     else
-                        startTime = startTime.AddTicks(DateTime.TicksPerSecond - Rest);
+                        startTime = startTime.AddTicks(TimeSpan.TicksPerSecond - Rest);
                     startDateTime = new DateTimeZone(startTime, Platform.Utility.DotNETExtensions.System.BKTimeZone.CurrentTimeZone, Platform.Utility.DotNETExtensions.System.BKTimeZone.DaylightSavingsActive);
                     OnExecuteCommand(CommandType.Start, this.splitter.DSPTime);
                     break;
@@ -781,9 +781,9 @@ namespace PRIROLOR.BasicEnv.Application
 
 
         /// <summary>
-        /// Advances the count by one per call while the DSP runs, only in on_between mode, and
+        /// Advances the count by one per call while the DSP runs, only with the preset time on (EOn), and
         /// never in wfpp, so the count is frozen while the preset pause is pending. Remaining time
-        /// is written for on_between and on_after_start, e.g. preset 60 with count 45 gives 15.
+        /// is written with the preset time on, e.g. preset 60 with count 45 gives 15.
         /// Other modes write -1. Outputs must be set.
         /// </summary>
         internal virtual void FooterSlow(Int16 DspState)
@@ -791,11 +791,11 @@ namespace PRIROLOR.BasicEnv.Application
             DspState DSPstate = (DspState)DspState;
             if (DSPstate == FrontendBase.DspState.Running)
             {
-                if ((currentMeasurementState != mS.wfpp)&& (presetTimeMode == TOnOff.on_between))
+                if ((currentMeasurementState != mS.wfpp)&& (presetTimeMode == TOnOff.EOn))
                         presetTimeCounter++;
             }
 
-            if ((presetTimeMode == TOnOff.on_between) || (presetTimeMode == TOnOff.on_after_start))
+            if (presetTimeMode == TOnOff.EOn)
                 outputs.TimeRemainingOutput[0] = presetTime - presetTimeCounter;
             else
                 outputs.TimeRemainingOutput[0] = -1;
@@ -877,7 +877,7 @@ namespace PRIROLOR.BasicEnv.Application
             // & binds tighter than |, so the else line is (~rmsReset & DSPMode) | SelectSoundMask.
             // Both lines reuse the mode read before the reset, so the reset bit is cleared and
             // other bits return to their earlier values.
-            if (TOnOff.off_allways == Settings.SoundEnable)
+            if (FrontendSettings.SoundRecording.Off == Settings.SoundEnable)
                 setupInterface.SetDspPar("Par_Mode", ~rmsReset & DSPMode & ~SelectSoundMask); // Start measurement
             else
                 setupInterface.SetDspPar("Par_Mode", ~rmsReset & DSPMode | SelectSoundMask); // Start measurement
@@ -935,7 +935,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             setupInterface.GetDspPar("Par_Mode", out DSPMode);
 
-            if (TOnOff.off_allways == Settings.SoundEnable)
+            if (FrontendSettings.SoundRecording.Off == Settings.SoundEnable)
                 setupInterface.SetDspPar("Par_Mode", DSPMode & ~SelectSoundMask); // Stop sound
             else
                 setupInterface.SetDspPar("Par_Mode", DSPMode | SelectSoundMask); // Start sound
@@ -1104,7 +1104,7 @@ namespace PRIROLOR.BasicEnv.Application
         }
 
         /// <summary>
-        /// Trips when the counter has reached the preset in on_between or on_after_start mode,
+        /// Trips when the counter has reached the preset with the preset time on (EOn),
         /// unless already in wfpp. Listeners may veto. On Allow the count restarts and
         /// pausePresetTime moves running to wfpp without waiting. The later footerPaused moves wfpp
         /// to paused and raises PresetTimeReached.
@@ -1115,7 +1115,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 case FrontendBase.DspState.Running:
                     if (this.currentMeasurementState != mS.wfpp &&
-                        (presetTimeMode == TOnOff.on_between ||  presetTimeMode == TOnOff.on_after_start) &&
+                        presetTimeMode == TOnOff.EOn &&
                          (presetTimeCounter >= presetTime))
                     {
                         Boolean Allow = false;

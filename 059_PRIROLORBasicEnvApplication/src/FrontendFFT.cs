@@ -101,14 +101,14 @@ namespace PRIROLOR.BasicEnv.Application
 				// runs.
 				Settings.InitSetup();
 				((SettingsFFT)Settings).DSPProgram = DSPCpbBandwidth.FFTAnalyzer;
-				SetupInterface.ReadDataMode = TReadDataMode.FrameMode;
+				SetupInterface.ReadDataMode = TReadDataMode.Mode16Bites;
 				SetupInterface.GetDspCon("ConMStop", out dspStop);
 				SetupInterface.GetDspCon("ConMPause", out dspPause);
 				SetupInterface.GetDspCon("ConMRMSReset", out rmsReset);
 				SetupInterface.GetDspCon("ConMGPSync", out GPSync);
-				SetupInterface.SetCalibrationRelTodBV(TChannels.I, 12000);
-				SetupInterface.SetCalibrationRelTodBV(TChannels.II, 12000);
-				SetupInterface.Stack(TChannels.I);
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch1, 12000);
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch2, 12000);
+				SetupInterface.Stack(TChannels.Ch1);
 				SetupInterface.SetDspParArray("Par_TiPre", 2, 100);
 				SetupInterface.SetDspParArray("Par_TiPre", 3, ms1000);
 				SetupInterface.SetDspPar("Par_TiPreFFT", ms1000);
@@ -147,7 +147,7 @@ namespace PRIROLOR.BasicEnv.Application
 				val = (base.GetDBCorrection(Settings.StackChannel) + 602) * 256;
 				SetupInterface.SetDspPar("Par_FFTCalRes", val);
 				((SettingsFFT)Settings).DoInternalCalibration();
-				SetupInterface.DACPower = TOnOff.On;
+				SetupInterface.DACPower = TOnOff.EOn;
 			}
 			catch
 			{
@@ -204,13 +204,13 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			base.DefaultSettings();
 			StopMeasurement();
-			Settings.TransducerFamily = FamilyEnum.CLinearLS;
-			Settings.SetInput(TInputSignal.Microphone, InputEnum.CLinearLS);
+			Settings.TransducerFamily = FamilyEnum.Microphone;
+			Settings.SetInput(TInputSignal.Microphone, InputEnum.TopSocket);
 			Settings.MicrophoneType = MicrophoneType.M4189;
 			Settings.PolVoltage = PolVolt.V0;
 			Settings.SoundField = SoundField.DifuseField;
 			Settings.WindScreenCorrection = WindScreenCorrection.NoCorrection;
-			Settings.HighPassFilter = THpfFrequency.Lin;
+			Settings.HighPassFilter = THpfFrequency.DC;
 			Settings.SoundEnable = FrontendSettings.SoundRecording.Off;
 			Settings.MaxRecordingLevel = MaxRecordingLevel.Max90dB;
 			Settings.SoundRecordingAGC = false;
@@ -328,7 +328,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 			dBCorrection[(int)Ch] = value;
 			SetupInterface.SetDspPar("Par_FFTCalRes", (value + num) * 256);
-			if (((SettingsFFT)Settings).MeasurementMode == FFTMeasurementMode.InternalTrigger)
+			if (((SettingsFFT)Settings).MeasurementMode == (short)MeasMode.Triggered)
 			{
 				((SettingsFFT)Settings).SetLevel(((SettingsFFT)Settings).InternalTriggerLevel, set: true);
 			}

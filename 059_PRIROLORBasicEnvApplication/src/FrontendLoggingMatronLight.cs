@@ -14,17 +14,17 @@ namespace PRIROLOR.BasicEnv.Application
 		}
 
 		/// <summary>
-		/// An octaveBase of 2 means octave bands; any other value means third-octave bands. The
+		/// An octaveBase of 2 gives a base-2 CPB axis; any other value a base-10 one. The
 		/// axis gets the last band index, so 10 bands give 9.
 		/// </summary>
 		internal override void BandsChanged(int firstBandIndex, int noOfBands, int bandwidth, int octaveBase)
 		{
 			AxisType type;
 			if (octaveBase == 2)
-				type = AxisType.OctaveBand;
+				type = AxisType.CPB2;
 			else
-				type = AxisType.ThirdOctaveBand;
-			AxisDescriptor axisDescriptor = new AxisDescriptor(DataDescriptorCategory.Spectrum, 0, 0, type, firstBandIndex, bandwidth, noOfBands - 1);
+				type = AxisType.CPB10;
+			AxisDescriptor axisDescriptor = new AxisDescriptor(DataDescriptorCategory.Axis, 0, 0, type, firstBandIndex, bandwidth, noOfBands - 1);
 			OnExecuteCommand(CommandType.AxisDescriptor, axisDescriptor);
 		}
 

@@ -1,6 +1,4 @@
 using System;
-using PRIROLOR.BasicEnv.DSPData;
-using PRIROLOR.BasicEnv.RemoteTransport;
 using PRIROLOR.BasicEnv.Hardware;
 
 namespace PRIROLOR.BasicEnv.Application

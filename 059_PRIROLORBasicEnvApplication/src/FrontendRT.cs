@@ -1,11 +1,9 @@
 using System;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Data.DataDescriptors;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.Message;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -56,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application
 				Settings.Stacked = true;
 
 				//The DLL runs in RT mode, which requires that read data is generated
-				SetupInterface.ReadDataMode = TReadDataMode.rdmGenerate;
+				SetupInterface.ReadDataMode = TReadDataMode.Mode16Bites;
 
 				// Get DSP controls :
 				SetupInterface.GetDspCon("ConMStop" , out dspStop);	  //Stop sign. Measurement stops when all these bits are '1'
@@ -65,8 +63,8 @@ namespace PRIROLOR.BasicEnv.Application
 
 				SetupInterface.GetDspCon("ConMGPSync", out GPSync);		//External logging synchronisation
 
-				SetupInterface.SetCalibrationRelTodBV(TChannels.chaLeftOrMain, 12000);
-				SetupInterface.SetCalibrationRelTodBV(TChannels.chaRight, 12000);
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch1, 12000);
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch2, 12000);
 				// Set DSP time constants
 				SetupInterface.SetDspParArray("Par_TiPre", 3, 5);
 				SetupInterface.SetDspParArray("Par_TiPre", 2, 200);
@@ -102,7 +100,7 @@ namespace PRIROLOR.BasicEnv.Application
 				Settings.DoInternalCalibration(); 
 
 				//Activate Microphone bias
-				SetupInterface.DACPower = TOnOff.OnSet;
+				SetupInterface.DACPower = TOnOff.EOn;
 			}
 			catch
 			{
@@ -137,13 +135,13 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			// Transducer, input and recording settings are applied only after the measurement has
 			// been stopped.
-			Settings.TransducerFamily = FamilyEnum.MIC_INT_NORMAL;							
-			Settings.SetInput(TInputSignal.isConnect, InputEnum.MIC);
+			Settings.TransducerFamily = FamilyEnum.Microphone;							
+			Settings.SetInput(TInputSignal.Microphone, InputEnum.TopSocket);
 			Settings.PolVoltage=PolVolt.V0;
 			Settings.MicrophoneType=MicrophoneType.M4189;
 			Settings.SoundField=SoundField.FreeField;
 			Settings.WindScreenCorrection=WindScreenCorrection.NoCorrection;
-			Settings.HighPassFilter=THpfFrequency.hfre1;
+			Settings.HighPassFilter=THpfFrequency.Hz5;
 
 			Settings.StatisticsBase=StatisticsBase.LAF;
 
@@ -269,13 +267,13 @@ namespace PRIROLOR.BasicEnv.Application
 		void BandsChanged(int firstBandIndex, int noOfBands, int bandwidth, int octaveBase, int noOfBandsToReceive)
 		{
 			AxisType t;
-			// An octaveBase of 2 gives a 1/1-octave axis; any other value gives 1/3-octave.
+			// An octaveBase of 2 gives a base-2 CPB axis; any other value a base-10 one.
 			// noOfBandsToReceive is not used here.
 			if(octaveBase == 2)
-				t = AxisType.OCTAVEBAND_1_1;
+				t = AxisType.CPB2;
 			else
-				t = AxisType.OCTAVEBAND_1_3;
-			AxisDescriptor o = new AxisDescriptor(DataDescriptorCategory.HiRes,0, 
+				t = AxisType.CPB10;
+			AxisDescriptor o = new AxisDescriptor(DataDescriptorCategory.Axis,0, 
 				0, t, 
 				firstBandIndex, bandwidth, noOfBands);
 			OnExecuteCommand(CommandType.AxisDescriptor, o);
@@ -458,7 +456,7 @@ namespace PRIROLOR.BasicEnv.Application
 				Settings.DSPProgram = DSPCpbBandwidth.ThirdOctaves;
 				Settings.Stacked = true;
 				//Frontend is open in the RT mode, this just means that the read data is generated
-				SetupInterface.ReadDataMode = TReadDataMode.rdmGenerate;
+				SetupInterface.ReadDataMode = TReadDataMode.Mode16Bites;
 
 				// Get DSP controls :
 				SetupInterface.GetDspCon("ConMStop" , out dspStop);	  //Stop sign. Measurement stops when all these bits are '1'
@@ -467,8 +465,8 @@ namespace PRIROLOR.BasicEnv.Application
 
 				SetupInterface.GetDspCon("ConMGPSync", out GPSync);		//External logging synchronisation
 
-				SetupInterface.SetCalibrationRelTodBV(TChannels.chaLeftOrMain, 12000);
-				SetupInterface.SetCalibrationRelTodBV(TChannels.chaRight, 12000);
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch1, 12000);
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch2, 12000);
 				SetupInterface.SetDspParArray("Par_TiPre" , 3 , ms1000);
 				SetupInterface.SetDspParArray("Par_TiPre" , 2 , 100);
 				SetupInterface.SetDspParArray("Par_TiPre" , 1 , 10);
@@ -498,7 +496,7 @@ namespace PRIROLOR.BasicEnv.Application
 				Settings.DoInternalCalibration(); // Changed from InternalCalibration() - The Settings value has to be updated before setting DSP values.
 
 				//Activate Microphone bias
-				SetupInterface.DACPower = TOnOff.OnSet;
+				SetupInterface.DACPower = TOnOff.EOn;
 			}
 			catch
 			{
@@ -526,13 +524,13 @@ namespace PRIROLOR.BasicEnv.Application
 
 			StopMeasurement();
 			
-			Settings.TransducerFamily = FamilyEnum.MIC_INT_NORMAL;							
-			Settings.SetInput(TInputSignal.isConnect, InputEnum.MIC);
+			Settings.TransducerFamily = FamilyEnum.Microphone;							
+			Settings.SetInput(TInputSignal.Microphone, InputEnum.TopSocket);
 			Settings.PolVoltage=PolVolt.V0;
 			Settings.MicrophoneType=MicrophoneType.M4189;
 			Settings.SoundField=SoundField.FreeField;
 			Settings.WindScreenCorrection=WindScreenCorrection.NoCorrection;
-			Settings.HighPassFilter=THpfFrequency.hfre1;
+			Settings.HighPassFilter=THpfFrequency.Hz5;
 
 			Settings.StatisticsBase=StatisticsBase.LAF;
 
@@ -632,13 +630,13 @@ namespace PRIROLOR.BasicEnv.Application
 		}
 		internal virtual void BandsChanged(int firstBandIndex, int noOfBands, int bandwidth, int octaveBase)
 		{
-			AxisType t = AxisType.OCTAVEBAND_1_1;
-			// An octaveBase of 2 gives a 1/1-octave axis; any other value gives 1/3-octave.
+			AxisType t = AxisType.CPB2;
+			// An octaveBase of 2 gives a base-2 CPB axis; any other value a base-10 one.
 			if(octaveBase == 2)
-				t = AxisType.OCTAVEBAND_1_1;
+				t = AxisType.CPB2;
 			else
-				t = AxisType.OCTAVEBAND_1_3;
-			AxisDescriptor o = new AxisDescriptor(DataDescriptorCategory.HiRes,0, 
+				t = AxisType.CPB10;
+			AxisDescriptor o = new AxisDescriptor(DataDescriptorCategory.Axis,0, 
 				0, t, 
 				firstBandIndex, bandwidth, noOfBands);
 			OnExecuteCommand(CommandType.AxisDescriptor, o);
@@ -741,13 +739,13 @@ namespace PRIROLOR.BasicEnv.Application
 
 		internal override void BandsChanged(int firstBandIndex, int noOfBands, int bandwidth, int octaveBase)
 		{
-			AxisType t = AxisType.OCTAVEBAND_1_1;
+			AxisType t = AxisType.CPB2;
 			if(octaveBase == 2)
-				t = AxisType.OCTAVEBAND_1_1;
+				t = AxisType.CPB2;
 			else
-				t = AxisType.OCTAVEBAND_1_3;
+				t = AxisType.CPB10;
 			// The axis gets one band fewer than reported, so a noOfBands of 10 gives 9.
-			AxisDescriptor o = new AxisDescriptor(DataDescriptorCategory.HiRes,0, 
+			AxisDescriptor o = new AxisDescriptor(DataDescriptorCategory.Axis,0, 
 				0, t, 
 				firstBandIndex, bandwidth, noOfBands-1);
 			OnExecuteCommand(CommandType.AxisDescriptor, o);

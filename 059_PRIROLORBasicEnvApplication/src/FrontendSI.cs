@@ -1,10 +1,7 @@
 using System;
 
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Data.Descriptors;
-using PRIROLOR.BasicEnv.Data.Output;
 using PRIROLOR.Platform.Data;
-using PRIROLOR.BasicEnv.Data;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -84,7 +81,7 @@ namespace PRIROLOR.BasicEnv.Application
 				Settings.Stacked = false;
 
 				
-				SetupInterface.ReadDataMode = TReadDataMode.PPointers;
+				SetupInterface.ReadDataMode = TReadDataMode.Mode16Bites;
 			
 				SetupInterface.GetDspCon("ConMStop", out dspStop);
 				SetupInterface.GetDspCon("ConMPause", out dspPause);
@@ -93,8 +90,8 @@ namespace PRIROLOR.BasicEnv.Application
 			
 				// 1200*10 = 12000 is written to both channels. The product must stay within a
 				// short (at most 32767), or the cast wraps.
-				SetupInterface.SetCalibrationRelTodBV(TChannels.chan1, (short)(1200*10));
-				SetupInterface.SetCalibrationRelTodBV(TChannels.chan2, (short)(1200*10));
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch1, (short)(1200*10));
+				SetupInterface.SetCalibrationRelTodBV(TChannels.Ch2, (short)(1200*10));
 			
 				// setting summation time
 				SetupInterface.SetDspParArray("Par_TiPre", 3, ms1000);
@@ -137,7 +134,7 @@ namespace PRIROLOR.BasicEnv.Application
 				SetupInterface.SetDspSwi("Swi_WFilR", "NodAnaIR");
 			
 				Settings.DoInternalCalibration();
-				SetupInterface.DACPower = TOnOff.On;
+				SetupInterface.DACPower = TOnOff.EOn;
 			}
 			catch
 			{
@@ -164,18 +161,18 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			StopMeasurement();
             
-			Settings.TransducerFamily = FamilyEnum.IntensityProbe;
-			((SettingsSI)Settings).SetInput(TInputSignal.SoundIntensityAxial, InputEnum.SoundIntensityAxial);
+			Settings.TransducerFamily = FamilyEnum.Microphone;
+			((SettingsSI)Settings).SetInput(TInputSignal.Microphone, InputEnum.TopSocket);
 			Settings.PolVoltage =  PolVolt.V0; 
 			Settings.MicrophoneType = MicrophoneType.M4189;
 			Settings.SoundField = SoundField.FreeField;
 			Settings.WindScreenCorrection = WindScreenCorrection.NoCorrection;
 		
-			Settings.HighPassFilter = THpfFrequency.x22_4;
+			Settings.HighPassFilter = THpfFrequency.Hz5;
 		
 			Settings.StatisticsBase = StatisticsBase.LAF;
 		
-			Settings.SoundEnable = PRIROLOR.BasicEnv.Data.Output.FrontendSettings.SoundRecording.Off;
+			Settings.SoundEnable = FrontendSettings.SoundRecording.Off;
 			Settings.MaxRecordingLevel = MaxRecordingLevel.Max90dB;
 			Settings.SoundRecordingAGC = false;
 			Settings.SoundRecordingFreqWeight = FreqWeight.Z;
@@ -302,7 +299,7 @@ namespace PRIROLOR.BasicEnv.Application
 					if(twoChannelPressure)
 					{
 						SetupInterface.SetDspPar("Par_Mode", ~MeCrosB & mode); //switch off two channel mode
-						FreqWeight temp = this.Settings.GetCpbFreqWeight(TChannels.chan1);
+						FreqWeight temp = this.Settings.GetCpbFreqWeight(TChannels.Ch1);
 						switch(temp)
 						{
 							// B shares the A-weighting filter nodes. A weighting with no case here
@@ -338,20 +335,20 @@ namespace PRIROLOR.BasicEnv.Application
 						// SetDBCorrection. A value outside the short range wraps in the cast.
 						int dBCorrection1;
 						int dBCorrection2;
-						SetupInterface.GetdBCorrection(TChannels.chan1, out dBCorrection1);
-						SetupInterface.GetdBCorrection(TChannels.chan2, out dBCorrection2);
+						SetupInterface.GetdBCorrection(TChannels.Ch1, out dBCorrection1);
+						SetupInterface.GetdBCorrection(TChannels.Ch2, out dBCorrection2);
 
-						SetDBCorrection(TChannels.chan1, (short)dBCorrection1);
-						SetDBCorrection(TChannels.chan2, (short)dBCorrection2);
+						SetDBCorrection(TChannels.Ch1, (short)dBCorrection1);
+						SetDBCorrection(TChannels.Ch2, (short)dBCorrection2);
 					}
 					else
 					{
 						//switch on two channel mode
 						SetupInterface.SetDspPar("Par_Mode", MeCrosB | mode);
 						Settings.SetCpbFreqWeight(
-							TChannels.chan1,Settings.GetCpbFreqWeight(TChannels.chan1));
+							TChannels.Ch1,Settings.GetCpbFreqWeight(TChannels.Ch1));
 						Settings.SetCpbFreqWeight(
-							TChannels.chan2,Settings.GetCpbFreqWeight(TChannels.chan2));
+							TChannels.Ch2,Settings.GetCpbFreqWeight(TChannels.Ch2));
 						((SettingsSI)Settings).SetMeanPressuredBCorrection();
 					}
 				}
@@ -427,7 +424,7 @@ namespace PRIROLOR.BasicEnv.Application
 				OnMeasurementChanged(FrontendBase.measurementDescState.backEraseDesc);
 				// The preset-time counters are cleared only when preset-time mode is off. With it
 				// on, back-erase keeps the elapsed count.
-				if (this.presetTimeMode == TOnOff.Off)
+				if (this.presetTimeMode == TOnOff.EOff)
 				{
 					this.presetTimeCounter = 0;
 					this.presetTimeReached = false;
@@ -483,18 +480,18 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			AxisType axisType;
 
-			// octaveBase 2 gives a band-number axis; every other value gives a frequency axis.
+			// octaveBase 2 gives a base-2 CPB axis; every other value a base-10 one.
 			if(octaveBase == 2)
 			{
-				axisType = AxisType.BandAndLineNumber;
+				axisType = AxisType.CPB2;
 			}
 			else
 			{
-				axisType = AxisType.Frequency;
+				axisType = AxisType.CPB10;
 			}
 
 			AxisDescriptor axisDescriptor =
-				new AxisDescriptor(DataDescriptorCategory.CpbSpectrum, 0, 0, axisType, 
+				new AxisDescriptor(DataDescriptorCategory.Axis, 0, 0, axisType, 
                 firstBandIndex, bandwidth, noOfBands);
 
 			OnExecuteCommand(CommandType.AxisDescriptor, axisDescriptor);

@@ -1,4 +1,3 @@
-using PRIROLOR.BasicEnv.Application.Interfaces;
 
 namespace PRIROLOR.BasicEnv.Application {
     /// <summary>

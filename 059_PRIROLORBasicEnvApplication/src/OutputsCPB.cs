@@ -206,13 +206,13 @@ namespace PRIROLOR.BasicEnv.Application
       if (initialize)
       {
 
-        // Every administrator in this block gets inner array [0] and TChannels.LeftChannel. The
+        // Every administrator in this block gets inner array [0] and TChannels.Ch1. The
         // right-channel block below mirrors it, so a new output needs an entry in both.
         LInst10msAdministratorL = new DataAdministrator10ms(
           Frontend,
           OutputSelector.LInst10ms,
           LInst10msOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LInst10msAdministratorL.Header);
         ((SplitterCPB) Splitter).OnSuperLInstDataL += new DataFreqTimeHandler(LInst10msAdministratorL.Data10ms);
         Splitter.OnTimer1Footer += new FooterHandler(LInst10msAdministratorL.Footer10ms);
@@ -224,7 +224,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LInst, 
           LInstOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer2Header += new HeaderHandler(LInstAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLInstDataL += new DataFreqTimeHandler(LInstAdministratorL.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LInstAdministratorL.BufferOverrun);
@@ -233,7 +233,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LMax, 
           LMaxOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LMaxAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLMaxDataL += new DataFreqTimeHandler(LMaxAdministratorL.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LMaxAdministratorL.BufferOverrun);
@@ -242,7 +242,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LMin, 
           LMinOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LMinAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLMinDataL += new DataFreqTimeHandler(LMinAdministratorL.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LMinAdministratorL.BufferOverrun);
@@ -253,7 +253,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.Underrange,
           UnderrangeOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(UnderrangeAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLMinDataL += new DataFreqTimeHandler(UnderrangeAdministratorL.Data);
         ((SplitterCPB) Splitter).OnLeqDataL += new DataFreqHandler(UnderrangeAdministratorL.Data);
@@ -263,7 +263,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.Lpk, 
           LpkOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LpkAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLpkDataL += new DataFreqHandler(LpkAdministratorL.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LpkAdministratorL.BufferOverrun);
@@ -272,7 +272,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LIm, 
           LimOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LImAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLImDataL += new DataFreqHandler(LImAdministratorL.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LImAdministratorL.BufferOverrun);
@@ -281,7 +281,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq,
           LeqOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LeqAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLeqDataL += new DataFreqHandler(LeqAdministratorL.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LeqAdministratorL.BufferOverrun);
@@ -290,7 +290,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.OverloadPercentage,
           OverloadPercentOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(OverloadPercentAdministratorL.Header);
         ((SplitterCPB) Splitter).OnOverloadDataL += new DataHandler(OverloadPercentAdministratorL.OverloadData);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(OverloadPercentAdministratorL.BufferOverrun);
@@ -301,7 +301,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq100ms,
           Leq100msOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer2Header += new HeaderHandler(Leq100msAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLeq100msDataL += new DataFreqHandler(Leq100msAdministratorL.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(Leq100msAdministratorL.BufferOverrun);
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq100ms,
           Overload100msOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer2Header += new HeaderHandler(Overload100msAdministratorL.Header);
         ((SplitterCPB) Splitter).OnTimer2OverloadL += new BoolHandler(Overload100msAdministratorL.Overload);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(Overload100msAdministratorL.BufferOverrun);
@@ -319,7 +319,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Overload,
           OverloadOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(OverloadAdministratorL.Header);
         ((SplitterCPB) Splitter).OnTimer3OverloadL += new BoolHandler(OverloadAdministratorL.Overload);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(OverloadAdministratorL.BufferOverrun);
@@ -330,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq,
           CalibrationLeq100msOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer2Header += new HeaderHandler(CalibrationLeq100msL.Header);
         ((SplitterCPB) Splitter).OnLeq100msDataL += new DataFreqHandler(CalibrationLeq100msL.Data);
         Splitter.OnTimer2Footer += new FooterHandler(CalibrationLeq100msL.Footer);
@@ -344,7 +344,7 @@ namespace PRIROLOR.BasicEnv.Application
           36, 
           OutputSelector.LInstCPB, 
           CpbLInstOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer0Header += new HeaderHandler(LInstCPBAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLInstCPBDataL += new DataFreqTimeHandler(LInstCPBAdministratorL.Data);
         Splitter.OnTimer0Footer += new FooterHandler(LInstCPBAdministratorL.Footer);
@@ -356,7 +356,7 @@ namespace PRIROLOR.BasicEnv.Application
           36,
           OutputSelector.LMaxCPB,
           CpbMaxOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LMaxCPBAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLMaxCPBDataL += new DataFreqTimeHandler(LMaxCPBAdministratorL.Data);
         Splitter.OnTimer3Footer += new FooterHandler(LMaxCPBAdministratorL.Footer);
@@ -368,7 +368,7 @@ namespace PRIROLOR.BasicEnv.Application
           36,
           OutputSelector.LMinCPB,
           CpbMinOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LMinCPBAdministratorL.Header);        
         ((SplitterCPB) Splitter).OnLMinCPBDataL += new DataFreqTimeHandler(LMinCPBAdministratorL.Data);
         Splitter.OnTimer3Footer += new FooterHandler(LMinCPBAdministratorL.Footer);
@@ -380,7 +380,7 @@ namespace PRIROLOR.BasicEnv.Application
           36, 
           OutputSelector.LeqCPB, 
           CpbLeqOutput[0],
-          TChannels.LeftChannel);
+          TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(LeqCPBAdministratorL.Header);
         ((SplitterCPB) Splitter).OnLeqCPBDataL += new DataFreqHandler(LeqCPBAdministratorL.Data);
         Splitter.OnTimer3Footer += new FooterHandler(LeqCPBAdministratorL.Footer);
@@ -393,12 +393,12 @@ namespace PRIROLOR.BasicEnv.Application
          Frontend,
          OutputSelector.Overload,
          SyncInfoOutput[0],
-         TChannels.LeftChannel);
+         TChannels.Ch1);
         Splitter.OnTimer3Header += new HeaderHandler(SyncInfoAdministratorL.Header);
         ((SplitterCPB) Splitter).OnSyncInfoL += new BoolHandler(SyncInfoAdministratorL.Overload);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(SyncInfoAdministratorL.BufferOverrun);
 
-        // Same wiring as the left block, with inner array [1] and TChannels.RightChannel. A
+        // Same wiring as the left block, with inner array [1] and TChannels.Ch2. A
         // multicast event runs its handlers in subscription order. On shared events such as
         // OnTimer3Header, all left administrators therefore run before the right ones, and moving
         // the blocks changes that order.
@@ -406,7 +406,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.LInst10ms,
           LInst10msOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LInst10msAdministratorR.Header);
         ((SplitterCPB) Splitter).OnSuperLInstDataR += new DataFreqTimeHandler(LInst10msAdministratorR.Data10ms);
         Splitter.OnTimer1Footer += new FooterHandler(LInst10msAdministratorR.Footer10ms);
@@ -416,7 +416,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LInst, 
           LInstOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer2Header += new HeaderHandler(LInstAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLInstDataR += new DataFreqTimeHandler(LInstAdministratorR.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LInstAdministratorR.BufferOverrun);
@@ -425,7 +425,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LMax, 
           LMaxOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LMaxAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLMaxDataR += new DataFreqTimeHandler(LMaxAdministratorR.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LMaxAdministratorR.BufferOverrun);
@@ -434,7 +434,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LMin, 
           LMinOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LMinAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLMinDataR += new DataFreqTimeHandler(LMinAdministratorR.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LMinAdministratorR.BufferOverrun);
@@ -443,7 +443,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.Underrange, 
           UnderrangeOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(UnderrangeAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLMinDataR += new DataFreqTimeHandler(UnderrangeAdministratorR.Data);
         ((SplitterCPB) Splitter).OnLeqDataR += new DataFreqHandler(UnderrangeAdministratorR.Data);
@@ -453,7 +453,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.Lpk, 
           LpkOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LpkAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLpkDataR += new DataFreqHandler(LpkAdministratorR.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LpkAdministratorR.BufferOverrun);
@@ -462,7 +462,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.LIm, 
           LimOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LImAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLImDataR += new DataFreqHandler(LImAdministratorR.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LImAdministratorR.BufferOverrun);
@@ -471,7 +471,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq,
           LeqOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LeqAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLeqDataR += new DataFreqHandler(LeqAdministratorR.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(LeqAdministratorR.BufferOverrun);
@@ -480,7 +480,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.OverloadPercentage,
           OverloadPercentOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(OverloadPercentAdministratorR.Header);
         ((SplitterCPB) Splitter).OnOverloadDataR += new DataHandler(OverloadPercentAdministratorR.OverloadData);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(OverloadPercentAdministratorR.BufferOverrun);
@@ -489,7 +489,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq100ms,
           Leq100msOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer2Header += new HeaderHandler(Leq100msAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLeq100msDataR += new DataFreqHandler(Leq100msAdministratorR.Data);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(Leq100msAdministratorR.BufferOverrun);
@@ -498,7 +498,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq100ms,
           Overload100msOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer2Header += new HeaderHandler(Overload100msAdministratorR.Header);
         ((SplitterCPB) Splitter).OnTimer2OverloadR += new BoolHandler(Overload100msAdministratorR.Overload);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(Overload100msAdministratorR.BufferOverrun);
@@ -507,7 +507,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend, 
           OutputSelector.Overload,
           OverloadOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(OverloadAdministratorR.Header);
         ((SplitterCPB) Splitter).OnTimer3OverloadR += new BoolHandler(OverloadAdministratorR.Overload);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(OverloadAdministratorR.BufferOverrun);
@@ -516,7 +516,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Leq,
           CalibrationLeq100msOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer2Header += new HeaderHandler(CalibrationLeq100msR.Header);
         ((SplitterCPB) Splitter).OnLeq100msDataR += new DataFreqHandler(CalibrationLeq100msR.Data);
         Splitter.OnTimer2Footer += new FooterHandler(CalibrationLeq100msR.Footer);
@@ -527,7 +527,7 @@ namespace PRIROLOR.BasicEnv.Application
           36,
           OutputSelector.LInstCPB,
           CpbLInstOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer0Header += new HeaderHandler(LInstCPBAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLInstCPBDataR += new DataFreqTimeHandler(LInstCPBAdministratorR.Data);
         Splitter.OnTimer0Footer += new FooterHandler(LInstCPBAdministratorR.Footer);
@@ -539,7 +539,7 @@ namespace PRIROLOR.BasicEnv.Application
           36,
           OutputSelector.LMaxCPB,
           CpbMaxOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LMaxCPBAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLMaxCPBDataR += new DataFreqTimeHandler(LMaxCPBAdministratorR.Data);
         Splitter.OnTimer3Footer += new FooterHandler(LMaxCPBAdministratorR.Footer);
@@ -551,7 +551,7 @@ namespace PRIROLOR.BasicEnv.Application
           36, 
           OutputSelector.LMinCPB, 
           CpbMinOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LMinCPBAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLMinCPBDataR += new DataFreqTimeHandler(LMinCPBAdministratorR.Data);
         Splitter.OnTimer3Footer += new FooterHandler(LMinCPBAdministratorR.Footer);
@@ -563,7 +563,7 @@ namespace PRIROLOR.BasicEnv.Application
           36,
           OutputSelector.LeqCPB, 
           CpbLeqOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(LeqCPBAdministratorR.Header);
         ((SplitterCPB) Splitter).OnLeqCPBDataR += new DataFreqHandler(LeqCPBAdministratorR.Data);
         Splitter.OnTimer3Footer += new FooterHandler(LeqCPBAdministratorR.Footer);
@@ -574,7 +574,7 @@ namespace PRIROLOR.BasicEnv.Application
           Frontend,
           OutputSelector.Overload,
           SyncInfoOutput[1],
-          TChannels.RightChannel);
+          TChannels.Ch2);
         Splitter.OnTimer3Header += new HeaderHandler(SyncInfoAdministratorR.Header);
         ((SplitterCPB) Splitter).OnSyncInfoR += new BoolHandler(SyncInfoAdministratorR.Overload);
         Splitter.OnBufferOverrun += new BufferOverrunHandler(SyncInfoAdministratorR.BufferOverrun);

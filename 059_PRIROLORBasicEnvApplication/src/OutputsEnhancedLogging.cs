@@ -1,11 +1,7 @@
 namespace PRIROLOR.BasicEnv.Application {
   using System;
 
-  using PRIROLOR.BasicEnv.SupportClass;
-  using PRIROLOR.BasicEnv.InputOutput;
-  using PRIROLOR.BasicEnv.Architecture;
   using PRIROLOR.BasicEnv.Hardware;
-  using PRIROLOR.BasicEnv.ParameterData;
 
   ///<summary>
   /// OutputsEnhancedLogging saveguards existing compatibility for clients.

@@ -1,11 +1,7 @@
 namespace PRIROLOR.BasicEnv.Application {
   using System;
 
-  using PRIROLOR.BasicEnv.SupportClass;
-  using PRIROLOR.BasicEnv.InputOutput;
-  using PRIROLOR.BasicEnv.Architecture;
   using PRIROLOR.BasicEnv.Hardware;
-  using PRIROLOR.BasicEnv.ParameterData;
 
   ///<summary>
   /// OutputsFFT collects FFT spectrum and level data and provides the
@@ -272,88 +268,88 @@ namespace PRIROLOR.BasicEnv.Application {
       // Every cast below requires Splitter to be a SplitterFFT; any other type throws
       // InvalidCastException at this point.
       rawallFFTDataAdministrator = new FFTDataAdministrator(Frontend, OutputSelector.AllFFTSpectrum,
-                                                            AllFFTSpectrumOutput, TChannels.Off);
+                                                            AllFFTSpectrumOutput, TChannels.Ch1);
       ((SplitterFFT)Splitter).OnTimerFFTHeader += new HeaderHandler(rawallFFTDataAdministrator.Header);
       ((SplitterFFT)Splitter).OnAllFFTSpectrumData += new AllFFTData(rawallFFTDataAdministrator.AllFFTData);
       ((SplitterFFT)Splitter).OnTimerFFTFooter += new FooterHandler(rawallFFTDataAdministrator.Footer);
 
       // The level administrators take their header from Timer3 and also listen for buffer
       // overruns.
-      LeqAdministrator = new DataAdministrator(Frontend, OutputSelector.Leq, LeqOutput, TChannels.Off);
+      LeqAdministrator = new DataAdministrator(Frontend, OutputSelector.Leq, LeqOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(LeqAdministrator.Header);
       ((SplitterFFT)Splitter).OnLeqData += new DataFreqHandler(LeqAdministrator.Data);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(LeqAdministrator.BufferOverrun);
 
-      LpkAdministrator = new DataAdministrator(Frontend, OutputSelector.Lpk, LpkOutput, TChannels.Off);
+      LpkAdministrator = new DataAdministrator(Frontend, OutputSelector.Lpk, LpkOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(LpkAdministrator.Header);
       ((SplitterFFT)Splitter).OnLpkData += new DataFreqHandler(LpkAdministrator.Data);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(LpkAdministrator.BufferOverrun);
 
-      LMaxAdministrator = new DataAdministrator(Frontend, OutputSelector.LMax, LMaxOutput, TChannels.Off);
+      LMaxAdministrator = new DataAdministrator(Frontend, OutputSelector.LMax, LMaxOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(LMaxAdministrator.Header);
       ((SplitterFFT)Splitter).OnLMaxData += new DataFreqTimeHandler(LMaxAdministrator.Data);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(LMaxAdministrator.BufferOverrun);
 
-      LMinAdministrator = new DataAdministrator(Frontend, OutputSelector.LMin, LMinOutput, TChannels.Off);
+      LMinAdministrator = new DataAdministrator(Frontend, OutputSelector.LMin, LMinOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(LMinAdministrator.Header);
       ((SplitterFFT)Splitter).OnLMinData += new DataFreqTimeHandler(LMinAdministrator.Data);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(LMinAdministrator.BufferOverrun);
 
-      LImAdministrator = new DataAdministrator(Frontend, OutputSelector.LIm, LimOutput, TChannels.Off);
+      LImAdministrator = new DataAdministrator(Frontend, OutputSelector.LIm, LimOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(LImAdministrator.Header);
       ((SplitterFFT)Splitter).OnLImData += new DataFreqHandler(LImAdministrator.Data);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(LImAdministrator.BufferOverrun);
 
       // Percentage and boolean overload use two administrator types, fed by OnOverloadData and
       // OnTimer3Overload respectively.
-      OverloadPercentAdministrator = new DataAdministrator(Frontend, OutputSelector.OverloadPercentage, OverloadPercentOutput, TChannels.Off);
+      OverloadPercentAdministrator = new DataAdministrator(Frontend, OutputSelector.OverloadPercentage, OverloadPercentOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(OverloadPercentAdministrator.Header);
       ((SplitterFFT)Splitter).OnOverloadData += new DataHandler(OverloadPercentAdministrator.OverloadData);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(OverloadPercentAdministrator.BufferOverrun);
 
-      OverloadAdministrator = new DataAdministratorOverload(Frontend, OutputSelector.Overload, OverloadOutput, TChannels.Off);
+      OverloadAdministrator = new DataAdministratorOverload(Frontend, OutputSelector.Overload, OverloadOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(OverloadAdministrator.Header);
       ((SplitterFFT)Splitter).OnTimer3Overload += new BoolHandler(OverloadAdministrator.Overload);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(OverloadAdministrator.BufferOverrun);
 
       // Both RPM administrators use the RPM selector, but LRpm takes its header from the FFT timer
       // and IRpm takes it from Timer3.
-      LRpmDataAdministrator = new DataAdministratorRPM(Frontend, OutputSelector.RPM, LRPMOutput, TChannels.Off);
+      LRpmDataAdministrator = new DataAdministratorRPM(Frontend, OutputSelector.RPM, LRPMOutput, TChannels.Ch1);
       Splitter.OnTimerFFTHeader += new HeaderHandler(LRpmDataAdministrator.Header);
       ((SplitterFFT)Splitter).OnLRpmData += new LRpmHandler(LRpmDataAdministrator.RPM);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(LRpmDataAdministrator.BufferOverrun);
 
-      IRpmDataAdministrator = new DataAdministratorRPM(Frontend, OutputSelector.RPM, IRPMOutput, TChannels.Off);
+      IRpmDataAdministrator = new DataAdministratorRPM(Frontend, OutputSelector.RPM, IRPMOutput, TChannels.Ch1);
       Splitter.OnTimer3Header += new HeaderHandler(IRpmDataAdministrator.Header);
       ((SplitterFFT)Splitter).OnIRpmData += new IRpmHandler(IRpmDataAdministrator.RPM);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(IRpmDataAdministrator.BufferOverrun);
 
       // Trigger flag administrators subscribe only to their data event, with no header or buffer
       // overrun handler.
-      InternalTriggerDataAdministrator = new DataAdministratorTriggerFlags(Frontend, OutputSelector.TriggerFlag, InternalTriggerFlag, TChannels.Off);
+      InternalTriggerDataAdministrator = new DataAdministratorTriggerFlags(Frontend, OutputSelector.TriggerFlag, InternalTriggerFlag, TChannels.Ch1);
       ((SplitterFFT)Splitter).OnInternalTriggerFlagData += new TriggerFlagHandler(InternalTriggerDataAdministrator.Data);
 
-      ExternalTriggerDataAdministrator = new DataAdministratorTriggerFlags(Frontend, OutputSelector.TriggerFlag, ExternalTriggerFlag, TChannels.Off);
+      ExternalTriggerDataAdministrator = new DataAdministratorTriggerFlags(Frontend, OutputSelector.TriggerFlag, ExternalTriggerFlag, TChannels.Ch1);
       ((SplitterFFT)Splitter).OnExternalTriggerFlagData += new TriggerFlagHandler(ExternalTriggerDataAdministrator.Data);
 
       // Spectrum and trigger counters take their header from the FFT timer and have no buffer
       // overrun handler.
-      SpectrumNoDataAdministrator = new DataAdministratorTrigger(Frontend, OutputSelector.SpectrumNo, SpectrumNoOutput, TChannels.Off);
+      SpectrumNoDataAdministrator = new DataAdministratorTrigger(Frontend, OutputSelector.SpectrumNo, SpectrumNoOutput, TChannels.Ch1);
       Splitter.OnTimerFFTHeader += new HeaderHandler(SpectrumNoDataAdministrator.Header);
       ((SplitterFFT)Splitter).OnspectrumNoData += new SpectrumNoHandler(SpectrumNoDataAdministrator.Data);
 
 
-      TriggerNoDataAdministrator = new DataAdministratorTrigger(Frontend, OutputSelector.TriggerNo, TriggerNoOutput, TChannels.Off);
+      TriggerNoDataAdministrator = new DataAdministratorTrigger(Frontend, OutputSelector.TriggerNo, TriggerNoOutput, TChannels.Ch1);
       Splitter.OnTimerFFTHeader += new HeaderHandler(TriggerNoDataAdministrator.Header);
       ((SplitterFFT)Splitter).OnTriggerNoData += new TriggerNoHandler(TriggerNoDataAdministrator.Data);
 
       // LInst and the 100 ms values are framed by Timer2 instead of Timer3.
-      LInstAdministrator = new DataAdministrator(Frontend, OutputSelector.LInst, LInstOutput, TChannels.Off);
+      LInstAdministrator = new DataAdministrator(Frontend, OutputSelector.LInst, LInstOutput, TChannels.Ch1);
       Splitter.OnTimer2Header += new HeaderHandler(LInstAdministrator.Header);
       ((SplitterFFT)Splitter).OnLInstData += new DataFreqTimeHandler(LInstAdministrator.Data);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(LInstAdministrator.BufferOverrun);
 
-      Leq100msAdministrator = new DataAdministrator(Frontend, OutputSelector.Leq100ms, Leq100msOutput, TChannels.Off);
+      Leq100msAdministrator = new DataAdministrator(Frontend, OutputSelector.Leq100ms, Leq100msOutput, TChannels.Ch1);
       Splitter.OnTimer2Header += new HeaderHandler(Leq100msAdministrator.Header);
       ((SplitterFFT)Splitter).OnLeq100msData += new DataFreqHandler(Leq100msAdministrator.Data);
       Splitter.OnBufferOverrun += new BufferOverrunHandler(Leq100msAdministrator.BufferOverrun);
@@ -361,7 +357,7 @@ namespace PRIROLOR.BasicEnv.Application {
       // This administrator is fed by the same OnLeq100msData event as Leq100msAdministrator, so
       // both receive every block. Unlike that one, it uses the Leq selector, a 40-element buffer
       // and a Timer2 footer.
-      CalibrationLeq100ms = new DataAdministratorBuffer(Frontend, OutputSelector.Leq, CalibrationLeq100msOutput, TChannels.Off);
+      CalibrationLeq100ms = new DataAdministratorBuffer(Frontend, OutputSelector.Leq, CalibrationLeq100msOutput, TChannels.Ch1);
       Splitter.OnTimer2Header += new HeaderHandler(CalibrationLeq100ms.Header);
       ((SplitterFFT)Splitter).OnLeq100msData += new DataFreqHandler(CalibrationLeq100ms.Data);
       Splitter.OnTimer2Footer += new FooterHandler(CalibrationLeq100ms.Footer);

@@ -1,9 +1,4 @@
 using System;
-using PRIROLOR.SystemInfo;
-using PRIROLOR.Framework;
-using PRIROLOR.Framework.Applications;
-using PRIROLOR.Framework.Parameters;
-using PRIROLOR.DataFormats;
 using PRIROLOR.BasicEnv.Hardware;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -56,14 +51,14 @@ namespace PRIROLOR.BasicEnv.Application
                 return;
             }
             // Timer 2(LInst): LInst, Header,Reset (table 2.2 fron specification)
-            this.LInstAdministratorL = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.LInst,this.LInstOutput[0],TChannels.Left); 
+            this.LInstAdministratorL = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.LInst,this.LInstOutput[0],TChannels.Ch1); 
             ((SplitterRT)this.Splitter).OnTimer2Header += new HeaderHandler(this.LInstAdministratorL.Header); 
             ((SplitterRT)this.Splitter).OnLInstDataL += new DataFreqTimeHandler(this.LInstAdministratorL.Data); 
             ((SplitterRT)this.Splitter).OnBufferOverrun += new BufferOverrunHandler(this.LInstAdministratorL.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.LInstAdministratorL.Reset);
                 
             // Timer3(LPkL): Lpk,Header,Reset (11.1 frontend)
-            this.LpkAdministratorL = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.Lpk,this.LpkOutput[0],TChannels.Left); 
+            this.LpkAdministratorL = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.Lpk,this.LpkOutput[0],TChannels.Ch1); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.LpkAdministratorL.Header); 
             ((SplitterRT)this.Splitter).OnLpkDataL += new DataFreqHandler(this.LpkAdministratorL.Data); 
             // Every administrator on both channels subscribes to the overrun event, so one overrun
@@ -72,7 +67,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.LpkAdministratorL.Reset);
 
             // Timer2(Timer2Overload) 100ms : Leq100ms,Header,Reset (table 2.2 from specification)
-            this.Overload100msAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend,OutputSelector.Leq100ms,this.Overload100msOutput[0],TChannels.Left); 
+            this.Overload100msAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend,OutputSelector.Leq100ms,this.Overload100msOutput[0],TChannels.Ch1); 
             // Timer2 headers go to LInst, the 100 ms overload and the calibration Leq
             // administrator of each channel, which is six handlers in all.
             this.Splitter.OnTimer2Header += new HeaderHandler(this.Overload100msAdministratorL.Header); 
@@ -81,7 +76,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.Overload100msAdministratorL.Reset);
 
             // Timer3(Underrange): LMin, Header, Reset (9.2 frontend)
-            this.UnderrangeAdministratorL = new FrontendOutputs.DataAdministratorUnderRange(Frontend,OutputSelector.Underrange,this.UnderrangeOutput[0],TChannels.Left); 
+            this.UnderrangeAdministratorL = new FrontendOutputs.DataAdministratorUnderRange(Frontend,OutputSelector.Underrange,this.UnderrangeOutput[0],TChannels.Ch1); 
             // This administrator receives two data streams, LMin and Leq, through two Data
             // overloads, under the same Timer3 header.
             this.Splitter.OnTimer3Header += new HeaderHandler(this.UnderrangeAdministratorL.Header); 
@@ -90,7 +85,7 @@ namespace PRIROLOR.BasicEnv.Application
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.UnderrangeAdministratorL.BufferOverrun);
 
             // Timer3(Timer3Overload / FastOverload) : Overload, Header, Reset (table 2.2 from specification)
-            this.FastOverloadAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.FastOverloadOutput[0],TChannels.Left); 
+            this.FastOverloadAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.FastOverloadOutput[0],TChannels.Ch1); 
             // Timer3 headers go to five administrators per channel: Lpk, underrange, fast
             // overload, noise generator and Leq CPB. One header therefore reaches ten handlers.
             this.Splitter.OnTimer3Header += new HeaderHandler(this.FastOverloadAdministratorL.Header); 
@@ -99,14 +94,14 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.FastOverloadAdministratorL.Reset);
 
             // Timer3(NoiseGenerator) : NoiseGenerator, Header, Reset)
-            this.NoiseGeneratorAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.NoiseGeneratorOutput[0],TChannels.Left); 
+            this.NoiseGeneratorAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.NoiseGeneratorOutput[0],TChannels.Ch1); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.NoiseGeneratorAdministratorL.Header); 
             ((SplitterRT)this.Splitter).OnNoiseGeneratorL += new BoolHandler(this.NoiseGeneratorAdministratorL.Overload); 
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.NoiseGeneratorAdministratorL.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.NoiseGeneratorAdministratorL.Reset);
 
             // Timer1(Timer1Overload) : Overload, Header, Reset (9.1 from specification)
-            this.OverloadAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.OverloadOutput[0],TChannels.Left); 
+            this.OverloadAdministratorL = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.OverloadOutput[0],TChannels.Ch1); 
             // Timer1 headers reach only the two overload administrators, one per channel.
             this.Splitter.OnTimer1Header += new HeaderHandler(this.OverloadAdministratorL.Header); 
             ((SplitterRT)this.Splitter).OnTimer1OverloadL += new BoolHandler(this.OverloadAdministratorL.Overload); 
@@ -114,7 +109,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.OverloadAdministratorL.Reset);
 
             // Timer2 : Leq, Timer2 Header, Footer, Reset
-            this.CalibrationLeq100msL = new FrontendOutputs.DataAdministratorBuffer(Frontend,OutputSelector.Leq,this.CalibrationLeq100msOutput[0],TChannels.Left); 
+            this.CalibrationLeq100msL = new FrontendOutputs.DataAdministratorBuffer(Frontend,OutputSelector.Leq,this.CalibrationLeq100msOutput[0],TChannels.Ch1); 
             this.Splitter.OnTimer2Header += new HeaderHandler(this.CalibrationLeq100msL.Header); 
             ((SplitterRT)this.Splitter).OnLeq100msDataL += new DataFreqHandler(this.CalibrationLeq100msL.Data); 
             // Only the calibration buffer and the CPB administrators also take footers. The others
@@ -124,7 +119,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.CalibrationLeq100msL.Reset);
 
             // Timer0(LInstCpb) filter: Third octave, Timer0 Header, Footer, Reset 
-            this.LInstCPBAdministratorL = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LInstCPB, this.CpbLInstOutput[0], TChannels.Left);
+            this.LInstCPBAdministratorL = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LInstCPB, this.CpbLInstOutput[0], TChannels.Ch1);
             // The CPB administrators take events from two sources. They get header, data and
             // footer from the splitter, and band changes from the frontend.
             this.Splitter.OnTimer0Header += new HeaderHandler(this.LInstCPBAdministratorL.Header);
@@ -135,7 +130,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.LInstCPBAdministratorL.Reset);
             
             // Timer3(TWeighted) filter: Third octave, Header, Footer, Reset
-            this.LeqCPBAdministratorL = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LeqCPB, this.CpbLeqOutput[0],TChannels.Left); 
+            this.LeqCPBAdministratorL = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LeqCPB, this.CpbLeqOutput[0],TChannels.Ch1); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.LeqCPBAdministratorL.Header); 
             ((SplitterRT)this.Splitter).OnLeqCPBDataL += new DataFreqHandler(this.LeqCPBAdministratorL.Data); 
             this.Splitter.OnTimer3Footer += new FooterHandler(this.LeqCPBAdministratorL.Footer);
@@ -145,56 +140,56 @@ namespace PRIROLOR.BasicEnv.Application
 
             // Right channel
             // Timer 2(LInst): LInst, Header,Reset (table 2.2 fron specification)
-            this.LInstAdministratorR = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.LInst,this.LInstOutput[1],TChannels.Right); 
+            this.LInstAdministratorR = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.LInst,this.LInstOutput[1],TChannels.Ch2); 
             ((SplitterRT)this.Splitter).OnTimer2Header += new HeaderHandler(this.LInstAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnLInstDataR += new DataFreqTimeHandler(this.LInstAdministratorR.Data); 
             ((SplitterRT)this.Splitter).OnBufferOverrun += new BufferOverrunHandler(this.LInstAdministratorR.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.LInstAdministratorR.Reset);
             
             // Timer3(LPkL): Lpk,Header,Reset (11.1 frontend)
-            this.LpkAdministratorR = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.Lpk,this.LpkOutput[1],TChannels.Right); 
+            this.LpkAdministratorR = new FrontendOutputs.DataAdministrator(Frontend,OutputSelector.Lpk,this.LpkOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.LpkAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnLpkDataR += new DataFreqHandler(this.LpkAdministratorR.Data); 
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.LpkAdministratorR.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.LpkAdministratorR.Reset);
 
             // Timer2(Timer2Overload) 100ms : Leq100ms,Header,Reset (table 2.2 from specification)
-            this.Overload100msAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend,OutputSelector.Leq100ms,this.Overload100msOutput[1],TChannels.Right); 
+            this.Overload100msAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend,OutputSelector.Leq100ms,this.Overload100msOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer2Header += new HeaderHandler(this.Overload100msAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnTimer2OverloadR += new BoolHandler(this.Overload100msAdministratorR.Overload); 
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.Overload100msAdministratorR.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.Overload100msAdministratorR.Reset);
 
             // Timer3(Underrange): LMin, Header, Reset (9.2 frontend)
-            this.UnderrangeAdministratorR = new FrontendOutputs.DataAdministratorUnderRange(Frontend,OutputSelector.Underrange,this.UnderrangeOutput[1],TChannels.Right); 
+            this.UnderrangeAdministratorR = new FrontendOutputs.DataAdministratorUnderRange(Frontend,OutputSelector.Underrange,this.UnderrangeOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.UnderrangeAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnLMinDataR += new DataFreqTimeHandler(this.UnderrangeAdministratorR.Data); 
             ((SplitterRT)this.Splitter).OnLeqDataR += new DataFreqHandler(this.UnderrangeAdministratorR.Data); 
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.UnderrangeAdministratorR.BufferOverrun);
 
             // Timer3(Timer3Overload / FastOverload) : Overload, Header, Reset (table 2.2 from specification)
-            this.FastOverloadAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.FastOverloadOutput[1],TChannels.Right); 
+            this.FastOverloadAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.FastOverloadOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.FastOverloadAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnTimer3OverloadR += new BoolHandler(this.FastOverloadAdministratorR.Overload); 
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.FastOverloadAdministratorR.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.FastOverloadAdministratorR.Reset);
 
             // Timer3(NoiseGenerator) : NoiseGenerator, Header, Reset)
-            this.NoiseGeneratorAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.NoiseGeneratorOutput[1],TChannels.Right); 
+            this.NoiseGeneratorAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.NoiseGeneratorOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.NoiseGeneratorAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnNoiseGeneratorR += new BoolHandler(this.NoiseGeneratorAdministratorR.Overload); 
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.NoiseGeneratorAdministratorR.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.NoiseGeneratorAdministratorR.Reset);
 
             // Timer1(Timer1Overload) : Overload, Header, Reset (9.1 from specification)
-            this.OverloadAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.OverloadOutput[1],TChannels.Right); 
+            this.OverloadAdministratorR = new FrontendOutputs.DataAdministratorOverload(Frontend, OutputSelector.Overload,this.OverloadOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer1Header += new HeaderHandler(this.OverloadAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnTimer1OverloadR += new BoolHandler(this.OverloadAdministratorR.Overload); 
             this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.OverloadAdministratorR.BufferOverrun);
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.OverloadAdministratorR.Reset);
 
             // Timer2 : Leq, Timer2 Header, Footer, Reset
-            this.CalibrationLeq100msR = new FrontendOutputs.DataAdministratorBuffer(Frontend,OutputSelector.Leq,this.CalibrationLeq100msOutput[1],TChannels.Right); 
+            this.CalibrationLeq100msR = new FrontendOutputs.DataAdministratorBuffer(Frontend,OutputSelector.Leq,this.CalibrationLeq100msOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer2Header += new HeaderHandler(this.CalibrationLeq100msR.Header); 
             ((SplitterRT)this.Splitter).OnLeq100msDataR += new DataFreqHandler(this.CalibrationLeq100msR.Data); 
             this.Splitter.OnTimer2Footer += new FooterHandler(this.CalibrationLeq100msR.Footer);
@@ -202,7 +197,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.CalibrationLeq100msR.Reset);
 
             // Timer0(LInstCpb) filter: Third octave, Timer0 Header, Footer, Reset 
-            this.LInstCPBAdministratorR = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LInstCPB, this.CpbLInstOutput[1], TChannels.Right);
+            this.LInstCPBAdministratorR = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LInstCPB, this.CpbLInstOutput[1], TChannels.Ch2);
             this.Splitter.OnTimer0Header += new HeaderHandler(this.LInstCPBAdministratorR.Header);
             ((SplitterRT)this.Splitter).OnLInstCPBDataR += new DataFreqTimeHandler(this.LInstCPBAdministratorR.Data); 
             this.Splitter.OnTimer0Footer += new FooterHandler(this.LInstCPBAdministratorR.Footer);
@@ -211,7 +206,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((SplitterRT)(this.Splitter)).OnDataReset += new DataReset(this.LInstCPBAdministratorR.Reset);
 
             // Timer3(TWeighted) filter: Third octave, Header, Footer, Reset
-            this.LeqCPBAdministratorR = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LeqCPB, this.CpbLeqOutput[1],TChannels.Right); 
+            this.LeqCPBAdministratorR = new FrontendOutputs.CPBNarrowDataAdministrator(Frontend, 36, OutputSelector.LeqCPB, this.CpbLeqOutput[1],TChannels.Ch2); 
             this.Splitter.OnTimer3Header += new HeaderHandler(this.LeqCPBAdministratorR.Header); 
             ((SplitterRT)this.Splitter).OnLeqCPBDataR += new DataFreqHandler(this.LeqCPBAdministratorR.Data); 
             this.Splitter.OnTimer3Footer += new FooterHandler(this.LeqCPBAdministratorR.Footer);

@@ -1,8 +1,5 @@
 using System;
-using PRIROLOR.BasicEnv.Data;
-using PRIROLOR.BasicEnv.GenericData;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Windows32;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -110,118 +107,118 @@ namespace PRIROLOR.BasicEnv.Application
 			// Each administrator keeps a reference to the array the property returns and writes
 			// into it, so the constructor must have allocated the arrays before this point.
 			// Pattern per output: header event, data event, optional footer, then buffer overrun.
-			LInstAdministratorL = new DataAdministrator (this.Frontend, OutputSelector.LInst, LInstOutput [0], TChannels.Left);
-			this.Splitter.OnTimer2Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.LInstAdministratorL.Header);
-			((SplitterSI)this.Splitter).OnLInstDataL += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqTimeHandler (this.LInstAdministratorL.Data);
+			LInstAdministratorL = new DataAdministrator (this.Frontend, OutputSelector.LInst, LInstOutput [0], TChannels.Ch1);
+			this.Splitter.OnTimer2Header += new HeaderHandler (this.LInstAdministratorL.Header);
+			((SplitterSI)this.Splitter).OnLInstDataL += new DataFreqTimeHandler (this.LInstAdministratorL.Data);
 			// Every administrator subscribes to OnBufferOverrun, so one overrun reaches all
 			// outputs of both channels.
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.LInstAdministratorL.BufferOverrun);			
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.LInstAdministratorL.BufferOverrun);			
 			// Overload percentage is fed through OverloadData rather than Data.
-			OverloadPercentAdministratorL = new DataAdministrator (this.Frontend, OutputSelector.OverloadPercentage, OverloadPercentOutput [0], TChannels.Left);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.OverloadPercentAdministratorL.Header);
-			((SplitterSI)this.Splitter).OnOverloadDataL += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataHandler (this.OverloadPercentAdministratorL.OverloadData);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.OverloadPercentAdministratorL.BufferOverrun);
-			LpkAdministratorL = new DataAdministrator (this.Frontend, OutputSelector.Lpk, LpkOutput [0], TChannels.Left);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.LpkAdministratorL.Header);
-			((SplitterSI)this.Splitter).OnLpkDataL += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqHandler (this.LpkAdministratorL.Data);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.LpkAdministratorL.BufferOverrun);
-			OverloadAdministratorL = new DataAdministratorOverload (this.Frontend, OutputSelector.Overload, OverloadOutput [0], TChannels.Left);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.OverloadAdministratorL.Header);
-			((SplitterSI)this.Splitter).OnTimer3OverloadL += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BoolHandler (this.OverloadAdministratorL.Overload);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.OverloadAdministratorL.BufferOverrun);
+			OverloadPercentAdministratorL = new DataAdministrator (this.Frontend, OutputSelector.OverloadPercentage, OverloadPercentOutput [0], TChannels.Ch1);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.OverloadPercentAdministratorL.Header);
+			((SplitterSI)this.Splitter).OnOverloadDataL += new DataHandler (this.OverloadPercentAdministratorL.OverloadData);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.OverloadPercentAdministratorL.BufferOverrun);
+			LpkAdministratorL = new DataAdministrator (this.Frontend, OutputSelector.Lpk, LpkOutput [0], TChannels.Ch1);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.LpkAdministratorL.Header);
+			((SplitterSI)this.Splitter).OnLpkDataL += new DataFreqHandler (this.LpkAdministratorL.Data);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.LpkAdministratorL.BufferOverrun);
+			OverloadAdministratorL = new DataAdministratorOverload (this.Frontend, OutputSelector.Overload, OverloadOutput [0], TChannels.Ch1);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.OverloadAdministratorL.Header);
+			((SplitterSI)this.Splitter).OnTimer3OverloadL += new BoolHandler (this.OverloadAdministratorL.Overload);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.OverloadAdministratorL.BufferOverrun);
 			// The calibration buffer is the only per-channel output that also takes the Timer2
 			// footer. It is framed by the same Timer2 header as LInst.
-			CalibrationLeq100msL = new DataAdministratorBuffer(this.Frontend, OutputSelector.Leq, CalibrationLeq100msOutput [0], TChannels.Left);
-			this.Splitter.OnTimer2Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.CalibrationLeq100msL.Header);
-			((SplitterSI)this.Splitter).OnLeq100msDataL += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqHandler (this.CalibrationLeq100msL.Data);
-			this.Splitter.OnTimer2Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.CalibrationLeq100msL.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.CalibrationLeq100msL.BufferOverrun);
+			CalibrationLeq100msL = new DataAdministratorBuffer(this.Frontend, OutputSelector.Leq, CalibrationLeq100msOutput [0], TChannels.Ch1);
+			this.Splitter.OnTimer2Header += new HeaderHandler (this.CalibrationLeq100msL.Header);
+			((SplitterSI)this.Splitter).OnLeq100msDataL += new DataFreqHandler (this.CalibrationLeq100msL.Data);
+			this.Splitter.OnTimer2Footer += new FooterHandler (this.CalibrationLeq100msL.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.CalibrationLeq100msL.BufferOverrun);
 			// The narrow spectra are not per channel: pressure is tied to Left and intensity to
 			// Right, and each writes to row 0 of its [1, 36] array. The 36 passed here must match
 			// the second dimension allocated in the constructor.
-			PressureInstAdministrator = new CPBNarrowDataAdministrator (this.Frontend, 36, OutputSelector.PressureInst, PressureInstOutput, TChannels.Left);
+			PressureInstAdministrator = new CPBNarrowDataAdministrator (this.Frontend, 36, OutputSelector.PressureInst, PressureInstOutput, TChannels.Ch1);
 			// Instantaneous spectra are framed by Timer0 header and footer, while the Leq spectra
 			// below use Timer3.
-			this.Splitter.OnTimer0Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.PressureInstAdministrator.Header);
-			((SplitterSI)this.Splitter).OnPressureInst += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqTimeHandler (this.PressureInstAdministrator.Data);
-			this.Splitter.OnTimer0Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.PressureInstAdministrator.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.PressureInstAdministrator.BufferOverrun);
-			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new PRIROLOR.BasicEnv.Hardware.FrontendSI.CPBBandsChanged(this.PressureInstAdministrator.BandsChanged);
-			PressureLeqAdministrator = new CPBNarrowDataAdministrator(this.Frontend, 36, OutputSelector.PressureLeq, PressureLeqOutput, TChannels.Left);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.PressureLeqAdministrator.Header);
-			((SplitterSI)this.Splitter).OnPressureLeq += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqHandler (this.PressureLeqAdministrator.Data);
-			this.Splitter.OnTimer3Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.PressureLeqAdministrator.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.PressureLeqAdministrator.BufferOverrun);
-			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new PRIROLOR.BasicEnv.Hardware.FrontendSI.CPBBandsChanged(this.PressureLeqAdministrator.BandsChanged);
+			this.Splitter.OnTimer0Header += new HeaderHandler (this.PressureInstAdministrator.Header);
+			((SplitterSI)this.Splitter).OnPressureInst += new DataFreqTimeHandler (this.PressureInstAdministrator.Data);
+			this.Splitter.OnTimer0Footer += new FooterHandler (this.PressureInstAdministrator.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.PressureInstAdministrator.BufferOverrun);
+			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new FrontendSI.CPBBandsChanged(this.PressureInstAdministrator.BandsChanged);
+			PressureLeqAdministrator = new CPBNarrowDataAdministrator(this.Frontend, 36, OutputSelector.PressureLeq, PressureLeqOutput, TChannels.Ch1);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.PressureLeqAdministrator.Header);
+			((SplitterSI)this.Splitter).OnPressureLeq += new DataFreqHandler (this.PressureLeqAdministrator.Data);
+			this.Splitter.OnTimer3Footer += new FooterHandler (this.PressureLeqAdministrator.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.PressureLeqAdministrator.BufferOverrun);
+			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new FrontendSI.CPBBandsChanged(this.PressureLeqAdministrator.BandsChanged);
 
 		    // Sync info is one bool per channel. It uses the overload administrator type and
 		    // selector and is fed through its Overload handler.
-		    SyncInfoAdministratorL = new DataAdministratorOverload(this.Frontend, OutputSelector.Overload, SyncInfoOutput[0], TChannels.Left);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler(this.SyncInfoAdministratorL.Header);
-			((SplitterSI)this.Splitter).OnSyncInfoL +=new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BoolHandler(this.SyncInfoAdministratorL.Overload);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler(this.SyncInfoAdministratorL.BufferOverrun);
+		    SyncInfoAdministratorL = new DataAdministratorOverload(this.Frontend, OutputSelector.Overload, SyncInfoOutput[0], TChannels.Ch1);
+			this.Splitter.OnTimer3Header += new HeaderHandler(this.SyncInfoAdministratorL.Header);
+			((SplitterSI)this.Splitter).OnSyncInfoL +=new BoolHandler(this.SyncInfoAdministratorL.Overload);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.SyncInfoAdministratorL.BufferOverrun);
 
-			LInstAdministratorR = new DataAdministrator(this.Frontend, OutputSelector.LInst, LInstOutput [1], TChannels.Right);
+			LInstAdministratorR = new DataAdministrator(this.Frontend, OutputSelector.LInst, LInstOutput [1], TChannels.Ch2);
             
-			this.Splitter.OnTimer2Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.LInstAdministratorR.Header);
-			((SplitterSI)this.Splitter).OnLInstDataR += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqTimeHandler (this.LInstAdministratorR.Data);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.LInstAdministratorR.BufferOverrun);			
-			OverloadPercentAdministratorR = new DataAdministrator (this.Frontend, OutputSelector.OverloadPercentage, OverloadPercentOutput [1], TChannels.Right);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.OverloadPercentAdministratorR.Header);
-			((SplitterSI)this.Splitter).OnOverloadDataR += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataHandler (this.OverloadPercentAdministratorR.OverloadData);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.OverloadPercentAdministratorR.BufferOverrun);
-			LpkAdministratorR = new DataAdministrator (this.Frontend, OutputSelector.Lpk, LpkOutput [1], TChannels.Right);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.LpkAdministratorR.Header);
-			((SplitterSI)this.Splitter).OnLpkDataR += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqHandler (this.LpkAdministratorR.Data);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.LpkAdministratorR.BufferOverrun);
-			OverloadAdministratorR = new DataAdministratorOverload (this.Frontend, OutputSelector.Overload, OverloadOutput [1], TChannels.Right);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.OverloadAdministratorR.Header);
-			((SplitterSI)this.Splitter).OnTimer3OverloadR += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BoolHandler (this.OverloadAdministratorR.Overload);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.OverloadAdministratorR.BufferOverrun);
-			CalibrationLeq100msR = new DataAdministratorBuffer(this.Frontend, OutputSelector.Leq, CalibrationLeq100msOutput [1], TChannels.Right);
-			this.Splitter.OnTimer2Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.CalibrationLeq100msR.Header);
-			((SplitterSI)this.Splitter).OnLeq100msDataR += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqHandler (this.CalibrationLeq100msR.Data);
-			this.Splitter.OnTimer2Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.CalibrationLeq100msR.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.CalibrationLeq100msR.BufferOverrun);
+			this.Splitter.OnTimer2Header += new HeaderHandler (this.LInstAdministratorR.Header);
+			((SplitterSI)this.Splitter).OnLInstDataR += new DataFreqTimeHandler (this.LInstAdministratorR.Data);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.LInstAdministratorR.BufferOverrun);			
+			OverloadPercentAdministratorR = new DataAdministrator (this.Frontend, OutputSelector.OverloadPercentage, OverloadPercentOutput [1], TChannels.Ch2);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.OverloadPercentAdministratorR.Header);
+			((SplitterSI)this.Splitter).OnOverloadDataR += new DataHandler (this.OverloadPercentAdministratorR.OverloadData);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.OverloadPercentAdministratorR.BufferOverrun);
+			LpkAdministratorR = new DataAdministrator (this.Frontend, OutputSelector.Lpk, LpkOutput [1], TChannels.Ch2);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.LpkAdministratorR.Header);
+			((SplitterSI)this.Splitter).OnLpkDataR += new DataFreqHandler (this.LpkAdministratorR.Data);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.LpkAdministratorR.BufferOverrun);
+			OverloadAdministratorR = new DataAdministratorOverload (this.Frontend, OutputSelector.Overload, OverloadOutput [1], TChannels.Ch2);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.OverloadAdministratorR.Header);
+			((SplitterSI)this.Splitter).OnTimer3OverloadR += new BoolHandler (this.OverloadAdministratorR.Overload);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.OverloadAdministratorR.BufferOverrun);
+			CalibrationLeq100msR = new DataAdministratorBuffer(this.Frontend, OutputSelector.Leq, CalibrationLeq100msOutput [1], TChannels.Ch2);
+			this.Splitter.OnTimer2Header += new HeaderHandler (this.CalibrationLeq100msR.Header);
+			((SplitterSI)this.Splitter).OnLeq100msDataR += new DataFreqHandler (this.CalibrationLeq100msR.Data);
+			this.Splitter.OnTimer2Footer += new FooterHandler (this.CalibrationLeq100msR.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.CalibrationLeq100msR.BufferOverrun);
 			// The intensity spectrum and both sign arrays are attached to the Right channel. The
 			// sign administrators fill bool arrays of the same shape as the level arrays.
 			IntensityInstAdministrator = new CPBNarrowIntensityDataAdministrator (this.Frontend, 
 				36, 
-				OutputSelector.IntensityInst, IntensityInstOutput, TChannels.Right);
-			this.Splitter.OnTimer0Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.IntensityInstAdministrator.Header);
-			((SplitterSI)this.Splitter).OnIntensityInst += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqTimeHandler (this.IntensityInstAdministrator.Data);
-			this.Splitter.OnTimer0Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.IntensityInstAdministrator.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.IntensityInstAdministrator.BufferOverrun);
-			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new PRIROLOR.BasicEnv.Hardware.FrontendSI.CPBBandsChanged(this.IntensityInstAdministrator.BandsChanged);
+				OutputSelector.IntensityInst, IntensityInstOutput, TChannels.Ch2);
+			this.Splitter.OnTimer0Header += new HeaderHandler (this.IntensityInstAdministrator.Header);
+			((SplitterSI)this.Splitter).OnIntensityInst += new DataFreqTimeHandler (this.IntensityInstAdministrator.Data);
+			this.Splitter.OnTimer0Footer += new FooterHandler (this.IntensityInstAdministrator.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.IntensityInstAdministrator.BufferOverrun);
+			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new FrontendSI.CPBBandsChanged(this.IntensityInstAdministrator.BandsChanged);
 			IntensityLeqAdministrator = new CPBNarrowIntensityDataAdministrator (this.Frontend, 
 				36, 
-				OutputSelector.IntensityLeq, IntensityLeqOutput, TChannels.Right);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.IntensityLeqAdministrator.Header);
-			((SplitterSI)this.Splitter).OnIntensityLeq += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqHandler (this.IntensityLeqAdministrator.Data);
-			this.Splitter.OnTimer3Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.IntensityLeqAdministrator.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.IntensityLeqAdministrator.BufferOverrun);
-			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new PRIROLOR.BasicEnv.Hardware.FrontendSI.CPBBandsChanged(this.IntensityLeqAdministrator.BandsChanged);
+				OutputSelector.IntensityLeq, IntensityLeqOutput, TChannels.Ch2);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.IntensityLeqAdministrator.Header);
+			((SplitterSI)this.Splitter).OnIntensityLeq += new DataFreqHandler (this.IntensityLeqAdministrator.Data);
+			this.Splitter.OnTimer3Footer += new FooterHandler (this.IntensityLeqAdministrator.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.IntensityLeqAdministrator.BufferOverrun);
+			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new FrontendSI.CPBBandsChanged(this.IntensityLeqAdministrator.BandsChanged);
 			IntensityInstSignAdministrator = new CPBBoolNarrowDataAdministrator (this.Frontend, 
 				36, 
-				OutputSelector.IntensityInstSign, IntensityInstSignOutput, TChannels.Right);
-			this.Splitter.OnTimer0Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.IntensityInstSignAdministrator.Header);
-			((SplitterSI)this.Splitter).OnIntensityInstSign += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqTimeBoolHandler (this.IntensityInstSignAdministrator.Data);
-			this.Splitter.OnTimer0Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.IntensityInstSignAdministrator.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.IntensityInstSignAdministrator.BufferOverrun);
-			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new PRIROLOR.BasicEnv.Hardware.FrontendSI.CPBBandsChanged(this.IntensityInstSignAdministrator.BandsChanged);
+				OutputSelector.IntensityInstSign, IntensityInstSignOutput, TChannels.Ch2);
+			this.Splitter.OnTimer0Header += new HeaderHandler (this.IntensityInstSignAdministrator.Header);
+			((SplitterSI)this.Splitter).OnIntensityInstSign += new DataFreqTimeBoolHandler (this.IntensityInstSignAdministrator.Data);
+			this.Splitter.OnTimer0Footer += new FooterHandler (this.IntensityInstSignAdministrator.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.IntensityInstSignAdministrator.BufferOverrun);
+			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new FrontendSI.CPBBandsChanged(this.IntensityInstSignAdministrator.BandsChanged);
 			IntensityLeqSignAdministrator = new CPBBoolNarrowDataAdministrator (this.Frontend, 
 				36, 
-				OutputSelector.IntensityLeqSign, IntensityLeqSignOutput, TChannels.Right);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler (this.IntensityLeqSignAdministrator.Header);
-			((SplitterSI)this.Splitter).OnIntensityLeqSign += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.DataFreqBoolHandler (this.IntensityLeqSignAdministrator.Data);
-			this.Splitter.OnTimer3Footer += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.FooterHandler (this.IntensityLeqSignAdministrator.Footer);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler (this.IntensityLeqSignAdministrator.BufferOverrun);
-			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new PRIROLOR.BasicEnv.Hardware.FrontendSI.CPBBandsChanged(this.IntensityLeqSignAdministrator.BandsChanged);
+				OutputSelector.IntensityLeqSign, IntensityLeqSignOutput, TChannels.Ch2);
+			this.Splitter.OnTimer3Header += new HeaderHandler (this.IntensityLeqSignAdministrator.Header);
+			((SplitterSI)this.Splitter).OnIntensityLeqSign += new DataFreqBoolHandler (this.IntensityLeqSignAdministrator.Data);
+			this.Splitter.OnTimer3Footer += new FooterHandler (this.IntensityLeqSignAdministrator.Footer);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler (this.IntensityLeqSignAdministrator.BufferOverrun);
+			((FrontendSI)Frontend).OnCPBBandsChangedEvent += new FrontendSI.CPBBandsChanged(this.IntensityLeqSignAdministrator.BandsChanged);
 
-			SyncInfoAdministratorR = new DataAdministratorOverload(this.Frontend, OutputSelector.Overload, SyncInfoOutput[1], TChannels.Right);
-			this.Splitter.OnTimer3Header += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.HeaderHandler(this.SyncInfoAdministratorR.Header);
-			((SplitterSI)this.Splitter).OnSyncInfoR +=new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BoolHandler(this.SyncInfoAdministratorR.Overload);
-			this.Splitter.OnBufferOverrun += new PRIROLOR.BasicEnv.GenericData.SplitterEventHandlers.BufferOverrunHandler(this.SyncInfoAdministratorR.BufferOverrun);
+			SyncInfoAdministratorR = new DataAdministratorOverload(this.Frontend, OutputSelector.Overload, SyncInfoOutput[1], TChannels.Ch2);
+			this.Splitter.OnTimer3Header += new HeaderHandler(this.SyncInfoAdministratorR.Header);
+			((SplitterSI)this.Splitter).OnSyncInfoR +=new BoolHandler(this.SyncInfoAdministratorR.Overload);
+			this.Splitter.OnBufferOverrun += new BufferOverrunHandler(this.SyncInfoAdministratorR.BufferOverrun);
 				
 			// This is cleared only after all subscriptions succeed. If a cast or constructor
 			// throws partway, a later call would subscribe again the administrators that were

@@ -1,4 +1,5 @@
 using System;
+using PRIROLOR.BasicEnv.Hardware;
 
 
 namespace PRIROLOR.BasicEnv.Application
@@ -29,26 +30,26 @@ namespace PRIROLOR.BasicEnv.Application
 		public override bool MatronEnable
 		{
 			// Below Generation4, assignments are silently dropped and the getter reports false.
-			set { if (slmGeneration >= SLMGeneration.Generation4) base.MatronEnable = value; }
-			get { return slmGeneration >= SLMGeneration.Generation4 ? base.MatronEnable : false; }
+			set { if (slmGeneration >= SlmGeneration.G4) base.MatronEnable = value; }
+			get { return slmGeneration >= SlmGeneration.G4 ? base.MatronEnable : false; }
 		}
 
 		public override bool MatronLed
 		{
 			// Only the setter is gated; reading MatronLed returns the base value whatever the
 			// generation.
-			set { if (slmGeneration >= SLMGeneration.Generation4) base.MatronLed = value; }
+			set { if (slmGeneration >= SlmGeneration.G4) base.MatronLed = value; }
 		}
 
 		public override bool MatronSupported
 		{
-			get { return slmGeneration >= SLMGeneration.Generation4 ? base.MatronSupported : false; }
+			get { return slmGeneration >= SlmGeneration.G4 ? base.MatronSupported : false; }
 		}
 
 		public override bool MatronSwitch
 		{
-			set { if (slmGeneration >= SLMGeneration.Generation4) base.MatronSwitch = value; }
-			get { return slmGeneration >= SLMGeneration.Generation4 ? base.MatronSwitch : false; }
+			set { if (slmGeneration >= SlmGeneration.G4) base.MatronSwitch = value; }
+			get { return slmGeneration >= SlmGeneration.G4 ? base.MatronSwitch : false; }
 		}
 
 

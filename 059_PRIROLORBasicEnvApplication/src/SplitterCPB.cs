@@ -1,10 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Bk.Platform;
-using PRIROLOR.BasicEnv.Settings;
 using PRIROLOR.BasicEnv.DebugTraces;
-using BKCorLib.Math;
-using PRIROLOR.BasicEnv.DataFormat;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -1,13 +1,10 @@
 using System;
 using System.Globalization;
-using BrabeVel.BasicEnvironment.Implementation;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Common;
-using PRIROLOR.BasicEnv.DeviceInterface;
 using PRIROLOR.BasicEnv.DebugTraces;
 
 namespace PRIROLOR.BasicEnv.Application

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using PRIROLOR.BasicEnv.Core;
 using PRIROLOR.BasicEnv.DebugTraces;//SIN-686
 
 namespace PRIROLOR.BasicEnv.Application
@@ -521,15 +520,15 @@ namespace PRIROLOR.BasicEnv.Application
 
 
 						case SplitterRT.MeasIds.Inst_F_L1:	
-							onLInstDataL(this.FreqWeightL1, Core.TimeWeight.Fast, dB100Value); 
+							onLInstDataL(this.FreqWeightL1, TimeWeight.Fast, dB100Value); 
 							break;
 
 						case SplitterRT.MeasIds.Inst_S_L1:	
-							onLInstDataL(this.FreqWeightL1, Core.TimeWeight.Slow, dB100Value); 
+							onLInstDataL(this.FreqWeightL1, TimeWeight.Slow, dB100Value); 
 							break;
 
 						case SplitterRT.MeasIds.Inst_I_L1:	
-							onLInstDataL(this.FreqWeightL1, Core.TimeWeight.Impulse, dB100Value); 
+							onLInstDataL(this.FreqWeightL1, TimeWeight.Impulse, dB100Value); 
 							break;
 
 						case SplitterRT.MeasIds.Peak_L1:	
@@ -541,15 +540,15 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.Min_F_L1:	
-							onLMinDataL(this.FreqWeightL1, Core.TimeWeight.Fast, dB100Value);
+							onLMinDataL(this.FreqWeightL1, TimeWeight.Fast, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_S_L1:	
-							onLMinDataL(this.FreqWeightL1, Core.TimeWeight.Slow, dB100Value);
+							onLMinDataL(this.FreqWeightL1, TimeWeight.Slow, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_I_L1:	
-							onLMinDataL(this.FreqWeightL1, Core.TimeWeight.Impulse, dB100Value);
+							onLMinDataL(this.FreqWeightL1, TimeWeight.Impulse, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Leq_L1:		
@@ -557,15 +556,15 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.Inst_F_L2:	
-							onLInstDataL(this.FreqWeightL2, Core.TimeWeight.Fast, dB100Value);
+							onLInstDataL(this.FreqWeightL2, TimeWeight.Fast, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Inst_S_L2:	
-							onLInstDataL(this.FreqWeightL2, Core.TimeWeight.Slow, dB100Value);
+							onLInstDataL(this.FreqWeightL2, TimeWeight.Slow, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Inst_I_L2:	
-							onLInstDataL(this.FreqWeightL2, Core.TimeWeight.Impulse, dB100Value);
+							onLInstDataL(this.FreqWeightL2, TimeWeight.Impulse, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.ShortLeq_L2:
@@ -573,15 +572,15 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.Min_F_L2:	
-							onLMinDataL(this.FreqWeightL2, Core.TimeWeight.Fast, dB100Value);
+							onLMinDataL(this.FreqWeightL2, TimeWeight.Fast, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_S_L2:	
-							onLMinDataL(this.FreqWeightL2, Core.TimeWeight.Slow, dB100Value);
+							onLMinDataL(this.FreqWeightL2, TimeWeight.Slow, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_I_L2:	
-							onLMinDataL(this.FreqWeightL2, Core.TimeWeight.Impulse, dB100Value);
+							onLMinDataL(this.FreqWeightL2, TimeWeight.Impulse, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Leq_L2:		
@@ -589,11 +588,11 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.InstCPB_F_L:	
-							onLInstCPBDataL(this.CPBFreqWeightL, Core.TimeWeight.Fast, dB100Value); 
+							onLInstCPBDataL(this.CPBFreqWeightL, TimeWeight.Fast, dB100Value); 
 							break;
 			
 						case SplitterRT.MeasIds.InstCPB_S_L:	
-							onLInstCPBDataL(this.CPBFreqWeightL, Core.TimeWeight.Slow, dB100Value); 
+							onLInstCPBDataL(this.CPBFreqWeightL, TimeWeight.Slow, dB100Value); 
 							break;
 			
 						case SplitterRT.MeasIds.LeqCPB_L:
@@ -637,15 +636,15 @@ namespace PRIROLOR.BasicEnv.Application
 						//right channel data from here
 
 						case SplitterRT.MeasIds.Inst_F_R1:	
-							onLInstDataR(this.FreqWeightR1, Core.TimeWeight.Fast, dB100Value); 
+							onLInstDataR(this.FreqWeightR1, TimeWeight.Fast, dB100Value); 
 							break;
 
 						case SplitterRT.MeasIds.Inst_S_R1:	
-							onLInstDataR(this.FreqWeightR1, Core.TimeWeight.Slow, dB100Value); 
+							onLInstDataR(this.FreqWeightR1, TimeWeight.Slow, dB100Value); 
 							break;
 
 						case SplitterRT.MeasIds.Inst_I_R1:	
-							onLInstDataR(this.FreqWeightR1, Core.TimeWeight.Impulse, dB100Value); 
+							onLInstDataR(this.FreqWeightR1, TimeWeight.Impulse, dB100Value); 
 							break;
 
 						case SplitterRT.MeasIds.Peak_R1:	
@@ -657,15 +656,15 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.Min_F_R1:	
-							onLMinDataR(this.FreqWeightR1, Core.TimeWeight.Fast, dB100Value);
+							onLMinDataR(this.FreqWeightR1, TimeWeight.Fast, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_S_R1:	
-							onLMinDataR(this.FreqWeightR1, Core.TimeWeight.Slow, dB100Value);
+							onLMinDataR(this.FreqWeightR1, TimeWeight.Slow, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_I_R1:	
-							onLMinDataR(this.FreqWeightR1, Core.TimeWeight.Impulse, dB100Value);
+							onLMinDataR(this.FreqWeightR1, TimeWeight.Impulse, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Leq_R1:		
@@ -673,15 +672,15 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.Inst_F_R2:	
-							onLInstDataR(this.FreqWeightR2, Core.TimeWeight.Fast, dB100Value);
+							onLInstDataR(this.FreqWeightR2, TimeWeight.Fast, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Inst_S_R2:	
-							onLInstDataR(this.FreqWeightR2, Core.TimeWeight.Slow, dB100Value);
+							onLInstDataR(this.FreqWeightR2, TimeWeight.Slow, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Inst_I_R2:	
-							onLInstDataR(this.FreqWeightR2, Core.TimeWeight.Impulse, dB100Value);
+							onLInstDataR(this.FreqWeightR2, TimeWeight.Impulse, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.ShortLeq_R2:
@@ -689,15 +688,15 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.Min_F_R2:	
-							onLMinDataR(this.FreqWeightR2, Core.TimeWeight.Fast, dB100Value);
+							onLMinDataR(this.FreqWeightR2, TimeWeight.Fast, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_S_R2:	
-							onLMinDataR(this.FreqWeightR2, Core.TimeWeight.Slow, dB100Value);
+							onLMinDataR(this.FreqWeightR2, TimeWeight.Slow, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Min_I_R2:	
-							onLMinDataR(this.FreqWeightR2, Core.TimeWeight.Impulse, dB100Value);
+							onLMinDataR(this.FreqWeightR2, TimeWeight.Impulse, dB100Value);
 							break;
 
 						case SplitterRT.MeasIds.Leq_R2:		
@@ -705,11 +704,11 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case SplitterRT.MeasIds.InstCPB_F_R:	
-							onLInstCPBDataR(this.CPBFreqWeightR, Core.TimeWeight.Fast, dB100Value); 
+							onLInstCPBDataR(this.CPBFreqWeightR, TimeWeight.Fast, dB100Value); 
 							break;
 			
 						case SplitterRT.MeasIds.InstCPB_S_R:	
-							onLInstCPBDataR(this.CPBFreqWeightR, Core.TimeWeight.Slow, dB100Value); 
+							onLInstCPBDataR(this.CPBFreqWeightR, TimeWeight.Slow, dB100Value); 
 							break;
 			
 						case SplitterRT.MeasIds.LeqCPB_R:

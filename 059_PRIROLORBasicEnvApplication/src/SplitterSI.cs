@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.Parameters;
-using PRIROLOR.BasicEnv.ParameterController;
 
 namespace PRIROLOR.BasicEnv.Application
 {

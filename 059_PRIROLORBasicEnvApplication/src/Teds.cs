@@ -1,5 +1,4 @@
 using System;
-using BK.Headers;
 using PRIROLOR.BasicEnv.Hardware;
 using System.Text;
 

@@ -1,4 +1,3 @@
-using BK.Headers;
 using PRIROLOR.BasicEnv.Hardware;
 
 namespace PRIROLOR.BasicEnv.Application

@@ -22,7 +22,7 @@ namespace PRIROLOR.Platform.Data
 			// Tell IO the NoOfEntries Threshold
 			IO.EntriesThreshold = NoOfEntries;
 			// Let's enable IO to use EntriesThreshold
-			IO.ConditionFlags |= ConditionFlags.ValueCondition; // Set the ValueFlag
+			IO.ConditionFlags |= ConditionFlags.Entries; // Set the entries flag
 		}
 
 

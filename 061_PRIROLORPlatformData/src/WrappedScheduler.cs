@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using PRIROLOR.Logging;
 
 namespace PRIROLOR.Platform.Data 
 {

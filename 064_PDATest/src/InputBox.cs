@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.WindowsCE.Forms;
-using Cst.SystemInfo;
-using TrafficLight;
 
 
 namespace PDA_Test

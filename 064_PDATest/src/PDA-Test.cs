@@ -653,7 +653,7 @@ namespace PDA_Test
 				ISystemInfo system_info=SystemInfoFactory.CreateSystemInfo ();
 
 				IPcbInfo PDAInfo;
-				PDAInfo=system_info.PcbInfos[Pcb.PDASealed];		// PDA PCB can be unsealed or sealed
+				PDAInfo=system_info.PcbInfos[Pcb.Pda];		// PDA PCB can be unsealed or sealed
 
 				frmBusy.Hide();			// To show info messages next to PCB-ID (done via listPCBID)
 				this.BringToFront();
@@ -663,7 +663,7 @@ namespace PDA_Test
 					MismatchFound=true;
 
 				IPcbInfo CommInfo;
-				CommInfo=system_info.PcbInfos[Pcb.FrontEnd];	// Communication PCB
+				CommInfo=system_info.PcbInfos[Pcb.Frontend];	// Communication PCB
 				
 				DisplayPCBInfo(CommInfo,"FrontEnd");
 				if (!CheckPCBInfo(CommInfo, "FrontEnd", 3984, MACPresent, false))
@@ -677,7 +677,7 @@ namespace PDA_Test
 					MismatchFound=true;
 
 				IPcbInfo CamMicInfo;
-				CamMicInfo=system_info.PcbInfos[Pcb.CamMic];		// CamMic PCB
+				CamMicInfo=system_info.PcbInfos[Pcb.CameraMic];		// CamMic PCB
 				// The Camera/Mic board is only checked for these two board types, but its version
 				// is stored in Global in every case.
 				if(Global.BoardType.ToUpper()=="TYPE2250" || Global.BoardType.ToUpper()=="TYPE2270")	//OCA_1_0c
@@ -709,7 +709,7 @@ namespace PDA_Test
 						// A fresh system info object is created so the PCB data is read again
 						// after the writes instead of reusing the values read before them.
 						system_info=SystemInfoFactory.CreateSystemInfo();
-						PDAInfo=system_info.PcbInfos[Pcb.PDASealed];		// PDA PCB can be unsealed or sealed
+						PDAInfo=system_info.PcbInfos[Pcb.Pda];		// PDA PCB can be unsealed or sealed
 
 						frmBusy.Hide();			// To show info messages next to PCB-ID (done via listPCBID)
 						this.BringToFront();
@@ -725,7 +725,7 @@ namespace PDA_Test
 							retvalue=true;
 						}
 					
-						CommInfo=system_info.PcbInfos[Pcb.FrontEnd];	// Communication PCB
+						CommInfo=system_info.PcbInfos[Pcb.Frontend];	// Communication PCB
 						if(!CheckPCBInfo(CommInfo,"FrontEnd",3984,false,true))
 						{
 							Global.AddLog("- PCB-ID failed for FrontEnd-board");
@@ -739,7 +739,7 @@ namespace PDA_Test
 							retvalue=true;
 						}
 
-						CamMicInfo=system_info.PcbInfos[Pcb.CamMic];		// CamMic PCB
+						CamMicInfo=system_info.PcbInfos[Pcb.CameraMic];		// CamMic PCB
 						if(Global.BoardType.ToUpper()=="TYPE2250" || Global.BoardType.ToUpper()=="TYPE2270")	//OCA_1_0c
 						{
 							if(!CheckPCBInfo(CamMicInfo,"Camera/Mic.",4048,false,true))
@@ -797,13 +797,13 @@ namespace PDA_Test
 				//NOTE:Don't split supplier info on more lines (scanned for in Dispatch)
 				listPCBID.Items.Add("- PO: "+PCBInfo.OraclePONo.ToString("00000000")+"-"+PCBInfo.OraclePORelease.ToString("000"));
 
-				if((PCBInfo.Status & PcbInfoStatus.ReadingI2CError)==PcbInfoStatus.ReadingI2CError)
+				if((PCBInfo.Status & PcbInfoStatus.I2CReadError)==PcbInfoStatus.I2CReadError)
 				{
 					listPCBID.Items.Add("- EEPROM Read Error !!");
 					Global.AddLog("- "+Header+": EEPROM Read Error");
 				}
 
-				if((PCBInfo.Status & PcbInfoStatus.ReadingUlanError)==PcbInfoStatus.ReadingUlanError)
+				if((PCBInfo.Status & PcbInfoStatus.uLanReadError)==PcbInfoStatus.uLanReadError)
 				{
 					listPCBID.Items.Add("- uLan Read Error !!");
 					Global.AddLog("- "+Header+": uLan Read Error");
@@ -841,12 +841,12 @@ namespace PDA_Test
 			
 			if(PCBInfo.Status!=PcbInfoStatus.OK)
 			{
-				if(((PCBInfo.Status & PcbInfoStatus.ReadingUlanError)==PcbInfoStatus.ReadingUlanError))
+				if(((PCBInfo.Status & PcbInfoStatus.uLanReadError)==PcbInfoStatus.uLanReadError))
 				{
 								txtMessage.Text+="PCB-ID could not be read from board.\r\nPossible uLan error on: "+BoardName+"\r\n";
 				}
 							
-				if(((PCBInfo.Status & PcbInfoStatus.ReadingI2CError)==PcbInfoStatus.ReadingI2CError))
+				if(((PCBInfo.Status & PcbInfoStatus.I2CReadError)==PcbInfoStatus.I2CReadError))
 				{
 								txtMessage.Text+="No contents in EEPROM for: "+BoardName+"\r\n";
 								if(DoIt)

@@ -498,15 +498,15 @@ namespace PDA_Test
             try
             {
                 PRIROLOR.BasicEnv.Hardware.ISystemInfo SlmInfo = PRIROLOR.BasicEnv.Hardware.SystemInfoFactory.CreateSystemInfo();
-                PRIROLOR.BasicEnv.Hardware.IPcbInfo BoardInfoSlm = SlmInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Slm];
+                PRIROLOR.BasicEnv.Hardware.IPcbInfo BoardInfoSlm = SlmInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Pda];
                 DisplayPCBInfo(BoardInfoSlm, "PDA");
-                PRIROLOR.BasicEnv.Hardware.IPcbInfo BoardInfoFrontEnd = SlmInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.FrontEnd];
+                PRIROLOR.BasicEnv.Hardware.IPcbInfo BoardInfoFrontEnd = SlmInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Frontend];
                 DisplayPCBInfo(BoardInfoFrontEnd, "FrontEnd");
                 PRIROLOR.BasicEnv.Hardware.IPcbInfo BoardInfoDisplay = SlmInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Display];
                 DisplayPCBInfo(BoardInfoDisplay, "Display");
                 // The camera entry is read for every board type but listed only for TYPE2250 and
                 // TYPE2270. Its version is still stored in Global below.
-                PRIROLOR.BasicEnv.Hardware.IPcbInfo BoardInfoCamera = SlmInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Camera];
+                PRIROLOR.BasicEnv.Hardware.IPcbInfo BoardInfoCamera = SlmInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.CameraMic];
                 
                 if (Global.BoardType.ToUpper() == "TYPE2250" || Global.BoardType.ToUpper() == "TYPE2270")
                 {
@@ -562,10 +562,10 @@ namespace PDA_Test
         private void DisplayPCBInfo(PRIROLOR.BasicEnv.Hardware.IPcbInfo PCBInfo, string BoardName)
         {
             string VerStr;
-            // A board counts as absent when its Exists bit is clear. A read error alone also means
+            // A board counts as absent when it has no part number. A read error alone also means
             // absent, but only for the board labelled "Tender", so this check depends on the label
             // passed in.
-            if ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbStatus.Exists) == 0 || ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbStatus.ReadError) != 0 && BoardName.ToUpper() == "TENDER"))
+            if (PCBInfo.PartNo == "" || ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbInfoStatus.uLanReadError) != 0 && BoardName.ToUpper() == "TENDER"))
             {
                 listAbout.Items.Add(BoardName + " - Not present");
                 return;
@@ -580,16 +580,16 @@ namespace PDA_Test
             // Fixed-width padding, for example a batch of 1234 is shown as 000001234.
             listAbout.Items.Add("- Supplier: " + PCBInfo.SupplierID.Trim() + "-" + PCBInfo.SupplierBatch.ToString("000000000") + "-" + PCBInfo.UniquePcbNo.ToString("000"));
             listAbout.Items.Add("- PO: " + PCBInfo.OraclePONo.ToString("00000000") + "-" + PCBInfo.OraclePORelease.ToString("000"));
-            if ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbStatus.EepromReadError) != 0)
+            if ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbInfoStatus.I2CReadError) != 0)
             {
                 listAbout.Items.Add("- EEPROM Read Error !!");
             }
-            if ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbStatus.ReadError) != 0)
+            if ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbInfoStatus.uLanReadError) != 0)
             {
                 listAbout.Items.Add("- uLan Read Error !!");
             }
 
-            if ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbStatus.FailedSerial) != 0)
+            if ((PCBInfo.Status & PRIROLOR.BasicEnv.Hardware.PcbInfoStatus.Mismatch) != 0)
             {
                 listAbout.Items.Add("- uLan/EEPROM contents differ !!");
             }

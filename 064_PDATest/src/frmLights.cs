@@ -2,10 +2,11 @@ using System;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Hardware.TrafficLight;
+using static PRIROLOR.BasicEnv.Hardware.TrafficLight;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.Platform.Utility.Win32;
 using PDA_Test.Registry;
+using Thread = System.Threading.Thread;
 
 namespace PDA_Test
 {

@@ -699,10 +699,10 @@ namespace PDA_Test
 					{
 						//Get PCB info
 						ISystemInfo SI		= SystemInfoFactory.CreateSystemInfo();
-						IPcbInfo PCBInfo	= SI.PcbInfos[Pcb.PDA];
+						IPcbInfo PCBInfo	= SI.PcbInfos[Pcb.Pda];
 						txtMessage.Text		+= ".";
 						this.Refresh();
-						IPcbInfo FEPCBInfo	= SI.PcbInfos[Pcb.FrontEnd];
+						IPcbInfo FEPCBInfo	= SI.PcbInfos[Pcb.Frontend];
 						txtMessage.Text		+= ".";
 						this.Refresh();
 						IPcbInfo DispPCBInfo= SI.PcbInfos[Pcb.Display];
@@ -713,7 +713,7 @@ namespace PDA_Test
 						{
 							txtMessage.Text		+= ".";
 							this.Refresh();
-							IPcbInfo FALCONPCBInfo	= SI.PcbInfos[Pcb.VirtualFalcon];
+							IPcbInfo FALCONPCBInfo	= SI.PcbInfos[Pcb.Tender];
 							txtMessage.Text		+= ".";
 							this.Refresh();
 						}
@@ -976,10 +976,10 @@ namespace PDA_Test
 
 			//Get part number and version
 			ISystemInfo SI				= SystemInfoFactory.CreateSystemInfo();
-			IPcbInfo PcbFe				= SI.PcbInfos[Pcb.FrontEnd];
+			IPcbInfo PcbFe				= SI.PcbInfos[Pcb.Frontend];
 			int partNoFeVersion			= PcbFe.VersionNoPcb;
 			int partNoFeMount			= PcbFe.VersionNoMount;
-			IPcbInfo PcbPDA				= SI.PcbInfos[Pcb.PDA];
+			IPcbInfo PcbPDA				= SI.PcbInfos[Pcb.Pda];
 			int partNoPdaVersion		= PcbPDA.VersionNoPcb;
 			int partNoPdaMount			= PcbPDA.VersionNoMount;
 			IPcbInfo PcbDisp			= SI.PcbInfos[Pcb.Display];

@@ -8,6 +8,7 @@ using Microsoft.WindowsCE.Forms;
 using System.Runtime.InteropServices;
 using System.IO;
 using PRIROLOR.Platform.Utility.Win32;
+using File = System.IO.File;
 
 namespace PDA_Test
 {
@@ -811,9 +812,9 @@ namespace PDA_Test
 			{
 				// When .dll's are missing, the program cannot start
 				string PDATestPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-				// CodeBase is cut after the last backslash, leaving the folder with its trailing
-				// separator for the file names added later.
-				PDATestPath = PDATestPath.Substring(0,PDATestPath.LastIndexOf("\\")+1);
+				// The folder of CodeBase (a file URI), with a trailing separator for the file names
+				// added later.
+				PDATestPath = Path.GetDirectoryName(new Uri(PDATestPath).LocalPath) + "\\";
 				MessageBox.Show("Error starting PDA-Test.\r\nError: " + exc.Message + "\r\n\r\nCheck library:\r\n'" + PDATestPath + "Win32-Declarations.dll'",
 					"Starting PDA-Test",
 					MessageBoxButtons.OK,
@@ -950,6 +951,7 @@ namespace PDA_Test
 					MessageBoxDefaultButton.Button1);
 				Application.Exit();
 				Dispose();
+				return;
 			}
 
 			// Hide all tabpages before root tabpages are added
@@ -980,7 +982,7 @@ namespace PDA_Test
 						  "TrafficLight.dll"};
 			MissingLibs = "";
 			PDATestPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-			PDATestPath = PDATestPath.Substring(0,PDATestPath.LastIndexOf("\\")+1);
+			PDATestPath = Path.GetDirectoryName(new Uri(PDATestPath).LocalPath) + "\\";
 			Global.AddLog("Checking libraries in '" + PDATestPath + "' ...");
 			for (ii=0;ii<=LibList.GetUpperBound(0);ii++)
 			{
@@ -1038,6 +1040,7 @@ namespace PDA_Test
 					"Instrument Generation",MessageBoxButtons.OK,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
 				Application.Exit();
 				Dispose();
+				return;
 			}
 			UpdateLog();
 
@@ -3240,7 +3243,7 @@ namespace PDA_Test
 		{
 			string TestListPath = @"\testlist.txt";
 			string PDATestPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-			PDATestPath = PDATestPath.Substring(0,PDATestPath.LastIndexOf("\\"));
+			PDATestPath = Path.GetDirectoryName(new Uri(PDATestPath).LocalPath);
 		
 			// The list is searched first in \temp, then in the program folder. If neither has it,
 			// a default list is later written to \temp.

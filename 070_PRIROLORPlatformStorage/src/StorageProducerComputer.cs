@@ -69,7 +69,7 @@ namespace PRIROLOR.Platform.Storage {
 					// Only descriptors whose entry number falls inside the current block are
 					// applied; the first one beyond it ends the loop.
 					if (entryNumber < (long)openRecording.BlockSize * ((long)blockCounter + 1)) {
-						if (descriptor.Type != DataDescriptorKind.Time) {
+						if (descriptor.Type != FixedTimeDescriptor.DescriptorType) {
 							// Entry number modulo block size gives the position within the block,
 							// for example entry 778 with size 256 is index 10.
 							Outputs[descriptor.GroupIndex].SetDataDescriptor((int)(entryNumber% (long)openRecording.BlockSize), descriptor);

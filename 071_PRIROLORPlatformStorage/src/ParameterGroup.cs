@@ -79,17 +79,17 @@ namespace PRIROLOR.Platform.Storage
         {
             switch(parameter.DataType)
             {
-                case ParameterDataType.bkInt16:
-                case ParameterDataType.bkUint16:
-                case ParameterDataType.bkInt32:
-                case ParameterDataType.bkUint32:
-                case ParameterDataType.bkInt64:
-                case ParameterDataType.bkUint64:
-                case ParameterDataType.bkSingle:
-                case ParameterDataType.bkDouble:
-                case ParameterDataType.bkString:
-                case ParameterDataType.bkLogical:
-                case ParameterDataType.bkBitmap:
+                case ParameterDataType.Int16:
+                case ParameterDataType.UInt16:
+                case ParameterDataType.Int32:
+                case ParameterDataType.UInt32:
+                case ParameterDataType.Int64:
+                case ParameterDataType.UInt64:
+                case ParameterDataType.Single:
+                case ParameterDataType.Double:
+                case ParameterDataType.String:
+                case ParameterDataType.Boolean:
+                case ParameterDataType.Enum:
                     return true;
                 default:
                     return false;
@@ -99,12 +99,12 @@ namespace PRIROLOR.Platform.Storage
         {
             switch(parameter.DataType)
             {
-                case ParameterDataType.bkInt16:
-                case ParameterDataType.bkUint16:
-                case ParameterDataType.bkInt32:
-                case ParameterDataType.bkUint32:
-                case ParameterDataType.bkSingle:
-                case ParameterDataType.bkDouble:
+                case ParameterDataType.Int16:
+                case ParameterDataType.UInt16:
+                case ParameterDataType.Int32:
+                case ParameterDataType.UInt32:
+                case ParameterDataType.Single:
+                case ParameterDataType.Double:
                     return true;
                 default:
                     return false;
@@ -125,7 +125,7 @@ namespace PRIROLOR.Platform.Storage
                 }
                 else
                 {
-                    throw new Utility.DotNETExtensions.System.ArgumentOutOfRangeException("parameter.DataType", parameter.DataType.ToString() ,"This Datatype is not supported for scalar paramter");
+                    throw new ArgumentOutOfRangeException("parameter.DataType", parameter.DataType.ToString() ,"This Datatype is not supported for scalar paramter");
                 }
             } 
             else if (parameter.Rank == 1)
@@ -136,12 +136,12 @@ namespace PRIROLOR.Platform.Storage
                 }
                 else
                 {
-                    throw new Utility.DotNETExtensions.System.ArgumentOutOfRangeException("parameter.DataType", parameter.DataType.ToString(), "This DataType is not supported for array paramter");
+                    throw new ArgumentOutOfRangeException("parameter.DataType", parameter.DataType.ToString(), "This DataType is not supported for array paramter");
                 }
             }
             else
             {
-                throw new Utility.DotNETExtensions.System.ArgumentOutOfRangeException("Rank > 1 not supported");
+                throw new ArgumentOutOfRangeException("Rank > 1 not supported");
             }
         }
 		/// <summary>
@@ -186,7 +186,7 @@ namespace PRIROLOR.Platform.Storage
             // throws. The method returns this byte total, not a count of values.
             if (requiredLength > UInt16.MaxValue)
             {
-                throw new Utility.DotNETExtensions.System.ArgumentOutOfRangeException("Length of parameter values (= {0}) exceeds " + UInt16.MaxValue);
+                throw new ArgumentOutOfRangeException("Length of parameter values (= {0}) exceeds " + UInt16.MaxValue);
             }
 
             return requiredLength;
@@ -280,12 +280,12 @@ namespace PRIROLOR.Platform.Storage
         }
 
         /// <summary>
-        /// bkUnknown parameters are skipped without reading. Other unsupported types throw.
+        /// None (unknown) parameters are skipped without reading. Other unsupported types throw.
         /// </summary>
         private void BytesToParameter(IParameter parameter, byte[] bytes, ref int arrayIndex)
         {
             // Check if the data in the file can be read properly
-            if( parameter.DataType != ParameterDataType.bkUnknown &&
+            if( parameter.DataType != ParameterDataType.None &&
                 DataTypeSupported(parameter) )
             {
                 parameter.FromBinary(bytes, ref arrayIndex);

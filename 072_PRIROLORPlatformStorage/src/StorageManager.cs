@@ -192,12 +192,12 @@ namespace PRIROLOR.Platform.Storage
 			{
 				// Any failure to read the registry or create the instance is reported as an
 				// unknown name, so the original error is not passed on.
-				throw new PRIROLOR.Platform.Utility.DotNETExtensions.System.ArgumentOutOfRangeException("name", name, "Unknown media name");
+				throw new ArgumentOutOfRangeException("name", name, "Unknown media name");
 			}
 			
 			// Reached when the name has no value under the key, so a missing entry and a failed
 			// lookup give the same exception.
-			throw new PRIROLOR.Platform.Utility.DotNETExtensions.System.ArgumentOutOfRangeException("name", name, "Unknown media name");
+			throw new ArgumentOutOfRangeException("name", name, "Unknown media name");
 		}
 
 		/// <summary>

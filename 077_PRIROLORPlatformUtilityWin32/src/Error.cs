@@ -148,5 +148,15 @@ namespace PRIROLOR.Platform.Utility.Win32
 		/// <returns>The return value is the calling thread's last-error code value</returns>
 		[DllImport("CoreDll.dll")]
 		public static extern int GetLastError();
+
+		/// <summary>
+		/// Returns the system's description of a Win32 error code.
+		/// </summary>
+		/// <param name="errorCode">Win32 error code, e.g. from GetLastError</param>
+		/// <returns>The message text of the error code</returns>
+		public static string GetFormatMessage(int errorCode)
+		{
+			return new System.ComponentModel.Win32Exception(errorCode).Message;
+		}
 	}
 }

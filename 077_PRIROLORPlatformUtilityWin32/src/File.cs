@@ -428,10 +428,9 @@ namespace PRIROLOR.Platform.Utility.Win32
 
 		/// <summary>
 		/// Same leading fields as WIN32_FILE_ATTRIBUTE_DATA, plus dwOID. The native structure holds
-		/// the file name inline, so cFileName plus the fill fields after it reserve that space. If
-		/// the fill types are the sizes their names give, that is 2+1+1+4+256+256 = 520 bytes, or
-		/// 260 UTF-16 characters.
+		/// the file name inline: 260 UTF-16 characters (520 bytes).
 		/// </summary>
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		public struct WIN32_FIND_DATA
 		{
 			public int dwFileAttributes;
@@ -441,20 +440,8 @@ namespace PRIROLOR.Platform.Utility.Win32
 			public int nFileSizeHigh;
 			public int nFileSizeLow;
 			public int dwOID;
-			/// <summary>
-			/// Only the first character of the name is in this field. The rest lies in the bytes
-			/// after it, so the full name is read from memory starting at this field's address.
-			/// </summary>
-			public char cFileName;
-			/// <summary>
-			/// The fill fields exist only to keep the structure's size and offsets; none may be
-			/// removed or reordered.
-			/// </summary>
-			internal byte fillByte1;
-			internal byte fillByte2;
-			internal General.Fill4Bytes fillStruct1;
-			internal General.Fill256Bytes fillStruct2;
-			internal General.Fill256Bytes fillStruct3;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+			public string cFileName;
 		}
 	}
 }

@@ -23,6 +23,7 @@ namespace PRIROLOR.Platform.Utility.Win32
 		/// 32-char inline buffers: cStandardName (2 bytes) + 2 fill bytes + 4+8+16+32 = 64 bytes =
 		/// 32 chars.
 		/// </summary>
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		public struct TIME_ZONE_INFORMATION
 		{
 			public int Bias;

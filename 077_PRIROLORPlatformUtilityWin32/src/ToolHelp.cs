@@ -110,7 +110,7 @@ namespace PRIROLOR.Platform.Utility.Win32
 
 		[DllImport("ToolHelp.dll")] public static extern int CloseToolhelp32Snapshot(IntPtr hSnapshot);
 
-		[StructLayout(LayoutKind.Sequential, Pack = 4)]
+		[StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Unicode)]
 		public struct PROCESSENTRY32
 		{
 			public int dwSize;

@@ -5,6 +5,7 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility.Win32;
 using PRIROLOR.BasicEnv.Storage;
+using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 using System.Runtime.InteropServices;
 
 namespace PRIROLOR.BasicEnv

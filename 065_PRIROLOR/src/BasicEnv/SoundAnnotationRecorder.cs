@@ -4,6 +4,7 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.Win32;
 using System.IO;
 using System.Threading;
+using File = System.IO.File;
 
 namespace PRIROLOR.BasicEnv
 {

@@ -17,10 +17,11 @@
 
 static __thread int last_error;
 
-void stub_set_last_error(int e) { last_error = e; }
+/* Mono's Marshal.GetLastWin32Error reads errno on Linux, so the error is kept there too. */
+void stub_set_last_error(int e) { last_error = e; errno = e; }
 
 int GetLastError(void) { return last_error; }
-void SetLastError(int e) { last_error = e; }
+void SetLastError(int e) { stub_set_last_error(e); }
 
 /* A string from managed code as a new UTF-8 string with '/' separators when path != 0. */
 char *stub_utf8(const void *s, int path)

@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Platform.Hardware.Cameras;
 using PRIROLOR.BasicEnv.Application;
 
 namespace PRIROLOR.BasicEnv

@@ -1,4 +1,3 @@
-using PRIROLOR.BasicEnv.Frontend2270;
 using PRIROLOR.BasicEnv.Application;
 
 namespace PRIROLOR.BasicEnv

@@ -1,13 +1,10 @@
 using System;
 using System.Text;
-using PRIROLOR.BasicEnv.Frontend2270;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Persistence.Data;
 using PRIROLOR.BasicEnv.Storage;
 using System.IO;
 using System.Media;
 using PRIROLOR.Platform.Hardware;
-using PRIROLOR.Platform.Hardware.SoundCardControl;
 
 namespace PRIROLOR.BasicEnv
 {
@@ -53,8 +50,8 @@ namespace PRIROLOR.BasicEnv
 								string diskaccess = currentFile.BeginDiskAccess(FileAccess.ReadWrite);
 								try
 								{
-									// 16000 Hz sampling in CallCenter mode.
-									currentSoundRecorder = new SoundAnnotationRecorder(sampleRate, SoundCardMode.CallCenter, diskaccess);
+									// 16000 Hz sampling, mono.
+									currentSoundRecorder = new SoundAnnotationRecorder(sampleRate, SoundCardMode.Mono, diskaccess);
 									currentSoundRecorder.RecordingError += new SoundAnnotationRecorder.RecordingErrorEventHandler(currentSoundRecorder_RecordingError);
 									currentSoundRecorder.Start();
 								}

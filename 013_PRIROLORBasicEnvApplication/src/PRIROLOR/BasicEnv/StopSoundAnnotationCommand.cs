@@ -1,6 +1,4 @@
-using PRIROLOR.BasicEnv.Frontend2270;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Persistence.Data;
 using PRIROLOR.BasicEnv.Storage;
 using System.Media;
 

@@ -1,5 +1,4 @@
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Persistence.Data;
 using PRIROLOR.BasicEnv.DebugTraces;
 
 namespace PRIROLOR.BasicEnv

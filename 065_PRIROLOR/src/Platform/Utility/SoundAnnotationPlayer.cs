@@ -385,7 +385,7 @@ namespace PRIROLOR.Platform.Utility
 
 				try
 				{
-					mySoundOut = new WaveOut(samplingFrequency, channels);
+					mySoundOut = new WaveOut(samplingFrequency, channels, 2);
 					mySoundOut.Finished += new WaveOut.FinishedEventHandler(mySoundOut_Finished);
 					// This queues up to maxNoOfBuffers buffers. mySoundOut_Finished refills the
 					// rest as buffers come back.

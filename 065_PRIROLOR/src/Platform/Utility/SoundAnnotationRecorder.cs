@@ -5,6 +5,7 @@ using System.Threading;
 
 using PRIROLOR.Platform.Hardware;
 using PRIROLOR.Platform.Utility.Win32;
+using File = System.IO.File;
 
 
 namespace PRIROLOR.Platform.Utility
@@ -57,8 +58,8 @@ namespace PRIROLOR.Platform.Utility
             wavFile.SamplingFrequency = samplingFrequency;
             wavFile.Channels = channels;
             // throws exception if format isn't supported
-            WaveInOut.IsFormatSupported(false, wavFile.SamplingFrequency, (int)wavFile.Channels);
-            recorder = new WaveIn(wavFile.SamplingFrequency, wavFile.Channels);
+            WaveInOut.IsFormatSupported(false, wavFile.SamplingFrequency, (int)wavFile.Channels, 2);
+            recorder = new WaveIn(wavFile.SamplingFrequency, wavFile.Channels, 2);
             recorder.Receive += new WaveIn.ReceiveEventHandler(NewSoundBuffer);
             recorder.Error += new WaveIn.ErrorEventHandler(RecorderError);
             recording = false;
@@ -431,7 +432,7 @@ namespace PRIROLOR.Platform.Utility
             // block is then sized again for the new format.
             recorder.Receive -= new WaveIn.ReceiveEventHandler(NewSoundBuffer);
             recorder.Dispose();
-            recorder = new WaveIn(wavFile.SamplingFrequency, wavFile.Channels);
+            recorder = new WaveIn(wavFile.SamplingFrequency, wavFile.Channels, 2);
             recorder.Receive += new WaveIn.ReceiveEventHandler(NewSoundBuffer);
             bufferLength = wavFile.SamplingFrequency * (int)wavFile.Channels;
             Memory.GlobalFree(buffer);

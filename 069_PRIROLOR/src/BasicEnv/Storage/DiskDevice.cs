@@ -319,8 +319,8 @@ namespace PRIROLOR.BasicEnv.Storage
 			get
 			{
 				long ulFreeBytesAvail = 0, ulTotalNumOfBytes = 0, ulTotalNumOfFreeBytes = 0;
-				if (!SystemInfo.GetDiskFreeSpaceEx(devicePath, out ulFreeBytesAvail,
-					out ulTotalNumOfBytes, out ulTotalNumOfFreeBytes))
+				if (!SystemInfo.GetDiskFreeSpaceEx(devicePath, ref ulFreeBytesAvail,
+					ref ulTotalNumOfBytes, ref ulTotalNumOfFreeBytes))
 					throw new IOException("AvailableSpace: Invalid DevicePath: " + devicePath);
 				// Total free bytes on the volume, not the amount available to the calling user.
 				return ulTotalNumOfFreeBytes;
@@ -332,8 +332,8 @@ namespace PRIROLOR.BasicEnv.Storage
 			get
 			{
 				long ulFreeBytesAvail = 0, ulTotalNumOfBytes = 0, ulTotalNumOfFreeBytes = 0;
-				if (!SystemInfo.GetDiskFreeSpaceEx(devicePath, out ulFreeBytesAvail,
-					out ulTotalNumOfBytes, out ulTotalNumOfFreeBytes))
+				if (!SystemInfo.GetDiskFreeSpaceEx(devicePath, ref ulFreeBytesAvail,
+					ref ulTotalNumOfBytes, ref ulTotalNumOfFreeBytes))
 					throw new IOException("TotalSpace: Invalid DevicePath: " + devicePath);
 				return ulTotalNumOfBytes;
 			}
@@ -359,8 +359,8 @@ namespace PRIROLOR.BasicEnv.Storage
 			get
 			{
 				long ulFreeBytesAvail = 0, ulTotalNumOfBytes = 0, ulTotalNumOfFreeBytes = 0;
-				if (!SystemInfo.GetDiskFreeSpaceEx(devicePath, out ulFreeBytesAvail,
-					out ulTotalNumOfBytes, out ulTotalNumOfFreeBytes))
+				if (!SystemInfo.GetDiskFreeSpaceEx(devicePath, ref ulFreeBytesAvail,
+					ref ulTotalNumOfBytes, ref ulTotalNumOfFreeBytes))
 					return false;
 				return true;
 			}

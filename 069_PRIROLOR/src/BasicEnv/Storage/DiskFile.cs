@@ -4,6 +4,7 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.IO;
 using File = PRIROLOR.Platform.Utility.DotNETExtensions.System.IO.File;
 using Directory = PRIROLOR.Platform.Utility.DotNETExtensions.System.IO.Directory;
+using Win32 = PRIROLOR.Platform.Utility.Win32;
 
 namespace PRIROLOR.BasicEnv.Storage
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using PRIROLOR.Platform.Utility.DotNETExtensions.Microsoft.Win32;
 using PRIROLOR.Platform.Utility.Win32;
 
 namespace PRIROLOR.BasicEnv.Storage

@@ -10,6 +10,7 @@ using PRIROLOR.Platform.Data;
 using DebugPrint = PRIROLOR.BasicEnv.DebugTraces.DebugPrint;
 using File = PRIROLOR.Platform.Utility.DotNETExtensions.System.IO.File;
 using FileStreamWin32 = PRIROLOR.Platform.Utility.DotNETExtensions.System.IO.FileStreamWin32;
+using DescriptorReadWrite = PRIROLOR.Platform.Storage.DescriptorReadWrite;
 
 namespace PRIROLOR.BasicEnv.Storage
 {
@@ -99,9 +100,9 @@ namespace PRIROLOR.BasicEnv.Storage
 
 			RecordingStructureDescriptor recordingStructureDescriptor = new
 				RecordingStructureDescriptor(
-				DataDescriptorCategory.STANDARD,
-				DataDescriptorIndex.GROUP_ZERO,
-				DataDescriptorIndex.INDEX_ZERO,
+				DataDescriptorCategory.Recording,
+				0,
+				0,
 				RecordingVersion,
 				useDataChecksum,
 				numberOfGroups,
@@ -144,9 +145,9 @@ namespace PRIROLOR.BasicEnv.Storage
 				GroupStructureDescriptor groupStructureDescriptor = new
 					GroupStructureDescriptor(
 					signalGroup.Name,
-					DataDescriptorCategory.GROUP,
+					DataDescriptorCategory.SignalGroup,
 					group,
-					DataDescriptorIndex.INDEX_ZERO,
+					0,
 					numberOfSignals,
 					sizeOfSignals);
 
@@ -160,9 +161,9 @@ namespace PRIROLOR.BasicEnv.Storage
 
 				DataTypeDescriptor dataTypeDescriptor = new
 					DataTypeDescriptor(
-					DataDescriptorCategory.GROUP,
+					DataDescriptorCategory.SignalGroup,
 					group,
-					DataDescriptorIndex.INDEX_ZERO,
+					0,
 					signalGroup.DataType,
 					dimensions);
 
@@ -231,7 +232,7 @@ namespace PRIROLOR.BasicEnv.Storage
 			useDataChecksum = false;
 
 			readInfo.currentDataDescriptors = new DataDescriptorCollection();
-			timeAxisDescriptor = new TimeAxisDescriptor(DataDescriptorCategory.STANDARD, DataDescriptorIndex.GROUP_ZERO, DataDescriptorIndex.INDEX_ZERO,
+			timeAxisDescriptor = new TimeAxisDescriptor(DataDescriptorCategory.Recording, 0, 0,
 				DateTime.MinValue, -1, false, 0L);
 
 			switch (fileMode)
@@ -771,26 +772,26 @@ namespace PRIROLOR.BasicEnv.Storage
 				{
 					switch (parameter.DataType)
 					{
-						case ParameterDataType.PARAMETER_TYPE_STD_VAR:
+						case ParameterDataType.Enum:
 							buffer = BitConverter.GetBytes(parameter.ValueInt32);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
-						case ParameterDataType.PARAMETER_TYPE_LONG:
+						case ParameterDataType.Int16:
 							buffer = BitConverter.GetBytes(parameter.ValueInt16);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
-						case ParameterDataType.PARAMETER_TYPE_TIMESPAN:
+						case ParameterDataType.TimeSpan:
 							buffer = BitConverter.GetBytes(parameter.ValueTimeSpan.Ticks);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
-						case ParameterDataType.PARAMETER_TYPE_DATETIME:
+						case ParameterDataType.DateTime:
 						{
 							DateTime dataTime = parameter.ValueDateTime;
 							buffer = BitConverter.GetBytes(dataTime.Ticks);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
 						}
-						case ParameterDataType.PARAMETER_TYPE_BKDATETIMEZONE:
+						case ParameterDataType.DateTimeZone:
 							buffer = BitConverter.GetBytes(parameter.ValueDateTime.Ticks);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							buffer = BitConverter.GetBytes(parameter.ValueInt32);
@@ -798,21 +799,21 @@ namespace PRIROLOR.BasicEnv.Storage
 							buffer = BitConverter.GetBytes(parameter.ValueBoolean);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
-						case ParameterDataType.PARAMETER_TYPE_BOOL:
+						case ParameterDataType.Boolean:
 							buffer = BitConverter.GetBytes(parameter.ValueBoolean);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
-						case ParameterDataType.PARAMETER_TYPE_DOUBLE:
+						case ParameterDataType.Double:
 							buffer = BitConverter.GetBytes(parameter.ValueDouble);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
-						case ParameterDataType.PARAMETER_TYPE_INT:
+						case ParameterDataType.Int32:
 							buffer = BitConverter.GetBytes(parameter.ValueInt32);
 							dataFileStream.Write(buffer, 0, buffer.Length);
 							break;
 						// The layout is a 4-byte count and then the UTF-16 code units. An empty
 						// string writes only the count.
-						case ParameterDataType.PARAMETER_TYPE_STRING:
+						case ParameterDataType.String:
 						{
 							int N = parameter.ValueString.Length;
 							buffer = BitConverter.GetBytes(N);
@@ -843,7 +844,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				{
 					switch (parameter.DataType)
 					{
-						case ParameterDataType.PARAMETER_TYPE_LONG:
+						case ParameterDataType.Int16:
 						{
 							object values = null;
 							parameter.GetValue(ref values);
@@ -854,7 +855,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							dataFileStream.Write(bytes, 0, lng);
 							break;
 						}
-						case ParameterDataType.PARAMETER_TYPE_INT:
+						case ParameterDataType.Int32:
 						{
 							object values = null;
 							parameter.GetValue(ref values);
@@ -865,7 +866,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							dataFileStream.Write(bytes, 0, lng);
 							break;
 						}
-						case ParameterDataType.PARAMETER_TYPE_DOUBLE:
+						case ParameterDataType.Double:
 						{
 							object values = null;
 							parameter.GetValue(ref values);
@@ -908,15 +909,15 @@ namespace PRIROLOR.BasicEnv.Storage
 				int width = signalGroup.Dimensions[0];
 				switch (signalGroup.DataType)
 				{
-					case Platform.Data.DataType.CHAR		: parameter.Value = new Int16[width]; break;
-					case Platform.Data.DataType.INT			: parameter.Value = new Int32[width]; break;
-					case Platform.Data.DataType.LONG		: parameter.Value = new Int64[width]; break;
-					case Platform.Data.DataType.SINGLE		: parameter.Value = new float[width]; break;
-					case Platform.Data.DataType.DOUBLE		: parameter.Value = new double[width]; break;
-					case Platform.Data.DataType.TIME_SPAN	: parameter.Value = new TimeSpan[width]; break;
-					case Platform.Data.DataType.TIME_STAMP	: parameter.Value = new DateTime[width]; break;
-					case Platform.Data.DataType.DATE_TIME_ZONE	: parameter.Value = new DateTimeZone[width]; break;
-					case Platform.Data.DataType.BOOLEAN		: parameter.Value = new bool[width]; break;
+					case Platform.Data.DataType.Short		: parameter.Value = new Int16[width]; break;
+					case Platform.Data.DataType.Int			: parameter.Value = new Int32[width]; break;
+					case Platform.Data.DataType.Long		: parameter.Value = new Int64[width]; break;
+					case Platform.Data.DataType.Float		: parameter.Value = new float[width]; break;
+					case Platform.Data.DataType.Double		: parameter.Value = new double[width]; break;
+					case Platform.Data.DataType.TimeSpan	: parameter.Value = new TimeSpan[width]; break;
+					case Platform.Data.DataType.DateTime	: parameter.Value = new DateTime[width]; break;
+					case Platform.Data.DataType.DateTimeZone	: parameter.Value = new DateTimeZone[width]; break;
+					case Platform.Data.DataType.Boolean		: parameter.Value = new bool[width]; break;
 					default:		throw new NotImplementedException(
 						"CreateParameter does not support data type " + signalGroup.DataType.ToString());
 				}
@@ -983,7 +984,7 @@ namespace PRIROLOR.BasicEnv.Storage
 					byte[] values;
 					switch (parameterDataType)
 					{
-						case Platform.Data.DataType.CHAR:
+						case Platform.Data.DataType.Short:
 						{
 							byteCount = 2;
 							values = new byte[byteCount];
@@ -992,7 +993,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.ValueInt16 = BitConverter.ToInt16(values, 0);
 							break;
 						}
-						case Platform.Data.DataType.TIME_SPAN:
+						case Platform.Data.DataType.TimeSpan:
 						{
 							byteCount = 8;
 							values = new byte[byteCount];
@@ -1001,7 +1002,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.ValueTimeSpan = new TimeSpan(BitConverter.ToInt64(values, 0));
 							break;
 						}
-						case Platform.Data.DataType.TIME_STAMP:
+						case Platform.Data.DataType.DateTime:
 						{
 							byteCount = 8;
 							values = new byte[byteCount];
@@ -1010,7 +1011,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.ValueDateTime = new DateTime((BitConverter.ToInt64(values, 0)));
 							break;
 						}
-						case Platform.Data.DataType.DATE_TIME_ZONE:
+						case Platform.Data.DataType.DateTimeZone:
 						{
 							// The layout is 8 bytes of ticks, then a 4-byte time zone index at
 							// offset 8 and a 1-byte daylight flag at offset 12, 13 bytes in all.
@@ -1024,7 +1025,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.ValueBoolean = BitConverter.ToBoolean(values, 12);
 							break;
 						}
-						case Platform.Data.DataType.BOOLEAN:
+						case Platform.Data.DataType.Boolean:
 						{
 							byteCount = 1;
 							values = new byte[byteCount];
@@ -1033,7 +1034,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.ValueBoolean = BitConverter.ToBoolean(values, 0);
 							break;
 						}
-						case Platform.Data.DataType.DOUBLE:
+						case Platform.Data.DataType.Double:
 						{
 							byteCount = 8;
 							values = new byte[byteCount];
@@ -1042,7 +1043,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.ValueDouble = BitConverter.ToDouble(values, 0);
 							break;
 						}
-						case Platform.Data.DataType.INT:
+						case Platform.Data.DataType.Int:
 						{
 							byteCount = 4;
 							values = new byte[byteCount];
@@ -1051,7 +1052,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.ValueInt32 = BitConverter.ToInt32(values, 0);
 							break;
 						}
-						case Platform.Data.DataType.STRING:
+						case Platform.Data.DataType.String:
 						{
 							byteCount = 4;
 							values = new byte[byteCount];
@@ -1077,7 +1078,7 @@ namespace PRIROLOR.BasicEnv.Storage
 								parameter.ValueString = "";
 							break;
 						}
-						case Platform.Data.DataType.UNKNOWN:
+						case Platform.Data.DataType.Undefined:
 						default:
 							throw new NotImplementedException("ReadParameter: Parameter type : " + 
 								parameterDataType.ToString() + " not implemented as scalar");
@@ -1088,7 +1089,7 @@ namespace PRIROLOR.BasicEnv.Storage
 					int length = signalGroup.Dimensions[0];
 					switch (parameterDataType)
 					{
-						case Platform.Data.DataType.CHAR:
+						case Platform.Data.DataType.Short:
 						{
 							short[] vs = new short[length];
 							int siz = 2;
@@ -1102,7 +1103,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.Value = vs;
 							break;
 						}
-						case Platform.Data.DataType.INT:
+						case Platform.Data.DataType.Int:
 						{
 							int[] vs = new int[length];
 							int siz = 4;
@@ -1116,7 +1117,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							parameter.Value = vs;
 							break;
 						}
-						case Platform.Data.DataType.BYTE:
+						case Platform.Data.DataType.Byte:
 						{
 							int lng = length;
 							byte[] values = new byte[lng];
@@ -1162,7 +1163,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				{
 					int sizeBytes;
 
-					if (signalGroup.DataType != Platform.Data.DataType.STRING)
+					if (signalGroup.DataType != Platform.Data.DataType.String)
 						sizeBytes = DataFormatUtil.SizeOfDataType(signalGroup.DataType);
 					else
 					{
@@ -1287,7 +1288,7 @@ namespace PRIROLOR.BasicEnv.Storage
 
 					switch(descriptor.Category)
 					{
-						case DataDescriptorCategory.STANDARD:
+						case DataDescriptorCategory.Recording:
 							if (recordingDescriptors != null)
 							{
 								// At most one descriptor per type and category is kept. A newer
@@ -1299,8 +1300,7 @@ namespace PRIROLOR.BasicEnv.Storage
 							}
 							break;
 						
-						case DataDescriptorCategory.GROUP:
-						case DataDescriptorCategory.CHANNEL:									
+						case DataDescriptorCategory.SignalGroup:
 							IParameter[] groupParameters = signalParameterS[descriptor.GroupIndex];
 							for (int s = 0, n = groupParameters.Length; s < n; s++)
 							{
@@ -1311,7 +1311,7 @@ namespace PRIROLOR.BasicEnv.Storage
 								descriptors.Add(descriptor);
 							}
 							break;
-						case DataDescriptorCategory.SIGNAL:
+						case DataDescriptorCategory.Signal:
 						{
 							IDescriptorCollection descriptors = signalParameterS[descriptor.GroupIndex][descriptor.Index].Descriptors;
 							IDataDescriptor d = descriptors[descriptor.Type, descriptor.Category];
@@ -1563,19 +1563,19 @@ namespace PRIROLOR.BasicEnv.Storage
 				byte[] bytes = null;
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			: 
+					case Platform.Data.DataType.Int			: 
 						int  intW = val;
 						bytes = BitConverter.GetBytes(intW);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.CHAR		: 
+					case Platform.Data.DataType.Short		: 
 						bytes = BitConverter.GetBytes(val);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
 						break;
 					// A BYTE value is written as 2 bytes here.
-					case Platform.Data.DataType.BYTE			: 
+					case Platform.Data.DataType.Byte			: 
 						byte byteW = val;
 						bytes = BitConverter.GetBytes((short)byteW);
 						bytes.CopyTo(writeInfo.buffer, offset);
@@ -1599,21 +1599,21 @@ namespace PRIROLOR.BasicEnv.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			: 
+					case Platform.Data.DataType.Int			: 
 						for (int x = 0; x < val.Length; x++)
 							intVal[x] = val[x];
 						byteCount = (val.Length * 4);
 						Buffer.BlockCopy(intVal, 0, writeInfo.buffer, offset, byteCount);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.CHAR		: 
+					case Platform.Data.DataType.Short		: 
 						for (int x = 0; x < val.Length; x++)
 							shortVal[x] = val[x];
 						byteCount = (val.Length * 2);
 						Buffer.BlockCopy(shortVal, 0, writeInfo.buffer, offset, byteCount);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.BYTE		: 
+					case Platform.Data.DataType.Byte		: 
 						byteCount = (val.Length * 1);
 						Buffer.BlockCopy(val, 0, writeInfo.buffer, offset, byteCount);
 						writeInfo.isDirty = true;
@@ -1633,18 +1633,18 @@ namespace PRIROLOR.BasicEnv.Storage
 				byte[] bytes = null;
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			: 
+					case Platform.Data.DataType.Int			: 
 						int  intW = val;
 						bytes = BitConverter.GetBytes(intW);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.CHAR		: 
+					case Platform.Data.DataType.Short		: 
 						bytes = BitConverter.GetBytes(val);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.BYTE			: 
+					case Platform.Data.DataType.Byte			: 
 						byte byteW = (byte)val;
 						bytes = BitConverter.GetBytes((short)byteW);
 						bytes.CopyTo(writeInfo.buffer, offset);
@@ -1668,19 +1668,19 @@ namespace PRIROLOR.BasicEnv.Storage
 				
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			: 
+					case Platform.Data.DataType.Int			: 
 						for (int x = 0; x < val.Length; x++)
 							intVal[x] = val[x];
 						byteCount = (val.Length * 4);
 						Buffer.BlockCopy(intVal, 0, writeInfo.buffer, offset, byteCount);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.CHAR		: 
+					case Platform.Data.DataType.Short		: 
 						byteCount = (val.Length * 2);
 						Buffer.BlockCopy(val, 0, writeInfo.buffer, offset, byteCount);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.BYTE		: 
+					case Platform.Data.DataType.Byte		: 
 						for (int x = 0; x < val.Length; x++)
 							byteVal[x] = (byte)val[x];
 						byteCount = (val.Length * 1);
@@ -1702,18 +1702,18 @@ namespace PRIROLOR.BasicEnv.Storage
 				byte[] bytes = null;
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			: 
+					case Platform.Data.DataType.Int			: 
 						bytes = BitConverter.GetBytes(val);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.CHAR		: 
+					case Platform.Data.DataType.Short		: 
 						short shortW = (short)val;
 						bytes = BitConverter.GetBytes(shortW);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.BYTE			: 
+					case Platform.Data.DataType.Byte			: 
 						byte byteW = (byte)val;
 						bytes = BitConverter.GetBytes((short)byteW);
 						bytes.CopyTo(writeInfo.buffer, offset);
@@ -1737,19 +1737,19 @@ namespace PRIROLOR.BasicEnv.Storage
 				
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			: 
+					case Platform.Data.DataType.Int			: 
 						byteCount = (val.Length * 4);
 						Buffer.BlockCopy(val, 0, writeInfo.buffer, offset, byteCount);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.CHAR		: 
+					case Platform.Data.DataType.Short		: 
 						for (int x = 0; x < val.Length; x++)
 							shortVal[x] = (short)val[x];
 						byteCount = (val.Length * 2);
 						Buffer.BlockCopy(shortVal, 0, writeInfo.buffer, offset, byteCount);
 						writeInfo.isDirty = true;
 						break;
-					case Platform.Data.DataType.BYTE		: 
+					case Platform.Data.DataType.Byte		: 
 						for (int x = 0; x < val.Length; x++)
 							byteVal[x] = (byte)val[x];
 						byteCount = (val.Length * 1);
@@ -1771,7 +1771,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				byte[] bytes = null;
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.DOUBLE		: 
+					case Platform.Data.DataType.Double		: 
 						bytes = BitConverter.GetBytes(val);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
@@ -1791,7 +1791,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				byte[] bytes = null;
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.DATE_TIME_ZONE		: 
+					case Platform.Data.DataType.DateTimeZone		: 
 						bytes = BitConverter.GetBytes(val.DateTime.Ticks);
 						bytes.CopyTo(writeInfo.buffer, offset);
 						bytes = BitConverter.GetBytes(val.TimeZone.Index);
@@ -1815,7 +1815,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				int offset = (((DiskSignal)signal).GetOffset(blockEntryNumber));
                 switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.BYTE			:
+					case Platform.Data.DataType.Byte			:
 						val = readInfo.buffer[offset];
 						break;
 					default					:
@@ -1834,7 +1834,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				switch (signal.SignalGroup.DataType)
 				{
 					// Array elements of a signal lie consecutively, one element size apart.
-					case Platform.Data.DataType.BYTE		:
+					case Platform.Data.DataType.Byte		:
 						// Interleaved in signal group
 						int stepsize = 1;
 						for (int i = 0; i < valsize; i++)
@@ -1854,13 +1854,13 @@ namespace PRIROLOR.BasicEnv.Storage
 				int offset = (((DiskSignal)signal).GetOffset(blockEntryNumber));
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			:
+					case Platform.Data.DataType.Int			:
 						val = (short) BitConverter.ToInt32(readInfo.buffer, offset);
 						break;
-					case Platform.Data.DataType.CHAR		:
+					case Platform.Data.DataType.Short		:
 						val = BitConverter.ToInt16(readInfo.buffer, offset);
 						break;
-					case Platform.Data.DataType.BYTE			:
+					case Platform.Data.DataType.Byte			:
 						val = readInfo.buffer[offset];
 						break;
 					default					:
@@ -1879,19 +1879,19 @@ namespace PRIROLOR.BasicEnv.Storage
 				int stepsize;
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			:
+					case Platform.Data.DataType.Int			:
 						// Interleaved in signal group
 						stepsize = 4;
 						for (int i = 0; i < valsize; i++)
 							val[i] = (short) BitConverter.ToInt32(readInfo.buffer, offset + stepsize * i);
 						break;
-					case Platform.Data.DataType.CHAR		:
+					case Platform.Data.DataType.Short		:
 						// Interleaved in signal group
 						stepsize = 2;
 						for (int i = 0; i < valsize; i++)
 							val[i] = BitConverter.ToInt16(readInfo.buffer, offset + stepsize * i);
 						break;
-					case Platform.Data.DataType.BYTE			:
+					case Platform.Data.DataType.Byte			:
 						// Interleaved in signal group
 						stepsize = 1;
 						for (int i = 0; i < valsize; i++)
@@ -1911,13 +1911,13 @@ namespace PRIROLOR.BasicEnv.Storage
 				int offset = (((DiskSignal)signal).GetOffset(blockEntryNumber));
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			:
+					case Platform.Data.DataType.Int			:
 						val = BitConverter.ToInt32(readInfo.buffer, offset);
 						break;
-					case Platform.Data.DataType.CHAR		:
+					case Platform.Data.DataType.Short		:
 						val = BitConverter.ToInt16(readInfo.buffer, offset);
 						break;
-					case Platform.Data.DataType.BYTE			:
+					case Platform.Data.DataType.Byte			:
 						val = readInfo.buffer[offset];
 						break;
 					default					:
@@ -1936,19 +1936,19 @@ namespace PRIROLOR.BasicEnv.Storage
 				int stepsize;
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.INT			:
+					case Platform.Data.DataType.Int			:
 						// Interleaved in signal group
 						stepsize = 4;
 						for (int i = 0; i < valsize; i++)
 							val[i] = BitConverter.ToInt32(readInfo.buffer, offset + stepsize * i);
 						break;
-					case Platform.Data.DataType.CHAR		:
+					case Platform.Data.DataType.Short		:
 						// Interleaved in signal group
 						stepsize = 2;
 						for (int i = 0; i < valsize; i++)
 							val[i] = BitConverter.ToInt16(readInfo.buffer, offset + stepsize * i);
 						break;
-					case Platform.Data.DataType.BYTE			:
+					case Platform.Data.DataType.Byte			:
 						// Interleaved in signal group
 						stepsize = 1;
 						for (int i = 0; i < valsize; i++)
@@ -1968,7 +1968,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				int offset = (((DiskSignal)signal).GetOffset(blockEntryNumber));
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.TIME_SPAN		:
+					case Platform.Data.DataType.TimeSpan		:
 						val = new TimeSpan(BitConverter.ToInt64(readInfo.buffer, offset));
 						break;
 					default					:
@@ -1985,7 +1985,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				int offset = (((DiskSignal)signal).GetOffset(blockEntryNumber));
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.DATE_TIME_ZONE		:
+					case Platform.Data.DataType.DateTimeZone		:
 						DateTime dateTime = new DateTime(BitConverter.ToInt64(readInfo.buffer, offset));
 						int timeZoneIndex = BitConverter.ToInt32(readInfo.buffer, offset + 8);
 						bool useDayLightSaving = BitConverter.ToBoolean(readInfo.buffer, offset + 12);
@@ -2005,7 +2005,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				int offset = (((DiskSignal)signal).GetOffset(blockEntryNumber));
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.BOOLEAN		:
+					case Platform.Data.DataType.Boolean		:
 						val = BitConverter.ToBoolean(readInfo.buffer, offset);
 						break;
 					default					:
@@ -2022,7 +2022,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				int offset = (((DiskSignal)signal).GetOffset(blockEntryNumber));
 				switch (signal.SignalGroup.DataType)
 				{
-					case Platform.Data.DataType.DOUBLE		:
+					case Platform.Data.DataType.Double		:
 						val = BitConverter.ToDouble(readInfo.buffer, offset);
 						break;
 					default					:
@@ -2086,10 +2086,25 @@ namespace PRIROLOR.BasicEnv.Storage
 			return false;
 		}
 
+		/// <summary>
+		/// The times of all fixed-time descriptors, oldest first. The read position of the
+		/// descriptor file is kept.
+		/// </summary>
 		public ArrayList GetFixedTimes()
 		{
 			RequireRandomAccess(true);
-			return descriptorReadWrite.GetFixedTimes();
+			ArrayList fixedTimes = new ArrayList();
+			long position = descriptorReadWrite.Position;
+			descriptorReadWrite.Position = descriptorReadWrite.OldestDescriptorPosition;
+			IDataDescriptor descriptor;
+			long time, entryNumber;
+			while (!descriptorReadWrite.ReadDescriptor(out descriptor, out time, out entryNumber))
+			{
+				if (descriptor.Type == FixedTimeDescriptor.DescriptorType)
+					fixedTimes.Add(time);
+			}
+			descriptorReadWrite.Position = position;
+			return fixedTimes;
 		}
 
 		/// <summary>
@@ -2105,7 +2120,7 @@ namespace PRIROLOR.BasicEnv.Storage
 				// The anchor is the entry about to be written in the current block.
 				writeInfo.fixedEntryNumber = writeInfo.currentBlockNumber * blockSize + (int) writeInfo.blockEntryNumber;
 				writeInfo.fixedTime = time;
-				IDataDescriptor descriptor = new FixedTimeDescriptor(DataDescriptorCategory.STANDARD, DataDescriptorIndex.GROUP_ZERO, DataDescriptorIndex.INDEX_ZERO);
+				IDataDescriptor descriptor = new FixedTimeDescriptor(DataDescriptorCategory.Recording, 0, 0);
 				WriteDescriptor(descriptor, time, writeInfo.fixedEntryNumber);
 				writeInfo.newBlock = false;
 			}
@@ -2186,7 +2201,7 @@ namespace PRIROLOR.BasicEnv.Storage
 					long entryNumber = writeInfo.currentBlockNumber*blockSize + writeInfo.blockEntryNumber - 1;
 					long fixedTimeBase = (entryNumber - writeInfo.fixedEntryNumber) * PeriodTime;
 					long time = fixedTimeBase + writeInfo.fixedTime;
-					IDataDescriptor descriptor = new BlockEndDescriptor(DataDescriptorCategory.STANDARD, DataDescriptorIndex.GROUP_ZERO, DataDescriptorIndex.INDEX_ZERO);
+					IDataDescriptor descriptor = new BlockEndDescriptor(DataDescriptorCategory.Recording, 0, 0);
 					WriteDescriptor(descriptor, time, entryNumber);
 					// The next SetTime must write a fixed-time descriptor, because the following
 					// block starts a new time base.

@@ -59,11 +59,11 @@ namespace PRIROLOR.BasicEnv.Storage
         private const int checksumLength = 2;
 
         /// <summary>
-        /// By these constants prologLength is 10, epilogLength is 4 and fixedLength is 14. The
+        /// By these constants prologLength is 8, epilogLength is 4 and fixedLength is 12. The
         /// reader and writer Length values are checked against them.
         /// </summary>
         private const int prologLength = magicWordLength + idLength + versionLength +
-                                         firstLength16Length + secondLength16Length;
+                                         firstLength16Length;
 
         private const int epilogLength = checksumLength + secondLength16Length;
 
@@ -294,7 +294,7 @@ namespace PRIROLOR.BasicEnv.Storage
 
 
             // Reset comes before each record so that CheckSum and Length relate to this record
-            // only. Example: a 20-byte payload must give Length 34 (14 + 20).
+            // only. Example: a 20-byte payload must give Length 32 (12 + 20).
             setupFileWriter.Reset();
             setupFileWriter.Write(magicWordValue);
             setupFileWriter.Write(id);

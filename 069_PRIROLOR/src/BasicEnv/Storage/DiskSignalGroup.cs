@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using PRIROLOR.Platform.Data;
+using DescriptorReadWrite = PRIROLOR.Platform.Storage.DescriptorReadWrite;
 
 namespace PRIROLOR.BasicEnv.Storage
 {
@@ -53,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Storage
       this.name = name;
       timeAxis = new DiskTimeAxis(this);
       signals = new SignalCollection();
-      dataType = PRIROLOR.Platform.Data.DataType.Unknown;
+      dataType = PRIROLOR.Platform.Data.DataType.Undefined;
       // Dimensions stays null here, unlike the setter, which stores an empty array for null. Read
       // and Write use dimensions.Length, so Dimensions must be assigned before either is called.
       // IsConfigured reports false until then.
@@ -122,7 +123,7 @@ namespace PRIROLOR.BasicEnv.Storage
       // Exactly one descriptor is consumed. On a type mismatch it is not unread, so the reader is
       // already past it when the exception is thrown.
       descriptorReadWrite.ReadDescriptor(out descriptor, out descTime, out entryNumber);
-      if (descriptor.Type != DataDescriptorType.GroupStructure)
+      if (descriptor.Type != GroupStructureDescriptor.DescriptorType)
       {
         throw new System.ArgumentException("GroupStructure descriptor expected, found: " + descriptor.Name);
       }
@@ -139,7 +140,7 @@ namespace PRIROLOR.BasicEnv.Storage
 
       // Descriptor retrieval, must get one (and only one) DataType descriptor
       descriptorReadWrite.ReadDescriptor(out descriptor, out descTime, out entryNumber);
-      if (descriptor.Type != DataDescriptorType.DataType)
+      if (descriptor.Type != DataTypeDescriptor.DescriptorType)
       {
         throw new System.ArgumentException("DataType descriptor expected, found: " + descriptor.Name);
       }
@@ -653,7 +654,7 @@ namespace PRIROLOR.BasicEnv.Storage
           }
         }
         if (!timeAxis.IsConfigured ||
-          dataType == DataType.Unknown ||
+          dataType == DataType.Undefined ||
           dimensions == null)
         {
           return false;

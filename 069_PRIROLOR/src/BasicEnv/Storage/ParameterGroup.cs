@@ -80,9 +80,8 @@ namespace PRIROLOR.BasicEnv.Storage
                 case ParameterDataType.Int32:
                 case ParameterDataType.UInt16:
                 case ParameterDataType.UInt32:
-                case ParameterDataType.Float32:
-                case ParameterDataType.Float64:
-                case ParameterDataType.Float80:
+                case ParameterDataType.Single:
+                case ParameterDataType.Double:
                 case ParameterDataType.Decimal:
                 case ParameterDataType.DateTime:
                     {

@@ -3,13 +3,11 @@ namespace PRIROLOR.Platform.Storage
 	using System;
 	using System.IO;
 	using PRIROLOR.Platform.Utility;
-	using PRIROLOR.Platform.Utility.Diagnostics;
 	using PRIROLOR.Platform.Utility.Win32;
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System.IO;
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 	using File = System.IO.File;
 	using Directory = PRIROLOR.Platform.Utility.DotNETExtensions.System.IO.Directory;
-	using ArgumentOutOfRangeException = PRIROLOR.Platform.Utility.DotNETExtensions.System.ArgumentOutOfRangeException;
 
 	/// <summary>
 	/// IsCapableOf answers from these attributes.

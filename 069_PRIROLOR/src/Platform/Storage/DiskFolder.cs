@@ -133,18 +133,18 @@ namespace PRIROLOR.Platform.Storage
 				// .setup in any case, e.g. "Cfg.SETUP", becomes a setup.
 				case StorageNodeType.File:
 					if (fileName == timestampFilename) // Special handling for the Timestamp infrastructure, don't add the timestamp-file as a legal file
-						return StorageNodeType.None;
+						return StorageNodeType.Unknown;
 					else if (Path.GetFileName(path) == "Annotations.xml")
-						return StorageNodeType.None;
+						return StorageNodeType.Unknown;
 					else if (fileName.ToLower(CultureInfo.InvariantCulture).EndsWith(".setup"))
 						return StorageNodeType.Setup;
 					else
 						return StorageNodeType.File;
 			}
 
-			// Any other requested type, including Setup and Recording, yields None, so no node is
+			// Any other requested type, including Setup and Recording, yields Unknown, so no node is
 			// created.
-			return StorageNodeType.None;
+			return StorageNodeType.Unknown;
 		}
 
 		///<summary>
@@ -233,6 +233,51 @@ namespace PRIROLOR.Platform.Storage
 		}
 
 		/// <summary>
+		/// Return the information about the specified folder: its times (from the timestamp file,
+		/// or from the directory itself on a UTC volume), whether it is a recording folder and
+		/// whether it has internal or external annotations.
+		/// </summary>
+		/// <returns>true</returns>
+		private bool GetFolderInfo(string path, bool isUTCVolume, out DateTime creationTimeUtc,
+			out DateTime lastWriteTimeUtc, out bool recordingFolder, out bool hasIAnnotations, out bool hasEAnnotations)
+		{
+			lastWriteTimeUtc = DateTime.MinValue;
+			creationTimeUtc = DateTime.MinValue;
+			recordingFolder = false;
+			hasIAnnotations = false;
+			hasEAnnotations = false;
+
+			if (isUTCVolume)
+			{
+				lastWriteTimeUtc = System.IO.Directory.GetLastWriteTimeUtc(path);
+				creationTimeUtc = System.IO.Directory.GetCreationTimeUtc(path);
+			}
+
+			if (!System.IO.Directory.Exists(path))
+				return true;
+
+			foreach (string filePath in System.IO.Directory.GetFiles(path))
+			{
+				string fileName = Path.GetFileName(filePath);
+
+				// On a UTC volume the timestamp file is not relevant
+				if (fileName == timestampFilename && isUTCVolume == false)
+				{
+					lastWriteTimeUtc = System.IO.File.GetLastWriteTimeUtc(filePath);
+					creationTimeUtc = System.IO.File.GetCreationTimeUtc(filePath);
+				}
+
+				if (fileName == "Recording.recdesc")
+					recordingFolder = true;
+				else if (fileName == "EAnnotations.xml")
+					hasEAnnotations = true;
+				else if (fileName == "IAnnotations.xml")
+					hasIAnnotations = true;
+			}
+			return true;
+		}
+
+		/// <summary>
 		/// This variant is used while scanning a directory. For folders it fills times and
 		/// annotation flags from GetFolderInfo; otherwise the out values stay MinValue and false.
 		/// </summary>
@@ -247,9 +292,9 @@ namespace PRIROLOR.Platform.Storage
 			switch (nodeType)
 			{
 				case StorageNodeType.Folder:
-					// A folder GetFolderInfo cannot read is skipped by returning None.
+					// A folder GetFolderInfo cannot read is skipped by returning Unknown.
 					if (!GetFolderInfo(path, isUTCVolume, out creationTimeUtc, out lastWriteTimeUtc, out isRecording, out hasIAnnotations, out hasEAnnotations))
-						return StorageNodeType.None;
+						return StorageNodeType.Unknown;
 
 					if (isRecording)
 						return StorageNodeType.Recording;
@@ -258,9 +303,9 @@ namespace PRIROLOR.Platform.Storage
 	
 				case StorageNodeType.File:
 					if (fileName == timestampFilename) // Special handling for the Timestamp infrastructure, don't add the timestamp-file as a legal file
-						return StorageNodeType.None;
+						return StorageNodeType.Unknown;
 					else if (fileName == "Annotations.xml")
-						return StorageNodeType.None;
+						return StorageNodeType.Unknown;
 					else if (fileName.ToLower(CultureInfo.InvariantCulture).EndsWith(".setup"))
 						return StorageNodeType.Setup;
 					else
@@ -274,7 +319,7 @@ namespace PRIROLOR.Platform.Storage
 					return nodeType;
 			}
 
-			return StorageNodeType.None;
+			return StorageNodeType.Unknown;
 		}
 
 		internal IStorageNode InstantiateNodeFromFileName(string fileName, string path, StorageNodeType NodeType, bool isUTCVolume)

@@ -3,15 +3,10 @@ using System.Runtime.CompilerServices;
 using System.IO;
 
 using PRIROLOR.Platform.Data;
-using PRIROLOR.Platform.Capability;
-using PRIROLOR.Platform.Parameter;
 using PRIROLOR.Platform.Storage;
-using PRIROLOR.Platform.Serialization;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 using PRIROLOR.Platform.Utility.Win32;
-using PRIROLOR.Platform.DataDescriptors;
-using ArgumentOutOfRangeException = PRIROLOR.Platform.Utility.DotNETExtensions.System.ArgumentOutOfRangeException;
 using File = PRIROLOR.Platform.Utility.DotNETExtensions.System.IO.File;
 
 namespace PRIROLOR.Platform.Storage
@@ -27,7 +22,7 @@ namespace PRIROLOR.Platform.Storage
 			isCreated = false;
 			useDataChecksum = false;
 			readInfo.currentDataDescriptors = new DataDescriptorCollection();
-			timeAxisDescriptor = new TimeAxisDescriptor(DataDescriptorCategory.Info,
+			timeAxisDescriptor = new TimeAxisDescriptor(DataDescriptorCategory.Recording,
 				0, 0, DateTime.MinValue, -1, false, 0);
 			switch (fileMode)
 			{
@@ -295,7 +290,7 @@ namespace PRIROLOR.Platform.Storage
 		{
 			int signalGroupCount = signalGroups.Count;
 			RecordingStructureDescriptor recordingStructureDescriptor =
-				new RecordingStructureDescriptor(DataDescriptorCategory.Info,
+				new RecordingStructureDescriptor(DataDescriptorCategory.Recording,
 				0, 0, RecordingVersion, useDataChecksum, signalGroupCount, blockSize);
 
 			descriptorReadWrite.WriteDescriptor(recordingStructureDescriptor, 0, 0);
@@ -342,7 +337,7 @@ namespace PRIROLOR.Platform.Storage
 			IDataDescriptor descriptor;
 
 			descriptorReadWrite.ReadDescriptor(out descriptor, out time, out entryNumber);
-			if (descriptor.Type != DataDescriptorType.RecordingStructure)
+			if (descriptor.Type != RecordingStructureDescriptor.DescriptorType)
 			{
 				throw new ArgumentException("RecordingStructure descriptor expected, found: " +
 					descriptor.Name);
@@ -359,7 +354,7 @@ namespace PRIROLOR.Platform.Storage
 			int signalGroupCount = ((RecordingStructureDescriptor)descriptor).NumberOfGroups;
 
 			descriptorReadWrite.ReadDescriptor(out descriptor, out time, out entryNumber);
-			if (descriptor.Type != DataDescriptorType.TimeAxis)
+			if (descriptor.Type != TimeAxisDescriptor.DescriptorType)
 			{
 				throw new ArgumentException("TimeAxis descriptor expected, found: " +
 					descriptor.Name);
@@ -665,19 +660,19 @@ namespace PRIROLOR.Platform.Storage
 				int length = dimensions[0];
 				switch (signalGroup.DataType)
 				{
-					case DataType.Int16 :
+					case DataType.Short :
 						parameter.Value = new short [length];
 						break;
-					case DataType.Int32 :
+					case DataType.Int :
 						parameter.Value = new int [length];
 						break;
-					case DataType.Int64 :
+					case DataType.Long :
 						parameter.Value = new long [length];
 						break;
-					case DataType.Real32 :
+					case DataType.Float :
 						parameter.Value = new float [length];
 						break;
-					case DataType.Real64 :
+					case DataType.Double :
 						parameter.Value = new double [length];
 						break;
 					case DataType.TimeSpan :
@@ -755,7 +750,7 @@ namespace PRIROLOR.Platform.Storage
 					int bufLen;
 					switch (parameterDataType)
 					{
-						case DataType.Int16 :
+						case DataType.Short :
 							bufLen = 2;
 							buf = new byte[bufLen];
 							if (dataFileStream.Read(buf, 0, bufLen) != bufLen)
@@ -804,7 +799,7 @@ namespace PRIROLOR.Platform.Storage
 							}
 							parameter.ValueBoolean = BitConverter.ToBoolean(buf, 0);
 							break;
-						case DataType.Real64 :
+						case DataType.Double :
 							bufLen = 8;
 							buf = new byte[bufLen];
 							if (dataFileStream.Read(buf, 0, bufLen) != bufLen)
@@ -824,7 +819,7 @@ namespace PRIROLOR.Platform.Storage
 					int cnt = signalGroup.Dimensions[0];
 					switch (parameterDataType)
 					{
-						case DataType.Int16 :
+						case DataType.Short :
 							parameter.GetValue(ref val);
 							// The caller's array is swapped for a new one when its length differs
 							// from the group's first dimension.
@@ -846,7 +841,7 @@ namespace PRIROLOR.Platform.Storage
 							}
 							parameter.Value = valShort;
 							break;
-						case DataType.Int32 :
+						case DataType.Int :
 							parameter.GetValue(ref val);
 							if (((int[])val).Length != cnt)
 							{
@@ -955,18 +950,18 @@ namespace PRIROLOR.Platform.Storage
 						UnreadDescriptor(descriptor, descriptorTime, entryNumber);
 						break;
 					}
-					if (descriptor.Type == DataDescriptorType.FixedTime)
+					if (descriptor.Type == FixedTimeDescriptor.DescriptorType)
 					{
 						readInfo.fixedTime = descriptorTime;
 						readInfo.fixedEntryNumber = entryNumber;
 						time = readInfo.fixedTime;
 					}
-					// Info descriptors replace ones of the same type in recordingDescriptors.
-					// Group and signal descriptors replace ones of the same type on every
-					// parameter of that group. SignalRecord descriptors go to one signal.
+					// Recording descriptors replace ones of the same type in recordingDescriptors.
+					// Group descriptors replace ones of the same type on every
+					// parameter of that group. Signal descriptors go to one signal.
 					switch (descriptor.Category)
 					{
-						case DataDescriptorCategory.Info :
+						case DataDescriptorCategory.Recording :
 						{
 							if (recordingDescriptors != null)
 							{
@@ -980,7 +975,6 @@ namespace PRIROLOR.Platform.Storage
 							break;
 						}
 						case DataDescriptorCategory.SignalGroup :
-						case DataDescriptorCategory.Signal :
 						{
 							IParameter[] groupParameters = parameters[descriptor.GroupIndex];
 							int parameterCount = groupParameters.Length;
@@ -996,7 +990,7 @@ namespace PRIROLOR.Platform.Storage
 							}
 							break;
 						}
-						case DataDescriptorCategory.SignalRecord :
+						case DataDescriptorCategory.Signal :
 						{
 							IDescriptorCollection descriptorCollection = parameters[descriptor.GroupIndex][descriptor.Index].Descriptors;
 							IDataDescriptor collectionDescriptor = descriptorCollection[descriptor.Type, descriptor.Category];
@@ -1190,11 +1184,11 @@ namespace PRIROLOR.Platform.Storage
 					readInfo.fixedEntryNumber = entryNumber;
 					readInfo.currentTime = (readInfo.currentEntryNumber - readInfo.fixedEntryNumber) *
 						this.PeriodTime + readInfo.fixedTime;
-					if (descriptor.Type == DataDescriptorType.FixedTime)
+					if (descriptor.Type == FixedTimeDescriptor.DescriptorType)
 					{
 						readInfo.currentTimeFixed = true;
 					}
-					else if (descriptor.Type == DataDescriptorType.BlockEnd)
+					else if (descriptor.Type == BlockEndDescriptor.DescriptorType)
 					{
 						readInfo.blockEnd = true;
 					}
@@ -1259,7 +1253,7 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						int ldest = (int)val;
 						dataPtr = BitConverter.GetBytes(ldest);
@@ -1267,7 +1261,7 @@ namespace PRIROLOR.Platform.Storage
 						writeInfo.isDirty = true;
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						short ldest = (short)val;
 						dataPtr = BitConverter.GetBytes(ldest);
@@ -1298,7 +1292,7 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						for (int index = 0; index < val.Length; index++)
 						{
@@ -1309,7 +1303,7 @@ namespace PRIROLOR.Platform.Storage
 						writeInfo.isDirty = true;
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						for (int index = 0; index < val.Length; index++)
 						{
@@ -1342,7 +1336,7 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						int ldest = (int)val;
 						dataPtr = BitConverter.GetBytes(ldest);
@@ -1350,7 +1344,7 @@ namespace PRIROLOR.Platform.Storage
 						writeInfo.isDirty = true;
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						dataPtr = BitConverter.GetBytes(val);
 						dataPtr.CopyTo(writeInfo.buffer, offset);
@@ -1381,7 +1375,7 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						for (int index = 0; index < val.Length; index++)
 						{
@@ -1392,7 +1386,7 @@ namespace PRIROLOR.Platform.Storage
 						writeInfo.isDirty = true;
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						bytelength = val.Length * 2;
 						Buffer.BlockCopy(val, 0, writeInfo.buffer, offset, bytelength);
@@ -1425,14 +1419,14 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						dataPtr = BitConverter.GetBytes(val);
 						dataPtr.CopyTo(writeInfo.buffer, offset);
 						writeInfo.isDirty = true;
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						ushort ldest = (ushort)val;
 						dataPtr = BitConverter.GetBytes(ldest);
@@ -1464,14 +1458,14 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						bytelength = val.Length * 4;
 						Buffer.BlockCopy(val, 0, writeInfo.buffer, offset, bytelength);
 						writeInfo.isDirty = true;
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						for (int index = 0; index < val.Length; index++)
 						{
@@ -1558,12 +1552,12 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						val = (short)BitConverter.ToInt32(readInfo.buffer, offset);
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						val = BitConverter.ToInt16(readInfo.buffer, offset);
 						break;
@@ -1588,7 +1582,7 @@ namespace PRIROLOR.Platform.Storage
 				int cnt = val.Length;
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						int bytes = 4;
 
@@ -1598,7 +1592,7 @@ namespace PRIROLOR.Platform.Storage
 						}
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						int bytes = 2;
 
@@ -1633,12 +1627,12 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						val = BitConverter.ToInt32(readInfo.buffer, offset);
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						val = BitConverter.ToInt16(readInfo.buffer, offset);
 						break;
@@ -1664,7 +1658,7 @@ namespace PRIROLOR.Platform.Storage
 
 				switch (signal.SignalGroup.DataType)
 				{
-					case DataType.Int32:
+					case DataType.Int:
 					{
 						int bytes = 4;
 
@@ -1674,7 +1668,7 @@ namespace PRIROLOR.Platform.Storage
 						}
 						break;
 					}
-					case DataType.Int16:
+					case DataType.Short:
 					{
 						int bytes = 2;
 
@@ -1742,7 +1736,7 @@ namespace PRIROLOR.Platform.Storage
 				}
 				// When the newest descriptor is not a BlockEnd, the time is carried forward from
 				// it over the entries in the data file length.
-				if (descriptor.Type != DataDescriptorType.BlockEnd)
+				if (descriptor.Type != BlockEndDescriptor.DescriptorType)
 				{
 					long fileLength = dataFileStream.Length;
 					long entryCount = fileLength / recordSize;
@@ -1766,7 +1760,7 @@ namespace PRIROLOR.Platform.Storage
 					writeInfo.blockEntryNumber;
 				writeInfo.fixedTime = time;
 
-				IDataDescriptor descriptor = new FixedTimeDescriptor(DataDescriptorCategory.Info,
+				IDataDescriptor descriptor = new FixedTimeDescriptor(DataDescriptorCategory.Recording,
 					0, 0);
 				WriteDescriptor(descriptor, time, writeInfo.fixedEntryNumber);
 				writeInfo.newBlock = false;
@@ -1890,7 +1884,7 @@ namespace PRIROLOR.Platform.Storage
 				long entryNumber = (writeInfo.currentBlockNumber * blockSize + writeInfo.blockEntryNumber - 1);
 				long time = (entryNumber - writeInfo.fixedEntryNumber) *
 					PeriodTime + writeInfo.fixedTime;
-				IDataDescriptor descriptor = new BlockEndDescriptor(DataDescriptorCategory.Info,
+				IDataDescriptor descriptor = new BlockEndDescriptor(DataDescriptorCategory.Recording,
 					0, 0);
 				WriteDescriptor(descriptor, time, entryNumber);
 				// The next SetTime always writes a FixedTime descriptor, so the new block starts
@@ -1952,7 +1946,7 @@ namespace PRIROLOR.Platform.Storage
 					{
 						readInfo.fixedEntryNumber = fixedEntryNumber;
 						readInfo.fixedTime = currentTime;
-						if (descriptor.Type == DataDescriptorType.BlockEnd)
+						if (descriptor.Type == BlockEndDescriptor.DescriptorType)
 						{
 							// Save last block end
 							lastBlockEnd = fixedEntryNumber;

@@ -5,7 +5,6 @@ using System.Collections;
 using PRIROLOR.Platform.Storage;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using ArgumentOutOfRangeException = PRIROLOR.Platform.Utility.DotNETExtensions.System.ArgumentOutOfRangeException;
 
 namespace PRIROLOR.Platform.Storage
 {

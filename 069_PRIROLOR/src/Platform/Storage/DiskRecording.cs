@@ -3,7 +3,6 @@ using System.IO;
 
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.Win32;
-using ArgumentOutOfRangeException = PRIROLOR.Platform.Utility.DotNETExtensions.System.ArgumentOutOfRangeException;
 
 namespace PRIROLOR.Platform.Storage
 {

@@ -4,7 +4,6 @@ using PRIROLOR.Platform.Storage;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
-using ArgumentOutOfRangeException = PRIROLOR.Platform.Utility.DotNETExtensions.System.ArgumentOutOfRangeException;
 
 namespace PRIROLOR.Platform.Storage
 {

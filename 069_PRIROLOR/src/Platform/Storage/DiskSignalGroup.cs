@@ -24,7 +24,7 @@ namespace PRIROLOR.Platform.Storage
 		// data section
 		DiskTimeAxis timeAxis = null;
 		SignalCollection signals = null;
-		DataType dataType = DataType.Unknown;
+		DataType dataType = DataType.Undefined;
 		int[] dimensions = null;
 		string name = null;
 		// read/write info
@@ -46,7 +46,7 @@ namespace PRIROLOR.Platform.Storage
 			this.name = name;
 			this.timeAxis = new DiskTimeAxis(this);
 			this.signals = new SignalCollection();
-			this.dataType = DataType.Unknown;
+			this.dataType = DataType.Undefined;
 			this.dimensions = null;
 		}
 
@@ -89,7 +89,7 @@ namespace PRIROLOR.Platform.Storage
 			this.openRecording = null;
 			this.timeAxis = null;
 			this.signals = null;
-			this.dataType = DataType.Unknown;
+			this.dataType = DataType.Undefined;
 			this.dimensions = null;
 			this.name = null;
 			readEof = false;
@@ -102,8 +102,8 @@ namespace PRIROLOR.Platform.Storage
 			// Read the group structure and create signals accordingly
 			long startPos = 0, endPos = 0;
 			IDataDescriptor descriptor = null; 
-			descriptorReadWrite.ReadDescriptor(ref descriptor, ref startPos, ref endPos);
-			if (descriptor.Type != Descriptors.GroupStructure)
+			descriptorReadWrite.ReadDescriptor(out descriptor, out startPos, out endPos);
+			if (descriptor.Type != GroupStructureDescriptor.DescriptorType)
 			{
 				throw new ArgumentException("GroupStructure descriptor expected, found: " + descriptor.Name);
 			}
@@ -116,8 +116,8 @@ namespace PRIROLOR.Platform.Storage
 				this.signals.Add(newSignal);
 			}
 			int signalEntrySize = groupStructure.SignalEntrySize;
-			descriptorReadWrite.ReadDescriptor(ref descriptor, ref startPos, ref endPos);
-			if (descriptor.Type != Descriptors.DataType)
+			descriptorReadWrite.ReadDescriptor(out descriptor, out startPos, out endPos);
+			if (descriptor.Type != DataTypeDescriptor.DescriptorType)
 			{
 				throw new ArgumentException("DataType descriptor expected, found: " + descriptor.Name);
 			}
@@ -394,7 +394,7 @@ namespace PRIROLOR.Platform.Storage
       // Names must be unique. GetSignal uses exact, case-sensitive string equality.
       if (GetSignal(name) != null)
 			{
-				throw new DotNETExtensions.System.ArgumentOutOfRangeException("Cannot create a signal with duplicate name: " + name);
+				throw new ArgumentOutOfRangeException("Cannot create a signal with duplicate name: " + name);
 			}
 			DiskSignal newSignal = new DiskSignal(this, name);
 			signals.Add(newSignal);
@@ -489,7 +489,7 @@ namespace PRIROLOR.Platform.Storage
 				}
 				// Null dimensions count as unconfigured, while an empty array counts as
 				// configured.
-				if (!timeAxis.IsConfigured || dataType == DataType.Unknown || dimensions == null)
+				if (!timeAxis.IsConfigured || dataType == DataType.Undefined || dimensions == null)
 				{
 					return false;
 				}

@@ -1,9 +1,6 @@
 using System;
 using System.Text;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Data;
-using PRIROLOR.Platform.Utility.Localization;
-using PRIROLOR.Platform.Utility.XmlSupport;
 
 namespace PRIROLOR.BasicEnv.Application
 {

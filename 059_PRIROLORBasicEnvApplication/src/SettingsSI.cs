@@ -1,0 +1,36 @@
+using System;
+using PRIROLOR.BasicEnv.Hardware;
+
+namespace PRIROLOR.BasicEnv.Application
+{
+	/// <summary>
+	/// Settings of the sound-intensity front end: the band layout of the loaded DSP program and
+	/// the dB correction of the mean pressure.
+	/// </summary>
+	public class SettingsSI : FrontendSettings
+	{
+		public int FirstBandIndex { get { return firstBandIndex; } }
+		public int NoOfBands { get { return noOfBands; } }
+		public int Bandwidth { get { return bandwidth; } }
+		public int OctaveBase { get { return octaveBase; } }
+
+		public int NoOfBandsToReceive
+		{
+			get { return bandwidth == 3 ? noOfBands + 3 : noOfBands + 1; }
+		}
+
+		/// <summary>
+		/// In pressure mode both channels carry the mean of the two microphones, so both get the
+		/// mean of the two channel corrections.
+		/// </summary>
+		public void SetMeanPressuredBCorrection()
+		{
+			int dBCorrection1, dBCorrection2;
+			SetupInterface.GetdBCorrection(TChannels.Ch1, out dBCorrection1);
+			SetupInterface.GetdBCorrection(TChannels.Ch2, out dBCorrection2);
+			short mean = (short)((dBCorrection1 + dBCorrection2) / 2);
+			Frontend.SetDBCorrection(TChannels.Ch1, mean);
+			Frontend.SetDBCorrection(TChannels.Ch2, mean);
+		}
+	}
+}

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using PRIROLOR.BasicEnv.ENVStreamer;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>The local push protocol (027): two Communicators over a loopback socket.</summary>
+    public class ENVStreamerTests : IDisposable
+    {
+        const ushort Echo = 300;
+        readonly Communicator server = new Communicator();
+        readonly Communicator client = new Communicator();
+        readonly string dir = Path.Combine(Path.GetTempPath(), "envstreamer-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>Answers each message with a copy of its data.</summary>
+        class EchoReceiver : IDataReceiver
+        {
+            public ushort[] Types { get { return new ushort[] { Echo }; } }
+            public void OnMessage(Message m, ICommunicator communicator)
+            {
+                communicator.WriteMessage(Message.GenerateResponse(m, Echo, m.Data));
+            }
+        }
+
+        /// <summary>Connects the two ends; Start exchanges the endpoint IDs, so both ends start at once.</summary>
+        void Connect()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            socket.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            Socket accepted = listener.AcceptSocket();
+            listener.Stop();
+            var serverStart = new Thread(() => server.Start(accepted));
+            serverStart.Start();
+            client.Start(socket);
+            serverStart.Join();
+            Assert.True(client.IsConnected && server.IsConnected);
+            Assert.Equal(server.LocalEndpointID, client.RemoteEndpointID);
+        }
+
+        public void Dispose()
+        {
+            client.Disconnect();
+            server.Disconnect();
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void MessageArrivesWholeAndIsAnswered()
+        {
+            server.Subscribe(new EchoReceiver());
+            Connect();
+            var data = new byte[100000];
+            new Random(1).NextBytes(data);
+
+            Message answer = client.GetResponse(new Message() { MessageType = Echo, Data = data }, 5000);
+
+            Assert.Equal(Echo, answer.MessageType);
+            Assert.Equal(data, answer.Data);
+        }
+
+        [Fact]
+        public void UnansweredRequestTimesOut()
+        {
+            Connect();
+            Assert.Throws<TimeoutException>(() => client.GetResponse(new Message() { MessageType = Echo }, 300));
+        }
+
+        [Fact]
+        public void FileTransferArrivesWhole()
+        {
+            string root = Path.Combine(dir, "in"), source = Path.Combine(dir, "out", "data.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            var content = new byte[3 * 4096 + 123];
+            new Random(2).NextBytes(content);
+            File.WriteAllBytes(source, content);
+            var writer = new FileWriter(root);
+            var complete = new ManualResetEvent(false);
+            writer.TransferComplete += id => complete.Set();
+            server.Subscribe(writer);
+            Connect();
+
+            client.QueueAdapter(new FileAdapter(source));
+
+            Assert.True(complete.WaitOne(10000));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(root, "data.bin")));
+        }
+
+        [Fact]
+        public void FileWriterRefusesAPathOutsideItsRoot()
+        {
+            string root = Path.Combine(dir, "in");
+            var writer = new FileWriter(root);
+            var header = new Message() { MessageType = MessageTypes.FILE_TRANSFER_MESSAGE };
+            header.SerializeData(new FileHeader() { Filename = "..", AdapterID = Guid.NewGuid(), FragmentCount = 1, FragmentSize = 4096 });
+
+            Assert.Throws<UnauthorizedAccessException>(() => writer.OnMessage(header, server));
+            Assert.False(Directory.Exists(root));
+        }
+
+        [Fact]
+        public void DisconnectIsSeenByThePeer()
+        {
+            Connect();
+            var reason = DisconnectReason.Unknown;
+            var gone = new ManualResetEvent(false);
+            server.Disconnected += (c, r) => { reason = r; gone.Set(); };
+
+            client.Disconnect();
+
+            Assert.True(gone.WaitOne(5000));
+            Assert.Equal(DisconnectReason.Disconnected, reason);
+            Assert.False(server.IsConnected);
+        }
+    }
+}

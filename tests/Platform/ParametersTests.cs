@@ -1,0 +1,111 @@
+using System;
+using PRIROLOR.Platform.Utility;
+using Xunit;
+
+namespace Tests.Platform
+{
+    /// <summary>Parameters (035/054): value domains, limits, access, undefined values.</summary>
+    [Collection("Parameters and units")]
+    public class ParametersTests
+    {
+        [Fact]
+        public void IntervalLimitsRejectValuesOutsideTheDomain()
+        {
+            IParameter gain = ParameterFactory.Create<double>("Gain", 5.0,
+                new ParameterIntervalValidation<double>(0.0, true, 10.0, false));
+
+            Assert.True(gain.Validate(0.0));
+            Assert.False(gain.Validate(10.0));
+            Assert.False(gain.Validate(-0.1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => gain.Value = 12.0);
+            Assert.Equal(5.0, gain.Value);
+        }
+
+        [Fact]
+        public void DefaultValueIsMovedIntoTheDomain()
+        {
+            IParameter count = ParameterFactory.Create<int>("Count", new ParameterIntervalValidation<int>(5, true, 9, true));
+
+            Assert.Equal(5, count.DefaultValue);
+        }
+
+        [Fact]
+        public void ReadOnlyParameterRefusesANewValue()
+        {
+            IParameter level = ParameterFactory.Create<double>("Level", 1.0);
+            level.Access = ParameterAccess.Read;
+
+            Assert.Throws<InvalidOperationException>(() => level.Value = 2.0);
+            Assert.Equal(1.0, level.Value);
+        }
+
+        [Fact]
+        public void UndefinedParameterShowsItsUndefinedValueUntilAValueIsSet()
+        {
+            IParameter level = ParameterFactory.Create<double>("Level", 1.0,
+                new ParameterIntervalValidation<double>(0.0, true, 10.0, true));
+            level.UndefinedValue = -99.0;
+            level.Undefined = true;
+
+            Assert.Equal(-99.0, level.Value);
+            level.Value = 3.0;
+            Assert.False(level.Undefined);
+            Assert.Equal(3.0, level.Value);
+        }
+
+        [Fact]
+        public void SteppedListAdjustsToANeighbourStep()
+        {
+            // Up takes the step at or below the value, Down the step at or above it (as the explicit list does).
+            var domain = new ValueDomain(ParameterDataType.Double);
+            var steps = new ValueDomainSteppedList(domain, "Stepped", ParameterSteppedList.Linear, 0.0, 10.0, 2.5);
+
+            Assert.Equal(2.5, steps.Find(3.0, ParameterAdjust.Up));
+            Assert.Equal(5.0, steps.Find(3.0, ParameterAdjust.Down));
+            Assert.Equal(2.5, steps.Find(3.0, ParameterAdjust.Nearest));
+            Assert.Null(steps.Find(3.0, ParameterAdjust.None));
+        }
+    }
+
+    /// <summary>Units (033/037): parsing, conversion, levels, factory modes.</summary>
+    [Collection("Parameters and units")]
+    public class UnitsTests
+    {
+        [Fact]
+        public void LinearUnitsConvertThroughSI()
+        {
+            IUnit metres = new Unit("1.5 km").Convert(new Unit("m"));
+
+            Assert.Equal(1500.0, metres.Number, 6);
+            Assert.Equal(2000.0, new Unit("km").ToSI(2.0), 6);
+            Assert.False(new Unit("m").IsCompatible(new Unit("s")));
+        }
+
+        [Fact]
+        public void SoundPressureLevelConvertsWithTwentyLog()
+        {
+            IUnit pascal = new Unit("94 dB re 20 µPa").Convert(new Unit("Pa"));
+
+            Assert.Equal(20e-6 * Math.Pow(10, 94.0 / 20), pascal.Number, 3);
+        }
+
+        [Fact]
+        public void FactoryModesRejectUnknownFlagsAndSwitchTheMeaningOfG()
+        {
+            UnitModes old = UnitFactory.Modes;
+            try
+            {
+                Assert.Throws<ArgumentException>(() => UnitFactory.Modes = (UnitModes)0x1000);
+
+                UnitFactory.Modes = old & ~UnitModes.GIsAcceleration;
+                Assert.Same(PhysicalQuantities.Mass, Units.g.PhysicalQuantity);
+                UnitFactory.Modes = old | UnitModes.GIsAcceleration;
+                Assert.Same(PhysicalQuantities.Acceleration, Units.g.PhysicalQuantity);
+            }
+            finally
+            {
+                UnitFactory.Modes = old;
+            }
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using PRIROLOR.Platform.Communication;
+using Xunit;
+
+namespace Tests.Platform
+{
+    /// <summary>The remote-call layer (057): its binary serialization and the TCP channel framing.</summary>
+    public class RemotingTests
+    {
+        [StructLayout(LayoutKind.Sequential)]
+        public struct Sample
+        {
+            public int X;
+            public short Y;
+        }
+
+        [Fact]
+        public void BinaryFormatterReadsBackWhatItWrote()
+        {
+            var formatter = new BinaryFormatter();
+            byte[] buffer = new byte[4];    // too small on purpose: writing grows it
+            int offset = 0;
+            formatter.Write(-123456, ref buffer, ref offset);
+            formatter.Write("Grüße", ref buffer, ref offset);
+            formatter.Write((string)null, ref buffer, ref offset);
+            formatter.Write(2.5, ref buffer, ref offset);
+            formatter.Write(new[] { 1, -2, 3 }, ref buffer, ref offset);
+            formatter.Write(typeof(Sample), new Sample { X = 7, Y = -9 }, ref buffer, ref offset);
+            int written = offset;
+
+            offset = 0;
+            formatter.Read(buffer, ref offset, out int number);
+            formatter.Read(buffer, ref offset, out string text);
+            formatter.Read(buffer, ref offset, out string nullText);
+            formatter.Read(buffer, ref offset, out double real);
+            formatter.Read(buffer, ref offset, out int[] numbers);
+            formatter.Read(buffer, ref offset, typeof(Sample), out object sample);
+
+            Assert.Equal(-123456, number);
+            Assert.Equal("Grüße", text);
+            Assert.Null(nullText);
+            Assert.Equal(2.5, real);
+            Assert.Equal(new[] { 1, -2, 3 }, numbers);
+            Assert.Equal(new Sample { X = 7, Y = -9 }, (Sample)sample);
+            Assert.Equal(written, offset);
+        }
+
+        [Fact]
+        public void ChannelDeliversEachMessageWholeAndInOrder()
+        {
+            int port = FreePort();
+            var admin = new ChannelTcpAdmin(port, false);
+            var received = new BlockingCollection<byte[]>();
+            string acceptedName = null;
+            admin.AcceptEvent += (sender, e) =>
+            {
+                acceptedName = e.Channel.Name;
+                e.Channel.MessageReceivedEvent += (s, m) => received.Add(m.Message);
+            };
+            admin.StartListen();
+            var client = new ChannelTcp(admin, "TestChannel", port, new BinaryFormatter(), false);
+            try
+            {
+                ConnectWithRetry(client);
+                byte[][] messages =
+                {
+                    new byte[] { 1, 2, 3 },
+                    Enumerable.Range(0, 100000).Select(i => (byte)i).ToArray(),    // larger than one 64 KiB block
+                    new byte[] { 0x1b, 0, 0, 0, 0 },
+                };
+                foreach (byte[] message in messages)
+                {
+                    client.Send(message, message.Length);
+                }
+
+                foreach (byte[] message in messages)
+                {
+                    Assert.True(received.TryTake(out byte[] got, 10000), "message not received");
+                    Assert.Equal(message, got);
+                }
+                Assert.Equal("TestChannel", acceptedName);
+            }
+            finally
+            {
+                client.Dispose();
+                admin.StopListen();
+            }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static void ConnectWithRetry(ChannelTcp client)
+        {
+            // The admin starts listening on its own thread.
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    client.Connect("127.0.0.1");
+                    return;
+                }
+                catch (NoConnectionException) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+    }
+}
