@@ -15,4 +15,6 @@ for dir in stubs/native/*/; do
       done
     done
 done
+# The program's data (DSP recordings of the front-end simulator) goes beside it.
+cp -r data/Dsp bin/
 dotnet build BasicEnv.slnx -nologo -v q -clp:ErrorsOnly

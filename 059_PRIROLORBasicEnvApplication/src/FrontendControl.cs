@@ -92,8 +92,8 @@ namespace PRIROLOR.BasicEnv.Application
 		private int firstBandIndex;
 		private int bandwidth;
 		private int octaveBase;
-		private Splitter splitter;
-		private Frontend2270 frontend;
+		private SplitterBase splitter;
+		private FrontendBase frontend;
 		private IFrontendWrapper setupInterface;
 		private SoundChannel soundChannel = SoundChannel.LowerChannel;
 
@@ -109,8 +109,8 @@ namespace PRIROLOR.BasicEnv.Application
 		private WindScreenCorrection windScreenCorrection = WindScreenCorrection.NoOfWindScreenCorrections;
 
 		private TInputSignal inputSignal = TInputSignal.NoOfInputSignals;
-		private TChannels stackChannel = TChannels.ChannelLeft;
-		private THpfFrequency highPassFilter = THpfFrequency.Hpf144Hz;
+		private TChannels stackChannel = TChannels.Ch1;
+		private THpfFrequency highPassFilter = THpfFrequency.NoOfHpfFrequencies;
 
 		//For ReadOut of general information
 		private int DSPMode;
@@ -142,7 +142,7 @@ namespace PRIROLOR.BasicEnv.Application
 		FreqWeight cPBFreqWeightR;
 
 		//For enabling or disabling recording
-		private TSound sound = TSound.SoundOff;
+		private TSound sound = TSound.Disabled;
 		private TSoundSampleFrequency soundSampleFrequency = TSoundSampleFrequency.SF16kHz;
 
 		//For soundRecordingGain
@@ -170,7 +170,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		/// <param name="splitter"></param>
 		/// <param name="frontend"></param>
-		public FrontendControl(Splitter splitter, Frontend2270 frontend)
+		public FrontendControl(SplitterBase splitter, FrontendBase frontend)
 		{
 			disposed  = false;
 			// The path ends in a separator, so program file names are appended directly.
@@ -194,16 +194,16 @@ namespace PRIROLOR.BasicEnv.Application
 				//Some 'DSP' constants
 				splitter.SetupInterface				= setupInterface;
 				
-				setupInterface.ReadDataMode	= TReadDataMode.ModeReadBlocking;
+				setupInterface.ReadDataMode	= TReadDataMode.Mode16Bites;
 				setupInterface.GetDspCon("ConMStop", out dspStop);
 				setupInterface.GetDspCon("ConMPause", out dspPause);
 				setupInterface.GetDspCon("ConMRMSReset", out rmsReset);
 
 				//Some defaults
-				setupInterface.SetCalibrationRelTodBV(TChannels.ChannelLeft, (int)(120.00*100));
-				setupInterface.SetCalibrationRelTodBV(TChannels.ChannelRight, (int)(120.00*100));
+				setupInterface.SetCalibrationRelTodBV(TChannels.Ch1, (int)(120.00*100));
+				setupInterface.SetCalibrationRelTodBV(TChannels.Ch2, (int)(120.00*100));
 
-				setupInterface.Stack(TChannels.ChannelLeft);
+				setupInterface.Stack(TChannels.Ch1);
 
 				// Pre-times are given in hundredths, so 10.00 becomes 1000. The PreTimeIndividual
 				// value of 200 written here replaces the 100 that the ThirdOctaves load above
@@ -250,7 +250,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 				StopMeasurement();
 
-				Input = TInputSignal.InputSignalPostPol;
+				Input = TInputSignal.Microphone;
 				PolVoltage = PolVolt.V0;
 				// microphoneType, soundField and windScreenCorrection start at their NoOf...
 				// values, so each of these three assignments passes its change check. No
@@ -261,9 +261,9 @@ namespace PRIROLOR.BasicEnv.Application
 				WindScreenCorrection = WindScreenCorrection.NoCorrection;
 				// The DSPProgram load above already set Hpf15Hz, so this assignment equals the
 				// current value and the setter does nothing.
-				HighPassFilter = THpfFrequency.Hpf15Hz;
+				HighPassFilter = THpfFrequency.Hz5;
 				StatisticsBase = PRIROLOR.BasicEnv.Application.StatisticsBase.LAF;
-				SoundEnable = FrontendBase.SoundRecording.Off;
+				SoundEnable = FrontendSettings.SoundRecording.Off;
 				MaxRecordingLevel = MaxRecordingLevel.Max90dB;
 				SoundRecordingAGC = false;
 				SoundRecordingFreqWeight = FreqWeight.Z;
@@ -271,7 +271,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// so the baselines read are the DSP's own values.
 				InitializeOutputSocketGainsAndOffsets();
 
-				setupInterface.DACPower = TOnOff.On;
+				setupInterface.DACPower = TOnOff.EOn;
 			}
 			catch
 			{
@@ -460,7 +460,7 @@ namespace PRIROLOR.BasicEnv.Application
 			Thread.Sleep(time);
 
 			//Then de-activate the RMS reset bit
-			if (TSound.SoundOff == sound)
+			if (TSound.Disabled == sound)
 			{
 				setupInterface.SetDspPar("Par_Mode", ~rmsReset & DSPMode & ~SelectSoundMask);
 			}
@@ -506,7 +506,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			setupInterface.GetDspPar("Par_Mode", out DSPMode);
 
-			if (TSound.SoundOff == sound)
+			if (TSound.Disabled == sound)
 			{
 				setupInterface.SetDspPar("Par_Mode", DSPMode & ~SelectSoundMask);
 			}
@@ -573,14 +573,14 @@ namespace PRIROLOR.BasicEnv.Application
 					// high-pass, gain, full-scale, sensitivity and dB-correction calls.
 					switch (input)
 					{
-						case TInputSignal.InputSignalPostPol: //Post
-							stackChannel = TChannels.ChannelLeft;
+						case TInputSignal.Microphone: //Post
+							stackChannel = TChannels.Ch1;
 							break;
-						case TInputSignal.InputSignalPrePol: //Pre
-							stackChannel = TChannels.ChannelRight;
+						case TInputSignal.Direct: //Pre
+							stackChannel = TChannels.Ch2;
 							break;
 						default:
-							stackChannel = TChannels.ChannelRight;
+							stackChannel = TChannels.Ch2;
 							break;
 					}
 
@@ -646,7 +646,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// The hardware flag is inverted: On means 0 V polarisation and Off means 200 V.
 			get
 			{
-				if (setupInterface.PolVolt == TOnOff.On)
+				if (setupInterface.PolVolt == TOnOff.EOn)
 					return PolVolt.V0;
 				else
 					return PolVolt.V200;
@@ -654,9 +654,9 @@ namespace PRIROLOR.BasicEnv.Application
 			set
 			{
 				if (value == PolVolt.V0)
-					setupInterface.PolVolt = TOnOff.On;
+					setupInterface.PolVolt = TOnOff.EOn;
 				else
-					setupInterface.PolVolt = TOnOff.Off;
+					setupInterface.PolVolt = TOnOff.EOff;
 			}
 		}
 
@@ -803,12 +803,12 @@ namespace PRIROLOR.BasicEnv.Application
 				headphoneOutput = value;
 				SetHeadphoneOutputSelectorAndInputGain();
 				//Check if DAC must be turned off
-				if (headphoneOutput == HeadphoneOutputType.Off && auxOutput == AUXOutputType.Off)
+				if (headphoneOutput == HeadphoneOutputType.AnnotationsOnly && auxOutput == AUXOutputType.Off)
 				{
-					setupInterface.DACPower = TOnOff.On;
+					setupInterface.DACPower = TOnOff.EOn;
 				}
 				else
-					setupInterface.DACPower = TOnOff.Off;
+					setupInterface.DACPower = TOnOff.EOff;
 			}
 		}
 
@@ -902,14 +902,14 @@ namespace PRIROLOR.BasicEnv.Application
 			switch (auxOutput)
 			{
 				case AUXOutputType.Off:
-					setupInterface.AuxOut = TOnOff.On;
+					setupInterface.AuxOut = TOnOff.EOn;
 					setupInterface.SetDspSwi("Swi_AnaOL1", "NodZero");
 					setupInterface.SetDspSwi("Swi_AnaOL2", "NodGain0");
 					setupInterface.SetDspSwi("Swi_Gain0", "NodZero");
 					auxOutputGainCorrection = CorrectionFactor0dB;
 					break;
 				case AUXOutputType.InputAWeighted:
-					setupInterface.AuxOut = TOnOff.Off;
+					setupInterface.AuxOut = TOnOff.EOff;
 					setupInterface.SetDspSwi("Swi_AnaOL1", "NodZero");
 					setupInterface.SetDspSwi("Swi_AnaOL2", "NodGain0");
 					if (auxOutputInputGain >= 32.04f)
@@ -924,7 +924,7 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					break;
 				case AUXOutputType.InputCWeighted:
-					setupInterface.AuxOut = TOnOff.Off;
+					setupInterface.AuxOut = TOnOff.EOff;
 					setupInterface.SetDspSwi("Swi_AnaOL1", "NodZero");
 					setupInterface.SetDspSwi("Swi_AnaOL2", "NodGain0");
 					if (auxOutputInputGain >= 32.04f)
@@ -939,7 +939,7 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					break;
 				case AUXOutputType.InputZWeighted:
-					setupInterface.AuxOut = TOnOff.Off;
+					setupInterface.AuxOut = TOnOff.EOff;
 					setupInterface.SetDspSwi("Swi_AnaOL1", "NodZero");
 					setupInterface.SetDspSwi("Swi_AnaOL2", "NodGain0");
 					if (auxOutputInputGain >= 32.04f)
@@ -954,13 +954,13 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					break;
 				case AUXOutputType.LAF:
-					setupInterface.AuxOut = TOnOff.Off;
+					setupInterface.AuxOut = TOnOff.EOff;
 					setupInterface.SetDspSwi("Swi_AnaOL1", "NodGain0");
 					setupInterface.SetDspSwi("Swi_AnaOL2", "NodZero");
 					setupInterface.SetDspSwi("Swi_Gain0", "NodDCInstFR1");
 					break;
 				case AUXOutputType.DCVoltage:
-					setupInterface.AuxOut = TOnOff.Off;
+					setupInterface.AuxOut = TOnOff.EOff;
 					setupInterface.SetDspSwi("Swi_AnaOL1", "NodGain0");
 					setupInterface.SetDspSwi("Swi_AnaOL2", "NodZero");
 					// The level is sent in hundredths and truncated, so 2.5 V becomes 250 and
@@ -1040,12 +1040,12 @@ namespace PRIROLOR.BasicEnv.Application
 				auxOutput = value;
 				SetAuxOutputSelectorAndInputGain();
 				//Check if DAC must be turned off
-				if (headphoneOutput == HeadphoneOutputType.Off && auxOutput == AUXOutputType.Off)
+				if (headphoneOutput == HeadphoneOutputType.AnnotationsOnly && auxOutput == AUXOutputType.Off)
 				{
-					setupInterface.DACPower = TOnOff.On;
+					setupInterface.DACPower = TOnOff.EOn;
 				}
 				else
-					setupInterface.DACPower = TOnOff.Off;
+					setupInterface.DACPower = TOnOff.EOff;
 			}
 		}
 
@@ -1206,7 +1206,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// Equal values do nothing, so assigning the current program never reloads it.
 				if (dspProg != value)
 				{
-					THpfFrequency hpf = THpfFrequency.Hpf15Hz;
+					THpfFrequency hpf = THpfFrequency.Hz5;
 					dspProg = value;
 
 					// StoreSettings before the load and RecallSettings after it carry the settings
@@ -1218,25 +1218,25 @@ namespace PRIROLOR.BasicEnv.Application
 							setupInterface.Load = dspProgramPath + @"BasicEnv\BZ72221.BIN";
 							splitter.SimulatorFileName = dspProgramPath + "BZ72221.SIM";
 							splitter.WriteToSimulatorFile = true;
-							hpf = THpfFrequency.Hpf15Hz;
+							hpf = THpfFrequency.Hz5;
 							break;
 						case DSPCpbBandwidth.ExtendedLowOctaves:
 							setupInterface.Load = dspProgramPath + @"BasicEnv\BZ72222.BIN";
 							splitter.SimulatorFileName = dspProgramPath + "BZ72222.SIM";
 							splitter.WriteToSimulatorFile = true;
-							hpf = THpfFrequency.Hpf1Hz;
+							hpf = THpfFrequency.Hz01;
 							break;
 						case DSPCpbBandwidth.ThirdOctaves:
 							setupInterface.Load = dspProgramPath + @"BasicEnv\BZ72223.BIN";
 							splitter.SimulatorFileName = dspProgramPath + "BZ72223.SIM";
 							splitter.WriteToSimulatorFile = true;
-							hpf = THpfFrequency.Hpf15Hz;
+							hpf = THpfFrequency.Hz5;
 							break;
 						case DSPCpbBandwidth.ExtendedLowThirdOctaves:
 							setupInterface.Load = dspProgramPath + @"BasicEnv\BZ72224.BIN";
 							splitter.SimulatorFileName = dspProgramPath + "BZ72224.SIM";
 							splitter.WriteToSimulatorFile = true;
-							hpf = THpfFrequency.Hpf1Hz;
+							hpf = THpfFrequency.Hz01;
 							break;
 					}
 
@@ -1322,7 +1322,7 @@ namespace PRIROLOR.BasicEnv.Application
 			get 
 			{
 				// Only the left channel is queried.
-				return TWindScreen.On == setupInterface.GetWindScreen(TChannels.ChannelLeft); 
+				return TWindScreen.UA1650 == setupInterface.GetWindScreen(TChannels.Ch1); 
 			}
 		}
 
@@ -1497,8 +1497,8 @@ namespace PRIROLOR.BasicEnv.Application
 
 				//Set both chanels to be sure after calibration.
 				// Do the same in DLL
-				setupInterface.SetCalibrationRelTodBV(TChannels.ChannelLeft,val);
-				setupInterface.SetCalibrationRelTodBV(TChannels.ChannelRight,val);
+				setupInterface.SetCalibrationRelTodBV(TChannels.Ch1,val);
+				setupInterface.SetCalibrationRelTodBV(TChannels.Ch2,val);
 
 				//SetAuxOutputSelectorAndInputGain depends on DBCorrection which depends on calibration
 				SetAuxOutputSelectorAndInputGain();
@@ -1729,38 +1729,38 @@ namespace PRIROLOR.BasicEnv.Application
 			return setupInterface.GetSoundBufferLimits(out StartTime, out StopTime);
 		}
 
-		public FrontendBase.SoundRecording SoundEnable
+		public FrontendSettings.SoundRecording SoundEnable
 		{
 			get
 			{
-				FrontendBase.SoundRecording SoundEnabled = FrontendBase.SoundRecording.Off;
+				FrontendSettings.SoundRecording SoundEnabled = FrontendSettings.SoundRecording.Off;
 
 				// SoundOnMax and SoundOnPol both read as On; the setter only ever produces
 				// SoundOnMax.
 				switch (sound)
 				{
-					case TSound.SoundOff:
-						SoundEnabled = FrontendBase.SoundRecording.Off;
+					case TSound.Disabled:
+						SoundEnabled = FrontendSettings.SoundRecording.Off;
 						break;
-					case TSound.SoundOnMax:
-						SoundEnabled = FrontendBase.SoundRecording.On;
+					case TSound.Mono:
+						SoundEnabled = FrontendSettings.SoundRecording.On;
 						break;
-					case TSound.SoundOnPol:
-						SoundEnabled = FrontendBase.SoundRecording.On;
+					case TSound.Stereo:
+						SoundEnabled = FrontendSettings.SoundRecording.On;
 						break;
 				}
 				return SoundEnabled;
 			}
 			set
 			{
-				FrontendBase.SoundRecording state = value; 
+				FrontendSettings.SoundRecording state = value; 
 				switch (state)
 				{
-					case FrontendBase.SoundRecording.On:
-						sound = TSound.SoundOnMax;
+					case FrontendSettings.SoundRecording.On:
+						sound = TSound.Mono;
 						break;
-					case FrontendBase.SoundRecording.Off:
-						sound = TSound.SoundOff;
+					case FrontendSettings.SoundRecording.Off:
+						sound = TSound.Disabled;
 						break;
 				}
 				// StartMeasurement and PauseMeasurement read sound to decide the sound bit, so a
@@ -1904,14 +1904,14 @@ namespace PRIROLOR.BasicEnv.Application
 			{ 
 				// The hardware flag is inverted: Off means enabled. MatronLed, MatronSwitch and
 				// ExternalTriggerEnable follow the same convention.
-				return TOnOff.Off == setupInterface.MatronEnable;
+				return TOnOff.EOff == setupInterface.MatronEnable;
 			}
 			set
 			{
 				if (value == true)
-					setupInterface.MatronEnable = TOnOff.Off;
+					setupInterface.MatronEnable = TOnOff.EOff;
 				else
-					setupInterface.MatronEnable = TOnOff.On;
+					setupInterface.MatronEnable = TOnOff.EOn;
 			}
 		}
 
@@ -1920,9 +1920,9 @@ namespace PRIROLOR.BasicEnv.Application
 			set
 			{
 				if (value == true)
-					setupInterface.MatronLed = TOnOff.Off;
+					setupInterface.MatronLed = TOnOff.EOff;
 				else
-					setupInterface.MatronLed = TOnOff.On;
+					setupInterface.MatronLed = TOnOff.EOn;
 			}
 		}
 		
@@ -1930,7 +1930,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			get
 			{
-				return TOnOff.Off == setupInterface.MatronSwitch;
+				return TOnOff.EOff == setupInterface.MatronSwitch;
 			}
 		}
 
@@ -1955,20 +1955,20 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			get
 			{
-				if (setupInterface.TachoEnable == TOnOff.Off) return true;
+				if (setupInterface.TachoEnable == TOnOff.EOff) return true;
 				return false;
 			}
 			set
 			{
 				if (value == true)
 				{
-					setupInterface.TachoEnable = TOnOff.Off;
+					setupInterface.TachoEnable = TOnOff.EOff;
 					// On-level and Hystheresis is fixed, but
 					setupInterface.TachoHysteresisInt = 1;	//Must be set with this order
 					setupInterface.TachoTrigLevelInt = 2;	//to trig above set-up level.
 				}
 				else 
-					setupInterface.TachoEnable = TOnOff.On;
+					setupInterface.TachoEnable = TOnOff.EOn;
 			}
 		}
 

@@ -37,15 +37,19 @@ namespace PRIROLOR.BasicEnv.Application
 		private BroadBandFreqWeight broadBandFreqWeight;
 		private FreqWeight[] cpbFreqWeight = { FreqWeight.Z, FreqWeight.Z };
 		private FreqWeight peakFreqWeight;
-		private FamilyEnum transducerFamily;
-		private InputEnum input;
-		private MicrophoneType microphoneType;
-		private SoundField soundField;
-		private WindScreenCorrection windScreenCorrection;
-		private THpfFrequency highPassFilter;
+		/// <summary>
+		/// Per channel, indexed by (int)TChannels.
+		/// </summary>
+		private FamilyEnum[] transducerFamily = new FamilyEnum[2];
+		private TInputSignal[] inputSignal = new TInputSignal[2];
+		private InputEnum[] input = new InputEnum[2];
+		private MicrophoneType[] microphoneType = new MicrophoneType[2];
+		private SoundField[] soundField = new SoundField[2];
+		private WindScreenCorrection[] windScreenCorrection = new WindScreenCorrection[2];
+		private THpfFrequency[] highPassFilter = new THpfFrequency[2];
+		private MaxRecordingLevel[] maxRecordingLevel = new MaxRecordingLevel[2];
 		private StatisticsBase statisticsBase;
 		private SoundRecording soundEnable;
-		private MaxRecordingLevel maxRecordingLevel;
 		private bool soundRecordingAGC;
 		private FreqWeight soundRecordingFreqWeight;
 		private bool matronLed;
@@ -92,14 +96,14 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		public virtual void InitSetup()
 		{
-			dspProgramPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"Dsp\";
+			dspProgramPath = System.IO.Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, @"Dsp\");
 			setupInterface.InitSetup(dspProgramPath);
 		}
 
 		/// <summary>
 		/// Loads the program of the chosen band layout and reads its band constants. Assigning the
-		/// loaded program again does nothing. The settings are carried across the load. The FFT
-		/// analyzer's program is the wrapper's own (FrontendWrapperFactory.CreateFFTWrapper).
+		/// loaded program again does nothing. The settings are carried across the load. FFTAnalyzer
+		/// names no program file here, so the wrapper keeps the program it has.
 		/// </summary>
 		public virtual DSPCpbBandwidth DSPProgram
 		{
@@ -151,9 +155,51 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 		}
 
+		/// <summary>
+		/// The channel whose input the stacked converters measure.
+		/// </summary>
 		public virtual TChannels StackChannel
 		{
 			get { return stackChannel; }
+			set
+			{
+				stackChannel = value;
+				if (stacked)
+				{
+					setupInterface.Stack(stackChannel);
+					UpdateDBCorrection();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Full scale of a channel's input in dB.
+		/// </summary>
+		public virtual float GetFullScaleLevel(TChannels ch)
+		{
+			int value;
+			setupInterface.GetFullScale(ch, out value);
+			return (float)value / 100;
+		}
+
+		/// <summary>
+		/// Highest level a channel's input reads in dB.
+		/// </summary>
+		public virtual float GetMaxInputLevel(TChannels ch)
+		{
+			int value;
+			setupInterface.GetFSReadOut(ch, out value);
+			return (float)value / 100;
+		}
+
+		/// <summary>
+		/// The transducer's sensitivity as dB re 1 V, sent in hundredths; the dB corrections
+		/// follow.
+		/// </summary>
+		public virtual void SetSensitivity(TChannels ch, float value)
+		{
+			setupInterface.SetCalibrationRelTodBV(ch, (int)(value * 100));
+			UpdateDBCorrection();
 		}
 
 		/// <summary>
@@ -273,8 +319,22 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public virtual FamilyEnum TransducerFamily
 		{
-			get { return transducerFamily; }
-			set { transducerFamily = value; }
+			get { return transducerFamily[(int)TChannels.Ch1]; }
+			set
+			{
+				SetTransducerFamily(TChannels.Ch1, value);
+				SetTransducerFamily(TChannels.Ch2, value);
+			}
+		}
+
+		public virtual FamilyEnum GetTransducerFamily(TChannels ch)
+		{
+			return transducerFamily[(int)ch];
+		}
+
+		public virtual void SetTransducerFamily(TChannels ch, FamilyEnum family)
+		{
+			transducerFamily[(int)ch] = family;
 		}
 
 		/// <summary>
@@ -282,10 +342,23 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		public virtual void SetInput(TInputSignal signal, InputEnum input)
 		{
-			this.input = input;
-			setupInterface.SetInput(TChannels.Ch1, signal);
-			if (!stacked)
-				setupInterface.SetInput(TChannels.Ch2, signal);
+			SetInput(TChannels.Ch1, signal, input);
+			SetInput(TChannels.Ch2, signal, input);
+		}
+
+		public virtual void SetInput(TChannels ch, TInputSignal signal, InputEnum input)
+		{
+			inputSignal[(int)ch] = signal;
+			this.input[(int)ch] = input;
+			// While stacked, the other channel's input stays grounded by Stack.
+			if (!stacked || ch == stackChannel)
+				setupInterface.SetInput(ch, signal);
+		}
+
+		public virtual void GetInput(TChannels ch, out TInputSignal signal, out InputEnum input)
+		{
+			signal = inputSignal[(int)ch];
+			input = this.input[(int)ch];
 		}
 
 		/// <summary>
@@ -299,31 +372,92 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public virtual MicrophoneType MicrophoneType
 		{
-			get { return microphoneType; }
-			set { microphoneType = value; }
+			get { return microphoneType[(int)TChannels.Ch1]; }
+			set
+			{
+				SetMicrophoneType(TChannels.Ch1, value);
+				SetMicrophoneType(TChannels.Ch2, value);
+			}
+		}
+
+		public virtual MicrophoneType GetMicrophoneType(TChannels ch)
+		{
+			return microphoneType[(int)ch];
+		}
+
+		public virtual void SetMicrophoneType(TChannels ch, MicrophoneType value)
+		{
+			microphoneType[(int)ch] = value;
 		}
 
 		public virtual SoundField SoundField
 		{
-			get { return soundField; }
-			set { soundField = value; }
+			get { return soundField[(int)TChannels.Ch1]; }
+			set
+			{
+				SetSoundField(TChannels.Ch1, value);
+				SetSoundField(TChannels.Ch2, value);
+			}
+		}
+
+		public virtual SoundField GetSoundField(TChannels ch)
+		{
+			return soundField[(int)ch];
+		}
+
+		public virtual void SetSoundField(TChannels ch, SoundField value)
+		{
+			soundField[(int)ch] = value;
 		}
 
 		public virtual WindScreenCorrection WindScreenCorrection
 		{
-			get { return windScreenCorrection; }
-			set { windScreenCorrection = value; }
+			get { return windScreenCorrection[(int)TChannels.Ch1]; }
+			set
+			{
+				SetWindScreenCorrection(TChannels.Ch1, value);
+				SetWindScreenCorrection(TChannels.Ch2, value);
+			}
+		}
+
+		public virtual WindScreenCorrection GetWindScreenCorrection(TChannels ch)
+		{
+			return windScreenCorrection[(int)ch];
+		}
+
+		public virtual void SetWindScreenCorrection(TChannels ch, WindScreenCorrection value)
+		{
+			windScreenCorrection[(int)ch] = value;
+		}
+
+		/// <summary>
+		/// True for a channel whose input reports a windscreen it recognises.
+		/// </summary>
+		public virtual void WindScreenDetecteds(out bool detected1, out bool detected2)
+		{
+			detected1 = setupInterface.GetWindScreen(TChannels.Ch1) > TWindScreen.Unknown;
+			detected2 = setupInterface.GetWindScreen(TChannels.Ch2) > TWindScreen.Unknown;
 		}
 
 		public virtual THpfFrequency HighPassFilter
 		{
-			get { return highPassFilter; }
+			get { return highPassFilter[(int)TChannels.Ch1]; }
 			set
 			{
-				highPassFilter = value;
-				setupInterface.SetHpf(TChannels.Ch1, value);
-				setupInterface.SetHpf(TChannels.Ch2, value);
+				SetHighPassFilter(TChannels.Ch1, value);
+				SetHighPassFilter(TChannels.Ch2, value);
 			}
+		}
+
+		public virtual THpfFrequency GetHighPassFilter(TChannels ch)
+		{
+			return highPassFilter[(int)ch];
+		}
+
+		public virtual void SetHighPassFilter(TChannels ch, THpfFrequency value)
+		{
+			highPassFilter[(int)ch] = value;
+			setupInterface.SetHpf(ch, value);
 		}
 
 		public virtual StatisticsBase StatisticsBase
@@ -351,19 +485,30 @@ namespace PRIROLOR.BasicEnv.Application
 
 		/// <summary>
 		/// Without AGC the recording gain and filter node follow the level; with AGC only the
-		/// level is stored.
+		/// level is stored. The recording is taken from the stack channel.
 		/// </summary>
 		public virtual MaxRecordingLevel MaxRecordingLevel
 		{
-			get { return maxRecordingLevel; }
+			get { return GetMaxRecordingLevel(stackChannel); }
 			set
 			{
-				maxRecordingLevel = value;
-				if (!soundRecordingAGC)
-				{
-					setupInterface.SetDspPar("Par_GaiSOR", soundRecordingGains[(int)value]);
-					setupInterface.SetDspSwi("Swi_SndOR", FilterNode(soundRecordingFreqWeight, value <= MaxRecordingLevel.Max100dB ? "L" : "R"));
-				}
+				SetMaxRecordingLevel(TChannels.Ch1, value);
+				SetMaxRecordingLevel(TChannels.Ch2, value);
+			}
+		}
+
+		public virtual MaxRecordingLevel GetMaxRecordingLevel(TChannels ch)
+		{
+			return maxRecordingLevel[(int)ch];
+		}
+
+		public virtual void SetMaxRecordingLevel(TChannels ch, MaxRecordingLevel value)
+		{
+			maxRecordingLevel[(int)ch] = value;
+			if (!soundRecordingAGC && ch == stackChannel)
+			{
+				setupInterface.SetDspPar("Par_GaiSOR", soundRecordingGains[(int)value]);
+				setupInterface.SetDspSwi("Swi_SndOR", FilterNode(soundRecordingFreqWeight, value <= MaxRecordingLevel.Max100dB ? "L" : "R"));
 			}
 		}
 
@@ -385,7 +530,7 @@ namespace PRIROLOR.BasicEnv.Application
 					setupInterface.SetDspSwi("Swi_SndOR", "NodAGC1");
 				}
 				else
-					MaxRecordingLevel = maxRecordingLevel;
+					SetMaxRecordingLevel(stackChannel, GetMaxRecordingLevel(stackChannel));
 			}
 		}
 

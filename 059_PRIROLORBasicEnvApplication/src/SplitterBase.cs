@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using PRIROLOR.BasicEnv.Hardware;
@@ -76,6 +77,8 @@ namespace PRIROLOR.BasicEnv.Application
 		internal ManualResetEvent getDataEvent;
 		private Thread thread;
 		private volatile bool stop;
+		private string simulatorFileName;
+		private bool writeToSimulatorFile;
 		private bool disposed;
 
 		protected SplitterBase()
@@ -120,6 +123,8 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 				if (length <= 0)
 					continue;
+				if (writeToSimulatorFile)
+					WriteSimulatorFile(length);
 
 				if (onRunning != null)
 					onRunning(true);
@@ -163,6 +168,31 @@ namespace PRIROLOR.BasicEnv.Application
 				if (onBusy != null)
 					onBusy(false);
 			}
+		}
+
+		/// <summary>
+		/// Appends the block just read to SimulatorFileName as 16-bit words, the format the front
+		/// end simulator replays.
+		/// </summary>
+		private void WriteSimulatorFile(int length)
+		{
+			using (BinaryWriter writer = new BinaryWriter(File.Open(simulatorFileName, FileMode.Append, FileAccess.Write)))
+			{
+				for (int i = 0; i < length; i++)
+					writer.Write(buffer[i]);
+			}
+		}
+
+		internal string SimulatorFileName
+		{
+			get { return simulatorFileName; }
+			set { simulatorFileName = value; }
+		}
+
+		internal bool WriteToSimulatorFile
+		{
+			get { return writeToSimulatorFile; }
+			set { writeToSimulatorFile = value; }
 		}
 
 		internal float CpuInstantaneousLoad

@@ -750,7 +750,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 			catch(Exception error)
 			{
-				BasicEnv.DebugTraces.DebugPrint.Trace("ERROR: exception in UpdateMeasurementValues() call, Message = \"" + error.Message + 
+				DebugPrint.Trace("ERROR: exception in UpdateMeasurementValues() call, Message = \"" + error.Message + 
 					"\"" + "id = " + id.ToString() + ", dB100Value = " + dB100Value.ToString() + "Rethrowing...");
 				throw error;
 			}

@@ -12,17 +12,9 @@ namespace Tests.Hardware
     {
         const int Footer = 125, TimerBits = 0xF000, ParModeRun = 0, ParModeStop = 1;
 
-        /// <summary>The shipped recording, next to the tests' output or in the repository's data folder.</summary>
-        static string Recording(string name)
-        {
-            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-                foreach (string sub in new[] { "Dsp", Path.Combine("data", "Dsp") })
-                {
-                    string path = Path.Combine(dir.FullName, sub, "BasicEnv", name);
-                    if (File.Exists(path)) return path;
-                }
-            throw new FileNotFoundException(name);
-        }
+        /// <summary>The shipped recording, copied beside the program by the build.</summary>
+        static string Recording(string name) =>
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dsp", "BasicEnv", name);
 
         static short[] Words(string path)
         {
