@@ -8,7 +8,7 @@ for dir in stubs/native/*/; do
   name=$(basename "$dir")
   gcc -shared -fPIC -O1 -o "bin/lib$name.so" "$dir"*.c -lpthread
   # Mono looks for lib<Name>.so with the case of the DllImport string: link each spelling used.
-  grep -rhoiE "\"$name(\\.dll)?\"" --include=*.cs . 2>/dev/null | tr -d '"' | sort -u |
+  { grep -rhoiE "\"$name(\\.dll)?\"" --include=*.cs . 2>/dev/null || true; } | tr -d '"' | sort -u |
     while read -r spelling; do
       for link in "$spelling" "${spelling%.[dD][lL][lL]}"; do
         [ "$link" = "$name" ] || ln -sf "lib$name.so" "bin/lib$link.so"

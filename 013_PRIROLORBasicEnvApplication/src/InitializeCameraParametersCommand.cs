@@ -10,7 +10,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (model.CurrentUser == null)
                 return;
 
-            model.ImageRecorder.InitialiseCamera(bitmapData);
+            model.ImageRecorder.AssignBitmapToCamera(bitmapData);
         }
 
         public InitializeCameraParametersCommand(Model model) : base("InitializeCameraParameters", model)

@@ -11,10 +11,7 @@ namespace PRIROLOR.BasicEnv.Application
 	using PRIROLOR.Platform.Utility.DotNETExtensions;
     using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System.IO;
-    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Net;
-    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Net.Ras;
 	using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-    using PRIROLOR.Platform.Utility.DotNETExtensions.System.Security.Cryptography;
 	
 	using PRIROLOR.BasicEnv.Hardware;
     using PRIROLOR.BasicEnv.Application.MessageSystem;

@@ -56,8 +56,26 @@ namespace PRIROLOR.BasicEnv.Application
         public static IUnit UnitPhon;
         public static IUnit UnitSone;
 
+        /// <summary>
+        /// Adds a unit to the unit table unless it is known already.
+        /// </summary>
+        private static void DefineUnit(string name, string physicalQuantity, double number, string definition, string description)
+        {
+            if (UnitFactory.UnitTableStatic[name] == null)
+                UnitFactory.UnitTableStatic.Create(name, physicalQuantity, UnitType.Other, true, true, number, definition, null, description);
+        }
+
         public static void InitializeUnits()
         {
+            // In the model "g" is the standard acceleration of gravity (accelerometers in mV/g),
+            // not the gram.
+            UnitFactory.Modes |= UnitModes.GIsAcceleration;
+            // The US/UK units of length and speed are not in the table of known units.
+            DefineUnit("in", "Displacement", 0.0254, "m", "Displacement (inch)");
+            DefineUnit("ft", "Displacement", 0.3048, "m", "Displacement (foot)");
+            DefineUnit("mil", "Displacement", 2.54e-5, "m", "Displacement (mil, a thousandth of an inch)");
+            DefineUnit("mph", "Velocity", 0.44704, "m/s", "Velocity (mile per hour)");
+
             UnitNoUnit = new PRIROLOR.Platform.Utility.Unit("1", PhysicalQuantities.Number);
             UnitNumber100 = new PRIROLOR.Platform.Utility.Unit("0.01", PhysicalQuantities.Number);
             UnitPercent = new PRIROLOR.Platform.Utility.Unit("1 %", PhysicalQuantities.Number);

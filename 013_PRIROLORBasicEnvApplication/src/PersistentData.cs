@@ -236,7 +236,7 @@ namespace PRIROLOR.BasicEnv.Application
             get
             {
                 if (systemInfo == null)
-                    systemInfo = new PersistentDataSystemInfo();
+                    systemInfo = SystemInfoFactory.CreateSystemInfo();
                 return systemInfo;
             }
         }

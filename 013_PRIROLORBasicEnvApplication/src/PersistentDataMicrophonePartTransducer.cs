@@ -15,6 +15,25 @@ namespace PRIROLOR.BasicEnv.Application
         /// <summary>Spacer length, in metres, that the stored intensity indices refer to.</summary>
         private const double referenceSpacer = 0.006;
 
+        /// <summary>Marks a band without a value, as the intensity calculations do.</summary>
+        private const short noValue = short.MinValue;
+
+        /// <summary>
+        /// Pressure-residual intensity indices that a part has before it is calibrated, for a
+        /// 6 mm spacer: 18 octave and 54 third-octave entries (two per band, as the calibration
+        /// writes them), all without a value, since no default spectrum is known.
+        /// </summary>
+        public static readonly short[] PressureResidualIntensityIndexOctaves6mm = NoValues(18);
+        public static readonly short[] PressureResidualIntensityIndexThirdOctave6mm = NoValues(54);
+
+        private static short[] NoValues(int count)
+        {
+            short[] values = new short[count];
+            for (int i = 0; i < count; i++)
+                values[i] = noValue;
+            return values;
+        }
+
         private MicrophonePartType part = MicrophonePartType.NonePart;
         private string otherPartId = "";
         private double acousticPhaseCorrection;
@@ -43,7 +62,7 @@ namespace PRIROLOR.BasicEnv.Application
                 return null;
             short[] result = new short[values.Length];
             for (int i = 0; i < values.Length; i++)
-                result[i] = (short)Math.Max(short.MinValue, Math.Min(short.MaxValue, Math.Round(values[i] + offset)));
+                result[i] = values[i] == noValue ? noValue : (short)Math.Max(short.MinValue + 1, Math.Min(short.MaxValue, Math.Round(values[i] + offset)));
             return result;
         }
 

@@ -11,9 +11,9 @@ namespace PRIROLOR.BasicEnv.Application.MessageSystem
         protected readonly Model model;
         private int retry;
 
-        protected MessageBase(Model model)
+        protected MessageBase(IModel model)
         {
-            this.model = model;
+            this.model = (Model)model;
         }
 
         /// <summary>

@@ -1,9 +1,16 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
+using SQLiteCommand = Mono.Data.Sqlite.SqliteCommand;
+using SQLiteConnection = Mono.Data.Sqlite.SqliteConnection;
+using SQLiteDataReader = Mono.Data.Sqlite.SqliteDataReader;
+using SQLiteException = Mono.Data.Sqlite.SqliteException;
+using SQLiteParameter = Mono.Data.Sqlite.SqliteParameter;
+using SQLiteTransaction = Mono.Data.Sqlite.SqliteTransaction;
 using System.Collections.Generic;
 using System.IO;
+using NMTStreamer;
 
 namespace MelroRen
 {
@@ -78,7 +85,7 @@ namespace MelroRen
                     {
                         case SQLiteErrorCode.CantOpen:
                             return;
-                        case SQLiteErrorCode.IoErr:
+                        case SQLiteErrorCode.IOErr:
                         case SQLiteErrorCode.Full:
                             // I/O error or database full, check disk space
                             long freeBytesAvailable = 0;

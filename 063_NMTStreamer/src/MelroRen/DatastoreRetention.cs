@@ -1,4 +1,5 @@
 using System;
+using NMTStreamer;
 
 namespace MelroRen
 {

@@ -31,7 +31,7 @@ namespace MelroRen
             long freeBytes = 0;
             bool success = false;
 
-            if (Environment.OSVersion.Platform == PlatformID.WinCE)
+            if (Environment.OSVersion.Platform == PlatformID.WinCE || Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 success = Diskspace.GetDiskFreeSpaceCE(driveName, ref bytesAvailable, ref totalBytes, ref freeBytes);
             }

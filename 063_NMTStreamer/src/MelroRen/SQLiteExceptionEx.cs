@@ -1,6 +1,7 @@
 using System;
 
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
+using SQLiteException = Mono.Data.Sqlite.SqliteException;
 
 namespace MelroRen
 {

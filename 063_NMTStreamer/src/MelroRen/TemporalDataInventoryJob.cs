@@ -1,3 +1,4 @@
+using NMTStreamer;
 namespace MelroRen
 {
 	class TemporalDataInventoryJob : TemporalDataJob

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Data.SQLite;
  
 namespace NMTStreamer
 {
@@ -175,7 +174,7 @@ namespace NMTStreamer
                             960044L);
 
                         SendFileQueueResult_type result = m_SendFile.Enqueue(job, 2);
-                        if(result != SendFileQueueResult_type.SendFileQueueResult_Success)
+                        if(result != SendFileQueueResult_type.Success)
                         {
                             sendError(timeBegin.Ticks, EnmStreamerErrorCode.Error_SendFileQueuing);
                         }

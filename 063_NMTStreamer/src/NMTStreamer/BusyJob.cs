@@ -1,4 +1,3 @@
-using BKCorLib;
 
 namespace NMTStreamer
 {

@@ -2,8 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
+using SQLiteConnection = Mono.Data.Sqlite.SqliteConnection;
+using SQLiteException = Mono.Data.Sqlite.SqliteException;
 using System.IO;
+using MelroRen;
 
 namespace NMTStreamer
 {
@@ -60,7 +63,7 @@ namespace NMTStreamer
         }
 
 
-        private void logSQLiteException(System.Data.SQLite.SQLiteException ex)
+        private void logSQLiteException(SQLiteException ex)
         {
             FileLog.WriteLine(this, FileLog.Category.E, "Memory available (KB): " + Memory.AvailablePhysicalKB.ToString());
             FileLog.WriteLine(this, FileLog.Category.E, "ToString: " + ex.ToString());
@@ -552,7 +555,7 @@ namespace NMTStreamer
                             throw;
                         }
                         break;
-                    case SQLiteErrorCode.NotADb: // The file opened that isn't a database file.The file is encrypted or is not a database.
+                    case SQLiteErrorCode.NotADatabase: // The file opened that isn't a database file.The file is encrypted or is not a database.
                         this.logSQLiteException(exex.Exception);
                         closeTemporalDataConnections();
                         DatastoreCreator.DeleteDataFiles(exex);

@@ -3,7 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
+using SQLiteConnection = Mono.Data.Sqlite.SqliteConnection;
+using SQLiteException = Mono.Data.Sqlite.SqliteException;
+using SQLiteTransaction = Mono.Data.Sqlite.SqliteTransaction;
+using MelroRen;
 
 namespace NMTStreamer
 {

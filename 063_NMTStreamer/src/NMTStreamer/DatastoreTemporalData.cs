@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLite;
+using Mono.Data.Sqlite;
+using SQLiteException = Mono.Data.Sqlite.SqliteException;
+using MelroRen;
 
 namespace NMTStreamer {
 
@@ -27,7 +29,7 @@ namespace NMTStreamer {
                 FileLog.WriteLine(this, FileLog.Category.I, "temporalDataInsertToDisk: Creating temporal data");
                 DateTime dt = new DateTime(job.TimeBegin, DateTimeKind.Utc);
                 dt = dt.AddMinutes(-StreamerManager.TemporalDataLengthMin);
-                tdInfo = DatastoreCreator.CreateTemporaldata(dt, firstFile: true);
+                tdInfo = DatastoreCreator.CreateTemporaldata(dt, force: true);
                 m_temporalDataInfo.Add(dt, tdInfo);
             }
             if (tdInfo != null)

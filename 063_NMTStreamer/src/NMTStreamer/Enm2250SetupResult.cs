@@ -37,7 +37,7 @@ namespace NMTStreamer
         {
             // The type must be exactly Enm2250SetupResult. The timestamp doubles as both ends of
             // the span.
-            if (ent != EnmNoiseTypes.Enm2250SetupResult)
+            if (ent != EnmNoiseTypes.SETUP_RESULT_TYPE)
             {
                 throw (new System.ArgumentException(ToString() + " " + ent));
             }

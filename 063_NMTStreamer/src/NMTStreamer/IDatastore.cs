@@ -4,7 +4,7 @@ namespace NMTStreamer
 	/// A platform interface that allows the caller to schedule work
 	/// on a background thread.
 	/// </summary>
-	public interface IDatastore
+	public interface IDatastore : System.IDisposable
 	{
 		/// <summary>
 		/// Jobs run later on a background thread, not during Enqueue.

@@ -1,4 +1,5 @@
 using System;
+using MelroRen;
 
 namespace NMTStreamer
 {

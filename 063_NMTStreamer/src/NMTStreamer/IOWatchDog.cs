@@ -119,7 +119,7 @@ namespace NMTStreamer
             }
             // Logging and the restart run outside the lock so a slow restart cannot block the
             // counter updates.
-            if (strReport != string.Empty) FileLog.WriteLine(this, bAction ? FileLog.Category.C : FileLog.Category.I, strReport);
+            if (strReport != string.Empty) FileLog.WriteLine(this, bAction ? FileLog.Category.E : FileLog.Category.I, strReport);
             if (strReport != string.Empty && bAction) m_fRestartStreamer();
         }
         #region IConnectionInfo Members

@@ -1,6 +1,6 @@
 namespace NMTStreamer
 {
-	interface ISendFile
+	interface ISendFile : System.IDisposable
 	{
 		// Add another file to the upload queue
 		SendFileQueueResult_type Enqueue(SendFileJob Job, int QueueLimit);

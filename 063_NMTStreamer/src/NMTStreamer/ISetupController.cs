@@ -1,6 +1,6 @@
 namespace NMTStreamer
 {
-	public interface ISetupController
+	public interface ISetupController : System.IDisposable
 	{
 		void InventoryUpdate();
 		void Register(IUploadStatusNotification usn);

@@ -1,4 +1,5 @@
 using System;
+using MelroRen;
 namespace NMTStreamer
 {
 	// The public interface for the streamer. All the public methods 

@@ -13,7 +13,7 @@ namespace NMTStreamer
 		/// Single-payload insert: the job starts uncommitted with a payload count of 1. Use the
 		/// other constructor to carry a committed state or a count above one.
 		/// </summary>
-		public InsertTemporalDataJob(TemporalDataJob.JobCompleted jc, EnmNoiseTypes idChannel, long timeBegin, long timeEnd, byte[] payload)
+		public InsertTemporalDataJob(JobCompleted jc, EnmNoiseTypes idChannel, long timeBegin, long timeEnd, byte[] payload)
 			: base(jc)
 		{
 			m_idChannel = idChannel;
@@ -28,7 +28,7 @@ namespace NMTStreamer
 		/// <summary>
 		/// Takes the committed state and payload count as given; neither is range-checked here.
 		/// </summary>
-		public InsertTemporalDataJob(TemporalDataJob.JobCompleted jc, EnmNoiseTypes idChannel, long timeBegin, long timeEnd, byte[] payload, bool committed, int payloadCount)
+		public InsertTemporalDataJob(JobCompleted jc, EnmNoiseTypes idChannel, long timeBegin, long timeEnd, byte[] payload, bool committed, int payloadCount)
 			: base(jc)
 		{
 			m_idChannel = idChannel;

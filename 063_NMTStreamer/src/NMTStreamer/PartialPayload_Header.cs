@@ -1,5 +1,3 @@
-using BKCorLib;
-
 namespace NMTStreamer
 {
   /*  Header fields for partial payload assembly. A large raw payload, say a live image, might have 11000 bytes. A single relay can only carry MaxSegmentSize bytes of payload, so this has to be broken up, and each

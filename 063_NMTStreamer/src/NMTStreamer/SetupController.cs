@@ -649,8 +649,6 @@ namespace NMTStreamer
                                                     break;
                                                 case EnmNoiseTypes.MOTION_PICTURE_FILE_REPORT_TYPE:
                                                     break;
-                                                case EnmNoiseTypes.SENSOR_DATA_REPORT_TYPE:
-                                                    break;
                                                 case EnmNoiseTypes.START_ALARM_REPORT_TYPE:
                                                     break;
                                                 case EnmNoiseTypes.SHORT_REPORT_SWP27_TYPE:

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Threading;
+using MelroRen;
 
 namespace NMTStreamer
 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Runtime.CompilerServices;
+using MelroRen;
 
 namespace NMTStreamer
 {

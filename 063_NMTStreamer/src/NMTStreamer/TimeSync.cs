@@ -323,7 +323,7 @@ namespace NMTStreamer
 			//		"The time should be given in Universal Time Coordinated (UTC)."
 			//		"Note that this function sets the time in the Real Time Clock (RTC)."
 			
-			if (PlatformID.WinCE == Environment.OSVersion.Platform)
+			if (PlatformID.WinCE == Environment.OSVersion.Platform || PlatformID.Unix == Environment.OSVersion.Platform)
 			{
 				SetSystemTimeCE(ref sysTime);
 			}

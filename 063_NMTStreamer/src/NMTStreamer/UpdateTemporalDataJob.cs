@@ -10,7 +10,7 @@ namespace NMTStreamer
 		private long m_timeBegin;
 		private uint m_servicePoint;
 
-		public UpdateTemporalDataJob(TemporalDataJob.JobCompleted jc, EnmNoiseTypes idChannel, long timeBegin, uint servicePoint)
+		public UpdateTemporalDataJob(JobCompleted jc, EnmNoiseTypes idChannel, long timeBegin, uint servicePoint)
 			: base(jc)
 		{
 			m_idChannel = idChannel;

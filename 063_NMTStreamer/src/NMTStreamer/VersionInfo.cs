@@ -28,7 +28,7 @@ namespace NMTStreamer
 			}
 
 			string fileName;
-			if (PlatformID.WinCE == Environment.OSVersion.Platform)
+			if (PlatformID.WinCE == Environment.OSVersion.Platform || PlatformID.Unix == Environment.OSVersion.Platform)
 			{
 				fileName = modules[0].FullyQualifiedName;
 			}
@@ -125,7 +125,7 @@ namespace NMTStreamer
 
 		bool GetFileVersionInfo(string filename, int handle, int len, IntPtr buffer)
 		{
-			if (PlatformID.WinCE == Environment.OSVersion.Platform)
+			if (PlatformID.WinCE == Environment.OSVersion.Platform || PlatformID.Unix == Environment.OSVersion.Platform)
 			{
 				return GetFileVersionInfoCE(filename, handle, len, buffer);
 			}
@@ -141,7 +141,7 @@ namespace NMTStreamer
 
 		int GetFileVersionInfoSize(string fileName, ref int handle)
 		{
-			if (PlatformID.WinCE == Environment.OSVersion.Platform)
+			if (PlatformID.WinCE == Environment.OSVersion.Platform || PlatformID.Unix == Environment.OSVersion.Platform)
 			{
 				return GetFileVersionInfoSizeCE(fileName, ref handle);
 			}
@@ -157,7 +157,7 @@ namespace NMTStreamer
 
 		bool VerQueryValue(IntPtr buffer, string subblock, ref IntPtr blockbuffer, ref int len)
 		{
-			if (PlatformID.WinCE == Environment.OSVersion.Platform)
+			if (PlatformID.WinCE == Environment.OSVersion.Platform || PlatformID.Unix == Environment.OSVersion.Platform)
 			{
 				return VerQueryValueCE(buffer, subblock, ref blockbuffer, ref len);
 			}
