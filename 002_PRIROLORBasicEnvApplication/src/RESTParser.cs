@@ -230,7 +230,7 @@ namespace PRIROLOR.BasicEnv.Application
                     status = ok;
                     DefaultResponse();
 
-                    if (Homepage.WaitForREST(ref method, ref pathInfoEnd, ref dataEnd) == 1)
+                    if (Homepage.WaitForREST(out method, out pathInfoEnd, out dataEnd) == 1)
                     {
                         RESTThreadRunning = false;
                         return;
@@ -551,7 +551,7 @@ namespace PRIROLOR.BasicEnv.Application
                                     jsonWriter.WriteValue(parameter.ValueDateTime.Ticks);
                                     break;
 
-                                case ParameterDataType.DateTimeString:
+                                case ParameterDataType.DateTimeZone:
                                     jsonWriter.WriteValue(parameter.ValueDateTime.ToString());
                                     break;
 
@@ -586,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application
                                     jsonWriter.WriteValue(parameter.ValueInt64);
                                     break;
 
-                                case ParameterDataType.Int64Time:
+                                case ParameterDataType.SByte:
                                     jsonWriter.WriteValue("Unknown");
                                     break;
 
@@ -614,10 +614,10 @@ namespace PRIROLOR.BasicEnv.Application
                                     jsonWriter.WriteValue("Unknown");
                                     break;
 
-                                case ParameterDataType.Unknown:
-                                case ParameterDataType.Void:
-                                case ParameterDataType.Command:
-                                case ParameterDataType.Undefined:
+                                case ParameterDataType.None:
+                                case ParameterDataType.Object:
+                                case ParameterDataType.Parameter:
+                                case ParameterDataType.Marker:
                                     jsonWriter.WriteValue("Unknown");
                                     break;
                             }
@@ -648,7 +648,7 @@ namespace PRIROLOR.BasicEnv.Application
                                     jsonWriter.WriteValue(parameter.ValueDateTime.Ticks);
                                     break;
 
-                                case ParameterDataType.DateTimeString:
+                                case ParameterDataType.DateTimeZone:
                                     jsonWriter.WriteValue(parameter.ValueDateTime.ToString());
                                     break;
 
@@ -701,7 +701,7 @@ namespace PRIROLOR.BasicEnv.Application
                                     jsonWriter.WriteValue(parameter.ValueInt64);
                                     break;
 
-                                case ParameterDataType.Int64Time:
+                                case ParameterDataType.SByte:
                                     jsonWriter.WriteValue("Unknown");
                                     break;
 
@@ -729,10 +729,10 @@ namespace PRIROLOR.BasicEnv.Application
                                     jsonWriter.WriteValue("Range=1 UInt16 not supported");
                                     break;
 
-                                case ParameterDataType.Unknown:
-                                case ParameterDataType.Void:
-                                case ParameterDataType.Command:
-                                case ParameterDataType.Undefined:
+                                case ParameterDataType.None:
+                                case ParameterDataType.Object:
+                                case ParameterDataType.Parameter:
+                                case ParameterDataType.Marker:
                                     jsonWriter.WriteValue("Unknown");
                                     break;
                             }

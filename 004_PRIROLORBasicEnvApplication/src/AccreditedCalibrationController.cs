@@ -33,19 +33,19 @@ namespace PRIROLOR.BasicEnv.Application
             // unset.
             switch (model.InstrumentType)
             {
-                case InstrumentTypes.B2270:
+                case InstrumentTypes.Type2270:
                     LocalHelp = "Help2270.AccreditedCalibration";
                     break;
 
-                case InstrumentTypes.B2225:
+                case InstrumentTypes.Type2250:
                     LocalHelp = "Help.AccreditedCalibration";
                     break;
 
-                case InstrumentTypes.B2215:
+                case InstrumentTypes.Type2250Light:
                     LocalHelp = "HelpLight.AccreditedCalibration";
                     break;
 
-                case InstrumentTypes.B2213:
+                case InstrumentTypes.Type2250MatronLight:
                     LocalHelp = "HelpMatronLight.AccreditedCalibration";
                     break;
             }
@@ -123,8 +123,8 @@ namespace PRIROLOR.BasicEnv.Application
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueOnly:
-                case ParameterChange.Init:
+                case ParameterChange.Value:
+                case ParameterChange.DefaultValue:
                     // The date format is copied to both output parameters before the rows are
                     // refreshed, so the refresh uses the new format.
                     model.OutputParameters["LastCalibration"].FormatOutput = p.ValueString;

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Windows.Forms;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Localization;
 using PRIROLOR.BasicEnv.Presentation;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -19,7 +18,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		public bool viewerMode = false;
 
-		public Parameter.IPersistentDataAnnotationContainer container;
+		public IPersistentDataAnnotationContainer container;
 
 		private bool singlePageMode = false;
 
@@ -43,8 +42,8 @@ namespace PRIROLOR.BasicEnv.Application
 			// The metadata view is added only for the two instrument types below, so the view list
 			// holds one or two entries.
 			viewList.Add(new AnnotationViewController(model, (DynamicForm)parent, this, type));
-			if (this.model.InstrumentType == InstrumentTypes.Frontend2270 ||
-				this.model.InstrumentType == InstrumentTypes.TraffiLight)
+			if (this.model.InstrumentType == InstrumentTypes.Type2270 ||
+				this.model.InstrumentType == InstrumentTypes.Type2250)
 			{
 				viewList.Add(new MetaDataViewController(model, (DynamicForm)parent, this, type));
 			}
@@ -87,7 +86,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 		}
 
-		public Parameter.IPersistentDataAnnotationContainer Container
+		public IPersistentDataAnnotationContainer Container
 		{
 			get { return container; }
 		}

@@ -73,7 +73,7 @@ namespace PRIROLOR.BasicEnv.Application
 			pathPanel.NewImageButtonClick += new System.EventHandler(pathPanel_NewImageButtonClick);
 
 			// SLM has camera only on 2270 instruments
-			if (model.InstrumentType != InstrumentTypes.Instrument2270)
+			if (model.InstrumentType != InstrumentTypes.Type2270)
 			{
 				// With the image button hidden, the paste button takes its slot so no gap is left.
 				pathPanel.NewImageButtonInvisible = true;
@@ -81,7 +81,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 
 			// SLM2 does not have any of the clipboard features
-			if (model.InstrumentType == InstrumentTypes.Instrument2230)
+			if (model.InstrumentType == InstrumentTypes.Type2250)
 			{
 				pathPanel.PasteButtonInvisible = true;
 				pathPanel.NewNoteButtonInvisible = true;
@@ -107,19 +107,19 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				switch (model.InstrumentType)
 				{
-					case InstrumentTypes.Instrument2270:
+					case InstrumentTypes.Type2270:
 						LocalHelp = "Help2270.Annotations";
 						break;
 
-					case InstrumentTypes.Matron:
+					case InstrumentTypes.Type2250:
 						LocalHelp = "Help.Annotations";
 						break;
 
-					case InstrumentTypes.Instrument2230:
+					case InstrumentTypes.Type2250Light:
 						LocalHelp = "HelpLight.Annotations";
 						break;
 
-					case InstrumentTypes.Instrument3560C:
+					case InstrumentTypes.Type2250MatronLight:
 						LocalHelp = "HelpMatronLight.Annotations";
 						break;
 				}
@@ -413,14 +413,14 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				// Sound recordings cannot go to the clipboard. Copy and cut show a warning
 				// instead.
-				if (currentAnnotation.Type != PersistentDataAnnotationType.SoundRecording)
+				if (currentAnnotation.Type != PersistentDataAnnotationType.SoundRec)
 				{
 					form.ClipBoard.Copy(currentAnnotation, container);
 				}
 				else
 				{
 					ShowMessageBox(model.Localization.GetString("GUI.CannotCopySoundRec"),
-						PopUpButtons.OK, PopUpSeverity.Warning, null);
+						PopUpButtons.Ok, PopUpSeverity.Warning, null);
 				}
 			}
 		}
@@ -431,14 +431,14 @@ namespace PRIROLOR.BasicEnv.Application
 
 			if (container != null)
 			{
-				if (currentAnnotation.Type != PersistentDataAnnotationType.SoundRecording)
+				if (currentAnnotation.Type != PersistentDataAnnotationType.SoundRec)
 				{
 					form.ClipBoard.Cut(currentAnnotation, container);
 				}
 				else
 				{
 					ShowMessageBox(model.Localization.GetString("GUI.CannotCutSoundRec"),
-						PopUpButtons.OK, PopUpSeverity.Warning, null);
+						PopUpButtons.Ok, PopUpSeverity.Warning, null);
 				}
 			}
 		}
@@ -450,7 +450,7 @@ namespace PRIROLOR.BasicEnv.Application
 			deleteAnnotation = currentAnnotation;
 			ShowMessageBox(model.Localization.GetString("GUI.Explorer.DeleteAnnotationConfirm")+"\n"
 				+model.Localization.GetString("GUI.Explorer.Annotation")+": "+deleteAnnotation.Name, 
-				PopUpButtons.AcceptCancel, PopUpSeverity.Error, new MessageBoxClass.OnAnswered(OnDelAnnotationAnswered));
+				PopUpButtons.OkAndCancel, PopUpSeverity.Error, new MessageBoxClass.OnAnswered(OnDelAnnotationAnswered));
 		}
 
 		/// <summary>
@@ -460,7 +460,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		protected void OnDelAnnotationAnswered(PopUpAnswer answer)
 		{
-			if (answer == PopUpAnswer.Accept)
+			if (answer == PopUpAnswer.Yes)
 			{
 				for (int i = 0; i < container.Annotations.Count; i++)
 				{
@@ -515,7 +515,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		private void myPlayer_Error (string error)
 		{
-			ShowMessageBox(error, PopUpSeverity.Note, 4);
+			ShowMessageBox(error, PopUpSeverity.Information, 4);
 			DebugPrint.Trace("PlayerError: " + error);
 		}
 		
@@ -533,7 +533,7 @@ namespace PRIROLOR.BasicEnv.Application
 				if (!IsValidName(keyBoardInputPanelString))
 				{
 					ShowMessageBox(model.Localization.GetString("GUI.Explorer.InvalidCharactersInName"),
-						PopUpButtons.AcceptCancel, PopUpSeverity.Error,
+						PopUpButtons.OkAndCancel, PopUpSeverity.Error,
 						new MessageBoxClass.OnAnswered(OnRenameAnswered));
 					return;
 				}
@@ -541,7 +541,7 @@ namespace PRIROLOR.BasicEnv.Application
 				if (keyBoardInputPanelString.Length > 11)
 				{
 					ShowMessageBox(model.Localization.GetString("GUI.Explorer.NameTooLong"),
-						PopUpButtons.AcceptCancel, PopUpSeverity.Error,
+						PopUpButtons.OkAndCancel, PopUpSeverity.Error,
 						new MessageBoxClass.OnAnswered(OnRenameAnswered));
 					return;
 				}
@@ -551,7 +551,7 @@ namespace PRIROLOR.BasicEnv.Application
 					if(NameExists(keyBoardInputPanelString))
 					{
 						ShowMessageBox(model.Localization.GetString("GUI.Explorer.NameExists"),
-							PopUpButtons.OK, PopUpSeverity.Error,
+							PopUpButtons.Ok, PopUpSeverity.Error,
 							new MessageBoxClass.OnAnswered(OnRenameAnswered));
 						return;
 					}
@@ -640,7 +640,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			switch(((CppFileList.FileClickEventArgs)e).Part)
 			{
-				case CppFileList.FileClickParts.Default:
+				case CppFileList.FileClickParts.Name:
 					switch (currentAnnotation.Type)
 					{
 						case PersistentDataAnnotationType.Text:
@@ -649,12 +649,12 @@ namespace PRIROLOR.BasicEnv.Application
 						case PersistentDataAnnotationType.Image:
 							ShowImageAnnotation(false);
 							break;
-						case PersistentDataAnnotationType.Unknown:
+						case PersistentDataAnnotationType.None:
 							return;
 						default:
 							// Opening a sound plays it on every instrument except a 2230 of
 							// generation below 4, which offers no playback.
-							if ((int)model.SlmGeneration >= 4 || model.InstrumentType != InstrumentTypes.Instrument2230)
+							if ((int)model.SlmGeneration >= 4 || model.InstrumentType != InstrumentTypes.Type2250)
 							{
 								PlaySoundAnnotation();
 							}
@@ -662,7 +662,7 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					break;
 
-				case CppFileList.FileClickParts.Menu:
+				case CppFileList.FileClickParts.Image:
 					switch (currentAnnotation.Type)
 					{
 						case PersistentDataAnnotationType.Text:
@@ -671,7 +671,7 @@ namespace PRIROLOR.BasicEnv.Application
 						case PersistentDataAnnotationType.Image:
 							ShowImageAnnotationMenu(inputLocation);
 							break;
-						case PersistentDataAnnotationType.Unknown:
+						case PersistentDataAnnotationType.None:
 							break;
 						default:
 							ShowSoundAnnotationMenu(inputLocation);
@@ -719,7 +719,7 @@ namespace PRIROLOR.BasicEnv.Application
 			ILocalizationManager localizationManager = model.Localization;
 
 			ShowMessageBox(localizationManager.GetString("GUI.Explorer.DeleteMultiple"), 
-				PopUpButtons.OKCancel, PopUpSeverity.Error, new MessageBoxClass.OnAnswered( OnDeleteMultiselect ));
+				PopUpButtons.OkAndCancel, PopUpSeverity.Error, new MessageBoxClass.OnAnswered( OnDeleteMultiselect ));
 
 			// De-select file.
 			fileExplorer.SetActive(0, 1);
@@ -731,7 +731,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		private void OnDeleteMultiselect(PopUpAnswer answer)
 		{
-			if (answer == PopUpAnswer.Accept)
+			if (answer == PopUpAnswer.Yes)
 			{
 				deleteLock = form.AddLock(UserInterfaceLockType.System);
 				form.ProgressIndicator.Visible = true;
@@ -872,7 +872,7 @@ namespace PRIROLOR.BasicEnv.Application
 			int contSize;
 			// A 2230 of generation below 4 cannot play sounds, so its menu has 4 entries and no
 			// Play. Other instruments have 5.
-			if ((int)model.SlmGeneration < 4 && model.InstrumentType == InstrumentTypes.Instrument2230)
+			if ((int)model.SlmGeneration < 4 && model.InstrumentType == InstrumentTypes.Type2250)
 			{
 				contSize = 4;
 			}
@@ -886,7 +886,7 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			ILocalizationManager lm = model.Localization;
 
-			if ((int)model.SlmGeneration < 4 && model.InstrumentType == InstrumentTypes.Instrument2230)
+			if ((int)model.SlmGeneration < 4 && model.InstrumentType == InstrumentTypes.Type2250)
 			{
 				dropDownContents.SelectionNames[0] = lm.GetString("GUI.DropDownList.Copy");
 				dropDownContents.SelectionObjects[0] = new EventHandler(CopyAnnotation);
@@ -937,7 +937,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				ShowMessageBox(string.Format(CultureInfo.InvariantCulture, 
 						model.Localization.GetString("GUI.General.ErrorInUse"),
-						currentAnnotation.Name), PopUpButtons.OK, PopUpSeverity.Warning, null);
+						currentAnnotation.Name), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 
 				DebugPrint.Trace("SoundAnnotationError: " + currentAnnotation.Name);
 			}
@@ -969,7 +969,7 @@ namespace PRIROLOR.BasicEnv.Application
 				try
 				{
 					playAnnotation = ShowMessageBox(playingText, 
-						outputGainValueString , PopUpButtons.Stop, PopUpSeverity.Warning, outputGain,
+						outputGainValueString , PopUpButtons.Cancel, PopUpSeverity.Warning, outputGain,
 						new MessageBoxClass.OnAnswered(OnPlayAnnotationAnswered),
 						new CppPopUpPanel.OnApplying(OnPlayAnnotationApply));
 
@@ -1000,7 +1000,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 					model.Localization.GetString("GUI.General.ErrorInUse"),
-					currentAnnotation.Name), PopUpButtons.OK, PopUpSeverity.Warning, null);
+					currentAnnotation.Name), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 
 				DebugPrint.Trace("PlaySndAnnErr: " + currentAnnotation.Name);
 			}
@@ -1139,7 +1139,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 					model.Localization.GetString("GUI.General.ErrorInUse"),
-					currentAnnotation.Name), PopUpButtons.OK, PopUpSeverity.Warning, null);
+					currentAnnotation.Name), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 			}
 		}
 
@@ -1167,7 +1167,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 					model.Localization.GetString("GUI.General.ErrorInUse"),
-					currentAnnotation.Name), PopUpButtons.OK, PopUpSeverity.Warning, null);
+					currentAnnotation.Name), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 			}
 		}
 
@@ -1208,15 +1208,15 @@ namespace PRIROLOR.BasicEnv.Application
 			switch (objectType)
 			{
 				case PersistentDataObjectType.Annotation:
-					if (   (PersistentDataAnnotationEventType)eventType == PersistentDataAnnotationEventType.Delete
+					if (   (PersistentDataAnnotationEventType)eventType == PersistentDataAnnotationEventType.MoveTo
 						&& container == ((IPersistentDataAnnotation)changedObject).ParentContainer)
 					{
 						UpdateExplorer();
 					}
 					break;
 
-				case PersistentDataObjectType.General:
-					if ((PersistentDataEventType)eventType == PersistentDataEventType.General_Changed)
+				case PersistentDataObjectType.PersistentData:
+					if ((PersistentDataEventType)eventType == PersistentDataEventType.DevicesChanged)
 					{
 						UpdateExplorer();
 					}
@@ -1227,8 +1227,8 @@ namespace PRIROLOR.BasicEnv.Application
 					// If the container itself was deleted, nothing is done here. If one of its
 					// ancestor jobs was deleted, the view leaves for the measurement page, because
 					// the container no longer has a place in the tree.
-					if ((PersistentDataJobEventType)eventType == PersistentDataJobEventType.Delete 
-						|| (PersistentDataJobEventType)eventType == PersistentDataJobEventType.FolderChildDeleted)
+					if ((PersistentDataJobEventType)eventType == PersistentDataJobEventType.JobDeleted 
+						|| (PersistentDataJobEventType)eventType == PersistentDataJobEventType.ProjectDeleted)
 					{
 						if (container == (IPersistentDataAnnotationContainer)changedObject)
 						{
@@ -1239,8 +1239,8 @@ namespace PRIROLOR.BasicEnv.Application
 							applicationController.OnEnterMeasurementPage();
 						}
 					}
-					else if ((PersistentDataJobEventType)eventType == PersistentDataJobEventType.RootSelectedChanged ||
-                        (PersistentDataJobEventType)eventType == PersistentDataJobEventType.RootUpdated)
+					else if ((PersistentDataJobEventType)eventType == PersistentDataJobEventType.AnnotationAdded ||
+                        (PersistentDataJobEventType)eventType == PersistentDataJobEventType.AnnotationDeleted)
 					{
 						// We need to update path text if current annotation container is the current page (without projectname delete or rename)
 						if(currentAnnotationContainer)
@@ -1264,7 +1264,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 						UpdateExplorer();
 					}
-					else if ((PersistentDataJobEventType)eventType == PersistentDataJobEventType.FolderChildAdded)
+					else if ((PersistentDataJobEventType)eventType == PersistentDataJobEventType.ProjectAdded)
 					{					
 						// These two checks can both be true, since IsAncestor also matches the
 						// node itself. In that case the list is rebuilt twice.
@@ -1282,15 +1282,15 @@ namespace PRIROLOR.BasicEnv.Application
 				// Project
 				case PersistentDataObjectType.Project:
 
-					if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Deleted)
+					if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.AnnotationDirectlyDeleted)
 					{
 						if (container == (IPersistentDataAnnotationContainer)changedObject)
 						{
 							UpdateExplorer();
 						}
 					} 
-					else if((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.NameChanged
-						|| (PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.SourceReceiverSetupChanged)
+					else if((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Renamed
+						|| (PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.SourceAdded)
 					{
 						UpdateExplorer();
 					}
@@ -1302,15 +1302,15 @@ namespace PRIROLOR.BasicEnv.Application
 					// The event is cast to the project event enum here, while the next branch uses
 					// the template enum. The two comparisons therefore rest on different enum
 					// types.
-					if((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Deleted)
+					if((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.AnnotationDirectlyDeleted)
 					{
 						if(container == (IPersistentDataAnnotationContainer)changedObject)
 						{
 							UpdateExplorer();
 						}
 					}
-					else if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.SourceReceiverSetupChanged
-						|| (PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.TemplateUnlocked)
+					else if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.TemplatePathChanged
+						|| (PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.LastTaskChanged)
 					{
 						UpdateExplorer();
 					}
@@ -1318,22 +1318,22 @@ namespace PRIROLOR.BasicEnv.Application
 
 					// All the dynamic instrument related items
 				case PersistentDataObjectType.Source:
-						if ((PersistentDataSourceEventType)eventType == PersistentDataSourceEventType.Delete
-							|| (PersistentDataSourceEventType)eventType == PersistentDataSourceEventType.FolderChildDeleted)
+						if ((PersistentDataSourceEventType)eventType == PersistentDataSourceEventType.AnnotationDirectlyDeleted
+							|| (PersistentDataSourceEventType)eventType == PersistentDataSourceEventType.AnnotationDeleted)
 						{
  							UpdateExplorer();
 						}
 						break;
 				case PersistentDataObjectType.Receiver:
-						if ((PersistentDataReceiverEventType)eventType == PersistentDataReceiverEventType.Delete
-							|| (PersistentDataReceiverEventType)eventType == PersistentDataReceiverEventType.FolderChildDeleted)
+						if ((PersistentDataReceiverEventType)eventType == PersistentDataReceiverEventType.AnnotationDirectlyDeleted
+							|| (PersistentDataReceiverEventType)eventType == PersistentDataReceiverEventType.AnnotationDeleted)
 						{
 							UpdateExplorer();
 						}
 						break;
 				case PersistentDataObjectType.Relation:
-						if ((PersistentDataRelationEventType)eventType == PersistentDataRelationEventType.Delete
-							|| (PersistentDataRelationEventType)eventType == PersistentDataRelationEventType.FolderChildDeleted)
+						if ((PersistentDataRelationEventType)eventType == PersistentDataRelationEventType.AnnotationDirectlyDeleted
+							|| (PersistentDataRelationEventType)eventType == PersistentDataRelationEventType.AnnotationDeleted)
 						{
 							UpdateExplorer();
 						}
@@ -1341,7 +1341,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 
 				case PersistentDataObjectType.User:
-					if ((PersistentDataUserEventType)eventType == PersistentDataUserEventType.DeviceDeleted)
+					if ((PersistentDataUserEventType)eventType == PersistentDataUserEventType.LastDeviceChanged)
 					{
 						IParameter measState = GetParameter("MeasState");
 						// A deleted device only forces a page change while a measurement is
@@ -1355,10 +1355,10 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					break;
 
-				case PersistentDataObjectType.None:
+				case PersistentDataObjectType.CalibrationSetup:
 				case PersistentDataObjectType.Device:
-				case PersistentDataObjectType.FileProcess:
-				case PersistentDataObjectType.Folder:
+				case PersistentDataObjectType.ProfileAnnotation:
+				case PersistentDataObjectType.TemplateFolder:
 					break;
 			}
 		}
@@ -1415,7 +1415,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			if (!pasteSuccess)
 			{
-				ShowMessageBox(pasteErrorString, PopUpButtons.OK, PopUpSeverity.Error, null);
+				ShowMessageBox(pasteErrorString, PopUpButtons.Ok, PopUpSeverity.Error, null);
 				DebugPrint.Trace("pasteError: " + pasteErrorString);
 			}
 
@@ -1435,7 +1435,7 @@ namespace PRIROLOR.BasicEnv.Application
 		private void pathPanel_NewSoundButtonClick(object sender, EventArgs e)
 		{
 			ShowMessageBox(model.Localization.GetString("GUI.Explorer.SoundAnnotationPossible"),
-				PopUpButtons.OK, PopUpSeverity.Warning, 
+				PopUpButtons.Ok, PopUpSeverity.Warning, 
 				new MessageBoxClass.OnAnswered(OnAddAnnotationAnswered));
 
 			// New recordings are stored in this container. This is set after the notice is shown.

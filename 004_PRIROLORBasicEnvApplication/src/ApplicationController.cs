@@ -19,8 +19,10 @@ using PRIROLOR.Platform.Utility.Win32;
 using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppDropDownList;
+using static PRIROLOR.BasicEnv.Presentation.CppDropDownList;
 using PRIROLOR.BasicEnv.DebugTraces;
+using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
+using File = System.IO.File;
 
 #endregion
 
@@ -154,7 +156,7 @@ namespace PRIROLOR.BasicEnv.Application
       IParameter parameter = sender as IParameter;
       if (parameter == null) return;
 
-      if (args.Part == ParameterDataPart.Value || args.Part == ParameterController.ChangedPersistent)
+      if (args.Part == ParameterChange.Value || args.Part == ParameterChange.DefaultValue)
       {
         if (taskList.Count == 0) return;
         BACalculation.SuppFunc suppFunc = (parameter.Undefined) ? (BACalculation.SuppFunc)parameter.DefaultValue
@@ -162,13 +164,13 @@ namespace PRIROLOR.BasicEnv.Application
         TaskController tc = null;
         switch (suppFunc)
         {
-        case BACalculation.SuppFunc.SecondarySPIntegra:
-        case BACalculation.SuppFunc.Standard:
-        case BACalculation.SuppFunc.SpecialSPL3:
-        case BACalculation.SuppFunc.SecondarySPSperry:
+        case BACalculation.SuppFunc.L1:
+        case BACalculation.SuppFunc.L2:
+        case BACalculation.SuppFunc.B2:
+        case BACalculation.SuppFunc.L1andL2:
           tc = (TaskController)taskList[taskListNames.IndexOf(StdTaskNames.BALevel)];
           break;
-        case BACalculation.SuppFunc.DualChannelRT:
+        case BACalculation.SuppFunc.T2:
           tc = (TaskController)taskList[taskListNames.IndexOf(StdTaskNames.BAReverberation)];
           break;
         default:
@@ -176,7 +178,7 @@ namespace PRIROLOR.BasicEnv.Application
         }
 
         if (tc.Name != activeTask.Name &&
-          ((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.LoadGUI)
+          ((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.Pulse)
         {
           activeTask = tc;
           statusPanelController.Disconnect();
@@ -196,7 +198,7 @@ namespace PRIROLOR.BasicEnv.Application
       IParameter parameter = sender as IParameter;
       if (parameter == null) return;
 
-      if (args.Part == ParameterDataPart.Value || args.Part == ParameterController.ChangedPersistent)
+      if (args.Part == ParameterChange.Value || args.Part == ParameterChange.DefaultValue)
       {
         if (taskList.Count == 0) return;
         SITask siTask = (SITask)parameter.Value;
@@ -216,7 +218,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (taskName == StdTaskNames.SI)
             {
               tc.measurementPageController.RemoveViewController(StdViewNames.Compass);
-              string newName = SITask.Instantaneous.ToString();
+              string newName = SITask.SP.ToString();
               tc.Name = newName;
               tc.TaskLocalName = newName;
               tc.StatusPanelType = StdTaskNames.SI;
@@ -268,7 +270,7 @@ namespace PRIROLOR.BasicEnv.Application
         }
 
         if (tc.Name != activeTask.Name && 
-          ((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.LoadGUI)
+          ((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.Pulse)
         {
           activeTask = tc;
           statusPanelController.Disconnect();
@@ -277,13 +279,13 @@ namespace PRIROLOR.BasicEnv.Application
 
           switch (siTask)
           {
-          case SITask.Instantaneous:
+          case SITask.SP:
             form.StatusPanel.ShowLineThree(true);
             break;
-          case SITask.INST_AVG:
+          case SITask.CP:
             form.StatusPanel.ShowLineThree(false);
             break;
-          case SITask.AverageTemp:
+          case SITask.TV:
             form.StatusPanel.ShowLineThree(false);
             break;
           default:
@@ -373,23 +375,23 @@ namespace PRIROLOR.BasicEnv.Application
           switch (status)
           {
           case BatteryMonitor.BatteryStatus.Low:
-            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Lo;
-            break;
-          case BatteryMonitor.BatteryStatus.Normal:
-            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Normal;
+            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Low;
             break;
           case BatteryMonitor.BatteryStatus.High:
-            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.CableConnected;
+            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.High;
             break;
           case BatteryMonitor.BatteryStatus.Charging:
             form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Charging;
+            break;
+          case BatteryMonitor.BatteryStatus.Critical:
+            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Critical;
             if (status != batteryStatus)
             {
-              this.ShowMessageBox(model.Localization.GetString("GUI.Warning.BatteryLevelLow"), PopUpButtons.One, PopUpSeverity.Warning);
+              this.ShowMessageBox(model.Localization.GetString("GUI.Warning.BatteryLevelLow"), PopUpButtons.Ok, PopUpSeverity.Warning, null);
             }
             break;
-          case BatteryMonitor.BatteryStatus.NotInstalled:
-            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.No;
+          case BatteryMonitor.BatteryStatus.Unknown:
+            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Unknown;
             break;
           }
           batteryStatus = status;
@@ -401,8 +403,8 @@ namespace PRIROLOR.BasicEnv.Application
           {
             switch (model.InstrumentType)
             {
-            case InstrumentTypes.Type2250:
-            case InstrumentTypes.Type2270:
+            case InstrumentTypes.Type2250Light:
+            case InstrumentTypes.TypeUnknown:
               multiUser = false;
               break;
             default:
@@ -537,7 +539,7 @@ namespace PRIROLOR.BasicEnv.Application
       }
 
       // will display a message box each time a project is changed in case of expired licenses
-      if (((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.LoadGUI)
+      if (((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.Pulse)
       {
         for (int i = 0; i < noTemplLic; ++i)
         {
@@ -550,7 +552,7 @@ namespace PRIROLOR.BasicEnv.Application
                 " " +
                 model.TemplateModel.RequiredLicense[i] +
                 model.Localization.GetString("GUI.General.LicenseIsExpired2")
-                , PopUpButtons.One, PopUpSeverity.Error);
+                , PopUpButtons.Ok, PopUpSeverity.Error, null);
             }
             else if (days[i] <= 14)
             {
@@ -564,7 +566,7 @@ namespace PRIROLOR.BasicEnv.Application
                 days[i].ToString() +
                 " " +
                 model.Localization.GetString("GUI.General.LicenseWillExpire3")
-                , PopUpButtons.One, PopUpSeverity.Error);
+                , PopUpButtons.Ok, PopUpSeverity.Error, null);
             }
             else if (reqs[i] != "" && !resMan.Valid(reqs[i], 0))
             {
@@ -573,7 +575,7 @@ namespace PRIROLOR.BasicEnv.Application
                 " " +
                 model.TemplateModel.RequiredLicense[i] +
                 model.Localization.GetString("GUI.General.LicenseIsExpired2")
-                , PopUpButtons.One, PopUpSeverity.Error);
+                , PopUpButtons.Ok, PopUpSeverity.Error, null);
             }
           }
           catch (IndexOutOfRangeException dibex)
@@ -803,10 +805,10 @@ namespace PRIROLOR.BasicEnv.Application
           notesPageController.Connect();
         }
 
-        if (model.InstrumentType == InstrumentTypes.Type2260 ||
-            model.InstrumentType == InstrumentTypes.Type1400 ||
-            model.InstrumentType == InstrumentTypes.Type2270 || 
-            model.InstrumentType == InstrumentTypes.Type2250 )
+        if (model.InstrumentType == InstrumentTypes.Type2270 ||
+            model.InstrumentType == InstrumentTypes.Type2250 ||
+            model.InstrumentType == InstrumentTypes.TypeUnknown || 
+            model.InstrumentType == InstrumentTypes.Type2250Light )
         {
           if (cameraPageController != null)
           {
@@ -885,8 +887,8 @@ namespace PRIROLOR.BasicEnv.Application
           notesPageController.Disconnect();
         }
 
-        if (model.InstrumentType == InstrumentTypes.Type2260 ||
-            model.InstrumentType == InstrumentTypes.Type1400 )
+        if (model.InstrumentType == InstrumentTypes.Type2270 ||
+            model.InstrumentType == InstrumentTypes.Type2250 )
         {
           if (cameraPageController != null)
           {
@@ -1360,7 +1362,7 @@ namespace PRIROLOR.BasicEnv.Application
       switch (objectType)
       {
       case PersistentDataObjectType.Template:
-        if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.Replaced
+        if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.Renamed
         && model.CurrentTemplate != null
         && ((IPersistentDataAnnotationContainer)model.CurrentTemplate).Path == ((IPersistentDataAnnotationContainer)(IPersistentDataTemplate)changedObject).Path)
         {
@@ -1376,7 +1378,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
           form.PreferencesParameters.UILanguageChanged();
         }
-        else if ((PersistentDataPreferencesEventType)eventType == PersistentDataPreferencesEventType.NameChanged)
+        else if ((PersistentDataPreferencesEventType)eventType == PersistentDataPreferencesEventType.UILanguageChanged)
         {
           InitializeMenu();
         }
@@ -1417,7 +1419,7 @@ namespace PRIROLOR.BasicEnv.Application
       {
         this.NotesPageController = new NotesPageController(model, (DynamicForm)parent, null);
       }
-      if (model.InstrumentType == InstrumentTypes.Type2260 && this.CameraPageController == null)
+      if (model.InstrumentType == InstrumentTypes.Type2270 && this.CameraPageController == null)
       {
         this.CameraPageController = new CameraPageController(model, (DynamicForm)parent, null);
       }
@@ -1455,9 +1457,9 @@ namespace PRIROLOR.BasicEnv.Application
       }
       if (this.TimersPageController == null)
       {
-        if (model.InstrumentType == InstrumentTypes.Type1400 ||
-            model.InstrumentType == InstrumentTypes.Type2260 ||
-            model.InstrumentType == InstrumentTypes.Type2270)
+        if (model.InstrumentType == InstrumentTypes.Type2250 ||
+            model.InstrumentType == InstrumentTypes.Type2270 ||
+            model.InstrumentType == InstrumentTypes.TypeUnknown)
         {
           this.TimersPageController = new TimersPageController(model, (DynamicForm)parent, null);
         }
@@ -1472,8 +1474,8 @@ namespace PRIROLOR.BasicEnv.Application
       }
       if (metadataEditPageController == null)
       {
-        if (model.InstrumentType == InstrumentTypes.Type1400 ||
-            model.InstrumentType == InstrumentTypes.Type2260)
+        if (model.InstrumentType == InstrumentTypes.Type2250 ||
+            model.InstrumentType == InstrumentTypes.Type2270)
         {
           metadataEditPageController = new MetaDataEditPageController(model, (DynamicForm)parent, this.parameterGroups);
         }
@@ -1486,7 +1488,7 @@ namespace PRIROLOR.BasicEnv.Application
       invExcTxt = null;
       try
       {
-        if (((ModelMode)model.SystemParameters[Tags.ModelMode].Value) == ModelMode.LoadGUI)
+        if (((ModelMode)model.SystemParameters[Tags.ModelMode].Value) == ModelMode.Pulse)
         {
           // Bring PageCtrl to front in order to Capture PrcogressBar
           form.LoadPage.BringToFront();
@@ -1531,7 +1533,7 @@ namespace PRIROLOR.BasicEnv.Application
 
         this.model.Localization.Localize(this, "");
 
-        if (((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.LoadGUI)
+        if (((ModelMode)model.SystemParameters[Tags.ModelMode].Value) != ModelMode.Pulse)
         {
           form.LoadPage.SendToBack();
           // Hide PageCtrl again in order to Capture PrcogressBar
@@ -2150,13 +2152,13 @@ namespace PRIROLOR.BasicEnv.Application
       bool pickerFound = true;
       switch (model.InstrumentType)
       {
-      case InstrumentTypes.Type2298:
-      case InstrumentTypes.Type1400:
-      case InstrumentTypes.Type2260:
+      case InstrumentTypes.Type2250MatronLight:
+      case InstrumentTypes.Type2250:
+      case InstrumentTypes.Type2270:
         pickerFound = true;
         break;
-      case InstrumentTypes.Type2270:
-      case InstrumentTypes.Type2250:
+      case InstrumentTypes.TypeUnknown:
+      case InstrumentTypes.Type2250Light:
         pickerFound = false;
         break;
       }
@@ -2213,7 +2215,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       switch (model.InstrumentType)
       {
-      case InstrumentTypes.Type1400:
+      case InstrumentTypes.Type2250:
         count = (this.safeMode) ? 1 : 10;
         if (model.TemplateModel != null && model.TemplateModel.TemplateTypeName == StdTemplateNames.NMT)
         {
@@ -2223,7 +2225,7 @@ namespace PRIROLOR.BasicEnv.Application
           allowGpsNote = false;
         }
         break;
-      case InstrumentTypes.Type2260:
+      case InstrumentTypes.Type2270:
         count = (this.safeMode) ? 1 : 11;
         if (model.TemplateModel != null && model.TemplateModel.TemplateTypeName == StdTemplateNames.NMT)
         {
@@ -2233,13 +2235,13 @@ namespace PRIROLOR.BasicEnv.Application
           allowGpsNote = false;
         }
         break;
-      case InstrumentTypes.Type2250:
-      case InstrumentTypes.Type2298:
+      case InstrumentTypes.Type2250Light:
+      case InstrumentTypes.Type2250MatronLight:
         count = (this.safeMode) ? 1 : 8;
         allowAnnotations = false;
         allowTimers = false;
         break;
-      case InstrumentTypes.Type2270:
+      case InstrumentTypes.TypeUnknown:
         count = (this.safeMode) ? 1 : 9;
         allowAnnotations = false;
         if (model.TemplateModel != null && model.TemplateModel.TemplateTypeName == StdTemplateNames.NMT)
@@ -2282,10 +2284,10 @@ namespace PRIROLOR.BasicEnv.Application
           string notificationMenuName = lm.GetString("GUI.MainMenu.Notification") + " ";
           switch ((Notifications)model.SystemParameters[Tags.Notification].Value)
           {
-          case Notifications.GPS_Email:
+          case Notifications.EMail:
             notificationMenuName += lm.GetString("GUI.MainMenu.EMail");
             break;
-          case Notifications.GPS_SMS:
+          case Notifications.SMS:
             notificationMenuName += lm.GetString("GUI.MainMenu.SMS");
             break;
           }
@@ -2295,14 +2297,14 @@ namespace PRIROLOR.BasicEnv.Application
         }
         switch (model.InstrumentType)
         {
-        case InstrumentTypes.Type1400:
-        case InstrumentTypes.Type2260:
-        case InstrumentTypes.Type2298:
+        case InstrumentTypes.Type2250:
+        case InstrumentTypes.Type2270:
+        case InstrumentTypes.Type2250MatronLight:
           names[idx] = lm.GetString("GUI.MainMenu.TemplateExplorer");
           objects[idx++] = new ParameterController.Command(OnTemplateExplorer);
           break;
-        case InstrumentTypes.Type2250:
-        case InstrumentTypes.Type2270:
+        case InstrumentTypes.Type2250Light:
+        case InstrumentTypes.TypeUnknown:
           names[idx] = lm.GetString("GUI.MainMenu.Save");
           objects[idx++] = new ParameterController.Command(OnSaveTemplate);
           break;
@@ -2324,14 +2326,14 @@ namespace PRIROLOR.BasicEnv.Application
 
         switch (model.InstrumentType)
         {
-        case InstrumentTypes.Type1400:
+        case InstrumentTypes.Type2250:
           if (allowAnnotations)
           {
             names[idx] = lm.GetString("GUI.MainMenu.Note");
             objects[idx++] = new ParameterController.Command(OnEnterNotesPage);
           }
           break;
-        case InstrumentTypes.Type2260:
+        case InstrumentTypes.Type2270:
           if (allowAnnotations)
           {
             names[idx] = lm.GetString("GUI.MainMenu.Note");
@@ -2340,7 +2342,7 @@ namespace PRIROLOR.BasicEnv.Application
           names[idx] = lm.GetString("GUI.MainMenu.Image");
           objects[idx++] = new ParameterController.Command(OnEnterCameraPage);
           break;
-        case InstrumentTypes.Type2298:
+        case InstrumentTypes.Type2250MatronLight:
           break;
         }
 
@@ -2578,7 +2580,7 @@ namespace PRIROLOR.BasicEnv.Application
       messageBoxEntries.Add("\n");
       messageBoxEntries.Add(GetParameter(Tags.BatteryCalibrating));
 
-      this.ShowMessageBox(messageBoxEntries, PopUpButtons.One, PopUpSeverity.Error);
+      this.ShowMessageBox(messageBoxEntries, PopUpButtons.Ok, PopUpSeverity.Error);
     }
 
     void TimeLabel_Click(object sender, EventArgs e)

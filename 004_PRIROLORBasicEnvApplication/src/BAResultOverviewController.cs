@@ -104,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       switch (ea.Part)
       {
-        case MeasurementClickParts.Include:
+        case MeasurementClickParts.Excluded:
         {
           IPersistentDataFunctionProject pdProject = (IPersistentDataFunctionProject)GetParameter("WorkingProject").Value;
           if (pdProject != null)
@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application
           inputRelation = ea.Name;
           DoShowAnnotations(inputRelation);
           break;
-        case MeasurementClickParts.Status:
+        case MeasurementClickParts.Smiley:
           inputRelation = ea.Name;
           uint status;
           GetStatus(inputRelation, out status, functionNames[clickedGlobalColumn]);
@@ -272,7 +272,7 @@ namespace PRIROLOR.BasicEnv.Application
           case 1:// Supplementary quantities flag
           {
             // With supplementary quantities on, the L1 header is left blank.
-            if ((BACalculation.SuppTask)p.Value == BACalculation.SuppTask.ON)
+            if ((OffOn)p.Value == OffOn.on)
             {
               measurementList.SetHeader("", model.Localization.GetString("BAFunction.Enum.L2"), model.Localization.GetString("BAFunction.Enum.B2"), model.Localization.GetString("BAFunction.Enum.T2"));
             }
@@ -314,8 +314,8 @@ namespace PRIROLOR.BasicEnv.Application
             lock (measurementList)
             {
               measurementList.Clear();
-              bool levelPlanned = (OffOn)model.SetupParameters["LevelPlannedMeas"].Value == OffOn.On;
-              bool reverbPlanned = (OffOn)model.SetupParameters["ReverbPlannedMeas"].Value == OffOn.On;
+              bool levelPlanned = (OffOn)model.SetupParameters["LevelPlannedMeas"].Value == OffOn.on;
+              bool reverbPlanned = (OffOn)model.SetupParameters["ReverbPlannedMeas"].Value == OffOn.on;
               bool someRelation = false;
               for (int function=0; function<4; function++)
               {
@@ -345,7 +345,7 @@ namespace PRIROLOR.BasicEnv.Application
                       IPersistentDataRelation relation = pdProject.Functions[functionNames[function]].Relations[i];
                       if (relation != null)
                       {
-                        StatusCategory relstatus = StatusCategory.OK;
+                        StatusCategory relstatus = StatusCategory.green;
                         if (!relation.Temporary)
                         {
                           uint result = 0;
@@ -386,7 +386,7 @@ namespace PRIROLOR.BasicEnv.Application
                     IPersistentDataRelation relation = pdProject.Functions[functionNames[function]].Relations[i];
                     if (relation != null)
                     {
-                      StatusCategory relstatus = StatusCategory.OK;
+                      StatusCategory relstatus = StatusCategory.green;
                       if (!relation.Temporary)
                       {
                         uint result = 0;
@@ -573,8 +573,7 @@ namespace PRIROLOR.BasicEnv.Application
               break;
             }
 
-            case PersistentDataRelationEventType.AddedAnnotation:
-            case PersistentDataRelationEventType.ChangedAnnotation:
+            case PersistentDataRelationEventType.AnnotationAdded:
             {
               if (ValidColumn())
               {
@@ -593,7 +592,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
           break;
         }
-        case PersistentDataObjectType.NaturalReceiver:
+        case PersistentDataObjectType.Function:
         {
           break;
         }

@@ -4,14 +4,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Integration;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.Utility;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
-using PRIROLOR.BasicEnv.Application.StorageDisk;
-using PRIROLOR.BasicEnv.Application.Utility;
-using PRIROLOR.BasicEnv.BkModel;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 
 
 namespace PRIROLOR.BasicEnv.Application
@@ -39,7 +34,7 @@ namespace PRIROLOR.BasicEnv.Application
             this.statusPanel.ElementClass = ElementClass.Status;
 
             this.cppControls.Add(this.statusPanel);
-            this.parent.MainPanel.CppControls.Add(this.statusPanel);
+            ((DynamicForm)this.parent).MainPanel.CppControls.Add(this.statusPanel);
             parent.BAResultStatusPanel = statusPanel;
 
             // Set before parsing so a stored layout can still replace it; index 1 must exist after
@@ -91,8 +86,8 @@ namespace PRIROLOR.BasicEnv.Application
                             this.Enter -= new EnterPageHandler(this.EnterBAResultPage);
                             this.Exit -= new EventHandler(this.ExitBAResultPage);
                             this.cppControls.Clear();
-                            this.parent.MainPanel.CppControls.Remove(this.statusPanel);
-                            this.parent.BAResultStatusPanel = null;
+                            ((DynamicForm)this.parent).MainPanel.CppControls.Remove(this.statusPanel);
+                            ((DynamicForm)this.parent).BAResultStatusPanel = null;
                             this.statusPanel.Dispose();
                             this.statusPanel = null;
                         }
@@ -346,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application
                         if (p2.Undefined)
                         {
                             projStatus = 0;
-                            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Unspecified, false);
+                            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
                         }
                         else
                         {

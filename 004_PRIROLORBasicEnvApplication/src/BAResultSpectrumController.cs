@@ -3,10 +3,8 @@ using System.Xml;
 using System.Collections;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.Localization;
-using PRIROLOR.BasicEnv.Parameter;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 using PRIROLOR.BasicEnv.Utility;
 using PRIROLOR.Platform.Utility;
 
@@ -43,7 +41,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			this.spectrum.Bandwidth = CppSpectrumView.AllBandWidths.OneThird;
 			this.spectrum.SetFreqWeights ("- - -", "- - -");
-			tableType = CppTableView.SpectrumTableType.BroadBandSpectrum4Bands;
+			tableType = CppTableView.SpectrumTableType.twoWithoutStatus;
 			// Graphs are created from the XML "Graph" elements during this parse, so no graphs are
 			// added here as in the other constructor.
 			ParseObject (xmlReader, "Spectrum");
@@ -76,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			this.spectrum.Bandwidth = CppSpectrumView.AllBandWidths.OneThird;
 			this.spectrum.SetFreqWeights ("- - -", "- - -");
-			tableType = CppTableView.SpectrumTableType.BroadBandSpectrum4Bands;
+			tableType = CppTableView.SpectrumTableType.twoWithoutStatus;
 			// Exactly two graphs are created, in this order: graph 0 reduction spectrum, graph 1
 			// reference curve; Initialize casts graphs[0] and graphs[1] without checking.
 			this.graphs.Add (new BAResultGraphController (model, parent, form, spectrum, this.graphNumber++));

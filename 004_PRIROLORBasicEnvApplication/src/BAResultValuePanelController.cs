@@ -6,7 +6,6 @@ namespace PRIROLOR.BasicEnv.Application
 	using System.Xml;
 
 	using PRIROLOR.BasicEnv.Calculations;
-	using PRIROLOR.BasicEnv.CppControlsComposite;
 	using PRIROLOR.BasicEnv.DebugTraces;
 	using PRIROLOR.BasicEnv.Presentation;
 	using PRIROLOR.Platform.Utility;
@@ -73,7 +72,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			panel = new CppValuePanel(parent);
 
-			panel.PanelSize = CppValuePanel.PanelSizes.Small;
+			panel.PanelSize = CppValuePanel.PanelSizes.Normal;
 			panel.ElementClass = ElementClass.ValuePanel;
 			
 			NoOfDecimals = 1;
@@ -119,7 +118,7 @@ namespace PRIROLOR.BasicEnv.Application
 			panel.Row = row;
 			// The position is relative to the parent. Each column is 15 pixels wide and each row
 			// is one LineHeight. For example, column 4 under a parent at column 1 gives x = 45.
-			panel.Location = new System.Drawing.Point(15 * (panel.Column - parent.Column), CppControlStyle.LineHeight * (panel.Row - parent.Row));
+			panel.Location = new System.Drawing.Point(15 * (panel.Column - ((CppControl)parent).Column), CppControlStyle.LineHeight * (panel.Row - ((CppControl)parent).Row));
 			Connect();
 
 			// Assigning the size back to itself looks like a no-op, but it makes the panel lay
@@ -171,7 +170,7 @@ namespace PRIROLOR.BasicEnv.Application
 							panel.ParamLabel.Click -= new EventHandler(labelParam_Click);
 							model.Localization.RemoveAutoLocalization(this, "");
 
-							parent.CppControls.Remove(panel);
+							((CppControl)parent).CppControls.Remove(panel);
 							panel.Dispose();
 							panel = null;
 						}
@@ -253,17 +252,17 @@ namespace PRIROLOR.BasicEnv.Application
 							if(panel.SmileyInUse)
 							{
 								panel.SetValueAndStatus(short.MinValue,
-									CppExternal.StatusCategory.Unchecked);
+									CppExternal.StatusCategory.none);
 							}
 							else
 								panel.ValueText = model.Localization.GetString("GUI.Undefined");
 						}
-						else if(par.DataType == ParameterDataType.Float)
+						else if(par.DataType == ParameterDataType.Single)
 						{
 							if(panel.SmileyInUse)
 							{
 								CppExternal.StatusCategory dummy;
-								dummy = CppExternal.StatusCategory.Unchecked;
+								dummy = CppExternal.StatusCategory.none;
 								panel.SetValueAndStatus(par.ValueInt16, dummy);
 							}
 							else
@@ -282,13 +281,13 @@ namespace PRIROLOR.BasicEnv.Application
 									formatStr = "f0";
 									switch(supp_task)
 									{
-										case BACalculation.SuppTask.AIRBORNE:
+										case BACalculation.SuppTask.Airborne:
 											versionCode = ((BACalculation.Airb_SingleVal)infoIndex).ToString();
 											break;
-										case BACalculation.SuppTask.FACADE:
+										case BACalculation.SuppTask.Facade:
 											versionCode = ((BACalculation.Facade_SingleVal)infoIndex).ToString();
 											break;
-										case BACalculation.SuppTask.IMPACT:
+										case BACalculation.SuppTask.Impact:
 											versionCode = ((BACalculation.Impact_SingleVal)infoIndex).ToString();
 											break;
 									}
@@ -305,16 +304,16 @@ namespace PRIROLOR.BasicEnv.Application
 										// Under the two ISO140FS standards the rating is always
 										// shown with no decimals. Otherwise a one-unit curve step
 										// gives one decimal and a three-unit step gives none.
-										if( (BACalculation.SuppStd)std.Value != BACalculation.SuppStd.ISO140FS_IKAF &&
-											(BACalculation.SuppStd)std.Value != BACalculation.SuppStd.ISO140FS_SAF )
+										if( (BACalculation.SuppStd)std.Value != BACalculation.SuppStd.SS &&
+											(BACalculation.SuppStd)std.Value != BACalculation.SuppStd.ISO )
 										{
 											IParameter increment = model.SetupParameters["ReferenceCurveIncrement"];
 											switch((ReferenceCurveIncrement)increment.Value)
 											{
-												case ReferenceCurveIncrement.One:
+												case ReferenceCurveIncrement.OneDB:
 													formatStr = "f1";
 													break;
-												case ReferenceCurveIncrement.Three:
+												case ReferenceCurveIncrement.OneTenthDB:
 													formatStr = "f0";
 													break;
 											}
@@ -333,13 +332,13 @@ namespace PRIROLOR.BasicEnv.Application
 						formatStr = "f0";
 						switch(supp_task)
 						{
-							case BACalculation.SuppTask.AIRBORNE:
+							case BACalculation.SuppTask.Airborne:
 								versionCode = ((BACalculation.Airb_SingleVal)infoIndex).ToString();
 								break;
-							case BACalculation.SuppTask.FACADE:
+							case BACalculation.SuppTask.Facade:
 								versionCode = ((BACalculation.Facade_SingleVal)infoIndex).ToString();
 								break;
-							case BACalculation.SuppTask.IMPACT:
+							case BACalculation.SuppTask.Impact:
 								versionCode = ((BACalculation.Impact_SingleVal)infoIndex).ToString();
 								break;
 						}
@@ -371,8 +370,8 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					case 0:
 						if( par.DataType == ParameterDataType.Boolean
-							||  par.DataType == ParameterDataType.Percent
-							|| par.DataType == ParameterDataType.Int)
+							||  par.DataType == ParameterDataType.Single
+							|| par.DataType == ParameterDataType.Int32)
 							panel.UnitText = "";
 						else if(par.UnitOutput != null)
 							panel.UnitText = par.UnitOutput.UnitText;

@@ -5,7 +5,6 @@ namespace PRIROLOR.BasicEnv.Application
 	using System.Xml;
 
 	using PRIROLOR.Platform;
-	using PRIROLOR.Platform.DynamicGUILibrary;
 	using PRIROLOR.BasicEnv.Presentation;
 	using PRIROLOR.BasicEnv.Calculations;
 	using PRIROLOR.Platform.Utility;
@@ -30,10 +29,10 @@ namespace PRIROLOR.BasicEnv.Application
 			// Instrument types other than these two keep the inherited help key.
 			switch(model.InstrumentType)
 			{
-				case InstrumentTypes.TwoChannel:
+				case InstrumentTypes.Type2250:
 					LocalHelp = "Help.BAResult";
 					break;
-				case InstrumentTypes.FrontEnd2270:
+				case InstrumentTypes.Type2270:
 					LocalHelp = "Help2270.BAResult";
 					break;
 			}

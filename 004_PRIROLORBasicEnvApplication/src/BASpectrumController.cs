@@ -9,9 +9,8 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.Localization;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 
 using SuppFunc = PRIROLOR.BasicEnv.Calculations.BACalculation.SuppFunc;
 
@@ -294,20 +293,20 @@ namespace PRIROLOR.BasicEnv.Application
 				SuppFunc function = (SuppFunc)model.SetupParameters["BAFunction"].Value;
 				// With function ImpactLevel, the available set and the selected parameter are left
 				// as they are, and only the reconnect runs.
-				if ((SuppFunc)BACalculation.SuppFunc.ImpactLevel != function)
+				if ((SuppFunc)BACalculation.SuppFunc.B2 != function)
 				{
 					// Cleared before the switch. If no case assigns a set, the Exist call below
 					// dereferences null.
 					availableParameters = null;
 					switch (btm)
 					{
-						case BACalculation.SuppTask.CalibrationPb:
+						case BACalculation.SuppTask.Airborne:
 							// CalibrationPb shares the per-source / CPB selection below with
 							// MeasureTraffic when IsTraffic is false.
 							closeTheLoop = true;
 							break;
 
-						case BACalculation.SuppTask.JudgeImpact:
+						case BACalculation.SuppTask.Impact:
 							if (
 								(BACalculation.SuppStd.ISO == (BACalculation.SuppStd)model.SetupParameters["BAStandard"].Value)
 								&&
@@ -342,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 							break; // JudgeImpact
 
-						case BACalculation.SuppTask.MeasureTraffic:
+						case BACalculation.SuppTask.Facade:
 							if (IsTraffic)
 							{
 								availableParameters = availableParametersTrafficBothCh;
@@ -375,7 +374,7 @@ namespace PRIROLOR.BasicEnv.Application
 						{
 							if (inBothChannels)
 							{
-								if ((SuppFunc)BACalculation.SuppFunc.L1L2 == function)
+								if ((SuppFunc)BACalculation.SuppFunc.L1andL2 == function)
 								{
 									availableParameters = availableParametersL1L2BothCh;
 								}
@@ -431,7 +430,7 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					graphParameterName = dummySplit[0];
 				}
-				else if (btm == BACalculation.SuppTask.JudgeImpact)
+				else if (btm == BACalculation.SuppTask.Impact)
 				{
 					if (dummyJudged)
 					{
@@ -448,7 +447,7 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 				else if (IsTraffic)
 				{
-					if (function == BACalculation.SuppFunc.L1L2)
+					if (function == BACalculation.SuppFunc.L1andL2)
 					{
 						if (dummyJudged)
 						{
@@ -753,7 +752,7 @@ namespace PRIROLOR.BasicEnv.Application
 		} // BAGraphController
 
 		private bool toLevel;
-		private BACalculation.SuppFunc oldFunction = SuppFunc.Dtr;
+		private BACalculation.SuppFunc oldFunction = SuppFunc.T2;
 		private string oldSourceName = "S1";
 
 		public BASpectrumController(IModel model, 
@@ -923,8 +922,8 @@ namespace PRIROLOR.BasicEnv.Application
 						{
 							switch (function)
 							{
-								case SuppFunc.OneChannel:
-								case SuppFunc.L1L2:
+								case SuppFunc.B2:
+								case SuppFunc.L1andL2:
 								case SuppFunc.L2:
 								case SuppFunc.L1:
 									ChangeAverageParameter(function);
@@ -934,7 +933,7 @@ namespace PRIROLOR.BasicEnv.Application
 						// The previous function is stored before the ImpactLevel return, so
 						// ChangeAverageParameter knows the last function on the next change.
 						oldFunction = function;
-						if (SuppFunc.ImpactLevel == function)
+						if (SuppFunc.B2 == function)
 							return;
 						UpdateAvailableParameters();
 						
@@ -988,7 +987,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			// After an impact or Dtr function, the next change is treated as a switch back to a
 			// level function, and the source name is taken from the current parameter name.
-			if (SuppFunc.ImpactLevel == oldFunction || SuppFunc.Dtr == oldFunction)
+			if (SuppFunc.B2 == oldFunction || SuppFunc.T2 == oldFunction)
 			{
 				toLevel = true;
 			}
@@ -1042,7 +1041,7 @@ namespace PRIROLOR.BasicEnv.Application
 			string sourceName;
 			string newAverageParameter;
 			string funcString = function.ToString();
-			if (SuppFunc.L1L2 == function)
+			if (SuppFunc.L1andL2 == function)
 				funcString = model.SetupParameters["SelectedLevelParameter"].Value.ToString();
 			string oldAverageName = oldFunction.ToString();
 			if (AveragePerSourceNeeded)
@@ -1188,7 +1187,7 @@ namespace PRIROLOR.BasicEnv.Application
 			string item = null;
 			object param = null;
 
-			if (MeasurementMode.Standard != ((MeasurementMode)model.SetupParameters["LevelMeasurementMode"].Value))
+			if (MeasurementMode.Parallel != ((MeasurementMode)model.SetupParameters["LevelMeasurementMode"].Value))
 			{
 				int cursor = spectrum.Cursor;
 				// The cursor must fall within the spectral lines before it is used as an index
@@ -1222,7 +1221,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			short[] indicies = (short[])model.SetupParameters["LevelSerialMeasurementIndexes"].Value;
 			IParameter mode = model.SetupParameters["LevelMeasurementMode"];
-			if ((MeasurementMode.Standard == (MeasurementMode)mode.Value)
+			if ((MeasurementMode.Parallel == (MeasurementMode)mode.Value)
 				||
 				(SuppFunc.L2 == (SuppFunc)GetParameter("BAFunction").Value)
 				)

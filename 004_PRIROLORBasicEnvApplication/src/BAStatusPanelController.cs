@@ -6,7 +6,7 @@ namespace PRIROLOR.BasicEnv.Application
   using PRIROLOR.BasicEnv.Hardware;
   using PRIROLOR.BasicEnv.Calculations;
   using PRIROLOR.BasicEnv.Presentation;
-  using PRIROLOR.BasicEnv.Presentation.CppExternal;
+  using static PRIROLOR.BasicEnv.Presentation.CppExternal;
   using PRIROLOR.BasicEnv.DebugTraces;
 
   public class BAStatusPanelController : StatusPanelController, ILocalizable
@@ -61,9 +61,9 @@ namespace PRIROLOR.BasicEnv.Application
             UpdateValue (GetRelationSelectorParameter().Name);
             switch ((BACalculation.SuppFunc) par.Value)
             {
-              case BACalculation.SuppFunc.Fasaderaterat :
-              case BACalculation.SuppFunc.Fasadreducering :
-              case BACalculation.SuppFunc.Dorrklassning   :
+              case BACalculation.SuppFunc.L1 :
+              case BACalculation.SuppFunc.B2 :
+              case BACalculation.SuppFunc.L1andL2   :
                 // For these functions the room-average parameter name is formed from the
                 // function's display text. This only resolves if that text matches the parameter
                 // prefix.
@@ -89,7 +89,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (par.Undefined)
             {
               projStatus = 0;
-              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.SmileyGrey, false);
+              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.none, false);
             }
             else
             {
@@ -105,7 +105,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (par.Undefined)
             {
               projStatus = 0;
-              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.SmileyGrey, false);
+              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.none, false);
             }
             else
             {
@@ -129,7 +129,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (par.Undefined)
             {
               projStatus = 0;
-              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.SmileyGrey, false);
+              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.none, false);
             }
             else
             {
@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (rt.Undefined || Function != "T2") 
             {
               relStatus = 0;
-              statusPanel.RelationSmiley.SetSmiley (StatusCategory.SmileyGrey, false);
+              statusPanel.RelationSmiley.SetSmiley (StatusCategory.none, false);
             }
             else
             {
@@ -228,7 +228,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (roomAverage.Undefined)
             {
               projStatus = 0;
-              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.SmileyGrey, false);
+              statusPanel.ProjectSmiley.SetSmiley (StatusCategory.none, false);
             }
             else
             {
@@ -285,9 +285,9 @@ namespace PRIROLOR.BasicEnv.Application
       DisconnectEH ();
 
       relStatus = 0;
-      statusPanel.RelationSmiley.SetSmiley (StatusCategory.SmileyGrey, false);
+      statusPanel.RelationSmiley.SetSmiley (StatusCategory.none, false);
       projStatus = 0;
-      statusPanel.ProjectSmiley.SetSmiley (StatusCategory.SmileyGrey, false);
+      statusPanel.ProjectSmiley.SetSmiley (StatusCategory.none, false);
       // Removing before adding keeps the generator handler from being attached twice when the
       // panel is activated again.
       statusPanel.GeneratorButton.Click -= new EventHandler (GeneratorButton_Click);
@@ -315,7 +315,7 @@ namespace PRIROLOR.BasicEnv.Application
       this.parameterNames[5] = ("ProjectName");
       this.parameterNames[6] = ("Job");
       this.parameterNames[7] = ("FeedBack");
-      this.parameterNames[8]  = ("TransducerIcon") + Model.ChannelName (TChannels.A_Weighted);
+      this.parameterNames[8]  = ("TransducerIcon") + Model.ChannelName (TChannels.Ch1);
       this.parameterNames[9]  = ("IsCalibrated");
       this.parameterNames[10] = ("TransducerId");
       this.parameterNames[11] = ("CalibrationState");
@@ -340,7 +340,7 @@ namespace PRIROLOR.BasicEnv.Application
       this.parameterNames[30] = ("ProgressIndicator");
       this.parameterNames[31] = ("BAStandard");
       this.parameterNames[32] = ("BATask");
-      this.parameterNames[33] = ("TransducerIcon") + Model.ChannelName (TChannels.Linear);
+      this.parameterNames[33] = ("TransducerIcon") + Model.ChannelName (TChannels.Ch2);
 
       if (type == "DualChBuildingAcoustics")
       {
@@ -349,14 +349,14 @@ namespace PRIROLOR.BasicEnv.Application
         this.parameterNames[ 36] = ("LeqStatus-Ch2");
         this.parameterNames[ 37] = ("T20Status-Ch2");
         this.parameterNames[ 38] = ("T30Status-Ch2");
-        this.parameterNames[ 39] = ("IsCalibrated") + Model.ChannelName (TChannels.Linear);
-        this.parameterNames[ 40] = ("TransducerId") + Model.ChannelName (TChannels.Linear);
-        this.parameterNames[ 41] = ("Input") + Model.ChannelName (TChannels.Linear);
+        this.parameterNames[ 39] = ("IsCalibrated") + Model.ChannelName (TChannels.Ch2);
+        this.parameterNames[ 40] = ("TransducerId") + Model.ChannelName (TChannels.Ch2);
+        this.parameterNames[ 41] = ("Input") + Model.ChannelName (TChannels.Ch2);
       }
       ConnectEH();
       // The reconnect happens after the names are filled in, presumably so that parameters get
       // bound to the new list.
-      applicationController.ReConnect (MainMenuTabIndex.StatusPanel);
+      applicationController.ReConnect (2);
     }
 
     #endregion

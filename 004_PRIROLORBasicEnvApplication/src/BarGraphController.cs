@@ -102,8 +102,8 @@ namespace PRIROLOR.BasicEnv.Application
             // The external-channel variants use the same base names as slots 3 and 6 with the
             // channel name appended, so both internal and external transducer changes reach
             // UpdateValue.
-            parameterNames[7] = "MicrophoneType" + Model.ChannelName(TChannels.EXT);
-            parameterNames[8] = "TransducerFamily" + Model.ChannelName(TChannels.EXT);
+            parameterNames[7] = "MicrophoneType" + Model.ChannelName(TChannels.Ch1);
+            parameterNames[8] = "TransducerFamily" + Model.ChannelName(TChannels.Ch1);
             parameterNames[9] = "ChannelUsed";
             
             // The names must all be set before base.Connect, which resolves them into the
@@ -247,14 +247,14 @@ namespace PRIROLOR.BasicEnv.Application
                                 // value and unit columns line up.
                                 separatedString = unitsPrefix.ValueToPrefixUnitsCursorValue( 
                                                   double.Parse(parameter.Text(), numberFormatInfo), 
-                                                  unitsPrefix.precision, FormatType.NONZERO, NoOfDecimals );
+                                                  unitsPrefix.precision, FormatType.Eng, NoOfDecimals );
 
                                 graph.ValueText = separatedString;
                             }
                         }
                         else
                         {
-                            graph.ValueText = Model.Localization.GetString("GUI.Undefined");
+                            graph.ValueText = model.Localization.GetString("GUI.Undefined");
                         }
                         break;
 
@@ -264,7 +264,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                     case 3:		// Microphone type parameter
                     case 7:     // External microphone
-                        if (!Model.ValidChannelUsed(Model.GetChannel(parameter.Name)))
+                        if (!model.ValidChannelUsed(Model.GetChannel(parameter.Name)))
                         {
                             return;
                         }
@@ -305,7 +305,7 @@ namespace PRIROLOR.BasicEnv.Application
                             // transducer present. The display should change from VDB to SI as soon
                             // as the transducer is inserted.
 
-                            channel = (ChannelUsed) Model.SetupParameters["ChannelUsed"].Value;
+                            channel = (ChannelUsed) model.SetupParameters["ChannelUsed"].Value;
                             
                             bool vdbIsvalid = false;
 
@@ -313,33 +313,33 @@ namespace PRIROLOR.BasicEnv.Application
                             // any other channel value leaves it invalid.
                             switch( channel )
                             {
-                                case ChannelUsed.CH1:
-                                    if( Model.GetCurrentTransducer( TChannels.CH1 ).Family == FamilyEnum.Acc )
+                                case ChannelUsed.Channel1:
+                                    if( model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Accelerometer )
                                     {
                                         vdbIsvalid = true;
                                     }
                                     break;
                                         
-                                case ChannelUsed.CH2:
-                                    if( Model.GetCurrentTransducer( TChannels.CH2 ).Family == FamilyEnum.Acc )
+                                case ChannelUsed.Channel2:
+                                    if( model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Accelerometer )
                                     {
                                         vdbIsvalid = true;
                                     }
                                     break;
 
-                                case ChannelUsed.CH1_CH2:
-                                    if( Model.GetCurrentTransducer( TChannels.CH1 ).Family == FamilyEnum.Acc )
+                                case ChannelUsed.BothChannels:
+                                    if( model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Accelerometer )
                                     {
                                         vdbIsvalid = true;
                                     }
-                                    if( Model.GetCurrentTransducer( TChannels.CH2 ).Family == FamilyEnum.Acc )
+                                    if( model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Accelerometer )
                                     {
                                         vdbIsvalid = true;
                                     }
                                     break;
                             }
                             
-                            if( vdbIsvalid == true && (PhysicalUnit) parameter.Value == PhysicalUnit.VDB )
+                            if( vdbIsvalid == true && (PhysicalUnit) parameter.Value == PhysicalUnit.SI )
                             {
                                 graph.IsSI = false;
                             }
@@ -357,14 +357,14 @@ namespace PRIROLOR.BasicEnv.Application
                     case 9:     // Channel used
                         // For slots 6 and 8 an invalid channel ends the update; slot 9 is the
                         // channel selection itself and is always processed.
-                        if ((!Model.ValidChannelUsed(Model.GetChannel(parameter.Name))) && (index != 9)) // 2 out of 3 is not valid
+                        if ((!model.ValidChannelUsed(Model.GetChannel(parameter.Name))) && (index != 9)) // 2 out of 3 is not valid
                         {
                             return;
                         }
 
                         if (this.isCalibrationPage == true)
                         {
-                            channel = (ChannelUsed) Model.SetupParameters["ChannelUsed"].Value;
+                            channel = (ChannelUsed) model.SetupParameters["ChannelUsed"].Value;
 
                             bool isMicrophone = false;
                             // Any used channel with a microphone keeps the decibel reading;
@@ -373,26 +373,26 @@ namespace PRIROLOR.BasicEnv.Application
                             // values.
                             switch (channel)
                             {
-                                case ChannelUsed.CH1:
-                                    if (Model.GetCurrentTransducer(TChannels.CH1).Family == FamilyEnum.Mic)
+                                case ChannelUsed.Channel1:
+                                    if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Microphone)
                                     {
                                         isMicrophone = true;
                                     }
                                     break;
 
-                                case ChannelUsed.CH2:
-                                    if (Model.GetCurrentTransducer(TChannels.CH2).Family == FamilyEnum.Mic)
+                                case ChannelUsed.Channel2:
+                                    if (model.GetCurrentTransducer(TChannels.Ch2).Family == Hardware.FamilyEnum.Microphone)
                                     {
                                         isMicrophone = true;
                                     }
                                     break;
 
-                                case ChannelUsed.CH1_CH2:
-                                    if (Model.GetCurrentTransducer(TChannels.CH1).Family == FamilyEnum.Mic)
+                                case ChannelUsed.BothChannels:
+                                    if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Microphone)
                                     {
                                         isMicrophone = true;
                                     }
-                                    if (Model.GetCurrentTransducer(TChannels.CH2).Family == FamilyEnum.Mic)
+                                    if (model.GetCurrentTransducer(TChannels.Ch2).Family == Hardware.FamilyEnum.Microphone)
                                     {
                                         isMicrophone = true;
                                     }

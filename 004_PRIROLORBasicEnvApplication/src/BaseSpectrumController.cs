@@ -298,7 +298,7 @@ namespace PRIROLOR.BasicEnv.Application
         spectrum.Row = row;
         // Column and row are grid cells relative to the parent: 15 pixels per column, 20 per row.
         spectrum.Location = new Point(
-          15 * (spectrum.Column - parent.Column), 20 * (spectrum.Row - parent.Row));
+          15 * (spectrum.Column - ((CppControl)parent).Column), 20 * (spectrum.Row - ((CppControl)parent).Row));
         
         InitializeSpectrumParameters();
 
@@ -436,7 +436,7 @@ namespace PRIROLOR.BasicEnv.Application
                 }
                 graphs = null;
 
-                parent.CppControls.Remove(spectrum);
+                ((CppControl)parent).CppControls.Remove(spectrum);
                 spectrum.Dispose();
                 spectrum = null;
               }
@@ -488,11 +488,11 @@ namespace PRIROLOR.BasicEnv.Application
           // Display range has not been set, so the NoDisplayRange cannot be reset
           if (!dispRangeOk || !spectrum.DisplayRangeInUse)
           {
-            contents = new CppDropDownList.DropDownContents(xAxisDdEntries, DropDownType.Text);
+            contents = new CppDropDownList.DropDownContents(xAxisDdEntries, DropDownType.TextOnly);
           }
           else // Contents has room for NoDisplayRange if needed
           {
-            contents = new CppDropDownList.DropDownContents(xAxisDdEntries + 1, DropDownType.Text);
+            contents = new CppDropDownList.DropDownContents(xAxisDdEntries + 1, DropDownType.TextOnly);
             contents.SelectionNames[xAxisDdEntries] = model.Localization.GetString("GUI.DropDownList.ResetDisplay");
             contents.SelectionObjects[xAxisDdEntries] = null;
             xAxisDdEntries++;
@@ -623,7 +623,7 @@ namespace PRIROLOR.BasicEnv.Application
           }
 
           string[] freqNames = spectrum.FullFrequencyNames();
-          CppDropDownList.DropDownContents contents = new CppDropDownList.DropDownContents(noSpectrum, DropDownType.Text);
+          CppDropDownList.DropDownContents contents = new CppDropDownList.DropDownContents(noSpectrum, DropDownType.TextOnly);
           for (int i = 0; i < noSpectrum; ++i)
           {
             // Fill in prior prefix choice
@@ -1211,7 +1211,7 @@ namespace PRIROLOR.BasicEnv.Application
           ParameterChange paramChange = eventArgs.Part;
           switch (paramChange)
           {
-            case ParameterChange.ValueChanged:
+            case ParameterChange.Value:
               if (param.ValueBoolean) // better would be fast track if false
               {
                 // Need to update the whole lot

@@ -8,10 +8,7 @@ namespace PRIROLOR.BasicEnv.Application
 	using System.Xml;
 	
     using PRIROLOR.BasicEnv.Hardware;
-    using PRIROLOR.Platform.Gui.Widgets;
-    using PRIROLOR.Platform.Messaging;
     using PRIROLOR.Platform.Utility;
-    using PRIROLOR.Platform.UserRecorderManager;
 
     public class CICCalibrationController : ViewController
 	{
@@ -52,7 +49,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			switch (model.InstrumentType)
 			{
-				case InstrumentTypes.Type2271:
+				case InstrumentTypes.Type2250:
 					LocalHelp = "Help.CICCalibration";
 					break;
 
@@ -60,11 +57,11 @@ namespace PRIROLOR.BasicEnv.Application
 					LocalHelp = "Help2270.CICCalibration";
 					break;
 
-				case InstrumentTypes.Type2271Light:
+				case InstrumentTypes.Type2250Light:
 					LocalHelp = "HelpLight.CICCalibration";
 					break;
 
-				case InstrumentTypes.Type2272Light:
+				case InstrumentTypes.Type2250MatronLight:
 					LocalHelp = "HelpMatronLight.CICCalibration";
 					break;
 			}
@@ -190,7 +187,7 @@ namespace PRIROLOR.BasicEnv.Application
             calibrationCICButton = new PRIROLOR.BasicEnv.Presentation.CppLabel(theViewPanel);
             calibrationCICButton.Row = 11;
             calibrationCICButton.Column = 7;
-            calibrationCICButton.TextAlign = PRIROLOR.BasicEnv.Presentation.CppTextAlign.Center;
+            calibrationCICButton.TextAlign = PRIROLOR.BasicEnv.Presentation.CppTextAlign.MiddleCenter;
             // Rows are 20 pixels high and counted from the panel's own row. With Row 11 and panel
             // row 3 the button sits at y = 160.
             calibrationCICButton.Location = new Point(63, 20 * (calibrationCICButton.Row - theViewPanel.Row));
@@ -198,7 +195,7 @@ namespace PRIROLOR.BasicEnv.Application
             calibrationCICButton.ElementClass = ElementClass.Button;
             //IR100203 Rev 10: The CIC calibration button was not colapsed in active element mode
             calibrationCICButton.ActivePossible = true;
-            calibrationCICButton.Border = PRIROLOR.BasicEnv.Presentation.BorderStyle.Full;
+            calibrationCICButton.Border = PRIROLOR.BasicEnv.Presentation.BorderStyle.BorderAll;
             theViewPanel.CppControls.Add(calibrationCICButton);
 		}
 
@@ -214,15 +211,15 @@ namespace PRIROLOR.BasicEnv.Application
             ChannelUsed channelName = (ChannelUsed)model.OutputParameters["CalibrationChannel"].Value;
             // Defaults to channel A, so a value outside A and B still binds the panels to channel
             // A.
-            TChannels calibrationChannel = TChannels.A;
+            TChannels calibrationChannel = TChannels.Ch1;
             switch (channelName)
             {
-                case ChannelUsed.A:
-                    calibrationChannel = TChannels.A;
+                case ChannelUsed.Channel1:
+                    calibrationChannel = TChannels.Ch1;
                     break;
 
-                case ChannelUsed.B:
-                    calibrationChannel = TChannels.B;
+                case ChannelUsed.Channel2:
+                    calibrationChannel = TChannels.Ch2;
                     break;
             }
 
@@ -304,22 +301,22 @@ namespace PRIROLOR.BasicEnv.Application
                 // below use the bare parameter names "Input" and "TransducerFamily".
                 switch (channelName)
                 {
-                    case ChannelUsed.A:
-                        channelUsed = Model.ChannelName(BasicEnv.Hardware.TChannels.A);
+                    case ChannelUsed.Channel1:
+                        channelUsed = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
                         break;
 
-                    case ChannelUsed.B:
-                        channelUsed = Model.ChannelName(BasicEnv.Hardware.TChannels.B);
+                    case ChannelUsed.Channel2:
+                        channelUsed = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2);
                         break;
                 }
 
                 input = (PRIROLOR.BasicEnv.Hardware.InputEnum)model.SetupParameters["Input" + channelUsed].Value;
                 // The button is enabled only when the channel input is single ended and the
                 // transducer family is Normal. Any other input or family returns false.
-                if (input == BasicEnv.Hardware.InputEnum.SingleEnded)
+                if (input == PRIROLOR.BasicEnv.Hardware.InputEnum.TopSocket)
                 {
                     family = (PRIROLOR.BasicEnv.Hardware.FamilyEnum)model.SystemParameters["TransducerFamily" + channelUsed].Value;
-                    if (family == BasicEnv.Hardware.FamilyEnum.Normal)
+                    if (family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                         return true;
                 }
                 return false;

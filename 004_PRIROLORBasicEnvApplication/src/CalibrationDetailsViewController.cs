@@ -49,19 +49,19 @@ namespace PRIROLOR.BasicEnv.Application {
 			LocalName = "GUI.Calibration.DetailsView";
 
 			switch (model.InstrumentType) {
-				case InstrumentTypes.dBFA:
+				case InstrumentTypes.Type2270:
 					LocalHelp = "Help2270.CalibrationDetailsView";
 					break;
 
-				case InstrumentTypes.dBTrait_2260_Observer:
+				case InstrumentTypes.Type2250:
 					LocalHelp = "Help.CalibrationDetailsView";
 					break;
 
-				case InstrumentTypes.dBTrait_2260_light:
+				case InstrumentTypes.Type2250Light:
 					LocalHelp = "HelpLight.CalibrationDetailsView";
 					break;
 
-				case InstrumentTypes.Matron_Light:
+				case InstrumentTypes.Type2250MatronLight:
 					LocalHelp = "HelpMatronLight.CalibrationDetailsView";
 					break;
 			}
@@ -112,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			parameters = new Platform.IParameter[4];
 			parameterNames[calibrationChannel] = "CalibrationChannel";
 			parameterNames[transducerId] = "TransducerId";
-			parameterNames[transducerIdCh2] = "TransducerId" + Model.ChannelName(Hardware.TChannels.Aux);
+			parameterNames[transducerIdCh2] = "TransducerId" + Model.ChannelName(Hardware.TChannels.Ch2);
 			parameterNames[channelUsed] = "ChannelUsed";
 
 			CreateCalibratorParameters();
@@ -146,25 +146,25 @@ namespace PRIROLOR.BasicEnv.Application {
 					myDatabase = model.PersistentData.TransducerDatabase;
 
 					ChannelUsed currentChannel = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-					Hardware.TChannels activeChannel = Hardware.TChannels.Chan1;
+					Hardware.TChannels activeChannel = Hardware.TChannels.Ch1;
 
 					// Ch1 maps to Chan1 and Ch2 to Aux. Any other value keeps Chan1 and leaves
 					// myInput as it was.
 					switch (currentChannel) {
-						case ChannelUsed.Ch1:
+						case ChannelUsed.Channel1:
 							myInput = (Hardware.InputEnum) model.SetupParameters["Input"].Value;
-							activeChannel = Hardware.TChannels.Chan1;
+							activeChannel = Hardware.TChannels.Ch1;
 							break;
 
-						case ChannelUsed.Ch2:
-							myInput = (Hardware.InputEnum) model.SetupParameters["Input" + Model.ChannelName(Hardware.TChannels.Aux)].Value;
-							activeChannel = Hardware.TChannels.Aux;
+						case ChannelUsed.Channel2:
+							myInput = (Hardware.InputEnum) model.SetupParameters["Input" + Model.ChannelName(Hardware.TChannels.Ch2)].Value;
+							activeChannel = Hardware.TChannels.Ch2;
 							break;
 						}
 
 					// Any input other than Rear_Socket uses the top socket transducer.
 					switch (myInput) {
-						case Hardware.InputEnum.Rear_Socket:
+						case Hardware.InputEnum.RearSocket:
 							myTransducer = myDatabase.GetRearSocketTransducer(activeChannel, UseProbe());
 							break;
 							
@@ -213,22 +213,22 @@ namespace PRIROLOR.BasicEnv.Application {
 			myDatabase = model.PersistentData.TransducerDatabase;
 
 			ChannelUsed currentChannel = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-			Hardware.TChannels activeChannel = Hardware.TChannels.Chan1;
+			Hardware.TChannels activeChannel = Hardware.TChannels.Ch1;
 
 			switch (currentChannel) {
-				case ChannelUsed.Ch1:
+				case ChannelUsed.Channel1:
 					myInput = (Hardware.InputEnum) model.SetupParameters["Input"].Value;
-					activeChannel = Hardware.TChannels.Chan1;
+					activeChannel = Hardware.TChannels.Ch1;
 					break;
 
-				case ChannelUsed.Ch2:
-					myInput = (Hardware.InputEnum) model.SetupParameters["Input" + Model.ChannelName(Hardware.TChannels.Aux)].Value;
-					activeChannel = Hardware.TChannels.Aux;
+				case ChannelUsed.Channel2:
+					myInput = (Hardware.InputEnum) model.SetupParameters["Input" + Model.ChannelName(Hardware.TChannels.Ch2)].Value;
+					activeChannel = Hardware.TChannels.Ch2;
 					break;
 			}
 
 			switch (myInput) {
-				case Hardware.InputEnum.Rear_Socket:
+				case Hardware.InputEnum.RearSocket:
 					myTransducer = myDatabase.GetRearSocketTransducer(activeChannel, UseProbe());
 					break;
 							
@@ -301,15 +301,15 @@ namespace PRIROLOR.BasicEnv.Application {
 				Platform.IParameter parameter = (Platform.IParameter)CalibratorCollection[(int) CalibratorParameters.ReferenceLevel];
 
 				ChannelUsed currentChannel = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-				Hardware.TChannels theChannel = Hardware.TChannels.Chan1;
+				Hardware.TChannels theChannel = Hardware.TChannels.Ch1;
 
 				switch (currentChannel) {
-					case ChannelUsed.Ch1:
-						theChannel = Hardware.TChannels.Chan1;
+					case ChannelUsed.Channel1:
+						theChannel = Hardware.TChannels.Ch1;
 						break;
 
-					case ChannelUsed.Ch2:
-						theChannel = Hardware.TChannels.Aux;
+					case ChannelUsed.Channel2:
+						theChannel = Hardware.TChannels.Ch2;
 						break;
 				}
 
@@ -319,7 +319,7 @@ namespace PRIROLOR.BasicEnv.Application {
 					return;
 				}
 
-				if (myCalibrator.UseAutoDetect && (model.GetCurrentTransducer(theChannel)).Family == Hardware.FamilyEnum.IEPE) {
+				if (myCalibrator.UseAutoDetect && (model.GetCurrentTransducer(theChannel)).Family == Hardware.FamilyEnum.Accelerometer) {
 					parameter.Undefined = true;
 					parameter.Enabled = false;
 					return;
@@ -349,12 +349,12 @@ namespace PRIROLOR.BasicEnv.Application {
 			theViewPanel.CppControls.Add(((SetupPanelController) controllers[controllers.Count-1]).panel);
 			CalibratorCollection.Add(parameter);
 
-			parameter = Platform.ParameterFactory.CreateScalarParameter("CalibrationCalibratorType", Platform.ParameterDataType.ValueDomain, new object[] {
-					PersistentDataCalibratorType.ACX,
-					PersistentDataCalibratorType.EntranceCoupler,
-					PersistentDataCalibratorType.Piston,
-					PersistentDataCalibratorType.ReceiverCoupling,
-					PersistentDataCalibratorType.Intensimeter });
+			parameter = Platform.ParameterFactory.CreateScalarParameter("CalibrationCalibratorType", Platform.ParameterDataType.Enum, new object[] {
+					PersistentDataCalibratorType.Custom,
+					PersistentDataCalibratorType.Type4231,
+					PersistentDataCalibratorType.Type4294,
+					PersistentDataCalibratorType.Type3541,
+					PersistentDataCalibratorType.Type4297 });
 			model.Localization.Localize(parameter, parameter.Name);
 			parameter.AfterChange += new Platform.ParameterEventHandler(myParameter_AfterChange);
 			controllers.Add(new SetupPanelController(model, theViewPanel, form, 11, 0, parameter));
@@ -364,7 +364,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			// The level parameter takes its first units from the type parameter's initial value,
 			// so the type must be created before the level.
 			PersistentDataCalibratorType type = (PersistentDataCalibratorType) parameter.Value;
-			parameter = Platform.ParameterFactory.CreateScalarParameter("CalibrationCalibratorLevel", Platform.ParameterDataType.Float);
+			parameter = Platform.ParameterFactory.CreateScalarParameter("CalibrationCalibratorLevel", Platform.ParameterDataType.Single);
 			parameter.UnitOutput = GetCalibrationLevelUnitOutput(type);
 			parameter.Unit = GetCalibrationLevelUnit(type);
 			model.Localization.Localize(parameter, parameter.Name);
@@ -423,39 +423,39 @@ namespace PRIROLOR.BasicEnv.Application {
 		/// and dB is used for any unlisted unit.
 		/// </summary>
 		private Platform.IUnit GetCalibrationLevelUnit(PersistentDataCalibratorType type) {
-			if (type == PersistentDataCalibratorType.ACX) {
+			if (type == PersistentDataCalibratorType.Custom) {
 				return null; // Arbitrary unit
 			}
 
-			if (type == PersistentDataCalibratorType.Piston) {
+			if (type == PersistentDataCalibratorType.Type4294) {
 				return null;
 			}
 
 			Platform.IUnit unit = null;
 
 			ChannelUsed currentChannel = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-			Hardware.TChannels theChannel = Hardware.TChannels.Chan1;
+			Hardware.TChannels theChannel = Hardware.TChannels.Ch1;
 
 			switch (currentChannel) {
-				case ChannelUsed.Ch1:
-					theChannel = Hardware.TChannels.Chan1;
+				case ChannelUsed.Channel1:
+					theChannel = Hardware.TChannels.Ch1;
 					break;
 
-				case ChannelUsed.Ch2:
-					theChannel = Hardware.TChannels.Aux;
+				case ChannelUsed.Channel2:
+					theChannel = Hardware.TChannels.Ch2;
 					break;
 			}
 
 			switch ((model.GetCurrentTransducer(theChannel)).SensitivityUnit) {
-				case SensitivityUnitEnum.dB:
+				case SensitivityUnitEnum.V_Pa:
 					unit = ModelUnits.UnitdB;
 					break;
 
-				case SensitivityUnitEnum.mPers2:
+				case SensitivityUnitEnum.V_ms2:
 					unit = ModelUnits.UnitmPers2;
 					break;
 
-				case SensitivityUnitEnum.mVmu:
+				case SensitivityUnitEnum.V_V:
 					unit = ModelUnits.UnitV;
 					break;
 
@@ -472,46 +472,46 @@ namespace PRIROLOR.BasicEnv.Application {
 		/// else.
 		/// </summary>
 		private Platform.IUnit GetCalibrationLevelUnitOutput(PersistentDataCalibratorType type) {
-			if (type == PersistentDataCalibratorType.ACX) {
+			if (type == PersistentDataCalibratorType.Custom) {
 				return null; // Arbitrary unit
 			}
 
-			if (type == PersistentDataCalibratorType.Piston) {
+			if (type == PersistentDataCalibratorType.Type4294) {
 				return null;
 			}
 
 			Platform.IUnit unit = null;
 
 			ChannelUsed currentChannel = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-			Hardware.TChannels theChannel = Hardware.TChannels.Chan1;
+			Hardware.TChannels theChannel = Hardware.TChannels.Ch1;
 
 			Platform.IParameter parameter;
 
 			switch (currentChannel) {
-				case ChannelUsed.Ch1:
-					theChannel = Hardware.TChannels.Chan1;
+				case ChannelUsed.Channel1:
+					theChannel = Hardware.TChannels.Ch1;
 					break;
 
-				case ChannelUsed.Ch2:
-					theChannel = Hardware.TChannels.Aux;
+				case ChannelUsed.Channel2:
+					theChannel = Hardware.TChannels.Ch2;
 					break;
 			}
 
 			switch ((model.GetCurrentTransducer(theChannel)).SensitivityUnit) {
-				case SensitivityUnitEnum.dB:
+				case SensitivityUnitEnum.V_Pa:
 					unit = ModelUnits.UnitdB;
 					break;
 
-				case SensitivityUnitEnum.mPers2:
+				case SensitivityUnitEnum.V_ms2:
 					parameter = model.SystemParameters["PhysicalUnit"];
-					if((PhysicalUnit)parameter.Value == PhysicalUnit.SI_Units) {
+					if((PhysicalUnit)parameter.Value == PhysicalUnit.SI) {
 						unit = ModelUnits.UnitmPers2;
 					} else {
 						unit = ModelUnits.Unitg;
 					}
 					break;
 
-				case SensitivityUnitEnum.mVmu:
+				case SensitivityUnitEnum.V_V:
 					unit = ModelUnits.UnitV;
 					break;
 
@@ -534,25 +534,25 @@ namespace PRIROLOR.BasicEnv.Application {
 			}
 
 			ChannelUsed currentChannel = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-			Hardware.TChannels theChannel = Hardware.TChannels.Chan1;
+			Hardware.TChannels theChannel = Hardware.TChannels.Ch1;
 
 			// Get valid channel used
 			switch (currentChannel) {
-				case ChannelUsed.Ch1:
-					theChannel = Hardware.TChannels.Chan1;
+				case ChannelUsed.Channel1:
+					theChannel = Hardware.TChannels.Ch1;
 					break;
 
-				case ChannelUsed.Ch2:
-					theChannel = Hardware.TChannels.Aux;
+				case ChannelUsed.Channel2:
+					theChannel = Hardware.TChannels.Ch2;
 					break;
 			}
 			// Update unit
 			Platform.IUnit unit = null;
 			Hardware.FamilyEnum family = (model.GetCurrentTransducer(theChannel)).Family;
-			if(family == Hardware.FamilyEnum.Charge) {
+			if(family == Hardware.FamilyEnum.Accelerometer) {
 				unit = ModelUnits.UnitV;
 			}
-			else if(family == Hardware.FamilyEnum.IEPE) {
+			else if(family == Hardware.FamilyEnum.Accelerometer) {
 				unit = ModelUnits.UnitmPers2;
 			}
 			else if(family == Hardware.FamilyEnum.Microphone) {
@@ -571,8 +571,8 @@ namespace PRIROLOR.BasicEnv.Application {
 			// using g when it is not SI.
 			if(model.TemplateModel.TemplateTypeName == "FFT") {
 				Platform.IParameter parameter = model.SystemParameters["PhysicalUnit"];
-				if(family == Hardware.FamilyEnum.IEPE && parameter != null) {
-					if((PhysicalUnit)parameter.Value == PhysicalUnit.SI_Units) {
+				if(family == Hardware.FamilyEnum.Accelerometer && parameter != null) {
+					if((PhysicalUnit)parameter.Value == PhysicalUnit.SI) {
 						unit = ModelUnits.UnitmPers2;
 					} else {
 						unit = ModelUnits.Unitg;
@@ -618,16 +618,16 @@ namespace PRIROLOR.BasicEnv.Application {
 			}
 
 			ChannelUsed currentChannel = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-			Hardware.TChannels theChannel = Hardware.TChannels.Chan1;
+			Hardware.TChannels theChannel = Hardware.TChannels.Ch1;
 
 			// Get valid channel used
 			switch (currentChannel) {
-				case ChannelUsed.Ch1:
-					theChannel = Hardware.TChannels.Chan1;
+				case ChannelUsed.Channel1:
+					theChannel = Hardware.TChannels.Ch1;
 					break;
 
-				case ChannelUsed.Ch2:
-					theChannel = Hardware.TChannels.Aux;
+				case ChannelUsed.Channel2:
+					theChannel = Hardware.TChannels.Ch2;
 					break;
 			}
 
@@ -712,28 +712,28 @@ namespace PRIROLOR.BasicEnv.Application {
 			IPersistentDataTransducerDatabase myDatabase = model.PersistentData.TransducerDatabase;
 
 			ChannelUsed channelUsed = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
-			Hardware.TChannels activeChannel = Hardware.TChannels.Chan1;
+			Hardware.TChannels activeChannel = Hardware.TChannels.Ch1;
 			// Starting with -1 means a channel other than Ch1 or Ch2 falls through to the rear
 			// socket below.
 			Hardware.InputEnum input = (Hardware.InputEnum) (-1);
 
 			// Get valid channel used
 			switch (channelUsed) {
-				case ChannelUsed.Ch1:
-					activeChannel = Hardware.TChannels.Chan1;
+				case ChannelUsed.Channel1:
+					activeChannel = Hardware.TChannels.Ch1;
 					input = (Hardware.InputEnum) model.SetupParameters["Input"].Value;
 					break;
 
-				case ChannelUsed.Ch2:
-					activeChannel = Hardware.TChannels.Aux;
-					input = (Hardware.InputEnum) model.SetupParameters["Input" + Model.ChannelName(Hardware.TChannels.Aux)].Value;
+				case ChannelUsed.Channel2:
+					activeChannel = Hardware.TChannels.Ch2;
+					input = (Hardware.InputEnum) model.SetupParameters["Input" + Model.ChannelName(Hardware.TChannels.Ch2)].Value;
 					break;
 			}
 
 			CalibrationHistoryEventArgs theArgs;
 			// Only Top_Socket selects the top socket transducer here, whereas Initialize treats
 			// every non-rear input as top socket.
-			if (input == Hardware.InputEnum.Top_Socket) {
+			if (input == Hardware.InputEnum.TopSocket) {
 				theArgs = new CalibrationHistoryEventArgs(myDatabase.GetTopSocketTransducer(activeChannel, UseProbe()));
 			} else {
 				theArgs = new CalibrationHistoryEventArgs(myDatabase.GetRearSocketTransducer(activeChannel, UseProbe()));

@@ -112,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			myStatusPanel.SetColumnText(model.Localization.GetString("GUI.CalibrationHistory.Date"), 0, 100, 15);
 			// The deviation column starts at x = 120 and fills the rest of the panel width,
 			// right-aligned under the dB values.
-			myStatusPanel.SetColumnText(model.Localization.GetString("GUI.CalibrationHistory.Deviation"), 1, 120, myStatusPanel.Width - 120, CppTextAlign.Right);
+			myStatusPanel.SetColumnText(model.Localization.GetString("GUI.CalibrationHistory.Deviation"), 1, 120, myStatusPanel.Width - 120, CppTextAlign.MiddleRight);
 
 			return base.Localize(lm, assembly, contextName, componentName);
 		}

@@ -51,16 +51,16 @@ namespace PRIROLOR.BasicEnv.Application {
 			// Models not listed in the switch get no help key.
 			if (type == "Standard") {
 				switch (model.InstrumentType) {
-					case InstrumentTypes.Investigator:
+					case InstrumentTypes.Type2250:
 						LocalHelp = "Help.CalibrationHistory";
 						break;
-					case InstrumentTypes.Instrument2270:
+					case InstrumentTypes.Type2270:
 						LocalHelp = "Help2270.CalibrationHistory";
 						break;
-					case InstrumentTypes.Light:
+					case InstrumentTypes.Type2250Light:
 						LocalHelp = "HelpLight.CalibrationHistory";
 						break;
-					case InstrumentTypes.MatronLight:
+					case InstrumentTypes.Type2250MatronLight:
 						LocalHelp = "HelpMatronLight.CalibrationHistory";
 						break;
 				}
@@ -146,24 +146,24 @@ namespace PRIROLOR.BasicEnv.Application {
 			// NotSet, so neither socket test below can match.
 			ChannelUsed tempChannelUsed = (ChannelUsed)(model.OutputParameters["CalibrationChannel"].Value);
 	
-			TChannels tempChannel = TChannels.Single;
-			InputEnum tempInput = InputEnum.NotSet;
+			TChannels tempChannel = TChannels.Ch1;
+			InputEnum tempInput = InputEnum.Unknown;
 
 			switch(tempChannelUsed) {
-				case ChannelUsed.Single:
-					tempChannel = TChannels.Single;
+				case ChannelUsed.Channel1:
+					tempChannel = TChannels.Ch1;
 					tempInput = (InputEnum)model.SetupParameters["Input"].Value;
 					break;
-				case ChannelUsed.Dual:
-					tempChannel = TChannels.Dual;
+				case ChannelUsed.BothChannels:
+					tempChannel = TChannels.Ch2;
 					tempInput = (InputEnum)model.SetupParameters["Input" + Model.ChannelName(tempChannel)].Value;
 					break;
 			}
 
 			// The sensor counts as connected only when it is the one in the socket that matches
 			// the selected input: the rear socket for X01 and the top socket for X00.
-			if ((myTransducer.Equals(myDatabase.GetRearSocketTransducer(tempChannel, UseProbe())) && tempInput == InputEnum.X01) ||
-				(myTransducer.Equals(myDatabase.GetTopSocketTransducer(tempChannel, UseProbe())) && tempInput == InputEnum.X00)) {
+			if ((myTransducer.Equals(myDatabase.GetRearSocketTransducer(tempChannel, UseProbe())) && tempInput == InputEnum.Direct) ||
+				(myTransducer.Equals(myDatabase.GetTopSocketTransducer(tempChannel, UseProbe())) && tempInput == InputEnum.TopSocket)) {
 				
 				myStatusPanel.InfoText = model.Localization.GetString("GUI.CalibrationHistory.ConnectedTo") + " " + model.SetupParameters["Input" + Model.ChannelName(tempChannel)].Text();
 			} else {
@@ -186,9 +186,9 @@ namespace PRIROLOR.BasicEnv.Application {
 						// The system QA types are dated by their phase calibration time, and all
 						// other types by their calibration time. The same rule applies to the Time
 						// leaf below.
-						if ((myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.SystemQAFreq)       ||
-							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.SystemQAFast)       ||
-							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.SystemQAFull)) {
+						if ((myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.Check)       ||
+							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.PhaseCheck)       ||
+							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.PhaseVerify)) {
 							node = form.PreferencesParameters.DateTimeFormat.Format(myTransducer.CalibrationHistory.Calibrations[i].PhaseCalibrationTimeZone, true);
 						} else {
 							node = form.PreferencesParameters.DateTimeFormat.Format(myTransducer.CalibrationHistory.Calibrations[i].CalibrationTimeZone, true);
@@ -203,9 +203,9 @@ namespace PRIROLOR.BasicEnv.Application {
 
 						myTreeView.SetNodeText(i, node, sensitivity + " dB");
 
-						if ((myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.SystemQAFreq)       ||
-							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.SystemQAFast)       ||
-							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.SystemQAFull)) {
+						if ((myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.Check)       ||
+							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.PhaseCheck)       ||
+							(myTransducer.CalibrationHistory.Calibrations[i].CalibrationType == PersistentDataCalibrationType.PhaseVerify)) {
 							myTreeView.AddLeaf(model.Localization.GetString("GUI.CalibrationHistory.Time"), form.PreferencesParameters.DateTimeFormat.Format(myTransducer.CalibrationHistory.Calibrations[i].PhaseCalibrationTimeZone, false), null);
 						} else {
 							myTreeView.AddLeaf(model.Localization.GetString("GUI.CalibrationHistory.Time"), form.PreferencesParameters.DateTimeFormat.Format(myTransducer.CalibrationHistory.Calibrations[i].CalibrationTimeZone, false), null);
@@ -219,22 +219,22 @@ namespace PRIROLOR.BasicEnv.Application {
 						// leaves them null, and UnitText would then be read from a null
 						// UnitOutput.
 						switch(myTransducer.SensitivityUnit) {
-							case SensitivityUnitEnum.StandardSI:
+							case SensitivityUnitEnum.V_Pa:
 								sensitivityParameter.UnitOutput = ModelUnits.UnitmVPerPa;
 								sensitivityParameter.Unit       = ModelUnits.UnitVPerPa;
 								break;
-							case SensitivityUnitEnum.g_SI:
+							case SensitivityUnitEnum.V_ms2:
 								sensitivityParameter.Unit = ModelUnits.UnitVPermPers2;
 								IParameter physicalParameter = model.SystemParameters["PhysicalUnit"];
 								// Acceleration sensitivity is shown per m/s² or per g, following
 								// the system's physical unit setting.
-								if ((PhysicalUnit)physicalParameter.Value == PhysicalUnit.m_per_s2) {
+								if ((PhysicalUnit)physicalParameter.Value == PhysicalUnit.SI) {
 									sensitivityParameter.UnitOutput = ModelUnits.UnitmVPermPers2;
 								} else {
 									sensitivityParameter.UnitOutput = ModelUnits.UnitmVPerg;
 								}
 								break;
-							case SensitivityUnitEnum.Vibration:
+							case SensitivityUnitEnum.V_V:
 								sensitivityParameter.UnitOutput = ModelUnits.UnitVPerV;
 								sensitivityParameter.Unit       = ModelUnits.UnitVPerV;
 								break;
@@ -367,10 +367,10 @@ namespace PRIROLOR.BasicEnv.Application {
 		private void PersistentData_Changed(PersistentDataObjectType objectType, object changedObject, object eventType, string oldFullPath, object userObject) {
 			switch(objectType) {
 
-				case PersistentDataObjectType.Measurement:
+				case PersistentDataObjectType.Relation:
 					// Only an Add event on a measurement rebuilds the list. ClearPage comes first
 					// so that handlers are not attached twice.
-					if ((PersistentDataCalibrationEventType)eventType == PersistentDataCalibrationEventType.Add) {
+					if ((PersistentDataCalibrationEventType)eventType == PersistentDataCalibrationEventType.Created) {
 						ClearPage();
 						InitializePage();
 					}

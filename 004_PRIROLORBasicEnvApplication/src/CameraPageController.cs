@@ -4,8 +4,6 @@ using System;
 using System.Xml;
 
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.Platform.Helpers;
-using PRIROLOR.Platform.Localization;
 using PRIROLOR.Platform.Utility;
 
 #endregion

@@ -19,12 +19,12 @@ namespace PRIROLOR.BasicEnv.Application
 			colorSchemes = new Hashtable ();
 			colorSchemesArray = new ColorSchemeDefinition[maxCount];
 
-			// Registration order sets the integer index used by this[int]; HBScreen is 0.
-			CreateColorSchemeDefinition (ColorScheme.HBScreen, baseFont);
-			CreateColorSchemeDefinition (ColorScheme.Alhambra2000, baseFont);
-			CreateColorSchemeDefinition (ColorScheme.Arcade35, baseFont);
-			CreateColorSchemeDefinition (ColorScheme.Kremvaere, baseFont);
-			CreateColorSchemeDefinition (ColorScheme.Annovi, baseFont);
+			// Registration order sets the integer index used by this[int]; Outdoor is 0.
+			CreateColorSchemeDefinition (ColorScheme.Outdoor, baseFont);
+			CreateColorSchemeDefinition (ColorScheme.Alhambra, baseFont);
+			CreateColorSchemeDefinition (ColorScheme.Arcade, baseFont);
+			CreateColorSchemeDefinition (ColorScheme.Night, baseFont);
+			CreateColorSchemeDefinition (ColorScheme.Indoor, baseFont);
 		}
 
 		void CreateColorSchemeDefinition (ColorScheme scheme, Font baseFont)
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// scheme fails. A name repeated in the shared set above would make Hashtable.Add
 			// throw.
 			switch (scheme) {
-			case ColorScheme.Alhambra2000:
+			case ColorScheme.Alhambra:
 				colors.Add ("AlhambraDarkDarkRed", Color.FromArgb (120, 0, 0));
 				colors.Add ("AlhambraDarkSand", Color.FromArgb (254, 230, 146));
 				colors.Add ("AlhambraVeryDarkSand", Color.FromArgb (254, 182, 10));
@@ -111,7 +111,7 @@ namespace PRIROLOR.BasicEnv.Application
 				colors.Add ("AlhambraYellow", Color.FromArgb (255, 255, 0));
 				colors.Add ("VeryDarkRed", Color.FromArgb (128, 0, 0));
 				break;
-			case ColorScheme.Arcade35:
+			case ColorScheme.Arcade:
 				colors.Add ("ArcadeRed", Color.FromArgb (255, 0, 0));
 				colors.Add ("ArcadeYellow", Color.FromArgb (255, 255, 0));
 				colors.Add ("ArcadeBlue", Color.FromArgb (0, 0, 255));
@@ -121,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application
 				colors.Add ("Orchid", Color.Orchid);
 				colors.Add ("LightGoldenrodYellow", Color.LightGoldenrodYellow);
 				break;
-			case ColorScheme.HBScreen:
+			case ColorScheme.Outdoor:
 				colors.Add ("LightGreen", Color.FromArgb (200, 238, 194));
 				colors.Add ("DarkGreen", Color.FromArgb (41, 59, 47));
 				colors.Add ("DarkDarkGreen", Color.FromArgb (31, 49, 37));
@@ -129,7 +129,7 @@ namespace PRIROLOR.BasicEnv.Application
 				colors.Add ("AverageGreen", Color.FromArgb (87, 168, 92));
 				colors.Add ("EverGreen", Color.FromArgb (50, 200, 50));
 				break;
-			case ColorScheme.Kremvaere:
+			case ColorScheme.Night:
 				colors.Add ("NightDarkBlue", Color.FromArgb (0, 0, 40));
 				colors.Add ("NotSoDarkBlue", Color.FromArgb (0, 0, 60));
 				colors.Add ("AverageBlue", Color.FromArgb (0, 0, 128));
@@ -137,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application
 				colors.Add ("LightGoldenrodYellow", Color.LightGoldenrodYellow);
 				colors.Add ("AverageGreen", Color.FromArgb (87, 168, 92));
 				break;
-			case ColorScheme.Annovi:
+			case ColorScheme.Indoor:
 				colors.Add ("DarkDarkGrey", Color.FromArgb (150, 150, 150));
 				colors.Add ("SuperDarkGrey", Color.FromArgb (100, 100, 100));
 				colors.Add ("LightGray", Color.LightGray);

@@ -479,7 +479,7 @@ namespace PRIROLOR.BasicEnv.Application
 	                	DebugPrint.Trace(exceptionString);
                         		MessageBoxClass messageBox = form.GetMessageBox(null);
                         		messageBox.ShowMessageBox(exceptionString,
-                        	                          PopUpButtons.OK,
+                        	                          PopUpButtons.Ok,
                         	                          PopUpSeverity.Error);
 					}
 				}

@@ -322,7 +322,7 @@ namespace PRIROLOR.BasicEnv.Application
 		    switch(eventArgs.Part)
 			{
 				case PRIROLOR.Platform.Utility.ParameterChange.Value:
-                case PRIROLOR.Platform.Utility.ParameterChange.BackupValue:
+                case PRIROLOR.Platform.Utility.ParameterChange.DefaultValue:
 					UpdateSelectedParameter(param, parameterName);
 					break;
 			}

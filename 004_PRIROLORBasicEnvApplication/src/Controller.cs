@@ -1385,9 +1385,9 @@ namespace PRIROLOR.BasicEnv.Application
                     if (parameter is IParameterDouble && parameter.Unit != null && IsAffixSupported(parameter.UnitOutput.UnitText))
                     {
                         UnitsPrefix size = new UnitsPrefix();
-                        affix = size.AppendUnit(double.Parse(parameter.Text(), numberFormatInfo), size.precision, FormatType.YN);
+                        affix = size.AppendUnit(double.Parse(parameter.Text(), numberFormatInfo), size.precision, FormatType.Eng);
                         unit = currentUnitText;
-                        paramValue = size.ValueToPrefixUnitsValue(double.Parse(parameter.Text(), numberFormatInfo), size.precision, FormatType.YN);
+                        paramValue = size.ValueToPrefixUnitsValue(double.Parse(parameter.Text(), numberFormatInfo), size.precision, FormatType.Eng);
                         return;
                     }
 
@@ -1552,7 +1552,7 @@ namespace PRIROLOR.BasicEnv.Application
                 form.PopupMessage.DisplayMessage(messageText, severity);
                 return form.PopupMessage;
             }
-            else if (buttons == PopUpButtons.OkCancelCheck || buttons == PopUpButtons.YesNoCheck)
+            else if (buttons == PopUpButtons.OkAndCancelCheckBox || buttons == PopUpButtons.OkAndCancelCheckBox)
             {
                 MessageBoxClass messageBox = (MessageBoxClass)form.GetChkMessageBox();
                 messageBox.ShowMessageBox(messageText, buttons, severity);
@@ -1573,7 +1573,7 @@ namespace PRIROLOR.BasicEnv.Application
                 form.PopupMessage.DisplayMessage(messageText, severity);
                 return form.PopupMessage;
             }
-            else if (buttons == PopUpButtons.OkCancelCheck || buttons == PopUpButtons.YesNoCheck)
+            else if (buttons == PopUpButtons.OkAndCancelCheckBox || buttons == PopUpButtons.OkAndCancelCheckBox)
             {
                 // Unlike the overload above, the check-box variants here also receive onAnswered
                 // and show checkBoxText.
@@ -1594,7 +1594,7 @@ namespace PRIROLOR.BasicEnv.Application
             // Always shows Yes/No buttons with warning severity; chkBoxes gives the check boxes to
             // show.
             MessageBoxClass messageBox = (MessageBoxClass)form.GetSetupMessageBox(onAnswered);
-            messageBox.ShowMessageBox(messageText, PopUpButtons.YesNo, PopUpSeverity.Warning, chkBoxes);
+            messageBox.ShowMessageBox(messageText, PopUpButtons.YesAndNo, PopUpSeverity.Warning, chkBoxes);
             return messageBox;
         }
 
@@ -2125,7 +2125,7 @@ namespace PRIROLOR.BasicEnv.Application
                 }
             }
 
-            if (model.InstrumentType != InstrumentTypes.None)
+            if (model.InstrumentType != InstrumentTypes.TypeUnknown)
             {
                 for (int i = 0; i < physIndex; i++)
                 {

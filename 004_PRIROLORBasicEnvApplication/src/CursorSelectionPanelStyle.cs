@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using Microsoft.CSharp;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.LanguageManager;
 
 namespace PRIROLOR.BasicEnv.Application
 {

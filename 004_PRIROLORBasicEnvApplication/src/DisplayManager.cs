@@ -58,12 +58,12 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public virtual void LoadTemplate(IPersistentDataTemplate template) 
         {
-			ModelPerformance.Start(ModelPerformanceType.LoadingTemplate);
+			ModelPerformance.Start(ModelPerformanceType.GUILoadTemplate);
 
 			mainView.ApplicationController.ChangeTemplate(template);
 	
 	
-			ModelPerformance.End(ModelPerformanceType.LoadingTemplate);
+			ModelPerformance.End(ModelPerformanceType.GUILoadTemplate);
 
 		}
 
@@ -80,7 +80,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// In desktop mode every query goes to a blocking Windows dialog, so the thread check,
 			// the check-box text and the Progress layout below apply only to the instrument
 			// display.
-			if (  (ModelMode)(this.model.SystemParameters["ModelMode"].Value) ==  ModelMode.DesktopApp  )
+			if (  (ModelMode)(this.model.SystemParameters["ModelMode"].Value) ==  ModelMode.NoMeasurement  )
 			{
 				ret = ShowWindowsMessageBox(text, buttons, severity);
 			}
@@ -98,12 +98,12 @@ namespace PRIROLOR.BasicEnv.Application
 					else
 					{
 						IDisplayMessage msgbox;
-						if (buttons==PopUpButtons.YesNoCheckBox || buttons==PopUpButtons.OkCheckBox)
+						if (buttons==PopUpButtons.OkAndCancelCheckBox || buttons==PopUpButtons.OkAndCheckBox)
 						{
 							msgbox=mainView.MainForm.GetChkMessageBox();
 							ret=msgbox.QueryMessage(text, buttons, severity, checkBoxText);
 						}
-						else if (buttons==PopUpButtons.Progress)
+						else if (buttons==PopUpButtons.None)
 						{
 							msgbox=mainView.MainForm.GetProcIndicatorMessageBox();
 							ret=msgbox.QueryMessage(text, buttons, severity);
@@ -217,7 +217,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			// In desktop mode the dialog is modal and nothing is handed back, so callers get null
 			// and must not expect to clear it later.
-			if (  (ModelMode)(this.model.SystemParameters["ModelMode"].Value) ==  ModelMode.DesktopApp  )
+			if (  (ModelMode)(this.model.SystemParameters["ModelMode"].Value) ==  ModelMode.NoMeasurement  )
 			{
 				ShowWindowsMessageBox( text, PopUpButtons.None, severity);
 			}
@@ -232,7 +232,7 @@ namespace PRIROLOR.BasicEnv.Application
 	
 		public virtual IDisplayMessage ShowMessage(string text, PopUpSeverity severity, int seconds) 
 		{
-			if (  (ModelMode)(this.model.SystemParameters["ModelMode"].Value) ==  ModelMode.DesktopApp  )
+			if (  (ModelMode)(this.model.SystemParameters["ModelMode"].Value) ==  ModelMode.NoMeasurement  )
 			{
 				ShowWindowsMessageBox( text, PopUpButtons.None, severity);
 			}
@@ -436,16 +436,16 @@ namespace PRIROLOR.BasicEnv.Application
 			MessageBoxButtons msgBoxB = MessageBoxButtons.OK;
 			switch(buttons)
 			{
-				case PopUpButtons.OkCancel :
+				case PopUpButtons.OkAndCancel :
 				msgBoxB=MessageBoxButtons.OKCancel;
 				break;
-				case PopUpButtons.YesNo:
+				case PopUpButtons.YesAndNo:
 				msgBoxB=MessageBoxButtons.YesNo;
 				break;
 				case PopUpButtons.Ok:
 				msgBoxB=MessageBoxButtons.OK;
 				break;
-				case PopUpButtons.Progress:
+				case PopUpButtons.None:
 				// Windows has no progress dialog, so a Progress query shows a plain OK box.
 				msgBoxB=MessageBoxButtons.OK; // not supported by windows...
 				break;

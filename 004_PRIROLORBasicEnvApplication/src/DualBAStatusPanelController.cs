@@ -1,10 +1,8 @@
 using System;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Parameters;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
-using PRIROLOR.Frontend2270Wrapper;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 using PRIROLOR.BasicEnv.Calculations;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -74,7 +72,7 @@ namespace PRIROLOR.BasicEnv.Application
 						UpdateValue("T20RoomAverageStatus");
 						UpdateValue("T30RoomAverageStatus");
 						break;
-					case BACalculation.SuppFunc.D2:
+					case BACalculation.SuppFunc.L1andL2:
 						UpdateValue("L1RoomAverageStatus");
 						UpdateValue("L2RoomAverageStatus");
 						break;
@@ -93,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Application
 							// An undefined average clears the stored status and shows an empty
 							// face rather than a pass or fail.
 							projStatus = 0;
-							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Empty, false);
+							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
 						}
 						else
 						{
@@ -109,7 +107,7 @@ namespace PRIROLOR.BasicEnv.Application
 						if(par.Undefined)
 						{
 							projStatus = 0;
-							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Empty, false);
+							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
 						}
 						else
 						{
@@ -118,7 +116,7 @@ namespace PRIROLOR.BasicEnv.Application
 							// In D2 both channel averages count, so the two status words are
 							// OR-combined and a fault flag on either channel shows on the single
 							// face.
-							if(BACalculation.SuppFunc.D2 == (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value)
+							if(BACalculation.SuppFunc.L1andL2 == (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value)
 							{
 								projStatus |= TotalStatus(GetParameter("L2RoomAverageStatus"));
 							}
@@ -134,13 +132,13 @@ namespace PRIROLOR.BasicEnv.Application
 						if(par.Undefined)
 						{
 							projStatus = 0;
-							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Empty, false);
+							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
 						}
 						else
 						{
 							projStatus = TotalStatus(par);
 
-							if(BACalculation.SuppFunc.D2 == (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value)
+							if(BACalculation.SuppFunc.L1andL2 == (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value)
 							{
 								projStatus |= TotalStatus(GetParameter("L1RoomAverageStatus"));
 							}
@@ -163,13 +161,13 @@ namespace PRIROLOR.BasicEnv.Application
 						if(par1.Undefined)
 						{
 							relStatus = 0;
-							statusPanel.RelationSmiley.SetSmiley(StatusCategory.Empty, false);
+							statusPanel.RelationSmiley.SetSmiley(StatusCategory.none, false);
 						}
 						else
 						{
 							relStatus = TotalStatus(par1);
 
-							if(BACalculation.SuppFunc.D2 == (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value)
+							if(BACalculation.SuppFunc.L1andL2 == (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value)
 							{
 								// In D2 the second channel's Leq status is OR-combined in, as for
 								// the room averages.
@@ -212,7 +210,7 @@ namespace PRIROLOR.BasicEnv.Application
                             if(par2.Undefined || Function != "T2")
                             {
                                 relStatus = 0;
-                                statusPanel.RelationSmiley.SetSmiley(StatusCategory.Empty, false);
+                                statusPanel.RelationSmiley.SetSmiley(StatusCategory.none, false);
                             }
                             else
                             {
@@ -237,7 +235,7 @@ namespace PRIROLOR.BasicEnv.Application
 						if(par3.Undefined)
 						{
 							projStatus = 0;
-							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Empty, false);
+							statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
 						}
 						else
 						{
@@ -277,9 +275,9 @@ namespace PRIROLOR.BasicEnv.Application
 			DisconnectEH();
 
 			relStatus	= 0;
-			statusPanel.RelationSmiley.SetSmiley(StatusCategory.Empty, false);
+			statusPanel.RelationSmiley.SetSmiley(StatusCategory.none, false);
 			projStatus	= 0;
-			statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Empty, false);
+			statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
 
 			// Removing before adding keeps exactly one generator handler however often the panel
 			// is activated.
@@ -306,8 +304,8 @@ namespace PRIROLOR.BasicEnv.Application
 			parameterNames[5] = "ProjectName";	
 			parameterNames[6] = "Job";
 			parameterNames[7] = "FeedBack";
-			parameterNames[8] = "TransducerIcon" + Model.ChannelName(Hardware.TChannels.Channel1);
-			parameterNames[9] = "TransducerIcon" + Model.ChannelName(Hardware.TChannels.Channel2);
+			parameterNames[8] = "TransducerIcon" + Model.ChannelName(Hardware.TChannels.Ch1);
+			parameterNames[9] = "TransducerIcon" + Model.ChannelName(Hardware.TChannels.Ch2);
 			parameterNames[10] = "CalibrationState";
 			parameterNames[11] = "IsCalibrated";
 			parameterNames[12] = "Device";
@@ -315,8 +313,8 @@ namespace PRIROLOR.BasicEnv.Application
 			parameterNames[14] = "TransducerId";
 			parameterNames[15] = "AuxOutput";
 			parameterNames[16] = "BAFunction";
-			parameterNames[17] = "Input" + Model.ChannelName(Hardware.TChannels.Channel2);
-			parameterNames[18] = "TransducerId" + Model.ChannelName(Hardware.TChannels.Channel2);
+			parameterNames[17] = "Input" + Model.ChannelName(Hardware.TChannels.Ch2);
+			parameterNames[18] = "TransducerId" + Model.ChannelName(Hardware.TChannels.Ch2);
 			parameterNames[19] = "ChannelUsed";
 			parameterNames[20] = "NoiseGenerator";
 			parameterNames[21] = "RelationSelectorL1";
@@ -328,7 +326,7 @@ namespace PRIROLOR.BasicEnv.Application
 			parameterNames[27] = "T30Status";			
 			parameterNames[28] = "T20RoomAverageStatus";
 			parameterNames[29] = "T30RoomAverageStatus";
-			parameterNames[30] = "IsCalibrated" + Model.ChannelName(Hardware.TChannels.Channel2);
+			parameterNames[30] = "IsCalibrated" + Model.ChannelName(Hardware.TChannels.Ch2);
 			parameterNames[31] = "MomentaryOverloadDualCh";
 			parameterNames[32] = "MomentaryUnderrangeDualCh";
 			parameterNames[33] = "B2RoomAverageStatus";
@@ -340,7 +338,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// Handlers are reattached and parameters reconnected only after all names are set, so
 			// lookups by name resolve against the new table.
 			ConnectEH();
-			applicationController.ReConnect(true);
+			applicationController.ReConnect(2);
 		}
 
 		public override void ConnectEH()

@@ -222,8 +222,8 @@ namespace PRIROLOR.BasicEnv.Application
             parameterNames[(int)ChNames.Family] = "TransducerFamily";
             // The Channel2 variants are watched as well, so a change of transducer on the second
             // channel also refreshes the scaling.
-            parameterNames[(int)ChNames.ChannelMicType] = "MicrophoneType" + Model.ChannelName(TChannels.CHANNEL2);
-            parameterNames[(int)ChNames.ChannelFamily] = "TransducerFamily" + Model.ChannelName(TChannels.CHANNEL2);
+            parameterNames[(int)ChNames.ChannelMicType] = "MicrophoneType" + Model.ChannelName(TChannels.Ch2);
+            parameterNames[(int)ChNames.ChannelFamily] = "TransducerFamily" + Model.ChannelName(TChannels.Ch2);
             parameterNames[(int)ChNames.ChannelUsed] = "ChannelUsed";
             base.Connect();
         }
@@ -388,7 +388,7 @@ namespace PRIROLOR.BasicEnv.Application
             // replaces any stale reading.
             if ((param == null) && (index != (int)ChNames.Ch1Cursor) && (index != (int)ChNames.Ch2Cursor))
                 return;
-            ChannelUsed channel = ChannelUsed.ChannelNone;
+            ChannelUsed channel = ChannelUsed.Channel1;
             PhysicalUnit unit;
             try
             {
@@ -438,7 +438,7 @@ namespace PRIROLOR.BasicEnv.Application
                                 // In absolute display the value text is parsed back with
                                 // numberFormatInfo and formatted with a unit prefix.
                                 string temp = unitsPrefix.ValueToPrefixUnitsCursorValue(double.Parse(param.Text(), numberFormatInfo), unitsPrefix.precision,
-                                    FormatType.CURSOR, NoOfDecimals);
+                                    FormatType.Eng, NoOfDecimals);
                                 graph.Ch1ValueText = temp;
                             }
                         }
@@ -457,7 +457,7 @@ namespace PRIROLOR.BasicEnv.Application
                             {
                                 UnitsPrefix unitsPrefix = new UnitsPrefix();
                                 string temp = unitsPrefix.ValueToPrefixUnitsCursorValue(double.Parse(param.Text(), numberFormatInfo), unitsPrefix.precision,
-                                    FormatType.CURSOR, NoOfDecimals);
+                                    FormatType.Eng, NoOfDecimals);
                                 graph.Ch2ValueText = temp;
                             }
                         }
@@ -497,24 +497,24 @@ namespace PRIROLOR.BasicEnv.Application
                             switch (channel)
                             {
                                 case ChannelUsed.Channel1:
-                                    if (model.GetCurrentTransducer(TChannels.CHANNEL1).Family == FamilyEnum.Acoustic)
+                                    if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Microphone)
                                         selectedIsAcoustic = true;
                                     break;
                                 case ChannelUsed.Channel2:
-                                    if (model.GetCurrentTransducer(TChannels.CHANNEL2).Family == FamilyEnum.Acoustic)
+                                    if (model.GetCurrentTransducer(TChannels.Ch2).Family == Hardware.FamilyEnum.Microphone)
                                         selectedIsAcoustic = true;
                                     break;
-                                case ChannelUsed.Dual:
-                                    if (model.GetCurrentTransducer(TChannels.CHANNEL1).Family == FamilyEnum.Acoustic)
+                                case ChannelUsed.BothChannels:
+                                    if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Microphone)
                                         selectedIsAcoustic = true;
-                                    if (model.GetCurrentTransducer(TChannels.CHANNEL2).Family == FamilyEnum.Acoustic)
+                                    if (model.GetCurrentTransducer(TChannels.Ch2).Family == Hardware.FamilyEnum.Microphone)
                                         selectedIsAcoustic = true;
                                     break;
                             }
                             if (selectedIsAcoustic)
                             {
                                 unit = (PhysicalUnit)param.Value;
-                                if (unit == PhysicalUnit.DBG)
+                                if (unit == PhysicalUnit.USUK)
                                     graph.IsSI = false;
                             }
                         }
@@ -542,17 +542,17 @@ namespace PRIROLOR.BasicEnv.Application
                             switch (channel)
                             {
                                 case ChannelUsed.Channel1: 
-                                    if (model.GetCurrentTransducer(TChannels.CHANNEL1).Family == FamilyEnum.Accelerometer)
+                                    if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Accelerometer)
                                         selectedIsAcoustic = true;
                                     break;
                                 case ChannelUsed.Channel2:
-                                    if (model.GetCurrentTransducer(TChannels.CHANNEL2).Family == FamilyEnum.Accelerometer)
+                                    if (model.GetCurrentTransducer(TChannels.Ch2).Family == Hardware.FamilyEnum.Accelerometer)
                                         selectedIsAcoustic = true;
                                     break;
-                                case ChannelUsed.Dual:
-                                    if (model.GetCurrentTransducer(TChannels.CHANNEL1).Family == FamilyEnum.Accelerometer)
+                                case ChannelUsed.BothChannels:
+                                    if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Accelerometer)
                                         selectedIsAcoustic = true;
-                                    if(model.GetCurrentTransducer(TChannels.CHANNEL2).Family==FamilyEnum.Accelerometer)
+                                    if(model.GetCurrentTransducer(TChannels.Ch2).Family==Hardware.FamilyEnum.Accelerometer)
                                         selectedIsAcoustic = true; 
                                    break;
                             }

@@ -5,12 +5,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.CompositeControls;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.TriggerCountDownControls;
-using PRIROLOR.BasicEnv.LightColoringScaleCppControls;
-using PRIROLOR.BasicEnv.DataBaseExplorationControls;
-using PRIROLOR.BasicEnv.Measurements;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions;
@@ -222,22 +217,22 @@ namespace PRIROLOR.BasicEnv.Application
             // Instrument types not listed here leave both start image IDs null.
             switch (model.InstrumentType)
             {
-                case InstrumentTypes.QPRO:
+                case InstrumentTypes.Type2270:
                     startUpImage1 = "STARTUP_12270";
                     startUpImage2 = "STARTUP_22270";
                     break;
-                case InstrumentTypes.QProIOR:
-                case InstrumentTypes.QOR:                   
+                case InstrumentTypes.Type2250:
+                case InstrumentTypes.TypeUnknown:                   
                     startUpImage1 = "STARTUP_1";
                     startUpImage2 = "STARTUP_2";                    
                     break;
 
-                case InstrumentTypes.QLightPRO:
+                case InstrumentTypes.Type2250Light:
                     startUpImage1 = "STARTUP_1LIGHT";
                     startUpImage2 = "STARTUP_2LIGHT";
                     break;
 
-                case InstrumentTypes.QMicroPRO:
+                case InstrumentTypes.Type2250MatronLight:
                     startUpImage1 = "STARTUP_1_M";
                     startUpImage2 = "STARTUP_2_M";
                     break;
@@ -598,6 +593,23 @@ namespace PRIROLOR.BasicEnv.Application
 		}
    
 		internal PRIROLOR.Platform.Presentation.Capture capture;
+
+		/// <summary>
+		/// Prints the screen taken by the last Capture on the default printer.
+		/// </summary>
+		public void PrintScreen()
+		{
+			if (capture == null || capture.Image == null)
+				return;
+			using (System.Drawing.Printing.PrintDocument document = new System.Drawing.Printing.PrintDocument())
+			{
+				document.PrintPage += delegate(object sender, System.Drawing.Printing.PrintPageEventArgs e)
+				{
+					e.Graphics.DrawImage(capture.Image, e.MarginBounds.Location);
+				};
+				document.Print();
+			}
+		}
         private void Log(string s)
         {
             PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(System.Environment.TickCount.ToString() + " " + s + "\r\n");
@@ -698,7 +710,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // consumed and is not passed on as a normal key.
                 if (userLocksOnly)
                 {
-                    this.ShowPopupMessage("GUI.General.UIUnLocked", PopUpSeverity.Highest, 2);
+                    this.ShowPopupMessage("GUI.General.UIUnLocked", PopUpSeverity.Error, 2);
                     return;
                 }                
             }
@@ -934,10 +946,10 @@ namespace PRIROLOR.BasicEnv.Application
                         IParameter measStateParam = model.OutputParameters ["MeasState"];
                         IParameter ciccheckParam  = model.SetupParameters["CICCheck"];
                         // Check for Cal bit
-                        if (measStateParam != null && States.MEASSTATE == (States)measStateParam.Value && 
-                            ciccheckParam != null && OffOn.ONBUTTON == (OffOn)ciccheckParam.Value)                        
+                        if (measStateParam != null && States.Stopped == (States)measStateParam.Value && 
+                            ciccheckParam != null && OffOn.on == (OffOn)ciccheckParam.Value)                        
                         {
-                            dispatcher.PutCommand("StartCICCalibration", CICType.UseDynamicContent, false);
+                            dispatcher.PutCommand("StartCICCalibration", CICType.ManualCIC, false);
                         }
                         // End Check for Cal bit
                         else if (this.SaveKeyPressed != null)
@@ -972,15 +984,15 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         switch (model.InstrumentType)
                         {
-                            case InstrumentTypes.QPRO:
-                            case InstrumentTypes.QProIOR:
-                            case InstrumentTypes.QOR:
+                            case InstrumentTypes.Type2270:
+                            case InstrumentTypes.Type2250:
+                            case InstrumentTypes.TypeUnknown:
                             // Start Voice Annotation  (Normal sound record in sound sub menu)
                             StartSoundAnnotation();
                             break;
 						
-                            case InstrumentTypes.QLightPRO:
-                            case InstrumentTypes.QMicroPRO:
+                            case InstrumentTypes.Type2250Light:
+                            case InstrumentTypes.Type2250MatronLight:
                             dispatcher.PutCommand("LightEvent", (string)null, false, true);
                             break;
 
@@ -1056,14 +1068,14 @@ namespace PRIROLOR.BasicEnv.Application
             }
             if (this.SoundAnnotationsContainer == null)
             {
-                this.ShowPopupMessage("GUI.NoProject", PopUpSeverity.Highest, 2);
+                this.ShowPopupMessage("GUI.NoProject", PopUpSeverity.Error, 2);
                 return;
             }
 
             // Refuses to start when the container has less than the reserved minimum free.
             if (this.SoundAnnotationsContainer.AvailableSpace < this.model.PersistentData.MinFreeDeviceSpace)
             {
-                this.ShowPopupMessage("GUI.DiskFull", PopUpSeverity.Highest, 2);
+                this.ShowPopupMessage("GUI.DiskFull", PopUpSeverity.Error, 2);
                 return;
             }
             
@@ -1119,7 +1131,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.StopRecording();
                 string msg = string.Format("Could not start voice/sound recording{0}", extraInfo != null ? "\n"+ extraInfo : "");
                 DebugPrint.Trace(msg);
-                this.PopupMessage.ShowMessageBox(msg, PopUpButtons.Ok, PopUpSeverity.Critical);
+                this.PopupMessage.ShowMessageBox(msg, PopUpButtons.Ok, PopUpSeverity.Error);
             }
 		}
 
@@ -1171,7 +1183,7 @@ namespace PRIROLOR.BasicEnv.Application
 						myTimer = null;
 					}
 					this.StopRecording();
-                    this.ShowPopupMessage("GUI.DiskFull", PopUpSeverity.Critical, 5);
+                    this.ShowPopupMessage("GUI.DiskFull", PopUpSeverity.Error, 5);
 				}
                 else if (RemainingTimeChanged != null)
                 {
@@ -1187,7 +1199,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             if (this.maxLockType == UserInterfaceLockType.User)
             {
-                this.ShowPopupMessage("GUI.General.UnlockUI", PopUpSeverity.Highest, 5);
+                this.ShowPopupMessage("GUI.General.UnlockUI", PopUpSeverity.Error, 5);
             }
         }
 

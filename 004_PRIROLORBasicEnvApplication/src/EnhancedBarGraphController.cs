@@ -282,7 +282,7 @@ namespace PRIROLOR.BasicEnv.Application
 							// that no change event reaches a disposed panel. Afterwards graph is
 							// null, and the members that forward to it must not be called.
 							Disconnect();
-							parent.CppControls.Remove(graph);
+							((Presentation.CppControl)parent).CppControls.Remove(graph);
 							graph.Dispose();
 							graph = null;
 						}
@@ -360,7 +360,7 @@ namespace PRIROLOR.BasicEnv.Application
                         // Values without a unit, or on a log axis, are passed through raw.
                         // Otherwise they are converted from the parameter's unit to its output
                         // unit.
-                        if (parameter.UnitOutput.UnitText.Equals(Unit.NoUnit.ToString()) || this.IsXAxisLog)
+                        if (parameter.UnitOutput.UnitText.Equals(string.Empty) || this.IsXAxisLog)
                         {
 						    graph.ValueDouble = parameter.ValueDouble;
                         }
@@ -386,7 +386,7 @@ namespace PRIROLOR.BasicEnv.Application
                                     // cannot be parsed ends up in the catch below.
                                     String strBarGraphValue = prefix.ValueToPrefixUnitsCursorValue
                                                                         (Double.Parse(parameter.Text(), this.numberFormatInfo), prefix.precision,
-                                                                            Presentation.FormatType.FormatScalar, NoOfDecimals);
+                                                                            Presentation.FormatType.Eng, NoOfDecimals);
                                     graph.ValueText = strBarGraphValue;
 								}
 						}

@@ -7,9 +7,7 @@ using System.Xml;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Result;
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.DataFormat;
 
 namespace PRIROLOR.BasicEnv.Application
 {	
@@ -429,7 +427,7 @@ namespace PRIROLOR.BasicEnv.Application
 			value = ConvertDBValues(value);
 			// The value is reduced to its unit-prefix mantissa, so the step search compares
 			// against 1–500 regardless of magnitude.
-			double temp = (float)unitsPrefix.ValueToPrefixUnitsValue(value, unitsPrefix.precision,FormatType.Decimal);
+			double temp = (float)unitsPrefix.ValueToPrefixUnitsValue(value, unitsPrefix.precision,FormatType.Eng);
 			while (value < yEnggRanges[rangeIndex])
 			{
 				++rangeIndex;
@@ -599,7 +597,7 @@ namespace PRIROLOR.BasicEnv.Application
 								UnitsPrefix unitsPrefix = new UnitsPrefix();
 
 								string res=unitsPrefix.ValueToPrefixUnitsCursorValue(
-									double.Parse(parameter.Text(), numberFormatInfo),unitsPrefix.precision,FormatType.Decimal,NoOfDecimals);
+									double.Parse(parameter.Text(), numberFormatInfo),unitsPrefix.precision,FormatType.Eng,NoOfDecimals);
 								theBarGraph.ValueText = res;
 							}
 							else
@@ -735,14 +733,14 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			switch (tFamily)
 			{
-				case FamilyEnum.Direct:
+				case FamilyEnum.Unknown:
 					
 					directTransducerDataAvailable = true;
 
 					break;
 
 				
-				case FamilyEnum.AX:				
+				case FamilyEnum.Auxiliary:				
 					
 					transducerDataAvailable = true;
 					
@@ -787,7 +785,7 @@ namespace PRIROLOR.BasicEnv.Application
 					else if(transducerDataAvailable)
 					{
 						if((PhysicalUnit)model.SetupParameters["PhysicalUnit"].Value ==
-							PhysicalUnit.Velocity)
+							PhysicalUnit.USUK)
 						{ 
 							if((SpectrumDisplay)model.SetupParameters["SpectrumDisplay"].Value ==
 								SpectrumDisplay.Acceleration)
@@ -863,7 +861,7 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					// A default (non-selected) parameter with engineering units switches to
 					// absolute display even though AbsoluteDisplay was just cleared.
-					if (loadDefaultBarGraphSettings && (YaxisDisplay)parameters[OverallParameterGroup.YaxisDisplay].Value == YaxisDisplay.EngineeringUnits)
+					if (loadDefaultBarGraphSettings && (YaxisDisplay)parameters[OverallParameterGroup.YaxisDisplay].Value == YaxisDisplay.Engineering)
 					{
 						ApplySettingsForLAFInEngg();
 						theBarGraph.Redraw();
@@ -929,7 +927,7 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			switch (tFamily)
 			{
-				case FamilyEnum.Undefined:
+				case FamilyEnum.Unknown:
 					
 					model.SetupParameters["IsXLViewAxisLinear"].SetValue(XLViewAxisType.Linear);
 					theBarGraph.IsXAxisLog = false;
@@ -937,8 +935,7 @@ namespace PRIROLOR.BasicEnv.Application
 					break;
 
 				
-				case FamilyEnum.AX:				
-				case FamilyEnum.Direct:
+				case FamilyEnum.Auxiliary:				
 
 					//For garded mode in FFTOverall UI
 					if(!theBarGraph.AbsoluteDisplay)
@@ -983,7 +980,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// Resetting conditions
 				theBarGraph.vibrationUnitConversionScaled.SpectrumDisplayType = spectrumDisplay;
 			}
-			else if((PhysicalUnit)model.SetupParameters["PhysicalUnit"].Value == PhysicalUnit.Velocity)
+			else if((PhysicalUnit)model.SetupParameters["PhysicalUnit"].Value == PhysicalUnit.USUK)
 			{
 				theBarGraph.RangeIndex = 6;
 				theBarGraph.ValueIndex = 6;
@@ -1014,66 +1011,66 @@ namespace PRIROLOR.BasicEnv.Application
 			ChannelUsed channelUsed = 
 				(ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
 
-			FamilyEnum tFamily = FamilyEnum.Undefined;
+			FamilyEnum tFamily = FamilyEnum.Unknown;
 
 			
 
 			this.theBarGraph.AbsoluteDisplay =
 				(YaxisDisplay)(parameters[OverallParameterGroup.YaxisDisplay].Value) ==
-				YaxisDisplay.EngineeringUnits ? true : false;
+				YaxisDisplay.Engineering ? true : false;
 
 			switch (channelUsed)
 			{
-				case ChannelUsed.A:
+				case ChannelUsed.Channel1:
 
-					if (model.GetCurrentTransducer( TChannels.A ).Family == FamilyEnum.Undefined)
+					if (model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Unknown)
 					{
-						tFamily = FamilyEnum.Undefined;
+						tFamily = FamilyEnum.Unknown;
 					}
-					if (model.GetCurrentTransducer( TChannels.A ).Family == FamilyEnum.AX )
+					if (model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary )
 					{
-						tFamily = FamilyEnum.AX;
+						tFamily = FamilyEnum.Auxiliary;
 					}
-					if (model.GetCurrentTransducer( TChannels.A ).Family == FamilyEnum.Direct)
+					if (model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary)
 					{
-						tFamily = FamilyEnum.Direct;
+						tFamily = FamilyEnum.Auxiliary;
 					}
 
 
 					break;
 
-				case ChannelUsed.B:
+				case ChannelUsed.Channel2:
 					
-					if(model.GetCurrentTransducer( TChannels.B ).Family == FamilyEnum.Undefined)
+					if(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Unknown)
 					{
-						tFamily = FamilyEnum.Undefined;
+						tFamily = FamilyEnum.Unknown;
 					}
-					if(model.GetCurrentTransducer( TChannels.B ).Family == FamilyEnum.AX)
+					if(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary)
 					{
-						tFamily = FamilyEnum.AX;
+						tFamily = FamilyEnum.Auxiliary;
 					}
-					if(model.GetCurrentTransducer( TChannels.B ).Family == FamilyEnum.Direct )
+					if(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary )
 					{
-						tFamily = FamilyEnum.Direct;
+						tFamily = FamilyEnum.Auxiliary;
 					}
 					break;
 
-				case ChannelUsed.AB:
+				case ChannelUsed.BothChannels:
 
-					if ((model.GetCurrentTransducer( TChannels.A ).Family == FamilyEnum.Undefined) || 
-						(model.GetCurrentTransducer( TChannels.B ).Family == FamilyEnum.Undefined))
+					if ((model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Unknown) || 
+						(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Unknown))
 					{
-						tFamily = FamilyEnum.Undefined;
+						tFamily = FamilyEnum.Unknown;
 					}
-					if ((model.GetCurrentTransducer( TChannels.A ).Family == FamilyEnum.AX) || 
-						(model.GetCurrentTransducer( TChannels.B ).Family == FamilyEnum.AX))
+					if ((model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary) || 
+						(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary))
 					{
-						tFamily = FamilyEnum.AX;
+						tFamily = FamilyEnum.Auxiliary;
 					}
-					if ((model.GetCurrentTransducer( TChannels.A ).Family == FamilyEnum.Direct) || 
-						(model.GetCurrentTransducer( TChannels.B ).Family == FamilyEnum.Direct))
+					if ((model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary) || 
+						(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary))
 					{
-						tFamily = FamilyEnum.Direct;
+						tFamily = FamilyEnum.Auxiliary;
 					}
 					break;
 			}
@@ -1164,7 +1161,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// ToleranceValue for this channel are Off. Otherwise double.MinValue is set so the
 				// bar graph hides the marker.
 				if((ToleranceCheck)model.SetupParameters["ToleranceCheck"+tempIndex].Value == ToleranceCheck.Off &&
-					(ToleranceValue)model.SetupParameters["ToleranceValue"+tempIndex].Value == ToleranceValue.Off)
+					(ToleranceValue)model.SetupParameters["ToleranceValue"+tempIndex].Value == ToleranceValue.Peak)
 				{
 					IParameter parameter = 
 						parameters[OverallParameterGroup.MaxDeltaSumParameter];
@@ -1201,7 +1198,7 @@ namespace PRIROLOR.BasicEnv.Application
 					Int16.Parse(parameters[OverallParameterGroup.BarGraphParameter].Name.ToString().Substring(9));
 
 				if((ToleranceCheck)model.SetupParameters["ToleranceCheck"+tempIndex].Value == ToleranceCheck.Off &&
-					(ToleranceValue)model.SetupParameters["ToleranceValue"+tempIndex].Value == ToleranceValue.Off)
+					(ToleranceValue)model.SetupParameters["ToleranceValue"+tempIndex].Value == ToleranceValue.Peak)
 				{
 					IParameter parameter = 
 						model.SetupParameters["ToleranceWindowUpperLimit"+tempIndex];
@@ -1239,7 +1236,7 @@ namespace PRIROLOR.BasicEnv.Application
 					Int16.Parse(parameters[OverallParameterGroup.BarGraphParameter].Name.ToString().Substring(9));
 				
 				if((ToleranceCheck)model.SetupParameters["ToleranceCheck"+tempIndex].Value == ToleranceCheck.Off &&
-					(ToleranceValue)model.SetupParameters["ToleranceValue"+tempIndex].Value == ToleranceValue.Off)
+					(ToleranceValue)model.SetupParameters["ToleranceValue"+tempIndex].Value == ToleranceValue.Peak)
 				{
 					IParameter parameter = 
 						model.SetupParameters["ToleranceWindowLowerLimit"+tempIndex];
@@ -1300,11 +1297,11 @@ namespace PRIROLOR.BasicEnv.Application
 			FamilyEnum tFamily = GetTransducerFamily();
 			
 			// No axis menu is shown for a direct transducer with default settings.
-			if(tFamily == FamilyEnum.Direct && loadDefaultBarGraphSettings)
+			if(tFamily == FamilyEnum.Auxiliary && loadDefaultBarGraphSettings)
 				return;
 			// If YaxisDisplay is EngineeringUnits then only show the drop
 			// down list
-			if(YaxisDisplay.EngineeringUnits == (YaxisDisplay)yAxisDisplay.Value)
+			if(YaxisDisplay.Engineering == (YaxisDisplay)yAxisDisplay.Value)
 			{
 				// To fit the LinearLog drop down list into Barographpanel window
 				Point barGraphPoint = new Point(((MouseEventArgs)e).X-10 , ((CppControl)sender).GlobalLocation.Y);

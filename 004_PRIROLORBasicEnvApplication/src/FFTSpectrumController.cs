@@ -353,14 +353,14 @@ namespace PRIROLOR.BasicEnv.Application
 					// ShowGroupsForLimitExceedenceSpectrum sizes its list by this count, so both
 					// loops must use the same test.
 					numberOfWindowsInDD = 0;
-					if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.AverageTypeExponential)
+					if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
 					{
 						for (short i = 0; i < _MAX_WINDOWS; i++)
 						{
 							toleranceCheck = (ToleranceCheck)model.SetupParameters["ToleranceCheck"+ (i+1)].Value;
 							toleranceType = (ToleranceValue)model.SetupParameters["ToleranceValue"+ (i+1)].Value;
-							if((toleranceCheck == ToleranceCheck.ToleranceCheckOff)
-								&& (toleranceType == ToleranceValue.ToleranceValueSum))
+							if((toleranceCheck == ToleranceCheck.Off)
+								&& (toleranceType == ToleranceValue.Sum))
 							{
 								isAverageTypeExponential = true;
 								numberOfWindowsInDD++;
@@ -453,8 +453,8 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					toleranceCheck = (ToleranceCheck)model.SetupParameters["ToleranceCheck"+ (i+1)].Value;
 					toleranceType = (ToleranceValue)model.SetupParameters["ToleranceValue"+ (i+1)].Value;
-					if((toleranceCheck == ToleranceCheck.ToleranceCheckOff)
-						&& (toleranceType == ToleranceValue.ToleranceValueSum))
+					if((toleranceCheck == ToleranceCheck.Off)
+						&& (toleranceType == ToleranceValue.Sum))
 					{
 						parameterNameStrings[j] = (string)model.SetupParameters["ToleranceCaption"+ (i+1)].Value +
 							model.Localization.GetString("GUI.FFTSpectrum.Graph.TWMAX");
@@ -586,12 +586,12 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				alignMessageDisplayed = true;
 				string xducer = "";
-				ConstantBandwidthAxisDescriptor fftDescriptor = (ConstantBandwidthAxisDescriptor) GetParameter("Proc_FFT").Descriptors[DescriptorIndex.Domain];
+				ConstantBandwidthAxisDescriptor fftDescriptor = (ConstantBandwidthAxisDescriptor) GetParameter("Proc_FFT").Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 				ConstantBandwidthAxisDescriptor mainParamDescriptor;
 
 				xducer = fftDescriptor.Transducer;
 			
-				mainParamDescriptor = (ConstantBandwidthAxisDescriptor) MainParameter.Descriptors[DescriptorIndex.Domain];
+				mainParamDescriptor = (ConstantBandwidthAxisDescriptor) MainParameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 				
 				if (mainParamDescriptor != null)
 				{
@@ -599,8 +599,8 @@ namespace PRIROLOR.BasicEnv.Application
 					if ((!String.IsNullOrEmpty(mainParamDescriptor.Transducer)) && (xducer != mainParamDescriptor.Transducer))
 					{
 						ShowMessageBox(model.Localization.GetString("GUI.Warning.AlignReferenceSpectrumTransducersDifferent"), 
-							PopUpButtons.Abort, 
-							PopUpSeverity.Question,
+							PopUpButtons.Cancel, 
+							PopUpSeverity.Information,
 							new MessageBoxClass.OnAnswered(this.OnTransducerChange));
 						// Marked invalid so that Initialize and the tone cursor path do not report
 						// the reference as the spectrum type.
@@ -631,8 +631,8 @@ namespace PRIROLOR.BasicEnv.Application
 								previousSelectedGraph = form.GUIParameters[noParameterName];
 
 							ShowMessageBox(model.Localization.GetString("GUI.Warning.AlignReferenceSpectrumViewer"), 
-								PopUpButtons.Abort, 
-								PopUpSeverity.Warning);
+								PopUpButtons.Cancel, 
+								PopUpSeverity.Warning, null);
 
 							isReferenceSpectrumValid = false;
 							alignMessageDisplayed = false;
@@ -641,13 +641,13 @@ namespace PRIROLOR.BasicEnv.Application
 							// Whether or not a measurement runs, the graph is cleared and the user
 							// is asked; OnAlign acts on the answer. Only the message text differs
 							// between the two branches.
-							if ((States)(int)GetParameter("MeasState").Value == States.FFTInProgress)
+							if ((States)(int)GetParameter("MeasState").Value == States.Running)
 							{
 								fftSpectrum.ResetGraph(graphNumber);
 
 							ShowMessageBox(model.Localization.GetString("GUI.Warning.AlignReferenceSpectrumMeasStopped"), 
-								PopUpButtons.AbortCancel, 
-								PopUpSeverity.Question,
+								PopUpButtons.OkAndCancel, 
+								PopUpSeverity.Information,
 								new MessageBoxClass.OnAnswered(this.OnAlign));
 							isReferenceSpectrumValid = false;
 							alignMessageDisplayed = false;
@@ -658,8 +658,8 @@ namespace PRIROLOR.BasicEnv.Application
 								fftSpectrum.ResetGraph(graphNumber);
 
 							ShowMessageBox(model.Localization.GetString("GUI.Warning.AlignReferenceSpectrum"), 
-								PopUpButtons.AbortCancel, 
-								PopUpSeverity.Question,
+								PopUpButtons.OkAndCancel, 
+								PopUpSeverity.Information,
 								new MessageBoxClass.OnAnswered(this.OnAlign));
 							isReferenceSpectrumValid = false;
 							alignMessageDisplayed = false;
@@ -758,7 +758,7 @@ namespace PRIROLOR.BasicEnv.Application
 			void OnAlign(PopUpAnswer answer)
 			{
 				ConstantBandwidthAxisDescriptor dataDescriptor;
-				if (answer == PopUpAnswer.Abort)
+				if (answer == PopUpAnswer.Cancel)
 				{
 					form.Dispatcher.PutCommand("AlignCurrent", (string) null, true, true, null, new CommandDispatcher.CommandDelegate(SetSpectrumValueAfterAlign), null, null, null, null, Int32.MinValue, Int32.MinValue);
 					isAignmentInProgress = true;
@@ -774,7 +774,7 @@ namespace PRIROLOR.BasicEnv.Application
 							form.Dispatcher.PutCommand("SpectrumType", "Proc_RefSpectrum", true);
 						}
 					}
-					dataDescriptor = (ConstantBandwidthAxisDescriptor) MainParameter.Descriptors[DescriptorIndex.Domain];
+					dataDescriptor = (ConstantBandwidthAxisDescriptor) MainParameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 					if (dataDescriptor != null)
 					{
 						fftSpectrum.SetGraphTotal(dataDescriptor.Total, graphNumber);
@@ -817,7 +817,7 @@ namespace PRIROLOR.BasicEnv.Application
 						currentRawParameter = (IParameter) model.RetriveValue("REFSPECTRUM_KEY");
 					}
 
-					ConstantBandwidthAxisDescriptor dataDescriptor = (ConstantBandwidthAxisDescriptor) MainParameter.Descriptors[DescriptorIndex.Domain];
+					ConstantBandwidthAxisDescriptor dataDescriptor = (ConstantBandwidthAxisDescriptor) MainParameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 					fftSpectrum.SetGraphTotal(dataDescriptor.Total, graphNumber);
 					if (currentRawParameter != null && MainParameter != null)
 					{
@@ -866,7 +866,7 @@ namespace PRIROLOR.BasicEnv.Application
 					model.OutputParameters["Lpt"].Undefined = true;
 					model.OutputParameters["CFCB"].Undefined = true;
 					model.OutputParameters["IsToneDetected"].SetValue(false);
-					model.OutputParameters["ToneStatusIndicator"].SetValue((short)ToneStatus.NoToneDetected);
+					model.OutputParameters["ToneStatusIndicator"].SetValue((short)StatusCodeIndicators.OffSelected);
 				}
 
 				parameterNames = null;
@@ -964,8 +964,8 @@ namespace PRIROLOR.BasicEnv.Application
 					IParameter param = GetParameter(parameter);
 					if ("Proc_RefSpectrum" == param.Name && !isSelectionDone)
 					{
-						ConstantBandwidthAxisDescriptor fftDescriptor = (ConstantBandwidthAxisDescriptor) GetParameter("Proc_FFT").Descriptors[DescriptorIndex.Domain];
-						ConstantBandwidthAxisDescriptor testDescriptor = (ConstantBandwidthAxisDescriptor) param.Descriptors[DescriptorIndex.Domain];
+						ConstantBandwidthAxisDescriptor fftDescriptor = (ConstantBandwidthAxisDescriptor) GetParameter("Proc_FFT").Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
+						ConstantBandwidthAxisDescriptor testDescriptor = (ConstantBandwidthAxisDescriptor) param.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 						if (((fftDescriptor.Transducer != testDescriptor.Transducer) && ("" != testDescriptor.Transducer)) || (IsSetupChanged(testDescriptor)))
 						{
 							ResetGraph();
@@ -991,16 +991,16 @@ namespace PRIROLOR.BasicEnv.Application
 						// "Proc_TW" has seven characters, so this leaves the window number, for
 						// example "10" from "Proc_TW10".
 						string  toleranceWindowNumber = param.Name.Substring(7);
-						ToleranceCheck toleranceCheck =	ToleranceCheck.ToleranceCheckOff;
-						ToleranceValue toleranceValue = ToleranceValue.ToleranceValueSum;
+						ToleranceCheck toleranceCheck =	ToleranceCheck.Off;
+						ToleranceValue toleranceValue = ToleranceValue.Sum;
 						toleranceCheck = (ToleranceCheck)model.SetupParameters["ToleranceCheck"
 							+ toleranceWindowNumber].Value;
 						toleranceValue = (ToleranceValue)model.SetupParameters["ToleranceValue"
 							+ toleranceWindowNumber].Value;
-						if ((toleranceCheck == ToleranceCheck.ToleranceCheckOn)
-							|| (toleranceValue == ToleranceValue.ToleranceValuePeak)
+						if ((toleranceCheck == ToleranceCheck.On)
+							|| (toleranceValue == ToleranceValue.Peak)
 							|| ((AveragingType) model.SetupParameters["AveragingType"].Value ==
-							AveragingType.AverageTypeLinear))
+							AveragingType.Linear))
 						{
 							ConnectToNoneParameter();
 						}
@@ -1130,7 +1130,7 @@ namespace PRIROLOR.BasicEnv.Application
 								if (!param.Undefined && param.Enabled)
 								{
 									ConstantBandwidthAxisDescriptor dataDescriptor;
-									dataDescriptor = (ConstantBandwidthAxisDescriptor) param.Descriptors[DescriptorIndex.Domain];
+									dataDescriptor = (ConstantBandwidthAxisDescriptor) param.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 									if (dataDescriptor != null)
 									{
 										// A reference spectrum is plotted by checkAlign instead,
@@ -1321,7 +1321,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				return;
 			}
-			ChannelUsed channelUsed = ChannelUsed.FirstChannel;
+			ChannelUsed channelUsed = ChannelUsed.Channel1;
 			int nReturn;
 			ConstantBandwidthAxisDescriptor dataDescriptor = null;
 			bool graphExtist;
@@ -1359,7 +1359,7 @@ namespace PRIROLOR.BasicEnv.Application
 							{
 								if (((FFTGraphController)graphs[i]).ParameterName != noParameterName)
 								{
-									dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[DescriptorIndex.Domain];
+									dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 								}
 							}
 							if (((FFTGraphController)graphs[i]).IsGraphConnected && !((FFTGraphController)graphs[i]).IsReferenceSpectrum)
@@ -1412,7 +1412,7 @@ namespace PRIROLOR.BasicEnv.Application
 							{
 								if (((FFTGraphController)graphs[i]).ParameterName != noParameterName)
 								{
-									dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[DescriptorIndex.Domain];
+									dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 								}
 							}
 							if (((FFTGraphController)graphs[i]).IsGraphConnected && !((FFTGraphController)graphs[i]).IsReferenceSpectrum)
@@ -1462,7 +1462,7 @@ namespace PRIROLOR.BasicEnv.Application
 							{
 								if (((FFTGraphController)graphs[i]).ParameterName != noParameterName)
 								{
-									dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[DescriptorIndex.Domain];
+									dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 								}
 							}
 							// On a logarithmic X axis, the setup centre frequency is applied even
@@ -1520,11 +1520,11 @@ namespace PRIROLOR.BasicEnv.Application
 							scaleCompFactor = vibrationUnitConversionScaled.ScalingCompensationFactor;
 							(spectrum).ScalingCompensationFactor = scaleCompFactor;
 								
-							if ((YaxisDisplay) param.Value == YaxisDisplay.YaxisDisplayInDb)
+							if ((YaxisDisplay) param.Value == YaxisDisplay.dB)
 							{
 								spectrum.YaxisInDb = true;
 							}
-							else if (YaxisDisplay.YaxisDisplayInLinear == (YaxisDisplay) param.Value)
+							else if (YaxisDisplay.Engineering == (YaxisDisplay) param.Value)
 							{
 								spectrum.YaxisInDb = false;
 							}
@@ -1536,7 +1536,7 @@ namespace PRIROLOR.BasicEnv.Application
 					case MAXFULLSCALE:
 					{
 						channelUsed = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
-						channelName = Model.ChannelName(channelUsed == ChannelUsed.FirstChannel ? TChannels.First : TChannels.Second);
+						channelName = Model.ChannelName(channelUsed == ChannelUsed.Channel1 ? TChannels.Ch1 : TChannels.Ch2);
 						family = (IParameter) model.SystemParameters["TransducerFamily" + channelName];
 						
 						// Without a known transducer family, the maximum full scale is left as it
@@ -1547,7 +1547,7 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 						
 						// Acceleration transducers use the fixed 35000 in place of the parameter.
-						if (FamilyEnum.Acceleration == (FamilyEnum)family.Value)
+						if (FamilyEnum.Accelerometer == (FamilyEnum)family.Value)
 						{
 							spectrum.MaxFullScale = guiAccMaxFullScale;
 						}
@@ -1567,7 +1567,7 @@ namespace PRIROLOR.BasicEnv.Application
 						// both channels in use, neither changes the view.
 						switch (channelUsed)
 						{
-							case ChannelUsed.FirstChannel:
+							case ChannelUsed.Channel1:
 							{
 								if (index == FULLSCALEACC)
 								{
@@ -1575,7 +1575,7 @@ namespace PRIROLOR.BasicEnv.Application
 								}
 								break;
 							}
-							case ChannelUsed.SecondChannel:
+							case ChannelUsed.Channel2:
 							{
 								if (index == FULLSCALE)
 								{
@@ -1583,13 +1583,13 @@ namespace PRIROLOR.BasicEnv.Application
 								}
 								break;
 							}
-							case ChannelUsed.DualChannel:
+							case ChannelUsed.BothChannels:
 							{
 								return;
 							}
 						}
 				
-						channelName = Model.ChannelName(channelUsed == ChannelUsed.FirstChannel ? TChannels.First : TChannels.Second);
+						channelName = Model.ChannelName(channelUsed == ChannelUsed.Channel1 ? TChannels.Ch1 : TChannels.Ch2);
 						family = (IParameter) model.SystemParameters["TransducerFamily" + channelName];
 						
 						if (family.Undefined)
@@ -1599,7 +1599,7 @@ namespace PRIROLOR.BasicEnv.Application
 						scaleCompFactor = 0;
 						scaleCompFactor = vibrationUnitConversionScaled.ScalingCompensationFactor;
 						(spectrum).ScalingCompensationFactor = scaleCompFactor;
-						if (FamilyEnum.Acceleration == (FamilyEnum)family.Value)
+						if (FamilyEnum.Accelerometer == (FamilyEnum)family.Value)
 						{
 							spectrum.MaxFullScale = guiAccMaxFullScale;
 							// 28000 / 100 in integer arithmetic gives a full scale of 280.
@@ -1628,13 +1628,13 @@ namespace PRIROLOR.BasicEnv.Application
 							spectrum.IsAccSelected = true;
 							spectrum.SpectrumDisplayText = model.Localization.GetString("GUI.FFTSpectrum.Graph.Acc");
 						}
-						else if (((SpectrumDisplay) param.Value == SpectrumDisplay.Impulse) ||
-							((SpectrumDisplay) param.Value == SpectrumDisplay.Other))
+						else if (((SpectrumDisplay) param.Value == SpectrumDisplay.Sound) ||
+							((SpectrumDisplay) param.Value == SpectrumDisplay.Voltage))
 						{
 							spectrum.IsAccSelected = false;
 							spectrum.SpectrumDisplayText = null;
 						}
-						else if ((SpectrumDisplay) param.Value == SpectrumDisplay.Dis)
+						else if ((SpectrumDisplay) param.Value == SpectrumDisplay.Displacement)
 						{
 							spectrum.IsAccSelected = true;
 							spectrum.SpectrumDisplayText = model.Localization.GetString("GUI.FFTSpectrum.Graph.Dis");
@@ -1664,15 +1664,15 @@ namespace PRIROLOR.BasicEnv.Application
 					#region Frequency Correction
 					case FREQUENCY_CORRECTION:
 					{
-							if ((FrequencyCorrection) param.Value == FrequencyCorrection.FreqCorrectionOn)
+							if ((FrequencyCorrection) param.Value == FrequencyCorrection.On)
 							{
 								spectrum.ISFrequencyCorrectionOn = true;
-								spectrum.CorrectedFrequency = model.Localization.GetString("GUI.FFTSpectrum.Graph.FC" + FrequencyCorrection.FreqCorrectionOn.ToString());
+								spectrum.CorrectedFrequency = model.Localization.GetString("GUI.FFTSpectrum.Graph.FC" + FrequencyCorrection.On.ToString());
 							}
 							else
 							{
 								spectrum.ISFrequencyCorrectionOn = false;
-								spectrum.CorrectedFrequency = model.Localization.GetString("GUI.FFTSpectrum.Graph.FC" + FrequencyCorrection.FreqCorrectionOff.ToString());
+								spectrum.CorrectedFrequency = model.Localization.GetString("GUI.FFTSpectrum.Graph.FC" + FrequencyCorrection.Off.ToString());
 							}
 							spectrum.UpdateCursorLabels();
 						break;
@@ -1697,7 +1697,7 @@ namespace PRIROLOR.BasicEnv.Application
 							{
 								spectrum.IsHanning = true;
 							}
-							else if ((WindowType) param.Value == WindowType.Flattop)
+							else if ((WindowType) param.Value == WindowType.Rectangular)
 							{
 								spectrum.IsHanning = false;
 							}
@@ -1710,7 +1710,7 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						if (!param.Undefined)
 						{
-							if ((AveragingType) param.Value == AveragingType.AverageTypeExponential)
+							if ((AveragingType) param.Value == AveragingType.Exponential)
 							{
 								spectrum.Averaging = model.Localization.GetString("GUI.FFTSpectrum.Graph.AveragingExponential");
 							}
@@ -1744,7 +1744,7 @@ namespace PRIROLOR.BasicEnv.Application
 							else
 							{
 							spectrum.AvgerageNumberLabel = param.Value.ToString();
-							if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.AverageTypeExponential)
+							if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
 							{
 								// Compared as text because the two values may be of different
 								// types. A count equal to the set number, for example 100 of 100,
@@ -1768,10 +1768,10 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						if (!param.Undefined)
 						{
-							if ((Scaling) param.Value == Scaling.Esd)
+							if ((Scaling) param.Value == Scaling.ESD)
 							{
 								spectrum.ScalingLocalName = model.Localization.GetString("GUI.FFTSpectrum.Graph.ESD");
-								spectrum.Scaling = Scaling.Esd.ToString();
+								spectrum.Scaling = Scaling.ESD.ToString();
 							}
 							else if ((Scaling) param.Value == Scaling.Peak)
 							{
@@ -1783,15 +1783,15 @@ namespace PRIROLOR.BasicEnv.Application
 								spectrum.ScalingLocalName = model.Localization.GetString("GUI.FFTSpectrum.Graph.PeakPeak");
 								spectrum.Scaling = Scaling.PeakPeak.ToString();
 							}
-							else if ((Scaling) param.Value == Scaling.Psd)
+							else if ((Scaling) param.Value == Scaling.PSD)
 							{
 								spectrum.ScalingLocalName = model.Localization.GetString("GUI.FFTSpectrum.Graph.PSD");
-								spectrum.Scaling = Scaling.Psd.ToString();
+								spectrum.Scaling = Scaling.PSD.ToString();
 							}
-							else if ((Scaling) param.Value == Scaling.Rms)
+							else if ((Scaling) param.Value == Scaling.RMS)
 							{
 								spectrum.ScalingLocalName = model.Localization.GetString("GUI.FFTSpectrum.Graph.RMS");
-								spectrum.Scaling = Scaling.Rms.ToString();
+								spectrum.Scaling = Scaling.RMS.ToString();
 							}
 							else if ((Scaling) param.Value == Scaling.Pwr)
 							{
@@ -1943,7 +1943,7 @@ namespace PRIROLOR.BasicEnv.Application
 							spectrum.IsToneAssessmentOn = true;
 							if (!spectrum.IsToneCursorSelected)
 							{
-								model.OutputParameters["ToneStatusIndicator"].ValueByte = (byte)ToneStatus.NoToneDetected;
+								model.OutputParameters["ToneStatusIndicator"].ValueByte = (byte)StatusCodeIndicators.OffSelected;
 							}
 						}
 						else
@@ -2020,8 +2020,8 @@ namespace PRIROLOR.BasicEnv.Application
 											else
 											{
 												ShowMessageBox(model.Localization.GetString("GUI.ToneAssessmentMessages.NoTonesFound"),
-													PopUpButtons.Abort, 
-													PopUpSeverity.Warning);
+													PopUpButtons.Cancel, 
+													PopUpSeverity.Warning, null);
 											}
 										}
 									}
@@ -2033,18 +2033,18 @@ namespace PRIROLOR.BasicEnv.Application
 								// averaging" bit is already set. It is cleared at one minute.
 								// toneStatus != (toneStatus | X) holds exactly when bit X is
 								// clear.
-								if ((toneStatus & (int)ToneStatus.ToneNoLongerCalculable) != (int)ToneStatus.ToneNoLongerCalculable)
+								if ((toneStatus & (int)bkToneStatuses.ToneClaculationRunning) != (int)bkToneStatuses.ToneClaculationRunning)
 								{
 									TimeSpan timeSpan = (TimeSpan)GetParameter("ElapsedTime").ValueTimeSpan;
 
-									if (timeSpan.TotalMinutes < 1 && toneStatus != (toneStatus | (int)ToneStatus.ToneCalculatedWithLessAveraging))
+									if (timeSpan.TotalMinutes < 1 && toneStatus != (toneStatus | (int)bkToneStatuses.RestartCalClicked))
 									{										
-										toneStatus = toneStatus | (int) ToneStatus.ToneMightBeImproved;
+										toneStatus = toneStatus | (int) bkToneStatuses.UnableToAssectYet;
 										toneStatusIndicator.SetValue((short)toneStatus);
 									}
 									else if (GetParameter("ElapsedTime").ValueTimeSpan.TotalMinutes == 1)
 									{										
-										toneStatus = toneStatus & (~(int)ToneStatus.ToneMightBeImproved);
+										toneStatus = toneStatus & (~(int)bkToneStatuses.UnableToAssectYet);
 										toneStatusIndicator.SetValue((short)toneStatus);
 									}
 								}
@@ -2069,7 +2069,7 @@ namespace PRIROLOR.BasicEnv.Application
 						if(onCursorSelection)
 						{
 							bool propertyChange = false;
-							model.OutputParameters["ToneStatusIndicator"].ValueByte = (byte)ToneStatus.NoToneDetected;
+							model.OutputParameters["ToneStatusIndicator"].ValueByte = (byte)StatusCodeIndicators.OffSelected;
 
 							if (model.OutputParameters["IsToneCursorSelected"].ValueBoolean)
 							{
@@ -2118,27 +2118,27 @@ namespace PRIROLOR.BasicEnv.Application
 							if(!param.Undefined)
 							{
 								
-								if ((Weighting)param.Value == Weighting.FilterCovU)
+								if ((Weighting)param.Value == Weighting.Z)
 								{
 									spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.Z");
 								}
-								if ((Weighting)param.Value == Weighting.FilterA)
+								if ((Weighting)param.Value == Weighting.PreA)
 								{
 									spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.A");
 								}
-								if ((Weighting)param.Value == Weighting.FilterA)
+								if ((Weighting)param.Value == Weighting.PreA)
 								{
 									spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.A");
 								}
-								if ((Weighting)param.Value == Weighting.FilterCovB)
+								if ((Weighting)param.Value == Weighting.PreB)
 								{
 									spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.PreB");
 								}
-								if ((Weighting)param.Value == Weighting.FilterCovC)
+								if ((Weighting)param.Value == Weighting.PreC)
 								{
 									spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.PreC");
 								}
-								if ((Weighting)param.Value == Weighting.PostFilterA)
+								if ((Weighting)param.Value == Weighting.PostA)
 								{
 									spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.PostA");
 								}
@@ -2159,7 +2159,7 @@ namespace PRIROLOR.BasicEnv.Application
 								{
 									if (((FFTGraphController)graphs[i]).ParameterName != noParameterName)
 									{
-										dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[DescriptorIndex.Domain];
+										dataDescriptor = (ConstantBandwidthAxisDescriptor) model.OutputParameters[((FFTGraphController)graphs[i]).ParameterName].Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 									}
 								}
 								// A reference graph not being aligned drops to none when the new
@@ -2206,7 +2206,7 @@ namespace PRIROLOR.BasicEnv.Application
 						channelUsed = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
 						switch (channelUsed)
 						{
-							case ChannelUsed.FirstChannel:
+							case ChannelUsed.Channel1:
 							{
 								if (index == TONE_AT_CURSOR)
 								{
@@ -2214,7 +2214,7 @@ namespace PRIROLOR.BasicEnv.Application
 								}
 								break;
 							}
-							case ChannelUsed.SecondChannel:
+							case ChannelUsed.Channel2:
 							{
 								if (index == TRANSDUCER_ID)
 								{
@@ -2224,7 +2224,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 							// With both channels in use, a second-channel transducer change is
 							// ignored.
-							case ChannelUsed.DualChannel:
+							case ChannelUsed.BothChannels:
 							{
 								return;
 							}
@@ -2245,23 +2245,23 @@ namespace PRIROLOR.BasicEnv.Application
 					case WEIGHTING:
 						if (!param.Undefined)
 						{
-							if((Weighting)param.Value == Weighting.FilterCovU)
+							if((Weighting)param.Value == Weighting.Z)
 							{
 								spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.Z");
 							}
-							if((Weighting)param.Value == Weighting.FilterA)
+							if((Weighting)param.Value == Weighting.PreA)
 							{
 								spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.A");
 							}
-							if((Weighting)param.Value == Weighting.FilterCovB)
+							if((Weighting)param.Value == Weighting.PreB)
 							{
 								spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.PreB");
 							}
-							if((Weighting)param.Value == Weighting.FilterCovC)
+							if((Weighting)param.Value == Weighting.PreC)
 							{
 								spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.PreC");
 							}
-							if((Weighting)param.Value == Weighting.PostFilterA)
+							if((Weighting)param.Value == Weighting.PostA)
 							{
 								spectrum.Weighting = model.Localization.GetString("GUI.FFTSpectrum.Graph.PostA");
 							}
@@ -2482,7 +2482,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// The setup is told that the change comes from the spectrum graph, for the selected
 			// window. That window's Peak or Sum choice is copied into the shared ToleranceValue
 			// parameter before the limits follow.
-			form.Dispatcher.PutParameter(parameters[TOLERANCE_FOR], (ToleranceFor) ToleranceFor.ToleranceForSpectrum);
+			form.Dispatcher.PutParameter(parameters[TOLERANCE_FOR], (ToleranceFor) ToleranceFor.FFT);
 			form.Dispatcher.PutParameter(parameters[TOLERANCE_SETUP_CHANGED_FROM_MEAS_PAGE], true);
 			form.Dispatcher.PutParameter(parameters[TOLERANCE_WINDOW_NUMBER], (ToleranceWindowNumber) selectedToleranceWindow);
 			form.Dispatcher.PutParameter(GetParameter("ToleranceValue"), (ToleranceValue) model.SetupParameters["ToleranceValue"+ selectedToleranceWindow].Value);
@@ -2513,7 +2513,7 @@ namespace PRIROLOR.BasicEnv.Application
 				lowerFreqLimit = spectrum.GetValueFromPosition(dragEndY, false);
 			}
 
-			form.Dispatcher.PutParameter(parameters[TOLERANCE_CHECK], (ToleranceCheck) ToleranceCheck.ToleranceCheckOff);
+			form.Dispatcher.PutParameter(parameters[TOLERANCE_CHECK], (ToleranceCheck) ToleranceCheck.Off);
 			//The frequency limits are sent in an order that keeps the lower limit below the upper limit
 			//at every step, so that the other parameters stay primed.
 			if (dragLowerLimit > parameters[FREQUENCY_RANGE_UPPER_LIMIT].ValueSingle)
@@ -2559,7 +2559,7 @@ namespace PRIROLOR.BasicEnv.Application
 			IParameter  toleranceCaptionPar = model.SetupParameters["ToleranceCaption" + selectedToleranceWindow];
 			string toleranceCaption = (string) toleranceCaptionPar.Value;
 
-			if((ToleranceValue.ToleranceValueSum == (ToleranceValue)model.SetupParameters["ToleranceValue" + selectedToleranceWindow].Value))
+			if((ToleranceValue.Sum == (ToleranceValue)model.SetupParameters["ToleranceValue" + selectedToleranceWindow].Value))
 			{	
 				toleranceCaption = toleranceCaption + model.Localization.GetString("GUI.FFTSpectrum.Graph.TWRMS");
 			}
@@ -2582,11 +2582,11 @@ namespace PRIROLOR.BasicEnv.Application
 			AveragingType averagingType = (AveragingType) GetParameter("AveragingType").Value;
 			bool isRMSOfSpectrum = false;
 
-			if (averagingType == AveragingType.AverageTypeExponential)
+			if (averagingType == AveragingType.Exponential)
 			{
-				if ((ToleranceValue.ToleranceValueSum == (ToleranceValue)model.SetupParameters["ToleranceValue" + selectedToleranceWindow].Value))
+				if ((ToleranceValue.Sum == (ToleranceValue)model.SetupParameters["ToleranceValue" + selectedToleranceWindow].Value))
 				{
-					if ((States)model.OutputParameters["MeasState"].Value == States.FFTInProgress
+					if ((States)model.OutputParameters["MeasState"].Value == States.Running
 						&& GetParameter("ElapsedTime").ValueTimeSpan.Ticks != 0)
 					{
 						isRMSOfSpectrum = false;
@@ -2604,8 +2604,8 @@ namespace PRIROLOR.BasicEnv.Application
 				string dlgText = model.Localization.GetString("GUI.Warning.RMSWindowRelocation");
 				
 				ShowMessageBox(dlgText, 
-					PopUpButtons.AbortCancel, 
-					PopUpSeverity.Question,
+					PopUpButtons.OkAndCancel, 
+					PopUpSeverity.Information,
 					new MessageBoxClass.OnAnswered(OnRMSWindowRelocation));
 				return;
 			}
@@ -2619,7 +2619,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		void OnRMSWindowRelocation(PopUpAnswer answer)
 		{
-			if (answer == PopUpAnswer.Abort)
+			if (answer == PopUpAnswer.Cancel)
 			{
 				SetWindowLimit();
 				return;
@@ -2654,14 +2654,14 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					ToleranceCheck toleranceCheck =
 						(ToleranceCheck)model.SetupParameters["ToleranceCheck" + (i+1)].Value;
-					if (toleranceCheck == ToleranceCheck.ToleranceCheckOff &&(i != indexNotForDrawing))
+					if (toleranceCheck == ToleranceCheck.Off &&(i != indexNotForDrawing))
 					{
 						float dragLowerLimit, dragUpperLimit;
 						dragLowerLimit = (float)model.SetupParameters["ToleranceFreqRangeLowerLimit" + (i+1)].Value;
 						dragUpperLimit = (float)model.SetupParameters["ToleranceFreqRangeUpperLimit" + (i+1)].Value;
 						string toleranceCaption = (string) model.SetupParameters["ToleranceCaption" + (i+1)].Value;
 				
-						if (ToleranceValue.ToleranceValueSum == (ToleranceValue)model.SetupParameters["ToleranceValue" + (i+1)].Value)
+						if (ToleranceValue.Sum == (ToleranceValue)model.SetupParameters["ToleranceValue" + (i+1)].Value)
 						{
 							toleranceCaption = toleranceCaption + model.Localization.GetString("GUI.FFTSpectrum.Graph.TWRMS");
 						}
@@ -2675,7 +2675,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 						// Always true here, since only windows with the check off reach this
 						// point.
-						bool isWindowsOn =  (toleranceCheck == ToleranceCheck.ToleranceCheckOff) ? true : false;
+						bool isWindowsOn =  (toleranceCheck == ToleranceCheck.Off) ? true : false;
 
 						// The argument order matches SetWindowLimit. The ToleranceWindowUpperLimit
 						// value goes in the fourth place and the ToleranceWindowLowerLimit value
@@ -2849,8 +2849,8 @@ namespace PRIROLOR.BasicEnv.Application
 						if (!((FFTGraphController)graphs[0]).IsGraphConnected || !spectrum.IsDataPresent)
 						{
 							ShowMessageBox(model.Localization.GetString("GUI.Warning.AutoPeakFindNotPossible"),
-								PopUpButtons.Abort, 
-								PopUpSeverity.Warning);
+								PopUpButtons.Cancel, 
+								PopUpSeverity.Warning, null);
 						}
 						else
 						{
@@ -2868,11 +2868,11 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					else if ("Peak" == actionText)
 					{
-						SetToleranceWindowType(ToleranceValue.ToleranceValuePeak);
+						SetToleranceWindowType(ToleranceValue.Peak);
 					}
 					else if("Sum" == actionText)
 					{
-						SetToleranceWindowType(ToleranceValue.ToleranceValueSum);
+						SetToleranceWindowType(ToleranceValue.Sum);
 						
 					}
 					else
@@ -3307,7 +3307,7 @@ namespace PRIROLOR.BasicEnv.Application
 				parameterNameStrings[i - 1] = (string) model.SetupParameters["ToleranceCaption" + i].Value;
 				// Windows with the check on open a Peak/Sum submenu. The others are set directly
 				// through "TW" plus their number.
-				if((ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value == ToleranceCheck.ToleranceCheckOn)
+				if((ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value == ToleranceCheck.On)
 				{
 					command[i - 1] = new Command(ShowWindowTypeMenu);
 					subMenuFlags[i -1] = true;
@@ -3665,7 +3665,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 						string toleranceCaption = model.SetupParameters["ToleranceCaption" + (i+1)].ValueString;
 
-						if (ToleranceValue.ToleranceValueSum == (ToleranceValue) model.SetupParameters["ToleranceValue" + (i+1)].Value)
+						if (ToleranceValue.Sum == (ToleranceValue) model.SetupParameters["ToleranceValue" + (i+1)].Value)
 						{
 							toleranceCaption = toleranceCaption + model.Localization.GetString("GUI.FFTSpectrum.Graph.TWRMS");
 						}
@@ -3677,7 +3677,7 @@ namespace PRIROLOR.BasicEnv.Application
 					
 						param = model.SetupParameters["ToleranceWindowLowerLimit" + (i+1)];
 						lowerFreqLimit = param.Unit.Conversion(param.UnitOutput).ConvertTo((double)param.Value);
-						bool isWindowsOn = (toleranceCheck == ToleranceCheck.ToleranceCheckOff) ? true : false;
+						bool isWindowsOn = (toleranceCheck == ToleranceCheck.Off) ? true : false;
 
 						spectrum.DrawToleranceWindow(i, isWindowsOn, dragLowerLimit,
 							upperFreqLimit, dragUpperLimit, lowerFreqLimit,
@@ -4093,8 +4093,8 @@ namespace PRIROLOR.BasicEnv.Application
 			isViewer = true;
 			spectrum.Column = column;
 			spectrum.Row = row;
-			spectrum.Location = new Point(CppControlStyle.ColumnWidth * (spectrum.Column - parent.Column),
-				CppControlStyle.LineHeight * (spectrum.Row - parent.Row));
+			spectrum.Location = new Point(CppControlStyle.ColumnWidth * (spectrum.Column - ((CppControl)parent).Column),
+				CppControlStyle.LineHeight * (spectrum.Row - ((CppControl)parent).Row));
 			vibrationUnitConversionScaled = (VibrationUnitConversionScaled)model.RetriveValue("VUCS_VIEW_KEY");
 
 			parameterNames = new string[42];
@@ -4214,8 +4214,8 @@ namespace PRIROLOR.BasicEnv.Application
 				location.Y = ((CppLabel) sender).GlobalLocation.Y;
 				if(isViewer)
 				{
-					if ((Weighting.FilterCovC == (Weighting)model.SetupParameters["Weighting"].Value)
-						|| (Weighting.FilterCovB == (Weighting) model.SetupParameters["Weighting"].Value) || (Weighting.FilterA == (Weighting) model.SetupParameters["Weighting"].Value))
+					if ((Weighting.PreC == (Weighting)model.SetupParameters["Weighting"].Value)
+						|| (Weighting.PreB == (Weighting) model.SetupParameters["Weighting"].Value) || (Weighting.PreA == (Weighting) model.SetupParameters["Weighting"].Value))
 					{
 						return;
 					}
@@ -4251,7 +4251,7 @@ namespace PRIROLOR.BasicEnv.Application
 			location.X = p.X + label.Width + label.Width / 2;
 			location.Y = ((CppLabel)sender).GlobalLocation.Y;
 			// Only the live display in parameterized mode lets the averaging type be changed.
-			if (!IsViewer && (MeasMode)GetParameter("MeasurementMode").Value == MeasMode.Parameterized)
+			if (!IsViewer && (MeasMode)GetParameter("MeasurementMode").Value == MeasMode.Triggered)
 			{
 				HandleEnumSetup(location, parameters[AVERAGING_TYPE]);
 			}

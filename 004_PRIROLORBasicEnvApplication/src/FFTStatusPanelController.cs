@@ -6,9 +6,6 @@ using System.Threading;
 
 using PRIROLOR.Platform;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Logging;
-using PRIROLOR.Platform.Utility.XmlTools;
-using PRIROLOR.Platform.Utility.Localization;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Calculations;
@@ -236,11 +233,11 @@ namespace PRIROLOR.BasicEnv.Application
         IParameter toneAtCursorStatus = GetParameter("ToneAtCursorStatus");
         if (value)
         {
-          toneAtCursorStatus.SetValue(ToneAtCursorState.ToneAtCursorON);
+          toneAtCursorStatus.SetValue(ToneAtCursorState.On);
         }
         else
         {
-          toneAtCursorStatus.SetValue(ToneAtCursorState.ToneAtCursorOFF);
+          toneAtCursorStatus.SetValue(ToneAtCursorState.Off);
         }
       }
     }
@@ -259,7 +256,7 @@ namespace PRIROLOR.BasicEnv.Application
       toleranceExceedenceThreadRunning = true;
 
       int count = -1;
-      while ((count < 2 || (overloadMomentaryExceedence != null && ((ToleranceResult)overloadMomentaryExceedence.Value !=  ToleranceResult.TOLERANCE_RESULT_IN && (ToleranceResult)overloadMomentaryExceedence.Value != ToleranceResult.TOLERANCE_RESULT_MEASURING))) && toleranceExceedenceThreadRunning)
+      while ((count < 2 || (overloadMomentaryExceedence != null && ((ToleranceResult)overloadMomentaryExceedence.Value !=  ToleranceResult.Passed && (ToleranceResult)overloadMomentaryExceedence.Value != ToleranceResult.None))) && toleranceExceedenceThreadRunning)
       {
         count++;
         Thread.Sleep(350);
@@ -294,7 +291,7 @@ namespace PRIROLOR.BasicEnv.Application
       int ValueInt;
       ToleranceResult d_us_value;
       ToleranceResult overload_value;
-      TChannels currentChannel = TChannels.ChannelA;
+      TChannels currentChannel = TChannels.Ch1;
     switch (name)
     {
       case "Gain":
@@ -324,23 +321,23 @@ namespace PRIROLOR.BasicEnv.Application
           d_us_value = (ToleranceResult)parameter.Value;
           switch (d_us_value)
           {
-            case ToleranceResult.TOLERANCE_RESULT_IN:
+            case ToleranceResult.Passed:
               this.statusPanel.MomentoryLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_OFF;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_UPPER_EXCEEDED:
+            case ToleranceResult.AboveLimit:
               this.statusPanel.MomentoryLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_EXCEEDENCE_MN;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_LOWER_EXCEEDED:
+            case ToleranceResult.BelowLimit:
               this.statusPanel.MomentoryLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_EXCEEDENCE;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_OVERLOAD_UPPER:
+            case ToleranceResult.BeyondLimits:
               this.statusPanel.MomentoryLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_OVERLOAD_MN;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_MEASURING:
+            case ToleranceResult.None:
               this.statusPanel.MomentoryLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_OVERLOAD;
               break;
           }
@@ -354,23 +351,23 @@ namespace PRIROLOR.BasicEnv.Application
           overload_value = (ToleranceResult)parameter.Value;
           switch (overload_value)
           {
-            case ToleranceResult.TOLERANCE_RESULT_IN:
+            case ToleranceResult.Passed:
               this.statusPanel.PersistentLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_OFF;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_UPPER_EXCEEDED:
+            case ToleranceResult.AboveLimit:
               this.statusPanel.PersistentLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_EXCEEDENCE_MN;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_LOWER_EXCEEDED:
+            case ToleranceResult.BelowLimit:
               this.statusPanel.PersistentLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_EXCEEDENCE;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_OVERLOAD_UPPER:
+            case ToleranceResult.BeyondLimits:
               this.statusPanel.PersistentLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_OVERLOAD_MN;
               break;
 
-            case ToleranceResult.TOLERANCE_RESULT_MEASURING:
+            case ToleranceResult.None:
               this.statusPanel.PersistentLimitExceedence = INDICATOR_STATES.INDICATOR_STATE_OVERLOAD;
               break;
           }
@@ -411,19 +408,19 @@ namespace PRIROLOR.BasicEnv.Application
         ChannelUsed channelUsed2 = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
         switch (channelUsed2)
         {
-          case ChannelUsed.CHANNEL_USED_A:
-            currentChannel = TChannels.ChannelA;            
+          case ChannelUsed.Channel1:
+            currentChannel = TChannels.Ch1;            
             break;
-          case ChannelUsed.CHANNEL_USED_AplusB:
-            currentChannel = TChannels.ChannelA;
+          case ChannelUsed.BothChannels:
+            currentChannel = TChannels.Ch1;
             break;
-          case ChannelUsed.CHANNEL_USED_B:
-            currentChannel = TChannels.ChannelB;
+          case ChannelUsed.Channel2:
+            currentChannel = TChannels.Ch2;
             break;
         }
         // The smiley applies only to Family_2270 transducers while the tone cursor is selected.
         // Otherwise its visibility is left as it is.
-        if (model.GetCurrentTransducer(currentChannel).Family == FamilyEnum.Family_2270 &&
+        if (model.GetCurrentTransducer(currentChannel).Family == Hardware.FamilyEnum.Microphone &&
             model.OutputParameters["IsToneCursorSelected"].ValueBoolean)
         {
           if (parameter.ValueInt16 == 0) this.statusPanel.SmileyToneStatusIndication.Visible = false;
@@ -444,7 +441,7 @@ namespace PRIROLOR.BasicEnv.Application
               }
               else
               {
-                if (States.StateStopped != (States)GetParameter("MeasState").Value)
+                if (States.Stopped != (States)GetParameter("MeasState").Value)
                 {
                   TimeSpan elapsedTime = GetParameter("ElapsedTime").ValueTimeSpan;
                   // During a running measurement, bit 1 is set for the first minute unless bit 6
@@ -476,11 +473,11 @@ namespace PRIROLOR.BasicEnv.Application
                 IParameter p_ToneStandard = model.SetupParameters["ToneStandard"];
                 switch ((ToneStandard)p_ToneStandard.Value)
                 {
-                  case ToneStandard.STANDARD_ECMA:
-                    toneStandardValue = (int)StatusCodeIndicators.TONEASSESSMENT_FAIL_ECMA;
+                  case ToneStandard.ISO:
+                    toneStandardValue = (int)StatusCodeIndicators.ToneTooCloseToBorder;
                     break;
-                  case ToneStandard.STANDARD_T108:
-                    toneStandardValue = (int)StatusCodeIndicators.TONEASSESSMENT_FAIL_T108;
+                  case ToneStandard.DS:
+                    toneStandardValue = (int)StatusCodeIndicators.TwinPeaks;
                     break;
                 }
 
@@ -516,24 +513,24 @@ namespace PRIROLOR.BasicEnv.Application
         bool transducerFamilyApplicable = false;
         switch (channelUsed)
         {
-          case ChannelUsed.CHANNEL_USED_A:
-            if (model.GetCurrentTransducer(TChannels.ChannelA).Family == FamilyEnum.Family_2270)
+          case ChannelUsed.Channel1:
+            if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Microphone)
             {
               transducerFamilyApplicable = true;
             }
             break;
-          case ChannelUsed.CHANNEL_USED_B:
-            if (model.GetCurrentTransducer(TChannels.ChannelB).Family == FamilyEnum.Family_2270)
+          case ChannelUsed.Channel2:
+            if (model.GetCurrentTransducer(TChannels.Ch2).Family == Hardware.FamilyEnum.Microphone)
             {
               transducerFamilyApplicable = true;
             }
             break;
-          case ChannelUsed.CHANNEL_USED_AplusB:
-            if (model.GetCurrentTransducer(TChannels.ChannelA).Family == FamilyEnum.Family_2270)
+          case ChannelUsed.BothChannels:
+            if (model.GetCurrentTransducer(TChannels.Ch1).Family == Hardware.FamilyEnum.Microphone)
             {
               transducerFamilyApplicable = true;
             }
-            if (model.GetCurrentTransducer(TChannels.ChannelB).Family == FamilyEnum.Family_2270)
+            if (model.GetCurrentTransducer(TChannels.Ch2).Family == Hardware.FamilyEnum.Microphone)
             {
               transducerFamilyApplicable = true;
             }
@@ -603,8 +600,8 @@ namespace PRIROLOR.BasicEnv.Application
       parameterNames[5] = "ProjectName";
       parameterNames[6] = "Job";
       parameterNames[7] = "FeedBack";
-      parameterNames[8] = "TransducerIcon" + Model.ChannelName(TChannels.ChannelA);
-      parameterNames[9] = "TransducerIcon" + Model.ChannelName(TChannels.ChannelB);
+      parameterNames[8] = "TransducerIcon" + Model.ChannelName(TChannels.Ch1);
+      parameterNames[9] = "TransducerIcon" + Model.ChannelName(TChannels.Ch2);
       parameterNames[10] = "CalibrationState";
       parameterNames[11] = "IsCalibrated";
       parameterNames[12] = "Device";
@@ -619,10 +616,10 @@ namespace PRIROLOR.BasicEnv.Application
       parameterNames[21] = "ToneStatusIndicator";
       parameterNames[22] = "ToneGeneratorFrequency";
       parameterNames[23] = "IsToneCursorSelected";
-      parameterNames[24] = "Input" + Model.ChannelName(TChannels.ChannelB);
-      parameterNames[25] = "TransducerId" + Model.ChannelName(TChannels.ChannelB);
+      parameterNames[24] = "Input" + Model.ChannelName(TChannels.Ch2);
+      parameterNames[25] = "TransducerId" + Model.ChannelName(TChannels.Ch2);
       parameterNames[26] = "ChannelUsed";
-      parameterNames[27] = "IsCalibrated" + Model.ChannelName(TChannels.ChannelB);
+      parameterNames[27] = "IsCalibrated" + Model.ChannelName(TChannels.Ch2);
 
       // Reconnects so the parameters array is filled from the new name list.
       applicationController.ReConnect(0);

@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application
                 case "CurrentLoggingTime-Result":
                     // How the cursor time is formatted depends on whether results are shown as a
                     // table.
-                    bool resultsInTabs = ((OutputParameterGroupIndex)GetParameter("ResultSelector").Value == OutputParameterGroupIndex.Tabular);
+                    bool resultsInTabs = ((OutputParameterGroupIndex)GetParameter("ResultSelector").Value == OutputParameterGroupIndex.Report);
                     if (parm.Undefined)
                     {
                         statusPanel.TimeCursorLabel.Text = model.Localization.GetString("GUI.Undefined");
@@ -217,7 +217,7 @@ namespace PRIROLOR.BasicEnv.Application
                     UpdateValue(3);
                     // With results off there is no interval to step through, so the stepping
                     // buttons and cursor entry are disabled.
-                    if ((OutputParameterGroupIndex)parm.Value == OutputParameterGroupIndex.Off)
+                    if ((OutputParameterGroupIndex)parm.Value == OutputParameterGroupIndex.Total)
                     {
                         statusPanel.NextLoggingButton.Visible = false;
                         statusPanel.PreviousLoggingButton.Visible = false;
@@ -253,7 +253,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // Each branch first removes the handlers and then adds them back, so that activating
             // the panel again never subscribes them twice.
-            if (model.InstrumentType == InstrumentTypes.CEL_9620 || model.InstrumentType == InstrumentTypes.CEL_7120)
+            if (model.InstrumentType == InstrumentTypes.Type2250 || model.InstrumentType == InstrumentTypes.Type2270)
             {
                 statusPanel.GeneratorButton.Click -= new EventHandler(GeneratorButton_Click);
                 statusPanel.SmileyToneStatusIndication.Click -= new EventHandler(CPBToneStatusIndication_Click);
@@ -275,7 +275,7 @@ namespace PRIROLOR.BasicEnv.Application
                 UpdateLineTwo();
 
             }
-            else if (model.InstrumentType == InstrumentTypes.CEL_240_M1_3)
+            else if (model.InstrumentType == InstrumentTypes.Type2250Light)
             {
                 statusPanel.SmileyToneStatusIndication.Click -= new EventHandler(CPBToneStatusIndication_Click);
                 statusPanel.SmileyToneStatusIndication.Visible = false;
@@ -286,7 +286,7 @@ namespace PRIROLOR.BasicEnv.Application
                     statusPanel.SmileyToneStatusIndication.Click += new EventHandler(CPBToneStatusIndication_Click);
 
             }
-            else if (model.InstrumentType == InstrumentTypes.CEL_250_M1_1)
+            else if (model.InstrumentType == InstrumentTypes.Type2250MatronLight)
             {
                 statusPanel.SmileyToneStatusIndication.Click -= new EventHandler(CPBToneStatusIndication_Click);
                 statusPanel.SmileyToneStatusIndication.Visible = false;
@@ -323,8 +323,8 @@ namespace PRIROLOR.BasicEnv.Application
 			parameterNames[5] = "ProjectName";
 			parameterNames[6] = "Job";
 			parameterNames[7] = "FeedBack";
-			parameterNames[8] = "TransducerIcon" + Model.ChannelName(TChannels.A);
-            parameterNames[9] = "TransducerIcon" + Model.ChannelName(TChannels.B);
+			parameterNames[8] = "TransducerIcon" + Model.ChannelName(TChannels.Ch1);
+            parameterNames[9] = "TransducerIcon" + Model.ChannelName(TChannels.Ch2);
             parameterNames[10] = "CalibrationState";
 			parameterNames[11] = "IsCalibrated";
 			parameterNames[12] = "Device";
@@ -339,10 +339,10 @@ namespace PRIROLOR.BasicEnv.Application
             parameterNames[21] = "DecimalPoint";
 			parameterNames[22] = "CurrentLoggingTime-Set";
             parameterNames[23] = "AuxOutput";
-            parameterNames[24] = "Input" + Model.ChannelName(TChannels.B);
-            parameterNames[25] = "TransducerId" + Model.ChannelName(TChannels.B);
+            parameterNames[24] = "Input" + Model.ChannelName(TChannels.Ch2);
+            parameterNames[25] = "TransducerId" + Model.ChannelName(TChannels.Ch2);
             parameterNames[26] = "ChannelUsed";
-            parameterNames[27] = "IsCalibrated" + Model.ChannelName(TChannels.B);
+            parameterNames[27] = "IsCalibrated" + Model.ChannelName(TChannels.Ch2);
             parameterNames[28] = "AutoCICCheckOn";
 
             if (parameterNames.Length == 30)
@@ -373,7 +373,7 @@ namespace PRIROLOR.BasicEnv.Application
             
             // Freeze can be toggled only while measuring. In every other state the click only
             // highlights the button.
-            if ((States)parameters[2].Value == States.Measuring)
+            if ((States)parameters[2].Value == States.Running)
             {
                 if (GetParameter("FreezeMode").ValueBoolean)
                 {

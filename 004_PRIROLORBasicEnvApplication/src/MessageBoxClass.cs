@@ -4,7 +4,6 @@ using System.Text;
 using PRIROLOR.BasicEnv.Presentation;
 using System.Threading;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.CppControlsComposite;
 using PRIROLOR.Platform.Utility;
 using System.Reflection;
 using System.Globalization;
@@ -390,33 +389,33 @@ namespace PRIROLOR.BasicEnv.Application
                     messageBox.SingleOk = true;
                     messageBox.OkButton.Click += new EventHandler(OkButton_Click);
                     break;
-                case PopUpButtons.OkCancel:
+                case PopUpButtons.OkAndCancel:
                 // Yes/No shares the OK and Cancel handlers. Only the captions differ, through
                 // YesNoButtons below.
-                case PopUpButtons.OkCancelYesNo:
+                case PopUpButtons.YesAndNo:
                     messageBox.Buttons = 2;
                     messageBox.CancelButton.Click += new EventHandler(CancelButton_Click);
                     messageBox.OkButton.Click += new EventHandler(OkButton_Click);
                     break;
-                case PopUpButtons.OkTryAgain:
+                case PopUpButtons.Cancel:
                     // A single Try-again button shown on the Cancel slot. Its click answers
                     // Cancel.
                     messageBox.Buttons = 1;
                     messageBox.SingleOk = false;
                     messageBox.CancelButton.Click += new EventHandler(CancelButton_Click);
                     break;
-                case PopUpButtons.CancelMinimize:
+                case PopUpButtons.CancelAndMinimize:
                     messageBox.Buttons = 2;
                     messageBox.CancelButton.Click += new EventHandler(CancelButton_Click);
                     // In CancelMinimize mode the OK slot serves as the minimize button.
                     messageBox.OkButton.Click += new EventHandler(MinimizeButton_Click);
                     break;
-                case PopUpButtons.OkCancelCheckBox:
+                case PopUpButtons.OkAndCancelCheckBox:
                     messageBox.Buttons = 2;
                     messageBox.CancelButton.Click += new EventHandler(CheckBoxCancelButton_Click);
                     messageBox.OkButton.Click += new EventHandler(CheckBoxOkButton_Click);
                     break;
-                case PopUpButtons.OkCheckBox:
+                case PopUpButtons.OkAndCheckBox:
                     messageBox.Buttons = 1;
                     messageBox.OkButton.Click += new EventHandler(CheckBoxOkButton_Click);
                     break;
@@ -435,7 +434,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // Initial focus goes to the button that is actually shown: Cancel for OkTryAgain,
                 // otherwise OK.
-                if (buttons == PopUpButtons.OkTryAgain)
+                if (buttons == PopUpButtons.Cancel)
                 {
                     messageBoxActiveElementManager.ForceActive(messageBox.CancelButton);
                 }
@@ -445,8 +444,8 @@ namespace PRIROLOR.BasicEnv.Application
                 }
                 
             }
-            messageBox.CancelMinimizeButtons = buttons == PopUpButtons.CancelMinimize;
-            messageBox.YesNoButtons = buttons == PopUpButtons.OkCancelYesNo;
+            messageBox.CancelMinimizeButtons = buttons == PopUpButtons.CancelAndMinimize;
+            messageBox.YesNoButtons = buttons == PopUpButtons.YesAndNo;
 
             SetSeverity(severity);
             if (lm != null)
@@ -488,14 +487,14 @@ namespace PRIROLOR.BasicEnv.Application
             }
             else
             {
-                answer = PopUpAnswer.CancelApply;
+                answer = PopUpAnswer.Cancel;
             }
             Cancel();
         }
         private void CancelButton_Click(object sender, EventArgs e)
         {
             messageBoxActiveElementManager.SetActive(sender);
-            if (buttons == PopUpButtons.OkCancelYesNo)
+            if (buttons == PopUpButtons.YesAndNo)
             {
                 answer = PopUpAnswer.Cancel;
             }
@@ -517,14 +516,14 @@ namespace PRIROLOR.BasicEnv.Application
             }
             else
             {
-                answer = PopUpAnswer.OkApply;
+                answer = PopUpAnswer.Ok;
             }
             Cancel();
         }
         private void OkButton_Click(object sender, EventArgs e)
         {
             messageBoxActiveElementManager.SetActive(sender);
-            if (buttons == PopUpButtons.OkCancelYesNo)
+            if (buttons == PopUpButtons.YesAndNo)
             {
                 answer = PopUpAnswer.Ok; //this answer is also used for YES, there are no different answer values
             }
@@ -605,7 +604,7 @@ namespace PRIROLOR.BasicEnv.Application
                     if (minimizedInst.PopUpPanel == messageBox)
                     {
                         miniPlayBackMsgActElemManager.SetActive(sender);
-                        if (buttons == PopUpButtons.OkCancelYesNo)
+                        if (buttons == PopUpButtons.YesAndNo)
                         {
                             answer = PopUpAnswer.Cancel;
                         }
@@ -669,26 +668,26 @@ namespace PRIROLOR.BasicEnv.Application
                 case PopUpButtons.Ok:
                     messageBox.OkButton.Click -= OkButton_Click;
                     break;
-                case PopUpButtons.OkCancel:
+                case PopUpButtons.OkAndCancel:
                     messageBox.CancelButton.Click -= CancelButton_Click;
                     messageBox.OkButton.Click -= OkButton_Click;
                     break;
-                case PopUpButtons.OkCancelYesNo:
+                case PopUpButtons.YesAndNo:
                     messageBox.CancelButton.Click -= CancelButton_Click;
                     messageBox.OkButton.Click -= OkButton_Click;
                     break;
-                case PopUpButtons.OkTryAgain:
+                case PopUpButtons.Cancel:
                     messageBox.CancelButton.Click -= CancelButton_Click;
                     break;
-                case PopUpButtons.CancelMinimize:
+                case PopUpButtons.CancelAndMinimize:
                     messageBox.CancelButton.Click -= CancelButton_Click;
                     messageBox.OkButton.Click -= MinimizeButton_Click;
                     break;
-                case PopUpButtons.OkCancelCheckBox:
+                case PopUpButtons.OkAndCancelCheckBox:
                     messageBox.CancelButton.Click -= CheckBoxCancelButton_Click;
                     messageBox.OkButton.Click -= CheckBoxOkButton_Click;
                     break;
-                case PopUpButtons.OkCheckBox:
+                case PopUpButtons.OkAndCheckBox:
                     messageBox.OkButton.Click -= CheckBoxOkButton_Click;
                     break;
             }
@@ -734,16 +733,13 @@ namespace PRIROLOR.BasicEnv.Application
           switch (severity)
           {
             case PopUpSeverity.Information:
-              messageBox.Severity = CppPopUpPanel.CppPopUpSeverity.Information;
+              messageBox.Severity = (int)PopUpSeverity.Information;
               break;
             case PopUpSeverity.Warning:
-              messageBox.Severity = CppPopUpPanel.CppPopUpSeverity.Warning;
+              messageBox.Severity = (int)PopUpSeverity.Warning;
               break;
             case PopUpSeverity.Error:
-              messageBox.Severity = CppPopUpPanel.CppPopUpSeverity.Error;
-              break;
-            case PopUpSeverity.Fatal:
-              messageBox.Severity = CppPopUpPanel.CppPopUpSeverity.Fatal;
+              messageBox.Severity = (int)PopUpSeverity.Error;
               break;
           }
         }

@@ -4,7 +4,6 @@ using System.Xml;
 
 namespace PRIROLOR.BasicEnv.Application
 {
-    using Measure;
     using Presentation;
     using Platform.Utility;
 
@@ -46,8 +45,8 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // Both instrument types share one parameter group. Its name must match the
             // ParameterGroup element returned by xmlNodes.
-            if (model.InstrumentType == InstrumentTypes.FrontendType2270 ||
-                model.InstrumentType == InstrumentTypes.FrameWorkBasic)
+            if (model.InstrumentType == InstrumentTypes.Type2270 ||
+                model.InstrumentType == InstrumentTypes.Type2250)
             {
                 return
                     @"<groups>
@@ -78,7 +77,7 @@ namespace PRIROLOR.BasicEnv.Application
         string xmlNodes()
         {
             // The two views differ only in the help key.
-            if (model.InstrumentType == InstrumentTypes.FrontendType2270)
+            if (model.InstrumentType == InstrumentTypes.Type2270)
             {
                 return
                     @"<View>
@@ -92,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Application
             </View>";
             }
             else
-                if (model.InstrumentType == InstrumentTypes.FrameWorkBasic)
+                if (model.InstrumentType == InstrumentTypes.Type2250)
             {
                 return
                     @"<View>

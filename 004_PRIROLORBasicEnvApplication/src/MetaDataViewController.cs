@@ -4,10 +4,8 @@ using System.Text;
 using System.Drawing;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.SoundAnnotation;
 using System.Windows.Forms;
 using System.Xml;
-using Parameter;
 namespace PRIROLOR.BasicEnv.Application
 {
 	/// <summary>
@@ -59,10 +57,10 @@ namespace PRIROLOR.BasicEnv.Application
 			if(type == "Standard") {
 
 				switch(model.InstrumentType) {
-					case InstrumentTypes.PLuseIE:
+					case InstrumentTypes.Type2250:
 						LocalHelp = "Help.Metadata";
 						break;
-					case InstrumentTypes.VibroCorder:
+					case InstrumentTypes.Type2270:
 						LocalHelp = "Help2270.Metadata";
 						break;
 				}
@@ -98,11 +96,11 @@ namespace PRIROLOR.BasicEnv.Application
 							pathLabel.Dispose();
 							pathLabel = null;
 
-							parent.MainPanel.CppControls.Remove(statusPanel);
+							((DynamicForm)parent).MainPanel.CppControls.Remove(statusPanel);
 							statusPanel.Dispose();
 							statusPanel = null;
 
-                            parent.MainPanel.CppControls.Remove(blackPanel);
+                            ((DynamicForm)parent).MainPanel.CppControls.Remove(blackPanel);
 							blackPanel.Dispose();
 							blackPanel = null;
 
@@ -280,7 +278,7 @@ namespace PRIROLOR.BasicEnv.Application
             if (metaParam != null) {
                 switch (e.Part) {
                     // text change
-                    case ParameterChange.TEXT: {
+                    case ParameterChange.Text: {
                         // The name must be "MetaData" followed by the 1-based slot number;
                         // "MetaData3" loses its 8-character prefix, leaving "3", which is panel
                         // index 2.
@@ -306,12 +304,12 @@ namespace PRIROLOR.BasicEnv.Application
                     // An ACTIVE change closes a value edit opened by ValueClick. The new value is
                     // written to the project with the type recorded at click time, then the
                     // pending index is cleared so later ACTIVE changes write nothing.
-                    case ParameterChange.ACTIVE: {
+                    case ParameterChange.Active: {
                             if (valueClickIndex > -1) {
                                 panels[valueClickIndex].ValueText = metaParam.Text();
                                 model.NewMetaDataValue(container as IPersistentDataProject, valueClickIndex, valueClickType, metaParam.Value);
                             }
-                            valueClickType = MetaDataType.ESCAPE;
+                            valueClickType = MetaDataType.Undefined;
                             valueClickIndex = -1;
                             break;
                         }
@@ -342,24 +340,24 @@ namespace PRIROLOR.BasicEnv.Application
 				// Only enabled parameters have a ValueClick handler, so this entry is non-null.
 				IParameter metaParam = metaDataParameters[valueClickIndex];
 				switch(metaParam.DataType) {
-					case ParameterDataType.DOUBLE :
+					case ParameterDataType.Double :
 						HandleDoubleSingleSetup(ref1, metaParam);
-						valueClickType = MetaDataType.FLOAT;
+						valueClickType = MetaDataType.Number;
 						break;
 
-					case ParameterDataType.INT :
+					case ParameterDataType.Int32 :
 						HandleIntegerSetup(ref1, metaParam);
-						valueClickType = MetaDataType.INTEGER;
+						valueClickType = MetaDataType.Number;
 						break;
-					case ParameterDataType.ENUM :
+					case ParameterDataType.Enum :
 						// An enum with an empty value list is edited as free text and recorded as
 						// STRING.
 						if(((System.Collections.ICollection)metaParam.ValueDomain.List).Count > 0) {
 							HandleEnumSetup(ref1, metaParam);							
-							valueClickType = MetaDataType.ENUM;
+							valueClickType = MetaDataType.PickList;
 						} else {
 							HandleStringSetup(ref1, metaParam);							
-							valueClickType = MetaDataType.STRING;
+							valueClickType = MetaDataType.Text;
 						}
 						break;
 					// Other data types open no editor.
@@ -389,7 +387,7 @@ namespace PRIROLOR.BasicEnv.Application
             // project name length check
             if (ok && keyBoardInputPanelString.Length > 30) {
                 ShowMessageBox(model.Localization.GetString("GUI.Explorer.NameTooLong"),
-                    PopUpButtons.OKCancel,
+                    PopUpButtons.OkAndCancel,
                     PopUpSeverity.Warning,
                     new MessageBoxClass.OnAnswered(OnRenameAnswered)				
                     );
@@ -406,7 +404,7 @@ namespace PRIROLOR.BasicEnv.Application
          *----------------------------------------------------------------------------*/
         void MetaDataViewController_AfterChange(object sender, ParameterEventArgs eventArgs) {
             switch(eventArgs.Part) {
-                case ParameterChange.TEXT:
+                case ParameterChange.Text:
 
                    break;
 
@@ -425,34 +423,34 @@ namespace PRIROLOR.BasicEnv.Application
 			switch(objectType) {
 				// device connected/ disconnected
 				case PersistentDataObjectType.Device:
-					if(((PersistentDataEventType)eventType) == PersistentDataEventType.DeviceConnectStateChanged) 
+					if(((PersistentDataEventType)eventType) == PersistentDataEventType.DevicesChanged) 
 						return;
 					break;
 				// modified, access denied, file error, etc
 				case PersistentDataObjectType.Job:
-					if(((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.JobContentChanged)
+					if(((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.ProjectAdded)
 						return;
-					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.JobCreateError)
+					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.JobAdded)
 						return;
-					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.JobContentChanged)
+					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.ProjectAdded)
 						return;
-					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.JobDeleteError)
+					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.JobDirectlyDeleted)
 						return;
-					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.JobRenameError)
+					else if( ((PersistentDataJobEventType)eventType) == PersistentDataJobEventType.Renamed)
 						return;
 					break;
 				// project name/ current project
 				case PersistentDataObjectType.Project:
-					if(((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.CurrentProjectChanged) {
+					if(((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.Created) {
                         // current project wasn't open before
                         if(model.CurrentProject == null)
                             return;
                         // update project name and metadata to status panel
                         container = model.CurrentProject;
                         pathLabel.Text = ProjectPath();
-                    } else if(((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.ProjectContentsChanged) {
-                    } else if(((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.ProjectContentsChangedFlagCleared || 
-						((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.ProjectContentsChangedFlagSet) {
+                    } else if(((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.RelationAdded) {
+                    } else if(((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.RelationDeleted || 
+						((PersistentDataProjectEventType)eventType) == PersistentDataProjectEventType.SourceDeleted) {
 						return;
                     }
 					break;
@@ -461,7 +459,7 @@ namespace PRIROLOR.BasicEnv.Application
 					// After the edit page only the edited slot is rebuilt. After a value edit the
 					// panel text is already set in param_AfterChange, so nothing is rebuilt. Any
 					// other change rebuilds the path and all ten slots.
-					if(((PersistentDataMetaDataEventType)eventType) == PersistentDataMetaDataEventType.MetaDataContentsChanged) {
+					if(((PersistentDataMetaDataEventType)eventType) == PersistentDataMetaDataEventType.MetaDataChanged) {
                         if (this.editClickIndex > -1 && editClickIndex < this.panels.Length) {
                             DisposeMetaData(editClickIndex);
                             CreateMetaData(editClickIndex);
@@ -483,12 +481,12 @@ namespace PRIROLOR.BasicEnv.Application
 					break;
 				// state change
 				case PersistentDataObjectType.User:
-					if(((PersistentDataUserEventType)eventType) ==  PersistentDataUserEventType.UserPropertyChanged) {
+					if(((PersistentDataUserEventType)eventType) ==  PersistentDataUserEventType.Renamed) {
 						IParameter meas = GetParameter("MeasState");
 						// The jump to the measurement page happens only while the shown container
 						// is the current annotation container. The cast assumes MeasState holds a
 						// States value.
-						if( ((States)meas.Value) == States.MEASURE && this.currAnnotationContainer == true) {
+						if( ((States)meas.Value) == States.Running && this.currAnnotationContainer == true) {
 							this.applicationController.OnEnterMeasurementPage();
 						}
 					}
@@ -510,7 +508,7 @@ namespace PRIROLOR.BasicEnv.Application
 				CppValuePanel panel = new CppValuePanel(theViewPanel, true, false, i);
 				panel.ElementClass = ElementClass.ValuePanel;
 				panel.Location = new System.Drawing.Point(0, i * CppControlStyle.LineHeight);
-				panel.PanelSize = CppValuePanel.PanelSizes.Size100x20;
+				panel.PanelSize = CppValuePanel.PanelSizes.Normal;
 				panel.ToleranceParamValueVisible = false;
 				panel.ParamLabel.ActivePossible = false;
                 panel.ValueLabel.ActivePossible = true;
@@ -550,7 +548,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// A 1-pixel inset on each side of the 240-pixel panel leaves a label from x 1 to 239.
 			pathLabel.Bounds = new Rectangle(1, 0, 238, CppControlStyle.LineHeight);
 			pathLabel.ElementClass = ElementClass.Status;
-			pathLabel.TextAlign = CppTextAlign.Center;
+			pathLabel.TextAlign = CppTextAlign.MiddleCenter;
 		}
         /// <summary>
         /// Builds the project path shown on the satus bar

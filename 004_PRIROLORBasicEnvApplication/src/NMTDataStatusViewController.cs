@@ -25,13 +25,13 @@ namespace PRIROLOR.BasicEnv.Application
 			theViewPanel.Row = 3;
 			theViewPanel.Column=0;
             switch (model.InstrumentType) {
-                case InstrumentTypes.VibroCorder:
+                case InstrumentTypes.Type2270:
                     LocalHelp = "Help2270.NMT.DataStatus";
                     break;
-                case InstrumentTypes.PLuseIE:
+                case InstrumentTypes.Type2250:
                     LocalHelp = "Help.NMT.DataStatus";
                     break;
-                case InstrumentTypes.PLuseSound:
+                case InstrumentTypes.Type2250Light:
                     LocalHelp = "HelpLight.NMT.DataStatus";
                     break;
             }

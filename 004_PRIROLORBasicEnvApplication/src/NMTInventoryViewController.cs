@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Reflection;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Parameters;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv.Hardware;
 
@@ -30,7 +29,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			switch(type)
 			{
-				case InstrumentTypes.NMT:
+				case InstrumentTypes.Type2250:
 					this.LocalHelp = "Help.NMT.Inventory";
 					break;
 				default: 

@@ -1,5 +1,4 @@
 using System;
-using PRIROLOR.Platform.Localization;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Presentation;
 using System.Collections;

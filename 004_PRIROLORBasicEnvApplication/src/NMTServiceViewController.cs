@@ -6,9 +6,6 @@ using System.Collections;
 using System.Windows.Forms;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Platform.Services;
-using PRIROLOR.Platform.DataDescriptors;
-using Parameter;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -40,10 +37,10 @@ namespace PRIROLOR.BasicEnv.Application
 			FreezeStreamerButton.Column = 0;
 			FreezeStreamerButton.HeightWidth(20, 140);
 			FreezeStreamerButton.Location = new Point(50, 40);
-			FreezeStreamerButton.Border = PRIROLOR.BasicEnv.Presentation.BorderStyle.Recessed;
+			FreezeStreamerButton.Border = PRIROLOR.BasicEnv.Presentation.BorderStyle.BorderAll;
 			FreezeStreamerButton.ElementClass = ElementClass.Button;
 			FreezeStreamerButton.ActivePossible = true;
-			FreezeStreamerButton.TextAlign = CppTextAlign.Middle;
+			FreezeStreamerButton.TextAlign = CppTextAlign.MiddleCenter;
 			FreezeStreamerButton.Click += new EventHandler(FreezeStreamerButton_Click);
 
 			InfoLabel = new CppMultiLineLabel(theViewPanel);
@@ -52,13 +49,13 @@ namespace PRIROLOR.BasicEnv.Application
 			InfoLabel.Location = new Point(0, 80);
 			InfoLabel.ElementClass = ElementClass.Form;
 			InfoLabel.ActivePossible = false;
-			InfoLabel.TextAlign = CppTextAlign.BeginCenter;
+			InfoLabel.TextAlign = CppTextAlign.MiddleLeft;
 
 			switch (model.InstrumentType)
 			{
-				case InstrumentTypes.NMT: LocalHelp = "Help2270.NMT.Service"; break;
-				case InstrumentTypes.PULSE: LocalHelp = "Help.NMT.Service"; break;
-				case InstrumentTypes.LITE: LocalHelp = "HelpLight.NMT.Service"; break;
+				case InstrumentTypes.Type2270: LocalHelp = "Help2270.NMT.Service"; break;
+				case InstrumentTypes.Type2250: LocalHelp = "Help.NMT.Service"; break;
+				case InstrumentTypes.Type2250Light: LocalHelp = "HelpLight.NMT.Service"; break;
 			}
 
 			InitActiveElementManager();
@@ -181,17 +178,17 @@ namespace PRIROLOR.BasicEnv.Application
 
 			switch (state)
 			{
-				case NMTServiceStates.DiskRecording:
+				case NMTServiceStates.Init:
 					form.Dispatcher.PutCommand("NMTPauseStreamer");
 					break;
-				case NMTServiceStates.DiskStopping:
+				case NMTServiceStates.Pausing:
 					form.Dispatcher.PutCommand("NMTResumeStreamer");
 					break;
-				case NMTServiceStates.BKHQInfo:
+				case NMTServiceStates.Success:
 					// Confirming a service message returns the state to DiskRecording with the
 					// "Ready" text. The earlier page is then shown again as a back navigation,
 					// without exiting it first.
-					model.OutputParameters["ServiceState"].Value = NMTServiceStates.DiskRecording;
+					model.OutputParameters["ServiceState"].Value = NMTServiceStates.Init;
 					model.OutputParameters["ServiceMessage"].Value = 
 						model.Localization.GetString("GUI.NMT.Service.Ready");
 					PageEnterArgs backPageArgs = new PageEnterArgs();
@@ -218,27 +215,27 @@ namespace PRIROLOR.BasicEnv.Application
 
 					switch (state)
 					{
-						case NMTServiceStates.DiskRecording:
+						case NMTServiceStates.Init:
 							FreezeStreamerButton.Text = model.Localization.GetString("GUI.NMT.Service.PauseDisk");
 							FreezeStreamerButton.Visible = true;
 							FreezeStreamerButton.Enabled = true;
 							break;
 						// The button is hidden and disabled while the disk is not alive or is
 						// saving, so no pause or resume command can be sent then.
-						case NMTServiceStates.DiskNotAlive:
+						case NMTServiceStates.DiskRemoved:
 							FreezeStreamerButton.Visible = false;
 							FreezeStreamerButton.Enabled = false;
 							break;
-						case NMTServiceStates.DiskStopping:
+						case NMTServiceStates.Pausing:
 							FreezeStreamerButton.Text = model.Localization.GetString("GUI.NMT.Service.Cancel");
 							FreezeStreamerButton.Visible = true;
 							FreezeStreamerButton.Enabled = true;
 							break;
-						case NMTServiceStates.DiskSaving:
+						case NMTServiceStates.Paused:
 							FreezeStreamerButton.Visible = false;
 							FreezeStreamerButton.Enabled = false;
 							break;
-						case NMTServiceStates.BKHQInfo:
+						case NMTServiceStates.Success:
 							FreezeStreamerButton.Text = model.Localization.GetString("GUI.NMT.Service.Confirm");
 							FreezeStreamerButton.Visible = true;
 							FreezeStreamerButton.Enabled = true;

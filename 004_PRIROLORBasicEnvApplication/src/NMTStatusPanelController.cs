@@ -5,11 +5,8 @@ using System.Collections;
 using System.Windows.Forms;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 using PRIROLOR.BasicEnv.Hardware; 
-using Parameter;
-using PRIROLOR.BasicEnv.Platform.Services;
-using bkHardware;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -60,7 +57,7 @@ namespace PRIROLOR.BasicEnv.Application
 			statusPanel.ResultLabel.Text = model.Localization.GetString("GUI.NMT.DataStatus");
 			statusPanel.ServiceLabel.Text = model.Localization.GetString("GUI.NMT.Service.Service");
 			statusPanel.PathText = "";
-			statusPanel.ProjectSmiley.SetSmiley(StatusCategory.OK, false);
+			statusPanel.ProjectSmiley.SetSmiley(StatusCategory.green, false);
 			// The original image name is saved so Dispose can restore it after it is replaced with
 			// "EVENT".
 			annotationImageName = statusPanel.AnnotationsImage.ImageName;
@@ -115,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Application
 					break;
 
 				case "NMTStatus":
-					StatusCategory smiley = StatusCategory.OK;
+					StatusCategory smiley = StatusCategory.green;
 					if (!parameter.Undefined)
 					{
 						// The value is kept for the smiley popup. The test needs every Error bit
@@ -124,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application
 						
 						if ((projStatus & (uint)MeasurementFlags.Error) == (uint)MeasurementFlags.Error)
 						{
-							smiley = StatusCategory.Error;
+							smiley = StatusCategory.red;
 						}
 					}
 					statusPanel.ProjectSmiley.SetSmiley(smiley, false);

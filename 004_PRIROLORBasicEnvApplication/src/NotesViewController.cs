@@ -39,13 +39,13 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				switch (model.InstrumentType)
 				{
-					case InstrumentTypes.Bartizan:
+					case InstrumentTypes.Type2270:
 						LocalHelp = "Help2270.Notes"; break;
-					case InstrumentTypes.Beethoven:
+					case InstrumentTypes.Type2250:
 						LocalHelp = "Help.Notes"; break;
-					case InstrumentTypes.Chopin:
+					case InstrumentTypes.Type2250Light:
 						LocalHelp = "HelpLight.Notes"; break;
-					case InstrumentTypes.Matron:
+					case InstrumentTypes.Type2250MatronLight:
 						LocalHelp = "HelpMatronLight.Notes"; break;
 				}
 			}
@@ -110,14 +110,14 @@ namespace PRIROLOR.BasicEnv.Application
 		#endregion
 		#endregion
 
-		private void PersistentData_Changed(PersistentDataObjectType objectType, object changedObject, PersistentDataEventType eventType, string oldFullPath, object userObject)
+		private void PersistentData_Changed(PersistentDataObjectType objectType, object changedObject, object eventType, string oldFullPath, object userObject)
 		{
 			// Changes are ignored unless this page is the one being shown.
 			if (pageController != PageController.CurrentPageController)
 				return;
 
 			// Deletion
-			if (objectType == PersistentDataObjectType.Node && eventType == PersistentDataEventType.Deleted && container != null && container is IPersistentDataNode)
+			if (objectType == PersistentDataObjectType.Job && (PersistentDataJobEventType)eventType == PersistentDataJobEventType.JobDeleted && container != null && container is IPersistentDataNode)
 			{
 				IPersistentDataDevice device = ((IPersistentDataNode) container).Device;
 
@@ -226,7 +226,7 @@ namespace PRIROLOR.BasicEnv.Application
 					return;
 				}
 
-				currentAnnotation = model.CreateAnnotation(PersistentDataAnnotationType.Note, container, null);
+				currentAnnotation = model.CreateAnnotation(PersistentDataAnnotationType.Text, container, null);
 			}
 
             // Thrown after the annotation may already have been created, and before the change
@@ -242,13 +242,13 @@ namespace PRIROLOR.BasicEnv.Application
 			// A removed device or a full disk only shows a warning; the text is lost.
 			if (!device.IsValid)
 			{
-				ShowMessageBox(model.Localization.GetString("GUI.DeviceRemoved"), PopUpButtons.OK, PopUpSeverity.Warning, null);
+				ShowMessageBox(model.Localization.GetString("GUI.DeviceRemoved"), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 				return;
 			}
 
 			if (!spaceAvailable)
 			{
-				ShowMessageBox(model.Localization.GetString("GUI.DiskFull"), PopUpButtons.OK, PopUpSeverity.Warning, null);
+				ShowMessageBox(model.Localization.GetString("GUI.DiskFull"), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 				return;
 			}
 
@@ -258,9 +258,9 @@ namespace PRIROLOR.BasicEnv.Application
 
 			if (currentAnnotation == null)
 			{
-				string newAnnotationName = container.GenerateAnnotationName(PersistentDataAnnotationType.Note);
+				string newAnnotationName = container.GenerateAnnotationName(PersistentDataAnnotationType.Text);
 
-				annotation = container.CreateAnnotationBegin(newAnnotationName, PersistentDataAnnotationType.Note);
+				annotation = container.CreateAnnotationBegin(newAnnotationName, PersistentDataAnnotationType.Text);
 				file = annotation.StorageFile;
 			}
 			// reuse existing annotation
@@ -276,9 +276,9 @@ namespace PRIROLOR.BasicEnv.Application
 				catch
 				{
 					// Current annotation has been deleted because of expired quarantine period
-					string newAnnotationName = container.GenerateAnnotationName(PersistentDataAnnotationType.Note);
+					string newAnnotationName = container.GenerateAnnotationName(PersistentDataAnnotationType.Text);
 					
-					annotation = container.CreateAnnotationBegin(newAnnotationName, PersistentDataAnnotationType.Note);
+					annotation = container.CreateAnnotationBegin(newAnnotationName, PersistentDataAnnotationType.Text);
 					file = annotation.StorageFile;
 				}
 			}
@@ -325,7 +325,7 @@ namespace PRIROLOR.BasicEnv.Application
 					file.EndDiskAccess(true);
 					annotation.CreateAnnotationEnd();
 					
-					((IStorageDirectory) container.StorageFolder).Touch();
+					container.StorageFolder.Touch();
 				}
 				catch (Exception)
 				{

@@ -5,12 +5,10 @@ using System.Drawing;
 using System.Globalization;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.OperatingSystem;
-using PRIROLOR.BasicEnv.Parameter;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Calculations.BACalculation;
+using static PRIROLOR.BasicEnv.Calculations.BACalculation;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -68,7 +66,7 @@ namespace PRIROLOR.BasicEnv.Application
 		protected int numberDecimalDigits = 1;
 
 		//has the value been updated by the parameter after a change
-		protected ParameterChange paramChange = ParameterChange.NoChange;
+		protected ParameterChange paramChange = ParameterChange.None;
 
 		//number of decimals used by NumberInputPanel
 		protected int numberRoundDigits = 1; 
@@ -366,9 +364,9 @@ namespace PRIROLOR.BasicEnv.Application
 		private void Model_CultureChanged(object sender, CultureEventArgs e) {
 			// Numeric values are reformatted only when the culture changes. Enum texts are
 			// refreshed when the language, currency or temperature setting changes.
-			bool cultureInfoChanged = (e.CultureChanges & CultureChange.CultureInfoChanged) != 0;
-			bool languageChanged = (e.CultureChanges & CultureChange.LanguageChanged) != 0;
-			bool otherLCIDChanged = (e.CultureChanges & CultureChange.DollarChanged) != 0 || (e.CultureChanges & CultureChange.TemperatureChanged) != 0;
+			bool cultureInfoChanged = (e.CultureChanges & (CultureChanges.NumberFormat | CultureChanges.DecimalPoint | CultureChanges.DateFormat)) != 0;
+			bool languageChanged = (e.CultureChanges & CultureChanges.TextInfo) != 0;
+			bool otherLCIDChanged = (e.CultureChanges & CultureChanges.CompareInfo) != 0;
 
 			if (cultureInfoChanged) {
 				numberFormatInfo = (NumberFormatInfo)Thread.CurrentThread.CurrentCulture.NumberFormat.Clone();
@@ -388,7 +386,7 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 					}
 					if (languageChanged || otherLCIDChanged) {
-						if (type == ParameterDataType.Enum || type == ParameterDataType.SignedEnum) {
+						if (type == ParameterDataType.Enum || type == ParameterDataType.Enum) {
 							UpdateValue(i);
 						}
 					}
@@ -409,7 +407,7 @@ namespace PRIROLOR.BasicEnv.Application
 		protected virtual void Parameter_AfterChange(object sender, ParameterEventArgs eventArgs) {
 
 			// Events that report no change are dropped before paramChange is overwritten.
-			if (eventArgs.Part == ParameterChange.NoChange) {
+			if (eventArgs.Part == ParameterChange.None) {
 
 				return;
 			}
@@ -423,17 +421,17 @@ namespace PRIROLOR.BasicEnv.Application
 						
 						switch(eventArgs.Part)
 						{
-							case ParameterChange.NameChange:
-							case ParameterChange.OwnerChange:
+							case ParameterChange.Name:
+							case ParameterChange.Owner:
 								UpdateName(i);
 								break;
 
-							case ParameterChange.ValueChange:
-							case ParameterChange.ExtendedChange:
+							case ParameterChange.Value:
+							case ParameterChange.Extension:
 								UpdateValue(i);
 								break;
 
-							case ParameterChange.EnabledChange:
+							case ParameterChange.Enabled:
 								UpdateEnabled(i);
 								break;
 
@@ -443,20 +441,20 @@ namespace PRIROLOR.BasicEnv.Application
 								UpdateExtended(i, eventArgs);
 								break;
 
-							case ParameterChange.ValueDomainChange:
+							case ParameterChange.ValueDomain:
 								UpdateValueDomain(i);
 								break;
 
-							case ParameterChange.DescriptorsChange:
+							case ParameterChange.Descriptors:
 								UpdateDescriptors(i);
 								break;
 
-							case ParameterChange.TextChange:
+							case ParameterChange.Text:
 								UpdateText(i);
 								break;
 
-							case ParameterChange.UnitChange:
-							case ParameterChange.UnitCreatorChange:
+							case ParameterChange.Unit:
+							case ParameterChange.UnitOutput:
 								UpdateUnit(i);
 								break;
 
@@ -502,7 +500,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 			// The change marker is reset before the full refresh, so the refresh does not appear
 			// to come from a parameter event.
-			paramChange = ParameterChange.NoChange;
+			paramChange = ParameterChange.None;
 			for (int i = 0; i < arrayLength; i++) {
 				IParameter parameter = parameters[i];
 				if (parameter != null) {
@@ -845,7 +843,7 @@ namespace PRIROLOR.BasicEnv.Application
 				|| parameter.Name.Equals("GeneratorLowerFrequency") || parameter.Name.Equals("LACZeqHigherFrequency")
 				|| parameter.Name.Equals("LACZeqLowerFrequency") ? 1 : 0;
 			if (parameter.Name.Equals("SurfaceNames")) {
-				dropdownReason = DropdownReason.SurfacenameEvent;
+				dropdownReason = DropdownReasons.surfaceSelector;
 			}
 			bool isRelationSelector = parameter.Name.IndexOf("RelationSelector") >= 0;
 
@@ -903,7 +901,7 @@ namespace PRIROLOR.BasicEnv.Application
 			CppDropDownList.DropDownContents contents;
 			IValueDomainListCollection list = parameter.ValueDomain.List;
 			int count = list.Count;
-			contents = new CppDropDownList.DropDownContents(count, DropDownType.Image);
+			contents = new CppDropDownList.DropDownContents(count, DropDownType.ImageOnly);
 			
 			contents.Indentation = null;
 			// Images are used only when there is exactly one per list entry; otherwise the images
@@ -979,8 +977,8 @@ namespace PRIROLOR.BasicEnv.Application
 
 			UnitsPrefix unitsPrefix = new UnitsPrefix();
 			for (int i = 0;i < count; i++) {
-				double prefixUnitValue = unitsPrefix.ValueToPrefixUnitsValue(double.Parse(list[i].Text, numberFormatInfo), unitsPrefix.precision, FormatType.Plain);
-				string prefixUnitText = unitsPrefix.AppendUnit(double.Parse(list[i].Text, numberFormatInfo), unitsPrefix.precision, FormatType.Plain);
+				double prefixUnitValue = unitsPrefix.ValueToPrefixUnitsValue(double.Parse(list[i].Text, numberFormatInfo), unitsPrefix.precision, FormatType.Eng);
+				string prefixUnitText = unitsPrefix.AppendUnit(double.Parse(list[i].Text, numberFormatInfo), unitsPrefix.precision, FormatType.Eng);
 				contents.SelectionNames[i] = prefixUnitValue + " " + prefixUnitText + unitText;
 				contents.SelectionObjects[i] = list[i].Value;
 				if (contents.SelectionObjects[i].Equals(parameter.Value)) {
@@ -1148,7 +1146,7 @@ namespace PRIROLOR.BasicEnv.Application
 				case "DUALCHBA":
 					SuppFunc suppFunc = (SuppFunc)GetParameter("BAFunction").Value;
 					// In BA templates the Level function shares the L1 relation selector.
-					if (SuppFunc.Level == suppFunc) {
+					if (SuppFunc.L1andL2 == suppFunc) {
 						suppFunc = SuppFunc.L1;
 					}
 					return GetParameter("RelationSelector" + suppFunc.ToString());
@@ -1233,7 +1231,7 @@ namespace PRIROLOR.BasicEnv.Application
 			get {
 				switch(model.TemplateModel.TemplateTypeName) {
 					case "RT":
-						return (MapBased)GetParameter("MapBased").Value == MapBased.Yes;
+						return (MapBased)GetParameter("MapBased").Value == MapBased.on;
 					case "BA":
 					case "DUALCHBA":
 						// The planned-measurement flag depends on the BA function. SmileyL2 and
@@ -1243,13 +1241,13 @@ namespace PRIROLOR.BasicEnv.Application
 						switch (suppFunc) {
 							case SuppFunc.L1:
 							case SuppFunc.L2:
-							case SuppFunc.Level:
+							case SuppFunc.L1andL2:
 								planned = model.SetupParameters["LevelPlannedMeas"].ValueBoolean;
 								break;
-							case SuppFunc.SmileyL2:
+							case SuppFunc.B2:
 								planned = false;
 								break;
-							case SuppFunc.Reverb:
+							case SuppFunc.T2:
 								planned = model.SetupParameters["ReverbPlannedMeas"].ValueBoolean;
 								break;
 						}
@@ -1316,7 +1314,7 @@ namespace PRIROLOR.BasicEnv.Application
 						// Surface names longer than 8 characters are refused. Illegal characters
 						// are not checked for them.
 						if (keyBoardInputPanelString.Length > 8) {
-							ShowMessageBox(model.Localization.GetString("IllegalName"), PopUpButtons.YesNo, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnNameInputFailed));
+							ShowMessageBox(model.Localization.GetString("IllegalName"), PopUpButtons.YesAndNo, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnNameInputFailed));
 							ok = false;
 						}
 						break;
@@ -1350,7 +1348,7 @@ namespace PRIROLOR.BasicEnv.Application
 					mess = model.Localization.GetString("Illegal" + errStr + "Name1");
 				}
 				mess += model.Localization.GetString("Illegal" + errStr + "Name2");
-				ShowMessageBox(mess, PopUpButtons.YesNo, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnNameInputFailed));
+				ShowMessageBox(mess, PopUpButtons.YesAndNo, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnNameInputFailed));
 			}
 			return ok;
 		}
@@ -1375,7 +1373,7 @@ namespace PRIROLOR.BasicEnv.Application
 					mess = model.Localization.GetString("GUI.Preferences.IllegalProjectName1");
 				}
 				mess += model.Localization.GetString("GUI.Preferences.IllegalProjectName2");
-				ShowMessageBox(mess, PopUpButtons.YesNo, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnNameInputFailed));
+				ShowMessageBox(mess, PopUpButtons.YesAndNo, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnNameInputFailed));
 			}
 			return ok;
 		}
@@ -1413,7 +1411,7 @@ namespace PRIROLOR.BasicEnv.Application
 				return;
 			}
 			if (ok) {
-				if (dropdownReason == DropdownReason.SurfacenameEvent) {
+				if (dropdownReason == DropdownReasons.surfaceSelector) {
 					// For surface names a second parameter, held in the UserObject, receives the
 					// 1-based index of the chosen entry.
 					form.Dispatcher.PutParameter(currentParameter, dropDownSelectedObject, true, lockUi);
@@ -1425,7 +1423,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 					// Integral and boolean values are written only if the parameter has a value
 					// list; floating-point and file-name lists are always written.
-					if (datatype  == ParameterDataType.FileNameList
+					if (datatype  == ParameterDataType.String
 						|| ParameterUtil.IsFloatingPointDataType(datatype) 
 						|| (((datatype == ParameterDataType.Boolean) 
 							|| (ParameterUtil.IsIntegralDataType(datatype)))
@@ -1434,7 +1432,7 @@ namespace PRIROLOR.BasicEnv.Application
 						form.Dispatcher.PutParameter(currentParameter, dropDownSelectedObject, true, lockUi);
 					}
 
-					else if (datatype == ParameterDataType.Text) {
+					else if (datatype == ParameterDataType.String) {
 						form.Dispatcher.PutParameter(currentParameter, dropDownSelectedObject, true, lockUi);
 					}
 				}
@@ -1491,7 +1489,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				IValueDomainElementCollection valueDomainElements = parameter.ValueDomain.Elements;
 
-				if (parameter.DataType == ParameterDataType.SignedDouble) {
+				if (parameter.DataType == ParameterDataType.Double) {
 					double dValue = parameter.ValueDouble;
 					try {
 						dValue = double.Parse(numberInputPanelString, numberFormatInfo);
@@ -1576,7 +1574,7 @@ namespace PRIROLOR.BasicEnv.Application
 								}
 							}
 						}
-						ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.OK, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputValidateFailed));
+						ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.Ok, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputValidateFailed));
 
 						return;
 					}
@@ -1607,7 +1605,7 @@ namespace PRIROLOR.BasicEnv.Application
 								}
 							}
 						}
-						ShowMessageBox(mess, PopUpButtons.OK, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputValidateFailed));
+						ShowMessageBox(mess, PopUpButtons.Ok, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputValidateFailed));
 					}
 					// Avoid unnecessary parameter setup (and asynchronous progress.) when the
 					// original value and the input value are equal.
@@ -1754,7 +1752,7 @@ namespace PRIROLOR.BasicEnv.Application
 				return false;
 			}
 			IValueDomainElementCollection valueDomainElements = parameter.ValueDomain.Elements;
-			if (parameter.DataType == ParameterDataType.SignedDouble) {
+			if (parameter.DataType == ParameterDataType.Double) {
 				double dComing = parameter.ValueDouble;
 				try {
 					dComing = double.Parse(numberInputPanelString, numberFormatInfo);
@@ -1839,7 +1837,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 						}
 					}
-					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -1872,7 +1870,7 @@ namespace PRIROLOR.BasicEnv.Application
 					if (!closed) {
 						base.GainInputPanelClosed(false);
 					}
-					ShowMessageBox(mess, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(mess, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -1883,7 +1881,7 @@ namespace PRIROLOR.BasicEnv.Application
 					dStep = 0;
 					dPrecision = 0;
 				}
-			} else if (parameter.DataType == ParameterDataType.SignedSingle) {
+			} else if (parameter.DataType == ParameterDataType.Single) {
 				float fComing = parameter.ValueSingle;
 				try {
 					if (currentParameter.UserObject != null && currentParameter.UserObject is UserObject && ((UserObject)currentParameter.UserObject).DigitsAfterDecimal != 1) {
@@ -1907,7 +1905,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 						}
 					}
-					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -1934,7 +1932,7 @@ namespace PRIROLOR.BasicEnv.Application
 					if (!closed) {
 						base.GainInputPanelClosed(false);
 					}
-					ShowMessageBox(mess, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(mess, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -1945,7 +1943,7 @@ namespace PRIROLOR.BasicEnv.Application
 					fStep = 0;
 					fPrecision = 0;
 				}
-			} else if (parameter.DataType == ParameterDataType.SignedInt32) {
+			} else if (parameter.DataType == ParameterDataType.Int32) {
 				int iComing = 0;
 				iComing = parameter.ValueInt32;
 				try {
@@ -1960,7 +1958,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 						}
 					}
-					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -1991,12 +1989,12 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 					}
 
-					ShowMessageBox(mess, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(mess, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
 				dValue = iComing;
-			} else if (parameter.DataType == ParameterDataType.SignedInt16) {
+			} else if (parameter.DataType == ParameterDataType.Int16) {
 				short sComing = 0;
 				sComing = parameter.ValueInt16;
 
@@ -2021,7 +2019,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 						}
 					}
-					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -2039,12 +2037,12 @@ namespace PRIROLOR.BasicEnv.Application
 					mess = model.Localization.GetString("GUI.General.NumberOutOfRange") + numberInputPanelString + "\n"; 
 					mess += GetParameterRangeText(parameter, numberFormatInfo);
 
-					ShowMessageBox(mess, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(mess, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
 				dValue = sComing;
-			} else if (parameter.DataType == ParameterDataType.SignedInt64) {
+			} else if (parameter.DataType == ParameterDataType.Int64) {
 				long lComing = 0;
 				lComing = parameter.ValueInt64;
 				try {
@@ -2058,7 +2056,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 						}
 					}
-					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(model.Localization.GetString("GUI.General.IllegalNumber") + numberInputPanelString, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -2086,7 +2084,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 						}
 					}
-					ShowMessageBox(mess, PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
+					ShowMessageBox(mess, PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnNumberInputFailed));
 
 					return false;
 				}
@@ -2150,6 +2148,20 @@ namespace PRIROLOR.BasicEnv.Application
 		}
 
 		/// <summary>
+		/// The text of the open message box: the elements in order, a parameter as its current
+		/// text.
+		/// </summary>
+		private string GetParameterMessage() {
+			StringBuilder message = new StringBuilder();
+			int elementsCount = currentMessageBoxElements == null ? 0 : currentMessageBoxElements.Count;
+			for (int i = 0; i < elementsCount; i++) {
+				object element = currentMessageBoxElements[i];
+				message.Append(element is IParameter ? ((IParameter)element).Text() : Convert.ToString(element));
+			}
+			return message.ToString();
+		}
+
+		/// <summary>
 		/// OnElementsAnswered
 		/// </summary>
 		protected void OnElementsAnswered(PopUpAnswer answer) {
@@ -2169,7 +2181,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// MessageBoxElement_AfterChange
 		/// </summary>
 		private void MessageBoxElement_AfterChange(object sender, ParameterEventArgs eventArgs) {
-			if (eventArgs.Part == ParameterChange.OwnerChange || eventArgs.Part == ParameterChange.ExtendedChange || eventArgs.Part == ParameterChange.ValueChange) {
+			if (eventArgs.Part == ParameterChange.Owner || eventArgs.Part == ParameterChange.Extension || eventArgs.Part == ParameterChange.Value) {
 				if (this.currentMessageBox != null) {
 					currentMessageBox.NewMessage(GetParameterMessage());
 				}
@@ -2545,7 +2557,7 @@ namespace PRIROLOR.BasicEnv.Application
 				DateTimeZone dateTimeZone = (DateTimeZone)param.Value;
 				// The logging time is stored in UTC and turned into local time with the zone and
 				// daylight setting held in the parameter.
-				return dateTimeZone.TimeZone.ToLocalTime(param.ValueDateTime, dateTimeZone.UseDaylightSaving);
+				return dateTimeZone.ToLocalTime();
 			}
 			set {
 				// DateTime.MinValue and MaxValue are ignored, so the UTC conversion never runs on
@@ -2553,7 +2565,7 @@ namespace PRIROLOR.BasicEnv.Application
 				if (value > DateTime.MinValue && value < DateTime.MaxValue) {
 					IParameter param = GetParameter("CurrentLoggingTime-Set");
 					DateTimeZone dateTimeZone = (DateTimeZone)param.Value;
-					DateTime theDateTime = dateTimeZone.TimeZone.ToUniversalTime(value, dateTimeZone.UseDaylightSaving);
+					DateTime theDateTime = dateTimeZone.TimeZone.ToUniversalTime(value);
 					param.ValueDateTime = theDateTime;
 				}
 			}
@@ -2595,7 +2607,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// EvaluateRTStatus
 		/// </summary>
 		protected StatusCategory[] EvaluateRTStatus(IParameter RTStatus) {
-			if (RTStatus != null && RTStatus.DataType == ParameterDataType.SignedInt32) {
+			if (RTStatus != null && RTStatus.DataType == ParameterDataType.Int32) {
 				StatusCategory[] category = null;
 				// An undefined status gives one element with the enum's default category.
 				if (RTStatus.Undefined) {
@@ -2613,11 +2625,11 @@ namespace PRIROLOR.BasicEnv.Application
 							// Red comes before yellow: a word with flags from both masks counts as
 							// red.
 							if ((mask & RTredmask) > 0) {
-								category[i] = StatusCategory.Red;
+								category[i] = StatusCategory.red;
 							} else if ((mask & RTyellowmask) > 0) {
-								category[i] = StatusCategory.Yellow;
+								category[i] = StatusCategory.yellow;
 							} else {
-								category[i] = StatusCategory.OK;
+								category[i] = StatusCategory.green;
 							}
 						}
 					}else throw new InvalidOperationException ("RTStatus " + 1);
@@ -2633,11 +2645,11 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		protected StatusCategory EvaluateRTStatus(uint RTStatus) {
 				if ((RTStatus & RTredmask) > 0) {
-					return StatusCategory.Red;
+					return StatusCategory.red;
 				} else if ((RTStatus & RTyellowmask) > 0) {
-					return StatusCategory.Yellow;
+					return StatusCategory.yellow;
 				}
-				return StatusCategory.OK;
+				return StatusCategory.green;
 			}
 		
 				/// <summary>
@@ -2646,15 +2658,15 @@ namespace PRIROLOR.BasicEnv.Application
 		protected StatusCategory EvaluateBAStatus(uint BAStatus) {
 			// BA uses the RT masks, but a zero word means no values rather than OK.
 			if (BAStatus == 0) {
-				return StatusCategory.NoValues;
+				return StatusCategory.none;
 			} 
 			
 			if ((BAStatus & RTredmask) > 0) {
-				return StatusCategory.Red;
+				return StatusCategory.red;
 			} else if ((BAStatus & RTyellowmask) > 0) {
-				return StatusCategory.Yellow;
+				return StatusCategory.yellow;
 			}
-			return StatusCategory.OK;
+			return StatusCategory.green;
 		}
 		
 		/// <summary>
@@ -2671,7 +2683,7 @@ namespace PRIROLOR.BasicEnv.Application
 						break;
 					case "DUALCHBA":
 						SuppFunc suppFunc = (SuppFunc)model.SetupParameters["BAFunction"].Value;
-						if (SuppFunc.Level == suppFunc) {
+						if (SuppFunc.L1andL2 == suppFunc) {
 							IParameter selectedLevelParameter = model.SetupParameters["SelectedLevelParameter"];
 							currentSuppFunction = selectedLevelParameter.Value.ToString();
 						} else {
@@ -2679,7 +2691,7 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 						break;
 					case "RT":
-						currentSuppFunction = SuppFunc.Reverb.ToString();
+						currentSuppFunction = SuppFunc.T2.ToString();
 						break;
 					default:
 						throw new InvalidOperationException("Function called from " + model.TemplateModel.TemplateTypeName);
@@ -2704,8 +2716,8 @@ namespace PRIROLOR.BasicEnv.Application
 						// Traffic is possible only in DUALCHBA: simultaneous L1/L2, traffic
 						// generator on channel "BAL" and emission task.
 						if (0 == (SimmultaneousSeparate)model.SetupParameters["MeasL1andL2"].Value
-							&& (GeneratorType)model.SetupParameters["GeneratorType" + genChannel].Value == GeneratorType.Traffic
-							&& (SuppTask)model.SetupParameters["BATask"].Value == SuppTask.Emission) {
+							&& (GeneratorType)model.SetupParameters["GeneratorType" + genChannel].Value == GeneratorType.External
+							&& (SuppTask)model.SetupParameters["BATask"].Value == SuppTask.Facade) {
 							isTraffic = true;
 						}
 						break;
@@ -2733,10 +2745,10 @@ namespace PRIROLOR.BasicEnv.Application
 						SuppTask sumTASK = (SuppTask)model.SetupParameters["BATask"].Value;
 						// Averaging per source applies to Rw noise reduction, to DINISO717T2 noise
 						// reduction or emission, and to every DIN 52210-2 task.
-						if((dinSTD == SuppStd.ISO717Rw1_8_16dB && sumTASK == SuppTask.NoiseReduction) 
-								|| (dinSTD == SuppStd.DINISO717T2 
-									&& (sumTASK == SuppTask.NoiseReduction || sumTASK == SuppTask.Emission))
-								|| dinSTD == SuppStd.DIN_52210_2)
+						if((dinSTD == SuppStd.ISO && sumTASK == SuppTask.Airborne) 
+								|| (dinSTD == SuppStd.DIN 
+									&& (sumTASK == SuppTask.Airborne || sumTASK == SuppTask.Facade))
+								|| dinSTD == SuppStd.DIN)
 						{
 						 determ = true;
 						}
@@ -2997,13 +3009,13 @@ namespace PRIROLOR.BasicEnv.Application
 				// Order of checks: excluded, then red, then yellow. An excluded band is shown as
 				// ShadowYellow whatever other flags it has.
 				if ((mask & SIexcludemask) > 0) {
-					category[i] = StatusCategory.ShadowYellow;
+					category[i] = StatusCategory.exclude;
 				} else if ((mask & SIredmask) > 0) {
-					category[i] = StatusCategory.Red;
+					category[i] = StatusCategory.red;
 				} else if ((mask & SIyellowmask) > 0) {
-					category[i] = StatusCategory.Yellow;
+					category[i] = StatusCategory.yellow;
 				} else {
-					category[i] = StatusCategory.OK;
+					category[i] = StatusCategory.green;
 				}
 			}
 			
@@ -3015,13 +3027,13 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		protected StatusCategory EvaluateSIStatus(ushort SIStatus) {
 			if ((SIStatus & SIexcludemask) > 0) {
-				return StatusCategory.ShadowYellow; // Excluded
+				return StatusCategory.exclude; // Excluded
 			} else if ((SIStatus & SIredmask) > 0) {
-				return StatusCategory.Red;
+				return StatusCategory.red;
 			} else if ((SIStatus & SIyellowmask) > 0) {
-				return StatusCategory.Yellow;
+				return StatusCategory.yellow;
 			}
-			return StatusCategory.OK;
+			return StatusCategory.green;
 		}		
 
 		/// <summary>
@@ -3036,7 +3048,7 @@ namespace PRIROLOR.BasicEnv.Application
 			bool excluded = false;
 
 			// Now handle those fractional octave bands that are on the passed index...
-			bool isOctave = CpbBandwidth.Octave == (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value;
+			bool isOctave = CpbBandwidth.Octaves == (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value;
 			// Octave bandwidth reads the octave band list; any other bandwidth reads the
 			// fractional list.
 			IParameter excluded_bands = isOctave ? model.SetupParameters["OctExcludedBands"] : model.SetupParameters["ExcludedBands"];
@@ -3076,7 +3088,7 @@ namespace PRIROLOR.BasicEnv.Application
 				return;
 
 			// Now handle those fractional octave bands that are on the passed index...
-			bool isOctave = CpbBandwidth.Octave == (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value;
+			bool isOctave = CpbBandwidth.Octaves == (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value;
 			IParameter excludedBands = isOctave ? model.SetupParameters["OctExcludedBands"] : model.SetupParameters["ExcludedBands"];
 
 			if (excludedBands != null)
@@ -3115,17 +3127,17 @@ namespace PRIROLOR.BasicEnv.Application
 				// Maps fixed band indices to categories. Indices not listed leave the category
 				// unchanged.
 				case 2:
-					category = StatusCategory.ShadowYellow;
+					category = StatusCategory.exclude;
 					return;
 				case 7:
-					category = StatusCategory.Yellow;
+					category = StatusCategory.yellow;
 					return;
 				case 13:
-					category = StatusCategory.Red;
+					category = StatusCategory.red;
 					return;
 				case 11:
 				case 17:
-					category = StatusCategory.ShadowYellow;
+					category = StatusCategory.exclude;
 					return;
 				default:
 					return;

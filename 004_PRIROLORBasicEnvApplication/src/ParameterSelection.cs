@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Xml;
 
-using PRIROLOR.Platform.Collections;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml;
-using PRIROLOR.BasicEnv.Foundation;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Timer = System.Threading.Timer;
@@ -92,8 +91,8 @@ namespace PRIROLOR.BasicEnv.Application
                         // For example "I:74 T:2048 F:10240 V:30720".
                         var performanceString =  "I:"+totalIdle.ToString()+" T:"+memoryTotal.ToString()+" F:"+memoryFree 
                             +" V:"+memoryVirtual.ToString(); 
-                        parent.Text = performanceString;
-                        parent.BringToFront();
+                        ((CppControl)parent).Text = performanceString;
+                        ((CppControl)parent).BringToFront();
                         // Reset only after the values are read, so the next idle figure covers
                         // just the coming interval.
                         idle.ResetInstantaneousCounter();

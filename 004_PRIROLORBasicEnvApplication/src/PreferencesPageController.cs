@@ -3,10 +3,8 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Collections;
 
-using PRIROLOR.Platform.Model;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Presentation;
-using SoundAnnotation.LanguageModel;
 using PRIROLOR.BasicEnv.Presentation;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -36,7 +34,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // IT4437 gets the same groups as IT4435 plus an Image group holding ImageControl.
                 // Image is defined only in the IT4437 branches, and only the IT4437 views in
                 // xmlNodes have a node for it.
-                if (model.InstrumentType == InstrumentTypes.IT4437)
+                if (model.InstrumentType == InstrumentTypes.Type2270)
                 {
                     // A Name value must match a node's ParameterGroup text character for
                     // character, including the _INTERNAL_ prefix and the space after it, because
@@ -186,7 +184,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // alarm entries TriggerInputVoltageAlarmLimit, LevelTriggerEventsAlarm,
                 // ReportLevelNotificationAlarm and ReportLevelNotificationThreshold in
                 // Notification. It matches the IT4437 text except for the Image group.
-                if (model.InstrumentType == InstrumentTypes.IT4435)
+                if (model.InstrumentType == InstrumentTypes.Type2250)
                 {
                     return
                     @"<groups>
@@ -459,7 +457,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // Below generation 4, every branch's Power group holds BackLightDimPeriod and no
                 // ExternalPower. IT4107 has its own test in this block, unlike the block above.
-                if (model.InstrumentType == InstrumentTypes.IT4437)
+                if (model.InstrumentType == InstrumentTypes.Type2270)
                 {
                 // IT4437 below generation 4 has no NMTServer group, which all three generation 4
                 // lists have. The matching view in xmlNodes also leaves out the NMTServer node, so
@@ -596,7 +594,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // IT4435 is the only type below generation 4 whose list has the NMTServer group.
                 // Its text matches the generation 4 IT4435 list, except that Power holds
                 // BackLightDimPeriod instead of ExternalPower.
-                if (model.InstrumentType == InstrumentTypes.IT4435)
+                if (model.InstrumentType == InstrumentTypes.Type2250)
                 {
                     return
                     @"<groups>
@@ -735,7 +733,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // alarm entries, and no Image or NMTServer group. This text is the same as the
                 // fallback that follows. The two branches differ only in the help key xmlNodes
                 // gives them, so edit both if they are meant to stay alike.
-                if (model.InstrumentType == InstrumentTypes.IT4107)
+                if (model.InstrumentType == InstrumentTypes.Type2250Light)
                 {
                     return
                     @"<groups>
@@ -1000,7 +998,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // NMTServer. Every view in this method gives its Display node the
                 // ScreenCalibration command. The help key Help2270.Preferences is used only by the
                 // IT4437 views, in both generations.
-                if (model.InstrumentType == InstrumentTypes.IT4437)
+                if (model.InstrumentType == InstrumentTypes.Type2270)
                 {
                     return
                 @"<View>
@@ -1065,7 +1063,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // The IT4435 view is the IT4437 view without the Image node, and it uses the help
                 // key Help.Preferences. The IT4435 view below generation 4 is identical to this
                 // one.
-                if (model.InstrumentType == InstrumentTypes.IT4435)
+                if (model.InstrumentType == InstrumentTypes.Type2250)
                 {
                     return
                 @"<View>
@@ -1181,7 +1179,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // IT4437 below generation 4 has no NMTServer node, which matches its group list
                 // having no NMTServer group. The Image node and the Users node are kept.
-                if (model.InstrumentType == InstrumentTypes.IT4437)
+                if (model.InstrumentType == InstrumentTypes.Type2270)
                 {
                 return
                 @"<View>
@@ -1241,7 +1239,7 @@ namespace PRIROLOR.BasicEnv.Application
                 }
                 // IT4435 below generation 4 has the NMTServer node, which matches the only group
                 // list in this block that defines NMTServer.
-                if (model.InstrumentType == InstrumentTypes.IT4435)
+                if (model.InstrumentType == InstrumentTypes.Type2250)
                 {
                     return
                 @"<View>
@@ -1302,7 +1300,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // The IT4107 view has the same nodes as the fallback below. It differs only in its
                 // help key, HelpLight.Preferences, and it has no Users, NMTServer or Image node.
-                if (model.InstrumentType == InstrumentTypes.IT4107)
+                if (model.InstrumentType == InstrumentTypes.Type2250Light)
                 {
                     return
                 @"<View>

@@ -15,7 +15,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// Starts with one empty choice; the real choices are copied in when the leaf is
 			// clicked.
 			string[] enumString = { "" };
-			lANNearbyAccessPointsParameter = ParameterFactory.CreateScalarParameter("DummyNearbyAccessPoints", ParameterDataType.Enumerate, enumString);
+			lANNearbyAccessPointsParameter = ParameterFactory.CreateScalarParameter("DummyNearbyAccessPoints", ParameterDataType.Enum, enumString);
 			lANNearbyAccessPointsParameter.AfterChange += new ParameterEventHandler(myParameter_AfterChange);
 		}
 
@@ -25,7 +25,7 @@ namespace PRIROLOR.BasicEnv.Application
 			IParameter otherParameter;
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.EnumValue:
+				case ParameterChange.Value:
 					otherParameter = model.SystemParameters["LANNearbyAccessPoints"];
 					otherParameter.ValueString = thisParameter.ValueString;
 					break;

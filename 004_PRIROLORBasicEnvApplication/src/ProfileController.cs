@@ -8,8 +8,6 @@ using System.Xml;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv.Storage;
-using PRIROLOR.BasicEnv.Storage.Persistent;
-using PRIROLOR.BasicEnv.Generated5121;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -142,7 +140,7 @@ namespace PRIROLOR.BasicEnv.Application
 					return;
 
 				// Fast mode lists parameters without group headings.
-				if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
+				if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
 					showGroups = false;
 				else
 					showGroups = true;
@@ -210,15 +208,15 @@ namespace PRIROLOR.BasicEnv.Application
 				connectParameters[2] = GetParameter("UpdateFinished-Result");
 				// The chosen parameter is remembered per result selector: Fast, Logged or Report.
 				// Switching the selector later reconnects the name saved for that mode.
-				if (connectParameters[1].Value == (int) OutputParameterGroupIndex.Fast)
+				if ((int)connectParameters[1].Value == (int) OutputParameterGroupIndex.Fast)
 					fastParameter = connectParameters[0].Name;
-				else if (connectParameters[1].Value == (int) OutputParameterGroupIndex.Logged)
+				else if ((int)connectParameters[1].Value == (int) OutputParameterGroupIndex.Logged)
 					loggedParameter = connectParameters[0].Name;
-				else if (connectParameters[1].Value == (int)OutputParameterGroupIndex.Report)
+				else if ((int)connectParameters[1].Value == (int)OutputParameterGroupIndex.Report)
 					reportParameter = connectParameters[0].Name;
 				profile.GraphEnabled = true;
 
-				profile.ProfileEnabled = !(connectParameters[1].Value == (int) (OutputParameterGroupIndex.Off));
+				profile.ProfileEnabled = !((int)connectParameters[1].Value == (int) (OutputParameterGroupIndex.Total));
 				// inConnect suppresses UpdateValue while connecting, so parameter notifications do
 				// not trigger nested reconnects. The graph is reloaded once at the end.
 				inConnect = true;
@@ -230,11 +228,11 @@ namespace PRIROLOR.BasicEnv.Application
 			private void ConnectMainParameter(string parameter)
 			{
 				IParameter connectParameter = GetParameter(parameter);
-				if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
+				if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
 					fastParameter = parameter;
-				else if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Logged)
+				else if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Logged)
 					loggedParameter = parameter;
-				else if (GetParameter("ResultSelector").Value == (int)OutputParameterGroupIndex.Report)
+				else if ((int)GetParameter("ResultSelector").Value == (int)OutputParameterGroupIndex.Report)
 					reportParameter = parameter;
 				profile.GraphEnabled = true;
 				inConnect = true;
@@ -312,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application
 			/// </summary>
 			private void ReloadGraph()
 			{
-				if ((OutputParameterGroupIndex) parameters[1].Value == OutputParameterGroupIndex.Off)
+				if ((OutputParameterGroupIndex) parameters[1].Value == OutputParameterGroupIndex.Total)
 					return;
 				if ((bool) GetParameter("SettingResultSelector").Value)
 					return;
@@ -493,7 +491,7 @@ namespace PRIROLOR.BasicEnv.Application
 									availableParameters = null;
 								}
 								lock (profile)
-									profile.ProfileEnabled = (parameters[1].Value != (int) OutputParameterGroupIndex.Off);
+									profile.ProfileEnabled = ((int)parameters[1].Value != (int) OutputParameterGroupIndex.Total);
 							}
 
 							// currentIndex is updated even while de-connected, so ReConnect and
@@ -521,12 +519,12 @@ namespace PRIROLOR.BasicEnv.Application
 							// Each saved parameter is connected only if it matches the current
 							// selector mode. It is then de-connected at once, and the view
 							// reconnects when shown.
-							if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Logged)
+							if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Logged)
 							{
 								ConnectAllParameters(loggedParameter);
 								DeConnect();
 							}
-							else if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Off)
+							else if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Total)
 							{
 								ConnectAllParameters(noParameterName);
 								DeConnect();
@@ -538,7 +536,7 @@ namespace PRIROLOR.BasicEnv.Application
 						if (xmlReader.NodeType == XmlNodeType.Text)
 						{
 							reportParameter = xmlReader.Value;
-							if (GetParameter("ResultSelector").Value == (int)OutputParameterGroupIndex.Report)
+							if ((int)GetParameter("ResultSelector").Value == (int)OutputParameterGroupIndex.Report)
 							{
 								ConnectAllParameters(reportParameter);
 								DeConnect();
@@ -559,7 +557,7 @@ namespace PRIROLOR.BasicEnv.Application
 								{
 									loggedAvailableParameters = (UserInterfaceParameterCollection) parameterGroups[j];
 									loggedAvailableParameters.InUse = true;
-									if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Logged)
+									if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Logged)
 										availableParameters = loggedAvailableParameters;
 								}
 							}
@@ -577,7 +575,7 @@ namespace PRIROLOR.BasicEnv.Application
 								{
 									reportAvailableParameters = (UserInterfaceParameterCollection)parameterGroups[j];
 									reportAvailableParameters.InUse = true;
-									if (GetParameter("ResultSelector").Value == (int)OutputParameterGroupIndex.Report)
+									if ((int)GetParameter("ResultSelector").Value == (int)OutputParameterGroupIndex.Report)
 										availableParameters = reportAvailableParameters;
 								}
 							}
@@ -588,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application
 						if (xmlReader.NodeType == XmlNodeType.Text)
 						{
 							fastParameter = xmlReader.Value;
-							if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
+							if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
 							{
 								ConnectAllParameters(fastParameter);
 								DeConnect();
@@ -607,7 +605,7 @@ namespace PRIROLOR.BasicEnv.Application
 								{
 									fastAvailableParameters = (UserInterfaceParameterCollection) parameterGroups[j];
 									fastAvailableParameters.InUse = true;
-									if (GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
+									if ((int)GetParameter("ResultSelector").Value == (int) OutputParameterGroupIndex.Fast)
 										availableParameters = fastAvailableParameters;
 								}
 							}
@@ -1106,8 +1104,7 @@ namespace PRIROLOR.BasicEnv.Application
 								break;
 							switch (timeHistoryArguments.PartTimeHistory)
 							{
-								case ParameterTimeHistoryChange.Clear:
-								case ParameterTimeHistoryChange.EditDelete:
+								case ParameterTimeHistoryChange.Delete:
 									lock (profile)
 									{
 										if (annotationLookup.Count > 0)
@@ -1126,7 +1123,7 @@ namespace PRIROLOR.BasicEnv.Application
 										}
 									}
 									break;
-								case ParameterTimeHistoryChange.EditMove:
+								case ParameterTimeHistoryChange.Move:
 									lock (profile)
 									{
 										object userObject = timeHistoryArguments.MovedRecord.UserObject;
@@ -1149,8 +1146,8 @@ namespace PRIROLOR.BasicEnv.Application
 										annotationLookup.Add(thr.UserObject, userObject);
 									}
 									break;
-								case ParameterTimeHistoryChange.EditCreate:
-								case ParameterTimeHistoryChange.EditAppend:
+								case ParameterTimeHistoryChange.Create:
+								case ParameterTimeHistoryChange.Add:
 									IParameterTimeHistory timeHistory = parameter as IParameterTimeHistory;
 									int length = timeHistoryArguments.Count;
 									for (int j = 0; j < length; j++)
@@ -1186,8 +1183,8 @@ namespace PRIROLOR.BasicEnv.Application
 								break;
 							switch (timeHistoryArguments.PartTimeHistory)
 							{
-								case ParameterTimeHistoryChange.EditCreate:
-								case ParameterTimeHistoryChange.EditAppend:
+								case ParameterTimeHistoryChange.Create:
+								case ParameterTimeHistoryChange.Add:
 									lock (profile)
 									{
 										IParameterTimeHistory timeHistory = parameter as IParameterTimeHistory;
@@ -1213,9 +1210,8 @@ namespace PRIROLOR.BasicEnv.Application
 										profile.ResumeUpdate();
 									}
 									break;
-								case ParameterTimeHistoryChange.EditMove:
-								case ParameterTimeHistoryChange.EditDelete:
-								case ParameterTimeHistoryChange.Clear:
+								case ParameterTimeHistoryChange.Move:
+								case ParameterTimeHistoryChange.Delete:
 									lock (profile)
 									{
 										IParameterTimeHistory timeHistory = parameter as IParameterTimeHistory;
@@ -1273,9 +1269,8 @@ namespace PRIROLOR.BasicEnv.Application
 								break;
 							switch (timeHistoryArguments.PartTimeHistory)
 							{
-								case ParameterTimeHistoryChange.EditCreate:
-								case ParameterTimeHistoryChange.EditAppend:
-								case ParameterTimeHistoryChange.Append:
+								case ParameterTimeHistoryChange.Create:
+								case ParameterTimeHistoryChange.Add:
 									lock (profile)
 									{
 										IParameterTimeHistory timeHistory = parameter as IParameterTimeHistory;
@@ -1288,8 +1283,7 @@ namespace PRIROLOR.BasicEnv.Application
 										}
 									}
 									break;
-								case ParameterTimeHistoryChange.Clear:
-								case ParameterTimeHistoryChange.EditDelete:
+								case ParameterTimeHistoryChange.Delete:
 									lock (profile)
 									{
 										int length = timeHistoryArguments.DeletedRecords.Length;
@@ -1376,7 +1370,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 						// Off means no time history is shown. The cursor text is cleared and the
 						// profile is disabled.
-						total = (OutputParameterGroupIndex) parameter.Value == OutputParameterGroupIndex.Off;
+						total = (OutputParameterGroupIndex) parameter.Value == OutputParameterGroupIndex.Total;
 						RefreshOverload();
 						if (total)
 						{
@@ -1396,7 +1390,7 @@ namespace PRIROLOR.BasicEnv.Application
 							DateTime offsetTime = DateTime.MinValue;
 							// The sound-buffer mark is shown only while the measurement is not
 							// Done. Otherwise MinValue clears it.
-							if ((!parameter.Undefined) && ((States) parameters[0].Value != States.Done))
+							if ((!parameter.Undefined) && ((States) parameters[0].Value != States.Stopped))
 							{
 								IParameter up = parameter;
 								DateTimeZone t1 = (DateTimeZone) up.Value;
@@ -1511,7 +1505,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// Only times strictly inside the DateTime range are converted to UTC. MinValue and
 			// MaxValue are passed through, because a time-zone shift would overflow them.
 			if (dateTime > DateTime.MinValue && dateTime < DateTime.MaxValue)
-				GuiDateTimeUtc = GuiTimeZone.TimeZone.ToUniversalTime(dateTime, GuiTimeZone.UseDaylightSaving);
+				GuiDateTimeUtc = GuiTimeZone.TimeZone.ToUniversalTime(dateTime);
 			// The result carries the time zone and daylight-saving flag of the current logging
 			// time, so it matches what the parameters store.
 			return new DateTimeZone(GuiDateTimeUtc, GuiTimeZone.TimeZone, GuiTimeZone.UseDaylightSaving );
@@ -1605,13 +1599,13 @@ namespace PRIROLOR.BasicEnv.Application
 		private void InitDropDownList()
 		{
 			bool playSound = false;
-			bool soundMarkerAllowed = model.SetupParameters["SoundRecordingMode"].Value ==
+			bool soundMarkerAllowed = (int)model.SetupParameters["SoundRecordingMode"].Value ==
 				(int) SoundRecordingMode.Off ? false : true;
 			bool anyOverlappingSoundMarkers = false;
 			overlaps = 0;
 
 			// Freezed, no sound markers setup
-			if ((States) parameters[0].Value == States.Done)
+			if ((States) parameters[0].Value == States.Stopped)
 				soundMarkerAllowed = false;
 
 			// Check if there exists a sound recording within the drag selection marker
@@ -1627,8 +1621,8 @@ namespace PRIROLOR.BasicEnv.Application
 				if (recordsInMarker.Length != 1 || recordsInMarker[0].ValueMarker.EndTime != null)
 				{
 					if ((model.SoundPlayer != null) && (!model.SoundPlayer.PlayingSound))
-						if (model.SlmGeneration >= SlmGenerations.Generation3 ||
-							model.InstrumentType != InstrumentTypes.Sound)
+						if (model.SlmGeneration >= PRIROLOR.BasicEnv.Hardware.SlmGeneration.G3 ||
+							model.InstrumentType != InstrumentTypes.Type2250)
 							playSound = true;
 				}
 			}
@@ -1651,10 +1645,10 @@ namespace PRIROLOR.BasicEnv.Application
 			RowNumber += playSound ? 1 : 0;
 			switch (model.InstrumentType)
 			{
-				case InstrumentTypes.SoundAndVibration:
+				case InstrumentTypes.Type2270:
 					RowNumber += 2;
 					break;
-				case InstrumentTypes.SoundAndVibrationExtended:
+				case InstrumentTypes.Type2250Light:
 					RowNumber += 3;
 					break;
 				default:
@@ -1715,7 +1709,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 			switch (model.InstrumentType)
 			{
-				case InstrumentTypes.SoundAndVibration:
+				case InstrumentTypes.Type2270:
 					selectMarker.SelectionNames[RowNumber - 2 - anyOverlappingAnnotations] =
 						model.Localization.GetString("GUI.DropDownList.AddComment");
 					selectMarker.SelectionObjects[RowNumber - 2 - anyOverlappingAnnotations] =
@@ -1725,7 +1719,7 @@ namespace PRIROLOR.BasicEnv.Application
 					selectMarker.SelectionObjects[RowNumber - 1 - anyOverlappingAnnotations] =
 						new EventHandler(DoAddTextAnnotation);
 					break;
-				case InstrumentTypes.SoundAndVibrationExtended:
+				case InstrumentTypes.Type2250Light:
 					selectMarker.SelectionNames[RowNumber - 3 - anyOverlappingAnnotations] =
 						model.Localization.GetString("GUI.DropDownList.AddComment");
 					selectMarker.SelectionObjects[RowNumber - 3 - anyOverlappingAnnotations] =
@@ -1739,7 +1733,7 @@ namespace PRIROLOR.BasicEnv.Application
 					selectMarker.SelectionObjects[RowNumber - 1 - anyOverlappingAnnotations] =
 						new EventHandler(DoAddImageAnnotation);
 					break;
-				case InstrumentTypes.Sound:
+				case InstrumentTypes.Type2250:
 					break;
 			}
 			if (isAnnotationsOverlap.Length == 1)
@@ -1977,7 +1971,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				ShowMessageBox(
 					model.Localization.GetString("GUI.General.DeleteSoundMarkerConfirm"),
-					PopUpButtons.OKCancel, PopUpSeverity.Normal, OnDeleteSoundMarker);
+					PopUpButtons.OkAndCancel, PopUpSeverity.Information, OnDeleteSoundMarker);
 			}
 			parameters[4].ValueBoolean = wasFrozen;			// Should use MeasState-Set
 			parameters[24].Value = finalZone;				// Might use MeasState-Set at some point, but maybe not
@@ -2122,8 +2116,8 @@ namespace PRIROLOR.BasicEnv.Application
 				IParameter parameter = GetParameter("HeadphoneGainAnnotation");
 				string text = model.Localization.GetString("GUI.Explorer.PlayingSoundRecording");
 				string valueText = parameter.ValueSingle.ToString("f", this.numberFormatInfo);
-				this.playAnnotation = ShowMessageBox(text, valueText, PopUpButtons.StopHelp, 
-					PopUpSeverity.Normal, parameter, new MessageBoxClass.OnAnswered(
+				this.playAnnotation = ShowMessageBox(text, valueText, PopUpButtons.Cancel, 
+					PopUpSeverity.Information, parameter, new MessageBoxClass.OnAnswered(
 					this.OnPlayAnnotationAnswered), new CppPopUpPanel.OnApplying(
 					this.OnPlayAnnotationApply), new CppPopUpMinimized.OnApplying(
 					this.OnPlayAnnotationApplyMini));	
@@ -2138,7 +2132,7 @@ namespace PRIROLOR.BasicEnv.Application
 				for (int i = 0; i < length; ++i)
 				{
 					current = markers[i].UserObject as IPersistentDataAnnotation;
-					lockObjectList[i] = current.Lock(PersistentDataLockType.ReadOnly);
+					lockObjectList[i] = current.Lock(PersistentDataLockType.Shared);
 					if (lockObjectList[i] == null)
 					{
 						success = false;
@@ -2226,7 +2220,7 @@ namespace PRIROLOR.BasicEnv.Application
 				else
 					ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 						model.Localization.GetString("GUI.General.ErrorInUse"), current.Name),
-						PopUpButtons.OK, PopUpSeverity.Normal);
+						PopUpButtons.Ok, PopUpSeverity.Information, null);
 			}
 		}
 
@@ -2336,7 +2330,7 @@ namespace PRIROLOR.BasicEnv.Application
 					(currentAnnotation.Type == PersistentDataAnnotationType.Text))
 			{
 				IPersistentDataLock lockObject = 
-					currentAnnotation.Lock(PersistentDataLockType.ReadOnly);
+					currentAnnotation.Lock(PersistentDataLockType.Shared);
 				if (lockObject != null)
 				{
 					NotesPageEnterArgs args = new NotesPageEnterArgs();
@@ -2350,13 +2344,13 @@ namespace PRIROLOR.BasicEnv.Application
 				else
 					ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 						model.Localization.GetString("GUI.General.ErrorInUse"), currentAnnotation.Name),
-						PopUpButtons.OK, PopUpSeverity.Normal);
+						PopUpButtons.Ok, PopUpSeverity.Information, null);
 			}
 			else if ((currentAnnotation != null) &&
 				(currentAnnotation.Type == PersistentDataAnnotationType.Image))
 			{
 				IPersistentDataLock lockObject = 
-					currentAnnotation.Lock(PersistentDataLockType.ReadOnly);
+					currentAnnotation.Lock(PersistentDataLockType.Shared);
 				if (lockObject != null)
 				{
 					CameraPageEnterArgs args = new CameraPageEnterArgs();
@@ -2370,7 +2364,7 @@ namespace PRIROLOR.BasicEnv.Application
 				else
 					ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 						model.Localization.GetString("GUI.General.ErrorInUse"), currentAnnotation.Name),
-						PopUpButtons.OK, PopUpSeverity.Normal);
+						PopUpButtons.Ok, PopUpSeverity.Information, null);
 			}
 			else if ((currentAnnotation != null) &&
 				(currentAnnotation.Type == PersistentDataAnnotationType.Sound))
@@ -2380,13 +2374,13 @@ namespace PRIROLOR.BasicEnv.Application
 				string valueText = parameter.ValueSingle.ToString("f", this.numberFormatInfo);
 				this.currentAnnotation = currentAnnotation;
 				IPersistentDataLock lockObject = 
-					this.currentAnnotation.Lock(PersistentDataLockType.ReadOnly);
+					this.currentAnnotation.Lock(PersistentDataLockType.Shared);
 				if (lockObject != null)
 				{				
 					try
 					{
-						this.playAnnotation = ShowMessageBox(text, valueText, PopUpButtons.CloseHelp, 
-							PopUpSeverity.Normal, parameter, new MessageBoxClass.OnAnswered(
+						this.playAnnotation = ShowMessageBox(text, valueText, PopUpButtons.Cancel, 
+							PopUpSeverity.Information, parameter, new MessageBoxClass.OnAnswered(
 							this.OnPlayAnnotationAnswered), new CppPopUpPanel.OnApplying(
 							this.OnPlayAnnotationApply), null);	
 						
@@ -2416,7 +2410,7 @@ namespace PRIROLOR.BasicEnv.Application
 				else
 					ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 						model.Localization.GetString("GUI.General.ErrorInUse"), currentAnnotation.Name),
-						PopUpButtons.OK, PopUpSeverity.Normal);
+						PopUpButtons.Ok, PopUpSeverity.Information, null);
 			}
 			form.Dispatcher.PutParameter(parameters[4], wasFrozen, false, true);	// Should use MeasState-Set
 			form.Dispatcher.PutParameter(parameters[24], finalZone, false, true);	// Might use MeasState-Set at some point, but maybe not
@@ -2436,7 +2430,7 @@ namespace PRIROLOR.BasicEnv.Application
 				MessageBoxClass messageBox = null;
 				// Stop/Help popups take the second GetMessageBox overload, which is the one used
 				// for recording playback with a minimized instance.
-				if (buttons == PopUpButtons.StopHelp)
+				if (buttons == PopUpButtons.Cancel)
 					messageBox = form.GetMessageBox(onAnswered, true);
 				else
 					messageBox = form.GetMessageBox(onAnswered);
@@ -2460,7 +2454,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			lock(playLock)
 			{
-				if (answer == PopUpAnswer.Stop)
+				if (answer == PopUpAnswer.Cancel)
 				{
 					try
 					{
@@ -2534,7 +2528,7 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					if (playAnnotation != null)
 					{
-						this.playAnnotation.ClearMessage(PopUpAnswer.Stop);
+						this.playAnnotation.ClearMessage(PopUpAnswer.Cancel);
 					}
 				}
 			}
@@ -2572,7 +2566,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				if (this.playAnnotation != null)
 				{
-					this.playAnnotation.ClearMessage(PopUpAnswer.Stop);
+					this.playAnnotation.ClearMessage(PopUpAnswer.Cancel);
 				}
 			}
 		}
@@ -2611,7 +2605,7 @@ namespace PRIROLOR.BasicEnv.Application
 			form.annotationTime = cursorPosZone;
 			form.SoundAnnotationsContainer = model.CurrentAnnotationContainer;
 			ShowMessageBox(model.Localization.GetString("GUI.Explorer.SoundAnnotationPossible"),
-				PopUpButtons.OK, PopUpSeverity.Normal,
+				PopUpButtons.Ok, PopUpSeverity.Information,
 				new MessageBoxClass.OnAnswered(OnAddAnnotationAnswered));
 			form.Dispatcher.PutParameter(parameters[4], wasFrozen, false, true);	// Should use MeasState-Set
 			form.Dispatcher.PutParameter(parameters[24], finalZone, false, true);	// Might use MeasState-Set at some point, but maybe not
@@ -2633,7 +2627,7 @@ namespace PRIROLOR.BasicEnv.Application
 			if (currentAnnotation != null)
 			{
 				IPersistentDataLock lockObject = 
-					currentAnnotation.Lock(PersistentDataLockType.ReadOnly);
+					currentAnnotation.Lock(PersistentDataLockType.Shared);
 				if (lockObject != null)
 				{
 					NotesPageEnterArgs args = new NotesPageEnterArgs();
@@ -2647,7 +2641,7 @@ namespace PRIROLOR.BasicEnv.Application
 				else
 					ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 						model.Localization.GetString("GUI.General.ErrorInUse"), currentAnnotation.Name),
-						PopUpButtons.OK, PopUpSeverity.Normal);
+						PopUpButtons.Ok, PopUpSeverity.Information, null);
 			}
 			form.Dispatcher.PutParameter(parameters[4], wasFrozen, false, true);	// Should use MeasState-Set
 			form.Dispatcher.PutParameter(parameters[24], finalZone, false, true);	// Might use MeasState-Set at some point, but maybe not
@@ -2669,7 +2663,7 @@ namespace PRIROLOR.BasicEnv.Application
 			else
 				ShowMessageBox(string.Format(CultureInfo.InvariantCulture,
 					model.Localization.GetString("GUI.General.ErrorInUse"), currentAnnotation.Name),
-					PopUpButtons.OK, PopUpSeverity.Normal);
+					PopUpButtons.Ok, PopUpSeverity.Information, null);
 			form.Dispatcher.PutParameter(parameters[4], wasFrozen, false, true);	// Should use MeasState-Set
 			form.Dispatcher.PutParameter(parameters[24], finalZone, false, true);	// Might use MeasState-Set at some point, but maybe not
 		}

@@ -6,7 +6,7 @@ namespace PRIROLOR.BasicEnv.Application
 	using System.Drawing;
 	using PRIROLOR.Platform.Utility;
 	using PRIROLOR.BasicEnv.Presentation;
-	using PRIROLOR.BasicEnv.Presentation.CppExternal;
+	using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 
 	/// <summary>
 	/// Controller class which is responsible for telling the GUI affairs 
@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// Toolbarpanel and legend/emot for graph
 				string name = ((0 == i) ? "DECAYLEGENDSEC" : "DECAYLEGENDPRI");
 				CppToolBarPanel tb = new CppToolBarPanel(
-					parent, CppToolBarPanel.ToolBarPanelType.Single, name);
+					parent, CppToolBarPanel.ToolBarPanelType.decay, name);
 				parent.CppControls.Add(tb);
 				tb.ElementClass			= ElementClass.ToolBarPanel;
 				// The panels stack one row apart below the decay view's row. The pixel position is
@@ -355,7 +355,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 							// The view is removed from the parent before it is disposed, so the
 							// parent does not keep a disposed control.
-							this.parent.CppControls.Remove(decay);
+							((CppControl)this.parent).CppControls.Remove(decay);
 
 							if(decay != null)
 							{
@@ -514,7 +514,7 @@ namespace PRIROLOR.BasicEnv.Application
 					else 
 					{
 						((CppToolBarPanel)toolBarPanels[0]).CurrentSmiley.SetSmiley(
-							StatusCategory.Undefined, false);
+							StatusCategory.none, false);
 					}
 					break;
 				}
@@ -550,7 +550,7 @@ namespace PRIROLOR.BasicEnv.Application
 						else 
 						{
 							((CppToolBarPanel)toolBarPanels[1]).CurrentSmiley.SetSmiley(
-								StatusCategory.Undefined, false);
+								StatusCategory.none, false);
 						}
 					}
 					break;
@@ -1161,7 +1161,7 @@ namespace PRIROLOR.BasicEnv.Application
 								("EnsembleAveraging");
 							break;
 					}
-					if((EnsembleAveraging)paramEA.Value == EnsembleAveraging.PerformOnNext)
+					if((EnsembleAveraging)paramEA.Value == EnsembleAveraging.on)
 					{
 						parameterNames[0]	= "ReverberationDecayRoomAverage";
 					}

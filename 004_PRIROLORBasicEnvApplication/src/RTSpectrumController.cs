@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Drawing;
 using System.Collections;
-using PRIROLOR.BasicEnv.Common;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Data;
@@ -49,7 +48,7 @@ namespace PRIROLOR.BasicEnv.Application
                  
                 spectrum.ValueClick += new EventHandler(spectrum_ValueClick);
 
-                valueInputParameter = ParameterFactory.CreateScalarParameter("TEMP", DataType.Int16);
+                valueInputParameter = ParameterFactory.CreateScalarParameter("TEMP", DataType.Short);
                 valueInputParameter.Unit = ModelUnits.Units100;
                 valueInputParameter.UnitOutput = ModelUnits.Units;
 			}
@@ -58,7 +57,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 			    spectrum.ValueClick += new EventHandler(spectrum_ValueClick);
 
-                valueInputParameter = ParameterFactory.CreateScalarParameter("TEMP", DataType.Int16);
+                valueInputParameter = ParameterFactory.CreateScalarParameter("TEMP", DataType.Short);
                 valueInputParameter.Unit = ModelUnits.Units100;
                 valueInputParameter.UnitOutput = ModelUnits.Units;
 			}
@@ -187,7 +186,7 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     // Update manual input value in spectrum
                     IParameter manualdata = model.SetupParameters["ManualData"];
-                    manualDataValue.function = Calculations.BACalculation.SuppFunc.Add;
+                    manualDataValue.function = Calculations.BACalculation.SuppFunc.T2;
                     manualDataValue.name = parameters[0].Name;
                     manualDataValue.newValue = false;       // Swap old for new
                     manualDataValue.swap = true;
@@ -259,7 +258,7 @@ namespace PRIROLOR.BasicEnv.Application
                             message = message + tmp + (TMin / 100.0F).ToString(numberFormatInfo) + " – " + (TMax / 100.0F).ToString(numberFormatInfo);
                             // Answering Yes reopens the panel through ValueOutOfRange with the
                             // same start and revert texts; nothing is sent.
-                            ShowMessageBox(message, PopUpButtons.YesNo, PopUpSeverity.Error, new MessageBoxClass.OnAnswered(this.ValueOutOfRange));
+                            ShowMessageBox(message, PopUpButtons.YesAndNo, PopUpSeverity.Error, new MessageBoxClass.OnAnswered(this.ValueOutOfRange));
                             return;
                         }
                     }
@@ -291,7 +290,7 @@ namespace PRIROLOR.BasicEnv.Application
                         manualDataValue.update = true;
                     }
                 
-                    manualDataValue.function = Calculations.BACalculation.SuppFunc.Add;
+                    manualDataValue.function = Calculations.BACalculation.SuppFunc.T2;
                     manualDataValue.name = parameters[0].Name;          // Curr mode, RT or Lp
                     manualDataValue.value = sdata;          // Update 
                     
@@ -374,7 +373,7 @@ namespace PRIROLOR.BasicEnv.Application
                     ConnectAllParameters("CPBLACZF(100ms)");
                 else
                 {
-                    if (ChannelUsed.STEREO == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
+                    if (ChannelUsed.BothChannels == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
                         ConnectAllParameters("CPBLACZF(100ms)-Ch2");
                     else
                         SelectOff(); //Connect None
@@ -697,7 +696,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			spectrum.Bandwidth = CppSpectrumView.AllBandWidths.GUIBW_33;
             spectrum.CursorChanged += new EventHandler(SpectrumCursor_Changed);
-            tableType = CppTableView.SpectrumTableType.RT;
+            tableType = CppTableView.SpectrumTableType.twoWithStatusIcons;
             // Parsing creates the graph controllers through the "Graph" elements, so graphs[0] and
             // graphs[1] below depend on the layout containing two of them.
             ParseObject(xmlReader, "RTSpectrum");
@@ -785,7 +784,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((CppControl)spectrum.GetParameterLabel(0)).Click += new EventHandler(RTParameterLabel_Click);
             ((CppControl)spectrum.GetParameterLabel(1)).Click += new EventHandler(RTRefParameterLabel_Click);
             
-            tableType = CppTableView.SpectrumTableType.RT;
+            tableType = CppTableView.SpectrumTableType.twoWithStatusIcons;
 			// graphNumber increments after each use, giving the two graphs numbers 0 and 1 if it
 			// starts at 0.
 			graphs.Add(new RTGraphController(model, parent, form, spectrum, graphNumber++));
@@ -978,7 +977,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 int n3 = 0;
                 CppDropDownList.DropDownContents ddc3 = ExtractCurrentChannel(parameters[selectedRTRefParameter], !isInViewer, ref n3, false);
-                this.dropdownReason = (int)DropDownAction.AVGRTREFPAR;	// Berakningsmodellens parameterlista
+                this.dropdownReason = DropdownReasons.refParamSelector;	// Berakningsmodellens parameterlista
                 this.ShowDropDownList(ddc3, spec.GlobalLocation, false, true, n3);
             }
             else
@@ -989,7 +988,7 @@ namespace PRIROLOR.BasicEnv.Application
                 ((object[])ddc.SelectionObjects)[0] = "Nothing";
                 ddc.SelectionNames[1] = model.Localization.GetString("GUI.Graph.Reverberation");
                 ((object[])ddc.SelectionObjects)[1] = "Reverberation";
-                this.dropdownReason = (int)DropDownAction.AVGRTPAR;
+                this.dropdownReason = DropdownReasons.rtParamSelector;
                 this.ShowDropDownList(ddc, spec.GlobalLocation, false, true, 0);
             }
 		}
@@ -1002,7 +1001,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 int n2 = 0;
                 CppDropDownList.DropDownContents ddc2 = ExtractCurrentChannel(parameters[selectedRTParameter], !isInViewer, ref n2, false);
-                this.dropdownReason = (int)DropDownAction.AVGRTPAR;	// Berakningsmodellens parameterlista
+                this.dropdownReason = DropdownReasons.rtParamSelector;	// Berakningsmodellens parameterlista
                 this.ShowDropDownList(ddc2, spec.GlobalLocation, false, true, n2);
             }
             else
@@ -1013,7 +1012,7 @@ namespace PRIROLOR.BasicEnv.Application
                 ((object[])ddc.SelectionObjects)[0] = "Nothing";
                 ddc.SelectionNames[1] = model.Localization.GetString("GUI.Graph.Reverberation");
                 ((object[])ddc.SelectionObjects)[1] = "Reverberation";
-                this.dropdownReason = (int)DropDownAction.AVGRTPAR;
+                this.dropdownReason = DropdownReasons.rtParamSelector;
                 this.ShowDropDownList(ddc, spec.GlobalLocation, false, true, 0);
             }
         }
@@ -1025,7 +1024,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				switch (dropdownReason)
 				{
-                    case (int)DropDownAction.AVGRTPAR:
+                    case DropdownReasons.rtParamSelector:
                         {
                             string selectedPar = (string)dropDownSelectedObject;
                             // "SoundLevel" switches both graphs to sound level and "Reverberation"
@@ -1046,7 +1045,7 @@ namespace PRIROLOR.BasicEnv.Application
                             Closed();
                             break;
                         }
-                    case (int)DropDownAction.AVGRTREFPAR:
+                    case DropdownReasons.refParamSelector:
                         {
                             string selectedPar = (string)dropDownSelectedObject;
                             if (selectedPar == "SoundLevel")
@@ -1078,7 +1077,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // The add/remove band entry is offered only while serial measurement is on and the
             // cursor is on a spectral line.
-            if (((MeasurementMode)model.SetupParameters["ReverbMeasurementMode"].Value) != MeasurementMode.OFF)
+            if (((MeasurementMode)model.SetupParameters["ReverbMeasurementMode"].Value) != MeasurementMode.Parallel)
             {
                 int indexEntry = spectrum.Cursor;
                 if (indexEntry < spectrum.NoSpectralLines)
@@ -1103,7 +1102,7 @@ namespace PRIROLOR.BasicEnv.Application
             IParameter mmode = model.SetupParameters["ReverbMeasurementMode"];
             // With serial measurement off, every band is drawn as unmarked without changing the
             // stored indexes.
-            if (((MeasurementMode)mmode.Value) == MeasurementMode.OFF)
+            if (((MeasurementMode)mmode.Value) == MeasurementMode.Parallel)
             {
                 short[] allUnselected = new short[indices.Length];
                 for(int i = 0; i <indices.Length; i++)
@@ -1266,7 +1265,7 @@ namespace PRIROLOR.BasicEnv.Application
                         break;
                     case "ChannelUsed":
                         if (spectrum.UnitString != "dB") break;
-                        if ((ChannelUsed)parameter.Value == ChannelUsed.STEREO)
+                        if ((ChannelUsed)parameter.Value == ChannelUsed.BothChannels)
                             ((RTGraphController)graphs[1]).ParameterName = "CPBLACZF(100ms)-Ch2";
                         else
                             ((RTGraphController)graphs[1]).ParameterName = noParameterName;
@@ -1304,7 +1303,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // Table parameters map to indices from 5 on; for an RT table only the first one is
                 // applied.
-                if (i == 0 || tableType != CppTableView.SpectrumTableType.RT)
+                if (i == 0 || tableType != CppTableView.SpectrumTableType.twoWithStatusIcons)
                 {
                     string strValue = tableParameters[i].Replace("Average", "");
                     form.Dispatcher.PutParameter(parameters[i + 5], strValue);
@@ -1318,7 +1317,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             lock (this)
             {
-                if (eventArgs.Part == ParameterParts.Value)
+                if (eventArgs.Part == ParameterChange.Value)
                 {
                     // Any change to the upper or lower frequency value turns off the display range
                     // in use.

@@ -4,33 +4,9 @@ using System.Xml.Serialization;
 
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Application.Constants;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.CameraForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.CameraForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.MeasurementForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.MeasurementForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.ProjectForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.ProjectForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.PrintForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.PrintForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.RecorderForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.RecorderForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.RelationForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.RelationForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.RTForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.RTForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.SetupForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.SetupForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.SmileyFormStatus;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.SmileyFormStatus.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.STIForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.STIForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.StorageForms;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.StorageForms.Parameters;
-using PRIROLOR.BasicEnv.Application.Constants.SystemConstants.USBEquipment.Parameters;
 
 namespace PRIROLOR.BasicEnv.Application
 {	
@@ -200,7 +176,7 @@ namespace PRIROLOR.BasicEnv.Application
                         else
                         {
                             this.relStatus = 0;
-                            statusPanel.RelationSmiley.SetSmiley(StatusCategory.Undefined, false);
+                            statusPanel.RelationSmiley.SetSmiley(StatusCategory.none, false);
                         }
 					}
 
@@ -223,7 +199,7 @@ namespace PRIROLOR.BasicEnv.Application
                         if (rtStatusChannel.Undefined)
                         {
                             this.projStatus = 0;
-                            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Undefined, false);
+                            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
                             return;
                         }
 
@@ -265,10 +241,10 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			DisconnectEH();
 			this.relStatus = 0;
-			statusPanel.RelationSmiley.SetSmiley(StatusCategory.Undefined, false);
+			statusPanel.RelationSmiley.SetSmiley(StatusCategory.none, false);
             
             this.projStatus = 0;
-            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.Undefined, false);
+            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.none, false);
             
 			// The generator handler is removed before it is added, so repeated activations leave
 			// exactly one subscription.
@@ -300,8 +276,8 @@ namespace PRIROLOR.BasicEnv.Application
 			parameterNames[(int) idxRTParameters.FeedBack] = "FeedBack";
 			// Per-channel parameters carry the channel name as a suffix. This must match the
 			// suffix the status cases build with Model.ChannelName.
-			parameterNames[(int) idxRTParameters.TransducerIcon0] = "TransducerIcon" + Model.ChannelName(TChannels.Input1);
-			parameterNames[(int) idxRTParameters.TransducerIcon1] = "TransducerIcon" + Model.ChannelName(TChannels.Input2);
+			parameterNames[(int) idxRTParameters.TransducerIcon0] = "TransducerIcon" + Model.ChannelName(TChannels.Ch1);
+			parameterNames[(int) idxRTParameters.TransducerIcon1] = "TransducerIcon" + Model.ChannelName(TChannels.Ch2);
 			parameterNames[(int) idxRTParameters.CalibrationState] = "CalibrationState";
 			parameterNames[(int) idxRTParameters.IsCalibrated] = "IsCalibrated";
 			parameterNames[(int) idxRTParameters.Device] = "Device";
@@ -320,15 +296,15 @@ namespace PRIROLOR.BasicEnv.Application
 			parameterNames[(int) idxRTParameters.T20RoomAverageStatus] = "T20RoomAverageStatus";
 			parameterNames[(int) idxRTParameters.T30RoomAverageStatus] = "T30RoomAverageStatus";
             parameterNames[(int)idxRTParameters.EDTRoomAverageStatus] = "EDTRoomAverageStatus";
-			parameterNames[(int) idxRTParameters.Input2] = "Input" + Model.ChannelName(TChannels.Input2);
-			parameterNames[(int) idxRTParameters.TransducerId2] = "TransducerId" + Model.ChannelName(TChannels.Input2);
+			parameterNames[(int) idxRTParameters.Input2] = "Input" + Model.ChannelName(TChannels.Ch2);
+			parameterNames[(int) idxRTParameters.TransducerId2] = "TransducerId" + Model.ChannelName(TChannels.Ch2);
 			parameterNames[(int) idxRTParameters.ChannelUsed] = "ChannelUsed";
 			parameterNames[(int) idxRTParameters.NoiseGenerator] = "NoiseGenerator";
-			parameterNames[(int) idxRTParameters.IsCalibrated2] = "IsCalibrated" + Model.ChannelName(TChannels.Input2);
+			parameterNames[(int) idxRTParameters.IsCalibrated2] = "IsCalibrated" + Model.ChannelName(TChannels.Ch2);
 			parameterNames[(int) idxRTParameters.ProgressIndicator] = "ProgressIndicator";
 			// Handlers are connected only after the name table is complete.
 			ConnectEH();
-			applicationController.ReConnect((int) Relations.T20s);
+			applicationController.ReConnect(0);
 			
 		} // end ActivateStatusPanel
 		#endregion

@@ -1,11 +1,9 @@
 using System;
 using System.Windows.Forms;
-using PRIROLOR.BasicEnv.Presentation.CppControls;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Presentation.BasicEnvCppControls;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Presentation.CppTableView;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppTableView;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -41,17 +39,17 @@ namespace PRIROLOR.BasicEnv.Application
           case 1:
             switch (tableType)
             {
-              case SpectrumTableType.LevelAllStatus:
+              case SpectrumTableType.oneWithoutStatus:
                 break;
-              case SpectrumTableType.LevelBoth:
-              case SpectrumTableType.TwoTwoTwo:
+              case SpectrumTableType.twoWithoutStatus:
+              case SpectrumTableType.twoWithStatusIcons:
                 table.SetTableValues(valueIndex, (short[])parameter.Value);
                 break;
-              case SpectrumTableType.LevelStatus:
+              case SpectrumTableType.oneWithStatusIcons:
                 stats = EvaluateRTStatus(parameter);
                 table.SetTableStatusIcons(index, stats);
                 break;
-              case SpectrumTableType.Level10Min:
+              case SpectrumTableType.oneWithStatusCodes:
                 stats = EvaluateRTStatus(parameter);
                 table.SetTableStatusIcons(index, stats);
                 table.SetTableStatusCodes((int[])parameter.Value);
@@ -60,7 +58,7 @@ namespace PRIROLOR.BasicEnv.Application
             break;
           case 2:
           case 3:
-            if (tableType == SpectrumTableType.TwoTwoTwo)
+            if (tableType == SpectrumTableType.twoWithStatusIcons)
             {
               stats = EvaluateRTStatus(parameter);
               // Integer division maps parameter 2 (valueIndex 3) to icon row 1 and parameter 3
@@ -75,9 +73,9 @@ namespace PRIROLOR.BasicEnv.Application
     protected override void ScrollLabel_SmileyClicked(int x, int y, int frequencyIndex, string frequencyText)
     {
       // These table types have no per-band status to explain.
-      if ((tableType == SpectrumTableType.LevelRef)
-        || (tableType == SpectrumTableType.LevelBoth)
-        || (tableType == SpectrumTableType.LevelAllStatus))
+      if ((tableType == SpectrumTableType.noColumns)
+        || (tableType == SpectrumTableType.twoWithoutStatus)
+        || (tableType == SpectrumTableType.oneWithoutStatus))
       {
         return;
       }
@@ -86,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application
       int statusIndex = 1;
       int paramIndex = 0;
 
-      if (tableType == SpectrumTableType.TwoTwoTwo)
+      if (tableType == SpectrumTableType.twoWithStatusIcons)
       {
         // A tap right of x = 140 reads the second status column. A tap on the left reads the first
         // column and opens the panel without info.
@@ -115,9 +113,9 @@ namespace PRIROLOR.BasicEnv.Application
       // Only bad or error statuses open the panel; good or unknown statuses do nothing.
       switch (category)
       {
-        case StatusCategory.scBad :
-        case StatusCategory.scError :
-        case StatusCategory.scMajorError :
+        case StatusCategory.yellow :
+        case StatusCategory.red :
+        case StatusCategory.exclude :
           string statusSpecificText = parameters[paramIndex].LocalName + " " + frequencyText;
           ShowMeasStatusPanel(new System.Drawing.Point(x, y), statusCode, statusSpecificText, showInfo);
           break;

@@ -33,7 +33,7 @@ namespace PRIROLOR.BasicEnv.Application
 			parent.CppControls.Add(overview);
 			overview.ElementClass = ElementClass.RoomOverview;
 
-			toolBarPanel = new CppToolBarPanel(parent, CppToolBarPanel.ToolBarPanelType.RoomOverview);
+			toolBarPanel = new CppToolBarPanel(parent, CppToolBarPanel.ToolBarPanelType.overview);
 			parent.CppControls.Add(toolBarPanel);
 			toolBarPanel.ElementClass = ElementClass.ToolBarPanel;
 
@@ -166,7 +166,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			CppMeasurementList.MeasurementClickEventArgs evtargs = (CppMeasurementList.MeasurementClickEventArgs)e;
 			switch(evtargs.Part) {
-				case CppMeasurementList.MeasurementClickParts.CheckBox : 
+				case CppMeasurementList.MeasurementClickParts.Excluded : 
 					IPersistentDataRelation r = CurrentFunction.Relations[(string)evtargs.Arg]; 
 					if(r != null && r.HasData && !r.Temporary) {
 						form.Dispatcher.PutCallback(DispatchedExclude, r ,true, true);
@@ -182,7 +182,7 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 					}
 					break;
-				case CppMeasurementList.MeasurementClickParts.ID : //list clicked, but not on a checkbox
+				case CppMeasurementList.MeasurementClickParts.Name : //list clicked, but not on a checkbox
 					// When the row argument differs from its display name, the argument is the
 					// relation key to act on.
 					if(evtargs.Name != evtargs.Arg as string) {
@@ -202,7 +202,7 @@ namespace PRIROLOR.BasicEnv.Application
 					inputRelation = evtargs.Name;
 					DoShowAnnotations(inputRelation);
 					break;
-				case CppMeasurementList.MeasurementClickParts.ValueUnit : 
+				case CppMeasurementList.MeasurementClickParts.Annotation : 
 					inputRelation = evtargs.Name;
 					uint status = 0;
 					short value = GetValueAndStatus(inputRelation, out status);
@@ -227,7 +227,7 @@ namespace PRIROLOR.BasicEnv.Application
 			bool isBAConcurrentPlaybackEnabled = false;
 			if(templateTypeName == "BA" ||  templateTypeName == "DUALCHBA") {
 				BACalculation.SuppFunc currentBAFunction = (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value;
-				isBAConcurrentPlaybackEnabled = (BACalculation.SuppFunc.Both == currentBAFunction);
+				isBAConcurrentPlaybackEnabled = (BACalculation.SuppFunc.L1andL2 == currentBAFunction);
 			}
 
 			// Cut and paste are unavailable when the BA function is Both. Paste needs map mode, a
@@ -374,9 +374,9 @@ namespace PRIROLOR.BasicEnv.Application
 			IParameter param = parameters[index];
 			if( param == null) return;
 
-			bool isRTDualChEnabled = ChannelUsed.ToggleTwoChannel == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
+			bool isRTDualChEnabled = ChannelUsed.BothChannels == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
 
-			BACalculation.SuppFunc currentFunction = BACalculation.SuppFunc.StartReverberation;
+			BACalculation.SuppFunc currentFunction = BACalculation.SuppFunc.T2;
 			if("RT" != templateTypeName) {
 				currentFunction = (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value;
 			}
@@ -384,9 +384,9 @@ namespace PRIROLOR.BasicEnv.Application
 			switch(index) {
 				case 0: //relations or relation
 					currentStatus = 0;
-					CppExternal.StatusCategory statusCategory = CppExternal.StatusCategory.OK;
+					CppExternal.StatusCategory statusCategory = CppExternal.StatusCategory.green;
 					short value = short.MinValue;
-					string uom = (BACalculation.SuppFunc.StartReverberation == currentFunction) ? " s" : " dB";
+					string uom = (BACalculation.SuppFunc.T2 == currentFunction) ? " s" : " dB";
 
 					// resetValues is cleared only by the frequency-selector update. That path
 					// skips clearing the map values before they are refreshed. Every other refresh
@@ -403,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application
 						IPersistentDataRelationCollection rs = CurrentFunction.Relations; //implicit loop to limit the number of measurement list invokes
 						for(int i = 0, n = rs.Count ; i < n ; ++i) {
 							uint status = 0;
-							CppExternal.StatusCategory relationStatusCategory = CppExternal.StatusCategory.OK;
+							CppExternal.StatusCategory relationStatusCategory = CppExternal.StatusCategory.green;
 							short relationValue = short.MinValue;
 
 							IPersistentDataRelation r = rs[i];
@@ -415,7 +415,7 @@ namespace PRIROLOR.BasicEnv.Application
 								if(!r.Temporary) {
 									string strValue = undefValueText;
 									if(relationValue > short.MinValue) {
-										if(Function == BACalculation.SuppFunc.StartReverberation.ToString()) { //rt
+										if(Function == BACalculation.SuppFunc.T2.ToString()) { //rt
 											// The stored value is hundredths. For the
 											// reverberation function 123 becomes "1.23". The
 											// string is cut to at most 5 characters, so 12345
@@ -448,25 +448,25 @@ namespace PRIROLOR.BasicEnv.Application
 									// is "SxRy" for channel 0 or T20/T30, and "SzRy" for channel 1
 									// or the Ch2 results. Otherwise every temporary relation
 									// overwrites it, so the last one in the collection wins.
-									if(isRTDualChEnabled && (BACalculation.SuppFunc.Both != currentFunction)) {
+									if(isRTDualChEnabled && (BACalculation.SuppFunc.L1andL2 != currentFunction)) {
 										switch(currentFunction) {
-											case BACalculation.SuppFunc.Level1 :
-											case BACalculation.SuppFunc.Level2 :
-											case BACalculation.SuppFunc.BackgroundNoise :
+											case BACalculation.SuppFunc.L1 :
+											case BACalculation.SuppFunc.L2 :
+											case BACalculation.SuppFunc.B2 :
 												switch((ChannelUsed)model.SetupParameters["SelectedChannelParameter"].Value) {
-													case ChannelUsed.Channel0 :
+													case ChannelUsed.Channel1 :
 														if(rs[i].Name == "SxRy") {
 															updateToolbarPanel = true;
 														}
 														break;
-													case ChannelUsed.Channel1 :
+													case ChannelUsed.Channel2 :
 														if(rs[i].Name == "SzRy") {
 															updateToolbarPanel = true;
 														}
 														break;
 												}
 												break;
-											case BACalculation.SuppFunc.StartReverberation :
+											case BACalculation.SuppFunc.T2 :
 												switch((RTDualOverviewParameter)model.SetupParameters["SelectedRTDualChParameter"].Value) {
 													case RTDualOverviewParameter.T20 : 
 													case RTDualOverviewParameter.T30 : 
@@ -522,7 +522,7 @@ namespace PRIROLOR.BasicEnv.Application
 									viewController.theScrollBar.Visible = false;
 								}
 								break;
-							case ViewMode.List : 
+							case ViewMode.Table : 
 								measurementList.Visible = true;
 								overview.Visible = false;
 								toolBarPanel.SRButtons = false;
@@ -599,7 +599,7 @@ namespace PRIROLOR.BasicEnv.Application
 					break;
 				case 5 : 
 				case 12:
-					if(BACalculation.SuppFunc.StartReverberation == currentFunction) {
+					if(BACalculation.SuppFunc.T2 == currentFunction) {
 						// Channel-2 result names share the spectrum and status parameters of
 						// channel 1 once "Ch2" is stripped. For example, "T30Ch2" uses
 						// "T30RelationSpectrum".
@@ -624,7 +624,7 @@ namespace PRIROLOR.BasicEnv.Application
 						// The overview is rebuilt because the set of positions drawn depends on
 						// this mode. The rebuild is marshalled to the form thread when called from
 						// elsewhere.
-						bool measureAllPos = (MeasAllPos)parameters[index].Value == MeasAllPos.Yes;
+						bool measureAllPos = (MeasAllPos)parameters[index].Value == MeasAllPos.on;
 						overview.MeasureAllPositions = measureAllPos;
 						// Controller commands from PC doesn't update the GUI buttons -> to make "m"-key remote work
 						toolBarPanel.HideReceiverButton = !measureAllPos;
@@ -666,12 +666,12 @@ namespace PRIROLOR.BasicEnv.Application
 					toolBarPanel.ParameterLabel.Click -= RTDualOverviewParameterLabel_Click;
 					currentFunction = (BACalculation.SuppFunc)param.Value;
 					switch(currentFunction) {
-						case BACalculation.SuppFunc.Level1 :
-						case BACalculation.SuppFunc.Level2 :
-						case BACalculation.SuppFunc.Both :
+						case BACalculation.SuppFunc.L1 :
+						case BACalculation.SuppFunc.L2 :
+						case BACalculation.SuppFunc.L1andL2 :
 							parameterNames[3] = "LevelPlannedMeas";
 							break;
-						case BACalculation.SuppFunc.StartReverberation :
+						case BACalculation.SuppFunc.T2 :
 							parameterNames[3] = "ReverbPlannedMeas";
 							break;
 					}
@@ -687,7 +687,7 @@ namespace PRIROLOR.BasicEnv.Application
 					parameters[3].AfterChange += Parameter_AfterChange;
 					parameters[4].AfterChange += Parameter_AfterChange;
 
-					if(BACalculation.SuppFunc.StartReverberation == currentFunction) {
+					if(BACalculation.SuppFunc.T2 == currentFunction) {
 						toolBarPanel.ParameterLabelIsVisible = true;
 						toolBarPanel.UnitText = "s";
 						if(isRTDualChEnabled) {
@@ -699,7 +699,7 @@ namespace PRIROLOR.BasicEnv.Application
 							UpdateValue(5);
 						}
 					}
-					else if(currentFunction == BACalculation.SuppFunc.Both) {
+					else if(currentFunction == BACalculation.SuppFunc.L1andL2) {
 						toolBarPanel.ParameterLabelIsVisible = true;
 						toolBarPanel.UnitText = "dB";
 						toolBarPanel.ParameterLabel.Click += LevelOverviewParameterLabel_Click;
@@ -723,7 +723,7 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					break;
 				case 10 : 
-					if(BACalculation.SuppFunc.Both == currentFunction) {
+					if(BACalculation.SuppFunc.L1andL2 == currentFunction) {
 						BACalculation.SuppFunc levelFunction = (BACalculation.SuppFunc)param.Value;
 						spectrumParameter = GetParameter(levelFunction.ToString() + "RelationSpectrum");
 						statusParameter = GetParameter(levelFunction.ToString() + "RelationStatus");
@@ -733,7 +733,7 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					break;
 				case 11 :
-					if(isRTDualChEnabled && (BACalculation.SuppFunc.Both != currentFunction) &&  (BACalculation.SuppFunc.StartReverberation != currentFunction)) {
+					if(isRTDualChEnabled && (BACalculation.SuppFunc.L1andL2 != currentFunction) &&  (BACalculation.SuppFunc.T2 != currentFunction)) {
 						toolBarPanel.ParameterLabel.Text = param.Text();
 						UpdateValue(0);
 					}
@@ -800,9 +800,9 @@ namespace PRIROLOR.BasicEnv.Application
 							if(relation != "")	{
 								IPersistentDataRelation r = CurrentFunction.Relations[relation];
 								string strValue = undefValueText;
-								string uom = (Function == BACalculation.SuppFunc.StartReverberation.ToString()) ? " s" : " dB";
+								string uom = (Function == BACalculation.SuppFunc.T2.ToString()) ? " s" : " dB";
 								if(r!=null) {
-									CppExternal.StatusCategory statusCategory = CppExternal.StatusCategory.OK;
+									CppExternal.StatusCategory statusCategory = CppExternal.StatusCategory.green;
 									// Temporary relations get a row only in list mode, and they
 									// are listed under their measurement name.
 									if( ! r.Temporary) {
@@ -810,7 +810,7 @@ namespace PRIROLOR.BasicEnv.Application
 										if(r.HasData) {
 											short value = GetValueAndStatus(r.Name, out status);
 											if(value > short.MinValue) {
-												if(Function == BACalculation.SuppFunc.StartReverberation.ToString()) {
+												if(Function == BACalculation.SuppFunc.T2.ToString()) {
 													float val = ((float)value)/100;
 													strValue = val.ToString("f2");
 
@@ -845,7 +845,7 @@ namespace PRIROLOR.BasicEnv.Application
 									measurementList.AddMeasurement(relation, 
 										LocalSourceReceiverName(relation), 
 										strValue + uom,
-										CppExternal.StatusCategory.OK, 
+										CppExternal.StatusCategory.green, 
 										false, false, true, relation);
 								}
 							}
@@ -862,7 +862,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		bool MeasureAllPos {
 			get {
-				return (MeasAllPos)GetParameter("MeasAllPos").Value == MeasAllPos.Yes;
+				return (MeasAllPos)GetParameter("MeasAllPos").Value == MeasAllPos.on;
 			}
 		}
 
@@ -1012,7 +1012,7 @@ namespace PRIROLOR.BasicEnv.Application
 				inputSourceReceiver = CurrentFunction.Receivers[(string)sender];
 			}
 
-			if(physicalPos == CppRoomOverview.ClickParts.Smiley) {
+			if(physicalPos == CppRoomOverview.ClickParts.Annotation) {
 				DoShowAnnotations(inputSourceReceiver);
 				return;
 			}
@@ -1087,14 +1087,14 @@ namespace PRIROLOR.BasicEnv.Application
 					currentFunction = (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value;
 					break;
 				case "RT" : 
-					currentFunction = BACalculation.SuppFunc.StartReverberation;
+					currentFunction = BACalculation.SuppFunc.T2;
 					break;
 				default : 
 					throw new InvalidOperationException("Illegal call from " + model.TemplateModel.TemplateTypeName);
 			}
 
-			if( currentFunction == BACalculation.SuppFunc.StartReverberation ) {
-				bool isRTDualChEnabled = ChannelUsed.ToggleTwoChannel == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
+			if( currentFunction == BACalculation.SuppFunc.T2 ) {
+				bool isRTDualChEnabled = ChannelUsed.BothChannels == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
 				if(isRTDualChEnabled) {
 					paramName = GetParameter("SelectedRTDualChParameter").Value.ToString().Replace("Ch2", "");
 				}
@@ -1103,9 +1103,9 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 				paramName = GetParameter(paramName).LocalName;
 			}
-			else if(currentFunction == BACalculation.SuppFunc.Both) {
+			else if(currentFunction == BACalculation.SuppFunc.L1andL2) {
 				IParameter levelChannelParameter = model.SetupParameters["SelectedLevelParameter"];
-				if((BACalculation.SuppFunc)levelChannelParameter.Value == BACalculation.SuppFunc.Level1) {
+				if((BACalculation.SuppFunc)levelChannelParameter.Value == BACalculation.SuppFunc.L1) {
 					paramName = model.OutputParameters["Leq"].LocalName;
 				}
 				else {
@@ -1241,8 +1241,8 @@ namespace PRIROLOR.BasicEnv.Application
 				// gives column 3, which is then offset by the parent column. A column past 12 is
 				// clamped to 12 with no parent offset. Rows get the parent row plus 2.
 				column = x / CppControlStyle.ColumnWidth; 
-				column = column > 12  ? 12 : column + parent.Column;
-				row = y / CppControlStyle.LineHeight + parent.Row + 2;
+				column = column > 12  ? 12 : column + ((CppControl)parent).Column;
+				row = y / CppControlStyle.LineHeight + ((CppControl)parent).Row + 2;
 
 				// Stored as "column,row" with no spaces. This is the format read back by
 				// ParseLocation.
@@ -1307,13 +1307,13 @@ namespace PRIROLOR.BasicEnv.Application
 			// holds data.
 			foreach(IPersistentDataRelation r in CurrentFunction.Relations) {
 				if(r.Name.IndexOf(inputSourceReceiver.Name) != -1 && r.HasData) {
-					ShowMessageBox(model.Localization.GetString("GUI.Explorer.DeleteDenied"), PopUpButtons.Yes, PopUpSeverity.Error, null);
+					ShowMessageBox(model.Localization.GetString("GUI.Explorer.DeleteDenied"), PopUpButtons.YesAndNo, PopUpSeverity.Error, null);
 					return;
 				}
 			}
 			if(MeasureAllPos) {
 				ShowMessageBox(String.Format(model.Localization.GetString("GUI.Explorer.DeleteConfirm"), 
-					LocalSourceReceiverName(inputSourceReceiver.Name)), PopUpButtons.YesNo, PopUpSeverity.Error, OnDelAnswered);
+					LocalSourceReceiverName(inputSourceReceiver.Name)), PopUpButtons.YesAndNo, PopUpSeverity.Error, OnDelAnswered);
 			}
 			else {
 				string names = String.Empty;
@@ -1329,7 +1329,7 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 				names += LocalSourceReceiverName(source.Name);
 				ShowMessageBox(String.Format(model.Localization.GetString("GUI.Explorer.DeleteConfirm"), 
-					names), PopUpButtons.YesNo, PopUpSeverity.Error, OnDelAnswered);
+					names), PopUpButtons.YesAndNo, PopUpSeverity.Error, OnDelAnswered);
 			}
 		}
 
@@ -1373,7 +1373,7 @@ namespace PRIROLOR.BasicEnv.Application
 			if(form.ClipBoard.Top is IPersistentDataRelation && targetRelation != null) {
 				if(targetRelation.HasData || targetRelation.HasAnnotations) {
 					ShowMessageBox(String.Format(model.Localization.GetString("GUI.Explorer.PasteConfirm"), 
-						LocalSourceReceiverName(inputRelation)), PopUpButtons.YesNo, PopUpSeverity.Error, OnPasteAnswered);
+						LocalSourceReceiverName(inputRelation)), PopUpButtons.YesAndNo, PopUpSeverity.Error, OnPasteAnswered);
 					return;
 				}
 			}
@@ -1413,7 +1413,7 @@ namespace PRIROLOR.BasicEnv.Application
 			finally 
 			{
 				if ( ! paste_successful) {
-					ShowMessageBox(errorMessage, PopUpButtons.Yes, PopUpSeverity.Error, null);
+					ShowMessageBox(errorMessage, PopUpButtons.YesAndNo, PopUpSeverity.Error, null);
 				}
 				// The clipboard is emptied after every paste attempt, whether it succeeded or
 				// failed.
@@ -1478,22 +1478,22 @@ namespace PRIROLOR.BasicEnv.Application
 		private void pd_changedDoIt(PersistentDataObjectType objectType, object changedObject, object eventType, string oldFullPath, object userObject, SourceReceiverInfo sourceReceiverInfo, RelationInfo relationInfo)
 		{
 			switch(objectType) {
-				case PersistentDataObjectType.PersistentDataProject:
+				case PersistentDataObjectType.Project:
 					switch((PersistentDataProjectEventType)eventType) {
-						case PersistentDataProjectEventType.FunctionDeleted :	
+						case PersistentDataProjectEventType.RelationDeleted :	
 							// Takes the last path segment after the final backslash. For
 							// "Project\\F1" this gives "F1". With no backslash, LastIndexOf
 							// returns -1 and the whole path is used.
 							string funcName = oldFullPath.Substring(oldFullPath.LastIndexOf("\\")+1);
 							overview.RemoveSource(funcName);
 							break;
-						case PersistentDataProjectEventType.FunctionRenamed :
+						case PersistentDataProjectEventType.Renamed :
 							funcName = oldFullPath.Substring(oldFullPath.LastIndexOf("\\")+1);
 							overview.RemoveReceiver(funcName);
 							break;
 					}
 					break;
-				case PersistentDataObjectType.PersistentDataSource:
+				case PersistentDataObjectType.Source:
 					switch((PersistentDataSourceEventType)eventType) {
 						case PersistentDataSourceEventType.Created:
 							IPersistentDataSource source = (IPersistentDataSource)changedObject;
@@ -1507,18 +1507,18 @@ namespace PRIROLOR.BasicEnv.Application
 							ParseLocation(sourceReceiverInfo.location, out column, out row);
 							overview.MoveSource(sourceReceiverInfo.name, column, row);
 							break;
-						case PersistentDataSourceEventType.AnnotationsChanged :
+						case PersistentDataSourceEventType.AnnotationAdded :
 						// A deleted source only refreshes its annotation marker here. Nothing is
 						// removed from the overview in this handler.
-						case PersistentDataSourceEventType.Deleted	:
+						case PersistentDataSourceEventType.AnnotationDeleted	:
 							overview.SourceHasAnnotations(sourceReceiverInfo.name, sourceReceiverInfo.nodeHasAnnotations);
 							break;
-						case PersistentDataSourceEventType.TemporaryChanged:
+						case PersistentDataSourceEventType.Temporary:
 							overview.SetTemporarySource(sourceReceiverInfo.name, sourceReceiverInfo.temporary);
 							break;
 					}
 					break;
-				case PersistentDataObjectType.PersistentDataReceiver:
+				case PersistentDataObjectType.Receiver:
 					switch((PersistentDataReceiverEventType)eventType) {
 						case PersistentDataReceiverEventType.Created:
 							IPersistentDataReceiver receiver = (IPersistentDataReceiver)changedObject;
@@ -1531,22 +1531,22 @@ namespace PRIROLOR.BasicEnv.Application
 							ParseLocation(sourceReceiverInfo.location, out column, out row);
 							overview.MoveReceiver(sourceReceiverInfo.name, column, row);
 							break;
-						case PersistentDataReceiverEventType.AnnotationsChanged :
-						case PersistentDataReceiverEventType.Deleted:
+						case PersistentDataReceiverEventType.AnnotationAdded :
+						case PersistentDataReceiverEventType.AnnotationDeleted:
 							overview.ReceiverHasAnnotations(sourceReceiverInfo.name, sourceReceiverInfo.nodeHasAnnotations);
 							break;
-						case PersistentDataReceiverEventType.TemporaryChanged:
+						case PersistentDataReceiverEventType.Temporary:
 							overview.SetTemporaryReceiver(sourceReceiverInfo.name, sourceReceiverInfo.temporary);
 							break;
 					}
 					break;
-				case PersistentDataObjectType.PersistentDataRelation :
+				case PersistentDataObjectType.Relation :
 					switch((PersistentDataRelationEventType)eventType) {
-						case PersistentDataRelationEventType.ExcludedChanged :
+						case PersistentDataRelationEventType.Excluded :
 							measurementList.SetMeasurementExcluded(relationInfo.Name, relationInfo.Excluded || !relationInfo.HasData);
 							break;
-						case PersistentDataRelationEventType.AnnotationsChanged :
-						case PersistentDataRelationEventType.Deleted :
+						case PersistentDataRelationEventType.AnnotationAdded :
+						case PersistentDataRelationEventType.AnnotationDeleted :
 							measurementList.SetMeasurementAnnotations(relationInfo.Name, relationInfo.HasAnnotations);
 							break;
 					}
@@ -1605,7 +1605,7 @@ namespace PRIROLOR.BasicEnv.Application
 							toolBarPanel.CurrentSmiley.Click -= CurrentSmiley_Click;
 							Disconnect();
 
-							parent.CppControls.Remove(overview);
+							((CppControl)parent).CppControls.Remove(overview);
 							overview.Dispose();
 						}
 					}
@@ -1641,7 +1641,7 @@ namespace PRIROLOR.BasicEnv.Application
 						toolBarPanel.Row = overview.Row - 1;
 						toolBarPanel.Column = overview.Column;
 						toolBarPanel.Location = new System.Drawing.Point(
-							CppControlStyle.ColumnWidth * (toolBarPanel.Column - parent.Column), CppControlStyle.LineHeight*(toolBarPanel.Row - parent.Row));
+							CppControlStyle.ColumnWidth * (toolBarPanel.Column - ((CppControl)parent).Column), CppControlStyle.LineHeight*(toolBarPanel.Row - ((CppControl)parent).Row));
 					}
 					break;
 				default:

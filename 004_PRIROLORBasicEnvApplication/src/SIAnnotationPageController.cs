@@ -2,7 +2,6 @@ using System;
 using System.Xml.XPath;
 using System.Windows.Forms;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Localization;
 using PRIROLOR.BasicEnv.Presentation;
 
 namespace PRIROLOR.BasicEnv.Application

@@ -3,7 +3,7 @@ using System.Drawing;
 
 using PRIROLOR.Platform.Utility;
 
-using PRIROLOR.BasicEnv.Presentation.CppDropDownList;
+using static PRIROLOR.BasicEnv.Presentation.CppDropDownList;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -6,7 +6,6 @@ using PRIROLOR.BasicEnv.Presentation;
 using System.Diagnostics;
 using System.Drawing;
 using System.Xml;
-using PRIROLOR.BasicEnv.Common;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -181,7 +180,7 @@ namespace PRIROLOR.BasicEnv.Application
             switch (myInput)
             {
 
-                case InputEnum.Rear:
+                case InputEnum.Direct:
                     myTransducer = myDatabase.GetRearSocketTransducer(idOfChannelToCalibrate, UseProbe());
                     break;
                 default:
@@ -253,13 +252,13 @@ namespace PRIROLOR.BasicEnv.Application
                 // #3381, we should check current transducer...
 				TChannels idOfChannelToCalibrate = TChannels.Ch1;
 
-                if (myCalibrator.UseAutoDetect && model.GetCurrentTransducer(idOfChannelToCalibrate).Family == FamilyEnum.Microphone)
+                if (myCalibrator.UseAutoDetect && model.GetCurrentTransducer(idOfChannelToCalibrate).Family == Hardware.FamilyEnum.Microphone)
                 {
                     // A bit ugly, but I see no other way to manipulate PV panels
                     refLevelParameter.Undefined = true;
                     refLevelParameter.Enabled = false;
                 }
-                else if (myCalibrator.UseAutoDetect && model.GetCurrentTransducer(idOfChannelToCalibrate).Family == FamilyEnum.VectorGeophone)
+                else if (myCalibrator.UseAutoDetect && model.GetCurrentTransducer(idOfChannelToCalibrate).Family == Hardware.FamilyEnum.Auxiliary)
                 {
                     // A bit ugly, but I see no other way to manipulate PV panels
                     refLevelParameter.Undefined = true;
@@ -287,7 +286,7 @@ namespace PRIROLOR.BasicEnv.Application
             CalibratorCollection = new ArrayList();
 
 			// Create serial number parameter
-			IParameter myParameter = ParameterFactory.CreateScalarParameter("CalibrationCalibratorSerialNo", ParameterDataType.ShortStringParameter);
+			IParameter myParameter = ParameterFactory.CreateScalarParameter("CalibrationCalibratorSerialNo", ParameterDataType.String);
 			model.Localization.Localize(myParameter, myParameter.Name);
 			myParameter.AfterChange += new ParameterEventHandler(this.myParameter_AfterChange);
 			controllers.Add(new SetupPanelController(model, theViewPanel, form, 13, 0, myParameter) ); 
@@ -295,8 +294,8 @@ namespace PRIROLOR.BasicEnv.Application
 			CalibratorCollection.Add(myParameter);     
 			
 			// Create calibrator type parameter
-			myParameter = ParameterFactory.CreateScalarParameter("CalibrationCalibratorType", ParameterDataType.Enumeration,
-				new object[]{PersistentDataCalibratorType.Custom, PersistentDataCalibratorType.BK4231, PersistentDataCalibratorType.BK9181, PersistentDataCalibratorType.BK9184, PersistentDataCalibratorType.BK4294});
+			myParameter = ParameterFactory.CreateScalarParameter("CalibrationCalibratorType", ParameterDataType.Enum,
+				new object[]{PersistentDataCalibratorType.Custom, PersistentDataCalibratorType.Type4231, PersistentDataCalibratorType.Type3541, PersistentDataCalibratorType.Type4297, PersistentDataCalibratorType.Type4294});
 			model.Localization.Localize(myParameter, myParameter.Name);
 			myParameter.AfterChange += new ParameterEventHandler(this.myParameter_AfterChange);
 			controllers.Add(new SetupPanelController(model, theViewPanel, form, 11, 0, myParameter) ); 
@@ -305,7 +304,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			// Create calibrator level parameter
 			PersistentDataCalibratorType type = (PersistentDataCalibratorType) myParameter.Value;
-			myParameter = ParameterFactory.CreateScalarParameter("CalibrationCalibratorLevel", ParameterDataType.RealNormal);
+			myParameter = ParameterFactory.CreateScalarParameter("CalibrationCalibratorLevel", ParameterDataType.Double);
 			myParameter.UnitOutput = GetCalibrationLevelUnitOutput(type);
 			myParameter.Unit = GetCalibrationLevelUnit(type);
 			model.Localization.Localize(myParameter, myParameter.Name);
@@ -324,7 +323,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			IParameter senderParameter = (IParameter) sender;
 			ParameterChange change = eventArgs.Part;
-			if ( change != ParameterChange.ScalarValue )
+			if ( change != ParameterChange.Value )
 				return;
 
 			switch ( senderParameter.Name )
@@ -366,13 +365,13 @@ namespace PRIROLOR.BasicEnv.Application
 			IUnit unit;
             switch (model.GetCurrentTransducer(TChannels.Ch1).SensitivityUnit)
             {
-                case SensitivityUnitEnum.SPL:
+                case SensitivityUnitEnum.V_Pa:
                     unit = ModelUnits.UnitdB;
                     break;
-                case SensitivityUnitEnum.Vector:
+                case SensitivityUnitEnum.V_ms2:
                     unit = ModelUnits.UnitmPers2;
                     break;
-                case SensitivityUnitEnum.Voltage:
+                case SensitivityUnitEnum.V_V:
                     unit = ModelUnits.UnitV;
                     break;
                 default:
@@ -393,12 +392,12 @@ namespace PRIROLOR.BasicEnv.Application
 			IUnit unit;
             switch (model.GetCurrentTransducer(TChannels.Ch1).SensitivityUnit)
             {
-                case SensitivityUnitEnum.SPL:
+                case SensitivityUnitEnum.V_Pa:
                     unit = ModelUnits.UnitdB;
                     break;
-                case SensitivityUnitEnum.Vector:
+                case SensitivityUnitEnum.V_ms2:
                     IParameter physUnit = model.SystemParameters["PhysicalUnit"];
-                    if ((PhysicalUnit)physUnit.Value == PhysicalUnit.MetricUnit)
+                    if ((PhysicalUnit)physUnit.Value == PhysicalUnit.SI)
                     {
                         unit = ModelUnits.UnitmPers2;
                     }
@@ -407,7 +406,7 @@ namespace PRIROLOR.BasicEnv.Application
                         unit = ModelUnits.Unitg;
                     }
                     break;
-                case  SensitivityUnitEnum.Voltage:
+                case  SensitivityUnitEnum.V_V:
                     unit = ModelUnits.UnitV;
                     break;
                 default:
@@ -431,26 +430,26 @@ namespace PRIROLOR.BasicEnv.Application
             
             switch (channelUsed)
 			{
-				case ChannelUsed.Ch1: 
+				case ChannelUsed.Channel1: 
 					idOfChannelToCalibrate = TChannels.Ch1; 
 					break;
-				case ChannelUsed.Ch2: 
+				case ChannelUsed.Channel2: 
 					idOfChannelToCalibrate = TChannels.Ch2; 
 					break;
 			}
 			IUnit unit = null;
-			FamilyEnum family = model.GetCurrentTransducer(idOfChannelToCalibrate).Family;
-			if (family == FamilyEnum.VectorAccelerometer)
+			Hardware.FamilyEnum family = model.GetCurrentTransducer(idOfChannelToCalibrate).Family;
+			if (family == Hardware.FamilyEnum.Accelerometer)
 			{
 				// An accelerometer is shown in volts here. A geophone is shown in m/s², or in g
 				// for the FFT template with non-metric units.
 				unit = ModelUnits.UnitV;
 			}
-            else if (family == FamilyEnum.VectorGeophone)
+            else if (family == Hardware.FamilyEnum.Auxiliary)
             {
                 unit = ModelUnits.UnitmPers2;
             }
-			else if (family == FamilyEnum.Microphone)
+			else if (family == Hardware.FamilyEnum.Microphone)
 			{
 				unit = ModelUnits.UnitdB; 
 			}
@@ -466,13 +465,13 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // Vector units
                 IParameter param = model.SystemParameters["PhysicalUnit"];
-                if (family == FamilyEnum.VectorGeophone)
+                if (family == Hardware.FamilyEnum.Auxiliary)
                 {   
                     if (param != null)
                     {
                         PhysicalUnit physUnit = (PhysicalUnit) param.Value;
                         
-                        if (physUnit == PhysicalUnit.MetricUnit)
+                        if (physUnit == PhysicalUnit.SI)
                         {
                             unit = ModelUnits.UnitmPers2;
                         }
@@ -622,7 +621,7 @@ namespace PRIROLOR.BasicEnv.Application
 			CalibrationHistoryEventArgs eventArgs;
 			IPersistentDataTransducerDatabase database = model.PersistentData.TransducerDatabase;
 			InputEnum input = (InputEnum)model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value;
-            if (input == InputEnum.Top)
+            if (input == InputEnum.TopSocket)
             {
                 eventArgs = new CalibrationHistoryEventArgs(database.GetTopSocketTransducer(TChannels.Ch1, UseProbe()));
 			}
@@ -641,7 +640,7 @@ namespace PRIROLOR.BasicEnv.Application
             CalibrationHistoryEventArgs eventArgs;
             IPersistentDataTransducerDatabase database = model.PersistentData.TransducerDatabase;
             InputEnum input = (InputEnum)model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value;
-            if (input == InputEnum.Top)
+            if (input == InputEnum.TopSocket)
             {
                 eventArgs = new CalibrationHistoryEventArgs(database.GetTopSocketTransducer(TChannels.Ch2, UseProbe()));
             }

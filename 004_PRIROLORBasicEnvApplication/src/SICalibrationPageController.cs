@@ -2,7 +2,6 @@
 using System.Collections;using PRIROLOR.Platform.Utility;
   using PRIROLOR.BasicEnv.Hardware;
   using PRIROLOR.Platform.Utility;
-  using PRIROLOR.Platform.Numerical;
   using PRIROLOR.BasicEnv.Presentation;
   using System.Xml;
   namespace PRIROLOR.BasicEnv.Application
@@ -158,7 +157,7 @@ using System.Collections;using PRIROLOR.Platform.Utility;
     public SICalibrationPageController(IModel model, DynamicForm parent, ArrayList parameterGroups, BKXmlTextReader xmlReader)
       : base(model, parent)
     {
-      ModelLocalization ml = model.Localization;
+      ILocalizationManager ml = model.Localization;
         
 
 
@@ -202,7 +201,7 @@ using System.Collections;using PRIROLOR.Platform.Utility;
     this.parameterNames[0] = "CalibrationState";
     this.parameterNames[1] = "MeasState";
 
-      this.Controller.pageName = "";
+      Controller.pageName = "";
      }
 
       /// <summary>
@@ -227,7 +226,7 @@ using System.Collections;using PRIROLOR.Platform.Utility;
         {
             CalibrationState calibrationState = (CalibrationState)parameters[0].Value;
          // With CalibrationState.None the previous message is left in place rather than cleared.
-         if (calibrationState != CalibrationState.None)
+         if (calibrationState != CalibrationState.Stopped)
            this.calibrationStatusPanel.Message = parameters[0].Text();
         }
 
@@ -237,28 +236,28 @@ using System.Collections;using PRIROLOR.Platform.Utility;
           
             // While these states wait for or use a microphone, bar graphs are hidden or limited to
             // channel 1. Every other state shows both channels.
-            if (calibrationstate == CalibrationState.LC31_4WaitingForMic || calibrationstate == CalibrationState.LC31_4Calibrating)
+            if (calibrationstate == CalibrationState.LevelDetect3541Ch1Ch2 || calibrationstate == CalibrationState.LevelStable3541Ch1Ch2)
             {
                 ((SICalibrationViewController)(
                     this.viewList[(int)calibrationViews.BasicCalibrationView])).SetActiveBarGraphChannels(
-                    ChannelUsed.None);
+                    ChannelUsed.Channel1);
             }
 
-            else if (calibrationstate == CalibrationState.LC42WaitingForMic1 ||
-                     calibrationstate == CalibrationState.LC42Calibrating1 ||
-                     calibrationstate == CalibrationState.PressureHoldingWaitingForMic ||
-                     calibrationstate == CalibrationState.PressureHoldingCalibrating)
+            else if (calibrationstate == CalibrationState.LevelDetect4231Ch2 ||
+                     calibrationstate == CalibrationState.LevelStable4231Ch2 ||
+                     calibrationstate == CalibrationState.LevelDetectCustomCh1 ||
+                     calibrationstate == CalibrationState.LevelStableCustomCh1)
             {
                 ((SICalibrationViewController)(
                     this.viewList[(int) calibrationViews.BasicCalibrationView]))
-                    .SetActiveBarGraphChannels(ChannelUsed.Ch1);
+                    .SetActiveBarGraphChannels(ChannelUsed.Channel1);
             }
 
             else
             {
                 ((SICalibrationViewController)(
                     this.viewList[(int) calibrationViews.BasicCalibrationView]))
-                    .SetActiveBarGraphChannels(ChannelUsed.Both);
+                    .SetActiveBarGraphChannels(ChannelUsed.BothChannels);
             }
         }
 
@@ -299,15 +298,15 @@ using System.Collections;using PRIROLOR.Platform.Utility;
                         this.Enter -= this.EnterCalibrationPage;
                         this.Exit -= this.ExitCalibrationPage;
 
-                        this.parent.PauseContinueKeyPressed -= this.PauseContinue;
-                        this.parent.ResetKeyPressed -= this.Reset;
-                        this.parent.SaveKeyPressed -= this.Save;
-                        this.parent.BackEraseKeyPressed -= this.BackErase;
+                        ((DynamicForm)this.parent).PauseContinueKeyPressed -= this.PauseContinue;
+                        ((DynamicForm)this.parent).ResetKeyPressed -= this.Reset;
+                        ((DynamicForm)this.parent).SaveKeyPressed -= this.Save;
+                        ((DynamicForm)this.parent).BackEraseKeyPressed -= this.BackErase;
 
                         this.form.ViewTabPanel.Selected -= this.ViewTabPanel_Selected;
                         // The status panel is removed from the main panel before it is disposed,
                         // so the main panel never holds a disposed control.
-                        this.parent.MainPanel.CppControls.Remove(this.calibrationStatusPanel);
+                        ((DynamicForm)this.parent).MainPanel.CppControls.Remove(this.calibrationStatusPanel);
                         this.calibrationStatusPanel.Dispose();
                     }
             }
@@ -328,18 +327,18 @@ using System.Collections;using PRIROLOR.Platform.Utility;
       // The loop runs for Ch1 and Ch2 only, so channel values 0 and 1.
       for (TChannels channel = TChannels.Ch1; (int)channel < 2; channel++)
       {
-        FamilyEnum transducerFamily = model.GetCurrentTransducer(channel).Family;
+        Hardware.FamilyEnum transducerFamily = model.GetCurrentTransducer(channel).Family;
         // Microphones calibrate in volts and accelerometers in m/s². Every other family falls back
         // to dB.
-        if (transducerFamily == FamilyEnum.Microphone)
+        if (transducerFamily == Hardware.FamilyEnum.Microphone)
         {
             calibrationLegalMeasurementUnit = ModelUnits.UnitV;
         }
-        else if (transducerFamily == FamilyEnum.Accelerometer)//Accelerometer
+        else if (transducerFamily == Hardware.FamilyEnum.Accelerometer)//Accelerometer
         {
             calibrationLegalMeasurementUnit = ModelUnits.UnitmPers2;
         }
-        else if (transducerFamily == FamilyEnum.Default)//Default
+        else if (transducerFamily == Hardware.FamilyEnum.Unknown)//Default
         {
         {
             calibrationLegalMeasurementUnit = ModelUnits.UnitdB;
@@ -418,20 +417,20 @@ using System.Collections;using PRIROLOR.Platform.Utility;
 
       // Each key handler is attached only when the event has no subscriber yet, so another owner's
       // handler is never stacked with this one.
-      if (parent.PauseContinueKeyPressed == null)
-          parent.PauseContinueKeyPressed += PauseContinue;
+      if (((DynamicForm)parent).PauseContinueKeyPressed == null)
+          ((DynamicForm)parent).PauseContinueKeyPressed += PauseContinue;
 
-      if (parent.ResetKeyPressed == null)
-          parent.ResetKeyPressed += Reset;
+      if (((DynamicForm)parent).ResetKeyPressed == null)
+          ((DynamicForm)parent).ResetKeyPressed += Reset;
 
-      if (parent.SaveKeyPressed == null)
-          parent.SaveKeyPressed += Save;
+      if (((DynamicForm)parent).SaveKeyPressed == null)
+          ((DynamicForm)parent).SaveKeyPressed += Save;
 
-      if (parent.BackEraseKeyPressed == null)
-          parent.BackEraseKeyPressed += BackErase;
+      if (((DynamicForm)parent).BackEraseKeyPressed == null)
+          ((DynamicForm)parent).BackEraseKeyPressed += BackErase;
 
-      if (parent.EventKeyPressed == null)
-          parent.EventKeyPressed += Event;
+      if (((DynamicForm)parent).EventKeyPressed == null)
+          ((DynamicForm)parent).EventKeyPressed += Event;
     }
 
 
@@ -469,11 +468,11 @@ using System.Collections;using PRIROLOR.Platform.Utility;
 
         // Handlers are detached on every exit, so the next entry finds the events empty and
         // attaches them again.
-        this.parent.PauseContinueKeyPressed -= this.PauseContinue;
-        this.parent.ResetKeyPressed -= this.Reset;
-        this.parent.SaveKeyPressed -= this.Save;
-        this.parent.BackEraseKeyPressed -= this.BackErase;
-        this.parent.EventKeyPressed -= this.Event;
+        ((DynamicForm)this.parent).PauseContinueKeyPressed -= this.PauseContinue;
+        ((DynamicForm)this.parent).ResetKeyPressed -= this.Reset;
+        ((DynamicForm)this.parent).SaveKeyPressed -= this.Save;
+        ((DynamicForm)this.parent).BackEraseKeyPressed -= this.BackErase;
+        ((DynamicForm)this.parent).EventKeyPressed -= this.Event;
     }
 
     

@@ -85,14 +85,14 @@ namespace PRIROLOR.BasicEnv.Application
             calibrationButton = new CppLabel(theViewPanel);
             calibrationButton.Row = 12;
             calibrationButton.Column = 7;
-            calibrationButton.TextAlign = CppTextAlign.Center;
+            calibrationButton.TextAlign = CppTextAlign.MiddleCenter;
             // Rows are 21 pixels apart and counted from the panel's own row, so row 12 on a panel
             // at row 3 gives y = 21 * 9 = 189.
             calibrationButton.Location = new System.Drawing.Point(55, 21 * (calibrationButton.Row - theViewPanel.Row));
             calibrationButton.Size = new System.Drawing.Size(130, 30);
             calibrationButton.ElementClass = ElementClass.Button;
             calibrationButton.ActivePossible = true;
-            calibrationButton.Border = Presentation.BorderStyle.UseTextColor;
+            calibrationButton.Border = Presentation.BorderStyle.BorderNone;
             theViewPanel.CppControls.Add(calibrationButton);
             calibrationButton.Click += new EventHandler(calibrationButton_Click);
             calibrationButton.Visible = true;
@@ -114,15 +114,15 @@ namespace PRIROLOR.BasicEnv.Application
             // Any other ChannelUsed value leaves both channel flags as they were.
             switch (activeChannels)
             {
-                case ChannelUsed.Ch1:
+                case ChannelUsed.Channel1:
                     (controllers[0] as DualBarGraphController).Ch1Enabled = true;
                     (controllers[0] as DualBarGraphController).Ch2Enabled = false;
                     break;
-                case ChannelUsed.Ch2:
+                case ChannelUsed.Channel2:
                     (controllers[0] as DualBarGraphController).Ch1Enabled = false;
                     (controllers[0] as DualBarGraphController).Ch2Enabled = true;
                     break;
-                case ChannelUsed.Both:
+                case ChannelUsed.BothChannels:
                     (controllers[0] as DualBarGraphController).Ch1Enabled = true;
                     (controllers[0] as DualBarGraphController).Ch2Enabled = true;
                     break;
@@ -157,10 +157,10 @@ namespace PRIROLOR.BasicEnv.Application
                                 {
                                     switch ((CalibrationState)par.Value)
                                     {
-                                        case CalibrationState.NotConnected:
-                                        case CalibrationState.ExternalSignalMissing:
-                                        case CalibrationState.TooHighSensitivity:
-                                        case CalibrationState.TransducerNotConnected:
+                                        case CalibrationState.Stopped:
+                                        case CalibrationState.Failed:
+                                        case CalibrationState.LevelStableOutOfRange:
+                                        case CalibrationState.UserReject:
                                             calibrationButton.Text = loc.GetString("GUI.Calibration.SIStart");
                                             calibrationButton.Enabled = true;
                                             break;
@@ -168,19 +168,19 @@ namespace PRIROLOR.BasicEnv.Application
                                         // including failures, move the page to Calibrating and
                                         // turn the button into Stop. Only the connection and
                                         // signal states just above leave it as Start.
-                                        case CalibrationState.PressurePhoneCalibrationImpossible:
-                                        case CalibrationState.RespIFailedPhase1:
-                                        case CalibrationState.RespIFailedPhase2:
-                                        case CalibrationState.RespIFailedPhase3:
-                                        case CalibrationState.TransducerFailedPhase1:
-                                        case CalibrationState.TransducerFailedPhase2:
-                                        case CalibrationState.TransducerFailedPhase3:
-                                        case CalibrationState.TransducerOverload:
-                                        case CalibrationState.TransducerOverloadPhase2:
-                                        case CalibrationState.TransducerOverloadPhase3:
-                                        case CalibrationState.TransducerSwappedChannels:
-                                        case CalibrationState.TransducerSwappedChannelsPhase2:
-                                        case CalibrationState.Phase1Completed:
+                                        case CalibrationState.Calib4231:
+                                        case CalibrationState.Calib3541:
+                                        case CalibrationState.Calib4297:
+                                        case CalibrationState.CalibCustom:
+                                        case CalibrationState.LevelDetect4231Ch1Ch2:
+                                        case CalibrationState.LevelDetect4297Ch1Ch2:
+                                        case CalibrationState.LevelDetectCustomCh2:
+                                        case CalibrationState.LevelStable4231Ch1Ch2:
+                                        case CalibrationState.LevelStable4297Ch1Ch2:
+                                        case CalibrationState.LevelStableCustomCh2:
+                                        case CalibrationState.FirstMeasDone4231:
+                                        case CalibrationState.FirstMeasDoneCustom:
+                                        case CalibrationState.LevelDetect:
                                             (pageController as SICalibrationPageController).UserState = SICalibrationPageController.userStates.Calibrating;
                                             calibrationButton.Text = loc.GetString("GUI.Calibration.SIStop");
                                             calibrationButton.Enabled = true;
@@ -196,7 +196,7 @@ namespace PRIROLOR.BasicEnv.Application
                                 {
                                     // The button text is not set here; it is refreshed elsewhere
                                     // when the user state returns to Enter.
-                                    case CalibrationState.Calibrated:
+                                    case CalibrationState.Success:
                                         (pageController as SICalibrationPageController).UserState = SICalibrationPageController.userStates.Enter;
                                         // The message is shown only when the run was not stopped
                                         // from the button; userCancel is set in
@@ -206,21 +206,21 @@ namespace PRIROLOR.BasicEnv.Application
                                             (pageController as SICalibrationPageController).calibrationStatusPanel.Message = parameters[1].Text() + ". " + model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
                                         }
                                         break;
-                                    case CalibrationState.CalibrationFailed:
-                                    case CalibrationState.CalibrationFailedPhase2:
-                                    case CalibrationState.Interrupted:
-                                    case CalibrationState.NotConnected:
-                                    case CalibrationState.ExternalSignalMissing:
-                                    case CalibrationState.TooHighSensitivity:
-                                    case CalibrationState.TransducerNotConnected:
+                                    case CalibrationState.FailedFieldCheckLevel:
+                                    case CalibrationState.FailedFieldCheckDirection:
+                                    case CalibrationState.UserRejectPhase:
+                                    case CalibrationState.Stopped:
+                                    case CalibrationState.Failed:
+                                    case CalibrationState.LevelStableOutOfRange:
+                                    case CalibrationState.UserReject:
                                         (pageController as SICalibrationPageController).UserState = SICalibrationPageController.userStates.Enter;
                                         calibrationButton.Text = loc.GetString("GUI.Calibration.SIStart");
                                         calibrationButton.Enabled = true;
                                         break;
                                     // An intermediate phase finished; Wait makes the next click
                                     // send ContinueCalibration.
-                                    case CalibrationState.CalibratedPhase1:
-                                    case CalibrationState.CalibratedPhase2:
+                                    case CalibrationState.MeasurementDone:
+                                    case CalibrationState.PhaseMeasurementDone:
                                         (pageController as SICalibrationPageController).UserState = SICalibrationPageController.userStates.Wait;
                                         calibrationButton.Text = loc.GetString("GUI.Calibration.Continue");
                                         calibrationButton.Enabled = true;
@@ -233,15 +233,15 @@ namespace PRIROLOR.BasicEnv.Application
                                 {
                                     // While waiting, these states mean the next phase is already
                                     // running, so the button switches back to Stop.
-                                    case CalibrationState.TransducerOverload:
-                                    case CalibrationState.TransducerOverloadPhase2:
-                                    case CalibrationState.TransducerOverloadPhase3:
-                                    case CalibrationState.TransducerSwappedChannelsPhase2:
+                                    case CalibrationState.LevelStable4231Ch1Ch2:
+                                    case CalibrationState.LevelStable4297Ch1Ch2:
+                                    case CalibrationState.LevelStableCustomCh2:
+                                    case CalibrationState.FirstMeasDoneCustom:
                                         (pageController as SICalibrationPageController).UserState = SICalibrationPageController.userStates.Calibrating;
                                         calibrationButton.Text = loc.GetString("GUI.Calibration.SIStop");
                                         calibrationButton.Enabled = true;
                                         break;
-                                    case CalibrationState.TransducerSwappedChannels:
+                                    case CalibrationState.FirstMeasDone4231:
                                         break;
                                     default: break;
                                 }
@@ -286,10 +286,10 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         // On four-channel instruments a change of calibration channel forces both
                         // bars on through the ChannelUsed setup parameter.
-                        if (model.InstrumentType == InstrumentTypes.FourChannels)
+                        if (model.InstrumentType == InstrumentTypes.Type2270)
                         {
                             // set BarGraph to Both Ch1 and Ch2
-                            model.SetupParameters["ChannelUsed"].Value = ChannelUsed.Both;
+                            model.SetupParameters["ChannelUsed"].Value = ChannelUsed.BothChannels;
                         }
                         break;
                     }
@@ -352,15 +352,15 @@ namespace PRIROLOR.BasicEnv.Application
                 // We have to update the units here, for we could be in Phase 2.
                 Hardware.FamilyEnum family = model.GetCurrentTransducer(chIndex).Family;
                 // Unknown transducer families fall back to dB, the same as sound intensity.
-                if (family == Hardware.FamilyEnum.Pressure)
+                if (family == Hardware.FamilyEnum.Microphone)
                 {
                     unitSel = ModelUnits.UnitV;
                 }
-                else if (family == Hardware.FamilyEnum.Vibration)
+                else if (family == Hardware.FamilyEnum.Accelerometer)
                 {
                     unitSel = ModelUnits.UnitmPers2;
                 }
-                else if (family == Hardware.FamilyEnum.SoundIntensity)
+                else if (family == Hardware.FamilyEnum.Unknown)
                 {
                     unitSel = ModelUnits.UnitdB;
                 }
@@ -401,8 +401,8 @@ namespace PRIROLOR.BasicEnv.Application
             TChannels theCh = TChannels.Ch1;
             switch (chUsed)
             {
-                case ChannelUsed.Ch1: theCh = TChannels.Ch1; break;
-                case ChannelUsed.Ch2: theCh = TChannels.Ch2; break;
+                case ChannelUsed.Channel1: theCh = TChannels.Ch1; break;
+                case ChannelUsed.Channel2: theCh = TChannels.Ch2; break;
             }
             string isCh = Model.ChannelName(theCh);
 

@@ -45,7 +45,7 @@ namespace PRIROLOR.BasicEnv.Application
             (tmp as SISpectrumController).Spectrum.Column = 0;
             (tmp as SISpectrumController).ControllerName = "Field";
 
-            ValuePanelController vTime = new ValuePanelController(model, (CppControl)theViewPanel, form, CppValuePanel.PanelSizes.SinglePanel, false);
+            ValuePanelController vTime = new ValuePanelController(model, (CppControl)theViewPanel, form, CppValuePanel.PanelSizes.ExtraExtraLarge, false);
             // multifunctionpanel
             vTime.Initialize(model, null, null, null, 0, 11, model.OutputParameters["ElapsedTime"], 0);
             controllers.Add(vTime);
@@ -53,12 +53,12 @@ namespace PRIROLOR.BasicEnv.Application
             fieldCheckButton = new CppLabel(theViewPanel);
             fieldCheckButton.Row = 12;
             fieldCheckButton.Column = 0;
-            fieldCheckButton.TextAlign = CppTextAlign.Center;
+            fieldCheckButton.TextAlign = CppTextAlign.MiddleCenter;
             fieldCheckButton.Location = new System.Drawing.Point(62, 21 * (fieldCheckButton.Row - theViewPanel.Row));
             fieldCheckButton.Size = new System.Drawing.Size(116, 30);
             fieldCheckButton.ElementClass = ElementClass.Button;
             fieldCheckButton.ActivePossible = true;
-            fieldCheckButton.Border = Presentation.BorderStyle.UseTextColor; 
+            fieldCheckButton.Border = Presentation.BorderStyle.BorderNone; 
             fieldCheckButton.Text = model.Localization.GetString("GUI.Calibration.StartFieldCheck");
             fieldCheckButton.Click += new EventHandler(FieldCheckButton_Click);
             theViewPanel.CppControls.Add(fieldCheckButton);
@@ -123,7 +123,7 @@ namespace PRIROLOR.BasicEnv.Application
                     // The state is read right after the start command is queued. When it reads
                     // SecondPassReady, the current limits are saved and the Y axis is set to 0 to
                     // 500 for the second pass.
-                    if ((CalibrationState)(calibrationState.Value) == CalibrationState.SecondPassReady)
+                    if ((CalibrationState)(calibrationState.Value) == CalibrationState.FirstPassDoneFieldCheck)
                     {
                         yMax = (controllers[0] as SISpectrumController).Spectrum.YMaxValue;
                         yMin = (controllers[0] as SISpectrumController).Spectrum.YMinValue;
@@ -135,10 +135,10 @@ namespace PRIROLOR.BasicEnv.Application
                     form.Dispatcher.PutCommand("StopFieldCheck");
                     // The saved limits are restored only when the stop comes in a final state;
                     // stopping mid-pass keeps the 0 to 500 scale.
-                    if ((CalibrationState)(calibrationState.Value) == CalibrationState.FieldCheckFailedPhase2 
-                        || (CalibrationState)(calibrationState.Value) == CalibrationState.FieldCheckFailed
-                        || (CalibrationState)(calibrationState.Value) == CalibrationState.OutOfRange
-                        || (CalibrationState)(calibrationState.Value) == CalibrationState.Passed)
+                    if ((CalibrationState)(calibrationState.Value) == CalibrationState.FailedFieldCheckDirection 
+                        || (CalibrationState)(calibrationState.Value) == CalibrationState.FailedFieldCheckLevel
+                        || (CalibrationState)(calibrationState.Value) == CalibrationState.MeasurementDoneFieldCheck
+                        || (CalibrationState)(calibrationState.Value) == CalibrationState.SuccessFieldCheck)
                     {
                         (controllers[0] as SISpectrumController).Spectrum.YMaxValue = yMax;
                         (controllers[0] as SISpectrumController).Spectrum.YMinValue = yMin;
@@ -164,23 +164,23 @@ namespace PRIROLOR.BasicEnv.Application
                         switch ((CalibrationState)par.Value)
                         {
                             // Interrupted changes neither the button nor guiState.
-                            case CalibrationState.Interrupted:
+                            case CalibrationState.Stopped:
                                 {
                                     break;
                                 }
-                            case CalibrationState.FirstPassReady:
+                            case CalibrationState.CalibFieldCheck:
                                 {
                                     fieldCheckButton.Text = model.Localization.GetString("GUI.Calibration.StartFieldCheck");
                                     guiState = GuiState.Start;
                                     break;
                                 }
-                            case CalibrationState.FirstPass:
+                            case CalibrationState.FirstPassFieldCheck:
                                 {
                                     fieldCheckButton.Text = model.Localization.GetString("GUI.Calibration.StopFirstPassFieldCheck");
                                     guiState = GuiState.Stop;
                                     break;
                                 }
-                            case CalibrationState.SecondPassReady:
+                            case CalibrationState.FirstPassDoneFieldCheck:
                                 {
                                     fieldCheckButton.Text = model.Localization.GetString("GUI.Calibration.StartSecondPassFieldCheck");
                                     IParameter par1 = model.OutputParameters["IntensityCPBLZeq"];
@@ -189,7 +189,7 @@ namespace PRIROLOR.BasicEnv.Application
                                     short[] d = (short[])par1.Value;
                                     // One-third-octave bandwidth selects OctExcludedBands; any
                                     // other bandwidth selects ExcludedBands.
-                                    Boolean active = (CpbBandwidth.OneThird == (CpbBandwidth)(model.SetupParameters["CPBBandwidth"].Value));
+                                    Boolean active = (CpbBandwidth.ThirdOctaves == (CpbBandwidth)(model.SetupParameters["CPBBandwidth"].Value));
                                     IParameter ex = ((active ? model.SetupParameters["OctExcludedBands"] : model.SetupParameters["ExcludedBands"]));
                                     Boolean[] excluded = (Boolean[])ex.Value;
                                     Int32 maxInd = 0;
@@ -212,25 +212,25 @@ namespace PRIROLOR.BasicEnv.Application
                                     guiState = GuiState.Start;
                                     break;
                                 }
-                            case CalibrationState.SecondPass:
+                            case CalibrationState.SecondPassFieldCheck:
                                 {
                                     fieldCheckButton.Text = model.Localization.GetString("GUI.Calibration.StopSecondPassFieldCheck");
                                     guiState = GuiState.Stop;
                                     break;
                                 }
-                            case CalibrationState.FieldCheckFailed:
+                            case CalibrationState.FailedFieldCheckLevel:
                                 {
                                     fieldCheckButton.Text = model.Localization.GetString("GUI.Calibration.Finish");
                                     guiState = GuiState.Stop;
                                     break;
                                 }
                             // OutOfRange is handled the same way as Passed.
-                            case CalibrationState.OutOfRange:
+                            case CalibrationState.MeasurementDoneFieldCheck:
                                 {
                                     // Intentionally fall through
-                                    goto case CalibrationState.Passed;
+                                    goto case CalibrationState.SuccessFieldCheck;
                                 }
-                            case CalibrationState.Passed:
+                            case CalibrationState.SuccessFieldCheck:
                                 {
                                     fieldCheckButton.Text = model.Localization.GetString("GUI.Calibration.Finish");
                                     guiState = GuiState.Stop;

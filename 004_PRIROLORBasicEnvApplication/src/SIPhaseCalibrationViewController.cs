@@ -50,7 +50,7 @@ namespace PRIROLOR.BasicEnv.Application
 			Controller controller = null;
 			
 			// SpectrumController
-			controller = new SISpectrumController(model, this.theViewPanel, this.form, true, true, false);
+			controller = new SISpectrumController(model, this.theViewPanel, this.form, true, true, false, this);
 			this.controllers.Add(controller);
 			((SISpectrumController)controller).Spectrum.Row = 3;
 			((SISpectrumController)controller).Spectrum.Column = 0;
@@ -63,7 +63,7 @@ namespace PRIROLOR.BasicEnv.Application
 			timeParameters.Value = "PhaseCalibrationTime";
 			
 			valuePanelTime = new CppValuePanel(this.theViewPanel, false);
-			valuePanelTime.PanelSize = CppValuePanel.PanelSizes.Manual;
+			valuePanelTime.PanelSize = CppValuePanel.PanelSizes.Normal;
 			valuePanelTime.ElementClass = ElementClass.ValuePanel;
 			valuePanelTime.ToleranceParamValueVisible = false;
 			valuePanelTime.ParamLabel.ActivePossible = true;
@@ -84,14 +84,14 @@ namespace PRIROLOR.BasicEnv.Application
 			phaseCalibrationButton = new CppLabel(this.theViewPanel);
 			phaseCalibrationButton.Row = 12;
 			phaseCalibrationButton.Column = 0;
-			phaseCalibrationButton.TextAlign = CppTextAlign.Center;
+			phaseCalibrationButton.TextAlign = CppTextAlign.MiddleCenter;
 			// The factor 21 and the X offset are set by hand here and differ from the LineHeight
 			// layout of the value panel; with Row 12 and panel Row 3 the Y is 21 * 9 = 189.
 			phaseCalibrationButton.Location = new Point(55, 21 * (phaseCalibrationButton.Row - this.theViewPanel.Row));		
 			phaseCalibrationButton.Size = new Size(130, 30);
 			phaseCalibrationButton.ElementClass = ElementClass.Button;
 			phaseCalibrationButton.ActivePossible = true;
-			phaseCalibrationButton.Border = BorderStyle.Unknown;
+			phaseCalibrationButton.Border = BorderStyle.BorderNone;
 			this.theViewPanel.CppControls.Add(phaseCalibrationButton);
 			phaseCalibrationButton.Click += new System.EventHandler(this.phaseCalibrationButton_Click);
 			// The stop button starts hidden; UpdateValue shows it only while a calibration or
@@ -102,12 +102,12 @@ namespace PRIROLOR.BasicEnv.Application
 			phaseCorrectionStartButton = new CppLabel(this.theViewPanel);
 			phaseCorrectionStartButton.Row = 12;
 			phaseCorrectionStartButton.Column = 1;
-			phaseCorrectionStartButton.TextAlign = CppTextAlign.Center;
+			phaseCorrectionStartButton.TextAlign = CppTextAlign.MiddleCenter;
 			phaseCorrectionStartButton.Location = new Point(2, 21 * (phaseCorrectionStartButton.Row - this.theViewPanel.Row));		
 			this.phaseCorrectionStartButton.Size = new Size(116, 30);
 			phaseCorrectionStartButton.ElementClass = ElementClass.Button;
 			phaseCorrectionStartButton.ActivePossible = true;
-			phaseCorrectionStartButton.Border = BorderStyle.Unknown;
+			phaseCorrectionStartButton.Border = BorderStyle.BorderNone;
 			this.theViewPanel.CppControls.Add(phaseCorrectionStartButton);
 			phaseCorrectionStartButton.Click += new System.EventHandler(this.phaseCorrectionStartButton_Click);
 			phaseCorrectionStartButton.Visible = true;
@@ -116,12 +116,12 @@ namespace PRIROLOR.BasicEnv.Application
 			phaseVerifyStartButton = new CppLabel(this.theViewPanel);
 			phaseVerifyStartButton.Row = 12;
 			phaseVerifyStartButton.Column = 2;
-			phaseVerifyStartButton.TextAlign = CppTextAlign.Center;
+			phaseVerifyStartButton.TextAlign = CppTextAlign.MiddleCenter;
 			phaseVerifyStartButton.Location = new Point(122, 21 * (phaseVerifyStartButton.Row - this.theViewPanel.Row));		
 		    this.phaseVerifyStartButton.Size = new Size(116, 30);
 			phaseVerifyStartButton.ElementClass = ElementClass.Button;
 			phaseVerifyStartButton.ActivePossible = true;
-			phaseVerifyStartButton.Border = BorderStyle.Unknown;
+			phaseVerifyStartButton.Border = BorderStyle.BorderNone;
 			this.theViewPanel.CppControls.Add(phaseVerifyStartButton);
 			phaseVerifyStartButton.Click += new System.EventHandler(this.phaseVerifyStartButton_Click);
 			phaseVerifyStartButton.Visible = true;
@@ -175,11 +175,11 @@ namespace PRIROLOR.BasicEnv.Application
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Domain:
+				case ParameterChange.ValueDomain:
 					switch (parameter.DataType)
 					{
 						case ParameterDataType.DateTime:
-						case ParameterDataType.Local:
+						case ParameterDataType.DateTimeZone:
 							this.valuePanelTime.ValueText = form.PreferencesParameters.DateTimeFormat.Format( parameter.ValueDateTime, false );
 							break;
 
@@ -214,7 +214,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				// A selection made while another drop-down is active closes everything instead of
 				// changing the shown time.
-				if ( form.ActiveDropDown != DynamicForm.DropDown.Measurement )
+				if ( form.ActiveDropDown != 0 )
                     //have pressed the menu button on the key board.   
 					CloseAll();
 				else
@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Application
 			control.IsActive = true;
 			// Width stays 0 unless the panel is sized manually, which the constructor always sets.
 			int width = 0;
-			if ((int)this.valuePanelTime.PanelSize == (int)CppValuePanel.PanelSizes.Manual)
+			if ((int)this.valuePanelTime.PanelSize == (int)CppValuePanel.PanelSizes.Normal)
 				width = control.Width;
 
 			string[] names = new string[2];
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Domain:
+				case ParameterChange.ValueDomain:
 					// Unsubscribe before replacing the reference, otherwise the old parameter
 					// would keep writing into the panel.
 					this.selectedParameter.AfterChange -= new ParameterEventHandler(this.selectedParameter_AfterChange);
@@ -308,10 +308,10 @@ namespace PRIROLOR.BasicEnv.Application
 						case SICalibrationPageController.userStates.Enter:
                             switch ((CalibrationState)parameter.Value)
 							{
-                                case CalibrationState.Start2SBad:
-                                case CalibrationState.Start2SGood:
-                                case CalibrationState.ResultPo2Good:
-                                case CalibrationState.ResultPo2Bad:
+                                case CalibrationState.UserRejectPhase:
+                                case CalibrationState.SuccessPhaseVerify:
+                                case CalibrationState.SuccessPhaseCalib:
+                                case CalibrationState.PhaseMeasurementDone:
                                     ((SISpectrumController)this.controllers[0]).Spectrum.YMaxValue = (short)0x0fa0; 
                                     ((SISpectrumController)this.controllers[0]).Spectrum.YMinValue = (short)0;
 
@@ -320,8 +320,8 @@ namespace PRIROLOR.BasicEnv.Application
 									this.EnableCalibrationAndVerifyButtons();
                                     // A bad start or result keeps both buttons visible but
                                     // disabled, so no new run can be started from this step.
-                                    if ((CalibrationState)parameter.Value == CalibrationState.Start2SBad ||
-                                        (CalibrationState)parameter.Value == CalibrationState.ResultPo2Bad)
+                                    if ((CalibrationState)parameter.Value == CalibrationState.UserRejectPhase ||
+                                        (CalibrationState)parameter.Value == CalibrationState.PhaseMeasurementDone)
                                     {
                                         this.phaseCorrectionStartButton.Enabled = false;
                                         this.phaseVerifyStartButton.Enabled = false;
@@ -329,8 +329,8 @@ namespace PRIROLOR.BasicEnv.Application
 
 									break;
 
-                                case CalibrationState.PhaseCalibration:
-                                case CalibrationState.PhaseVerify:
+                                case CalibrationState.InternalPhaseCalibration:
+                                case CalibrationState.AcousticPhaseCorrMeas3541:
                                   ((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.PhaseCalibrating;
 									this.phaseCalibrationButton.Text   = localization.GetString("GUI.Calibration.SIStop");
 									this.phaseCalibrationButton.Enabled = true;
@@ -344,8 +344,8 @@ namespace PRIROLOR.BasicEnv.Application
 									this.phaseVerifyStartButton.Visible = false;
 									break;
 
-                                case CalibrationState.PhaseCalibrationResidue:
-                                case CalibrationState.PhaseVerifyResidue:
+                                case CalibrationState.PResISpectrumMeas3541:
+                                case CalibrationState.PResISpectrumMeas4297:
                                     ((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.PResIVerify;
 
 									this.phaseCalibrationButton.Text   = localization.GetString("GUI.Calibration.StopVerify");
@@ -365,9 +365,9 @@ namespace PRIROLOR.BasicEnv.Application
 						case SICalibrationPageController.userStates.PhaseCalibrating:
                             switch ((CalibrationState)parameter.Value)
 							{
-                                case CalibrationState.CalibrationStopped:
-                                case CalibrationState.Start2SGood:
-                                case CalibrationState.ResultPo2Good:
+                                case CalibrationState.Stopped:
+                                case CalibrationState.SuccessPhaseVerify:
+                                case CalibrationState.SuccessPhaseCalib:
                                     ((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.Enter;
 
 									this.timeParameters.Value = "PhaseCalibrationTime";
@@ -377,8 +377,8 @@ namespace PRIROLOR.BasicEnv.Application
 
                                 // When calibration or verification finishes, verification is
                                 // started at once and the screen waits for the residue step.
-                                case CalibrationState.PhaseCalibrationDone:
-                                case CalibrationState.PhaseVerifyDone:
+                                case CalibrationState.PhaseCorrDone3541:
+                                case CalibrationState.PhaseCorrDone4297:
                                     form.Dispatcher.PutCommand("StartPhaseVerify");
                                     ((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.WaitPhase1;
 
@@ -389,8 +389,8 @@ namespace PRIROLOR.BasicEnv.Application
 						case SICalibrationPageController.userStates.PResIVerify:
                             switch ((CalibrationState)parameter.Value)
 							{
-                                case CalibrationState.PhaseCalibrationResidueDone:
-                                case CalibrationState.PhaseVerifyResidueDone:
+                                case CalibrationState.PResIDone3541:
+                                case CalibrationState.PResIDone4297:
 									((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.WaitPhase2;
 									this.phaseCalibrationButton.Enabled = false;
                                     // Continue is sent before stop; the same pair is sent from the
@@ -400,7 +400,7 @@ namespace PRIROLOR.BasicEnv.Application
 									((SICalibrationPageController)this.pageController).userCancel = true;
 									break;
 
-                                case CalibrationState.CalibrationStopped:
+                                case CalibrationState.Stopped:
                                     ((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.Enter;
 									this.timeParameters.Value = "PhaseCalibrationTime";
 									this.EnableCalibrationAndVerifyButtons();
@@ -413,14 +413,14 @@ namespace PRIROLOR.BasicEnv.Application
 						case SICalibrationPageController.userStates.WaitPhase1:
 							switch ((CalibrationState)parameter.Value)
 							{
-								case CalibrationState.PhaseCalibrationResidue:
-								case CalibrationState.PhaseVerifyResidue:
+								case CalibrationState.PResISpectrumMeas3541:
+								case CalibrationState.PResISpectrumMeas4297:
 									((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.PResIVerify;
 
 									this.phaseCalibrationButton.Text = localization.GetString("GUI.Calibration.StopVerify");
 									break;
 
-								case CalibrationState.CalibrationStopped:
+								case CalibrationState.Stopped:
 									((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.Enter;
 									this.timeParameters.Value = "PhaseCalibrationTime";
 
@@ -434,11 +434,11 @@ namespace PRIROLOR.BasicEnv.Application
 						case SICalibrationPageController.userStates.WaitPhase2:
 							switch ((CalibrationState)parameter.Value)
 							{
-								case CalibrationState.CalibrationStopped:
-								case CalibrationState.SurveyCancel:
-								case CalibrationState.SurveyDone:
-								case CalibrationState.Start2SGood:
-								case CalibrationState.ResultPo2Good:
+								case CalibrationState.Stopped:
+								case CalibrationState.UserReject:
+								case CalibrationState.MeasurementDone:
+								case CalibrationState.SuccessPhaseVerify:
+								case CalibrationState.SuccessPhaseCalib:
 									((SICalibrationPageController)this.pageController).UserState = SICalibrationPageController.userStates.Enter;
 									this.timeParameters.Value = "PhaseCalibrationTime";
 

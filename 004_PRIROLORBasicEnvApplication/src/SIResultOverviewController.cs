@@ -5,9 +5,8 @@ using System.Collections;
 using System.Reflection;
 using System.Resources;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Parameter;
+using static PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.Environment;
 using PRIROLOR.BasicEnv.Presentation;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -114,6 +113,14 @@ namespace PRIROLOR.BasicEnv.Application
 						DiscardTag(xmlReader, name);
 						break;
 			}
+		}
+
+		private void ParseLocation(string location, out int row, out int column)
+		{
+			char[] chars = new char[]{ ',' };
+			string[] locationStrings = location.Split(chars);
+			column = int.Parse(locationStrings[0], System.Globalization.CultureInfo.InvariantCulture);
+			row = int.Parse(locationStrings[1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public override void BKXmlSerialize(System.Xml.XmlTextWriter xmlTextWriter)

@@ -1,11 +1,8 @@
 namespace PRIROLOR.BasicEnv.Application {
     using System;
-    using Parameter;
     using System.Text;
     using System.Xml;
     using System.Threading;
-    using Env.Model;
-    using Localization;
     using PRIROLOR.BasicEnv.Presentation;
     using System.Collections;
     using PRIROLOR.Platform.Utility;
@@ -154,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Application {
             // entered again, and keeps CurrentViewIndex below from firing ViewTabPanel_Selected
             // before the handler is reattached.
             form.ViewTabPanel.Selected -= new CppViewTabPanel.OnSelected(this.ViewTabPanel_Selected);
-            form.TitlePanel.StdTaskLabelsInUse = (int)TitlePanelStdLabels.UseSiNoteMode;
+            form.TitlePanel.StdTaskLabelsInUse = 1; // task label only
             form.TitlePanel.ChangeApplicationPossible(false, true);
             this.form.StatusPanel.Visible = false;
             statusPanel.Visible = true;

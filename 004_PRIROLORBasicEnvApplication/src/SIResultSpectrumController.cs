@@ -4,11 +4,9 @@ using System.Xml;
 using System.Collections;
 using System.Resources;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Parameter;
+using static PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.Environment;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.Platform.Parameter;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -115,7 +113,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		public override void Disconnect()
 		{
-			Disconnect(0);
+			Disconnect(new int[] { 0 });
 			for(int i = 0; i < graphs.Count; i++)
 			{
 				((SIResultGraphController) graphs[i]).Disconnect();

@@ -7,9 +7,8 @@ using System.Reflection;
 using System.Resources;
 using System.Text;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Parameter;
+using static PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.BasicEnv.DataDescriptors;
-using PRIROLOR.BasicEnv.Environment;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv.DebugTraces;
 
@@ -68,8 +67,8 @@ namespace PRIROLOR.BasicEnv.Application
 			this.panel.Row = row;
 			// The position is relative to the parent cell, at 15 pixels per column and one line
 			// height per row, so column 5 under a parent at column 2 gives x = 45.
-			panel.Location = new Point((panel.Column - this.parent.Column)*15,
-							  (panel.Row - this.parent.Row)*CppControlStyle.LineHeight);
+			panel.Location = new Point((panel.Column - ((CppControl)this.parent).Column)*15,
+							  (panel.Row - ((CppControl)this.parent).Row)*CppControlStyle.LineHeight);
 			//set parameter references according to current model
 			Connect();
 			// Assigning the size back to itself re-runs the panel's size setter after the connect.
@@ -105,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application
 						if (disposing)
 						{
 							model.Localization.RemoveAutoLocalization(this, "");
-							parent.CppControls.Remove(this.panel);
+							((CppControl)parent).CppControls.Remove(this.panel);
 							panel.Dispose();
 							panel = null;
 						}

@@ -2,13 +2,10 @@ using System;
 using System.Collections;
 using System.Xml;
 using System.Drawing;
-using PRIROLOR.BasicEnv.Application.Views;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.Platform.Statistics;
-using PRIROLOR.Platform.Titanium;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Serials;
 using System.Windows.Forms;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -71,9 +68,9 @@ namespace PRIROLOR.BasicEnv.Application
 			// afterwards. This way no handler runs against a half-filled array.
 			DisconnectEH();
 					relStatus = 0;
-					statusPanel.RelationSmiley.SetSmiley(StatusCategory.OKStatus, false);
+					statusPanel.RelationSmiley.SetSmiley(StatusCategory.green, false);
 					projStatus = 0;
-					statusPanel.ProjectSmiley.SetSmiley(StatusCategory.OKStatus, false);
+					statusPanel.ProjectSmiley.SetSmiley(StatusCategory.green, false);
 
 					// The ten names are indexed by position, so noOfParameters must match the
 					// number of assignments below. The arrays are created fresh on every

@@ -4,18 +4,12 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Frontend2270;
 using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Data;
 using EventHandler = System.EventHandler;
-using PRIROLOR.Platform.Utility.UserDisplayNames;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.LanguageTags;
-using PRIROLOR.BasicEnv.PageKeys;
-using PRIROLOR.CorLib;
 using System.Xml;
-using PRIROLOR.Environment.Model.Setup;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -132,7 +126,7 @@ namespace PRIROLOR.BasicEnv.Application
                 : base(model, parent, form, parameterGroups, selectionCollections, xmlReader, Spectrum, graphNumber)
             {
                 measViewCtrl = null;
-                task = SITask.stSinglePage;
+                task = SITask.SP;
                 if (graphNumber == 0)
                 {
                     Spectrum.CursorIndexChanged += new System.EventHandler(this.CursorIndex_Changed);
@@ -192,7 +186,7 @@ namespace PRIROLOR.BasicEnv.Application
                 const bool aTrue = true;
                 // Changes to usage rights only are ignored. Only a value change may switch the
                 // shown data.
-                if (eventArgs.Part == ParameterChange.UsageRight)
+                if (eventArgs.Part == ParameterChange.Access)
                 {
                     return;
                 }
@@ -253,21 +247,21 @@ namespace PRIROLOR.BasicEnv.Application
                 lock (lockXAxix)
                 {
 
-                AllBandWidths newBandwidth = AllBandWidths.awNoBandwidthSelected;
+                CppSpectrumView.AllBandWidths newBandwidth = CppSpectrumView.AllBandWidths.EquidistantFrequency;
                 // The frequency-axis descriptor defines band count, first band and spacing. A null
                 // descriptor leaves the current axis unchanged.
-                AxisDescriptor axis = (AxisDescriptor)parameter.Descriptors[(long)ParameterFrequencyAxis.Index];
+                AxisDescriptor axis = (AxisDescriptor)parameter.Descriptors[AxisDescriptor.DescriptorType];
                 if (axis != null)
                 {
                     // An axis step of 1 is taken as one-third-octave spacing. Any other step is
                     // shown as octave bands.
                     if (axis.Delta == 1)
                     {
-                        newBandwidth = AllBandWidths.awOneThird;
+                        newBandwidth = CppSpectrumView.AllBandWidths.OneThird;
                     }
                     else
                     {
-                        newBandwidth = AllBandWidths.awOctave;
+                        newBandwidth = CppSpectrumView.AllBandWidths.OctaveBand;
                     }
 
                     // The view is rebuilt only when line count, start or bandwidth actually
@@ -425,14 +419,14 @@ namespace PRIROLOR.BasicEnv.Application
                     IParameter newParameter = null;
                     if (dropDownSelectedObject != null)
                     {
-                        if (form.ActiveDropDown != DynamicForm.ActDropDown.ddBroadBandWeighting)
+                        if (dropdownReason == 2)
                         {
                             newParameter = (IParameter)dropDownSelectedObject;
 
                             // In single-page mode each graph connects its own selection. Only the
                             // temporal variability spectrum gets a fixed 0 to 100 vertical range.
                             // Any other parameter restores the normal Y axis.
-                            if (task == SITask.stSinglePage)
+                            if (task == SITask.SP)
                             {
                                 if (newParameter.Name.Contains("TemporalVariability"))
                                 {
@@ -462,7 +456,7 @@ namespace PRIROLOR.BasicEnv.Application
                             // not a parameter.
                             newParameter = GetParameter((string)dropDownSelectedObject);
 
-                            if (task == SITask.stSinglePage)
+                            if (task == SITask.SP)
                             {
                                 if (newParameter.Name.Contains("TemporalVariability"))
                                 {
@@ -513,7 +507,7 @@ namespace PRIROLOR.BasicEnv.Application
                     // Outside single-page mode, graph 0's choice is written back to the page's
                     // setup parameter. This keeps it persistent and lets average-availability
                     // switching find it.
-                    if (graphNumber == 0 && task !=  SITask.stSinglePage)
+                    if (graphNumber == 0 && task !=  SITask.SP)
                     {
                         if (measViewCtrl != null)
                         {
@@ -729,7 +723,7 @@ namespace PRIROLOR.BasicEnv.Application
                             {
                                 // Amplitude/phase values arrive as a two-short pair, and both
                                 // parts are passed to the cursor readout.
-                                if (((UserObject)parameter.UserObject).DisplayType ==  EDisplayType.dtAmpPhase)
+                                if (((UserObject)parameter.UserObject).DisplayType ==  EDisplayType.IntensityCPB)
                                 {
                                     Spectrum.SetBroadBandCursorValue(((short[]) parameter.Value)[0], ((short[]) parameter.Value)[1], index5Id, graphNumber);
                                 }
@@ -774,7 +768,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 if (parameter != null && !parameter.Undefined && parameter.Enabled)
                 {
-                    bool isDoubleArray = (parameter.UserObject != null) ? ((UserObject)parameter.UserObject).DisplayType == EDisplayType.dtMagnitude : false;
+                    bool isDoubleArray = (parameter.UserObject != null) ? ((UserObject)parameter.UserObject).DisplayType == EDisplayType.IntensityBroadBand : false;
 
                     short [] realValue = (short [])parameter.Value;
                     int count = realValue.Length;
@@ -800,7 +794,7 @@ namespace PRIROLOR.BasicEnv.Application
                             // and one status word per band in its second half, so band i's status
                             // sits at i + count. Example: 62 shorts give 31 levels, and band 0's
                             // status is at index 31.
-                            status[i] = ((realValue[i + count] & ((ushort)Constants.E71_STATUS.eS71_Error)) == 0) ? false : true;
+                            status[i] = ((realValue[i + count] & ((ushort)512 /* SI error bit */)) == 0) ? false : true;
                         }
                     }
 
@@ -854,14 +848,14 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 if (parameter != null && !parameter.Undefined && parameter.Enabled)
                 {
-                    if (((UserObject)parameter.UserObject).DisplayType == EDisplayType.dtAmpPhase)
+                    if (((UserObject)parameter.UserObject).DisplayType == EDisplayType.IntensityCPB)
                     {
                         short[] amp_phase = (short[])parameter.Value;
                         // An amplitude/phase broadband value carries its level in element 0 and
                         // its status word in element 1. The bar is flagged only when the error bit
                         // is set.
                         ushort status = (ushort)amp_phase[1];
-                        bool error = ((status & ((ushort)Constants.E71_STATUS.eS71_Error)) == ((ushort)Constants.E71_STATUS.eS71_Error)) ? true : false;
+                        bool error = ((status & ((ushort)512 /* SI error bit */)) == ((ushort)512 /* SI error bit */)) ? true : false;
                         Spectrum.SetBroadBandValue(amp_phase[0], bbNo, error, graphNumber);
                     }
                     else
@@ -878,7 +872,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             protected void UpdateBroadbandStatus(IParameter parameter, int bbNo)
             {
-                CppExternal.StatusCategory status = CppExternal.StatusCategory.scUndefined;
+                CppExternal.StatusCategory status = CppExternal.StatusCategory.none;
                 if (parameter != null && !parameter.Undefined && parameter.Enabled)
                 {
                     status = EvaluateSIStatus((ushort)parameter.ValueInt16);
@@ -1053,13 +1047,13 @@ namespace PRIROLOR.BasicEnv.Application
                     // starting state and is never re-entered.
                     switch  (newInput)
                     {
-                        case TVinputs.Inst:
+                        case TVinputs.reset:
                             newState = states.Inst;
                             break;
-                        case TVinputs.Avg:
+                        case TVinputs.start:
                             newState = states.Avg;
                             break;
-                        case TVinputs.Result:
+                        case TVinputs.presetTimExp:
                             newState = states.Result;
                             break;
                     }
@@ -1260,7 +1254,7 @@ namespace PRIROLOR.BasicEnv.Application
                 ((SIGraphController)graphs[i]).FrequencyParameter(freqParam);
             }
 
-            tableType = CppTableView.SpectrumTableType.ttCalibrationVal;
+            tableType = CppTableView.SpectrumTableType.twoWithoutStatus;
 
             noOfParameters = 11;
             parameterNames = new string[noOfParameters];
@@ -1318,7 +1312,7 @@ namespace PRIROLOR.BasicEnv.Application
                 ((SIGraphController)graphs[i]).FrequencyParameter(freqParam);
             }
 
-            tableType = CppTableView.SpectrumTableType.ttCalibrationVal;
+            tableType = CppTableView.SpectrumTableType.twoWithoutStatus;
 
             noOfParameters = 11;
             parameterNames = new string[noOfParameters];
@@ -1356,7 +1350,7 @@ namespace PRIROLOR.BasicEnv.Application
                 ((SIGraphController)graphs[i]).FrequencyParameter(freqParam);
             }
 
-            tableType = CppTableView.SpectrumTableType.ttCalibrationVal;
+            tableType = CppTableView.SpectrumTableType.twoWithoutStatus;
             noOfParameters = 10;
             parameterNames = new string[noOfParameters];
             parameters = new IParameter[noOfParameters];
@@ -1486,19 +1480,19 @@ namespace PRIROLOR.BasicEnv.Application
                     case "BroadBandFreqWeight":
                         switch ((BroadBandFreqWeight)param.Value)
                         {
-                            case BroadBandFreqWeight.bfwAZ:
+                            case BroadBandFreqWeight.AZ:
                                 Spectrum.SetFreqWeights("A", "Z");
                                 break;
-                            case BroadBandFreqWeight.bfwAC:
+                            case BroadBandFreqWeight.AC:
                                 Spectrum.SetFreqWeights("A", "C");
                                 break;
-                            case BroadBandFreqWeight.bfwBZ:
+                            case BroadBandFreqWeight.BZ:
                                 Spectrum.SetFreqWeights("B", "Z");
                                 break;
-                            case BroadBandFreqWeight.bfwBC:
+                            case BroadBandFreqWeight.BC:
                                 Spectrum.SetFreqWeights("B", "C");
                                 break;
-                            case BroadBandFreqWeight.bfwCZ:
+                            case BroadBandFreqWeight.CZ:
                                 Spectrum.SetFreqWeights("C", "Z");
                                 break;
                         }
@@ -1513,7 +1507,7 @@ namespace PRIROLOR.BasicEnv.Application
                         // The excluded-bands slot is disconnected before its name changes. This
                         // way the old parameter's events are detached and the new one is connected
                         // in its place.
-                        Disconnect(exclBandsIndex);
+                        Disconnect(new int[] { exclBandsIndex });
                         if (graphs.Count > 0)
                         {
                             ((SIGraphController)graphs[0]).BandwidthChanged(null);
@@ -1522,7 +1516,7 @@ namespace PRIROLOR.BasicEnv.Application
                         // selects the one-third-octave list.
                         bool octavebandwidth =  ((CpbBandwidth)1 == (CpbBandwidth)param.Value);
                         parameterNames[exclBandsIndex] = octavebandwidth? "OctExcludedBands": "ExcludedBands";
-                        Connect(exclBandsIndex);
+                        Connect(new int[] { exclBandsIndex });
                         break;
 
                     case "GuiFullScale":

@@ -5,9 +5,8 @@ using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Presentation.CppExternal;
+using static PRIROLOR.BasicEnv.Presentation.CppExternal;
 using System.Text;
-using PRIROLOR.BasicEnv.Presentation.XmlGuiClasses;
 using PRIROLOR.BasicEnv.DataDescriptors;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -187,7 +186,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // statusPanel is present.
                 if ((statusPanel != null) && (statusPanel.ProjectSmiley != null))
                 {
-                    statusPanel.ProjectSmiley.SetSmiley(StatusCategory.OK, false);
+                    statusPanel.ProjectSmiley.SetSmiley(StatusCategory.green, false);
                 }
 
                 statusPanel.NextRelationButton.Click -= NextSegment_Click;
@@ -233,9 +232,9 @@ namespace PRIROLOR.BasicEnv.Application
             // constructor leaves measMachine null.
             if (measMachine != null && siTask != null && siStandard != null)
             {
-                if ((SITask.SingleScan == (SITask)siTask.Value) && 
-                    ((SIStandard.BIC == (SIStandard)siStandard.Value)
-                      || (SIStandard.SIP == (SIStandard)siStandard.Value)))
+                if ((SITask.SP == (SITask)siTask.Value) && 
+                    ((SIStandard.ANSIs12_2 == (SIStandard)siStandard.Value)
+                      || (SIStandard.ECMA160 == (SIStandard)siStandard.Value)))
                 {
                     useIfApplicable = true;
                 }
@@ -285,7 +284,7 @@ namespace PRIROLOR.BasicEnv.Application
                     }
                     break;
                 case "TotalStatusA":
-                    StatusCategory status = StatusCategory.OK;
+                    StatusCategory status = StatusCategory.green;
 
                     if (!parameter.Undefined)
                     {
@@ -311,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application
                         if (!(this is SIResultStatusPanelController))
                         {
                             var standardLabel = form.TitlePanel.StandardLabel;
-                            if (((SITask)parameter.Value) == SITask.SingleScan)
+                            if (((SITask)parameter.Value) == SITask.SP)
                             {
                                 if (standardLabel.Visible)
                                 {
@@ -344,7 +343,7 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         if (!(this is SIResultStatusPanelController))
                         {
-                            if ((SITask)model.SetupParameters["SITask"].Value == SITask.SingleScan)
+                            if ((SITask)model.SetupParameters["SITask"].Value == SITask.SP)
                             {
                                 form.TitlePanel.StandardText = parameter.Text();
                             }
@@ -410,8 +409,8 @@ namespace PRIROLOR.BasicEnv.Application
             // activated again.
             DisconnectEH();
             statusWord = 0;
-            statusPanel.RelationSmiley.SetSmiley(StatusCategory.OK, false);
-            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.OK, false);
+            statusPanel.RelationSmiley.SetSmiley(StatusCategory.green, false);
+            statusPanel.ProjectSmiley.SetSmiley(StatusCategory.green, false);
             // Removing before adding keeps the generator handler at a single subscription across
             // reactivations.
             statusPanel.GeneratorButton.Click -= GeneratorButton_Click;
@@ -437,18 +436,18 @@ namespace PRIROLOR.BasicEnv.Application
             parameterNames[StatuspanelParameters.PersistentOverload] = "PersistentOverload";
             parameterNames[StatuspanelParameters.ElapsedTime] = "ElapsedTime";
             parameterNames[StatuspanelParameters.FeedBack] = "FeedBack";
-            parameterNames[StatuspanelParameters.TransducerIcon1] = "TransducerIcon" + Model.ChannelName(TChannels.Channel1);
-            parameterNames[StatuspanelParameters.TransducerIcon2] = "TransducerIcon" + Model.ChannelName(TChannels.Channel2);
+            parameterNames[StatuspanelParameters.TransducerIcon1] = "TransducerIcon" + Model.ChannelName(TChannels.Ch1);
+            parameterNames[StatuspanelParameters.TransducerIcon2] = "TransducerIcon" + Model.ChannelName(TChannels.Ch2);
             parameterNames[StatuspanelParameters.CalibrationState] = "CalibrationState";
             parameterNames[StatuspanelParameters.IsCalibrated1] = "IsCalibrated";
             parameterNames[StatuspanelParameters.Input] = "Input";
             parameterNames[StatuspanelParameters.TransducerId1] = "TransducerId";
             parameterNames[StatuspanelParameters.AuxOutput] = "AuxOutput";
-            parameterNames[StatuspanelParameters.Input2] = "Input" + Model.ChannelName(TChannels.Channel2);
-            parameterNames[StatuspanelParameters.TransducerId2] = "TransducerId" + Model.ChannelName(TChannels.Channel2);
+            parameterNames[StatuspanelParameters.Input2] = "Input" + Model.ChannelName(TChannels.Ch2);
+            parameterNames[StatuspanelParameters.TransducerId2] = "TransducerId" + Model.ChannelName(TChannels.Ch2);
             parameterNames[StatuspanelParameters.ChannelUsed] = "ChannelUsed";
             parameterNames[StatuspanelParameters.NoiseGen] = "NoiseGenerator";
-            parameterNames[StatuspanelParameters.IsCalibrated2] = "IsCalibrated" + Model.ChannelName(TChannels.Channel2);
+            parameterNames[StatuspanelParameters.IsCalibrated2] = "IsCalibrated" + Model.ChannelName(TChannels.Ch2);
             parameterNames[StatuspanelParameters.GridCursor] = "GridCursor";
             parameterNames[StatuspanelParameters.SurfaceNames] = "SurfaceNames";
             parameterNames[StatuspanelParameters.SegmentStatusA] = "SegmentStatusA";
@@ -462,7 +461,7 @@ namespace PRIROLOR.BasicEnv.Application
             // Handlers are attached after the name table is built, and the measurement connection
             // is renewed so the new parameters get subscribed.
             ConnectEH();
-            applicationController.ReConnect(ConnectionType.Measurement);
+            applicationController.ReConnect(0);
         }
 
         /// <summary>
@@ -493,7 +492,7 @@ namespace PRIROLOR.BasicEnv.Application
                         NewState(myInputs.StartMeas);
                     }
 
-                    if (currState == States.Idle)
+                    if (currState == States.Stopped)
                     {
                         NewState(myInputs.StopMeas);
                     }
@@ -501,7 +500,7 @@ namespace PRIROLOR.BasicEnv.Application
                     switch (currState)
                     {
                         case States.Running:
-                            if (((States)measMachine.Value) == States.ScanSecond)
+                            if (((States)measMachine.Value) == States.RunningScan2)
                             {
                                 scanNo = 2;
                                 // Keeps the elapsed time of the first scan only once, when the
@@ -525,14 +524,14 @@ namespace PRIROLOR.BasicEnv.Application
                             currScanNo = scanNo.ToString();
                             currScanTime = "00:00:00";
                             break;
-                        case States.Interrupted:
+                        case States.Paused:
                             switch (((States)measMachine.Value))
                             {
-                                case States.ScanFirst:
+                                case States.Running:
                                     currInfoText = model.Localization.GetString("GUI.SIStatePanel.PauseMeas");
                                     break;
-                                case States.StopFirst:
-                                case States.StopSecond:
+                                case States.Scan1Done:
+                                case States.Scan2Done:
                                     // When the measurement is interrupted after the second scan
                                     // has begun, the display falls back to scan 1 with the saved
                                     // first-scan time. StartMeas is fed again so the scan panel
@@ -546,24 +545,24 @@ namespace PRIROLOR.BasicEnv.Application
                                     }
                                     currInfoText = model.Localization.GetString("GUI.SIStatePanel.StartScan2");
                                     break;
-                                case States.ScanSTARSTORESEG1:
-                                case States.ScanSTARSTORESEG2:
+                                case States.wfstore:
+                                case States.wfpauseStore:
                                     currInfoText = model.Localization.GetString("GUI.SIStatePanel.StoreSegm");
                                     // In the store-segment states the scan action does not react
                                     // to a stop. This flag makes the code below force the panel
                                     // back to the idle view after the paused text is shown.
                                     halfwayButtonWasPressed = true;
                                     break;
-                                case States.STARSEG1Stored:
+                                case States.Stored:
                                     currInfoText = model.Localization.GetString("GUI.SIStatePanel.SegmStored");
                                     break;
-                                case States.STARSEG2Stored:
+                                case States.ptReachedScan2:
                                     break;
                             }
                             currInfoText += RowCol(gridCursor);
                             currMeasState = "Paused";
                             break;
-                        case States.Idle:
+                        case States.Stopped:
                             {
                                 scanNo = 0;
                                 // This literal is shown as is and is not localized.
@@ -588,7 +587,7 @@ namespace PRIROLOR.BasicEnv.Application
                         // right site. The problem is this: Scan action doesnt react on the 
                         // 'STOP'.
                         NewState(myInputs.StopMeas);
-                        UpdateStatePanel(States.Idle);
+                        UpdateStatePanel(States.Stopped);
                     }
                 }
             }
@@ -604,7 +603,7 @@ namespace PRIROLOR.BasicEnv.Application
             switch (currState)
             {
                 case States.Running:
-                case States.Interrupted:
+                case States.Paused:
                     if (ShowSIStatePanel)
                     {
                         form.SIStatePanel.InfoText = currInfoText;
@@ -633,7 +632,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                     break;
 
-                case States.Idle:
+                case States.Stopped:
                     // Returns to the status panel only if the scan panel was showing. The row and
                     // column labels are rewritten because they were not updated while it was
                     // hidden.
@@ -659,17 +658,17 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 switch ((States)measState.Value)
                 {
-                    case States.Idle:
+                    case States.Stopped:
                         {
                             statusPanel.DirtyMark = false;
                         }
                         break;
-                    case States.Interrupted:
+                    case States.Paused:
                     case States.Running:
                         {
                             // During a running or paused measurement only SingleScan marks the
                             // project dirty. Other tasks leave the mark as it was.
-                            if ((SITask)siTask.Value == SITask.SingleScan)
+                            if ((SITask)siTask.Value == SITask.SP)
                             {
                                 statusPanel.DirtyMark = true;
                             }
@@ -708,7 +707,7 @@ namespace PRIROLOR.BasicEnv.Application
             States temp = (States)measState.Value;
             // Segments can be changed only when idle, paused or in manual mode. Otherwise an
             // information box is shown.
-            if (temp == States.Idle || States.Interrupted == temp || States.Manual == temp)
+            if (temp == States.Stopped || States.Paused == temp || States.Halted == temp)
             {
                 // ChangingGridCursor brackets the command, true before and false after, so the
                 // application controller knows a cursor change is under way.
@@ -727,7 +726,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             ((CppControl)sender).IsActive = true;
             States temp = (States)measState.Value;
-            if (temp == States.Idle || States.Interrupted == temp || States.Manual == temp)
+            if (temp == States.Stopped || States.Paused == temp || States.Halted == temp)
             {
                 form.Dispatcher.PutParameter(model.SetupParameters["ChangingGridCursor"], true);
                 // Signal to AppCont that cursor handling can begin
@@ -745,7 +744,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             ((CppControl)sender).IsActive = true;
             States temp = (States)measState.Value;
-            if (temp == States.Idle || States.Interrupted == temp || States.Manual == temp)
+            if (temp == States.Stopped || States.Paused == temp || States.Halted == temp)
             {
                 int col, row;
                 UnpackInteger(GetParameter("GridCursor").ValueInt32, out row, out col);
@@ -766,7 +765,7 @@ namespace PRIROLOR.BasicEnv.Application
                     }
                     selections.SelectionObjects[i] = i;
                 }
-                dropdownReason = DropdownReason.ChooseRow;
+                dropdownReason = DropdownReasons.rowSelector;
                 ShowDropDownList(selections, ((CppControl)sender).GlobalLocation, false);
             }
             else
@@ -779,7 +778,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             ((CppControl)sender).IsActive = true;
             States temp = (States)measState.Value;
-            if (temp == States.Idle || States.Interrupted == temp || States.Manual == temp)
+            if (temp == States.Stopped || States.Paused == temp || States.Halted == temp)
             {
                 int col, row;
                 UnpackInteger(GetParameter("GridCursor").ValueInt32, out row, out col);
@@ -798,7 +797,7 @@ namespace PRIROLOR.BasicEnv.Application
                     }
                     selections.SelectionObjects[i] = i;
                 }
-                dropdownReason = DropdownReason.ChooseColumn;
+                dropdownReason = DropdownReasons.columnSelector;
                 ShowDropDownList(selections, ((CppControl)sender).GlobalLocation, false);
             }
             else
@@ -861,7 +860,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             CppControl ctrl = (CppControl)sender;
             ctrl.IsActive = true;
-            dropdownReason = DropdownReason.AmbiguousPosition;
+            dropdownReason = DropdownReasons.segmentSelector;
             Point loc = ctrl.GlobalLocation;
             // The drop-down opens 2 pixels right of and below the label's top-left corner.
             Point where = new Point(loc.X + 2, ctrl.GlobalLocation.Y + 2);
@@ -877,7 +876,7 @@ namespace PRIROLOR.BasicEnv.Application
         /// <param name="parameter"> The IParameter containing the IOPosition information </param>
         protected void HandleSurfaceName_Click(Point location, IParameter parameter)
         {
-            dropdownReason = DropdownReason.AmbiguousPosition;
+            dropdownReason = DropdownReasons.segmentSelector;
             IValueDomainListCollection selections = parameter.ValueDomain.List;
             string mark = "";
             const bool otherUnits = true;
@@ -949,7 +948,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             CppControl ctrl = (CppControl)sender;
             ctrl.IsActive = true;
-            dropdownReason = DropdownReason.Task;
+            dropdownReason = DropdownReasons.taskSelector;
             Point pos = ctrl.GlobalLocation;
             // The task list opens at the label's right edge.
             var where = new Point(pos.X + ctrl.Width, ctrl.GlobalLocation.Y);
@@ -964,11 +963,11 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 switch (dropdownReason)
                 {
-                    case DropdownReason.TimeMemory:
-                    case DropdownReason.PrintOutMemory:
+                    case DropdownReasons.lowFreqSelector:
+                    case DropdownReasons.highFreqSelector:
                         // do nothing
                         break;
-                    case DropdownReason.Selected:
+                    case DropdownReasons.displaySelector:
                         // A negative ActiveDropDown returns early, so CloseDropDownList at the end
                         // is skipped in this case.
                         if (form.ActiveDropDown < 0)
@@ -976,7 +975,7 @@ namespace PRIROLOR.BasicEnv.Application
                             return;
                         }
                         break;
-                    case DropdownReason.ChooseRow:
+                    case DropdownReasons.rowSelector:
                         {
                             string selectedCol = ((CppControl)statusPanel.ColLabel).Text;
                             // The column label may carry a '*' mark, which is stripped before the
@@ -994,7 +993,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                             States temp = (States)measState.Value;
 
-                            if (temp == States.Idle || States.Interrupted == temp || States.Manual == temp)
+                            if (temp == States.Stopped || States.Paused == temp || States.Halted == temp)
                             {
                                 form.Dispatcher.PutParameter(model.SetupParameters["ChangingGridCursor"], true);
                                 form.Dispatcher.PutCommand("SetCurrentSegment", false, true, row, col);
@@ -1007,7 +1006,7 @@ namespace PRIROLOR.BasicEnv.Application
                             }
                         }
                         break;
-                    case DropdownReason.ChooseColumn:
+                    case DropdownReasons.columnSelector:
                         {
                             string selectedRow = ((CppControl)statusPanel.RowLabel).Text;
                             // The row label is parsed without removing '*', so a marked row label
@@ -1021,7 +1020,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                             States temp = (States)measState.Value;
 
-                            if (temp == States.Idle || States.Interrupted == temp || States.Manual == temp)
+                            if (temp == States.Stopped || States.Paused == temp || States.Halted == temp)
                             {
                                 form.Dispatcher.PutParameter(model.SetupParameters["ChangingGridCursor"], true);
                                 form.Dispatcher.PutCommand("SetCurrentSegment", false, true, row, col);
@@ -1035,7 +1034,7 @@ namespace PRIROLOR.BasicEnv.Application
                             }
                         }
                         break;
-                    case DropdownReason.AmbiguousPosition:
+                    case DropdownReasons.segmentSelector:
                         if (dropDownSelectedIndex >= 0 && dropDownSelectedObject != null)
                         {
                             IParameter position = model.SetupParameters["SurfaceNumber"];
@@ -1043,13 +1042,13 @@ namespace PRIROLOR.BasicEnv.Application
                             form.Dispatcher.PutParameter(position, dropDownSelectedIndex + 1, true, true);
                         }
                         break;
-                    case DropdownReason.Task:
+                    case DropdownReasons.taskSelector:
                         if (dropDownSelectedObject != null)
                         {
                             var selectedTask = (SITask)dropDownSelectedObject;
                             IParameter currentTask = model.SetupParameters["SITask"];
                             // Don't do anything if we try to set the same task as before.
-                            if (selectedTask != (SITask)currentTask.Value || selectedTask == SITask.Quick)
+                            if (selectedTask != (SITask)currentTask.Value || selectedTask == SITask.TV)
                             {
                                 form.Dispatcher.PutParameter(currentTask, selectedTask, true, true);
                             }

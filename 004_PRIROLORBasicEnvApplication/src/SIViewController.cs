@@ -6,7 +6,7 @@ namespace PRIROLOR.BasicEnv.Application
     using System.Reflection;
     using System.Xml;
     using PRIROLOR.BasicEnv.Presentation;
-    using PRIROLOR.BasicEnv.Presentation.CppExternal;
+    using static PRIROLOR.BasicEnv.Presentation.CppExternal;
     using PRIROLOR.Platform.Data;
     using EventHandler = System.EventHandler;
     using PRIROLOR.Platform.Utility;
@@ -87,7 +87,7 @@ namespace PRIROLOR.BasicEnv.Application
                 model.Localization.GetString("GUI.Undefined");
 
             this.toolBarPanel = new CppToolBarPanel(
-                parent, CppToolBarPanel.ToolBarPanelType.FrequencySelector);
+                parent, CppToolBarPanel.ToolBarPanelType.spectrum);
             this.toolBarPanel.ElementClass = ElementClass.ToolBarPanel;
             this.toolBarPanel.ParameterLabelIsVisible = true;
             this.toolBarPanel.UnitText = "dB";
@@ -882,7 +882,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // 0x8000 is passed as the undefined value, the same value used for the initial
                 // display.
-                this.toolBarPanel.SetValue(unchecked((short) 0x8000), StatusCategory.Default);
+                this.toolBarPanel.SetValue(unchecked((short) 0x8000), StatusCategory.none);
             }
             else
             {
@@ -892,7 +892,7 @@ namespace PRIROLOR.BasicEnv.Application
                     value = unchecked((short) 0x8000),
                     breakpoint = 999;
                 StatusCategory
-                    statCateg = StatusCategory.Default;
+                    statCateg = StatusCategory.none;
                 IParameter
                     statParameter = null,
                     broadBandParameter = null;

@@ -7,9 +7,7 @@ using System.Xml;
 using PRIROLOR.Platform.Utility;
 
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Application.Bedienoberflaeche.src.controls;
 using PRIROLOR.BasicEnv.Presentation;
-using BKS = PRIROLOR.BasicEnv.Services.Bedienoberflaeche.src.model;
 
 namespace PRIROLOR.BasicEnv.Application
 {
@@ -130,7 +128,7 @@ namespace PRIROLOR.BasicEnv.Application
 			this.parameterGroups = parameterGroups;
 			this.selectionCollections = selectionCollections;
 
-			XmlTextReader readGroups = GetXmlReader(model.TemplateModel.SetupParameterGroups());
+			BKXmlTextReader readGroups = GetXmlReader(model.TemplateModel.SetupParameterGroups());
 			ReadGroups rg = new ReadGroups(model, form, readGroups, parameterGroups, selectionCollections);
 
 			setupLockMode = model.SetupParameters["SetupLockedMode"];
@@ -139,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			if (type != "NoFullView") 
 			{
-				XmlTextReader xmlFullReader = GetXmlReader(model.TemplateModel.SetupParameterNodes());
+				BKXmlTextReader xmlFullReader = GetXmlReader(model.TemplateModel.SetupParameterNodes());
 				SetupViewController view = new SetupViewController(model, parent, parameterGroups, selectionCollections, xmlFullReader, false, "", this);
 				this.indexOfFull = viewList.Count;
 				this.viewList.Add(view);
@@ -172,7 +170,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// UpdateViewTabs runs in between, presumably so the tab rebuild does not fire the
 			// handler.
 			form.ViewTabPanel.Selected -= new CppViewTabPanel.OnSelected(ViewTabPanel_Selected);
-			PageController backPage = e.BackPage;
+			bool backPage = e.BackPage;
 
 			// Toggle button to setup editmode (on screen setup)
 			form.TitlePanel.FunctionButton.ImageName = "EDIT";
@@ -215,7 +213,7 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 
 			DisplaySettings displaySettings = default(DisplaySettings);
-			model.CurrentUser.Preferences.GetDisplaySettings(ref displaySettings);
+			model.CurrentUser.Preferences.GetDisplaySettings(out displaySettings);
 			// The saved view index is used only if it is still in range, since the number of views
 			// may have changed since it was saved.
 			if (displaySettings.setupView < viewCount)
@@ -240,16 +238,16 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 			switch(model.InstrumentType) 
 			{
-				case InstrumentTypes.SLM:
-				case InstrumentTypes.CPB:
-				case InstrumentTypes.SIPre:
+				case InstrumentTypes.Type2250:
+				case InstrumentTypes.Type2270:
+				case InstrumentTypes.Type2250Light:
 					// For these instrument types the Edit button is hidden in level mode; other
 					// types keep the visibility set elsewhere.
-					form.TitlePanel.FunctionButton.Visible = ((ModelMode)model.SystemParameters["ModelMode"].Value != ModelMode.LEVEL_MODE);
+					form.TitlePanel.FunctionButton.Visible = ((ModelMode)model.SystemParameters["ModelMode"].Value != ModelMode.NoMeasurement);
 					break;			
 			}
 
-			form.TitlePanel.LockSetupButton.Visible = ((ModelMode)model.SystemParameters["ModelMode"].Value != ModelMode.LEVEL_MODE);
+			form.TitlePanel.LockSetupButton.Visible = ((ModelMode)model.SystemParameters["ModelMode"].Value != ModelMode.NoMeasurement);
 				
 			form.TitlePanel.FunctionButton.Text = model.Localization.GetString("GUI.General.Edit");
 		}
@@ -264,7 +262,7 @@ namespace PRIROLOR.BasicEnv.Application
 			form.TitlePanel.LockSetupButton.Visible = false;
 			form.ViewTabPanel.Selected -= new CppViewTabPanel.OnSelected(ViewTabPanel_Selected);
 			DisplaySettings displaySettings = default(DisplaySettings);
-			model.CurrentUser.Preferences.GetDisplaySettings(ref displaySettings);
+			model.CurrentUser.Preferences.GetDisplaySettings(out displaySettings);
 			// Stores the current tab so the next entry can reopen it.
 			displaySettings.setupView = currentView;
 			model.CurrentUser.Preferences.SetDisplaySettings(displaySettings);
@@ -323,7 +321,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				if (model.CurrentTemplate != null)
 				{
-					ShowMessageBox(model.Localization.GetString("GUI.General.IsPasswordProtection"), PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnPasswordLockDecision));
+					ShowMessageBox(model.Localization.GetString("GUI.General.IsPasswordProtection"), PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnPasswordLockDecision));
 				}
 				else
 				{
@@ -345,7 +343,7 @@ namespace PRIROLOR.BasicEnv.Application
 					// the lock below relies on that side effect.
 					if (!IsPasswordValid(this.keyBoardInputPanelString))
 					{
-						ShowMessageBox(model.Localization.GetString("GUI.General.InvalidPassword"), PopUpButtons.OKCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnInvalidPasswordAnswered));
+						ShowMessageBox(model.Localization.GetString("GUI.General.InvalidPassword"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnInvalidPasswordAnswered));
 						return;
 					}
 					setupLockMode.SetValue(true);
@@ -357,7 +355,7 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					if (model.CurrentTemplate.PasswordInfo != this.keyBoardInputPanelString)
 					{
-						ShowMessageBox(model.Localization.GetString("GUI.General.IncorrectPassword"), PopUpButtons.OKCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnIncorrectPasswordAnswered));
+						ShowMessageBox(model.Localization.GetString("GUI.General.IncorrectPassword"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnIncorrectPasswordAnswered));
 					}
 					else
 					{
@@ -386,7 +384,7 @@ namespace PRIROLOR.BasicEnv.Application
 				else
 				{					
 					// Cancelling the unlock prompt is treated like a wrong password.
-					ShowMessageBox(model.Localization.GetString("GUI.General.IncorrectPassword"), PopUpButtons.OKCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnIncorrectPasswordAnswered));
+					ShowMessageBox(model.Localization.GetString("GUI.General.IncorrectPassword"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(OnIncorrectPasswordAnswered));
 				}
 			}
 		}
@@ -423,7 +421,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		protected virtual void OnInvalidPasswordAnswered(PopUpAnswer answer)
 		{
-			if (answer == PopUpAnswer.OK)
+			if (answer == PopUpAnswer.Ok)
 			{
 				ShowKeyBoardInputPanel(uiParamLockTemplate,new Point(0,20),string.Empty);
 			}
@@ -431,7 +429,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		protected virtual void OnIncorrectPasswordAnswered(PopUpAnswer answer)
 		{
-			if (answer == PopUpAnswer.OK)
+			if (answer == PopUpAnswer.Ok)
 			{
 				// Answering OK keeps the setup locked. Another attempt needs a new click on the
 				// lock button.
@@ -545,11 +543,11 @@ namespace PRIROLOR.BasicEnv.Application
 
 				if (fullViewClick) 
 				{
-					ShowMessageBox(model.Localization.GetString("GUI.General.MoveNode"), PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnMoveAnswered));
+					ShowMessageBox(model.Localization.GetString("GUI.General.MoveNode"), PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnMoveAnswered));
 				}
 				else 
 				{
-					ShowMessageBox(model.Localization.GetString("GUI.General.DeleteNode"), PopUpButtons.YesNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnDeleteAnswered));
+					ShowMessageBox(model.Localization.GetString("GUI.General.DeleteNode"), PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnDeleteAnswered));
 				}
 				
 				return true;

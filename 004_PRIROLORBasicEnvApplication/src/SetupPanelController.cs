@@ -359,9 +359,9 @@ namespace PRIROLOR.BasicEnv.Application
                                     // The prefix is derived from the raw value, and line 325
                                     // scales the same value to match it, so number and unit stay
                                     // consistent.
-                                    prefix              = up.AppendUnit(Double.Parse(parameters[index].Text(), numberFormatInfo), up.precision, FormatType.NumericOutput);
+                                    prefix              = up.AppendUnit(Double.Parse(parameters[index].Text(), numberFormatInfo), up.precision, FormatType.Eng);
                                     panel.UnitString    = prefix + parameters[index].UnitOutput.UnitText;
-                                    prefixString        = up.ValueToPrefixUnitsValue(Double.Parse(parameters[index].Text(), numberFormatInfo), up.precision, FormatType.NumericOutput).ToString(fFormat, numberFormatInfo);
+                                    prefixString        = up.ValueToPrefixUnitsValue(Double.Parse(parameters[index].Text(), numberFormatInfo), up.precision, FormatType.Eng).ToString(fFormat, numberFormatInfo);
                                     result              = prefixString; 
                                 }
                                 else
@@ -523,8 +523,8 @@ namespace PRIROLOR.BasicEnv.Application
                     }
                     break;
 
-                case ParameterDataType.Short:
-                case ParameterDataType.Int:
+                case ParameterDataType.Int16:
+                case ParameterDataType.Int32:
                     location            =   new Point(location.X + control.Width, location.Y);
                     HandleIntegerSetup(location, parameter); 
                     break;
@@ -633,14 +633,14 @@ namespace PRIROLOR.BasicEnv.Application
             // The entered value is held in a field because the confirmation answer arrives later
             // through the callback, not from ShowMessageBox.
             inputFloatValue = inputValue;
-            ShowMessageBox (message, PopUpButtons.Ok_Cancel, PopUpSeverity.Confirmation, OnManualSensitivityConfirm);
+            ShowMessageBox (message, PopUpButtons.OkAndCancel, PopUpSeverity.Information, OnManualSensitivityConfirm);
         }
 
         protected override void AssignDoubleParameter(IParameter parameter, double inputValue)
         {
             string message = model.Localization.GetString("GUI.Calibration.ManualCalibration");
             inputDoubleValue = inputValue;
-            ShowMessageBox (message, PopUpButtons.Ok_Cancel, PopUpSeverity.Confirmation, OnManualSensitivityConfirm);
+            ShowMessageBox (message, PopUpButtons.OkAndCancel, PopUpSeverity.Information, OnManualSensitivityConfirm);
         }
 
         protected void OnManualSensitivityConfirm( PopUpAnswer answer )
@@ -659,7 +659,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // The calibration type is switched to Manual only after the new sensitivity has
                 // been assigned.
                 IParameter p = model.SystemParameters["CalibrationType"];
-                p.SetValue(PersistentDataCalibrationType.Manual);
+                p.SetValue(PersistentDataCalibrationType.External);
             }
         }
     }
@@ -691,13 +691,13 @@ namespace PRIROLOR.BasicEnv.Application
 				case InstrumentTypes.Type2270:
 					LocalHelp					=   "Help2270.AccreditedCalibration";
 					break;
-				case InstrumentTypes.Dravero:
+				case InstrumentTypes.Type2250:
 					LocalHelp					=   "Help.AccreditedCalibration";
 					break;
-				case InstrumentTypes.Highlight:
+				case InstrumentTypes.Type2250Light:
 					LocalHelp					=   "HelpLight.AccreditedCalibration";
 					break;
-                case InstrumentTypes.MatronLight:
+                case InstrumentTypes.Type2250MatronLight:
 					LocalHelp					=   "HelpMatronLight.AccreditedCalibration";
 					break;
 			}
@@ -764,7 +764,7 @@ namespace PRIROLOR.BasicEnv.Application
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ActualValue:
+                case ParameterChange.Value:
                 case ParameterChange.ValueDomain:
                     {
                         // The new date/time format string is pushed to both calibration date

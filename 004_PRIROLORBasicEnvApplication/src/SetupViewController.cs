@@ -287,7 +287,7 @@ namespace PRIROLOR.BasicEnv.Application
       {
         // The confirmation dialog only appears under the ISO 11904-2 standard; for every other
         // standard these three parameters open their normal editors.
-        if ((SIStandard)model.SetupParameters["Standard"].Value == SIStandard.ISO11904_2)
+        if ((SIStandard)model.SetupParameters["Standard"].Value == SIStandard.ISO9614_2)
         {
           handleByDefault = false;
           // The tree and click arguments are kept in fields so that the asynchronous dialog
@@ -296,7 +296,7 @@ namespace PRIROLOR.BasicEnv.Application
           treeV = treeView;
           args  = treeE;
           string s = model.Localization.GetString("GUI.SI.DoubleExisting1");
-          bool doubleRows =  DoubleWhat.RowsColumns   == (DoubleWhat)model.SetupParameters["DoubleNoOf"].Value;
+          bool doubleRows =  DoubleWhat.Rows   == (DoubleWhat)model.SetupParameters["DoubleNoOf"].Value;
           // Box 0 is "double existing data". Boxes 1 and 2 are the two doubling modes, preset from
           // DoubleNoOf so that exactly one of them is checked.
           bool[] boxes = new bool[] {  true,  
@@ -345,7 +345,7 @@ namespace PRIROLOR.BasicEnv.Application
 
           if (i < boxes)
           {
-            doubleNoOf = (i == 1) ? DoubleWhat.RowsColumns : DoubleWhat.SurfaceNo;
+            doubleNoOf = (i == 1) ? DoubleWhat.Rows : DoubleWhat.Columns;
             int rows  = model.SetupParameters["Rows"].ValueInt32;
             int cols  = model.SetupParameters["Columns"].ValueInt32;
             int surfn = model.SetupParameters["SurfaceNumber"].ValueInt32;
@@ -354,7 +354,7 @@ namespace PRIROLOR.BasicEnv.Application
             // and SurfaceNo give 3 rows and 8 columns before the new doubling.
             if (surfn % 2 != 0)
             {
-              if (DoubleWhat.SurfaceNo == (DoubleWhat)model.SetupParameters["DoubleNoOf"].Value)
+              if (DoubleWhat.Columns == (DoubleWhat)model.SetupParameters["DoubleNoOf"].Value)
               {
                 cols *= 2;
               }
@@ -363,14 +363,14 @@ namespace PRIROLOR.BasicEnv.Application
                 rows *= 2;
               }
             }
-            if (DoubleWhat.SurfaceNo == doubleNoOf)
+            if (DoubleWhat.Columns == doubleNoOf)
             {
               // Doubling is refused if it would go past 14 rows or 14 columns. For example, 8
               // columns become 16 and are rejected, while 7 columns become 14 and are allowed.
               if (cols * 2 > 14)
               {
                 string mess = model.Localization.GetString("GUI.Warning.TooManyCols");
-                base.ShowMessageBox(mess, PopUpButtons.Ok);
+                base.ShowMessageBox(mess, PopUpSeverity.Warning);
                 treeV = null;
                 args = null;
                 return;
@@ -381,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application
               if (rows * 2 > 14)
               {
                 string mess = model.Localization.GetString("GUI.Warning.TooManyRows");
-                base.ShowMessageBox(mess, PopUpButtons.Ok);
+                base.ShowMessageBox(mess, PopUpSeverity.Warning);
                 treeV = null;
                 args = null;
                 return;
@@ -389,7 +389,7 @@ namespace PRIROLOR.BasicEnv.Application
             }
             int rows2;
             int cols2;
-            if (DoubleWhat.SurfaceNo == doubleNoOf)
+            if (DoubleWhat.Columns == doubleNoOf)
             {
               rows2 = rows;
               cols2 = cols * 2;
@@ -407,7 +407,7 @@ namespace PRIROLOR.BasicEnv.Application
             s += "Surf.N:   " + rows2.ToString() + " " + model.Localization.GetString("GUI.SI.Rows");
             s += ", "  + cols2.ToString()  + " " + model.Localization.GetString("GUI.SI.Cols") + "\n\n";
             s += model.Localization.GetString("GUI.SI.DoContinue") + "?";
-            ShowMessageBox(s, PopUpButtons.Yes_No, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(SecondAnswer));
+            ShowMessageBox(s, PopUpButtons.YesAndNo, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(SecondAnswer));
 
           }
           break;
@@ -808,7 +808,7 @@ namespace PRIROLOR.BasicEnv.Application
         this.selectionCollections = selectionCollections;
         this.nodeIndex = nodeIndex;
         ParseObject(xmlReader, "Node");
-        model.Localization.Localize(this);
+        model.Localization.Localize(this, "");
         // The tree size is set again for every node that is created.
         treeView.HeightWidth(260, 225);
       }
@@ -827,7 +827,7 @@ namespace PRIROLOR.BasicEnv.Application
         ParameterGroup group = new ParameterGroup(model, parent, form, collection, treeView,
           parameterGroups, selectionCollections, nodeIndex, ref leafCount);
         nodeItems.Add(group);
-        model.Localization.Localize(this);
+        model.Localization.Localize(this, "");
         treeView.HeightWidth(260, 225);
       }
 
@@ -845,7 +845,7 @@ namespace PRIROLOR.BasicEnv.Application
         ParameterConfiguration group = new ParameterConfiguration(model, parent, form,parameter, collection, treeView,
           parameterGroups, selectionCollections, nodeIndex, ref leafCount);
         nodeItems.Add(group);
-        model.Localization.Localize(this);
+        model.Localization.Localize(this, "");
         treeView.HeightWidth(260, 225);
       }
 
@@ -1690,9 +1690,9 @@ namespace PRIROLOR.BasicEnv.Application
           string scaled  = null;
           string unit = "";
           // Doubles with a supported unit get a scale prefix placed before the unit text.
-          double val = tp.ValueToPrefixUnitsValue(double.Parse(parameters[index].Text(), numberFormatInfo), tp.precision, FormatType.Automatic);
+          double val = tp.ValueToPrefixUnitsValue(double.Parse(parameters[index].Text(), numberFormatInfo), tp.precision, FormatType.Eng);
           scaled = val.ToString(numberFormatInfo);
-          unit = tp.AppendUnit(double.Parse(parameters[index].Text(), numberFormatInfo), tp.precision, FormatType.Automatic);
+          unit = tp.AppendUnit(double.Parse(parameters[index].Text(), numberFormatInfo), tp.precision, FormatType.Eng);
           if (parameters[index].UnitOutput != null && parameters[index].UnitOutput.UnitText != null)
           {
             unitText = " " + unit + parameters[index].UnitOutput.UnitText;
@@ -1770,52 +1770,52 @@ namespace PRIROLOR.BasicEnv.Application
           string img = null;
           switch(order)
           { 
-            case SegmentOrder.RIGHT_UP_LEFT:
+            case SegmentOrder.RightUpLeft:
               img = "RIGHT_UP_LEFT";
               break;
-            case SegmentOrder.RIGHT_DOWN_LEFT:
+            case SegmentOrder.RightDownLeft:
               img = "RIGHT_DOWN_LEFT";
               break;
-            case SegmentOrder.RIGHT_UP_RIGHT:
+            case SegmentOrder.RightUpRight:
               img = "RIGHT_UP_RIGHT";
               break;
-            case SegmentOrder.RIGHT_DOWN_RIGHT:
+            case SegmentOrder.RightDownRight:
               img = "RIGHT_DOWN_RIGHT";
               break;
-            case SegmentOrder.LEFT_UP_RIGHT:      
+            case SegmentOrder.LeftUpRight:      
               img = "LEFT_UP_RIGHT";
               break;
-            case SegmentOrder.LEFT_DOWN_RIGHT:
+            case SegmentOrder.LeftDownRight:
               img = "LEFT_DOWN_RIGHT";
               break;
-            case SegmentOrder.LEFT_UP_LEFT:
+            case SegmentOrder.LeftUpLeft:
               img = "LEFT_UP_LEFT";
               break;
-            case SegmentOrder.LEFT_DOWN_LEFT:
+            case SegmentOrder.LeftDownLeft:
               img = "LEFT_DOWN_LEFT";
               break;
-            case SegmentOrder.DOWN_RIGHT_UP:
+            case SegmentOrder.DownRightUp:
               img = "DOWN_RIGHT_UP";
               break;
-            case SegmentOrder.DOWN_LEFT_UP:
+            case SegmentOrder.DownLeftUp:
               img = "DOWN_LEFT_UP";
               break;
-            case SegmentOrder.DOWN_RIGHT_DOWN:
+            case SegmentOrder.DownRightDown:
               img = "DOWN_RIGHT_DOWN";
               break;
-            case SegmentOrder.DOWN_LEFT_DOWN:
+            case SegmentOrder.DownLeftDown:
               img = "DOWN_LEFT_DOWN";
               break;
-            case SegmentOrder.UP_RIGHT_DOWN:
+            case SegmentOrder.UpRightDown:
               img = "UP_RIGHT_DOWN";
               break;
-            case SegmentOrder.UP_LEFT_DOWN:
+            case SegmentOrder.UpLeftDown:
               img = "UP_LEFT_DOWN";
               break;
-            case SegmentOrder.UP_RIGHT_UP:
+            case SegmentOrder.UpRightUp:
               img = "UP_RIGHT_UP";
               break;
-            case SegmentOrder.UP_LEFT_UP:
+            case SegmentOrder.UpLeftUp:
               img = "UP_LEFT_UP";
               break;
           

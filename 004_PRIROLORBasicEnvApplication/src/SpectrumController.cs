@@ -5,19 +5,12 @@ using System.Data;
 using System.Xml;
 
 using PRIROLOR.BasicEnv.DebugTraces;
-using PRIROLOR.BasicEnv.DataManagement;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Interface;
-using PRIROLOR.BasicEnv.Data;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Tasks;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Presentation.CppTableView;
+using static PRIROLOR.BasicEnv.Presentation.CppTableView;
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.BasicEnv.Measurements.Filters;
-using PRIROLOR.BasicEnv.Measurements;
 using System.Diagnostics;
-using PRIROLOR.Platform.BKCorLib;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -35,7 +28,7 @@ namespace PRIROLOR.BasicEnv.Application
 		                          BKXmlTextReader xmlReader)
 			: base(model, parent, form, parameterGroups, selectionCollections, fixedBB, smileys, valueEdit, xAxisSelectable)
 		{
-			tableType = SpectrumTableType.Cpb;
+			tableType = SpectrumTableType.twoWithoutStatus;
 			ParseObject(xmlReader, "Spectrum");
 			noOfParameters = 18;
 			parameterNames = new string[noOfParameters];
@@ -86,7 +79,7 @@ namespace PRIROLOR.BasicEnv.Application
 		public SpectrumController(IModel model, CppControl parent, DynamicForm form, bool fixedBB, bool smileys, bool valueEdit)
 			: base(model, parent, form, fixedBB, smileys, valueEdit)
 		{
-			tableType = SpectrumTableType.Cpb;
+			tableType = SpectrumTableType.twoWithoutStatus;
 			graphs.Add(new GraphController(model, parent, form, spectrum, graphNumber++));
 			graphs.Add(new GraphController(model, parent, form, spectrum, graphNumber++));
 			((GraphController)graphs[1]).GraphOneToneHandler += new EventHandler(SetGraphZeroTone);
@@ -105,7 +98,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// A saved tone selection on graph 0 is dropped when tone assessment is set to
 			// NotSelected while the license is present. Graph 0 is then moved to the "no
 			// parameter" entry.
-			if (toneAssessment != null && (CPBToneAssessmentState)toneAssessment.Value == CPBToneAssessmentState.NotSelected
+			if (toneAssessment != null && (CPBToneAssessmentState)toneAssessment.Value == CPBToneAssessmentState.Off
 				&& ((GraphController)graphs[0]).MainParameterName == "Tone" && IsToneAssessmentLicenseAvailable())
 			{
 				IParameter noParameter = form.GUIParameters[noParameterName];
@@ -333,13 +326,13 @@ namespace PRIROLOR.BasicEnv.Application
 						IParameter cpbToneStandard = model.SetupParameters["CPBToneStandard"];
 						// The setup value is copied to AdjustmentKt only under ISO7196. DM uses
 						// its fixed adjustment elsewhere.
-						if (cpbToneStandard != null && (CPBToneStandard)cpbToneStandard.Value == CPBToneStandard.ISO7196)
+						if (cpbToneStandard != null && (CPBToneStandard)cpbToneStandard.Value == CPBToneStandard.ISO)
 						{
 							model.OutputParameters["AdjustmentKt"].SetValue(parameter.ValueDouble);
 						}
 						break;
 					case "CPBToneAssessmentStatus":
-						if (graphs.Count > 0 && (CPBToneAssessmentState)parameter.Value == CPBToneAssessmentState.NotSelected
+						if (graphs.Count > 0 && (CPBToneAssessmentState)parameter.Value == CPBToneAssessmentState.Off
 							&& ((GraphController)graphs[0]).MainParameterName == "Tone")
 						{
 							IParameter noParameter = form.GUIParameters[noParameterName];
@@ -576,7 +569,7 @@ namespace PRIROLOR.BasicEnv.Application
 					IParameter toneAssessment = model.SetupParameters["CPBToneAssessmentStatus"];
 					// The Tone entry is offered in the label's menu only outside NMT, outside the
 					// viewer, with a license, and with assessment set to IsSelected.
-					if (toneAssessment != null && ((CPBToneAssessmentState)toneAssessment.Value == CPBToneAssessmentState.IsSelected) && IsToneAssessmentLicenseAvailable() && !isInViewer) 
+					if (toneAssessment != null && ((CPBToneAssessmentState)toneAssessment.Value == CPBToneAssessmentState.On) && IsToneAssessmentLicenseAvailable() && !isInViewer) 
 					{
 						allowToneParameter=true;
 					}
@@ -597,7 +590,7 @@ namespace PRIROLOR.BasicEnv.Application
 				SetToneOnGraph();
 				IParameter toneAssessment = model.SetupParameters["CPBToneAssessmentStatus"];
 				if(toneAssessment != null)
-				toneAssessment.SetValue(CPBToneAssessmentState.IsSelected);
+				toneAssessment.SetValue(CPBToneAssessmentState.On);
 			}
 			
 			public void SetToneOnGraph()
@@ -606,7 +599,7 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     model.OutputParameters["ToneSelectedStatus"].SetValue(1);
                 }
-                else if ((PRIROLOR.Platform.Utility.States)model.OutputParameters["MeasState"].Value == PRIROLOR.Platform.Utility.States.MEAS_SETUP)
+                else if ((States)model.OutputParameters["MeasState"].Value == States.Stopped)
                 {
                     model.OutputParameters["ToneSelectedStatus"].SetValue(0);
                 }
@@ -650,14 +643,14 @@ namespace PRIROLOR.BasicEnv.Application
 				// The tone source for graph 1 is chosen only when the weighting fits the standard.
 				// ISO7196 needs A broadband weighting with CPB A weighting. Other standards need
 				// linear CPB weighting.
-				if((CPBToneStandard)cpbToneStandard.Value == CPBToneStandard.ISO7196)
+				if((CPBToneStandard)cpbToneStandard.Value == CPBToneStandard.ISO)
 				{
 					if((((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AZ) ||
 						  ((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AC))
-						&& ((FreqWeight)model.SetupParameters["CpbFreqWeight"].Value == FreqWeight.CpbA))
+						&& ((FreqWeight)model.SetupParameters["CpbFreqWeight"].Value == FreqWeight.A))
 						GraphToneParameterHandler(this,null);
 				}
-				else if(((FreqWeight)model.SetupParameters["CpbFreqWeight"].Value == FreqWeight.CpbLinear))
+				else if(((FreqWeight)model.SetupParameters["CpbFreqWeight"].Value == FreqWeight.Z))
 				{
 					GraphToneParameterHandler(this,null);
 				}
@@ -680,7 +673,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 				if (toneAvailable && (spectrum.Cursor < toneResult.Length))
 				{					
-					if (cpbToneStandard != null && (CPBToneStandard)cpbToneStandard.Value == CPBToneStandard.ISO7196)
+					if (cpbToneStandard != null && (CPBToneStandard)cpbToneStandard.Value == CPBToneStandard.ISO)
 					{
 						model.OutputParameters["AdjustmentKt"].SetValue(model.SetupParameters["ToneAdjustment"].ValueDouble);
 					}
@@ -986,33 +979,33 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 				      switch ((StatisticsBase)model.SetupParameters["StatisticsBase"].Value)
 				      {
-				      	case StatisticsBase.Cpb:
-				      	case StatisticsBase.CpbC11:
+				      	case StatisticsBase.Leq:
+				      	case StatisticsBase.LAF:
 				      	    {
 				      	    	StatisticsBaseCpb BaseValue = (StatisticsBaseCpb)model.SetupParameters["StatisticsBaseCpb"].Value;
 				      	    	switch(BaseValue)
 				      	    	{
-				      	    		case StatisticsBaseCpb.CpbAC:
+				      	    		case StatisticsBaseCpb.Fast:
 				      	    			showBroadbandValue=true;
 				      	    			break;
 				      	    		
-				      	    		case StatisticsBaseCpb.CpbCZ:
+				      	    		case StatisticsBaseCpb.Slow:
 				      	    			showBroadbandValue=false;
 				      	    			break;
 				      	    	}
 				      	    	break;
 				      	    }
-				      	case StatisticsBase.Lan:
-				      	case StatisticsBase.LanC11:
+				      	case StatisticsBase.LAS:
+				      	case StatisticsBase.LBeq:
 				      	    {
 				      	    	switch((StatisticsBaseCpb)model.SetupParameters["StatisticsBaseCpb"].Value)
 				      	    	{
 				      	    		
-				      	    		case StatisticsBaseCpb.CpbAC:
+				      	    		case StatisticsBaseCpb.Fast:
 				      	    			showBroadbandValue=false;
 				      	    			break;
 				      	    			
-				      	    		case StatisticsBaseCpb.CpbCZ:
+				      	    		case StatisticsBaseCpb.Slow:
 				      	    			showBroadbandValue=true;
 				      	    			break;
 				      	    	}
@@ -1059,7 +1052,7 @@ namespace PRIROLOR.BasicEnv.Application
 										// replacing the fixed 36-band array. The assessment fills
 										// it in place through ref.
 										toneResult = new short[results.Length];
-										if(ParameterCPBToneStandard != null && (CPBToneStandard)ParameterCPBToneStandard.Value == CPBToneStandard.ISO7196)
+										if(ParameterCPBToneStandard != null && (CPBToneStandard)ParameterCPBToneStandard.Value == CPBToneStandard.ISO)
 										{
 											ToneBandcount = cpbToneISO.DoToneAssessment(ref toneResult,results);
 											if(ToneBandcount > 0)
@@ -1337,7 +1330,7 @@ namespace PRIROLOR.BasicEnv.Application
 									// Even with one of those flags set, the curve is drawn only
 									// for linear CPB weighting at 1/1-octave bandwidth. Otherwise
 									// nothing is sent and the previous curve stays on screen.
-									if ((FreqWeight)model.SetupParameters["CpbFreqWeight"].Value == FreqWeight.CpbLinear && (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value == CpbBandwidth.Bandwidth1_1Octave)
+									if ((FreqWeight)model.SetupParameters["CpbFreqWeight"].Value == FreqWeight.Z && (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value == CpbBandwidth.Octaves)
 									{
 										spectrum.SetDrawCurveNoise(true, (short[])parameter.Value, graphNumber);
 									}
@@ -1360,12 +1353,12 @@ namespace PRIROLOR.BasicEnv.Application
 							bool ExtendedLowFrequency_Active = false;
 							if (model.SetupParameters["ExtendedLowFrequency"] != null)
 								ExtendedLowFrequency_Active = model.SetupParameters["ExtendedLowFrequency"].ValueBoolean;
-							if (model.InstrumentType == InstrumentTypes.Type2270 || model.InstrumentType == InstrumentTypes.Type2270Premium)
+							if (model.InstrumentType == InstrumentTypes.Type2270 || model.InstrumentType == InstrumentTypes.Type2270)
 							{
 								if (ExtendedLowFrequency_Active)
 									lengthCurveArray = 12;
 							}
-							else if (model.InstrumentType == InstrumentTypes.Type7830)
+							else if (model.InstrumentType == InstrumentTypes.Type2250)
 							{
 								lengthCurveArray = 10;
 							}
@@ -1447,7 +1440,7 @@ namespace PRIROLOR.BasicEnv.Application
 					return false;
 				}
 				IParameter ParameterCPBBandwidth = model.SetupParameters["CPBBandwidth"];
-				if((CpbBandwidth)ParameterCPBBandwidth.Value != CpbBandwidth.Bandwidth1_3Octave)
+				if((CpbBandwidth)ParameterCPBBandwidth.Value != CpbBandwidth.ThirdOctaves)
 				{
 					return false;
 				}
@@ -1466,7 +1459,7 @@ namespace PRIROLOR.BasicEnv.Application
 					return false;
 				}
 				IParameter toneAssessment = model.SetupParameters["CPBToneAssessmentStatus"];
-				if(toneAssessment != null && ((CPBToneAssessmentState)toneAssessment.Value == CPBToneAssessmentState.NotSelected))
+				if(toneAssessment != null && ((CPBToneAssessmentState)toneAssessment.Value == CPBToneAssessmentState.Off))
 				{
 					return false;
 				}
@@ -1509,9 +1502,9 @@ namespace PRIROLOR.BasicEnv.Application
 				// Any channel setting other than Ch1 or Ch2 falls back to Ch1's name. The
 				// transducer, microphone and sound-field parameters are looked up with this
 				// channel suffix.
-				if (channelUsed == ChannelUsed.Ch1 || channelUsed == ChannelUsed.Ch2)
+				if (channelUsed == ChannelUsed.Channel1 || channelUsed == ChannelUsed.Channel2)
 				{
-					chUsed = Model.ChannelName((channelUsed == ChannelUsed.Ch1)? TChannels.Ch1 : TChannels.Ch2);
+					chUsed = Model.ChannelName((channelUsed == ChannelUsed.Channel1)? TChannels.Ch1 : TChannels.Ch2);
 						
 				}
 				else
@@ -1521,7 +1514,7 @@ namespace PRIROLOR.BasicEnv.Application
 				IParameter parameterTransducerFamily = model.SystemParameters["TransducerFamily" + chUsed];
 				IParameter parameterMicrophoneType = model.SystemParameters["MicrophoneType" + chUsed];
 				SoundField soundfield = (SoundField)model.SetupParameters["SoundField" + chUsed].Value;
-				Loudness loudness = Loudness.Off;
+				Loudness loudness = Loudness.FreeField;
 				if (model.SetupParameters["CPBLoudness"] != null)
 					loudness = (Loudness)model.SetupParameters["CPBLoudness"].Value;
 				bool transducerParameterIsFreeField = model.SystemParameters["TransducerIsFreeField" + chUsed].ValueBoolean;			
@@ -1538,7 +1531,7 @@ namespace PRIROLOR.BasicEnv.Application
 					int statusResult = 0;
 					if (parameterToneOptionSelected != null && parameterToneOptionSelected.ValueBoolean)
 					{
-						if ((CpbBandwidth)parameterCpbBandwidth.Value != CpbBandwidth.Bandwidth1_3Octave)
+						if ((CpbBandwidth)parameterCpbBandwidth.Value != CpbBandwidth.ThirdOctaves)
 						{
 							// The status word is built up one bit per condition, and the whole
 							// word is written once at the end. The meaning of each bit is decided
@@ -1549,7 +1542,7 @@ namespace PRIROLOR.BasicEnv.Application
 						{
 							result = result | (1 << 1);
 						}
-						else if ((FamilyEnum)parameterTransducerFamily.Value == FamilyEnum.Pressure)
+						else if ((FamilyEnum)parameterTransducerFamily.Value == FamilyEnum.Microphone)
 						{
 							result = result | (1 << 4);
 						}
@@ -1559,7 +1552,7 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 
 						IParameter CPBToneStandard = model.SetupParameters["CPBToneStandard"];
-						if (CPBToneStandard != null && (PRIROLOR.BasicEnv.Measurements.CPBToneStandard)CPBToneStandard.Value == PRIROLOR.BasicEnv.Measurements.CPBToneStandard.ISO7196)
+						if (CPBToneStandard != null && (PRIROLOR.BasicEnv.Application.CPBToneStandard)CPBToneStandard.Value == PRIROLOR.BasicEnv.Application.CPBToneStandard.ISO)
 						{
 							IParameter ParameterISOLowBand = GetParameter("ISOLowMidFrequency");
 							IParameter ParameterISOHighBand = GetParameter("ISOMidHighFrequency");
@@ -1611,13 +1604,13 @@ namespace PRIROLOR.BasicEnv.Application
 								result = result | (1 << 6);
 							}
 						}
-						if (CPBToneStandard != null && (PRIROLOR.BasicEnv.Measurements.CPBToneStandard)CPBToneStandard.Value == PRIROLOR.BasicEnv.Measurements.CPBToneStandard.DM)
+						if (CPBToneStandard != null && (PRIROLOR.BasicEnv.Application.CPBToneStandard)CPBToneStandard.Value == PRIROLOR.BasicEnv.Application.CPBToneStandard.DM)
 						{
 							BandVal = (short)cpbToneDM.BandValue;
 							ToneNoOfBand = LookUpTable.FrequencyToId(20.0, ref BandVal);
 							if (model.OutputParameters["GraphOneParameter"] != null)
 							{
-								if (RemoveResultNameSuffix(selectedParameterName) != "CPBLACZFmin" || freqWeight != FreqWeight.CpbLinear)
+								if (RemoveResultNameSuffix(selectedParameterName) != "CPBLACZFmin" || freqWeight != FreqWeight.Z)
 								{
 									result = result | (1 << 2);					
 								}
@@ -1646,7 +1639,7 @@ namespace PRIROLOR.BasicEnv.Application
                         // (bit 12).
                         if ((statusResult & 0x4) == 0x4 || (statusResult & 0x8) == 0x8 || (statusResult & 0x10) == 0x10 || (statusResult & 0x20) == 0x20 || (statusResult & 0x200) == 0x200 || (statusResult & 0x2) == 0x2)
 						{
-							if ((FamilyEnum)parameterTransducerFamily.Value != FamilyEnum.Free_Field)
+							if ((FamilyEnum)parameterTransducerFamily.Value != FamilyEnum.Microphone)
 							{
 								result = result | (1 << 10);
 							}
@@ -1664,11 +1657,11 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 							if ((statusResult & 0x4) == 0x4 || (statusResult & 0x8) == 0x8 || (statusResult & 0x10) == 0x10 || (statusResult & 0x20) == 0x20)
 							{
-								if (freqWeight != FreqWeight.CpbLinear)
+								if (freqWeight != FreqWeight.Z)
 								{
 									result = result | (1 << 9);
 								}
-								if ((CpbBandwidth)parameterCpbBandwidth.Value == CpbBandwidth.Bandwidth1_3Octave)
+								if ((CpbBandwidth)parameterCpbBandwidth.Value == CpbBandwidth.ThirdOctaves)
 								{
 									result = result | (1 << 12);
 								}
@@ -1676,7 +1669,7 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 						if ((statusResult & 0x40) == 0x40)
 						{
-                            if ((FamilyEnum)parameterTransducerFamily.Value != FamilyEnum.Free_Field)
+                            if ((FamilyEnum)parameterTransducerFamily.Value != FamilyEnum.Microphone)
 							{
 								result = result | (1 << 10);
 							}
@@ -1684,11 +1677,11 @@ namespace PRIROLOR.BasicEnv.Application
 							{
 								result = result | (1 << 15);
 							}
-							if ((CpbBandwidth)parameterCpbBandwidth.Value != CpbBandwidth.Bandwidth1_3Octave)
+							if ((CpbBandwidth)parameterCpbBandwidth.Value != CpbBandwidth.ThirdOctaves)
 							{
 								result = result | (1 << 14);
 							}
-							if ((FamilyEnum)parameterTransducerFamily.Value == FamilyEnum.Free_Field && (MicrophoneType)parameterMicrophoneType.Value != MicrophoneType.OptionalMicrophone)
+							if ((FamilyEnum)parameterTransducerFamily.Value == FamilyEnum.Microphone && (MicrophoneType)parameterMicrophoneType.Value != MicrophoneType.Unknown)
 							{
 								transducerIsFreeField = true;
 							}
@@ -1698,12 +1691,12 @@ namespace PRIROLOR.BasicEnv.Application
 								// bit 11 is set when loudness on/off does not match the sound
 								// field: loudness off with a free field, or loudness on with a
 								// diffuse field.
-								if ((loudness == Loudness.Off && soundfield == SoundField.FreeField) || (loudness == Loudness.On && soundfield == SoundField.Diffuse))
+								if ((loudness == Loudness.FreeField && soundfield == SoundField.FreeField) || (loudness == Loudness.DifuseField && soundfield == SoundField.DifuseField))
 								{
 									result = result | (1 << 11);
 								}
 							}
-							else if ((loudness == Loudness.On && transducerParameterIsFreeField) || (loudness == Loudness.Off && !transducerParameterIsFreeField))
+							else if ((loudness == Loudness.DifuseField && transducerParameterIsFreeField) || (loudness == Loudness.FreeField && !transducerParameterIsFreeField))
 							{
 								result = result | (1 << 11);
 							}

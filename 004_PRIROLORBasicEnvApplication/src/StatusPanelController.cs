@@ -3,12 +3,10 @@ using System.Drawing;
 using System.Reflection;
 using System.Xml;
 using PRIROLOR.BasicEnv.Calculations;
-using PRIROLOR.BasicEnv.Display;
 using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
-using PRIROLOR.Platform.Utility.DotNETExtensions.System.Text;
 
 
 namespace PRIROLOR.BasicEnv.Application
@@ -173,14 +171,14 @@ namespace PRIROLOR.BasicEnv.Application
         protected void Transducer2Icon_Click(object sender, EventArgs e)
         {
             ((CppControl) sender).IsActive = true;
-            var suffix = model.InstrumentType == InstrumentTypes.DualCh ? Model.ChannelName(TChannels.CH2) : "";
+            var suffix = model.InstrumentType == InstrumentTypes.Type2270 ? Model.ChannelName(TChannels.Ch2) : "";
             applicationController.EnterSetupPage(new SetupPageEnterArgs(GetParameter("TransducerId" + suffix)));
         }
 
         protected void Transducer1Icon_Click(object sender, EventArgs e)
         {
             ((CppControl)sender).IsActive = true;
-            applicationController.EnterSetupPage(new SetupPageEnterArgs(GetParameter("TransducerId" + Model.ChannelName(TChannels.CH1))));
+            applicationController.EnterSetupPage(new SetupPageEnterArgs(GetParameter("TransducerId" + Model.ChannelName(TChannels.Ch1))));
         }
 
         protected void form_StatusMessageBegin(object sender, EventArgs e)
@@ -288,7 +286,7 @@ namespace PRIROLOR.BasicEnv.Application
             }
             // On Logging and DualCh instruments the annotations image is always visible. Other
             // types show it only when the current container has annotations.
-            if( InstrumentTypes.Logging == model.InstrumentType ||InstrumentTypes.DualCh == model.InstrumentType )
+            if( InstrumentTypes.Type2250 == model.InstrumentType ||InstrumentTypes.Type2270 == model.InstrumentType )
             {
                 statusPanel.PathText = jobS;
                 statusPanel.AnnotationsImage.Visible = true;
@@ -576,35 +574,35 @@ namespace PRIROLOR.BasicEnv.Application
             var isCalibrated = true;
             switch (usedCh)
             {
-                case ChannelUsed.Ch1:
-                    suffix = Model.ChannelName(TChannels.CH1);
+                case ChannelUsed.Channel1:
+                    suffix = Model.ChannelName(TChannels.Ch1);
                     isCalibrated =
                         !model.SystemParameters["CalibrationType" + suffix].Undefined &&
                         (model.SystemParameters["IsCalibrated" + suffix].ValueBoolean &&
-                    (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.CH1).CalibrationHistory.CurrentCalibration.Input);
+                    (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.Ch1).CalibrationHistory.CurrentCalibration.Input);
                     break;
 
-                case ChannelUsed.Ch2:
-                    suffix = Model.ChannelName(TChannels.CH2);
+                case ChannelUsed.Channel2:
+                    suffix = Model.ChannelName(TChannels.Ch2);
                     isCalibrated =
                         !model.SystemParameters["CalibrationType" + suffix].Undefined &&
                         (model.SystemParameters["IsCalibrated" + suffix].ValueBoolean &&
-                        (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.CH2).CalibrationHistory.CurrentCalibration.Input);
+                        (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.Ch2).CalibrationHistory.CurrentCalibration.Input);
                     break;
 
-                case ChannelUsed.DualCh:
-                    suffix = Model.ChannelName(TChannels.CH1);
+                case ChannelUsed.BothChannels:
+                    suffix = Model.ChannelName(TChannels.Ch1);
                     isCalibrated =
                         !model.SystemParameters["CalibrationType" + suffix].Undefined &&
                         (model.SystemParameters["IsCalibrated" + suffix].ValueBoolean &&
-                    (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.CH1).CalibrationHistory.CurrentCalibration.Input);
-                    suffix = Model.ChannelName(TChannels.CH2);
+                    (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.Ch1).CalibrationHistory.CurrentCalibration.Input);
+                    suffix = Model.ChannelName(TChannels.Ch2);
                     // &= still evaluates the Ch2 expression when Ch1 failed. Any lookup here
                     // therefore still runs and can still throw.
                     isCalibrated &=
                         !model.SystemParameters["CalibrationType" + suffix].Undefined &&
                         (model.SystemParameters["IsCalibrated" + suffix].ValueBoolean &&
-                        (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.CH2).CalibrationHistory.CurrentCalibration.Input);
+                        (InputEnum) model.SetupParameters["Input" + suffix].Value == model.GetCurrentTransducer(TChannels.Ch2).CalibrationHistory.CurrentCalibration.Input);
                     break;
             }
             statusPanel.Uncalibrated = !isCalibrated;
@@ -631,9 +629,9 @@ namespace PRIROLOR.BasicEnv.Application
                     // leave the display as it is.
                     switch ((CalibrationState)parameter.Value)
                     {
-                        case CalibrationState.None:
-                        case CalibrationState.DeviceFunctionalityFailure:
-                        case CalibrationState.CalibrationImpossible:
+                        case CalibrationState.Stopped:
+                        case CalibrationState.Failed:
+                        case CalibrationState.Success:
                             UpdateCalibrated();
                             break;
                     }
@@ -701,9 +699,9 @@ namespace PRIROLOR.BasicEnv.Application
                     // The feedback text is shown once, and then the parameter is reset to
                     // SourceOffReceiverOn. Writing the reset value brings this handler back, and
                     // the early break stops it there.
-                    if ((FeedBack) parameter.Value == FeedBack.SourceOffReceiverOn) break;
+                    if ((FeedBack) parameter.Value == FeedBack.NoFeedBack) break;
                     statusPanel.StateText = parameter.Text();
-                    parameter.Value = FeedBack.SourceOffReceiverOn;
+                    parameter.Value = FeedBack.NoFeedBack;
                     break;
                 case "Input":
                 case "Input-Ch2":
@@ -720,7 +718,7 @@ namespace PRIROLOR.BasicEnv.Application
                     // hand focus to the time cursor. Running shows the freeze button again.
                     switch ((States)parameter.Value)
                     {
-                        case States.MeasPausedPrepared:
+                        case States.Stopped:
                             form.StatusPanel.LockStateImage = false;
                             statusPanel.StateImage = CppStatusPanel.State.Stopped;
                             form.StatusPanel.OverrideStateText = "";
@@ -733,7 +731,7 @@ namespace PRIROLOR.BasicEnv.Application
                                 }
                             }
                             break;
-                        case States.Off:
+                        case States.Halted:
                             form.StatusPanel.LockStateImage = false;
                             form.StatusPanel.OverrideStateText = "";
                             statusPanel.StateImage = CppStatusPanel.State.Locked;
@@ -746,7 +744,7 @@ namespace PRIROLOR.BasicEnv.Application
                                 }
                             }
                             break;
-                        case States.MeasRunning:
+                        case States.Running:
                             form.StatusPanel.LockStateImage = false;
                             statusPanel.StateImage = CppStatusPanel.State.Playing;
                             form.StatusPanel.OverrideStateText = "";
@@ -757,23 +755,23 @@ namespace PRIROLOR.BasicEnv.Application
                             break;
                         // The transitional states lock the state image and show the parameter text
                         // as an override until a stable state unlocks it.
-                        case States.MeasPrepare:
-                        case States.MeasPrepareRunning:
+                        case States.WaitForTrigger:
+                        case States.BuildUp:
                             form.StatusPanel.StateImage = CppStatusPanel.State.Busy;
                             form.StatusPanel.LockStateImage = true;
                             form.StatusPanel.OverrideStateText = parameter.Text();
                             break;
-                        case States.MeasPausedRunning:
+                        case States.Paused:
                             form.StatusPanel.StateImage = CppStatusPanel.State.Playing;
                             form.StatusPanel.LockStateImage = true;
                             form.StatusPanel.OverrideStateText = parameter.Text();
                             break;
-                        case States.MeasFinished:
+                        case States.wfstore:
                             form.StatusPanel.StateImage = CppStatusPanel.State.Playing;
                             form.StatusPanel.LockStateImage = true;
                             form.StatusPanel.OverrideStateText = parameter.Text();
                             break;
-                        case States.MeasPausedFinished:
+                        case States.wfpause:
                             form.StatusPanel.StateImage = CppStatusPanel.State.Playing;
                             form.StatusPanel.LockStateImage = true;
                             form.StatusPanel.OverrideStateText = parameter.Text();
@@ -792,7 +790,7 @@ namespace PRIROLOR.BasicEnv.Application
                 case "MomentaryOverload":
                     lock (this)
                     {
-                        if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value != ChannelUsed.DualCh)
+                        if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value != ChannelUsed.BothChannels)
                         {
                             if (parameter.ValueBoolean)
                             {
@@ -813,7 +811,7 @@ namespace PRIROLOR.BasicEnv.Application
                 case "MomentaryOverloadDualCh":
                     lock (this)
                     {
-                        if (parameter != null && (ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.DualCh)
+                        if (parameter != null && (ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels)
                         {
                             var state = parameter.ValueInt16;
                             if (state != 0)
@@ -832,7 +830,7 @@ namespace PRIROLOR.BasicEnv.Application
                 case "MomentaryUnderrangeDualCh":
                     lock (this)
                     {
-                        if (parameter != null && (ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.DualCh)
+                        if (parameter != null && (ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels)
                         {
                             var state = parameter.ValueInt16;
                             if (state != 0)
@@ -894,66 +892,66 @@ namespace PRIROLOR.BasicEnv.Application
                             statusPanel.Transducer1Icon.ImageName = "DIRECT";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.Freefield:
+                        case TransducerIcon.MicrophoneFreeField:
                             statusPanel.Transducer1Icon.ImageName = "FREEFIELD";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.DiffuseField:
+                        case TransducerIcon.MicrophoneDiffuseField:
                             statusPanel.Transducer1Icon.ImageName = "DIFFUSEFIELD";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenFreeField:
+                        case TransducerIcon.MicrophoneWindscreenFreeField:
                             statusPanel.Transducer1Icon.ImageName = "WINDSCREENFREEFIELD";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenDiffuseField:
+                        case TransducerIcon.MicrophoneWindscreenDiffuseField:
                             statusPanel.Transducer1Icon.ImageName = "WINDSCREENDIFFUSEFIELD";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.None:
+                        case TransducerIcon.NotActive:
                             statusPanel.Transducer1Icon.Visible = false;
                             break;
-                        case TransducerIcon.Unknown:
+                        case TransducerIcon.UnknownMic:
                             statusPanel.Transducer1Icon.ImageName = "UNKNOWNMIC";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbe1:
+                        case TransducerIcon.MicrophonePart1:
                             statusPanel.Transducer1Icon.ImageName = "SI_PROBEPART1";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbe2:
+                        case TransducerIcon.MicrophonePart2:
                             statusPanel.Transducer1Icon.ImageName = "SI_PROBEPART2";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbe1:
+                        case TransducerIcon.MicrophoneWindscreenPart1:
                             statusPanel.Transducer1Icon.ImageName = "WINDSCREENSI_PROBEPART1";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbe2:
+                        case TransducerIcon.MicrophoneWindscreenPart2:
                             statusPanel.Transducer1Icon.ImageName = "WINDSCREENSI_PROBEPART2";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbeLS1:
+                        case TransducerIcon.MicrophonePart1LongSpacer:
                             statusPanel.Transducer1Icon.ImageName = "SI_PROBEPART1LS";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbeLS2:
+                        case TransducerIcon.MicrophonePart2LongSpacer:
                             statusPanel.Transducer1Icon.ImageName = "SI_PROBEPART2LS";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbeLS1:
+                        case TransducerIcon.MicrophoneWindscreenPart1LongSpacer:
                             statusPanel.Transducer1Icon.ImageName = "WINDSCREENSI_PROBEPART1LS";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbeLS2:
+                        case TransducerIcon.MicrophoneWindscreenPart2LongSpacer:
                             statusPanel.Transducer1Icon.ImageName = "WINDSCREENSI_PROBEPART2LS";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.OutdoorFreefield:
+                        case TransducerIcon.MicrophoneOutdoorFreeField:
                             statusPanel.Transducer1Icon.ImageName = "OUTDOOR_FREEFIELD";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
-                        case TransducerIcon.OutdoorDiffusefield:
+                        case TransducerIcon.MicrophoneOutdoorDiffuseField:
                             statusPanel.Transducer1Icon.ImageName = "OUTDOOR_DIFFUSEFIELD";
                             statusPanel.Transducer1Icon.Visible = true;
                             break;
@@ -973,66 +971,66 @@ namespace PRIROLOR.BasicEnv.Application
                             statusPanel.Transducer2Icon.ImageName = "DIRECT";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.Freefield:
+                        case TransducerIcon.MicrophoneFreeField:
                             statusPanel.Transducer2Icon.ImageName = "FREEFIELD";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.DiffuseField:
+                        case TransducerIcon.MicrophoneDiffuseField:
                             statusPanel.Transducer2Icon.ImageName = "DIFFUSEFIELD";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenFreeField:
+                        case TransducerIcon.MicrophoneWindscreenFreeField:
                             statusPanel.Transducer2Icon.ImageName = "WINDSCREENFREEFIELD";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenDiffuseField:
+                        case TransducerIcon.MicrophoneWindscreenDiffuseField:
                             statusPanel.Transducer2Icon.ImageName = "WINDSCREENDIFFUSEFIELD";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.None:
+                        case TransducerIcon.NotActive:
                             statusPanel.Transducer2Icon.Visible = false;
                             break;
-                        case TransducerIcon.Unknown:
+                        case TransducerIcon.UnknownMic:
                             statusPanel.Transducer2Icon.ImageName = "UNKNOWNMIC";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbe1:
+                        case TransducerIcon.MicrophonePart1:
                             statusPanel.Transducer2Icon.ImageName = "SI_PROBEPART1";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbe2:
+                        case TransducerIcon.MicrophonePart2:
                             statusPanel.Transducer2Icon.ImageName = "SI_PROBEPART2";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbe1:
+                        case TransducerIcon.MicrophoneWindscreenPart1:
                             statusPanel.Transducer2Icon.ImageName = "WINDSCREENSI_PROBEPART1";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbe2:
+                        case TransducerIcon.MicrophoneWindscreenPart2:
                             statusPanel.Transducer2Icon.ImageName = "WINDSCREENSI_PROBEPART2";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbeLS1:
+                        case TransducerIcon.MicrophonePart1LongSpacer:
                             statusPanel.Transducer2Icon.ImageName = "SI_PROBEPART1LS";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.SIProbeLS2:
+                        case TransducerIcon.MicrophonePart2LongSpacer:
                             statusPanel.Transducer2Icon.ImageName = "SI_PROBEPART2LS";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbeLS1:
+                        case TransducerIcon.MicrophoneWindscreenPart1LongSpacer:
                             statusPanel.Transducer2Icon.ImageName = "WINDSCREENSI_PROBEPART1LS";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.WindscreenSIProbeLS2:
+                        case TransducerIcon.MicrophoneWindscreenPart2LongSpacer:
                             statusPanel.Transducer2Icon.ImageName = "WINDSCREENSI_PROBEPART2LS";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.OutdoorFreefield:
+                        case TransducerIcon.MicrophoneOutdoorFreeField:
                             statusPanel.Transducer2Icon.ImageName = "OUTDOOR_FREEFIELD";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
-                        case TransducerIcon.OutdoorDiffusefield:
+                        case TransducerIcon.MicrophoneOutdoorDiffuseField:
                             statusPanel.Transducer2Icon.ImageName = "OUTDOOR_DIFFUSEFIELD";
                             statusPanel.Transducer2Icon.Visible = true;
                             break;
@@ -1077,14 +1075,14 @@ namespace PRIROLOR.BasicEnv.Application
             if (null != param && !param.Undefined)
             {
                 var auxType = (AUXOutputType) param.Value;
-                if (AUXOutputType.Color == auxType)
+                if (AUXOutputType.Generator == auxType)
                 {
                     // Color leaves Enabled as it is. The external case disables the button, and
                     // nothing in this method enables it again.
                     generatorImageOffset = 0;
                     statusPanel.MakeGeneratorVisible = true;
                 }
-                else if (AUXOutputType.External == auxType)
+                else if (AUXOutputType.Input == auxType)
                 {
                     // The image offset for ExternalNoiseGenerator is 2 for changing of source button to off state.
                     generatorImageOffset = 2;
@@ -1110,7 +1108,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // Adjust second line.
             IParameter transducerIcon1 = GetParameter("TransducerIcon");
-            bool transducerIconVisible1 = transducerIcon1 != null && TransducerIcon.None != (TransducerIcon) transducerIcon1.Value;
+            bool transducerIconVisible1 = transducerIcon1 != null && TransducerIcon.NotActive != (TransducerIcon) transducerIcon1.Value;
             statusPanel.AdjustLineTwo(transducerIconVisible1);
         }
 
@@ -1122,7 +1120,7 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         internal virtual void ActivateStatusPanel(string type)
         {
-            if (model.InstrumentType == InstrumentTypes.Logging || model.InstrumentType == InstrumentTypes.DualCh)
+            if (model.InstrumentType == InstrumentTypes.Type2250 || model.InstrumentType == InstrumentTypes.Type2270)
             {
                 statusPanel.GeneratorButton.Click -= GeneratorButton_Click;
                 statusPanel.SmileyToneStatusIndication.Click -= CPBToneStatusIndication_Click;
@@ -1141,12 +1139,12 @@ namespace PRIROLOR.BasicEnv.Application
                 }
                 UpdateLineTwo();
             }
-            else if( model.InstrumentType == InstrumentTypes.Standard )
+            else if( model.InstrumentType == InstrumentTypes.Type2250Light )
             {
                 statusPanel.SmileyToneStatusIndication.Click -= CPBToneStatusIndication_Click;
                 statusPanel.SmileyToneStatusIndication.Visible = false;
             }
-            else if (model.InstrumentType == InstrumentTypes.Basic)
+            else if (model.InstrumentType == InstrumentTypes.Type2250MatronLight)
             {
                 statusPanel.SmileyToneStatusIndication.Click -= CPBToneStatusIndication_Click;
                 statusPanel.SmileyToneStatusIndication.Visible = false;
@@ -1183,8 +1181,8 @@ namespace PRIROLOR.BasicEnv.Application
             parameterNames[8] = "FeedBack";
             // The Ch1 suffix is appended here. UpdateValue matches the bare "TransducerIcon", so
             // this assumes the Ch1 name adds nothing.
-            parameterNames[9] = "TransducerIcon" + Model.ChannelName(TChannels.CH1);
-            parameterNames[10] = "TransducerIcon" + Model.ChannelName(TChannels.CH2);
+            parameterNames[9] = "TransducerIcon" + Model.ChannelName(TChannels.Ch1);
+            parameterNames[10] = "TransducerIcon" + Model.ChannelName(TChannels.Ch2);
             parameterNames[11] = "CalibrationState";
             parameterNames[12] = "IsCalibrated";
             parameterNames[13] = "Input";
@@ -1192,11 +1190,11 @@ namespace PRIROLOR.BasicEnv.Application
             parameterNames[15] = "AuxOutput";
             // Indexes 16, 17 and 20 rely on the Ch2 suffix producing the "-Ch2" names handled in
             // UpdateValue.
-            parameterNames[16] = "Input" + Model.ChannelName(TChannels.CH2);
-            parameterNames[17] = "TransducerId" + Model.ChannelName(TChannels.CH2);
+            parameterNames[16] = "Input" + Model.ChannelName(TChannels.Ch2);
+            parameterNames[17] = "TransducerId" + Model.ChannelName(TChannels.Ch2);
             parameterNames[18] = "ChannelUsed";
             parameterNames[19] = "NoiseGenerator";
-            parameterNames[20] = "IsCalibrated" + Model.ChannelName(TChannels.CH2);
+            parameterNames[20] = "IsCalibrated" + Model.ChannelName(TChannels.Ch2);
 
             // only CPB
 
@@ -1268,21 +1266,21 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         ShowMessageBox(
                             model.Localization.GetString("GUI.Explorer.InvalidCharactersInName"),
-                            PopUpButtons.OK,
+                            PopUpButtons.Ok,
                             PopUpSeverity.Warning,
                             OnMessageBoxAnswered);
                     }
                     else if (keyBoardInputPanelString.Length > 11)
                     {
                         ShowMessageBox(model.Localization.GetString("GUI.Explorer.NameTooLong"),
-                                       PopUpButtons.OK,
+                                       PopUpButtons.Ok,
                                        PopUpSeverity.Warning,
                                        OnMessageBoxAnswered);
                     }
                     else if (model.CurrentJob.GetProject(keyBoardInputPanelString) != null)
                     {
                         ShowMessageBox(model.Localization.GetString("GUI.Explorer.NameExists"),
-                                       PopUpButtons.OK,
+                                       PopUpButtons.Ok,
                                        PopUpSeverity.Warning,
                                        OnMessageBoxAnswered);
                     }
@@ -1322,7 +1320,7 @@ namespace PRIROLOR.BasicEnv.Application
                 else
                 {
                     ShowMessageBox(model.Localization.GetString("GUI.Explorer.StatusRename"),
-                        PopUpButtons.OKCancel, PopUpSeverity.Warning, OnOkOrCancelNoAction);
+                        PopUpButtons.OkAndCancel, PopUpSeverity.Warning, OnOkOrCancelNoAction);
                 }
             }
 
@@ -1333,7 +1331,7 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         protected void OnMessageBoxAnswered(PopUpAnswer answer)
         {
-            if (answer == PopUpAnswer.OK) ShowKeyBoardInputPanel(parameters[5], statusPanel.PathLabel.GlobalLocation, keyBoardInputPanelString);
+            if (answer == PopUpAnswer.Ok) ShowKeyBoardInputPanel(parameters[5], statusPanel.PathLabel.GlobalLocation, keyBoardInputPanelString);
         }
 
         /// <summary>
@@ -1406,13 +1404,13 @@ namespace PRIROLOR.BasicEnv.Application
             // text is refreshed only when a relation is activated.
             switch (objectType)
             {
-                case PersistentDataObjectType.Measurement:
+                case PersistentDataObjectType.Function:
                 case PersistentDataObjectType.Job:
                 case PersistentDataObjectType.Project:
                     UpdateProjectPath();
                     break;
                 case PersistentDataObjectType.Relation:
-                    if ((PersistentDataRelationEventType) eventType == PersistentDataRelationEventType.Activated) 
+                    if ((PersistentDataRelationEventType) eventType == PersistentDataRelationEventType.Created) 
                     {
                         UpdateRelationText();
                     }
@@ -1433,7 +1431,7 @@ namespace PRIROLOR.BasicEnv.Application
                 case ParameterChange.Value:
                     statusPanel.ConnectedImage.Visible = param.ValueBoolean;
                     break;
-                case ParameterChange.Undefine:
+                case ParameterChange.Undefined:
                     statusPanel.ConnectedImage.Visible = model.SystemParameters["InstrumentConnected"].ValueBoolean;
                     break;
             }
@@ -1557,7 +1555,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((CppControl)sender).IsActive = true;
 
             var measState = (States)GetParameter("MeasState").Value;
-            if (States.Off == measState || States.MeasPausedPrepared == measState || States.MeasPausedFinished == measState)
+            if (States.Halted == measState || States.Stopped == measState || States.wfpause == measState)
             {
                 var project = (IPersistentDataFunctionProject)model.SetupParameters["WorkingProject"].Value;
                 var func = project.Functions[Function];
@@ -1630,7 +1628,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((CppControl)sender).IsActive = true;
 
             var measState = (States)GetParameter("MeasState").Value;
-            if (States.Off == measState || States.MeasPausedPrepared == measState || States.MeasPausedFinished == measState)
+            if (States.Halted == measState || States.Stopped == measState || States.wfpause == measState)
             {
                 form.Dispatcher.PutCommand("NextRelation");
             }
@@ -1647,7 +1645,7 @@ namespace PRIROLOR.BasicEnv.Application
             ((CppControl)sender).IsActive = true;
 
             var measState = (States)GetParameter("MeasState").Value;
-            if (States.Off == measState || States.MeasPausedPrepared == measState || States.MeasPausedFinished == measState)
+            if (States.Halted == measState || States.Stopped == measState || States.wfpause == measState)
             {
                 form.Dispatcher.PutCommand("PreviousRelation");
             }
@@ -1672,7 +1670,7 @@ namespace PRIROLOR.BasicEnv.Application
             var function = GetParameter("BAFunction");
             if (function != null && !function.Undefined)
             {
-                if (BACalculation.SuppFunc.RT == (BACalculation.SuppFunc)function.Value)
+                if (BACalculation.SuppFunc.T2 == (BACalculation.SuppFunc)function.Value)
                 {
                     title = GetParameter(GetParameter("SelectedRTParameter").ValueString.Substring(0, 3) + "RoomAverage").LocalName;
                 }
@@ -1743,7 +1741,7 @@ namespace PRIROLOR.BasicEnv.Application
                     break;
 
                 case "RT":
-                    suppF = BACalculation.SuppFunc.RT;
+                    suppF = BACalculation.SuppFunc.T2;
                     break;
 
                 default:
@@ -1751,11 +1749,11 @@ namespace PRIROLOR.BasicEnv.Application
                             + model.TemplateModel.TemplateTypeName);
             }
 
-            if (suppF == BACalculation.SuppFunc.RT)
+            if (suppF == BACalculation.SuppFunc.T2)
             {
                 return GetParameter(GetParameter("SelectedRTParameter").ValueString.Substring(0, 3)).LocalName;
             }
-            if (suppF == BACalculation.SuppFunc.DualChLeq)
+            if (suppF == BACalculation.SuppFunc.L1andL2)
             {
                 return model.OutputParameters["Leq"].LocalName + "/" + model.OutputParameters["Leq-Ch2"].LocalName;
             }

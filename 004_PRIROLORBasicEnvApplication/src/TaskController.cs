@@ -2,9 +2,7 @@ using System;
 using System.Xml;
 using System.Collections;
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnvCppControls;
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.Platform.Utility.Exception;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -2346,15 +2344,15 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     // Every running, paused or transitional state blocks calibration. The user has
                     // to stop the measurement first.
-                    case States.running://If measurement is running or paused
-                    case States.paused:
-                    case States.Pausing_Running:
-                    case States.Starting_Running:
-                    case States.Stopping_Running:
-                    case States.Resuming_Running:
-                    case States.Starting_Paused:
+                    case States.Running://If measurement is running or paused
+                    case States.Paused:
+                    case States.wfpause:
+                    case States.WaitForTrigger:
+                    case States.wfstore:
+                    case States.BuildUp:
+                    case States.wfpauseStore:
                         ShowMessageBox(model.Localization.GetString("GUI.StopMeasBeforeCalibration"),
-                            PopUpButtons.OK, PopUpSeverity.Warning, null);
+                            PopUpButtons.Ok, PopUpSeverity.Warning, null);
                         return;
                     default:
                         break;
@@ -2366,12 +2364,12 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     IPersistentDataTransducerDatabase db = model.PersistentData.TransducerDatabase;
                     if (db == null) return;
-                    IPersistentDataTransducer ch0Transducer = model.GetCurrentTransducer(TChannels.ch0);
-                    IPersistentDataTransducer ch1Transducer = model.GetCurrentTransducer(TChannels.ch1);
+                    IPersistentDataTransducer ch0Transducer = model.GetCurrentTransducer(TChannels.Ch1);
+                    IPersistentDataTransducer ch1Transducer = model.GetCurrentTransducer(TChannels.Ch2);
                     if (!Model.IsProbe(ch0Transducer, ch1Transducer))
                     {
                         ShowMessageBox(model.Localization.GetString("GUI.SelectMicrophonePairBeforeCalibration"),
-                            PopUpButtons.OK, PopUpSeverity.Warning, null);
+                            PopUpButtons.Ok, PopUpSeverity.Warning, null);
                         return;
                     }
                 }
@@ -2380,10 +2378,10 @@ namespace PRIROLOR.BasicEnv.Application
                 // recorded time is treated as unsaved, and calibration is refused. A measurement
                 // with zero elapsed time is not treated this way.
                 TimeSpan zeroTime = new TimeSpan(0);
-                if ((measState != States.closed) && (measState != States.preview) && (measState != States.stopped) && (model.OutputParameters["ElapsedTime"].ValueTimeSpan > zeroTime))
+                if ((measState != States.Stored) && (measState != States.Halted) && (measState != States.Stopped) && (model.OutputParameters["ElapsedTime"].ValueTimeSpan > zeroTime))
                 {
                     ShowMessageBox(model.Localization.GetString("GUI.SaveMeasBeforeCalibration"),
-                            PopUpButtons.OK, PopUpSeverity.Warning, null);
+                            PopUpButtons.Ok, PopUpSeverity.Warning, null);
                     return;
                 }
 
@@ -2479,7 +2477,7 @@ namespace PRIROLOR.BasicEnv.Application
                     // None and Result never get a collection of their own.
                     case EParameterGroup.None:
                         continue;
-                    case EParameterGroup.Result:
+                    case EParameterGroup.ResultMask:
                         continue;
                     default:
                         // Only values whose low 24 bits are non-zero get a collection. Values that
@@ -2512,7 +2510,7 @@ namespace PRIROLOR.BasicEnv.Application
                         // Report variants of the dose and TWA parameters are excluded from the
                         // general group, so only the other parameters tagged as GeneralGroup are
                         // shown there.
-                        if (group == EParameterGroup.GeneralGroup)
+                        if (group == EParameterGroup.Special)
                         {
                             if (p.Name != "TWA-Report" &&
                                 p.Name != "TWAv-Report" &&

@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Xml;
 
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.Platform.Controls;
-using PRIROLOR.Platform.Collections;
 using PRIROLOR.Platform.Utility;
 
 #pragma warning disable 1591
@@ -93,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// pathPanel.Visible.
 			this.Visible = false;
 
-			this.Controller.pageName = string.Empty;
+			Controller.pageName = string.Empty;
 		}
 		#endregion Constructor
 
@@ -240,7 +238,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			this.form.ViewTabPanel.Visible = (viewTabCount > 1);
 			DisplaySettings settings =new DisplaySettings();
-			this.model.CurrentUser.Preferences.GetDisplaySettings(ref settings);
+			this.model.CurrentUser.Preferences.GetDisplaySettings(out settings);
 			// A stored view index is used only if it is within the current number of tabs;
 			// otherwise the previous view stays.
 			if(settings.templateView < viewTabCount)
@@ -265,7 +263,7 @@ namespace PRIROLOR.BasicEnv.Application
 			this.form.ViewTabPanel.Selected -= new CppViewTabPanel.OnSelected(this.ViewTabPanel_Selected);
 
 			DisplaySettings settings= new DisplaySettings();
-			this.model.CurrentUser.Preferences.GetDisplaySettings(ref settings);
+			this.model.CurrentUser.Preferences.GetDisplaySettings(out settings);
 			settings.templateView = this.currentView;
 			this.model.CurrentUser.Preferences.SetDisplaySettings(settings);
 			((TemplateViewController)this.viewList[this.currentView]).OnExit();
@@ -324,7 +322,7 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         protected virtual void OnRemoveAnswered(PopUpAnswer answer)
         {
-            if (answer == PopUpAnswer.AnsweredYes)
+            if (answer == PopUpAnswer.Yes)
             {
                 ((TemplateViewController)this.viewList[this.currentView]).InputTemplate.IsQuickTemplate = false;
             }
@@ -332,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application
 
         protected virtual void OnAddAnswered(PopUpAnswer answer)
         {
-            if (answer == PopUpAnswer.AnsweredYes)
+            if (answer == PopUpAnswer.Yes)
             {
                 ((TemplateViewController)this.viewList[this.currentView]).InputTemplate.IsQuickTemplate = true;
             }
@@ -376,7 +374,7 @@ namespace PRIROLOR.BasicEnv.Application
 			switch (objectType)
 			{
 				case PersistentDataObjectType.Template:
-					if (((PersistentDataTemplateEventType)eventType) == PersistentDataTemplateEventType.Changed)
+					if (((PersistentDataTemplateEventType)eventType) == PersistentDataTemplateEventType.TemplateTypeChanged)
 					{
 						// Anzeige des geaenderten Drucktextes
 						if( this.model.CurrentTemplate != null && (this.model.CurrentTemplate).Path == ((IPersistentDataTemplate) changedObject).Path )

@@ -1,9 +1,7 @@
 using PRIROLOR.Platform.Utility;
 using System;
 using System.Xml;
-using PRIROLOR.BasicEnv.Language;
 using System.Windows;
-using PRIROLOR.BasicEnv.Application.DiskManagement;
 using System.Windows.Forms;
 using System.Drawing;
 using PRIROLOR.BasicEnv.Presentation;
@@ -72,19 +70,19 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 switch (model.InstrumentType)
                 {
-                    case InstrumentTypes.Sys2270:
+                    case InstrumentTypes.Type2270:
                         this.LocalHelp = "Help2270.Templates";
                         break;
 
-                    case InstrumentTypes.BZ7204:
+                    case InstrumentTypes.Type2250:
                         this.LocalHelp = "Help.Templates";
                         break;
 
-                    case InstrumentTypes.BZ7205:
+                    case InstrumentTypes.Type2250Light:
                         this.LocalHelp = "HelpLight.Templates";
                         break;
 
-                    case InstrumentTypes.BZ7225:
+                    case InstrumentTypes.Type2250MatronLight:
                         this.LocalHelp = "HelpMatronLight.Templates";
                         break;
 
@@ -353,19 +351,19 @@ namespace PRIROLOR.BasicEnv.Application
                 // The 2270 instrument may open any template. Other instruments refuse only
                 // templates whose InstrumentType is Sys2270. The check covers every menu action,
                 // not just Open.
-                if (model.InstrumentType == InstrumentTypes.Sys2270)
+                if (model.InstrumentType == InstrumentTypes.Type2270)
                 {
                     ((EventHandler)dropDownSelectedObject)(this, null);
                 }
                 else
                 {
-                    string templateInstType = inputTemplate.InstrumentType == InstrumentTypes.Unknown ? "Unknown" : inputTemplate.InstrumentType.ToString();
+                    string templateInstType = inputTemplate.InstrumentType == InstrumentTypes.TypeUnknown ? "Unknown" : inputTemplate.InstrumentType.ToString();
 
                     // if trying to load a 2270 template in another instrument - not possible, cause a message-box displayed.
-                    if (templateInstType == InstrumentTypes.Sys2270.ToString())
+                    if (templateInstType == InstrumentTypes.Type2270.ToString())
                     {
                         string warningMsg = model.Localization.GetString("GUI.Warning.LoadTemplateWrongInstrumentType") + ": " + templateInstType;
-                        ShowMessageBox(warningMsg, PopUpButtons.Ok, PopUpSeverity.UserCorrectableProblem, null);
+                        ShowMessageBox(warningMsg, PopUpButtons.Ok, PopUpSeverity.Warning, null);
                     }
                     else
                     {
@@ -420,7 +418,7 @@ namespace PRIROLOR.BasicEnv.Application
             // Quick templates presets can not be removed
             if (type == "Quick")
             {
-                ShowMessageBox(model.Localization.GetString("GUI.General.DeleteTemplateQuick"), PopUpButtons.Ok, PopUpSeverity.UserCorrectableProblem, null);
+                ShowMessageBox(model.Localization.GetString("GUI.General.DeleteTemplateQuick"), PopUpButtons.Ok, PopUpSeverity.Warning, null);
                 return;
             }
             // Can not delete the template in use
@@ -428,7 +426,7 @@ namespace PRIROLOR.BasicEnv.Application
                 inputTemplate.Path == model.CurrentTemplate.Path)
             {
 
-                ShowMessageBox(model.Localization.GetString("GUI.Explorer.CannotDeleteActiveTemplate"), PopUpButtons.Ok, PopUpSeverity.UserCorrectableProblem, null);
+                ShowMessageBox(model.Localization.GetString("GUI.Explorer.CannotDeleteActiveTemplate"), PopUpButtons.Ok, PopUpSeverity.Warning, null);
                 return;
             }
             // Can not delete a template marked as locked.
@@ -441,7 +439,7 @@ namespace PRIROLOR.BasicEnv.Application
             // Deletion happens only in OnDelTemplateAnswered, after the user confirms. The list
             // then refreshes through the TreeNodeRemoved change event.
             ShowMessageBox(string.Format(model.Localization.GetString("GUI.Explorer.DeleteTemplateConfirm"), this.inputTemplate.Name),
-                PopUpButtons.OkCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(this.OnDelTemplateAnswered));
+                PopUpButtons.OkAndCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(this.OnDelTemplateAnswered));
         }
 
         /// <summary>
@@ -523,7 +521,7 @@ namespace PRIROLOR.BasicEnv.Application
                 inputTemplate.Path == model.CurrentTemplate.Path)
             {
                 ShowMessageBox(model.Localization.GetString("GUI.Explorer.CannotDeleteActiveTemplate"),
-                    PopUpButtons.Ok, PopUpSeverity.UserCorrectableProblem, null);
+                    PopUpButtons.Ok, PopUpSeverity.Warning, null);
                 return;
             }
             // Passing null means the result arrives in KeyBoardInputPanelClosed, where the new
@@ -590,7 +588,7 @@ namespace PRIROLOR.BasicEnv.Application
                 if (!IsValidName(newName))
                 {
                     ShowMessageBox(model.Localization.GetString("GUI.Explorer.InvalidCharactersInName"),
-                        PopUpButtons.OkCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(this.OnRenameAnswered));
+                        PopUpButtons.OkAndCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(this.OnRenameAnswered));
                     return;
                 }
                 // Uniqueness is checked against GetTemplate(newName), which is the same lookup
@@ -598,7 +596,7 @@ namespace PRIROLOR.BasicEnv.Application
                 if (container.GetTemplate(newName) != null)
                 {
                     ShowMessageBox(model.Localization.GetString("GUI.Explorer.TemplateNameDublicated"),
-                        PopUpButtons.OkCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(this.OnRenameAnswered));
+                        PopUpButtons.OkAndCancel, PopUpSeverity.Warning, new MessageBoxClass.OnAnswered(this.OnRenameAnswered));
                     return;
                 }
                 if (inputTemplate == null)
@@ -662,7 +660,7 @@ namespace PRIROLOR.BasicEnv.Application
                     DoChangeTemplate();
                     break;
 
-                case CppFileList.FileClickParts.MenuButton:
+                case CppFileList.FileClickParts.Image:
                     // The menu is placed at the clicked row: the belt's screen Y plus the row
                     // number times the line height.
                     inputLocation = new Point(20, fileExplorer.GlobalLocation.Y + line * CppControlStyle.LineHeight);
@@ -711,13 +709,13 @@ namespace PRIROLOR.BasicEnv.Application
         {
             int size = 0;
 
-            if (model.InstrumentType == InstrumentTypes.Sys2270)
+            if (model.InstrumentType == InstrumentTypes.Type2270)
             {
                 // The menu size must cover the highest index written below. On the 2270 that is 8
                 // with SHOW_ANNOTATIONS (index 7) and 7 without. Other listed models need 7 or 6.
                 size = (inputTemplate.HasAnnotations) ? FILE_MENU_SIZE_W_ANN_2270 : FILE_MENU_SIZE_WO_ANN_2270;
             }
-            else if (model.InstrumentType == InstrumentTypes.BZ7204 || model.InstrumentType == InstrumentTypes.BZ7205 || model.InstrumentType == InstrumentTypes.BZ7225)
+            else if (model.InstrumentType == InstrumentTypes.Type2250 || model.InstrumentType == InstrumentTypes.Type2250Light || model.InstrumentType == InstrumentTypes.Type2250MatronLight)
             {
                 size = (inputTemplate.HasAnnotations) ? FILE_MENU_SIZE_W_ANN : FILE_MENU_SIZE_WO_ANN;
             }
@@ -746,7 +744,7 @@ namespace PRIROLOR.BasicEnv.Application
             dropDownList.SelectionNames[ADD_ANNOTATION_COMMENT] = loc.GetString("GUI.DropDownList.AddComment");
             dropDownList.SelectionObjects[ADD_ANNOTATION_COMMENT] = new EventHandler(AddSoundAnnotation);
 
-            if (model.InstrumentType == InstrumentTypes.Sys2270)
+            if (model.InstrumentType == InstrumentTypes.Type2270)
             {
                 dropDownList.SelectionNames[ADD_ANNOTATION_IMAGE] = loc.GetString("GUI.DropDownList.AddImage");
                 dropDownList.SelectionObjects[ADD_ANNOTATION_IMAGE] = new EventHandler(AddImageAnnotation);
@@ -819,22 +817,22 @@ namespace PRIROLOR.BasicEnv.Application
 
             switch (objectType)
             {
-                case PersistentDataObjectType.TemplateTree:
+                case PersistentDataObjectType.TemplateFolder:
                     //A new node has been inserted in the template view.
-                    if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.TreeNodeInserted)
+                    if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.Created)
                     {
                         // An insert, remove, rename or move all cause a full refill. Other
                         // template tree event types are ignored.
                         UpdateExplorer();
                     }
-                    if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.TreeNodeRemoved ||
-                        (PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.TreeNodeRenamed ||
-                        (PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.TreeNodeMoved)
+                    if ((PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.AnnotationDeleted ||
+                        (PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.Renamed ||
+                        (PersistentDataTemplateEventType)eventType == PersistentDataTemplateEventType.TemplatePathChanged)
                     {
                         UpdateExplorer();
                     }
                     break;
-                case PersistentDataObjectType.TemplateContainer:
+                case PersistentDataObjectType.Template:
                     UpdateExplorer();
                     break;
 

@@ -43,16 +43,16 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				switch (model.InstrumentType)
 				{
-					case InstrumentTypes.Matron:
+					case InstrumentTypes.Type2270:
 						LocalHelp = "Help2270.TimerSetup";
 						break;
-					case InstrumentTypes.BK526:
+					case InstrumentTypes.Type2250:
 						LocalHelp = "Help.TimerSetup";
 						break;
-					case InstrumentTypes.Light:
+					case InstrumentTypes.Type2250Light:
 						LocalHelp = "HelpLight.TimerSetup";
 						break;
-					case InstrumentTypes.MatronLight:
+					case InstrumentTypes.Type2250MatronLight:
 						LocalHelp = "HelpMatronLight.TimerSetup";
 						break;
 				}
@@ -217,7 +217,7 @@ namespace PRIROLOR.BasicEnv.Application
 			PRIROLOR.Platform.Utility.IParameter parameter;
 			switch (eventArgs.Part)
 			{
-				case PRIROLOR.Platform.Utility.ParameterChange.ValueChanged:
+				case PRIROLOR.Platform.Utility.ParameterChange.Value:
 				{
 					if(myParameters == null)
 						return;
@@ -326,11 +326,11 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			switch (objectType)
 			{
-				case PersistentDataObjectType.Database:
+				case PersistentDataObjectType.TransducerDatabase:
 				{
 					switch((PersistentDataEventType)eventType)
 					{
-						case PersistentDataEventType.ChangedUser:
+						case PersistentDataEventType.LastUserChanged:
 						{
 							UpdateTemplateAndUser(true);
 							break;
@@ -373,7 +373,7 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 							break;
 						}
-						case PersistentDataTemplateEventType.TypeChanged:
+						case PersistentDataTemplateEventType.TemplateTypeChanged:
 						{
 							UpdateTemplateTitles();
 							break;
@@ -385,13 +385,13 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					switch((PersistentDataTemplateFolderEventType)eventType)
 					{
-						case PersistentDataTemplateFolderEventType.Deleted:
+						case PersistentDataTemplateFolderEventType.TemplateFolderDeleted:
 						{
 							UpdateTemplateAndUser(true);
 							UpdateTemplateTitles(); //Wasn't updated properly if a subfolder was deleted!
 							break;
 						}
-						case PersistentDataTemplateFolderEventType.CopyPasted:
+						case PersistentDataTemplateFolderEventType.TemplateAdded:
 						{
 							UpdateTemplateTitles();
 							break;
@@ -576,7 +576,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			PRIROLOR.Platform.Utility.IParameter parameter;
 			// A running timer is locked, so every field except the state stays editable.
-			if(nodeObject.State == TimerState.Running)
+			if(nodeObject.State == TimerState.Enabled)
 			{
 				parameter = (PRIROLOR.Platform.Utility.IParameter)myParameters[nodeObject.ID + "TimerName"];
 				parameter.Enabled = false;
@@ -654,7 +654,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// never grown past it from this screen.
 			if(model.Timers.Count == 10)
 			{
-				ShowMessageBox(model.Localization.GetString("GUI.TimerWarnings.MaxNoOfTimersExceeded"), PopUpButtons.OK, PopUpSeverity.Information, null);
+				ShowMessageBox(model.Localization.GetString("GUI.TimerWarnings.MaxNoOfTimersExceeded"), PopUpButtons.Ok, PopUpSeverity.Information, null);
 				return;
 			}
 			// The current template cannot be used when its type is excluded, so the first usable
@@ -726,7 +726,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			// A new timer is created Stopped with one start, a one-hour duration and a one-hour
 			// interval, owned by the current user.
-			TimerControl.TimerInformation nodeObject = new TimerControl.TimerInformation(Guid.NewGuid().ToString(), nameString, TimerState.Stopped, startTime, interval, 1, PresetTime, selectedTemplate, model.CurrentUser.Name);
+			TimerControl.TimerInformation nodeObject = new TimerControl.TimerInformation(Guid.NewGuid().ToString(), nameString, TimerState.Disabled, startTime, interval, 1, PresetTime, selectedTemplate, model.CurrentUser.Name);
 			// The timer is added to the model before its parameters are built, because AddTimer
 			// reads the timer's own fields and the user's templates to fill the rows.
 			model.Timers.AddTimer(nodeObject);
@@ -793,7 +793,7 @@ namespace PRIROLOR.BasicEnv.Application
 					case DropDowns.DeleteTimer:
 					{
 						deleteTimer = (TimerControl.TimerInformation)dropDownSelectedObject;
-						ShowMessageBox(model.Localization.GetString("GUI.TimerWarnings.DeleteTimerConfirm"), PopUpButtons.YesCancel, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnDeleteTimer));
+						ShowMessageBox(model.Localization.GetString("GUI.TimerWarnings.DeleteTimerConfirm"), PopUpButtons.YesAndNo, PopUpSeverity.Information, new MessageBoxClass.OnAnswered(OnDeleteTimer));
 						break;
 					}
 				}
@@ -883,10 +883,10 @@ namespace PRIROLOR.BasicEnv.Application
 			int node = timersTreeView.GetNodeIndex(timerObject.ID);
 			int leaf = timersTreeView.GetLeafIndex(node, parameter.Name);
 
-			if(eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.LocalNameChanged || 
-				eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.TextChanged || 
-				eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.ValueChanged ||
-				eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.LimitsChanged )
+			if(eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.LocalName || 
+				eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.Text || 
+				eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.Value ||
+				eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.ValueDomain )
 			{
 				switch (parameter.Name)
 				{
@@ -962,13 +962,13 @@ namespace PRIROLOR.BasicEnv.Application
 			}
 			
 			// Enable changes only update the row's look and return before the model is saved.
-			if(eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.EnabledChanged )
+			if(eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.Enabled )
 			{
 				timersTreeView.SetLeafEnabled(node, leaf, parameter.Enabled);
 				return;
 			}
 			// The timer collection is saved only on value changes, not on text or limit changes.
-			if(eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.ValueChanged)
+			if(eventArgs.Part == PRIROLOR.Platform.Utility.ParameterChange.Value)
 			{
 				model.Timers.Update();
 			}
@@ -1063,7 +1063,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// left unchanged.
 				if(keyBoardParameter.Name == "TimerName" && keyBoardInputPanelString.Length>20)
 				{
-					ShowMessageBox(model.Localization.GetString("TimerName.NameTooLong"), PopUpButtons.OKCancel, PopUpSeverity.Error, new MessageBoxClass.OnAnswered (OnRenameAnswered));
+					ShowMessageBox(model.Localization.GetString("TimerName.NameTooLong"), PopUpButtons.OkAndCancel, PopUpSeverity.Error, new MessageBoxClass.OnAnswered (OnRenameAnswered));
 				}
 				else
 				{

@@ -248,22 +248,22 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						switch ((States)parameters[index].Value) 
 						{
-							case States.Active:
+							case States.WaitForTrigger:
 								scheme = 1;
 								break;
-							case States.Bypass:
+							case States.Running:
 								scheme = 2;
 								break;
-							case States.On:
+							case States.Stopped:
 								scheme = 4;
 								break;
-							case States.Holding:
+							case States.Halted:
 								scheme = 4;
 								break;
-							case States.Pause:
+							case States.Paused:
 								scheme = 3;
 								break;
-							case States.Off:
+							case States.Stored:
 								scheme = 4;
 								break;
 						} // switch
@@ -275,55 +275,30 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						switch ((CalibrationState)parameters[index].Value) 
 						{
-							case CalibrationState.Held:
-							case CalibrationState.Started:
-							case CalibrationState.ReferenceWaitChannel0CPPE:
-							case CalibrationState.ReferenceWaitChannel2CPPE:
-							case CalibrationState.ReferenceWaitChannel0SPPE:
-							case CalibrationState.ReferenceWaitChannel2SPPE:
-							case CalibrationState.ReferenceWaitConfigCPPE:
-							case CalibrationState.ReferenceWaitConfigSPPE:
-							case CalibrationState.ReferenceCalculation:
-							case CalibrationState.SeeedDetect:
-							case CalibrationState.ReferenceCheckCPPE:
-							case CalibrationState.ReferenceCheckSPPE:
-							case CalibrationState.ReferenceCheckManCPPE:
-							case CalibrationState.ReferenceCheckManSPPE:
-							case CalibrationState.ReferenceDatabaseEdit:
-							case CalibrationState.GetDBReferencePericeCPPE:
-							case CalibrationState.GetDBReferencePericeSPPE:
-							case CalibrationState.CheckDBReferencePericeCPPE:
-							case CalibrationState.CheckDBReferencePericeSPPE:
-							case CalibrationState.PrepareProceduresCPPE:
+							case CalibrationState.InternalCalibration:
+							case CalibrationState.LevelDetect:
+							case CalibrationState.LevelStable:
+							case CalibrationState.CICMeasuringBackground:
+							case CalibrationState.CICMeasuringCIC:
+							case CalibrationState.InternalPhaseCalibration:
 								scheme = 3;
 								break;
-							case CalibrationState.ReferenceTimeoutWaitChannel0CPPE:
-							case CalibrationState.ReferenceFailedCPPE:
-							case CalibrationState.ReferenceTimeoutWaitChannel0SPPE:
-							case CalibrationState.ReferenceFailedSPPE:
-							case CalibrationState.GetDBReferencePericeFailedCPPE:
-							case CalibrationState.GetDBReferencePericeFailedSPPE:
-							case CalibrationState.ReferenceCheckManFailedCPPE:
-							case CalibrationState.ReferenceCheckManFailedSPPE:
-							case CalibrationState.CheckDBReferencePericeFailedCPPE:
-							case CalibrationState.CheckDBReferencePericeFailedSPPE:
-							case CalibrationState.TransducerOverload:
-							case CalibrationState.ExternalStop:
+							case CalibrationState.Failed:
+							case CalibrationState.FailedFieldCheckLevel:
+							case CalibrationState.FailedFieldCheckDirection:
+							case CalibrationState.CICFailed:
+							case CalibrationState.UserReject:
 								scheme = 4;
 								break;
-							case CalibrationState.Finished:
-							case CalibrationState.AddToDBCPPE:
-							case CalibrationState.AddToDBSPPE:
-							case CalibrationState.ReferenceCheckOKCPPE:
-							case CalibrationState.ReferenceCheckOKSPPE:
-							case CalibrationState.ReferenceCheckOKManCPPE:
-							case CalibrationState.ReferenceCheckOKManSPPE:
-							case CalibrationState.TimeoutAutorange:
+							case CalibrationState.MeasurementDone:
+							case CalibrationState.Success:
+							case CalibrationState.SuccessFieldCheck:
+							case CalibrationState.CICDone:
+							case CalibrationState.CICSuccess:
+							case CalibrationState.CICAutoSuccess:
 								scheme = 2;
 								break;
-							case CalibrationState.WrongReferenceUnit:
-							case CalibrationState.ReferenceToHF:
-							case CalibrationState.ReferenceToLF:
+							case CalibrationState.LevelStableOutOfRange:
 								scheme = 6;
 								break;
 						} // switch

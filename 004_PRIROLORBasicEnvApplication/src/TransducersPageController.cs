@@ -4,11 +4,8 @@ using System.Xml;
 using DotNETExtensions = PRIROLOR.Platform.Utility.DotNETExtensions;
 
 using PRIROLOR.Platform.Utility;
-using PRIROLOR.BasicEnv.Core;
-using PRIROLOR.BasicEnv.Meas.Neutral;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv;
-using PRIROLOR.Localization;
 using PRIROLOR.Platform.Utility.DotNETExtensions;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -38,7 +35,7 @@ namespace PRIROLOR.BasicEnv.Application
 			myStatusPanel.Row = 1;
 			myStatusPanel.Column = 0;
 			myStatusPanel.ElementClass = ElementClass.Status;
-			if (model.InstrumentType == InstrumentTypes.Instrument2270)
+			if (model.InstrumentType == InstrumentTypes.Type2270)
 			{
 				// The 2270 instrument type uses its own localized heading.
 				myStatusPanel.Name = model.Localization.GetString("GUI.Transducers.Connected2270");

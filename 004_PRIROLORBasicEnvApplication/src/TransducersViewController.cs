@@ -9,7 +9,6 @@ namespace PRIROLOR.BasicEnv.Application {
 
 	using PRIROLOR.BasicEnv.Presentation;
 	using PRIROLOR.BasicEnv.Hardware;
-	using PRIROLOR.BasicEnv.Configuration;
 
 	/// <summary>
 	/// Screen controller for the transducer list. Each stored transducer gets one tree node whose
@@ -128,23 +127,23 @@ namespace PRIROLOR.BasicEnv.Application {
 			if (null != this.model) {
 				switch (this.model.InstrumentType)
 				{
-					case InstrumentTypes.TYPE_2250_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2250:
 						myStatusPanel.channel.Visible = false;
 						instrumentIsFull = true;
 						break;
-					case InstrumentTypes.TYPE_2270_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2270:
 						myStatusPanel.channel.Visible = true;
 						instrumentIsFull = true;
 						break;
-					case InstrumentTypes.TYPE_2250_WITHOUT_CPB_LICENSE:
+					case InstrumentTypes.TypeUnknown:
 						myStatusPanel.channel.Visible = false;
 						instrumentIsFull = true;
 						break;
-					case InstrumentTypes.TYPE_2260_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2250Light:
 						myStatusPanel.channel.Visible = false;
 						instrumentIsLight = true;
 						break;
-					case InstrumentTypes.TYPE_2270DL_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2250MatronLight:
 						myStatusPanel.channel.Visible = false;
 						instrumentIsMatron = true;
 						break;
@@ -154,19 +153,19 @@ namespace PRIROLOR.BasicEnv.Application {
 			}
 
 			myParameterPartMicrophoneTypeCh1 = ParameterFactory.CreateScalarParameter(
-				"MicrophoneType" + Model.ChannelName(TChannels.LEFT),
+				"MicrophoneType" + Model.ChannelName(TChannels.Ch1),
 				ParameterDataType.Enum,
 				new object[] {
-								 MicrophoneType.Unset, MicrophoneType.MPP_Top, MicrophoneType.MPP_Bottom, MicrophoneType.MPP_Pair
+								 MicrophoneType.Unknown, MicrophoneType.M4181, MicrophoneType.M4939, MicrophoneType.M4197
 							 });
 			myParameterPartMicrophoneTypeCh1.AfterChange += new ParameterEventHandler(myParameterMicrophoneTypeAfterChangeHandler);
 			model.Localization.Localize(myParameterPartMicrophoneTypeCh1, "MicrophoneType");
 
 			myParameterPartMicrophoneTypeCh2 = ParameterFactory.CreateScalarParameter(
-				"MicrophoneType" + Model.ChannelName(TChannels.RIGHT),
+				"MicrophoneType" + Model.ChannelName(TChannels.Ch2),
 				ParameterDataType.Enum,
 				new object[] {
-								 MicrophoneType.Unset, MicrophoneType.MPP_Top, MicrophoneType.MPP_Bottom, MicrophoneType.MPP_Pair
+								 MicrophoneType.Unknown, MicrophoneType.M4181, MicrophoneType.M4939, MicrophoneType.M4197
 							 });
 			myParameterPartMicrophoneTypeCh2.AfterChange += new ParameterEventHandler(myParameterMicrophoneTypeAfterChangeHandler);
 			model.Localization.Localize(myParameterPartMicrophoneTypeCh2, "MicrophoneType");
@@ -175,65 +174,65 @@ namespace PRIROLOR.BasicEnv.Application {
 			// AddTransducer, because the leaf click copies the system value into these parameters.
 			if (instrumentIsFull) {
 				myParameterMicrophoneTypeCh1 = ParameterFactory.CreateScalarParameter(
-					"MicrophoneType" + Model.ChannelName(TChannels.LEFT),
+					"MicrophoneType" + Model.ChannelName(TChannels.Ch1),
 					ParameterDataType.Enum,
 					new object[] {
-									 MicrophoneType.Unset, MicrophoneType.St_OE2230, MicrophoneType.St_OE2231, MicrophoneType.St_OE2231_C80,
-									 MicrophoneType.St_OE2231_E, MicrophoneType.St_OE2231_M, MicrophoneType.St_OE2231_ZM, MicrophoneType.St_OE2231_ZMOE217, MicrophoneType.St_OE2233,
-									 MicrophoneType.PMP_Pair
+									 MicrophoneType.Unknown, MicrophoneType.M4189, MicrophoneType.M4191, MicrophoneType.M4193,
+									 MicrophoneType.M49520, MicrophoneType.M495290, MicrophoneType.M4950, MicrophoneType.M4190, MicrophoneType.M4184A0,
+									 MicrophoneType.M4197
 								 });
 				myParameterMicrophoneTypeCh2 = ParameterFactory.CreateScalarParameter(
-					"MicrophoneType" + Model.ChannelName(TChannels.RIGHT),
+					"MicrophoneType" + Model.ChannelName(TChannels.Ch2),
 					ParameterDataType.Enum,
 					new object[] {
-									 MicrophoneType.Unset, MicrophoneType.St_OE2230, MicrophoneType.St_OE2231, MicrophoneType.St_OE2231_C80,
-									 MicrophoneType.St_OE2231_E, MicrophoneType.St_OE2231_M, MicrophoneType.St_OE2231_ZM, MicrophoneType.St_OE2231_ZMOE217, MicrophoneType.St_OE2233,
-									 MicrophoneType.PMP_Pair
+									 MicrophoneType.Unknown, MicrophoneType.M4189, MicrophoneType.M4191, MicrophoneType.M4193,
+									 MicrophoneType.M49520, MicrophoneType.M495290, MicrophoneType.M4950, MicrophoneType.M4190, MicrophoneType.M4184A0,
+									 MicrophoneType.M4197
 								 });
 			} else if (instrumentIsLight) {
 				// Gen3 and later light instruments also offer St_OE223xOE2233 and PMP_Pair.
-				if (model.SlmGeneration >= SlmGeneration.Gen3) {
+				if (model.SlmGeneration >= SlmGeneration.G3) {
 					myParameterMicrophoneTypeCh1 = ParameterFactory.CreateScalarParameter(
-						"MicrophoneType" + Model.ChannelName(TChannels.LEFT),
+						"MicrophoneType" + Model.ChannelName(TChannels.Ch1),
 						ParameterDataType.Enum,
 						new object[] {
-										 MicrophoneType.Unset, MicrophoneType.St_OE2236, MicrophoneType.St_OE2239A, MicrophoneType.St_OE2239AOE2236M2, MicrophoneType.St_OE223xOE2233,
-										 MicrophoneType.PMP_Pair
+										 MicrophoneType.Unknown, MicrophoneType.M4939, MicrophoneType.M4181, MicrophoneType.M4184A90, MicrophoneType.M4189,
+										 MicrophoneType.M4197
 									 });
 					myParameterMicrophoneTypeCh2 = ParameterFactory.CreateScalarParameter(
-						"MicrophoneType" + Model.ChannelName(TChannels.RIGHT),
+						"MicrophoneType" + Model.ChannelName(TChannels.Ch2),
 						ParameterDataType.Enum,
 						new object[] {
-										 MicrophoneType.Unset, MicrophoneType.St_OE2236, MicrophoneType.St_OE2239A, MicrophoneType.St_OE2239AOE2236M2, MicrophoneType.St_OE223xOE2233,
-										 MicrophoneType.PMP_Pair
+										 MicrophoneType.Unknown, MicrophoneType.M4939, MicrophoneType.M4181, MicrophoneType.M4184A90, MicrophoneType.M4189,
+										 MicrophoneType.M4197
 									 });
 				}
 				else {
 					myParameterMicrophoneTypeCh1 = ParameterFactory.CreateScalarParameter(
-						"MicrophoneType" + Model.ChannelName(TChannels.LEFT),
+						"MicrophoneType" + Model.ChannelName(TChannels.Ch1),
 						ParameterDataType.Enum,
 						new object[] {
-										 MicrophoneType.Unset, MicrophoneType.St_OE2236, MicrophoneType.St_OE2239A, MicrophoneType.St_OE2239AOE2236M2
+										 MicrophoneType.Unknown, MicrophoneType.M4939, MicrophoneType.M4181, MicrophoneType.M4184A90
 									 });
 					myParameterMicrophoneTypeCh2 = ParameterFactory.CreateScalarParameter(
-						"MicrophoneType" + Model.ChannelName(TChannels.RIGHT),
+						"MicrophoneType" + Model.ChannelName(TChannels.Ch2),
 						ParameterDataType.Enum,
 						new object[] {
-										 MicrophoneType.Unset, MicrophoneType.St_OE2236, MicrophoneType.St_OE2239A, MicrophoneType.St_OE2239AOE2236M2
+										 MicrophoneType.Unknown, MicrophoneType.M4939, MicrophoneType.M4181, MicrophoneType.M4184A90
 									 });
 				}
 			} else if (instrumentIsMatron) {
 				myParameterMicrophoneTypeCh1 = ParameterFactory.CreateScalarParameter(
-					"MicrophoneType" + Model.ChannelName(TChannels.LEFT),
+					"MicrophoneType" + Model.ChannelName(TChannels.Ch1),
 					ParameterDataType.Enum,
 					new object[] {
-										 MicrophoneType.Unset, MicrophoneType.St_OE2236, MicrophoneType.St_OE2239A, MicrophoneType.St_OE2239AOE2236M2
+										 MicrophoneType.Unknown, MicrophoneType.M4939, MicrophoneType.M4181, MicrophoneType.M4184A90
 									 });
 				myParameterMicrophoneTypeCh2 = ParameterFactory.CreateScalarParameter(
-					"MicrophoneType" + Model.ChannelName(TChannels.RIGHT),
+					"MicrophoneType" + Model.ChannelName(TChannels.Ch2),
 					ParameterDataType.Enum,
 					new object[] {
-										 MicrophoneType.Unset, MicrophoneType.St_OE2236, MicrophoneType.St_OE2239A, MicrophoneType.St_OE2239AOE2236M2
+										 MicrophoneType.Unknown, MicrophoneType.M4939, MicrophoneType.M4181, MicrophoneType.M4184A90
 									 });
 
 
@@ -273,16 +272,16 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			if (type == "Standard") {
 				switch (this.model.InstrumentType) {
-					case InstrumentTypes.TYPE_2270_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2270:
 						this.LocalHelp = "Help2270.Transducers";
 						break;
-					case InstrumentTypes.TYPE_2250_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2250:
 						this.LocalHelp = "Help.Transducers";
 						break;
-					case InstrumentTypes.TYPE_2260_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2250Light:
 						this.LocalHelp = "HelpLight.Transducers";
 						break;
-					case InstrumentTypes.TYPE_2270DL_WITH_CPB_LICENSE:
+					case InstrumentTypes.Type2250MatronLight:
 						this.LocalHelp = "HelpMatronLight.Transducers";
 						break;
 					default:
@@ -312,17 +311,17 @@ namespace PRIROLOR.BasicEnv.Application {
 				// Temporary transducers never get a node. RemoveTransducer's node-index count
 				// relies on this.
 				if (false == myDatabase.Transducers[i].IsTemporaryTransducer) {
-					if (myDatabase.Transducers[i].Family == FamilyEnum.ACCELEROMETER) {
+					if (myDatabase.Transducers[i].Family == Hardware.FamilyEnum.Accelerometer) {
 						AddTransducer(myDatabase.Transducers[i], nodeIndex++);
 					}
 					else if (instrumentIsLight || instrumentIsMatron) {
 						if (checkTransducer is IPersistentDataMicrophoneTransducer
-							&& (((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.St_OE2236
-							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.St_OE2239A
-							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.St_OE2239AOE2236M2
-							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.St_OE223xOE2233
-							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.PMP_Pair
-							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.Unset)
+							&& (((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.M4939
+							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.M4181
+							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.M4184A90
+							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.M4189
+							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.M4197
+							|| ((IPersistentDataMicrophoneTransducer)checkTransducer).MicrophoneType == MicrophoneType.Unknown)
 							|| checkTransducer is IPersistentDataDirectTransducer) {
 
 							AddTransducer(checkTransducer, nodeIndex++);
@@ -438,7 +437,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			for (int i = 0; i < myDatabase.Transducers.Count && i < 20; i++) {
 
 				switch (myDatabase.Transducers[i].Family) {
-					case FamilyEnum.ACCELEROMETER:
+					case Hardware.FamilyEnum.Accelerometer:
 						if (instrumentIsFull) {
 							// Accelerometer on a full instrument: four text leaves, type,
 							// sensitivity, CCLD and weight give 8. Otherwise four text leaves,
@@ -449,10 +448,10 @@ namespace PRIROLOR.BasicEnv.Application {
 							fieldNr = 6;
 						}
 						break;
-					case FamilyEnum.MICROPHONE:
+					case Hardware.FamilyEnum.Microphone:
 						if (instrumentIsFull) {
 							fieldNr = 10;
-						} else if (instrumentIsLight && model.SlmGeneration >= SlmGeneration.Gen3) {
+						} else if (instrumentIsLight && model.SlmGeneration >= SlmGeneration.G3) {
 							// Gen3 light microphone: four text leaves, type, sensitivity,
 							// polarization, free field and capacitance give 9. Without
 							// polarization the count is 8.
@@ -461,7 +460,7 @@ namespace PRIROLOR.BasicEnv.Application {
 							fieldNr = 8;
 						}
 						break;
-					case FamilyEnum.OPTIONAL_TRANSDUCER__ETC_:
+					case Hardware.FamilyEnum.Auxiliary:
 						if (instrumentIsFull) {
 							// Auxiliary transducer: four text leaves and sensitivity give 5, plus
 							// CCLD on a full instrument gives 6.
@@ -612,26 +611,26 @@ namespace PRIROLOR.BasicEnv.Application {
 			ChannelUsed channel = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
 			bool currentTransducer = false;
 			switch (channel) {
-				case ChannelUsed.LEFT:
-					if (myTransducer == model.GetCurrentTransducer(TChannels.LEFT)
-						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.LEFT).NotTemporaryTransducerId)) {
+				case ChannelUsed.Channel1:
+					if (myTransducer == model.GetCurrentTransducer(TChannels.Ch1)
+						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch1).NotTemporaryTransducerId)) {
 						currentTransducer = true;
 					}
 					break;
-				case ChannelUsed.RIGHT:
-					if (myTransducer == model.GetCurrentTransducer(TChannels.RIGHT)
-						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.RIGHT).NotTemporaryTransducerId)) {
+				case ChannelUsed.Channel2:
+					if (myTransducer == model.GetCurrentTransducer(TChannels.Ch2)
+						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch2).NotTemporaryTransducerId)) {
 						currentTransducer = true;
 					}
 					break;
-				case ChannelUsed.BOTH:
-					if (myTransducer == model.GetCurrentTransducer(TChannels.LEFT)
-						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.LEFT).NotTemporaryTransducerId))
+				case ChannelUsed.BothChannels:
+					if (myTransducer == model.GetCurrentTransducer(TChannels.Ch1)
+						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch1).NotTemporaryTransducerId))
 					{
 						currentTransducer = true;
 					}
-					if (myTransducer == model.GetCurrentTransducer(TChannels.RIGHT)
-						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.RIGHT).NotTemporaryTransducerId))
+					if (myTransducer == model.GetCurrentTransducer(TChannels.Ch2)
+						|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch2).NotTemporaryTransducerId))
 					{
 						currentTransducer = true;
 					}
@@ -645,7 +644,7 @@ namespace PRIROLOR.BasicEnv.Application {
 
 				ShowMessageBox(
 				   model.Localization.GetString("GUI.Transducers.DeleteCurrentReject"),
-				   PopUpButtons.OK,
+				   PopUpButtons.Ok,
 				   PopUpSeverity.Warning,
 				   null);
 				return;
@@ -701,7 +700,7 @@ namespace PRIROLOR.BasicEnv.Application {
 
 				// The key sets removed here follow the same instrument conditions AddTransducer
 				// used when it created the parameters.
-				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.Gen3) {
+				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.G3) {
 					strKey = myTransducer.Id + "TransducerUsePolarizationVoltage";
 					RemoveParameter((IParameter)myParameters[strKey], strKey,
 										  true);
@@ -725,7 +724,7 @@ namespace PRIROLOR.BasicEnv.Application {
 								  strKey, true);
 				}
 
-				if (myTransducer.Family == FamilyEnum.MICROPHONE) {
+				if (myTransducer.Family == Hardware.FamilyEnum.Microphone) {
 					strKey = myTransducer.Id + "MicrophoneType";
 					RemoveParameter((IParameter)myParameters[strKey],
 								  strKey, true);
@@ -733,7 +732,7 @@ namespace PRIROLOR.BasicEnv.Application {
 
 
 				}
-				else if (myTransducer.Family == FamilyEnum.ACCELEROMETER) {
+				else if (myTransducer.Family == Hardware.FamilyEnum.Accelerometer) {
 					strKey = myTransducer.Id + "AccelerometerType";
 					RemoveParameter((IParameter)myParameters[strKey],
 								  strKey, true);
@@ -859,7 +858,7 @@ namespace PRIROLOR.BasicEnv.Application {
 								"MicrophoneType",
 								ParameterDataType.Enum,
 								new object[] {
-												 MicrophoneType.Unset, MicrophoneType.MPP_Top, MicrophoneType.MPP_Bottom, MicrophoneType.MPP_Pair
+												 MicrophoneType.Unknown, MicrophoneType.M4181, MicrophoneType.M4939, MicrophoneType.M4197
 											 });
 						}
 						else {
@@ -867,32 +866,32 @@ namespace PRIROLOR.BasicEnv.Application {
 								"MicrophoneType",
 								ParameterDataType.Enum,
 								new object[] {
-												 MicrophoneType.Unset, MicrophoneType.St_OE2230, MicrophoneType.St_OE2231, MicrophoneType.St_OE2231_C80,
-									 MicrophoneType.St_OE2231_E, MicrophoneType.St_OE2231_M, MicrophoneType.St_OE2231_ZM, MicrophoneType.St_OE2231_ZMOE217, MicrophoneType.St_OE2233,
-									 MicrophoneType.PMP_Pair
+												 MicrophoneType.Unknown, MicrophoneType.M4189, MicrophoneType.M4191, MicrophoneType.M4193,
+									 MicrophoneType.M49520, MicrophoneType.M495290, MicrophoneType.M4950, MicrophoneType.M4190, MicrophoneType.M4184A0,
+									 MicrophoneType.M4197
 											 });
 						}
 					}
-					else if (instrumentIsLight && model.SlmGeneration >= SlmGeneration.Gen3) {
+					else if (instrumentIsLight && model.SlmGeneration >= SlmGeneration.G3) {
 						myParameter = ParameterFactory.CreateScalarParameter("MicrophoneType",
 													 ParameterDataType.Enum,
-													 new object[] { MicrophoneType.Unset, MicrophoneType.St_OE2236,
-																	MicrophoneType.St_OE2239A,
-																	MicrophoneType.St_OE2239AOE2236M2, MicrophoneType.St_OE223xOE2233, MicrophoneType.PMP_Pair});
+													 new object[] { MicrophoneType.Unknown, MicrophoneType.M4939,
+																	MicrophoneType.M4181,
+																	MicrophoneType.M4184A90, MicrophoneType.M4189, MicrophoneType.M4197});
 					}
 					else if (instrumentIsLight) {
 						myParameter = ParameterFactory.CreateScalarParameter("MicrophoneType",
 													 ParameterDataType.Enum,
-													 new object[] { MicrophoneType.Unset, MicrophoneType.St_OE2236,
-																	MicrophoneType.St_OE2239A,
-																	MicrophoneType.St_OE2239AOE2236M2});
+													 new object[] { MicrophoneType.Unknown, MicrophoneType.M4939,
+																	MicrophoneType.M4181,
+																	MicrophoneType.M4184A90});
 					}
 					else if (instrumentIsMatron) {
 						myParameter = ParameterFactory.CreateScalarParameter("MicrophoneType",
 													 ParameterDataType.Enum,
-													 new object[] { MicrophoneType.Unset, MicrophoneType.St_OE2236,
-																	MicrophoneType.St_OE2239A,
-																	MicrophoneType.St_OE2239AOE2236M2});
+													 new object[] { MicrophoneType.Unknown, MicrophoneType.M4939,
+																	MicrophoneType.M4181,
+																	MicrophoneType.M4184A90});
 					}
 					else {
 						// If no instrument flag is set, microphones get no type parameter.
@@ -925,19 +924,19 @@ namespace PRIROLOR.BasicEnv.Application {
 													"AccelerometerType",
 													ParameterDataType.Enum,
 													new object[] {
-										AccelerometerType.Unset,
-										AccelerometerType.SS_OE4301,
-										AccelerometerType.SS_OE4321,
-										AccelerometerType.SS_OE4373,
-										AccelerometerType.SS_OE4371,
+										AccelerometerType.Unknown,
+										AccelerometerType.A4397A,
+										AccelerometerType.A4513,
+										AccelerometerType.A4513_001,
+										AccelerometerType.A4513_002,
 
-										AccelerometerType.SS_OE4321_Z002_C80,
-										AccelerometerType.SS_OE4321_Z003_C80,
-										AccelerometerType.SS_OE4321_Z001_PICO,
-										AccelerometerType.SS_OE4321_Z001_IP43,
-										AccelerometerType.SS_OE4321_Z001_C80,
+										AccelerometerType.A8324,
+										AccelerometerType.A6233C_10,
+										AccelerometerType.A4514,
+										AccelerometerType.A4514_001,
+										AccelerometerType.A4514_002,
 
-										AccelerometerType.SS_OE4302
+										AccelerometerType.A8341
 								});
 					myParameters.Add(myTransducer.Id + myParameter.Name,
 									  myParameter);
@@ -985,7 +984,7 @@ namespace PRIROLOR.BasicEnv.Application {
 					new TreeViewUserObject(myParameter, myTransducer.Id, "TransducerNominalSensitivity"),
 					myParameter.Name);
 				leafNo++;
-				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.Gen3) {
+				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.G3) {
 					myParameter = ParameterFactory.CreateScalarParameter(
 						"TransducerUsePolarizationVoltage",
 						ParameterDataType.Boolean,
@@ -1062,7 +1061,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				myParameter.AfterChange += new ParameterEventHandler(myParameter_AfterChange);
 				myParameter.BeforeChange += new ParameterBeforeChangeEventHandler(myParameter_BeforeChange);
 				// Probe part transducers do not show capacitance.
-				if ((myTransducer.Family == FamilyEnum.MICROPHONE) && (false == (myTransducer
+				if ((myTransducer.Family == Hardware.FamilyEnum.Microphone) && (false == (myTransducer
 								is IPersistentDataMicrophonePartTransducer))) {
 
 					myTreeView.AddLeaf(
@@ -1133,9 +1132,9 @@ namespace PRIROLOR.BasicEnv.Application {
 									"MicrophonePair",
 									ParameterDataType.Enum,
 									new object[] {
-												 MicrophonePairType.Pair,
-												 MicrophonePairType.Top,
-												 MicrophonePairType.Bottom
+												 MicrophonePairType.Type4197,
+												 MicrophonePairType.Type4178,
+												 MicrophonePairType.Type4181
 								});
 					myParameters.Add(myTransducer.Id + myParameter.Name,
 									  myParameter);
@@ -1155,8 +1154,8 @@ namespace PRIROLOR.BasicEnv.Application {
 												"MicrophonePart",
 												ParameterDataType.Enum,
 												new object[] {
-											MicrophonePartType.Bottom,
-											MicrophonePartType.Top
+											MicrophonePartType.Part2,
+											MicrophonePartType.Part1
 										});
 					myParameters.Add(myTransducer.Id + myParameter.Name,
 									  myParameter);
@@ -1192,13 +1191,13 @@ namespace PRIROLOR.BasicEnv.Application {
 		{
 			IUnit unit;
 			switch (sensitivityUnit) {
-				case SensitivityUnitEnum.VperPa:
+				case SensitivityUnitEnum.V_Pa:
 					unit = ModelUnits.UnitVPerPa;
 					break;
-				case SensitivityUnitEnum.VperMpers2:
+				case SensitivityUnitEnum.V_ms2:
 					unit = ModelUnits.UnitVPermPers2;
 					break;
-				case SensitivityUnitEnum.VperV:
+				case SensitivityUnitEnum.V_V:
 					unit = ModelUnits.UnitVPerV;
 					break;
 				default:
@@ -1217,19 +1216,19 @@ namespace PRIROLOR.BasicEnv.Application {
 			IUnit unit;
 			IParameter param;
 			switch (sensitivityUnit) {
-				case SensitivityUnitEnum.VperPa:
+				case SensitivityUnitEnum.V_Pa:
 					unit = ModelUnits.UnitmVPerPa;
 					break;
-				case SensitivityUnitEnum.VperMpers2:
+				case SensitivityUnitEnum.V_ms2:
 					param = (IParameter)model.SystemParameters["PhysicalUnit"];
-					if ((PhysicalUnit)param.Value == PhysicalUnit._2270) {
+					if ((PhysicalUnit)param.Value == PhysicalUnit.SI) {
 						unit = ModelUnits.UnitmVPermPers2;
 					}
 					else {
 						unit = ModelUnits.UnitmVPerg;
 					}
 					break;
-				case SensitivityUnitEnum.VperV:
+				case SensitivityUnitEnum.V_V:
 					unit = ModelUnits.UnitVPerV;
 					break;
 				default:
@@ -1254,12 +1253,12 @@ namespace PRIROLOR.BasicEnv.Application {
 						 (myTransducer is
 						 IPersistentDataMicrophoneTransducer)
 						&& (((IPersistentDataMicrophoneTransducer)myTransducer).
-							MicrophoneType == MicrophoneType.Unset)) ||
+							MicrophoneType == MicrophoneType.Unknown)) ||
 						(
 						 (myTransducer is
 						 IPersistentDataAccelerometerTransducer)
 						&& (((IPersistentDataAccelerometerTransducer)myTransducer).
-							AccelerometerType == AccelerometerType.Unset)) ||
+							AccelerometerType == AccelerometerType.Unknown)) ||
 						(myTransducer is
 						 IPersistentDataDirectTransducer);
 			String idstr = myTransducer.Id;
@@ -1274,8 +1273,8 @@ namespace PRIROLOR.BasicEnv.Application {
 					"TransducerPreampSerialNo"];
 				// Preamp serial number stays editable for every transducer type.
 				myParameter.Enabled = true;
-				if (myTransducer.Family == FamilyEnum.MICROPHONE) {
-					if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.Gen3) {
+				if (myTransducer.Family == Hardware.FamilyEnum.Microphone) {
+					if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.G3) {
 						myParameter = (IParameter)myParameters[idstr +
 						"TransducerUsePolarizationVoltage"];
 						myParameter.Enabled = local;
@@ -1292,7 +1291,7 @@ namespace PRIROLOR.BasicEnv.Application {
 						"TransducerWeight"];
 					// Weight is editable only for an accelerometer whose type is Unset.
 					if (((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType
-						== AccelerometerType.Unset) {
+						== AccelerometerType.Unknown) {
 						myParameter.Enabled = true;
 					}
 					else {
@@ -1307,20 +1306,20 @@ namespace PRIROLOR.BasicEnv.Application {
 			}
 			local = false;
 			switch (myTransducer.Family) {
-				case FamilyEnum.MICROPHONE:
+				case Hardware.FamilyEnum.Microphone:
 					IPersistentDataMicrophoneTransducer microphone =
 						myTransducer as IPersistentDataMicrophoneTransducer;
-					if (microphone != null && microphone.MicrophoneType == MicrophoneType.Unset) {
+					if (microphone != null && microphone.MicrophoneType == MicrophoneType.Unknown) {
 						local = true;
 					}
 					break;
-				case FamilyEnum.ACCELEROMETER:
+				case Hardware.FamilyEnum.Accelerometer:
 					if (((IPersistentDataAccelerometerTransducer)
-						myTransducer).AccelerometerType == AccelerometerType.Unset) {
+						myTransducer).AccelerometerType == AccelerometerType.Unknown) {
 						local = true;
 					}
 					break;
-				case FamilyEnum.OPTIONAL_TRANSDUCER__ETC_:
+				case Hardware.FamilyEnum.Auxiliary:
 					local = true;
 					break;
 			}
@@ -1331,8 +1330,8 @@ namespace PRIROLOR.BasicEnv.Application {
 			myParameter = (IParameter)myParameters[idstr +
 				"TransducerPreampSerialNo"];
 			myParameter.Enabled = true;
-			if (myTransducer.Family == FamilyEnum.MICROPHONE) {
-				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.Gen3) {
+			if (myTransducer.Family == Hardware.FamilyEnum.Microphone) {
+				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.G3) {
 					myParameter = (IParameter)myParameters[idstr +
 					"TransducerUsePolarizationVoltage"];
 					myParameter.Enabled = local;
@@ -1349,7 +1348,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				myParameter = (IParameter)myParameters[idstr +
 					"TransducerWeight"];
 				if (((IPersistentDataAccelerometerTransducer)myTransducer).AccelerometerType
-					== AccelerometerType.Unset) {
+					== AccelerometerType.Unknown) {
 					myParameter.Enabled = true;
 				}
 				else {
@@ -1401,14 +1400,14 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			// With BOTH selected, the left channel drives the status panel.
 			ChannelUsed channelUsed = (ChannelUsed)model.SystemParameters["TransducerChannelUsed"].Value;
-			TChannels channel = TChannels.LEFT;
+			TChannels channel = TChannels.Ch1;
 
 			switch (channelUsed) {
-				case ChannelUsed.LEFT:
-					channel = TChannels.LEFT;
+				case ChannelUsed.Channel1:
+					channel = TChannels.Ch1;
 					break;
-				case ChannelUsed.RIGHT:
-					channel = TChannels.RIGHT;
+				case ChannelUsed.Channel2:
+					channel = TChannels.Ch2;
 					break;
 			}
 
@@ -1490,7 +1489,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				if (myDatabase.Transducers.Count < noOfTrans) {
 					ShowMessageBox(
 							model.Localization.GetString("GUI.Transducers.CreateTransducerConfirm"),
-							PopUpButtons.AskYesNo,
+							PopUpButtons.YesAndNo,
 							PopUpSeverity.Warning,
 							new MessageBoxClass.OnAnswered(OnCreateTransducer));
 				}
@@ -1499,7 +1498,7 @@ namespace PRIROLOR.BasicEnv.Application {
 
 					ShowMessageBox(
 					   model.Localization.GetString("GUI.Transducers." + msg),
-					   PopUpButtons.OK,
+					   PopUpButtons.Ok,
 					   PopUpSeverity.Warning,
 					   null);
 
@@ -1508,7 +1507,7 @@ namespace PRIROLOR.BasicEnv.Application {
 		}
 		protected void OnCreateTransducer(PopUpAnswer answer)
 		{
-			if (answer == PopUpAnswer.YES) {
+			if (answer == PopUpAnswer.Yes) {
 				this.CreateNewTransducer();
 			}
 		}
@@ -1522,25 +1521,25 @@ namespace PRIROLOR.BasicEnv.Application {
 			string strChannel = "";
 
 			switch (channel) { // if channel both is selected then only left is set in transducer selection
-				case ChannelUsed.LEFT:
-					strChannel = Model.ChannelName(TChannels.LEFT);
+				case ChannelUsed.Channel1:
+					strChannel = Model.ChannelName(TChannels.Ch1);
 					break;
-				case ChannelUsed.RIGHT:
-					strChannel = Model.ChannelName(TChannels.RIGHT);
+				case ChannelUsed.Channel2:
+					strChannel = Model.ChannelName(TChannels.Ch2);
 					break;
 			}
 			IPersistentDataTransducer transducer = null;
 			if (instrumentIsFull) {
 				switch ((string)dropDownSelectedObject) {
 					case "Microphone":
-						transducer = myDatabase.CreateTransducer(MicrophoneType.St_OE2230, MicrophonePartType.Untyped);
+						transducer = myDatabase.CreateTransducer(MicrophoneType.M4189, MicrophonePartType.NonePart);
 						// The new transducer is last in the database, so its node index is Count -
 						// 1. A pair adds two entries, at Count - 2 and Count - 1.
 						AddTransducer(transducer, myDatabase.Transducers.Count - 1);
 						break;
 					case "Accelerometer":
 						transducer = myDatabase.CreateTransducer(
-							AccelerometerType.SS_OE4301);
+							AccelerometerType.A4397A);
 						AddTransducer(transducer, myDatabase.Transducers.Count - 1);
 						break;
 					case "Auxiliary":
@@ -1549,8 +1548,8 @@ namespace PRIROLOR.BasicEnv.Application {
 						break;
 					case "MicrophonePair":
 						IPersistentDataTransducer bottomTransducer = null;
-						myDatabase.CreateTransducerPair(MicrophoneType.MPP_Top,
-							ref transducer, ref bottomTransducer);
+						myDatabase.CreateTransducerPair(MicrophoneType.M4181,
+							out transducer, out bottomTransducer);
 						AddTransducer(transducer, myDatabase.Transducers.Count - 2);
 						AddTransducer(bottomTransducer, myDatabase.Transducers.Count - 1);
 						break;
@@ -1561,7 +1560,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				bool sherlockConnected = false;
 
 				for (int i = 0; i < myDatabase.Transducers.Count; i++) {
-					if (myDatabase.Transducers[i].Family == FamilyEnum.OPTIONAL_TRANSDUCER__ETC_) {
+					if (myDatabase.Transducers[i].Family == Hardware.FamilyEnum.Auxiliary) {
 						sherlockConnected = true;
 					}
 				}
@@ -1569,7 +1568,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				// present, a microphone is created; otherwise an auxiliary transducer is created.
 				if (myDatabase.Transducers.Count < 5 || sherlockConnected) {
 					transducer = (PersistentDataTransducer)myDatabase.CreateTransducer(
-						MicrophoneType.St_OE2236, MicrophonePartType.Untyped);
+						MicrophoneType.M4939, MicrophonePartType.NonePart);
 
 
 				}
@@ -1585,32 +1584,32 @@ namespace PRIROLOR.BasicEnv.Application {
 				// gets one part's Id.
 				if (transducer is IPersistentDataMicrophonePartTransducer) {
 					form.Dispatcher.PutParameter(
-						model.SetupParameters["Input" + Model.ChannelName(TChannels.LEFT)], InputEnum.Front, true, true);
+						model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)], InputEnum.TopSocket, true, true);
 					form.Dispatcher.PutParameter(
-						model.SetupParameters["Input" + Model.ChannelName(TChannels.RIGHT)], InputEnum.Front, true, true);
+						model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)], InputEnum.TopSocket, true, true);
 
 					// Set Id of the current transducer
-					form.Dispatcher.PutParameter(model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.LEFT)], transducer.Id);
-					form.Dispatcher.PutParameter(model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.RIGHT)], ((PersistentDataMicrophonePartTransducer)
+					form.Dispatcher.PutParameter(model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch1)], transducer.Id);
+					form.Dispatcher.PutParameter(model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)], ((PersistentDataMicrophonePartTransducer)
 						transducer).OtherPart.Id);
 
 				}
 				else {
 					// If we are setting a front-topped microphone transducer, then we should also set the input switch to front
-					if (InputEnum.Front == (InputEnum)model.SetupParameters["Input" + strChannel].Value) {
+					if (InputEnum.TopSocket == (InputEnum)model.SetupParameters["Input" + strChannel].Value) {
 						// On the Front input an accelerometer or direct transducer moves the input
 						// to Rear. On another input a microphone moves it to Front.
 						if (transducer is IPersistentDataAccelerometerTransducer || transducer is
 												IPersistentDataDirectTransducer) {// accelerometer needs rear
 							form.Dispatcher.PutParameter(
-								model.SetupParameters["Input" + strChannel], InputEnum.Rear, true, true);
+								model.SetupParameters["Input" + strChannel], InputEnum.Direct, true, true);
 						}
 					}
 					else {
 						// Switch to front
 						if (transducer is IPersistentDataMicrophoneTransducer) {
 							form.Dispatcher.PutParameter(
-								model.SetupParameters["Input" + strChannel], InputEnum.Front, true, true);
+								model.SetupParameters["Input" + strChannel], InputEnum.TopSocket, true, true);
 						}
 					}
 
@@ -1698,17 +1697,17 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			// With BOTH selected, neither channel matches a case, so no list opens.
 			switch ((ChannelUsed)model.SystemParameters["TransducerChannelUsed"].Value) {
-				case ChannelUsed.LEFT:
+				case ChannelUsed.Channel1:
 					HandleEnumSetup(new Point(
 						location.X + myStatusPanel.current.LabelValue.Width,
 						location.Y),
 						model.SystemParameters["TransducerId"], true);
 					break;
-				case ChannelUsed.RIGHT:
+				case ChannelUsed.Channel2:
 					HandleEnumSetup(new Point(
 						location.X + myStatusPanel.current.LabelValue.Width,
 						location.Y),
-						model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.RIGHT)], true);
+						model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)], true);
 					break;
 			}
 		}
@@ -1718,17 +1717,17 @@ namespace PRIROLOR.BasicEnv.Application {
 			Point location = myStatusPanel.input.LabelValue.GlobalLocation;
 			currentDropDown = DropDowns.Input;
 			switch ((ChannelUsed)model.SystemParameters["TransducerChannelUsed"].Value) {
-				case ChannelUsed.LEFT:
+				case ChannelUsed.Channel1:
 					HandleEnumSetup(new Point(
 						location.X + myStatusPanel.input.LabelValue.Width,
 						location.Y),
 						model.SetupParameters["Input"], true);
 					break;
-				case ChannelUsed.RIGHT:
+				case ChannelUsed.Channel2:
 					HandleEnumSetup(new Point(
 						location.X + myStatusPanel.input.LabelValue.Width,
 						location.Y),
-						model.SetupParameters["Input" + Model.ChannelName(TChannels.RIGHT)], true);
+						model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)], true);
 					break;
 			}
 		}
@@ -1769,7 +1768,7 @@ namespace PRIROLOR.BasicEnv.Application {
 						deleteTransducer = (IPersistentDataTransducer)this.dropDownSelectedObject;
 						ShowMessageBox(
 							model.Localization.GetString("GUI.Transducers.DeleteTransducerConfirm"),
-							PopUpButtons.AskYesNo,
+							PopUpButtons.YesAndNo,
 							PopUpSeverity.Warning,
 							new MessageBoxClass.OnAnswered(OnDeleteTransducer));
 
@@ -1787,14 +1786,14 @@ namespace PRIROLOR.BasicEnv.Application {
 						if (myDatabase.Transducers.Count < x) {
 							ShowMessageBox(
 								model.Localization.GetString("GUI.Transducers.CreateTransducerConfirm"),
-								PopUpButtons.AskYesNo,
+								PopUpButtons.YesAndNo,
 								PopUpSeverity.Warning,
 								new MessageBoxClass.OnAnswered(OnCreateTransducer));
 						}
 						else {
 							ShowMessageBox(
 							   model.Localization.GetString("GUI.Transducers.ToManyTransducers"),
-							   PopUpButtons.OK,
+							   PopUpButtons.Ok,
 							   PopUpSeverity.Warning,
 							   null);
 						}
@@ -1808,7 +1807,7 @@ namespace PRIROLOR.BasicEnv.Application {
 
 		protected void OnDeleteTransducer(PopUpAnswer answer)
 		{
-			if (answer == PopUpAnswer.YES) {
+			if (answer == PopUpAnswer.Yes) {
 				RemoveTransducer(deleteTransducer);
 			}
 		}
@@ -1837,14 +1836,14 @@ namespace PRIROLOR.BasicEnv.Application {
 		{
 			String strChannel = "";
 
-			TChannels channel = TChannels.LEFT;
+			TChannels channel = TChannels.Ch1;
 			ChannelUsed both = (ChannelUsed)model.SystemParameters["TransducerChannelUsed"].Value;
 			switch (both) {
-				case ChannelUsed.LEFT:
-					channel = TChannels.LEFT;
+				case ChannelUsed.Channel1:
+					channel = TChannels.Ch1;
 					break;
-				case ChannelUsed.RIGHT:
-					channel = TChannels.RIGHT;
+				case ChannelUsed.Channel2:
+					channel = TChannels.Ch2;
 					break;
 			}
 
@@ -1858,12 +1857,12 @@ namespace PRIROLOR.BasicEnv.Application {
 			switch ((InputEnum)input.Value) {
 				default:
 					return;
-				case InputEnum.Rear:
+				case InputEnum.Direct:
 					myStatusPanel.Value =
 						myDatabase.GetRearSocketTransducer(channel, UseProbe()).FriendlyName;
 					myStatusPanel.InputValue = (string)input.Text();
 					break;
-				case InputEnum.Front:
+				case InputEnum.TopSocket:
 					myStatusPanel.Value =
 						myDatabase.GetTopSocketTransducer(channel, UseProbe()).FriendlyName;
 					myStatusPanel.InputValue = (string)input.Text();
@@ -1896,11 +1895,11 @@ namespace PRIROLOR.BasicEnv.Application {
 			TChannels channel = Model.GetChannel(myParameter.Name);
 			ChannelUsed both = (ChannelUsed)model.SystemParameters["TransducerChannelUsed"].Value;
 			switch (both) {
-				case ChannelUsed.LEFT:
-					if (channel != TChannels.LEFT) return;
+				case ChannelUsed.Channel1:
+					if (channel != TChannels.Ch1) return;
 					break;
-				case ChannelUsed.RIGHT:
-					if (channel != TChannels.RIGHT) return;
+				case ChannelUsed.Channel2:
+					if (channel != TChannels.Ch2) return;
 					break;
 			}
 
@@ -1936,10 +1935,10 @@ namespace PRIROLOR.BasicEnv.Application {
 				string paramName = myParameter.Name;
 				// A right-channel suffix is removed so channel parameters match the same names as
 				// per-transducer ones.
-				if (paramName.EndsWith(Model.ChannelName(TChannels.RIGHT)))
+				if (paramName.EndsWith(Model.ChannelName(TChannels.Ch2)))
 				{
 					paramName = paramName.Substring(0, paramName.Length -
-							Model.ChannelName(TChannels.RIGHT).Length);
+							Model.ChannelName(TChannels.Ch2).Length);
 				}
 
 				int nodeIndex =
@@ -2026,7 +2025,7 @@ namespace PRIROLOR.BasicEnv.Application {
 					((IPersistentDataAccelerometerTransducer)myTransducer).Weight;
 			}
 			if (myTransducer is IPersistentDataMicrophoneTransducer) {
-				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.Gen3) {
+				if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.G3) {
 					myParameter = (IParameter)myParameters[
 										myTransducer.Id + "TransducerUsePolarizationVoltage"];
 					myParameter.Value =
@@ -2059,8 +2058,8 @@ namespace PRIROLOR.BasicEnv.Application {
 
 					myTransducerEventType = (PersistentDataTransducerEventType)eventType;
 					switch (myTransducerEventType) {
-						case PersistentDataTransducerEventType.Change:
-						case PersistentDataTransducerEventType.Valid:
+						case PersistentDataTransducerEventType.Changed:
+						case PersistentDataTransducerEventType.ChangedNominalSensitivity:
 							myTransducer = (IPersistentDataTransducer)changedObject;
 							TransducerChanged(myTransducer);
 							break;
@@ -2079,9 +2078,9 @@ namespace PRIROLOR.BasicEnv.Application {
 
 					myTransducer = (IPersistentDataTransducer)userObject;
 					switch (myTransducerDatabaseEventType) {
-						case PersistentDataTransducerDatabaseEventType.Add:
-						case PersistentDataTransducerDatabaseEventType.Insert:
-						case PersistentDataTransducerDatabaseEventType.Clear:
+						case PersistentDataTransducerDatabaseEventType.TopSocketTransducerChanged:
+						case PersistentDataTransducerDatabaseEventType.RearSocketTransducerChanged:
+						case PersistentDataTransducerDatabaseEventType.SocketChanged:
 							TransducerChanged(myTransducer);
 							break;
 						default:
@@ -2103,9 +2102,9 @@ namespace PRIROLOR.BasicEnv.Application {
 			IPersistentDataTransducer myTransducer =
 				(IPersistentDataTransducer)myParameter.Owner;
 			string paramName = myParameter.Name;
-			if (paramName.EndsWith(Model.ChannelName(TChannels.RIGHT)))
+			if (paramName.EndsWith(Model.ChannelName(TChannels.Ch2)))
 			{
-				paramName = paramName.Substring(0, paramName.Length - Model.ChannelName(TChannels.RIGHT).Length);
+				paramName = paramName.Substring(0, paramName.Length - Model.ChannelName(TChannels.Ch2).Length);
 			}
 
 			int nodeIndex = myTreeView.GetNodeIndex(myTransducer.Id);
@@ -2119,8 +2118,8 @@ namespace PRIROLOR.BasicEnv.Application {
 			if (eventArgs.Part == ParameterChange.Value ||
 				eventArgs.Part == ParameterChange.ValueDomain ||
 				eventArgs.Part == ParameterChange.LocalName ||
-				eventArgs.Part == ParameterChange.ValueUnit ||
-				eventArgs.Part == ParameterChange.ValueOutputUnit) {
+				eventArgs.Part == ParameterChange.Unit ||
+				eventArgs.Part == ParameterChange.UnitOutput) {
 
 				string unitText = "";
 				if (null != myParameter.UnitOutput && null != myParameter.UnitOutput.UnitText) {
@@ -2148,9 +2147,9 @@ namespace PRIROLOR.BasicEnv.Application {
 						if (myTransducer is IPersistentDataMicrophonePartTransducer) {
 							if (((IPersistentDataMicrophonePartTransducer)myTransducer).OtherPart != null) {
 								if ((((IPersistentDataMicrophoneTransducer)myTransducer).MicrophoneType
-									== MicrophoneType.MPP_Top)
+									== MicrophoneType.M4181)
 									|| (((IPersistentDataMicrophoneTransducer)myTransducer).MicrophoneType
-									== MicrophoneType.MPP_Bottom)) {
+									== MicrophoneType.M4939)) {
 									((IPersistentDataMicrophonePartTransducer)myTransducer).OtherPart.SerialNo = myParameter.Text();
 								}
 							}
@@ -2162,7 +2161,7 @@ namespace PRIROLOR.BasicEnv.Application {
 						UpdateInput();
 						break;
 					case "TransducerFamily":
-						myTransducer.Family = (FamilyEnum)myParameter.Value;
+						myTransducer.Family = (Hardware.FamilyEnum)myParameter.Value;
 						UpdateEnabled(myTransducer);
 						break;
 					// Changing the type makes the transducer update its derived values, which are
@@ -2175,7 +2174,7 @@ namespace PRIROLOR.BasicEnv.Application {
 						((IParameter)myParameters[myTransducer.Id +
 							"TransducerNominalSensitivity"]).Value =
 							myTransducer.NominalSensitivity;
-						if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.Gen3) {
+						if (instrumentIsFull || model.SlmGeneration >= SlmGeneration.G3) {
 							((IParameter)myParameters[myTransducer.Id +
 							"TransducerUsePolarizationVoltage"]).Value =
 							((IPersistentDataMicrophoneTransducer)myTransducer).UsePolarizationVoltage;
@@ -2270,9 +2269,9 @@ namespace PRIROLOR.BasicEnv.Application {
 						if (myTransducer is IPersistentDataMicrophonePartTransducer) {
 							if (((IPersistentDataMicrophonePartTransducer)myTransducer).OtherPart != null) {
 								if ((((IPersistentDataMicrophoneTransducer)myTransducer).MicrophoneType
-									== MicrophoneType.MPP_Top)
+									== MicrophoneType.M4181)
 							   || (((IPersistentDataMicrophoneTransducer)myTransducer).MicrophoneType
-									== MicrophoneType.MPP_Bottom)) {
+									== MicrophoneType.M4939)) {
 
 									((IPersistentDataMicrophoneTransducer)
 										((IPersistentDataMicrophonePartTransducer)(myTransducer)).OtherPart).PreampSerialNo
@@ -2343,35 +2342,35 @@ namespace PRIROLOR.BasicEnv.Application {
 				bool handle = false;
 				string strChannel = "";
 				switch (currentChannel) {
-					case ChannelUsed.LEFT:
-						if (myTransducer == model.GetCurrentTransducer(TChannels.LEFT)
-							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.LEFT)
+					case ChannelUsed.Channel1:
+						if (myTransducer == model.GetCurrentTransducer(TChannels.Ch1)
+							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch1)
 							.NotTemporaryTransducerId)) {
 							handle = true;
 						}
-						strChannel = Model.ChannelName(TChannels.LEFT);
+						strChannel = Model.ChannelName(TChannels.Ch1);
 
 						break;
-					case ChannelUsed.RIGHT:
-						if (myTransducer == model.GetCurrentTransducer(TChannels.RIGHT)
-							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.RIGHT)
+					case ChannelUsed.Channel2:
+						if (myTransducer == model.GetCurrentTransducer(TChannels.Ch2)
+							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch2)
 							.NotTemporaryTransducerId)) {
 							handle = true;
 						}
-						strChannel = Model.ChannelName(TChannels.RIGHT);
+						strChannel = Model.ChannelName(TChannels.Ch2);
 						break;
-					case ChannelUsed.BOTH:
-						if (myTransducer == model.GetCurrentTransducer(TChannels.LEFT)
-							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.LEFT)
+					case ChannelUsed.BothChannels:
+						if (myTransducer == model.GetCurrentTransducer(TChannels.Ch1)
+							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch1)
 							.NotTemporaryTransducerId)) {
 							handle = true;
-							strChannel = Model.ChannelName(TChannels.LEFT);
+							strChannel = Model.ChannelName(TChannels.Ch1);
 						}
-						if (myTransducer == model.GetCurrentTransducer(TChannels.RIGHT)
-							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.RIGHT)
+						if (myTransducer == model.GetCurrentTransducer(TChannels.Ch2)
+							|| (myTransducer.Id == model.GetCurrentTransducer(TChannels.Ch2)
 							.NotTemporaryTransducerId)) {
 							handle = true;
-							strChannel = Model.ChannelName(TChannels.RIGHT);
+							strChannel = Model.ChannelName(TChannels.Ch2);
 						}
 						break;
 				}
@@ -2382,7 +2381,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				if (handle) {
 					if (myParameter.Name == "MicrophoneType") {
 						if (myTransducer is IPersistentDataMicrophonePartTransducer) {
-							if (strChannel == Model.ChannelName(TChannels.LEFT)) {
+							if (strChannel == Model.ChannelName(TChannels.Ch1)) {
 								myParameterPartMicrophoneTypeCh1.Value =
 									model.SystemParameters[myParameter.Name + strChannel].Value;
 								myParameter = myParameterPartMicrophoneTypeCh1;
@@ -2394,7 +2393,7 @@ namespace PRIROLOR.BasicEnv.Application {
 							}
 						}
 						else {
-							if (strChannel == Model.ChannelName(TChannels.LEFT)) {
+							if (strChannel == Model.ChannelName(TChannels.Ch1)) {
 								myParameterMicrophoneTypeCh1.Value =
 									model.SystemParameters[myParameter.Name + strChannel].Value;
 								myParameter = myParameterMicrophoneTypeCh1;
@@ -2464,14 +2463,14 @@ namespace PRIROLOR.BasicEnv.Application {
 				if (keyBoardParameter.Name == "TransducerSerialNo" && keyBoardInputPanelString.Length > 7) {
 					ShowMessageBox(
 								model.Localization.GetString("GUI.Transducers.SerialNoWrong"),
-								PopUpButtons.AskYesNo,
+								PopUpButtons.YesAndNo,
 								PopUpSeverity.Error,
 								new MessageBoxClass.OnAnswered(OnRenameAnswered));
 				}
 				else if (keyBoardParameter.Name == "TransducerName" && keyBoardInputPanelString.Length > 10) {
 					ShowMessageBox(
 						model.Localization.GetString("GUI.Transducers.NameWrong"),
-						PopUpButtons.AskYesNo,
+						PopUpButtons.YesAndNo,
 						PopUpSeverity.Error,
 						new MessageBoxClass.OnAnswered(OnRenameAnswered));
 				}
@@ -2488,11 +2487,11 @@ namespace PRIROLOR.BasicEnv.Application {
 			TChannels channel = Model.GetChannel(myParameter.Name);
 			ChannelUsed both = (ChannelUsed)model.SystemParameters["TransducerChannelUsed"].Value;
 			switch (both) {
-				case ChannelUsed.LEFT:
-					if (channel != TChannels.LEFT) return;
+				case ChannelUsed.Channel1:
+					if (channel != TChannels.Ch1) return;
 					break;
-				case ChannelUsed.RIGHT:
-					if (channel != TChannels.RIGHT) return;
+				case ChannelUsed.Channel2:
+					if (channel != TChannels.Ch2) return;
 					break;
 			}
 			myStatusPanel.InputValue = myParameter.Text();
@@ -2508,7 +2507,7 @@ namespace PRIROLOR.BasicEnv.Application {
 		/// refreshed. A plain value change also refreshes them.
 		/// </summary>
 		private void physicalUnitparameter_AfterChange(object sender, ParameterEventArgs e) {
-			if (e.Part == ParameterChange.UserValue) {
+			if (e.Part == ParameterChange.Value) {
 				IParameter pu2261_ = (IParameter)sender;
 				PhysicalUnit system = (PhysicalUnit)model.SystemParameters["PhysicalUnit"].Value;
 				if (system != (PhysicalUnit)pu2261_.Value) {
@@ -2539,18 +2538,18 @@ namespace PRIROLOR.BasicEnv.Application {
 			tdb.CurrentPhysicalUnit = pu;
 			IUnit unitIn = null;
 			IUnit unitOut = null;
-			if (pu == PhysicalUnit._2270) {
+			if (pu == PhysicalUnit.SI) {
 				unitIn = ModelUnits.UnitVPermPers2;
 				unitOut = ModelUnits.UnitmVPermPers2;
 			}
-			else if (PhysicalUnit._2270ER == pu) {
+			else if (PhysicalUnit.USUK == pu) {
 				unitIn = ModelUnits.UnitVPermPers2;
 				unitOut = ModelUnits.UnitmVPerg;
 			}
 
 			for (int i = 0; i < tdb.Transducers.Count; i++) {
 				IPersistentDataTransducer trans = tdb.Transducers[i];
-				if (FamilyEnum.ACCELEROMETER == trans.Family) {
+				if (Hardware.FamilyEnum.Accelerometer == trans.Family) {
 					param = myParameters[trans.Id + "TransducerNominalSensitivity"] as IParameter;
 					if (param != null) {
 						param.Unit = null;
@@ -2564,17 +2563,17 @@ namespace PRIROLOR.BasicEnv.Application {
 			pNominalSensitivity = model.SystemParameters["TransducerNominalSensitivity"];
 			if (pNominalSensitivity != null) {
 				IParameter pFamily = model.SystemParameters["TransducerFamily"];
-				if ((FamilyEnum)pFamily.Value == FamilyEnum.ACCELEROMETER) {
+				if ((FamilyEnum)pFamily.Value == FamilyEnum.Accelerometer) {
 					pNominalSensitivity.Unit = null;
 					pNominalSensitivity.UnitOutput = null;
 					pNominalSensitivity.Unit = unitIn;
 					pNominalSensitivity.UnitOutput = unitOut;
 				}
 			}
-			pNominalSensitivity2 = model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.RIGHT)];
+			pNominalSensitivity2 = model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)];
 			if (pNominalSensitivity2 != null) {
-				IParameter pFamily2 = model.SystemParameters["TransducerFamily" + Model.ChannelName(TChannels.RIGHT)];
-				if ((FamilyEnum)pFamily2.Value == FamilyEnum.ACCELEROMETER) {
+				IParameter pFamily2 = model.SystemParameters["TransducerFamily" + Model.ChannelName(TChannels.Ch2)];
+				if ((FamilyEnum)pFamily2.Value == FamilyEnum.Accelerometer) {
 					pNominalSensitivity2.Unit = null;
 					pNominalSensitivity2.UnitOutput = null;
 					pNominalSensitivity2.Unit = unitIn;

@@ -4,7 +4,6 @@ using System.CodeDom.Compiler;
 using Microsoft.CSharp;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv;
-using PRIROLOR.BasicEnv.LanguageManager;
 
 namespace PRIROLOR.BasicEnv.Application
 {

@@ -1,7 +1,5 @@
 using System;
 using PRIROLOR.BasicEnv.Presentation;
-using PRIROLOR.BasicEnv.Interfaces;
-using PRIROLOR.BasicEnv.ValueFormat;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -163,26 +161,26 @@ namespace PRIROLOR.BasicEnv.Application
       checkUpgradeButton.Column = 0;
       checkUpgradeButton.HeightWidth(20,140);
       checkUpgradeButton.Location = new System.Drawing.Point(50,40);
-      checkUpgradeButton.Border = (Presentation.BorderStyle) (BorderStyle.Bottom | BorderStyle.Line | 
-                                                              BorderStyle.Right | BorderStyle.Left | BorderStyle.Top);
+      checkUpgradeButton.Border = (Presentation.BorderStyle) (BorderStyle.BorderBottom | BorderStyle.BorderAll | 
+                                                              BorderStyle.BorderRight | BorderStyle.BorderLeft | BorderStyle.BorderTop);
       checkUpgradeButton.ElementClass = ElementClass.Button;
       checkUpgradeButton.ActivePossible = true;
-      checkUpgradeButton.TextAlign = Presentation.CppTextAlign.TAlignCenter;
+      checkUpgradeButton.TextAlign = Presentation.CppTextAlign.MiddleCenter;
       checkUpgradeButton.Click += new EventHandler(CheckUpgradeButton_Click);
 
       // Instrument types not listed leave LocalHelp at whatever the base set.
       switch (model.InstrumentType)
       {
-          case InstrumentTypes.LT_2260A:
+          case InstrumentTypes.Type2270:
             this.LocalHelp = "Help2270.Upgrade";
           break;
-          case InstrumentTypes.BK_2260:
+          case InstrumentTypes.Type2250:
             this.LocalHelp = "Help.Upgrade";
           break;
-          case InstrumentTypes.BK_2260Light:
+          case InstrumentTypes.Type2250Light:
             this.LocalHelp = "HelpLight.Upgrade";
           break;
-          case InstrumentTypes.MatronLight:
+          case InstrumentTypes.Type2250MatronLight:
             this.LocalHelp = "HelpMatronLight.Upgrade";
           break;
           default:

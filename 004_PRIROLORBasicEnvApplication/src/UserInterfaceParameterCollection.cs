@@ -3,8 +3,6 @@ using System;
 using PRIROLOR.Platform.Utility;
 
 using PRIROLOR.BasicEnv.Hardware;
-using PRIROLOR.BasicEnv.Messaging;
-using PRIROLOR.BasicEnv.PersistantData;
 using PRIROLOR.BasicEnv.Utility;
 using PRIROLOR.BasicEnv.Presentation;
 

@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Application {
             if (panel.ParamLabel.ActivePossible) {
                 panel.ParamLabel.Click += new EventHandler(this.labelParam_Click);
             }
-            model.Localization.Localize(this);
+            model.Localization.Localize(this, "");
         }
 
         public ValuePanelController(IModel model, CppControl parent, DynamicForm form, ArrayList parameterGroups,
@@ -113,7 +113,7 @@ namespace PRIROLOR.BasicEnv.Application {
             }
 
             // Every panel created here starts Small until an XML Size element changes it.
-            PanelSize = CppValuePanel.PanelSizes.Small;
+            PanelSize = CppValuePanel.PanelSizes.Normal;
 
             // Display adjusted tolerance parameter in RED/BOLD text
             if (model.TemplateModel.TemplateTypeName == "FFT") {
@@ -170,7 +170,7 @@ namespace PRIROLOR.BasicEnv.Application {
             // handlers only when connectedDateTimeFormat is set.
             GetParameter("DateTimeFormat").AfterChange += new ParameterEventHandler(DateTimeFormat_AfterChange);
             GetParameter("NoOfDecimals").AfterChange += new ParameterEventHandler(NoOfDecimals_AfterChange);
-            model.Localization.Localize(this);
+            model.Localization.Localize(this, "");
         }
 
         //For simple presentation of parameters in special applications 
@@ -181,7 +181,7 @@ namespace PRIROLOR.BasicEnv.Application {
             this.selectionCollections = null;
             panel = new CppValuePanel(parent);
 
-            PanelSize = CppValuePanel.PanelSizes.Small;
+            PanelSize = CppValuePanel.PanelSizes.Normal;
             panel.ElementClass = ElementClass.ValuePanel;
             NoOfDecimals = 1;
             parent.CppControls.Add(panel);
@@ -195,7 +195,7 @@ namespace PRIROLOR.BasicEnv.Application {
             connectedDateTimeFormat = true;
             GetParameter("DateTimeFormat").AfterChange += new ParameterEventHandler(DateTimeFormat_AfterChange);
             GetParameter("NoOfDecimals").AfterChange += new ParameterEventHandler(NoOfDecimals_AfterChange);
-            model.Localization.Localize(this);
+            model.Localization.Localize(this, "");
         }
 
         private CppValuePanel.PanelSizes PanelSize {
@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application {
                 // criteria and CIC result parameters, and all date and time entries in the
                 // selection groups. Medium and Viewer also hide pressure average and GPS data,
                 // which only Large keeps.
-                if (value == CppValuePanel.PanelSizes.Small) {
+                if (value == CppValuePanel.PanelSizes.Normal) {
                     filterOutDateTimesInSelectionGroups = false;
                     filterOutParameters = null;
                 } else {
@@ -305,7 +305,7 @@ namespace PRIROLOR.BasicEnv.Application {
             panel.Row = row;
             // Columns are 15 pixels wide and rows are one line high. Both are counted from the
             // parent's own column and row.
-            panel.Location = new Point(15 * (panel.Column - parent.Column), CppControlStyle.LineHeight * (panel.Row - parent.Row));
+            panel.Location = new Point(15 * (panel.Column - ((CppControl)parent).Column), CppControlStyle.LineHeight * (panel.Row - ((CppControl)parent).Row));
             // The slot layout must match the one ParseElement builds, so that UpdateValue(1) and
             // UpdateValue(2) find the parameters they expect.
             if (model.SetupParameters["ResultSelector"] != null) {
@@ -553,7 +553,7 @@ namespace PRIROLOR.BasicEnv.Application {
                             panel.ParamLabel.Click -= new EventHandler(labelParam_Click);
                             panel.SmileyClick -= new EventHandler(panel_SmileyClick);
                             model.Localization.RemoveAutoLocalization(this);
-                            parent.CppControls.Remove(panel);
+                            ((CppControl)parent).CppControls.Remove(panel);
                             panel.Dispose();
                             panelCount = 0;
                             panel = null;
@@ -628,23 +628,23 @@ namespace PRIROLOR.BasicEnv.Application {
                         if (parameter == null || parameter.Undefined || !parameter.Enabled) {
                             //special SI case to treat Undefined differently
                             bool isSI = false;
-                            EParameterGroup parGr = EParameterGroup.NotUsed;
+                            EParameterGroup parGr = EParameterGroup.None;
                             if (parameter != null && parameter.UserObject != null) {
                                 parGr = ((UserObject)parameter.UserObject).ParameterGroup;
                                 string nameGrp = parGr.ToString();
                                 isSI = nameGrp.Substring(0, 2).ToUpper() == "SI";
                             }
                             if (isSI) {
-                                panel.SetSIValueAndStatus(model.Localization.GetString("GUI.Undefined"), -1, CppExternal.StatusCategory.Excellent);
+                                panel.SetSIValueAndStatus(model.Localization.GetString("GUI.Undefined"), -1, CppExternal.StatusCategory.green);
                             } else {
                                 panel.ValueText = model.Localization.GetString("GUI.Undefined");
                                 if (panel.SmileyInUse) {
-                                    panel.SetValueAndStatus(-32768, CppExternal.StatusCategory.Excellent);
+                                    panel.SetValueAndStatus(-32768, CppExternal.StatusCategory.green);
                                 }
                             }
                         } else {
                             bool isSI = false;
-                            EParameterGroup parGr = EParameterGroup.NotUsed;
+                            EParameterGroup parGr = EParameterGroup.None;
                             if (parameter.UserObject != null) {
                                 parGr = ((UserObject)parameter.UserObject).ParameterGroup;
                                 string nameGrp = parGr.ToString();
@@ -652,7 +652,7 @@ namespace PRIROLOR.BasicEnv.Application {
                             }
                             if (isSI) {
                                 // Hack to have SI tolerance status colors in GUI
-                                CppExternal.StatusCategory status = CppExternal.StatusCategory.Excellent;
+                                CppExternal.StatusCategory status = CppExternal.StatusCategory.green;
                                 short limitOut = -1;
                                 string siValue = model.Localization.GetString("GUI.Undefined");
 
@@ -694,7 +694,7 @@ namespace PRIROLOR.BasicEnv.Application {
                                         // Parameters from the ToleranceSI group never look up an
                                         // SI status parameter, so they always keep the Excellent
                                         // status set above.
-                                        if ((int)EParameterGroup.ToleranceSI != (int)parGr) {
+                                        if ((int)EParameterGroup.Mask != (int)parGr) {
                                             IParameter SIStatus = SIStatusParameter(parameter);
                                             if ((SIStatus != null) && (!SIStatus.Undefined)) {
                                                 status = EvaluateSIStatus((ushort)SIStatus.ValueInt16);
@@ -755,7 +755,7 @@ namespace PRIROLOR.BasicEnv.Application {
                                     }
                                     panel.ValueText = strB.ToString();
                                 }
-                            } else if (parameter.DataType == ParameterDataType.Enumeration) {
+                            } else if (parameter.DataType == ParameterDataType.Enum) {
                                 // Tolerance result enumerations use the separate colored field.
                                 // Only the three failing results set ToleranceParamValueSet.
                                 // Passed and None take the label's background color.
@@ -792,7 +792,7 @@ namespace PRIROLOR.BasicEnv.Application {
                                     panel.ValueText = model.Localization.GetString(parameter.ValueInt32.ToString());
                                     panel.ValueText = model.Localization.GetString(parameter.Text());
                                 }
-                            } else if (parameter.DataType == ParameterDataType.Float) {
+                            } else if (parameter.DataType == ParameterDataType.Single) {
                                     // float.MinValue, double.MinValue, int.MinValue and -32768 are
                                     // treated as undefined for their types and show the Undefined
                                     // text.
@@ -802,9 +802,9 @@ namespace PRIROLOR.BasicEnv.Application {
                                         string format;
                                         // The Viewer size always uses 0 decimals and Medium uses
                                         // 1. Only Small and Large follow NoOfDecimals.
-                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Viewer) {
+                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Normal) {
                                             format = "f0";
-                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Medium) {
+                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Large) {
                                             format = "f1";
                                         } else {
                                             format = "f" + NoOfDecimals.ToString();
@@ -855,9 +855,9 @@ namespace PRIROLOR.BasicEnv.Application {
                                         panel.UnitText = descrval + parameter.UnitOutput.UnitText;
                                         panel.ValueText = value.ToString(format);
                                     }
-                                } else if (parameter.UserObject != null && ((UserObject)parameter.UserObject).DisplayType == EDisplayType.AutoScale) {
+                                } else if (parameter.UserObject != null && ((UserObject)parameter.UserObject).DisplayType == EDisplayType.Count) {
                                     string format;
-                                    if (panel.PanelSize == CppValuePanel.PanelSizes.Viewer) {
+                                    if (panel.PanelSize == CppValuePanel.PanelSizes.Normal) {
                                         format = "f0";
                                     } else {
                                         format = "f1";
@@ -874,9 +874,9 @@ namespace PRIROLOR.BasicEnv.Application {
                                     if ((parameter.UserObject != null) && ((parameter.UserObject is UserObject)) && ((UserObject)parameter.UserObject).DigitsAfterDecimal != 1) { //Decimal numbers in "User.xml."
                                             value = (Double)Math.Round(double.Parse(parameter.Text(), numberFormatInfo), ((UserObject)parameter.UserObject).DigitsAfterDecimal);
                                         } else {
-                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Viewer) {
+                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Normal) {
                                             format = "f0";
-                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Medium) {
+                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Large) {
                                             format = "f1";
                                         } else {
                                             if (parameter.Name == "Proc_LRPM" || parameter.Name == "Proc_IRPM" || parameter.Name.Contains("TW_RPM")) {
@@ -943,7 +943,7 @@ namespace PRIROLOR.BasicEnv.Application {
                                         string uVal = "";
 
                                         if (value != 0) {
-                                            uVal = up.AppendUnit(value, up.precision, FormatType.Normal);
+                                            uVal = up.AppendUnit(value, up.precision, FormatType.Eng);
                                         }
                                         unitSuffix = parameter.UnitOutput.UnitText;
                                         if (panel.PanelSize == CppValuePanel.PanelSizes.Large) {
@@ -951,10 +951,10 @@ namespace PRIROLOR.BasicEnv.Application {
                                             // The Large/other split matches the NR/NC case: on
                                             // Large the prefix follows the value, otherwise it
                                             // precedes the unit.
-                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Normal).ToString() + uVal;
+                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Eng).ToString() + uVal;
                                         } else {
                                             panel.UnitText = uVal + unitSuffix;
-                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Normal).ToString();
+                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Eng).ToString();
                                         }
                                     } else if ((parameter.UserObject != null) && ((parameter.UserObject is UserObject)) && ((UserObject)parameter.UserObject).DigitsAfterDecimal != 1) {
                                         panel.ValueText = value.ToString(numberFormatInfo);
@@ -970,15 +970,15 @@ namespace PRIROLOR.BasicEnv.Application {
                                     // Once the current average count reaches the configured number
                                     // of spectra under StoreAverage, the count is shown with a
                                     // leading " >". For example, 100 of 100 shows " >100".
-                                    if ((int)parameter.Value >= model.SetupParameters["NumberOfAverageSpectra"].ValueInt32 && (AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.StoreAverage) {
+                                    if ((int)parameter.Value >= model.SetupParameters["NumberOfAverageSpectra"].ValueInt32 && (AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Linear) {
                                         panel.ValueText = " >" + parameter.Value.ToString();
                                     }
                                 } else {
                                     string format;
                                     if (parameter.Unit == ModelUnits.UnitPercent100) {
-                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Viewer) {
+                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Normal) {
                                             format = "f0";
-                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Medium) {
+                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Large) {
                                             format = "f1";
                                         } else {
                                             format = "f" + NoOfDecimals.ToString();
@@ -993,7 +993,7 @@ namespace PRIROLOR.BasicEnv.Application {
                                 // with the status evaluated from the matching status parameter.
                                 // Any other name keeps the Excellent status.
                                 if (panel.SmileyInUse) {
-                                    CppExternal.StatusCategory status = CppExternal.StatusCategory.Excellent;
+                                    CppExternal.StatusCategory status = CppExternal.StatusCategory.green;
                                     // Special case CEPR statusparameters are named different
                                     switch (parameters[0].Name) {
                                         case "T20Average":
@@ -1023,9 +1023,9 @@ namespace PRIROLOR.BasicEnv.Application {
                                     // Only dB100 values follow the panel-size and NoOfDecimals
                                     // rules. Other Int16 values are shown without decimals.
                                     if (parameter.Unit == ModelUnits.UnitdB100) {
-                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Viewer) {
+                                        if (panel.PanelSize == CppValuePanel.PanelSizes.Normal) {
                                             format = "f0";
-                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Medium) {
+                                        } else if (panel.PanelSize == CppValuePanel.PanelSizes.Large) {
                                             format = "f1";
                                         } else {
                                             format = "f" + NoOfDecimals.ToString();
@@ -1042,19 +1042,19 @@ namespace PRIROLOR.BasicEnv.Application {
                                         string uVal = "";
                                         
                                         if (value != 0) {
-                                            uVal = up.AppendUnit(value, up.precision, FormatType.Normal);
+                                            uVal = up.AppendUnit(value, up.precision, FormatType.Eng);
                                         }
                                         unitSuffix = parameter.UnitOutput.UnitText;
                                         if (panel.PanelSize == CppValuePanel.PanelSizes.Large) {
                                             panel.UnitText = unitSuffix;
-                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Normal).ToString() + uVal;
+                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Eng).ToString() + uVal;
                                         } else {
                                             panel.UnitText = uVal + unitSuffix;
-                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Normal).ToString();
+                                            panel.ValueText = up.ValueToPrefixUnitsValue(value, up.precision, FormatType.Eng).ToString();
                                         }
                                     }
                                 }
-                            } else if (parameter.DataType == ParameterDataType.VString) {
+                            } else if (parameter.DataType == ParameterDataType.String) {
                                 panel.ValueText = parameter.ValueString;
                             }
                         }
@@ -1081,7 +1081,7 @@ namespace PRIROLOR.BasicEnv.Application {
                         // is on the Current group. The main value is then redrawn with that
                         // setting.
                         if (parameter != null && model.SetupParameters["ResultSelector"] != null) {
-                            showFractionOfSecondInCursorTime = (OutputParameterGroupIndex)parameter.Value == OutputParameterGroupIndex.Current;
+                            showFractionOfSecondInCursorTime = (OutputParameterGroupIndex)parameter.Value == OutputParameterGroupIndex.Total;
                         }
                         UpdateValue(0);
                         break;
@@ -1091,7 +1091,7 @@ namespace PRIROLOR.BasicEnv.Application {
                         // not in the new list, a channel-suffixed name is tried instead.
                         if (parameter != null && !parameter.Undefined && parameter.Enabled) {
                             //Fix Alarm Balanced Tuner
-                            if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Both) {
+                            if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels) {
                                 availableParameters = availableParametersBABBBothCh;
                                 } else {
                                 availableParameters = availableParametersBABB;
@@ -1186,7 +1186,7 @@ namespace PRIROLOR.BasicEnv.Application {
             labelParam.IsActive = true;
             int parameterWidth = 0;
             // Only Small panels pass their label width to the parameter list. Larger sizes pass 0.
-            if (panel.PanelSize == CppValuePanel.PanelSizes.Small) {
+            if (panel.PanelSize == CppValuePanel.PanelSizes.Normal) {
                 parameterWidth = labelParam.Width;
             }
             ShowParameters(labelParam.GlobalLocation, parameterWidth, parameters[0]);
@@ -1263,14 +1263,14 @@ namespace PRIROLOR.BasicEnv.Application {
                 }
 
                 if (name != null) {
-                    ToleranceCheck toleranceCheckEnabled = ToleranceCheck.Enable;
-                    ToleranceValue toleranceValueResult = ToleranceValue.Long;
+                    ToleranceCheck toleranceCheckEnabled = ToleranceCheck.On;
+                    ToleranceValue toleranceValueResult = ToleranceValue.Sum;
                     // For FFT names with a band number, both setup parameters must exist under
                     // that number, or the casts here fail.
                     toleranceCheckEnabled = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + name].Value;
                     toleranceValueResult = (ToleranceValue)model.SetupParameters["ToleranceValue" + name].Value;
 
-                    if (toleranceCheckEnabled == ToleranceCheck.Disable || toleranceValueResult == ToleranceValue.Short) {
+                    if (toleranceCheckEnabled == ToleranceCheck.Off || toleranceValueResult == ToleranceValue.Peak) {
                         result = true;
                     }
                 }
@@ -1356,16 +1356,16 @@ namespace PRIROLOR.BasicEnv.Application {
                         // ExtraLarge to Medium and ExtraExtraLarge to Viewer.
                         switch (parameterSize) {
                             case "Normal":
-                                PanelSize = CppValuePanel.PanelSizes.Small;
+                                PanelSize = CppValuePanel.PanelSizes.Normal;
                                 break;
                             case "Large":
                                 PanelSize = CppValuePanel.PanelSizes.Large;
                                 break;
                             case "ExtraLarge":
-                                PanelSize = CppValuePanel.PanelSizes.Medium;
+                                PanelSize = CppValuePanel.PanelSizes.Large;
                                 break;
                             case "ExtraExtraLarge":
-                                PanelSize = CppValuePanel.PanelSizes.Viewer;
+                                PanelSize = CppValuePanel.PanelSizes.Normal;
                                 break;
                         }
                     }
@@ -1448,7 +1448,7 @@ namespace PRIROLOR.BasicEnv.Application {
                     ToleranceCheck toleranceCheckEnabled = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                     ToleranceValue toleranceValueResult = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
                     //Filter out band if check is disabled, or if value is short window
-                    if (toleranceCheckEnabled == ToleranceCheck.Disable || toleranceValueResult == ToleranceValue.Short) {
+                    if (toleranceCheckEnabled == ToleranceCheck.Off || toleranceValueResult == ToleranceValue.Peak) {
                         conditionalFilterParameterList.Add("TOTAL_RMS" + i, "TOTAL_RMS" + i);
                         conditionalFilterParameterList.Add("MAX_RMS" + i, "MAX_RMS" + i);
                         conditionalFilterParameterList.Add("TW_RPM" + i, "TW_RPM" + i);
@@ -1470,7 +1470,7 @@ namespace PRIROLOR.BasicEnv.Application {
                 for (short i = 1; i <= 10; i++) {
                     ToleranceCheck toleranceCheckEnabled = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                     ToleranceValue toleranceValueResult = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
-                    if (toleranceCheckEnabled == ToleranceCheck.Enable && toleranceValueResult == ToleranceValue.Long) {
+                    if (toleranceCheckEnabled == ToleranceCheck.On && toleranceValueResult == ToleranceValue.Sum) {
                         hasResults = true;
                         break;
                     }

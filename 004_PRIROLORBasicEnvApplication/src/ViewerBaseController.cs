@@ -44,16 +44,16 @@ namespace PRIROLOR.BasicEnv.Application
 			// An instrument type not listed here keeps the inherited LocalHelp value.
 			switch(model.InstrumentType)
 			{
-				case InstrumentTypes.BZ2270:
+				case InstrumentTypes.Type2270:
 					LocalHelp="Help2270.ViewerDataView";
 					break;
-				case InstrumentTypes.BZ2260:
+				case InstrumentTypes.Type2250:
 					LocalHelp="Help.ViewerDataView";
 					break;
-				case InstrumentTypes.BZ2238:
+				case InstrumentTypes.Type2250Light:
 					LocalHelp="HelpLight.ViewerDataView";
 					break;
-				case InstrumentTypes.BZ2239:
+				case InstrumentTypes.Type2250MatronLight:
 					LocalHelp="HelpMatronLight.ViewerDataView";
 					break;
 			}
@@ -233,7 +233,7 @@ namespace PRIROLOR.BasicEnv.Application
 				case PersistentDataObjectType.PersistentData:
 					switch((PersistentDataEventType)eventType)
 					{
-						case PersistentDataEventType.ProjectGroupNameChanged:	//The name of the Device is changed
+						case PersistentDataEventType.DevicesChanged:	//The name of the Device is changed
 							// This cast requires pageController to be a ViewerPageController.
 							// OnEnter relies on the same cast.
 							device=((IPersistentDataNode)((ViewerPageController)pageController).project).Device;
@@ -257,7 +257,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			LocalName="GUI.Viewer.Data";
 
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Big, false));
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.ExtraLarge, false));
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
@@ -430,16 +430,16 @@ namespace PRIROLOR.BasicEnv.Application
 
 			switch(model.InstrumentType)
 			{
-				case InstrumentTypes.BZ2270:
+				case InstrumentTypes.Type2270:
 					LocalHelp="Help2270.CalibrationView";
 					break;
-				case InstrumentTypes.BZ2260:
+				case InstrumentTypes.Type2250:
 					LocalHelp="Help.CalibrationView";
 					break;
-				case InstrumentTypes.BZ2238:
+				case InstrumentTypes.Type2250Light:
 					LocalHelp="HelpLight.CalibrationView";
 					break;
-				case InstrumentTypes.BZ2239:
+				case InstrumentTypes.Type2250MatronLight:
 					LocalHelp="HelpMatronLight.CalibrationView";
 					break;
 			}
@@ -450,10 +450,10 @@ namespace PRIROLOR.BasicEnv.Application
 			switch (singleChannel)
 			{
 				case ChannelUsed.Channel1:
-					channelString = Model.ChannelName(TChannels.CH1);
+					channelString = Model.ChannelName(TChannels.Ch1);
 					break;
 				case ChannelUsed.Channel2:
-					channelString+= Model.ChannelName(TChannels.CH2);
+					channelString+= Model.ChannelName(TChannels.Ch2);
 					break;
 				default:
 					break;
@@ -509,16 +509,16 @@ namespace PRIROLOR.BasicEnv.Application
 
 			switch(model.InstrumentType)
 			{
-				case InstrumentTypes.BZ2270:
+				case InstrumentTypes.Type2270:
 					LocalHelp="Help2270.CalibrationView";
 					break;
-				case InstrumentTypes.BZ2260:
+				case InstrumentTypes.Type2250:
 					LocalHelp="Help.CalibrationView";
 					break;
-				case InstrumentTypes.BZ2238:
+				case InstrumentTypes.Type2250Light:
 					LocalHelp="HelpLight.CalibrationView";
 					break;
-				case InstrumentTypes.BZ2239:
+				case InstrumentTypes.Type2250MatronLight:
 					LocalHelp="HelpMatronLight.CalibrationView";
 					break;
 			}
@@ -539,22 +539,22 @@ namespace PRIROLOR.BasicEnv.Application
             // listed falls back to V/Pa, which is then shown as mV/Pa.
             switch ((SensitivityUnitEnum)parSensitivityUnit.Value)
             {
-                case SensitivityUnitEnum.VoltsPerPa:
+                case SensitivityUnitEnum.V_Pa:
                     unit = ModelUnits.UnitVPerPa;
                     unitOutput = ModelUnits.UnitmVPerPa;
                     break;
-                case SensitivityUnitEnum.VoltsPerMeterPerSecondSquared:
+                case SensitivityUnitEnum.V_ms2:
                     unit = ModelUnits.UnitVPermPers2;
                     // check what physical unit is set
                     IParameter par= model.SystemParameters["PhysicalUnit"];
                     // For acceleration, the PhysicalUnit system setting decides whether the
                     // display unit is mV/(m/s²) or the per-g unit.
-                    if ((PhysicalUnit)par.Value==PhysicalUnit.MilliVoltsPerMeterPerSecondSquared)
+                    if ((PhysicalUnit)par.Value==PhysicalUnit.SI)
                         unitOutput = ModelUnits.UnitmVPermPers2;
                     else // MilliVoltsPerG
                         unitOutput = ModelUnits.UnitmVPerg;
                     break;
-				case SensitivityUnitEnum.VoltsPerVolts:
+				case SensitivityUnitEnum.V_V:
 					unit = ModelUnits.UnitVPerV;
 					unitOutput = ModelUnits.UnitVPerV;
 					break;
@@ -706,7 +706,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// The logging overview is added first, so it comes before the value panels in the
 			// controllers list and is connected first.
 			controllers.Add(new LoggingOverviewController(model,theViewPanel,form));
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Big, false));
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.ExtraLarge, false));
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits

@@ -6,23 +6,13 @@ namespace PRIROLOR.BasicEnv.Application
 	using System.Globalization;
 
 	using Application;
-	using PRIROLOR.BasicEnv.Hardware.BuildingAcoustics;
 	using PRIROLOR.BasicEnv.Presentation;
-	using PRIROLOR.CppWrapper;
 	using PRIROLOR.Platform.Data;
 	using EventHandler = System.EventHandler;
 	using PRIROLOR.Platform.Utility;
 	using PRIROLOR;
-	using EParameterGroup = Globals.EParameterGroup;
-	using ChannelUsed = System.Int32;
-	using IObject = Platform.Utility.IObject;
 	using IParameter = Platform.Utility.IParameter;
-	using MessageBoxClass = BasicEnv.MessageBoxClass;
-	using PersistentDataState = Platform.Data.IPersistentDataState;
-	using PopUpAnswer = BasicEnv.PopUpAnswer;
-	using ToleranceResult = PRIROLOR.BasicEnv.Hardware.ToleranceStatus;
 	using TransducerFamily = PRIROLOR.BasicEnv.Hardware.FamilyEnum;
-	using Platform.Environment;
 
 	public class ViewerPageController : PageController
 	{
@@ -99,7 +89,7 @@ namespace PRIROLOR.BasicEnv.Application
 		// This model is a Sound Intensity !
 		private bool projectIsSI = false;
 
-		private OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.Current;
+		private OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.Total;
 		private string BAStandardOrg = "";
 		private string BATaskOrg = "";
 
@@ -112,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application
 		// Constructor
 		//**********************************************************
 
-		public ViewerPageController(IModel model, DynamicForm parent, Platform.Utility.BKXmlTextReader xmlReader) : base(model, parent)
+		public ViewerPageController(IModel model, DynamicForm parent, BKXmlTextReader xmlReader) : base(model, parent)
 		{
 			measurementModel = model;
 
@@ -156,31 +146,31 @@ namespace PRIROLOR.BasicEnv.Application
 			switch (type)
 			{
 				case Views.SIDataViewer:
-					viewerController = new ViewerSIDataController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.SIDataViewer.ToString());
+					viewerController = new ViewerSIDataController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.SIDataViewer.ToString());
 					break;
 				case Views.BACalcViewer:
-					viewerController = new ViewerBACalcController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.BACalcViewer.ToString());
+					viewerController = new ViewerBACalcController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.BACalcViewer.ToString());
 					break;
 				case Views.CalibrationViewer:
-					viewerController = new ViewerCalibrationController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.CalibrationViewer.ToString());
+					viewerController = new ViewerCalibrationController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.CalibrationViewer.ToString());
 					break;
 				case Views.SICalibrationViewer:
-					viewerController = new ViewerSICalibrationController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.SICalibrationViewer.ToString());
+					viewerController = new ViewerSICalibrationController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.SICalibrationViewer.ToString());
 					break;
 				case Views.CPBDataViewer:
-					viewerController = new ViewerCPBDataController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.CPBDataViewer.ToString());
+					viewerController = new ViewerCPBDataController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.CPBDataViewer.ToString());
 					break;
 				case Views.DataViewer:
-					viewerController = new ViewerDataController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.DataViewer.ToString());
+					viewerController = new ViewerDataController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.DataViewer.ToString());
 					break;
 				case Views.FFTViewer:
-					viewerController = new ViewerFFTController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.FFTViewer.ToString());
+					viewerController = new ViewerFFTController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.FFTViewer.ToString());
 					break;
 				case Views.LogDataViewer:
-					viewerController = new ViewerLogDataController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.LogDataViewer.ToString());
+					viewerController = new ViewerLogDataController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.LogDataViewer.ToString());
 					break;
 				case Views.RTDataViewer:
-					viewerController = new ViewerRTDataController(measurementModel, currentModel, parent, this, viewerStatusPanel, Views.RTDataViewer.ToString());
+					viewerController = new ViewerRTDataController(measurementModel, currentModel, (DynamicForm)parent, this, viewerStatusPanel, Views.RTDataViewer.ToString());
 					break;
 			}
 			
@@ -299,16 +289,16 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 				// The type filter applies only when the current model's instrument type is known.
 				// With an unknown model type every valid project is accepted.
-				if (this.model.InstrumentType != InstrumentTypes.Unknown)
+				if (this.model.InstrumentType != InstrumentTypes.TypeUnknown)
 				{
 					string thisInstrumentType = vProject.InstrumentType == null ? "Unknown" : vProject.InstrumentType.ToString();
-					if (thisInstrumentType == InstrumentTypes.Unknown.ToString())
+					if (thisInstrumentType == InstrumentTypes.TypeUnknown.ToString())
 					{
 						wrongInstrumentType++;
 						// Only the first two rejected projects raise a message box, so a long run
 						// of wrong-type projects does not flood the user with popups.
 						if (wrongInstrumentType < 3)
-							this.ShowMessageBox(vProject.Name.ToString() + ": " + this.model.Localization.GetString("GUI.Warning.LoadTemplateWrongInstrumentType") + ": " + thisInstrumentType, PopUpButtons.OK, PopUpSeverity.High, null);
+							this.ShowMessageBox(vProject.Name.ToString() + ": " + this.model.Localization.GetString("GUI.Warning.LoadTemplateWrongInstrumentType") + ": " + thisInstrumentType, PopUpButtons.Ok, PopUpSeverity.Warning, null);
 						// Nulling vProject keeps the while loop going, so a project of unknown
 						// instrument type is never shown while the current model has a known type.
 						vProject = null;
@@ -331,7 +321,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// In multi-page mode the next project is locked first. The old lock is released
 				// only after the new one succeeds, so a project that is in use leaves the current
 				// project shown and still locked.
-				IPersistentDataLock testlock = project.Lock(PersistentDataLockType.ForLoading);
+				IPersistentDataLock testlock = project.Lock(PersistentDataLockType.Shared);
 				if (testlock != null)
 				{
 					lockObject.Unlock();
@@ -340,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 				else
 				{	// Show a warning!
-					this.ShowMessageBox(string.Format(CultureInfo.InvariantCulture, this.measurementModel.Localization.GetString("GUI.General.ErrorInUse"), project.Name), PopUpButtons.OK, PopUpSeverity.Medium, null);
+					this.ShowMessageBox(string.Format(CultureInfo.InvariantCulture, this.measurementModel.Localization.GetString("GUI.General.ErrorInUse"), project.Name), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 				}
 			}
 		}
@@ -392,14 +382,14 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					vProject = this.theProjects[indexProject];
 				}
-				if (this.model.InstrumentType != InstrumentTypes.Unknown)
+				if (this.model.InstrumentType != InstrumentTypes.TypeUnknown)
 				{
 					string thisInstrumentType = vProject.InstrumentType == null ? "Unknown" : vProject.InstrumentType.ToString();
-					if (thisInstrumentType == InstrumentTypes.Unknown.ToString())
+					if (thisInstrumentType == InstrumentTypes.TypeUnknown.ToString())
 					{
 						wrongInstrumentType++;
 						if (wrongInstrumentType < 3)
-							this.ShowMessageBox(vProject.Name.ToString() + ": " + this.model.Localization.GetString("GUI.Warning.LoadTemplateWrongInstrumentType") + ": " + thisInstrumentType, PopUpButtons.OK, PopUpSeverity.High, null);
+							this.ShowMessageBox(vProject.Name.ToString() + ": " + this.model.Localization.GetString("GUI.Warning.LoadTemplateWrongInstrumentType") + ": " + thisInstrumentType, PopUpButtons.Ok, PopUpSeverity.Warning, null);
 						vProject = null;
 					}
 				}
@@ -415,7 +405,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				// The lock on the new project must succeed before the old lock is released, as in
 				// nextButton_Click.
-				IPersistentDataLock testlock = project.Lock(PersistentDataLockType.ForLoading);
+				IPersistentDataLock testlock = project.Lock(PersistentDataLockType.Shared);
 				if (testlock != null)
 				{
 					lockObject.Unlock();
@@ -424,7 +414,7 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 				else
 				{	// Show a warning!
-					this.ShowMessageBox(string.Format(CultureInfo.InvariantCulture, this.measurementModel.Localization.GetString("GUI.General.ErrorInUse"), project.Name), PopUpButtons.OK, PopUpSeverity.Medium, null);
+					this.ShowMessageBox(string.Format(CultureInfo.InvariantCulture, this.measurementModel.Localization.GetString("GUI.General.ErrorInUse"), project.Name), PopUpButtons.Ok, PopUpSeverity.Warning, null);
 				}
 			}
 		}
@@ -457,7 +447,7 @@ namespace PRIROLOR.BasicEnv.Application
 							this.viewerStatusPanel.SampleLabel.Text = params_.Text();
 						// In Logging mode the step buttons and time cursor only make sense for a
 						// selected result set. For the Current result they are hidden or disabled.
-						if ((OutputParameterGroupIndex)params_.Value == OutputParameterGroupIndex.Current)
+						if ((OutputParameterGroupIndex)params_.Value == OutputParameterGroupIndex.Total)
 						{
 							this.viewerStatusPanel.NextLoggingButton.Visible = false;
 							this.viewerStatusPanel.PreviousLoggingButton.Visible = false;
@@ -595,7 +585,7 @@ namespace PRIROLOR.BasicEnv.Application
 					if (viewerStatusPanel.Type == "Logging")
 					{
 						// Seconds are shown only for the Set_Elapsed result selection.
-						bool includesSeconds = ((OutputParameterGroupIndex)(parameters[0].Value) == OutputParameterGroupIndex.Set_Elapsed);
+						bool includesSeconds = ((OutputParameterGroupIndex)(parameters[0].Value) == OutputParameterGroupIndex.Logged);
 						if (params_.Undefined)
 							this.viewerStatusPanel.TimeCursorLabel.Text = model.Localization.GetString("GUI.Undefined");
 						else
@@ -672,7 +662,7 @@ namespace PRIROLOR.BasicEnv.Application
 							if (params_.Undefined)
 							{
 								relStatus = 0;
-								viewerStatusPanel.RelationSmiley.SetSmiley(CppExternal.StatusCategory.smImpossible, false);
+								viewerStatusPanel.RelationSmiley.SetSmiley(CppExternal.StatusCategory.red, false);
 							}
 							else
 							{
@@ -701,7 +691,7 @@ namespace PRIROLOR.BasicEnv.Application
 								// An undefined status clears projStatus, so the detail panel that
 								// ProjectSmiley_Click opens shows no flags.
 								projStatus = 0;
-								viewerStatusPanel.ProjectSmiley.SetSmiley(CppExternal.StatusCategory.smImpossible, false);
+								viewerStatusPanel.ProjectSmiley.SetSmiley(CppExternal.StatusCategory.red, false);
 							}
 							else
 							{
@@ -732,7 +722,7 @@ namespace PRIROLOR.BasicEnv.Application
 							if (params_.Undefined)
 							{
 								projStatus = 0;
-								viewerStatusPanel.ProjectSmiley.SetSmiley(CppExternal.StatusCategory.smImpossible, false);
+								viewerStatusPanel.ProjectSmiley.SetSmiley(CppExternal.StatusCategory.red, false);
 							}
 							else
 							{
@@ -914,20 +904,20 @@ namespace PRIROLOR.BasicEnv.Application
 						 bool added = false;
 						 // Log date and time entries, PG_None, and the combined Project|Logging2
 						 // group never form a selectable group.
-						 bool inGroup = ( group != EParameterGroup.PG_LOGDATE ) && ( group != EParameterGroup.PG_LOGTIME )
-							 && ( group != EParameterGroup.PG_None ) && ( group != (EParameterGroup.PG_Project | EParameterGroup.PG_Logging2));
+						 bool inGroup = ( group != EParameterGroup.HouseKeeping ) && ( group != EParameterGroup.HouseKeepingProfile )
+							 && ( group != EParameterGroup.None ) && ( group != (EParameterGroup.HouseKeepingResult | EParameterGroup.HouseKeepingResult));
 						 // Only groups whose masked kind matches the project appear: Logging
 						 // groups for logging projects and Basic groups otherwise.
 						 bool groupLogging = projectIsLogging ?
-							 (((int)group & (int)EParameterGroup.PM_Mask) == ((int)EParameterGroup.PG_Logging)) :
-							 (((int)group & (int)EParameterGroup.PM_Mask) == ((int)EParameterGroup.PG_Basic));
+							 (((int)group & (int)EParameterGroup.Mask) == ((int)EParameterGroup.ProfileMask)) :
+							 (((int)group & (int)EParameterGroup.Mask) == ((int)EParameterGroup.TotalMask));
 						 
 						 if (inGroup)
 						 {
 							 if (groupLogging) // Logging
 							 {
 								 EDisplayType type = ((UserObject) param.UserObject).DisplayType;
-								 if (type == EDisplayType.Level || type == EDisplayType.Normal || type == EDisplayType.StatusString)
+								 if (type == EDisplayType.BroadBandSlow || type == EDisplayType.BroadBandFast || type == EDisplayType.Weather)
 								 {
 									 for (int j = this.parameterGroups.Count, k = 0; k < j; k++)
 									 {
@@ -1003,7 +993,7 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						// Only constant-bandwidth spectra go into the FFT graph list. Proc_TW
 						// spectra are left out.
-						if (parameter.Descriptors.Count != 0 && (parameter.Descriptors[(int)IDLCPP.Descriptors.CONSTANTBANDWIDTH] != null) && 
+						if (parameter.Descriptors.Count != 0 && (parameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType] != null) && 
 							(!parameter.Name.Contains("Proc_TW")))
 						{
 							FFTcollection.Add(parameter);
@@ -1068,14 +1058,14 @@ namespace PRIROLOR.BasicEnv.Application
 					if ((param.UserObject != null) && (param.UserObject is UserObject))
 					{
 						EDisplayType type = ((UserObject)param.UserObject).DisplayType;
-						if (type == EDisplayType.Spectrum)
+						if (type == EDisplayType.CPBSlow)
 						{
 							EParameterGroup group = ((UserObject)param.UserObject).ParameterGroup;
 							// The spectrum list uses the same Logging/Basic mask filter as the
 							// value groups.
 							bool groupLogging = projectIsLogging ?
-								(((int)group & (int)EParameterGroup.PM_Mask) == ((int)EParameterGroup.PG_Logging)) :
-								(((int)group & (int)EParameterGroup.PM_Mask) == ((int)EParameterGroup.PG_Basic));
+								(((int)group & (int)EParameterGroup.Mask) == ((int)EParameterGroup.ProfileMask)) :
+								(((int)group & (int)EParameterGroup.Mask) == ((int)EParameterGroup.TotalMask));
 							if (groupLogging)
 							{
 								CPBcollection.Add(param);
@@ -1671,14 +1661,14 @@ namespace PRIROLOR.BasicEnv.Application
 			tempString = "";
 			switch (myChannelUsed)
 			{
-				case 0:
-					tempString = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Main);
+				case ChannelUsed.Channel1:
+					tempString = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
 					break;
-				case 1:
-					tempString = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Aux);
+				case ChannelUsed.Channel2:
+					tempString = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2);
 					break;
-				case 3:
-					tempString = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Main);
+				case ChannelUsed.BothChannels:
+					tempString = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
 					break;
 			}
 
@@ -1863,8 +1853,8 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				viewController = CreateView(Views.SICalibrationViewer);
 				String chanName1, chanName2;
-				chanName1 = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Main);
-				chanName2 = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Aux);
+				chanName1 = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
+				chanName2 = Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2);
 				//Transducer setup panel
 				controller = (Controller) viewController.Controllers[0];
 				vlPanelParameter = this.currentModel.OutputParameters["SegmentTransducer1PressureCalibrationTime"];
@@ -1943,24 +1933,24 @@ namespace PRIROLOR.BasicEnv.Application
 					LocalConnect();
 
 					ToleranceResult result = GetParameter("Tolerance_Persistent_Exceedence") == null? 
-						ToleranceResult.StdError : (ToleranceResult) GetParameter("Tolerance_Persistent_Exceedence").Value;
+						ToleranceResult.BelowLimit : (ToleranceResult) GetParameter("Tolerance_Persistent_Exceedence").Value;
 					// Maps tolerance results to panel codes 0 to 4. A missing parameter counts as
 					// StdError, which is code 4.
 					switch (result)
 					{
-						case ToleranceResult.Pass:
+						case ToleranceResult.Passed:
 							viewerStatusPanel.PersistentLimitExceedence = (short)0;
 							break;
-						case ToleranceResult.Warn:
+						case ToleranceResult.AboveLimit:
 							viewerStatusPanel.PersistentLimitExceedence = (short)1;
 							break;
-						case ToleranceResult.Fail:
+						case ToleranceResult.BeyondLimits:
 							viewerStatusPanel.PersistentLimitExceedence = (short)2;
 							break;
-						case ToleranceResult.NotTested:
+						case ToleranceResult.None:
 							viewerStatusPanel.PersistentLimitExceedence = (short)3;
 							break;
-						case ToleranceResult.StdError:
+						case ToleranceResult.BelowLimit:
 							viewerStatusPanel.PersistentLimitExceedence = (short)4;
 							break;
 					}
@@ -2001,7 +1991,7 @@ namespace PRIROLOR.BasicEnv.Application
 			if (this.projectIsLogging)
 			{
 				// used the first time the logging results are shown (before the ViewerLogDataController is initialised)
-                if (this.currentModel.TemplateModel.TemplateTypeName == "EnhancedLoggingCPB" || this.resultSelector != OutputParameterGroupIndex.Set_Frequency)
+                if (this.currentModel.TemplateModel.TemplateTypeName == "EnhancedLoggingCPB" || this.resultSelector != OutputParameterGroupIndex.Fast)
                 {
                     form.Dispatcher.PutParameter(GetParameter("ResultSelector"), this.resultSelector);
                 }
@@ -2175,7 +2165,7 @@ namespace PRIROLOR.BasicEnv.Application
 				currentView = 0;
 				if (!this.singlePageMode)	// When returning to context control shall be titlepanel.returnbutton
 					this.setReturnButtonActive = true;
-				this.resultSelector = OutputParameterGroupIndex.Current;
+				this.resultSelector = OutputParameterGroupIndex.Total;
 				form.ViewTabPanel.Selected += new CppViewTabPanel.OnSelected(this.ViewTabPanel_Selected);
 			}
 
@@ -2442,7 +2432,7 @@ namespace PRIROLOR.BasicEnv.Application
 		// Page xml parser method overrides and handler methods
 		//**********************************************************
 
-		protected override void ParseElement(Platform.Utility.BKXmlTextReader xmlReader)
+		protected override void ParseElement(BKXmlTextReader xmlReader)
 		{
 			string element = xmlReader.Name;
 
@@ -2729,9 +2719,9 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				switch (this.dropdownReason)
 				{
-					case (int) BAConstants.DropdownType.Location:
+					case DropdownReasons.sourceReceiverNode:
 						break; // Nothing to do is auto gen.
-					case (int) BAConstants.DropdownType.Transmission:
+					case DropdownReasons.relationSelector:
 						break; // Nothing to do is auto gen.
 					// Reason 0 returns early without closing when no dropdown entry is active.
 					case (int) 0:

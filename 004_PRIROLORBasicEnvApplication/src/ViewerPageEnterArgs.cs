@@ -1,6 +1,4 @@
 using PRIROLOR.BasicEnv.Application;
-using PRIROLOR.Env.DataModel;
-using PRIROLOR.Common;
 
 namespace PRIROLOR.BasicEnv.Application
 {

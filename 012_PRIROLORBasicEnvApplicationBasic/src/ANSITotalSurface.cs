@@ -94,8 +94,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         DoubleWhat doubleDirection = surface.DoubleRowsOrCols;
                         // A 5x8 half gives 10x8 with ROWS and 5x16 with COLUMNS. A product above
                         // 32767 would wrap in the short cast.
-                        short rows = (short)((doubleDirection == DoubleWhat.ROWS) ? surface.Rows * 2 : surface.Rows);
-                        short columns = (short)((doubleDirection == DoubleWhat.COLUMNS) ? surface.Columns * 2 : surface.Columns);
+                        short rows = (short)((doubleDirection == DoubleWhat.Rows) ? surface.Rows * 2 : surface.Rows);
+                        short columns = (short)((doubleDirection == DoubleWhat.Columns) ? surface.Columns * 2 : surface.Columns);
                         surfaceSecond = new ANSISurfaceManager(rows, columns, model, ANSIType.fullN);
                         surfaceSecond.SurfaceNumber = fullNumber;
                         surfaceSecond.StepPattern = (SegmentOrder)model.SetupParameters["SegmentOrder"].Value;
@@ -193,7 +193,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 currSurf = 1;   //First surface is fetched
 
                 int noSurfaces = NumberOfSurfaces;
-                ModelType mType = Type;                 //To ensure correct set SetupPArameters
+                TotalSurfaceType mType = Type;                 //To ensure correct set SetupPArameters
                 int selSurface = SelectedSurface;                //To ensure correct set SetupPArameters
 
                 // NumberOfSurfaces is expected to be even, because each pass fills the two slots i
@@ -265,8 +265,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // number.
             int newSurf = original.SurfaceNumber + 1;
             DoubleWhat doubleDirection = original.DoubleRowsOrCols;
-            short rows = (short)((doubleDirection == DoubleWhat.ROWS) ? original.Rows * 2 : original.Rows);
-            short columns = (short)((doubleDirection == DoubleWhat.COLUMNS) ? original.Columns * 2 : original.Columns);
+            short rows = (short)((doubleDirection == DoubleWhat.Rows) ? original.Rows * 2 : original.Rows);
+            short columns = (short)((doubleDirection == DoubleWhat.Columns) ? original.Columns * 2 : original.Columns);
             IANSISurfaceManager newsSurface = new ANSISurfaceManager(rows, columns, model, ANSIType.fullN);
             // CopySurface sets CurrentSegment only for halfN, so the full surface's cursor is set
             // here.
@@ -289,8 +289,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             CopySurface(ref newSurface, newSurf - 1, original);
 
             DoubleWhat doubleDirection = newSurface.DoubleRowsOrCols;
-            short rows = (short)((doubleDirection == DoubleWhat.ROWS) ? newSurface.Rows * 2 : newSurface.Rows);
-            short columns = (short)((doubleDirection == DoubleWhat.COLUMNS) ? newSurface.Columns * 2 : newSurface.Columns);
+            short rows = (short)((doubleDirection == DoubleWhat.Rows) ? newSurface.Rows * 2 : newSurface.Rows);
+            short columns = (short)((doubleDirection == DoubleWhat.Columns) ? newSurface.Columns * 2 : newSurface.Columns);
             IANSISurfaceManager newNSurface = new ANSISurfaceManager(rows, columns, model, ANSIType.fullN);
             // The full surface is copied from the new half rather than the original, so its name
             // uses the half's BaseName and its excludes are doubled from the half.
@@ -334,8 +334,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The full grid is reshaped, so its cursor goes back to (0, 0).
             full.CurrentSegment = new GridCoordinates(0, 0);
 
-            int newRows = ((nDouble == DoubleWhat.ROWS) ? half.Rows * 2 : half.Rows);
-            int newColumns = ((nDouble == DoubleWhat.COLUMNS) ? half.Columns * 2 : half.Columns);
+            int newRows = ((nDouble == DoubleWhat.Rows) ? half.Rows * 2 : half.Rows);
+            int newColumns = ((nDouble == DoubleWhat.Columns) ? half.Columns * 2 : half.Columns);
             full.NewRowsAndColumns(newRows, newColumns);
             // This runs after the resize, so the excluded segments are written into the new
             // dimensions.
@@ -478,7 +478,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int originalRows = original.Rows;
 
             // Any value other than COLUMNS doubles the rows.
-            bool isColumns = destination.DoubleRowsOrCols == DoubleWhat.COLUMNS;
+            bool isColumns = destination.DoubleRowsOrCols == DoubleWhat.Columns;
             int columnAdd = (isColumns) ? 2 : 1;
             int rowAdd = (!isColumns) ? 2 : 1;
             

@@ -723,7 +723,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             this.channel = channel;
             this.measurementMachine = measurementMachine;
-            frequencyWeighting = FreqWeight.Off;
+            frequencyWeighting = FreqWeight.NoFreqWeight;
             timeWeighting = TimeWeight.Fast;
             WeightingIndex();
             outputs = new CicDataInOut();

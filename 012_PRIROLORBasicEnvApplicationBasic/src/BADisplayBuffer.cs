@@ -76,64 +76,64 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		public static ArrayList CreateMeasurementOutputs(BasicEnvTemplateModel templateModelType, IParameterCollection outputParameters, bool measurementsSupported)
 		{
 			ArrayList al = new ArrayList();
-			al.Add(new MeasurementOutput(outputParameters, "Leq", "Leq",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.Leq,0,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,"Leq",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "LeqStatus", "LeqStatus",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.Leq,1,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,null,null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "ReverberationDecay", "ReverberationDecay-Result",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.RTDecay,0,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,null,null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "T20", "T20-Result",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.RTDecay,1,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,"T20",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "T30", "T30-Result",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.RTDecay,2,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,"T30",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "T20Status", "T20Status-Result",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.RTDecay,3,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,null,null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "T30Status", "T30Status-Result",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.RTDecay,4,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,null,null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "T20Regression", "T20Regression-Result",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.RTDecay,5,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,null,null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "T30Regression", "T30Regression-Result",MeasurementOutput.UndefinedGroupIndex,(int)MeasurementInputSelector.RTDecay,6,1,AnalysisType.Rms, DetectorType.None, EParameterType.None, EParameterGroup.GeneralGroup,EDisplayType.Level,null,null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "LACF",null,MeasurementOutput.UndefinedGroupIndex,
+			al.Add(new MeasurementOutput(outputParameters, "Leq", "Leq",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.Leq,0,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,"Leq",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "LeqStatus", "LeqStatus",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.Leq,1,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,null,null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "ReverberationDecay", "ReverberationDecay-Result",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.RTDecay,0,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,null,null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "T20", "T20-Result",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.RTDecay,1,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,"T20",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "T30", "T30-Result",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.RTDecay,2,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,"T30",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "T20Status", "T20Status-Result",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.RTDecay,3,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,null,null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "T30Status", "T30Status-Result",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.RTDecay,4,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,null,null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "T20Regression", "T20Regression-Result",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.RTDecay,5,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,null,null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "T30Regression", "T30Regression-Result",OutputParameterGroupIndex.None,(int)MeasurementInputSelector.RTDecay,6,1,AnalysisType.BuildingAcoustics, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.CPBSlow,null,null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "LACF",null,OutputParameterGroupIndex.None,
 										 (int)MeasurementInputSelector.Linst,
 										 0,
 										 0,
-					AnalysisType.Inst, DetectorType.Exponential, EParameterType.Inst,EParameterGroup.StatisticGroup,EDisplayType.ChannelInfo,"LACF",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "LCZF",null,MeasurementOutput.UndefinedGroupIndex,
+					AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst,EParameterGroup.Lp,EDisplayType.BroadBandSlow,"LACF",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "LCZF",null,OutputParameterGroupIndex.None,
 										 (int)MeasurementInputSelector.Linst,
 										 3,
 										 0,
-					AnalysisType.Inst, DetectorType.Exponential, EParameterType.Inst,EParameterGroup.StatisticGroup,EDisplayType.ChannelInfo,"LCZF",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
+					AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst,EParameterGroup.Lp,EDisplayType.BroadBandSlow,"LCZF",null,null,1,measurementsSupported,TChannels.Ch1));
 			//Should not be reset when the device is reset, so not putting them in the Group...
-			al.Add(new MeasurementOutput(outputParameters, "CalibrationSensitivity",null,MeasurementOutput.UndefinedGroupIndex,
+			al.Add(new MeasurementOutput(outputParameters, "CalibrationSensitivity",null,OutputParameterGroupIndex.None,
 						(int)MeasurementInputSelector.Info,
 						0,
 						0,
-						AnalysisType.None, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.ChannelInfo,"CalibrationSensitivity",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.None));
-			al.Add(new MeasurementOutput(outputParameters, "TransducerSerialNo",null,MeasurementOutput.UndefinedGroupIndex,
+						AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.BroadBandSlow,"CalibrationSensitivity",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "TransducerSerialNo",null,OutputParameterGroupIndex.None,
 						(int)MeasurementInputSelector.Info,
 						1,
 						0,
-						AnalysisType.None, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.ChannelInfo,"TransducerSerialNo",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.None));
-			al.Add(new MeasurementOutput(outputParameters, "CalibrationTime",null,MeasurementOutput.UndefinedGroupIndex,
+						AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.BroadBandSlow,"TransducerSerialNo",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "CalibrationTime",null,OutputParameterGroupIndex.None,
 						(int)MeasurementInputSelector.Info,
 						2,
 						0,
-						AnalysisType.None, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.ChannelInfo,"CalibrationTime",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.None));
-			al.Add(new MeasurementOutput(outputParameters, "TransducerPreampSerialNo",null,MeasurementOutput.UndefinedGroupIndex,
+						AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.BroadBandSlow,"CalibrationTime",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "TransducerPreampSerialNo",null,OutputParameterGroupIndex.None,
 						(int)MeasurementInputSelector.Info,
 						3,
 						0,
-						AnalysisType.None, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.ChannelInfo,"TransducerPreampSerialNo",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.None));
+						AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None,EDisplayType.BroadBandSlow,"TransducerPreampSerialNo",null,null,1,measurementsSupported,TChannels.Ch1));
 
 
 			// Signal 0 is mapped to latitude and Signal 1 to longitude in Compute.
-			al.Add(new MeasurementOutput(outputParameters, "GPSLatitudeInst",null,MeasurementOutput.UndefinedGroupIndex,
+			al.Add(new MeasurementOutput(outputParameters, "GPSLatitudeInst",null,OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.EnvInst,
 				0,
 				0,
-				AnalysisType.Inst, DetectorType.None, EParameterType.None, EParameterGroup.EnvInstGroup,EDisplayType.GPSPosition,"GPSLatitudeInst",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
-			al.Add(new MeasurementOutput(outputParameters, "GPSLongitudeInst",null,MeasurementOutput.UndefinedGroupIndex,
+				AnalysisType.BroadBand, DetectorType.None, EParameterType.None, EParameterGroup.EnvInst,EDisplayType.Weather,"GPSLatitudeInst",null,null,1,measurementsSupported,TChannels.Ch1));
+			al.Add(new MeasurementOutput(outputParameters, "GPSLongitudeInst",null,OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.EnvInst,
 				1,
 				0,
-				AnalysisType.Inst, DetectorType.None, EParameterType.None, EParameterGroup.EnvInstGroup,EDisplayType.GPSPosition,"GPSLongitudeInst",null,null,MeasurementOutput.UseContactToTemplateWithFirstChannelAsRef,measurementsSupported,TChannels.ChA));
+				AnalysisType.BroadBand, DetectorType.None, EParameterType.None, EParameterGroup.EnvInst,EDisplayType.Weather,"GPSLongitudeInst",null,null,1,measurementsSupported,TChannels.Ch1));
 
 			return al;
 		}
 
-		BACalculation.SuppFunc			function = BACalculation.SuppFunc.reverberation;
+		BACalculation.SuppFunc			function = BACalculation.SuppFunc.T2;
 
 		public BADisplayBuffer(IMeasurementMachine measurementMachine, ITemplateModelSupport model, FrontendBase frontend, IParameterCollection outputParameters): base(measurementMachine, model,"BARTDisplayBuffer")
 		{
@@ -155,7 +155,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			calibrationStateParameter = model.SystemParameters["CalibrationState"];
 			// Calibration starts as IN_PROGRESS and defined, until Compute copies in the first
 			// input value.
-			calibrationStateParameter.SetValue(CalibrationState.IN_PROGRESS);
+			calibrationStateParameter.SetValue(CalibrationState.Stopped);
 			calibrationStateParameter.Undefined = false;
 			criticalSectionElapsedTime = new CriticalSection();
 			IParameterArray arr = model.OutputParameters["UpdateFinished-Group"] as IParameterArray;
@@ -170,22 +170,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			criticalSectionupdateParameters.Enter();
 			switch (command)
 			{
-				case CommandType.StartBA:
+				case CommandType.Start:
 					executeStart = true;
 					running = true;
 					break;
-				case CommandType.Info:
+				case CommandType.Continue:
 					// Info resumes publishing without setting executeStart, so the existing start
 					// time is kept.
 					running = true;
 					break;
-				case CommandType.Start:
-				case CommandType.ClearMeasurement:
+				case CommandType.Stop:
+				case CommandType.BufferOverrun:
 					// While running is false, UpdateParameters publishes only the instantaneous
 					// outputs and overload, not start, stop or elapsed time.
 					running = false;
 					break;
-				case CommandType.Stop:
+				case CommandType.Reset:
 					running = false;
 					// The final elapsed time is taken from the active function's input before the
 					// parameters are reset. With functionType None, the previous value is kept.
@@ -200,24 +200,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ResetParameters();
 					updateFinished.Value=true;
 					break;
-				case CommandType.Axis:
+				case CommandType.AxisDescriptor:
 					// for Hydra (REQ-H-5-KP), if axis was changed in other TM, BA ABSENT should be included in calculations (data axis descriptor forced to be updated). In other cases, no matter which axis is calculated
 					AxisDescriptor ad = (AxisDescriptor)((AxisDescriptor)data).Clone();
 					ForceAxisDescriptorUpdate(ad);
 					break;
-				case CommandType.UpdateFinished:
+				case CommandType.Compute:
 					// Only the Update timer triggers a recompute; other timers are ignored.
-					if ((FrontendBase.Timers)data != FrontendBase.Timers.Update)
+					if ((FrontendBase.Timers)data != FrontendBase.Timers.Timer3)
 						break;
 					Compute();
 					break;
-				case CommandType.Pause:
-				case CommandType.Continue:
-				case CommandType.Backerase:
-				case CommandType.Store:
+				case CommandType.ResetLogging:
+				case CommandType.ResetPeriodReport:
+				case CommandType.BackErase:
+				case CommandType.ResetTotalPeriod:
 				// These commands are listed so they are ignored instead of reaching the default,
 				// which throws for unknown commands.
-				case CommandType.Reset:
+				case CommandType.ResetTotalPeriodEarlyWarning:
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("BARTDisplayBuffer: Unknown command:"+command);
@@ -236,7 +236,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				if (measurementOutput.IsBuildingAcoustics)
 				{
 					// for Hydra (REQ-H-5-KP), if axis was changed in other TM, BA ABSENT should be included in calculations (data axis descriptor forced to be updated).
-					IDescriptor descriptor=measurementOutput.Parameter.Descriptors[(long)DataDescriptors.DataIDs.AnyAxis,((AxisDescriptor)axisDescriptor).Category];
+					IDescriptor descriptor=measurementOutput.Parameter.Descriptors[AxisDescriptor.DescriptorType,((AxisDescriptor)axisDescriptor).Category];
 					// Any existing descriptor of the same category is removed first, so each
 					// parameter keeps at most one axis descriptor per category.
 					if (descriptor != null)
@@ -510,13 +510,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				function = value;
 				// t30, t20 and edt read the Leq inputs, and reverberation reads the decay inputs.
 				// Any other function selects neither.
-				if (function == BACalculation.SuppFunc.t30 ||
-					function == BACalculation.SuppFunc.t20 ||
-					function == BACalculation.SuppFunc.edt)
+				if (function == BACalculation.SuppFunc.L1 ||
+					function == BACalculation.SuppFunc.L2 ||
+					function == BACalculation.SuppFunc.B2)
 				{
 					functionType = MeasurementInputSelector.Leq;
 				}
-				else if (function == BACalculation.SuppFunc.reverberation)
+				else if (function == BACalculation.SuppFunc.T2)
 				{
 					functionType = MeasurementInputSelector.RTDecay;
 				}
@@ -546,8 +546,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// The old auto-localization is removed before the parameter is localized under its
 				// new name.
 				model.Localization.RemoveAutoLocalization(measurementOutput.Parameter,
-					((BasicEnvUserObject)(measurementOutput.Parameter.UserObject)).SpecificUserObject.BaseLocalName);
-				((BasicEnvUserObject)(measurementOutput.Parameter.UserObject)).SpecificUserObject.BaseLocalName = parName;
+					((BasicEnvUserObject)((UserObject)measurementOutput.Parameter.UserObject).SpecificUserObject).BaseLocalName);
+				((BasicEnvUserObject)((UserObject)measurementOutput.Parameter.UserObject).SpecificUserObject).BaseLocalName = parName;
 				model.Localization.Localize(measurementOutput.Parameter, parName); 
 			}
 		}

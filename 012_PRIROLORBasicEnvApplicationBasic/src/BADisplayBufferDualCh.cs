@@ -28,7 +28,35 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
             EnvInst                 = 5,
             noOfMeasurementInputSelectors = 6,
         }
-        private BACalculation.SuppFunc function = BACalculation.SuppFunc.RTDecay;
+        // Signal numbers inside the Leq, RTDecay and EnvInst input groups, in the order the
+        // single-channel BADisplayBuffer numbers them.
+        private enum LeqSignal
+        {
+            Value = 0,
+            Status = 1
+        }
+        private enum RTDecaySignal
+        {
+            DecayVector = 0,
+            T20 = 1,
+            T30 = 2,
+            EV20 = 3,
+            EV30 = 4,
+            EV20Regression = 5,
+            EV30Regression = 6
+        }
+        private enum EnvInstSignal
+        {
+            Latitude = 0,
+            Longitude = 1
+        }
+        // Index of this buffer's flag in the UpdateFinished-Group output.
+        private enum EnvBAUpdateFinishedParameters
+        {
+            UpdateFinishedBA = 0
+        }
+
+        private BACalculation.SuppFunc function = BACalculation.SuppFunc.T2;
 
 
         #region CreateMeasurementOutputs
@@ -42,52 +70,52 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
         {
             ArrayList arrayList = new ArrayList ();
             arrayList . Add ( new MeasurementOutput ( outputParameters , "Leq" , "Leq" ,
-                /*-*/(OutputParameterGroupIndex)( -1 ) , (int)MeasurementInputSelector . Leq , ( int ) LeqSignal . Value , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None ,
-                EParameterGroup . BuildingAcoustics , EDisplayType . Value , "Leq" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
+                /*-*/(OutputParameterGroupIndex)( -1 ) , (int)MeasurementInputSelector . Leq , ( int ) LeqSignal . Value , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None ,
+                EParameterGroup.None , EDisplayType.CPBSlow , "Leq" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
             arrayList . Add ( new MeasurementOutput ( outputParameters , "Leq-Ch2" , "Leq-Ch2" ,
-                /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Leq , ( int ) LeqSignal . Value , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None ,
-                                EParameterGroup . BuildingAcoustics , EDisplayType . Value , "Leq-Ch2" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+                /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Leq , ( int ) LeqSignal . Value , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None ,
+                                EParameterGroup.None , EDisplayType.CPBSlow , "Leq-Ch2" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
             arrayList . Add ( new MeasurementOutput ( outputParameters , "LeqStatus" , "LeqStatus" ,
-                /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Leq , ( int ) LeqSignal . Status , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None ,
-                                EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
+                /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Leq , ( int ) LeqSignal . Status , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None ,
+                                EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
             arrayList . Add ( new MeasurementOutput ( outputParameters , "LeqStatus-Ch2" , "LeqStatus-Ch2" ,
-                /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Leq , ( int ) LeqSignal . Status , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None ,
-                                EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+                /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Leq , ( int ) LeqSignal . Status , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None ,
+                                EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
 
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "ReverberationDecay" , "ReverberationDecay-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . DecayVector , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "ReverberationDecay-Ch2" , "ReverberationDecay-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . DecayVector , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "ReverberationDecay" , "ReverberationDecay-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . DecayVector , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "ReverberationDecay-Ch2" , "ReverberationDecay-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . DecayVector , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
 
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20" , "T20-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T20 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , "T20" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20-Ch2" , "T20-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T20 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , "T20-Ch2" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30" , "T30-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T30 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , "T30" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30-Ch2" , "T30-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T30 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , "T30-Ch2" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20" , "T20-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T20 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , "T20" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20-Ch2" , "T20-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T20 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , "T20-Ch2" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30" , "T30-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T30 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , "T30" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30-Ch2" , "T30-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . T30 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , "T30-Ch2" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
 
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Status" , "T20Status-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Status-Ch2" , "T20Status-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Status" , "T30Status-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Status-Ch2" , "T30Status-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30 , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Status" , "T20Status-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Status-Ch2" , "T20Status-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Status" , "T30Status-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Status-Ch2" , "T30Status-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30 , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
 
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Regression" , "T20Regression-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20Regression , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Regression-Ch2" , "T20Regression-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20Regression , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Regression" , "T30Regression-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30Regression , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Regression-Ch2" , "T30Regression-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30Regression , 1 , AnalysisType . Leq , DetectorType . Undefined , EParameterType . None , EParameterGroup . BuildingAcoustics , EDisplayType . Value , null , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Regression" , "T20Regression-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20Regression , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T20Regression-Ch2" , "T20Regression-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV20Regression , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Regression" , "T30Regression-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30Regression , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "T30Regression-Ch2" , "T30Regression-Ch2-Result" , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . RTDecay , ( int ) RTDecaySignal . EV30Regression , 1 , AnalysisType.BuildingAcoustics , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.CPBSlow , null , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
 
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "LACF" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 0 , 0 , AnalysisType . Undefined , DetectorType . FastLinear , EParameterType . Inst , EParameterGroup . CustomIndicator , EDisplayType . None , "LACF" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "LACF-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 0 , 0 , AnalysisType . Undefined , DetectorType . FastLinear , EParameterType . Inst , EParameterGroup . CustomIndicator , EDisplayType . None , "LACF" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "LCZF" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 3 , 0 , AnalysisType . Undefined , DetectorType . FastLinear , EParameterType . Inst , EParameterGroup . CustomIndicator , EDisplayType . None , "LCZF" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "LCZF-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 3 , 0 , AnalysisType . Undefined , DetectorType . FastLinear , EParameterType . Inst , EParameterGroup . CustomIndicator , EDisplayType . None , "LCZF" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "LACF" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 0 , 0 , AnalysisType.BroadBand , DetectorType.Fast , EParameterType . Inst , EParameterGroup.Lp , EDisplayType.BroadBandSlow , "LACF" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "LACF-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 0 , 0 , AnalysisType.BroadBand , DetectorType.Fast , EParameterType . Inst , EParameterGroup.Lp , EDisplayType.BroadBandSlow , "LACF" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "LCZF" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 3 , 0 , AnalysisType.BroadBand , DetectorType.Fast , EParameterType . Inst , EParameterGroup.Lp , EDisplayType.BroadBandSlow , "LCZF" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "LCZF-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Linst , 3 , 0 , AnalysisType.BroadBand , DetectorType.Fast , EParameterType . Inst , EParameterGroup.Lp , EDisplayType.BroadBandSlow , "LCZF" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
 
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationSensitivity" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 0 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "CalibrationSensitivity" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationSensitivity-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 0 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "CalibrationSensitivity" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerSerialNo" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 1 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "TransducerSerialNo" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerSerialNo-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 1 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "TransducerSerialNo" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationTime" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 2 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "CalibrationTime" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationTime-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 2 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "CalibrationTime" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerPreampSerialNo" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 3 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "TransducerPreampSerialNo" , null , null , 1 , measurementsSupported , TChannels . CH1 ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerPreampSerialNo-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 3 , 0 , AnalysisType . None , DetectorType . Undefined , EParameterType . None , EParameterGroup . None , EDisplayType . None , "TransducerPreampSerialNo" , null , null , 1 , measurementsSupported , TChannels . CH2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationSensitivity" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 0 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "CalibrationSensitivity" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationSensitivity-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 0 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "CalibrationSensitivity" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerSerialNo" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 1 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "TransducerSerialNo" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerSerialNo-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 1 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "TransducerSerialNo" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationTime" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 2 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "CalibrationTime" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "CalibrationTime-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 2 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "CalibrationTime" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerPreampSerialNo" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 3 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "TransducerPreampSerialNo" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "TransducerPreampSerialNo-Ch2" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . Info , 3 , 0 , AnalysisType.Unknown , DetectorType.None , EParameterType . None , EParameterGroup.None , EDisplayType.BroadBandSlow , "TransducerPreampSerialNo" , null , null , 1 , measurementsSupported , TChannels.Ch2 ) );
 
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "GPSLatitudeInst" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . EnvInst , ( int ) EnvInstSignal . Latitude , 0 , AnalysisType . Undefined , DetectorType . Undefined , EParameterType . None , EParameterGroup . NoneMeasuredGPSInst , EDisplayType . Text , "GPSLatitudeInst" , null , null , 1 , measurementsSupported , TChannels . Env ) );
-            arrayList . Add ( new MeasurementOutput ( outputParameters , "GPSLongitudeInst" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . EnvInst , ( int ) EnvInstSignal . Longitude , 0 , AnalysisType . Undefined , DetectorType . Undefined , EParameterType . None , EParameterGroup . NoneMeasuredGPSInst , EDisplayType . Text , "GPSLongitudeInst" , null , null , 1 , measurementsSupported , TChannels . Env ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "GPSLatitudeInst" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . EnvInst , ( int ) EnvInstSignal . Latitude , 0 , AnalysisType.BroadBand , DetectorType.None , EParameterType . None , EParameterGroup.EnvInst , EDisplayType.Weather , "GPSLatitudeInst" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
+            arrayList . Add ( new MeasurementOutput ( outputParameters , "GPSLongitudeInst" , null , /*-*/(OutputParameterGroupIndex)( -1 ) , ( int ) MeasurementInputSelector . EnvInst , ( int ) EnvInstSignal . Longitude , 0 , AnalysisType.BroadBand , DetectorType.None , EParameterType . None , EParameterGroup.EnvInst , EDisplayType.Weather , "GPSLongitudeInst" , null , null , 1 , measurementsSupported , TChannels.Ch1 ) );
 
             return arrayList;
         }
@@ -140,7 +168,7 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
             momentaryUnderrangeDualChParameter . UndefinedValue = (short)0;
 
             calibrationStateParameter = model . SystemParameters["CalibrationState"];
-            calibrationStateParameter . SetValue(CalibrationState . PreCalibrationMeasurement);
+            calibrationStateParameter . SetValue(CalibrationState . Stopped);
             calibrationStateParameter . Undefined = false;
 
             criticalSectionElapsedTime = new CriticalSection();
@@ -209,12 +237,12 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                     running = true;
                     break;
                     
-                case CommandType.Break:
-                case CommandType.Pause:
+                case CommandType.Stop:
+                case CommandType.BufferOverrun:
                     running = false;
                     break;
 
-                case CommandType.Stop:
+                case CommandType.Reset:
                     running = false;
                     // On Stop the final elapsed time is captured from the active function's input
                     // before the parameters are reset.
@@ -233,23 +261,23 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                     updateFinished . Value = true;
                     break;
 
-                case CommandType.ForceAxisDescriptorUpdate:
+                case CommandType.AxisDescriptor:
                     // The descriptor is cloned so the instance attached to the parameters is
                     // separate from the caller's object.
                     AxisDescriptor axisDescriptor = (AxisDescriptor)((AxisDescriptor)data).Clone();
                     ForceAxisDescriptorUpdate( axisDescriptor );
                     break;
 
-                case CommandType.Timer:
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.SecondTimer)
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                         Compute ( );
                     break;
 
-                case CommandType.Reset:
+                case CommandType.ResetLogging:
                 case CommandType.BackErase:
-                case CommandType.Exclude:
-                case CommandType.Include:
-                case CommandType.Marker:
+                case CommandType.ResetPeriodReport:
+                case CommandType.ResetTotalPeriod:
+                case CommandType.ResetTotalPeriodEarlyWarning:
                     break;
 
                 default:
@@ -272,7 +300,7 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                         // Any existing frequency-weighting descriptor of the same category is
                         // removed before the new one is added, so each parameter holds at most one
                         // of them.
-                        IDescriptor D = (IDescriptor)output.Parameter.Descriptors[ValueDescriptorBase.FrequencyWeighting, (long)((DataDescriptorBase)axisDescriptor).Category];
+                        IDescriptor D = (IDescriptor)output.Parameter.Descriptors[AxisDescriptor.DescriptorType, ((DataDescriptorBase)axisDescriptor).Category];
                         if (D != null)
                         {
                             output.Parameter.Descriptors.Remove(D);
@@ -483,15 +511,15 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
 
             // Packs overload state as a bit field: bit 0 is channel 1, bit 1 is channel 2. Both
             // overloaded gives 1 + 2 = 3, only channel 2 gives 2, neither gives 0.
-            momentaryOverloadDualCh = (short)( ( overloadInput [(int)TChannels.CH2] [ 0 ] ? 2 : 0 ) +
-                                               ( overloadInput [ (int)TChannels.CH1 ] [ 0 ] ? 1 : 0 ) );
+            momentaryOverloadDualCh = (short)( ( overloadInput [(int)TChannels.Ch2] [ 0 ] ? 2 : 0 ) +
+                                               ( overloadInput [ (int)TChannels.Ch1 ] [ 0 ] ? 1 : 0 ) );
             // Single-channel overload flag is true when either channel is overloaded, so it stays
             // set even if only channel 2 trips.
             momentaryOverload = momentaryOverloadDualCh != 0;
 
             // Underrange uses the same bit layout as overload: channel 1 adds 1, channel 2 adds 2.
-            momentaryUnderrangeDualCh = (short)((underrangeInput[(int)TChannels.CH2][0] ? 2 : 0) +
-                                               (underrangeInput[(int)TChannels.CH1][0] ? 1 : 0));
+            momentaryUnderrangeDualCh = (short)((underrangeInput[(int)TChannels.Ch2][0] ? 2 : 0) +
+                                               (underrangeInput[(int)TChannels.Ch1][0] ? 1 : 0));
 
             OnNewData ( );
         }
@@ -635,7 +663,7 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                 // dualChT2 needs both dual-channel mode and the RTDecay function. It is recomputed
                 // here and in Function so the order in which the two setters are called does not
                 // matter.
-                dualChT2 = dualChannel && (function == BACalculation.SuppFunc.RTDecay);
+                dualChT2 = dualChannel && (function == BACalculation.SuppFunc.T2);
             }
         }
 
@@ -670,20 +698,20 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                 // results, and any other function selects None.
                 switch (function)
                 {
-                    case BACalculation.SuppFunc.Reference125:
-                    case BACalculation.SuppFunc.Reference500:
-                    case BACalculation.SuppFunc.Reference1000:
-                    case BACalculation.SuppFunc.Calibration:
+                    case BACalculation.SuppFunc.L1:
+                    case BACalculation.SuppFunc.L2:
+                    case BACalculation.SuppFunc.B2:
+                    case BACalculation.SuppFunc.L1andL2:
                         functionType = MeasurementInputSelector.Leq;
                         break;
-                    case BACalculation.SuppFunc.RTDecay:
+                    case BACalculation.SuppFunc.T2:
                         functionType = MeasurementInputSelector.RTDecay;
                         break;
                     default:
                         functionType = MeasurementInputSelector.None;
                         break;
                 }
-                dualChT2 = (function == BACalculation.SuppFunc.RTDecay) && dualChannel;
+                dualChT2 = (function == BACalculation.SuppFunc.T2) && dualChannel;
                 // The display names depend on the function and on dual-channel mode, so they are
                 // relocalized whenever the function changes. The DualChannel setter does not do
                 // this.
@@ -700,7 +728,7 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                 string name = measurementOutput.Parameter.Name;
                 // In Calibration mode the Leq outputs are renamed by channel position, and the
                 // instant outputs always get a channel 1 suffix.
-                if (function == BACalculation.SuppFunc.Calibration)
+                if (function == BACalculation.SuppFunc.L1andL2)
                 {
                     if (name == "Leq")
                         name = name.Replace("Leq", "L1Pos");

@@ -57,14 +57,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // A BA template model always gets 5 updates per second, whatever the bandwidth.
                 // Bandwidths not listed here keep the previous rate. This reads model, so it must
                 // only be set after construction.
-                if (dSPCpbBandwidth == DSPCpbBandwidth._5Hz            ||
-                    dSPCpbBandwidth == DSPCpbBandwidth._IIR_5Hz_FIR_1Hz ||
+                if (dSPCpbBandwidth == DSPCpbBandwidth.ThirdOctaves            ||
+                    dSPCpbBandwidth == DSPCpbBandwidth.ExtendedLowThirdOctaves ||
                     ((IModel)model).TemplateModel is BAModel)
                 {
                     lInstUpdatesPerSec = 5;
                 }
-                else if (dSPCpbBandwidth == DSPCpbBandwidth._1Hz     ||
-                         dSPCpbBandwidth == DSPCpbBandwidth._IIR_1Hz_FIR_10Hz)
+                else if (dSPCpbBandwidth == DSPCpbBandwidth.Octaves     ||
+                         dSPCpbBandwidth == DSPCpbBandwidth.ExtendedLowOctaves)
                 {
                     lInstUpdatesPerSec = 10;
                 }
@@ -96,34 +96,34 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // instantaneous-measurement
             outputs.Add(new MeasurementOutput(outputParameters, "LACF(100ms)", null,
-                                              OutputParameterGroupIndex.NotUsed,
-                                              (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.Broadband,
-                                              DetectorType.RMS, EParameterType.Inst, EParameterGroup.LAF, 
-                                              EDisplayType.dBSPL, "LACF", null, null, 1, measurementsSupported, TChannels.BAFrontEnd));
+                                              OutputParameterGroupIndex.None,
+                                              (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.BroadBand,
+                                              DetectorType.Fast, EParameterType.Inst, EParameterGroup.None, 
+                                              EDisplayType.BroadBandFast, "LACF", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputs.Add(new MeasurementOutput(outputParameters, "LCZF(100ms)", null,
-                                              OutputParameterGroupIndex.NotUsed,
-                                              (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.Broadband,
-                                              DetectorType.RMS, EParameterType.Inst, EParameterGroup.LAF, 
-                                              EDisplayType.dBSPL, "LCZF", null, null, 1, measurementsSupported, TChannels.BAFrontEnd));
+                                              OutputParameterGroupIndex.None,
+                                              (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.BroadBand,
+                                              DetectorType.Fast, EParameterType.Inst, EParameterGroup.None, 
+                                              EDisplayType.BroadBandFast, "LCZF", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Refers to the two broadband outputs by name, so those names must stay in step with
             // the entries above.
             outputs.Add(new MeasurementOutput(outputParameters, "CPBLACZF(100ms)", null,
-                                              OutputParameterGroupIndex.NotUsed,
+                                              OutputParameterGroupIndex.None,
                                               (int)MeasurementInputSelector.LCPBinst, 0,
-                                              36, AnalysisType.CPB, DetectorType.RMS,
-                                              EParameterType.Inst, EParameterGroup.CPBLZ, EDisplayType.dBSPLSpectrum,
+                                              36, AnalysisType.CPB, DetectorType.Fast,
+                                              EParameterType.Inst, EParameterGroup.CpbLp, EDisplayType.CPBFast,
                                               "CPBLACZF", "LACF(100ms)", "LCZF(100ms)", 1,
-                                              measurementsSupported, TChannels.BAFrontEnd));
+                                              measurementsSupported, TChannels.Ch1));
 
             // Compute matches this exact name to refresh it at the reduced rate rather than every
             // tick.
-            outputs.Add(new MeasurementOutput(outputParameters, "CPBLACZF", null, OutputParameterGroupIndex.NotUsed,
+            outputs.Add(new MeasurementOutput(outputParameters, "CPBLACZF", null, OutputParameterGroupIndex.None,
                                               (int)MeasurementInputSelector.LCPBinst, 0, 36,
-                                              AnalysisType.CPB, DetectorType.RMS, EParameterType.Inst,
-                                              EParameterGroup.LAF, EDisplayType.dBSPLSpectrum, "CPBLACZF",
-                                              null, null, 1, measurementsSupported, TChannels.BAFrontEnd)); // fast instantaneous
+                                              AnalysisType.CPB, DetectorType.Fast, EParameterType.Inst,
+                                              EParameterGroup.None, EDisplayType.CPBFast, "CPBLACZF",
+                                              null, null, 1, measurementsSupported, TChannels.Ch1)); // fast instantaneous
 
             return outputs;
         }
@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             criticalSectionupdateParameters.Enter();
             switch (command)
             {
-                case CommandType.StatusChanged:
+                case CommandType.AxisDescriptor:
                     {
                         // A clone is stored and pushed to the band outputs at once, rather than
                         // waiting for a later update.
@@ -161,7 +161,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ForceAxisDescriptorUpdate();
                     }
                     break;
-                case CommandType.ResetClipBuffers:
+                case CommandType.Reset:
                     {
                         // Clip buffers are left untouched while updates are suspended.
                         if (!SuspendUpdate)
@@ -170,10 +170,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                     break;
-                case CommandType.SetTimer:
+                case CommandType.Compute:
                     {
                         //Compute instant parameters only in master context.
-                        if ((FrontendBase.Timers)data == FrontendBase.Timers.Context1)
+                        if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2)
                         {
                             Compute();
                         }
@@ -183,13 +183,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // throws.
                 case CommandType.Start:
                 case CommandType.Stop:
-                case CommandType.Pause:
+                case CommandType.BufferOverrun:
                 case CommandType.Continue:
-                case CommandType.Reset:
-                case CommandType.SetupChanged:
-                case CommandType.CalibrationChanged:
-                case CommandType.SuspendUpdate:
-                case CommandType.ResumeUpdate:
+                case CommandType.BackErase:
+                case CommandType.ResetLogging:
+                case CommandType.ResetPeriodReport:
+                case CommandType.ResetTotalPeriod:
+                case CommandType.ResetTotalPeriodEarlyWarning:
                     break;
 
                 default:
@@ -216,7 +216,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (mo.IsCpb == true)
                     {
                         mo.VectorCount = vectorCount;
-                        IDescriptor desc = mo.Parameter.Descriptors[Tags.AxisDescriptor,
+                        IDescriptor desc = mo.Parameter.Descriptors[AxisDescriptor.DescriptorType,
                                                                      axisDescriptor.Category];
                         if (desc != null)
                         {

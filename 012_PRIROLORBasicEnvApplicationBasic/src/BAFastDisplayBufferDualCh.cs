@@ -42,12 +42,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// BAModel forces 5 updates per second whatever the bandwidth. A bandwidth that
 				// matches neither branch keeps the previous rate.
-				if( dSPCpbBandwidth == DSPCpbBandwidth.Fast ||
-					dSPCpbBandwidth == DSPCpbBandwidth.FastExtended ||
+				if( dSPCpbBandwidth == DSPCpbBandwidth.ThirdOctaves ||
+					dSPCpbBandwidth == DSPCpbBandwidth.ExtendedLowThirdOctaves ||
 					model.TemplateModel is BAModel )
 					lInstUpdatesPerSec = 5;
-				else if( dSPCpbBandwidth == DSPCpbBandwidth.Normal ||
-					dSPCpbBandwidth == DSPCpbBandwidth.Ultra )
+				else if( dSPCpbBandwidth == DSPCpbBandwidth.Octaves ||
+					dSPCpbBandwidth == DSPCpbBandwidth.ExtendedLowOctaves )
 					lInstUpdatesPerSec = 10;
 			}
 		}
@@ -62,67 +62,67 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Fast output
 			m.Add(
 				// lInst
-				new MeasurementOutput( outputParameters, "LACF(100ms)", null, OutputParameterGroupIndex.Reserved, 0, 0, 0, 
-					AnalysisType.Linear, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.Linst, 
-					EDisplayType.ANMT, "LACF", null, null, 1,
-					measurementsSupported));
+				new MeasurementOutput( outputParameters, "LACF(100ms)", null, OutputParameterGroupIndex.None, 0, 0, 0, 
+					AnalysisType.BroadBand, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.None, 
+					EDisplayType.BroadBandFast, "LACF", null, null, 1,
+					measurementsSupported, TChannels.Ch1));
 
 			m.Add(
 				// lInst
-				new MeasurementOutput( outputParameters, "LACF(100ms)-Ch2", null, OutputParameterGroupIndex.Reserved, 0, 0, 0, 
-					AnalysisType.Linear, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.Linst, 
-					EDisplayType.ANMT, "LACF-Ch2", null, null, 1,
-					measurementsSupported, TChannels.Channel2));
+				new MeasurementOutput( outputParameters, "LACF(100ms)-Ch2", null, OutputParameterGroupIndex.None, 0, 0, 0, 
+					AnalysisType.BroadBand, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.None, 
+					EDisplayType.BroadBandFast, "LACF-Ch2", null, null, 1,
+					measurementsSupported, TChannels.Ch2));
 
 			m.Add(
 				// lInst
-				new MeasurementOutput( outputParameters, "LCZF(100ms)", null, OutputParameterGroupIndex.Reserved, 0, 3, 0, 
-					AnalysisType.Linear, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.Linst, 
-					EDisplayType.ANMT, "LCZF", null, null, 1,
-					measurementsSupported));
+				new MeasurementOutput( outputParameters, "LCZF(100ms)", null, OutputParameterGroupIndex.None, 0, 3, 0, 
+					AnalysisType.BroadBand, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.None, 
+					EDisplayType.BroadBandFast, "LCZF", null, null, 1,
+					measurementsSupported, TChannels.Ch1));
 
 			m.Add(
 				// lInst
-				new MeasurementOutput( outputParameters, "LCZF(100ms)-Ch2", null, OutputParameterGroupIndex.Reserved, 0, 3, 0, 
-					AnalysisType.Linear, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.Linst, 
-					EDisplayType.ANMT, "LCZF-Ch2", null, null, 1,
-					measurementsSupported, TChannels.Channel2));
+				new MeasurementOutput( outputParameters, "LCZF(100ms)-Ch2", null, OutputParameterGroupIndex.None, 0, 3, 0, 
+					AnalysisType.BroadBand, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.None, 
+					EDisplayType.BroadBandFast, "LCZF-Ch2", null, null, 1,
+					measurementsSupported, TChannels.Ch2));
 			
 			m.Add(
 				// CPBLACZF
-				new MeasurementOutput( outputParameters, "CPBLACZF(100ms)", null, OutputParameterGroupIndex.Reserved, 1, 0, 36, 
-					AnalysisType.Cpb, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.LCPBinst, 
-					EDisplayType.Spectrum, "CPBLACZF", "LACF(100ms)", "LCZF(100ms)", 1,
-					measurementsSupported));
+				new MeasurementOutput( outputParameters, "CPBLACZF(100ms)", null, OutputParameterGroupIndex.None, 1, 0, 36, 
+					AnalysisType.CPB, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.CpbLp, 
+					EDisplayType.CPBFast, "CPBLACZF", "LACF(100ms)", "LCZF(100ms)", 1,
+					measurementsSupported, TChannels.Ch1));
 
 			m.Add(
 				// CPBLACZF
-				new MeasurementOutput( outputParameters, "CPBLACZF(100ms)-Ch2", null, OutputParameterGroupIndex.Reserved, 1, 0, 36, 
-					AnalysisType.Cpb, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.LCPBinst, 
-					EDisplayType.Spectrum, "CPBLACZF-Ch2", "LACF(100ms)-Ch2", "LCZF(100ms)-Ch2", 1,
-					measurementsSupported, TChannels.Channel2));
+				new MeasurementOutput( outputParameters, "CPBLACZF(100ms)-Ch2", null, OutputParameterGroupIndex.None, 1, 0, 36, 
+					AnalysisType.CPB, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.CpbLp, 
+					EDisplayType.CPBFast, "CPBLACZF-Ch2", "LACF(100ms)-Ch2", "LCZF(100ms)-Ch2", 1,
+					measurementsSupported, TChannels.Ch2));
 
 			m.Add(
 				// CPBLACZF
-				new MeasurementOutput( outputParameters, "CPBLACZF", null, OutputParameterGroupIndex.Reserved, 1, 0, 36, 
-					AnalysisType.Cpb, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.Linst, 
-					EDisplayType.Spectrum, "CPBLACZF", null, null, 1,
-					measurementsSupported));
+				new MeasurementOutput( outputParameters, "CPBLACZF", null, OutputParameterGroupIndex.None, 1, 0, 36, 
+					AnalysisType.CPB, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.None, 
+					EDisplayType.CPBFast, "CPBLACZF", null, null, 1,
+					measurementsSupported, TChannels.Ch1));
 
 			m.Add(
 				// CPBLACZF
-				new MeasurementOutput( outputParameters, "CPBLACZF-Ch2", null, OutputParameterGroupIndex.Reserved, 1, 0, 36, 
-					AnalysisType.Cpb, DetectorType.LinearAveraging, 
-					EParameterType.Inst, EParameterGroup.Linst, 
-					EDisplayType.Spectrum, "CPBLACZF-Ch2", null, null, 1,
-					measurementsSupported, TChannels.Channel2));
+				new MeasurementOutput( outputParameters, "CPBLACZF-Ch2", null, OutputParameterGroupIndex.None, 1, 0, 36, 
+					AnalysisType.CPB, DetectorType.Fast, 
+					EParameterType.Inst, EParameterGroup.None, 
+					EDisplayType.CPBFast, "CPBLACZF-Ch2", null, null, 1,
+					measurementsSupported, TChannels.Ch2));
 
 			return m;
 		}
@@ -160,11 +160,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			try
 			{
 				switch( command ) {
-					case CommandType.Init:
+					case CommandType.None:
 					case CommandType.Start:
 					case CommandType.Stop:
-					case CommandType.Pause:
-					case CommandType.Resume:
+					case CommandType.BufferOverrun:
+					case CommandType.Continue:
 						break;
 					case CommandType.AxisDescriptor:
 						// The descriptor is cloned so that later changes by the sender do not
@@ -172,24 +172,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						axisDescriptor = (AxisDescriptor) (((AxisDescriptor)data).Clone());
 						ForceAxisDescriptorUpdate();
 						break;
-					case CommandType.ResetParameters:
+					case CommandType.Reset:
 						// While SuspendUpdate is set, a reset request is dropped and not deferred.
 						if( !SuspendUpdate )
 							ResetParameters();
 						break;
-					case CommandType.Update:
+					case CommandType.Compute:
 						// Only the SinglePing timer triggers a computation. Data that is not a
 						// FrontendBase.Timers makes the cast throw.
-						if( (FrontendBase.Timers)data == FrontendBase.Timers.SinglePing )
+						if( (FrontendBase.Timers)data == FrontendBase.Timers.Timer2 )
 							Compute();
 						break;
-					case CommandType.FrequencyMaskTable:
+					case CommandType.BackErase:
 						break;
-					case CommandType.TimeMaskTable:
+					case CommandType.ResetLogging:
 						break;
-					case CommandType.SetCriticalSection:
+					case CommandType.ResetPeriodReport:
 						break;
-					case CommandType.ReleaseCriticalSection:
+					case CommandType.ResetTotalPeriod:
 						break;
 					default:
 						// The critical section is still left by the finally block when this
@@ -213,7 +213,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Only exact names are renamed. With both channels used, the 100 ms spectra become
 				// per-channel names. Otherwise both become "LZF", and all other outputs keep their
 				// own name.
-				if (channel==ChannelUsed.Both)
+				if (channel==ChannelUsed.BothChannels)
 				{
 					if (name=="CPBLACZF(100ms)")
 					name=name.Replace("CPBLACZF(100ms)","LZF-Ch1");
@@ -253,7 +253,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// Any existing current-axis descriptor of the same category is removed
 						// first, so each CPB parameter carries only one.
 						IDescriptor resizeDesc =
-							m.Parameter.Descriptors[ (long) DataDescriptorType.CurrentAxis,
+							m.Parameter.Descriptors[ AxisDescriptor.DescriptorType,
 							axisDescriptor.Category];
 						if (resizeDesc != null) {
 							m.Parameter.Descriptors.Remove(resizeDesc);

@@ -72,87 +72,87 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Each count equals the number of transitions registered below from that state; for
 			// example, Paused has 7 and Error none. Keep them in step when adding a transition.
 			RegisterState((int)States.Error, 0);
-			RegisterState((int)States.Closed, 2);
+			RegisterState((int)States.Halted, 2);
 			RegisterState((int)States.Paused, 7);
-			RegisterState((int)States.Pausing, 1);
+			RegisterState((int)States.wfpauseStore, 1);
 			RegisterState((int)States.Running, 6);
-			RegisterState((int)States.Measuring, 2);
-			RegisterState((int)States.Result, 5);
-			RegisterState((int)States.StorePreset, 2);
-			RegisterState((int)States.PresetPausePt, 3);
+			RegisterState((int)States.RunningCalib, 2);
+			RegisterState((int)States.Stored, 5);
+			RegisterState((int)States.wfstore, 2);
+			RegisterState((int)States.ptReached, 3);
 			RegisterState((int)States.Escape, 4);
-			RegisterState((int)States.Buildup, 3);
+			RegisterState((int)States.BuildUp, 3);
 			RegisterState((int)States.Autorange, 2);
-			RegisterState((int)States.StartRunning, 1);
+			RegisterState((int)States.AutorangeEnding, 1);
 
-			RegisterTransition((int)States.Closed, (int)StateTransitions.Stop, (int)States.Closed, new OnTransitionHandler(DoNoFunction));
-			RegisterTransition((int)States.Closed, (int)StateTransitions.Store, (int)States.Paused, new OnTransitionHandler(DoInitializeHalted));
-			RegisterTransition((int)States.Paused, (int)StateTransitions.Stop, (int)States.Closed, new OnTransitionHandler(DoStopPaused));
+			RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoNoFunction));
+			RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Initialize, (int)States.Paused, new OnTransitionHandler(DoInitializeHalted));
+			RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopPaused));
 			// Start from Paused does not go straight to Running. It passes through Escape,
 			// Buildup, Autorange and StartRunning first.
-			RegisterTransition((int)States.Paused, (int)StateTransitions.Start, (int)States.Escape, new OnTransitionHandler(DoStartPaused));
-			RegisterTransition((int)States.Paused, (int)StateTransitions.AllChsCalibStarted, (int)States.Measuring, new OnTransitionHandler(DoStartAfterInternalCalib));
-			RegisterTransition((int)States.Paused, (int)StateTransitions.Reset, (int)States.Paused, new OnTransitionHandler(DoResetPaused));
-			RegisterTransition((int)States.Paused, (int)StateTransitions.Save, (int)States.StorePreset, new OnTransitionHandler(DoStorePaused));
-			RegisterTransition((int)States.Paused, (int)StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedPaused));
-			RegisterTransition((int)States.Paused, (int)StateTransitions.SaveFailed, (int)States.Paused, new OnTransitionHandler(DoNoFunction));
-			RegisterTransition((int)States.Pausing, (int)StateTransitions.Save, (int)States.StorePreset, new OnTransitionHandler(DoStorePaused));
+			RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Escape, new OnTransitionHandler(DoStartPaused));
+			RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.StartAfterInternalCalib, (int)States.RunningCalib, new OnTransitionHandler(DoStartAfterInternalCalib));
+			RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Paused, new OnTransitionHandler(DoResetPaused));
+			RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.wfstore, new OnTransitionHandler(DoStorePaused));
+			RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedPaused));
+			RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.HasNotStoredData, (int)States.Paused, new OnTransitionHandler(DoNoFunction));
+			RegisterTransition((int)States.wfpauseStore, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.wfstore, new OnTransitionHandler(DoStorePaused));
 
-			RegisterTransition((int)States.Running, (int)StateTransitions.Stop, (int)States.Closed, new OnTransitionHandler(DoStopRunning));
+			RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopRunning));
 			// In Running, Start pauses, so the same command toggles between the two.
-			RegisterTransition((int)States.Running, (int)StateTransitions.Start, (int)States.Paused, new OnTransitionHandler(DoPauseRunning));
-			RegisterTransition((int)States.Running, (int)StateTransitions.RequestPause, (int)States.PresetPausePt, new OnTransitionHandler(DoPauseFromPresetptReached));
+			RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Paused, new OnTransitionHandler(DoPauseRunning));
+			RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.PauseFromPresetTime, (int)States.ptReached, new OnTransitionHandler(DoPauseFromPresetptReached));
 			// Reset while running restarts through Escape rather than returning to Paused.
-			RegisterTransition((int)States.Running, (int)StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoStartRunning));
-			RegisterTransition((int)States.Running, (int)StateTransitions.Save, (int)States.StorePreset, new OnTransitionHandler(DoStoreRunning));
+			RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoStartRunning));
+			RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.wfstore, new OnTransitionHandler(DoStoreRunning));
 			// DiskRemoved is registered only in Paused, Running and Result, and each ends in
 			// Paused.
-			RegisterTransition((int)States.Running, (int)StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedRunning));
+			RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedRunning));
 
-			RegisterTransition((int)States.Measuring, (int)StateTransitions.Stop, (int)States.Closed, new OnTransitionHandler(DoStopRunningCalib));
-			RegisterTransition((int)States.Measuring, (int)StateTransitions.Start, (int)States.Paused, new OnTransitionHandler(DoPauseRunningCalib));
+			RegisterTransition((int)States.RunningCalib, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopRunningCalib));
+			RegisterTransition((int)States.RunningCalib, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Paused, new OnTransitionHandler(DoPauseRunningCalib));
 
-			RegisterTransition((int)States.PresetPausePt, (int)StateTransitions.ReachedPresetPausePt, (int)States.Paused, new OnTransitionHandler(DoPresetPauseptReached));
+			RegisterTransition((int)States.ptReached, (int)BAMeasurementStateMachine.StateTransitions.PresetTimeReached, (int)States.Paused, new OnTransitionHandler(DoPresetPauseptReached));
 			// Pausing has only Save leading out, so a manual pause at a preset point always leads
 			// to StorePreset.
-			RegisterTransition((int)States.PresetPausePt, (int)StateTransitions.ManuallyRequestPause, (int)States.Pausing, new OnTransitionHandler(DoStorePresetPauseptReached));
+			RegisterTransition((int)States.ptReached, (int)BAMeasurementStateMachine.StateTransitions.PresetTimeReachedStore, (int)States.wfpauseStore, new OnTransitionHandler(DoStorePresetPauseptReached));
 			// Like NextSerialFrequencyBand from Escape, this goes straight to Buildup without an
 			// escape countdown.
-			RegisterTransition((int)States.PresetPausePt, (int)StateTransitions.NextSerialFrequencyBand, (int)States.Buildup, new OnTransitionHandler(DoNextSerialFrequencyBand));
+			RegisterTransition((int)States.ptReached, (int)BAMeasurementStateMachine.StateTransitions.NextSerialFrequencyBand, (int)States.BuildUp, new OnTransitionHandler(DoNextSerialFrequencyBand));
 
-			RegisterTransition((int)States.Result, (int)StateTransitions.Stop, (int)States.Closed, new OnTransitionHandler(DoStopStored));
-			RegisterTransition((int)States.Result, (int)StateTransitions.Start, (int)States.Escape, new OnTransitionHandler(DoStartStored));
-			RegisterTransition((int)States.Result, (int)StateTransitions.Reset, (int)States.Paused, new OnTransitionHandler(DoResetStored));
-			RegisterTransition((int)States.Result, (int)StateTransitions.Save, (int)States.Result, new OnTransitionHandler(DoNoFunction));
-			RegisterTransition((int)States.Result, (int)StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedStored));
+			RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopStored));
+			RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Escape, new OnTransitionHandler(DoStartStored));
+			RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Paused, new OnTransitionHandler(DoResetStored));
+			RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.Stored, new OnTransitionHandler(DoNoFunction));
+			RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedStored));
 
 			// A save ends in Result on Saved, or back in Paused on SaveFailed.
-			RegisterTransition((int)States.StorePreset, (int)StateTransitions.Saved, (int)States.Result, new OnTransitionHandler(DoNoFunction));
-			RegisterTransition((int)States.StorePreset, (int)StateTransitions.SaveFailed, (int)States.Paused, new OnTransitionHandler(DoNoFunction));
+			RegisterTransition((int)States.wfstore, (int)BAMeasurementStateMachine.StateTransitions.HasStoredData, (int)States.Stored, new OnTransitionHandler(DoNoFunction));
+			RegisterTransition((int)States.wfstore, (int)BAMeasurementStateMachine.StateTransitions.HasNotStoredData, (int)States.Paused, new OnTransitionHandler(DoNoFunction));
 
-			RegisterTransition((int)States.Escape, (int)StateTransitions.Start, (int)States.Paused, new OnTransitionHandler(DoPauseEscape));
-			RegisterTransition((int)States.Escape, (int)StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoStartEscape));
-			RegisterTransition((int)States.Escape, (int)StateTransitions.EscapeTimeReached, (int)States.Buildup, new OnTransitionHandler(DoEscapeTimeReachedEscape));
-            RegisterTransition((int)States.Escape, (int)StateTransitions.NextSerialFrequencyBand, (int)States.Buildup, new OnTransitionHandler(DoNextSerialFrequencyBand));
+			RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Paused, new OnTransitionHandler(DoPauseEscape));
+			RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoStartEscape));
+			RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.EscapeTimeReached, (int)States.BuildUp, new OnTransitionHandler(DoEscapeTimeReachedEscape));
+            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.NextSerialFrequencyBand, (int)States.BuildUp, new OnTransitionHandler(DoNextSerialFrequencyBand));
 
-			RegisterTransition((int)States.Buildup, (int)StateTransitions.Start, (int)States.Paused, new OnTransitionHandler(DoPauseBuildup));
+			RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Paused, new OnTransitionHandler(DoPauseBuildup));
 			// Reset in Buildup and Reset in Escape both land in Escape. They raise DoStartBuildup
 			// and DoStartEscape respectively.
-			RegisterTransition((int)States.Buildup, (int)StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoStartBuildup));
-			RegisterTransition((int)States.Buildup, (int)StateTransitions.BuildupTimeReached, (int)States.Autorange, new OnTransitionHandler(DoBuildupTimeReachedBuildup));
+			RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoStartBuildup));
+			RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.BuildupTimeReached, (int)States.Autorange, new OnTransitionHandler(DoBuildupTimeReachedBuildup));
 
 			// Reaching Running takes two AutorangeDone transitions: the first raises
 			// DoAutorangeDone, and the second, from StartRunning, raises DoNoFunction.
 			// AutorangeAbort reaches Running in one step and still raises DoAutorangeDone.
-			RegisterTransition((int)States.Autorange, (int)StateTransitions.AutorangeDone, (int)States.StartRunning, new OnTransitionHandler(DoAutorangeDone));
-			RegisterTransition((int)States.Autorange, (int)StateTransitions.AutorangeAbort, (int)States.Running, new OnTransitionHandler(DoAutorangeDone));
-			RegisterTransition((int)States.StartRunning, (int)StateTransitions.AutorangeDone, (int)States.Running, new OnTransitionHandler(DoNoFunction));
+			RegisterTransition((int)States.Autorange, (int)BAMeasurementStateMachine.StateTransitions.AutorangeDone, (int)States.AutorangeEnding, new OnTransitionHandler(DoAutorangeDone));
+			RegisterTransition((int)States.Autorange, (int)BAMeasurementStateMachine.StateTransitions.AutorangeSkipped, (int)States.Running, new OnTransitionHandler(DoAutorangeDone));
+			RegisterTransition((int)States.AutorangeEnding, (int)BAMeasurementStateMachine.StateTransitions.AutorangeDone, (int)States.Running, new OnTransitionHandler(DoNoFunction));
 
 			// With null transitions allowed, OnNullTransition below receives them and does
 			// nothing.
 			AllowNullTransitions = true;
 
-			Start((int)States.Closed);
+			Start((int)States.Halted);
 		}
 
 		/// <summary>

@@ -76,10 +76,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.slmParameterGroup = new SLMParameterGroup(lm, true);
             this.slmParameterGroup.ConnectTo(model.SetupParameters);
             //BasicEnv PG _INTERNAL_ Input Full
-            this.inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Channel1);
+            this.inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch1);
             this.inputParameterGroup.ConnectTo(model.SetupParameters);
             //BasicEnv PG _INTERNAL_ Input Ch2 Full
-            this.inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Channel2);
+            this.inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch2);
             this.inputParameterGroupCh2.ConnectTo(model.SetupParameters);
             //BasicEnv PG _INTERNAL_ Output Full
             this.outputParameterGroup = new OutputParameterGroup(lm, true);
@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //INITIALIZE EVENT HANDLERS
             //-------------------------------
             outputParameters["FullScaleLevel"].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-            outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Channel2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+            outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
             // Changes to BAStandard and BATask go through LockSetupParametersBeforeChangeHandler.
             // Dispose walks the same array to remove the handler, so both places must use the same
             // names.
@@ -298,7 +298,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.model.OutputParameters["FullScaleLevel"].AfterChange -= new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
                     // Removing a handler with a freshly created delegate works because delegates
                     // to the same method on the same instance compare equal.
-                    this.model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Channel2)].AfterChange -= new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+                    this.model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange -= new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
                     //Unhook from PersistentDataChanging
                     model.PersistentData.Changed -= new PersistentDataChangedEventHandler(PersistentData_Changed);
                     if (this.lockParamNames != null)
@@ -351,7 +351,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (hasData)
             {
                 string overwriteQuestion = this.model.Localization.GetString("GUI.Warning.OverWriteMeasurement");
-                PopUpAnswer answer = this.model.QueryUser(overwriteQuestion, PopUpButtons.YesNo, PopUpSeverity.Warning);
+                PopUpAnswer answer = this.model.QueryUser(overwriteQuestion, PopUpButtons.YesAndNo, PopUpSeverity.Warning);
                 if (answer == PopUpAnswer.No)
                     return false;
             }
@@ -491,7 +491,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public override bool Reuse(IPersistentDataProject sourceProject, object functionObject)
         {
 
-            bool confirmed = this.measurementMachine.ConfirmChange(ConfirmedChange.RelationChange);
+            bool confirmed = this.measurementMachine.ConfirmChange(ConfirmedChange.Save);
 
             if (!confirmed)
             {
@@ -682,9 +682,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Test for Simultaneous measurements
             if (((SimmultaneousSeparate)setupParametersFirstInGroup["MeasL1andL2"].Value
-                 == SimmultaneousSeparate.Separate) ||
+                 == SimmultaneousSeparate.Separately) ||
                 ((SimmultaneousSeparate)this.model.SetupParameters["MeasL1andL2"].Value
-                 == SimmultaneousSeparate.Separate))
+                 == SimmultaneousSeparate.Separately))
                 return true;
 
             // Here we know that we have simmultaneous measurements so destination template must be DUALCHBA
@@ -695,16 +695,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string srcBal = "BAL";
             string dstBal = "BAL";
             if ((sourceProject.StorageFolder.Name.ToUpper().IndexOf(".DUALCHBA.") >= 0) &&
-                ((BACalculation.SuppTask)setupParametersFirstInGroup["BATask"].Value == BACalculation.SuppTask.TrafficNoiseDualCh) &&
-                ((GeneratorType)setupParametersFirstInGroup["GeneratorType" + srcBal].Value == GeneratorType.NotRunning) &&
-                ((SimmultaneousSeparate)setupParametersFirstInGroup["MeasL1andL2"].Value == SimmultaneousSeparate.Separate))
+                ((BACalculation.SuppTask)setupParametersFirstInGroup["BATask"].Value == BACalculation.SuppTask.Facade) &&
+                ((GeneratorType)setupParametersFirstInGroup["GeneratorType" + srcBal].Value == GeneratorType.Off) &&
+                ((SimmultaneousSeparate)setupParametersFirstInGroup["MeasL1andL2"].Value == SimmultaneousSeparate.Separately))
             {
                 return true;
             }
             if ((destinationProject.StorageFolder.Name.ToUpper().IndexOf(".DUALCHBA.") >= 0) &&
-                ((BACalculation.SuppTask)this.model.SetupParameters["BATask"].Value == BACalculation.SuppTask.TrafficNoiseDualCh) &&
-                ((GeneratorType)this.model.SetupParameters["GeneratorType" + dstBal].Value == GeneratorType.NotRunning) &&
-                ((SimmultaneousSeparate)this.model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separate))
+                ((BACalculation.SuppTask)this.model.SetupParameters["BATask"].Value == BACalculation.SuppTask.Facade) &&
+                ((GeneratorType)this.model.SetupParameters["GeneratorType" + dstBal].Value == GeneratorType.Off) &&
+                ((SimmultaneousSeparate)this.model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately))
             {
                 return true;
             }
@@ -780,7 +780,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // L1 is offered only when TrafficNoiseOrSimmultaneous returned false and the
                 // current task is not TrafficNoise.
-                if ((BACalculation.SuppTask)this.model.SetupParameters["BATask"].Value != BACalculation.SuppTask.TrafficNoise)
+                if ((BACalculation.SuppTask)this.model.SetupParameters["BATask"].Value != BACalculation.SuppTask.Facade)
                 {
                     if (sourceProject.Functions[BACalculation.SuppFunc.L1.ToString()] != null)
                     {
@@ -917,7 +917,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 throw new ArgumentException("LoadFromProject (BA): Not an IPersistentDataFunctionProject");
             }
 
-            ModelPerformance.Start(ModelPerformanceType.BALoadFromProject);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelLoadFromProject);
             // The parameterless UpdateRelationSelectorValueDomain overloads read WorkingProject,
             // so it must point at this project before anything below triggers them.
             this.model.SetupParameters["WorkingProject"].Value = functionProject;
@@ -971,7 +971,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ((MeasurementMachineBA)this.measurementMachine).LoadRelationParametersAllLeq();
 
             this.currentProjectIsSaved = true;
-            ModelPerformance.End(ModelPerformanceType.BALoadFromProject);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // RTDataAvailable is true after a project load and false after a template load.
             this.model.SetupParameters["RTDataAvailable"].ValueBoolean = true;
@@ -999,7 +999,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 const string applicationDescriptor = "Env";
                 string dataDescription = "ApplicationDescription=" + applicationDescription + ";TemplateTypeName=" + this.TemplateTypeName + ";TemplateTypeVersion=" + this.templateTypeVersion + ";DataFileType=" + this.templateModelType + ";DataFileVersion=1";
-                ApplicationDataDescriptor env = new ApplicationDataDescriptor(DataDescriptorCategory.ConfigurationSetting, 0, 0, applicationDescriptor, dataDescription);
+                ApplicationDataDescriptor env = new ApplicationDataDescriptor(DataDescriptorCategory.Other, 0, 0, applicationDescriptor, dataDescription);
                 recordingDescriptors.Add(env);
                 parameterRecording.Write(recordingDescriptors);
             }
@@ -1088,9 +1088,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // Once the job's annotations belong to the project, the job's annotation
                     // counters restart at 1.
-                    parentDevice.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Comment, 1);
-                    parentDevice.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.DataRelated, 1);
-                    parentDevice.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Voice, 1);
+                    parentDevice.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Text, 1);
+                    parentDevice.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Image, 1);
+                    parentDevice.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Sound, 1);
 
                     this.model.SaveModelToProject();
                 }
@@ -1145,7 +1145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // No feedback is shown during shutdown.
                 if (!shutdown)
                 {
-                    this.measurementMachine.GUIFeedBack(FeedBack.Data_Not_Stored);
+                    this.measurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
                 }
                 return false;
             }
@@ -1175,7 +1175,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // start store
-            ModelPerformance.Start(ModelPerformanceType.BASaveToProject);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelSaveToProject);
             this.measurementMachine.Store();
             var currentTemplate = this.model.CurrentTemplate;
             IPersistentDataJob currentJob = this.model.CurrentJob;
@@ -1264,13 +1264,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 this.model.CurrentProject = null;
                 this.measurementMachine.DataNotStored();
-                ModelPerformance.End(ModelPerformanceType.BASaveToProject);
+                ModelPerformance.End(ModelPerformanceType.TemplateModelSaveToProject);
                 this.model.ShowMessage(this.model.Localization.GetString("GUI.DeviceRemoved"), PopUpSeverity.Warning);
                 return false;
             }
             // The next relation is activated only after SaveRelation succeeded. A refused serial
             // question leaves the selection where it was.
-            ModelPerformance.End(ModelPerformanceType.BASaveToProject);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelSaveToProject);
             //Activate next function and relation
             if (saveRelationDone)
             {
@@ -1548,7 +1548,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // A serial measurement normally adds bands to an existing relation. When there is
                 // no target relation yet, the user must agree to store it anyway.
                 string question3 = this.model.Localization.GetString("GUI.Warning.SerialMeasInEmptyMeas");
-                PopUpAnswer answer = this.model.QueryUser(question3, PopUpButtons.YesNo, PopUpSeverity.Warning);
+                PopUpAnswer answer = this.model.QueryUser(question3, PopUpButtons.YesAndNo, PopUpSeverity.Warning);
                 if (answer == PopUpAnswer.No)
                 {
                     measurementMachine.DataNotStored();
@@ -1560,7 +1560,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //Any data from before
             if (this.overwrite)
             {
-                string channel = Model.ChannelName(TChannels.Channel1);
+                string channel = Model.ChannelName(TChannels.Ch1);
                 // For a serial overwrite, the target relation is loaded through RelationData and
                 // backed up first. The temporary "SxRy" recording is then read over the output
                 // parameters, and MergeDataSerial keeps the backed-up values for bands outside the
@@ -1631,7 +1631,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Location annotations already on the target are deleted, so only the new
                 // measurement's ones remain.
-                if (this.relationSave.Annotations[i].Type == PersistentDataAnnotationType.Location)
+                if (this.relationSave.Annotations[i].Type == PersistentDataAnnotationType.UserDefined)
                 {
                     this.relationSave.Annotations[i].Delete();
                     // The scan restarts at 0 because the deletion shifts the remaining
@@ -1649,7 +1649,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IPersistentDataRelation tempRelation = this.model.CurrentFunctionProject.Functions[functionName].Relations["SxRy"];
             for (int i = 0; i < tempRelation.Annotations.Count; )
             {
-                if (tempRelation.Annotations[i].Type == PersistentDataAnnotationType.Location)
+                if (tempRelation.Annotations[i].Type == PersistentDataAnnotationType.UserDefined)
                 {
                     tempRelation.Annotations[i].MoveTo(this.relationSave);
                     i = 0;
@@ -1701,12 +1701,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (serialMeas)
                     {
                         string question2 = this.model.Localization.GetString("GUI.Warning.ReplaceExistingBands");
-                        answer = this.model.QueryUser(question2, PopUpButtons.YesNo, PopUpSeverity.Warning);
+                        answer = this.model.QueryUser(question2, PopUpButtons.YesAndNo, PopUpSeverity.Warning);
                     }
                     else
                     {
                         string question = this.model.Localization.GetString("GUI.Warning.OverWriteMeasurement");
-                        answer = this.model.QueryUser(question, PopUpButtons.YesNo, PopUpSeverity.Warning);
+                        answer = this.model.QueryUser(question, PopUpButtons.YesAndNo, PopUpSeverity.Warning);
                     }
                 }
             }
@@ -1771,14 +1771,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public override bool SaveToTemplate(IPersistentDataTemplate template)
         {
-            ModelPerformance.Start(ModelPerformanceType.BASaveToTemplate);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelSaveToTemplate);
 
             if (template == null)
                 throw new InvalidOperationException("BAModel.SaveToTemplate - no template specified");
 
             IStorageFolder storageFolder = template.StorageFolder;
             SaveSetup(storageFolder, true);
-            ModelPerformance.End(ModelPerformanceType.BASaveToTemplate);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelSaveToTemplate);
             return true;
         }
 
@@ -2014,8 +2014,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             bool confirm;
             switch (change)
             {
-                case ConfirmedChange.SetupFileChange:
-                case ConfirmedChange.ProjectChange:
+                case ConfirmedChange.Template:
+                case ConfirmedChange.Project:
                     confirm = this.measurementMachine.ConfirmChange(change);
                     if (confirm)
                     {
@@ -2023,17 +2023,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     return confirm;
 
-                case ConfirmedChange.ShutDown:
+                case ConfirmedChange.CurrentDeviceRemoved:
                     return true;
 
-                case ConfirmedChange.TransformRelationChange:
-                case ConfirmedChange.PostProcessingRelationChange:
-                case ConfirmedChange.FFT:
+                case ConfirmedChange.CurrentDevice:
+                case ConfirmedChange.CurrentJob:
+                case ConfirmedChange.AutoSuspend:
                     if (this.measurementMachine == null)
                         return false;
                     return this.measurementMachine.ConfirmChange(change);
 
-                case ConfirmedChange.RelationChange:
+                case ConfirmedChange.Save:
                     if ((this.measurementMachine == null) || (!this.measurementMachine.ConfirmChange(change)))
                     {
                         return false;
@@ -2047,7 +2047,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     return true;
 
-                case ConfirmedChange.TransducerChange:
+                case ConfirmedChange.CurrentTransducer:
                     // A confirmed transducer change also stops measuring and reinitialises the
                     // machine, not suspended.
                     confirm = this.measurementMachine.ConfirmChange(change);
@@ -2059,15 +2059,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     return confirm;
 
-                case ConfirmedChange.AnalysisSetupFileChange:
-                case ConfirmedChange.SoundFileChange:
+                case ConfirmedChange.DateTime:
+                case ConfirmedChange.TimeZone:
 
-                case ConfirmedChange.PlayOptionsChange:
+                case ConfirmedChange.PowerOff:
                     if (this.measurementMachine == null)
                         return false;
                     return this.measurementMachine.ConfirmChange(change);
 
-                case ConfirmedChange.MemoryAnnotation:
+                case ConfirmedChange.Setup:
                     return true;
 
                 default:
@@ -2093,7 +2093,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public static string SetupParameterGroups(InstrumentTypes instrumentType)
         {
-            if (instrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Duo)
+            if (instrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2270)
             {
                 return @"<groups>
                     <ParameterGroup>
@@ -2304,7 +2304,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public static string SetupParameterNodes(InstrumentTypes instrumentType)
         {
-            if (instrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Duo)
+            if (instrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2270)
             {
                 return @"<View>
                         <LocalName>GUI.BuildingAcoustics.SetupFullView</LocalName>
@@ -2417,7 +2417,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             string[] lics = null;
             lics = new string[2];
-            if (instrumentType == InstrumentTypes.Duo)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 lics[0] = "BZ7228|BZ7229";
             }
@@ -2503,11 +2503,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             tempBasicEnvSetupParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(tempBasicEnvSetupParameterGroup);
 
-            InputParameterGroup tempInputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+            InputParameterGroup tempInputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             tempInputParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(tempInputParameterGroup);
 
-            InputParameterGroup tempInputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+            InputParameterGroup tempInputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             tempInputParameterGroupCh2.ConnectTo(setupParameters);
             openSetupFile.AddGroup(tempInputParameterGroupCh2);
 
@@ -2515,11 +2515,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             tempOutputParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(tempOutputParameterGroup);
 
-            TransducerParameterGroup tempTransducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+            TransducerParameterGroup tempTransducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             tempTransducerParameterGroup.ConnectTo(systemParameters);
             openSetupFile.AddGroup(tempTransducerParameterGroup);
 
-            TransducerParameterGroup tempTransducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+            TransducerParameterGroup tempTransducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             tempTransducerParameterGroupCh2.ConnectTo(systemParameters);
             openSetupFile.AddGroup(tempTransducerParameterGroupCh2);
 
@@ -2652,8 +2652,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (closeAfterRead)
                     openSetupFile.Close();
                 this.measurementMachine.ConnectWindScreenParameters();
-                this.measurementMachine.UpdateFullScale(TChannels.Channel1);
-                this.measurementMachine.UpdateFullScale(TChannels.Channel2);
+                this.measurementMachine.UpdateFullScale(TChannels.Ch1);
+                this.measurementMachine.UpdateFullScale(TChannels.Ch2);
                 // Re-applies the frequency values read from the file through AdjustFrequencyRange
                 // and forced updates.
                 EnableFrequencyParameterValidation();
@@ -2722,26 +2722,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Time data for SLM
             IParameter parameter;
-            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ElapsedTime", 0, ParameterDataType.TimeSpan);
+            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ElapsedTime", 0, ParameterDataType.TimeSpan, null, null);
             parameter.UndefinedValue = TimeSpan.Zero;
             model.Localization.Localize(parameter, parameter.Name);
             ((UserObject)parameter.UserObject).SpecificUserObject = new BasicEnvUserObject(parameter.Name);
 
             // StartDateTime and StopDateTime share one undefined value.
             DateTimeZone dtz = new DateTimeZone(DateTime.MinValue, PRIROLOR.Platform.Utility.DotNETExtensions.System.BKTimeZone.GetTimeZoneByIndex(1), false);
-            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "StartDateTime", 0, ParameterDataType.DateTimeZone);
+            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "StartDateTime", 0, ParameterDataType.DateTimeZone, null, null);
             parameter.UndefinedValue = dtz;
             model.Localization.Localize(parameter, parameter.Name);
             ((UserObject)parameter.UserObject).SpecificUserObject = new BasicEnvUserObject(parameter.Name);
 
-            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "StopDateTime", 0, ParameterDataType.DateTimeZone);
+            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "StopDateTime", 0, ParameterDataType.DateTimeZone, null, null);
             parameter.UndefinedValue = dtz;
             model.Localization.Localize(parameter, parameter.Name);
             ((UserObject)parameter.UserObject).SpecificUserObject = new BasicEnvUserObject(parameter.Name);
 
             parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, saveParametersLeq, outputParameters, "Leq", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             updateAxisDescriptorParameters.Add(parameter);
-            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, saveParametersLeq, outputParameters, "LeqStatus", 1, ParameterDataType.Int32);
+            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, saveParametersLeq, outputParameters, "LeqStatus", 1, ParameterDataType.Int32, null, null);
             updateAxisDescriptorParameters.Add(parameter);
             parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, saveParametersRT, outputParameters, "ReverberationDecay", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             updateAxisDescriptorParameters.Add(parameter);
@@ -2762,13 +2762,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Validating = false;
                     parameter.AlwaysUpdate = true;
 
-                    parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, saveParametersRT, outputParameters, name + "Status", 1, ParameterDataType.Int32);
+                    parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, saveParametersRT, outputParameters, name + "Status", 1, ParameterDataType.Int32, null, null);
                     updateAxisDescriptorParameters.Add(parameter);
                     parameter.Validating = false;
                     parameter.AlwaysUpdate = true;
 
                     parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, saveParametersRT, outputParameters, name + "Regression", 1,
-                        ParameterDataType.Int16);
+                        ParameterDataType.Int16, null, null);
                     updateAxisDescriptorParameters.Add(parameter);
                     parameter.Validating = false;
                     parameter.AlwaysUpdate = true;
@@ -2779,34 +2779,34 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter electroAcousticalParameter;
             // TransducerId
             electroAcousticalParameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, extraSaveParameters,
-                            outputParameters, "TransducerSerialNo", 0, ParameterDataType.String);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                            outputParameters, "TransducerSerialNo", 0, ParameterDataType.String, null, null);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             model.Localization.Localize(electroAcousticalParameter, electroAcousticalParameter.Name);
 
             // Microfon sensitivity
             electroAcousticalParameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, extraSaveParameters,
-                            outputParameters, "CalibrationSensitivity", 0, ParameterDataType.Real, ModelUnits.UnitVPerPa,
+                            outputParameters, "CalibrationSensitivity", 0, ParameterDataType.Double, ModelUnits.UnitVPerPa,
                             ModelUnits.UnitmVPerPa);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             model.Localization.Localize(electroAcousticalParameter, electroAcousticalParameter.Name);
 
             // Sensitivity time
             electroAcousticalParameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, extraSaveParameters,
-                            outputParameters, "CalibrationTime", 0, ParameterDataType.DateTimeZone);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                            outputParameters, "CalibrationTime", 0, ParameterDataType.DateTimeZone, null, null);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             model.Localization.Localize(electroAcousticalParameter, electroAcousticalParameter.Name);
 
             // Preamplifier name serial id
             electroAcousticalParameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, extraSaveParameters,
-                            outputParameters, "TransducerPreampSerialNo", 0, ParameterDataType.String);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                            outputParameters, "TransducerPreampSerialNo", 0, ParameterDataType.String, null, null);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             model.Localization.Localize(electroAcousticalParameter, electroAcousticalParameter.Name);
 
             // Full scale shadow FSLShadow
             electroAcousticalParameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, extraSaveParameters,
-                            outputParameters, "FullScaleLevelShadow", 0, ParameterDataType.Real, ModelUnits.UnitdB,
+                            outputParameters, "FullScaleLevelShadow", 0, ParameterDataType.Double, ModelUnits.UnitdB,
                             ModelUnits.UnitdB);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             // Same undefined value as FullScaleLevel and MaxInputLevel. The shadow is localised
             // under the base name, so it is labelled like FullScaleLevel.
             electroAcousticalParameter.UndefinedValue = 140.0;
@@ -2815,9 +2815,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Max input level shadow MILShadow
             electroAcousticalParameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, extraSaveParameters,
-                            outputParameters, "MaxInputLevelShadow", 0, ParameterDataType.Real, ModelUnits.UnitdB,
+                            outputParameters, "MaxInputLevelShadow", 0, ParameterDataType.Double, ModelUnits.UnitdB,
                             ModelUnits.UnitdB);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             electroAcousticalParameter.UndefinedValue = 140.0;
             ((BasicEnvUserObject)((UserObject)electroAcousticalParameter.UserObject).SpecificUserObject).BaseLocalName = "MaxInputLevel";
             model.Localization.Localize(electroAcousticalParameter, "MaxInputLevel");
@@ -2963,22 +2963,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             object[] measurementMachineValueDomainList =
                 new object[] 
                             { 
-                                States.Off,
+                                States.Halted,
                                 States.Running,
-                                States.Suspended,
-                                States.ChangeFrequencyRange,
-                                States.Switching,
-                                States.RelationChanging,
-                                States.ReportChanging,
-                                States.Stopping,
-                                States.NotStored,
+                                States.Paused,
+                                States.AutorangeEnding,
+                                States.Autorange,
+                                States.Escape,
+                                States.BuildUp,
+                                States.Stopped,
+                                States.wfpause,
                                 States.Stored,
-                                States.Deleting,
-						        States.ChangeProject,
-                                States.ChangeSetupFile,
-                                States.SetupFileChanging,
-                                States.ProjectChanging,
-                                States.UnExpectedBZ7223Mess
+                                States.wfpauseStore,
+						        States.PausedBeforeStore,
+                                States.wfstore,
+                                States.ptReached,
+                                States.WaitForTrigger,
+                                States.RunningCalib
                             };
             IParameter parameter;
             parameter = ParameterFactory.CreateScalarParameter(measurementMachineName, (ParameterDataType)measurementMachineType, measurementMachineValueDomainList);
@@ -3052,11 +3052,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ReductionSpectrum", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             reductionParameters.Add(parameter);
             updateAxisDescriptorParameters.Add(parameter);
-            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ReductionSpectrumStatus", 1, ParameterDataType.Int32);
+            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ReductionSpectrumStatus", 1, ParameterDataType.Int32, null, null);
             reductionParameters.Add(parameter);
             updateAxisDescriptorParameters.Add(parameter);
 
-            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ReductionStatus", 0, ParameterDataType.Int32);
+            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ReductionStatus", 0, ParameterDataType.Int32, null, null);
             reductionParameters.Add(parameter);
             parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ReductionRatingVP1", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             reductionParameters.Add(parameter);
@@ -3072,7 +3072,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (param != BAModel.NoneName)
                     BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RelationSpectrum", 1, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units);
                 if (param != BAModel.NoneName)
-                    BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RelationStatus", 1, ParameterDataType.Int32);
+                    BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RelationStatus", 1, ParameterDataType.Int32, null, null);
             }
 
             // Finally the T2 room average, not saved
@@ -3086,25 +3086,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RoomAverage", 1, ParameterDataType.Int16,
                         ModelUnits.Units100, ModelUnits.Units);
-                    BasicEnvModel.AddBasicEnvUserObjectInfo(parameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                    BasicEnvModel.AddBasicEnvUserObjectInfo(parameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                     BasicEnvModel.AddUserObjectInfo(parameter, param + "RoomAverage", "", "");
                     ((BasicEnvUserObject)((UserObject)parameter.UserObject).SpecificUserObject).BaseLocalName = parameter.Name;
                     roomParametersT2.Add(parameter);
 
-                    parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RoomAverageStatus", 1, ParameterDataType.Int32);
+                    parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RoomAverageStatus", 1, ParameterDataType.Int32, null, null);
                     roomParametersT2.Add(parameter);
-                    parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RoomAverageRegression", 1, ParameterDataType.Int16);
+                    parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, param + "RoomAverageRegression", 1, ParameterDataType.Int16, null, null);
                     roomParametersT2.Add(parameter);
                 }
             }
 
             // Parameters for display
-            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "RelationsLoaded", 0, ParameterDataType.Boolean);
+            parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "RelationsLoaded", 0, ParameterDataType.Boolean, null, null);
             parameter.AlwaysUpdate = true;
             parameter.Undefined = false;
             parameter.Value = false;
 
-            IParameter fullScaleLevel = ParameterFactory.CreateScalarParameter("FullScaleLevel", ParameterDataType.Real);
+            IParameter fullScaleLevel = ParameterFactory.CreateScalarParameter("FullScaleLevel", ParameterDataType.Double);
             fullScaleLevel.UnitOutput = ModelUnits.UnitdB;
             fullScaleLevel.UserObject = new UserObject();
             fullScaleLevel.Validating = false;
@@ -3115,7 +3115,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameters.Add(fullScaleLevel);
             outputParameters.Add(fullScaleLevel);
 
-            IParameter maxInputLevel = ParameterFactory.CreateScalarParameter("MaxInputLevel", ParameterDataType.Real);
+            IParameter maxInputLevel = ParameterFactory.CreateScalarParameter("MaxInputLevel", ParameterDataType.Double);
             maxInputLevel.Unit = ModelUnits.UnitdB;
             maxInputLevel.UnitOutput = ModelUnits.UnitdB;
             maxInputLevel.UserObject = new UserObject();
@@ -3127,7 +3127,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters.Add(maxInputLevel);
 
             IParameter fullScaleLevel2 = ParameterFactory.CreateScalarParameter(
-                "FullScaleLevel" + Model.ChannelName(TChannels.Channel2), ParameterDataType.Real);
+                "FullScaleLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             fullScaleLevel2.UnitOutput = ModelUnits.UnitdB;
             fullScaleLevel2.UserObject = new UserObject();
             fullScaleLevel2.Validating = false;
@@ -3139,7 +3139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters.Add(fullScaleLevel2);
 
             IParameter maxInputLevel2 = ParameterFactory.CreateScalarParameter(
-                "MaxInputLevel" + Model.ChannelName(TChannels.Channel2), ParameterDataType.Real);
+                "MaxInputLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             maxInputLevel2.Unit = ModelUnits.UnitdB;
             maxInputLevel2.UnitOutput = ModelUnits.UnitdB;
             maxInputLevel2.UserObject = new UserObject();
@@ -3221,7 +3221,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Initialize:
+                case ParameterChange.Undefined:
 
                     TChannels channel = Model.GetChannel(param.Name);
 
@@ -3302,7 +3302,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case "L1andL2":
                     return BACalculation.SuppFunc.L1andL2;
                 default:
-                    return BACalculation.SuppFunc.Unknown;
+                    return BACalculation.SuppFunc.NoOfFuncs;
             }
         }
         /// <summary>
@@ -3346,7 +3346,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private IParameter UpdateRelationSelectorValueDomain(IPersistentDataFunctionProject project, BACalculation.SuppFunc function)
         {
             // if no project or if function is unknown then do nothing
-            if ((project == null) || (function == BACalculation.SuppFunc.Unknown))
+            if ((project == null) || (function == BACalculation.SuppFunc.NoOfFuncs))
                 return null;
             // Change domains to the same values as 'SxRy'
             if (BACalculation.SuppFunc.L1andL2 == function)
@@ -3450,7 +3450,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     else
                         MeasFlow = this.model.SetupParameters["LevelMeasFlow"];
 
-                    if ((MeasurementFlow)MeasFlow.Value == MeasurementFlow.SrcFirst || (MeasurementFlow)MeasFlow.Value == MeasurementFlow.RecFirst)
+                    if ((MeasurementFlow)MeasFlow.Value == MeasurementFlow.SourcesFirst || (MeasurementFlow)MeasFlow.Value == MeasurementFlow.ReceiversFirst)
                     {
                         // Forehere: In and sort order = S1R1,S1R2,S1R3,S2R1,S2R2,S2R3 (Src1 is line 0)
                         for (int i3 = 0; i3 < noOfSources; i3++)  // Speaker
@@ -3669,15 +3669,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     string relation = ((object)this.model.SetupParameters["RelationSelector" + function].Value).ToString();
                     switch ((PersistentDataProjectEventType)eventType)
                     {
-                        case PersistentDataProjectEventType.NameChange:
+                        case PersistentDataProjectEventType.Renamed:
                         case PersistentDataProjectEventType.AnnotationAdded:
-                        case PersistentDataProjectEventType.AnnotationRemoved:
+                        case PersistentDataProjectEventType.AnnotationDeleted:
                             selector = this.UpdateRelationSelectorValueDomain();
                             string selectedRelation = selector.ValueString;
 
                             // Name changes and added annotations mark the template dirty; removed
                             // annotations do not.
-                            if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.NameChange ||
+                            if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Renamed ||
                                 (PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.AnnotationAdded)
                             {
                                 this.model.SystemParameters["TemplateDirty"].SetValue(true);
@@ -3686,14 +3686,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     // After a removed annotation, the relation parameters are reloaded and the
                     // selector's after-change handler is called directly with a Value change.
-                    if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.AnnotationRemoved)
+                    if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.AnnotationDeleted)
                     {
                         ((MeasurementMachineBA)this.measurementMachine).LoadRelationParameters();
                         ((MeasurementMachineBA)measurementMachine).RelationSelector_AfterChange(selector, new ParameterEventArgs(ParameterChange.Value));
                     }
                     // The flag is consumed by MoveToProjectFolder or SaveToProject, which save the
                     // metadata once and clear it.
-                    if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Saving)
+                    if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.LastTaskChanged)
                     {
                         this.doSaveMetadata = true;
                     }
@@ -3701,11 +3701,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case PersistentDataObjectType.Receiver:
                     switch ((PersistentDataReceiverEventType)eventType)
                     {
-                        case PersistentDataReceiverEventType.CalibrationDateChanged:
+                        case PersistentDataReceiverEventType.Renamed:
                             UpdateRelationSelectorValueDomain();
                             this.model.SystemParameters["TemplateDirty"].SetValue(true);
                             break;
-                        case PersistentDataReceiverEventType.UIPositionChanged:
+                        case PersistentDataReceiverEventType.LocationChanged:
                             this.model.SystemParameters["TemplateDirty"].SetValue(true);
                             break;
                     }
@@ -3713,11 +3713,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case PersistentDataObjectType.Source:
                     switch ((PersistentDataSourceEventType)eventType)
                     {
-                        case PersistentDataSourceEventType.CalibrationDateChanged:
+                        case PersistentDataSourceEventType.Renamed:
                             UpdateRelationSelectorValueDomain();
                             this.model.SystemParameters["TemplateDirty"].SetValue(true);
                             break;
-                        case PersistentDataSourceEventType.UIPositionChanged:
+                        case PersistentDataSourceEventType.LocationChanged:
                             this.model.SystemParameters["TemplateDirty"].SetValue(true);
                             break;
                     }
@@ -3726,10 +3726,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case PersistentDataObjectType.Relation:
                     switch ((PersistentDataRelationEventType)eventType)
                     {
-                        case PersistentDataRelationEventType.NameChange:
+                        case PersistentDataRelationEventType.Excluded:
                             UpdateRelationSelectorValueDomain();
                             break;
-                        case PersistentDataRelationEventType.DataAdded:
+                        case PersistentDataRelationEventType.Created:
                             // DataAdded events for a relation without data are ignored.
                             if (!((IPersistentDataRelation)changedObject).HasData)
                                 break;
@@ -3747,9 +3747,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // branches.
                                 simmLongTermTrafficNoiseMeasurements = (
                                     this.model.TemplateModel.TemplateTypeName == "DUALCHBA" &&
-                                    (SimmultaneousSeparate)this.model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separate &&
-                                    (BACalculation.SuppTask)this.model.SetupParameters["BATask"].Value == BACalculation.SuppTask.TrafficNoiseDualCh &&
-                                    (GeneratorType)model.SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.NotRunning
+                                    (SimmultaneousSeparate)this.model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately &&
+                                    (BACalculation.SuppTask)this.model.SetupParameters["BATask"].Value == BACalculation.SuppTask.Facade &&
+                                    (GeneratorType)model.SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Off
                                     );
                                 if (simmLongTermTrafficNoiseMeasurements)
                                     ((MeasurementMachineBA)this.measurementMachine).LoadRelationParametersLeq(suppFunc);
@@ -3764,7 +3764,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case PersistentDataObjectType.Function:
                     switch ((PersistentDataFunctionEventType)eventType)
                     {
-                        case PersistentDataFunctionEventType.Deleted:
+                        case PersistentDataFunctionEventType.Changed:
                             // When a function is deleted, its selector is rebuilt and the machine
                             // reloads that function's relation parameters.
                             suppFunc = ParseFunction(((IPersistentDataFunction)changedObject).Name.ToString());
@@ -3787,27 +3787,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (cmdName == "Save")
             {
-                if ((States)this.model.OutputParameters["MeasurementMachine"].Value != States.Off)
+                if ((States)this.model.OutputParameters["MeasurementMachine"].Value != States.Halted)
                 {
                     BACalculation.SuppFunc function = (BACalculation.SuppFunc)this.model.SetupParameters["BAFunction"].Value;
-                    if (BACalculation.SuppFunc.Unknown == function)
+                    if (BACalculation.SuppFunc.NoOfFuncs == function)
                     {
-                        this.measurementMachine.GUIFeedBack(FeedBack.Data_Not_Stored);
+                        this.measurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
                         return false;
                     }
                     if (BACalculation.SuppFunc.T2 == function)
                     {
-                        if (AutoSave.On == (AutoSave)this.model.SetupParameters["ReverbAutoSave"].Value)
+                        if (AutoSave.on == (AutoSave)this.model.SetupParameters["ReverbAutoSave"].Value)
                         {
-                            this.measurementMachine.GUIFeedBack(FeedBack.Data_Not_Stored);
+                            this.measurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
                             return false;
                         }
                     }
                     else
                     {
-                        if (AutoSave.On == (AutoSave)this.model.SetupParameters["LevelAutoSave"].Value)
+                        if (AutoSave.on == (AutoSave)this.model.SetupParameters["LevelAutoSave"].Value)
                         {
-                            this.measurementMachine.GUIFeedBack(FeedBack.Data_Not_Stored);
+                            this.measurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
                             return false;
                         }
                     }

@@ -38,10 +38,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.measurementMachine = measurementMachine;
 
             roomAverage = new Hashtable();
-            roomAverage.Add(BACalculation.SuppFunc.Rav1, new RoomAverageLeq());
-            roomAverage.Add(BACalculation.SuppFunc.Rav2, new RoomAverageLeq());
-            roomAverage.Add(BACalculation.SuppFunc.Rav3, new RoomAverageLeq());
-            roomAverage.Add(BACalculation.SuppFunc.RavRT, new RoomAverageRT());
+            roomAverage.Add(BACalculation.SuppFunc.L1, new RoomAverageLeq());
+            roomAverage.Add(BACalculation.SuppFunc.L2, new RoomAverageLeq());
+            roomAverage.Add(BACalculation.SuppFunc.B2, new RoomAverageLeq());
+            roomAverage.Add(BACalculation.SuppFunc.T2, new RoomAverageRT());
             IParameter p;
 
             // Room average
@@ -109,7 +109,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.AxisChanged:
+                case ParameterChange.Descriptors:
                     // Descriptor 13 is read as the frequency axis throughout this class. When it
                     // is null, the outputs keep their current axis.
                     freqAxis = (AxisDescriptor)parameterSave.Descriptors[13];
@@ -118,11 +118,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrumStatus, freqAxis);
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrum, freqAxis);
                     break;
-                case ParameterChange.NoDataChange:
+                case ParameterChange.Undefined:
                     parameterSpectrumStatus.Undefined = true;
                     parameterSpectrum.Undefined = true;
                     break;
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Value:
                     parameterSpectrumStatus.Value = parameterSaveStatus.Value;
                     parameterSpectrum.Value = parameterSave.Value;
                     break;
@@ -145,15 +145,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.AxisChanged:
+                case ParameterChange.Descriptors:
                     freqAxis = (AxisDescriptor)parameterSave.Descriptors[13];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrumStatus, freqAxis);
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrum, freqAxis);
                     break;
-                case ParameterChange.NoDataChange:
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Undefined:
+                case ParameterChange.Value:
                     if (parameterSave.Undefined | parameterSaveStatus.Undefined)
                     {
                         parameterSpectrumStatus.Undefined = true;
@@ -206,18 +206,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.AxisChanged:
+                case ParameterChange.Descriptors:
                     freqAxis = (AxisDescriptor)parameterSave.Descriptors[13];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrumStatus, freqAxis);
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrum, freqAxis);
                     break;
-                case ParameterChange.NoDataChange:
+                case ParameterChange.Undefined:
                     parameterSpectrumStatus.Undefined = true;
                     parameterSpectrum.Undefined = true;
                     break;
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Value:
                     parameterSpectrumStatus.Value = parameterSaveStatus.Value;
                     parameterSpectrum.Value = parameterSave.Value;
                     break;
@@ -244,15 +244,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.AxisChanged:
+                case ParameterChange.Descriptors:
                     freqAxis = (AxisDescriptor)parameterL1.Descriptors[13];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDiffStatus, freqAxis);
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDiff, freqAxis);
                     break;
-                case ParameterChange.NoDataChange:
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Undefined:
+                case ParameterChange.Value:
                     if (parameterL2.Undefined | parameterL1.Undefined | parameterL2Status.Undefined | parameterL1Status.Undefined)
                     {
                         parameterDiffStatus.Undefined = true;
@@ -304,15 +304,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.AxisChanged:
+                case ParameterChange.Descriptors:
                     freqAxis = (AxisDescriptor)parameterL1.Descriptors[13];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDiffStatus, freqAxis);
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDiff, freqAxis);
                     break;
-                case ParameterChange.NoDataChange:
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Undefined:
+                case ParameterChange.Value:
                     if (parameterL2.Undefined | parameterL1.Undefined | parameterL2Status.Undefined | parameterL1Status.Undefined)
                     {
                         parameterDiffStatus.Undefined = true;
@@ -369,8 +369,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.NoDataChange:
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Undefined:
+                case ParameterChange.Value:
 
                     if (parameterL1.Undefined | parameterL2.Undefined | parameterL1Status.Undefined | parameterL2Status.Undefined)
                     {
@@ -433,15 +433,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.AxisChanged:
+                case ParameterChange.Descriptors:
                     freqAxis = (AxisDescriptor)parameterLeq.Descriptors[13];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDLeqStatus, freqAxis);
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDLeq, freqAxis);
                     break;
-                case ParameterChange.NoDataChange:
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Undefined:
+                case ParameterChange.Value:
 
                     if (parameterLeq.Undefined | parameterLeq2.Undefined | parameterLeqStatus.Undefined | parameterLeqStatus2.Undefined)
                     {
@@ -505,14 +505,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 default:
                     return;
-                case ParameterChange.AxisChanged:
+                case ParameterChange.Descriptors:
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDtrStatus, freqAxis);
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDtr, freqAxis);
                     break;
-                case ParameterChange.NoDataChange:
-                case ParameterChange.ValueAndStatus:
+                case ParameterChange.Undefined:
+                case ParameterChange.Value:
 
                     if (parameterL1.Undefined | parameterL2.Undefined | parameterL1Status.Undefined | parameterL2Status.Undefined)
                     {
@@ -557,9 +557,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Mirror flips the sign of both the summed exponent and the final log. In that
                     // setup the result is therefore the average of L2 minus L1, not L1 minus L2.
                     bool Mirror = (model.TemplateModel.TemplateTypeName == "DUALCHBA"
-                                    && (SimmultaneousSeparate)model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separate
-                                    && (BACalculation.SuppTask)model.SetupParameters["BATask"].Value == BACalculation.SuppTask.TL
-                                    && (GeneratorType)model.SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.SoundSourceCableless);
+                                    && (SimmultaneousSeparate)model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately
+                                    && (BACalculation.SuppTask)model.SetupParameters["BATask"].Value == BACalculation.SuppTask.Airborne
+                                    && (GeneratorType)model.SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.External);
 
                     // measL2i_inc is the start of the current position block in both flat arrays.
                     // It advances by numBands for every block, included or not, so the blocks stay
@@ -640,8 +640,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public void CheckFor6dBRule(short[] spectrum, int[] spectrumStatus)
         {
-            if ((OffOn)model.SetupParameters["Apply6dBRule"].Value == OffOn.Off ||
-                 (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value != CpbBandwidth.Octave ||
+            if ((OffOn)model.SetupParameters["Apply6dBRule"].Value == OffOn.off ||
+                 (CpbBandwidth)model.SetupParameters["CPBBandwidth"].Value != CpbBandwidth.Octaves ||
                  (BACalculation.SuppStd)model.SetupParameters["BAStandard"].Value == BACalculation.SuppStd.None)
                 return;
             for (int i = 0; i < spectrum.Length; i++)
@@ -676,16 +676,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public void CheckStandardDeviation(short[] standardDeviation, int[] spectrumStatus, BACalculation.SuppFunc function)
         {
             AxisDescriptor freqAxis = (AxisDescriptor)((IModel)model).OutputParameters["Leq"].Descriptors[13];
-            if ((OffOn)model.SetupParameters["ApplyStandardDeviationCheck"].Value == OffOn.Off ||
+            if ((OffOn)model.SetupParameters["ApplyStandardDeviationCheck"].Value == OffOn.off ||
                  (BACalculation.SuppStd)model.SetupParameters["BAStandard"].Value == BACalculation.SuppStd.None ||
                  freqAxis.Delta == 1)
                 return;
-            // The volume stays 0 for any function other than Rav1 or Rav2, which selects the
+            // The volume stays 0 for any function other than L1 or L2, which selects the
             // smallest-volume row.
             double theoVol = 0.0;
-            if (function == BACalculation.SuppFunc.Rav2) // Receiving Room
+            if (function == BACalculation.SuppFunc.L2) // Receiving Room
                 theoVol = model.SetupParameters["ReceivingRoomVolume"].ValueDouble;
-            else if (function == BACalculation.SuppFunc.Rav1) // Source Room
+            else if (function == BACalculation.SuppFunc.L1) // Source Room
                 theoVol = model.SetupParameters["SourceRoomVolume"].ValueDouble;
             // Each branch picks a table row and turns the volume into its offset above that row's
             // lower edge. The slope is then applied per cubic metre of that offset. For example,
@@ -754,7 +754,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
         }
         /// <summary>
-        /// The keys are BACalculation.SuppFunc values. Rav1 to Rav3 map to RoomAverageLeq and RavRT
+        /// The keys are BACalculation.SuppFunc values. L1, L2 and B2 map to RoomAverageLeq and T2
         /// maps to RoomAverageRT.
         /// </summary>
         public Hashtable RoomAverage { get { return roomAverage; } }

@@ -13,27 +13,38 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	  public class BARTImpulseMeasurementStateMachine : StateMachine
     {
 
+        // Display action of each state; its value is the number of transitions the state registers.
+        private enum Actions
+        {
+            DisplayMessage = 0,
+            ShowStorable = 1,
+            RefreshButtons = 2,
+            ShowStored = 4,
+            ShowStopped = 5,
+            ShowActive = 6
+        }
+
         # region constructor
         /// <summary>
         /// The constructor of the Measurement StateMachine.
         /// </summary>
-        public BARTImpulseMeasurementStateMachine() : base((int)States.NOTDEFINED_STATE)
+        public BARTImpulseMeasurementStateMachine() : base(11)
         {
             #region registration of the states
             // Each state is bound to a display action for the user interface. Several states share
             // an action, for example PAUSED_STATE and MEASURING_STATE both use ShowActive, so the
             // display alone does not always identify the state.
-            RegisterState((int)States.ERROR_STATE, (int)Actions.DisplayMessage);
-            RegisterState((int)States.HALTED_STATE, (int)Actions.RefreshButtons);            
-            RegisterState((int)States.PAUSED_STATE, (int)Actions.ShowActive);
-            RegisterState((int)States.PAUSED_STORE_STATE, (int)Actions.ShowStorable);
-            RegisterState((int)States.MEASURING_STATE, (int)Actions.ShowActive);
-            RegisterState((int)States.SETUP_STATE, (int)Actions.ShowStored);
-            RegisterState((int)States.INTERNAL_REFERENCE_CALIBRATION, (int)Actions.RefreshButtons);
-            RegisterState((int)States.SETUP_FINISHED_STATE, (int)Actions.ShowStorable);
-            RegisterState((int)States.READ_CALIB, (int)Actions.ShowStorable);
-            RegisterState((int)States.WAIT_FOR_TRIGGER_STATE, (int)Actions.ShowStopped);
-            RegisterState((int)States.STOPPED_STATE, (int)Actions.ShowStopped);
+            RegisterState((int)States.Error, (int)Actions.DisplayMessage);
+            RegisterState((int)States.Halted, (int)Actions.RefreshButtons);            
+            RegisterState((int)States.Paused, (int)Actions.ShowActive);
+            RegisterState((int)States.PausedBeforeStore, (int)Actions.ShowStorable);
+            RegisterState((int)States.Running, (int)Actions.ShowActive);
+            RegisterState((int)States.Stored, (int)Actions.ShowStored);
+            RegisterState((int)States.wfstore, (int)Actions.RefreshButtons);
+            RegisterState((int)States.wfpause, (int)Actions.ShowStorable);
+            RegisterState((int)States.wfpauseStore, (int)Actions.ShowStorable);
+            RegisterState((int)States.WaitForTrigger, (int)Actions.ShowStopped);
+            RegisterState((int)States.Stopped, (int)Actions.ShowStopped);
             #endregion
 
             #region registration of all allowed transitions
@@ -41,68 +52,68 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // HALTED_STATE is the starting state. Only DO_INITIALIZE leaves it, going to
             // STOPPED_STATE. DO_STOP is accepted here as a no-op self-transition, so a repeated
             // stop still reports DoNoFunction.
-            RegisterTransition((int)States.HALTED_STATE, (int)StateTransitions.DO_INITIALIZE, (int)States.STOPPED_STATE, new OnTransitionHandler(DoInitializeHalted));
-            RegisterTransition((int)States.HALTED_STATE, (int)StateTransitions.DO_STOP, (int)States.HALTED_STATE, new OnTransitionHandler(DoNoFunction));
+            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Initialize, (int)States.Stopped, new OnTransitionHandler(DoInitializeHalted));
+            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoNoFunction));
             
-            RegisterTransition((int)States.PAUSED_STATE, (int)StateTransitions.DO_STOP, (int)States.HALTED_STATE, new OnTransitionHandler(DoStopPaused));
-            RegisterTransition((int)States.PAUSED_STATE, (int)StateTransitions.DO_START, (int)States.WAIT_FOR_TRIGGER_STATE, new OnTransitionHandler(DoStartPaused));
-            RegisterTransition((int)States.PAUSED_STATE, (int)StateTransitions.DO_RESET, (int)States.STOPPED_STATE, new OnTransitionHandler(DoResetPaused));
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopPaused));
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.WaitForTrigger, new OnTransitionHandler(DoStartPaused));
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Stopped, new OnTransitionHandler(DoResetPaused));
             // A store request from either paused state goes first to
             // INTERNAL_REFERENCE_CALIBRATION. From there, DO_INTERNAL_CALIBRATION_DONE leads to
             // SETUP_STATE, and DO_EXTERNAL_REFERENCE_CHANGED returns to PAUSED_STATE.
-            RegisterTransition((int)States.PAUSED_STATE, (int)StateTransitions.DO_STORE, (int)States.INTERNAL_REFERENCE_CALIBRATION, new OnTransitionHandler(DoStorePaused));
-            RegisterTransition((int)States.PAUSED_STATE, (int)StateTransitions.DO_DISK_REMOVED, (int)States.STOPPED_STATE, new OnTransitionHandler(DoDiskRemovedPaused));
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.wfstore, new OnTransitionHandler(DoStorePaused));
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedPaused));
             // This self-transition accepts the action and reports DoNoFunction instead of ignoring
             // it silently.
-            RegisterTransition((int)States.PAUSED_STATE, (int)StateTransitions.DO_EXTERNAL_REFERENCE_CHANGED, (int)States.PAUSED_STATE, new OnTransitionHandler(DoNoFunction));
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.HasNotStoredData, (int)States.Paused, new OnTransitionHandler(DoNoFunction));
 
             // PAUSED_STORE_STATE accepts only DO_STORE. Every other action in this state is
             // dropped as a null transition.
-            RegisterTransition((int)States.PAUSED_STORE_STATE, (int)StateTransitions.DO_STORE, (int)States.INTERNAL_REFERENCE_CALIBRATION, new OnTransitionHandler(DoStorePaused));
+            RegisterTransition((int)States.PausedBeforeStore, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.wfstore, new OnTransitionHandler(DoStorePaused));
 
-            RegisterTransition((int)States.MEASURING_STATE, (int)StateTransitions.DO_STOP, (int)States.HALTED_STATE, new OnTransitionHandler(DoStopRunning));
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopRunning));
             // As registered, a pause while measuring leads to STOPPED_STATE and not to
             // PAUSED_STATE.
-            RegisterTransition((int)States.MEASURING_STATE, (int)StateTransitions.DO_PAUSE, (int)States.STOPPED_STATE, new OnTransitionHandler(DoPauseRunning));
-            RegisterTransition((int)States.MEASURING_STATE, (int)StateTransitions.DO_RESET, (int)States.WAIT_FOR_TRIGGER_STATE, new OnTransitionHandler(DoResetRunning));
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Stopped, new OnTransitionHandler(DoPauseRunning));
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.WaitForTrigger, new OnTransitionHandler(DoResetRunning));
             // Both completion actions share the DoMeasurementDone output, so subscribers cannot
             // tell them apart by the output value. They can only do so by reading CurrentState,
             // which is SETUP_FINISHED_STATE or READ_CALIB.
-            RegisterTransition((int)States.MEASURING_STATE, (int)StateTransitions.DO_DONE, (int)States.SETUP_FINISHED_STATE, new OnTransitionHandler(DoMeasurementDone));
-            RegisterTransition((int)States.MEASURING_STATE, (int)StateTransitions.DO_DONE_INTERNAL_REFERENCE, (int)States.READ_CALIB, new OnTransitionHandler(DoMeasurementDone));
-            RegisterTransition((int)States.MEASURING_STATE, (int)StateTransitions.DO_DISK_REMOVED, (int)States.STOPPED_STATE, new OnTransitionHandler(DoDiskRemovedRunning));
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.MeasurementDone, (int)States.wfpause, new OnTransitionHandler(DoMeasurementDone));
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.MeasurementDoneStore, (int)States.wfpauseStore, new OnTransitionHandler(DoMeasurementDone));
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedRunning));
             
 
-            RegisterTransition((int)States.WAIT_FOR_TRIGGER_STATE, (int)StateTransitions.DO_STOP, (int)States.HALTED_STATE, new OnTransitionHandler(DoStopWaitForTrigger));
-            RegisterTransition((int)States.WAIT_FOR_TRIGGER_STATE, (int)StateTransitions.DO_PAUSE, (int)States.STOPPED_STATE, new OnTransitionHandler(DoPauseWaitForTrigger));
+            RegisterTransition((int)States.WaitForTrigger, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopWaitForTrigger));
+            RegisterTransition((int)States.WaitForTrigger, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Stopped, new OnTransitionHandler(DoPauseWaitForTrigger));
             // The trigger moves the machine into MEASURING_STATE without a dedicated output, so
             // subscribers only receive DoNoFunction for it.
-            RegisterTransition((int)States.WAIT_FOR_TRIGGER_STATE, (int)StateTransitions.DO_CHANGE_TO_MEASURING, (int)States.MEASURING_STATE, new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)States.WAIT_FOR_TRIGGER_STATE, (int)StateTransitions.DO_RESET, (int)States.WAIT_FOR_TRIGGER_STATE, new OnTransitionHandler(DoResetWaitForTrigger));
-            RegisterTransition((int)States.WAIT_FOR_TRIGGER_STATE, (int)StateTransitions.DO_DISK_REMOVED, (int)States.STOPPED_STATE, new OnTransitionHandler(DoDiskRemovedWaitForTrigger));
+            RegisterTransition((int)States.WaitForTrigger, (int)BAMeasurementStateMachine.StateTransitions.Trigged, (int)States.Running, new OnTransitionHandler(DoNoFunction));
+            RegisterTransition((int)States.WaitForTrigger, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.WaitForTrigger, new OnTransitionHandler(DoResetWaitForTrigger));
+            RegisterTransition((int)States.WaitForTrigger, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedWaitForTrigger));
 
             // SETUP_FINISHED_STATE and READ_CALIB accept only DO_PAUSE. This leads to PAUSED_STATE
             // or PAUSED_STORE_STATE respectively.
-            RegisterTransition((int)States.SETUP_FINISHED_STATE, (int)StateTransitions.DO_PAUSE, (int)States.PAUSED_STATE, new OnTransitionHandler(DoPausewfpause));
-            RegisterTransition((int)States.READ_CALIB, (int)StateTransitions.DO_PAUSE, (int)States.PAUSED_STORE_STATE, new OnTransitionHandler(DoPausewfpauseStore));
+            RegisterTransition((int)States.wfpause, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Paused, new OnTransitionHandler(DoPausewfpause));
+            RegisterTransition((int)States.wfpauseStore, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.PausedBeforeStore, new OnTransitionHandler(DoPausewfpauseStore));
 
-            RegisterTransition((int)States.STOPPED_STATE, (int)StateTransitions.DO_STOP, (int)States.HALTED_STATE, new OnTransitionHandler(DoStopStopped));
-            RegisterTransition((int)States.STOPPED_STATE, (int)StateTransitions.DO_START, (int)States.WAIT_FOR_TRIGGER_STATE, new OnTransitionHandler(DoStartStopped));
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopStopped));
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.WaitForTrigger, new OnTransitionHandler(DoStartStopped));
             // This skips WAIT_FOR_TRIGGER_STATE and enters MEASURING_STATE directly.
-            RegisterTransition((int)States.STOPPED_STATE, (int)StateTransitions.DO_START_AFTER_INTERNAL_CALIBRATION, (int)States.MEASURING_STATE, new OnTransitionHandler(DoStartAfterInternalCalibStopped));
-            RegisterTransition((int)States.STOPPED_STATE, (int)StateTransitions.DO_RESET, (int)States.STOPPED_STATE, new OnTransitionHandler(DoResetStopped));
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.StartAfterInternalCalib, (int)States.Running, new OnTransitionHandler(DoStartAfterInternalCalibStopped));
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Stopped, new OnTransitionHandler(DoResetStopped));
             // Reset and disk removal in STOPPED_STATE stay in STOPPED_STATE but still raise their
             // own outputs.
-            RegisterTransition((int)States.STOPPED_STATE, (int)StateTransitions.DO_DISK_REMOVED, (int)States.STOPPED_STATE, new OnTransitionHandler(DoDiskRemovedStopped));
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedStopped));
 
-            RegisterTransition((int)States.SETUP_STATE, (int)StateTransitions.DO_STOP, (int)States.HALTED_STATE, new OnTransitionHandler(DoStopStored));
-            RegisterTransition((int)States.SETUP_STATE, (int)StateTransitions.DO_START, (int)States.WAIT_FOR_TRIGGER_STATE, new OnTransitionHandler(DoStartStored));
-            RegisterTransition((int)States.SETUP_STATE, (int)StateTransitions.DO_RESET, (int)States.STOPPED_STATE, new OnTransitionHandler(DoResetStored));
-            RegisterTransition((int)States.SETUP_STATE, (int)StateTransitions.DO_DISK_REMOVED, (int)States.STOPPED_STATE, new OnTransitionHandler(DoDiskRemovedStored));
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopStored));
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.WaitForTrigger, new OnTransitionHandler(DoStartStored));
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Stopped, new OnTransitionHandler(DoResetStored));
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedStored));
             
             // Both exits from calibration report only DoNoFunction.
-            RegisterTransition((int)States.INTERNAL_REFERENCE_CALIBRATION, (int)StateTransitions.DO_INTERNAL_CALIBRATION_DONE, (int)States.SETUP_STATE, new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)States.INTERNAL_REFERENCE_CALIBRATION, (int)StateTransitions.DO_EXTERNAL_REFERENCE_CHANGED, (int)States.PAUSED_STATE, new OnTransitionHandler(DoNoFunction));
+            RegisterTransition((int)States.wfstore, (int)BAMeasurementStateMachine.StateTransitions.HasStoredData, (int)States.Stored, new OnTransitionHandler(DoNoFunction));
+            RegisterTransition((int)States.wfstore, (int)BAMeasurementStateMachine.StateTransitions.HasNotStoredData, (int)States.Paused, new OnTransitionHandler(DoNoFunction));
             #endregion
 
             // Together with the empty OnNullTransition override, an action that has no registered
@@ -111,7 +122,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             AllowNullTransitions = true;
 
             //Start the Statemachine.
-            Start((int)States.HALTED_STATE);
+            Start((int)States.Halted);
         }
         #endregion
 
@@ -138,7 +149,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // The check runs after the base transition and its output function, so subscribers
                 // have already been told about the step before the exception is thrown. The caller
                 // sees the exception only once the machine is left in ERROR_STATE.
-                if (CurrentState == States.ERROR_STATE)
+                if (CurrentState == States.Error)
                     throw new InvalidOperationException("Error State reached, transition " + transition.ToString() + " was executed in state " + prevState);
             }
         }

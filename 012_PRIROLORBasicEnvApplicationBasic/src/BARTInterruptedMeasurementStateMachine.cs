@@ -131,22 +131,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // argument equals the number of rows registered from that state below (Running has 9,
             // Halted has 5, ErrorState has none). Keep both counts in step when adding or removing
             // a state or transition.
-            RegisterState((int)States.ErrorState, 0);
+            RegisterState((int)States.Error, 0);
 
-            RegisterState((int)States.InitializeHalted, 2);
+            RegisterState((int)States.Halted, 2);
 
             RegisterState((int)States.Paused, 6);
-            RegisterState((int)States.PausedStore, 1);
+            RegisterState((int)States.PausedBeforeStore, 1);
             RegisterState((int)States.Running, 9);
             RegisterState((int)States.Stored, 4);
-            RegisterState((int)States.StoringData, 2);
-            RegisterState((int)States.WFPause, 1);
-            RegisterState((int)States.WFPauseStore, 1);
-            RegisterState((int)States.Halted, 5);
+            RegisterState((int)States.wfstore, 2);
+            RegisterState((int)States.wfpause, 1);
+            RegisterState((int)States.wfpauseStore, 1);
+            RegisterState((int)States.Stopped, 5);
             RegisterState((int)States.Escape, 6);
-            RegisterState((int)States.Buildup, 6);
+            RegisterState((int)States.BuildUp, 6);
             RegisterState((int)States.Autorange, 2);
-            RegisterState((int)States.Error3, 1);
+            RegisterState((int)States.AutorangeEnding, 1);
 
 
             #endregion
@@ -154,102 +154,102 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             #region Register Transitions (defining the transition matrix)
 
             /********* initialize halted ***************/
-            RegisterTransition((int)States.InitializeHalted, (int)BAMeasurementStateMachine.StateTransitions.SysInfo, (int)States.Halted, new OnTransitionHandler(DoInitializeHalted)); //SysInfo
+            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Initialize, (int)States.Stopped, new OnTransitionHandler(DoInitializeHalted)); //SysInfo
 
             // Stop before SysInfo keeps the machine waiting in InitializeHalted.
-            RegisterTransition((int)States.InitializeHalted, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.InitializeHalted, new OnTransitionHandler(DoNoFunction)); //Stop
+            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoNoFunction)); //Stop
 
 
             /********* paused ***************/
-            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.InitializeHalted, new OnTransitionHandler(DoStopPaused));     //Stop
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopPaused));     //Stop
             // Resuming from Paused goes through Escape rather than straight to Running. Start from
             // Halted and Stored does the same.
-            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Start, (int)States.Escape, new OnTransitionHandler(DoStartPaused));    //Start
-            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Halted, new OnTransitionHandler(DoResetPaused));    //Reset
-            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.StoreData, (int)States.StoringData, new OnTransitionHandler(DoStorePaused));  //Store DATA 
-            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Halted, new OnTransitionHandler(DoDiskRemovedPaused));  //Disk Removed 
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Escape, new OnTransitionHandler(DoStartPaused));    //Start
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Stopped, new OnTransitionHandler(DoResetPaused));    //Reset
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.wfstore, new OnTransitionHandler(DoStorePaused));  //Store DATA 
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedPaused));  //Disk Removed 
 
             // Stop2 leaves Paused unchanged. Only Stop clears the measurement back to
             // InitializeHalted.
-            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.Stop2, (int)States.Paused, new OnTransitionHandler(DoNoFunction)); //Stop
+            RegisterTransition((int)States.Paused, (int)BAMeasurementStateMachine.StateTransitions.HasNotStoredData, (int)States.Paused, new OnTransitionHandler(DoNoFunction)); //Stop
 
             /********* paused store ***************/
-            RegisterTransition((int)States.PausedStore, (int)BAMeasurementStateMachine.StateTransitions.StoreData, (int)States.StoringData, new OnTransitionHandler(DoStorePaused));  //Store DATA 
+            RegisterTransition((int)States.PausedBeforeStore, (int)BAMeasurementStateMachine.StateTransitions.Store, (int)States.wfstore, new OnTransitionHandler(DoStorePaused));  //Store DATA 
 
 
             /********* running ***************/
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.InitializeHalted, new OnTransitionHandler(DoStopRunning));              //Stop
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopRunning));              //Stop
             // Pause from Running lands in Halted, not Paused. Paused is reached only through
             // WFPause after Pausewf, or when Stop2 interrupts StoringData.
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Pause, (int)States.Halted, new OnTransitionHandler(DoPauseRunning));            //Pause
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Stopped, new OnTransitionHandler(DoPauseRunning));            //Pause
             // Storedone and StoredoneInf raise the same output. They differ only in the wait state
             // they lead to, and so in whether the later Pausewf ends in Paused or PausedStore.
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Storedone, (int)States.WFPause, new OnTransitionHandler(DoMeasurementDone));   //measurement done	
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.StoredoneInf, (int)States.WFPauseStore, new OnTransitionHandler(DoMeasurementDone));//measurement done	
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.MeasurementDone, (int)States.wfpause, new OnTransitionHandler(DoMeasurementDone));   //measurement done	
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.MeasurementDoneStore, (int)States.wfpauseStore, new OnTransitionHandler(DoMeasurementDone));//measurement done	
             RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoResetRunning));         //Reset
             // Reaching the escape time while running starts a build-up phase.
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.EscapeTimereached, (int)States.Buildup, new OnTransitionHandler(DoEscapeTimeReachedRunning)); //Escape Timereached
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.EscapeTimeReached, (int)States.BuildUp, new OnTransitionHandler(DoEscapeTimeReachedRunning)); //Escape Timereached
             // The no-build-up variant keeps Running and only raises DoNoFunction.
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.EscapeTimereachednoBuildup, (int)States.Running, new OnTransitionHandler(DoNoFunction));     //Escape Timereached no Buildup
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Halted, new OnTransitionHandler(DoDiskRemovedRunning));    //Disk Removed
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.BuildupTimeReachedRunning, (int)States.Running, new OnTransitionHandler(DoNoFunction));     //Escape Timereached no Buildup
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedRunning));    //Disk Removed
             // Starts build-up for the next serial frequency band. Escape accepts the same input
             // below.
-            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.BuildupNext, (int)States.Buildup, new OnTransitionHandler(DoNextSerialFrequencyBand));          //Start next Buildup
+            RegisterTransition((int)States.Running, (int)BAMeasurementStateMachine.StateTransitions.NextSerialFrequencyBand, (int)States.BuildUp, new OnTransitionHandler(DoNextSerialFrequencyBand));          //Start next Buildup
             /********* wfpause ***************/
 
-            RegisterTransition((int)States.WFPause, (int)BAMeasurementStateMachine.StateTransitions.Pausewf, (int)States.Paused, new OnTransitionHandler(DoPausewfpause));     //Pausewfpause
+            RegisterTransition((int)States.wfpause, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Paused, new OnTransitionHandler(DoPausewfpause));     //Pausewfpause
             // PausedStore accepts StoreData only, so every other input there is a null transition.
-            RegisterTransition((int)States.WFPauseStore, (int)BAMeasurementStateMachine.StateTransitions.Pausewf, (int)States.PausedStore, new OnTransitionHandler(DoPausewfpauseStore));     //Pausewfpause
+            RegisterTransition((int)States.wfpauseStore, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.PausedBeforeStore, new OnTransitionHandler(DoPausewfpauseStore));     //Pausewfpause
 
             /********* halted ***************/
-            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.InitializeHalted, new OnTransitionHandler(DoStopStopped)); //Stop
-            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Start, (int)States.Escape, new OnTransitionHandler(DoStartStopped)); //Start
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopStopped)); //Stop
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Escape, new OnTransitionHandler(DoStartStopped)); //Start
             // Start after internal calibration skips Escape and Buildup and goes straight to
             // Running.
-            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.StartAferInternalCalib, (int)States.Running, new OnTransitionHandler(DoStartAfterInternalCalibStopped)); //Start after internal calibration
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.StartAfterInternalCalib, (int)States.Running, new OnTransitionHandler(DoStartAfterInternalCalibStopped)); //Start after internal calibration
             // Reset in Halted keeps the state but still raises DoResetStopped.
-            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Halted, new OnTransitionHandler(DoResetStopped)); //Reset
-            RegisterTransition((int)States.Halted, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Halted, new OnTransitionHandler(DoDiskRemovedStopped)); //Disk Removed 
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Stopped, new OnTransitionHandler(DoResetStopped)); //Reset
+            RegisterTransition((int)States.Stopped, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedStopped)); //Disk Removed 
             /********* stored ***************/
-            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.InitializeHalted, new OnTransitionHandler(DoStopStored)); //Stop
-            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Start, (int)States.Escape, new OnTransitionHandler(DoStartStored)); //Start
-            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Halted, new OnTransitionHandler(DoResetStored)); //Reset
-            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Halted, new OnTransitionHandler(DoDiskRemovedStored)); //Disk Removed 
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopStored)); //Stop
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Escape, new OnTransitionHandler(DoStartStored)); //Start
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Stopped, new OnTransitionHandler(DoResetStored)); //Reset
+            RegisterTransition((int)States.Stored, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedStored)); //Disk Removed 
 
             /********* storing data ***************/
-            RegisterTransition((int)States.StoringData, (int)BAMeasurementStateMachine.StateTransitions.StoreDataDone, (int)States.Stored, new OnTransitionHandler(DoNoFunction)); //Store DATA done
+            RegisterTransition((int)States.wfstore, (int)BAMeasurementStateMachine.StateTransitions.HasStoredData, (int)States.Stored, new OnTransitionHandler(DoNoFunction)); //Store DATA done
             // Stop2 abandons storing and returns to Paused without raising a specific action.
-            RegisterTransition((int)States.StoringData, (int)BAMeasurementStateMachine.StateTransitions.Stop2, (int)States.Paused, new OnTransitionHandler(DoNoFunction)); //Stop
+            RegisterTransition((int)States.wfstore, (int)BAMeasurementStateMachine.StateTransitions.HasNotStoredData, (int)States.Paused, new OnTransitionHandler(DoNoFunction)); //Stop
 
             /********* escape ***************/
-            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.InitializeHalted, new OnTransitionHandler(DoStopEscape)); //Stop
+            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopEscape)); //Stop
             // Pause from Escape or Buildup also lands in Halted.
-            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.Pause, (int)States.Halted, new OnTransitionHandler(DoPauseEscape)); 
+            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Stopped, new OnTransitionHandler(DoPauseEscape)); 
             // Reset in Escape stays in Escape and raises DoResetEscape each time.
             RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoResetEscape)); 
-            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.EscapeTimereached, (int)States.Buildup, new OnTransitionHandler(DoEscapeTimeReachedEscape)); //Escape Timereached
-            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Halted, new OnTransitionHandler(DoDiskRemovedEscape)); //Disk Removed 
-            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.BuildupNext, (int)States.Buildup, new OnTransitionHandler(DoNextSerialFrequencyBand)); //Start next Buildup
+            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.EscapeTimeReached, (int)States.BuildUp, new OnTransitionHandler(DoEscapeTimeReachedEscape)); //Escape Timereached
+            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedEscape)); //Disk Removed 
+            RegisterTransition((int)States.Escape, (int)BAMeasurementStateMachine.StateTransitions.NextSerialFrequencyBand, (int)States.BuildUp, new OnTransitionHandler(DoNextSerialFrequencyBand)); //Start next Buildup
 
             /********* buildup ***************/
-            RegisterTransition((int)States.Buildup, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.InitializeHalted, new OnTransitionHandler(DoStopBuildup)); //Stop
-            RegisterTransition((int)States.Buildup, (int)BAMeasurementStateMachine.StateTransitions.Pause, (int)States.Halted, new OnTransitionHandler(DoPauseBuildup)); 
-            RegisterTransition((int)States.Buildup, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoResetBuildup)); //Reset
+            RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.Stop, (int)States.Halted, new OnTransitionHandler(DoStopBuildup)); //Stop
+            RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.PauseContinue, (int)States.Stopped, new OnTransitionHandler(DoPauseBuildup)); 
+            RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.Reset, (int)States.Escape, new OnTransitionHandler(DoResetBuildup)); //Reset
             // BuildupTimereached goes through Autorange, while BuildupTimereachedRunning below
             // skips it and goes straight to Running.
-            RegisterTransition((int)States.Buildup, (int)BAMeasurementStateMachine.StateTransitions.BuildupTimereached, (int)States.Autorange, new OnTransitionHandler(DoBuildupTimeReachedBuildup)); 
-            RegisterTransition((int)States.Buildup, (int)BAMeasurementStateMachine.StateTransitions.BuildupTimereachedRunning, (int)States.Running, new OnTransitionHandler(DoBuildupTimeReachedRunningBuildup)); 
-            RegisterTransition((int)States.Buildup, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Halted, new OnTransitionHandler(DoDiskRemovedBuildup)); //Disk Removed 
+            RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.BuildupTimeReached, (int)States.Autorange, new OnTransitionHandler(DoBuildupTimeReachedBuildup)); 
+            RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.BuildupTimeReachedRunning, (int)States.Running, new OnTransitionHandler(DoBuildupTimeReachedRunningBuildup)); 
+            RegisterTransition((int)States.BuildUp, (int)BAMeasurementStateMachine.StateTransitions.DiskRemoved, (int)States.Stopped, new OnTransitionHandler(DoDiskRemovedBuildup)); //Disk Removed 
 
             // A successful autorange moves to Error3 and needs a second AutorangeSuccessful to
             // reach Running. An unsuccessful one reaches Running at once. Both raise
             // DoAutorangeDone, so listeners cannot tell the outcome from the event.
-            RegisterTransition((int)States.Autorange, (int)BAMeasurementStateMachine.StateTransitions.AutorangeSuccessful, (int)States.Error3, new OnTransitionHandler(DoAutorangeDone)); 
-            RegisterTransition((int)States.Autorange, (int)BAMeasurementStateMachine.StateTransitions.AutorangeNotSuccessful, (int)States.Running, new OnTransitionHandler(DoAutorangeDone)); 
+            RegisterTransition((int)States.Autorange, (int)BAMeasurementStateMachine.StateTransitions.AutorangeDone, (int)States.AutorangeEnding, new OnTransitionHandler(DoAutorangeDone)); 
+            RegisterTransition((int)States.Autorange, (int)BAMeasurementStateMachine.StateTransitions.AutorangeSkipped, (int)States.Running, new OnTransitionHandler(DoAutorangeDone)); 
 
             // Error3 reacts to AutorangeSuccessful only, and it adds no separate action. Stop and
             // DiskRemoved have no rows in Autorange or Error3.
-            RegisterTransition((int)States.Error3, (int)BAMeasurementStateMachine.StateTransitions.AutorangeSuccessful, (int)States.Running, new OnTransitionHandler(DoNoFunction));
+            RegisterTransition((int)States.AutorangeEnding, (int)BAMeasurementStateMachine.StateTransitions.AutorangeDone, (int)States.Running, new OnTransitionHandler(DoNoFunction));
 
             #endregion
 
@@ -259,7 +259,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The machine starts in InitializeHalted, and SysInfo is the input that leads to
             // Halted.
-            Start((int)States.InitializeHalted);
+            Start((int)States.Halted);
         }
 
         #endregion
@@ -287,7 +287,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 DoTransition((int)transition);
                 //check if we've arrived in the error state and throw an exception,
                 //so we know what transition caused it
-                if (CurrentState == States.ErrorState)
+                if (CurrentState == States.Error)
                     throw new InvalidOperationException("Error State reached, transition " + transition.ToString() + " was executed in state " +
                         PreviousState.ToString());
             }

@@ -34,7 +34,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private bool doAutorange;
 
         private bool[][] overloadInput;
-        private Application.ChannelUsed channelUsed = ChannelUsed.BOTH_CHANNELS;
+        private Application.ChannelUsed channelUsed = Application.ChannelUsed.BothChannels;
         private short[][] lpkInput;
 
         public bool[][] OverloadInput
@@ -133,36 +133,36 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.CStartCommand:
+                case CommandType.Start:
                     running = true;
                     break;
 
-                case CommandType.CStartPausedCommand:
+                case CommandType.Continue:
                     running = true;
                     break;
 
-				case CommandType.CDiskRemovedCommand:
-				case CommandType.CStopCommand:
+				case CommandType.BufferOverrun:
+				case CommandType.Stop:
 					running = false;
 					break;
 
-                case CommandType.CPauseCommand:
+                case CommandType.Reset:
                     running = false;
                     break;
 
-				case CommandType.CTimerReachedCommand:
+				case CommandType.Compute:
 					// Only the autorange start timer runs Compute from here; any other timer is
 					// ignored.
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.T_AUTORANGS_START)
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 						Compute();
 					break;
 
-                case CommandType.COverloadCommand:
-                case CommandType.CMeasuredDataCommand:
-                case CommandType.CLpkfMeasuredCommand:
-                case CommandType.CSkipModuleCommand:
-                case CommandType.CResultDataCommand:
-                case CommandType.CDtViolationMessageCommand:
+                case CommandType.BackErase:
+                case CommandType.None:
+                case CommandType.ResetLogging:
+                case CommandType.ResetPeriodReport:
+                case CommandType.ResetTotalPeriod:
+                case CommandType.ResetTotalPeriodEarlyWarning:
                     break;
 
                 default:
@@ -181,7 +181,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// Both channels are always checked. OverloadInput and LpkInput must therefore
 					// hold entries for both, with at least one overload flag and three peak values
 					// per channel.
-					foreach (Hardware.TChannels Tchannel in new Hardware.TChannels[] { Hardware.TChannels.CHANNEL_1, Hardware.TChannels.CHANNEL_2 })
+					foreach (Hardware.TChannels Tchannel in new Hardware.TChannels[] { Hardware.TChannels.Ch1, Hardware.TChannels.Ch2 })
 					{
 						double fullScale = this.model.OutputParameters["FullScaleLevel"+Model.ChannelName(Tchannel)].ValueDouble;
                         RangeSetting rangeSetting = (RangeSetting)(this.model.SetupParameters["RangeSetting" + Model.ChannelName(Tchannel)].Value);
@@ -189,7 +189,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// High_Range, then times 100 to compare with the short peak values.
 						// Example: full scale 130 gives 12000, or 9000 on High_Range.
 						double threshold = (fullScale-10);
-						if (rangeSetting == RangeSetting.High_Range)
+						if (rangeSetting == RangeSetting.High)
 							threshold -= 30;
 						threshold *= 100;
 						// Gain is only ever set to 0 here. A channel that is neither overloaded

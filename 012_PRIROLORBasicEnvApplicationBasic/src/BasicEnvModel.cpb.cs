@@ -96,7 +96,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // After the creation of the measurement machine, otherwise the parameters FullScaleLevel<ChannelName> would
                 // be referenced by 2 different parameters.
-                this.postProcessing = new PostProcessingCpb(model, false, OutputParameterGroupIndex.Cpb);
+                this.postProcessing = new PostProcessingCpb(model, false, OutputParameterGroupIndex.Total);
 
                 this.postProcessing.CreateNoSaveParameters(model, this.noSaveParameters, outputParameters);
 
@@ -106,7 +106,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Ch2 name built here must match what Model.ChannelName produces in the handler.
             outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(this.FullScaleLevelAfterChangeHandler);
 
-            this.postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Cpb);
+            this.postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Total);
             this.postProcessingOccHealth.CreateNoSaveParameters(model, this.noSaveParameters, outputParameters);
 
 	    // Must be connected after the PostProcessing creation, otherwise it will not use the correct parameter.
@@ -168,7 +168,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IStorageOpenSetup storageSetup = null;
             try
             {
-	            setupFile = storageFolder.GetSetup(this.SetupName);
+	            setupFile = storageFolder.GetSetup(SetupName);
                 // An existing setup of the same name is deleted before a new one is created, so
                 // the written file never merges with old contents. If CreateSetup then fails, the
                 // old file is already gone.
@@ -176,7 +176,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
 		            setupFile.Delete(false);
 	            }
-	            setupFile = storageFolder.CreateSetup(this.SetupName);
+	            setupFile = storageFolder.CreateSetup(SetupName);
                 storageSetup = setupFile.CreateBegin();
                 storageSetup.AddGroup(this.model.SystemSaveParameterGroup);
                 storageSetup.AddGroup(this.setupParameterGroup);
@@ -218,7 +218,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	            // Any failure is rethrown as InvalidOperationException with the original as its
 	            // inner exception. The message names the full path if the file was created and the
 	            // setup name otherwise.
-	            string errorString = string.Format("Could not write set-up to file: {0}", setupFile != null ? setupFile.FullPath : this.SetupName);
+	            string errorString = string.Format("Could not write set-up to file: {0}", setupFile != null ? setupFile.FullPath : SetupName);
                 DebugPrint.Trace(errorString);
                 throw new InvalidOperationException(errorString, e);
             }
@@ -324,7 +324,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	    {
 	        // A null template throws after ModelPerformance.Start, so that timing is left without
 	        // its matching End.
-	        ModelPerformance.Start(ModelPerformanceType.SaveToTemplate);
+	        ModelPerformance.Start(ModelPerformanceType.TemplateModelSaveToTemplate);
 
 	        if(template == null)
 	        {
@@ -336,7 +336,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Templates are saved with saveTemplate true, so no transducer groups are written.
 			this.SaveSetup(storageFolder, true);
 
-	        ModelPerformance.End(ModelPerformanceType.SaveToTemplate);
+	        ModelPerformance.End(ModelPerformanceType.TemplateModelSaveToTemplate);
 	        return true;
         }
 
@@ -366,7 +366,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Project doesn't exist yet, so show message and abort.
                     if (!shutdown)
                     {
-                        this.measurementMachine.GUIFeedBack(FeedBack.SourceCanNotStore);
+                        this.measurementMachine.GUIFeedBack(FeedBack.NoFunction);
                     }
                     return false;
                 }
@@ -374,7 +374,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 	        // From here on a new project is created. An open project is treated as an error below,
 	        // so this path is only for the first save of a measurement.
-	        ModelPerformance.Start(ModelPerformanceType.SaveToProject);
+	        ModelPerformance.Start(ModelPerformanceType.ModelSaveModelToProject);
 
 	        // Store runs before the job and project checks. If either check throws, the machine
 	        // has already moved to its storing state.
@@ -442,7 +442,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					              "TemplateTypeVersion=" + this.templateTypeVersion + ";" +
 					              "DataFileType=" + this.templateModelType.ToString() + ";" +
 					              "DataFileVersion=1";
-			        ApplicationDataDescriptor applicationData = new ApplicationDataDescriptor(DataDescriptorCategory.Any, 0, 0, memo, data);
+			        ApplicationDataDescriptor applicationData = new ApplicationDataDescriptor(DataDescriptorCategory.Other, 0, 0, memo, data);
 			        dataDescriptors.Add(applicationData);
 			        store2.Write(dataDescriptors);
 		        }
@@ -476,13 +476,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		        // Project StorageDevice removed before we could save to it - abandon and mark unavailable
 		        this.model.CurrentProject = null;
 		        this.measurementMachine.DataNotStored();
-		        ModelPerformance.End(ModelPerformanceType.SaveToProject);
-		        this.model.ShowMessage(this.model.Localization.GetString("GUI.DeviceRemoved"), PopUpSeverity.Lockout);
+		        ModelPerformance.End(ModelPerformanceType.ModelSaveModelToProject);
+		        this.model.ShowMessage(this.model.Localization.GetString("GUI.DeviceRemoved"), PopUpSeverity.Error);
 		        return false; // Did not store an SLM project
 	        }
 	        else
 	        {
-		        ModelPerformance.End(ModelPerformanceType.SaveToProject);
+		        ModelPerformance.End(ModelPerformanceType.ModelSaveModelToProject);
 		        return true;
 	        }
         }
@@ -628,7 +628,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <returns>Parameter groups in XmlSupport format</returns>
         public static string SetupParameterGroups(InstrumentTypes instrumentType)
         {
-            if (instrumentType == InstrumentTypes.Type2270Fra)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 return "<groups>\r\n" +
                             "<ParameterGroup>\r\n" +
@@ -846,7 +846,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <returns>Setup parameter nodes in XmlSupport format.</returns>
         public static string SetupParameterNodes(InstrumentTypes instrumentType)
         {
-            if (instrumentType == InstrumentTypes.Type2270Fra)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 return "<View>\r\n" +
                             "<LocalName>GUI.FrequencyAnalyzer.SetupFullView</LocalName>\r\n" +
@@ -983,7 +983,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 required = DefaultRequiredLicense(this.model.InstrumentType);
                 if (this.soundRecordingParameterGroup.Parameters["SoundRecordingMode"] != null &&
-                    (SoundRecordingMode)this.soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.NoRecording)
+                    (SoundRecordingMode)this.soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
                 {
                     required = AddSoundRecording(required);
                 }
@@ -1343,33 +1343,32 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             const int cpbCounterCount = 36;
 
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.Cpb, cpbCounterCount, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.Cpb, cpbCounterCount, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.Cpb, cpbCounterCount, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.Cpb, cpbCounterCount, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.Cpb, cpbCounterCount, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
             // The SIL-type groups are created with a count of 0.
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.Cpb, 0, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBPSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.Cpb, 0, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL3-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.Cpb, 0, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBTaiSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.Cpb, 0, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 	        // LANCPB holds noLevelCountersPlusExtras × 36 floats, meaning every level counter for
 	        // every band. For example, with 10 counters that is 360 values.
 	        switch (model.InstrumentType)
 	        {
 			case InstrumentTypes.Type2250:
-			case InstrumentTypes.Type2270Hh:
-	        case InstrumentTypes.Type2270Fra:
+			case InstrumentTypes.Type2270:
 		        CreateAddGroupOutputParameter(model, outputParameters, "LANCPB-Group", null, null);
-		        CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LANCPB-Group", "LANCPB", OutputParameterGroupIndex.Cpb, PostProcessingCpb.noLevelCountersPlusExtras * cpbCounterCount, ParameterDataType.FloatArray, null, null);
+		        CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LANCPB-Group", "LANCPB", OutputParameterGroupIndex.Total, PostProcessingCpb.noLevelCountersPlusExtras * cpbCounterCount, ParameterDataType.Array, null, null);
 		        break;
 	        }
 		}
@@ -1390,10 +1389,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Live band levels use the same 36-band length as the saved CPB arrays, so a change to
             // one count must also be made to the other.
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.IntegerArray, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateNoSaveNoiseParameters(model.Localization, parameters, outputParameters);
         }
 
@@ -1405,7 +1404,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	        SLMModelBase.CreateNoSaveParameters(model, parameters, outputParameters);
 
 	        const string name = "MeasurementMachine";
-	        const ParameterDataType datatype = ParameterDataType.IntegerEnumeration;
+	        const ParameterDataType datatype = ParameterDataType.Enum;
 	        IParameter parameter = ParameterFactory.CreateScalarParameter(name,
 	                datatype,
 					MeasurementStateMachine.States.Error,
@@ -1459,7 +1458,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
             case ParameterChange.Value:
-            case ParameterChange.Content:
                 TChannels channel = Model.GetChannel(parameter.Name);
                 if (this.model.ValidChannelUsed(channel))
                 {
@@ -1486,7 +1484,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Content:
                     // The parameter value is cast straight to TimeSpan. A value of any other type
                     // throws InvalidCastException.
                     this.postProcessingOccHealth.ExposureTime = (TimeSpan)parameter.Value;
@@ -1512,7 +1509,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Content:
                     this.postProcessingOccHealth.ReferenceTime = (TimeSpan)parameter.Value;
                     break;
             }

@@ -38,22 +38,23 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	protected string[] lockParamNames;
 	protected bool newProject;
 	protected bool disposed = false;
-	public static readonly ParameterDataType[] dataTypeToParameterDataType = {ParameterDataType.Null, ParameterDataType.BoolFlag, 
-																			  ParameterDataType.Half, ParameterDataType.Int32,
-																			  ParameterDataType.Byte, ParameterDataType.Single, 
-																			  ParameterDataType.Double, ParameterDataType.Null,
-																			  ParameterDataType.Null, ParameterDataType.Null,
-																			  ParameterDataType.Null, ParameterDataType.Time,
-																			  ParameterDataType.Logical, ParameterDataType.DateTime,
-																			  ParameterDataType.DateTimeZone, ParameterDataType.LogicalSingle, ParameterDataType.String};
+	public static readonly ParameterDataType[] dataTypeToParameterDataType = {ParameterDataType.None, ParameterDataType.Object, 
+																			  ParameterDataType.Int16, ParameterDataType.Int32,
+																			  ParameterDataType.Int64, ParameterDataType.Single, 
+																			  ParameterDataType.Double, ParameterDataType.None,
+																			  ParameterDataType.None, ParameterDataType.None,
+																			  ParameterDataType.None, ParameterDataType.TimeSpan,
+																			  ParameterDataType.Boolean, ParameterDataType.DateTime,
+																			  ParameterDataType.DateTimeZone, ParameterDataType.Byte, ParameterDataType.String};
 
-	public static readonly PRIROLOR.Platform.Data.DataType[] parameterDataTypeToDataType = {	DataType.Void, DataType.BoolFlag, DataType.Logical, 
-																						DataType.Void, DataType.LogicalSingle, DataType.Int16,
-																						DataType.Void, DataType.Int32, DataType.Byte, 
-																						DataType.Void, DataType.Void, DataType.Single,
+	public static readonly PRIROLOR.Platform.Data.DataType[] parameterDataTypeToDataType = {	DataType.Undefined, DataType.Object, DataType.Boolean, 
+																						DataType.Undefined, DataType.Byte, DataType.Short,
+																						DataType.Undefined, DataType.Int, DataType.Long, 
+																						DataType.Undefined, DataType.Undefined, DataType.Float,
 																						DataType.Double, DataType.DateTime, DataType.TimeSpan,
 																						DataType.String, DataType.DateTimeZone, 
-																						DataType.Void, DataType.Void
+																						DataType.Undefined, DataType.Undefined, DataType.Undefined,
+																						DataType.Undefined, DataType.Undefined, DataType.Undefined
 																					  };
 
 	internal static readonly TimeSpan oneSecondTimeSpan = new TimeSpan(0, 0, 1);
@@ -120,7 +121,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// <param name="templateModelType">requesting the model instance </param>
 	public BasicEnvModel(ITemplateModelSupport model, BasicEnvTemplateModel templateModelType, bool measurementsSupported)	
 		{
-		ModelPerformance.Start(ModelPerformanceType.BasicEnvModelConstructor);
+		ModelPerformance.Start(ModelPerformanceType.BasicEnvModelCreate);
 
 		if (model == null)	
 			{
@@ -166,7 +167,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// have succeeded. If the constructor throws earlier, model.TemplateModel is never set to a
 		// half-built instance.
 		model.TemplateModel = this;
-		ModelPerformance.End(ModelPerformanceType.BasicEnvModelConstructor);
+		ModelPerformance.End(ModelPerformanceType.BasicEnvModelCreate);
 		}
 
 	/// <summary>
@@ -339,32 +340,22 @@ public class BasicEnvModel : IBasicEnvTemplateModel
             States state = (States)model.OutputParameters["MeasState"].Value;
 			switch (state)
 				{
-				case States.Calibrating :
-				case States.CIC_Calibrating :
-				case States.Erasing :
-				case States.Recording :
-				case States.Storing :
-				case States.Uncalibrated :
+				case States.wfstore :
 					{
 					info += model.Localization.GetString("NotificationMsg." + messageTag + ".MeasurementStatusStopped");
 					break;
                     }
 
-                case States.Completed:
-                case States.Idle:
+                case States.Stored:
+                case States.Stopped:
                 case States.Paused:
-                case States.Preview:
-				case States.Reading :
-				case States.Suspended :
-                case States.Uninitialized:
+				case States.Halted :
 					{
 					info += model.Localization.GetString("NotificationMsg." + messageTag + ".MeasurementStatusPaused");
 					break;
 					}
 
-				case States.Calibrated :
 				case States.Running :
-				case States.Measuring :
 					{
 					info += model.Localization.GetString("NotificationMsg." + messageTag + ".MeasurementStatusRunning");
 					break;
@@ -490,9 +481,9 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 			model.ShowMessage(model.Localization.GetString("GUI.Warning.MoveAnnotationFinished"), PopUpSeverity.Information);
 
 			// reset the counter for new annotations in the job
-            device.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.SLM, 1);
+            device.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Sound, 1);
             device.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Text, 1);
-			device.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.ScreenSnapshot, 1);
+			device.AnnotationJob.SetAnnotationCounter(PersistentDataAnnotationType.Image, 1);
 			}
 
 		return true;
@@ -587,36 +578,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		{
 		switch (change)
 			{
-			case ConfirmedChange.Channel1Input :
-			case ConfirmedChange.Channel2Input :
-				        {
-						// Unlike the cases below, this case does not check measurementMachine for
-						// null.
-						bool ok = measurementMachine.ConfirmChange(change);
-						if (ok)
-							{
-							needsRestart = true;
-							}
-						return ok;
-				        }
-
-			case ConfirmedChange.FullScaleLevel :
-					    {
-						return true;
-					    }
-
-			case ConfirmedChange.OverLoadIndicator:
-			case ConfirmedChange.LevelVerification:
-						{
-						if (measurementMachine == null)
-							{
-							return false;
-							}
-
-						return measurementMachine.ConfirmChange(change);
-						}
-
-			case ConfirmedChange.SetupSave:
+			case ConfirmedChange.Save:
 					    {
 						// When the project is already saved and the machine cannot store, the
 						// measurements are reset before the setup is saved.
@@ -627,33 +589,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 						return true;
 					    }
 
-			case ConfirmedChange.SoundOutput:
-					    {
-						bool okOutput = measurementMachine.ConfirmChange(change);
-						if (okOutput)
-							{
-							needsRestart = true;
-							// The machine is stopped before it is reinitialized.
-							// ReInitialize(false) restarts it without reading from disk.
-							Stop();
-							measurementMachine.ReInitialize(false);		// we have to restart it, but not read from disk
-							}
-						return okOutput;
-					    }
-
-			case ConfirmedChange.SteppedAttenuatorLevel:
-			case ConfirmedChange.ExternalPreamp:
-			case ConfirmedChange.BridgeConnector:
-						{
-						if (measurementMachine == null)
-							{
-							return false;
-							}
-
-						return measurementMachine.ConfirmChange(change);
-						}
-
-			case ConfirmedChange.SetupApply:
+			case ConfirmedChange.Setup:
 					    {
 						return true;
 					    }
@@ -857,12 +793,12 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// 13900 (in 0.01 dB).
 		short underRangeLimit = postProcessing.OverRangeLimit;
 		underRangeLimit += fullScaleLevel;
-		short classWidth = PRIROLOR.BasicEnv.Application.Statistics.classWidth;
+		short classWidth = Statistics.classWidth;
 		
 		// This is the number of counter classes below that bound. For example, with 130 counters,
 		// 10 extra counters and a class width of 10, the count is 122 classes and minLevel is
 		// 13900 − 1220 = 12680.
-		int noLevelCounters = levelCounters.Length - PRIROLOR.BasicEnv.Application.Statistics.noExtraLevelCounters + 2;
+		int noLevelCounters = levelCounters.Length - Statistics.noExtraLevelCounters + 2;
 		// The cast to Int16 wraps around without any error if the product goes past the short
 		// range.
 		Int16 minLevel = (Int16)(underRangeLimit - (noLevelCounters * classWidth));
@@ -876,7 +812,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		short[] percentages = postProcessing.LnPercentages;
 		short underRangeLimit = postProcessing.UnderRangeLimit;
 		short overRangeLimit = postProcessing.OverRangeLimit;
-		short classWidth = PRIROLOR.BasicEnv.Application.Statistics.classWidth;
+		short classWidth = Statistics.classWidth;
 
 		stdDev = PRIROLOR.BasicEnv.Calculations.Statistics.StdDev(levelCounters, 0, nbrLevelCounters, underRangeLimit, classWidth);
 		return PRIROLOR.BasicEnv.Calculations.Statistics.LnValues(percentages, levelCounters, 0, nbrLevelCounters, totalCounter, underRangeCounter, overRangeCounter, underRangeLimit, overRangeLimit, classWidth);
@@ -897,7 +833,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// This cast throws InvalidCastException unless postProcessing is a PostProcessingCpb.
 		short underRangeLimit = ((PostProcessingCpb)postProcessing).UnderRangeLimit;
 		short overRangeLimit = ((PostProcessingCpb)postProcessing).OverRangeLimit;
-		short classWidth = PRIROLOR.BasicEnv.Application.StatisticsCpb.classWidth;
+		short classWidth = StatisticsCpb.classWidth;
 
 		return PRIROLOR.BasicEnv.Calculations.Statistics.LnValues(
 			noOfSpectralLines, 
@@ -965,7 +901,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 			throw new ArgumentNullException("project", "BasicEnvModel.LoadFromProject - a project must be specified");
 			}
 
-		ModelPerformance.Start(ModelPerformanceType.LoadProject);
+		ModelPerformance.Start(ModelPerformanceType.ModelLoadProject);
 		bool needsRestart = false;
 
 		// Updates are resumed while the recording is read in and suspended again at the end. An
@@ -1007,7 +943,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// into the live state.
 		model.OutputParameters["MomentaryOverload"].ValueBoolean = false;
 
-		ModelPerformance.End(ModelPerformanceType.LoadProject);
+		ModelPerformance.End(ModelPerformanceType.ModelLoadProject);
 		return needsRestart;
 		}
 
@@ -1047,7 +983,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual bool LoadFromTemplate(IPersistentDataTemplate template)	
 		{
-		ModelPerformance.Start(ModelPerformanceType.LoadTemplate);
+		ModelPerformance.Start(ModelPerformanceType.ModelLoadTemplateModel);
 		if (template == null)	
 			{
 			throw new ArgumentNullException("template", "BasicEnvModel.LoadFromTemplate - a template must be specified");
@@ -1064,7 +1000,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 			needsRestart = true;
 			}
 
-		ModelPerformance.End(ModelPerformanceType.LoadTemplate);
+		ModelPerformance.End(ModelPerformanceType.ModelLoadTemplateModel);
 		return needsRestart;
 		}
 
@@ -1151,20 +1087,20 @@ public class BasicEnvModel : IBasicEnvTemplateModel
         // Only for the channels used
         switch ((ChannelUsed)channel1InputParameterGroup.Parameters["ChannelUsed"].Value)
         {
-            case ChannelUsed.Ch1:
+            case ChannelUsed.Channel1:
                 model.CreateTemporaryTransducer(channel1TransducerParameterGroup,
-                    (InputEnum)channel1InputParameterGroup.Parameters["Input"].Value,
+                    (PRIROLOR.BasicEnv.Application.InputEnum)channel1InputParameterGroup.Parameters["Input"].Value,
                     channel1InputParameterGroup.Parameters["Sensitivity"].ValueSingle); break;
-            case ChannelUsed.Ch2:
+            case ChannelUsed.Channel2:
                 model.CreateTemporaryTransducer(channel2TransducerParameterGroup,
-                    (InputEnum)channel2InputParameterGroup.Parameters["Input" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value,
+                    (PRIROLOR.BasicEnv.Application.InputEnum)channel2InputParameterGroup.Parameters["Input" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value,
                     channel2InputParameterGroup.Parameters["Sensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].ValueSingle); break;
-            case ChannelUsed.Ch1Ch2:
+            case ChannelUsed.BothChannels:
                 model.CreateTemporaryTransducer(channel1TransducerParameterGroup,
-        (InputEnum)channel1InputParameterGroup.Parameters["Input"].Value,
+        (PRIROLOR.BasicEnv.Application.InputEnum)channel1InputParameterGroup.Parameters["Input"].Value,
         channel1InputParameterGroup.Parameters["Sensitivity"].ValueSingle);
                 model.CreateTemporaryTransducer(channel2TransducerParameterGroup,
-        (InputEnum)channel2InputParameterGroup.Parameters["Input" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value,
+        (PRIROLOR.BasicEnv.Application.InputEnum)channel2InputParameterGroup.Parameters["Input" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value,
         channel2InputParameterGroup.Parameters["Sensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].ValueSingle); break;
             }
 			}
@@ -1191,9 +1127,9 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual void Pause()
 		{
-		ModelPerformance.Start(ModelPerformanceType.Pause);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelPause);
 		measurementMachine.Stop();
-		ModelPerformance.End(ModelPerformanceType.Pause);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelPause);
 		}
 
 	/// <summary>
@@ -1362,7 +1298,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		{
 		get
 			{
-			return ClipBoardState.Disabled;
+			return ClipBoardState.Empty;
 			}
 		}
 
@@ -1384,13 +1320,13 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual void Start()
 		{
-		ModelPerformance.Start(ModelPerformanceType.Start);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelStart);
 		
 		// Start up the measurement machine. It will control the frontend and start asynchronous collection of data
 		// Needed for level meter display
 		measurementMachine.StartUp();
 
-		ModelPerformance.End(ModelPerformanceType.Start);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelStart);
 		}
 
 	/// <summary>
@@ -1398,9 +1334,9 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual void Stop()
 		{
-		ModelPerformance.Start(ModelPerformanceType.Stop);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelStop);
 		measurementMachine.Stop();
-		ModelPerformance.End(ModelPerformanceType.Stop);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelStop);
 		}
 
 	/// <summary>
@@ -1408,9 +1344,9 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual void StartCalibration()
 		{
-		ModelPerformance.Start(ModelPerformanceType.StartCalibration);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelStartCalibration);
 		measurementMachine.StartCalibration();
-		ModelPerformance.End(ModelPerformanceType.StartCalibration);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelStartCalibration);
 		}
 
 	/// <summary>
@@ -1418,9 +1354,9 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual void ContinueCalibration()
 		{
-		ModelPerformance.Start(ModelPerformanceType.StartCalibration);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelStartCalibration);
 		measurementMachine.ContinueCalibration();
-		ModelPerformance.End(ModelPerformanceType.StartCalibration);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelStartCalibration);
 		}
 
 	/// <summary>
@@ -1428,18 +1364,18 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual void StartCICCalibration(object typeOfCIC)
 		{
-		ModelPerformance.Start(ModelPerformanceType.StartCalibration);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelStartCalibration);
 		measurementMachine.StartCICCalibration((CICType)typeOfCIC);
-		ModelPerformance.End(ModelPerformanceType.StartCalibration);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelStartCalibration);
 		}
 	/// <summary>
 	/// Stops conditioning signal calibration.
 	/// </summary>
 	public virtual void StopCICCalibration()
 		{
-		ModelPerformance.Start(ModelPerformanceType.StopCalibration);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelStopCalibration);
 		measurementMachine.StopCICCalibration();
-		ModelPerformance.End(ModelPerformanceType.StopCalibration);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelStopCalibration);
 		}
 
 	/// <summary>
@@ -1447,9 +1383,9 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 	/// </summary>
 	public virtual void StopCalibration()
 		{
-		ModelPerformance.Start(ModelPerformanceType.StopCalibration);
+		ModelPerformance.Start(ModelPerformanceType.TemplateModelStopCalibration);
 		measurementMachine.StopCalibration();
-		ModelPerformance.End(ModelPerformanceType.StopCalibration);
+		ModelPerformance.End(ModelPerformanceType.TemplateModelStopCalibration);
 		}
 
 	/// <summary>
@@ -2033,7 +1969,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
     /// <returns>the newly created Parameter</returns>
 	internal static IParameter CreateAddGroupOutputParameter(ITemplateModelSupport model, IParameterCollection parameters, string name, PRIROLOR.Platform.Utility.IUnit unit, PRIROLOR.Platform.Utility.IUnit unitOutput)
 		{
-		IParameter newParameter = CreateOutputParameter(model.Localization, name, 1, ParameterDataType.Nan, unit, unitOutput, false);
+		IParameter newParameter = CreateOutputParameter(model.Localization, name, 1, ParameterDataType.None, unit, unitOutput, false);
 
 		parameters.Add(newParameter);
 		return newParameter;
@@ -2158,7 +2094,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		switch(dataType)
 			{
-			case PRIROLOR.Platform.Utility.ParameterDataType.Time :
+			case PRIROLOR.Platform.Utility.ParameterDataType.TimeSpan :
 			case PRIROLOR.Platform.Utility.ParameterDataType.DateTimeZone :
 					{
 					break;
@@ -2205,7 +2141,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 			object undefValue = null;
 			switch (dataType)
 				{
-				case ParameterDataType.Half :
+				case ParameterDataType.Int16 :
 					// Types other than Half, Int32 and Double are left with a null undefined
 					// value.
 					undefValue = new Int16[count];
@@ -2243,8 +2179,8 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// Parameters group holding the elapsed time
 		CreateAddGroupOutputParameter(model, outputParameters, "ElapsedTime-Group", null, null);
 
-		IParameter newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ElapsedTime-Group", "ElapsedTime", OutputParameterGroupIndex.MeasurementControl,
-			0, ParameterDataType.Time,
+		IParameter newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ElapsedTime-Group", "ElapsedTime", OutputParameterGroupIndex.None,
+			0, ParameterDataType.TimeSpan,
 			ModelUnits.UnitSecond, null);
 		// Localization and the user object are set again after creation, using the full name
 		// without suffix stripping, because these names carry no suffix.
@@ -2258,10 +2194,10 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		CreateAddGroupOutputParameter(model, outputParameters, "StartDateTime-Group", null, null);
 
 		// Start of measurement (profile) period 
-		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StartDateTime-Group", "StartDateTime", OutputParameterGroupIndex.MeasurementControl,
+		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StartDateTime-Group", "StartDateTime", OutputParameterGroupIndex.None,
 			0, ParameterDataType.DateTimeZone,
 			null, null);
-		((UserObject)newParameter.UserObject).ParameterGroup = EParameterGroup.MeasurementProgress;
+		((UserObject)newParameter.UserObject).ParameterGroup = EParameterGroup.HouseKeeping;
 
 		newParameter.UndefinedValue = undefinedValue;
 		model.Localization.Localize(newParameter, newParameter.Name);
@@ -2271,10 +2207,10 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		CreateAddGroupOutputParameter(model, outputParameters, "StopDateTime-Group", null, null);
 
 		// Stop of measurement (profile) period 
-		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StopDateTime-Group", "StopDateTime", OutputParameterGroupIndex.MeasurementControl,
+		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StopDateTime-Group", "StopDateTime", OutputParameterGroupIndex.None,
 			0, ParameterDataType.DateTimeZone,
 			null, null);
-		((UserObject)newParameter.UserObject).ParameterGroup = EParameterGroup.MeasurementProgress;
+		((UserObject)newParameter.UserObject).ParameterGroup = EParameterGroup.HouseKeeping;
 
 		newParameter.UndefinedValue = undefinedValue;
 		model.Localization.Localize(newParameter, newParameter.Name);
@@ -2283,7 +2219,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// Create Overload parameter.
 		string momentaryOverload = "MomentaryOverload";
 		IParameter OverloadPar;
-		OverloadPar = ParameterFactory.CreateScalarParameter(momentaryOverload, PRIROLOR.Platform.Utility.ParameterDataType.Logical, false, true);
+		OverloadPar = ParameterFactory.CreateScalarParameter(momentaryOverload, PRIROLOR.Platform.Utility.ParameterDataType.Boolean, false, true);
 		OverloadPar.UserObject = new UserObject();
 		OverloadPar.UndefinedValue = false;
 		OverloadPar.Value = false;
@@ -2296,8 +2232,8 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// Parameters group for persistent overload
 		CreateAddGroupOutputParameter(model, outputParameters, "PersistentOverload-Group", null, null);
 
-		IParameter persistentOverload = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PersistentOverload-Group", "PersistentOverload", OutputParameterGroupIndex.MeasurementControl,
-			0, ParameterDataType.Logical,
+		IParameter persistentOverload = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PersistentOverload-Group", "PersistentOverload", OutputParameterGroupIndex.None,
+			0, ParameterDataType.Boolean,
 			null, null);
 		persistentOverload.UndefinedValue = false;
 		persistentOverload.Value = false;
@@ -2307,7 +2243,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		// Create Default value for Tone assessmens - only 2270
 		newParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ToneAssessmentLicense",
-			0, ParameterDataType.Logical,
+			0, ParameterDataType.Boolean,
 			null, null);
 		newParameter.UndefinedValue = false;
 		newParameter.Value = false;
@@ -2323,7 +2259,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		{
 		IParameter NC_CurveParameter = CreateAddSimpleOutputParameter(localizationManager, 
 			parameters, outputParameters, "NC_Curve", 
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNumber100, ModelUnits.UnitNoUnit);
 
 		// DSP will not calculate the NR/NC if the settings is LIN.
@@ -2340,7 +2276,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		NC_CurveParameter.SetValue(NC_CurveValue);
 
 		IParameter NC_Parameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NC",
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 		NC_Parameter.UndefinedValue = Int16.MinValue;
 		localizationManager.Localize(NC_Parameter, NC_Parameter.Name);
@@ -2353,7 +2289,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		IParameter NR_CurveParameter = CreateAddSimpleOutputParameter(localizationManager,
 			 parameters, outputParameters, "NR_Curve",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the NR/NC if the settings is LIN.
@@ -2368,7 +2304,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		NR_CurveParameter.SetValue(NR_CurveValue);
 
 		IParameter NR_Parameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NR",
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 		NR_Parameter.UndefinedValue = Int16.MinValue;
 		localizationManager.Localize(NR_Parameter, NR_Parameter.Name);
@@ -2381,7 +2317,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		// RC
 		IParameter RC_ReferenceParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "RC_Reference",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the RC/NR/NC if the settings is LIN.
@@ -2396,7 +2332,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		RC_ReferenceParameter.SetValue(RC_ReferenceValue);
 
 		IParameter RC_RumblyParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "RC_Rumbly",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the RC/NR/NC if the settings is LIN.
@@ -2411,7 +2347,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		RC_RumblyParameter.SetValue(RC_RumblyValue);
 
 		IParameter RC_HissyParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "RC_Hissy",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the RC/NR/NC if the settings is LIN.
@@ -2426,7 +2362,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		RC_HissyParameter.SetValue(RC_HissyValue);
 
 		IParameter RC_RV1Parameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "RC_RV1",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the RC/NR/NC if the settings is LIN.
@@ -2441,7 +2377,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		RC_RV1Parameter.SetValue(RC_RV1Value);
 
 		IParameter RC_RV2Parameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "RC_RV2",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the RC/NR/NC if the settings is LIN.
@@ -2456,7 +2392,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		RC_RV2Parameter.SetValue(RC_RV2Value);
 
 		IParameter RCParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "RC",
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 		RCParameter.UndefinedValue = Int16.MinValue;
 
@@ -2467,7 +2403,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		// NCB
 		IParameter NCB_ReferenceParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NCB_Reference",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the NCB if the settings is LIN.
@@ -2482,7 +2418,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		NCB_ReferenceParameter.SetValue(NCB_ReferenceValue);
 
 		IParameter NCB_RumblyParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NCB_Rumbly",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the NCB if the settings is LIN.
@@ -2497,7 +2433,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		NCB_RumblyParameter.SetValue(NCB_RumblyValue);
 
 		IParameter NCB_HissyParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NCB_Hissy",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the NCB if the settings is LIN.
@@ -2512,7 +2448,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		NCB_HissyParameter.SetValue(NCB_HissyValue);
 
 		IParameter NCB_RV1Parameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NCB_RV1",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the NCB if the settings is LIN.
@@ -2527,7 +2463,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		NCB_RV1Parameter.SetValue(NCB_RV1Value);
 
 		IParameter NCB_RV2Parameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NCB_RV2",
-			36, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			36, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 
 		// DSP will not calculate the NCB if the settings is LIN.
@@ -2542,7 +2478,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		NCB_RV2Parameter.SetValue(NCB_RV2Value);
 
 		IParameter NCBParameter = CreateAddSimpleOutputParameter(localizationManager, parameters, outputParameters, "NCB",
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitNoUnit, ModelUnits.UnitNumber100);
 		NCBParameter.UndefinedValue = Int16.MinValue;
 
@@ -2574,8 +2510,10 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		IParameterCollection outputParameters)
 		{
 		IParameter curveVOMMParameter = ParameterFactory.CreateScalarParameter("MeasState", PRIROLOR.Platform.Utility.ParameterDataType.Enum,
-			States.Uninitialized, States.Calibrated, States.Erasing, States.Running, States.Recording,
-			States.Idle, States.Completed);
+			States.Paused, States.Running, States.Stopped, States.WaitForTrigger, States.BuildUp, States.Escape,
+			States.Stored, States.Halted, States.wfstore, States.wfpause, States.ptReached, States.Autorange,
+			States.Error, States.RunningCalib, States.wfpauseStore, States.NextFrequency, States.PausedBeforeStore,
+			States.RunningScan2, States.ptReachedScan2, States.Scan1Done, States.Scan2Done, States.AutorangeEnding);
 		curveVOMMParameter.UserObject = new UserObject();
 		// Later calls such as those on model.Localization and model.PersistentData use model
 		// without a check, so a null model still throws.
@@ -2590,21 +2528,21 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		// Create a FeedBack parameter  - info to FrontPanel
 		IParameter feedBackParameter = ParameterFactory.CreateScalarParameter("FeedBack", PRIROLOR.Platform.Utility.ParameterDataType.Enum,
-			FeedBack.NoFeedBack,
-			FeedBack.DisplayDown,
-			FeedBack.DisplayUp,
-			FeedBack.Calibrate,
-			FeedBack.Erase,
-			FeedBack.RecordResume,
-			FeedBack.RecordStart,
-			FeedBack.RecordStop,
-			FeedBack.Remove,
+			FeedBack.NoFunction,
+			FeedBack.Recording,
+			FeedBack.Pause,
+			FeedBack.BackErase,
+			FeedBack.Reset,
+			FeedBack.Start,
+			FeedBack.Continue,
 			FeedBack.Store,
-			FeedBack.STParameters,
-			FeedBack.NextIcon,
-			FeedBack.PreviousIcon,
-			FeedBack.Reset, 
-			FeedBack.RecordPause);
+			FeedBack.PauseBackErase,
+			FeedBack.PresetPause,
+			FeedBack.ResetStart,
+			FeedBack.PauseStore,
+			FeedBack.BackEraseSI,
+			FeedBack.PauseBackEraseSI,
+			FeedBack.NoFeedBack);
 		feedBackParameter.UserObject = new UserObject();
 		if (model != null)
 			{
@@ -2617,10 +2555,10 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		// Create the remaining measurement time parameter
 		IParameter timeRemaining = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "TimeRemaining",
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Time,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.TimeSpan,
 			ModelUnits.UnitSecond, null);
 
-		((UserObject)timeRemaining.UserObject).ParameterGroup = EParameterGroup.MeasurementProgress;
+		((UserObject)timeRemaining.UserObject).ParameterGroup = EParameterGroup.HouseKeeping;
 
 		AddUserObjectInfo(timeRemaining, timeRemaining.Name, null, null);
 
@@ -2639,8 +2577,8 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		// 0-SLM update finished
 		IParameter currentProfileParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "UpdateFinished-Group",
-			"UpdateFinished-Total", OutputParameterGroupIndex.MeasurementControl,
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Logical,
+			"UpdateFinished-Total", OutputParameterGroupIndex.None,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.Boolean,
 			null, null);
 
 		currentProfileParameter.UndefinedValue = false;
@@ -2652,7 +2590,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// Create the view finder mode output
 		string viewFinderMode = "ViewFinderMode";
 		IParameter viewFinder;
-		viewFinder = ParameterFactory.CreateScalarParameter(viewFinderMode, PRIROLOR.Platform.Utility.ParameterDataType.Logical, false, true);
+		viewFinder = ParameterFactory.CreateScalarParameter(viewFinderMode, PRIROLOR.Platform.Utility.ParameterDataType.Boolean, false, true);
 		viewFinder.UserObject = new UserObject();
 		viewFinder.UndefinedValue = false;
 		viewFinder.Value = false;
@@ -2667,14 +2605,14 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// Create the NoiseGenerator output
         IParameter noiseGenerator = CreateAddSimpleOutputParameter(
             model.Localization, parameters, outputParameters, "NoiseGenerator",
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Logical,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.Boolean,
 			null, null);
 		noiseGenerator.Value = false;
 
 		// Full scale level shown in the GUI
 		IParameter guiFullScale = CreateAddSimpleOutputParameter(
 			model.Localization, parameters, outputParameters, "GuiFullScale",
-			0, PRIROLOR.Platform.Utility.ParameterDataType.Half,
+			0, PRIROLOR.Platform.Utility.ParameterDataType.Int16,
 			ModelUnits.UnitdB100, ModelUnits.UnitdB);
 		guiFullScale.Undefined = true;
 
@@ -2685,55 +2623,55 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		IParameter transducerIconParameter1 = ParameterFactory.CreateScalarParameter(
 			"TransducerIcon" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1), 
 			ParameterDataType.Enum,
-			TransducerIcon.None,
-			TransducerIcon.Invalid,
-			TransducerIcon.PlugPhantomInHandheld,
-			TransducerIcon.NoSensCorrField,
-			TransducerIcon.NoSensCorrFree,
-			TransducerIcon.NoSensNoCorrField,
-			TransducerIcon.NoSensNoCorrFree,
-			TransducerIcon.TransducerName,
-			TransducerIcon.NoSensNoCorrDiffuse,
-			TransducerIcon.SensCorrField,
-			TransducerIcon.SensCorrFree,
-			TransducerIcon.SensNoCorrField,
-			TransducerIcon.SensNoCorrFree,
-			TransducerIcon.SensNoCorrDiffuse,
-			TransducerIcon.SensCorrDiffuse,
-			TransducerIcon.Unknown,
-			TransducerIcon.NoSensCorrDiffuse,
-			TransducerIcon.NoTransducer);
-		transducerIconParameter1.Value = TransducerIcon.TransducerName;
+			TransducerIcon.Direct,
+			TransducerIcon.MicrophoneFreeField,
+			TransducerIcon.MicrophoneDiffuseField,
+			TransducerIcon.MicrophoneWindscreenFreeField,
+			TransducerIcon.MicrophoneWindscreenDiffuseField,
+			TransducerIcon.Accelerometer,
+			TransducerIcon.NotActive,
+			TransducerIcon.UnknownMic,
+			TransducerIcon.MicrophonePart1,
+			TransducerIcon.MicrophonePart2,
+			TransducerIcon.MicrophoneWindscreenPart1,
+			TransducerIcon.MicrophoneWindscreenPart2,
+			TransducerIcon.MicrophoneOutdoorFreeField,
+			TransducerIcon.MicrophoneOutdoorDiffuseField,
+			TransducerIcon.MicrophonePart1LongSpacer,
+			TransducerIcon.MicrophonePart2LongSpacer,
+			TransducerIcon.MicrophoneWindscreenPart1LongSpacer,
+			TransducerIcon.MicrophoneWindscreenPart2LongSpacer);
+		transducerIconParameter1.Value = TransducerIcon.NotActive;
 		parameters.Add(transducerIconParameter1);
 		outputParameters.Add(transducerIconParameter1);
 
 		IParameter transducerIconParameter2 = ParameterFactory.CreateScalarParameter(
 			"TransducerIcon" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2), 
 			ParameterDataType.Enum,
-			TransducerIcon.None,
-			TransducerIcon.Invalid, 
-			TransducerIcon.PlugPhantomInHandheld,
-			TransducerIcon.NoSensCorrField,
-			TransducerIcon.NoSensCorrFree,
-			TransducerIcon.NoSensNoCorrField,
-			TransducerIcon.NoSensNoCorrFree,
-			TransducerIcon.TransducerName,
-			TransducerIcon.NoSensNoCorrDiffuse,
-			TransducerIcon.SensCorrField,
-			TransducerIcon.SensCorrFree,
-			TransducerIcon.SensNoCorrField,
-			TransducerIcon.SensNoCorrFree,
-			TransducerIcon.SensNoCorrDiffuse,
-			TransducerIcon.SensCorrDiffuse,
-			TransducerIcon.Unknown,
-			TransducerIcon.NoSensCorrDiffuse,
-			TransducerIcon.NoTransducer);
-		transducerIconParameter2.Value = TransducerIcon.TransducerName;
+			TransducerIcon.Direct,
+			TransducerIcon.MicrophoneFreeField,
+			TransducerIcon.MicrophoneDiffuseField,
+			TransducerIcon.MicrophoneWindscreenFreeField,
+			TransducerIcon.MicrophoneWindscreenDiffuseField,
+			TransducerIcon.Accelerometer,
+			TransducerIcon.NotActive,
+			TransducerIcon.UnknownMic,
+			TransducerIcon.MicrophonePart1,
+			TransducerIcon.MicrophonePart2,
+			TransducerIcon.MicrophoneWindscreenPart1,
+			TransducerIcon.MicrophoneWindscreenPart2,
+			TransducerIcon.MicrophoneOutdoorFreeField,
+			TransducerIcon.MicrophoneOutdoorDiffuseField,
+			TransducerIcon.MicrophonePart1LongSpacer,
+			TransducerIcon.MicrophonePart2LongSpacer,
+			TransducerIcon.MicrophoneWindscreenPart1LongSpacer,
+			TransducerIcon.MicrophoneWindscreenPart2LongSpacer);
+		transducerIconParameter2.Value = TransducerIcon.NotActive;
 		parameters.Add(transducerIconParameter2);
 		outputParameters.Add(transducerIconParameter2);
 
         // Calibration channel - for both channels
-		IParameter calibrationChannel = ParameterFactory.CreateScalarParameter("CalibrationChannel", PRIROLOR.Platform.Utility.ParameterDataType.Enum, ChannelUsed.Ch1, ChannelUsed.Ch2);
+		IParameter calibrationChannel = ParameterFactory.CreateScalarParameter("CalibrationChannel", PRIROLOR.Platform.Utility.ParameterDataType.Enum, ChannelUsed.Channel1, ChannelUsed.Channel2);
 
         // Calibration results
 
@@ -2749,12 +2687,12 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "NumberOfTones", 0, PRIROLOR.Platform.Utility.ParameterDataType.Int32, null, null);
 		CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ToneSelectedStatus", 0, PRIROLOR.Platform.Utility.ParameterDataType.Byte, null, null);
 
-		IParameter isToneOptionSelected = ParameterFactory.CreateScalarParameter("IsToneOptionSelected", PRIROLOR.Platform.Utility.ParameterDataType.Logical, false);
+		IParameter isToneOptionSelected = ParameterFactory.CreateScalarParameter("IsToneOptionSelected", PRIROLOR.Platform.Utility.ParameterDataType.Boolean, false);
 		isToneOptionSelected.Value = false;
 		parameters.Add(isToneOptionSelected);
 		outputParameters.Add(isToneOptionSelected);
 
-		IParameter isRestoreDefaultAccepted = ParameterFactory.CreateScalarParameter("IsRestoreDefaultAccepted", PRIROLOR.Platform.Utility.ParameterDataType.Logical, false);
+		IParameter isRestoreDefaultAccepted = ParameterFactory.CreateScalarParameter("IsRestoreDefaultAccepted", PRIROLOR.Platform.Utility.ParameterDataType.Boolean, false);
 		isRestoreDefaultAccepted.Value = false;
 		parameters.Add(isRestoreDefaultAccepted);
 		outputParameters.Add(isRestoreDefaultAccepted);
@@ -2794,8 +2732,8 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		IParameter CalibrationIntervalParameter = ParameterFactory.CreateScalarParameter("CalibrationInterval",
 			ParameterDataType.Enum,
-			CalibrationInterval.Every_6_Hours,
-			CalibrationInterval.Every_24_Hours
+			CalibrationInterval.Months12,
+			CalibrationInterval.Months24
 			);
 		CalibrationIntervalParameter.Value = model.PersistentData.TransducerDatabase.CalibrationSetup.CalibrationInterval;
 
@@ -2903,12 +2841,12 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		switch (systemSaveParameterGroup.Parameters["InstrumentType"].ValueString)
 			{
 			case "Type2250"				: return InstrumentTypes.Type2250;
-			case "Type2250-L" 			: return InstrumentTypes.Type2250_L;
-			case "Type2250-M" 			: return InstrumentTypes.Type2250_M;
+			case "Type2250-L" 			: return InstrumentTypes.Type2250Light;
+			case "Type2250-M" 			: return InstrumentTypes.Type2250MatronLight;
 			case "Type2270" 			: return InstrumentTypes.Type2270;
 			}
 
-		return InstrumentTypes.NotSet;
+		return InstrumentTypes.TypeUnknown;
 		}
 
 	public static void LoadSetup(
@@ -3156,7 +3094,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 			// The output unit is only changed when the base unit is V per m/s².
 			if (nominalSensitivityParameter.Unit == ModelUnits.UnitVPermPers2)
 				{
-				if ((PhysicalUnit)physicalUnitParameter.Value == PhysicalUnit.Acceleration)
+				if ((PhysicalUnit)physicalUnitParameter.Value == PhysicalUnit.USUK)
 					{
 					nominalSensitivityParameter.UnitOutput = ModelUnits.UnitmVPermPers2;
 					}
@@ -3168,7 +3106,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 				 
 			if (calibrationSensitivityParameter.Unit == ModelUnits.UnitVPermPers2)
 				{
-				if ((PhysicalUnit)physicalUnitParameter.Value == PhysicalUnit.Acceleration)
+				if ((PhysicalUnit)physicalUnitParameter.Value == PhysicalUnit.USUK)
 					{
 					calibrationSensitivityParameter.UnitOutput = ModelUnits.UnitmVPermPers2;
 					}
@@ -3226,13 +3164,13 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		if (parameter == null) return;
 
 		// only execute BeforeChange logic
-		if (eventArgs.Part != ParameterChange.BeforeChange) return;
+		if (eventArgs.Part != ParameterChange.Value) return;
 
 		// A change is refused only when all of these hold: measurements are supported, the setup
 		// is locked, no template or project is loading, and the lock is not being ignored.
 		if (measurementsSupported && model.SetupParameters["SetupLockedMode"].ValueBoolean && !model.IsLoadingTemplateOrProject && !ignoreSetupLocked) 
 			{
-				model.QueryUser(model.Localization.GetString("GUI.General.LockSetupInfo"), PopUpButtons.OK, PopUpSeverity.Information);
+				model.QueryUser(model.Localization.GetString("GUI.General.LockSetupInfo"), PopUpButtons.Ok, PopUpSeverity.Information);
 				eventArgs.Fail = true;
 			}
 		}

@@ -60,8 +60,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 CPBLACZSInst1SecCounter = 0;
 
                 // The reverberation time model always uses 5, whatever the bandwidth.
-                if ((dSPCpbBandwidth == DSPCpbBandwidth.OneThirdOctave) ||
-                    (dSPCpbBandwidth == DSPCpbBandwidth.OneOctave) ||
+                if ((dSPCpbBandwidth == DSPCpbBandwidth.ThirdOctaves) ||
+                    (dSPCpbBandwidth == DSPCpbBandwidth.Octaves) ||
                     (((IModel)model).TemplateModel is ReverberationTimeModel))
                 {
                     lInstUpdatesPerSec = 5;
@@ -87,25 +87,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The "(100ms)" outputs carry the broadband LACF/LCZF or LACS/LCZS names as
             // companions. Their name does not match the exact strings in Compute, so they update
             // on every reading.
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZF(100ms)", null, OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.LCPBinst, 0, 36, AnalysisType.Filter, DetectorType.Fast,
-                EParameterType.Inst, EParameterGroup.P1CPB | EParameterGroup.P2CPB, EDisplayType.OutstandingFilter, "CPBLACZF", "LACF(100ms)", "LCZF(100ms)",
-                DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZS(100ms)", null, OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.LCPBinst, 1, 36, AnalysisType.Filter, DetectorType.Slow,
-                EParameterType.Inst, EParameterGroup.P1CPB | EParameterGroup.P2CPB, EDisplayType.OutstandingFilter, "CPBLACZS", "LACS(100ms)", "LCZS(100ms)",
-                DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZF(100ms)", null, OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.LCPBinst, 0, 36, AnalysisType.CPB, DetectorType.Fast,
+                EParameterType.Inst, EParameterGroup.CpbLp | EParameterGroup.CpbLp, EDisplayType.CPBFast, "CPBLACZF", "LACF(100ms)", "LCZF(100ms)",
+                measurementsSupported, TChannels.Ch1));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZS(100ms)", null, OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.LCPBinst, 1, 36, AnalysisType.CPB, DetectorType.Slow,
+                EParameterType.Inst, EParameterGroup.CpbLp | EParameterGroup.CpbLp, EDisplayType.CPBFast, "CPBLACZS", "LACS(100ms)", "LCZS(100ms)",
+                measurementsSupported, TChannels.Ch1));
 
             // These have the same data source as the "(100ms)" outputs above, but they are
             // decimated in Compute.
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZF", null, OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.LCPBinst, 0, 36, AnalysisType.Filter, DetectorType.Fast,
-                EParameterType.Inst, EParameterGroup.None, EDisplayType.OutstandingFilter, "CPBLACZF", null, null,
-                DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZS", null, OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.LCPBinst, 1, 36, AnalysisType.Filter, DetectorType.Slow,
-                EParameterType.Inst, EParameterGroup.None, EDisplayType.OutstandingFilter, "CPBLACZS", null, null,
-                DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZF", null, OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.LCPBinst, 0, 36, AnalysisType.CPB, DetectorType.Fast,
+                EParameterType.Inst, EParameterGroup.None, EDisplayType.CPBFast, "CPBLACZF", null, null,
+                measurementsSupported, TChannels.Ch1));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "CPBLACZS", null, OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.LCPBinst, 1, 36, AnalysisType.CPB, DetectorType.Slow,
+                EParameterType.Inst, EParameterGroup.None, EDisplayType.CPBFast, "CPBLACZS", null, null,
+                measurementsSupported, TChannels.Ch1));
 
 
             return measurementOutputList;

@@ -37,9 +37,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             slmParameterGroup.ConnectTo(model.SetupParameters);
             cpbParameterGroup           = new CPBParameterGroup(localization, true);
             cpbParameterGroup.ConnectTo(model.SetupParameters);
-            inputParameterGroup         = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.A);
+            inputParameterGroup         = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Ch1);
             inputParameterGroup.ConnectTo(model.SetupParameters);
-            inputParameterGroupCh2 = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.B);
+            inputParameterGroupCh2 = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Ch2);
             inputParameterGroupCh2.ConnectTo(model.SetupParameters);
             outputParameterGroup        = new OutputParameterGroup(localization, true);
             outputParameterGroup.ConnectTo(model.SetupParameters);
@@ -66,10 +66,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // No save parameters (Zero Overload, times and global parameters
             noSaveParameters            = new ParameterCollection();
             CreateNoSaveParameters(model, noSaveParameters, outputParameters);
-            // The trigger input voltage no-save parameter exists only from SLMV4 on. The same
+            // The trigger input voltage no-save parameter exists only from generation G4 on. The same
             // generation check governs TriggerInputType in the setup groups and the
             // MatronSwitchCommand below.
-            if (model.SlmGeneration >= SlmGeneration.SLMV4)
+            if (model.SlmGeneration >= SlmGeneration.G4)
             {
                 SLMModelBase.CreateTriggerInputVoltageNoSaveParameter(model, noSaveParameters, outputParameters);
             }
@@ -89,7 +89,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Update full scale level
             outputParameters["FullScaleLevel"].AfterChange += FullScaleLevelAfterChangeHandler;
-            outputParameters["FullScaleLevel" + ChannelName(TChannels.B)].AfterChange += FullScaleLevelAfterChangeHandler;
+            outputParameters["FullScaleLevel" + ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
 
             postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Measurement);
             // Occupational health post-processing adds its own no-save parameters to the same
@@ -122,7 +122,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             model.Commands.Add(new ResetCommand(model, measurementMachine));
             model.Commands.Add(new EventCommand(model, measurementMachine));
 
-            if (model.SlmGeneration >= SlmGeneration.SLMV4)
+            if (model.SlmGeneration >= SlmGeneration.G4)
             {
                 model.Commands.Add(new MatronSwitchCommand(model, measurementMachine));
             }
@@ -297,13 +297,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
 		/// <summary>
-		/// From SLMV4 on, TriggerInputType is added to the Input group. The two strings are
+		/// From generation G4 on, TriggerInputType is added to the Input group. The two strings are
 		/// otherwise identical. Every group Name here must match a ParameterGroup reference in
 		/// SetupParameterNodes.
 		/// </summary>
 		public static string SetupParameterGroups(SlmGeneration slmGeneration)
 		{
-            if (slmGeneration >= SlmGeneration.SLMV4)
+            if (slmGeneration >= SlmGeneration.G4)
             {
                 return @"<groups>
                 <ParameterGroup>
@@ -665,11 +665,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // the full scale of both channels are refreshed even when reading fails. Full
                 // scale is updated only after the wind screen parameters are connected again.
                 AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"], model.SystemParameters["TransducerNominalSensitivity"], model.SystemParameters["CalibrationSensitivity"]);
-                AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"], model.SystemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.B)], model.SystemParameters["CalibrationSensitivity" + ChannelName(TChannels.B)]);
+                AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"], model.SystemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.Ch2)], model.SystemParameters["CalibrationSensitivity" + ChannelName(TChannels.Ch2)]);
                 measurementMachine.ConnectWindScreenParameters();
                 //update full scale
-                measurementMachine.UpdateFullScale(TChannels.A);
-                measurementMachine.UpdateFullScale(TChannels.B);
+                measurementMachine.UpdateFullScale(TChannels.Ch1);
+                measurementMachine.UpdateFullScale(TChannels.Ch2);
             }
         }
         
@@ -734,10 +734,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             cpbParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(cpbParameterGroup);
 
-            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.A);
+            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             inputParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(inputParameterGroup);
-            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.B);
+            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             inputParameterGroupCh2.ConnectTo(setupParameters);
             openSetupFile.AddGroup(inputParameterGroupCh2);
             OutputParameterGroup outputParameterGroup = new OutputParameterGroup(lm, false);
@@ -746,10 +746,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             StatisticsParameterGroup statisticsParameterGroup = new StatisticsParameterGroup(lm, false);
             statisticsParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(statisticsParameterGroup);
-            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.A);
+            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             transducerParameterGroup.ConnectTo(systemParameters);
             openSetupFile.AddGroup(transducerParameterGroup);
-            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.B);
+            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             transducerParameterGroupCh2.ConnectTo(systemParameters);
             openSetupFile.AddGroup(transducerParameterGroupCh2);
             SoundRecordingSetupParameterGroup soundRecordingParameterGroup = new SoundRecordingSetupParameterGroup(lm, false, instrumentType);
@@ -788,7 +788,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     openSetupFile.Close();
                 }
                 AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"], systemParameters["TransducerNominalSensitivity"], systemParameters["CalibrationSensitivity"]);
-                AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"], systemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.B)], systemParameters["CalibrationSensitivity" + ChannelName(TChannels.B)]);
+                AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"], systemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.Ch2)], systemParameters["CalibrationSensitivity" + ChannelName(TChannels.Ch2)]);
             }
             // Auto localisation is removed from every group created here once reading has
             // finished.

@@ -67,9 +67,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			this.noSaveParameters = new ParameterCollection();
             CPBModel.CreateNoSaveParameters(model, this.noSaveParameters, outputParameters);
 
-            // Trigger input voltage is only added from the FlexibleSlm generation on. The same
+            // Trigger input voltage is only added from generation G4 on. The same
             // check adds TriggerInputType to the setup view and registers MatronSwitchCommand.
-            if (model.SlmGeneration >= SlmGeneration.FlexibleSlm)
+            if (model.SlmGeneration >= SlmGeneration.G4)
             {
                 SLMModelBase.CreateTriggerInputVoltageNoSaveParameter(model, this.noSaveParameters, outputParameters);
             }        
@@ -119,7 +119,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			this.model.Commands.Add(new PauseCommand(this.model, this.measurementMachine));
 			this.model.Commands.Add(new ResetCommand(this.model, this.measurementMachine));
 			this.model.Commands.Add(new EventCommand(this.model, this.measurementMachine));
-            if (this.model.SlmGeneration >= SlmGeneration.FlexibleSlm)
+            if (this.model.SlmGeneration >= SlmGeneration.G4)
             {
 			    this.model.Commands.Add(new MatronSwitchCommand(this.model, this.measurementMachine));
             }
@@ -289,13 +289,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
-        /// FlexibleSlm and later add TriggerInputType to the input group; otherwise the two layouts
+        /// Generation G4 and later add TriggerInputType to the input group; otherwise the two layouts
         /// are the same. Every group name here must match a ParameterGroup entry in
         /// SetupParameterNodes.
         /// </summary>
         public static string SetupParameterGroups(SlmGeneration slmGeneration)
         {
-            if (slmGeneration >= SlmGeneration.FlexibleSlm)
+            if (slmGeneration >= SlmGeneration.G4)
             {
                 return
 @"<groups>

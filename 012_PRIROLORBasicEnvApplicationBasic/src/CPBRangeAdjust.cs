@@ -54,17 +54,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			switch (command)
 			{
-				case CommandType.SetupWeightingFreq:
+				case CommandType.AxisDescriptor:
 					AxisDescriptor axisDesc = (AxisDescriptor)data;
 					axisDescriptorFirstValue = (short)axisDesc.FirstValue;
 					axisDescriptorCount = (short)axisDesc.Count;
 					break;
-				case CommandType.Timer:
+				case CommandType.Compute:
 					// Instantaneous timer
 					FrontendBase.Timers _timer = (FrontendBase.Timers)data;
 					switch (_timer)
 					{
-						case FrontendBase.Timers.Timer50ms:
+						case FrontendBase.Timers.Timer2:
 							ComputeInst();
 							break;
 						default:
@@ -74,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// Averager timer
 					switch (_timer)
 					{
-						case FrontendBase.Timers.CICTimer:
+						case FrontendBase.Timers.Timer3:
 							ComputeLeq();
 							break;
 						default:
@@ -85,14 +85,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					break;
 				case CommandType.Start:
 				case CommandType.Stop:
-				case CommandType.SetRunningState:
-				case CommandType.FreezeSnapshot:
-				case CommandType.StartFromSnapshot:
-				case CommandType.DataType:
-				case CommandType.Gap:
-				case CommandType.DoRawDataMeasurements:
-				case CommandType.SetupFrequencyRange:
-				case CommandType.SetLoadingState:
+				case CommandType.Reset:
+				case CommandType.Continue:
+				case CommandType.BackErase:
+				case CommandType.BufferOverrun:
+				case CommandType.None:
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("LeqAverager: Unknown command:" + command);

@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// The axis setup reaches disabled channels too, so their index offset is already
 				// correct when they are enabled later.
 				if (enabled[channelIndex]
-					|| command == CommandType.SetupWeightingFreq
+					|| command == CommandType.AxisDescriptor
 				   )
 				{
 					cpbRangeAdjust[channelIndex].CommandHandler(command, data);

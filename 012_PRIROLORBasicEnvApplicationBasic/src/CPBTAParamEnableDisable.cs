@@ -92,7 +92,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				// DM531 uses only the DM standard, so the adjustment and ISO band settings are
 				// disabled. Every other standard disables the DM standard instead.
-				if( ((CPBToneStandard)setupParameters["CPBToneStandard"].Value) == CPBToneStandard.DM531)
+				if( ((CPBToneStandard)setupParameters["CPBToneStandard"].Value) == CPBToneStandard.DM)
 				{
 					this.disableParameters.Add(this.ToneAdjustmentParam);
 					this.disableParameters.Add(this.ISOLowMidFrequencyParam);

@@ -202,7 +202,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		{
 			switch (command)
 			{
-				case CommandType.SetupWeightingFreq:
+				case CommandType.AxisDescriptor:
 					AxisDescriptor axisDesc = (AxisDescriptor)data;
 					// Locates the 1 kHz band in the band axis from the first band number. For
 					// example, with Delta 1 and FirstValue 3, index1KHz is 7.
@@ -214,24 +214,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				case CommandType.Start:
 					running = true;
 					break;
-				case CommandType.FreezeSnapshot:
+				case CommandType.Continue:
 					running = true;
 					break;
 				case CommandType.Stop:
-				case CommandType.SetLoadingState:
 					running = false;
 					break;
-				case CommandType.SetRunningState:					
+				case CommandType.Reset:					
 						running = false;
 					break;
-				case CommandType.Timer:
+				case CommandType.Compute:
 					
 						// Only the CICTimer tick drives calibration; every other timer is ignored
 						// here.
 						FrontendBase.Timers _timer = (FrontendBase.Timers)data;
 						switch (_timer)
 						{
-							case FrontendBase.Timers.CICTimer:
+							case FrontendBase.Timers.Timer3:
 								Compute();
 								break;
 							default:
@@ -239,10 +238,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								break;
 						}
 					break;
-				case CommandType.Gap:
-				case CommandType.StartFromSnapshot:
-				case CommandType.DataType:
-				case CommandType.DoRawDataMeasurements:
+				case CommandType.BackErase:
+				case CommandType.BufferOverrun:
+				case CommandType.None:
 					break;
 				default:
 					// An unlisted command throws instead of being ignored, so every new
@@ -397,13 +395,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					internalCalibrationInProgress = value;
 					if (internalCalibrationInProgress)
 					{
-						calibrationState = CalibrationState.InternalAutomaticMeasurement;
+						calibrationState = CalibrationState.InternalCalibration;
 					}
 					else
 					{
 						// Setting this to false always moves to the end state, even if no
 						// measurement ran and CalibrationSuccess is still false.
-						calibrationState = CalibrationState.AutomaticInternalCalibrationEnd;
+						calibrationState = CalibrationState.MeasurementDone;
 					}
 				}
 			}
@@ -499,8 +497,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// branch never runs.
 				if (calibrationActive && running)
 				{
-					if (calibrationState == CalibrationState.InternalAutomaticMeasurement ||
-						calibrationState == CalibrationState.InternalMeasurementActive)
+					if (calibrationState == CalibrationState.InternalCalibration ||
+						calibrationState == CalibrationState.InternalCalibration)
 					{
 						// Check input levels
 						tmpLeq = 0;
@@ -525,9 +523,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								if (useLowerLevelForTest)
 								{
 									// Start calibration levels
-									if (calibrationState != CalibrationState.InternalAutomaticMeasurement)
+									if (calibrationState != CalibrationState.InternalCalibration)
 									{
-										calibrationState = CalibrationState.InternalAutomaticMeasurement;
+										calibrationState = CalibrationState.InternalCalibration;
 										ResetCalibrationCountersAndSums();
 									}
 								}
@@ -535,7 +533,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								{
 									useLowerLevelForTest = true;
 									// Start calibration levels
-									calibrationState = CalibrationState.InternalMeasurementActive;
+									calibrationState = CalibrationState.InternalCalibration;
 								}
 							}
 							else if (tmpLeq >= calibratorLevel + 16 && tmpLeq <= calibratorLevel + 24)
@@ -544,37 +542,37 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								if (!useLowerLevelForTest)
 								{
 									// Start calibration levels
-									if (calibrationState != CalibrationState.InternalAutomaticMeasurement)
+									if (calibrationState != CalibrationState.InternalCalibration)
 									{
-										calibrationState = CalibrationState.InternalAutomaticMeasurement;
+										calibrationState = CalibrationState.InternalCalibration;
 										ResetCalibrationCountersAndSums();
 									}
 								}
 								else
 								{
 									useLowerLevelForTest = false;
-									calibrationState = CalibrationState.InternalMeasurementActive;
+									calibrationState = CalibrationState.InternalCalibration;
 								}
 							}
 							else
 							{
 								// Outside both windows no averaging result is accepted; the state
 								// stays active and the sums are reset only when count fills.
-								calibrationState = CalibrationState.InternalMeasurementActive;
+								calibrationState = CalibrationState.InternalCalibration;
 							}
 						}
 						else
 						{
-							if (calibrationState != CalibrationState.InternalAutomaticMeasurement)
+							if (calibrationState != CalibrationState.InternalCalibration)
 							{
-								calibrationState = CalibrationState.InternalAutomaticMeasurement;
+								calibrationState = CalibrationState.InternalCalibration;
 								ResetCalibrationCountersAndSums();
 							}
 						}
 					}
 
-					if (calibrationState == CalibrationState.InternalAutomaticMeasurement ||
-						calibrationState == CalibrationState.InternalMeasurementActive)
+					if (calibrationState == CalibrationState.InternalCalibration ||
+						calibrationState == CalibrationState.InternalCalibration)
 					{
 						// Check input levels
 						// On average 10 input samples
@@ -601,7 +599,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 							if (stdDeviation < 0.1)
 							{
-								if (calibrationState == CalibrationState.InternalAutomaticMeasurement)
+								if (calibrationState == CalibrationState.InternalCalibration)
 								{
 									// The new sensitivity shifts the current one by the measured
 									// error. For example, 50.0 + (94.0 - 93.6) gives 50.4.
@@ -616,24 +614,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 									}
 
 									calibrationSuccess = true;
-									calibrationState = CalibrationState.AutomaticInternalCalibrationEnd;
+									calibrationState = CalibrationState.MeasurementDone;
 								}
 								else
 								{
 									if (TransducerFamily == FamilyEnum.Transducer4180)
 									{
-										calibrationState = CalibrationState.InternalMeasurementValid;
+										calibrationState = CalibrationState.Success;
 									}
 									else
 									{
-										calibrationState = CalibrationState.InternalMeasurementActive;
+										calibrationState = CalibrationState.InternalCalibration;
 									}
 								}
 							}
 							else
 							{
 								// Always start over if the standard deviation is too big
-								calibrationState = CalibrationState.InternalMeasurementActive;
+								calibrationState = CalibrationState.InternalCalibration;
 							}
 
 							// Counters are reset after every full window, whatever the outcome, so

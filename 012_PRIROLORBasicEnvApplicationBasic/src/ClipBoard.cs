@@ -44,7 +44,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public void ClearClipBoard()
         {
             clipBoard = null;
-            state = ClipBoardState.EMPTY;
+            state = ClipBoardState.Empty;
             clipBoardSurface = null;
         }
 
@@ -68,7 +68,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if ((clipBoard.Coordinate == cursor) && recording.SearchSegment(cursor) && (surface == clipBoardSurface))
                         {
                             clipBoard = null;
-                            state = ClipBoardState.EMPTY;
+                            state = ClipBoardState.Empty;
                             recording.Close();
                             clipBoardSurface = null;
                             return true;
@@ -86,7 +86,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         recording.Close();
                         surface.SetSegmentInfo(clipBoard, true);
 
-                        if (state == ClipBoardState.CUT)
+                        if (state == ClipBoardState.Cut)
                         {
                             // A cut source is deleted only when the target differs in cell or
                             // surface. clearTD is passed as true only when both are on the same
@@ -103,7 +103,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
 
                         clipBoard = null;
-                        state = ClipBoardState.EMPTY;
+                        state = ClipBoardState.Empty;
                         clipBoardSurface = null;
                         return true;
                     }                    
@@ -132,7 +132,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     clipBoard = recording.LookupRecording(cursor);
                     clipBoard.Status |= 1024;    // Mark the data as Copied
                     recording.Close();
-                    state = ClipBoardState.COPIED;
+                    state = ClipBoardState.Copy;
                     clipBoardSurface = surface;
                     return true;
                 }
@@ -158,7 +158,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         return false;
                     }
                     clipBoard = recording.LookupRecording(cursor);
-                    state = ClipBoardState.CUT;
+                    state = ClipBoardState.Cut;
                     recording.Close();
                     clipBoardSurface = surface;
                     return true;

@@ -206,7 +206,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			get
 			{
-				return ((States)measStateParameter.Value == States.Idle); // continue is only allowed when idle
+				return ((States)measStateParameter.Value == States.Stopped); // continue is only allowed when idle
 			}
 		}
 
@@ -243,10 +243,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case "FFT":
 					// FFT in attended mode with autosave enabled: pressing while measuring saves
 					// and returns without pausing. The null check must stay ahead of the cast.
-					if ((States.Measure == (States)model.OutputParameters["MeasState"].Value) &&
+					if ((States.Running == (States)model.OutputParameters["MeasState"].Value) &&
 						 (MeasMode.Attended == (MeasMode)model.SetupParameters["MeasurementMode"].Value) &&
 						 (model.SetupParameters["AutoSaveMeasurement"] != null) &&
-						 (AutoSaveMeasurement.Enabled == (AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value))
+						 (AutoSaveMeasurement.On == (AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value))
 					{
 						model.Commands["Save"].Execute(new object());
 						return;

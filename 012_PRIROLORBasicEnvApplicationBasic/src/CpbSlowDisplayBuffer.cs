@@ -60,37 +60,37 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			ArrayList mos = SLMSlowDisplayBuffer.CreateMeasurementOutputs (outputParameters, measurementsSupported);
 			// ********** INDEX OF FIRST CPB MEASUREMENT IS 35 ***********
 
-			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZFmax-Group", null, OutputParameterGroupIndex.CPB, 35, 0, PostProcessingCpb.cpbBands, AnalysisType.Level, DetectorType.F, EParameterType.maxmax, EParameterGroup.LMAXGroup, EDisplayType.cpbCharts,
-				"CPBLACZFmax", "LACFmax", "LCZFmax", 1, measurementsSupported, TChannels.forward));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZFmax-Group", null, OutputParameterGroupIndex.Total, 35, 0, (int)CpbBandwidth.MaxNoOfBands, AnalysisType.CPB, DetectorType.Fast, EParameterType.maxmax, EParameterGroup.CpbLmax, EDisplayType.CPBSlow,
+				"CPBLACZFmax", "LACFmax", "LCZFmax", 1, measurementsSupported, TChannels.Ch1));
 			// Signal 0 is the F detector output and signal 1 is the S detector output. Compute
 			// uses the signal to choose the row of the two-dimensional input.
-			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZSmax-Group", null, OutputParameterGroupIndex.CPB, 35, 1, PostProcessingCpb.cpbBands, AnalysisType.Level, DetectorType.S, EParameterType.maxmax, EParameterGroup.LMAXGroup, EDisplayType.cpbCharts,
-				"CPBLACZSmax", "LACSmax", "LCZSmax", 1, measurementsSupported, TChannels.forward));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZSmax-Group", null, OutputParameterGroupIndex.Total, 35, 1, (int)CpbBandwidth.MaxNoOfBands, AnalysisType.CPB, DetectorType.Slow, EParameterType.maxmax, EParameterGroup.CpbLmax, EDisplayType.CPBSlow,
+				"CPBLACZSmax", "LACSmax", "LCZSmax", 1, measurementsSupported, TChannels.Ch1));
 
-			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZFmin-Group", null, OutputParameterGroupIndex.CPB, 36, 0, PostProcessingCpb.cpbBands, AnalysisType.Level, DetectorType.F, EParameterType.minmin, EParameterGroup.LMINGroup, EDisplayType.cpbCharts,
-				"CPBLACZFmin", "LACFmin", "LCZFmin", 1, measurementsSupported, TChannels.forward));
-			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZSmin-Group", null, OutputParameterGroupIndex.CPB, 36, 1, PostProcessingCpb.cpbBands, AnalysisType.Level, DetectorType.S, EParameterType.minmin, EParameterGroup.LMINGroup, EDisplayType.cpbCharts,
-				"CPBLACZSmin", "LACSmin", "LCZSmin", 1, measurementsSupported, TChannels.forward));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZFmin-Group", null, OutputParameterGroupIndex.Total, 36, 0, (int)CpbBandwidth.MaxNoOfBands, AnalysisType.CPB, DetectorType.Fast, EParameterType.minmin, EParameterGroup.CpbLmin, EDisplayType.CPBSlow,
+				"CPBLACZFmin", "LACFmin", "LCZFmin", 1, measurementsSupported, TChannels.Ch1));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZSmin-Group", null, OutputParameterGroupIndex.Total, 36, 1, (int)CpbBandwidth.MaxNoOfBands, AnalysisType.CPB, DetectorType.Slow, EParameterType.minmin, EParameterGroup.CpbLmin, EDisplayType.CPBSlow,
+				"CPBLACZSmin", "LACSmin", "LCZSmin", 1, measurementsSupported, TChannels.Ch1));
 
-			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZeq-Group", null, OutputParameterGroupIndex.CPB, 37, 0, PostProcessingCpb.cpbBands, AnalysisType.Level, DetectorType.Linear, EParameterType.eq, EParameterGroup.LeqGroup, EDisplayType.cpbCharts,
-				"CPBLACZeq", "LACeq", "LCZeq", 1, measurementsSupported, TChannels.forward));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZeq-Group", null, OutputParameterGroupIndex.Total, 37, 0, (int)CpbBandwidth.MaxNoOfBands, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.CpbLeq, EDisplayType.CPBSlow,
+				"CPBLACZeq", "LACeq", "LCZeq", 1, measurementsSupported, TChannels.Ch1));
 
-			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL-Group", null, OutputParameterGroupIndex.CPB, 38, 0, 0, AnalysisType.Equiv, DetectorType.Linear, EParameterType.eq, EParameterGroup.RatingGroup,
-				EDisplayType.short3,
-				"CPBSIL", null, null, 1, measurementsSupported, TChannels.forward));
-			mos.Add (new MeasurementOutput (outputParameters, "CPBPSIL-Group", null, OutputParameterGroupIndex.CPB, 39, 0, 0, AnalysisType.Equiv, DetectorType.Linear, EParameterType.eq, EParameterGroup.RatingGroup,
-				EDisplayType.short3,
-				"CPBPSIL", null, null, 1, measurementsSupported, TChannels.forward));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL-Group", null, OutputParameterGroupIndex.Total, 38, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+				EDisplayType.CPBSlow,
+				"CPBSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBPSIL-Group", null, OutputParameterGroupIndex.Total, 39, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+				EDisplayType.CPBSlow,
+				"CPBPSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
 			// Outputs are matched by signal group and not by position, so SIL3 (42) can be listed
 			// before TaiSIL (40).
-			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL3-Group", null, OutputParameterGroupIndex.CPB, 42, 0, 0, AnalysisType.Equiv, DetectorType.Linear, EParameterType.eq, EParameterGroup.RatingGroup,
-				EDisplayType.short3,
-				"CPBSIL3", null, null, 1, measurementsSupported, TChannels.forward));
-			mos.Add (new MeasurementOutput (outputParameters, "CPBTaiSIL-Group", null, OutputParameterGroupIndex.CPB, 40, 0, 0, AnalysisType.Equiv, DetectorType.Linear, EParameterType.eq, EParameterGroup.RatingGroup,
-				EDisplayType.short3,
-				"CPBTaiSIL", null, null, 1, measurementsSupported, TChannels.forward));
-			mos.Add (new MeasurementOutput (outputParameters, "LANCPB-Group", null, OutputParameterGroupIndex.CPB, 41, 0, PostProcessingCpb.noLevelCountersPlusExtras*PostProcessingCpb.cpbBands, AnalysisType.Statistics, DetectorType.None, EParameterType.None, EParameterGroup.cpbLAN, EDisplayType.cpbLAN,
-                                                                null, null, null, 1, measurementsSupported, TChannels.forward));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL3-Group", null, OutputParameterGroupIndex.Total, 42, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+				EDisplayType.CPBSlow,
+				"CPBSIL3", null, null, 1, measurementsSupported, TChannels.Ch1));
+			mos.Add (new MeasurementOutput (outputParameters, "CPBTaiSIL-Group", null, OutputParameterGroupIndex.Total, 40, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+				EDisplayType.CPBSlow,
+				"CPBTaiSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
+			mos.Add (new MeasurementOutput (outputParameters, "LANCPB-Group", null, OutputParameterGroupIndex.Total, 41, 0, PostProcessingCpb.noLevelCountersPlusExtras*(int)CpbBandwidth.MaxNoOfBands, AnalysisType.StatisticsCpb, DetectorType.None, EParameterType.None, EParameterGroup.CpbLN, EDisplayType.CPBSlow,
+                                                                null, null, null, 1, measurementsSupported, TChannels.Ch1));
 
 			return mos;
 		}

@@ -73,16 +73,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Any value other than A, Z, B or C maps to FreqWeight.None.
 			switch(acousticWeighting)
 			{	
-				case AcousticWeighting.AweightingType:
+				case AcousticWeighting.A:
 					return FreqWeight.A;
-				case AcousticWeighting.ZweightingType:
+				case AcousticWeighting.Z:
 					return FreqWeight.Z;
-				case AcousticWeighting.BweightingType:
+				case AcousticWeighting.B:
 					return FreqWeight.B;
-				case AcousticWeighting.CweightingType:
+				case AcousticWeighting.C:
 					return FreqWeight.C;
 				default:
-					return FreqWeight.None;
+					return FreqWeight.NoFreqWeight;
 			}
 		}
 
@@ -95,10 +95,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{		
 			switch(detectorType)
 			{	
-				case DetectorType.F: return TimeWeight.F;
-				case DetectorType.S: return TimeWeight.S;
-				case DetectorType.I: return TimeWeight.I;
-				default: return TimeWeight.None;
+				case DetectorType.Fast: return TimeWeight.Fast;
+				case DetectorType.Slow: return TimeWeight.Slow;
+				case DetectorType.Impulse: return TimeWeight.Impulse;
+				default: return TimeWeight.NoTimeWeight;
 			}
 		}
 
@@ -114,9 +114,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// digital detector type</returns>
 		public static int SignalNumber(AcousticWeighting acousticWeighting, DetectorType detectorType)
 		{
-			if(detectorType==DetectorType.F ||
-				detectorType == DetectorType.S || 
-				detectorType == DetectorType.I)
+			if(detectorType==DetectorType.Fast ||
+				detectorType == DetectorType.Slow || 
+				detectorType == DetectorType.Impulse)
 			{
 				// return digital detector signals out of FrontendOutputs.Signalnumber(FreqWeight, TimeWeight) call
 				return FrontendOutputs.Signalnumber(AcousticWeightingToFreqWeight(acousticWeighting), DetectorTypeToTimeWeight(detectorType));
@@ -142,7 +142,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				MeasurementOutput mo = measurementOutputs[prof];
 				// CPB outputs, Peak and C detectors, and outputs in group 268435478 are left
 				// untouched here.
-				if(mo.AnalysisType != AnalysisType.CPB && mo.DetectorType != DetectorType.Peak && mo.DetectorType != DetectorType.C && (int)mo.Group != 268435478)
+				if(mo.AnalysisType != AnalysisType.CPB && mo.DetectorType != DetectorType.Peak && (int)mo.Group != 268435478)
 				{
 					// Suffixes are stripped so the result is the base name. For example,
 					// "LACeq-Profile" with newWeight A becomes "LAeq".
@@ -154,86 +154,86 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// throws at the first matching output and leaves every output as it was.
 					switch(newWeight) 
 					{
-						case BroadBandFreqWeight.A:
+						case BroadBandFreqWeight.AC:
 							// "AC" is tested before "CZ", so a name holding both only has "AC"
 							// replaced. Replace changes every occurrence. A name with neither
 							// keeps its signal but is still relabeled under its stripped name.
 							if(outputParameterName.IndexOf("AC") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("AC","A");
-								mo.Signal = SignalNumber(AcousticWeighting.AweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.A, mo.DetectorType);
 							}
 							else if(outputParameterName.IndexOf("CZ") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("CZ","C");
-								mo.Signal = SignalNumber(AcousticWeighting.CweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.C, mo.DetectorType);
 							}
 							break;
-						case BroadBandFreqWeight.Z:
+						case BroadBandFreqWeight.AZ:
 							if(outputParameterName.IndexOf("AC") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("AC","A");
-								mo.Signal = SignalNumber(AcousticWeighting.AweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.A, mo.DetectorType);
 							}
 							else if(outputParameterName.IndexOf("CZ") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("CZ","Z");
-								mo.Signal = SignalNumber(AcousticWeighting.ZweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.Z, mo.DetectorType);
 							}
 							break;
-						case BroadBandFreqWeight.C:
+						case BroadBandFreqWeight.CZ:
 							if(outputParameterName.IndexOf("AC") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("AC","C");
-								mo.Signal = SignalNumber(AcousticWeighting.CweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.C, mo.DetectorType);
 							}
 							else if(outputParameterName.IndexOf("CZ") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("CZ","Z");
-								mo.Signal = SignalNumber(AcousticWeighting.ZweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.Z, mo.DetectorType);
 							}
 							break;
-						case BroadBandFreqWeight.B:
+						case BroadBandFreqWeight.BC:
 							if(outputParameterName.IndexOf("AC") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("AC","B");
-								mo.Signal = SignalNumber(AcousticWeighting.BweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.B, mo.DetectorType);
 							}
 							else if(outputParameterName.IndexOf("CZ") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("CZ","C");
-								mo.Signal = SignalNumber(AcousticWeighting.CweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.C, mo.DetectorType);
 							}
 							break;
-						case BroadBandFreqWeight.BroadbandZw:
+						case BroadBandFreqWeight.BZ:
 							if(outputParameterName.IndexOf("AC") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("AC","B");
-								mo.Signal = SignalNumber(AcousticWeighting.BweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.B, mo.DetectorType);
 							}
 							else if(outputParameterName.IndexOf("CZ") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("CZ","Z");
-								mo.Signal = SignalNumber(AcousticWeighting.ZweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.Z, mo.DetectorType);
 							}
 							break;
-						case BroadBandFreqWeight.BroadbandNoWeighting:
+						case BroadBandFreqWeight.ZZ:
 							// Here the order is "AZ", then "CZ", then "AC", and only the first
 							// match is replaced.
 							if(outputParameterName.IndexOf("AZ") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("AZ","Z");
-								mo.Signal = SignalNumber(AcousticWeighting.ZweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.Z, mo.DetectorType);
 							}			
 							else if(outputParameterName.IndexOf("CZ") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("CZ","Z");
-								mo.Signal = SignalNumber(AcousticWeighting.ZweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.Z, mo.DetectorType);
 							}
 							else if(outputParameterName.IndexOf("AC") != -1)
 							{
 								outputParameterName = outputParameterName.Replace("AC","Z");
-								mo.Signal = SignalNumber(AcousticWeighting.ZweightingType, mo.DetectorType);
+								mo.Signal = SignalNumber(AcousticWeighting.Z, mo.DetectorType);
 							}
 							break;
 						default:
@@ -282,7 +282,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				MeasurementOutput mo = measurementOutputs[prof];
 				// Only Peak outputs of the A-weighted broadband analysis are relabeled here.
-				if(mo.AnalysisType == AnalysisType.A_Weighted_Broadband && mo.DetectorType == DetectorType.Peak)  
+				if(mo.AnalysisType == AnalysisType.BroadBand && mo.DetectorType == DetectorType.Peak)  
 				{
 					string outputParameterName = mo.Parameter.Name;
 					outputParameterName = outputParameterName.Replace("-Profile","");
@@ -291,22 +291,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{					
 						case FreqWeight.A:
 							outputParameterName = outputParameterName.Replace("ACZ","A");
-							// The signal is looked up as detector C rather than Peak. Either way
-							// it lands in the weighting-only overload, and the signal changes even
-							// when the name holds no "ACZ".
-							mo.Signal = SignalNumber(AcousticWeighting.AweightingType, DetectorType.C);
+							// The peak detector is no digital detector, so the signal lands in the
+							// weighting-only overload; it changes even when the name holds no "ACZ".
+							mo.Signal = SignalNumber(AcousticWeighting.A, DetectorType.Peak);
 							break;
 						case FreqWeight.C:
 							outputParameterName = outputParameterName.Replace("ACZ","C");
-							mo.Signal = SignalNumber(AcousticWeighting.CweightingType, DetectorType.C);
+							mo.Signal = SignalNumber(AcousticWeighting.C, DetectorType.Peak);
 							break;
 						case FreqWeight.Z:
 							outputParameterName = outputParameterName.Replace("ACZ","Z");
-							mo.Signal = SignalNumber(AcousticWeighting.ZweightingType, DetectorType.C);
+							mo.Signal = SignalNumber(AcousticWeighting.Z, DetectorType.Peak);
 							break;
 						case FreqWeight.B:
 							outputParameterName = outputParameterName.Replace("ACZ","B");
-							mo.Signal = SignalNumber(AcousticWeighting.BweightingType, DetectorType.C);
+							mo.Signal = SignalNumber(AcousticWeighting.B, DetectorType.Peak);
 							break;
 						default:
 							throw new InvalidOperationException(string.Format("Unknown value for FreqWeight: {0}", newWeight.ToString()));
@@ -409,11 +408,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			for(int prof=0; prof<profilesLen; ++prof)
 			{
 				MeasurementOutput mo = measurementOutputs[prof];
-				if(mo.AnalysisType == AnalysisType.A_Weighted_Broadband)  
+				if(mo.AnalysisType == AnalysisType.BroadBand)  
 				{
 					// Only F and S detectors are relabeled. Names without "Q" are skipped
 					// entirely.
-					if (mo.DetectorType == DetectorType.F || mo.DetectorType == DetectorType.S)
+					if (mo.DetectorType == DetectorType.Fast || mo.DetectorType == DetectorType.Slow)
 					{
 						string outputParameterName = mo.Parameter.Name;
 						outputParameterName = outputParameterName.Replace("-Profile","");
@@ -426,13 +425,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// any change is made. The signal number is never changed here.
 							switch(newExchangeRate) 
 							{					
-								case ExchangeRateType.ThreeDbQ:
+								case ExchangeRateType.dB4:
 									outputParameterName = outputParameterName.Replace("Q","4");
 									break;
-								case ExchangeRateType.FiveDbQ:
+								case ExchangeRateType.dB5:
 									outputParameterName = outputParameterName.Replace("Q","5");
 									break;
-								case ExchangeRateType.SixDbQ:
+								case ExchangeRateType.dB6:
 									outputParameterName = outputParameterName.Replace("Q","6");
 									break;
 								default:
@@ -442,10 +441,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// Any time weighting other than F or S, including I, throws.
 							switch(newTimeWeighting)
 							{
-								case TimeWeight.F:
+								case TimeWeight.Fast:
 									outputParameterName = outputParameterName.Replace("AFS","AF");
 									break;
-								case TimeWeight.S:
+								case TimeWeight.Slow:
 									outputParameterName = outputParameterName.Replace("AFS","AS");
 									break;
 								default:
@@ -851,7 +850,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 						// A semi-ugly way to remove existing AxisDescriptor, as a plugin not necessarily are aware that the
 						// base buffers now do add one to each parameter instance
-						IDescriptor axis = mo.Parameter.Descriptors[(long)DescriptorType.AxisDescriptor, axisDescriptor.Category];
+						IDescriptor axis = mo.Parameter.Descriptors[AxisDescriptor.DescriptorType, axisDescriptor.Category];
 						// Any descriptor of the same type and category is removed first, so each
 						// parameter ends up with exactly one.
 						if (axis != null)
@@ -868,7 +867,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 						// A semi-ugly way to remove existing AxisDescriptor, as a plugin not necessarily are aware that the
 						// base buffers now do add one to each parameter instance
-						IDescriptor axis = mo.Parameter.Descriptors[(long)DescriptorType.AxisDescriptor, axisDescriptor.Category];
+						IDescriptor axis = mo.Parameter.Descriptors[AxisDescriptor.DescriptorType, axisDescriptor.Category];
 						if (axis != null)
 						{
 							mo.Parameter.Descriptors.Remove(axis);

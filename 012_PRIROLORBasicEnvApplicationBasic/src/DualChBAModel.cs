@@ -39,9 +39,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             setupParameterGroup.ConnectTo(model.SetupParameters);
             slmParameterGroup = new SLMParameterGroup(lm, true);
             slmParameterGroup.ConnectTo(model.SetupParameters);
-            inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.A, true);
+            inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch1, true);
             inputParameterGroup.ConnectTo(model.SetupParameters);
-            inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.B, true);
+            inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch2, true);
             inputParameterGroupCh2.ConnectTo(model.SetupParameters);
             outputParameterGroup = new OutputParameterGroup(lm, true);
             outputParameterGroup.ConnectTo(model.SetupParameters);
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // The same handler serves both channels. It works out the channel from the parameter
             // name.
             model.OutputParameters["FullScaleLevel"].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-            model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.B)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+            model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
 
             // Before-change handlers guard these setup parameters. Dispose detaches them using the
             // same list.
@@ -346,7 +346,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 licenses = DefaultRequiredLicense(model.InstrumentType);
                 // A sound recording mode other than None adds the recording licence to the
                 // defaults.
-                if ((soundRecordingParameterGroup.Parameters["SoundRecordingMode"] != null) && ((SoundRecordingMode)soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.None)) {
+                if ((soundRecordingParameterGroup.Parameters["SoundRecordingMode"] != null) && ((SoundRecordingMode)soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)) {
                     licenses = AddSoundRecording(licenses);
                 }
 
@@ -401,11 +401,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             setupParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(setupParameterGroup);
 
-            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.A, true);
+            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1, true);
             inputParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(inputParameterGroup);
 
-            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.B, true);
+            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2, true);
             inputParameterGroupCh2.ConnectTo(setupParameters);
             openSetupFile.AddGroup(inputParameterGroupCh2);
 
@@ -413,11 +413,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             outputParameterGroup.ConnectTo(setupParameters);
             openSetupFile.AddGroup(outputParameterGroup);
 
-            TransducerParameterGroup transducerParameterGroupI1 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.A);
+            TransducerParameterGroup transducerParameterGroupI1 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             transducerParameterGroupI1.ConnectTo(systemParameters);
             openSetupFile.AddGroup(transducerParameterGroupI1);
 
-            TransducerParameterGroup transducerParameterGroupI2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.B);
+            TransducerParameterGroup transducerParameterGroupI2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             transducerParameterGroupI2.ConnectTo(systemParameters);
             openSetupFile.AddGroup(transducerParameterGroupI2);
 
@@ -437,7 +437,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             setupParameters["SelectedReductionRatingParameterVP3"].Validating = false;
             setupParameters["SelectedReductionParameter"].Validating = false;
             // This relies on the SuppFunc values running without gaps from 0 up to RT.
-            for (BACalculation.SuppFunc f = 0; f <= BACalculation.SuppFunc.RT; f++) {
+            for (BACalculation.SuppFunc f = 0; f <= BACalculation.SuppFunc.T2; f++) {
                 setupParameters["RelationSelector" + f.ToString()].Validating = false;
             }
 
@@ -509,7 +509,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 if (serialMeas && null == relationSave) {
                     // in serial meas we really need this relation						
                     string message = model.Localization.GetString("GUI.Warning.SerialMeasInEmptyMeas");
-                    PopUpAnswer answer = model.QueryUser(message, PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                    PopUpAnswer answer = model.QueryUser(message, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                     if (PopUpAnswer.Cancel == answer) {
                         measurementMachine.DataNotStored();
                         return false;
@@ -525,7 +525,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 // is backup, read, merge.
                 if (overwrite) {
                     // Ch1	
-                    currChannel = Model.ChannelName(TChannels.A);
+                    currChannel = Model.ChannelName(TChannels.Ch1);
                     overwriteFunc = BACalculation.SuppFunc.L1;
                     if (serialMeas) {
                         // in case of overwrite serial (start stop)  we need this information to backup the data	
@@ -546,7 +546,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
 
                     // Ch2
-                    currChannel = Model.ChannelName(TChannels.B);
+                    currChannel = Model.ChannelName(TChannels.Ch2);
                     overwriteFunc = BACalculation.SuppFunc.L2;
                     if (serialMeas) {
                         // restore MAX if serialMeas
@@ -632,7 +632,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 string currChannel;
                 if (overwrite) {
                     // Ch1
-                    currChannel = Model.ChannelName(TChannels.A);
+                    currChannel = Model.ChannelName(TChannels.Ch1);
                     if (serialMeas) {
                         // in case of overwrite serial (start stop)  we need this information to backup the data	
                         ((MeasurementMachineDualChBA)measurementMachine).RelationData(function, relationNameSave, relationNameSave2);
@@ -652,7 +652,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
 
                     // Ch2
-                    currChannel = Model.ChannelName(TChannels.B);
+                    currChannel = Model.ChannelName(TChannels.Ch2);
                     if (serialMeas) {
                         // restore MAX if serialMeas
                         BackupDataParallel(function, currChannel);
@@ -732,7 +732,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // This clears every template annotation from the Ch2 relation before the one below is
             // moved in.
             while (i < relationSave2.Annotations.Count) {   // delete a possible template annotation (from the second measurement) as we have to take its place
-                if (relationSave2.Annotations[i].Type == PersistentDataAnnotationType.TemplateAnnotation) {
+                if (relationSave2.Annotations[i].Type == PersistentDataAnnotationType.UserDefined) {
                     relationSave2.Annotations[i].Delete();
                     i = 0;
                 } else {
@@ -744,7 +744,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // The Ch2 relation ends up holding the template annotation that belonged to the
             // temporary relation.
             while (i < relToDelete.Annotations.Count) {    // move template annotation (from the first measurement)
-                if (relToDelete.Annotations[i].Type == PersistentDataAnnotationType.TemplateAnnotation) {
+                if (relToDelete.Annotations[i].Type == PersistentDataAnnotationType.UserDefined) {
                     relToDelete.Annotations[i].MoveTo(relationSave2);
                     i = 0;
                 } else {
@@ -777,17 +777,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         
         protected override PopUpAnswer OverWriteRelation() {
             // overwrite check
-            PopUpAnswer answer = PopUpAnswer.OK;
+            PopUpAnswer answer = PopUpAnswer.Ok;
             // The user is asked only when either channel's relation already holds data. In every
             // other case OK is returned.
             if ((null != relationSave && relationSave.HasData) || (null != relationSave2 && relationSave2.HasData)) {
                 string message;
                 if (serialMeas) {
                     message = model.Localization.GetString("GUI.Warning.ReplaceExistingBands");
-                    answer = model.QueryUser(message, PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                    answer = model.QueryUser(message, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                 } else {
                     message = model.Localization.GetString("GUI.Warning.OverWriteMeasurement");
-                    answer = model.QueryUser(message, PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                    answer = model.QueryUser(message, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                 }
             }
 
@@ -800,7 +800,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// </summary>
         protected override void SetSaveVariables(BACalculation.SuppFunc function, string relationName) {
             newRelations = false;
-            twoChannels = ChannelUsed.Both == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
+            twoChannels = ChannelUsed.BothChannels == (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
             base.SetSaveVariables(function, relationName);
 
             if (function == BACalculation.SuppFunc.L1andL2) {   // special corrfunc case for L1 and L2
@@ -906,7 +906,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // Both branches start with the shared saveParameters, then add the channel-specific
             // extra and Leq sets. Reverberation sets are not handled here when both channels are
             // used.
-            if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Both) {
+            if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels) {
                 // double channel							
                 if (function == BACalculation.SuppFunc.L1) {
                     foreach (IParameter par in saveParameters) { parameters.Add(par); }
@@ -922,11 +922,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 foreach (IParameter par in saveParameters) { parameters.Add(par); }
                 foreach (IParameter par in extraSaveParameters) { parameters.Add(par); }
 
-                if (BACalculation.SuppFunc.RT == function) {
+                if (BACalculation.SuppFunc.T2 == function) {
                     foreach (IParameter par in saveParametersRT) { parameters.Add(par); }
 
                 } else if (BACalculation.SuppFunc.L1 == function || BACalculation.SuppFunc.L2 == function ||
-                    BACalculation.SuppFunc.L1awS == function) {
+                    BACalculation.SuppFunc.L1andL2 == function) {
                     foreach (IParameter par in saveParametersLeq) { parameters.Add(par); }
                 } else {
                     // In single-channel mode only RT, L1, L2 and L1awS are accepted.
@@ -970,12 +970,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// <param name="function">The function (time domain)</param>
         /// <param name="parameters">Collection to store parameters in</param>
         public void DualFunctionSaveParameters(BACalculation.SuppFunc function, IParameterCollection parameters, bool ch1) {
-            if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Both) {
+            if ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels) {
                 // double channel							
                 if (ch1 == true) {
                     foreach (IParameter par in saveParameters) { parameters.Add(par); }
                     foreach (IParameter par in extraSaveParameters) { parameters.Add(par); }
-                    if (BACalculation.SuppFunc.RT == function) {
+                    if (BACalculation.SuppFunc.T2 == function) {
                         foreach (IParameter par in saveParametersRT) { parameters.Add(par); }
                     } else {
                         foreach (IParameter par in saveParametersLeq) { parameters.Add(par); }
@@ -984,7 +984,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     // For Ch2 RT, saveParameters is left out, so only the Ch2-specific parameters
                     // are written. For the Ch2 level functions it is included.
                     foreach (IParameter par in extraSaveParametersCh2) { parameters.Add(par); }
-                    if (BACalculation.SuppFunc.RT == function) {
+                    if (BACalculation.SuppFunc.T2 == function) {
                         foreach (IParameter par in saveParametersRTCh2) { parameters.Add(par); }
                     } else {
                         foreach (IParameter par in saveParameters) { parameters.Add(par); }
@@ -995,10 +995,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 // single channel
                 foreach (IParameter par in saveParameters) { parameters.Add(par); }
                 foreach (IParameter par in extraSaveParameters) { parameters.Add(par); }
-                if (BACalculation.SuppFunc.RT == function) {
+                if (BACalculation.SuppFunc.T2 == function) {
                     foreach (IParameter par in saveParametersRT) { parameters.Add(par); }
                 } else if (BACalculation.SuppFunc.L1 == function || BACalculation.SuppFunc.L2 == function ||
-                    BACalculation.SuppFunc.L1awS == function) {
+                    BACalculation.SuppFunc.L1andL2 == function) {
                     foreach (IParameter par in saveParametersLeq) { parameters.Add(par); }
                 } else {
                     throw new InvalidProgramException("Function L1andL2 not valid");
@@ -1031,7 +1031,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
         public static void CreateExtraSaveParameters(ITemplateModelSupport model, IParameterCollection outputParameters, IParameterCollection saveParametersLeqCh2, IParameterCollection saveParametersRTCh2, IParameterCollection extraSaveParametersCh2, IParameterCollection updateAxisDescriptorParameters) {
             //Leq section
-            IParameter par = CreateAddSimpleOutputParameter(model.Localization, saveParametersLeqCh2, outputParameters, "Leq-Ch2", 1, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            IParameter par = CreateAddSimpleOutputParameter(model.Localization, saveParametersLeqCh2, outputParameters, "Leq-Ch2", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             updateAxisDescriptorParameters.Add(par);
             par = CreateAddSimpleOutputParameter(model.Localization, saveParametersLeqCh2, outputParameters, "LeqStatus-Ch2", 1, ParameterDataType.Int16, null, null);
             updateAxisDescriptorParameters.Add(par);
@@ -1056,53 +1056,53 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             model.Localization.Localize(par, par.Name);
             ((UserObject)par.UserObject).SpecificUserObject = new BasicEnvUserObject(par.Name);
 
-            par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, "ReverberationDecay-Ch2", 1, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, "ReverberationDecay-Ch2", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             updateAxisDescriptorParameters.Add(par);
 
             // Each reverberation parameter gets a value, a status and a regression entry, but the
             // placeholder none-name is skipped.
             foreach (string paramName in BuildingAcousticsSetupParameterGroup.rtInternalParamNames) {
                 if (paramName != NoneName) {
-                    par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "-Ch2", 1, ParameterDataType.Float64, ModelUnits.Units100, ModelUnits.Units);
+                    par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "-Ch2", 1, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units);
                     updateAxisDescriptorParameters.Add(par);
                     par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "Status-Ch2", 1, ParameterDataType.Int16, null, null);
                     updateAxisDescriptorParameters.Add(par);
-                    par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "Regression-Ch2", 1, ParameterDataType.Float64, null, null);
+                    par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "Regression-Ch2", 1, ParameterDataType.Int16, null, null);
                     updateAxisDescriptorParameters.Add(par);
                 }
             }
 
             {
                 // save only parameters
-                IParameter templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "TransducerSerialNo-Ch2", 0, ParameterDataType.AlphaNumeric, null, null);
-                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                IParameter templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "TransducerSerialNo-Ch2", 0, ParameterDataType.String, null, null);
+                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                 ((BasicEnvUserObject)((UserObject)templateParameter.UserObject).SpecificUserObject).BaseLocalName = "TransducerSerialNo";
                 model.Localization.Localize(templateParameter, "TransducerSerialNo");
 
-                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "CalibrationSensitivity-Ch2", 0, ParameterDataType.Float32, ModelUnits.UnitVPerPa, ModelUnits.UnitmVPerPa);
-                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "CalibrationSensitivity-Ch2", 0, ParameterDataType.Double, ModelUnits.UnitVPerPa, ModelUnits.UnitmVPerPa);
+                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                 ((BasicEnvUserObject)((UserObject)templateParameter.UserObject).SpecificUserObject).BaseLocalName = "CalibrationSensitivity";
                 model.Localization.Localize(templateParameter, "CalibrationSensitivity");
 
                 templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "CalibrationTime-Ch2", 0, ParameterDataType.DateTimeZone, null, null);
-                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                 ((BasicEnvUserObject)((UserObject)templateParameter.UserObject).SpecificUserObject).BaseLocalName = "CalibrationTime";
                 model.Localization.Localize(templateParameter, "CalibrationTime");
 
-                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "TransducerPreampSerialNo-Ch2", 0, ParameterDataType.AlphaNumeric, null, null);
-                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "TransducerPreampSerialNo-Ch2", 0, ParameterDataType.String, null, null);
+                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                 ((BasicEnvUserObject)((UserObject)templateParameter.UserObject).SpecificUserObject).BaseLocalName = "TransducerPreampSerialNo";
                 model.Localization.Localize(templateParameter, "TransducerPreampSerialNo");
 
-                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "FullScaleLevelShadow-Ch2", 0, ParameterDataType.Float32, ModelUnits.UnitdB, ModelUnits.UnitdB);
-                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "FullScaleLevelShadow-Ch2", 0, ParameterDataType.Double, ModelUnits.UnitdB, ModelUnits.UnitdB);
+                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                 // When nothing is defined, both shadow levels read as 140 dB.
                 templateParameter.UndefinedValue = 140d;
                 ((BasicEnvUserObject)((UserObject)templateParameter.UserObject).SpecificUserObject).BaseLocalName = "FullScaleLevel";
                 model.Localization.Localize(templateParameter, "FullScaleLevel");
 
-                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "MaxInputLevelShadow-Ch2", 0, ParameterDataType.Float32, ModelUnits.UnitdB, ModelUnits.UnitdB);
-                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.None);
+                templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "MaxInputLevelShadow-Ch2", 0, ParameterDataType.Double, ModelUnits.UnitdB, ModelUnits.UnitdB);
+                AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                 templateParameter.UndefinedValue = 140d;
                 ((BasicEnvUserObject)((UserObject)templateParameter.UserObject).SpecificUserObject).BaseLocalName = "MaxInputLevel";
                 model.Localization.Localize(templateParameter, "MaxInputLevel");
@@ -1113,19 +1113,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
             BAModel.CreateNoSaveParameters(model, parameters, outputParameters, roomParametersL1, roomParametersL2, roomParametersB2, roomParametersT2, reductionParameters, updateAxisDescriptorParameters);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF-Ch2", 0, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF-Ch2", 0, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF(100ms)-Ch2", 0, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF(100ms)-Ch2", 0, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF-Ch2", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF-Ch2", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF(100ms)-Ch2", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF(100ms)-Ch2", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             // These band-spectrum parameters hold 36 values each.
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)-Ch2", 36, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF-Ch2", 36, ParameterDataType.Float64, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            IParameter par = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MomentaryOverloadDualCh", 0, ParameterDataType.Float64, null, null);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)-Ch2", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF-Ch2", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            IParameter par = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MomentaryOverloadDualCh", 0, ParameterDataType.Int16, null, null);
             // These parameters start as defined with value 0, so the overload flags read as
             // cleared before any measurement.
             par.Undefined = false;
             par.ValueInt16 = 0;
-            par = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MomentaryUnderrangeDualCh", 0, ParameterDataType.Float64, null, null);
+            par = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MomentaryUnderrangeDualCh", 0, ParameterDataType.Int16, null, null);
             par.Undefined = false;
             par.ValueInt16 = 0;
             // This flag takes only false or true. It is added straight to both collections rather
@@ -1147,14 +1147,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             
             // The shadows are updated only on value changes, and for each channel the max input
             // level is copied together with the full-scale level.
-            if (eventArgs.Part == ParameterChange.Value || eventArgs.Part == ParameterChange.No7c3Value) { 
+            if (eventArgs.Part == ParameterChange.Value || eventArgs.Part == ParameterChange.Undefined) { 
                 TChannels channel =  Model.GetChannel(par.Name);
                 switch (channel) {
-                    case TChannels.A:
+                    case TChannels.Ch1:
                         model.OutputParameters["FullScaleLevelShadow"].Value = par.ValueDouble;
                         model.OutputParameters["MaxInputLevelShadow"].Value = ((IModel)model).OutputParameters["MaxInputLevel"].ValueDouble; 
                         break;
-                    case TChannels.B: 
+                    case TChannels.Ch2: 
                         model.OutputParameters["FullScaleLevelShadow-Ch2"].Value = par.ValueDouble;
                         model.OutputParameters["MaxInputLevelShadow-Ch2"].Value = ((IModel)model).OutputParameters["MaxInputLevel-Ch2"].ValueDouble; 
                         break;

@@ -18,6 +18,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	public class EnhancedLoggingCPBModel : LoggingCPBModel, IBasicEnvTemplateModel
 	{
 		/// <summary>
+		/// Names of the CPB setup and output parameters of the template.
+		/// </summary>
+		public const string CPBBandwidthName = "CPBBandwidth";
+		public const string CPBSILGroupName = "CPBSIL-Group";
+		public const string CPBSILReportName = "CPBSIL-Report";
+		public const string CPBPSILGroupName = "CPBPSIL-Group";
+		public const string CPBPSILReportName = "CPBPSIL-Report";
+		public const string CPBSIL3GroupName = "CPBSIL3-Group";
+		public const string CPBSIL3ReportName = "CPBSIL3-Report";
+		public const string CPBTaiSILGroupName = "CPBTaiSIL-Group";
+		public const string CPBTaiSILReportName = "CPBTaiSIL-Report";
+
+		/// <summary>
 		/// Post processing of levels on an enhanced logging selected load.
 		/// </summary>
 		[System.CLSCompliant(false)]
@@ -110,9 +123,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             
 			// One input group is created for each channel. The instrument type is passed on, so
 			// the same template builds different inputs on different instruments.
-			inputParameterGroup = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Channel1); // created for the first time
+			inputParameterGroup = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Ch1); // created for the first time
 			inputParameterGroup.ConnectTo(model.SetupParameters);
-			inputParameterGroupCh2 = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Channel2); // created for the first time
+			inputParameterGroupCh2 = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Ch2); // created for the first time
 			inputParameterGroupCh2.ConnectTo(model.SetupParameters);
 
 			outputParameterGroup = new OutputParameterGroup(localization, true); // created for the first time
@@ -137,13 +150,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Timing of the template model creation starts here, after the parameter groups are
 			// connected. The group creation above is therefore not included in the measured time.
-			ModelPerformance.Start(ModelPerformanceType.TemplateModelCreation);
+			ModelPerformance.Start(ModelPerformanceType.EnhancedLoggingCPBModelCreate);
 
 			// There is one annotation slot per channel, indexed by the TChannels value. Both slots
 			// start empty.
 			profileContainerAnnotations = new PersistentDataProfileAnnotationContainer[2];
-			profileContainerAnnotations[(int)TChannels.Channel1] = null;
-			profileContainerAnnotations[(int)TChannels.Channel2] = null;
+			profileContainerAnnotations[(int)TChannels.Ch1] = null;
+			profileContainerAnnotations[(int)TChannels.Ch2] = null;
 
 			IParameterCollection outputParameters = model.OutputParameters;
 
@@ -176,9 +189,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Three CPB post processings exist, one for each output group index: Template, Logging
 			// and EnhancedLogging. Only the EnhancedLogging one is a field of this class.
-			postProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.Template);
-			loggingPostProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.Logging);
-			enhancedLoggingPostProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.EnhancedLogging);
+			postProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.Total);
+			loggingPostProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.Logged);
+			enhancedLoggingPostProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.Report);
 
 			// Each post processing adds its own no save parameters after the model's own no save
 			// parameters already exist. It may rely on those.
@@ -188,23 +201,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// The full-scale handler is attached to both channel 1 and channel 2. The handler then
 			// decides per channel whether the value is passed on.
-			outputParameters[BasicEnv.PostProcessing.FullScaleLevelName].AfterChange += FullScaleLevelAfterChangeHandler;
-			outputParameters[BasicEnv.PostProcessing.FullScaleLevelName + Model.ChannelName(TChannels.Channel2)].AfterChange += FullScaleLevelAfterChangeHandler;
+			outputParameters[Parameters.FullScaleLevelName].AfterChange += FullScaleLevelAfterChangeHandler;
+			outputParameters[Parameters.FullScaleLevelName + Model.ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
 
 
 			// The occupational health post processings are created before the ExposureTime and
 			// ReferenceTime handlers are attached. The handlers write to
 			// enhancedLoggingPostProcessingOccHealth, which must not be null when the first change
 			// arrives.
-			enhancedLoggingPostProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.EnhancedLogging);
-			postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Template);
+			enhancedLoggingPostProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Report);
+			postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Total);
 
 			enhancedLoggingPostProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 			postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 			// These subscribe to setup parameters, while the full-scale handlers above subscribe
 			// to output parameters. Dispose removes each from the matching collection.
-			model.SetupParameters[BasicEnv.PostProcessingOccHealth.ExposureTimeName].AfterChange += ExposureTimeAfterChangeHandler;
-			model.SetupParameters[BasicEnv.PostProcessingOccHealth.ReferenceTimeName].AfterChange += ReferenceTimeAfterChangeHandler;
+			model.SetupParameters[Nomenclature2270.ExposureTimeName].AfterChange += ExposureTimeAfterChangeHandler;
+			model.SetupParameters[Nomenclature2270.ReferenceTimeName].AfterChange += ReferenceTimeAfterChangeHandler;
 
 
 			// Only CPBBandwidth is locked. Any name added to this array is subscribed here and
@@ -238,7 +251,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// This closes the performance measurement started above. It is skipped if the
 			// constructor throws in between.
-			ModelPerformance.End(ModelPerformanceType.TemplateModelCreation);
+			ModelPerformance.End(ModelPerformanceType.EnhancedLoggingCPBModelCreate);
 		}
 
 		/// <summary>
@@ -361,11 +374,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// These removals mirror the subscriptions in the constructor one for one. The
 					// parameter names must stay identical to those used there, or the handlers
 					// keep this disposed model alive.
-					model.OutputParameters[BasicEnv.PostProcessing.FullScaleLevelName].AfterChange -= FullScaleLevelAfterChangeHandler;
-					model.OutputParameters[BasicEnv.PostProcessing.FullScaleLevelName + Model.ChannelName(TChannels.Channel2)].AfterChange -= FullScaleLevelAfterChangeHandler;
+					model.OutputParameters[Parameters.FullScaleLevelName].AfterChange -= FullScaleLevelAfterChangeHandler;
+					model.OutputParameters[Parameters.FullScaleLevelName + Model.ChannelName(TChannels.Ch2)].AfterChange -= FullScaleLevelAfterChangeHandler;
 
-					model.SetupParameters[BasicEnv.PostProcessingOccHealth.ExposureTimeName].AfterChange -= ExposureTimeAfterChangeHandler;
-					model.SetupParameters[BasicEnv.PostProcessingOccHealth.ReferenceTimeName].AfterChange -= ReferenceTimeAfterChangeHandler;
+					model.SetupParameters[Nomenclature2270.ExposureTimeName].AfterChange -= ExposureTimeAfterChangeHandler;
+					model.SetupParameters[Nomenclature2270.ReferenceTimeName].AfterChange -= ReferenceTimeAfterChangeHandler;
 
 					// lockParamNames is a field so that exactly the handlers added in the
 					// constructor can be removed here. The null check covers a constructor that
@@ -468,7 +481,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Extra report text is added only when report-level notification is enabled in the
 			// system parameters, and only for a ReportAlarm. Any other alarm gets the base text
 			// unchanged.
-			if ((bool)model.SystemParameters[ReportLevelNotificationAlarmName].Value)
+			if ((bool)model.SystemParameters[Nomenclature2270.ReportLevelNotificationAlarmName].Value)
 			{
 				if (alarm is ReportAlarm)
 				{
@@ -476,7 +489,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					info += model.Localization.GetString("NotificationMsg." + messageTag + ".ReportThresholdLevel");
 					info += " ";
 					// Find the set-up value
-					IParameter ntParameter = (IParameter)model.SystemParameters[ReportLevelNotificationThresholdName];
+					IParameter ntParameter = (IParameter)model.SystemParameters[Nomenclature2270.ReportLevelNotificationThresholdName];
 					// An undefined threshold is shown as the localized "Undefined" text instead of
 					// a number. The unit is still appended.
 					if (ntParameter.Undefined)
@@ -548,15 +561,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				IStorageFolder folder = project.StorageFolder;
 				IStorageSetup setup = folder.GetSetup(SetupName);
-				IStorageRecording data = folder.GetRecording(TemplateModel.HistoryDataRecordingName);
+				IStorageRecording data = folder.GetRecording(LoggingSLMModel.DataName);
 				// Logging, fast logging and period logging recordings are passed as extra data
 				// sets. Any of them may be absent from the folder.
 				IStorageRecording[] extraData = new IStorageRecording[]{
-				                                                       	folder.GetRecording(BasicEnvTemplateModel.LoggingDataRecordingName),
-				                                                        folder.GetRecording(BasicEnvTemplateModel.FastLoggingDataRecordingName),
-																		folder.GetRecording(BasicEnvTemplateModel.PeriodLoggingDataRecordingName)
+				                                                       	folder.GetRecording(LoggingSLMModel.LoggingDataName),
+				                                                        folder.GetRecording(LoggingSLMModel.FastLoggingDataName),
+																		folder.GetRecording(LoggingSLMModel.PeriodLoggingDataName)
 				                                                       };
-				IStorageFile markers = folder.GetFile(TemplateModel.MarkerFileName);
+				IStorageFile markers = folder.GetFile(LoggingSLMModel.MarkerFileName);
 				return new IProjectData[]
 				       	{
 				       		new ProjectData2(project.TemplateTypeName, data, setup, extraData, markers)
@@ -583,7 +596,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // HH2270 gets a group layout with separate channel 1 and channel 2 input headlines and
             // a channel 2 peak recording level. Every other instrument gets the single-channel
             // layout.
-            if (instrumentType == InstrumentTypes.HH2270)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 return
                     /////////////////////////////////////////////////////
@@ -1057,7 +1070,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
             // The two views differ only in the help topic named in LocalHelp. The node structure
             // is the same.
-            if (instrumentType == InstrumentTypes.HH2270)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 return
                     // The following local names must be specified in the ProjectInformation resource file in the user interface.
@@ -1278,9 +1291,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // RequiredLicense may add more.
             licenseArray = new string[3];
 
-		    licenseArray[0] = TypeOneApplicationModel.BZ7225; // Telemacros templates are always parts of BZ7225
+		    licenseArray[0] = "BZ7225"; // Telemacros templates are always parts of BZ7225
 		    licenseArray[1] = "BZ7223";
-		    licenseArray[2] = BZ7222Model.BZ7222Name;// Frequency Analyzer parts of CPB template is always a part of BZ7222
+		    licenseArray[2] = "BZ7222";// Frequency Analyzer parts of CPB template is always a part of BZ7222
 
             return licenseArray;
         }
@@ -1455,9 +1468,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// The sensitivity output units are adjusted from the physical unit and the nominal
 				// and calibration sensitivities loaded above. Channel 2 uses the same names with
 				// the channel suffix appended.
-				BasicEnvModel.AdjustSesitivityUnitOutput(model.SystemParameters[PhysicalUnitName], model.SystemParameters[TransducerNominalSensitivityName], model.SystemParameters[CalibrationSensitivityName]);
-				BasicEnvModel.AdjustSesitivityUnitOutput(model.SystemParameters[PhysicalUnitName], model.SystemParameters[TransducerNominalSensitivityName + Model.ChannelName(TChannels.Channel2)],
-				                                         model.SystemParameters[CalibrationSensitivityName + Model.ChannelName(TChannels.Channel2)]);
+				BasicEnvModel.AdjustSesitivityUnitOutput(model.SystemParameters[Nomenclature2270.PhysicalUnitName], model.SystemParameters[Nomenclature2270.TransducerNominalSensitivityName], model.SystemParameters[Nomenclature2270.CalibrationSensitivityName]);
+				BasicEnvModel.AdjustSesitivityUnitOutput(model.SystemParameters[Nomenclature2270.PhysicalUnitName], model.SystemParameters[Nomenclature2270.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
+				                                         model.SystemParameters[Nomenclature2270.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]);
 
 				// This always runs, even when the read throws, so the disconnect at the start of
 				// the method is always undone once the file has been opened.
@@ -1466,8 +1479,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// The full scale of both channels is recalculated from the values now loaded. It
 				// runs in finally, so a partly read setup still leaves the full scale consistent
 				// with the parameters the setup actually holds.
-				measurementMachine.UpdateFullScale(TChannels.Channel1);
-				measurementMachine.UpdateFullScale(TChannels.Channel2);
+				measurementMachine.UpdateFullScale(TChannels.Ch1);
+				measurementMachine.UpdateFullScale(TChannels.Ch2);
 			}
 		}
 
@@ -1592,11 +1605,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			localLoggingSlmSetupParameterGroup.ConnectTo(setupParameters);
 			readSetup.AddGroup(localLoggingSlmSetupParameterGroup);
 
-            localInputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+            localInputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1);
 			localInputParameterGroup.ConnectTo(setupParameters);
 			readSetup.AddGroup(localInputParameterGroup);
 
-			localInputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+			localInputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2);
 			localInputParameterGroupCh2.ConnectTo(setupParameters);
 			readSetup.AddGroup(localInputParameterGroupCh2);
 
@@ -1606,11 +1619,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			localStatisticsParameterGroup = new StatisticsParameterGroup(lm, false);
 			localStatisticsParameterGroup.ConnectTo(setupParameters);
 			readSetup.AddGroup(localStatisticsParameterGroup);
-			localTransducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+			localTransducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
 			localTransducerParameterGroup.ConnectTo(systemParameters);
 			readSetup.AddGroup(localTransducerParameterGroup);
 
-			localTransducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+			localTransducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
 			localTransducerParameterGroupCh2.ConnectTo(systemParameters);
 			readSetup.AddGroup(localTransducerParameterGroupCh2);
 
@@ -1664,11 +1677,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// Unlike the instance loader, the physical unit is taken from setupParameters and
 				// both sensitivities from systemParameters.
-				BasicEnvModel.AdjustSesitivityUnitOutput(setupParameters[PhysicalUnitName], systemParameters[TransducerNominalSensitivityName],
-				                                         systemParameters[CalibrationSensitivityName]);
-				BasicEnvModel.AdjustSesitivityUnitOutput(setupParameters[PhysicalUnitName],
-				                                         systemParameters[TransducerNominalSensitivityName + Model.ChannelName(TChannels.Channel2)],
-				                                         systemParameters[CalibrationSensitivityName + Model.ChannelName(TChannels.Channel2)]);
+				BasicEnvModel.AdjustSesitivityUnitOutput(setupParameters[Nomenclature2270.PhysicalUnitName], systemParameters[Nomenclature2270.TransducerNominalSensitivityName],
+				                                         systemParameters[Nomenclature2270.CalibrationSensitivityName]);
+				BasicEnvModel.AdjustSesitivityUnitOutput(setupParameters[Nomenclature2270.PhysicalUnitName],
+				                                         systemParameters[Nomenclature2270.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
+				                                         systemParameters[Nomenclature2270.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]);
 			}
 
 			// Remove auto localization in order to localize selection parameters ourself.
@@ -1710,7 +1723,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			templateTypeVersion = TemplateModelTemplateTypeVersion;
 			// The description reads "BZ7225 Version " followed by the version stored under that
 			// key, for example "BZ7225 Version 4.1".
-			applicationDescription = "BZ7225 Version " + model.VersionInformation[TypeOneApplicationModel.BZ7225];
+			applicationDescription = "BZ7225 Version " + model.VersionInformation["BZ7225"];
 		}
 
 		/// <summary>
@@ -1815,119 +1828,119 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Each call adds one report parameter under the EnhancedLogging group index. The
             // stored unit is dB/100, shown as dB, so a stored 6530 appears as 65.30 dB.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LAFTeqGroupName, LoggingSLMModel.LAFTeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACFmaxGroupName, LoggingSLMModel.LACFmaxReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACSmaxGroupName, LoggingSLMModel.LACSmaxReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACImaxGroupName, LoggingSLMModel.LACImaxReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZFmaxGroupName, LoggingSLMModel.LCZFmaxReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZSmaxGroupName, LoggingSLMModel.LCZSmaxReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZImaxGroupName, LoggingSLMModel.LCZImaxReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACFminGroupName, LoggingSLMModel.LACFminReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACSminGroupName, LoggingSLMModel.LACSminReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACIminGroupName, LoggingSLMModel.LACIminReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZFminGroupName, LoggingSLMModel.LCZFminReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZSminGroupName, LoggingSLMModel.LCZSminReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZIminGroupName, LoggingSLMModel.LCZIminReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACZpeakGroupName, LoggingSLMModel.LACZpeakReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			// Update group info
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACIeqGroupName, LoggingSLMModel.LACIeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZIeqGroupName, LoggingSLMModel.LCZIeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACeqGroupName, LoggingSLMModel.LACeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZeqGroupName, LoggingSLMModel.LCZeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LACEGroupName, LoggingSLMModel.LACEReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCZEGroupName, LoggingSLMModel.LCZEReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LAIeqLAeqGroupName, LoggingSLMModel.LAIeqLAeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LCeqLAeqGroupName, LoggingSLMModel.LCeqLAeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LAFTeqLAeqGroupName, LoggingSLMModel.LAFTeqLAeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.OLpctGroupName, LoggingSLMModel.OLpctReportName, 
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true);
 
             // This is a parameter array of PostProcessing.noLevelCountersPlusExtras entries, one
             // per level counter plus extras.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LANGroupName, LoggingSLMModel.LANReportName, 
-                OutputParameterGroupIndex.EnhancedLogging, BasicEnv.PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Other_ParameterArray, null, null, true, 1);
+                OutputParameterGroupIndex.Report, BasicEnv.PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ElapsedTimeGroupName, LoggingSLMModel.ElapsedTimeReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.TimeSpan, null, null, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.TimeSpan, null, null, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.StartDateTimeGroupName, LoggingSLMModel.StartDateTimeReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.DateTime, null, null, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.StopDateTimeGroupName, LoggingSLMModel.StopDateTimeReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.DateTime, null, null, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.PersistentOverloadGroupName, LoggingSLMModel.PersistentOverloadReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Bool, null, null, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Boolean, null, null, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LAFSavQGroupName, LoggingSLMModel.LAFSavQReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             // Protection groups, starts
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.TWAGroupName, LoggingSLMModel.TWAReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.TWAvGroupName, LoggingSLMModel.TWAvReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             // Exposure is typed Other_Velocity with Pa²h in both stored and display form, so no
             // scaling is applied.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.EAGroupName, LoggingSLMModel.EAReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.DoseAGroupName, LoggingSLMModel.DoseAReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Ratio, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.DoseAFSQGroupName, LoggingSLMModel.DoseAFSQReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Ratio, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.PROJDoseAGroupName, LoggingSLMModel.PROJDoseAReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Ratio, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.PROJDoseAFSQGroupName, LoggingSLMModel.PROJDoseAFSQReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Ratio, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
 			// The peak counts are unitless 64-bit naturals.
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ACZPeaksLimitGroupName, LoggingSLMModel.ACZPeaksLimitReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Natural64, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ACZPeaksUpperGroupName, LoggingSLMModel.ACZPeaksUpperReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Natural64, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ACZPeaksLowerGroupName, LoggingSLMModel.ACZPeaksLowerReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Natural64, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.TACZpeakGroupName, LoggingSLMModel.TACZpeakReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.DateTime, null, null, true, 1);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true, 1);
             // Protection groups, ends.
 
 
@@ -1935,41 +1948,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Report and Result measurement parameters:
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.WindDirectionAverageGroupName, LoggingSLMModel.WindDirectionAverageReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.WindDirectionMinGroupName, LoggingSLMModel.WindDirectionMinReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.WindDirectionMaxGroupName, LoggingSLMModel.WindDirectionMaxReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.WindSpeedAverageGroupName, LoggingSLMModel.WindSpeedAverageReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.WindSpeedMinGroupName, LoggingSLMModel.WindSpeedMinReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.WindSpeedMaxGroupName, LoggingSLMModel.WindSpeedMaxReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
 
             // Temperature is stored in kelvin and displayed in Celsius, so the unit conversion
             // happens at display time.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.TemperatureAverageGroupName, LoggingSLMModel.TemperatureAverageReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.HumidityAverageGroupName, LoggingSLMModel.HumidityAverageReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnitPercent, ModelUnits.UnitPercent, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitPercent, ModelUnits.UnitPercent, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.PressureAverageGroupName, LoggingSLMModel.PressureAverageReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnithPa, ModelUnits.UnithPa, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnithPa, ModelUnits.UnithPa, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.RainGaugeAverageGroupName, LoggingSLMModel.RainGaugeAverageReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Other_Velocity, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.MaxLAeqdTGroupName, LoggingSLMModel.MaxLAeqdTReportName, 
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 
             // This flag starts undefined with the value false and is always updated. Setting the
             // same value again therefore still raises a change.
             IParameter updateFinished = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.UpdateFinished.NameGroup, LoggingSLMModel.UpdateFinished.NameReport,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Bool, null, null);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Boolean, null, null);
             updateFinished.UndefinedValue = false;
             updateFinished.Value = false;
             updateFinished.Undefined = true;
@@ -1990,58 +2003,58 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The CPB max and min arrays hold PostProcessingCpb.noBandLevels entries, one per
             // band.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZFmaxGroupName, LoggingSLMModel.CPBLACZFmaxReportName,
-                OutputParameterGroupIndex.EnhancedLogging, PostProcessingCpb.noBandLevels, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZSmaxGroupName, LoggingSLMModel.CPBLACZSmaxReportName,
-                OutputParameterGroupIndex.EnhancedLogging, PostProcessingCpb.noBandLevels, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZFminGroupName, LoggingSLMModel.CPBLACZFminReportName,
-                OutputParameterGroupIndex.EnhancedLogging, PostProcessingCpb.noBandLevels, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZSminGroupName, LoggingSLMModel.CPBLACZSminReportName,
-                OutputParameterGroupIndex.EnhancedLogging, PostProcessingCpb.noBandLevels, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZeqGroupName, LoggingSLMModel.CPBLACZeqReportName,
-                OutputParameterGroupIndex.EnhancedLogging, PostProcessingCpb.noBandLevels, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, EnhancedLoggingCPBModel.CPBSILGroupName, EnhancedLoggingCPBModel.CPBSILReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, EnhancedLoggingCPBModel.CPBPSILGroupName, EnhancedLoggingCPBModel.CPBPSILReportName,
-                OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, EnhancedLoggingCPBModel.CPBSIL3GroupName, EnhancedLoggingCPBModel.CPBSIL3ReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, EnhancedLoggingCPBModel.CPBTaiSILGroupName, EnhancedLoggingCPBModel.CPBTaiSILReportName,
-				OutputParameterGroupIndex.EnhancedLogging, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+				OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             // The size is counters times bands. For example, 10 counters and 30 bands give 300
             // entries.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LANCPBGroupName, LoggingSLMModel.LANCPBReportName, 
-                OutputParameterGroupIndex.EnhancedLogging, PostProcessingCpb.noLevelCountersPlusExtras * PostProcessingCpb.noBandLevels, ParameterDataType.Other_ParameterArray, null, null, true, 1);
+                OutputParameterGroupIndex.Report, PostProcessingCpb.noLevelCountersPlusExtras * PostProcessingCpb.noBandLevels, ParameterDataType.Int32, null, null, true, 1);
 
 
             // Daily noise exposure group
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdayGroupName, LoggingSLMModel.LdayResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LeveningGroupName, LoggingSLMModel.LeveningResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LnightGroupName, LoggingSLMModel.LnightResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdenGroupName, LoggingSLMModel.LdenResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdnGroupName, LoggingSLMModel.LdnResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 
             // Daily CIC checks
 
             // Third daily activity check, starts
             IParameter param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICStatusGroupName, LoggingSLMModel.ThirdCICStatusResultName,
-                0, ParameterDataType.EnumParameterTypeTemplate, null, null, typeof(CICStatusInformation));
+                0, ParameterDataType.Enum, null, null, typeof(CICStatusInformation));
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICStatusResultName, null, null);
             // The status result is kept hidden in the GUI but linked as the ResultParameter of
             // both the save parameter and its group.
-            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.Hidden, EDisplayType.Normal);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             ((UserObject)outputParameters[LoggingSLMModel.ThirdCICStatusName].UserObject).ResultParameter = param;
             ((UserObject)outputParameters[LoggingSLMModel.ThirdCICStatusGroupName].UserObject).ResultParameter = param;
 
@@ -2050,31 +2063,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICTimeZoneResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICLevelGroupName, LoggingSLMModel.ThirdCICLevelResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICLevelResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICBackgroundLevelBeforeGroupName, LoggingSLMModel.ThirdCICBackgroundLevelBeforeResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICBackgroundLevelBeforeResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICMeasureLevelGroupName, LoggingSLMModel.ThirdCICMeasureLevelResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICMeasureLevelResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICGeneratorLevelGroupName, LoggingSLMModel.ThirdCICGeneratorLevelResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICGeneratorLevelResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICBackgroundLevelAfterGroupName, LoggingSLMModel.ThirdCICBackgroundLevelAfterResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICBackgroundLevelAfterResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICDeviationFromReferenceGroupName, LoggingSLMModel.ThirdCICDeviationFromReferenceResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.ThirdCICDeviationFromReferenceResultName, null, null);
             // The deviation result is linked in the same way as the status result. Level,
             // generator and background results get user object info but no such link.
-            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.Hidden, EDisplayType.Normal);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             ((UserObject)outputParameters[LoggingSLMModel.ThirdCICDeviationFromReferenceName].UserObject).ResultParameter = param;
             ((UserObject)outputParameters[LoggingSLMModel.ThirdCICDeviationFromReferenceGroupName].UserObject).ResultParameter = param;
             // Third daily activity check, ends
@@ -2083,9 +2096,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Fourth daily activity check, starts
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICStatusGroupName, LoggingSLMModel.FourthCICStatusResultName,
-                0, ParameterDataType.EnumParameterTypeTemplate, null, null, typeof(CICStatusInformation));
+                0, ParameterDataType.Enum, null, null, typeof(CICStatusInformation));
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICStatusResultName, null, null);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.Hidden, EDisplayType.Normal);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             ((UserObject)outputParameters[LoggingSLMModel.FourthCICStatusName].UserObject).ResultParameter = param;
             ((UserObject)outputParameters[LoggingSLMModel.FourthCICStatusGroupName].UserObject).ResultParameter = param;
 
@@ -2094,29 +2107,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICTimeZoneResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICLevelGroupName, LoggingSLMModel.FourthCICLevelResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICLevelResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICBackgroundLevelBeforeGroupName, LoggingSLMModel.FourthCICBackgroundLevelBeforeResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICBackgroundLevelBeforeResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICMeasureLevelGroupName, LoggingSLMModel.FourthCICMeasureLevelResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICMeasureLevelResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICGeneratorLevelGroupName, LoggingSLMModel.FourthCICGeneratorLevelResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICGeneratorLevelResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICBackgroundLevelAfterGroupName, LoggingSLMModel.FourthCICBackgroundLevelAfterResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICBackgroundLevelAfterResultName, null, null);
 
             param = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICDeviationFromReferenceGroupName, LoggingSLMModel.FourthCICDeviationFromReferenceResultName,
-                0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(param, LoggingSLMModel.FourthCICDeviationFromReferenceResultName, null, null);
-            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.Hidden, EDisplayType.Normal);
+            BasicEnvModel.AddBasicEnvUserObjectInfo(param, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             ((UserObject)outputParameters[LoggingSLMModel.FourthCICDeviationFromReferenceName].UserObject).ResultParameter = param;
             ((UserObject)outputParameters[LoggingSLMModel.FourthCICDeviationFromReferenceGroupName].UserObject).ResultParameter = param;
             // Fourth daily activity check, ends
@@ -2137,19 +2150,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Each daily level has a group output parameter created first and the save parameter
             // added to it afterwards. Reversing the two would add the parameter to a group that
             // does not exist yet.
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdayGroupName, LoggingSLMModel.LdayName, 0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdayGroupName, LoggingSLMModel.LdayName, 0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 			BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.LeveningGroupName, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LeveningGroupName, LoggingSLMModel.LeveningName, 0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LeveningGroupName, LoggingSLMModel.LeveningName, 0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 			BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.LnightGroupName, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LnightGroupName, LoggingSLMModel.LnightName, 0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LnightGroupName, LoggingSLMModel.LnightName, 0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 			BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.LdenGroupName, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdenGroupName, LoggingSLMModel.LdenName, 0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdenGroupName, LoggingSLMModel.LdenName, 0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 			BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.LdnGroupName, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdnGroupName, LoggingSLMModel.LdnName, 0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LdnGroupName, LoggingSLMModel.LdnName, 0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             // Daily CIC checks
 
@@ -2158,7 +2171,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Each CIC parameter gets an explicit undefined value. For the status parameter that
             // is CICStatusInformation.Undefined.
             IParameter param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICStatusGroupName, LoggingSLMModel.ThirdCICStatusName,
-                0, 0, ParameterDataType.EnumParameterTypeTemplate, null, null, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Enum, null, null, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = CICStatusInformation.Undefined;
 
          	BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.ThirdCICTimeZoneGroupName, null, null);
@@ -2170,41 +2183,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.ThirdCICLevelGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICLevelGroupName, LoggingSLMModel.ThirdCICLevelName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             // Int16.MinValue, -32768, marks a level as undefined. In dB/100 it would read -327.68
             // dB, so it cannot be mistaken for a real level.
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.ThirdCICBackgroundLevelBeforeGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICBackgroundLevelBeforeGroupName, LoggingSLMModel.ThirdCICBackgroundLevelBeforeName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.ThirdCICMeasureLevelGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICMeasureLevelGroupName, LoggingSLMModel.ThirdCICMeasureLevelName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.ThirdCICGeneratorLevelGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICGeneratorLevelGroupName, LoggingSLMModel.ThirdCICGeneratorLevelName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.ThirdCICBackgroundLevelAfterGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICBackgroundLevelAfterGroupName, LoggingSLMModel.ThirdCICBackgroundLevelAfterName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.ThirdCICDeviationFromReferenceGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.ThirdCICDeviationFromReferenceGroupName, LoggingSLMModel.ThirdCICDeviationFromReferenceName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
             // Third daily activity check, ends
 
             // Fourth daily activity check, starts
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICStatusGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICStatusGroupName, LoggingSLMModel.FourthCICStatusName,
-                0, 0, ParameterDataType.EnumParameterTypeTemplate, null, null, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Enum, null, null, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICTimeZoneGroupName, null, null);
@@ -2214,33 +2227,33 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICLevelGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICLevelGroupName, LoggingSLMModel.FourthCICLevelName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICBackgroundLevelBeforeGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICBackgroundLevelBeforeGroupName, LoggingSLMModel.FourthCICBackgroundLevelBeforeName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICMeasureLevelGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICMeasureLevelGroupName, LoggingSLMModel.FourthCICMeasureLevelName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICGeneratorLevelGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICGeneratorLevelGroupName, LoggingSLMModel.FourthCICGeneratorLevelName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICBackgroundLevelAfterGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICBackgroundLevelAfterGroupName, LoggingSLMModel.FourthCICBackgroundLevelAfterName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, LoggingSLMModel.FourthCICDeviationFromReferenceGroupName, null, null);
             param = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.FourthCICDeviationFromReferenceGroupName, LoggingSLMModel.FourthCICDeviationFromReferenceName,
-                0, 0, ParameterDataType.Measurement, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
+                0, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100, typeof(CICStatusInformation));
             param.UndefinedValue = Int16.MinValue;
             // Fourth daily activity check, ends
 		}
@@ -2266,7 +2279,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.UndefinedAndValue:
+				case ParameterChange.Undefined:
 					{
 						// The channel is derived from the parameter name. A change on a channel
 						// that is not in use is ignored.
@@ -2296,7 +2309,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.UndefinedAndValue:
+				case ParameterChange.Undefined:
 					// The value is cast to TimeSpan directly, so the exposure time parameter must
 					// always hold a TimeSpan.
 					this.enhancedLoggingPostProcessingOccHealth.ExposureTime = (TimeSpan)ExposureTimeParameter.Value;
@@ -2321,7 +2334,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.UndefinedAndValue:
+				case ParameterChange.Undefined:
 					// This is the same pattern as for the exposure time. Only the enhanced-logging
 					// occupational health post processing is updated here, after the base handler.
 					this.enhancedLoggingPostProcessingOccHealth.ReferenceTime = (TimeSpan)referenceTimeParameter.Value;

@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Start and End bracket everything the constructor does after the parameter groups are
             // connected.
-            ModelPerformance.Start(ModelPerformanceType.EnhancedLoggingModel);
+            ModelPerformance.Start(ModelPerformanceType.EnhancedLoggingSLMModelCreate);
 
 			// Two annotation slots; both start as null.
 			profileContainerAnnotations = new PersistentDataProfileAnnotationContainer[2];
@@ -190,9 +190,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// One PostProcessing per OutputParameterGroupIndex: Full, Logging and Enhanced. This
 			// class disposes all three in Dispose.
-			postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Full);
-			loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Logging);
-			enhancedLoggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Enhanced);
+			postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Total);
+			loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Logged);
+			enhancedLoggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Report);
 
             // set the parameters in the post-processing
 			postProcessing.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
@@ -202,18 +202,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			enhancedLoggingPostProcessing.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 
             // and register for changes (underlying PostProcessing does not do this)
-		    outputParameters[FullScaleLevelName].AfterChange += FullScaleLevelAfterChangeHandler;
+		    outputParameters[Parameters.FullScaleLevelName].AfterChange += FullScaleLevelAfterChangeHandler;
 			// The Ch2 full-scale name is the Ch1 name with the Ch2 channel name appended. Dispose
 			// unhooks the handler from the same two names, so keep both places in step. The
 			// handler is hooked only after enhancedLoggingPostProcessing exists, because it writes
 			// to that object.
-			outputParameters[FullScaleLevelName+Model.ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
+			outputParameters[Parameters.FullScaleLevelName+Model.ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
 
             // Both occupational-health post-processing objects must exist before the exposure-time
             // and reference-time handlers are hooked below. The overridden handlers write to the
             // Enhanced one, and each handler first calls its base.
-            enhancedLoggingPostProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Enhanced);
-            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Full);
+            enhancedLoggingPostProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Report);
+            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Total);
 
             enhancedLoggingPostProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
             postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Enabled only after the machine is initialized and every command is registered.
             UseWatchDog = true;
 
-            ModelPerformance.End(ModelPerformanceType.EnhancedLoggingModel);
+            ModelPerformance.End(ModelPerformanceType.EnhancedLoggingSLMModelCreate);
         }
 
         #endregion Constructors
@@ -374,8 +374,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The handlers are removed before the post-processing objects they write to
 					// are disposed. A parameter change arriving during cleanup therefore cannot
 					// reach a disposed object.
-					model.OutputParameters[FullScaleLevelName].AfterChange -= FullScaleLevelAfterChangeHandler;
-					model.OutputParameters[FullScaleLevelName+Model.ChannelName(TChannels.Ch2)].AfterChange -= FullScaleLevelAfterChangeHandler;
+					model.OutputParameters[Parameters.FullScaleLevelName].AfterChange -= FullScaleLevelAfterChangeHandler;
+					model.OutputParameters[Parameters.FullScaleLevelName+Model.ChannelName(TChannels.Ch2)].AfterChange -= FullScaleLevelAfterChangeHandler;
 
                     model.SetupParameters[Nomenclature2270.ExposureTimeName].AfterChange -= ExposureTimeAfterChangeHandler;
                     model.SetupParameters[Nomenclature2270.ReferenceTimeName].AfterChange -= ReferenceTimeAfterChangeHandler;
@@ -586,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // headlines, the Ch2 input parameters and MaxPeakRecordingLevel-Ch2; every other
             // instrument gets the single-channel list. A change to a shared group has to be made
             // in both strings.
-            if (instrumentType == InstrumentTypes.DualSLM2250_E)
+            if (instrumentType == InstrumentTypes.Type2250)
             {
                 // Group names starting with _INTERNAL_ are matched by exact text in
                 // SetupParameterNodes, so a rename must be made in both. Names taken from
@@ -996,7 +996,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Node tree of the full setup view; each ParameterGroup entry names a group from
             // SetupParameterGroups by its exact Name. The two strings differ only in the LocalHelp
             // key.
-            if (instrumentType == InstrumentTypes.DualSLM2250_E)
+            if (instrumentType == InstrumentTypes.Type2250)
             {
                 // Each level-trigger group is followed by a ParameterConfiguration that offers
                 // '_INTERNAL_ Trigger Parameters' for its own BBParameter. The numbering follows
@@ -1197,7 +1197,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // null check lets a group without that parameter keep the default licences.
                 if (soundRecordingParameterGroup.Parameters[Nomenclature2270.SoundRecordingModeName] != null)
                 {
-                    if ((SoundRecordingMode)soundRecordingParameterGroup.Parameters[Nomenclature2270.SoundRecordingModeName].Value != SoundRecordingMode.NoRecording)
+                    if ((SoundRecordingMode)soundRecordingParameterGroup.Parameters[Nomenclature2270.SoundRecordingModeName].Value != SoundRecordingMode.Off)
                     {
                         names = AddSoundRecording(names);
                     }
@@ -1674,224 +1674,224 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // create 'result' output parameters
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAFTeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LAFTeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACFmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LACFmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACSmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LACSmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACImaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LACImaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZFmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZFmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZSmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZSmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZImaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZImaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACFminName + "-" + Nomenclature2270.Group, Nomenclature2270.LACFminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACSminName + "-" + Nomenclature2270.Group, Nomenclature2270.LACSminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACIminName + "-" + Nomenclature2270.Group, Nomenclature2270.LACIminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZFminName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZFminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZSminName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZSminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZIminName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZIminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACZpeakName + "-" + Nomenclature2270.Group, Nomenclature2270.LACZpeakName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACIeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LACIeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZIeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZIeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LACeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACEName + "-" + Nomenclature2270.Group, Nomenclature2270.LACEName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZEName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZEName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAIeqminusLAeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LAIeqminusLAeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCeqminusLAeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LCeqminusLAeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAFTeqminusLAeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LAFTeqminusLAeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.OLpct + "-" + Nomenclature2270.Group, Nomenclature2270.OLpct + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true);
 
             // LAN is the only Report parameter here sized by
             // PostProcessing.noLevelCountersPlusExtras instead of 0. It is held as Int32 with no
             // unit.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAN + "-" + Nomenclature2270.Group, Nomenclature2270.LAN + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null, true, 1);
+                    OutputParameterGroupIndex.Report, PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null, true, 1);
 
             // The time, date and flag parameters carry no units.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ElapsedTime + "-" + Nomenclature2270.Group, Nomenclature2270.ElapsedTime + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.TimeSpan, null, null, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.TimeSpan, null, null, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.StartDateTime + "-" + Nomenclature2270.Group, Nomenclature2270.StartDateTime + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.DateTime, null, null, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.StopDateTime + "-" + Nomenclature2270.Group, Nomenclature2270.StopDateTime + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.DateTime, null, null, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.PersistentOverload + "-" + Nomenclature2270.Group, Nomenclature2270.PersistentOverload + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Boolean, null, null, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Boolean, null, null, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAFSavQName + "-" + Nomenclature2270.Group, Nomenclature2270.LAFSavQName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.TWA + "-" + Nomenclature2270.Group, Nomenclature2270.TWA + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                    Nomenclature2270.TWAv + "-" + Nomenclature2270.Group, Nomenclature2270.TWAv + "-" + Nomenclature2270.Report,
-                   OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.EA + "-" + Nomenclature2270.Group, Nomenclature2270.EA + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h, true, 1);
 
             // The dose values are Int32, with Percent100 as the first unit and Percent as the
             // second.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.DoseA + "-" + Nomenclature2270.Group, Nomenclature2270.DoseA + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.DoseAFSQ + "-" + Nomenclature2270.Group, Nomenclature2270.DoseAFSQ + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.PROJDoseA + "-" + Nomenclature2270.Group, Nomenclature2270.PROJDoseA + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.PROJDoseAFSQ + "-" + Nomenclature2270.Group, Nomenclature2270.PROJDoseAFSQ + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true, 1);
 
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ACZPeaksLimit + "-" + Nomenclature2270.Group, Nomenclature2270.ACZPeaksLimit + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ACZPeaksUpper + "-" + Nomenclature2270.Group, Nomenclature2270.ACZPeaksUpper + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ACZPeaksLower + "-" + Nomenclature2270.Group, Nomenclature2270.ACZPeaksLower + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.TACZpeak + "-" + Nomenclature2270.Group, Nomenclature2270.TACZpeak + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.DateTime, null, null, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindDirectionAverage + "-" + Nomenclature2270.Group, Nomenclature2270.WindDirectionAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                    Nomenclature2270.WindDirectionMin + "-" + Nomenclature2270.Group, Nomenclature2270.WindDirectionMin + "-" + Nomenclature2270.Report,
-                   OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindDirectionMax + "-" + Nomenclature2270.Group, Nomenclature2270.WindDirectionMax + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindSpeedAverage + "-" + Nomenclature2270.Group, Nomenclature2270.WindSpeedAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                    Nomenclature2270.WindSpeedMin + "-" + Nomenclature2270.Group, Nomenclature2270.WindSpeedMin + "-" + Nomenclature2270.Report,
-                   OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindSpeedMax + "-" + Nomenclature2270.Group, Nomenclature2270.WindSpeedMax + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
 
             // Temperature is the only entry here whose two units differ in kind: Kelvin first,
             // Celsius second. For example, 293.15 K corresponds to 20 °C.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.TemperatureAverage + "-" + Nomenclature2270.Group, Nomenclature2270.TemperatureAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.HumidityAverage + "-" + Nomenclature2270.Group, Nomenclature2270.HumidityAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnitPercent, ModelUnits.UnitPercent, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitPercent, ModelUnits.UnitPercent, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.PressureAverage + "-" + Nomenclature2270.Group, Nomenclature2270.PressureAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnithPa, ModelUnits.UnithPa, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnithPa, ModelUnits.UnithPa, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.RainGaugeAverage + "-" + Nomenclature2270.Group, Nomenclature2270.RainGaugeAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Single, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.MaxLAeqdT + "-" + Nomenclature2270.Group, Nomenclature2270.MaxLAeqdT + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             // This is the only Report parameter created without the trailing true argument, and
             // the only one whose return value is kept.
             IParameter p = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
-                    PostProcessing.UpdateFinishedName + "-" + Nomenclature2270.Group, PostProcessing.UpdateFinishedName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Enhanced, 0, ParameterDataType.Boolean, null, null);
+                    LoggingSLMModel.UpdateFinished.NameGroup, LoggingSLMModel.UpdateFinished.NameReport,
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Boolean, null, null);
 
             // Both the defined and the undefined value are false. Undefined is set after Value so
             // the parameter starts undefined, whatever assigning Value did to the flag.
@@ -1937,18 +1937,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter calStatusParam = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ThirdCICStatus + "-" + Nomenclature2270.Group,
                     Nomenclature2270.ThirdCICStatus + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.CICStatusInformation, null, null, typeof(CICStatusInformation));
+                    0, ParameterDataType.Enum, null, null, typeof(CICStatusInformation));
             BasicEnvModel.AddUserObjectInfo(calStatusParam, Nomenclature2270.ThirdCICStatus + "-" + Nomenclature2270.Result,
                     null, null);
             // Only the status and deviation results get the InternalSpecial user-object info and
             // are linked as ResultParameter. The time zone and level results get only their own
             // user-object info.
             BasicEnvModel.AddBasicEnvUserObjectInfo(calStatusParam, EParameterType.None,
-                    EParameterGroup.InternalSpecial, EDisplayType.None);
+                    EParameterGroup.None, EDisplayType.BroadBandSlow);
             // The plain status parameter and its group point to the same result, so either lookup
             // reaches it.
-            outputParameters[Nomenclature2270.ThirdCICStatus].UserObject.ResultParameter = calStatusParam;
-            outputParameters[Nomenclature2270.ThirdCICStatus + "-" + Nomenclature2270.Group].UserObject.ResultParameter = calStatusParam;
+            ((UserObject)outputParameters[Nomenclature2270.ThirdCICStatus].UserObject).ResultParameter = calStatusParam;
+            ((UserObject)outputParameters[Nomenclature2270.ThirdCICStatus + "-" + Nomenclature2270.Group].UserObject).ResultParameter = calStatusParam;
 
 
             // calStatusParam is reused for each value. Only the parameters linked through
@@ -2002,21 +2002,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             BasicEnvModel.AddUserObjectInfo(calStatusParam, Nomenclature2270.ThirdCICDeviationFromReference + "-" + Nomenclature2270.Result,
                     null, null);
             BasicEnvModel.AddBasicEnvUserObjectInfo(calStatusParam, EParameterType.None,
-                    EParameterGroup.InternalSpecial, EDisplayType.None);
-            outputParameters[Nomenclature2270.ThirdCICDeviationFromReference].UserObject.ResultParameter = calStatusParam;
-            outputParameters[Nomenclature2270.ThirdCICDeviationFromReference + "-" + Nomenclature2270.Group].UserObject.ResultParameter = calStatusParam;
+                    EParameterGroup.None, EDisplayType.BroadBandSlow);
+            ((UserObject)outputParameters[Nomenclature2270.ThirdCICDeviationFromReference].UserObject).ResultParameter = calStatusParam;
+            ((UserObject)outputParameters[Nomenclature2270.ThirdCICDeviationFromReference + "-" + Nomenclature2270.Group].UserObject).ResultParameter = calStatusParam;
 
             // The fourth check follows the third name for name.
             calStatusParam = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.FourthCICStatus + "-" + Nomenclature2270.Group,
                     Nomenclature2270.FourthCICStatus + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.CICStatusInformation, null, null, typeof(CICStatusInformation));
+                    0, ParameterDataType.Enum, null, null, typeof(CICStatusInformation));
             BasicEnvModel.AddUserObjectInfo(calStatusParam, Nomenclature2270.FourthCICStatus + "-" + Nomenclature2270.Result,
                     null, null);
             BasicEnvModel.AddBasicEnvUserObjectInfo(calStatusParam, EParameterType.None,
-                    EParameterGroup.InternalSpecial, EDisplayType.None);
-            outputParameters[Nomenclature2270.FourthCICStatus].UserObject.ResultParameter = calStatusParam;
-            outputParameters[Nomenclature2270.FourthCICStatus + "-" + Nomenclature2270.Group].UserObject.ResultParameter = calStatusParam;
+                    EParameterGroup.None, EDisplayType.BroadBandSlow);
+            ((UserObject)outputParameters[Nomenclature2270.FourthCICStatus].UserObject).ResultParameter = calStatusParam;
+            ((UserObject)outputParameters[Nomenclature2270.FourthCICStatus + "-" + Nomenclature2270.Group].UserObject).ResultParameter = calStatusParam;
 
 
             calStatusParam = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
@@ -2068,9 +2068,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             BasicEnvModel.AddUserObjectInfo(calStatusParam, Nomenclature2270.FourthCICDeviationFromReference + "-" + Nomenclature2270.Result,
                     null, null);
             BasicEnvModel.AddBasicEnvUserObjectInfo(calStatusParam, EParameterType.None,
-                    EParameterGroup.InternalSpecial, EDisplayType.None);
-            outputParameters[Nomenclature2270.FourthCICDeviationFromReference].UserObject.ResultParameter = calStatusParam;
-            outputParameters[Nomenclature2270.FourthCICDeviationFromReference + "-" + Nomenclature2270.Group].UserObject.ResultParameter = calStatusParam;
+                    EParameterGroup.None, EDisplayType.BroadBandSlow);
+            ((UserObject)outputParameters[Nomenclature2270.FourthCICDeviationFromReference].UserObject).ResultParameter = calStatusParam;
+            ((UserObject)outputParameters[Nomenclature2270.FourthCICDeviationFromReference + "-" + Nomenclature2270.Group].UserObject).ResultParameter = calStatusParam;
         }
 
 
@@ -2086,31 +2086,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Nomenclature2270.Lday + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lday + "-" + Nomenclature2270.Group, Nomenclature2270.Lday,
-                    OutputParameterGroupIndex.Full, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Levening + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Levening + "-" + Nomenclature2270.Group, Nomenclature2270.Levening,
-                    OutputParameterGroupIndex.Full, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Lnight + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lnight + "-" + Nomenclature2270.Group, Nomenclature2270.Lnight,
-                    OutputParameterGroupIndex.Full, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Lden + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lden + "-" + Nomenclature2270.Group, Nomenclature2270.Lden,
-                    OutputParameterGroupIndex.Full, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Ldn + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Ldn + "-" + Nomenclature2270.Group, Nomenclature2270.Ldn,
-                    OutputParameterGroupIndex.Full, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             // The daily-check parameters pass false and 100 after the units, where the noise
             // indicators stop at the units.
@@ -2118,17 +2118,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Nomenclature2270.ThirdCICStatus + "-" + Nomenclature2270.Group, null, null);
             IParameter calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ThirdCICStatus + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICStatus,
-                    OutputParameterGroupIndex.Full, 0,
-                    ParameterDataType.CICStatusInformation, null, null, false, 100,
+                    OutputParameterGroupIndex.Total, 0,
+                    ParameterDataType.Enum, null, null, false, 100,
                     typeof(CICStatusInformation));
             // A status that was never set reads as CalibrationUnknown.
-            calStatusParam.UndefinedValue = CICStatusInformation.CalibrationUnknown;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.ThirdCICTimeZone + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ThirdCICTimeZone + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICTimeZone,
-                    OutputParameterGroupIndex.Full, 0,
+                    OutputParameterGroupIndex.Total, 0,
                     ParameterDataType.DateTime, null, null, false, 100, typeof(CICStatusInformation));
             // An unset time zone reads as the default CIC reference time zone.
             calStatusParam.UndefinedValue = PersistentDataCICCalibration.CICDefaultReferenceTimeZone;
@@ -2136,52 +2136,52 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.ThirdCICLevel + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.ThirdCICLevel + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICLevel,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
             // The level, background, generator and deviation values all use
             // CICStatusInformation.UndefinedLong as their undefined value.
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.ThirdCICBackgroundLevelBefore + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.ThirdCICBackgroundLevelBefore + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICBackgroundLevelBefore,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.ThirdCICMeasureLevel + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.ThirdCICMeasureLevel + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICMeasureLevel,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.ThirdCICGeneratorLevel + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.ThirdCICGeneratorLevel + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICGeneratorLevel,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.ThirdCICBackgroundLevelAfter + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.ThirdCICBackgroundLevelAfter + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICBackgroundLevelAfter,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.ThirdCICDeviationFromReference + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.ThirdCICDeviationFromReference + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICDeviationFromReference,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
 
 
@@ -2191,66 +2191,66 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Nomenclature2270.FourthCICStatus + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.FourthCICStatus + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICStatus,
-                    OutputParameterGroupIndex.Full, 0,
-                    ParameterDataType.CICStatusInformation, null, null, false, 100,
+                    OutputParameterGroupIndex.Total, 0,
+                    ParameterDataType.Enum, null, null, false, 100,
                     typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.CalibrationUnknown;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.FourthCICTimeZone + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.FourthCICTimeZone + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICTimeZone,
-                    OutputParameterGroupIndex.Full, 0,
+                    OutputParameterGroupIndex.Total, 0,
                     ParameterDataType.DateTime, null, null, false, 100, typeof(CICStatusInformation));
             calStatusParam.UndefinedValue = PersistentDataCICCalibration.CICDefaultReferenceTimeZone;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.FourthCICLevel + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.FourthCICLevel + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICLevel,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.FourthCICBackgroundLevelBefore + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.FourthCICBackgroundLevelBefore + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICBackgroundLevelBefore,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.FourthCICMeasureLevel + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.FourthCICMeasureLevel + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICMeasureLevel,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.FourthCICGeneratorLevel + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.FourthCICGeneratorLevel + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICGeneratorLevel,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.FourthCICBackgroundLevelAfter + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.FourthCICBackgroundLevelAfter + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICBackgroundLevelAfter,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.FourthCICDeviationFromReference + "-" + Nomenclature2270.Group, null, null);
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                 Nomenclature2270.FourthCICDeviationFromReference + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICDeviationFromReference,
-                OutputParameterGroupIndex.Full, 0,
+                OutputParameterGroupIndex.Total, 0,
                 ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, false, 100,
                 typeof(CICStatusInformation));
-            calStatusParam.UndefinedValue = CICStatusInformation.UndefinedLong;
+            calStatusParam.UndefinedValue = CICStatusInformation.Undefined;
         }
 
         #endregion Static methods

@@ -97,7 +97,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         private short[] linstInput;
         /// <summary>
-        /// Starts true so the first Timer4 tick that reaches Compute pushes a spectrum.
+        /// Starts true so the first TimerFFT tick that reaches Compute pushes a spectrum.
         /// </summary>
         private bool fftSpectrumUpdate = true;
         private short[] lIeqInput, oLPctInput;
@@ -131,8 +131,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         //Refresh rate parameters 
         private int intervalCounter = 0;
         /// <summary>
-        /// Number of Timer4 ticks per spectrum refresh, set by Lines. At 0, before Lines is
-        /// assigned, the test intervalCounter &lt; maxCount - 1 is never true, so every Timer4 tick
+        /// Number of TimerFFT ticks per spectrum refresh, set by Lines. At 0, before Lines is
+        /// assigned, the test intervalCounter &lt; maxCount - 1 is never true, so every TimerFFT tick
         /// refreshes.
         /// </summary>
         private int maxCount = 0;
@@ -191,8 +191,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             paramMeasurementMode = model.SetupParameters["MeasurementMode"];
 
             calibrationStateParameter = model.SystemParameters["CalibrationState"];
-            // The calibration state is always defined, starting at None, unlike the other outputs.
-            calibrationStateParameter.SetValue(CalibrationState.None);
+            // The calibration state is always defined, starting at Stopped, unlike the other outputs.
+            calibrationStateParameter.SetValue(CalibrationState.Stopped);
             calibrationStateParameter.Undefined = false;
 
             soundBufferStartTimeParameter = outputParameters["SoundBufferStartTime"];
@@ -210,10 +210,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             get { return lines; }
             set
             {
-                // Restart the refresh count so the new rate applies from the next Timer4 tick.
+                // Restart the refresh count so the new rate applies from the next TimerFFT tick.
                 intervalCounter = 0;
                 lines = value;
-                // Maps the line count to the Timer4 refresh divisor. Finer spectra of 800 and 1600
+                // Maps the line count to the TimerFFT refresh divisor. Finer spectra of 800 and 1600
                 // lines refresh every 5th tick, and 100 to 400 lines every 2nd tick. 3200 and 6400
                 // lines refresh on every tick. Any other value keeps the previous maxCount.
                 switch (value)
@@ -441,160 +441,160 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             System.Collections.ArrayList measurementOutputs = new System.Collections.ArrayList();
             // Sized for the maximum spectrum. Compute writes only (lines + 1) * 2 values of it.
             measurementOutputs.Add(new MeasurementOutput(outputParameters, "Raw_ALLFFT", null,
-                OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.AllFFTSpectrum, 0, 2 * _MAXFFTLINES, AnalysisType.Undefined,
-                DetectorType.Undefined,
-                EParameterType.None, EParameterGroup.NoGroup, EDisplayType.FFT, "Raw_ALLFFT", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.AllFFTSpectrum, 0, 2 * _MAXFFTLINES, AnalysisType.Unknown,
+                DetectorType.None,
+                EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, "Raw_ALLFFT", null, null, 1, measurementsSupported, TChannels.Ch1));
             // Shares Linst index 3 with "LCZF(100ms)". Both outputs show the same input value.
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZF", null,
-                OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.Inst, EParameterGroup.NoGroup, EDisplayType.Bitmap, "LCZF", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandSlow, "LCZF", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACF(100ms)", null,
-                OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.Inst, EParameterGroup.NoGroup, EDisplayType.Visualisation, "LACF", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LACF", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACS(100ms)", null,
-                OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.Linst, 1, 0, AnalysisType.A, DetectorType.SlowWeighting, EParameterType.Inst, EParameterGroup.NoGroup, EDisplayType.Visualisation, "LACS", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.Linst, 1, 0, AnalysisType.BroadBand, DetectorType.Slow, EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LACS", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZF(100ms)", null,
-                OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.Inst, EParameterGroup.NoGroup, EDisplayType.Visualisation, "LCZF", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LCZF", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZS(100ms)", null,
-                OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.Linst, 4, 0, AnalysisType.A, DetectorType.SlowWeighting, EParameterType.Inst, EParameterGroup.NoGroup, EDisplayType.Visualisation, "LCZS", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.Linst, 4, 0, AnalysisType.BroadBand, DetectorType.Slow, EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LCZS", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACF", null,
-                OutputParameterGroupIndex.Undefined,
-                (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.Inst, EParameterGroup.NoGroup, EDisplayType.Bitmap, "LACF", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                OutputParameterGroupIndex.None,
+                (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandSlow, "LACF", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACeq-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Leq, 0, 0, AnalysisType.A, DetectorType.Integration, EParameterType.eq,
-                EParameterGroup.LXeqGroup, EDisplayType.Bitmap, "LACeq", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Leq, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
+                EParameterGroup.Leq, EDisplayType.BroadBandSlow, "LACeq", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZeq-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Leq, 1, 0, AnalysisType.A, DetectorType.Integration, EParameterType.eq,
-                EParameterGroup.LXeqGroup, EDisplayType.Bitmap, "LCZeq", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Leq, 1, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
+                EParameterGroup.Leq, EDisplayType.BroadBandSlow, "LCZeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACZpeak-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Lpeak, 0, 0, AnalysisType.A, DetectorType.Peak, EParameterType.pkmax,
-                EParameterGroup.LpeakGroup, EDisplayType.Bitmap, "LACZpeak", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Lpeak, 0, 0, AnalysisType.BroadBand, DetectorType.Peak, EParameterType.pkmax,
+                EParameterGroup.Lpeak, EDisplayType.BroadBandSlow, "LACZpeak", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACFmin-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Lmin, 0, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.minmin,
-                EParameterGroup.LminGroup, EDisplayType.Bitmap, "LACFmin", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Lmin, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.minmin,
+                EParameterGroup.Lmin, EDisplayType.BroadBandSlow, "LACFmin", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZFmin-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Lmin, 3, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.minmin,
-                EParameterGroup.LminGroup, EDisplayType.Bitmap, "LCZFmin", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Lmin, 3, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.minmin,
+                EParameterGroup.Lmin, EDisplayType.BroadBandSlow, "LCZFmin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACFmax-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Lmax, 0, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.maxmax,
-                EParameterGroup.LmaxGroup, EDisplayType.Bitmap, "LACFmax", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Lmax, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.maxmax,
+                EParameterGroup.Lmax, EDisplayType.BroadBandSlow, "LACFmax", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZFmax-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Lmax, 3, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.maxmax,
-                EParameterGroup.LmaxGroup, EDisplayType.Bitmap, "LCZFmax", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Lmax, 3, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.maxmax,
+                EParameterGroup.Lmax, EDisplayType.BroadBandSlow, "LCZFmax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACIeq-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.LIeq, 0, 0, AnalysisType.A, DetectorType.ImpulseWighting, EParameterType.Im,
-                EParameterGroup.ImGroup, EDisplayType.Bitmap, "LACIeq", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.LIeq, 0, 0, AnalysisType.BroadBand, DetectorType.ILeq, EParameterType.Im,
+                EParameterGroup.Special, EDisplayType.BroadBandSlow, "LACIeq", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZIeq-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.LIeq, 1, 0, AnalysisType.A, DetectorType.ImpulseWighting, EParameterType.Im,
-                EParameterGroup.ImGroup, EDisplayType.Bitmap, "LCZIeq", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.LIeq, 1, 0, AnalysisType.BroadBand, DetectorType.ILeq, EParameterType.Im,
+                EParameterGroup.Special, EDisplayType.BroadBandSlow, "LCZIeq", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LAFTeq-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.LTeq, 0, 0, AnalysisType.A, DetectorType.FastWeighting, EParameterType.Tm5,
-                EParameterGroup.ImGroup, EDisplayType.Bitmap, "LAFTeq", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.LTeq, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Tm5,
+                EParameterGroup.Special, EDisplayType.BroadBandSlow, "LAFTeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "OLpct-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.OLPct, 0, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.Other, EParameterGroup.OLDGroup, EDisplayType.Bitmap, "OLpct", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.OLPct, 0, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.Other, EParameterGroup.HouseKeeping, EDisplayType.BroadBandSlow, "OLpct", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindDirectionAverage-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 0, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "WindDirectionAverage", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 0, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "WindDirectionAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindDirectionMin-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 1, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "WindDirectionMin", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 1, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "WindDirectionMin", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindDirectionMax-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 2, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "WindDirectionMax", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 2, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "WindDirectionMax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindSpeedAverage-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 3, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "WindSpeedAverage", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 3, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "WindSpeedAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindSpeedMin-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 4, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "WindSpeedMin", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 4, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "WindSpeedMin", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindSpeedMax-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 5, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "WindSpeedMax", measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 5, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "WindSpeedMax", measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "TemperatureAverage-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 6, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "TemperatureAverage", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 6, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "TemperatureAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "HumidityAverage-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 7, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "HumidityAverage", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 7, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "HumidityAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "PressureAverage-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 8, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "PressureAverage", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 8, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "PressureAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "RainGaugeAverage-Group", null,
                 (OutputParameterGroupIndex)0,
-                (int)MeasurementInputSelector.Weather, 9, 0, AnalysisType.A,
-                DetectorType.Undefined, EParameterType.None,
-                EParameterGroup.WeatherGroup1, EDisplayType.XYValue, "RainGaugeAverage", null, null, 1, measurementsSupported, TChannels.LeftChannel));
+                (int)MeasurementInputSelector.Weather, 9, 0, AnalysisType.BroadBand,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.Weather, EDisplayType.Weather, "RainGaugeAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             return (MeasurementOutput[])measurementOutputs.ToArray(typeof(MeasurementOutput));
         }
@@ -623,18 +623,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     intervalCounter = 0;	// Reset upon Continue
                     break;
                 case CommandType.Stop:
-                case CommandType.StopNoTimestamp:
+                case CommandType.BufferOverrun:
                     running = false;
                     intervalCounter = 0;	// Reset upon Stop
                     break;
 
-                case CommandType.Update:
+                case CommandType.None:
                     // Makes the next UpdateParameters publish the tolerance-window results even
                     // though running is now false.
                     forceUpdateSpectrum = true;		// ensure spectrum update  is forced
                     running = false;
-                    intervalCounter = 0;	// Reset upon Update
-                    // An Update refreshes the spectrum and the non-timer2 outputs immediately.
+                    intervalCounter = 0;	// Reset upon None
+                    // A None command refreshes the spectrum and the non-timer2 outputs immediately.
                     // Leq-type values are excluded, because they need timer3.
                     timer2 = false;
                     timer3 = false;
@@ -666,24 +666,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     intervalCounter = 0;	// Reset upon Reset
                     break;
 
-                case CommandType.Display:
+                case CommandType.Compute:
                     
                     // Clear all timer flags first, so only the timer that sent this tick can be
                     // true during Compute.
                     timerFFT = false; 
                     timer2 = false;
                     timer3 = false;
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer4)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.TimerFFT)
                     {
-                        // Counts Timer4 ticks until the refresh divisor is reached. With maxCount
+                        // Counts TimerFFT ticks until the refresh divisor is reached. With maxCount
                         // 5, ticks at counts 0 to 3 increment, and the fifth tick refreshes and
                         // resets to 0.
                         if (intervalCounter < maxCount - 1)
                         {
-                            // A manual FFT measurement that is running refreshes on every Timer4
+                            // A manual FFT measurement that is running refreshes on every TimerFFT
                             // tick, whatever the divisor.
-                            if (MeasMode.FFT_Manual == (MeasMode)paramMeasurementMode.Value
-                                && States.MeasRunning == (States)model.OutputParameters["MeasState"].Value)
+                            if (MeasMode.Manual == (MeasMode)paramMeasurementMode.Value
+                                && States.Running == (States)model.OutputParameters["MeasState"].Value)
                             {
                                 fftSpectrumUpdate = true;
                                 intervalCounter = 0;
@@ -714,19 +714,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 timer3 = true;
                             }
 
-                    // Timer2 and Timer3 always compute. Timer4 computes only on refresh ticks, and
+                    // Timer2 and Timer3 always compute. TimerFFT computes only on refresh ticks, and
                     // other timers never do.
                     if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2 || (FrontendBase.Timers)data == FrontendBase.Timers.Timer3
-                           || ((FrontendBase.Timers)data == FrontendBase.Timers.Timer4 && fftSpectrumUpdate))
+                           || ((FrontendBase.Timers)data == FrontendBase.Timers.TimerFFT && fftSpectrumUpdate))
                     {
                         Compute();
                     }
                     break;
-                case CommandType.Pause:
                 case CommandType.BackErase:
-                case CommandType.SetMarker:
-                case CommandType.ClearMarker:
-                case CommandType.Store:
+                case CommandType.AxisDescriptor:
+                case CommandType.ResetLogging:
+                case CommandType.ResetPeriodReport:
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException("Unknown command:" + command);
@@ -1004,7 +1003,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // This local hides the lines field. The tolerance copy uses the setup value, not
                 // the one given to Lines.
                 int lines = (int)model.SetupParameters["Lines"].Value;
-                if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Protected)
+                if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Linear)
                 {
                     if (running || forceUpdateSpectrum)
                     {
@@ -1014,8 +1013,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             ToleranceCheck check = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + t].Value;
                             ToleranceValue toleranceValue = (ToleranceValue)model.SetupParameters["ToleranceValue" + t].Value;
-                            // Only enabled windows whose tolerance value is A are published.
-                            if (check == ToleranceCheck.OnOff && ToleranceValue.A == toleranceValue)
+                            // Only enabled windows whose tolerance value is Sum are published.
+                            if (check == ToleranceCheck.On && ToleranceValue.Sum == toleranceValue)
                             {
                                 // MAX_RMS only ever rises. A window's spectrum, RPM and LAF are
                                 // replaced only when a new maximum is found, so they stay

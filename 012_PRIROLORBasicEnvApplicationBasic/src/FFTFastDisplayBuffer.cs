@@ -65,48 +65,48 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             ArrayList outputs = new ArrayList();
 
-            outputs.Add(new MeasurementOutput(outputParameters, "LCZF", null, (OutputParameterGroupIndex)(-1), 0, 3, 0, AnalysisType.none,
-                DetectorType.LinFast, EParameterType.Inst,
-                EParameterGroup.None, EDisplayType.Double,
-                "LCZF", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "LACF(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 0, 0, AnalysisType.none,
-                DetectorType.LinFast, EParameterType.Inst,
-                EParameterGroup.None, EDisplayType.Double,
-                "LACF", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "LACS(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 1, 0, AnalysisType.none,
-                DetectorType.LinSlow, EParameterType.Inst,
-                EParameterGroup.None, EDisplayType.Double,
-                "LACS", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "LCZF(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 3, 0, AnalysisType.none,
-                DetectorType.LinFast, EParameterType.Inst,
-                EParameterGroup.None, EDisplayType.Double,
-                "LCZF", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "LCZS(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 4, 0, AnalysisType.none,
-                DetectorType.LinSlow, EParameterType.Inst,
-                EParameterGroup.None, EDisplayType.Double,
-                "LCZS", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "LACF", null, (OutputParameterGroupIndex)(-1), 0, 3, 0, AnalysisType.none,
-                DetectorType.LinFast, EParameterType.Inst,
-                EParameterGroup.None, EDisplayType.Double,
-                "LACF", null, null, 1, measurementsSupported, TChannels.AC0));
+            outputs.Add(new MeasurementOutput(outputParameters, "LCZF", null, (OutputParameterGroupIndex)(-1), 0, 3, 0, AnalysisType.Unknown,
+                DetectorType.Fast, EParameterType.Inst,
+                EParameterGroup.None, EDisplayType.BroadBandFast,
+                "LCZF", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "LACF(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 0, 0, AnalysisType.Unknown,
+                DetectorType.Fast, EParameterType.Inst,
+                EParameterGroup.None, EDisplayType.BroadBandFast,
+                "LACF", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "LACS(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 1, 0, AnalysisType.Unknown,
+                DetectorType.Slow, EParameterType.Inst,
+                EParameterGroup.None, EDisplayType.BroadBandFast,
+                "LACS", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "LCZF(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 3, 0, AnalysisType.Unknown,
+                DetectorType.Fast, EParameterType.Inst,
+                EParameterGroup.None, EDisplayType.BroadBandFast,
+                "LCZF", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "LCZS(100ms)", null, (OutputParameterGroupIndex)(-1), 0, 4, 0, AnalysisType.Unknown,
+                DetectorType.Slow, EParameterType.Inst,
+                EParameterGroup.None, EDisplayType.BroadBandFast,
+                "LCZS", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "LACF", null, (OutputParameterGroupIndex)(-1), 0, 3, 0, AnalysisType.Unknown,
+                DetectorType.Fast, EParameterType.Inst,
+                EParameterGroup.None, EDisplayType.BroadBandFast,
+                "LACF", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Environmental data 
-            outputs.Add(new MeasurementOutput(outputParameters, "WindDirectionInst", null, (OutputParameterGroupIndex)(-1), 1, 0, 0, AnalysisType.none,
-                DetectorType.CurrentValue, EParameterType.None,
-                EParameterGroup.Environment, EDisplayType.Int16String,
-                "WindDirectionInst", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "WindSpeedInst", null, (OutputParameterGroupIndex)(-1), 1, 1, 0, AnalysisType.none,
-                DetectorType.CurrentValue, EParameterType.None,
-                EParameterGroup.Environment, EDisplayType.Int16String,
-                "WindSpeedInst", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "GPSLatitudeInst", null, (OutputParameterGroupIndex)(-1), 1, 2, 0, AnalysisType.none,
-                DetectorType.CurrentValue, EParameterType.None,
-                EParameterGroup.Environment, EDisplayType.Int16String,
-                "GPSLatitudeInst", null, null, 1, measurementsSupported, TChannels.AC0));
-            outputs.Add(new MeasurementOutput(outputParameters, "GPSLongitudeInst", null, (OutputParameterGroupIndex)(-1), 1, 3, 0, AnalysisType.none,
-                DetectorType.CurrentValue, EParameterType.None,
-                EParameterGroup.Environment, EDisplayType.Int16String,
-                "GPSLongitudeInst", null, null, 1, measurementsSupported, TChannels.AC0));
+            outputs.Add(new MeasurementOutput(outputParameters, "WindDirectionInst", null, (OutputParameterGroupIndex)(-1), 1, 0, 0, AnalysisType.Unknown,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.EnvInst, EDisplayType.Weather,
+                "WindDirectionInst", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "WindSpeedInst", null, (OutputParameterGroupIndex)(-1), 1, 1, 0, AnalysisType.Unknown,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.EnvInst, EDisplayType.Weather,
+                "WindSpeedInst", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "GPSLatitudeInst", null, (OutputParameterGroupIndex)(-1), 1, 2, 0, AnalysisType.Unknown,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.EnvInst, EDisplayType.Weather,
+                "GPSLatitudeInst", null, null, 1, measurementsSupported, TChannels.Ch1));
+            outputs.Add(new MeasurementOutput(outputParameters, "GPSLongitudeInst", null, (OutputParameterGroupIndex)(-1), 1, 3, 0, AnalysisType.Unknown,
+                DetectorType.None, EParameterType.None,
+                EParameterGroup.EnvInst, EDisplayType.Weather,
+                "GPSLongitudeInst", null, null, 1, measurementsSupported, TChannels.Ch1));
             return outputs;
         }
 
@@ -150,31 +150,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             criticalSectionupdateParameters.Enter();
             switch (command)
             {
-                case CommandType.diagnosticsCommand:
+                case CommandType.Reset:
                     // ResetParameters checks SuspendUpdate again, so the outer check only skips
                     // the call.
                     if (!SuspendUpdate) ResetParameters();
                     break;
 
-                case CommandType.compute:
-                    // Only the 100 ms and tick timers drive this buffer. Other timer values are
+                case CommandType.Compute:
+                    // Only Timer2 (100 ms) and Timer0 drive this buffer. Other timer values are
                     // ignored.
-                    if ((Timers)data == Timers.compute100ms || (Timers)data == Timers.ticks)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2 || (FrontendBase.Timers)data == FrontendBase.Timers.Timer0)
                         Compute();
                     break;
 
                 // These commands are accepted without action. Any command not listed here falls to
                 // the default case and throws.
-                case CommandType.none:
-                case CommandType.resetOutputsAndStartCompute:
-                case CommandType.reset:
+                case CommandType.None:
+                case CommandType.Start:
+                case CommandType.Stop:
                     /* These two cases are ignored for fast display */
-                case CommandType.channelConfig:
+                case CommandType.AxisDescriptor:
                     /* This is not needed as all the string output groups are comman - only PSDMode and AcousticUnit differs */
-                case CommandType.newSlowDataPacket: 
-                case CommandType.bitDescriptor: // gets called after the device is configure (either started or stopped) only for funcitonal test modules      
-                case CommandType.createDataBuffers:
-                case CommandType.newTimeHistoryPacket:
+                case CommandType.Continue: 
+                case CommandType.BackErase: // gets called after the device is configure (either started or stopped) only for funcitonal test modules      
+                case CommandType.ResetLogging:
+                case CommandType.BufferOverrun:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("FastDisplayBuffer: Unknown command:" + command);

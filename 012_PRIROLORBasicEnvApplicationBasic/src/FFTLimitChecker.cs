@@ -123,7 +123,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         ToleranceResult[] latchedToleranceresult = new ToleranceResult[]
         {
-            ToleranceResult.NotAvailable
+            ToleranceResult.None
         };
 
         private Single frequencyResolution;
@@ -226,14 +226,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 criticalSection.Enter();
                 switch (command)
                 {
-                    case CommandType.StartNew:
+                    case CommandType.Start:
                         InitializeOutputParameters();
                         bIsRunning = true;
                         break;
 
                     // Resume keeps the latched maxima and tolerance result; only StartNew and
                     // Reset clear them.
-                    case CommandType.Resume:
+                    case CommandType.Continue:
                         bIsRunning = true;
                         break;
 
@@ -252,11 +252,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         bIsRunning = false;
                         break;
 
-                    case CommandType.TimerInterrupt:
+                    case CommandType.Compute:
 				        // The && short-circuits, so data is cast only while running, and then it
 				        // must be a boxed FrontendBase.Timers. Ticks of other timers are ignored.
 				        if ( (true == bIsRunning ) &&
-					        ( ((FrontendBase.Timers)data) == FrontendBase.Timers.FFTLimitChecker ) )
+					        ( ((FrontendBase.Timers)data) == FrontendBase.Timers.TimerFFT ) )
 				        {
 					        Compute();
 				        }
@@ -288,12 +288,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             calculateTotalRMS = false;
             // Only Peak averaging enables the check. With any other averaging, the outputs stay at
             // their reset values.
-            if (AveragingType.Peak ==
+            if (AveragingType.Linear ==
                 (AveragingType)model.SetupParameters["AveragingType"].Value)
             {
                 for (int i = 1; i <= 10; i++)
                 {
-                    if ((ToleranceValue.Grid == (ToleranceValue)model.SetupParameters["ToleranceValue" + i.ToString()].Value)
+                    if ((ToleranceValue.Sum == (ToleranceValue)model.SetupParameters["ToleranceValue" + i.ToString()].Value)
                         && (ToleranceCheck.On == (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i.ToString()].Value))
                     {
                         calculateTotalRMS = true;
@@ -316,7 +316,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
             }
 
-            latchedToleranceresult[0] = ToleranceResult.NotAvailable;
+            latchedToleranceresult[0] = ToleranceResult.None;
         }
 
         /// <summary>
@@ -343,14 +343,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             lowerFreq = (Single)model.SetupParameters["CentreFrequency"].Value - (span / 2);
             upperFreq = (Single)model.SetupParameters["CentreFrequency"].Value + (span / 2);
             ToleranceCheck toleranceOnOff = ToleranceCheck.On;
-            ToleranceValue tolValue = ToleranceValue.Velocity;
+            ToleranceValue tolValue = ToleranceValue.Peak;
 
             for (Int16 j = 1; j <= 10; j++)
             {
                 toleranceOnOff = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + j.ToString()].Value;
                 tolValue = (ToleranceValue)model.SetupParameters["ToleranceValue" + j.ToString()].Value;
                 if ((ToleranceCheck.On == toleranceOnOff)
-                    && (ToleranceValue.Grid == tolValue))
+                    && (ToleranceValue.Sum == tolValue))
                 {
                     tempLowerLimit = 0;
                     tempUpperLimit = noOfLines - 1;
@@ -429,13 +429,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Single upperFreq = (Single)model.SetupParameters["CentreFrequency"].Value + (span / 2);
 
             ToleranceCheck toleranceOnOff = ToleranceCheck.On;
-            ToleranceValue tolValue = ToleranceValue.Velocity;
+            ToleranceValue tolValue = ToleranceValue.Peak;
             for (Int16 j = 1; j <= 10; j++)
             {
                 toleranceOnOff = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + j.ToString()].Value;
                 tolValue = (ToleranceValue)model.SetupParameters["ToleranceValue" + j.ToString()].Value;
                 if ((ToleranceCheck.On == toleranceOnOff)
-                    && (ToleranceValue.Grid == tolValue))
+                    && (ToleranceValue.Sum == tolValue))
                 {
                     tempLowerLimit = 0;
                     tempUpperLimit = noOfLines - 1;
@@ -483,33 +483,33 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // value with no case here is kept whatever later windows report.
                         switch (latchedToleranceresult[0])
                         {
-                            case ToleranceResult.NotActive:
-                            case ToleranceResult.NotAvailable:
+                            case ToleranceResult.Passed:
+                            case ToleranceResult.None:
                                 {//Latch the first available tolerance result.
                                     latchedToleranceresult[0] = toleranceResult;
                                     break;
                                 }
-                            case ToleranceResult.LowerFail:
+                            case ToleranceResult.BelowLimit:
                                 {//Latch a Fail result
-                                    if ((toleranceResult == ToleranceResult.UpperFail)
-                                        || (toleranceResult == ToleranceResult.BothFail))
+                                    if ((toleranceResult == ToleranceResult.AboveLimit)
+                                        || (toleranceResult == ToleranceResult.BeyondLimits))
                                     {
-                                        latchedToleranceresult[0] = ToleranceResult.BothFail;
+                                        latchedToleranceresult[0] = ToleranceResult.BeyondLimits;
                                     }
                                     break;
                                 }
-                            case ToleranceResult.UpperFail:
+                            case ToleranceResult.AboveLimit:
                                 {//Latch a Fail result
-                                    if ((toleranceResult == ToleranceResult.LowerFail)
-                                        || (toleranceResult == ToleranceResult.BothFail))
+                                    if ((toleranceResult == ToleranceResult.BelowLimit)
+                                        || (toleranceResult == ToleranceResult.BeyondLimits))
                                     {
-                                        latchedToleranceresult[0] = ToleranceResult.BothFail;
+                                        latchedToleranceresult[0] = ToleranceResult.BeyondLimits;
                                     }
                                     break;
                                 }
-                            case ToleranceResult.BothFail:
+                            case ToleranceResult.BeyondLimits:
                                 {//No change.
-                                    latchedToleranceresult[0] = ToleranceResult.BothFail;
+                                    latchedToleranceresult[0] = ToleranceResult.BeyondLimits;
                                     break;
                                 }
                         }//switch ends
@@ -531,13 +531,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             rpmAtMaxValues[j - 1] = irpmInput[0];
 
                             //Use only max value
-                            if ((BroadBandFreqWeight.A == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) ||
-                                (BroadBandFreqWeight.C == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value))
+                            if ((BroadBandFreqWeight.AC == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) ||
+                                (BroadBandFreqWeight.CZ == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value))
                             {
                                 lafAtMaxValues[j - 1] = linstInput[0];
                             }
-                            else if ((BroadBandFreqWeight.Overall == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) ||
-                                     (BroadBandFreqWeight.Flat == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value))
+                            else if ((BroadBandFreqWeight.BZ == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) ||
+                                     (BroadBandFreqWeight.BC == (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value))
                             {
                                 lafAtMaxValues[j - 1] = linstInput[9];
                             }
@@ -562,12 +562,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // factor as it was.
             switch ((WindowType)model.SetupParameters["WindowType"].Value)
             {
-                case WindowType.Cosine:
+                case WindowType.Hanning:
                     {//Cos wndow factor
                         TotalRMSCalculations.WindowTypeFactor = 1.5;
                         break;
                     }
-                case WindowType.Exponential:
+                case WindowType.Rectangular:
                     {//Expo window factor
                         TotalRMSCalculations.WindowTypeFactor = 1.0;
                         break;
@@ -595,12 +595,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // combination returns the total unchanged.
             switch ((Scaling)model.SetupParameters["Scaling"].Value)
             {
-                case Scaling.A:
-                case Scaling.B:
-                case Scaling.C:
-                case Scaling.D:
+                case Scaling.Pwr:
+                case Scaling.RMS:
+                case Scaling.Peak:
+                case Scaling.PeakPeak:
                     {
-                        if (YaxisDisplay.Absolute == yAxisType)
+                        if (YaxisDisplay.Engineering == yAxisType)
                         {
                             totalRMS = (vibrationUnitConversionScaled.ConvertAbsTodBValue(totalRMS)) / 100.0;
                         }

@@ -111,10 +111,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.slmParameterGroup = new SLMParameterGroup(localMan, true);
             this.slmParameterGroup.ConnectTo(this.model.SetupParameters);
 
-            this.inputParameterGroup = new InputParameterGroup(localMan, true, this.model.InstrumentType, TChannels.CHANNEL1);
+            this.inputParameterGroup = new InputParameterGroup(localMan, true, this.model.InstrumentType, TChannels.Ch1);
             this.inputParameterGroup.ConnectTo(this.model.SetupParameters);
 
-            this.inputParameterGroupCh2 = new InputParameterGroup(localMan, true, this.model.InstrumentType, TChannels.CHANNEL2);
+            this.inputParameterGroupCh2 = new InputParameterGroup(localMan, true, this.model.InstrumentType, TChannels.Ch2);
             this.inputParameterGroupCh2.ConnectTo(this.model.SetupParameters);
 
             this.outputParameterGroup = new OutputParameterGroup(localMan, true);
@@ -145,7 +145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //check the HW version to know the frequency weigthings support
             ISystemInfo SystemInfo = SystemInfoFactory.CreateSystemInfo();
             bool IsFrequecyWeigthingSupported = false;
-            if (SystemInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.IOBoard].VersionNoPcb >= 18)
+            if (SystemInfo.PcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Frontend].VersionNoPcb >= 18)
             {
                 IsFrequecyWeigthingSupported = true;
             }
@@ -376,7 +376,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                                          outputParameters,
                                                                                          "SuspendYaxisUpdate",
                                                                                          0,
-                                                                                         ParameterDataType.BOOLEAN,
+                                                                                         ParameterDataType.Boolean,
                                                                                          null,
                                                                                          null);
             outputParameter.Value = false;
@@ -387,7 +387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                          outputParameters,
                                          "LCZF",
                                          0,
-                                         ParameterDataType.FORMATTED32,
+                                         ParameterDataType.Int16,
                                          ModelUnits.UnitdB100,
                                          ModelUnits.UnitdB);
 
@@ -397,7 +397,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                          outputParameters,
                                          "LACF(100ms)",
                                          0,
-                                         ParameterDataType.FORMATTED32,
+                                         ParameterDataType.Int16,
                                          ModelUnits.UnitdB100,
                                          ModelUnits.UnitdB);
 
@@ -406,7 +406,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                          outputParameters,
                                          "LACS(100ms)",
                                          0,
-                                         ParameterDataType.FORMATTED32,
+                                         ParameterDataType.Int16,
                                          ModelUnits.UnitdB100,
                                          ModelUnits.UnitdB);
 
@@ -415,7 +415,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                          outputParameters,
                                          "LCZF(100ms)",
                                          0,
-                                         ParameterDataType.FORMATTED32,
+                                         ParameterDataType.Int16,
                                          ModelUnits.UnitdB100,
                                          ModelUnits.UnitdB);
 
@@ -424,7 +424,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                          outputParameters,
                                          "LCZS(100ms)",
                                          0,
-                                         ParameterDataType.FORMATTED32,
+                                         ParameterDataType.Int16,
                                          ModelUnits.UnitdB100,
                                          ModelUnits.UnitdB);
 
@@ -433,7 +433,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                          outputParameters,
                                          "LACF",
                                          0,
-                                         ParameterDataType.FORMATTED32,
+                                         ParameterDataType.Int16,
                                          ModelUnits.UnitdB100,
                                          ModelUnits.UnitdB);
 
@@ -442,7 +442,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                          outputParameters,
                                          "WindDirectionInst",
                                          0,
-                                         ParameterDataType.FORMATTED32,
+                                         ParameterDataType.Int16,
                                          ModelUnits.UnitDeg,
                                          ModelUnits.UnitDeg);
 
@@ -451,7 +451,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                  outputParameters,
                                  "WindSpeedInst",
                                  0,
-                                 ParameterDataType.DOUBLE,
+                                 ParameterDataType.Double,
                                  ModelUnits.UnitmPers,
                                  ModelUnits.UnitmPers);
 
@@ -464,7 +464,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //       it must be added to the setup parameters also
             IParameter measurementMachine =
                 ParameterFactory.CreateScalarParameter(measurementMachineParameterName,
-                                                       ParameterDataType.ENUM,
+                                                       ParameterDataType.Enum,
                                                        MeasurementStateMachine.States.Error, MeasurementStateMachine.States.Halted, MeasurementStateMachine.States.Paused,
                                                        MeasurementStateMachine.States.Running, MeasurementStateMachine.States.Stored, MeasurementStateMachine.States.wfstore,
                                                        MeasurementStateMachine.States.ptReached, MeasurementStateMachine.States.WaitForTrigger);
@@ -491,7 +491,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                              outputParameters,
                                                              ProcFFTName,
                                                              _MAXFFTLINES,
-                                                             ParameterDataType.DOUBLE,
+                                                             ParameterDataType.Double,
                                                              null,
                                                              ModelUnits.UnitdB);
 
@@ -510,7 +510,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                              outputParameters,
                                                              ProcMAXName,
                                                              _MAXFFTLINES,
-                                                             ParameterDataType.DOUBLE,
+                                                             ParameterDataType.Double,
                                                              null,
                                                              ModelUnits.UnitdB);
 
@@ -529,7 +529,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                              outputParameters,
                                                              "Proc_RefSpectrum",
                                                              _MAXFFTLINES,
-                                                             ParameterDataType.DOUBLE,
+                                                             ParameterDataType.Double,
                                                              null,
                                                              ModelUnits.UnitdB);
 
@@ -539,13 +539,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             measurementMachine =
                 ParameterFactory.CreateScalarParameter("Momentory_Exceedence",
-                                                       ParameterDataType.ENUM,
-                                                       ToleranceResult.ToleranceResultPass, ToleranceResult.ToleranceResultWarning,
-                                                       ToleranceResult.ToleranceResultFail,
-                                                       ToleranceResult.ToleranceResultRunning, ToleranceResult.ToleranceResultNone);
+                                                       ParameterDataType.Enum,
+                                                       ToleranceResult.Passed, ToleranceResult.BelowLimit,
+                                                       ToleranceResult.AboveLimit,
+                                                       ToleranceResult.BeyondLimits, ToleranceResult.None);
                 
             measurementMachine.Undefined = true;
-            measurementMachine.DefaultValue = ToleranceResult.ToleranceResultNone;
+            measurementMachine.DefaultValue = ToleranceResult.None;
             parameters.Add(measurementMachine);
 
             outputParameters.Add(measurementMachine);
@@ -563,7 +563,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                     outputParameters,
                                                                     "Proc_LRPM",
                                                                     0,
-                                                                    ParameterDataType.DOUBLE,
+                                                                    ParameterDataType.Double,
                                                                     null,
                                                                     null);
             outputParameter.Unit = ModelUnits.UnitRPM;
@@ -575,7 +575,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                     outputParameters,
                                                                     "Proc_IRPM",
                                                                     0,
-                                                                    ParameterDataType.DOUBLE,
+                                                                    ParameterDataType.Double,
                                                                     null,
                                                                     null);
             outputParameter.Unit = ModelUnits.UnitRPM;
@@ -586,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                     outputParameters,
                                                                     "InternalTriggerFlag",
                                                                     0,
-                                                                    ParameterDataType.BOOLEAN,
+                                                                    ParameterDataType.Boolean,
                                                                     null,
                                                                     null);
             outputParameter.Value = false;
@@ -596,7 +596,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                     outputParameters,
                                                                     "ExternalTriggerFlag",
                                                                     0,
-                                                                    ParameterDataType.BOOLEAN,
+                                                                    ParameterDataType.Boolean,
                                                                     null,
                                                                     null);
             outputParameter.Value = false;
@@ -609,7 +609,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 IParameter refSpectrum = CreateOutputParameter(model.Localization,
                                                                 "Raw_RefSpectrum",
                                                                 _MAXFFTLINES,
-                                                                ParameterDataType.FORMATTED32,
+                                                                ParameterDataType.Int16,
                                                                 ModelUnits.UnitdB100,
                                                                 ModelUnits.UnitdB, false);
                 model.CreateEntry("REFSPECTRUM_KEY", refSpectrum);
@@ -624,7 +624,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 short PreWeightingType = -1;
 
                 // set descriptor, if none
-                if (refSpectrum.Descriptors[ParameterDescriptorSelector.ConstantBandwidthAxis] == null)
+                if (refSpectrum.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType] == null)
                 {
                     IDescriptor desc = new ConstantBandwidthAxisDescriptor(FFTLines, Span, CentreFrequency, Transducer, PreWeightingType);
                     ConstantBandwidthAxisDescriptor cbaDesc = (ConstantBandwidthAxisDescriptor)desc;
@@ -646,7 +646,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 IParameter procRefParam = model.OutputParameters["Proc_RefSpectrum"];
                 double[] procBuffer = new double[_MAXFFTLINES];
                 // set descriptor, if none
-                if (procRefParam.Descriptors[ParameterDescriptorSelector.ConstantBandwidthAxis] == null)
+                if (procRefParam.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType] == null)
                 {
                     IDescriptor desc = new ConstantBandwidthAxisDescriptor(FFTLines, Span, CentreFrequency, Transducer, PreWeightingType);
                     ConstantBandwidthAxisDescriptor cbaDesc = (ConstantBandwidthAxisDescriptor)desc;
@@ -665,7 +665,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 // copy descriptors
-                ConstantBandwidthAxisDescriptor rrp_cbDesc = (ConstantBandwidthAxisDescriptor)RawRefParam.Descriptors[ParameterDescriptorSelector.ConstantBandwidthAxis];
+                ConstantBandwidthAxisDescriptor rrp_cbDesc = (ConstantBandwidthAxisDescriptor)RawRefParam.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                 if (rrp_cbDesc != null)
                 {
                     // set from original
@@ -680,7 +680,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IParameter PrpRefParam = model.OutputParameters["Proc_RefSpectrum"];
 
                     // if none create descriptors (needed for correct load setup)
-                    if (PrpRefParam.Descriptors[ParameterDescriptorSelector.ConstantBandwidthAxis] == null)
+                    if (PrpRefParam.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType] == null)
                     {
                         IDescriptor prp_descriptors = new ConstantBandwidthAxisDescriptor(FFTLines, Span, CentreFrequency, Transducer, PreWeightingType);
                         ConstantBandwidthAxisDescriptor prcd_cbDesc = (ConstantBandwidthAxisDescriptor)prp_descriptors;
@@ -689,7 +689,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else // copy to processed
                     {
-                        ConstantBandwidthAxisDescriptor prcd_cbDesc = (ConstantBandwidthAxisDescriptor)PrpRefParam.Descriptors[ParameterDescriptorSelector.ConstantBandwidthAxis];
+                        ConstantBandwidthAxisDescriptor prcd_cbDesc = (ConstantBandwidthAxisDescriptor)PrpRefParam.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                         prcd_cbDesc.FFTLines = FFTLines;
                         prcd_cbDesc.Span = Span;
                         prcd_cbDesc.CenterFrequency = CentreFrequency;
@@ -714,26 +714,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             refSpectrumOutput.UserObject = RawRefParam.UserObject;
             ((UserObject)refSpectrumOutput.UserObject).SpecificUserObject = null;
 
-            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SetYAxisParameters", 0, ParameterDataType.BOOLEAN, null, null);
+            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SetYAxisParameters", 0, ParameterDataType.Boolean, null, null);
             outputParameter.Value = false;
 
-            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SetXAxis", 0, ParameterDataType.BOOLEAN, null, null);
+            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SetXAxis", 0, ParameterDataType.Boolean, null, null);
             outputParameter.Value = false;
 
-            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SaveYAxisParameters", 0, ParameterDataType.BOOLEAN, null, null);
+            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SaveYAxisParameters", 0, ParameterDataType.Boolean, null, null);
             outputParameter.Value = false;
 
-            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "Adjustment", 0, ParameterDataType.SINGLE, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "Adjustment", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             outputParameter.Value = 0.0f;
 
-            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ToneStatusIndicator", 0, ParameterDataType.FORMATTED32);
+            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ToneStatusIndicator", 0, ParameterDataType.Int16);
             outputParameter.SetValue((short)0);
 
-            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "IsToneDetected", 0, ParameterDataType.BOOLEAN);
+            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "IsToneDetected", 0, ParameterDataType.Boolean);
             outputParameter.Value = false;
 
             // Flag that indicates cursor is selected in the FFT graph to measure tones while measurement is still running.
-            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "IsToneCursorSelected", 0, ParameterDataType.BOOLEAN);
+            outputParameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "IsToneCursorSelected", 0, ParameterDataType.Boolean);
             outputParameter.Value = false;
 
             // output to the model: LTA for ANSI and DIN
@@ -742,7 +742,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                          outputParameters,
                                                                          "Lta",
                                                                          0,
-                                                                         ParameterDataType.DOUBLE,
+                                                                         ParameterDataType.Double,
                                                                          ModelUnits.UnitdB100,
                                                                          ModelUnits.UnitdB);
             model.OutputParameters["Lta"].UndefinedValue = short.MinValue;
@@ -753,7 +753,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                          outputParameters,
                                                                          "Lpn",
                                                                          0,
-                                                                         ParameterDataType.DOUBLE,
+                                                                         ParameterDataType.Double,
                                                                          ModelUnits.UnitdB100,
                                                                          ModelUnits.UnitdB);
             model.OutputParameters["Lpn"].UndefinedValue = short.MinValue;
@@ -764,7 +764,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                      outputParameters,
                                                                      "Lpti",
                                                                      0,
-                                                                     ParameterDataType.DOUBLE,
+                                                                     ParameterDataType.Double,
                                                                      ModelUnits.UnitdB100,
                                                                      ModelUnits.UnitdB);
             model.OutputParameters["Lpti"].UndefinedValue = short.MinValue;
@@ -775,7 +775,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                          outputParameters,
                                                                          "SCB-ECB",
                                                                           0,
-                                                                         ParameterDataType.STRING);
+                                                                         ParameterDataType.String);
             model.OutputParameters["SCB-ECB"].UndefinedValue = string.Empty;
 
             // output to the model: Lpt for DIN
@@ -785,7 +785,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                          outputParameters,
                                                                          "Lpt",
                                                                          0,
-                                                                         ParameterDataType.DOUBLE,
+                                                                         ParameterDataType.Double,
                                                                          ModelUnits.UnitdB100,
                                                                          ModelUnits.UnitdB);
             model.OutputParameters["Lpt"].UndefinedValue = short.MinValue;
@@ -796,7 +796,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                          outputParameters,
                                                                          "CFCB",
                                                                          0,
-                                                                         ParameterDataType.DOUBLE,
+                                                                         ParameterDataType.Double,
                                                                          ModelUnits.UnitHz,
                                                                          ModelUnits.UnitHz);
             model.OutputParameters["CFCB"].UndefinedValue = short.MinValue;
@@ -806,7 +806,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                         outputParameters,
                                                                         "ToneAssessmentProgress",
                                                                         0,
-                                                                        ParameterDataType.FORMATTED32);
+                                                                        ParameterDataType.Int16);
             outputParameter.Value = (short)0;
 
 
@@ -816,7 +816,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                         outputParameters,
                                                                         "IsToneAssessmentAborted",
                                                                         0,
-                                                                        ParameterDataType.BOOLEAN);
+                                                                        ParameterDataType.Boolean);
             outputParameter.Value = false;
 
             // Keeps the number of spectra averaged to produce ref.spectrum.
@@ -825,7 +825,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                         outputParameters,
                                                                         "AssessmentOnRefSpectrum",
                                                                         0,
-                                                                        ParameterDataType.FORMATTED32);
+                                                                        ParameterDataType.Int16);
 
             outputParameter.Value = (short)0;
 
@@ -836,7 +836,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // intentionally not part of the save parameters - set back to default value at load setup
-            outputParameter = ParameterFactory.CreateScalarParameter("ToleranceDisplay", ParameterDataType.BOOLEAN);
+            outputParameter = ParameterFactory.CreateScalarParameter("ToleranceDisplay", ParameterDataType.Boolean);
             outputParameter.LocalName = "ToleranceDisplay";
             outputParameter.Undefined = true;
             outputParameter.UndefinedValue = true;
@@ -851,7 +851,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                            outputParameters,
                                                                            "Persistent_Exceedence",
                                                                            0,
-                                                                           ParameterDataType.BOOLEAN,
+                                                                           ParameterDataType.Boolean,
                                                                            ModelUnits.UnitdB100,
                                                                            ModelUnits.UnitdB);
             outputParameter.UndefinedValue = false;
@@ -867,14 +867,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 IParameter toleranceResult =
                ParameterFactory.CreateScalarParameter(TRname,
-                                                      ParameterDataType.ENUM,
-                                                      ToleranceResult.ToleranceResultWarning, ToleranceResult.ToleranceResultPass,
-                                                      ToleranceResult.ToleranceResultFail, ToleranceResult.ToleranceResultRunning,
-                                                      ToleranceResult.ToleranceResultNone);
+                                                      ParameterDataType.Enum,
+                                                      ToleranceResult.BelowLimit, ToleranceResult.Passed,
+                                                      ToleranceResult.AboveLimit, ToleranceResult.BeyondLimits,
+                                                      ToleranceResult.None);
 
                 toleranceResult.Undefined = true;
                 toleranceResult.UndefinedValue = "---";
-                toleranceResult.DefaultValue = ToleranceResult.ToleranceResultNone;
+                toleranceResult.DefaultValue = ToleranceResult.None;
 
                 if (model != null)
                 {
@@ -890,14 +890,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // add the ToleranceResultLACeq
             IParameter toleranceResultLACeq =
            ParameterFactory.CreateScalarParameter("ToleranceResultLACeq",
-                                                  ParameterDataType.ENUM,
-                                                  ToleranceResult.ToleranceResultWarning, ToleranceResult.ToleranceResultPass,
-                                                  ToleranceResult.ToleranceResultFail, ToleranceResult.ToleranceResultRunning,
-                                                  ToleranceResult.ToleranceResultNone);
+                                                  ParameterDataType.Enum,
+                                                  ToleranceResult.BelowLimit, ToleranceResult.Passed,
+                                                  ToleranceResult.AboveLimit, ToleranceResult.BeyondLimits,
+                                                  ToleranceResult.None);
 
             toleranceResultLACeq.Undefined = true;
             toleranceResultLACeq.UndefinedValue = "---";
-            toleranceResultLACeq.DefaultValue = ToleranceResult.ToleranceResultNone;
+            toleranceResultLACeq.DefaultValue = ToleranceResult.None;
 
             parameters.Add(toleranceResultLACeq);
 
@@ -906,14 +906,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // add the ToleranceResultLACF
             IParameter toleranceResultLACF =
            ParameterFactory.CreateScalarParameter("ToleranceResultLACF",
-                                                  ParameterDataType.ENUM,
-                                                  ToleranceResult.ToleranceResultWarning, ToleranceResult.ToleranceResultPass,
-                                                  ToleranceResult.ToleranceResultFail, ToleranceResult.ToleranceResultRunning,
-                                                  ToleranceResult.ToleranceResultNone);
+                                                  ParameterDataType.Enum,
+                                                  ToleranceResult.BelowLimit, ToleranceResult.Passed,
+                                                  ToleranceResult.AboveLimit, ToleranceResult.BeyondLimits,
+                                                  ToleranceResult.None);
 
             toleranceResultLACF.Undefined = true;
             toleranceResultLACF.UndefinedValue = "---";
-            toleranceResultLACF.DefaultValue = ToleranceResult.ToleranceResultNone;
+            toleranceResultLACF.DefaultValue = ToleranceResult.None;
 
             parameters.Add(toleranceResultLACF);
 
@@ -922,10 +922,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // add the ToleranceResultRPM
             IParameter toleranceResultRPM =
            ParameterFactory.CreateScalarParameter("ToleranceResultRPM",
-                                                  ParameterDataType.ENUM,
-                                                  ToleranceResult.ToleranceResultWarning, ToleranceResult.ToleranceResultPass,
-                                                  ToleranceResult.ToleranceResultFail, ToleranceResult.ToleranceResultRunning,
-                                                  ToleranceResult.ToleranceResultNone);
+                                                  ParameterDataType.Enum,
+                                                  ToleranceResult.BelowLimit, ToleranceResult.Passed,
+                                                  ToleranceResult.AboveLimit, ToleranceResult.BeyondLimits,
+                                                  ToleranceResult.None);
 
             if (model != null)
             {
@@ -934,7 +934,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             toleranceResultRPM.Undefined = true;
             toleranceResultRPM.UndefinedValue = "---";
-            toleranceResultRPM.DefaultValue = ToleranceResult.ToleranceResultNone;
+            toleranceResultRPM.DefaultValue = ToleranceResult.None;
 
             parameters.Add(toleranceResultRPM);
 
@@ -943,10 +943,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // add the ToleranceResultInstRPM
             IParameter toleranceResultInstRPM =
            ParameterFactory.CreateScalarParameter("ToleranceResultInstRPM",
-                                                  ParameterDataType.ENUM,
-                                                  ToleranceResult.ToleranceResultWarning, ToleranceResult.ToleranceResultPass,
-                                                  ToleranceResult.ToleranceResultFail, ToleranceResult.ToleranceResultRunning,
-                                                  ToleranceResult.ToleranceResultNone);
+                                                  ParameterDataType.Enum,
+                                                  ToleranceResult.BelowLimit, ToleranceResult.Passed,
+                                                  ToleranceResult.AboveLimit, ToleranceResult.BeyondLimits,
+                                                  ToleranceResult.None);
 
             if (model != null)
             {
@@ -955,7 +955,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             toleranceResultInstRPM.Undefined = true;
             toleranceResultInstRPM.UndefinedValue = "---";
-            toleranceResultInstRPM.DefaultValue = ToleranceResult.ToleranceResultNone;
+            toleranceResultInstRPM.DefaultValue = ToleranceResult.None;
 
             parameters.Add(toleranceResultInstRPM);
 
@@ -973,7 +973,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                 outputParameters,
                                                                 ProcTWName + index.ToString(),
                                                                 _MAXFFTLINES,
-                                                                ParameterDataType.DOUBLE,
+                                                                ParameterDataType.Double,
                                                                 null,
                                                                 ModelUnits.UnitdB);
 
@@ -1001,7 +1001,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                              outputParameters,
                                                              RawALLFFTName,
                                                              _MAXFFTLINES * 2,
-                                                             ParameterDataType.FORMATTED32,
+                                                             ParameterDataType.Int16,
                                                              ModelUnits.UnitdB100,
                                                              ModelUnits.UnitdB);
             outputParameter.UndefinedValue = rawAllFFTdata;
@@ -1032,7 +1032,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                              outputParameters,
                                                              RawFFTName,
                                                              _MAXFFTLINES,
-                                                             ParameterDataType.FORMATTED32,
+                                                             ParameterDataType.Int16,
                                                              ModelUnits.UnitdB100,
                                                              ModelUnits.UnitdB);
 
@@ -1043,7 +1043,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                              outputParameters,
                                                              RawMAXName,
                                                              _MAXFFTLINES,
-                                                             ParameterDataType.FORMATTED32,
+                                                             ParameterDataType.Int16,
                                                              ModelUnits.UnitdB100,
                                                              ModelUnits.UnitdB);
             outputParameter.UndefinedValue = setBuffer;
@@ -1055,7 +1055,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                outputParameters,
                                                "CurrentAverageNumber",
                                                0,
-                                               ParameterDataType.INTEGER,
+                                               ParameterDataType.Int32,
                                                null,
                                                null);
             currentAverage.Value = 0;
@@ -1068,7 +1068,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                outputParameters,
                                                "CurrentTrigger",
                                                0,
-                                               ParameterDataType.INTEGER,
+                                               ParameterDataType.Int32,
                                                null,
                                                null);
             currentTrigger.Undefined = true;
@@ -1080,7 +1080,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                              outputParameters,
                                                              "CurrentSpectrum",
                                                              0,
-                                                             ParameterDataType.DOUBLE);
+                                                             ParameterDataType.Double);
             outputParameter.UndefinedValue = short.MinValue;
 
             // output to the model: total of the BB full spectrum
@@ -1089,7 +1089,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                               outputParameters,
                                                                               "TOTAL_FFT",
                                                                               0,
-                                                                              ParameterDataType.DOUBLE,
+                                                                              ParameterDataType.Double,
                                                                               ModelUnits.UnitdB100,
                                                                               ModelUnits.UnitdB);
             totalFFTOutput.UndefinedValue = short.MinValue;
@@ -1100,7 +1100,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                        outputParameters,
                                                                        "TOTAL_MAX",
                                                                        0,
-                                                                       ParameterDataType.DOUBLE,
+                                                                       ParameterDataType.Double,
                                                                        ModelUnits.UnitdB100,
                                                                        ModelUnits.UnitdB);
             totalFFTOutput.UndefinedValue = short.MinValue;
@@ -1111,7 +1111,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                        outputParameters,
                                                                        "TOTAL_REF",
                                                                        0,
-                                                                       ParameterDataType.DOUBLE,
+                                                                       ParameterDataType.Double,
                                                                        ModelUnits.UnitdB100,
                                                                        ModelUnits.UnitdB);
             totalFFTOutput.UndefinedValue = short.MinValue;
@@ -1122,7 +1122,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                    outputParameters,
                                                                    "Raw_LRPM",
                                                                    0,
-                                                                   ParameterDataType.DOUBLE,
+                                                                   ParameterDataType.Double,
                                                                    null,
                                                                    null);
             totalFFTOutput.Value = (System.Single)0;
@@ -1136,7 +1136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                       outputParameters,
                                                                       "Raw_IRPM",
                                                                       0,
-                                                                      ParameterDataType.DOUBLE,
+                                                                      ParameterDataType.Double,
                                                                       null,
                                                                       null);
 
@@ -1149,7 +1149,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // output: max full scale level
             IParameter fsl =
-                ParameterFactory.CreateScalarParameter("MaxFullScaleLevel", ParameterDataType.DOUBLE);
+                ParameterFactory.CreateScalarParameter("MaxFullScaleLevel", ParameterDataType.Double);
             fsl.UnitOutput = ModelUnits.UnitdB;
             fsl.UserObject = new UserObject();
             fsl.DefaultValue = 20000.0;
@@ -1174,7 +1174,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                   outputParameters,
                                                   "CurrentAverageTime",
                                                   0,
-                                                  ParameterDataType.TIMESPAN,
+                                                  ParameterDataType.TimeSpan,
                                                   null,
                                                   null);
             averagingTime.UndefinedValue = TimeSpan.MinValue;
@@ -1186,83 +1186,83 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                outputParameters,
                                                "TotalAveragingTimeDisplay",
                                                0,
-                                               ParameterDataType.TIMESPAN,
+                                               ParameterDataType.TimeSpan,
                                                null,
                                                null);
             outputParameter.Value = TimeSpan.Zero;
             outputParameter.UndefinedValue = TimeSpan.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "LACeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACeq-Group", "LACeq", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACeq-Group", "LACeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LCZeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZeq-Group", "LCZeq", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZeq-Group", "LCZeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LACZpeak-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACZpeak-Group", "LACZpeak", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACZpeak-Group", "LACZpeak", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LACFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmax-Group", "LACFmax", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmax-Group", "LACFmax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LCZFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmax-Group", "LCZFmax", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmax-Group", "LCZFmax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LACFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmin-Group", "LACFmin", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmin-Group", "LACFmin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LCZFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmin-Group", "LCZFmin", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmin-Group", "LCZFmin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LACIeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACIeq-Group", "LACIeq", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACIeq-Group", "LACIeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LCZIeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZIeq-Group", "LCZIeq", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZIeq-Group", "LCZIeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "LAFTeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFTeq-Group", "LAFTeq", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFTeq-Group", "LAFTeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             CreateAddGroupOutputParameter(model, outputParameters, "OLpct-Group", ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "OLpct-Group", "OLpct", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "OLpct-Group", "OLpct", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 
             CreateAddGroupOutputParameter(model, outputParameters, "WindDirectionAverage-Group", ModelUnits.UnitDeg, ModelUnits.UnitDeg);
-            IParameter windDirectionAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionAverage-Group", "WindDirectionAverage", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
+            IParameter windDirectionAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionAverage-Group", "WindDirectionAverage", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
             windDirectionAverageOutput.UndefinedValue = short.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "WindDirectionMin-Group", ModelUnits.UnitDeg, ModelUnits.UnitDeg);
-            IParameter windDirectionMinOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMin-Group", "WindDirectionMin", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
+            IParameter windDirectionMinOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMin-Group", "WindDirectionMin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
             windDirectionMinOutput.UndefinedValue = short.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "WindDirectionMax-Group", ModelUnits.UnitDeg, ModelUnits.UnitDeg);
-            IParameter windDirectionMaxOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMax-Group", "WindDirectionMax", OutputParameterGroupIndex.Index0, 0, ParameterDataType.FORMATTED32, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
+            IParameter windDirectionMaxOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMax-Group", "WindDirectionMax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
             windDirectionMaxOutput.UndefinedValue = short.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "WindSpeedAverage-Group", ModelUnits.UnitmPers, ModelUnits.UnitmPers);
-            IParameter windSpeedAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedAverage-Group", "WindSpeedAverage", OutputParameterGroupIndex.Index0, 0, ParameterDataType.DOUBLE, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
+            IParameter windSpeedAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedAverage-Group", "WindSpeedAverage", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
             windSpeedAverageOutput.UndefinedValue = double.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "WindSpeedMin-Group", ModelUnits.UnitmPers, ModelUnits.UnitmPers);
-            IParameter windSpeedMinOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMin-Group", "WindSpeedMin", OutputParameterGroupIndex.Index0, 0, ParameterDataType.DOUBLE, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
+            IParameter windSpeedMinOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMin-Group", "WindSpeedMin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
             windSpeedMinOutput.UndefinedValue = double.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "WindSpeedMax-Group", ModelUnits.UnitmPers, ModelUnits.UnitmPers);
-            IParameter windSpeedMaxOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMax-Group", "WindSpeedMax", OutputParameterGroupIndex.Index0, 0, ParameterDataType.DOUBLE, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
+            IParameter windSpeedMaxOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMax-Group", "WindSpeedMax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
             windSpeedMaxOutput.UndefinedValue = double.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "TemperatureAverage-Group", ModelUnits.UnitKelvin, ModelUnits.UnitCelsius);
-            IParameter temperatureAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TemperatureAverage-Group", "TemperatureAverage", OutputParameterGroupIndex.Index0, 0, ParameterDataType.DOUBLE, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius);
+            IParameter temperatureAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TemperatureAverage-Group", "TemperatureAverage", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius);
             temperatureAverageOutput.UndefinedValue = double.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "HumidityAverage-Group", ModelUnits.UnitPercent, ModelUnits.UnitPercent);
-            IParameter humidityAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "HumidityAverage-Group", "HumidityAverage", OutputParameterGroupIndex.Index0, 0, ParameterDataType.DOUBLE, ModelUnits.UnitPercent, ModelUnits.UnitPercent);
+            IParameter humidityAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "HumidityAverage-Group", "HumidityAverage", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitPercent, ModelUnits.UnitPercent);
             humidityAverageOutput.UndefinedValue = double.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "PressureAverage-Group", ModelUnits.UnithPa, ModelUnits.UnithPa);
-            IParameter pressureAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PressureAverage-Group", "PressureAverage", OutputParameterGroupIndex.Index0, 0, ParameterDataType.DOUBLE, ModelUnits.UnithPa, ModelUnits.UnithPa);
+            IParameter pressureAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PressureAverage-Group", "PressureAverage", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnithPa, ModelUnits.UnithPa);
             pressureAverageOutput.UndefinedValue = double.MinValue;
 
             CreateAddGroupOutputParameter(model, outputParameters, "RainGaugeAverage-Group", ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter);
-            IParameter rainGaugeAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "RainGaugeAverage-Group", "RainGaugeAverage", OutputParameterGroupIndex.Index0, 0, ParameterDataType.DOUBLE, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter);
+            IParameter rainGaugeAverageOutput = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "RainGaugeAverage-Group", "RainGaugeAverage", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter);
             rainGaugeAverageOutput.UndefinedValue = double.MinValue;
 
             #endregion
@@ -1270,7 +1270,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             #region Full scale levels
 
             IParameter fullscalelevel =
-                ParameterFactory.CreateScalarParameter("FullScaleLevel", ParameterDataType.DOUBLE);
+                ParameterFactory.CreateScalarParameter("FullScaleLevel", ParameterDataType.Double);
             fullscalelevel.UnitOutput = ModelUnits.UnitdB;
             fullscalelevel.UserObject = new UserObject();
             ((UserObject)fullscalelevel.UserObject).SpecificUserObject = new BasicEnvUserObject(fullscalelevel.Name);
@@ -1288,7 +1288,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters.Add(fullscalelevel);
 
             IParameter maxInputLevel =
-                ParameterFactory.CreateScalarParameter("MaxInputLevel", ParameterDataType.DOUBLE);
+                ParameterFactory.CreateScalarParameter("MaxInputLevel", ParameterDataType.Double);
             maxInputLevel.Unit = ModelUnits.UnitdB;
             maxInputLevel.UnitOutput = ModelUnits.UnitdB;
             maxInputLevel.UserObject = new UserObject();
@@ -1307,7 +1307,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // output: full scale level of channel 2
             fullscalelevel =
-                ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.CHANNEL2), ParameterDataType.DOUBLE);
+                ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             fullscalelevel.UnitOutput = ModelUnits.UnitdB;
             fullscalelevel.UserObject = new UserObject();
             ((UserObject)fullscalelevel.UserObject).SpecificUserObject = new BasicEnvUserObject(fullscalelevel.Name);
@@ -1325,7 +1325,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters.Add(fullscalelevel);
 
             maxInputLevel =
-                ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.CHANNEL2), ParameterDataType.DOUBLE);
+                ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             maxInputLevel.Unit = ModelUnits.UnitdB;
             maxInputLevel.UnitOutput = ModelUnits.UnitdB;
             maxInputLevel.UserObject = new UserObject();
@@ -1350,17 +1350,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             IParameter locOutputF =
                  ParameterFactory.CreateScalarParameter("Tolerance_Persistent_Exceedence",
-                                                        ParameterDataType.ENUM,
-                                                        ToleranceResult.ToleranceResultPass, 
-                                                        ToleranceResult.ToleranceResultWarning,
-                                                        ToleranceResult.ToleranceResultFail, 
-                                                        ToleranceResult.ToleranceResultRunning,
-                                                        ToleranceResult.ToleranceResultNone);
+                                                        ParameterDataType.Enum,
+                                                        ToleranceResult.Passed, 
+                                                        ToleranceResult.BelowLimit,
+                                                        ToleranceResult.AboveLimit, 
+                                                        ToleranceResult.BeyondLimits,
+                                                        ToleranceResult.None);
 
 
             locOutputF.Undefined = false;
-            locOutputF.UndefinedValue = ToleranceResult.ToleranceResultNone;
-            locOutputF.DefaultValue = ToleranceResult.ToleranceResultNone;
+            locOutputF.UndefinedValue = ToleranceResult.None;
+            locOutputF.DefaultValue = ToleranceResult.None;
 
             locOutputF.UserObject = new UserObject();
             locOutputF.Validating = false;
@@ -1387,7 +1387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                  outputParameters,
                                                                  "TOTAL_RMS" + index,
                                                                  0,
-                                                                 ParameterDataType.DOUBLE,
+                                                                 ParameterDataType.Double,
                                                                  ModelUnits.UnitdB100,
                                                                  ModelUnits.UnitdB);
                 locOutputF.UndefinedValue = double.MinValue;
@@ -1405,7 +1405,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                      outputParameters,
                                                                      "MAX_RMS" + index,
                                                                      0,
-                                                                     ParameterDataType.DOUBLE,
+                                                                     ParameterDataType.Double,
                                                                      ModelUnits.UnitdB100,
                                                                      ModelUnits.UnitdB);
                 locOutputF.UndefinedValue = double.MinValue;
@@ -1423,7 +1423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                      outputParameters,
                                                                      "TW_RPM" + index,
                                                                      0,
-                                                                     ParameterDataType.DOUBLE,
+                                                                     ParameterDataType.Double,
                                                                      null,
                                                                      null);
                 locOutputF.UndefinedValue = double.MinValue;
@@ -1442,7 +1442,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                      outputParameters,
                                                                      "TW_LAF" + index,
                                                                      0,
-                                                                     ParameterDataType.FORMATTED32,
+                                                                     ParameterDataType.Int16,
                                                                      ModelUnits.UnitdB100,
                                                                      ModelUnits.UnitdB);
                 locOutputF.UndefinedValue = short.MinValue;
@@ -1467,7 +1467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                      outputParameters,
                                                                      RawTWName + (index),
                                                                      _MAXFFTLINES,
-                                                                     ParameterDataType.FORMATTED32,
+                                                                     ParameterDataType.Int16,
                                                                      ModelUnits.UnitdB100,
                                                                      ModelUnits.UnitdB);
 
@@ -1503,7 +1503,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 throw new System.ArgumentNullException("project", "BasicEnvModel.LoadFromProject - a project must be specified");
             }
 
-            ModelPerformance.Start(ModelPerformanceType.LoadDataFromProject);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelLoadFromProject);
 
             bool fileNotParsed = false;
 
@@ -1518,7 +1518,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Always load the FSL
             loadParams.Add(model.OutputParameters["FullScaleLevel"]);
-            loadParams.Add(model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.CHANNEL2)]);
+            loadParams.Add(model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)]);
 
             if (storageRecording != null)
             {
@@ -1536,7 +1536,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (this.model.SetupParameters["ToneAssessmentStatus"] != null)
             {
-                this.model.SetupParameters["ToneAssessmentStatus"].SetValue(ToneAssessmentState.Stopped);
+                this.model.SetupParameters["ToneAssessmentStatus"].SetValue(ToneAssessmentState.Off);
             }
 
             IStorageSetup setupFile = folder.GetSetup(SetupName);
@@ -1548,14 +1548,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
 
-            TChannels channelUsed = TChannels.CHANNEL1;
+            TChannels channelUsed = TChannels.Ch1;
             switch ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value)
             {
-                case ChannelUsed.CHANNEL1:
-                    channelUsed = TChannels.CHANNEL1;
+                case ChannelUsed.Channel1:
+                    channelUsed = TChannels.Ch1;
                     break;
-                case ChannelUsed.CHANNEL2:
-                    channelUsed = TChannels.CHANNEL2;
+                case ChannelUsed.Channel2:
+                    channelUsed = TChannels.Ch2;
                     break;
             }
 
@@ -1576,7 +1576,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         (this.measurementMachine as MeasurementMachineFFTBase).postProcessing.MaxFullScaleLevel = ACC_MAXFSL;
                     }
-                    else if (channel == FamilyEnum.ITA)
+                    else if (channel == FamilyEnum.Auxiliary)
                     {
                         (this.measurementMachine as MeasurementMachineFFTBase).postProcessing.MaxFullScaleLevel = DIR_MAXFSL;
                     }
@@ -1602,10 +1602,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter fftp_param = model.OutputParameters[ProcFFTName];
             IParameter fftp_procMAX = model.OutputParameters[ProcMAXName];
             // set the descriptor to the values on the screen
-            ConstantBandwidthAxisDescriptor cbad = (ConstantBandwidthAxisDescriptor)fftp_param.Descriptors[ParameterDescriptorSelector.ConstantBandwidthAxis];
+            ConstantBandwidthAxisDescriptor cbad = (ConstantBandwidthAxisDescriptor)fftp_param.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
             cbad.Transducer = transducer.ToString();
 
-            cbad = (ConstantBandwidthAxisDescriptor)fftp_procMAX.Descriptors[ParameterDescriptorSelector.ConstantBandwidthAxis];
+            cbad = (ConstantBandwidthAxisDescriptor)fftp_procMAX.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
             cbad.Transducer = transducer.ToString();
 
             // Read the important parameters required to display from the data file.
@@ -1626,13 +1626,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return false;
             }
 
-            if (channel == FamilyEnum.ITA)
+            if (channel == FamilyEnum.Auxiliary)
             {
-                (this.measurementMachine as MeasurementMachineFFTBase).postProcessing.InputType = TInput.ITA;
+                (this.measurementMachine as MeasurementMachineFFTBase).postProcessing.InputType = TInput.Direct;
             }
             else if (channel == FamilyEnum.Accelerometer)
             {
-                (this.measurementMachine as MeasurementMachineFFTBase).postProcessing.InputType = TInput.Acceelerometer;
+                (this.measurementMachine as MeasurementMachineFFTBase).postProcessing.InputType = TInput.Accelerometer;
             }
             else if (channel == FamilyEnum.Microphone)
             {
@@ -1663,13 +1663,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             param = this.model.SetupParameters["ToneAtCursorStatus"];
             if (param != null)
             {
-                param.SetValue(ToneAtCursorState.Stopped);
+                param.SetValue(ToneAtCursorState.Off);
             }
 
             // Clear flag used to prevent updates to YAxis parameters from occurring while loading a project.
             model.OutputParameters["SuspendYaxisUpdate"].SetValue(false);
 
-            ModelPerformance.End(ModelPerformanceType.LoadDataFromProject);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // a new job/project has been loaded, the Y axis settings has been updated reset the flag
             model.OutputParameters["SetYAxisParameters"].SetValue(false);
@@ -1808,7 +1808,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case FamilyEnum.Accelerometer:
                         type = ACCELEROMETER;
                         break;
-                    case FamilyEnum.ITA:
+                    case FamilyEnum.Auxiliary:
                         type = DIRECT;
                         break;
                     case FamilyEnum.Microphone:
@@ -1831,7 +1831,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (transducerFamily)
                 {
-                    case FamilyEnum.ITA:
+                    case FamilyEnum.Auxiliary:
                         type = DIRECT;
                         break;
                     case FamilyEnum.Accelerometer:
@@ -1960,21 +1960,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 this.measurementMachine.ConnectWindScreenParameters();
 
                 // needed to update LO and Ni Full Scale levels            
-                this.measurementMachine.UpdateFullScale(TChannels.CHANNEL1);
-                this.measurementMachine.UpdateFullScale(TChannels.CHANNEL2);
+                this.measurementMachine.UpdateFullScale(TChannels.Ch1);
+                this.measurementMachine.UpdateFullScale(TChannels.Ch2);
 
                 // call adjust sensitivty fn based on the channesl currently being used
                 switch ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value)
                 {
-                    case ChannelUsed.CHANNEL1:
+                    case ChannelUsed.Channel1:
                         BasicEnvModel.AdjustSesitivityUnitOutput(this.model.SystemParameters["PhysicalUnit"],
                                                                  this.model.TransducerParameterGroup.Parameters["TransducerNominalSensitivity"],
                                                                  this.model.TransducerParameterGroup.Parameters["CalibrationSensitivity"]);
                         break;
-                    case ChannelUsed.CHANNEL2:
+                    case ChannelUsed.Channel2:
                         BasicEnvModel.AdjustSesitivityUnitOutput(this.model.SystemParameters["PhysicalUnit"], 
-                                                                 this.model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.CHANNEL2)],
-                                                                 this.model.SystemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.CHANNEL2)]);
+                                                                 this.model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)],
+                                                                 this.model.SystemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
                         break;
                 }
             }
@@ -2002,7 +2002,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             param = this.model.SetupParameters["ToneAtCursorStatus"];
             if (param != null)
             {
-                param.SetValue(ToneAtCursorState.Stopped);
+                param.SetValue(ToneAtCursorState.Off);
             }
             model.OutputParameters["IsToneCursorSelected"].SetValue(false);
             model.OutputParameters["SuspendYaxisUpdate"].SetValue(false);
@@ -2045,7 +2045,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
             }
 
-            ModelPerformance.Start(ModelPerformanceType.SaveToProject);
+            ModelPerformance.Start(ModelPerformanceType.ModelSaveModelToProject);
 
             // cause the measurement machine to exit the measurement running state
             // read out all measurement data and process - storage may still work in the background
@@ -2128,7 +2128,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                       ";TemplateTypeVersion=" + templateTypeVersion +
                                       ";DataFileType=" + templateModelType.ToString() +
                                       ";DataFileVersion=" + "1";
-                    ApplicationDataDescriptor descr = new ApplicationDataDescriptor(DataDescriptorCategory.Measurement, 0, 0, appText, valText);
+                    ApplicationDataDescriptor descr = new ApplicationDataDescriptor(DataDescriptorCategory.Other, 0, 0, appText, valText);
                     dataDescriptorCollection.Add(descr);
 
                     // write file data: parameters
@@ -2153,12 +2153,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 this.model.CurrentProject = null;
                 this.measurementMachine.DataNotStored();
-                ModelPerformance.End(ModelPerformanceType.SaveToProject);
+                ModelPerformance.End(ModelPerformanceType.ModelSaveModelToProject);
                 this.model.ShowMessage(this.model.Localization.GetString("GUI.DeviceRemoved"), PopUpSeverity.Error);
                 return false;
             }
 
-            ModelPerformance.End(ModelPerformanceType.SaveToProject);
+            ModelPerformance.End(ModelPerformanceType.ModelSaveModelToProject);
             return true;
         }
 
@@ -2166,7 +2166,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // the method return true on success
         public override bool SaveToTemplate(IPersistentDataTemplate template)
         {
-            ModelPerformance.Start(ModelPerformanceType.SaveToTemplate);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelSaveToTemplate);
 
             if (template == null)
             {
@@ -2194,7 +2194,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             SaveSetup(folder, true);
             model.OutputParameters["SaveYAxisParameters"].SetValue(false);
 
-            ModelPerformance.End(ModelPerformanceType.SaveToTemplate);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelSaveToTemplate);
 
             return true;
         }
@@ -2221,7 +2221,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public static string SetupParameterGroups(InstrumentTypes instrumentType)
         {
-            if (instrumentType == InstrumentTypes.LAN_XI)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 return @"<groups>
             <ParameterGroup>
@@ -2445,7 +2445,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public static string SetupParameterNodes(InstrumentTypes instrumentType)
         {
-            if (instrumentType == InstrumentTypes.LAN_XI)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 return @"<View>
                 <LocalName>GUI.FFTAnalyzer.SetupFullView</LocalName>
@@ -2584,7 +2584,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 
                 if ((toneAssessmentParameterGroup.Parameters["ToneAssessmentStatus"] != null) &&
-                    ((ToneAssessmentState)toneAssessmentParameterGroup.Parameters["ToneAssessmentStatus"].Value) != ToneAssessmentState.Stopped)
+                    ((ToneAssessmentState)toneAssessmentParameterGroup.Parameters["ToneAssessmentStatus"].Value) != ToneAssessmentState.Off)
                 {
                     result = AddToneAssessment(result);
                 }
@@ -2638,10 +2638,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             SLMParameterGroup slmParameterGroup = new SLMParameterGroup(lm, false);
             slmParameterGroup.ConnectTo(setupParameters);
 
-            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.CHANNEL1);
+            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             inputParameterGroup.ConnectTo(setupParameters);
 
-            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.CHANNEL2);
+            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             inputParameterGroupCh2.ConnectTo(setupParameters);
 
             OutputParameterGroup outputParameterGroup = new OutputParameterGroup(lm, false);
@@ -2650,10 +2650,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             StatisticsParameterGroup statisticsParameterGroup = new StatisticsParameterGroup(lm, false);
             statisticsParameterGroup.ConnectTo(setupParameters);
 
-            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.CHANNEL1);
+            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             transducerParameterGroup.ConnectTo(systemParameters);
 
-            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.CHANNEL2);
+            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             transducerParameterGroupCh2.ConnectTo(systemParameters);
 
             SoundRecordingSetupParameterGroup soundRecordingSetupParameterGroup = new SoundRecordingSetupParameterGroup(lm, false, instrumentType);
@@ -2799,8 +2799,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                           systemParameters["CalibrationSensitivity"]);
 
                     BasicEnvModel.AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"],
-                                                          systemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.CHANNEL2)],
-                                                          systemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.CHANNEL2)]);
+                                                          systemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)],
+                                                          systemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
                 }
             }
 
@@ -2871,13 +2871,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.fftToleranceWindowParameterGroup10.Parameters["ToleranceCheck10"].SetValue(ToleranceCheck.Off);
             this.toleranceWindowConfigParameterGroup.Parameters["ToleranceCheck"].SetValue(ToleranceCheck.Off);
 
-            this.model.OutputParameters["Momentory_Exceedence"].SetValue(ToleranceResult.ToleranceResultNone);
+            this.model.OutputParameters["Momentory_Exceedence"].SetValue(ToleranceResult.None);
         }
 
         public override bool CommandAllowed(string cmdName)
         {
             if (cmdName == "Save" &&
-                ((MeasMode)(this.model.SetupParameters["MeasurementMode"].Value) == MeasMode.Single) &&
+                ((MeasMode)(this.model.SetupParameters["MeasurementMode"].Value) == MeasMode.Manual) &&
                 ((States)(this.model.OutputParameters["MeasurementMachine"].Value) != States.Stored) &&
                 ((AutoSaveMeasurement)(this.model.SetupParameters["AutoSaveMeasurement"].Value) == AutoSaveMeasurement.Off))
             {

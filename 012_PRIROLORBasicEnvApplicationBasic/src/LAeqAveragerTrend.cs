@@ -92,18 +92,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ResetTrends();
                     this.running = true;
                     break;
-                case CommandType.ContinueCommand:
+                case CommandType.Continue:
                     this.running = true;
                     break;
-                case CommandType.PauseCommand:
+                case CommandType.Stop:
                 // Review freezes accumulation like Pause. The trends keep recomputing from the
                 // stored slots.
                 case CommandType.ReviewCommand:
-                    this.running = false;
-                    break;
-                case CommandType.StopCommand:
-                    ResetLeqAverager();
-                    this.ResetTrends();
                     this.running = false;
                     break;
                 case CommandType.AveTimeCommand:
@@ -129,7 +124,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 case CommandType.StartRefLevelSearchCommand:
                 case CommandType.StartLeqRecCommand:
-                case CommandType.StartNewPeriodCommand:
+                case CommandType.Start:
                     break;
                 case CommandType.WorkspaceLoadedCommand:
                 default:

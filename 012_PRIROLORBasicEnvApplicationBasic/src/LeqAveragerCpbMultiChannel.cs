@@ -193,60 +193,50 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         #region Command handler
         /// <summary>
         /// Each lifecycle command first updates the local run state and counter, then falls through
-        /// to the shared block so every channel gets the same command. Unlisted commands and
-        /// WorkspaceLoadedCommand throw.
+        /// to the shared block so every channel gets the same command. Unlisted commands throw.
         /// </summary>
         public void CommandHandler(PRIROLOR.BasicEnv.Application.CommandType command, object data)
         {
             switch (command)
             {
-                case CommandType.RunCommand:
+                case CommandType.Start:
                     running = true;
                     count = 0;
                     // Run starts the elapsed-time count from zero but does not reset
                     // ElapsedTimeOutput here. The next Compute tick overwrites it.
-                    goto case CommandType.AveTimeCommand;
-                case CommandType.ContinueCommand:
+                    goto case CommandType.BackErase;
+                case CommandType.Continue:
                     running = true;
                     // Continue keeps the current count, so elapsed time resumes from where Pause
                     // left it.
-                    goto case CommandType.AveTimeCommand;
-                case CommandType.PauseCommand:
+                    goto case CommandType.BackErase;
+                case CommandType.Stop:
                     running = false;
-                    goto case CommandType.AveTimeCommand;
-                case CommandType.StopCommand:
+                    goto case CommandType.BackErase;
+                case CommandType.Reset:
                     running = false;
                     count = 0;
                     // Stop clears the published elapsed time at once, not on the next tick,
                     // because Compute stops writing while not running.
                     elapsedTimeOutput[0] = count;
-                    goto case CommandType.AveTimeCommand;
-                case CommandType.NextCommand:
-                    // Only the Compute timer advances the count. Every NextCommand, whatever its
+                    goto case CommandType.BackErase;
+                case CommandType.Compute:
+                    // Only the one-second timer advances the count. Every Compute, whatever its
                     // timer, is still forwarded to the channels.
-                    if ((Timers)data == Timers.Compute)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                     {
                         Compute();
                     }
-                    goto case CommandType.AveTimeCommand;
-                case CommandType.AveTimeCommand:
-                case CommandType.SpeedCommand:
-                case CommandType.RestartCommand:
-                case CommandType.StartNewPeriodCommand:
-                case CommandType.StartLeqRecCommand:
-                case CommandType.StartRefLevelSearchCommand:
-                case CommandType.ReviewCommand:
+                    goto case CommandType.BackErase;
+                case CommandType.BackErase:
                     for (int channel = 0; channel < numberOfChannels; channel++)
                     {
-                        // StartRefLevelSearchCommand goes to every channel, enabled or not. All
-                        // other forwarded commands go only to enabled channels.
-                        if (enabled[channel] || command == CommandType.StartRefLevelSearchCommand)
+                        if (enabled[channel])
                         {
                             leqAveragerCpb[channel].CommandHandler(command, data);
                         }
                     }
                     break;
-                case CommandType.WorkspaceLoadedCommand:
                 default:
                     throw new ArgumentOutOfRangeException("LeqAveragerCpbMultiChannel: Unknown command:" + command);
             }

@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Both Invalid and 0 are rejected as group indices.
-            if ((groupIndex == OutputParameterGroupIndex.Invalid) || (groupIndex == 0))
+            if ((groupIndex == OutputParameterGroupIndex.None) || (groupIndex == 0))
             {
                 throw new ArgumentException(string.Format("MeasurementMachineLogging.LoadLive - 'groupIndex' argument is invalid, value: {0}", groupIndex.ToString()));
             }
@@ -221,7 +221,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 throw new ArgumentNullException("param[StartDateTime/StopDateTime/ElapsedTime/Overload]-Profile", "MeasurementMachineLogging.Load - One or more of the four special parameters for profiles of StartDateTime, StopDateTime, ElapsedTime, and Overload was 'null'");
             }
 
-            if ((groupIndex == OutputParameterGroupIndex.Invalid) || (groupIndex == 0))
+            if ((groupIndex == OutputParameterGroupIndex.None) || (groupIndex == 0))
             {
                 throw new ArgumentException(string.Format("MeasurementMachineLogging.Load - 'groupIndex' argument is invalid, value: {0}", groupIndex.ToString()));
             }
@@ -269,7 +269,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 throw new ArgumentNullException("paramTimeHistory", "MeasurementMachineLogging.Load - argument 'paramTimeHistory' must not be 'null'");
             }
 
-            if ((groupIndex == OutputParameterGroupIndex.Invalid) || (groupIndex == 0))
+            if ((groupIndex == OutputParameterGroupIndex.None) || (groupIndex == 0))
             {
                 throw new ArgumentException(string.Format("MeasurementMachineLogging.Load - 'groupIndex' argument is invalid, value: {0}", groupIndex.ToString()));
             }
@@ -490,13 +490,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                     switch (paramMeasurementOutputTimeHistory.DataType)
                                     {
-                                        case ParameterDataType.BString:
+                                        case ParameterDataType.String:
                                             break;
 
-                                        case ParameterDataType.BifToken:
+                                        case ParameterDataType.Object:
                                             break;
 
-                                        case ParameterDataType.BifFile:
+                                        case ParameterDataType.Array:
                                             break;
 
                                         case ParameterDataType.Boolean:
@@ -634,13 +634,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             #region Read logged parameters
                             switch (paramMeasurementOutputTimeHistory.DataType)
                             {
-                                case ParameterDataType.BString:
+                                case ParameterDataType.String:
                                     break;
 
-                                case ParameterDataType.BifToken:
+                                case ParameterDataType.Object:
                                     break;
 
-                                case ParameterDataType.BifFile:
+                                case ParameterDataType.Array:
                                     break;
 
                                 case ParameterDataType.Boolean:
@@ -1323,13 +1323,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         ITimeHistoryRecord val = paramMeasurementOutputTimeHistory.Values(nPeriod);
                                         switch (paramMeasurementOutputTimeHistory.DataType)
                                         {
-                                            case ParameterDataType.BString:
+                                            case ParameterDataType.String:
                                                 break;
 
-                                            case ParameterDataType.BifToken:
+                                            case ParameterDataType.Object:
                                                 break;
 
-                                            case ParameterDataType.BifFile:
+                                            case ParameterDataType.Array:
                                                 break;
 
                                             case ParameterDataType.Boolean:
@@ -1527,7 +1527,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 IParameterMarkerData mMarkerValue = new ParameterMarkerData(mMarkerDateTimeZone, mEndTimeDateTimeZone);
 
                                 object mMarkerAnnotation = null;
-                                if (loggingMarkerType.AnnotationType != AnnotationType.Empty)
+                                if (loggingMarkerType.AnnotationType != PersistentDataAnnotationType.None)
                                 {
                                     // Annotations are looked up only for marker types that carry
                                     // one, using the template's current annotation container.

@@ -81,20 +81,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				outputParameters,
 				"CPBLACZFmax-Group",
 				"CPBLACZFmax-Result",
-				OutputParameterGroupIndex.acoustic,
+				OutputParameterGroupIndex.Logged,
 				(int) MeasurementInputSelector.LmaxCpb,
 				0,
 				36,
-				AnalysisType.Linear,
-				DetectorType.Lfmax,
+				AnalysisType.CPB,
+				DetectorType.Fast,
 				EParameterType.maxmax,
-				EParameterGroup.LACZFmax,
-				EDisplayType.Profile2D, 
+				EParameterGroup.CpbLmax,
+				EDisplayType.CPBSlow, 
 				"CPBLACZFmax-Result",
 				"LACFmax-Result",
 				"LCZFmax-Result", 
 				measurementsSupported,
-				TChannels.LeftReal));
+				TChannels.Ch1));
 
             // Same array as the F output above, but signal 1, so lmaxCpbInput must hold the S
             // detector at that index.
@@ -102,79 +102,79 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 outputParameters,
                 "CPBLACZSmax-Group",
                 "CPBLACZSmax-Result",
-                OutputParameterGroupIndex.acoustic,
+                OutputParameterGroupIndex.Logged,
                 (int) MeasurementInputSelector.LmaxCpb,
                 1,
                 36,
-                AnalysisType.Linear,
-                DetectorType.Lsmax,
+                AnalysisType.CPB,
+                DetectorType.Slow,
                 EParameterType.maxmax,
-                EParameterGroup.LACZSmax,
-                EDisplayType.Profile2D, 
+                EParameterGroup.CpbLmax,
+                EDisplayType.CPBSlow, 
                 "CPBLACZSmax-Result",
                 "LACSmax-Result",
                 "LCZSmax-Result",
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( // Cpb Lmin Z measurements
                 outputParameters,
                 "CPBLACZFmin-Group",
                 "CPBLACZFmin-Result",
-                OutputParameterGroupIndex.acoustic,
+                OutputParameterGroupIndex.Logged,
                 (int) MeasurementInputSelector.LminCpb,
                 0,
                 36,
-                AnalysisType.Linear,
-                DetectorType.Lfmin,
+                AnalysisType.CPB,
+                DetectorType.Fast,
                 EParameterType.minmin,
-                EParameterGroup.LACZFmin,
-				EDisplayType.Profile2D, 
+                EParameterGroup.CpbLmin,
+				EDisplayType.CPBSlow, 
                 "CPBLACZFmin-Result",
                 "LACFmin-Result",
                 "LCZFmin-Result",
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             // Signal 1 of lminCpbInput, as for the S maximum.
             aList.Add(new MeasurementOutput( // Cpb Lmin Z measurements
                 outputParameters,
                 "CPBLACZSmin-Group",
                 "CPBLACZSmin-Result",
-                OutputParameterGroupIndex.acoustic,
+                OutputParameterGroupIndex.Logged,
                 (int) MeasurementInputSelector.LminCpb,
                 1,
                 36,
-                AnalysisType.Linear,
-                DetectorType.Lsmin,
+                AnalysisType.CPB,
+                DetectorType.Slow,
                 EParameterType.minmin,
-                EParameterGroup.LACZSmin,
-				EDisplayType.Profile2D, 
+                EParameterGroup.CpbLmin,
+				EDisplayType.CPBSlow, 
                 "CPBLACZSmin-Result",
                 "LACSmin-Result",
                 "LCZSmin-Result",
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             // Leq has no F/S pair, so only signal 0 of leqCpbInput is read.
             aList.Add(new MeasurementOutput( // Cpb Leq Z componets
 				outputParameters,
 				"CPBLACZeq-Group",
 				"CPBLACZeq-Result",
-				OutputParameterGroupIndex.acoustic,
+				OutputParameterGroupIndex.Logged,
 				(int) MeasurementInputSelector.LeqCpb,
 				0,
 				36,
-				AnalysisType.Linear,
+				AnalysisType.CPB,
 				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.LACZeq,
-				EDisplayType.Profile2D, 
+				EParameterGroup.CpbLeq,
+				EDisplayType.CPBSlow, 
 				"CPBLACZeq-Result",
 				"LACeq-Result",
 				"LCZeq-Result",
 				measurementsSupported,
-				TChannels.LeftReal));
+				TChannels.Ch1));
 
             // Speech levels are single numbers read from one element, so the band count here is 0
             // where the spectrum outputs pass 36.
@@ -182,69 +182,69 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				outputParameters,
 				"CPBSIL-Group",
 				"CPBSIL-Result",
-				OutputParameterGroupIndex.acoustic,
+				OutputParameterGroupIndex.Logged,
 				(int) MeasurementInputSelector.LeqSIL,
 				0,
 				0,
-				AnalysisType.Frequency,
+				AnalysisType.CPB,
 				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Speech,
-				EDisplayType.Number,
+				EParameterGroup.Special,
+				EDisplayType.CPBSlow,
                 "CPBSIL",
 				measurementsSupported,
-				TChannels.LeftReal));
+				TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( // PSIL
 				outputParameters,
 				"CPBPSIL-Group",
 				"CPBPSIL-Result",
-				OutputParameterGroupIndex.acoustic,
+				OutputParameterGroupIndex.Logged,
 				(int) MeasurementInputSelector.LeqPSIL,
 				0,
 				0,
-				AnalysisType.Frequency,
+				AnalysisType.CPB,
 				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Speech,
-				EDisplayType.Number,
+				EParameterGroup.Special,
+				EDisplayType.CPBSlow,
                 "CPBPSIL",
 				measurementsSupported,
-				TChannels.LeftReal));
+				TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( //SIL3
 				outputParameters,
 				"CPBSIL3-Group",
 				"CPBSIL3-Result",
-				OutputParameterGroupIndex.acoustic,
+				OutputParameterGroupIndex.Logged,
 				(int) MeasurementInputSelector.LeqSIL3,
 				0,
 				0,
-				AnalysisType.Frequency,
+				AnalysisType.CPB,
 				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Speech,
-				EDisplayType.Number,
+				EParameterGroup.Special,
+				EDisplayType.CPBSlow,
                 "CPBSIL3",
 				measurementsSupported,
-				TChannels.LeftReal));
+				TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( // TaiSIL
 				outputParameters,
 				"CPBTaiSIL-Group",
 				"CPBTaiSIL-Result",
-				OutputParameterGroupIndex.acoustic,
+				OutputParameterGroupIndex.Logged,
 				(int) MeasurementInputSelector.LeqTaiSIL,
 				0,
 				0,
-				AnalysisType.Frequency,
+				AnalysisType.CPB,
 				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Speech,
-				EDisplayType.Number,
+				EParameterGroup.Special,
+				EDisplayType.CPBSlow,
                 "CPBTaiSIL",
                 measurementsSupported,
-				TChannels.LeftReal));
+				TChannels.Ch1));
 
             return aList;
         }

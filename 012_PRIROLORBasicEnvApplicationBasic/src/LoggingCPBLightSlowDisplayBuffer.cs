@@ -79,17 +79,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int) MeasurementInputSelector.LmaxCpb,
                 0,
                 36,
-                AnalysisType.Linear,
-                DetectorType.Lfmax,
+                AnalysisType.CPB,
+                DetectorType.Fast,
                 EParameterType.maxmax,
-                EParameterGroup.LACZFmax,
-                EDisplayType.Profile2D,
+                EParameterGroup.CpbLmax,
+                EDisplayType.CPBSlow,
                 "CPBLACZFmax",
                 "LACFmax",
                 "LCZFmax",
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             // Signal 1 of lmaxCpbInput. The S maximum shares the array with the F maximum above.
             aList.Add(new MeasurementOutput( // slowCpbLACZSmax	
@@ -100,17 +100,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int)MeasurementInputSelector.LmaxCpb,
                 1,
                 36,
-                AnalysisType.Linear,
-                DetectorType.Lsmax,
+                AnalysisType.CPB,
+                DetectorType.Slow,
                 EParameterType.maxmax,
-                EParameterGroup.LACZSmax,
-                EDisplayType.Profile2D,
+                EParameterGroup.CpbLmax,
+                EDisplayType.CPBSlow,
                 "CPBLACZSmax",
                 "LACSmax",
                 "LCZSmax",
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( // cpbLCZFmin
                 outputParameters,
@@ -120,17 +120,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int)MeasurementInputSelector.LminCpb,
                 0,
                 36,
-                AnalysisType.Linear,
-                DetectorType.Lfmin,
+                AnalysisType.CPB,
+                DetectorType.Fast,
                 EParameterType.minmin,
-                EParameterGroup.LACZFmin,
-                EDisplayType.Profile2D,
+                EParameterGroup.CpbLmin,
+                EDisplayType.CPBSlow,
                 "CPBLACZFmin",
                 "LACFmin",
                 "LCZFmin",
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( // cpbLCZSmin
                 outputParameters,
@@ -140,17 +140,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int)MeasurementInputSelector.LminCpb,
                 1,
                 36,
-                AnalysisType.Linear,
-                DetectorType.Lsmin,
+                AnalysisType.CPB,
+                DetectorType.Slow,
                 EParameterType.minmin,
-                EParameterGroup.LACZSmin,
-                EDisplayType.Profile2D,
+                EParameterGroup.CpbLmin,
+                EDisplayType.CPBSlow,
                 "CPBLACZSmin",
                 "LACSmin", 
                 "LCZSmin",
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( // CPB slow large-display Leq		
                 outputParameters,
@@ -160,17 +160,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int) MeasurementInputSelector.LeqCpb,
                 0,
                 36,
-                AnalysisType.Linear,
+                AnalysisType.CPB,
                 DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.LACZeq,
-                EDisplayType.Profile2D,
+                EParameterGroup.CpbLeq,
+                EDisplayType.CPBSlow,
                 "CPBLACZeq",
                 "LACeq",
                 "LCZeq",
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
 
             // Speech outputs are single numbers, so they pass no band count and no second or third
@@ -183,17 +183,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int)MeasurementInputSelector.LeqSIL, // Start SIL/TaiSIL
                 0,
                 0,
-                AnalysisType.Frequency,
+                AnalysisType.CPB,
                 DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.Speech,
-                EDisplayType.Number,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBSIL",
                 (string)null,
                 (string)null,
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( // PSIL
                 outputParameters,
@@ -203,17 +203,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int)MeasurementInputSelector.LeqPSIL,
                 0,
                 0,
-                AnalysisType.Frequency,
+                AnalysisType.CPB,
                 DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.Speech,
-                EDisplayType.Number,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBPSIL",
                 (string)null,
                 (string)null,
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             aList.Add(new MeasurementOutput( //SIL3
                 outputParameters,
@@ -223,17 +223,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int)MeasurementInputSelector.LeqSIL3,
                 0,
                 0,
-                AnalysisType.Frequency,
+                AnalysisType.CPB,
                 DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.Speech,
-                EDisplayType.Number,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBSIL3",
                 (string)null,
                 (string)null,
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 	
             aList.Add(new MeasurementOutput( // TaiSIL
                 outputParameters,
@@ -243,17 +243,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (int)MeasurementInputSelector.LeqTaiSIL, 
                 0,
                 0,
-                AnalysisType.Frequency,
+                AnalysisType.CPB,
                 DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.Speech,
-                EDisplayType.Number,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBTaiSIL",
                 (string)null,
                 (string)null,
                 1,
                 measurementsSupported,
-                TChannels.LeftReal));
+                TChannels.Ch1));
 
             return aList;
         }

@@ -97,7 +97,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			#endregion
 
-			ModelPerformance.Start(ModelPerformanceType.CreateMeasurementMachine);
+			ModelPerformance.Start(ModelPerformanceType.LoggingCPBModelCreate);
 
             IParameterCollection outputParameters = this.model.OutputParameters;
 
@@ -114,7 +114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// The trigger-input voltage parameter exists only from the SLM generation onward,
 			// which matches the TriggerInputType entry that appears only in the newer setup
 			// groups.
-			if (this.model.SlmGeneration >= SlmGeneration.SLM)
+			if (this.model.SlmGeneration >= SlmGeneration.G3)
 			{
 				LoggingSLMModel.CreateTriggerInputVoltageNoSaveParameter(model, noSaveParameters, outputParameters);
 			}
@@ -130,8 +130,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Create post processing objects
-            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.A);
-            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Log);
+            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Total);
+            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Logged);
             // Each post-processing object adds its no-save parameters after the machine is built,
             // so it can find the output parameters the machine created.
             postProcessing.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
@@ -143,7 +143,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters[WellKnownParameter.FullScaleLevel].AfterChange += this.FullScaleLevelAfterChangeHandler;
             outputParameters[WellKnownParameter.FullScaleLevel + Model.ChannelName(TChannels.Ch2)].AfterChange += this.FullScaleLevelAfterChangeHandler;
 
-            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.A);
+            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Total);
             postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 
             // These lookups index by name without a null check, so a missing "ExposureTime" or
@@ -177,7 +177,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			this.model.Commands.Add(new SoundDragSelectCommand(model, measurementMachine));
 			this.model.Commands.Add(new NextMarkerCommand(model, measurementMachine));
 			this.model.Commands.Add(new PreviousMarkerCommand(model, measurementMachine));
-			if (this.model.SlmGeneration >= SlmGeneration.SLM)
+			if (this.model.SlmGeneration >= SlmGeneration.G3)
 			{
 				// The switch command is offered only on SLM-generation instruments, like the
 				// trigger-input voltage parameter.
@@ -190,7 +190,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.UseWatchDog = true;
 
 			// This closes the timing opened before the machine was created.
-			ModelPerformance.End(ModelPerformanceType.CreateMeasurementMachine);
+			ModelPerformance.End(ModelPerformanceType.LoggingCPBModelCreate);
 		}
 
 		#region Implementation
@@ -212,7 +212,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 throw new ArgumentNullException("project", "BasicEnvModel.LoadFromProject - a project must be specified");
             }
 
-            ModelPerformance.Start(ModelPerformanceType.LoadFromProject);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelLoadFromProject);
 
             bool foundSetup = false;
 
@@ -274,7 +274,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // only when both the data record and the recordings have loaded.
             this.PostProcessingSuspendUpdate();
 
-            ModelPerformance.End(ModelPerformanceType.LoadFromProject);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // Recalculation runs after suspension so the broadband results are rebuilt once from
             // the loaded values, not once for each parameter change made while loading.
@@ -333,7 +333,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // SLM-generation instruments get an extra TriggerInputType entry in the input group.
             // Apart from that, both XML branches must stay identical, so an edit to one must be
             // made in both.
-            if (slmGeneration >= SlmGeneration.SLM)
+            if (slmGeneration >= SlmGeneration.G3)
             {
                 return @"<groups>        
                 <ParameterGroup>
@@ -646,7 +646,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // Add license numbers if optional features are used
                 if (soundRecordingParameterGroup.Parameters[WellKnownParameter.SoundRecordingMode] != null &&
-                    (SoundRecordingMode)soundRecordingParameterGroup.Parameters[WellKnownParameter.SoundRecordingMode].Value != SoundRecordingMode.None)
+                    (SoundRecordingMode)soundRecordingParameterGroup.Parameters[WellKnownParameter.SoundRecordingMode].Value != SoundRecordingMode.Off)
                 {
                     // Sound recording adds a licence only when the mode parameter exists and is
                     // not None.

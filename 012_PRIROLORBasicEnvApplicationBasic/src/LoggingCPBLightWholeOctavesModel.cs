@@ -64,11 +64,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Channel 1 and channel 2 each get their own InputParameterGroup, both connected to
             // the same SetupParameters collection.
-            inputParameterGroup = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.CH1);
+            inputParameterGroup = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Ch1);
             inputParameterGroup.ConnectTo(model.SetupParameters);
 
             // This is the same group type as channel 1, differing only in TChannels.CH2.
-            inputParameterGroupCh2 = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.CH2);
+            inputParameterGroupCh2 = new InputParameterGroup(localization, true, model.InstrumentType, TChannels.Ch2);
 	        inputParameterGroupCh2.ConnectTo( model.SetupParameters );
 
             outputParameterGroup = new OutputParameterGroup(localization, true);
@@ -79,7 +79,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The sound recording group is kept in a field because RequiredLicense reads
             // SoundRecordingMode from it.
-            soundRecordingParameterGroup = new  PRIROLOR.BasicEnv.Application.SoundRecordingSetupParameterGroup(localization, true, model.InstrumentType);
+            soundRecordingParameterGroup = new SoundRecordingSetupParameterGroup(localization, true, model.InstrumentType);
             soundRecordingParameterGroup.ConnectTo(model.SetupParameters);
 
             triggerInputSetupParameterGroup = 
@@ -97,7 +97,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The timing starts after all setup parameter groups are connected, so
             // CPB_LoggingConstructor measures only parameter lists, machine, post processing and
             // commands.
-            ModelPerformance.Start(ModelPerformanceType.CPB_LoggingConstructor);
+            ModelPerformance.Start(ModelPerformanceType.LoggingCPBModelCreate);
 
            
             IParameterCollection customOutputParameters = model.OutputParameters;
@@ -116,7 +116,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             CreateNoSaveParameters(model, noSaveParameters, customOutputParameters);
 
             // Trigger Input voltage is present. Add it
-            if ( model.SlmGeneration >= SlmGeneration.g1_1 )
+            if ( model.SlmGeneration >= SlmGeneration.G3 )
             {
 			    // This applies only from SLM generation g1_1 on. Older generations get no trigger
 			    // input voltage parameter, and their setup XML has no TriggerInputType.
@@ -130,11 +130,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 measurementMachine = new NoMeasurementMachineLoggingCPBLight1_1(model, this, customOutputParameters);
 
             // Create the post processing objects
-            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Index1);
+            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Total);
             // There are two PostProcessing instances, told apart only by
             // OutputParameterGroupIndex. Index1 is the one LoadFromProject recalculates after
             // loading; Index2 is kept in loggingPostProcessing.
-            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Index2);
+            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Logged);
 
             // Both post processing objects add their no-save parameters after the measurement
             // machine exists and before the FullScaleLevel handlers are attached.
@@ -146,9 +146,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	        // Channel 2's full scale parameter is found by appending ChannelName(TChannels.CH2) to
 	        // "FullScaleLevel". It shares the same handler, so a change on either channel triggers
 	        // the same recalculation.
-	        customOutputParameters["FullScaleLevel" + ChannelName( TChannels.CH2 )].AfterChange += FullScaleLevelAfterChangeHandler;
+	        customOutputParameters["FullScaleLevel" + Model.ChannelName( TChannels.Ch2 )].AfterChange += FullScaleLevelAfterChangeHandler;
 
-            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Index1);
+            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Total);
             postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, customOutputParameters);
 
             // Need to re-calculate if the exposure time or reference time changes
@@ -182,7 +182,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // MatronSwitchCommand depends on the same generation check as the trigger input
             // voltage parameter above.
-            if ( model.SlmGeneration >= SlmGeneration.g1_1 )
+            if ( model.SlmGeneration >= SlmGeneration.G3 )
             {
                 model.Commands.Add(new MatronSwitchCommand(model, measurementMachine));
             }
@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             UseWatchDog = true;
             // Closes the timing opened before the parameter lists were built; the constructor has
             // no early exit between the two calls.
-            ModelPerformance.End(ModelPerformanceType.CPB_LoggingConstructor);
+            ModelPerformance.End(ModelPerformanceType.LoggingCPBModelCreate);
         }
 
         #endregion
@@ -216,7 +216,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     "BasicEnvModel.LoadFromProject - a project must be specified");
             }
 
-            ModelPerformance.Start(ModelPerformanceType.CPB_LoadProject);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // Stays false unless the setup table is found. When the setup is missing but the
             // "Data" recording exists, the recording is still read into saveParameters and the
@@ -278,7 +278,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The timing ends before ReCalculate, so the CPB_LoadProject figure covers loading
             // only and not the recalculation on the loaded data.
-            ModelPerformance.End(ModelPerformanceType.CPB_LoadProject);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // ReCalculate that is:
             // Calculate on all loaded result data 
@@ -319,7 +319,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // also lists TriggerInputType. This matches the constructor, which adds the trigger
             // input voltage parameter and MatronSwitchCommand only from g1_1 on. A parameter added
             // here must be added to both branches unless it depends on the generation.
-            if ( slmGeneration >= SlmGeneration.g1_1)
+            if ( slmGeneration >= SlmGeneration.G3)
             {
                 return 
                 "<groups>        \r\n" +
@@ -622,7 +622,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     // The stored value is cast to SoundRecordingMode. Any mode other than
                     // SoundRecordingModeOff counts as enabled.
-                    if ((SoundRecordingMode)soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.SoundRecordingModeOff)
+                    if ((SoundRecordingMode)soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
                     {
                         // The array returned by AddSoundRecording replaces the default list; the
                         // default array itself is not extended in place.

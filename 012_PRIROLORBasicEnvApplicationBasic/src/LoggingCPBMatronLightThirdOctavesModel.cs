@@ -84,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Only the steps from here on are timed; creating the parameter groups above is not
             // included.
-            ModelPerformance.Start(ModelPerformanceType.BasicEnvModel_ctor);
+            ModelPerformance.Start(ModelPerformanceType.LoggingCPBModelCreate);
 
             // Create portable copies of the parameter collections
             IParameterCollection outputParams = mdl.OutputParameters;
@@ -107,8 +107,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 measurementMachine = new NoMeasurementMachineLoggingCPBMatronLight1_3(model, this, outputParams);
             }
 
-            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Measurement);
-            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Logging);
+            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Total);
+            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Logged);
             // The measurement and logging post-processing instances differ only in their output
             // group index. Both add their no-save parameters to the one shared collection.
             postProcessing.CreateNoSaveParameters(model, noSaveParameters, outputParams);
@@ -120,7 +120,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParams["FullScaleLevel"].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
             outputParams["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
 
-            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Measurement);
+            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Total);
             postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParams);
 
             // Init measurement machine
@@ -156,7 +156,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Set last, once the machine and commands are in place.
             this.UseWatchDog = true;
 
-            ModelPerformance.End(ModelPerformanceType.BasicEnvModel_ctor);
+            ModelPerformance.End(ModelPerformanceType.LoggingCPBModelCreate);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 throw new ArgumentNullException("project", "BasicEnvModel.LoadFromProject - a project must be specified");
             }
-            ModelPerformance.Start(ModelPerformanceType.BasicEnvModel_LoadFromProject);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelLoadFromProject);
 
             bool retval = false;
 
@@ -239,7 +239,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The timing ends before the recalculation and licence steps, so those steps are not
             // included in the LoadFromProject measurement.
-            ModelPerformance.End(ModelPerformanceType.BasicEnvModel_LoadFromProject);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // Calc with last read parameters
             postProcessing.ReCalculate(null);
@@ -510,7 +510,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Add tone assessment license when tone assessment is active and licensed.
                 if ((cpbTAParameterGroup != null &&
                     cpbTAParameterGroup.Parameters["CPBToneAssessmentStatus"] != null &&
-                    (CPBToneAssessmentState)cpbTAParameterGroup.Parameters["CPBToneAssessmentStatus"].Value != CPBToneAssessmentState.CPBToneAssessmentNotActive) &&
+                    (CPBToneAssessmentState)cpbTAParameterGroup.Parameters["CPBToneAssessmentStatus"].Value != CPBToneAssessmentState.Off) &&
                     measurementMachine != null &&
                     ((MeasurementMachineLoggingCPBMatronLight1_3)measurementMachine).ToneLicense)
                 {

@@ -62,10 +62,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			loggingCpbSetupParameterGroup = new LoggingCPBSetupParameterGroup(lm);
 			loggingCpbSetupParameterGroup.ConnectTo(model.SetupParameters);
 
-			inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Channel1);
+			inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch1);
 			inputParameterGroup.ConnectTo(this.model.SetupParameters);
 
-			inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Channel2);
+			inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch2);
 			inputParameterGroupCh2.ConnectTo(this.model.SetupParameters);
 
 			outputParameterGroup = new OutputParameterGroup(lm, true);
@@ -89,7 +89,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             noiseParameterGroup = new NoiseParameterGroup(lm);
 			noiseParameterGroup.ConnectTo(this.model.SetupParameters);
 
-			ModelPerformance.Start(ModelPerformanceType.LoggingModel);
+			ModelPerformance.Start(ModelPerformanceType.LoggingCPBModelCreate);
 
 			IParameterCollection outputParameters = model.OutputParameters;
 			this.saveParameters = new ParameterCollection();
@@ -108,15 +108,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
 				measurementMachine = new NoMeasurementMachineLoggingCPB(model, this, outputParameters);
 			}
-			postProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.CurrentIndex);
-			loggingPostProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.LogIndex);
+			postProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.Total);
+			loggingPostProcessing = new PostProcessingCpb(model, true, OutputParameterGroupIndex.Logged);
 			((PostProcessingCpb)postProcessing).CreateNoSaveParameters(model, noSaveParameters, outputParameters);
             ((PostProcessingCpb)loggingPostProcessing).CreateNoSaveParameters(model, noSaveParameters, outputParameters);
             
             outputParameters["FullScaleLevel"].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-            outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Channel2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+            outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
 
-            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.CurrentIndex);
+            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Total);
             postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
             model.SetupParameters["ExposureTime"].AfterChange += new ParameterEventHandler(ExposureTimeAfterChangeHandler);
             model.SetupParameters["ReferenceTime"].AfterChange += new ParameterEventHandler(ReferenceTimeAfterChangeHandler);
@@ -147,7 +147,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			model.Commands.Add(new MatronSwitchCommand(model, measurementMachine));
             UseWatchDog = true;
 
-			ModelPerformance.End(ModelPerformanceType.LoggingModel);
+			ModelPerformance.End(ModelPerformanceType.LoggingCPBModelCreate);
 		}
 
 		/// <summary>
@@ -195,7 +195,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     measurementMachine = null;
 
                     model.OutputParameters["FullScaleLevel"].AfterChange -= new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-                    model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Channel2)].AfterChange -= new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+                    model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange -= new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
 
                     model.SetupParameters["ExposureTime"].AfterChange -= new ParameterEventHandler(ExposureTimeAfterChangeHandler);
                     model.SetupParameters["ReferenceTime"].AfterChange -= new ParameterEventHandler(ReferenceTimeAfterChangeHandler);
@@ -402,7 +402,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 IStorageFolder storage = project.StorageFolder;
-                IStorageSetup storageSetup = storage.GetSetup(this.SetupName);
+                IStorageSetup storageSetup = storage.GetSetup(SetupName);
                 IStorageRecording storageDataRecording = storage.GetRecording("Data");
                 IStorageRecording[] storageRecordings = new IStorageRecording[] { 
                     storageDataRecording,                                                                         
@@ -1076,12 +1076,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                          model.SystemParameters["TransducerNominalSensitivity"],
                                                          model.SystemParameters["CalibrationSensitivity"]);
                 BasicEnvModel.AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"],
-                                                         model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Channel2)],
-                                                         model.SystemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Channel2)]);
+                                                         model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)],
+                                                         model.SystemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
 
                 this.measurementMachine.ConnectWindScreenParameters();
-                measurementMachine.UpdateFullScale(TChannels.Channel1);
-                measurementMachine.UpdateFullScale(TChannels.Channel2);
+                measurementMachine.UpdateFullScale(TChannels.Ch1);
+                measurementMachine.UpdateFullScale(TChannels.Ch2);
             }
         }
 
@@ -1179,11 +1179,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             loggingCpbSetupParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(loggingCpbSetupParameterGroup);
 
-            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             inputParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(inputParameterGroup);
 
-            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             inputParameterGroupCh2.ConnectTo(setupParameters);
             stream.AddGroup(inputParameterGroupCh2);
 
@@ -1195,11 +1195,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             statisticsParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(statisticsParameterGroup);
 
-            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             transducerParameterGroup.ConnectTo(systemParameters);
             stream.AddGroup(transducerParameterGroup);
 
-            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             transducerParameterGroupCh2.ConnectTo(systemParameters);
             stream.AddGroup(transducerParameterGroupCh2);
 
@@ -1247,8 +1247,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                          systemParameters["TransducerNominalSensitivity"],
                                                          systemParameters["CalibrationSensitivity"]);
                 BasicEnvModel.AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"],
-                                                         systemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Channel2)],
-                                                         systemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Channel2)]);
+                                                         systemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)],
+                                                         systemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
             }
             systemSaveParameterGroup.RemoveAutoLocalization();
             setupParameterGroup.RemoveAutoLocalization();
@@ -1326,34 +1326,34 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public static new void CreateExtraSaveParameters(ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters)
         {
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.CurrentIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.CurrentIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.CurrentIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.CurrentIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.CurrentIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.CurrentIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBPSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.CurrentIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL3-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.CurrentIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBTaiSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.CurrentIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             switch (model.InstrumentType)
             {
                 case InstrumentTypes.Type2270:
                 case InstrumentTypes.Type2250:
-                case InstrumentTypes.Type2250L:
-                    BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "LANCPB-Group");
+                case InstrumentTypes.Type2250Light:
+                    BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "LANCPB-Group", null, null);
                     BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, 
                                                                   "LANCPB-Group", "LANCPB", 
-                                                                  OutputParameterGroupIndex.CurrentIndex, 
+                                                                  OutputParameterGroupIndex.Total, 
                                                                   PostProcessingCpb.noLevelCountersPlusExtras * 36, 
-                                                                  ParameterDataType.Float64);
+                                                                  ParameterDataType.Double, null, null);
                     break;
                 default:
                 break;
@@ -1382,49 +1382,49 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <param name="outputParameters">the output parameter collection to create parameter within.</param>
         public static new void CreateExtraNoSaveParameters(ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters)
         {
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Profile", OutputParameterGroupIndex.LogIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Profile", OutputParameterGroupIndex.LogIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            IParameter result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Result", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            IParameter result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZFmax-Result", "LACFmax-Result", "LCZFmax-Result");
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Result", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZSmax-Result", "LACSmax-Result", "LCZSmax-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Profile", OutputParameterGroupIndex.LogIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Profile", OutputParameterGroupIndex.LogIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Result", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZFmin-Result", "LACFmin-Result", "LCZFmin-Result");
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Result", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZSmin-Result", "LACSmin-Result", "LCZSmin-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Profile", OutputParameterGroupIndex.LogIndex, 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Result", 36, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZeq-Result", "LACeq-Result", "LCZeq-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Profile", OutputParameterGroupIndex.LogIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Result", 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.AddUserObjectInfo(result, "CPBSIL-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Profile", OutputParameterGroupIndex.LogIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Result", 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.AddUserObjectInfo(result, "CPBPSIL-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Profile", OutputParameterGroupIndex.LogIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Result", 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.AddUserObjectInfo(result, "CPBSIL3-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Profile", OutputParameterGroupIndex.LogIndex, 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Result", 0, ParameterDataType.Float32, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.AddUserObjectInfo(result, "CPBTaiSIL-Result");
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.AddUserObjectInfo(result, "CPBSIL-Result", null, null);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.AddUserObjectInfo(result, "CPBPSIL-Result", null, null);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.AddUserObjectInfo(result, "CPBSIL3-Result", null, null);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.AddUserObjectInfo(result, "CPBTaiSIL-Result", null, null);
             BasicEnvModel.CreateNoSaveNoiseParameters(model.Localization, parameters, outputParameters);
             switch (model.InstrumentType)
             {
                 case InstrumentTypes.Type2270:
                 case InstrumentTypes.Type2250:
-                case InstrumentTypes.Type2250L:
+                case InstrumentTypes.Type2250Light:
                     BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, 
                                                                   "LANCPB-Group", "LANCPB-Profile",
-                                                                  OutputParameterGroupIndex.LogIndex,
+                                                                  OutputParameterGroupIndex.Logged,
                                                                   PostProcessingCpb.noLevelCountersPlusExtras * 36, 
-                                                                  ParameterDataType.Float64,
+                                                                  ParameterDataType.Double,
                                                                   null, null, 
                                                                   true, 1);
                     break;
@@ -1462,7 +1462,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.ValueFromSetup:
                     this.postProcessingOccHealth.ExposureTime = (TimeSpan)p.Value;
                 break;
             }
@@ -1483,7 +1482,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.ValueFromSetup:
                     this.postProcessingOccHealth.ReferenceTime = (TimeSpan)p.Value;
                 break;
             }

@@ -22,40 +22,40 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     public short[] LeqSIL3Input { set { leqSIL3Input = value; } }
     public short[] LeqTaiSILInput { set { leqTaiSILInput = value; } }
 
-    public static ArrayList CreateMeasurementOutputs(Utility.IParameterCollection outputParameters, bool measurementsSupported, bool useTriggerInputVoltage)
+    public static ArrayList CreateMeasurementOutputs(PRIROLOR.Platform.Utility.IParameterCollection outputParameters, bool measurementsSupported, bool useTriggerInputVoltage)
     {
       // The broadband outputs come first, and the band outputs are appended after them.
       ArrayList outputs = LoggingSLMSlowDisplayBuffer.CreateMeasurementOutputs(outputParameters, measurementsSupported, useTriggerInputVoltage);
 
       //Add CPB outputs
       //LACZF max, LACZS max, LACZF min, LACZS min, LACZeq, SIL, PSIL, SIL3, TaiSIL, LeqStat
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZFmax-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LmaxCpb, 0, 36, AnalysisType.SPL_LAF, DetectorType.Fast, EParameterType.maxmax,
-        EParameterGroup.LAmax, EDisplayType.Cpb, "CPBLACZFmax", "LACFmax", "LCZFmax", 1, measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZSmax-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LmaxCpb, 1, 36, AnalysisType.SPL_LAF, DetectorType.Slow, EParameterType.maxmax,
-        EParameterGroup.LAmax, EDisplayType.Cpb, "CPBLACZSmax", "LACSmax", "LCZSmax", 1, measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZFmax-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 0, 36, AnalysisType.CPB, DetectorType.Fast, EParameterType.maxmax,
+        EParameterGroup.CpbLmax, EDisplayType.CPBSlow, "CPBLACZFmax", "LACFmax", "LCZFmax", 1, measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZSmax-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 1, 36, AnalysisType.CPB, DetectorType.Slow, EParameterType.maxmax,
+        EParameterGroup.CpbLmax, EDisplayType.CPBSlow, "CPBLACZSmax", "LACSmax", "LCZSmax", 1, measurementsSupported, TChannels.Ch1));
 
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZFmin-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LminCpb, 0, 36, AnalysisType.SPL_LAF, DetectorType.Fast, EParameterType.minmin,
-        EParameterGroup.LAmin, EDisplayType.Cpb, "CPBLACZFmin", "LACFmin", "LCZFmin", 1, measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZSmin-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LminCpb, 1, 36, AnalysisType.SPL_LAF, DetectorType.Slow, EParameterType.minmin,
-        EParameterGroup.LAmin, EDisplayType.Cpb, "CPBLACZSmin", "LACSmin", "LCZSmin", 1, measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZFmin-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 0, 36, AnalysisType.CPB, DetectorType.Fast, EParameterType.minmin,
+        EParameterGroup.CpbLmin, EDisplayType.CPBSlow, "CPBLACZFmin", "LACFmin", "LCZFmin", 1, measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZSmin-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 1, 36, AnalysisType.CPB, DetectorType.Slow, EParameterType.minmin,
+        EParameterGroup.CpbLmin, EDisplayType.CPBSlow, "CPBLACZSmin", "LACSmin", "LCZSmin", 1, measurementsSupported, TChannels.Ch1));
 
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZeq-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LeqCpb, 0, 36, AnalysisType.SPL_LAF, DetectorType.LPeq, EParameterType.eq,
-         EParameterGroup.Leq, EDisplayType.Cpb, "CPBLACZeq", "LACeq", "LCZeq", 1, measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBLACZeq-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqCpb, 0, 36, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+         EParameterGroup.Leq, EDisplayType.CPBSlow, "CPBLACZeq", "LACeq", "LCZeq", 1, measurementsSupported, TChannels.Ch1));
 
       // Single-value outputs with a vector length of 0 and no band display type.
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LeqSIL, 0, 0, AnalysisType.Level, DetectorType.LPeq, EParameterType.eq,
-        EParameterGroup.SEPofImpulsiveNoise, EDisplayType.NotSet, "CPBSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBPSIL-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LeqPSIL, 0, 0, AnalysisType.Level, DetectorType.LPeq, EParameterType.eq,
-        EParameterGroup.SEPofImpulsiveNoise, EDisplayType.NotSet, "CPBPSIL", null, null, 1,  measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL3-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LeqSIL3, 0, 0, AnalysisType.Level, DetectorType.LPeq, EParameterType.eq,
-        EParameterGroup.SEPofImpulsiveNoise, EDisplayType.NotSet, "CPBSIL3", null, null, 1,measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBTaiSIL-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0, AnalysisType.Level, DetectorType.LPeq, EParameterType.eq,
-        EParameterGroup.SEPofImpulsiveNoise, EDisplayType.NotSet, "CPBTaiSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+        EParameterGroup.Special, EDisplayType.CPBSlow, "CPBSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBPSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqPSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+        EParameterGroup.Special, EDisplayType.CPBSlow, "CPBPSIL", null, null, 1,  measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL3-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL3, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+        EParameterGroup.Special, EDisplayType.CPBSlow, "CPBSIL3", null, null, 1,measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBTaiSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+        EParameterGroup.Special, EDisplayType.CPBSlow, "CPBTaiSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
 
       // Its length is the number of counters per band times 36 bands; ForceAxisDescriptorUpdate
       // resizes it when the band count changes.
-      outputs.Add(new MeasurementOutput(outputParameters,"LANCPB-Group",null, OutputParameterGroupIndex.PPF, (int)MeasurementInputSelector.StatisticsCpb, 0, PostProcessingCpb.noLevelCountersPlusExtras * 36, AnalysisType.SPL_LLEQ, DetectorType.Linear, EParameterType.None,
-        EParameterGroup.LN, EDisplayType.CountDistributioCpb, null, null, null, 1,  measurementsSupported, TChannels.Ch1));
+      outputs.Add(new MeasurementOutput(outputParameters,"LANCPB-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.StatisticsCpb, 0, PostProcessingCpb.noLevelCountersPlusExtras * 36, AnalysisType.StatisticsCpb, DetectorType.Leq, EParameterType.None,
+        EParameterGroup.LN, EDisplayType.CPBSlow, null, null, null, 1,  measurementsSupported, TChannels.Ch1));
       //Can't use type encoding with CPB since we need axis descriptors as well
 
       return outputs;
@@ -64,7 +64,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     /// <summary>
     /// Constructor
     /// </summary>
-    public LoggingCPBSlowDisplayBuffer(IMeasurementMachine measurementMachine, ITemplateModelSupport model, FrontendBase frontend, Utility.IParameterCollection outputParameters, IBasicEnvTemplateModel templateModel)
+    public LoggingCPBSlowDisplayBuffer(IMeasurementMachine measurementMachine, ITemplateModelSupport model, FrontendBase frontend, PRIROLOR.Platform.Utility.IParameterCollection outputParameters, IBasicEnvTemplateModel templateModel)
       : base(measurementMachine, model, frontend, outputParameters, templateModel)
     {
     }
@@ -120,7 +120,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // At most one axis descriptor per category is kept on a parameter; the lookup is by
             // category, so a replacement with the same category displaces the old one instead of
             // adding a duplicate.
-            IDescriptor oldDescriptor = mo.Parameter.Descriptors[(long)DataDescriptorRefTypes.AxisDescriptor, axisDescriptor.Category];
+            IDescriptor oldDescriptor = mo.Parameter.Descriptors[(long)AxisDescriptor.DescriptorType, axisDescriptor.Category];
             //If the new descriptor has the same category remove the old one
             if (oldDescriptor != null)
             {
@@ -134,7 +134,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // scales with the band count; with 36 bands this matches the initial size set in
             // CreateMeasurementOutputs.
             mo.VectorCount = (PostProcessingCpb.noLevelCountersPlusExtras) * count;
-            IDescriptor oldDescriptor = mo.Parameter.Descriptors[(long)DataDescriptorRefTypes.AxisDescriptor, axisDescriptor.Category];
+            IDescriptor oldDescriptor = mo.Parameter.Descriptors[(long)AxisDescriptor.DescriptorType, axisDescriptor.Category];
             //If the new descriptor has the same category remove the old one
             if (oldDescriptor != null)
             {

@@ -180,11 +180,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					if (rank == 0 && (RecordsDouble[i] == null || RecordsDouble[i].Length != length))
 						RecordsDouble[i] = new TimeHistoryRecordDoubleUser[length];
 					break;
-				case ParameterDataType.TimePointDateTimeZone: // EP11473, c40650
+				case ParameterDataType.DateTimeZone: // EP11473, c40650
 					if (rank == 0 && (RecordsDateTimeZone[i] == null || RecordsDateTimeZone[i].Length != length))
 						RecordsDateTimeZone[i] = new TimeHistoryRecordDateTimeZoneUser[length];
 					break;
-				case ParameterDataType.Time: // EP31103, c40870
+				case ParameterDataType.TimeSpan: // EP31103, c40870
 					if (rank == 0 && (RecordsTimeSpan[i] == null || RecordsTimeSpan[i].Length != length))
 						RecordsTimeSpan[i] = new TimeHistoryRecordTimeSpanUser[length];
 					break;
@@ -289,51 +289,50 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			switch (command)
 			{
-				case CommandType.STARTCOMMAND:
+				case CommandType.Start:
 					// Start always resets the live output buffer, even if the previous run ended
 					// while paused.
 					overview = overviewOutput;
 					ResetOverview();
 					started = running = true;
 					break;
-				case CommandType.STARTUPCOMMAND:
+				case CommandType.ResetTotalPeriod:
 					// When no run is in progress, startup is handled like PROCESSDATA, which does
 					// nothing. During a run it restarts the overview without changing the started
 					// or running flags.
-					if (!running) goto case CommandType.PROCESSDATA;
+					if (!running) goto case CommandType.BackErase;
 					ResetOverview();
 					break;
-				case CommandType.CONTINUE:
+				case CommandType.Continue:
 					// The pause copy, including the pause markers written during the pause,
 					// becomes the live output again.
 					overviewPause.CopyTo(overviewOutput, 0);
 					overview = overviewOutput;
 					running = true;
 					break;
-				case CommandType.PAUSE: // EP40490.3, c40600
-				case CommandType.PAUSECONTINUECOMMAND:
+				case CommandType.Stop: // EP40490.3, c40600
 					// The output stops changing here. Readers of OverviewOutput see the values
 					// from the moment of the pause until the run continues.
 					overviewOutput.CopyTo(overviewPause, 0);
 					overview = overviewPause;
 					running = false;
 					break;
-				case CommandType.STOPCOMMAND:
+				case CommandType.Reset:
 					overview = overviewOutput;
 					ResetOverview();
 					started = running = false;
 					break;
-				case CommandType.TIMERS:
+				case CommandType.Compute:
 					// Only the logging-period timer advances the overview. Any other timer value
 					// is ignored.
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.TLOGPERIOD)
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 						Compute();
 					break;
-				case CommandType.SETUPCOMMAND:
-				case CommandType.PROCESSDATA:
-				case CommandType.ECCOMMAND:
-				case CommandType.BUTTON:
-				case CommandType.CONTROL:
+				case CommandType.None:
+				case CommandType.BackErase:
+				case CommandType.ResetLogging:
+				case CommandType.AxisDescriptor:
+				case CommandType.BufferOverrun:
 					break;
 				default:
 					// Any command not listed above is rejected, so a new CommandType member must
@@ -424,12 +423,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// A and C weighting read element 0 of the Leq input, and the Acu and Ccu
 					// weightings read element 3. For any other weighting the pair is left
 					// unchanged.
-					if (freqWeight == BroadBandFreqWeight.A || freqWeight == BroadBandFreqWeight.C)
+					if (freqWeight == BroadBandFreqWeight.AC || freqWeight == BroadBandFreqWeight.CZ)
 					{
 						overview[index] = Math.Max(leqInput[0], overview[index]);
 						overview[index + 1] = Math.Min(leqInput[0], overview[index + 1]);
 					}
-					else if (freqWeight == BroadBandFreqWeight.Acu || freqWeight == BroadBandFreqWeight.Ccu)
+					else if (freqWeight == BroadBandFreqWeight.AZ || freqWeight == BroadBandFreqWeight.BZ)
 					{
 						overview[index] = Math.Max(leqInput[3], overview[index]);
 						overview[index + 1] = Math.Min(leqInput[3], overview[index + 1]);
@@ -521,39 +520,39 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// The base is constructed for five states, matching the five states registered here.
 			RegisterState((int)LoggingDisplayStates.Error, 0);
-			RegisterState((int)LoggingDisplayStates.Setup, 6);
+			RegisterState((int)LoggingDisplayStates.Stopped, 6);
 			RegisterState((int)LoggingDisplayStates.Running, 4);
-			RegisterState((int)LoggingDisplayStates.PauseToStore, 6);
-			RegisterState((int)LoggingDisplayStates.PauseWithoutData, 6);
+			RegisterState((int)LoggingDisplayStates.Paused, 6);
+			RegisterState((int)LoggingDisplayStates.PausedWhitoutData, 6);
 			// transitions
-			RegisterTransition((int)LoggingDisplayStates.Setup, (int)LoggingDisplayStateTransitions.Start, (int)LoggingDisplayStates.Running, DoStart);
-			RegisterTransition((int)LoggingDisplayStates.Setup, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Setup, DoReset);
-			RegisterTransition((int)LoggingDisplayStates.Setup, (int)LoggingDisplayStateTransitions.PausePresetTime, (int)LoggingDisplayStates.Setup, DoNothing);
-			RegisterTransition((int)LoggingDisplayStates.Setup, (int)LoggingDisplayStateTransitions.PresetTimeDone, (int)LoggingDisplayStates.Setup, DoNothing);
-			RegisterTransition((int)LoggingDisplayStates.Setup, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.Setup, DoNothing);
-			RegisterTransition((int)LoggingDisplayStates.Setup, (int)LoggingDisplayStateTransitions.ResetTotalPeriod, (int)LoggingDisplayStates.Setup, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.Stopped, (int)LoggingDisplayStateTransitions.Start, (int)LoggingDisplayStates.Running, DoStart);
+			RegisterTransition((int)LoggingDisplayStates.Stopped, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Stopped, DoReset);
+			RegisterTransition((int)LoggingDisplayStates.Stopped, (int)LoggingDisplayStateTransitions.Pause, (int)LoggingDisplayStates.Stopped, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.Stopped, (int)LoggingDisplayStateTransitions.Save, (int)LoggingDisplayStates.Stopped, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.Stopped, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.Stopped, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.Stopped, (int)LoggingDisplayStateTransitions.ResetTotalPeriod, (int)LoggingDisplayStates.Stopped, DoNothing);
 			RegisterTransition((int)LoggingDisplayStates.Running, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.Running, DoRunningResetLogging);
-			RegisterTransition((int)LoggingDisplayStates.Running, (int)LoggingDisplayStateTransitions.PauseToStore, (int)LoggingDisplayStates.PauseToStore, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.Running, (int)LoggingDisplayStateTransitions.Pause, (int)LoggingDisplayStates.Paused, DoNothing);
 			RegisterTransition((int)LoggingDisplayStates.Running, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Running, DoReset);
 			RegisterTransition((int)LoggingDisplayStates.Running, (int)LoggingDisplayStateTransitions.ResetTotalPeriod, (int)LoggingDisplayStates.Running, DoRunningResetTotalPeriod);
-			RegisterTransition((int)LoggingDisplayStates.PauseToStore, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.PauseWithoutData, DoPauseResetLogging);
+			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.PausedWhitoutData, DoPauseResetLogging);
 			// Both continue transitions lead back to Running, but only the one from
 			// PauseWithoutData signals an action. This one signals Nothing.
-			RegisterTransition((int)LoggingDisplayStates.PauseToStore, (int)LoggingDisplayStateTransitions.PauseWithoutDataToContinue, (int)LoggingDisplayStates.Running, DoNothing); // EP40510, c40620
+			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.Continue, (int)LoggingDisplayStates.Running, DoNothing); // EP40510, c40620
 			// Reset from either pause state returns to Setup, while Reset in Setup or Running
 			// keeps the current state.
-			RegisterTransition((int)LoggingDisplayStates.PauseToStore, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Setup, DoReset);
-			RegisterTransition((int)LoggingDisplayStates.PauseToStore, (int)LoggingDisplayStateTransitions.Store, (int)LoggingDisplayStates.Setup, DoPauseSave);
-			RegisterTransition((int)LoggingDisplayStates.PauseToStore, (int)LoggingDisplayStateTransitions.PauseToStore, (int)LoggingDisplayStates.PauseToStore, DoNothing);
-			RegisterTransition((int)LoggingDisplayStates.PauseToStore, (int)LoggingDisplayStateTransitions.ResetTotalPeriod, (int)LoggingDisplayStates.PauseToStore, DoPauseResetTotalPeriod);
-			RegisterTransition((int)LoggingDisplayStates.PauseWithoutData, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.PauseWithoutData, DoNothing);
-			RegisterTransition((int)LoggingDisplayStates.PauseWithoutData, (int)LoggingDisplayStateTransitions.PauseToStoreToContinue, (int)LoggingDisplayStates.Running, DoPauseWithoutDataContinue);
-			RegisterTransition((int)LoggingDisplayStates.PauseWithoutData, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Setup, DoReset);
-			RegisterTransition((int)LoggingDisplayStates.PauseWithoutData, (int)LoggingDisplayStateTransitions.StoreWithoutData, (int)LoggingDisplayStates.Setup, DoPauseWithoutDataSave);
-			RegisterTransition((int)LoggingDisplayStates.PauseWithoutData, (int)LoggingDisplayStateTransitions.PauseToStore, (int)LoggingDisplayStates.PauseWithoutData, DoNothing);
-			RegisterTransition((int)LoggingDisplayStates.PauseWithoutData, (int)LoggingDisplayStateTransitions.ResetTotalPeriod, (int)LoggingDisplayStates.PauseWithoutData, DoPauseResetTotalPeriod);
+			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Stopped, DoReset);
+			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.Save, (int)LoggingDisplayStates.Stopped, DoPauseSave);
+			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.Pause, (int)LoggingDisplayStates.Paused, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.ResetTotalPeriod, (int)LoggingDisplayStates.Paused, DoPauseResetTotalPeriod);
+			RegisterTransition((int)LoggingDisplayStates.PausedWhitoutData, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.PausedWhitoutData, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.PausedWhitoutData, (int)LoggingDisplayStateTransitions.Continue, (int)LoggingDisplayStates.Running, DoPauseWithoutDataContinue);
+			RegisterTransition((int)LoggingDisplayStates.PausedWhitoutData, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Stopped, DoReset);
+			RegisterTransition((int)LoggingDisplayStates.PausedWhitoutData, (int)LoggingDisplayStateTransitions.Save, (int)LoggingDisplayStates.Stopped, DoPauseWithoutDataSave);
+			RegisterTransition((int)LoggingDisplayStates.PausedWhitoutData, (int)LoggingDisplayStateTransitions.Pause, (int)LoggingDisplayStates.PausedWhitoutData, DoNothing);
+			RegisterTransition((int)LoggingDisplayStates.PausedWhitoutData, (int)LoggingDisplayStateTransitions.ResetTotalPeriod, (int)LoggingDisplayStates.PausedWhitoutData, DoPauseResetTotalPeriod);
 			// Start the state machine
-			Start((int)LoggingDisplayStates.Setup);
+			Start((int)LoggingDisplayStates.Stopped);
 		}
 
 		/// <summary>

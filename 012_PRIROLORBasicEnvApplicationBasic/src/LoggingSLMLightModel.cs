@@ -48,11 +48,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.internalLevelTriggerSetupParameterGroup.ConnectTo(model.SetupParameters);
             
             // Input
-            inputParameterGroup = new InputParameterGroup(localization, true, this.model.InstrumentType, TChannels.ChannelOne); //Channel One
+            inputParameterGroup = new InputParameterGroup(localization, true, this.model.InstrumentType, TChannels.Ch1); //Channel One
             this.inputParameterGroup.ConnectTo(model.SetupParameters);
             // The second channel gets its own input group, which is connected to the same setup
             // parameter collection as channel one.
-            inputParameterGroupCh2 = new InputParameterGroup(localization, true, this.model.InstrumentType, TChannels.ChannelTwo); //Channel Two
+            inputParameterGroupCh2 = new InputParameterGroup(localization, true, this.model.InstrumentType, TChannels.Ch2); //Channel Two
             this.inputParameterGroupCh2.ConnectTo(model.SetupParameters);
             // Output
             outputParameterGroup = new OutputParameterGroup(localization, true);
@@ -73,7 +73,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The timing span runs from here to the End call at the close of the constructor. It
             // therefore covers parameter creation, the measurement machine and command
             // registration, but not the parameter group setup above it.
-            ModelPerformance.Start(ModelPerformanceType.ApplicationModel);
+            ModelPerformance.Start(ModelPerformanceType.LoggingSLMModelCreate);
 
             // The output parameters are read as an IParameterCollection. The save and no-save
             // collections, the post processing and the FullScaleLevel handlers below all depend on
@@ -87,7 +87,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The trigger input voltage goes into the no-save set only from this generation on.
             // This matches the TriggerInputType parameter, which the newer setup group list alone
             // contains.
-            if (model.SlmGeneration >= SlmGeneration.BZ7130_7133_2270)
+            if (model.SlmGeneration >= SlmGeneration.G3)
             {
                 LoggingSLMModel.CreateTriggerInputVoltageNoSaveParameter(model, noSaveParameters, application);
             }
@@ -106,18 +106,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Statistics post processing
-            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.LoggingSLM);     //LoggingSLM Frequency weighting
-            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.LoggingSLMLogging);     //LoggingSLM Logging parameters    
+            postProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Total);     //LoggingSLM Frequency weighting
+            loggingPostProcessing = new PostProcessing(model, true, OutputParameterGroupIndex.Logged);     //LoggingSLM Logging parameters    
             // Post processing adds its no-save parameters after the LoggingSLM base set, so they
             // are appended to the same collection rather than held in a separate one.
             postProcessing.CreateNoSaveParameters(model, noSaveParameters, application);
             loggingPostProcessing.CreateNoSaveParameters(model, noSaveParameters, application);
 
             (application)["FullScaleLevel"].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-            (application)["FullScaleLevel" + Model.ChannelName(TChannels.ChannelTwo)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+            (application)["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
 
             // Occupational Health
-            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.LoggingSLM);
+            postProcessingOccHealth = new PostProcessingOccHealth(model, true, OutputParameterGroupIndex.Total);
             // Occupational health post processing adds to the same no-save collection. The
             // handlers for ExposureTime and ReferenceTime are attached only after it exists, so a
             // change to either setup parameter has post processing objects to act on.
@@ -143,7 +143,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             model.Commands.Add(new PreviousMarkerCommand(model, this.measurementMachine));
 
             //OccHealth
-            if (model.SlmGeneration >= SlmGeneration.BZ7130_7133_2270)
+            if (model.SlmGeneration >= SlmGeneration.G3)
             {
                 // The switch command is registered only for the newer generation. On older
                 // instruments a lookup for it finds no such command.
@@ -154,7 +154,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // end of construction.
             UseWatchDog = true;
 
-            ModelPerformance.End(ModelPerformanceType.ApplicationModel);
+            ModelPerformance.End(ModelPerformanceType.LoggingSLMModelCreate);
         }
 		
         /// <summary>
@@ -194,7 +194,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // SoundRecordingMode parameter keeps the default licences instead of failing on
                 // the cast.
                 if (soundRecordingParameterGroup.Parameters["SoundRecordingMode"] != null 
-                    && (SoundRecordingMode)soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.None)
+                    && (SoundRecordingMode)soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
                 {
                     // Any mode other than None adds the sound recording licence on top of the two
                     // default ones, so the array returned can be longer than two.
@@ -226,7 +226,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public static string SetupParameterGroups(SlmGeneration slmGeneration)
         {
-            if (slmGeneration >= SlmGeneration.BZ7130_7133_2270)
+            if (slmGeneration >= SlmGeneration.G3)
             {
                 // Newer generations also list TriggerInputType in the input group; the older XML
                 // below omits it. Otherwise the two strings must stay identical, so a parameter

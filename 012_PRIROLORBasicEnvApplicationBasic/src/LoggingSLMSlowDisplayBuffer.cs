@@ -53,7 +53,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				null, null, null,
 				1,
 				measurementsSupported, 
-				TChannels.TwoChannelsCal				
+				TChannels.Ch1				
 				));
 			// Without this flag no output uses selector 36.
 			if (UseTriggerInputVoltage)
@@ -73,7 +73,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					null, null, null,
 					1,
 					measurementsSupported,
-					TChannels.TwoChannelsCal
+					TChannels.Ch1
 					));
 
 			}                        
@@ -168,71 +168,71 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				(int)MeasurementInputSelector.Leqden,
 				0,
 				0,
-				AnalysisType.Time,
-				DetectorType.Ld,
+				AnalysisType.BroadBand,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Time_Weigthed,
-				EDisplayType.BigSingleValueWithStoreButton,
+				EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow,
 				"Lday", null, null,
 				1,
 				measurementsSupported, 
-				TChannels.TwoChannelsCal));
+				TChannels.Ch1));
 			list.Add(new MeasurementOutput(outputParameters, "Levening-Group", "Levening-Result",
 				default(OutputParameterGroupIndex),
 				(int)MeasurementInputSelector.Leqden,
 				1,
 				0,
-				AnalysisType.Time,
-				DetectorType.Ld,
+				AnalysisType.BroadBand,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Time_Weigthed,
-				EDisplayType.BigSingleValueWithStoreButton,
+				EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow,
 				"Levening", null, null,
 				1,
 				measurementsSupported, 
-				TChannels.TwoChannelsCal));
+				TChannels.Ch1));
 			list.Add(new MeasurementOutput(outputParameters, "Lnight-Group", "Lnight-Result",
 				default(OutputParameterGroupIndex),
 				(int)MeasurementInputSelector.Leqden,
 				2,
 				0,
-				AnalysisType.Time,
-				DetectorType.Ld,
+				AnalysisType.BroadBand,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Time_Weigthed,
-				EDisplayType.BigSingleValueWithStoreButton,
+				EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow,
 				"Lnight", null, null,
 				1,
 				measurementsSupported, 
-				TChannels.TwoChannelsCal));
+				TChannels.Ch1));
 			list.Add(new MeasurementOutput(outputParameters, "Lden-Group", "Lden-Result",
 				default(OutputParameterGroupIndex),
 				(int)MeasurementInputSelector.Leqden,
 				3,
 				0,
-				AnalysisType.Time,
-				DetectorType.Ld,
+				AnalysisType.BroadBand,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Time_Weigthed,
-				EDisplayType.BigSingleValueWithStoreButton,
+				EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow,
 				"Lden", null, null,
 				1,
 				measurementsSupported, 
-				TChannels.TwoChannelsCal));
+				TChannels.Ch1));
 			list.Add(new MeasurementOutput(outputParameters, "Ldn-Group", "Ldn-Result",
 				default(OutputParameterGroupIndex),
 				(int)MeasurementInputSelector.Leqden,
 				4,
 				0,
-				AnalysisType.Time,
-				DetectorType.Ld,
+				AnalysisType.BroadBand,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Time_Weigthed,
-				EDisplayType.BigSingleValueWithStoreButton,
+				EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow,
 				"Ldn", null, null,
 				1,
 				measurementsSupported, 
-				TChannels.TwoChannelsCal));
+				TChannels.Ch1));
 			
 			return list;
 		}

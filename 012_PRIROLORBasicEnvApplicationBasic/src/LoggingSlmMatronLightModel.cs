@@ -53,7 +53,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The timing window opens only after the parameter groups are created, so their cost
             // is not part of the measured constructor time.
-            ModelPerformance.Start ( ModelPerformanceType.Constructor );
+            ModelPerformance.Start ( ModelPerformanceType.LoggingSLMModelCreate );
 
             IParameterCollection outputParameters = model.OutputParameters;
 
@@ -83,8 +83,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Now do the parameters dependent on the measurement machine
-            postProcessing = new PostProcessing ( model, true, OutputParameterGroupIndex.Slm ); // use this for pre-logging
-            loggingPostProcessing = new PostProcessing ( model, true, OutputParameterGroupIndex.Logging ); // use this for logged data
+            postProcessing = new PostProcessing ( model, true, OutputParameterGroupIndex.Total ); // use this for pre-logging
+            loggingPostProcessing = new PostProcessing ( model, true, OutputParameterGroupIndex.Logged ); // use this for logged data
             postProcessing.CreateNoSaveParameters ( model, noSaveParameters, outputParameters );
             loggingPostProcessing.CreateNoSaveParameters ( model, noSaveParameters, outputParameters );
 
@@ -94,7 +94,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters["FullScaleLevel"].AfterChange += FullScaleLevelAfterChangeHandler;
             outputParameters["FullScaleLevel" + Model.ChannelName (TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
 
-            postProcessingOccHealth = new PostProcessingOccHealth ( model, true, OutputParameterGroupIndex.Slm ); // Occupational health connection here
+            postProcessingOccHealth = new PostProcessingOccHealth ( model, true, OutputParameterGroupIndex.Total ); // Occupational health connection here
             postProcessingOccHealth.CreateNoSaveParameters ( model, noSaveParameters, outputParameters );
             // These handlers hang on setup parameters, not output parameters. ExposureTime and
             // ReferenceTime must already be in model.SetupParameters, which the occupational
@@ -127,7 +127,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // constructor's own setup time is not watched.
             UseWatchDog = true;
 
-            ModelPerformance.End ( ModelPerformanceType.Constructor );
+            ModelPerformance.End ( ModelPerformanceType.LoggingSLMModelCreate );
         }
 
         public override string UsingFrontend
@@ -145,7 +145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch ( instrumentType )
             {
-                case InstrumentTypes.BZ7140:
+                case InstrumentTypes.Type2250MatronLight:
                 default:
                     return new string[] { "BZ7140" };
             }

@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       {
          switch(command)
          {
-            case CommandType.SelectBackEraseBuffer :
+            case CommandType.BackErase:
                // The ring is empty, or holds only the snapshot written by ResetBackErase, so there
                // is nothing earlier to go back to.
                if((backEraseBufferFull == false) && (backEraseWrite <= 1))
@@ -171,53 +171,35 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                break;
             //---------------------------------------------------------------
 
-            case CommandType.Pause:
-            case CommandType.PauseStay:
-               running = false;
-               break;
-            //---------------------------------------------------------------
-
             case CommandType.Stop:
+               running = false;
+               break;
+            //---------------------------------------------------------------
+
+            case CommandType.Reset:
                ResetMaxMinValues();
                running = false;
                ResetBackErase();
                break;
             //---------------------------------------------------------------
 
-            case CommandType.StartTimeInLimit:
-               // Reset only applies to a measurement in progress. When paused or stopped, the
-               // values are kept.
-               if(running == false)
-               {
-                  // Not required
-               }
-               else
-               {
-                  ResetMaxMinValues();
-                  ResetBackErase();
-               }
-               break;
-            //---------------------------------------------------------------
-
-            case CommandType.Cic:
-            case CommandType.CicLockFft :
+            case CommandType.BufferOverrun:
                ResetMaxMinValues();
                ResetBackErase();
                break;
             //---------------------------------------------------------------
 
-            case CommandType.Exit:
+            case CommandType.Compute:
                // Other timers are ignored. Unboxing throws if data is null or not a
                // FrontendBase.Timers.
-               if((FrontendBase.Timers) data == FrontendBase.Timers.MaxMinTimer)
+               if((FrontendBase.Timers) data == FrontendBase.Timers.Timer3)
                {
                   Compute();
                }
                break;
             //---------------------------------------------------------------
 
-            case CommandType.FreezeResult:
-            case CommandType.DefreezeResult:
+            case CommandType.None:
                // Not used
                break;
             //---------------------------------------------------------------

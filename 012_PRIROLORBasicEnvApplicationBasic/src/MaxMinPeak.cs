@@ -227,7 +227,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       {
          switch(command)
          {
-            case CommandType.SelectBackEraseBuffer:
+            case CommandType.BackErase:
                // Nothing before the reset snapshot is stored, so the current values are kept.
                if((backEraseBufferFull == false) && (backEraseWrite <= 1))
                {
@@ -259,41 +259,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                break;
             //---------------------------------------------------------------
 
-            case CommandType.Pause:
-            case CommandType.PauseStay:
-               running  = false;
-               break;
-            //---------------------------------------------------------------
-
             case CommandType.Stop:
+               running  = false;
+               break;
+            //---------------------------------------------------------------
+
+            case CommandType.Reset:
                ResetMaxMinPeakValues();
                running  = false;
                ResetBackErase();
                break;
             //---------------------------------------------------------------
 
-            case CommandType.StartTimeInLimit:
-               if(running == false)
-               {
-                  // Not required
-               }
-               else
-               {
-                  ResetMaxMinPeakValues();
-                  ResetBackErase();
-               }
-               break;
-            //---------------------------------------------------------------
-
-            case CommandType.Cic:
-            case CommandType.CicLockFft :
+            case CommandType.BufferOverrun:
                ResetMaxMinPeakValues();
                ResetBackErase();
                break;
             //---------------------------------------------------------------
 
-            case CommandType.Exit:
-               if((FrontendBase.Timers) data == FrontendBase.Timers.MaxMinTimer)
+            case CommandType.Compute:
+               if((FrontendBase.Timers) data == FrontendBase.Timers.Timer3)
                {
                   // Incremented before Compute, so a peak on the first tick is placed 1 second
                   // after start.
@@ -303,8 +288,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                break;
             //---------------------------------------------------------------
 
-            case CommandType.FreezeResult:
-            case CommandType.DefreezeResult:
+            case CommandType.None:
                // Not used
                break;
             //---------------------------------------------------------------

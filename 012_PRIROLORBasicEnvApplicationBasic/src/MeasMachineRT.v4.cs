@@ -7,7 +7,7 @@ using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Threa
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
-	public partial class MeasurementMachineReverberationTime : MeasurementMachineBase, PRIROLOR.BasicEnv.Application.IMeasurementMachine
+	public partial class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
 	{
 //BeforeChange methods****************************************************************************
     protected virtual void NoPosPerSourceBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
@@ -19,7 +19,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -27,12 +27,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // The project check comes before the dialog, so the user is never asked to confirm a
         // change that would be refused anyway because data exists.
-        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
         {
             ActionsBeforeChange();
             // Receivers are only re-laid out when each source has its own positions; in the other
             // mode the change is confirmed but the project is left as it is.
-            if ((MeasAllPos)(int)setupParameters["MeasAllPos"].Value == MeasAllPos.Each)
+            if ((MeasAllPos)(int)setupParameters["MeasAllPos"].Value == MeasAllPos.on)
             {
                 // Receivers are laid out source by source: with 2 sources and 3 positions each,
                 // receivers 0–2 get the first source and 3–5 the second.
@@ -93,13 +93,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
 
-        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
         {
             ActionsBeforeChange();
         }
@@ -118,13 +118,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
 
-        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
         {
             ActionsBeforeChange();
         }
@@ -172,13 +172,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     /// </summary>
     protected virtual void GeneratorTypeBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
     {
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
 
-        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
         {
             ActionsBeforeChange();
         }
@@ -190,13 +190,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     protected virtual void NoiseTypeBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
     {
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
                     
-        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
         {
             ActionsBeforeChange();
         }
@@ -208,13 +208,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     protected virtual void NoiseLevelBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
     {
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
                     
-        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
         {
             ActionsBeforeChange();
         }
@@ -226,13 +226,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     protected virtual void SoundSourceEqualizationTypeBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
     {
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
                     
-        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
         {
             ActionsBeforeChange();
         }
@@ -254,7 +254,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -273,7 +273,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -283,7 +283,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // holds data; only confirmation is needed.
         if (measurementsSupported)
         {
-            if (ConfirmChange(ConfirmedChange.ChangeSetup))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 // Change Settings
                 ActionsBeforeChange();
@@ -305,13 +305,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
 
-        if (ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (ConfirmChange(ConfirmedChange.Setup))
         {
             // Change Settings
             ActionsBeforeChange();
@@ -332,13 +332,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
 
-        if (ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (ConfirmChange(ConfirmedChange.Setup))
         {
             // Change Settings
             ActionsBeforeChange();
@@ -359,13 +359,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
 
-        if (ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (ConfirmChange(ConfirmedChange.Setup))
         {
             // Change Settings
             ActionsBeforeChange();
@@ -386,13 +386,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
         }
 
-        if (ConfirmChange(ConfirmedChange.ChangeSetup))
+        if (ConfirmChange(ConfirmedChange.Setup))
         {
             // Change Settings
             ActionsBeforeChange();
@@ -416,7 +416,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -433,7 +433,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -449,7 +449,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -465,7 +465,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -481,7 +481,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -497,7 +497,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -514,7 +514,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -534,7 +534,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // Here Part is tested as a flag set, so a change that also touches other parts still
         // counts; the BeforeChange handlers need an exact ChangeValue.
-        if ((eventArgs.Part & ParameterChange.ChangeValue) == 0)
+        if ((eventArgs.Part & ParameterChange.Value) == 0)
         {
             // Only resolve changes to parameter value...
             return;
@@ -601,7 +601,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 case RTMeasurementStateMachine.States.Buildup:
                     {
-                        outputParameters["MeasState"].Value = States.Buildup;
+                        outputParameters["MeasState"].Value = States.BuildUp;
                         model.CurrentUser.LastMeasState = States.Running;
                         break;
                     }
@@ -630,7 +630,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return;
         }
 
-        if (eventArgs.Part != ParameterChange.ChangeValue)
+        if (eventArgs.Part != ParameterChange.Value)
         {
             // Only resolve changes not triggered by parameter regulation...
             return;
@@ -647,7 +647,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         gpsData.CommandHandler(command, data);
         soundRecordingBlock.CommandHandler(command, data);
         calibration.CommandHandler(command, data);
-        if (command != CommandType.NoPositionChange)
+        if (command != CommandType.None)
         {
             reverberationTimeDisplayBuffer.CommandHandler(command, data);
             fastDisplayBuffer.CommandHandler(command, data); // Model to function block communication
@@ -664,8 +664,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             case ReverberationDecay.ReverberationDecayState.Activated:
                 {
-                    // With internal excitation the activation itself counts as the trigger.
-                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.Internal)
+                    // With interrupted noise excitation the activation itself counts as the trigger.
+                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.InterruptedNoise)
                     {
                         stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.Trigged);
                     }
@@ -673,8 +673,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
             case ReverberationDecay.ReverberationDecayState.NextEnsemble:
                 {
-                    // With manual excitation each new ensemble ends the escape period.
-                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.Manual)
+                    // With impulsive excitation each new ensemble ends the escape period.
+                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.Impulsive)
                     {
                         stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.EscapeTimeReached);
                     }
@@ -733,8 +733,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         int warningMs = WarningPeriodMs;
         int i;
 
-        WindScreenCorrection wsNew = WindScreenCorrection.Disabled;
-        WindScreenCorrection wsNewCh2 = WindScreenCorrection.Disabled;
+        WindScreenCorrection wsNew = WindScreenCorrection.NoCorrection;
+        WindScreenCorrection wsNewCh2 = WindScreenCorrection.NoCorrection;
         
         IParameter timeRemaining = outputParameters["TimeRemaining"];
         timeRemaining.Undefined = true;
@@ -1076,7 +1076,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     public override void BackErase()
     {
-        outputParameters["FeedBack"].Value = FeedBack.NotUsed;
+        outputParameters["FeedBack"].Value = FeedBack.NoFunction;
         return;
     }
     #endregion

@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
    protected override void Conditions()
    {
      // The trigger type and tacho are disabled for every input type other than External.
-     if ((TriggerInputType)triggerInputTypeParam.Value != TriggerInputType.External)     
+     if ((TriggerInputType)triggerInputTypeParam.Value != TriggerInputType.VoltageAt)     
      {
        this.disableParameters.Add(triggerTypeParam);
        this.disableParameters.Add(tachoParam);
@@ -110,14 +110,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
      // Pre-weighting is disabled only while it already holds the tone-assessment A weighting and
      // the feature is not allowed, so the user cannot change it from that value in this state.
-     if ((PreWeighting)preWeightingParam.Value == PreWeighting.SLMWeightingAToneAssessment && isToneAssessmentAllowed == false)
+     if ((PreWeighting)preWeightingParam.Value == PreWeighting.A && isToneAssessmentAllowed == false)
      {
        this.disableParameters.Add(preWeightingParam);
      }
      
      // In Auto mode the trigger settings are disabled. The remaining trigger timing settings are
      // disabled as well when the tacho is enabled.
-     if ((MeasMode)setupParameters["MeasurementMode"].Value == MeasMode.Auto)
+     if ((MeasMode)setupParameters["MeasurementMode"].Value == MeasMode.Manual)
      {
        this.disableParameters.Add(signalTypeParam);      
        this.disableParameters.Add(numberOfTriggersParam);
@@ -126,7 +126,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
        this.disableParameters.Add(triggerTypeParam);
        this.disableParameters.Add(levelParam);
 
-       if ((TachoEnable)setupParameters["Tacho"].Value == TachoEnable.TachoEnableTacho)
+       if ((TachoEnable)setupParameters["Tacho"].Value == TachoEnable.On)
        {
          this.disableParameters.Add(slopeParam);
          this.disableParameters.Add(delayParam);
@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
      // Triggered averaging disables the averaging settings. Continuous signals also lose
      // enhancement, and captured signals lose spectra per trigger.
-     if ((MeasMode)setupParameters["MeasurementMode"].Value == MeasMode.TrigAve)
+     if ((MeasMode)setupParameters["MeasurementMode"].Value == MeasMode.Triggered)
      {
        this.disableParameters.Add(averagingTypeParam);
        this.disableParameters.Add(numberOfAverageSpectraParam);
@@ -147,7 +147,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
        {
 	this.disableParameters.Add(enhancementParam);
        }
-       if (SignalType.Captured == (SignalType)signalTypeParam.Value)       
+       if (SignalType.Transient == (SignalType)signalTypeParam.Value)       
        {        
 	 this.disableParameters.Add(numberOfSpectraPerTriggerParam);
        }
@@ -155,9 +155,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
        // Auto trigger disables the level only when the trigger type is not Auto. With Auto trigger
        // and the tacho enabled, hysteresis, slope, external level and pull-up are disabled
        // instead.
-       if ((TriggerType)setupParameters["TriggerType"].Value == TriggerType.Auto)
+       if ((TriggerType)setupParameters["TriggerType"].Value == TriggerType.Internal)
        {
-	 if ((TachoEnable)setupParameters["Tacho"].Value == TachoEnable.TachoEnableTacho)
+	 if ((TachoEnable)setupParameters["Tacho"].Value == TachoEnable.On)
 	 {
 	   this.disableParameters.Add(hysterisisParam);
 	   this.disableParameters.Add(slopeParam);
@@ -173,14 +173,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
      // A post-weighting of None disables pre-weighting, and the rule below disables post-weighting
      // for the plain pre-weightings. With None for post and A for pre, both end up disabled.
-     if ((PostWeighting)setupParameters["PostWeighting"].Value == PostWeighting.SLMWeightingNone) 
+     if ((PostWeighting)setupParameters["PostWeighting"].Value == PostWeighting.Z) 
      {
        this.disableParameters.Add(preWeightingParam);
      }
 
-     if ((PreWeighting)setupParameters["PreWeighting"].Value == PreWeighting.SLMWeightingNone 
-	    || (PreWeighting)setupParameters["PreWeighting"].Value == PreWeighting.SLMWeightingA 
-	    || (PreWeighting)setupParameters["PreWeighting"].Value == PreWeighting.SLMWeightingC)
+     if ((PreWeighting)setupParameters["PreWeighting"].Value == PreWeighting.Z 
+	    || (PreWeighting)setupParameters["PreWeighting"].Value == PreWeighting.A 
+	    || (PreWeighting)setupParameters["PreWeighting"].Value == PreWeighting.C)
      {
        this.disableParameters.Add(postWeightingParam);
      }

@@ -44,7 +44,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case MeasurementStateMachine.StateOutputs.BufferOverrunInFrontend:
-                    outputParameters["FeedBack"].Value = FeedBack.Paused;
+                    outputParameters["FeedBack"].Value = FeedBack.Pause;
                     // Sound recording has to finish before active events are stopped, so no event
                     // closes while sound is still being written.
                     soundRecordingBlock.WaitForSoundDone();
@@ -78,7 +78,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // The project and recordings are created before the frontend
                                 // starts, so the first data has a place to go.
                                 CreateTemporaryProjectAndRecordings();
-                                outputParameters["FeedBack"].SetValue(FeedBack.Started);
+                                outputParameters["FeedBack"].SetValue(FeedBack.Start);
                                 setupParameters["FreezeMode"].ValueBoolean = false;
 
                                 Unlock = true;
@@ -118,7 +118,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 nextWriteTime = 47;
                             }
 
-                            outputParameters["FeedBack"].Value = FeedBack.Continued;
+                            outputParameters["FeedBack"].Value = FeedBack.Continue;
                             setupParameters["FreezeMode"].ValueBoolean = false;
                             Unlock = true;
                             frontend.Continue();
@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // display buffers before Unlock is lowered.
                 case MeasurementStateMachine.StateOutputs.Pause:
 
-                    outputParameters["FeedBack"].Value = FeedBack.Paused;
+                    outputParameters["FeedBack"].Value = FeedBack.Pause;
                     Unlock = true;
                     frontend.Pause();
                     soundRecordingBlock.WaitForSoundDone();
@@ -191,7 +191,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case MeasurementStateMachine.StateOutputs.PauseStore:
                     try
                     {
-                        outputParameters["FeedBack"].Value = FeedBack.PausedStored;
+                        outputParameters["FeedBack"].Value = FeedBack.PauseStore;
                         Unlock = true;
                         frontend.Pause();
                         soundRecordingBlock.WaitForSoundDone();
@@ -266,7 +266,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     goto case MeasurementStateMachine.StateOutputs.Nothing;
 
                 case MeasurementStateMachine.StateOutputs.PauseBackErase:
-                    outputParameters["FeedBack"].Value = FeedBack.PausedBackErased;
+                    outputParameters["FeedBack"].Value = FeedBack.PauseBackErase;
 
                     Unlock = true;
                     frontend.Pause();
@@ -281,7 +281,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case MeasurementStateMachine.StateOutputs.PresetPause:
                     // The frontend is not paused here. Only events are stopped and the buffers
                     // drained.
-                    outputParameters["FeedBack"].Value = FeedBack.PresetPaused;
+                    outputParameters["FeedBack"].Value = FeedBack.PresetPause;
                     InternalStopActiveEvents();
                     WaitForDisplayBuffers();
                     goto case MeasurementStateMachine.StateOutputs.Nothing;
@@ -323,7 +323,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         Unlock = true;
                         soundRecordingBlock.WaitForSoundDone();
                         Unlock = false;
-                        outputParameters["FeedBack"].Value = FeedBack.Stored;
+                        outputParameters["FeedBack"].Value = FeedBack.Store;
 
                         CloseMarkerFiles();
                     }
@@ -348,11 +348,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // BackErase call is made either way.
                     if (leqAverager.BackEraseAllowed)
                     {
-                        outputParameters["FeedBack"].Value = FeedBack.BackErased;
+                        outputParameters["FeedBack"].Value = FeedBack.BackErase;
                     }
                     else
                     {
-                        outputParameters["FeedBack"].Value = FeedBack.Nothing;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                     }
                     frontend.BackErase();
                     goto case MeasurementStateMachine.StateOutputs.Nothing;
@@ -403,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case MeasurementStateMachine.StateOutputs.Reset:
                     try
                     {
-                        outputParameters["FeedBack"].Value = FeedBack.Stopped;
+                        outputParameters["FeedBack"].Value = FeedBack.Reset;
                         CloseOpenFilesAndDeleteTemporaryProject();
 
                         frontend.Reset();
@@ -432,7 +432,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // This resumes after an internal calibration without creating a new project or
                 // resetting the write schedule.
                 case MeasurementStateMachine.StateOutputs.StartAfterInternalCalib:
-                    outputParameters["FeedBack"].Value = FeedBack.Started;
+                    outputParameters["FeedBack"].Value = FeedBack.Start;
                     setupParameters["FreezeMode"].ValueBoolean = false;
                     Unlock = true;
                     frontend.Start();
@@ -441,7 +441,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     goto case MeasurementStateMachine.StateOutputs.Nothing;
 
                 case MeasurementStateMachine.StateOutputs.NoFunction:
-                    outputParameters["FeedBack"].Value = FeedBack.Nothing;
+                    outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                     goto case MeasurementStateMachine.StateOutputs.Nothing;
 
                 // A paused measurement has no frontend activity to stop, so it goes straight to
@@ -601,7 +601,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Load results at current time
                     loadList = (MeasurementOutput[])tempResultParameters.ToArray(typeof(MeasurementOutput));
                     loaded = loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording], loadList, enhancedLoggedDataBuffer,
-                        1, OutputParameterGroupIndex.ReportParameters,
+                        1, OutputParameterGroupIndex.Report,
                         utcLoadTimeCurrent, utcLoadTimeCurrent,
                         paramStartDateTimeProfileReport, paramStopDateTimeProfileReport, paramElapsedTimeProfileReport, paramPersistentOverloadProfileReport,
                         out markerOk);
@@ -614,7 +614,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Load profiles between previous and current
                     loadList = (MeasurementOutput[])profileParameters.ToArray(typeof(MeasurementOutput));
                     loaded = loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording], loadList, enhancedLoggedDataBuffer,
-                        100, OutputParameterGroupIndex.ReportParameters,
+                        100, OutputParameterGroupIndex.Report,
                         utcLoadTimeBegin, utcLoadTimeEnd,
                         paramStartDateTimeProfileReport, paramStopDateTimeProfileReport, paramElapsedTimeProfileReport, paramPersistentOverloadProfileReport,
                         out markerOk);
@@ -667,7 +667,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 bool markerOk;
                 IParameterCollection outputParameters = model.OutputParameters;
                 bool loaded = loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording], paramTimeHistory, enhancedLoggingMeasurementOutputs, enhancedLoggedDataBuffer, dataSet,
-                    OutputParameterGroupIndex.ReportParameters, utcLoadTimeBegin, utcLoadTimeEnd, true, paramStartDateTimeProfileReport, paramStopDateTimeProfileReport, paramElapsedTimeProfileReport, paramPersistentOverloadProfileReport, out markerOk);
+                    OutputParameterGroupIndex.Report, utcLoadTimeBegin, utcLoadTimeEnd, true, paramStartDateTimeProfileReport, paramStopDateTimeProfileReport, paramElapsedTimeProfileReport, paramPersistentOverloadProfileReport, out markerOk);
                 if (utcLoadTimeBegin != utcLoadTimeEnd)
                 {
                     model.SetupParameters["MarkersLoaded"].ValueBoolean = markerOk;

@@ -25,17 +25,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             try
             {
                 this.Enter();
-                if ((this.actualRecordingMode == SoundRecordingMode.off) ||
-                    ((stateMachine.CurrentState != Application.States.measureT2) |
-                               (stateMachine.CurrentState != Application.States.measureL1) | (stateMachine.CurrentState != Application.States.measureL2) |
-                     (stateMachine.CurrentState != Application.States.measureB2)))
+                if ((this.actualRecordingMode == SoundRecordingMode.Off) ||
+                    ((stateMachine.CurrentState != Application.States.Running) |
+                               (stateMachine.CurrentState != Application.States.Running) | (stateMachine.CurrentState != Application.States.Running) |
+                     (stateMachine.CurrentState != Application.States.Running)))
                 {
                     return nullDateTimeZone;
                 }
 
                 // Callers may only request a mode other than off, recordingAndSampling or
                 // sampling; any of those three throws instead of reaching the recording block.
-                if (callersMode == SoundRecordingMode.off || callersMode == SoundRecordingMode.recordingAndSampling || callersMode == SoundRecordingMode.sampling)
+                if (callersMode == SoundRecordingMode.Off || callersMode == SoundRecordingMode.Count || callersMode == SoundRecordingMode.Exclude)
                 {
                     throw new InvalidOperationException("MeasurementMachineBA.SoundRecording: callersMode not valid.");
                 }
@@ -58,51 +58,51 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // AlwaysUpdate is set on the measurement state and feedback outputs, along with their
             // idle and OFF starting values.
-            this.outputParameters["MeasState"].Value = Application.States.idle;
+            this.outputParameters["MeasState"].Value = Application.States.Stopped;
             this.outputParameters["MeasState"].AlwaysUpdate = true;
-            this.outputParameters["FeedBack"].Value = Application.FeedBack.OFF;
+            this.outputParameters["FeedBack"].Value = Application.FeedBack.NoFunction;
             this.outputParameters["FeedBack"].AlwaysUpdate = true;
 
             TInputSignal tmpSignal;
-            InputEnum Input1 = InputEnum.ch1;
-            InputEnum Input2 = InputEnum.ch1;
+            InputEnum Input1 = InputEnum.Unknown;
+            InputEnum Input2 = InputEnum.Unknown;
             // When measurements are not supported the frontend is never queried, so both inputs
             // keep their ch1 defaults.
             if (this.measurementsSupported)
             {
-                this.frontend.Settings.GetInput(TChannels.ch1, out tmpSignal, out Input1);
+                this.frontend.Settings.GetInput(TChannels.Ch1, out tmpSignal, out Input1);
             }
             this.setupParameters["Input"].Value = Input1;
 
             if (this.measurementsSupported)
             {
-                this.frontend.Settings.GetInput(TChannels.ch2, out tmpSignal, out Input2);
+                this.frontend.Settings.GetInput(TChannels.Ch2, out tmpSignal, out Input2);
             }
             // The second channel's parameters share the first channel's names plus the ch2
             // channel-name suffix.
-            this.setupParameters["Input" + Model.ChannelName(TChannels.ch2)].Value = Input2;
+            this.setupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value = Input2;
             // Both channels start at the same sensitivity of 0.05.
             this.setupParameters["Sensitivity"].ValueSingle = 0.05f;
-            this.setupParameters["Sensitivity" + Model.ChannelName(TChannels.ch2)].ValueSingle = 0.05f;
+            this.setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch2)].ValueSingle = 0.05f;
             // Without measurement support, sound field and windscreen correction fall back to Free
             // and OFF rather than the frontend settings.
-            this.setupParameters["SoundField"].Value = this.measurementsSupported ? this.frontend.Settings.SoundField : PRIROLOR.BasicEnv.Application.SoundField.Free;
-            this.setupParameters["SoundField" + Model.ChannelName(TChannels.ch2)].Value = this.measurementsSupported ? this.frontend.Settings.SoundField : PRIROLOR.BasicEnv.Application.SoundField.Free;
-            this.setupParameters["WindScreenCorrection"].Value = this.measurementsSupported ? this.frontend.Settings.WindScreenCorrection : PRIROLOR.BasicEnv.Application.WindScreenCorrection.OFF;
+            this.setupParameters["SoundField"].Value = this.measurementsSupported ? this.frontend.Settings.SoundField : PRIROLOR.BasicEnv.Application.SoundField.FreeField;
+            this.setupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Value = this.measurementsSupported ? this.frontend.Settings.SoundField : PRIROLOR.BasicEnv.Application.SoundField.FreeField;
+            this.setupParameters["WindScreenCorrection"].Value = this.measurementsSupported ? this.frontend.Settings.WindScreenCorrection : PRIROLOR.BasicEnv.Application.WindScreenCorrection.NoCorrection;
             // Windscreen correction gets a value but stays disabled on both channels, so the user
             // cannot change it here.
             this.setupParameters["WindScreenCorrection"].Enabled = false;
-            this.setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.ch2)].Value = this.measurementsSupported ? this.frontend.Settings.WindScreenCorrection : PRIROLOR.BasicEnv.Application.WindScreenCorrection.OFF;
-            this.setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.ch2)].Enabled = false;
-            this.setupParameters["WindScreenAutoDetect"].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.OFF;
-            this.setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.ch2)].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.OFF;
+            this.setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Value = this.measurementsSupported ? this.frontend.Settings.WindScreenCorrection : PRIROLOR.BasicEnv.Application.WindScreenCorrection.NoCorrection;
+            this.setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+            this.setupParameters["WindScreenAutoDetect"].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.Off;
+            this.setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.Off;
             // With the preset stop mode the preset timespan is enabled, made active and given 10
             // seconds.
             this.setupParameters["StopMode"].Value = StopMode.Preset;
             this.setupParameters["PresetTimespan"].Enabled = true;
             this.setupParameters["PresetTimespan"].Active = true;
             this.setupParameters["PresetTimespan"].ValueTimeSpan = TimeSpan.FromSeconds(10);
-            this.setupParameters["AuxOutput"].Value = AUXOutputType.OFF;
+            this.setupParameters["AuxOutput"].Value = AUXOutputType.Off;
             this.setupParameters["AuxOutput"].AlwaysUpdate = true;
             // Aux gain and DC level start at 0 and stay disabled, matching the aux output default
             // of OFF.
@@ -152,7 +152,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // list is left as it is.
             for (int i = 0; i < soundRecordingFrequencyWeightingSetup.List.Count; i++)
             {
-                if ((FreqWeight)soundRecordingFrequencyWeightingSetup.List[i].Value == FreqWeight.Zc)
+                if ((FreqWeight)soundRecordingFrequencyWeightingSetup.List[i].Value == FreqWeight.Z)
                 {
                     setupItem = soundRecordingFrequencyWeightingSetup.List[i];
                     soundRecordingFrequencyWeightingSetup.List.Remove(setupItem);
@@ -166,19 +166,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // This writes Diffuse over the SoundField value that InitializeBaseSetupParameters
             // assigns, whenever it runs after that method.
-            this.setupParameters["SoundField"].Value = SoundField.Diffuse;
-            this.setupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.A_SLOW;
+            this.setupParameters["SoundField"].Value = SoundField.DifuseField;
+            this.setupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.AC;
             this.setupParameters["PeakFreqWeight"].Value = FreqWeight.C;
             this.setupParameters["ExtendedLowFrequency"].ValueBoolean = false;
             // The frequency limits are held as display strings, "100 Hz" and "3.15 kHz", not as
             // numbers.
             this.setupParameters["LowerFrequency"].Value = "100 Hz";
             this.setupParameters["HigherFrequency"].Value = "3.15 kHz";
-            this.setupParameters["Excitation"].Value = Excitation.OneToThree;
-            this.setupParameters["NoiseType"].Value = NoiseType.ToneBurst;
+            this.setupParameters["Excitation"].Value = Excitation.InterruptedNoise;
+            this.setupParameters["NoiseType"].Value = NoiseType.Pink;
             // The reverberation generator and the level generator each keep their own noise type,
             // and both start at ToneBurst.
-            this.setupParameters["NoiseTypeBAL"].Value = NoiseType.ToneBurst;
+            this.setupParameters["NoiseTypeBAL"].Value = NoiseType.Pink;
             this.setupParameters["SoundRecordingAutomaticGainControl"].Value = AutomaticGainControlType.Off;
 
             #region Fill ParameterCollections

@@ -457,7 +457,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             CpbBandwidth bandwidth = (CpbBandwidth)setupParameters["CPBBandwidth"].Value;
             // One-third-octave bandwidth uses FrequencyList; every other bandwidth uses
             // FrequencyListO.
-            String[] allPossibleFreqs = bandwidth == CpbBandwidth.Cpb13 ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+            String[] allPossibleFreqs = bandwidth == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
 
             int indexLow = 0;
             int indexHigh = allPossibleFreqs.Length - 1;
@@ -504,7 +504,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         internal bool CheckFrequencyRangeAndBandwidth()
         {
             bool changed = false;
-            BandwidthCpb newbw = (CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.Cpb13 ? BandwidthCpb.Cpb13 : BandwidthCpb.Cpb16; 
+            BandwidthCpb newbw = (CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.ThirdOctaves ? BandwidthCpb.ThirdOctaves : BandwidthCpb.Octaves; 
             BandwidthCpb bandwidth = newbw;
             Int16 start = 0;
             Int16 end = 0;
@@ -544,7 +544,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             bool changed = false;
             BACalculation.SuppTask task = (BACalculation.SuppTask)setupParameters["BATask"].Value;
-            BandwidthCpb newbw = (CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.Cpb13 ? BandwidthCpb.Cpb13 : BandwidthCpb.Cpb16;
+            BandwidthCpb newbw = (CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.ThirdOctaves ? BandwidthCpb.ThirdOctaves : BandwidthCpb.Octaves;
             BandwidthCpb bandwidth = newbw;
             Int16 start = 0;
             Int16 end = 0;
@@ -580,7 +580,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ParameterCollection parameters)
         {
             bool changed = false;
-            BandwidthCpb newbw = (CpbBandwidth)parameters["CPBBandwidth"].Value == CpbBandwidth.Cpb13 ? BandwidthCpb.Cpb13 : BandwidthCpb.Cpb16;
+            BandwidthCpb newbw = (CpbBandwidth)parameters["CPBBandwidth"].Value == CpbBandwidth.ThirdOctaves ? BandwidthCpb.ThirdOctaves : BandwidthCpb.Octaves;
             BandwidthCpb bandwidth = newbw;
             Int16 start = 0;
             Int16 end = 0;
@@ -615,7 +615,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         internal bool CheckBandwidth(CpbBandwidth bandwidth)
         {
             bool changed = false;
-            BandwidthCpb newbw = bandwidth == CpbBandwidth.Cpb13 ? BandwidthCpb.Cpb13 : BandwidthCpb.Cpb16;
+            BandwidthCpb newbw = bandwidth == CpbBandwidth.ThirdOctaves ? BandwidthCpb.ThirdOctaves : BandwidthCpb.Octaves;
             BandwidthCpb oldbw = newbw;
             Int16 start = 0;
             Int16 end = 0;

@@ -16,13 +16,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <param name="args"></param>
         protected void UpdateStateLeq(object o, BALeqMeasurementStateMachine.TransitionArgs args)
         {
-            var function = (BACalculation.SuppFunc)setupParameters[SetupParameterType.BAFunction].Value;
+            var function = (BACalculation.SuppFunc)setupParameters[SetupDefinition.BAFunction].Value;
             var outputState = args.stateOutputs;
 
             switch (args.stateOutputs)
             {
                 case BALeqMeasurementStateMachine.StateOutputs.DoNoFunction:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Running;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Recording;
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoInitializeHalted:
@@ -31,7 +31,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SerialMeasurementInit();
                     // Preset-time mode is switched off here; the reverberation-time handler
                     // switches it on in its own initialisation.
-                    frontend.Settings.PresetTimeMode = TOnOff.Off;
+                    frontend.Settings.PresetTimeMode = TOnOff.EOff;
                     // Reset some levels for the stateoutput won't do this at all.
                     baStateFunctionBlock.StartAutorange = false;
                     baStateFunctionBlock.StartEscape = false;
@@ -72,7 +72,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoPauseRunning:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Halted;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Pause;
                     FE_Wait(true);
                     StopActiveEvents();
                     SaveTemporaryRelation(true);
@@ -81,12 +81,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoPauseRunningCalib:  // Calibration mode...
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Halted;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Pause;
                     FE_Wait(true);
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoPauseEscape:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Halted;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Pause;
                     baStateFunctionBlock.StartEscape = false;
                     baStateFunctionBlock.StartBuildup = false;
                     break;
@@ -97,7 +97,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoPauseBuildup:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Halted;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Pause;
                     baStateFunctionBlock.StartEscape = false;
                     baStateFunctionBlock.StartBuildup = false;
                     SetNoiseGenerator(false);
@@ -118,7 +118,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case BALeqMeasurementStateMachine.StateOutputs.DoStartRunning:
                 case BALeqMeasurementStateMachine.StateOutputs.DoStartEscape:
                 case BALeqMeasurementStateMachine.StateOutputs.DoStartBuildup:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Escape;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Start;
                     // The frontend is only waited on when the function block reports it is
                     // running, so a start from an idle block goes straight to the reset.
                     if (baStateFunctionBlock.Running)
@@ -144,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoStartStored:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Escape;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Start;
                     // A sound player is only present on some models; it is stopped before the
                     // frontend is reset so a replay does not overlap the new measurement.
                     if ((model as IModel).SoundPlayer != null)
@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoStartAfterInternalCalib:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Calibrate;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Recording;
                     // Perform the hard start
                     Unlock = true;
                     frontend.Start();
@@ -190,7 +190,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoStoreRunning:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Storing;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Store;
                     FE_Wait(true);
                     StopActiveEvents();
                     SaveTemporaryRelation(true);
@@ -202,7 +202,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // ExtLeq gets a build-up time of zero and never turns on the noise generator
                     // or analog output; every other function drives the noise source during
                     // build-up.
-                    if (function == BACalculation.SuppFunc.ExtLeq)
+                    if (function == BACalculation.SuppFunc.B2)
                     {
                         baStateFunctionBlock.BuildupTime = 0;
                     }
@@ -225,8 +225,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // current gains are kept.
                     if (DoAutorange)
                     {
-                        frontend.Settings.PresetTimeMode = TOnOff.On;
-                        foreach (TChannels arange in new[] { TChannels.Channel0, TChannels.Channel1 })
+                        frontend.Settings.PresetTimeMode = TOnOff.EOn;
+                        foreach (TChannels arange in new[] { TChannels.Ch1, TChannels.Ch2 })
                         {
                             frontend.Settings.SetInputgain(arange, 30);
                         }
@@ -248,13 +248,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoPresetPauseptReached:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Done;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Pause;
                     StopActiveEvents();
                     SaveTemporaryRelation(true);
                     break;
 
                 case BALeqMeasurementStateMachine.StateOutputs.DoStorePresetPauseptReached:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Storing;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Store;
                     // This sleep likewise holds the Storing feedback for WarningPeriodMs before
                     // events are stopped and the store thread is started.
                     PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread.Sleep(WarningPeriodMs);
@@ -308,13 +308,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The state is published after every output except while in Buildup without
             // autoranging; in that case the autorange-finished state has already been set and the
             // next state is not yet set, so publishing here would show a stale state.
-            if (DoAutorange || stateMachine.CurrentState != States.Buildup)
+            if (DoAutorange || stateMachine.CurrentState != States.BuildUp)
             {
                 // Don't perform this function when AR is done,
                 // because then the state BAUtorangeFinished has already
                 // been set and the next state is not yet set.
 
-                if (function != BACalculation.SuppFunc.ExtLeq || stateMachine.CurrentState != States.StartEscape)
+                if (function != BACalculation.SuppFunc.B2 || stateMachine.CurrentState != States.Running)
                 {
                     // Do not set the state to Measurement on extleqmeasure
                     outputParameters[OutputParameterType.MeasurementMachine].SetValue(stateMachine.CurrentState);
@@ -339,15 +339,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // followed by the current function name.
             get
             {
-                BACalculation.SuppFunc func = (BACalculation.SuppFunc)((IModel)model).SetupParameters[SetupParameterType.BAFunction].Value;
+                BACalculation.SuppFunc func = (BACalculation.SuppFunc)((IModel)model).SetupParameters[SetupDefinition.BAFunction].Value;
 
                 // In case of flutter, use the TW1 setup...
-                if (BACalculation.SuppFunc.Fluctuation == func)
+                if (BACalculation.SuppFunc.L1andL2 == func)
                 {
-                    func = BACalculation.SuppFunc.Leq;
+                    func = BACalculation.SuppFunc.L1;
                 }
 
-                return ((IModel)model).SetupParameters[SetupParameterType.RelationSelector + func.ToString()];
+                return ((IModel)model).SetupParameters[SetupDefinition.RelationSelector + func.ToString()];
             }
         }
 
@@ -365,7 +365,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Pause();
                     Unlock = false;
                     ClearTemporaryRelation();
-                    frontend.Settings.PresetTimeMode = TOnOff.On;
+                    frontend.Settings.PresetTimeMode = TOnOff.EOn;
                     // Every case in this method ends by jumping to DoNoFunction, so the current
                     // state is always published once its own actions are done; a new case must end
                     // the same way or the display keeps the old state.
@@ -402,7 +402,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoPausewfpause:
-                    (model as IModel).SetupParameters[SetupParameterType.RTDataAvailable].ValueBoolean = true;
+                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = true;
                     SaveTemporaryRelation(true);
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
@@ -423,7 +423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ClearTemporaryRelation();
                     InitStarMeasurement(outputState);
                     FE_ResetStart();
-                    (model as IModel).SetupParameters[SetupParameterType.RTDataAvailable].ValueBoolean = false;
+                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoStartAfterInternalCalibStopped:
@@ -435,10 +435,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoStartStopped:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Calibrate;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Recording;
                     InitStarMeasurement(outputState);
                     FE_ResetStart();
-                    (model as IModel).SetupParameters[SetupParameterType.RTDataAvailable].ValueBoolean = false;
+                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoStartStored:
@@ -446,10 +446,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         (model as IModel).SoundPlayer.StopPlaying();
                     }
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Escape;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Start;
                     InitStarMeasurement(outputState);
                     FE_ResetStart();
-                    (model as IModel).SetupParameters[SetupParameterType.RTDataAvailable].ValueBoolean = false;
+                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoMeasurementDone:
@@ -467,7 +467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoResetRunning:
                     // Resetting while running or waiting for a trigger restarts the measurement at
                     // once rather than leaving it halted.
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Escape;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Start;
                     FE_Wait(true);
                     ClearTemporaryRelation();
                     InitStarMeasurement(outputState);
@@ -475,7 +475,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoResetWaitForTrigger:
-                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Escape;
+                    outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Start;
                     FE_Wait(true);
                     ClearTemporaryRelation();
                     InitStarMeasurement(outputState);

@@ -37,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Preset time mode is switched on here and again before autoranging;
                     // DoPauseStart and DoPauseStartGeneratorOff switch it off before the real
                     // measurement starts.
-                    this.frontend.Settings.PresetTimeMode = TOnOff.On;
+                    this.frontend.Settings.PresetTimeMode = TOnOff.EOn;
                     // All four phase flags are cleared so no escape, build-up or autorange timer
                     // is still armed from an earlier run.
                     this.baStateFunctionBlock.MeasurementDone = false;
@@ -81,7 +81,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case BARTInterruptedMeasurementStateMachine.StateOutputs.DoPauseRunning:
                     // Feedback is set before the frontend wait so the display shows Stored while
                     // the sound recording finishes.
-                    this.outputParameters["FeedBack"].Value = FeedBack.Stored;
+                    this.outputParameters["FeedBack"].Value = FeedBack.Store;
                     this.FE_WaitReset(true);
                     this.ClearTemporaryRelation();
                     this.SerialMeasurementInit();
@@ -161,7 +161,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.model.SoundPlayer.StopPlaying();
                     }
 
-                    this.outputParameters["FeedBack"].Value = FeedBack.Running;
+                    this.outputParameters["FeedBack"].Value = FeedBack.Recording;
                     this.frontend.Reset();
                     this.InitStarMeasurement(stateOutputs);
                     this.baStateFunctionBlock.EscapeTime = this.escapeTime;
@@ -177,14 +177,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.frontend.Settings.AnalogOutputOn = false;
                     break;
                 case BARTInterruptedMeasurementStateMachine.StateOutputs.DoResetPaused:
-                    this.outputParameters["FeedBack"].Value = FeedBack.Stored;
+                    this.outputParameters["FeedBack"].Value = FeedBack.Store;
                     this.frontend.Reset();
                     this.ClearTemporaryRelation();
                     break;
                 case BARTInterruptedMeasurementStateMachine.StateOutputs.DoResetRunning:
                 case BARTInterruptedMeasurementStateMachine.StateOutputs.DoResetEscape:
                 case BARTInterruptedMeasurementStateMachine.StateOutputs.DoResetBuildup:
-                    this.outputParameters["FeedBack"].Value = FeedBack.Running;
+                    this.outputParameters["FeedBack"].Value = FeedBack.Recording;
                     // Running, Escape and Buildup share this reset path. Only Buildup also
                     // switches the generator and analog output off; in Escape the generator is not
                     // yet on.
@@ -210,11 +210,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.frontend.Reset();
                     break;
                 case BARTInterruptedMeasurementStateMachine.StateOutputs.DoResetStored:
-                    this.outputParameters["FeedBack"].Value = FeedBack.Stored;
+                    this.outputParameters["FeedBack"].Value = FeedBack.Store;
                     this.frontend.Reset();
                     break;
                 case BARTInterruptedMeasurementStateMachine.StateOutputs.DoStorePaused:
-                    this.outputParameters["FeedBack"].Value = FeedBack.StorePaused;
+                    this.outputParameters["FeedBack"].Value = FeedBack.PauseStore;
                     // Waits WarningPeriodMs so the StorePaused feedback stays visible before the
                     // frontend wait starts.
                     Thread.Sleep(WarningPeriodMs);
@@ -239,11 +239,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.startCmd = 0;
                     if (this.DoAutorange)
                     {
-                        this.frontend.Settings.PresetTimeMode = TOnOff.On;
+                        this.frontend.Settings.PresetTimeMode = TOnOff.EOn;
                         // When autoranging, both channels start at input gain 30 before the
                         // frontend is started. DoPauseStart later reads a gain of 0 as Low range
                         // and anything else as High.
-                        foreach (TChannels c in new TChannels[] { TChannels.ChannelAuto, TChannels.Channel2 })
+                        foreach (TChannels c in new TChannels[] { TChannels.Ch1, TChannels.Ch2 })
                         {
                             this.frontend.Settings.SetInputgain(c, 30);
                         }
@@ -328,7 +328,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // In serial measurement without autorange the MeasurementMachine output is not
             // updated, so the shown state does not change between bands.
-            if (this.DoAutorange || this.stateMachine.CurrentState != States.SerialMeasurement)
+            if (this.DoAutorange || this.stateMachine.CurrentState != States.BuildUp)
             {
                 this.outputParameters["MeasurementMachine"].SetValue(this.stateMachine.CurrentState);
             }
@@ -430,7 +430,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             thread.Start();
             // A quantum of 0 is set after Start, so the thread may already be running with the
             // default quantum.
-            thread.SetThreadQuantum(0U);
+            thread.SetThreadQuantum(0);
         }
 
         private void DoPause()
@@ -449,7 +449,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             Thread thread = new Thread(new ThreadStart(this.DoStart));
             thread.Start();
-            thread.SetThreadQuantum(0U);
+            thread.SetThreadQuantum(0);
         }
 
         private void DoStart()
@@ -459,14 +459,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // is started fresh. Otherwise it continues from where it was paused.
             if (this.DisplayBufferElapsedTime == 0)
             {
-                this.outputParameters["FeedBack"].Value = FeedBack.ResetPaused;
+                this.outputParameters["FeedBack"].Value = FeedBack.Reset;
                 this.Unlock = true;
                 this.frontend.Start();
                 this.Unlock = false;
             }
             else
             {
-                this.outputParameters["FeedBack"].Value = FeedBack.RunningPaused;
+                this.outputParameters["FeedBack"].Value = FeedBack.Continue;
                 this.Unlock = true;
                 this.frontend.Continue();
                 this.Unlock = false;
@@ -479,7 +479,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             Thread thread = new Thread(new ThreadStart(this.DoPauseStart));
             thread.Start();
-            thread.SetThreadQuantum(0U);
+            thread.SetThreadQuantum(0);
         }
 
         private void DoPauseStart()
@@ -488,7 +488,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // restored to its earlier value. The previous value, true or false, is kept.
             bool init = this.Init;
             this.Init = true;
-            foreach (TChannels c in new TChannels[] { TChannels.ChannelAuto, TChannels.Channel2 })
+            foreach (TChannels c in new TChannels[] { TChannels.Ch1, TChannels.Ch2 })
             {
                 this.UpdateFullScale(c);
                 this.setupParameters["RangeSetting" + Model.ChannelName(c)].Value = (this.frontend.Settings.GetInputgain(c) == 0) ? RangeSetting.Low : RangeSetting.High;
@@ -504,7 +504,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 this.frontend.Pause();
             }
 
-            this.frontend.Settings.PresetTimeMode = TOnOff.Off;
+            this.frontend.Settings.PresetTimeMode = TOnOff.EOff;
             this.frontend.Start();
             this.Unlock = false;
             this.stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.AutorangeDone);
@@ -515,14 +515,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             Thread thread = new Thread(new ThreadStart(this.DoPauseStartGeneratorOff));
             thread.Start();
-            thread.SetThreadQuantum(0U);
+            thread.SetThreadQuantum(0);
         }
 
         private void DoPauseStartGeneratorOff()
         {
             bool init = this.Init;
             this.Init = true;
-            foreach (TChannels c in new TChannels[] { TChannels.ChannelAuto, TChannels.Channel2 })
+            foreach (TChannels c in new TChannels[] { TChannels.Ch1, TChannels.Ch2 })
             {
                 this.UpdateFullScale(c);
             }
@@ -535,7 +535,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 this.frontend.Pause();
             }
 
-            this.frontend.Settings.PresetTimeMode = TOnOff.Off;
+            this.frontend.Settings.PresetTimeMode = TOnOff.EOff;
             this.frontend.Start();
             this.Unlock = false;
             this.stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.AutorangeDone);
@@ -549,14 +549,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             Thread thread = new Thread(new ThreadStart(this.DoStoreContinue));
             thread.Start();
-            thread.SetThreadQuantum(0U);
+            thread.SetThreadQuantum(0);
         }
 
         private void DoStoreContinue()
         {
             // Continues only if the save succeeded, trigger repeat is On and excitation is Noise.
             // Otherwise the machine stays in its current state.
-            if ((this.model.SaveProject(false) && ((TriggerRepeat)this.setupParameters["TriggerRepeat"].Value == TriggerRepeat.On)) && ((Excitation)this.setupParameters["Excitation"].Value == Excitation.Noise))
+            if ((this.model.SaveProject(false) && ((TriggerRepeat)this.setupParameters["TriggerRepeat"].Value == TriggerRepeat.on)) && ((Excitation)this.setupParameters["Excitation"].Value == Excitation.InterruptedNoise))
             {
                 this.Enter();
                 this.stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.PauseContinue);
@@ -569,7 +569,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Thread thread = new Thread(new ThreadStart(this.DoStore));
             thread.Name = "BADoStore";
             thread.Start();
-            thread.SetThreadQuantum(0U);
+            thread.SetThreadQuantum(0);
         }
 
         private void DoStore()
@@ -608,7 +608,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // shift the indices of the collection being scanned.
                 for (int i = 0; i < count; i++)
                 {
-                    if (annotations[i].Type == PersistentDataAnnotationType.SoundRecording)
+                    if (annotations[i].Type == PersistentDataAnnotationType.SoundRec)
                     {
                         list.Add(annotations[i].Name);
                     }

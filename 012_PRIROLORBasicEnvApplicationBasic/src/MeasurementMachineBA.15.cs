@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using DataTypes = PRIROLOR.Platform.Data.DataTypes;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
@@ -24,13 +23,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Hardware.TChannels channel = new Hardware.TChannels();
             switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
             {
-                case ChannelUsed.ChannelA:
-                    channel = Hardware.TChannels.A;
+                case ChannelUsed.Channel1:
+                    channel = Hardware.TChannels.Ch1;
                     break;
-                case ChannelUsed.ChannelB:
-                    channel = Hardware.TChannels.B;
+                case ChannelUsed.Channel2:
+                    channel = Hardware.TChannels.Ch2;
                     break;
-                case ChannelUsed.ChannelAB:
+                case ChannelUsed.BothChannels:
                     throw new NotSupportedException();
             }
 
@@ -39,11 +38,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Hardware.InputEnum inputEnum = (Hardware.InputEnum)model.SetupParameters["Input" + symbolChannel].Value;
             switch (inputEnum)
             {
-                case Hardware.InputEnum.Top:
+                case Hardware.InputEnum.TopSocket:
                     _transducer = transducerDatabase.GetTopSocketTransducer(channel, false);
                     break;
 
-                case Hardware.InputEnum.Rear:
+                case Hardware.InputEnum.RearSocket:
                     _transducer = transducerDatabase.GetRearSocketTransducer(channel, false);
                     break;
 
@@ -68,10 +67,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // A pistonphone on the top socket runs automatic calibration with linear
                 // weighting; every other combination runs manual calibration.
-                if (inputEnum == Hardware.InputEnum.Top && dataCalibrator.CalibratorType == PersistentDataCalibratorType.Pistonphone)
+                if (inputEnum == Hardware.InputEnum.TopSocket && dataCalibrator.CalibratorType == PersistentDataCalibratorType.Type4231)
                 {
-                    calibration.FrequencyWeight = FreqWeight.LIN;
-                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.LIN;
+                    calibration.FrequencyWeight = FreqWeight.Z;
+                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
 
                     calibration.AutomaticCalibration = true;
 
@@ -91,13 +90,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                     {
-                        calibration.FrequencyWeight = FreqWeight.LIN;
-                        model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.LIN;
+                        calibration.FrequencyWeight = FreqWeight.Z;
+                        model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
                     }
                     else
                     {
-                        calibration.FrequencyWeight = FreqWeight.DEF;
-                        model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Z;
+                        calibration.FrequencyWeight = FreqWeight.A;
+                        model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
                     }
 
                     calibration.AutomaticCalibration = false;
@@ -115,7 +114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
 
-                frontend.Settings.PresetTimeMode = Hardware.TOnOff.On;
+                frontend.Settings.PresetTimeMode = Hardware.TOnOff.EOn;
 
                 stateMachine.UseImpulseStateMachine = false;
                 stateMachine.UseLeqStateMachine = true;
@@ -126,7 +125,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 switch (model.GetCurrentTransducer(channel).Family)
                 {
                     case Hardware.FamilyEnum.Microphone:
-                        frontend.Settings.SetMicrophoneType(channel, MicrophoneType.Michrophone);
+                        frontend.Settings.SetMicrophoneType(channel, MicrophoneType.Unknown);
                         // Microphone sensitivity in dB re 1 V/Pa: 50 mV/Pa gives 93.98 -
                         // 20*log10(50) = 93.98 - 33.98 = 60.0. The same 93.98 offset is used when
                         // the calculated value is converted back, so the two must stay in step.
@@ -136,7 +135,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     default:
                         if (Hardware.FamilyEnum.Accelerometer == model.GetCurrentTransducer(channel).Family)
                         {
-                            frontend.Settings.SetAccelerometerType(channel, AccelerometerType.Single);
+                            frontend.Settings.SetAccelerometerType(channel, AccelerometerType.Unknown);
                         }
                         // Non-microphone sensitivity in dB with offset 120: 10 (nominal units)
                         // gives 120 - 20 = 100. The reverse conversion for non-microphones uses
@@ -145,8 +144,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         break;
                 }
 
-                frontend.Settings.SetHighPassFilter(channel, Hardware.THpfFrequency.Flat);
-                calibration.CurrentCalibrationState = CalibrationState.CalibratingChannelA;
+                frontend.Settings.SetHighPassFilter(channel, Hardware.THpfFrequency.DC);
+                calibration.CurrentCalibrationState = CalibrationState.LevelDetect;
             }
 
             else
@@ -156,8 +155,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // Any state other than aborted or failed reaching this branch means the user left
                 // mid-calibration. The old sensitivity is put back and no result is offered.
-                if (calibration.CurrentCalibrationState != CalibrationState.CalibrationAborted &&
-                   calibration.CurrentCalibrationState != CalibrationState.Failed)
+                if (calibration.CurrentCalibrationState != CalibrationState.LevelStable &&
+                   calibration.CurrentCalibrationState != CalibrationState.LevelStableOutOfRange)
                 {
 
                     // Init is cleared only for the Stop transition and then restored, so the stop
@@ -174,28 +173,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     model.SetupParameters["Sensitivity" + symbolChannel].ValueSingle = oldSensitivityParameter;
 
                     calibration.CalibrationSuccess = false;
-                    calibration.CurrentCalibrationState = CalibrationState.UserAborting;
+                    calibration.CurrentCalibrationState = CalibrationState.Failed;
                 }
-                else if (calibration.CurrentCalibrationState == CalibrationState.Failed)
+                else if (calibration.CurrentCalibrationState == CalibrationState.LevelStableOutOfRange)
                 {
                     model.SetupParameters["Sensitivity" + symbolChannel].ValueSingle = oldSensitivityParameter;
 
                     calibration.CalibrationSuccess = false;
-                    calibration.CurrentCalibrationState = CalibrationState.UserAborting;
+                    calibration.CurrentCalibrationState = CalibrationState.Failed;
                     store = false;
 
                     string q = model.Localization.GetString("CalibrationState.Enum.Failed");
                     q += ".\r\n";
                     q += model.Localization.GetString("GUI.Warning.CalibrationLevelOutOfRange");
-                    model.QueryUser(q, PopUpButtons.OK, PopUpSeverity.Error);
+                    model.QueryUser(q, PopUpButtons.Ok, PopUpSeverity.Error);
                     
                     bool init = Init;
                     Init = false;
                     stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.Stop);
                     Init = init;
                 }
-                else if (calibrationHistory.InitialCalibration != null && inputEnum == Hardware.InputEnum.Top &&
-                                calibrationHistory.InitialCalibration.Input == Hardware.InputEnum.Top &&
+                else if (calibrationHistory.InitialCalibration != null && inputEnum == Hardware.InputEnum.TopSocket &&
+                                calibrationHistory.InitialCalibration.Input == Application.InputEnum.TopSocket &&
                                 model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                 {
                     double dBSensInit = calibrationHistory.InitialCalibration.Sensitivity;
@@ -210,13 +209,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         model.SetupParameters["Sensitivity" + symbolChannel].ValueSingle = oldSensitivityParameter;
 
                         calibration.CalibrationSuccess = false;
-                        calibration.CurrentCalibrationState = CalibrationState.UserAborting;
+                        calibration.CurrentCalibrationState = CalibrationState.Failed;
                         store = false;
 
                         string q = model.Localization.GetString("CalibrationState.Enum.Failed");
                         q += ".\r\n";
                         q += model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
-                        model.QueryUser(q, PopUpButtons.OK, PopUpSeverity.Error);
+                        model.QueryUser(q, PopUpButtons.Ok, PopUpSeverity.Error);
                         
                         bool init = Init;
                         Init = false;
@@ -261,13 +260,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // 56.2 gives 20*log10(1.124) ≈ +1.0. A stored old value of zero makes this
                     // divide by zero.
                     deviation = 20 * Math.Log10(sensitivity / oldSensitivityParameter);
-                    question = question + string.Format(DotNETExtensions.System.Threading.Thread.CurrentThread.CurrentCulture, model.Localization.GetString("GUI.Calibration.Deviation"), deviation) + unitDeviationStr + "\r\n\r\n";
+                    question = question + string.Format(PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread.CurrentThread.CurrentCulture, model.Localization.GetString("GUI.Calibration.Deviation"), deviation) + unitDeviationStr + "\r\n\r\n";
                     question = question + model.Localization.GetString("GUI.Calibration.AcceptCalibration");
                     // The new sensitivity is applied before the question is asked. A "No" answer
                     // writes the old value back.
                     model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = sensitivity;
                     model.SetupParameters["Sensitivity" + symbolChannel].ValueSingle = sensitivity;
-                    PopUpAnswer answer = model.QueryUser(question, PopUpButtons.YesNo, PopUpSeverity.Question);
+                    PopUpAnswer answer = model.QueryUser(question, PopUpButtons.YesAndNo, PopUpSeverity.Information);
 
                     bool init = Init;
                     Init = false;
@@ -278,13 +277,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         model.SetupParameters["Sensitivity" + symbolChannel].ValueSingle = sensitivity;
                         calibration.CalibrationSuccess = true;
-                        calibration.CurrentCalibrationState = CalibrationState.Successful;
+                        calibration.CurrentCalibrationState = CalibrationState.Success;
                     }
                     else
                     {
                         model.SetupParameters["Sensitivity" + symbolChannel].ValueSingle = oldSensitivityParameter;
                         calibration.CalibrationSuccess = false;
-                        calibration.CurrentCalibrationState = CalibrationState.Unsuccessful;
+                        calibration.CurrentCalibrationState = CalibrationState.UserReject;
                     }
                 }
 
@@ -322,7 +321,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             oldHighPassFilter = frontend.Settings.GetHighPassFilter(channel);
             oldSensitivityParameter = model.SetupParameters["Sensitivity" + symbolChannel].ValueSingle;
             oldSoundRecordingMode = (SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value;
-            model.SetupParameters["SoundRecordingMode"].Value = SoundRecordingMode.Disabled;
+            model.SetupParameters["SoundRecordingMode"].Value = SoundRecordingMode.Off;
         }
 
         protected virtual void RestoreSettingsAfterCalibration(Hardware.TChannels channel)
@@ -428,39 +427,39 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (this.currentTask)
             {
-                case Calculations.BACalculation.SuppTask.B2:
-                case Calculations.BACalculation.SuppTask.L2:
-                    record = new ValueDomainListRecord();
-                    record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.None.ToString());
-                    record.Value = Calculations.BACalculation.SuppFunc.None;
-                    baFunctionParameter.ValueDomain.List.Add(record);
+                case Calculations.BACalculation.SuppTask.Airborne:
+                case Calculations.BACalculation.SuppTask.Facade:
                     record = new ValueDomainListRecord();
                     record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.L1.ToString());
                     record.Value = Calculations.BACalculation.SuppFunc.L1;
+                    baFunctionParameter.ValueDomain.List.Add(record);
+                    record = new ValueDomainListRecord();
+                    record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.L2.ToString());
+                    record.Value = Calculations.BACalculation.SuppFunc.L2;
                     baFunctionParameter.ValueDomain.List.Add(record);
                     break;
 
-                case Calculations.BACalculation.SuppTask.L1:
+                case Calculations.BACalculation.SuppTask.Impact:
                     record = new ValueDomainListRecord();
-                    record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.L1.ToString());
-                    record.Value = Calculations.BACalculation.SuppFunc.L1;
+                    record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.L2.ToString());
+                    record.Value = Calculations.BACalculation.SuppFunc.L2;
                     baFunctionParameter.ValueDomain.List.Add(record);
                     // Task L1 offers no "None" entry, so a current None is moved to L1.
-                    if (baFucntion == Calculations.BACalculation.SuppFunc.None)
+                    if (baFucntion == Calculations.BACalculation.SuppFunc.L1)
                     {
-                        baFucntion = Calculations.BACalculation.SuppFunc.L1;
+                        baFucntion = Calculations.BACalculation.SuppFunc.L2;
                     }
                     break;
             }
 
             // T2 and T2L2 are offered for every task.
             record = new ValueDomainListRecord();
-            record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.T2.ToString());
-            record.Value = Calculations.BACalculation.SuppFunc.T2;
+            record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.B2.ToString());
+            record.Value = Calculations.BACalculation.SuppFunc.B2;
             baFunctionParameter.ValueDomain.List.Add(record);
             record = new ValueDomainListRecord();
-            record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.T2L2.ToString());
-            record.Value = Calculations.BACalculation.SuppFunc.T2L2;
+            record.Text = model.Localization.GetString("BAFunction.Enum." + Calculations.BACalculation.SuppFunc.T2.ToString());
+            record.Value = Calculations.BACalculation.SuppFunc.T2;
             baFunctionParameter.ValueDomain.List.Add(record);
 
             // Writes only when the value differs, to avoid an unneeded change notification.
@@ -480,16 +479,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             baTaskParameter.ValueDomain.List.Clear();
 
             record = new ValueDomainListRecord();
-            record.Text = model.Localization.GetString("BATask.Enum." + Calculations.BACalculation.SuppTask.B2.ToString());
-            record.Value = Calculations.BACalculation.SuppTask.B2;
+            record.Text = model.Localization.GetString("BATask.Enum." + Calculations.BACalculation.SuppTask.Airborne.ToString());
+            record.Value = Calculations.BACalculation.SuppTask.Airborne;
             baTaskParameter.ValueDomain.List.Add(record);
             record = new ValueDomainListRecord();
-            record.Text = model.Localization.GetString("BATask.Enum." + Calculations.BACalculation.SuppTask.L1.ToString());
-            record.Value = Calculations.BACalculation.SuppTask.L1;
+            record.Text = model.Localization.GetString("BATask.Enum." + Calculations.BACalculation.SuppTask.Impact.ToString());
+            record.Value = Calculations.BACalculation.SuppTask.Impact;
             baTaskParameter.ValueDomain.List.Add(record);
             record = new ValueDomainListRecord();
-            record.Text = model.Localization.GetString("BATask.Enum." + Calculations.BACalculation.SuppTask.L2.ToString());
-            record.Value = Calculations.BACalculation.SuppTask.L2;
+            record.Text = model.Localization.GetString("BATask.Enum." + Calculations.BACalculation.SuppTask.Facade.ToString());
+            record.Value = Calculations.BACalculation.SuppTask.Facade;
             baTaskParameter.ValueDomain.List.Add(record);
 
             // The selection is set from currentTask, not from the value the parameter held before
@@ -506,15 +505,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             bool isPlanned = false;
             switch (function)
             {
-                case Calculations.BACalculation.SuppFunc.None:
                 case Calculations.BACalculation.SuppFunc.L1:
-                case Calculations.BACalculation.SuppFunc.L2R:
+                case Calculations.BACalculation.SuppFunc.L2:
+                case Calculations.BACalculation.SuppFunc.L1andL2:
                     isPlanned = model.SetupParameters["LevelPlannedMeas"].ValueBoolean;
                     break;
-                case Calculations.BACalculation.SuppFunc.T2:
+                case Calculations.BACalculation.SuppFunc.B2:
                     isPlanned = false;
                     break;
-                case Calculations.BACalculation.SuppFunc.T2L2:
+                case Calculations.BACalculation.SuppFunc.T2:
                     isPlanned = model.SetupParameters["ReverbPlannedMeas"].ValueBoolean;
                     break;
             }

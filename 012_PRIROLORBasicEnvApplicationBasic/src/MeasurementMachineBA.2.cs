@@ -31,8 +31,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
 			switch (e.Part)
 			{
-				case ParameterChange.Leave:
-				case ParameterChange.MadeUnadjusted:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 			    {
 			        // Incremented before any setup parameter is written, for every Leave or
 			        // MadeUnadjusted change; this method never decrements it.
@@ -46,7 +46,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			            Enter();
 			            // Default only; each supported case overwrites it from its own input
 			            // parameter. A function with no case here keeps ChannelUsed as it was.
-			            ChannelUsed channelUsed = ChannelUsed.L1;
+			            ChannelUsed channelUsed = ChannelUsed.Channel1;
 			            switch (this.currentFunction)
 			            {
 			                case BACalculation.SuppFunc.L1:
@@ -54,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			                    channelUsed = (ChannelUsed)model.SetupParameters[SetupDefinition.L1Input].Value;
 			                    model.SetupParameters[SetupDefinition.ChannelUsed].Value = channelUsed;
 			                    
-			                    ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.BALeq;
+			                    ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.L1;
 			                    ((SettingsBA)frontend.Settings).Leq1Sec = true;
 			                    break;
 			                case BACalculation.SuppFunc.L2:
@@ -62,7 +62,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			                    channelUsed = (ChannelUsed)model.SetupParameters[SetupDefinition.L2Input].Value;
 			                    model.SetupParameters[SetupDefinition.ChannelUsed].Value = channelUsed;
 			                    
-			                    ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.BABackgroundLeq;
+			                    ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.L2;
 			                    ((SettingsBA)frontend.Settings).Leq1Sec = true;
 			                    break;
 			                case BACalculation.SuppFunc.B2:
@@ -70,7 +70,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			                    channelUsed = (ChannelUsed)model.SetupParameters[SetupDefinition.B2Input].Value;
 			                    model.SetupParameters[SetupDefinition.ChannelUsed].Value = channelUsed;
 			                    
-			                    ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.BANormalizingLeq;
+			                    ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.B2;
 			                    ((SettingsBA)frontend.Settings).Leq1Sec = true;
 			                    break;
 			                case BACalculation.SuppFunc.T2:
@@ -82,13 +82,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			                    model.SetupParameters[SetupDefinition.ChannelUsed].Value = channelUsed;
 			                    // Reverb excitation selects the impulse-response simulation, and
 			                    // any other excitation selects the reverb simulation.
-			                    if (((Excitation) model.SetupParameters[SetupDefinition.Excitation].Value) == Excitation.Reverb)
+			                    if (((Excitation) model.SetupParameters[SetupDefinition.Excitation].Value) == Excitation.Impulsive)
 			                    {
-			                        ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.BAT2ImpulseResponse;
+			                        ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2Impulse;
 			                    }
 			                    else
 			                    {
-			                        ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.BAT2Reverb;
+			                        ((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2InterruptedNoise;
 			                    }
 			                    ((SettingsBA)frontend.Settings).Leq1Sec = false;
 			                    break;
@@ -136,7 +136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             base.InputAfterChangeHandler(sender, eventArgs);
             // Any input change can alter the reduction values, so the relation selector is re-run
             // as a Leave to recalculate them after the base handling.
-            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Leave));
+            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Value));
         }
 
 
@@ -144,26 +144,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Unlike the other wrappers, this one does not call the base handler; it only re-runs
             // the relation selector.
-            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Leave));
+            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Value));
         }
 
 
         protected override void SoundFieldAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
         {
             base.SoundFieldAfterChangeHandler(sender, eventArgs);
-            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Leave));
+            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Value));
         }
 
         protected override void WindScreenAutoDetectAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
         {
             base.WindScreenAutoDetectAfterChangeHandler(sender, eventArgs);
-            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Leave));
+            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Value));
         }
 
         protected override void WindScreenCorrectionAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
         {
             base.WindScreenCorrectionAfterChangeHandler(sender, eventArgs);
-            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Leave));
+            RelationSelector_AfterChange(RelationSelectorParameter, new ParameterEventArgs(ParameterChange.Value));
         }
 
         #endregion
@@ -178,8 +178,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // Background-noise correction applies only to the receiving-room level, so
                     // only the L2 relation parameters and room average are reloaded. The results
                     // are then recomputed from them.
@@ -202,8 +202,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     string name = ((IParameter) sender).Name;
                     // The receiving-room volume feeds the L2 average and the source-room volume
                     // feeds L1. Any other sender skips both averages and only recomputes the
@@ -230,9 +230,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:	
-                    if ((OffOn)parameter.Value == OffOn.Off)
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:	
+                    if ((OffOn)parameter.Value == OffOn.off)
                     {
                         // Turning level measurement off disables all four related options,
                         // including NoOfL1PerSource.
@@ -249,7 +249,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // For Winfow_Transmission, NoOfL1PerSource stays disabled even when level
                         // measurement is on, which matches BAStandardTask_AfterChange for that
                         // task.
-                        if (currentTask == BACalculation.SuppTask.Winfow_Transmission)
+                        if (currentTask == BACalculation.SuppTask.Facade)
                         {
                             setupParameters[SetupDefinition.NoOfL1PerSource].Enabled = false;
                         }
@@ -261,11 +261,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // The value-domain rebuild and ActionsAfterChange run only on Leave.
                     // MadeUnadjusted updates only the enabled states.
-                    if (e.Part == ParameterChange.Leave)
+                    if (e.Part == ParameterChange.Value)
                     {
                         // The relation selector domain depends on the level plan only for L1, L2
                         // and AVE.
-                        if (currentFunction == BACalculation.SuppFunc.L1 || currentFunction == BACalculation.SuppFunc.L2 || currentFunction == BACalculation.SuppFunc.AVE)
+                        if (currentFunction == BACalculation.SuppFunc.L1 || currentFunction == BACalculation.SuppFunc.L2 || currentFunction == BACalculation.SuppFunc.L1andL2)
                         {
                             ((BAModel)this.templateModel).UpdateRelationSelectorValueDomain();
                         }
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -290,8 +290,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     awaitChangesToSetup++;
                     
                     // The input is copied to ChannelUsed only while L1 is the active function.
@@ -303,7 +303,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         model.SetupParameters[SetupDefinition.ChannelUsed].Value = parameter.Value;
                     }
 
-                    if (e.Part == ParameterChange.Leave)
+                    if (e.Part == ParameterChange.Value)
                     {
                         ActionsAfterChange();
                     } 
@@ -318,7 +318,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SaveSetupToProject(true);
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -332,8 +332,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     awaitChangesToSetup++;
                     BACalculation.SuppFunc suppFunc = (BACalculation.SuppFunc) this.model.SetupParameters[SetupDefinition.BAFunction].Value;
                     // Same rule as for L1: ChannelUsed follows this input only while L2 is the
@@ -343,7 +343,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         model.SetupParameters[SetupDefinition.ChannelUsed].Value = parameter.Value;
                     }
                     
-                    if (e.Part == ParameterChange.Leave)
+                    if (e.Part == ParameterChange.Value)
                     {
                         ActionsAfterChange();
                     }
@@ -356,7 +356,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SaveSetupToProject(true);
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -370,8 +370,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     awaitChangesToSetup++;
 
                     BACalculation.SuppFunc suppFunc = (BACalculation.SuppFunc)this.model.SetupParameters[SetupDefinition.BAFunction].Value;
@@ -381,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         model.SetupParameters[SetupDefinition.ChannelUsed].Value = parameter.Value;
                     }
                     
-                    if (e.Part == ParameterChange.Leave)
+                    if (e.Part == ParameterChange.Value)
                     {
 
                         ActionsAfterChange();
@@ -395,7 +395,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SaveSetupToProject(true);
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -409,8 +409,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     awaitChangesToSetup++;
 
                     BACalculation.SuppFunc suppFunc = (BACalculation.SuppFunc)this.model.SetupParameters[SetupDefinition.BAFunction].Value;
@@ -420,7 +420,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         model.SetupParameters[SetupDefinition.ChannelUsed].Value = parameter.Value;
                     }
                     
-                    if (e.Part == ParameterChange.Leave)
+                    if (e.Part == ParameterChange.Value)
                     {
                         ActionsAfterChange();
                     }
@@ -433,7 +433,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SaveSetupToProject(true);
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -448,9 +448,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:	
-                    if ((OffOn)parameter.Value == OffOn.Off)
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:	
+                    if ((OffOn)parameter.Value == OffOn.off)
                     {
                         setupParameters[SetupDefinition.NoOfReverbSources].Enabled = false;
                         setupParameters[SetupDefinition.NoOfT2PerSource].Enabled = false;
@@ -462,7 +462,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters[SetupDefinition.NoOfT2PerSource].Enabled = true;
                         setupParameters[SetupDefinition.ReverbMeasFlow].Enabled = true;
                     }
-                    if (e.Part == ParameterChange.Leave)
+                    if (e.Part == ParameterChange.Value)
                     {
                         // The relation selector domain depends on the reverb plan only when T2 is
                         // the active function.
@@ -476,7 +476,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -489,8 +489,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			switch (e.Part)
 			{
-				case ParameterChange.Leave:
-				case ParameterChange.MadeUnadjusted:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (measurementsSupported)
 					{
 						// The number of decays drives the ensemble-average count, which is
@@ -501,7 +501,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterNotCriticalChanged(true);
 					break;
 
-				case ParameterChange.MadeAdjusted:
+				case ParameterChange.ValueDomain:
 					SetupParameterNotCriticalChanged(true);
 					break;
 			}
@@ -514,8 +514,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     awaitChangesToSetup++;
 
                     // Result calculations are suppressed while standard, task and enabled states
@@ -551,17 +551,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         switch (currentTask)
                         {
-                            case BACalculation.SuppTask.Classification:
-                            case BACalculation.SuppTask.Impact_Noise_Reduction:
+                            case BACalculation.SuppTask.Airborne:
+                            case BACalculation.SuppTask.Impact:
 
                                 setupParameters[SetupDefinition.GeneratorTypeBAL].Enabled = true;
 
                                 // Leaving Winfow_Transmission restores the pink generator and, on
                                 // DUALCHBA, the simultaneous/separate value that was stored in
                                 // measL1andL2 on entering that task.
-                                if (this.TaskBeforeValue == BACalculation.SuppTask.Winfow_Transmission)
+                                if (this.TaskBeforeValue == BACalculation.SuppTask.Facade)
                                 {
-                                    setupParameters[SetupDefinition.GeneratorTypeBAL].Value = GeneratorType.LorviniaPink;
+                                    setupParameters[SetupDefinition.GeneratorTypeBAL].Value = GeneratorType.Internal;
                                     if(model.TemplateModel.TemplateTypeName == "DUALCHBA")
                                     {
                                         IParameter measL1andL2Parameter = setupParameters[SetupDefinition.MeasL1andL2];
@@ -578,30 +578,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                 // L1Input is enabled only for separate measurement. With
                                 // simultaneous measurement it keeps its current state.
-                                if ((SimmultaneousSeparate)setupParameters[SetupDefinition.MeasL1andL2].Value != SimmultaneousSeparate.Simultaneous)
+                                if ((SimmultaneousSeparate)setupParameters[SetupDefinition.MeasL1andL2].Value != SimmultaneousSeparate.Simultaneously)
                                 {
                                     ((IParameter)setupParameters[SetupDefinition.L1Input]).Enabled = true;
                                 }
 
                                 break;
 
-                            case BACalculation.SuppTask.Winfow_Transmission:
+                            case BACalculation.SuppTask.Facade:
                                 if (model.TemplateModel.TemplateTypeName == "DUALCHBA")
                                 {
                                     // On DUALCHBA, window transmission forces Separate and locks
                                     // the choice. The previous value is kept in measL1andL2 so it
                                     // can be restored when switching back to a level task.
                                     IParameter measL1andL2Parameter = setupParameters[SetupDefinition.MeasL1andL2];
-                                    isInit = SimmultaneousSeparate.Separate != (SimmultaneousSeparate)measL1andL2Parameter.Value;
+                                    isInit = SimmultaneousSeparate.Separately != (SimmultaneousSeparate)measL1andL2Parameter.Value;
                                     this.measL1andL2 = (SimmultaneousSeparate)measL1andL2Parameter.Value;
-                                    measL1andL2Parameter.Value = SimmultaneousSeparate.Separate;
+                                    measL1andL2Parameter.Value = SimmultaneousSeparate.Separately;
                                     measL1andL2Parameter.Enabled = false;
                                     
                                 }
                                 
                                 // Window transmission uses the tapping generator only, so the
                                 // generator choice, NoOfL1PerSource and L1Input are locked.
-                                setupParameters[SetupDefinition.GeneratorTypeBAL].Value = GeneratorType.Tapping;
+                                setupParameters[SetupDefinition.GeneratorTypeBAL].Value = GeneratorType.External;
                                 setupParameters[SetupDefinition.GeneratorTypeBAL].Enabled = false;
                                 setupParameters[SetupDefinition.NoOfL1PerSource].Enabled = false;
                                 ((IParameter)setupParameters[SetupDefinition.L1Input]).Enabled = false;
@@ -629,27 +629,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // The 6 dB rule is offered for every task except window transmission, unless
                     // the standard case below turns it off.
-                    model.SetupParameters[SetupDefinition.Apply6dBRule].Enabled = currentTask != BACalculation.SuppTask.Winfow_Transmission;
+                    model.SetupParameters[SetupDefinition.Apply6dBRule].Enabled = currentTask != BACalculation.SuppTask.Facade;
                     model.SetupParameters[SetupDefinition.ApplyStandardDeviationCheck].Enabled = true;
                     model.SetupParameters[SetupDefinition.ReferenceCurveIncrement].Enabled = true;
 
                     switch (currentStandard)
                     {
-                        case BACalculation.SuppStd.ISO_717_1_IIC:
-                        case BACalculation.SuppStd.ISO_717_2_IIC:
-                            if (currentTask == BACalculation.SuppTask.Winfow_Transmission)
+                        case BACalculation.SuppStd.ISO:
+                        case BACalculation.SuppStd.ASTM:
+                            if (currentTask == BACalculation.SuppTask.Facade)
                             {
                                 var rubberHammer = model.SetupParameters[SetupDefinition.RubberHammer];
                                 rubberHammer.Enabled = true;
                                 // Floor is enabled only while the rubber hammer is On.
-                                model.SetupParameters[SetupDefinition.Floor].Enabled = OffOn.On == (OffOn) rubberHammer.Value;
+                                model.SetupParameters[SetupDefinition.Floor].Enabled = OffOn.on == (OffOn) rubberHammer.Value;
                             }
                             else
                             {
-                                if (currentTask == BACalculation.SuppTask.Impact_Noise_Reduction)
+                                if (currentTask == BACalculation.SuppTask.Impact)
                                 {
                                     model.SetupParameters[SetupDefinition.Cr].Enabled = true;
-                                    if (currentStandard == BACalculation.SuppStd.ISO_717_1_IIC)
+                                    if (currentStandard == BACalculation.SuppStd.ISO)
                                     {
                                         // TrafficType exists only for ISO_717_1_IIC with impact
                                         // noise reduction. Cr and CL apply to both 717 variants.
@@ -666,8 +666,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             break;
 
-                        case BACalculation.SuppStd.ISO_354_IIC:
-                            if (currentTask == BACalculation.SuppTask.Impact_Noise_Reduction)
+                        case BACalculation.SuppStd.CTE:
+                            if (currentTask == BACalculation.SuppTask.Impact)
                             {
                                 model.SetupParameters[SetupDefinition.CorrOILR].Enabled = true;
                                 model.SetupParameters[SetupDefinition.CorrOITL].Enabled = true;
@@ -697,7 +697,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             BACalculation.SuppStd measStd = (BACalculation.SuppStd)this.model.SetupParameters[SetupDefinition.BAStandard].Value;
                             BACalculation.SuppTask measTask = (BACalculation.SuppTask)this.model.SetupParameters[SetupDefinition.BATask].Value;
-                            BandwidthCpb minimalBandwidth = BandwidthCpb.cpb1_1;
+                            BandwidthCpb minimalBandwidth = BandwidthCpb.Octaves;
                             short first = 0;
                             short last = 0;
                             string firstName = null, lastName = null;
@@ -742,7 +742,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 // MadeAdjusted leaves awaitChangesToSetup and the setup untouched.
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -758,14 +758,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // Any reference-curve change recomputes results immediately; MadeAdjusted does
                     // nothing.
                     ResultCalculations();
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     break;
 
             }
@@ -778,8 +778,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (e.Part)
             {
-                case ParameterChange.Leave:
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
 
                     // The available rating parameters depend on standard, task and the selected
                     // reduction parameter.
@@ -829,7 +829,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ResultCalculations();
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -843,14 +843,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Only Leave recomputes results. Unlike the other handlers here, MadeUnadjusted is
                 // ignored.
-                case ParameterChange.Leave:
+                case ParameterChange.Value:
                     ResultCalculations();
                     break;
 
-                case ParameterChange.MadeAdjusted:
+                case ParameterChange.ValueDomain:
                     break;
 
-                case ParameterChange.MadeUnadjusted:
+                case ParameterChange.Undefined:
                     break;
             }
         }

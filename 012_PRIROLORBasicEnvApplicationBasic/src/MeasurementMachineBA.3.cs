@@ -19,7 +19,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             PRIROLOR.Platform.Utility.ParameterChange change = eventArgs.Part;
             // Only value changes carry a new manual entry; reinitialisation or descriptor changes
             // are ignored.
-            if (change != Platform.Utility.ParameterChange.ValueChanged)
+            if (change != Platform.Utility.ParameterChange.Value)
             {
                 return;
             }
@@ -277,7 +277,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IParameter parameter = parameters[s + PRIROLOR.BasicEnv.Application.Model.ChannelName(channel)];
                     // The clone is named without the channel suffix, because the backup recording
                     // and the lookups through param use the bare names.
-                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Short, 1, true);
+                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Int16, 1, true);
                     // The stored array is cloned only to get the band count; its values are then
                     // overwritten.
                     short[] data = (short[])((short[])parameter.Value).Clone();
@@ -301,7 +301,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 foreach (string s in name)
                 {
                     IParameter parameter = parameters[s + PRIROLOR.BasicEnv.Application.Model.ChannelName(channel)];
-                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Integer, 1, true);
+                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Int32, 1, true);
                     int[] data = (int[])((int[])parameter.Value).Clone();
                     for (int i = 0; i < data.Length; i++)
                     {
@@ -325,7 +325,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 foreach (string s in name)
                 {
                     IParameter parameter = parameters[s + PRIROLOR.BasicEnv.Application.Model.ChannelName(channel)];
-                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Short, 1, true);
+                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Int16, 1, true);
                     short[] data = (short[])((short[])parameter.Value).Clone();
                     for (int i = 0; i < data.Length; i++)
                     {
@@ -345,7 +345,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 foreach (string s in name)
                 {
                     IParameter parameter = parameters[s + PRIROLOR.BasicEnv.Application.Model.ChannelName(channel)];
-                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Integer, 1, true);
+                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Int32, 1, true);
                     int[] data = (int[])((int[])parameter.Value).Clone();
                     for (int i = 0; i < data.Length; i++)
                     {
@@ -383,7 +383,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 foreach (string s in name)
                 {
                     IParameter parameter = parameters[s];
-                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Short, 1, true);
+                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Int16, 1, true);
                     short[] data = (short[])((short[])parameter.Value).Clone();
                     for (int i = 0; i < data.Length; i++)
                     {
@@ -403,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 foreach (string s in name)
                 {
                     IParameter parameter = parameters[s];
-                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Integer, 1, true);
+                    IParameter clonedParameter = ParameterFactory.CreateParameter(s, ParameterDataType.Int32, 1, true);
                     int[] data = (int[])((int[])parameter.Value).Clone();
                     for (int i = 0; i < data.Length; i++)
                     {
@@ -445,7 +445,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 IParameter parameter = parameters[parameterName];
-                IParameter clonedParameter = ParameterFactory.CreateParameter(parameterName, ParameterDataType.Short, 1, true);
+                IParameter clonedParameter = ParameterFactory.CreateParameter(parameterName, ParameterDataType.Int16, 1, true);
                 short[] data = (short[])((short[])parameter.Value).Clone();
                 for (int i = 0; i < data.Length; i++)
                 {
@@ -461,7 +461,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 parametersClone.Add(clonedParameter);
 
                 parameter = parameters[parameterName + "Status"];
-                clonedParameter = ParameterFactory.CreateParameter(parameterName + "Status", ParameterDataType.Integer, 1, true);
+                clonedParameter = ParameterFactory.CreateParameter(parameterName + "Status", ParameterDataType.Int32, 1, true);
                 int[] statuses = (int[])((int[])parameter.Value).Clone();
                 for (int i = 0; i < statuses.Length; i++)
                 {
@@ -490,8 +490,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (measurementsSupported)
             {
-                TInput family = ((IModel)model).GetCurrentTransducer(TChannels.CH1).Family;
-                TInput family2 = ((IModel)model).GetCurrentTransducer(TChannels.CH2).Family;
+                TInput family = (TInput)((IModel)model).GetCurrentTransducer(TChannels.Ch1).Family;
+                TInput family2 = (TInput)((IModel)model).GetCurrentTransducer(TChannels.Ch2).Family;
 
                 // The collection is built once and reused; later calls only refresh the transducer
                 // family on the existing entries.
@@ -500,8 +500,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     unitParameters = new ParameterCollection();
                     unitParameters.Add(((IModel)model).SetupParameters["MaxPeakRecordingLevel"]);
                     unitParameters.Add(((IModel)model).SetupParameters["MaxInputLevel"]);
-                    unitParameters.Add(((IModel)model).SetupParameters["MaxPeakRecordingLevel" + Application.Model.ChannelName(TChannels.CH2)]);
-                    unitParameters.Add(((IModel)model).SetupParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.CH2)]);
+                    unitParameters.Add(((IModel)model).SetupParameters["MaxPeakRecordingLevel" + Application.Model.ChannelName(TChannels.Ch2)]);
+                    unitParameters.Add(((IModel)model).SetupParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.Ch2)]);
                     unitParameters.Add(((IModel)model).OutputParameters["LCZF"]);
                     IParameter TSF_ExposureParameter = ((IModel)model).OutputParameters["LCZF-Ch2"];
                     // The second channel level output may not exist in this model, so it is added
@@ -512,7 +512,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 foreach (IParameter parameter in unitParameters)
                 {
                     // Names not listed below keep this default family.
-                    TInput family3 = TInput.F3121;
+                    TInput family3 = TInput.Microphone;
                     switch (parameter.Name)
                     {
                         case "MaxPeakRecordingLevel":
@@ -542,7 +542,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (parameter.Unit.UserObject != null)
                         {
                             ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).TInput = family3;
-                            ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Other;
+                            ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
                         }
                     }
                     if (parameter.UnitOutput != null)
@@ -550,7 +550,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (parameter.UnitOutput.UserObject != null)
                         {
                             ((UnitUserObjectForUnitConversion)parameter.UnitOutput.UserObject).TInput = family3;
-                            ((UnitUserObjectForUnitConversion)parameter.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.Other;
+                            ((UnitUserObjectForUnitConversion)parameter.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.SI;
                         }
                     }
                 }
@@ -571,7 +571,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (parameter1.Unit.UserObject != null)
                     {
                         ((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).TInput = family;
-                        ((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Other;
+                        ((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
                     }
                 }
                 if (parameter1.UnitOutput != null)
@@ -579,10 +579,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (parameter1.UnitOutput.UserObject != null)
                     {
                         ((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).TInput = family;
-                        ((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.Other;
+                        ((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.SI;
                     }
                 }
-                parameter1 = ((IModel)model).OutputParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.CH2)];
+                parameter1 = ((IModel)model).OutputParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.Ch2)];
                 if (parameter1.Unit != null)
                 {
                     if (parameter1.Unit.UserObject == null) { parameter1.Unit.UserObject = new UnitUserObjectForUnitConversion(); };
@@ -596,7 +596,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (parameter1.Unit.UserObject != null)
                     {
                         ((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).TInput = family2;
-                        ((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Other;
+                        ((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
                     }
                 }
                 if (parameter1.UnitOutput != null)
@@ -604,7 +604,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (parameter1.UnitOutput.UserObject != null)
                     {
                         ((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).TInput = family2;
-                        ((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.Other;
+                        ((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.SI;
                     }
                 }
             }
@@ -635,8 +635,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.Reinitialized:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported)
                     {
                         // Init is set during the update so the changes made here are treated as
@@ -649,10 +649,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         switch (actualRecordingMode)
                         {
                             case SoundRecordingMode.Off:
-                                frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.Disable;
+                                frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.Off;
                                 break;
                             default:
-                                frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.Enable;
+                                frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.On;
                                 break;
                         }
                         // When recording is on, the pre-recording time is set to its own value
@@ -679,7 +679,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // A descriptor change does not alter the mode, so only the setup is marked as
                 // changed.
-                case ParameterChange.DescriptorChanged:
+                case ParameterChange.ValueDomain:
 
                     SetupParameterChanged(true);
 

@@ -16,8 +16,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // The setting is still recorded and marked changed when measurements are not
                     // supported. Only the push to the hardware is skipped.
                     if (measurementsSupported) {
@@ -29,7 +29,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
                 // A recalculation only marks the setup as changed. Nothing is sent to the frontend
                 // again.
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -42,10 +42,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported) {
-                        if ((AutomaticGainControlType)sourceParameter.Value == AutomaticGainControlType.Enabled) {
+                        if ((AutomaticGainControlType)sourceParameter.Value == AutomaticGainControlType.On) {
                             // Init is held true while SoundBitsPerSample is forced to Random.
                             // Reactions to that nested change then run as during initialisation,
                             // and the caller's Init is restored afterwards.
@@ -54,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                             frontend.Settings.SoundRecordingAGC = true;
                             // AGC and this bit depth go together. The PRIROLOR chunk is switched
                             // off for AGC recordings and on again when AGC is disabled.
-                            model.SetupParameters["SoundBitsPerSample"].Value = SoundBitsPerSample.Random;
+                            model.SetupParameters["SoundBitsPerSample"].Value = SoundBitsPerSample.Bits24;
                             soundRecordingBlock.EnableBKChunk = false;
                             soundRecordingParamEnableDisable.Update();
                             Init = tmpInit;
@@ -69,7 +69,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -82,8 +82,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported) {
                         frontend.Settings.SoundRecordingFreqWeight = (FreqWeight)sourceParameter.Value;
                     }
@@ -91,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -105,17 +105,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
             var channel = Model.ChannelNumber(sourceParameter.Name);
            switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // The new value becomes the default, so a later reset returns to the level the
                     // user chose rather than the factory one.
                     sourceParameter.DefaultValue = sourceParameter.Value;
                     // The peak recording level list is rebuilt for the channel named in the
                     // parameter, with no dB value marked as used.
-                    NewValueListMaxPeakRecordingLevel((double)sourceParameter.Value, MaxRecordingLevel.dBNotUsed, channel);
+                    NewValueListMaxPeakRecordingLevel((double)sourceParameter.Value, unchecked((MaxRecordingLevel)(-1)), channel);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -139,15 +139,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     DSPCpbBandwidth cpbBand;
                     // Every value other than Narrowband maps to the octave DSP program.
-                    if ((CpbBandwidth)sourceParameter.Value == CpbBandwidth.Narrowband) {
-                        cpbBand = DSPCpbBandwidth.Narrowband;
+                    if ((CpbBandwidth)sourceParameter.Value == CpbBandwidth.ThirdOctaves) {
+                        cpbBand = DSPCpbBandwidth.ThirdOctaves;
                     }
                     else {
-                        cpbBand = DSPCpbBandwidth.Octave;
+                        cpbBand = DSPCpbBandwidth.Octaves;
                     }
                     if (measurementsSupported) {
                         frontend.Settings.DSPProgram = cpbBand;
@@ -168,7 +168,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -181,14 +181,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     this.AdjustFrequencyRange(AdjustFreqType.SetLower);
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -201,14 +201,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     this.AdjustFrequencyRange(AdjustFreqType.SetHigher);
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -221,8 +221,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // The increment is stored before the RT relations are reloaded, so the reload
                     // and the result calculation use the new value.
                     referenceCurveIncrement = (ReferenceCurveIncrement)sourceParameter.Value;
@@ -232,7 +232,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -245,8 +245,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // Stored before the reload, so the RT relations are averaged with the new
                     // setting.
                     ensembleAveraging = (EnsembleAveraging)sourceParameter.Value;
@@ -255,7 +255,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -268,13 +268,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     ActionsAfterChange();
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -286,17 +286,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // Both room averages are recalculated with the new check before the combined
                     // results, which depend on them.
-                    CalculateRoomAverageLeq(BACalculation.SuppFunc.Leq_c);
-                    CalculateRoomAverageLeq(BACalculation.SuppFunc.Leq_a);
+                    CalculateRoomAverageLeq(BACalculation.SuppFunc.L2);
+                    CalculateRoomAverageLeq(BACalculation.SuppFunc.L1);
                     ResultCalculations();
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -309,20 +309,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // Enabled states of the generator parameters are only changed when the
                     // excitation is noise. For other excitations they stay as they were.
-                    if ((Excitation)setupParameters["Excitation"].Value == Excitation.Noise) {
+                    if ((Excitation)setupParameters["Excitation"].Value == Excitation.InterruptedNoise) {
                         switch ((GeneratorType)sourceParameter.Value) {
-                            case GeneratorType.Noise:
+                            case GeneratorType.Internal:
                                 setupParameters["NoiseType"].Enabled = true;
                                 setupParameters["NoiseLevel"].Enabled = true;
                                 setupParameters["BuildUpTime"].Enabled = true;
                                 setupParameters["EscapeTime"].Enabled = true;
                                 setupParameters["SoundSourceEqualizationType"].Enabled = true;
                                 break;
-                            case GeneratorType.Pulse:
+                            case GeneratorType.External:
                                 setupParameters["NoiseType"].Enabled = false;
                                 setupParameters["NoiseLevel"].Enabled = false;
                                 // With a pulse the build-up and escape times stay editable, but
@@ -336,15 +336,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
                     // The internal noise generator follows this parameter only in the IR function.
                     // In other functions the bal generator parameter controls it.
-                    if (measurementsSupported && currentFunction == BACalculation.SuppFunc.IR) {
-                        frontend.Settings.NoiseGeneratorInternal = (GeneratorType)sourceParameter.Value == GeneratorType.Noise;
+                    if (measurementsSupported && currentFunction == BACalculation.SuppFunc.T2) {
+                        frontend.Settings.NoiseGeneratorInternal = (GeneratorType)sourceParameter.Value == GeneratorType.Internal;
                     }
 
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -357,30 +357,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
             // The source is evaluated once from the current function before the switch. The AUX
             // output and the frontend are only touched for the Leq functions.
-            var setSource = currentFunction == BACalculation.SuppFunc.Leq_a || currentFunction == BACalculation.SuppFunc.Leq_c || currentFunction == BACalculation.SuppFunc.LeqCpb;
+            var setSource = currentFunction == BACalculation.SuppFunc.L1 || currentFunction == BACalculation.SuppFunc.L2 || currentFunction == BACalculation.SuppFunc.L1andL2;
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     switch ((GeneratorType)sourceParameter.Value) {
-                        case GeneratorType.Noise:
+                        case GeneratorType.Internal:
                             setupParameters["NoiseTypeBAL"].Enabled = true;
                             setupParameters["NoiseLevelBAL"].Enabled = true;
                             setupParameters["BuildUpTimeBAL"].Enabled = true;
                             setupParameters["EscapeTimeBAL"].Enabled = true;
                             setupParameters["SoundSourceEqualizationTypeBAL"].Enabled = true;
                             if (setSource) {
-                                setupParameters["AuxOutput"].Value = AUXOutputType.Source;
+                                setupParameters["AuxOutput"].Value = AUXOutputType.Generator;
                             }
                             break;
-                        case GeneratorType.Pulse:
+                        case GeneratorType.External:
                             setupParameters["NoiseTypeBAL"].Enabled = false;
                             setupParameters["NoiseLevelBAL"].Enabled = false;
                             setupParameters["BuildUpTimeBAL"].Enabled = true;
                             setupParameters["EscapeTimeBAL"].Enabled = true;
                             setupParameters["SoundSourceEqualizationTypeBAL"].Enabled = false;
                             if (setSource) {
-                                setupParameters["AuxOutput"].Value = AUXOutputType.Source;
+                                setupParameters["AuxOutput"].Value = AUXOutputType.Generator;
                             }
                             break;
                         // When the generator is off, only the escape time stays editable. The AUX
@@ -401,7 +401,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                         if (setSource) {
                             // The internal generator is on only for noise, so both pulse and off
                             // turn it off.
-                            frontend.Settings.NoiseGeneratorInternal = (GeneratorType)sourceParameter.Value == GeneratorType.Noise;
+                            frontend.Settings.NoiseGeneratorInternal = (GeneratorType)sourceParameter.Value == GeneratorType.Internal;
                         }
                     }
 
@@ -409,7 +409,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -422,8 +422,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported && doSetFrontEnd(sourceParameter, "NoiseType")) {
                         // Every noise type other than pink is sent to the frontend as white noise.
                         if ((NoiseType)sourceParameter.Value == NoiseType.Pink) {
@@ -437,7 +437,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -450,8 +450,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported && doSetFrontEnd(sourceParameter, "NoiseLevel")) {
                         frontend.Settings.NoiseGeneratorLevel = sourceParameter.ValueSingle;
                     }
@@ -459,7 +459,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -472,8 +472,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported && doSetFrontEnd(sourceParameter, "SoundSourceEqualizationType")) {
                         frontend.Settings.NoiseGeneratorEqualization = (SoundSourceEqualizationType)sourceParameter.Value;
                     }
@@ -481,7 +481,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -494,14 +494,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // Only the parameter that belongs to the current function updates buildUpTime.
                     // The same handler serves both the plain and the bal parameter, so the other
                     // one would overwrite the value otherwise.
                     if (doSetFrontEnd(sourceParameter, "BuildUpTime")) {
                         buildUpTime = sourceParameter.ValueInt32;
-                        if (currentFunction == BACalculation.SuppFunc.IR) {
+                        if (currentFunction == BACalculation.SuppFunc.T2) {
                             // In the IR function the stored build-up time is one more than the
                             // parameter, so a setting of 3 gives buildUpTime 4. Other functions
                             // store the value unchanged.
@@ -511,7 +511,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -524,8 +524,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
 
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // Same rule as build-up time, but the value is stored without the IR
                     // increment.
                     if (doSetFrontEnd(sourceParameter, "EscapeTime")) {
@@ -534,7 +534,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -543,7 +543,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // Because && binds tighter than ||, this reads as (plain name and IR) or (name with
             // the bal suffix and any other function). A parameter changed for the function that is
             // not current never reaches the frontend or the stored times.
-            return param.Name == name && currentFunction == BACalculation.SuppFunc.IR || param.Name == name + bal && currentFunction != BACalculation.SuppFunc.IR;
+            return param.Name == name && currentFunction == BACalculation.SuppFunc.T2 || param.Name == name + bal && currentFunction != BACalculation.SuppFunc.T2;
         }
         protected virtual void DeviceNameAfterChangeHandler(object sender, ParameterEventArgs eventArgs) {
             var sourceParameter = sender as PRIROLOR.Platform.Utility.IParameter;
@@ -551,8 +551,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // This only acts when a project change is pending. Otherwise a device name
                     // change does nothing.
                     if (null != changedFromProject) {
@@ -648,7 +648,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -659,25 +659,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported) {
                         var sM = (MeasurementMode)sourceParameter.Value;
                         // Both Leq modes reset the band selection and restart the serial
                         // measurement. Max_Peak only restarts it, and other modes change nothing
                         // on the hardware.
-                        if (sM == MeasurementMode.Leq || sM == MeasurementMode.LeqLinear) {
+                        if (sM == MeasurementMode.Parallel || sM == MeasurementMode.Mixed) {
                             // Copy the selected RLevel SerialLeq measurement to the full band
                             this.AdjustSingleFrequencyBandToCopy(-1);
                             this.SerialMeasurementInit();
                         }
-                        else if (sM == MeasurementMode.Max_Peak) {
+                        else if (sM == MeasurementMode.Serial) {
                             this.SerialMeasurementInit();
                         }
                     }
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -689,12 +689,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -706,23 +706,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported) {
                         var sM = (MeasurementMode)sourceParameter.Value;
-                        if (sM == MeasurementMode.Leq || sM == MeasurementMode.LeqLinear) {
+                        if (sM == MeasurementMode.Parallel || sM == MeasurementMode.Mixed) {
                             // Passing -1 selects no single band before the serial measurement is
                             // restarted.
                             this.SetLeqAveragerCpb(-1);
                             this.SerialMeasurementInit();
                         }
-                        else if (sM == MeasurementMode.Max_Peak) {
+                        else if (sM == MeasurementMode.Serial) {
                             this.SerialMeasurementInit();
                         }
                     }
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -734,12 +734,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             switch (eventArgs.Part) {
-                case ParameterChange.Change:
-                case ParameterChange.Import:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     SetupParameterNotCriticalChanged(true);
                     break;
 
-                case ParameterChange.Recalculated:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -758,7 +758,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// that function. Results are recalculated in both cases.
         /// </summary>
         public void LoadRelationParameters(BACalculation.SuppFunc function) {
-            if (function == BACalculation.SuppFunc.IR) {
+            if (function == BACalculation.SuppFunc.T2) {
                 this.LoadRelationParametersRT();
             }
             else {
@@ -785,9 +785,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // parameters.
             var doCriticalChanges = false;
             this.LoadRelationParametersRT(doCriticalChanges);
-            this.LoadRelationParametersLeq(BACalculation.SuppFunc.Background, doCriticalChanges);
-            this.LoadRelationParametersLeq(BACalculation.SuppFunc.Leq_a, doCriticalChanges);
-            this.LoadRelationParametersLeq(BACalculation.SuppFunc.Leq_c, doCriticalChanges);
+            this.LoadRelationParametersLeq(BACalculation.SuppFunc.B2, doCriticalChanges);
+            this.LoadRelationParametersLeq(BACalculation.SuppFunc.L1, doCriticalChanges);
+            this.LoadRelationParametersLeq(BACalculation.SuppFunc.L2, doCriticalChanges);
             // RelationsLoaded and the calculation flag are set before the result calculation, so
             // that calculation runs on the loaded data.
             outputParameters["RelationsLoaded"].Value = true;
@@ -801,9 +801,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// </summary>
         public void LoadRelationParametersAllLeq() {
             var doCriticalChanges = false;
-            this.LoadRelationParametersLeq(BACalculation.SuppFunc.Background, doCriticalChanges);
-            this.LoadRelationParametersLeq(BACalculation.SuppFunc.Leq_a, doCriticalChanges);
-            this.LoadRelationParametersLeq(BACalculation.SuppFunc.Leq_c, doCriticalChanges);
+            this.LoadRelationParametersLeq(BACalculation.SuppFunc.B2, doCriticalChanges);
+            this.LoadRelationParametersLeq(BACalculation.SuppFunc.L1, doCriticalChanges);
+            this.LoadRelationParametersLeq(BACalculation.SuppFunc.L2, doCriticalChanges);
             outputParameters["RelationsLoaded"].Value = true;
             this.doResultCalculations = true;
             this.ResultCalculations();

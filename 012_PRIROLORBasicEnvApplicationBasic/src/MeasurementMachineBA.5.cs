@@ -4,6 +4,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 	using PRIROLOR.BasicEnv;
 	using PRIROLOR.BasicEnv.Application;
 	using PRIROLOR.BasicEnv.Calculations;
+	using static PRIROLOR.BasicEnv.Calculations.BACalculation;
 	using PRIROLOR.BasicEnv.DebugTraces;
 	using PRIROLOR.BasicEnv.Storage;
 	using PRIROLOR.Platform;
@@ -17,7 +18,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		/// room average.
 		/// </summary>
 		public virtual void LoadRelationParametersLeq( SuppFunc function, bool signalUI ) {
-			( (RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[ function ] ).Clear();
+			( (RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[ function ] ).Clear();
             IPersistentDataFunctionProject project = (((Application.IModel)this.model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
             if (project == null)
                 return;
@@ -55,11 +56,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			if (noRelations == 0) {
 				UndefineRelationParametersLeq( function, signalUI );
 				UndefineRoomParametersLeq(function);
-				ParameterCollection roomParameterCollection = null;
+				IParameterCollection roomParameterCollection = null;
 				switch(function){
-					case SuppFunc.L1: roomParameterCollection = this.templateModel.RoomParametersL1; break;
-					case SuppFunc.L2: roomParameterCollection = this.templateModel.RoomParametersL2; break;
-					case SuppFunc.B2: roomParameterCollection = this.templateModel.RoomParametersB2; break;
+					case SuppFunc.L1: roomParameterCollection = (templateModel as BAModel).RoomParametersL1; break;
+					case SuppFunc.L2: roomParameterCollection = (templateModel as BAModel).RoomParametersL2; break;
+					case SuppFunc.B2: roomParameterCollection = (templateModel as BAModel).RoomParametersB2; break;
 				}
 				SaveRoomParameters(leqFunction, roomParameterCollection);
 			} else {
@@ -72,10 +73,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				int[] Status_Accumulated = null;
 				ParameterCollection functionParameterCollection = new ParameterCollection();
 				ParameterCollection functionParameterCollectionClone = new ParameterCollection();
-				templateModel.FunctionSaveParameters(function, functionParameterCollection);
+				(templateModel as BAModel).FunctionSaveParameters(function, functionParameterCollection);
                 // Each relation is loaded into a clone, so the template's own parameter collection
                 // is not overwritten.
-                templateModel.CreateParametersClone( functionParameterCollection, functionParameterCollectionClone );
+                (templateModel as BAModel).CreateParametersClone( functionParameterCollection, functionParameterCollectionClone );
 				int index = 0;
 				int relationIndex = 0;
 				for (int i = 0; i < totalNoRelations; i++) {
@@ -94,7 +95,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						// relation is assumed to have at least that many bands.
 						if (Leq_Accumulated == null) {
 							if (noBands == 0)
-								noBands = (short)( (AxisDescriptor)functionParameterCollectionClone["Leq"].Descriptors[DescriptorType.Axis] ).Count;
+								noBands = (short)( (AxisDescriptor)functionParameterCollectionClone["Leq"].Descriptors[AxisDescriptor.DescriptorType] ).Count;
 							// Flat buffer with one block of noBands values per relation with data,
 							// in relation order. For example, 3 relations with 16 bands give 48
 							// entries, and the third relation starts at offset 32.
@@ -115,7 +116,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						relationIndex++;
 					}
 				}
-				AxisDescriptor descriptor = (AxisDescriptor)functionParameterCollectionClone["Leq"].Descriptors[DescriptorType.Axis];
+				AxisDescriptor descriptor = (AxisDescriptor)functionParameterCollectionClone["Leq"].Descriptors[AxisDescriptor.DescriptorType];
 				
 				// Status and spectrum carry the same axis and relation names, so they index the
 				// same way.
@@ -172,13 +173,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		/// for L1, then stores the room parameters.
 		/// </summary>
 		public virtual void CalculateRoomAverageLeq( SuppFunc function ) {
-			( (RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[function] ).Clear();
+			( (RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).Clear();
 			
-			ParameterCollection roomParameters = null;
+			IParameterCollection roomParameters = null;
 			switch(function){
-				case SuppFunc.L1: roomParameters = this.templateModel.RoomParametersL1; break;
-				case SuppFunc.L2: roomParameters = this.templateModel.RoomParametersL2; break;
-				case SuppFunc.B2: roomParameters = this.templateModel.RoomParametersB2; break;
+				case SuppFunc.L1: roomParameters = (templateModel as BAModel).RoomParametersL1; break;
+				case SuppFunc.L2: roomParameters = (templateModel as BAModel).RoomParametersL2; break;
+				case SuppFunc.B2: roomParameters = (templateModel as BAModel).RoomParametersB2; break;
 			}
 			
 			IParameter relationSpectrum = outputParameters[function.ToString()+"RelationSpectrum"];
@@ -245,9 +246,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 							// included, firstTime stays true and the room outputs are set
 							// undefined further down.
 							if (firstTime) {
-								((RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[function]).InitAverageLeq(noSources, noBands);
+								((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).InitAverageLeq(noSources, noBands);
 							}
-							((RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[function]).AverageLeq(run, value, status);
+							((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).AverageLeq(run, value, status);
 							firstTime = false;
 						}
 						index += noBands;
@@ -256,18 +257,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				if (firstTime == false) {
                     // The ISO717_2013 standard uses the RoundTo01 getters. Every other standard
                     // uses the plain getters.
-                    if (this.currentStandard == SuppStd.ISO717_2013) {
-                        ((RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[function]).GetAverageLeqRoundTo01( out resAvgArr, out avgLeqDependsResAvgArr, out AvgLeqStatus, out resAvedLeqStdDevArr );
+                    if (this.currentStandard == SuppStd.ISO) {
+                        ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).GetAverageLeqRoundTo01( out resAvgArr, out avgLeqDependsResAvgArr, out AvgLeqStatus, out resAvedLeqStdDevArr );
                     } else {
-                        ((RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[function]).GetAverageLeq( out resAvgArr, out avgLeqDependsResAvgArr, out AvgLeqStatus, out resAvedLeqStdDevArr );
+                        ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).GetAverageLeq( out resAvgArr, out avgLeqDependsResAvgArr, out AvgLeqStatus, out resAvedLeqStdDevArr );
                     }
                     // Per-source averages exist only for planned L1/L2 with more than one source.
                     // B2 is always a single room average.
                     if (noSources > 1 && function != SuppFunc.B2 ) {
-                        if (this.currentStandard == SuppStd.ISO717_2013) {
-                            ((RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[function]).GetAverageLeqPerSourceRoundTo01( out avgLeqPerSource, out avgLeqDepPerSource, out AvgLeqStatusGroup, out avgLeqStdPerSource ); 
+                        if (this.currentStandard == SuppStd.ISO) {
+                            ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).GetAverageLeqPerSourceRoundTo01( out avgLeqPerSource, out avgLeqDepPerSource, out AvgLeqStatusGroup, out avgLeqStdPerSource ); 
                         } else {
-                             ((RoomAverageLeq)templateModel.BAPostProcessing.RoomAverage[function]).GetAverageLeqPerSource( out avgLeqPerSource, out avgLeqDepPerSource, out AvgLeqStatusGroup, out avgLeqStdPerSource ); 
+                             ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).GetAverageLeqPerSource( out avgLeqPerSource, out avgLeqDepPerSource, out AvgLeqStatusGroup, out avgLeqStdPerSource ); 
                         }
                     }
                 }
@@ -315,24 +316,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                 }
 
-                AxisDescriptor descriptor = (AxisDescriptor)outputParameters["Leq"].Descriptors[DescriptorType.Axis];
+                AxisDescriptor descriptor = (AxisDescriptor)outputParameters["Leq"].Descriptors[AxisDescriptor.DescriptorType];
 				if (!firstTime) {
 					if ((function == SuppFunc.L1) || (function == SuppFunc.L2)) {
                         // The standard deviation check applies only to the source and receiving
                         // room levels, L1 and L2.
-                        templateModel.BAPostProcessing.CheckStandardDeviation(resAvedLeqStdDevArr, AvgLeqStatus, function);
+                        (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(resAvedLeqStdDevArr, AvgLeqStatus, function);
 					}
 					if (function == SuppFunc.L1)
-                        templateModel.BAPostProcessing.CheckFor6dBRule(resAvgArr, AvgLeqStatus);
+                        (templateModel as BAModel).BAPostProcessing.CheckFor6dBRule(resAvgArr, AvgLeqStatus);
 					outputParameters[function.ToString()+"RoomAverageSaveStatus"].Value = AvgLeqStatus;
 					outputParameters[function.ToString()+"RoomAverageSave"].Value = resAvgArr;
 					if (noSources > 1 && function != SuppFunc.B2) {
 						for (int i = 0; i < noSources; i++) {
 							if ((function == SuppFunc.L1)||(function == SuppFunc.L2)) {
-								templateModel.BAPostProcessing.CheckStandardDeviation(avgLeqStdPerSource[i], AvgLeqStatusGroup[i], function);
+								(templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(avgLeqStdPerSource[i], AvgLeqStatusGroup[i], function);
 							}
 							if (function == SuppFunc.L1)
-                                templateModel.BAPostProcessing.CheckFor6dBRule(avgLeqPerSource[i], AvgLeqStatusGroup[i]);
+                                (templateModel as BAModel).BAPostProcessing.CheckFor6dBRule(avgLeqPerSource[i], AvgLeqStatusGroup[i]);
 							
 							// Source outputs are numbered from 1, giving names such as "S1L2" and
 							// "S1L2Status".
@@ -375,8 +376,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		/// </summary>
 		public void LoadRelationParametersRT(bool signalUI) {
 			SuppFunc function = SuppFunc.T2;
-			( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function] ).Clear();
-			( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function] ).ClearEnsemble();
+			( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).Clear();
+			( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).ClearEnsemble();
 			
 			IPersistentDataFunctionProject project = (((Application.IModel)this.model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
 			if (project == null)
@@ -411,7 +412,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				UndefineRelationAndRoomParameters();
 				if (signalUI)
 					this.outputParameters["RelationsLoaded"].Value = true;
-				SaveRoomParameters(T2Function, templateModel.RoomParametersT2);
+				SaveRoomParameters(T2Function, (templateModel as BAModel).RoomParametersT2);
 			} else {
 				outputParameters["ProgressIndicator"].ValueBoolean = true;
 				string[] rtInternalParamNames = PRIROLOR.BasicEnv.Application.BuildingAcousticsSetupParameterGroup.rtInternalParamNames;
@@ -432,8 +433,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 int[] stat = null;
                 ParameterCollection RT_Accumulated = new ParameterCollection();
 				ParameterCollection RT_AccumulatedClone = new ParameterCollection();
-				templateModel.FunctionSaveParameters(function, RT_Accumulated);
-				templateModel.CreateParametersClone( RT_Accumulated, RT_AccumulatedClone);
+				(templateModel as BAModel).FunctionSaveParameters(function, RT_Accumulated);
+				(templateModel as BAModel).CreateParametersClone( RT_Accumulated, RT_AccumulatedClone);
 				int index = 0;
 				int runIndex = 0;
 				bool firstTime = true;
@@ -449,7 +450,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 							stat = (int[])RT_AccumulatedClone[rtInternalParamNames[j]+"Status"].Value;
 							if (values[j] == null) {
 								if (noBands == 0)
-									noBands = (short)( (AxisDescriptor)RT_AccumulatedClone[rtInternalParamNames[0]].Descriptors[DescriptorType.Axis] ).Count;
+									noBands = (short)( (AxisDescriptor)RT_AccumulatedClone[rtInternalParamNames[0]].Descriptors[AxisDescriptor.DescriptorType] ).Count;
 								values[j] = new short[ noBands * noRelations ];
 								status[j] = new int[ noBands * noRelations ];
 							}
@@ -460,23 +461,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 							// In Average mode every category is fed to the averager on its own.
 							// Regression mode below makes one ensemble call per relation from
 							// T20Regression, ReverberationDecay and T20Status.
-							if (((relation.Temporary) || (relation.Excluded)) == false && ensembleAveraging == EnsembleAveraging.Average) {
+							if (((relation.Temporary) || (relation.Excluded)) == false && ensembleAveraging == EnsembleAveraging.on) {
 								if (firstTime) {
-									((RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function]).InitAverageRT(noCategories, noBands);
+									((RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).InitAverageRT(noCategories, noBands);
 								}
-								((RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function]).AverageRT(j, value, stat);
+								((RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function]).AverageRT(j, value, stat);
 								firstTime = false;
 							}
 						} 
-						if ((((relation.Temporary) || (relation.Excluded)) == false) && ensembleAveraging == EnsembleAveraging.Regression) {
+						if ((((relation.Temporary) || (relation.Excluded)) == false) && ensembleAveraging == EnsembleAveraging.off) {
 							// The first included relation initialises the ensemble and every later
 							// one is added to it.
 							if ( firstTime ) {
-								( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[ function ] ).InitAverageRTEnsemble( (short[] )RT_AccumulatedClone["T20Regression"].Value,
+								( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[ function ] ).InitAverageRTEnsemble( (short[] )RT_AccumulatedClone["T20Regression"].Value,
                                     ( short[] )RT_AccumulatedClone["ReverberationDecay"].Value, ( int[] )RT_AccumulatedClone["T20Status"].Value );
 								firstTime = false;
 							} else {
-								( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[ function ] ).AverageRTEnsemble( (short[])RT_AccumulatedClone["T20Regression"].Value,
+								( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[ function ] ).AverageRTEnsemble( (short[])RT_AccumulatedClone["T20Regression"].Value,
                                     ( short[] )RT_AccumulatedClone["ReverberationDecay"].Value, ( int[] )RT_AccumulatedClone["T20Status"].Value );
 							}
 						}
@@ -501,19 +502,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 							value = (short[])uiRTright.Value;
 							stat = (int[])uiRTstat.Value;
 						}
-						if (ensembleAveraging == EnsembleAveraging.Average)
-							( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function] ).SetManualAverageRT(j, value, stat);
+						if (ensembleAveraging == EnsembleAveraging.on)
+							( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).SetManualAverageRT(j, value, stat);
 						else
-							( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function] ).SetManualAverageRTEnsemble(j, value, stat);
+							( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).SetManualAverageRTEnsemble(j, value, stat);
 					} 
-					if ( ensembleAveraging == EnsembleAveraging.Average )
-						( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function] ).GetAverageRT(out avgValues, out avgValueLevel, out avgStatus);
+					if ( ensembleAveraging == EnsembleAveraging.on )
+						( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).GetAverageRT(out avgValues, out avgValueLevel, out avgStatus);
 					else
-						( (RoomAverageRT)templateModel.BAPostProcessing.RoomAverage[function] ).GetAverageRTEnsemble(out avgValues, out avgValueLevel, out avgStatus, out AvgRT20Regr, out avgReverbDecayVal);
+						( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).GetAverageRTEnsemble(out avgValues, out avgValueLevel, out avgStatus, out AvgRT20Regr, out avgReverbDecayVal);
 					
 				}
 				// All categories share the axis of the first category.
-				AxisDescriptor descriptor = (AxisDescriptor)( RT_AccumulatedClone[rtInternalParamNames[0]].Descriptors[DescriptorType.Axis] );
+				AxisDescriptor descriptor = (AxisDescriptor)( RT_AccumulatedClone[rtInternalParamNames[0]].Descriptors[AxisDescriptor.DescriptorType] );
 				for (i = 0; i < noCategories; i++) {
 					string T2VariableName = rtInternalParamNames[i];
 					IParameter uiRTleft = outputParameters[T2VariableName+"RelationSpectrum"];
@@ -537,7 +538,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					}
 					// Regression and reverberation-decay outputs exist only in Regression mode. In
 					// Average mode they are undefined.
-					if ( ensembleAveraging == EnsembleAveraging.Regression ) {
+					if ( ensembleAveraging == EnsembleAveraging.off ) {
                         for (i = 0; i < noCategories; i++) {
                             string postVariableName = rtInternalParamNames[i];
                             IParameter uiRT = outputParameters[postVariableName + "RoomAverageRegression"];
@@ -556,7 +557,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				}
 				if (signalUI)
 					this.outputParameters["RelationsLoaded"].Value = true;
-				SaveRoomParameters(T2Function, templateModel.RoomParametersT2);
+				SaveRoomParameters(T2Function, (templateModel as BAModel).RoomParametersT2);
 				outputParameters["ProgressIndicator"].ValueBoolean = false;
 			}
 		}
@@ -567,7 +568,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		/// </summary>
 		private void RefCurveOnOff(short[] RefCurveCalculations, short[] ReductionSpectrum, int refStartBand, int refStopBand) {
 			IParameter parameter = outputParameters["RefCurveReductionSpectrum"];
-			AxisDescriptor ad = (AxisDescriptor)parameter.Descriptors[DescriptorType.Axis];
+			AxisDescriptor ad = (AxisDescriptor)parameter.Descriptors[AxisDescriptor.DescriptorType];
 			short[] values = new short[ad.Count];
 			// RefCurveCalculations starts at refStartBand, not at the axis start. For example,
 			// with FirstValue 2 and refStartBand 5 the offset is 3, so curve element 0 lands in
@@ -623,7 +624,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					recording = folder.CreateRecording("Data");
 				// The recording is disposed even if writing throws.
 				try {
-					this.templateModel.WriteRecording( recording, templateModel.ReductionParameters, "" );
+					(templateModel as BAModel).WriteRecording( recording, (templateModel as BAModel).ReductionParameters, "" );
 				} finally {
 					if (recording != null) {
 						recording.Dispose();
@@ -660,10 +661,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			int[] L1L2_avgLeqOverAllStatus;
 			int posStatus = 0;
 			Background_Correction_calc BC = new Calculations.BACalculation.Background_Correction_calc();
-            if (this.currentStandard == SuppStd.ISO717_2013) {
-                ((RoomAverageLeq)this.templateModel.BAPostProcessing.RoomAverage[SuppFunc.B2]).GetAverageLeqRoundTo01(out L1L2_TestResAvgArr, out L1L2_AvgLeqDependsResAvgArr, out L1L2_avgLeqOverAllStatus, out L1L2_Exact[0]);
+            if (this.currentStandard == SuppStd.ISO) {
+                ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[SuppFunc.B2]).GetAverageLeqRoundTo01(out L1L2_TestResAvgArr, out L1L2_AvgLeqDependsResAvgArr, out L1L2_avgLeqOverAllStatus, out L1L2_Exact[0]);
             } else {
-                ((RoomAverageLeq)this.templateModel.BAPostProcessing.RoomAverage[SuppFunc.B2]).GetAverageLeq(out L1L2_TestResAvgArr, out L1L2_AvgLeqDependsResAvgArr, out L1L2_avgLeqOverAllStatus, out L1L2_Exact[0]);
+                ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[SuppFunc.B2]).GetAverageLeq(out L1L2_TestResAvgArr, out L1L2_AvgLeqDependsResAvgArr, out L1L2_avgLeqOverAllStatus, out L1L2_Exact[0]);
             }
 			// The flags of all B2 bands are combined into one overall background status.
 			if ((L1L2_AvgLeqDependsResAvgArr != null) || (L1L2_avgLeqOverAllStatus != null)) {

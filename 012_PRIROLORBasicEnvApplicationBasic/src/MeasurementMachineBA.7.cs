@@ -26,45 +26,45 @@
             // Functions not listed here leave the output Off and typeToken empty.
             switch (currentFunction)
             {
-                case BACalculation.SuppFunc.suppfunc1:
-                case BACalculation.SuppFunc.suppfunc3:
+                case BACalculation.SuppFunc.L1:
+                case BACalculation.SuppFunc.L2:
                     param = setupParameters["GeneratorType" + bal];
                     // A continuous generator keeps the output Off for suppfunc1 and suppfunc3; any
                     // other generator type, Off included, selects the sound source.
-                    if ((GeneratorType)param.Value != GeneratorType.Continuous)
+                    if ((GeneratorType)param.Value != GeneratorType.External)
                     {
-                        auxOutput = AUXOutputType.SoundSource;
+                        auxOutput = AUXOutputType.Generator;
                     }
                     typeToken = bal;
                     break;
-                case BACalculation.SuppFunc.suppfunc4:  
+                case BACalculation.SuppFunc.L1andL2:  
                      param = setupParameters["GeneratorType" + bal];
                      // suppfunc4 drives both outputs only for a simultaneous task with a
                      // continuous generator; every other combination uses the sound source alone.
-                     if ((BACalculation.SuppTask)((IModel)this.model).SetupParameters["BATask"].Value == BACalculation.SuppTask.simultaneous && (GeneratorType)param.Value == GeneratorType.Continuous)
+                     if ((BACalculation.SuppTask)((IModel)this.model).SetupParameters["BATask"].Value == BACalculation.SuppTask.Airborne && (GeneratorType)param.Value == GeneratorType.External)
                      {
-                         auxOutput = AUXOutputType.Both;
+                         auxOutput = AUXOutputType.Input;
                      }
                      else
                      {
-                         auxOutput = AUXOutputType.SoundSource;
+                         auxOutput = AUXOutputType.Generator;
                      }
                     
                     typeToken = bal;
                     break;
                 // suppfunc5 leaves typeToken empty, so the unsuffixed generator parameters are
                 // read below and the build-up time gets its extra step.
-                case BACalculation.SuppFunc.suppfunc5:
-                    if (Excitation.SoundSource == (Excitation)setupParameters["Excitation"].Value)
+                case BACalculation.SuppFunc.T2:
+                    if (Excitation.InterruptedNoise == (Excitation)setupParameters["Excitation"].Value)
                     {
-                        auxOutput = AUXOutputType.SoundSource;
+                        auxOutput = AUXOutputType.Generator;
                     }
                     break;
             }
             // Frontend generator settings and the escape and build-up times are updated only for a
             // plain SoundSource output. Off and Both leave them as they were, though AuxOutput is
             // still written below.
-            if (this.measurementsSupported && auxOutput != AUXOutputType.Off && auxOutput != AUXOutputType.Both)
+            if (this.measurementsSupported && auxOutput != AUXOutputType.Off && auxOutput != AUXOutputType.Input)
             {
                 param = this.setupParameters["GeneratorType" + typeToken];
                 // The internal noise generator is enabled only when the generator type reads Off.
@@ -142,13 +142,13 @@
             ParameterChange part = eventArgs.Part;
             // Only edits made by the user are vetted; updates of any other part pass without
             // confirmation.
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.ConfirmChange(ConfirmedChange.Template))
             {
                 // Frequency weightings ask for confirmation only; CriticalSetupChangeAllowed is
                 // not consulted for them.
@@ -174,13 +174,13 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -204,7 +204,7 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
@@ -217,7 +217,7 @@
                 // Order matters: && short-circuits, so when CriticalSetupChangeAllowed refuses,
                 // ConfirmChange is not called and the user is not asked. ActionsBeforeChange runs
                 // only after both pass.
-                if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+                if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
                 {
                     this.ActionsBeforeChange();
                 }
@@ -246,14 +246,14 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Same rule as for the bandwidth: the critical-setup check comes first, and any
             // refusal sets Fail, which vetoes the new value.
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -277,12 +277,12 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -306,13 +306,13 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             if (this.CriticalSetupChangeAllowed(param) &&
-                this.ConfirmChange(ConfirmedChange.Confirmed))
+                this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -336,12 +336,12 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -365,12 +365,12 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -394,12 +394,12 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -423,12 +423,12 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -447,13 +447,13 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -472,13 +472,13 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -532,13 +532,13 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(param) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -555,13 +555,13 @@
         /// <param name="eventArgs">Event details</param>
         protected virtual void GeneratorTypeBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
         {
-            if (eventArgs.Part != ParameterChange.ValueUpdatedByUser)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -578,13 +578,13 @@
         /// <param name="eventArgs">Event details</param>
         protected virtual void GeneratorTypeBAL_BeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
         {
-            if (eventArgs.Part != ParameterChange.ValueUpdatedByUser)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -603,7 +603,7 @@
         /// <param name="eventArgs">Event details</param>
         protected void BAStandardTask_BeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
         {
-            if (eventArgs.Part != ParameterChange.ValueUpdatedByUser)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
@@ -637,27 +637,27 @@
                 this.TaskBeforeValue = (BACalculation.SuppTask)this.setupParameters["BATask"].Value;
 
                 // changing  from .. to LEF is not allowed and not possible
-                if (((BACalculation.SuppTask)eventArgs.NewValue == BACalculation.SuppTask.lef &&
-                    (this.SavedDataInProject(BACalculation.SuppFunc.suppfunc1.ToString()) ||
-                     (this.SavedDataInProject(BACalculation.SuppFunc.suppfunc3.ToString()) &&
+                if (((BACalculation.SuppTask)eventArgs.NewValue == BACalculation.SuppTask.Impact &&
+                    (this.SavedDataInProject(BACalculation.SuppFunc.L1.ToString()) ||
+                     (this.SavedDataInProject(BACalculation.SuppFunc.L2.ToString()) &&
                      (GeneratorType)((IModel)this.model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Off ))) ||
                     // changing from lef -> ... is insofar not allowed, as it would enforce recalulation 
-                    ((BACalculation.SuppTask)eventArgs.NewValue != BACalculation.SuppTask.lef &&
-                    (BACalculation.SuppTask)this.setupParameters["BATask"].Value == BACalculation.SuppTask.lef &&
-                    this.SavedDataInProject(BACalculation.SuppFunc.suppfunc3.ToString())) ||
+                    ((BACalculation.SuppTask)eventArgs.NewValue != BACalculation.SuppTask.Impact &&
+                    (BACalculation.SuppTask)this.setupParameters["BATask"].Value == BACalculation.SuppTask.Impact &&
+                    this.SavedDataInProject(BACalculation.SuppFunc.L2.ToString())) ||
                     // changinge STD (with this.model.TemplateModel.TemplateType because the parameter is tricky 
                     ((((IModel)this.model).TemplateModel.TemplateTypeName == "DUALCHBA" &&
-                     (SimmultaneousSeparate)((IModel)this.model).SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separate ) &&
-                    (GeneratorType)((IModel)this.model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Continuous &&
-                    (BACalculation.SuppTask)this.setupParameters["BATask"].Value == BACalculation.SuppTask.simultaneous &&
-                    (BACalculation.SuppTask)eventArgs.NewValue != BACalculation.SuppTask.simultaneous &&
-                    (this.SavedDataInProject(BACalculation.SuppFunc.suppfunc1.ToString()) || this.SavedDataInProject(BACalculation.SuppFunc.suppfunc3.ToString()))))
+                     (SimmultaneousSeparate)((IModel)this.model).SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately ) &&
+                    (GeneratorType)((IModel)this.model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.External &&
+                    (BACalculation.SuppTask)this.setupParameters["BATask"].Value == BACalculation.SuppTask.Airborne &&
+                    (BACalculation.SuppTask)eventArgs.NewValue != BACalculation.SuppTask.Airborne &&
+                    (this.SavedDataInProject(BACalculation.SuppFunc.L1.ToString()) || this.SavedDataInProject(BACalculation.SuppFunc.L2.ToString()))))
                 {
                     // Fail
                     string msg = ((IModel)this.model).Localization.GetString("GUI.Warning.CannotChangeSetup");
                     // The warning is shown before the veto, so the user learns why the task stays
                     // unchanged.
-                    this.model.QueryUser(msg, PopUpButtons.OK, PopUpSeverity.Warning);
+                    this.model.QueryUser(msg, PopUpButtons.Ok, PopUpSeverity.Warning);
                     eventArgs.Fail = true;                
                 }
                 else if (this.FindAndDeleteTemporaryRelation(true))
@@ -695,9 +695,9 @@
                     {
                       // For standard B with the stdsetting task, standard O with any task but lef,
                       // and standard P, saved data is kept only if LevelPlannedMeas is set.
-                      if((newStd == BACalculation.SuppStd.B&& BACalculation.SuppTask.stdsetting ==  this.currentTask) ||
-                          (newStd == BACalculation.SuppStd.O && this.currentTask != BACalculation.SuppTask.lef) ||
-                          (newStd == BACalculation.SuppStd.P))
+                      if((newStd == BACalculation.SuppStd.ISO&& BACalculation.SuppTask.Facade ==  this.currentTask) ||
+                          (newStd == BACalculation.SuppStd.SS && this.currentTask != BACalculation.SuppTask.Impact) ||
+                          (newStd == BACalculation.SuppStd.NEN2006))
                         {
                             // This replaces the frequency result, which is already true at this
                             // point, so a cleared LevelPlannedMeas alone refuses the change.
@@ -705,7 +705,7 @@
 
                             // Standard B also needs at least two level sources: a NoOfLevelSources
                             // of 0 or 1 refuses the change.
-                            if (allowChange && newStd == BACalculation.SuppStd.B &&
+                            if (allowChange && newStd == BACalculation.SuppStd.ISO &&
                                 (int)((IModel)this.model).SetupParameters["NoOfLevelSources"].Value < 2)
                             {
                                 allowChange = false;
@@ -721,7 +721,7 @@
                 {
                     // Fail
                     string msg = ((IModel)this.model).Localization.GetString("GUI.Warning.CannotChangeSetup");
-                    this.model.QueryUser(msg, PopUpButtons.OK, PopUpSeverity.Warning);
+                    this.model.QueryUser(msg, PopUpButtons.Ok, PopUpSeverity.Warning);
                     eventArgs.Fail = true;
                     return;
                 }
@@ -759,7 +759,7 @@
         {
             // Only third-octave bandwidth maps to Factor3; every other bandwidth value is passed
             // as Factor1.
-            BandwidthCpb bwrCpb = (CpbBandwidth)this.setupParameters["CPBBandwidth"].Value == CpbBandwidth.Bandpasses_3rdOctave_Hz ? BandwidthCpb.Factor3 : BandwidthCpb.Factor1;
+            BandwidthCpb bwrCpb = (CpbBandwidth)this.setupParameters["CPBBandwidth"].Value == CpbBandwidth.ThirdOctaves ? BandwidthCpb.ThirdOctaves : BandwidthCpb.Octaves;
             short deltaFLow = 0;
             short deltaFHigh = 0;
             string lowLimit = null;
@@ -785,7 +785,7 @@
             }
             
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
@@ -833,13 +833,13 @@
         /// <param name="eventArgs">Event details</param>
         protected virtual void NoiseTypeBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
         {
-            if (eventArgs.Part != ParameterChange.ValueUpdatedByUser)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -856,13 +856,13 @@
         /// <param name="eventArgs">Event details</param>
         protected virtual void NoiseLevelBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
         {
-            if (eventArgs.Part != ParameterChange.ValueUpdatedByUser)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -879,13 +879,13 @@
         /// <param name="eventArgs">Event details</param>
         protected virtual void SoundSourceEqualizationTypeBeforeChangeHandler(object sender, ParameterBeforeChangeEventArgs eventArgs)
         {
-            if (eventArgs.Part != ParameterChange.ValueUpdatedByUser)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
-            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.CriticalSetupChangeAllowed(sender as IParameter) && this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -967,7 +967,7 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
@@ -977,7 +977,7 @@
             if (this.measurementsSupported)
             {
                 // Confirm change
-                if (this.ConfirmChange(ConfirmedChange.Confirmed))
+                if (this.ConfirmChange(ConfirmedChange.Template))
                 {
                     this.ActionsBeforeChange();
                 }
@@ -1004,14 +1004,14 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
 
-            if (this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.ConfirmChange(ConfirmedChange.Template))
             {
                 // Confirmation is asked whether or not measurements are supported, unlike the
                 // SoundRecording handler.
@@ -1038,14 +1038,14 @@
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
 
-            if (this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -1072,14 +1072,14 @@
 
             ParameterChange part = eventArgs.Part;
 
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
 
-            if (this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -1105,14 +1105,14 @@
 
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
 
             // Confirm change
 
-            if (this.ConfirmChange(ConfirmedChange.Confirmed))
+            if (this.ConfirmChange(ConfirmedChange.Template))
             {
                 this.ActionsBeforeChange();
             }
@@ -1137,7 +1137,7 @@
 
             ParameterChange part = eventArgs.Part;
 
-            if (part != ParameterChange.ValueUpdatedByUser)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
@@ -1215,7 +1215,7 @@
             }
 
             // Update only if state has changed (and not if, say, just the helptext changed):
-            if ((eventArgs.Part & ParameterChange.ValueUpdatedByUser) == 0)
+            if ((eventArgs.Part & ParameterChange.Value) == 0)
             {
                 // Part is tested as a flag set: the mapping runs whenever ValueUpdatedByUser is
                 // among the bits, even if other parts changed with it.
@@ -1229,10 +1229,10 @@
                 {
                     // These states leave both the displayed state and LastMeasState as they were,
                     // so the display keeps the last state set below.
-                    case States.ExecutingStandbyMeasureElement:
-                    case States.PausingReportup:
-                    case States.ResumingReportdown:
-                    case States.Calculating:
+                    case States.PausedBeforeStore:
+                    case States.wfstore:
+                    case States.wfpause:
+                    case States.wfpauseStore:
                         break;
                     case States.Paused:
                         outputParameters["MeasState"].Value = States.Paused;
@@ -1241,8 +1241,8 @@
                         if (this.DisplayBufferElapsedTime == 0)
                         {
                           //if possible, redirect to more meaningfull (but not freaking out the user) State (after an interrupted meas state)
-                           outputParameters["MeasState"].Value = States.Ready;
-                           ((IModel)this.model).CurrentUser.LastMeasState = States.Ready;
+                           outputParameters["MeasState"].Value = States.Stopped;
+                           ((IModel)this.model).CurrentUser.LastMeasState = States.Stopped;
                             break;
                         }
                         else
@@ -1253,39 +1253,39 @@
                         break;
                     // AbortingDown is displayed and stored as Ready, the same as Ready and
                     // Aborting below.
-                    case States.AbortingDown:
-                        outputParameters["MeasState"].Value = States.Ready;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Ready;
+                    case States.Error:
+                        outputParameters["MeasState"].Value = States.Stopped;
+                        ((IModel)this.model).CurrentUser.LastMeasState = States.Stopped;
                         break;
                     // Calibration runs are displayed as an ordinary Running state.
                     case States.Running:
-                    case States.RunningCalibration:
+                    case States.RunningCalib:
                         outputParameters["MeasState"].Value = States.Running;
                         ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
                         break;
                     // Preparing, Stopping, Pausing and Reporting are displayed as themselves, but
                     // LastMeasState records Running. From this handler LastMeasState only ever
                     // receives Ready, Paused or Running.
-                    case States.Preparing:
-                        outputParameters["MeasState"].Value = States.Preparing;
+                    case States.Escape:
+                        outputParameters["MeasState"].Value = States.Escape;
                         ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
                         break;
-                    case States.Stopping:
-                        outputParameters["MeasState"].Value = States.Stopping;
+                    case States.BuildUp:
+                        outputParameters["MeasState"].Value = States.BuildUp;
                         ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
                         break;
-                    case States.Pausing:
-                        outputParameters["MeasState"].Value = States.Pausing;
+                    case States.WaitForTrigger:
+                        outputParameters["MeasState"].Value = States.WaitForTrigger;
                         ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
                         break;
-                    case States.Reporting:
-                        outputParameters["MeasState"].Value = States.Reporting;
+                    case States.Autorange:
+                        outputParameters["MeasState"].Value = States.Autorange;
                         ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
                         break;
-                    case States.Ready:
-                    case States.Aborting:
-                        outputParameters["MeasState"].Value = States.Ready;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Ready;
+                    case States.Stopped:
+                    case States.Halted:
+                        outputParameters["MeasState"].Value = States.Stopped;
+                        ((IModel)this.model).CurrentUser.LastMeasState = States.Stopped;
                         break;
                     // Any state not listed is ignored.
                     default:

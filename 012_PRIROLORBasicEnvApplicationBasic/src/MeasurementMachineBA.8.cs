@@ -49,7 +49,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // UnlockDataBuffers is not passed to the display buffers or the state block. Every other
         // command reaches all blocks.
-        if ( command != CommandType.UnlockDataBuffers )
+        if ( command != CommandType.None )
         {
           baDisplayBuffer.CommandHandler( command, data );
           baFastDisplayBuffer.CommandHandler( command, data );
@@ -87,13 +87,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         case ReverberationDecay.ReverberationDecayState.Activated:
           // Each excitation type reacts to its own event only: impulse to Activated and continuous
           // to NextEnsemble.
-          if ( ( Excitation )setupParameters["Excitation"].Value == Excitation.Impulse )
+          if ( ( Excitation )setupParameters["Excitation"].Value == Excitation.Impulsive )
           {
             stateMachine.DoTransition( BAMeasurementStateMachine.StateTransitions.Trigged );
           }
           break;
         case ReverberationDecay.ReverberationDecayState.NextEnsemble:
-          if ((Excitation)setupParameters["Excitation"].Value == Excitation.Continous)
+          if ((Excitation)setupParameters["Excitation"].Value == Excitation.InterruptedNoise)
           {
             stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.EscapeTimeReached);
           }
@@ -131,8 +131,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       int j;
 
-      WindScreenCorrection nominal = WindScreenCorrection.ValueW2;
-      WindScreenCorrection detected = WindScreenCorrection.ValueW2;
+      WindScreenCorrection nominal = WindScreenCorrection.NoCorrection;
+      WindScreenCorrection detected = WindScreenCorrection.NoCorrection;
       IParameter timeRemaining = outputParameters[ "TimeRemaining" ];
       timeRemaining.Undefined = true;
 
@@ -177,8 +177,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           // The windscreen is checked only while not measuring. In any other state both changed
           // flags stay false, so no prompt is raised in that cycle.
           if ( ( stateMachine.CurrentState == States.Stopped ) ||
-            ( stateMachine.CurrentState == States.Storing ) ||
-            ( stateMachine.CurrentState == States.Ready ) )
+            ( stateMachine.CurrentState == States.Stored ) ||
+            ( stateMachine.CurrentState == States.Halted ) )
           {
 
             // Detect windscreen, results are in xxxxChanged and detected.
@@ -210,7 +210,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                   // The detected value goes to the general setting and the nominal value to the
                   // left-channel setting.
                   model.SetupParameters[ "WindScreenCorrection" ].Value = detected;
-                  model.SetupParameters[ "WindScreenCorrection" + Model.ChannelName( TChannels.BoardLeft ) ].Value = nominal;
+                  model.SetupParameters[ "WindScreenCorrection" + Model.ChannelName( TChannels.Ch1 ) ].Value = nominal;
                 }
                 else
                 {
@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           {
             // In Reset the front-end is not stopped. Otherwise it gets 500 ms after Stop before
             // the handlers are detached and the blocks fed by its outputs are disposed.
-            if (stateMachine.CurrentState != States.Reset)
+            if (stateMachine.CurrentState != States.Halted)
             {
               frontend.Stop();
               Thread.Sleep(500);
@@ -341,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // even when stopped or paused. Loading never counts as unable to store. Stopped with 0
             // elapsed gives true, and Loading gives false in any case.
             return ((stateMachine.CurrentState != States.Stopped && stateMachine.CurrentState != States.Paused) || DisplayBufferElapsedTime == 0)
-                      && (stateMachine.CurrentState != States.Loading);
+                      && (stateMachine.CurrentState != States.wfstore);
           }
         }
         finally
@@ -447,11 +447,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // SFunc, L2 to SFuncB, T2 to T2 and B2 to DecayCurves.
       if ( L1Parameters[ paraName ] != null )
       {
-        functions.Add( BACalculation.SuppFunc.SFunc.ToString() );
+        functions.Add( BACalculation.SuppFunc.L1.ToString() );
       }
       if ( L2Parameters[ paraName ] != null )
       {
-        functions.Add( BACalculation.SuppFunc.SFuncB.ToString() );
+        functions.Add( BACalculation.SuppFunc.L2.ToString() );
       }
       if ( T2Parameters[ paraName ] != null )
       {
@@ -459,7 +459,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
       if ( B2Parameters[ paraName ] != null )
       {
-        functions.Add( BACalculation.SuppFunc.DecayCurves.ToString() );
+        functions.Add( BACalculation.SuppFunc.B2.ToString() );
       }
 
       // Get the working project and check if the function has data
@@ -491,11 +491,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       if (project != null)
       {
         BACalculation.SuppFunc currentSuppFunction = currentFunction;
-        if (currentSuppFunction == BACalculation.SuppFunc.SFunc2)
+        if (currentSuppFunction == BACalculation.SuppFunc.L1andL2)
         {
           // When setting up to store a double-ended RT measurement, the saved data
           // will be in the L2 function
-          currentSuppFunction = BACalculation.SuppFunc.SFuncB;
+          currentSuppFunction = BACalculation.SuppFunc.L2;
         }
 
         // An "SxRy" relation in the current function is taken as unsaved data, whether or not the
@@ -625,7 +625,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       get
       {
         Enter();
-        bool ret = (this.stateMachine.CurrentState == States.Storing);
+        bool ret = (this.stateMachine.CurrentState == States.Stored);
         Leave();
         return ret;
       }
@@ -643,7 +643,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     #region BackErase
     public override void BackErase()
     {
-      outputParameters[ "FeedBack" ].Value = FeedBack.None;
+      outputParameters[ "FeedBack" ].Value = FeedBack.NoFunction;
     }
     #endregion
 
@@ -680,7 +680,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       switch ( change )
       {
-        case ConfirmedChange.FrontendError: // Restart the front-end.
+        case ConfirmedChange.CurrentDeviceRemoved: // Restart the front-end.
           Enter();
           try
           {
@@ -694,7 +694,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
           return true;
 
-        case ConfirmedChange.Device:  // Same as Input module type
+        case ConfirmedChange.CurrentDevice:  // Same as Input module type
           if ( IsMeasuring() )
           {
             string deviceStr = model.Localization.GetString( "GUI.Warning.NoDeviceChangeWhenMeasuring" );
@@ -714,7 +714,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 
         // Only set the job name if not in measurements
-        case ConfirmedChange.Job:
+        case ConfirmedChange.CurrentJob:
           if ( IsMeasuring() )
           {
             string jobStr = model.Localization.GetString( "GUI.Warning.NoJobChangeWhenMeasuring" );
@@ -724,7 +724,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           // If stopped or storing, job name set will discard the temporary measurements
           return true;
 
-        case ConfirmedChange.NewProject:  // Same as new file (R0WB7R)
+        case ConfirmedChange.CurrentJobSameDevice:  // Same as new file (R0WB7R)
           {
             // Temporary projects are deleted before TemporaryProject is read, and CurrentProject
             // is cleared before the working project is switched.
@@ -750,14 +750,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             return true;
           }
 
-        case ConfirmedChange.OpenProject: // Same as back to (R0WB7Y)
-        case ConfirmedChange.Function:
+        case ConfirmedChange.Project: // Same as back to (R0WB7Y)
+        case ConfirmedChange.Template:
           // Opening a project or changing the function may go ahead after a Yes. Source and
           // position changes below are refused without a choice.
           if ( SetupChangeWarningNeeded() )
           {
             string str = model.Localization.GetString( "GUI.Warning.ResetCurrentMeasurement" );
-            PopUpAnswer answer = model.QueryUser( str, PopUpButtons.YesNo, PopUpSeverity.Warning );
+            PopUpAnswer answer = model.QueryUser( str, PopUpButtons.YesAndNo, PopUpSeverity.Warning );
             if ( answer == PopUpAnswer.No ) return false;
           }
           // The setup ( F= ) has a flag to ensure that the function is not changed after 
@@ -765,11 +765,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           // should be performed. If the flag is set before this warning dialog then the change of the setup parameter
           // will be blocked for all BA-applications. This is now compesesated for in the wfEnvMessageReceiver and the
           // F parameter in the 2270 app is prevented from changing when entering the Installation menu.
-          else if ( model.CurrentProject != null && change == ConfirmedChange.OpenProject && systemParameters[ "ProjectDirty" ].ValueBoolean && templateModel.CurrentProjectIsSaved )
+          else if ( model.CurrentProject != null && change == ConfirmedChange.Project && systemParameters[ "ProjectDirty" ].ValueBoolean && templateModel.CurrentProjectIsSaved )
           {
             // Save any stopped measurements when leaving a project
             if ( stateMachine.CurrentState == States.Stopped ||
-              stateMachine.CurrentState == States.Storing )
+              stateMachine.CurrentState == States.Stored )
             {
                 model.SaveProject( false );
             }
@@ -779,8 +779,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // Erases setup, configuration, event and data in the current
         // temporary or saved setup, configuration or event if the position or source are changed
-        case ConfirmedChange.Source:
-        case ConfirmedChange.Position:
+        case ConfirmedChange.CurrentTransducer:
+        case ConfirmedChange.Save:
           if ( SetupChangeWarningNeeded() )
           {
             string position = model.Localization.GetString( "GUI.Warning.NoChangeWhenUnsavedData" );
@@ -813,17 +813,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           return false;
 
         // Do not allow the settings to be changed while measuring
-        case ConfirmedChange.DateAndTimeMonthDay:
-        case ConfirmedChange.DateAndTimeTime:
+        case ConfirmedChange.DateTime:
+        case ConfirmedChange.TimeZone:
           if ( HasBeenMeasuringForLongPeriod() )
           {
             string translation = "";
             switch ( change )
             {
-              case ConfirmedChange.DateAndTimeMonthDay:
+              case ConfirmedChange.DateTime:
                 translation = "GUI.Warning.NoDateTimeChangeWhenMeasuring";
                 break;
-              case ConfirmedChange.DateAndTimeTime:
+              case ConfirmedChange.TimeZone:
                 translation = "GUI.Warning.NoTimeZoneChangeWhenMeasuring";
                 break;
             }
@@ -834,7 +834,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
           return true;
 
-        case ConfirmedChange.Standby:
+        case ConfirmedChange.AutoSuspend:
           // A timer-driven autostart always refuses standby. Otherwise standby is allowed only in
           // Stopped, Storing or Ready.
           if ( autoStarter != null )
@@ -846,8 +846,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
           
           bool powerOff = ( stateMachine.CurrentState == States.Stopped ) ||
-            ( stateMachine.CurrentState == States.Storing ) ||
-            ( stateMachine.CurrentState == States.Ready );
+            ( stateMachine.CurrentState == States.Stored ) ||
+            ( stateMachine.CurrentState == States.Halted );
           return powerOff;
 
         default:
@@ -889,8 +889,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
       else
       {
-        broadBandFreqWeight = BroadBandFreqWeight.None;
-        peakFreqWeight = FreqWeight.None;
+        broadBandFreqWeight = BroadBandFreqWeight.NoOfBroadBandFreqWeights;
+        peakFreqWeight = FreqWeight.NoFreqWeight;
       }
 
       DisplayBufferBase.SetBroadBandFreqWeight( model, slowMeasurementOutputs, broadBandFreqWeight );
@@ -907,7 +907,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
       else
       {
-        cpbFreqWeight = FreqWeight.None;
+        cpbFreqWeight = FreqWeight.NoFreqWeight;
       }
 
       DisplayBufferBase.SetCPBFreqWeight( model, slowMeasurementOutputs, cpbFreqWeight );
@@ -972,7 +972,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
           baStateFunctionBlock = new BAStateFunctionBlock( this, frontend, model );
 
-          soundRecordingBlock = new SoundRecordingBlock( Model, this, frontend );
+          soundRecordingBlock = new SoundRecordingBlock( (Model)model, this, frontend );
 
           calibration = new Calibration( frontend );
 

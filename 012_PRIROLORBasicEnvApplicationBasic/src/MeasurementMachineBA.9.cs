@@ -44,7 +44,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // zero marks the first start, so the licence, speed, setup and transducer checks
                 // run only then, while the disk and serial checks further down run on every start
                 // and resume.
-                bool go = (stateMachine.CurrentState == States.Paused || stateMachine.CurrentState == States.Stopped || stateMachine.CurrentState == States.Suspended);
+                bool go = (stateMachine.CurrentState == States.Paused || stateMachine.CurrentState == States.Stopped || stateMachine.CurrentState == States.Stored);
 
                 // At the first start of measurements - do some validations:
                 if (go && (DisplayBufferElapsedTime == 0))
@@ -70,7 +70,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // with an informational message.
                     if (model.CurrentDevice.IsMainDevice && ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) != SoundRecordingMode.Off)
                     {
-                        model.QueryUser(model.Localization.GetString("GUI.SoundSDCardRequired"), PopUpButtons.Ok, PopUpSeverity.Informational);
+                        model.QueryUser(model.Localization.GetString("GUI.SoundSDCardRequired"), PopUpButtons.Ok, PopUpSeverity.Information);
                         return;
                     }
 
@@ -79,7 +79,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // Cancel aborts the start; Ok continues with the CCLD transducer on the
                         // top socket.
-                        PopUpAnswer answer1 = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                        PopUpAnswer answer1 = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                         if (answer1 == PopUpAnswer.Cancel)
                         {
                             return;
@@ -96,7 +96,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // Only shown when continuing from Paused or Suspended; a start from
                         // Stopped gets no warning here.
-                        if (stateMachine.CurrentState == States.Paused || stateMachine.CurrentState == States.Suspended)
+                        if (stateMachine.CurrentState == States.Paused || stateMachine.CurrentState == States.Stored)
                         {
                             model.QueryUser(model.Localization.GetString("GUI.TransducerUsedForBothChannels"), PopUpButtons.Ok, PopUpSeverity.Warning);
                         }
@@ -123,12 +123,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     //Check that atleast one filter is selected when using serial measurement
-                    if ((currentFunction != BACalculation.SuppFunc.ImpactSound))
+                    if ((currentFunction != BACalculation.SuppFunc.B2))
                     {
                         // Impact sound skips the serial check; reverberation reads its own mode
                         // parameter, all other functions the level mode.
                         MeasurementMode mode;
-                        if (currentFunction == BACalculation.SuppFunc.Reverberation)
+                        if (currentFunction == BACalculation.SuppFunc.T2)
                         {
                             mode = ((MeasurementMode)setupParameters["ReverbMeasurementMode"].Value);
                         }
@@ -137,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             mode = ((MeasurementMode)setupParameters["LevelMeasurementMode"].Value);
                         }
 
-                        if ((mode == MeasurementMode.Serial || mode == MeasurementMode.ContinuousSerial))
+                        if ((mode == MeasurementMode.Serial || mode == MeasurementMode.Mixed))
                         {
                             // -1 means no serial band is chosen yet; NextBandToMeasureSerially
                             // then sets BkIndexToMeasureSerially, which stays at Int16.MinValue
@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // For continuous serial the probe only proves that a band exists;
                                 // both indexes go back to their unset values (-1 and
                                 // Int16.MinValue), so the run begins from the unset state.
-                                if (mode == MeasurementMode.ContinuousSerial)
+                                if (mode == MeasurementMode.Mixed)
                                 {
                                     SerialFrequencyBandIndex = -1;
                                     BkIndexToMeasureSerially = short.MinValue;
@@ -165,11 +165,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Continuing a reverberation (diffuse) measurement from Paused starts a new
                     // one from the beginning, so the user must confirm that the current relation
                     // may be discarded.
-                    bool diffuse = ((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value == BACalculation.SuppFunc.Reverberation);
+                    bool diffuse = ((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value == BACalculation.SuppFunc.T2);
                     if (diffuse && stateMachine.CurrentState == States.Paused)
                     { // going to start a new diffuse meas from beginning => might need to erase the current relation
                         string msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                        PopUpAnswer ansResult = model.QueryUser(msg, PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                        PopUpAnswer ansResult = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                         if (ansResult == PopUpAnswer.Cancel)
                             return;
                     }
@@ -208,10 +208,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // The key acts only in Event recording mode; each press flips eventButtonOn and
                 // passes the new state on, so presses alternate between true and false.
-                if (this.actualRecordingMode == SoundRecordingMode.Event)
+                if (this.actualRecordingMode == SoundRecordingMode.AllEvents)
                 {
                     eventButtonOn = !eventButtonOn;
-                    SoundRecording(SoundRecordingMode.Event, eventButtonOn);
+                    SoundRecording(SoundRecordingMode.AllEvents, eventButtonOn);
                 }
             }
             finally
@@ -236,9 +236,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // Both the recording mode and the trigger input source must be voltage level; the
                 // level is passed straight to SoundRecording.
-                if (this.actualRecordingMode == SoundRecordingMode.VoltageLevelTriggered && this.triggerInputSource == TriggerInputType.VoltageLevel)
+                if (this.actualRecordingMode == SoundRecordingMode.Level && this.triggerInputSource == TriggerInputType.VoltageLevel)
                 {
-                    this.SoundRecording(SoundRecordingMode.VoltageLevelTriggered, level);
+                    this.SoundRecording(SoundRecordingMode.Level, level);
                 }
             }
             finally
@@ -324,7 +324,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 LoadRelationParametersAll();
                 ((BAModel)templateModel).UpdateRelationSelectorValueDomainAndReset();
             }
-            else if (ConfirmChange(ConfirmedChange.All))
+            else if (ConfirmChange(ConfirmedChange.Template))
             {
                 // reset will save last measurement and stop current!
                 SerialMeasurementInit();
@@ -360,9 +360,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // measurement; with no unsaved data it only switches feedback to the overview.
             if (!UnsavedDataInProject)
             {// Discard last BA-average, show all measurements
-                this.outputParameters["FeedBack"].Value = FeedBack.Overview;
+                this.outputParameters["FeedBack"].Value = FeedBack.BackErase;
             }
-            else if (ConfirmChange(ConfirmedChange.All))
+            else if (ConfirmChange(ConfirmedChange.Template))
             {
                 // reset will save last measurement and stop current!
                 StopActiveEvents();
@@ -411,13 +411,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // releases the lock and throws. Unlike PauseContinue, the lock stays held through the
             // whole sequence, popups included.
             if (stateMachine.CurrentState == States.Paused ||
-                stateMachine.CurrentState == States.Suspended ||
+                stateMachine.CurrentState == States.Stored ||
                 stateMachine.CurrentState == States.Stopped)
             {
 
                 // A start while calibration is already active, or a refused confirmation, returns
                 // without any change.
-                if (calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.All))
+                if (calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.Template))
                 {
                     Leave();
                     return;
@@ -426,7 +426,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // CCLD Transducer on top socket
                 if (CCLDTransducerOnTopSocket())
                 {
-                    PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                    PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                     if (answer == PopUpAnswer.Cancel)
                     {
                         Leave();
@@ -628,10 +628,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Annotations are created only while a measurement is starting, measuring or
                 // averaging; in any other state, or with no working project, null is returned.
-                if (stateMachine.CurrentState == States.Measuring ||
-                   stateMachine.CurrentState == States.Averaging ||
-                   stateMachine.CurrentState == States.EndAveraging ||
-                   stateMachine.CurrentState == States.Starting)
+                if (stateMachine.CurrentState == States.Running ||
+                   stateMachine.CurrentState == States.BuildUp ||
+                   stateMachine.CurrentState == States.WaitForTrigger ||
+                   stateMachine.CurrentState == States.Escape)
                 {
                     // need to identify current template and function
                     IPersistentDataFunctionProject project = ((IModel)model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
@@ -642,9 +642,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // Sound reduction records its annotation in the NoiseIsolation function's
                         // relation.
-                        if (function == BACalculation.SuppFunc.SoundReduction.ToString())
+                        if (function == BACalculation.SuppFunc.L1andL2.ToString())
                         {
-                            function = BACalculation.SuppFunc.NoiseIsolation.ToString();
+                            function = BACalculation.SuppFunc.L1.ToString();
                         }
 
                         // The SxRy relation must exist in that function; the annotation is only
@@ -653,10 +653,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         IPersistentDataAnnotationContainer relationAnnotations = relation;
 
-                        string annotationName = relationAnnotations.GenerateAnnotationName(PersistentDataAnnotationType.SoundLog);
+                        string annotationName = relationAnnotations.GenerateAnnotationName(PersistentDataAnnotationType.SoundRec);
 
                         // the container is now the relation
-                        soundAnnotation = relationAnnotations.CreateAnnotationBegin(annotationName, PersistentDataAnnotationType.SoundLog);
+                        soundAnnotation = relationAnnotations.CreateAnnotationBegin(annotationName, PersistentDataAnnotationType.SoundRec);
 
                     }
                 }
@@ -699,7 +699,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (relation != null)
             {// here, we need to get confirmation before deleting a previously saved relation - possibly discarding previous measurements
                 string msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                PopUpAnswer ansResult = model.QueryUser(msg, PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                PopUpAnswer ansResult = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                 if (ansResult == PopUpAnswer.Ok)
                 {
                     if (delete)
@@ -727,7 +727,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // weightings map the other way. Any other weighting leaves every parameter unchanged.
             // For each parameter the list is rewritten and a current value that left the list is
             // moved to its replacement.
-            if (freqWeight == BroadBandFreqWeight.BBFW_MODULE || freqWeight == BroadBandFreqWeight.BBFW_STANDARD)
+            if (freqWeight == BroadBandFreqWeight.AZ || freqWeight == BroadBandFreqWeight.CZ)
             {
                 parameter = setupParameters["PeakFreqWeight"];
                 currentValue = (FreqWeight)parameter.Value;
@@ -738,7 +738,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (int i = 0; i < parameter.List.Count; i++)
                 {
                     FreqWeight tmpValue = ((FreqWeight)(parameter.List[i].Value));
-                    if (tmpValue == FreqWeight.None)
+                    if (tmpValue == FreqWeight.NoFreqWeight)
                     {
                         values[i] = FreqWeight.Z;
                     }
@@ -750,7 +750,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 valueDomain.ListValues = values;
                 model.Localization.Localize(parameter, parameter.Name);
 
-                if (currentValue == FreqWeight.None)
+                if (currentValue == FreqWeight.NoFreqWeight)
                 {
                     parameter.Value = FreqWeight.Z;
                 }
@@ -759,7 +759,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 HeadphoneOutputType currentHeadphoneOutputType = (HeadphoneOutputType)parameter.Value;
                 valueDomain = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
                 // Modify available values for head phone output
-                valueDomain.ListValues = new object[] { HeadphoneOutputType.HPOT_SPEAKER, HeadphoneOutputType.HPOT_FILTERED, HeadphoneOutputType.HPOT_DIRECT_CH1, HeadphoneOutputType.HPOT_BIAS, HeadphoneOutputType.HPOT_INTERNAL_CHEQUE };
+                valueDomain.ListValues = new object[] { HeadphoneOutputType.AnnotationsOnly, HeadphoneOutputType.InputZWeighted, HeadphoneOutputType.InputBWeighted, HeadphoneOutputType.InputCWeighted, HeadphoneOutputType.Input };
                 // The domain was just set to the five-entry list that includes
                 // HPOT_INTERNAL_CHEQUE; the array has one slot fewer than parameter.List, so the
                 // loop must skip exactly one entry. HPOT_FILTERED becomes HPOT_FILTERED_CH1.
@@ -769,26 +769,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (; cnt < parameter.List.Count; cnt++)
                 {
                     HeadphoneOutputType hpot = (HeadphoneOutputType)(parameter.List[cnt].Value);
-                    if (hpot == HeadphoneOutputType.HPOT_FILTERED)
+                    if (hpot == HeadphoneOutputType.InputZWeighted)
                     {
-                        values[k++] = HeadphoneOutputType.HPOT_FILTERED_CH1;
+                        values[k++] = HeadphoneOutputType.InputAWeighted;
                     }
-                    else if (hpot != HeadphoneOutputType.HPOT_INTERNAL_CHEQUE)
+                    else if (hpot != HeadphoneOutputType.Input)
                     {
                         values[k++] = hpot;
                     }
                 }
                 // The value leaves HPOT_INTERNAL_CHEQUE for HPOT_BIAS before the shorter list is
                 // assigned; HPOT_BIAS is in both lists.
-                if (currentHeadphoneOutputType == HeadphoneOutputType.HPOT_INTERNAL_CHEQUE)
+                if (currentHeadphoneOutputType == HeadphoneOutputType.Input)
                 {
-                    parameter.Value = HeadphoneOutputType.HPOT_BIAS;
+                    parameter.Value = HeadphoneOutputType.InputCWeighted;
                 }
                 valueDomain.ListValues = values;
                 // HPOT_FILTERED_CH1 is assigned only after the list containing it is in place.
-                if (currentHeadphoneOutputType == HeadphoneOutputType.HPOT_FILTERED)
+                if (currentHeadphoneOutputType == HeadphoneOutputType.InputZWeighted)
                 {
-                    parameter.Value = HeadphoneOutputType.HPOT_FILTERED_CH1;
+                    parameter.Value = HeadphoneOutputType.InputAWeighted;
                 }
                 model.Localization.Localize(parameter, parameter.Name);
 
@@ -799,7 +799,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (int j = 0; j < parameter.List.Count; j++)
                 {
                     FreqWeight tmp = ((FreqWeight)(parameter.List[j].Value));
-                    if (tmp == FreqWeight.None)
+                    if (tmp == FreqWeight.NoFreqWeight)
                     {
                         values[j] = FreqWeight.Z;
                     }
@@ -809,7 +809,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomain.ListValues = values;
-                if (currentSoundRecordingFrequencyWeighting == FreqWeight.None)
+                if (currentSoundRecordingFrequencyWeighting == FreqWeight.NoFreqWeight)
                 {
                     parameter.Value = FreqWeight.Z;
                 }
@@ -824,13 +824,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (int i = 0; i < parameter.List.Count; i++)
                 {
                     AUXOutputType tmp = (AUXOutputType)(parameter.List[i].Value);
-                    if (tmp == AUXOutputType.AUXOT_Channel_1_Full)
+                    if (tmp == AUXOutputType.InputZWeighted)
                     {
-                        values[i] = AUXOutputType.AUXOT_Channel_1_Raw;
+                        values[i] = AUXOutputType.InputAWeighted;
                     }
-                    else if (tmp == AUXOutputType.AUXOT_Channel_1_Event)
+                    else if (tmp == AUXOutputType.IntensityZWeighted)
                     {
-                        values[i] = AUXOutputType.AUXOT_Channel_1_Event_Raw;
+                        values[i] = AUXOutputType.IntensityAWeighted;
                     }
                     else
                     {
@@ -838,13 +838,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomain.ListValues = values;
-                if (currentAUXOutputType == AUXOutputType.AUXOT_Channel_1_Full)
+                if (currentAUXOutputType == AUXOutputType.InputZWeighted)
                 {
-                    parameter.Value = AUXOutputType.AUXOT_Channel_1_Raw;
+                    parameter.Value = AUXOutputType.InputAWeighted;
                 }
-                else if (currentAUXOutputType == AUXOutputType.AUXOT_Channel_1_Event)
+                else if (currentAUXOutputType == AUXOutputType.IntensityZWeighted)
                 {
-                    parameter.Value = AUXOutputType.AUXOT_Channel_1_Event_Raw;
+                    parameter.Value = AUXOutputType.IntensityAWeighted;
                 }
                 model.Localization.Localize(parameter, parameter.Name);
 
@@ -859,7 +859,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     for (int i = 0; i < parameter.List.Count; i++)
                     {
                         FreqWeight tmpValue = ((FreqWeight)(parameter.List[i].Value));
-                        if (tmpValue == FreqWeight.None)
+                        if (tmpValue == FreqWeight.NoFreqWeight)
                         {
                             values[i] = FreqWeight.Z;
                         }
@@ -871,13 +871,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     valueDomain.ListValues = values;
                     model.Localization.Localize(parameter, parameter.Name);
 
-                    if (currentValue == FreqWeight.None)
+                    if (currentValue == FreqWeight.NoFreqWeight)
                     {
                         parameter.Value = FreqWeight.Z;
                     }
                 }
             }
-            else if (freqWeight == BroadBandFreqWeight.BBFW_Z_DEPRECATE101 || freqWeight == BroadBandFreqWeight.BBFW_Z_DEPRECATE100) // BF / none
+            else if (freqWeight == BroadBandFreqWeight.AC || freqWeight == BroadBandFreqWeight.BC) // BF / none
             {
                 parameter = setupParameters["PeakFreqWeight"];
                 currentValue = (FreqWeight)parameter.Value;
@@ -888,7 +888,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     FreqWeight tmpValue = ((FreqWeight)(parameter.List[i].Value));
                     if (tmpValue == FreqWeight.Z)
                     {
-                        values[i] = FreqWeight.None;
+                        values[i] = FreqWeight.NoFreqWeight;
                     }
                     else
                     {
@@ -898,7 +898,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 valueDomain.ListValues = values;
                 if (currentValue == FreqWeight.Z)
                 {
-                    parameter.Value = FreqWeight.None;
+                    parameter.Value = FreqWeight.NoFreqWeight;
                 }
                 model.Localization.Localize(parameter, parameter.Name);
 
@@ -906,7 +906,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 HeadphoneOutputType currentHeadphoneOutputType = (HeadphoneOutputType)parameter.Value;
                 valueDomain = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
                 // Modify available values for head phone output
-                valueDomain.ListValues = new object[] { HeadphoneOutputType.HPOT_SPEAKER, HeadphoneOutputType.HPOT_FILTERED, HeadphoneOutputType.HPOT_DIRECT_CH1, HeadphoneOutputType.HPOT_BIAS, HeadphoneOutputType.HPOT_INTERNAL_CHEQUE };
+                valueDomain.ListValues = new object[] { HeadphoneOutputType.AnnotationsOnly, HeadphoneOutputType.InputZWeighted, HeadphoneOutputType.InputBWeighted, HeadphoneOutputType.InputCWeighted, HeadphoneOutputType.Input };
                 // Same one-slot-shorter rule as above; here HPOT_FILTERED_CH1 becomes
                 // HPOT_FILTERED and HPOT_INTERNAL_CHEQUE is dropped.
                 values = new object[parameter.List.Count - 1];
@@ -914,25 +914,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (int i = 0; i < parameter.List.Count; i++)
                 {
                     HeadphoneOutputType hpot = (HeadphoneOutputType)(parameter.List[i].Value);
-                    if (hpot == HeadphoneOutputType.HPOT_FILTERED_CH1)
+                    if (hpot == HeadphoneOutputType.InputAWeighted)
                     {
-                        values[k++] = HeadphoneOutputType.HPOT_FILTERED;
+                        values[k++] = HeadphoneOutputType.InputZWeighted;
                     }
-                    else if (hpot != HeadphoneOutputType.HPOT_INTERNAL_CHEQUE)
+                    else if (hpot != HeadphoneOutputType.Input)
                     {
                         values[k++] = hpot;
                     }
                 }
                 // As above, the value moves to HPOT_BIAS before the shorter list is assigned and
                 // to HPOT_FILTERED only after it.
-                if (currentHeadphoneOutputType == HeadphoneOutputType.HPOT_INTERNAL_CHEQUE)
+                if (currentHeadphoneOutputType == HeadphoneOutputType.Input)
                 {
-                    parameter.Value = HeadphoneOutputType.HPOT_BIAS;
+                    parameter.Value = HeadphoneOutputType.InputCWeighted;
                 }
                 valueDomain.ListValues = values;
-                if (currentHeadphoneOutputType == HeadphoneOutputType.HPOT_FILTERED_CH1)
+                if (currentHeadphoneOutputType == HeadphoneOutputType.InputAWeighted)
                 {
-                    parameter.Value = HeadphoneOutputType.HPOT_FILTERED;
+                    parameter.Value = HeadphoneOutputType.InputZWeighted;
                 }
                 model.Localization.Localize(parameter, parameter.Name);
 
@@ -945,7 +945,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     FreqWeight tmpValue = ((FreqWeight)(parameter.List[i].Value));
                     if (tmpValue == FreqWeight.Z)
                     {
-                        values[i] = FreqWeight.None;
+                        values[i] = FreqWeight.NoFreqWeight;
                     }
                     else
                     {
@@ -955,7 +955,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 valueDomain.ListValues = values;
                 if (currentSoundRecordingFrequencyWeighting == FreqWeight.Z)
                 {
-                    parameter.Value = FreqWeight.None;
+                    parameter.Value = FreqWeight.NoFreqWeight;
                 }
                 model.Localization.Localize(parameter, parameter.Name);
 
@@ -968,13 +968,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Raw channel 1 outputs are mapped back to Full and Event, the reverse of the
                     // standard branch.
                     AUXOutputType tmpValue = ((AUXOutputType)(parameter.List[i].Value));
-                    if (tmpValue == AUXOutputType.AUXOT_Channel_1_Raw)
+                    if (tmpValue == AUXOutputType.InputAWeighted)
                     {
-                        values[i] = AUXOutputType.AUXOT_Channel_1_Full;
+                        values[i] = AUXOutputType.InputZWeighted;
                     }
-                    else if (tmpValue == AUXOutputType.AUXOT_Channel_1_Event_Raw)
+                    else if (tmpValue == AUXOutputType.IntensityAWeighted)
                     {
-                        values[i] = AUXOutputType.AUXOT_Channel_1_Event;
+                        values[i] = AUXOutputType.IntensityZWeighted;
                     }
                     else
                     {
@@ -982,13 +982,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomain.ListValues = values;
-                if (currentAUXOutputType == AUXOutputType.AUXOT_Channel_1_Raw)
+                if (currentAUXOutputType == AUXOutputType.InputAWeighted)
                 {
-                    parameter.Value = AUXOutputType.AUXOT_Channel_1_Full;
+                    parameter.Value = AUXOutputType.InputZWeighted;
                 }
-                else if (currentAUXOutputType == AUXOutputType.AUXOT_Channel_1_Event_Raw)
+                else if (currentAUXOutputType == AUXOutputType.IntensityAWeighted)
                 {
-                    parameter.Value = AUXOutputType.AUXOT_Channel_1_Event;
+                    parameter.Value = AUXOutputType.IntensityZWeighted;
                 }
                 model.Localization.Localize(parameter, parameter.Name);
 
@@ -1004,7 +1004,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         FreqWeight tmpValue = ((FreqWeight)(parameter.List[i].Value));
                         if (tmpValue == FreqWeight.Z)
                         {
-                            values[i] = FreqWeight.None;
+                            values[i] = FreqWeight.NoFreqWeight;
                         }
                         else
                         {
@@ -1015,7 +1015,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (currentValue == FreqWeight.Z)
                     {
-                        parameter.Value = FreqWeight.None;
+                        parameter.Value = FreqWeight.NoFreqWeight;
                     }
                     model.Localization.Localize(parameter, parameter.Name);
                 }

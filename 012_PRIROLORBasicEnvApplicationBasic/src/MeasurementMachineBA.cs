@@ -76,7 +76,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		protected BACalculation.SuppTask currentTask;
 		protected BACalculation.SuppFunc currentFunction;
 		protected BACalculation.SuppFunc FunctionBeforeValue;
-		protected BACalculation.SuppTask TaskBeforeValue = BACalculation.SuppTask.T3FullOPLW;
+		protected BACalculation.SuppTask TaskBeforeValue = BACalculation.SuppTask.Airborne;
 		protected Int16 awaitChangesToSetup;
 		
 		private IParameterCollection T2Parameters;
@@ -193,10 +193,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		internal virtual void ActivateNextRelation(BACalculation.SuppFunc function)
 		{
 			// apply PlannedMeasurement, move to next position.
-			if (function == BACalculation.SuppFunc.RT)
+			if (function == BACalculation.SuppFunc.T2)
 			{
 				// With the single measurement flow the position never advances automatically.
-				if ((MeasurementFlow)model.SetupParameters["ReverbMeasFlow"].Value == MeasurementFlow.Single)
+				if ((MeasurementFlow)model.SetupParameters["ReverbMeasFlow"].Value == MeasurementFlow.Manual)
 				{
 					return;
 				}
@@ -207,7 +207,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			else
 			{
-				if ((MeasurementFlow)model.SetupParameters["LevelMeasFlow"].Value == MeasurementFlow.Single)
+				if ((MeasurementFlow)model.SetupParameters["LevelMeasFlow"].Value == MeasurementFlow.Manual)
 				{
 					return;
 				}
@@ -338,7 +338,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Both:
+                case ParameterChange.Undefined:
                     if (measurementsSupported)
                     {
                         // TotalSeconds is truncated to whole seconds. For example, 90.7 s becomes
@@ -367,7 +367,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Both:
+                case ParameterChange.Undefined:
                     BroadBandFreqWeight broadBandFreqWeight = (BroadBandFreqWeight)param.Value;
                     AdjustParametersToNewBBFreqWeight(broadBandFreqWeight);
 
@@ -404,7 +404,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Both:
+                case ParameterChange.Undefined:
                     FreqWeight peakFreqWeight = (FreqWeight)param.Value;
                     if (measurementsSupported)
                     {
@@ -436,7 +436,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value :
-				case ParameterChange.Both  :
+				case ParameterChange.Undefined  :
 					// The relation is loaded for currentFunction, not for a function taken from
 					// the parameter, so currentFunction must already be set before the selector
 					// changes.
@@ -451,7 +451,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			IPersistentDataFunctionProject workingProject = model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
 
-			if (templateModel == null || workingProject == null || function == BACalculation.SuppFunc.NotValid)
+			if (templateModel == null || workingProject == null || function == BACalculation.SuppFunc.NoOfFuncs)
 			{
 				return;
 			}
@@ -532,7 +532,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							switch (param.Name)
 							{
 								case ("NoOfLevelSources"):
-									if (DataInFunction(BACalculation.SuppFunc.RLE, out lowerIndex, out upperIndex))
+									if (DataInFunction(BACalculation.SuppFunc.L1, out lowerIndex, out upperIndex))
 									{
 										// The number of sources may not drop below the lowest
 										// source index that already holds data in RLE or L1E. The
@@ -544,7 +544,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 											break;
 										}
 									}
-									if (DataInFunction(BACalculation.SuppFunc.L1E, out lowerIndex, out upperIndex))
+									if (DataInFunction(BACalculation.SuppFunc.L2, out lowerIndex, out upperIndex))
 									{
 										if (newValue < lowerIndex)
 										{
@@ -554,7 +554,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									}
 									break;
 								case ("NoOfL1PerSource"):
-									if (DataInFunction(BACalculation.SuppFunc.RLE, out lowerIndex, out upperIndex))
+									if (DataInFunction(BACalculation.SuppFunc.L1, out lowerIndex, out upperIndex))
 									{
 										// The per-source receiver counts are checked against the
 										// upper index instead, because that index counts positions
@@ -567,7 +567,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									}
 									break;
 								case ("NoOfL2PerSource"):
-									if (DataInFunction(BACalculation.SuppFunc.L1E, out lowerIndex, out upperIndex))
+									if (DataInFunction(BACalculation.SuppFunc.L2, out lowerIndex, out upperIndex))
 									{
 										if (newValue < upperIndex)
 										{
@@ -577,7 +577,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									}
 									break;
 								case ("NoOfReverbSources"):
-									if (DataInFunction(BACalculation.SuppFunc.RT, out lowerIndex, out upperIndex))
+									if (DataInFunction(BACalculation.SuppFunc.T2, out lowerIndex, out upperIndex))
 									{
 										if (newValue < lowerIndex)
 										{
@@ -587,7 +587,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									}
 									break;
 								case ("NoOfT2PerSource"):
-									if (DataInFunction(BACalculation.SuppFunc.RT, out lowerIndex, out upperIndex))
+									if (DataInFunction(BACalculation.SuppFunc.T2, out lowerIndex, out upperIndex))
 									{
 										if (newValue < upperIndex)
 										{
@@ -618,7 +618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Both:
+				case ParameterChange.Undefined:
 					if (templateModel != null)
 					{
 						// Only a pure Value change updates the relation list. A Both change only
@@ -628,7 +628,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							switch (param.Name)
 							{
 								case ("NoOfLevelSources"):
-									if (currentFunction == BACalculation.SuppFunc.RLE || currentFunction == BACalculation.SuppFunc.L1E || currentFunction == BACalculation.SuppFunc.BAL)
+									if (currentFunction == BACalculation.SuppFunc.L1 || currentFunction == BACalculation.SuppFunc.L2 || currentFunction == BACalculation.SuppFunc.L1andL2)
 									{
 										((BAModel)templateModel).UpdateRelationSelectorValueDomain();
 									}
@@ -636,37 +636,37 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								case ("NoOfL1PerSource"):
 									// In simultaneous mode the positions are measured in pairs, so
 									// an odd count is rounded up. For example, 3 becomes 4.
-									if ((param.ValueInt32 % 2 != 0) && ChannelUsed.Simultaneous == (ChannelUsed)setupParameters["L1Input"].Value)
+									if ((param.ValueInt32 % 2 != 0) && ChannelUsed.BothChannels == (ChannelUsed)setupParameters["L1Input"].Value)
 									{
 										param.ValueInt32 += 1;
 									}
-									if (currentFunction == BACalculation.SuppFunc.RLE)
+									if (currentFunction == BACalculation.SuppFunc.L1)
 									{
 										((BAModel)templateModel).UpdateRelationSelectorValueDomain();
 									}
 									break;
 								case ("NoOfL2PerSource"):
-									if ((param.ValueInt32 % 2 != 0) && ChannelUsed.Simultaneous == (ChannelUsed)setupParameters["L2Input"].Value)
+									if ((param.ValueInt32 % 2 != 0) && ChannelUsed.BothChannels == (ChannelUsed)setupParameters["L2Input"].Value)
 									{
 										param.ValueInt32 += 1;
 									}
-									if (currentFunction == BACalculation.SuppFunc.L1E)
+									if (currentFunction == BACalculation.SuppFunc.L2)
 									{
 										((BAModel)templateModel).UpdateRelationSelectorValueDomain();
 									}
 									break;
 								case ("NoOfReverbSources"):
-									if (currentFunction == BACalculation.SuppFunc.RT)
+									if (currentFunction == BACalculation.SuppFunc.T2)
 									{
 										((BAModel)templateModel).UpdateRelationSelectorValueDomain();
 									}
 									break;
 								case ("NoOfT2PerSource"):
-									if ((param.ValueInt32 % 2 != 0) && ChannelUsed.Simultaneous == (ChannelUsed)setupParameters["T2Input"].Value)
+									if ((param.ValueInt32 % 2 != 0) && ChannelUsed.BothChannels == (ChannelUsed)setupParameters["T2Input"].Value)
 									{
 										param.ValueInt32 += 1;
 									}
-									if (currentFunction == BACalculation.SuppFunc.RT)
+									if (currentFunction == BACalculation.SuppFunc.T2)
 									{
 										((BAModel)templateModel).UpdateRelationSelectorValueDomain();
 									}
@@ -690,7 +690,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Both:
+				case ParameterChange.Undefined:
 					if (templateModel != null)
 					{
 						// As with the position counts, only a pure Value change rebuilds the
@@ -700,13 +700,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							switch (param.Name)
 							{
 								case ("LevelMeasFlow"):
-									if (currentFunction == BACalculation.SuppFunc.RLE || currentFunction == BACalculation.SuppFunc.L1E || currentFunction == BACalculation.SuppFunc.BAL)
+									if (currentFunction == BACalculation.SuppFunc.L1 || currentFunction == BACalculation.SuppFunc.L2 || currentFunction == BACalculation.SuppFunc.L1andL2)
 									{
 										((BAModel)templateModel).UpdateRelationSelectorValueDomain();
 									}
 									break;
 								case ("ReverbMeasFlow"):
-									if (currentFunction == BACalculation.SuppFunc.RT)
+									if (currentFunction == BACalculation.SuppFunc.T2)
 									{
 										((BAModel)templateModel).UpdateRelationSelectorValueDomain();
 									}
@@ -729,13 +729,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Both:
+				case ParameterChange.Undefined:
 					IParameter param = (IParameter)sender;
 					if (param.Name == "ReverbAutoSave")
 					{
 						// Trigger repeat is offered only when reverberation results are saved
 						// automatically.
-						bool enabled = ((AutoSave)param.Value == AutoSave.Auto);
+						bool enabled = ((AutoSave)param.Value == AutoSave.on);
 						setupParameters["TriggerRepeat"].Enabled = enabled;
 					}
 					SetupParameterChanged(true);
@@ -751,7 +751,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Both:
+				case ParameterChange.Undefined:
 					SetupParameterChanged(true);
 					break;
 				case ParameterChange.ValueDomain:
@@ -770,10 +770,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				switch (e.Part)
 				{
 					case ParameterChange.Value:
-					case ParameterChange.Both:
+					case ParameterChange.Undefined:
 						// The floor parameter is available only while the rubber hammer is
 						// switched on.
-						model.SetupParameters["Floor"].Enabled = (OffOn.On == (OffOn)param.Value);
+						model.SetupParameters["Floor"].Enabled = (OffOn.on == (OffOn)param.Value);
 						ResultCalculations();
 						SetupParameterChanged(true);
 						break;
@@ -789,7 +789,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Both:
+				case ParameterChange.Undefined:
 					if (measurementsSupported)
 					{
 						// The level is passed in hundredths. For example, 45.5 becomes 4550. The
@@ -809,7 +809,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Both:
+				case ParameterChange.Undefined:
 					if (measurementsSupported)
 					{
 						AdjustMaxDecayTime(((IParameter)sender).ValueInt32);
@@ -831,7 +831,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Both:
+				case ParameterChange.Undefined:
 					// Enter and Leave bracket the switch between state machines, so no transition
 					// runs while the machine is being swapped.
 					Enter();
@@ -839,20 +839,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						// Only pulsed excitation uses the impulse state machine. Every other
 						// excitation uses the other one.
-						stateMachine.UseImpulseStateMachine = ((Excitation)param.Value == Excitation.Pulsed);
+						stateMachine.UseImpulseStateMachine = ((Excitation)param.Value == Excitation.Impulsive);
 					}
 					Leave();
 
-					if ((Excitation)((IParameter)sender).Value == Excitation.Interrupted)
+					if ((Excitation)((IParameter)sender).Value == Excitation.InterruptedNoise)
 					{
-						if (measurementsSupported && currentFunction == BACalculation.SuppFunc.RT)
+						if (measurementsSupported && currentFunction == BACalculation.SuppFunc.T2)
 						{
-							((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.Simulate4Tap;
+							((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2InterruptedNoise;
 						}
 						setupParameters["GeneratorType"].Enabled = true;
 						// Noise settings apply only to the pink noise generator. Build-up and
 						// escape times apply to any interrupted generator.
-						if ((GeneratorType)setupParameters["GeneratorType"].Value == GeneratorType.PinkNoise)
+						if ((GeneratorType)setupParameters["GeneratorType"].Value == GeneratorType.Internal)
 						{
 							setupParameters["NoiseType"].Enabled        = true;
 							setupParameters["NoiseLevel"].Enabled       = true;
@@ -874,18 +874,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							setupParameters["TriggerLevel"].Enabled = false;
 							setupParameters["TriggerRepeat"].Enabled = false;
 						}
-						if (currentFunction == BACalculation.SuppFunc.RT)
+						if (currentFunction == BACalculation.SuppFunc.T2)
 						{
 							// The AUX output is changed only for the RT function. It carries pink
 							// noise for interrupted excitation and nothing otherwise.
-							setupParameters["AuxOutput"].Value = AUXOutputType.Pink;
+							setupParameters["AuxOutput"].Value = AUXOutputType.Generator;
 						}
 					}
 					else
 					{
-						if (measurementsSupported && currentFunction == BACalculation.SuppFunc.RT)
+						if (measurementsSupported && currentFunction == BACalculation.SuppFunc.T2)
 						{
-							((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.Full;
+							((SettingsBA)frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2Impulse;
 						}
 						setupParameters["GeneratorType"].Enabled        = false;
 						setupParameters["NoiseType"].Enabled        = false;
@@ -896,9 +896,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						setupParameters["NoOfDecays"].Enabled       = false;
 						setupParameters["TriggerLevel"].Enabled = true;
 						setupParameters["TriggerRepeat"].Enabled = true;
-						if (currentFunction == BACalculation.SuppFunc.RT)
+						if (currentFunction == BACalculation.SuppFunc.T2)
 						{
-							setupParameters["AuxOutput"].Value = AUXOutputType.None;
+							setupParameters["AuxOutput"].Value = AUXOutputType.Off;
 						}
 					}
 					if (measurementsSupported)

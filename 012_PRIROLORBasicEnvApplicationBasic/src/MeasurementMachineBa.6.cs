@@ -51,7 +51,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             short LocationROI_DnT = 1;
             short LocationROIL_DnT = 1;
             
-            bool rubberHammerOnOff = (OffOn)setupParameters["RubberHammer"].Value == OffOn.On;
+            bool rubberHammerOnOff = (OffOn)setupParameters["RubberHammer"].Value == OffOn.on;
 
             BACalculation.FloorType Floor = (BACalculation.FloorType)setupParameters["Floor"].Value;
 
@@ -112,11 +112,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // value leaves their default.
             switch (referenceCurveIncrement)
             {
-                case ReferenceCurveIncrement.TenthDb:
+                case ReferenceCurveIncrement.OneTenthDB:
                     value_Sound_Insulation_Calc.referenceCurveIncrement = 10;
                     value_Impact_calc.referenceCurveIncrement = 10;
                     break;
-                case ReferenceCurveIncrement.HundrethDb:
+                case ReferenceCurveIncrement.OneDB:
                     value_Sound_Insulation_Calc.referenceCurveIncrement = 100;
                     value_Impact_calc.referenceCurveIncrement = 100;
                     break;
@@ -126,16 +126,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // template, when L1 and L2 are measured separately, the task is facade insulation and
             // the generator is multitone.
             if (((IModel)model).TemplateModel.TemplateTypeName == "DUALCHBA" &&
-                (SimmultaneousSeparate)((IModel)model).SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separate &&
-                (BACalculation.SuppTask)functionX == BACalculation.SuppTask.FacadeSoundInsulation &&
-                (GeneratorType)((IModel)model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Multitone)
+                (SimmultaneousSeparate)((IModel)model).SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately &&
+                (BACalculation.SuppTask)functionX == BACalculation.SuppTask.Facade &&
+                (GeneratorType)((IModel)model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Internal)
             {
                 SeparateIsolationForWideNarrowBand = true;
             }
             // functionFalse marks a facade task whose selected formula is a traffic formula. Such
             // results cannot come from the room averages used by the other paths.
             bool functionFalse = false;
-            if (functionX == BACalculation.SuppTask.FacadeSoundInsulation &&
+            if (functionX == BACalculation.SuppTask.Facade &&
                 BACalculation.isTrafficFormula((BACalculation.Facade_Formula)selectedReductionParameter))
             {
                 functionFalse = true;
@@ -190,24 +190,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
             }
-            else if (functionX == BACalculation.SuppTask.ImpactSoundIsolation)
+            else if (functionX == BACalculation.SuppTask.Impact)
             {
                 // Impact insulation uses only the receiver room average. ISO10140 rounds to 0.1,
                 // ISO10140R returns one curve per source, and other standards return a single
                 // averaged curve.
-                if (standard == BACalculation.SuppStd.ISO10140)
+                if (standard == BACalculation.SuppStd.ISO)
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283Common])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L2])
                         .GetAverageLeqRoundTo01(out Leq_Receiver[0], out Leq_st[0], out Statu_st[0], out Leq[0]);
                 }
-                else if (standard == BACalculation.SuppStd.ISO10140R)
+                else if (standard == BACalculation.SuppStd.NEN)
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283Common])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L2])
                         .GetAverageLeqPerSource(out Leq_Receiver, out Leq_st, out Statu_st, out Leq);
                 }
                 else
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283Common])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L2])
                         .GetAverageLeq(out Leq_Receiver[0], out Leq_st[0], out Statu_st[0], out Leq[0]);
                 }
 
@@ -223,27 +223,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // variant is checked source by source.
                 for (int i = 0; i < Leq.GetLength(0); i++)
                 {
-                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st[i], BACalculation.SuppFunc.ISO16283Common);
+                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st[i], BACalculation.SuppFunc.L2);
                 }
             }
             else if
                   (
-                  (standard == BACalculation.SuppStd.ISO10140 && functionX == BACalculation.SuppTask.AirborneSoundInsulation) ||
-                  (standard == BACalculation.SuppStd.ISO10140R || standard == BACalculation.SuppStd.ISO10140Multitone)
+                  (standard == BACalculation.SuppStd.ISO && functionX == BACalculation.SuppTask.Airborne) ||
+                  (standard == BACalculation.SuppStd.NEN || standard == BACalculation.SuppStd.NEN2006)
                   )
 
             {
                 // The source room (NTone) is read first and then the receiver room
                 // (ISO16283Common). The second call overwrites Leq, so each check loop must run
                 // before the next read.
-                if (standard == BACalculation.SuppStd.ISO10140)
+                if (standard == BACalculation.SuppStd.ISO)
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.NTone])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L1])
                             .GetAverageLeqPerSourceRoundTo01(out Leq_Source, out Leq_st1, out Statu_st1, out Leq);
                 }
                 else
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.NTone])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L1])
                             .GetAverageLeqPerSource(out Leq_Source, out Leq_st1, out Statu_st1, out Leq);
                 }
 
@@ -257,19 +257,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 for (int i = 0; i < Leq.GetLength(0); i++)
                 {
-                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st1[i], BACalculation.SuppFunc.NTone);
+                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st1[i], BACalculation.SuppFunc.L1);
                     (templateModel as BAModel).BAPostProcessing.CheckFor6dBRule(Leq_Source[i], Statu_st1[i]);
                 }
 
                 
-                if (standard == BACalculation.SuppStd.ISO10140)
+                if (standard == BACalculation.SuppStd.ISO)
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283Common])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L2])
                         .GetAverageLeqPerSourceRoundTo01(out Leq_Receiver, out Leq_st, out Statu_st, out Leq);
                 }
                 else
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283Common])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L2])
                         .GetAverageLeqPerSource(out Leq_Receiver, out Leq_st, out Statu_st, out Leq);
                 }
 
@@ -280,21 +280,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 for (int i = 0; i < Leq.GetLength(0); i++)
                 {
-                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st[i], BACalculation.SuppFunc.ISO16283Common);
+                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st[i], BACalculation.SuppFunc.L2);
                 }
             }
             else
             {
                 // The single-curve path fills index 0 of every array. Only ISO10140 rounds the
                 // averages to 0.1.
-                if (standard == BACalculation.SuppStd.ISO10140)
+                if (standard == BACalculation.SuppStd.ISO)
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.NTone])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L1])
                         .GetAverageLeqRoundTo01(out Leq_Source[0], out Leq_st1[0], out Statu_st1[0], out Leq[0]);
                 }
                 else
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.NTone])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L1])
                         .GetAverageLeq(out Leq_Source[0], out Leq_st1[0], out Statu_st1[0], out Leq[0]);
                 }
 
@@ -307,18 +307,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 for (int i = 0; i < Leq.GetLength(0); i++)
                 {
-                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st1[i], BACalculation.SuppFunc.NTone);
+                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st1[i], BACalculation.SuppFunc.L1);
                     (templateModel as BAModel).BAPostProcessing.CheckFor6dBRule(Leq_Source[i], Statu_st1[i]);
                 }
 
-                if (standard == BACalculation.SuppStd.ISO10140)
+                if (standard == BACalculation.SuppStd.ISO)
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283Common])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L2])
                         .GetAverageLeqRoundTo01(out Leq_Receiver[0], out Leq_st[0], out Statu_st[0], out Leq[0]);
                 }
                 else
                 {
-                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283Common])
+                    ((RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.L2])
                         .GetAverageLeq(out Leq_Receiver[0], out Leq_st[0], out Statu_st[0], out Leq[0]);
                 }
 
@@ -329,7 +329,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 for (int i = 0; i < Leq.GetLength(0); i++)
                 {
-                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st[i], BACalculation.SuppFunc.ISO16283Common);
+                    (templateModel as BAModel).BAPostProcessing.CheckStandardDeviation(Leq[i], Statu_st[i], BACalculation.SuppFunc.L2);
                 }
             }
 
@@ -340,21 +340,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // are never read, and TOREL, Testst and Status keep null or 0.
             bool noRoomCorrection = false;
 
-            if (functionX == BACalculation.SuppTask.AirborneSoundInsulation)
+            if (functionX == BACalculation.SuppTask.Airborne)
             {
                 if (selectedReductionParameter == (int)BACalculation.Airb_Formula.D ||
-                    selectedReductionParameter == (int)BACalculation.Airb_Formula.LocalO)
+                    selectedReductionParameter == (int)BACalculation.Airb_Formula.NR)
                 {
                     noRoomCorrection = true;
                 }
             }
-            else if (functionX == BACalculation.SuppTask.FacadeSoundInsulation)
+            else if (functionX == BACalculation.SuppTask.Facade)
             {
                 switch (selectedReductionParameter)
                 {
-                    case (int)BACalculation.Facade_Formula.Local:
-                    case (int)BACalculation.Facade_Formula.LocalWS:
-                    case (int)BACalculation.Facade_Formula.LocalWC:
+                    case (int)BACalculation.Facade_Formula.Dls2m:
+                    case (int)BACalculation.Facade_Formula.Dtr2m:
+                    case (int)BACalculation.Facade_Formula.OILR:
                         noRoomCorrection = true;
                         break;
                 }
@@ -365,8 +365,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int numOfCurves = 1;
             if (functionFalse == false)
             {
-                if (standard == BACalculation.SuppStd.ISO10140 && functionX == BACalculation.SuppTask.AirborneSoundInsulation ||
-                    (standard == BACalculation.SuppStd.ISO10140R || (standard == BACalculation.SuppStd.ISO10140Multitone && functionX != BACalculation.SuppTask.ImpactSoundIsolation)))
+                if (standard == BACalculation.SuppStd.ISO && functionX == BACalculation.SuppTask.Airborne ||
+                    (standard == BACalculation.SuppStd.NEN || (standard == BACalculation.SuppStd.NEN2006 && functionX != BACalculation.SuppTask.Impact)))
                 {
                     numOfCurves = setupParameters["NoOfLevelSources"].ValueInt32;
                 }
@@ -396,9 +396,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // With ensemble averaging on, the ensemble curves and status must also be present.
                 // Otherwise only the reverberation times, their tolerances and the test flags are
                 // required.
-                if (ensembleAveraging == EnsembleAveraging.On)
+                if (ensembleAveraging == EnsembleAveraging.on)
                 {
-                    ((RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283CommonRoomCorrection])
+                    ((RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.T2])
                                                                 .GetAverageRTEnsemble(out RSTarr, out TOREL20, out TeststArr, out ensembleCurves, out ensembleStatus);
                     if (RSTarr == null ||
                         TOREL20 == null ||
@@ -412,7 +412,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
-                    ((RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.ISO16283CommonRoomCorrection])
+                    ((RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.T2])
                                                                 .GetAverageRT(out RSTarr, out TOREL20, out TeststArr);
                     if (RSTarr == null ||
                         TOREL20 == null ||
@@ -450,7 +450,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Impact insulation has no source-room status to compare with, so this check is
             // skipped for it.
-            if (functionX != BACalculation.SuppTask.ImpactSoundIsolation)
+            if (functionX != BACalculation.SuppTask.Impact)
             {
                 for (j = 0; j < Statu_st.Length; j++)
                 {
@@ -473,7 +473,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (functionX)
             {
-                case BACalculation.SuppTask.AirborneSoundInsulation:
+                case BACalculation.SuppTask.Airborne:
                     value_Sound_Insulation_Calc.Calculate_Airborne_Sound_Insulation
                         ((BACalculation.SuppStd)standard, (BACalculation.Airb_Formula)selectedReductionParameter,
                         VR, S, T0, ReducedArea,
@@ -525,7 +525,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP3"].SetValue(ST);
                     break;
-                case BACalculation.SuppTask.FacadeSoundInsulation:
+                case BACalculation.SuppTask.Facade:
                     // The facade calculation also takes the operator corrections and the Cr and CL
                     // values in addition to the room data.
                     value_Sound_Insulation_Calc.Calculate_Facade_Sound_Insulation
@@ -567,7 +567,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP3"].SetValue(ST);
                     break;
-                case BACalculation.SuppTask.ImpactSoundIsolation:
+                case BACalculation.SuppTask.Impact:
                     // The impact calculation uses only receiver-room data together with the rubber
                     // hammer and floor settings. It does not use the partition area.
                     value_Impact_calc.Calculate_Impact_Sound_Insulation
@@ -627,16 +627,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public void UpdateRefCurveIncrementStatus(ref int ReductionStatus, BACalculation.SuppStd standard)
         {
-            if (standard != BACalculation.SuppStd.ISO10140Multitone &&
-                standard != BACalculation.SuppStd.ISO10140R)
+            if (standard != BACalculation.SuppStd.NEN2006 &&
+                standard != BACalculation.SuppStd.NEN)
             {
                 IParameter reductionIncrementParam = ((IModel)model).SetupParameters["ReferenceCurveIncrement"];
                 switch ((ReferenceCurveIncrement)reductionIncrementParam.Value)
                 {
-                    case ReferenceCurveIncrement.TenthDb:
+                    case ReferenceCurveIncrement.OneTenthDB:
                         ReductionStatus |= (int)CalculationSupport.REFCURVEINCREMENTTENTHDB;
                         break;
-                    case ReferenceCurveIncrement.HundrethDb:
+                    case ReferenceCurveIncrement.OneDB:
                         ReductionStatus &= ~(int)CalculationSupport.REFCURVEINCREMENTTENTHDB;
                         break;
                 }
@@ -678,7 +678,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected bool SaveRoomParameters(IPersistentDataFunction function, IParameterCollection parameters)
         {
-            if ((ModelMode)systemParameters["ModelMode"].Value == ModelMode.Measurement)
+            if ((ModelMode)systemParameters["ModelMode"].Value == ModelMode.Instrument)
             {
                 bool recordingError = false;
 
@@ -842,7 +842,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Per-source parameters, named "S" followed by the source number and the function,
             // exist only for more than one source and not for the per-source average function
             // itself.
-            if (noOfSrc > 1 && function != BACalculation.SuppFunc.NTonePerSourceAverage)
+            if (noOfSrc > 1 && function != BACalculation.SuppFunc.B2)
             {
                 for (int i = 0; i < noOfSrc; i++)
                 {

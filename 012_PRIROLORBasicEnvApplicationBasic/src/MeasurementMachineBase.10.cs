@@ -31,14 +31,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 
 				//in the advanced profiler the clock at the back of the device is used as a pretrigger for recordings
-				if ((model.InstrumentType == InstrumentTypes.InstrumentUnused) && ((int)model.SlmGeneration < 4))
+				if ((model.InstrumentType == InstrumentTypes.TypeUnknown) && ((int)model.SlmGeneration < 4))
 					return;	//recording of our generic profiler is started by this clock...! ZH0666 of the monitor clock is not in use for it...!
 
 				// All three conditions must hold. Outside pre-triggered recording, with a trigger
 				// source other than the internal clock, or when a derived class turns
 				// DoZH0666Event off, the event changes nothing.
-				if ((actualRecordingMode == SoundRecordingMode.NormalWithPreMeasurementTrigger)
-					&& (triggerInputSource == TriggerInputType.InternalClock)
+				if ((actualRecordingMode == SoundRecordingMode.TriggerInput)
+					&& (triggerInputSource == TriggerInputType.ZH0666)
 					&& (DoZH0666Event == true))
 				{
 					// ZH0666On toggles on every accepted event, so events alternate start and
@@ -48,7 +48,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ZH0666On = !ZH0666On;
 					// The new state is passed straight to SoundRecording, so recording and
 					// ZH0666On stay in step.
-					SoundRecording(SoundRecordingMode.NormalWithPreMeasurementTrigger, ZH0666On);
+					SoundRecording(SoundRecordingMode.TriggerInput, ZH0666On);
 
 					// switch on matron with clock
 					if (frontend.Settings.MatronEnable)
@@ -191,26 +191,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// parameters, so each one is detached separately.
 			setupParameters["Input"].AfterChange -= new ParameterEventHandler(InputAfterChangeHandler);
 			setupParameters["Input"].BeforeChange -= new ParameterBeforeChangeEventHandler(InputBeforeChangeHandler);
-			setupParameters["Input" + Model.ChannelName(TChannels.Channel1)].AfterChange -= new ParameterEventHandler(InputAfterChangeHandler);
-			setupParameters["Input" + Model.ChannelName(TChannels.Channel1)].BeforeChange -= new ParameterBeforeChangeEventHandler(InputBeforeChangeHandler);
+			setupParameters["Input" + Model.ChannelName(TChannels.Ch1)].AfterChange -= new ParameterEventHandler(InputAfterChangeHandler);
+			setupParameters["Input" + Model.ChannelName(TChannels.Ch1)].BeforeChange -= new ParameterBeforeChangeEventHandler(InputBeforeChangeHandler);
 			setupParameters["ExtendedLowFrequency"].AfterChange -= new ParameterEventHandler(ExtendedLowFrequencyAfterChangeHandler);
 			setupParameters["ExtendedLowFrequency"].BeforeChange -= new ParameterBeforeChangeEventHandler(ExtendedLowFrequencyBeforeChangeHandler);
 			setupParameters["Sensitivity"].AfterChange -= new ParameterEventHandler(SensitivityAfterChangeHandler);
 			setupParameters["Sensitivity"].BeforeChange -= new ParameterBeforeChangeEventHandler(SensitivityBeforeChangeHandler);
-			setupParameters["Sensitivity" + Model.ChannelName(TChannels.Channel1)].AfterChange -= new ParameterEventHandler(SensitivityAfterChangeHandler);
-			setupParameters["Sensitivity" + Model.ChannelName(TChannels.Channel1)].BeforeChange -= new ParameterBeforeChangeEventHandler(SensitivityBeforeChangeHandler);
+			setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch1)].AfterChange -= new ParameterEventHandler(SensitivityAfterChangeHandler);
+			setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch1)].BeforeChange -= new ParameterBeforeChangeEventHandler(SensitivityBeforeChangeHandler);
 			setupParameters["SoundField"].AfterChange -= new ParameterEventHandler(SoundFieldAfterChangeHandler);
 			setupParameters["SoundField"].BeforeChange -= new ParameterBeforeChangeEventHandler(SoundFieldBeforeChangeHandler);
-			setupParameters["SoundField" + Model.ChannelName(TChannels.Channel1)].AfterChange -= new ParameterEventHandler(SoundFieldAfterChangeHandler);
-			setupParameters["SoundField" + Model.ChannelName(TChannels.Channel1)].BeforeChange -= new ParameterBeforeChangeEventHandler(SoundFieldBeforeChangeHandler);
+			setupParameters["SoundField" + Model.ChannelName(TChannels.Ch1)].AfterChange -= new ParameterEventHandler(SoundFieldAfterChangeHandler);
+			setupParameters["SoundField" + Model.ChannelName(TChannels.Ch1)].BeforeChange -= new ParameterBeforeChangeEventHandler(SoundFieldBeforeChangeHandler);
 			setupParameters["WindScreenCorrection"].AfterChange -= new ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
 			setupParameters["WindScreenCorrection"].BeforeChange -= new ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
-			setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Channel1)].AfterChange -= new ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
-			setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Channel1)].BeforeChange -= new ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
+			setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch1)].AfterChange -= new ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
+			setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch1)].BeforeChange -= new ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
 			setupParameters["WindScreenAutoDetect"].AfterChange -= new ParameterEventHandler(WindScreenAutoDetectAfterChangeHandler);
 			setupParameters["WindScreenAutoDetect"].BeforeChange -= new ParameterBeforeChangeEventHandler(WindScreenAutoDetectBeforeChangeHandler);
-			setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Channel1)].AfterChange -= new ParameterEventHandler(WindScreenAutoDetectAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Channel1)].BeforeChange -= new ParameterBeforeChangeEventHandler(WindScreenAutoDetectBeforeChangeHandler);
+			setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch1)].AfterChange -= new ParameterEventHandler(WindScreenAutoDetectAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch1)].BeforeChange -= new ParameterBeforeChangeEventHandler(WindScreenAutoDetectBeforeChangeHandler);
 			setupParameters["AuxOutput"].AfterChange -= new ParameterEventHandler(AuxOutputAfterChangeHandler);
 			setupParameters["AuxOutput"].BeforeChange -= new ParameterBeforeChangeEventHandler(AuxOutputBeforeChangeHandler);
 			setupParameters["AuxOutputGainInput"].AfterChange -= new ParameterEventHandler(AuxOutputGainInputAfterChangeHandler);
@@ -222,91 +222,91 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Every microphone-specific windscreen correction parameter, for both channels, shares
 			// the single WindScreenCorrectionsAfterChangeHandler. Each one must be detached here,
 			// or that handler keeps firing.
-			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
 			// The per-type auto-detect parameters share WindScreenAutoDetectsAfterChangeHandler in
 			// the same way, for both channels.
-			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Channel0)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
 			setupParameters["SetupLockedMode"].AfterChange -= new ParameterEventHandler(SetupLockedModeAfterChangeHandler);
 		}
@@ -325,9 +325,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				new ParameterBeforeChangeEventHandler(SoundRecordingSampleFrequencyBeforeChangeHandler);
 			setupParameters["MaxPeakRecordingLevel"].AfterChange -= new ParameterEventHandler(MaxPeakRecordingLevelAfterChangeHandler);
 			setupParameters["MaxPeakRecordingLevel"].BeforeChange -= new ParameterBeforeChangeEventHandler(MaxPeakRecordingLevelBeforeChangeHandler);
-			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(MaxPeakRecordingLevelAfterChangeHandler);
-			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Channel1)].BeforeChange -=
+			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Ch1)].BeforeChange -=
 				new ParameterBeforeChangeEventHandler(MaxPeakRecordingLevelBeforeChangeHandler);
 			setupParameters["SoundRecordingAutomaticGainControl"].AfterChange -=
 				new ParameterEventHandler(AutomaticGainControlAfterChangeHandler);
@@ -354,9 +354,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				new ParameterBeforeChangeEventHandler(SoundRecordingMaximumRecordingTimeBeforeChangeHandler);
 			setupParameters["MaxInputLevel"].AfterChange -= new ParameterEventHandler(MaxInputLevelAfterChangeHandler);
 			setupParameters["MaxInputLevel"].BeforeChange -= new ParameterBeforeChangeEventHandler(MaxInputLevelBeforeChangeHandler);
-			setupParameters["MaxInputLevel" + Model.ChannelName(TChannels.Channel1)].AfterChange -=
+			setupParameters["MaxInputLevel" + Model.ChannelName(TChannels.Ch1)].AfterChange -=
 				new ParameterEventHandler(MaxInputLevelAfterChangeHandler);
-			setupParameters["MaxInputLevel" + Model.ChannelName(TChannels.Channel1)].BeforeChange -=
+			setupParameters["MaxInputLevel" + Model.ChannelName(TChannels.Ch1)].BeforeChange -=
 				new ParameterBeforeChangeEventHandler(MaxInputLevelBeforeChangeHandler);
 			setupParameters["LimitedRecordingTime"].AfterChange -=
 				new ParameterEventHandler(SoundRecordingLimitedRecordingTimeAfterChangeHandler);
@@ -386,7 +386,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		public virtual void GUIFeedBack(FeedBack feedBack)
 		{
 			this.Enter();
-			outputParameters["FeedBack"].Value = FeedBack.None;
+			outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
 			this.Leave();
 		}
 
@@ -403,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// The Start and End calls bracket the whole initialization, so time spent in the
 			// groups and in thread creation is included.
-			ModelPerformance.Start(ModelPerformanceType.MachineInitialize);
+			ModelPerformance.Start(ModelPerformanceType.MeasurementMachineSLMCPBInitialize);
 			InitializeSystemParameterEvents();
 			InitializeSystemParameters();
 
@@ -440,7 +440,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Both alarms are built from the same model after the parameters are initialized.
 			measStateAlarm = new MeasStateAlarm(model);
 			dailyAlarm = new DailyAlarm(model);
-			ModelPerformance.End(ModelPerformanceType.MachineInitialize);
+			ModelPerformance.End(ModelPerformanceType.MeasurementMachineSLMCPBInitialize);
 		}
 		#endregion
 	}

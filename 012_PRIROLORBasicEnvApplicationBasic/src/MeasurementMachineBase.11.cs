@@ -9,6 +9,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
     using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
     using PRIROLOR.Platform.Utility.Win32;
     using Microsoft.Win32;
+    using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 
     public abstract partial class MeasurementMachineBase : IMeasurementMachine, IDisposable {
 
@@ -392,19 +393,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
         public virtual bool SameTransducerUsedForBothChannels {
             get {
-                string transducerIdA = model.SystemParameters["TransducerId" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.ChA)].ValueString;
-                string transducerIDick = model.SystemParameters["TransducerId" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.ChB)].ValueString;
+                string transducerIdA = model.SystemParameters["TransducerId" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1)].ValueString;
+                string transducerIDick = model.SystemParameters["TransducerId" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].ValueString;
                 ChannelUsed channel = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
                 // Reports true only for the Building instrument type with the same transducer ID
                 // on both channels, and then only while calibrating or when both channels are
                 // measured.
-                if ((model.InstrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Building) && (transducerIdA == transducerIDick)) {
+                if ((model.InstrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2270) && (transducerIdA == transducerIDick)) {
                     if (calibration.CalibrationActive) {
                         return true;
                     }
                     else {
                         // I fact this is ok if the measurement shall be performed on both channels
-                        if (channel == ChannelUsed.Both) {
+                        if (channel == ChannelUsed.BothChannels) {
                             return true;
                         }
                         else {
@@ -424,7 +425,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 // See RIM220-18
                 if (TransducerCCLDPowered()) {
                     PRIROLOR.BasicEnv.Hardware.IPcbInfoCollection pcbInfos = PRIROLOR.BasicEnv.Hardware.SystemInfoFactory.CreateSystemInfo().PcbInfos;
-                    PRIROLOR.BasicEnv.Hardware.IPcbInfo pcbInfo = pcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Analog];
+                    PRIROLOR.BasicEnv.Hardware.IPcbInfo pcbInfo = pcbInfos[PRIROLOR.BasicEnv.Hardware.Pcb.Frontend];
                     // Analog board revisions 11 to 13 with mount below 8, 15 with mount below 5,
                     // or 16 with mount below 2 are rejected when the transducer is CCLD powered.
                     // For example, PCB 15 with mount 4 is rejected and mount 5 is accepted.
@@ -514,21 +515,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
                     if (hasCopyOfSetup) {
                         NewValueListMaxPeakRecordingLevel(
-                            (double)setupParameters["MaxInputLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.ChA)].Value,
-                            MaxRecordingLevel.Undefined,
-                            TChannels.ChA
+                            (double)setupParameters["MaxInputLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1)].Value,
+                            unchecked((MaxRecordingLevel)(-1)),
+                            TChannels.Ch1
                         );
 
                         NewValueListMaxPeakRecordingLevel(
-                            (double)setupParameters["MaxInputLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.ChB)].Value,
-                            MaxRecordingLevel.Undefined,
-                            TChannels.ChB
+                            (double)setupParameters["MaxInputLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value,
+                            unchecked((MaxRecordingLevel)(-1)),
+                            TChannels.Ch2
                         );
 
                         hasCopyOfSetup = false;
 
                         // See Env-151
-                        if (measurementsSupported && ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect"].Value == WindScreenAutoDetect.Yes)) {
+                        if (measurementsSupported && ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect"].Value == WindScreenAutoDetect.On)) {
                             // The calibration state is read before CheckWindScreen runs. The
                             // detected windscreen correction is written back only when not
                             // calibrating and only if either channel changed.
@@ -536,13 +537,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                             bool corrChanged = false;
                             bool corrChanged2 = false;
                             WindScreenCorrection windScreenSetting = (WindScreenCorrection)model.SetupParameters["WindScreenCorrection"].Value;
-                            WindScreenCorrection windScreenSetting2 = (WindScreenCorrection)model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.ChB)].Value;
+                            WindScreenCorrection windScreenSetting2 = (WindScreenCorrection)model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value;
                             CheckWindScreen(out windScreenSetting, out corrChanged, out windScreenSetting2, out corrChanged2);
                             // See Env-2267
                             if (!calibrating) {
                                 if (corrChanged || corrChanged2) {
                                     model.SetupParameters["WindScreenCorrection"].Value = windScreenSetting;
-                                    model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.ChB)].Value = windScreenSetting2;
+                                    model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value = windScreenSetting2;
                                 }
                             }
                         }
@@ -555,13 +556,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         }
 
         public virtual void Suspend() {
-            if ((triggerInputSource != TriggerInputType.None) && (triggerInputSource != TriggerInputType.Sound)) {
+            if ((triggerInputSource != TriggerInputType.None) && (triggerInputSource != TriggerInputType.NoneForFFT)) {
                 StartStopTriggerInput(false);
             }
         }
 
         public virtual void UnSuspend() {
-            if ((triggerInputSource != TriggerInputType.None) && (triggerInputSource != TriggerInputType.Sound)) {
+            if ((triggerInputSource != TriggerInputType.None) && (triggerInputSource != TriggerInputType.NoneForFFT)) {
                 StartStopTriggerInput(true);
             }
             if (measurementsSupported) {
@@ -609,7 +610,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 if (value) {
                     // Mute direct inputs in 2270/2260
                     this.oldHeadphoneOutput = (HeadphoneOutputType)this.model.SystemParameters["HeadphoneOutput"].Value;
-                    this.model.SystemParameters["HeadphoneOutput"].Value = HeadphoneOutputType.None;
+                    this.model.SystemParameters["HeadphoneOutput"].Value = HeadphoneOutputType.AnnotationsOnly;
                 }
                 else {
                     // Restore system setting
@@ -663,7 +664,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // enabled.
             bool timerActive =
                 (!model.Timers.TimerStart &&
-                 !(((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) == SoundRecordingMode.NoSoundRecording));
+                 !(((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) == SoundRecordingMode.Off));
             DiskSpeedStatus myDiskSpeed = model.CurrentDevice.DiskSpeed;
 
             // Always allow test if not timer based
@@ -680,7 +681,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                         // user may choose to go on.
                         if (timerActive || TemplateRequiresSpeedTest()) {
                             ret = false;
-                            PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Explorer.CheckSpeed.MemoryDeviceFailedUseAnyway"), PopUpButtons.YesNo, PopUpSeverity.Question);
+                            PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Explorer.CheckSpeed.MemoryDeviceFailedUseAnyway"), PopUpButtons.YesAndNo, PopUpSeverity.Information);
                             if (answer == PopUpAnswer.Yes) {
                                 ret = true;
                             }
@@ -690,11 +691,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                         }
                         break;
 
-                    case DiskSpeedStatus.Success:
+                    case DiskSpeedStatus.Ok:
                         ret = true;
                         break;
 
-                    case DiskSpeedStatus.NotTested:
+                    case DiskSpeedStatus.Unknown:
                         if (timerActive) {
                             int syswriteFormat;
                             PRIROLOR.BasicEnv.Application.DiskToolsWrapper.CheckDiskFormat(this.model.CurrentDevice.StorageDevice.DevicePath, out syswriteFormat);
@@ -715,12 +716,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                                 model.MakeSpeedTest(model.CurrentDevice);
                                 switch (model.CurrentDevice.DiskSpeed) {
                                     case DiskSpeedStatus.Fail:
-                                    case DiskSpeedStatus.NotTested:
+                                    case DiskSpeedStatus.Unknown:
                                         // Not ok - ask user
                                         ret = false;
                                         goto default;
 
-                                    case DiskSpeedStatus.Success:
+                                    case DiskSpeedStatus.Ok:
                                         // If disk speed test ok then allow continue
                                         ret = true;
                                         goto default;
@@ -802,7 +803,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             if (measurementsSupported) {
                 if (Start) {
                     switch (this.triggerInputSource) {
-                        case TriggerInputType.Matron:
+                        case TriggerInputType.ZH0666:
                             if (frontend.Settings.MatronSupported) {
                                 // The Matron trigger starts only if it is supported and not
                                 // already enabled. This keeps a second trigger thread from
@@ -815,12 +816,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                             }
                             break;
 
-                        case TriggerInputType.Square:
+                        case TriggerInputType.VoltageAt:
                             frontend.Settings.ExternalTriggerEnable = true;
                             CanStart = true;
                             break;
 
-                        case TriggerInputType.Tacho:
+                        case TriggerInputType.VoltageLevel:
                             frontend.Settings.TachoVoltageEnableDisable = true; //TachoV, TachoC, Tacho
                             CanStart = true;
                             break;
@@ -837,7 +838,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 }
                 else {
                     switch (this.triggerInputSource) {
-                        case TriggerInputType.Matron:
+                        case TriggerInputType.ZH0666:
                             if (frontend.Settings.MatronSupported && frontend.Settings.MatronEnable) {
                                 ZH0666On = false;
                                 // The LED is switched off and the wait is released before Join.
@@ -852,7 +853,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                             }
                             break;
 
-                        case TriggerInputType.Square:
+                        case TriggerInputType.VoltageAt:
                             // Clearing triggerInputRunning before Join lets ExecuteTriggerInput
                             // leave its loop. The hardware input is disabled only after the thread
                             // has ended.
@@ -862,7 +863,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                             frontend.Settings.ExternalTriggerEnable = false;
                             break;
 
-                        case TriggerInputType.Tacho:
+                        case TriggerInputType.VoltageLevel:
                             this.triggerInputRunning = false;
                             this.triggerInputThread.Join();
                             this.triggerInputThread = null;

@@ -12,6 +12,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using PRIROLOR.BasicEnv.DataDescriptors;
     using PRIROLOR.Platform.Data;
     using PRIROLOR.Platform.Utility;
+    using FamilyEnum = PRIROLOR.BasicEnv.Hardware.FamilyEnum;
+    using InputEnum = PRIROLOR.BasicEnv.Application.InputEnum;
 
     // This class contains code that is common for both analyzer and recorder
     public abstract partial class MeasurementMachineBase : IMeasurementMachine, IDisposable
@@ -24,9 +26,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ch1Changed = false;
             ch2Changed = false;
             WindScreenCorrection currentCorrection = (WindScreenCorrection)setupParameters["WindScreenCorrection"].Value;
-            WindScreenCorrection currentCorrectionCh2 = (WindScreenCorrection)setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Input2)].Value;
+            WindScreenCorrection currentCorrectionCh2 = (WindScreenCorrection)setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Value;
             bool enabled = setupParameters["WindScreenAutoDetect"].Enabled;
-            enabled = enabled || setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Input2)].Enabled;
+            enabled = enabled || setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Enabled;
 
             ChannelUsed channel = (ChannelUsed)setupParameters["ChannelUsed"].Value;
             bool detected1 = false;
@@ -35,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             newCorrectionCh2 = currentCorrectionCh2;
             switch (channel)
             {
-                case ChannelUsed.Input1:
+                case ChannelUsed.Channel1:
                     if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect"].Value == WindScreenAutoDetect.On)
                     {
                         if (enabled)
@@ -43,49 +45,49 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
                             if (detected1)
                             {
-                                if (currentCorrection != WindScreenCorrection.On)
+                                if (currentCorrection != WindScreenCorrection.UA0237)
                                 {
-                                    newCorrection = WindScreenCorrection.On;
+                                    newCorrection = WindScreenCorrection.UA0237;
                                     ch1Changed = true;
                                 }
                             }
                             else
                             {
-                                if (currentCorrection != WindScreenCorrection.Off)
+                                if (currentCorrection != WindScreenCorrection.NoCorrection)
                                 {
-                                    newCorrection = WindScreenCorrection.Off;
+                                    newCorrection = WindScreenCorrection.NoCorrection;
                                     ch1Changed = true;
                                 }
                             }
                         }
                     }
                     break;
-                case ChannelUsed.Input2:
-                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Input2)].Value == WindScreenAutoDetect.On)
+                case ChannelUsed.Channel2:
+                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Value == WindScreenAutoDetect.On)
                     {
                         if (enabled)
                         {
                             frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
                             if (detected2)
                             {
-                                if (currentCorrectionCh2 != WindScreenCorrection.On)
+                                if (currentCorrectionCh2 != WindScreenCorrection.UA0237)
                                 {
-                                    newCorrectionCh2 = WindScreenCorrection.On;
+                                    newCorrectionCh2 = WindScreenCorrection.UA0237;
                                     ch2Changed = true;
                                 }
                             }
                             else
                             {
-                                if (currentCorrectionCh2 != WindScreenCorrection.Off)
+                                if (currentCorrectionCh2 != WindScreenCorrection.NoCorrection)
                                 {
-                                    newCorrectionCh2 = WindScreenCorrection.Off;
+                                    newCorrectionCh2 = WindScreenCorrection.NoCorrection;
                                     ch2Changed = true;
                                 }
                             }
                         }
                     }
                     break;
-                case ChannelUsed.Both:
+                case ChannelUsed.BothChannels:
                     if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect"].Value == WindScreenAutoDetect.On)
                     {
                         if (enabled)
@@ -93,40 +95,40 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
                             if (detected1)
                             {
-                                if (currentCorrection != WindScreenCorrection.On)
+                                if (currentCorrection != WindScreenCorrection.UA0237)
                                 {
-                                    newCorrection = WindScreenCorrection.On;
+                                    newCorrection = WindScreenCorrection.UA0237;
                                     ch1Changed = true;
                                 }
                             }
                             else
                             {
-                                if (currentCorrection != WindScreenCorrection.Off)
+                                if (currentCorrection != WindScreenCorrection.NoCorrection)
                                 {
-                                    newCorrection = WindScreenCorrection.Off;
+                                    newCorrection = WindScreenCorrection.NoCorrection;
                                     ch1Changed = true;
                                 }
                             }
                         }
                     }
-                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Input2)].Value == WindScreenAutoDetect.On)
+                    if ((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Value == WindScreenAutoDetect.On)
                     {
                         if (enabled)
                         {
                             frontend.Settings.WindScreenDetecteds(out detected1, out detected2);
                             if (detected2)
                             {
-                                if (currentCorrectionCh2 != WindScreenCorrection.On)
+                                if (currentCorrectionCh2 != WindScreenCorrection.UA0237)
                                 {
-                                    newCorrectionCh2 = WindScreenCorrection.On;
+                                    newCorrectionCh2 = WindScreenCorrection.UA0237;
                                     ch2Changed = true;
                                 }
                             }
                             else
                             {
-                                if (currentCorrectionCh2 != WindScreenCorrection.Off)
+                                if (currentCorrectionCh2 != WindScreenCorrection.NoCorrection)
                                 {
-                                    newCorrectionCh2 = WindScreenCorrection.Off;
+                                    newCorrectionCh2 = WindScreenCorrection.NoCorrection;
                                     ch2Changed = true;
                                 }
                             }
@@ -149,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (SetupChangeWarningNeeded())
             {
                 string msg = ((IModel)model).Localization.GetString("GUI.Warning.WindscreenChanged");
-                PopUpAnswer answer = model.QueryUser(msg, PopUpButtons.OkCancel, PopUpSeverity.Question);
+                PopUpAnswer answer = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Information);
                 if (answer == PopUpAnswer.Cancel)
                 {
                     return false;
@@ -285,9 +287,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string channel = "";
             short number = 14000;
 
-            if (channelUsed == ChannelUsed.Input1 || channelUsed == ChannelUsed.Input2)
+            if (channelUsed == ChannelUsed.Channel1 || channelUsed == ChannelUsed.Channel2)
             {
-                channel = Model.ChannelName(channelUsed == ChannelUsed.Input1 ? TChannels.Input1 : TChannels.Input2);
+                channel = Model.ChannelName(channelUsed == ChannelUsed.Channel1 ? TChannels.Ch1 : TChannels.Ch2);
 
                 IParameter paramFamily = ((IModel)model).SystemParameters["TransducerFamily" + channel];
                 IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
@@ -312,7 +314,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                channel = Model.ChannelName(TChannels.Input1);
+                channel = Model.ChannelName(TChannels.Ch1);
                 IParameter paramType = ((IModel)model).SystemParameters["TransducerFamily" + channel];
                 IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
                 if (paramType.Undefined || paramMicType.Undefined)
@@ -327,7 +329,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         if (measurementsSupported)
                         {
-                            if (frontend.Settings.GetInputgain(TChannels.Input1) == 0)
+                            if (frontend.Settings.GetInputgain(TChannels.Ch1) == 0)
                             {
                                 excludeCh1 = true;
                             }
@@ -339,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
 
-                channel = Model.ChannelName(TChannels.Input2);
+                channel = Model.ChannelName(TChannels.Ch2);
                 paramType = ((IModel)model).SystemParameters["TransducerFamily" + channel];
                 paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
                 if (paramType.Undefined || paramMicType.Undefined)
@@ -354,7 +356,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         if (measurementsSupported)
                         {
-                            if (frontend.Settings.GetInputgain(TChannels.Input2) != 0)
+                            if (frontend.Settings.GetInputgain(TChannels.Ch2) != 0)
                             {
                                 excludeCh1 = false;
                             }
@@ -372,14 +374,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (!excludeCh1)
                 {
-                    if ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input1)].Value >=
-                        (double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input2)].Value)
+                    if ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch1)].Value >=
+                        (double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].Value)
                     {
-                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input1)].Value + 0.5));
+                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch1)].Value + 0.5));
                     }
                     else
                     {
-                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Input2)].Value + 0.5));
+                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].Value + 0.5));
                     }
                 }
             }
@@ -392,7 +394,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string strChannel = Model.ChannelName(channel);
 
             bool addSpacer = false;
-            TransducerIcon icon = TransducerIcon.NotDefined;
+            TransducerIcon icon = TransducerIcon.NotActive;
             IParameter paramType = ((IModel)model).SystemParameters["TransducerFamily" + strChannel];
             IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + strChannel];
             IParameter paramWind = ((IModel)model).SetupParameters["WindScreenCorrection" + strChannel];
@@ -415,68 +417,68 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
 
-            FamilyEnum transducerFamily = (FamilyEnum)paramType.Value;
+            PRIROLOR.BasicEnv.Hardware.FamilyEnum transducerFamily = (PRIROLOR.BasicEnv.Hardware.FamilyEnum)paramType.Value;
             MicrophoneType microphoneType = (MicrophoneType)paramMicType.Value;
             WindScreenCorrection windCorrection = (WindScreenCorrection)paramWind.Value;
             SoundField soundField = (SoundField)paramSoundField.Value;
             MicrophonePartType microphonePart = (MicrophonePartType)paramMicPart.Value;
 
-            if (channels == ChannelUsed.Both || (channels == ChannelUsed.Input1 && channel == TChannels.Input1)
-                    || (channels == ChannelUsed.Input2 && channel == TChannels.Input2))
+            if (channels == ChannelUsed.BothChannels || (channels == ChannelUsed.Channel1 && channel == TChannels.Ch1)
+                    || (channels == ChannelUsed.Channel2 && channel == TChannels.Ch2))
             {
-                if ((int)transducerFamily == (int)FamilyEnum.Microphone)
+                if ((int)transducerFamily == (int)PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                 {
-                    if (microphonePart != MicrophonePartType.Ca214)
+                    if (microphonePart != MicrophonePartType.NonePart)
                     {
                         switch (microphonePart)
                         {
-                            case MicrophonePartType.Ca214:
+                            case MicrophonePartType.NonePart:
                                 break;
-                            case MicrophonePartType.TypeWithProtectionRough:
+                            case MicrophonePartType.Part1:
                                 if (addSpacer)
                                 {
-                                    if (windCorrection == WindScreenCorrection.On5)
+                                    if (windCorrection == WindScreenCorrection.UA0237)
                                     {
-                                        icon = TransducerIcon.ExtendWithWSRough2cm;
+                                        icon = TransducerIcon.MicrophoneWindscreenPart1LongSpacer;
                                     }
                                     else
                                     {
-                                        icon = TransducerIcon.ExtendRough2cm;
+                                        icon = TransducerIcon.MicrophonePart1LongSpacer;
                                     }
                                 }
                                 else
                                 {
-                                    if (windCorrection == WindScreenCorrection.On5)
+                                    if (windCorrection == WindScreenCorrection.UA0237)
                                     {
-                                        icon = TransducerIcon.WSTransducerRough;
+                                        icon = TransducerIcon.MicrophoneWindscreenPart1;
                                     }
                                     else
                                     {
-                                        icon = TransducerIcon.TransducerRough;
+                                        icon = TransducerIcon.MicrophonePart1;
                                     }
                                 }
                                 break;
-                            case MicrophonePartType.TypeWithoutProtection:
+                            case MicrophonePartType.Part2:
                                 if (addSpacer)
                                 {
-                                    if (windCorrection == WindScreenCorrection.On5)
+                                    if (windCorrection == WindScreenCorrection.UA0237)
                                     {
-                                        icon = TransducerIcon.ExtendWSWithoutProtection2cm;
+                                        icon = TransducerIcon.MicrophoneWindscreenPart2LongSpacer;
                                     }
                                     else
                                     {
-                                        icon = TransducerIcon.ExtendWithoutProtection2cm;
+                                        icon = TransducerIcon.MicrophonePart2LongSpacer;
                                     }
                                 }
                                 else
                                 {
-                                    if (windCorrection == WindScreenCorrection.On5)
+                                    if (windCorrection == WindScreenCorrection.UA0237)
                                     {
-                                        icon = TransducerIcon.WSTransducerWithoutProtection;
+                                        icon = TransducerIcon.MicrophoneWindscreenPart2;
                                     }
                                     else
                                     {
-                                        icon = TransducerIcon.TransducerWithoutProtection;
+                                        icon = TransducerIcon.MicrophonePart2;
                                     }
                                 }
                                 break;
@@ -486,64 +488,60 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        if (microphoneType == MicrophoneType.Small)
+                        if (microphoneType == MicrophoneType.Unknown)
                         {
-                            icon = TransducerIcon.SmallTranducer;
+                            icon = TransducerIcon.UnknownMic;
                         }
-                        else if (windCorrection == WindScreenCorrection.Off)
+                        else if (windCorrection == WindScreenCorrection.NoCorrection)
                         {
-                            if (soundField == SoundField.Free)
+                            if (soundField == SoundField.FreeField)
                             {
-                                icon = TransducerIcon.BK4165WithMicrophoneProtectionOff;
+                                icon = TransducerIcon.MicrophoneFreeField;
                             }
-                            else if (SoundField.Diffuse == soundField)
+                            else if (SoundField.DifuseField == soundField)
                             {
-                                icon = TransducerIcon.BK4165WithMicrophoneProtectionOffDiffuse;
+                                icon = TransducerIcon.MicrophoneDiffuseField;
                             }
                         }
-                        else if (soundField == SoundField.Free)
+                        else if (soundField == SoundField.FreeField)
                         {
-                            if (windCorrection == WindScreenCorrection.DY0810 ||
-                                windCorrection == WindScreenCorrection.UA0237 ||
-                                windCorrection == WindScreenCorrection.DB0637)
+                            if (windCorrection == WindScreenCorrection.UA0237)
                             {
-                                icon = TransducerIcon.BK4165_WindScreenProtectionFree;
+                                icon = TransducerIcon.MicrophoneWindscreenFreeField;
                             }
                             else
                             {
-                                icon = TransducerIcon.BK41265WithMicrophoneProtectionFree;
+                                icon = TransducerIcon.MicrophoneOutdoorFreeField;
                             }
                         }
-                        else if (SoundField.Diffuse == soundField)
+                        else if (SoundField.DifuseField == soundField)
                         {
-                            if (windCorrection == WindScreenCorrection.DY0810 ||
-                                windCorrection == WindScreenCorrection.UA0237 ||
-                                windCorrection == WindScreenCorrection.DB0637)
+                            if (windCorrection == WindScreenCorrection.UA0237)
                             {
-                                icon = TransducerIcon.BK4165_WindScreenProtectionDiffuse;
+                                icon = TransducerIcon.MicrophoneWindscreenDiffuseField;
                             }
                             else
                             {
-                                icon = TransducerIcon.BK41265WithMicrophoneProtectionDiffuse;
+                                icon = TransducerIcon.MicrophoneOutdoorDiffuseField;
                             }
                         }
                     }
                 }
-                else if (FamilyEnum.Noise == transducerFamily)
+                else if (PRIROLOR.BasicEnv.Hardware.FamilyEnum.Auxiliary == transducerFamily)
                 {
-                    icon = TransducerIcon.MicrohoneNoise;
+                    icon = TransducerIcon.Direct;
                 }
-                else if (FamilyEnum.Accelerometer == transducerFamily)
+                else if (PRIROLOR.BasicEnv.Hardware.FamilyEnum.Accelerometer == transducerFamily)
                 {
                     icon = TransducerIcon.Accelerometer;
                 }
             }
 
             String otherChannel;
-            if (((IModel)model).InstrumentType != InstrumentTypes.AO1477T)
+            if (((IModel)model).InstrumentType != InstrumentTypes.TypeUnknown)
             {
                 // The icon channels are swapped, except on the 2270/T instrument
-                otherChannel = (strChannel == Model.ChannelName(TChannels.Input1)) ? Model.ChannelName(TChannels.Input2) : Model.ChannelName(TChannels.Input1);
+                otherChannel = (strChannel == Model.ChannelName(TChannels.Ch1)) ? Model.ChannelName(TChannels.Ch2) : Model.ChannelName(TChannels.Ch1);
             }
             else
             {
@@ -555,14 +553,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         internal void SetGuiTransducerIcons()
         {
             ChannelUsed channel = (ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value;
-            SetGuiTransducerIcon(channel, TChannels.Input1);
-            SetGuiTransducerIcon(channel, TChannels.Input2);
+            SetGuiTransducerIcon(channel, TChannels.Ch1);
+            SetGuiTransducerIcon(channel, TChannels.Ch2);
         }
 
         protected virtual void AdjustAxisdescriptor(AxisDescriptor axisDescriptor)
         {
             // nothing to adjust if the axisdescriptor is missing or not a frequency axis
-            if (axisDescriptor != null && axisDescriptor.AxisType == AxisType.Frequency)
+            if (axisDescriptor != null && (axisDescriptor.AxisType == AxisType.CPB2 || axisDescriptor.AxisType == AxisType.CPB10))
             {
                 if (axisDescriptor.Delta == 1)
                 {
@@ -593,40 +591,40 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // Determines if a CCLD powered transducer is connected to the top socket of a used input.
         protected virtual bool CCLDTransducerOnTopSocket()
         {
-            InputEnum input1 = InputEnum.NotDefined;
+            InputEnum input1 = InputEnum.Unknown;
             IParameter systemParam1 = null;
             bool isCCLDpowered1 = false;
 
-            InputEnum input2 = InputEnum.NotDefined;
+            InputEnum input2 = InputEnum.Unknown;
             IParameter systemParam2 = null;
             bool isCCLDpowered2 = false;
             switch ((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
             {
-                case ChannelUsed.Input1:
-                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input1)].Value;
-                    systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input1)];
+                case ChannelUsed.Channel1:
+                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value;
+                    systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch1)];
                     isCCLDpowered1 = systemParam1.ValueBoolean;
                     break;
-                case ChannelUsed.Input2:
-                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input2)].Value;
-                    systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input2)];
+                case ChannelUsed.Channel2:
+                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value;
+                    systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch2)];
                     isCCLDpowered2 = systemParam2.ValueBoolean;
                     break;
-                case ChannelUsed.Both:
-                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input1)].Value;
-                    systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input1)];
+                case ChannelUsed.BothChannels:
+                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value;
+                    systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch1)];
                     isCCLDpowered1 = systemParam1.ValueBoolean;
 
-                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Input2)].Value;
-                    systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Input2)];
+                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value;
+                    systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch2)];
                     isCCLDpowered2 = systemParam2.ValueBoolean;
                     break;
             }
 
 
             // the system parameter for CCLD is not enough => use also the InputEnum
-            if ((input1 == InputEnum.Top && isCCLDpowered1 != false) ||
-                (input2 == InputEnum.Top && isCCLDpowered2 != false))
+            if ((input1 == InputEnum.TopSocket && isCCLDpowered1 != false) ||
+                (input2 == InputEnum.TopSocket && isCCLDpowered2 != false))
             {
                 return true;
             }
@@ -638,24 +636,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected virtual bool TransducerCCLDPowered()
         {
             bool retValue = false;
-            IPersistentDataTransducer tran1 = ((IModel)model).GetCurrentTransducer(TChannels.Input1);
-            IPersistentDataTransducer tran2 = ((IModel)model).GetCurrentTransducer(TChannels.Input2);
+            IPersistentDataTransducer tran1 = ((IModel)model).GetCurrentTransducer(TChannels.Ch1);
+            IPersistentDataTransducer tran2 = ((IModel)model).GetCurrentTransducer(TChannels.Ch2);
 
             switch ((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
             {
-                case ChannelUsed.Input1:
+                case ChannelUsed.Channel1:
                     if (tran1 != null && tran1.IsCCLDPowered)
                     {
                         retValue = true;
                     }
                     break;
-                case ChannelUsed.Input2:
+                case ChannelUsed.Channel2:
                     if (tran2 != null && tran2.IsCCLDPowered)
                     {
                         retValue = true;
                     }
                     break;
-                case ChannelUsed.Both:
+                case ChannelUsed.BothChannels:
                     if (tran1 != null && tran1.IsCCLDPowered)
                     {
                         retValue = true;

@@ -29,9 +29,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (isAccelerometer)
             {
                 setupParameters["SoundField" + channelName].Enabled = false;
-                setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                 setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
-                setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOff;
+                setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.NoCorrection;
                 setupParameters["WindScreenCorrection" + channelName].Enabled = false;
             }
             else if (isMicrophone)
@@ -41,16 +41,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 MicrophoneType type = ((PersistentDataMicrophoneTransducer)transducer).MicrophoneType;
                 switch (type)
                 {
-                    case MicrophoneType.MicrophoneTypeEmpty:
+                    case MicrophoneType.Unknown:
 
                         // Each case calls WindScreenListAdjuster first, before it sets values and
                         // enabled states, so the windscreen choices for this type are in place
                         // before anything is written to them.
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = false;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
-                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOff;
+                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.NoCorrection;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                         break;
 
@@ -62,10 +62,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // auto-detect is on so the two settings cannot both be chosen by hand. On
                         // any other input, auto-detect is locked off, but its current value is
                         // left as it is.
-                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.InputA)
+                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.TopSocket)
                         {
                             setupParameters["WindScreenAutoDetect" + channelName].Enabled = true;
-                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.AutoDetectEnabled)
+                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.On)
                             {
                                 setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                             }
@@ -88,10 +88,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
-                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.InputA)
+                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.TopSocket)
                         {
                             setupParameters["WindScreenAutoDetect" + channelName].Enabled = true;
-                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.AutoDetectEnabled)
+                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.On)
                             {
                                 setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                             }
@@ -111,10 +111,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     case MicrophoneType.MicrophoneTypeWA2478:
                         WindScreenListAdjuster(type, channel);
-                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.InputA)
+                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.TopSocket)
                         {
                             setupParameters["SoundField" + channelName].Enabled = true;
-                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.AutoDetectEnabled)
+                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.On)
                             {
                                 setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                             }
@@ -134,10 +134,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     case MicrophoneType.MicrophoneTypeG2:
                         WindScreenListAdjuster(type, channel);
-                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.InputA)
+                        if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.TopSocket)
                         {
                             setupParameters["SoundField" + channelName].Enabled = true;
-                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.AutoDetectEnabled)
+                            if (((WindScreenAutoDetect)setupParameters["WindScreenAutoDetect" + channelName].Value) == WindScreenAutoDetect.On)
                             {
                                 setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                             }
@@ -163,7 +163,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOn;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
@@ -173,7 +173,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOn;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
@@ -183,7 +183,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOnRsIncorrect;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
 
                         break;
@@ -193,7 +193,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOnRsIncorrect;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
@@ -204,7 +204,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = true;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
@@ -213,7 +213,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = true;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
@@ -222,7 +222,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = true;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
@@ -231,7 +231,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = true;
-                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.AutoDetectDisabled;
+                        setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
                 }
@@ -257,26 +257,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     // When both channels are recorded, no single transducer name fits, so the
                     // block's name is left as it is.
-                    case ChannelUsed.ChannelUsedBoth:
+                    case ChannelUsed.BothChannels:
                         break;
-                    case ChannelUsed.ChannelUsedChannel1:
+                    case ChannelUsed.Channel1:
                         // A name coming from the channel that is not being recorded is dropped, so
                         // it cannot replace the recorded channel's name.
-                        if (channel == TChannels.channel1)
+                        if (channel == TChannels.Ch1)
                         {
                             soundRecordingBlock.TransducerName = name;
                         }
                         break;
-                    case ChannelUsed.ChannelUsedChannel2:
-                        if (channel == TChannels.channel2)
+                    case ChannelUsed.Channel2:
+                        if (channel == TChannels.Ch2)
                         {
                             soundRecordingBlock.TransducerName = name;
                         }
                         break;
-                    case ChannelUsed.ChannelUsedMix:
-                        // The mix setting throws, so selecting it while a transducer name is being
-                        // set stops the caller.
-                        throw new NotImplementedException();
                 }
             }
         }
@@ -298,7 +294,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 int count = annotations.Count;
                 for (int i = 0; i < count; i++)
                 {
-                    if (annotations[i].Type == PersistentDataAnnotationType.PDATypeSoundRecording)
+                    if (annotations[i].Type == PersistentDataAnnotationType.SoundRec)
                     {
                         list.Add(annotations[i].Name);
                     }
@@ -327,16 +323,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 ImageControlMode imageMode = (ImageControlMode)imageControl.Value;
                 // A recording on capture is made only in the two modes that react to an image
                 // trigger; in any other mode this method does nothing.
-                if (actualRecordingMode == SoundRecordingMode.SoundRecordingModeOnCaptureImage || actualRecordingMode == SoundRecordingMode.SoundRecordingModeSoundAndManualTrigger)
+                if (actualRecordingMode == SoundRecordingMode.ImageEvent || actualRecordingMode == SoundRecordingMode.Manual)
                 {
-                    if (isViewFinderModeON != false || imageMode == ImageControlMode.ImageControlAutoSnapshot)
+                    if (isViewFinderModeON != false || imageMode == ImageControlMode.ViewFinder)
                     {//In both case it's the same, because in viewFinder mode is  ImageControlMode.ImageControlAutoSnapshot
                         bool undefined = setupParameters["LimitedRecordingTime"].Undefined; ;
                         // If the limit setting is undefined, MaximumRecordingSeconds is not
                         // touched and the block keeps whatever limit it already had.
                         if (!undefined)
                         {
-                            if ((LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == LimitedRecordingTimeType.LimitedRecordingTimeOff)
+                            if ((LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == LimitedRecordingTimeType.Off)
                             {
                                 // With the recording-time limit off, a capture-triggered recording
                                 // is held to one second rather than left unbounded.
@@ -354,7 +350,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // The recording always starts in image-capture mode, even when the current
                         // mode is sound-and-manual-trigger, so both modes record in the same way
                         // on a capture.
-                        this.SoundRecording(SoundRecordingMode.SoundRecordingModeOnCaptureImage, true);
+                        this.SoundRecording(SoundRecordingMode.ImageEvent, true);
 
                     }
                 }

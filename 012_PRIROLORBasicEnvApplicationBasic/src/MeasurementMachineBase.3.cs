@@ -3,7 +3,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	using PU = PRIROLOR.Platform.Utility;
 	using Channels = PRIROLOR.BasicEnv.Hardware.TChannels;
 
-	public abstract partial class MeasurementMachineBase : Implementation.Application.IMeasurementMachine, System.IDisposable
+	public abstract partial class MeasurementMachineBase : IMeasurementMachine, System.IDisposable
 	{
 		#region ... Setup parameter event handlers ...
 		/// <summary>
@@ -34,8 +34,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// The unsuffixed name serves the right channel and the name with the left channel
 			// suffix serves the left channel. Both route to the same handlers, so those handlers
 			// must tell the channels apart from the parameter they are given.
-			setupParameters["Input" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(InputAfterChangeHandler);
-			setupParameters["Input" + Model.ChannelName(Channels.Left)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(InputBeforeChangeHandler);
+			setupParameters["Input" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(InputAfterChangeHandler);
+			setupParameters["Input" + Model.ChannelName(Channels.Ch2)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(InputBeforeChangeHandler);
 
 			setupParameters["ExtendedLowFrequency"].AfterChange += new PU.ParameterEventHandler(ExtendedLowFrequencyAfterChangeHandler);
 			setupParameters["ExtendedLowFrequency"].BeforeChange += new PU.ParameterBeforeChangeEventHandler(ExtendedLowFrequencyBeforeChangeHandler);
@@ -48,8 +48,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			setupParameters["WindScreenCorrection"].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
 			setupParameters["WindScreenCorrection"].BeforeChange += new PU.ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
-			setupParameters["WindScreenCorrection" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
-			setupParameters["WindScreenCorrection" + Model.ChannelName(Channels.Left)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
+			setupParameters["WindScreenCorrection" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
+			setupParameters["WindScreenCorrection" + Model.ChannelName(Channels.Ch2)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
 
 			setupParameters["WindScreenAutoDetect"].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectAfterChangeHandler);
 			setupParameters["WindScreenAutoDetect"].BeforeChange += new PU.ParameterBeforeChangeEventHandler(WindScreenAutoDetectBeforeChangeHandler);
@@ -67,60 +67,60 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			setupParameters["ChannelUsed"].BeforeChange += new PU.ParameterBeforeChangeEventHandler(ChannelUsedBeforeChangeHandler);
 
 			// All Wind Screens
-			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
 			// Every windscreen type has its own correction parameter per channel, and all of them
 			// share one handler. A new windscreen type needs entries here for both channels, or
 			// edits to its correction will not reach the handler.
-			setupParameters["WindScreenCorrection4189" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4190" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4191" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4193" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection49520" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection495290" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4950" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4939" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4197" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4181" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4189" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4190" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4191" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4193" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection49520" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection495290" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4950" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4939" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4197" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4181" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
 			// The left channel list must keep the same set of windscreen types as the right
 			// channel list above it.
-			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4189" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4190" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4191" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4193" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection49520" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection495290" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4950" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4939" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4197" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-			setupParameters["WindScreenCorrection4181" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4189" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4190" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4191" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4193" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection49520" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection495290" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4950" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4939" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4197" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
+			setupParameters["WindScreenCorrection4181" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
 
 			// AutoDectect Combobox
-			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
 			// Each windscreen type also has an auto detect entry per channel, all sharing one
 			// handler. There is no Unknown entry here, unlike the correction list, so an
 			// undetected windscreen has no auto detect parameter wired.
-			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(Channels.Right)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(Channels.Ch1)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
 
 			// The left channel auto detect entries must match the right channel set above.
-			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
+			setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
 
 			// Setup Lock Mode
 			setupParameters["SetupLockedMode"].AfterChange += new PU.ParameterEventHandler(SetupLockedModeAfterChangeHandler);
@@ -138,14 +138,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// The physical unit is set to Pascal first, before the calibration units are derived
 			// per channel.
-			systemParameters["PhysicalUnit"].SetValue(PhysicalUnit.Pascal);
+			systemParameters["PhysicalUnit"].SetValue(PhysicalUnit.SI);
 			if (measurementsSupported)
 			{
 				// The calibration units follow the family of the transducer currently fitted on
 				// each channel. This is done only when measurements are supported, since the
 				// model's transducer data is used only on that path.
-				UpdateUnitOfCalibrationParameters(((IModel)model).GetCurrentTransducer(Channels.Right).Family, Channels.Right);
-				UpdateUnitOfCalibrationParameters(((IModel)model).GetCurrentTransducer(Channels.Left).Family, Channels.Left);
+				UpdateUnitOfCalibrationParameters((FamilyEnum)((IModel)model).GetCurrentTransducer(Channels.Ch1).Family, Channels.Ch1);
+				UpdateUnitOfCalibrationParameters((FamilyEnum)((IModel)model).GetCurrentTransducer(Channels.Ch2).Family, Channels.Ch2);
 			}
 
 			// Without measurement support, loopback is forced off rather than read from the front
@@ -262,8 +262,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			setupParameters["MaxPeakRecordingLevel"].BeforeChange += new PU.ParameterBeforeChangeEventHandler(MaxPeakRecordingLevelBeforeChangeHandler);
 			// As with Input, the unsuffixed name covers the right channel and the suffixed name
 			// covers the left, and both share the same handlers.
-			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(MaxPeakRecordingLevelAfterChangeHandler);
-			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(Channels.Left)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(MaxPeakRecordingLevelBeforeChangeHandler);
+			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(MaxPeakRecordingLevelAfterChangeHandler);
+			setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(Channels.Ch2)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(MaxPeakRecordingLevelBeforeChangeHandler);
 
 			// This is the recording AGC, separate from the headphone AGC among the system
 			// parameters. Its handlers carry the generic AutomaticGainControl names.
@@ -285,8 +285,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			setupParameters["MaxInputLevel"].BeforeChange += new PU.ParameterBeforeChangeEventHandler(MaxInputLevelBeforeChangeHandler);
 			// The maximum input level is wired for both channels, in the same way as the maximum
 			// peak recording level above.
-			setupParameters["MaxInputLevel" + Model.ChannelName(Channels.Left)].AfterChange += new PU.ParameterEventHandler(MaxInputLevelAfterChangeHandler);
-			setupParameters["MaxInputLevel" + Model.ChannelName(Channels.Left)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(MaxInputLevelBeforeChangeHandler);
+			setupParameters["MaxInputLevel" + Model.ChannelName(Channels.Ch2)].AfterChange += new PU.ParameterEventHandler(MaxInputLevelAfterChangeHandler);
+			setupParameters["MaxInputLevel" + Model.ChannelName(Channels.Ch2)].BeforeChange += new PU.ParameterBeforeChangeEventHandler(MaxInputLevelBeforeChangeHandler);
 
 			setupParameters["LimitedRecordingTime"].AfterChange += new PU.ParameterEventHandler(SoundRecordingLimitedRecordingTimeAfterChangeHandler);
 			setupParameters["LimitedRecordingTime"].BeforeChange += new PU.ParameterBeforeChangeEventHandler(SoundRecordingLimitedRecordingTimeBeforeChangeHandler);

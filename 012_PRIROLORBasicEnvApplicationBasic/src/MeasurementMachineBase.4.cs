@@ -23,7 +23,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (this.measurementsSupported)
             {
                 if (this.frontend.Settings.SoundEnable
-                    == FrontendSettings.SoundRecording.Start)
+                    == FrontendSettings.SoundRecording.On)
                 {
                     this.setupParameters["SoundRecordingMode"].Value = SoundRecordingMode.Manual;
                 }
@@ -40,23 +40,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The mode parameter is enabled even when measurements are not supported, so the
             // parameter stays reachable in every configuration.
             this.setupParameters["SoundRecordingMode"].Enabled = true;
-            this.setupParameters["SoundSampleFrequency"].Value = this.measurementsSupported ? this.frontend.Settings.SoundSampleFreq : SoundSampleFrequency.Hz22_1k;
+            this.setupParameters["SoundSampleFrequency"].Value = this.measurementsSupported ? this.frontend.Settings.SoundSampleFreq : SoundSampleFrequency.SF24kHz;
 
             // When measurements are not supported, fixed fallbacks are used instead of frontend
             // settings: 140 for the input level, CamericMax for the recording level, 22.1 kHz
             // sampling, and AGC and frequency weighting off.
-            double maxInputLevel0 = this.measurementsSupported ? this.frontend.Settings.GetMaxInputLevel(PRIROLOR.BasicEnv.Hardware.TChannels.A) : 140;
-            double maxInputLevel1 = this.measurementsSupported ? this.frontend.Settings.GetMaxInputLevel(PRIROLOR.BasicEnv.Hardware.TChannels.B) : 140;
-            this.setupParameters["MaxInputLevel" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.A)].Value = maxInputLevel0;
-            this.setupParameters["MaxInputLevel" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.B)].Value = maxInputLevel1;
+            double maxInputLevel0 = this.measurementsSupported ? this.frontend.Settings.GetMaxInputLevel(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1) : 140;
+            double maxInputLevel1 = this.measurementsSupported ? this.frontend.Settings.GetMaxInputLevel(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2) : 140;
+            this.setupParameters["MaxInputLevel" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)].Value = maxInputLevel0;
+            this.setupParameters["MaxInputLevel" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)].Value = maxInputLevel1;
 
-            MaxRecordingLevel level0 = this.measurementsSupported ? this.frontend.Settings.GetMaxRecordingLevel(PRIROLOR.BasicEnv.Hardware.TChannels.A) : MaxRecordingLevel.CamericMax;
-            MaxRecordingLevel level1 = this.measurementsSupported ? this.frontend.Settings.GetMaxRecordingLevel(PRIROLOR.BasicEnv.Hardware.TChannels.B) : MaxRecordingLevel.CamericMax;
+            MaxRecordingLevel level0 = this.measurementsSupported ? this.frontend.Settings.GetMaxRecordingLevel(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1) : MaxRecordingLevel.Max140dB;
+            MaxRecordingLevel level1 = this.measurementsSupported ? this.frontend.Settings.GetMaxRecordingLevel(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2) : MaxRecordingLevel.Max140dB;
 
             // The lists are rebuilt through this helper, and the value is not assigned directly.
             // The comment below explains why this matters.
-            this.NewValueListMaxPeakRecordingLevel(maxInputLevel0, level0, PRIROLOR.BasicEnv.Hardware.TChannels.A);
-            this.NewValueListMaxPeakRecordingLevel(maxInputLevel1, level1, PRIROLOR.BasicEnv.Hardware.TChannels.B);
+            this.NewValueListMaxPeakRecordingLevel(maxInputLevel0, level0, PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
+            this.NewValueListMaxPeakRecordingLevel(maxInputLevel1, level1, PRIROLOR.BasicEnv.Hardware.TChannels.Ch2);
 
             /*
              * Why not: this.setupParameters["MaxPeakRecordingLevel" + this.model.ChannelName(BasicEnv.Hardware.TChannels.A)].Value = level0;
@@ -81,7 +81,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 this.setupParameters["SoundRecordingAutomaticGainControl"].Value = AutomaticGainControlType.Off;
             }
 
-            this.setupParameters["SoundRecordingFrequencyWeighting"].Value = this.measurementsSupported ? this.frontend.Settings.SoundRecordingFreqWeight : FreqWeight.Off;
+            this.setupParameters["SoundRecordingFrequencyWeighting"].Value = this.measurementsSupported ? this.frontend.Settings.SoundRecordingFreqWeight : FreqWeight.NoFreqWeight;
 
             if (this.measurementsSupported)
             {
@@ -149,7 +149,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Update the parameter value (and thereby also the NMT-map and the network
             // host/pc on the system bus).
-            if (maxRecordingLevel != MaxRecordingLevel.None)
+            if (maxRecordingLevel != unchecked((MaxRecordingLevel)(-1)))
             {
                 // Setting Value here also pushes the change on to the parameter map and to any
                 // connected host. It can therefore raise change events of its own.
@@ -171,14 +171,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter soundRecordingMode = this.setupParameters["SoundRecordingMode"];
             ValueDomainListRecord valueToRemove = null;
 
-            // Every instrument type other than BA loses the wind video option. BA keeps the full
-            // list.
-            if (this.model.InstrumentType != Application.InstrumentTypes.BA)
-            {
-                // No wind video recording in non-BA instruments
-                valueToRemove = soundRecordingMode.List[(int)SoundRecordingMode.AlwaysWithVideoWind];
-                soundRecordingMode.List.Remove(valueToRemove);
-            }
         }
 
         /// <summary>
@@ -340,7 +332,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 IParameter triggerInputType = this.setupParameters["TriggerInputType"];
                 // The intensity retrigger option is always removed when measurements are
                 // supported. Its index is taken from the enum while the list is still complete.
-                ValueDomainListRecord valueToRemove = triggerInputType.List[(int)TriggerInputType.IntensityTrigerRetrigger];
+                ValueDomainListRecord valueToRemove = triggerInputType.List[(int)TriggerInputType.NoneForFFT];
                 triggerInputType.List.Remove(valueToRemove);
 
                 if (this.frontend.Settings.MatronSupported == false)
@@ -349,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // This index assumes that Hardwarestart's position is still correct after the
                     // earlier removal, meaning it comes before the removed entry in the enum
                     // order.
-                    valueToRemove = triggerInputType.List[(int)TriggerInputType.Hardwarestart];
+                    valueToRemove = triggerInputType.List[(int)TriggerInputType.ZH0666];
                     triggerInputType.List.Remove(valueToRemove);
                 }
             }
@@ -373,12 +365,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Other parts of the change, such as remote replies, pass through without asking. This
             // way the user is asked only once for each change.
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -405,12 +397,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 if (measurementsSupported)
                 {
@@ -419,8 +411,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // runs before the common pre-change actions.
                     if (templateModel.LoadingSetup == false)
                     {
-                        if ((this.model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.A).IsTemporaryTransducer == true) ||
-                            (this.model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.B).IsTemporaryTransducer == true))
+                        if ((this.model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1).IsTemporaryTransducer == true) ||
+                            (this.model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2).IsTemporaryTransducer == true))
                         {
                             this.Reset();
                         }
@@ -451,12 +443,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -487,15 +479,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // the change is being reported.
             switch (this.model.InstrumentType)
             {
-                case InstrumentTypes.BA:
-                case InstrumentTypes.CPB:
-                    break;
-
-                case InstrumentTypes.SI:
-                case InstrumentTypes.SIG:
-                    eventArgs.Fail = true;
-                    break;
-
                 default:
                     break;
             }
@@ -541,7 +524,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
@@ -550,7 +533,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // without confirmation. This avoids asking the user a second time for the same change.
             if (this.physicalUnitChanged == false)
             {
-                if (this.ConfirmChange(ConfirmedChange.SetupChange))
+                if (this.ConfirmChange(ConfirmedChange.Setup))
                 {
                     this.ActionsBeforeChange();
                 }
@@ -577,12 +560,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -608,12 +591,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -639,12 +622,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -706,12 +689,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -737,7 +720,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
@@ -746,7 +729,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // asking.
             if (this.measurementsSupported)
             {
-                if (this.ConfirmChange(ConfirmedChange.SetupChange))
+                if (this.ConfirmChange(ConfirmedChange.Setup))
                 {
                     this.ActionsBeforeChange();
                 }
@@ -773,12 +756,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -804,12 +787,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -835,12 +818,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 // The previous AGC state is stored before the change is applied, for use after the
                 // change.
@@ -869,12 +852,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -900,12 +883,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -931,12 +914,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -962,12 +945,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -993,12 +976,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -1026,7 +1009,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Only the CommandToDevice part is filtered here. The change is then accepted without
             // confirmation, for the reason given in the block comment.
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
@@ -1054,12 +1037,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -1084,7 +1067,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
@@ -1094,13 +1077,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Hardwarestart is refused outright when the frontend does not support it, with no
                 // prompt. This protects the value even if the trimmed list is bypassed.
                 if ((this.frontend.Settings.MatronSupported == false)
-                    && ((TriggerInputType)eventArgs.NewValue == TriggerInputType.Hardwarestart))
+                    && ((TriggerInputType)eventArgs.NewValue == TriggerInputType.ZH0666))
                 {
                     eventArgs.Fail = true;
                     return;
                 }
 
-                if (this.ConfirmChange(ConfirmedChange.SetupChange))
+                if (this.ConfirmChange(ConfirmedChange.Setup))
                 {
                     this.ActionsBeforeChange();
 
@@ -1125,15 +1108,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // This checks the CommandToDevice flag with a bitwise test, unlike the other handlers,
             // which require an exact match.
-            if ((eventArgs.Part & ParameterChange.CommandToDevice) != 0)
+            if ((eventArgs.Part & ParameterChange.Value) != 0)
             {
                 var measState = this.model.OutputParameters["MeasState"];
                 // The language change is refused, with a notice to the user, whenever the state is
                 // missing or is anything other than Measuring.
-                if (measState == null || States.Measuring != ((States)measState.Value))
+                if (measState == null || States.Running != ((States)measState.Value))
                 {
                     string message = this.model.Localization.GetString("GUI.Warning.CannotChangeLanguage");
-                    this.model.QueryUser(message, PopUpButtons.OK, PopUpSeverity.Info);
+                    this.model.QueryUser(message, PopUpButtons.Ok, PopUpSeverity.Information);
                     eventArgs.Fail = true;
                 }
             }
@@ -1155,7 +1138,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (eventArgs.Part != ParameterChange.CommandToDevice)
+            if (eventArgs.Part != ParameterChange.Value)
             {
                 return;
             }
@@ -1168,7 +1151,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
     
-            if (this.ConfirmChange(ConfirmedChange.SetupChange))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -1196,7 +1179,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.CommandToDevice:
+                case ParameterChange.Value:
                     // The setup lock is lifted for the whole update so the many dependent
                     // parameters below can be written. It is restored only at the end of this
                     // case, so an exception thrown partway leaves it lifted.
@@ -1232,11 +1215,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (((Application.PersistentDataMicrophoneTransducer)persistentDataTransducer).UsePolarizationVoltage)
                             {
-                                this.frontend.Settings.PolVoltage = PolVolt.On;
+                                this.frontend.Settings.PolVoltage = PolVolt.V200;
                             }
                             else
                             {
-                                this.frontend.Settings.PolVoltage = PolVolt.Off;
+                                this.frontend.Settings.PolVoltage = PolVolt.V0;
                             }
                         }
                     }
@@ -1261,7 +1244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The input signal is worked out from the current Input setting for the
                     // channel together with the transducer family and the CCLD flag. The CCLD and
                     // family steps below consume it.
-                    PRIROLOR.BasicEnv.Hardware.TInputSignal input = this.InputSignal(inp, persistentDataTransducer.Family, persistentDataTransducer.IsCCLDPowered, channel);
+                    PRIROLOR.BasicEnv.Hardware.TInputSignal input = this.InputSignal((InputEnum)inp, (FamilyEnum)persistentDataTransducer.Family, persistentDataTransducer.IsCCLDPowered, channel);
 
                     if (persistentDataTransducer.IsCCLDPowered == true)
                     {
@@ -1270,11 +1253,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // The family is applied after CCLD powering, so both steps see the same input
                     // signal.
-                    this.TransducerFamily(input, channel, persistentDataTransducer.Family);
+                    this.TransducerFamily(input, channel, (FamilyEnum)persistentDataTransducer.Family);
 
                     if (this.measurementsSupported)
                     {
-                        this.UpdateUnitOfCalibrationParameters(persistentDataTransducer.Family, channel);
+                        this.UpdateUnitOfCalibrationParameters((FamilyEnum)persistentDataTransducer.Family, channel);
                     }
 
                     // The unit, full-scale and GUI updates come after the family and calibration
@@ -1298,7 +1281,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // A remote reply only marks the setup as changed, without applying the transducer
                 // to the hardware again.
-                case ParameterChange.RemoteReply:
+                case ParameterChange.Synchronized:
                     this.SetupParameterChanged(true);
                     break;
                 default:

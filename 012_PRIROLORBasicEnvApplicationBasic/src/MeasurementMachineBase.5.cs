@@ -1,7 +1,6 @@
 using System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.BasicEnv.Hardware;
-using Localization = PRIROLOR.BasicEnv.Application.Localization;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
@@ -19,7 +18,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			IParameter p = sender as IParameter;
 			// Only Value, IncompleteValue and Localization changes are handled; any other part, or
 			// a sender that is not an IParameter, is ignored.
-			if (p == null || ((eventArgs.Part != ParameterChange.Value) && (eventArgs.Part != ParameterChange.IncompleteValue) && (eventArgs.Part != ParameterChange.Localization)))
+			if (p == null || ((eventArgs.Part != ParameterChange.Value) && (eventArgs.Part != ParameterChange.Text) && (eventArgs.Part != ParameterChange.LocalName)))
 				return;
 
 			// Detach every per-channel handler on both channels first, so the loop further down
@@ -48,7 +47,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Localization:
+				case ParameterChange.LocalName:
 					// Init is held true while parameters are rewritten below and restored near the
 					// end, so the caller's Init state survives this handler.
 					bool oldInit = Init;
@@ -61,21 +60,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					THpfFrequency highPassFilter;
 					switch (channelUsed)
 					{
-						case ChannelUsed.Ch1:
+						case ChannelUsed.Channel1:
 							// A Class0 instrument still offers both channels in the list while
 							// only one is active.
-							if (((IModel)model).InstrumentType == InstrumentTypes.Class0)
+							if (((IModel)model).InstrumentType == InstrumentTypes.Type2270)
 							{
-								channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Ch1, ChannelUsed.Ch2 };
+								channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Channel1, ChannelUsed.Channel2 };
 							}
 							else
 							{
-								channelUsedValueDomainExplicitListValues = new object[1] { ChannelUsed.Ch1 };
+								channelUsedValueDomainExplicitListValues = new object[1] { ChannelUsed.Channel1 };
 							}
 							// isCombined marks which channels get handlers and forced refreshes in
 							// the loops below.
 							isCombined[0] = true;
-							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Ch1;
+							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel1;
 							((IModel)model).SetupParameters["Input"].Enabled = true;
 							((IModel)model).SystemParameters["TransducerId"].Enabled = true;
 							((IModel)model).SetupParameters["SoundField"].Enabled = true;
@@ -96,19 +95,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								frontend.Settings.Stacked = true;
 								frontend.Settings.HighPassFilter = highPassFilter;
 							}
-							((IModel)model).OutputParameters["CalibrationChannel"].Value = ChannelUsed.Ch1;
+							((IModel)model).OutputParameters["CalibrationChannel"].Value = ChannelUsed.Channel1;
 							break;
-						case ChannelUsed.Ch2:
-							if (((IModel)model).InstrumentType == InstrumentTypes.Class0)
+						case ChannelUsed.Channel2:
+							if (((IModel)model).InstrumentType == InstrumentTypes.Type2270)
 							{
-								channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Ch1, ChannelUsed.Ch2 };
+								channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Channel1, ChannelUsed.Channel2 };
 							}
 							else
 							{
-								channelUsedValueDomainExplicitListValues = new object[1] { ChannelUsed.Ch2 };
+								channelUsedValueDomainExplicitListValues = new object[1] { ChannelUsed.Channel2 };
 							}
 							isCombined[1] = true;
-							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Ch2;
+							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel2;
 							((IModel)model).SetupParameters["Input"].Enabled = false;
 							((IModel)model).SystemParameters["TransducerId"].Enabled = false;
 							((IModel)model).SetupParameters["SoundField"].Enabled = false;
@@ -128,15 +127,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								frontend.Settings.Stacked = true;
 								frontend.Settings.HighPassFilter = highPassFilter;
 							}
-							((IModel)model).OutputParameters["CalibrationChannel"].Value = ChannelUsed.Ch2;
+							((IModel)model).OutputParameters["CalibrationChannel"].Value = ChannelUsed.Channel2;
 							break;
-						case ChannelUsed.Both:
+						case ChannelUsed.BothChannels:
 							// With both channels active, the list always offers both entries,
 							// whatever the instrument type.
-							channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Ch1, ChannelUsed.Ch2 };
+							channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Channel1, ChannelUsed.Channel2 };
 							isCombined[0] = true;
 							isCombined[1] = true;
-							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Ch2;
+							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel2;
 							((IModel)model).SetupParameters["Input"].Enabled = true;
 							((IModel)model).SystemParameters["TransducerId"].Enabled = true;
 							((IModel)model).SetupParameters["SoundField"].Enabled = true;
@@ -277,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// An incomplete value only marks the setup as changed. Enabling, handlers and
 				// hardware are left untouched.
-				case ParameterChange.IncompleteValue:
+				case ParameterChange.Text:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -309,7 +308,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Localization:
+				case ParameterChange.LocalName:
 					// For a channel that is not in use, only the after-change actions run. No
 					// hardware update is made and the setup is not marked as changed.
 					if (!((IModel)model).ValidChannelUsed(channel))
@@ -333,7 +332,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					bool isCCLD = ccld.ValueBoolean;
 					InputEnum inputValue = (InputEnum)p.Value;
-					TInputSignal inputSignal = TInputSignal.None;
+					TInputSignal inputSignal = TInputSignal.GND;
 					FamilyEnum tmpFamilyEnum = (FamilyEnum)systemParameters["TransducerFamily" + channelNo].Value;
 					// The input signal is derived from the selected input, the transducer family
 					// and whether the transducer is CCLD powered.
@@ -356,7 +355,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.IncompleteValue:
+				case ParameterChange.Text:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -389,13 +388,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Localization:
+				case ParameterChange.LocalName:
 					DSPCpbBandwidth dspCpbBandwidth;
 					// True selects Ext and false selects Hmd.
 					if (p.ValueBoolean)
-						dspCpbBandwidth = DSPCpbBandwidth.Ext;
+						dspCpbBandwidth = DSPCpbBandwidth.ExtendedLowThirdOctaves;
 					else
-						dspCpbBandwidth = DSPCpbBandwidth.Hmd;
+						dspCpbBandwidth = DSPCpbBandwidth.ThirdOctaves;
 					if (measurementsSupported)
 					{
 						frontend.Settings.DSPProgram = dspCpbBandwidth;
@@ -406,7 +405,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.IncompleteValue:
+				case ParameterChange.Text:
 					SetupParameterChanged(true);
 					break;
 			}

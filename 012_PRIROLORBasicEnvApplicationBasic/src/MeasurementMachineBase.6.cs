@@ -21,8 +21,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case Platform.Utility.ParameterChange.ValueAfterChange:
-                case Platform.Utility.ParameterChange.ValueAsString:
+                case Platform.Utility.ParameterChange.Value:
+                case Platform.Utility.ParameterChange.Text:
                     if (null != frontend)
                     {
                         // The front-end has no sweep mode of its own, so LevelWithLogarithmicSweep
@@ -34,12 +34,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             if ((Application.AUXOutputType)parameter.Value == Application.AUXOutputType.MeasuredDAC ||
-                                (Application.AUXOutputType)parameter.Value == Application.AUXOutputType.InputDAC)
+                                (Application.AUXOutputType)parameter.Value == Application.AUXOutputType.Input)
                             {
                                 // MeasuredDAC and InputDAC are both driven through the PowerDAC
                                 // output with the DC level forced to 0. Derived classes may then
                                 // set further state through AuxOutputAfterChangeHandlerDerived.
-                                frontend.Settings.AUXOutput = Application.AUXOutputType.PowerDAC;
+                                frontend.Settings.AUXOutput = Application.AUXOutputType.DCVoltage;
                                 frontend.Settings.AUXDCOutputLevel = 0;
                             }
                             else
@@ -52,7 +52,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // The generator parameters stay enabled only for Speaker output. Every other
                     // output disables the whole group.
-                    if ((Application.AUXOutputType)parameter.Value == Application.AUXOutputType.Speaker)
+                    if ((Application.AUXOutputType)parameter.Value == Application.AUXOutputType.Generator)
                     {
                         if (measurementsSupported)
                         {
@@ -66,7 +66,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // With Noise as the generator type, the full noise group is enabled.
                             // Otherwise only the generator type and the build-up and escape times
                             // stay editable.
-                            if ((Application.GeneratorType)setupParameters["GeneratorType"].Value == Application.GeneratorType.Noise)
+                            if ((Application.GeneratorType)setupParameters["GeneratorType"].Value == Application.GeneratorType.Internal)
                             {
                                 setupParameters["GeneratorType"].Enabled = true;
                                 setupParameters["NoiseType"].Enabled = true;
@@ -106,31 +106,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // AuxDCOutputLevel is editable only for PowerDAC.
                     switch ((Application.AUXOutputType)parameter.Value)
                     {
-                        case Application.AUXOutputType.Speaker:
+                        case Application.AUXOutputType.Generator:
                             {
                                 setupParameters["AuxOutputGainInput"].Enabled = false;
                                 setupParameters["AuxDCOutputLevel"].Enabled = false;
                             }
                             break;
                         case Application.AUXOutputType.Off:
-                        case Application.AUXOutputType.PULSEAnalog:
-                        case Application.AUXOutputType.NeuroSweepSignal:
                             {
                                 setupParameters["AuxOutputGainInput"].Enabled = false;
                                 setupParameters["AuxDCOutputLevel"].Enabled = false;
                             }
                             break;
-                        case Application.AUXOutputType.BandFilteredNoise:
-                        case Application.AUXOutputType.BandFilteredWhiteNoise:
-                        case Application.AUXOutputType.POUT:
-                        case Application.AUXOutputType.PULSEFilteredNoise:
-                        case Application.AUXOutputType.LevelWithLogarithmicSweep:
                             {
                                 setupParameters["AuxOutputGainInput"].Enabled = true;
                                 setupParameters["AuxDCOutputLevel"].Enabled = false;
                             }
                             break;
-                        case Application.AUXOutputType.PowerDAC:
+                        case Application.AUXOutputType.DCVoltage:
                             {
                                 setupParameters["AuxOutputGainInput"].Enabled = false;
                                 setupParameters["AuxDCOutputLevel"].Enabled = true;
@@ -143,8 +136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
                             }
                             break;
-                        case Application.AUXOutputType.MeasuredDAC:
-                        case Application.AUXOutputType.InputDAC:
+                        case Application.AUXOutputType.Input:
                             {
                                 setupParameters["AuxOutputGainInput"].Enabled = false;
                                 // AuxDCOutputLevel is not changed here for the DAC types. Its
@@ -160,7 +152,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // wind screen handlers.
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case Platform.Utility.ParameterChange.VisibleAfterChange:
+                case Platform.Utility.ParameterChange.Active:
                     SetupParameterNotCriticalChanged(true);
                     break;
                 default:
@@ -190,8 +182,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case Platform.Utility.ParameterChange.ValueAfterChange:
-                case Platform.Utility.ParameterChange.ValueAsString:
+                case Platform.Utility.ParameterChange.Value:
+                case Platform.Utility.ParameterChange.Text:
                     if (null != frontend)
                     {
                         frontend.Settings.AUXOutputInputGain = parameter.ValueSingle;
@@ -199,7 +191,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case Platform.Utility.ParameterChange.VisibleAfterChange:
+                case Platform.Utility.ParameterChange.Active:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -219,7 +211,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case Platform.Utility.ParameterChange.ValueAfterChange:
+                case Platform.Utility.ParameterChange.Value:
                     if (null != frontend)
                     {
                         frontend.Settings.AUXDCOutputLevel = parameter.ValueSingle;
@@ -227,7 +219,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case Platform.Utility.ParameterChange.VisibleAfterChange:
+                case Platform.Utility.ParameterChange.Active:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -249,8 +241,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case Platform.Utility.ParameterChange.ValueAfterChange:
-                case Platform.Utility.ParameterChange.ValueAsString:
+                case Platform.Utility.ParameterChange.Value:
+                case Platform.Utility.ParameterChange.Text:
                     // We need to check whether the channel is even used. If not skip the frontend update
                     if (!((IModel)(model)).ValidChannelUsed(channel))
                     {
@@ -277,7 +269,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // pass true.
                     SetupParameterChanged(false);
                     break;
-                case Platform.Utility.ParameterChange.VisibleAfterChange:
+                case Platform.Utility.ParameterChange.Active:
                     SetupParameterChanged(false);
                     break;
             }
@@ -294,7 +286,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 string channelName = Model.ChannelName(channel);
                 float sens = 0;
-                if (((IModel)model).GetCurrentTransducer(channel).Family == Platform.DataType.TransducerFamily.Microphone)
+                if (((IModel)model).GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                 {
                     // Worked example: a value of 50 gives 93.98 - 20*log10(50) = 93.98 - 33.98,
                     // which is about 60.0, and a value of 1 gives 93.98. Larger sensitivities
@@ -321,15 +313,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Other ChannelUsed values leave it unchanged.
                     switch ((Application.ChannelUsed)setupParameters["SoundRecordingChannel"].Value)
                     {
-                        case Application.ChannelUsed.Ch1:
-                            if (channel == Hardware.TChannels.ch1)
+                        case Application.ChannelUsed.Channel1:
+                            if (channel == Hardware.TChannels.Ch1)
                             {
                                 soundRecordingBlock.TransducerSensitivity = value;
                             }
 
                             break;
-                        case Application.ChannelUsed.Ch2:
-                            if (channel == Hardware.TChannels.ch2)
+                        case Application.ChannelUsed.Channel2:
+                            if (channel == Hardware.TChannels.Ch2)
                             {
                                 soundRecordingBlock.TransducerSensitivity = value;
                             }
@@ -370,8 +362,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case Platform.Utility.ParameterChange.ValueAfterChange:
-                case Platform.Utility.ParameterChange.ValueAsString:
+                case Platform.Utility.ParameterChange.Value:
+                case Platform.Utility.ParameterChange.Text:
                     // We need to check whether the channel is even used. If not skip the frontend update
                     if (!((IModel)(model)).ValidChannelUsed(channel))
                     {
@@ -406,84 +398,84 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                 break;
                             case "WindScreenCorrection4189":
-                                if (microphoneType == Application.MicrophoneType.Microphone4189)
+                                if (microphoneType == Application.MicrophoneType.M4189)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4190":
-                                if (microphoneType == Application.MicrophoneType.Microphone4190)
+                                if (microphoneType == Application.MicrophoneType.M4190)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4191":
-                                if (microphoneType == Application.MicrophoneType.Microphone4191)
+                                if (microphoneType == Application.MicrophoneType.M4191)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4193":
-                                if (microphoneType == Application.MicrophoneType.Microphone4193)
+                                if (microphoneType == Application.MicrophoneType.M4193)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection49520":
-                                if (microphoneType == Application.MicrophoneType.Microphone49520)
+                                if (microphoneType == Application.MicrophoneType.M49520)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection495290":
-                                if (microphoneType == Application.MicrophoneType.Microphone495290)
+                                if (microphoneType == Application.MicrophoneType.M495290)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4184A0":
-                                if (microphoneType == Application.MicrophoneType.Microphone4184A0)
+                                if (microphoneType == Application.MicrophoneType.M4184A0)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4184A90":
-                                if (microphoneType == Application.MicrophoneType.Microphone4184A90)
+                                if (microphoneType == Application.MicrophoneType.M4184A90)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4950":
-                                if (microphoneType == Application.MicrophoneType.Microphone4950)
+                                if (microphoneType == Application.MicrophoneType.M4950)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4939":
-                                if (microphoneType == Application.MicrophoneType.Microphone4939)
+                                if (microphoneType == Application.MicrophoneType.M4939)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4197":
-                                if (microphoneType == Application.MicrophoneType.Microphone4197)
+                                if (microphoneType == Application.MicrophoneType.M4197)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenCorrection4181":
-                                if (microphoneType == Application.MicrophoneType.Microphone4181)
+                                if (microphoneType == Application.MicrophoneType.M4181)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
@@ -492,7 +484,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                     break;
-                case Platform.Utility.ParameterChange.VisibleAfterChange:
+                case Platform.Utility.ParameterChange.Active:
                     SetupParameterChanged(true);
                     break;
             }
@@ -516,8 +508,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case Platform.Utility.ParameterChange.ValueAfterChange:
-                case Platform.Utility.ParameterChange.ValueAsString:
+                case Platform.Utility.ParameterChange.Value:
+                case Platform.Utility.ParameterChange.Text:
                     // We need to check whether the channel is even used. If not skip the frontend update
                     if (!((IModel)(model)).ValidChannelUsed(channel))
                     {
@@ -538,7 +530,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         switch (parameterName)
                         {
                             case "WindScreenAutoDetect4189":
-                                if (microphoneType == Application.MicrophoneType.Microphone4189)
+                                if (microphoneType == Application.MicrophoneType.M4189)
                                 {
                                     // Only the entry whose suffix matches the current microphone
                                     // type reaches the active auto-detect parameter.
@@ -547,63 +539,63 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                 break;
                             case "WindScreenAutoDetect4190":
-                                if (microphoneType == Application.MicrophoneType.Microphone4190)
+                                if (microphoneType == Application.MicrophoneType.M4190)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect4191":
-                                if (microphoneType == Application.MicrophoneType.Microphone4191)
+                                if (microphoneType == Application.MicrophoneType.M4191)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect4193":
-                                if (microphoneType == Application.MicrophoneType.Microphone4193)
+                                if (microphoneType == Application.MicrophoneType.M4193)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect49520":
-                                if (microphoneType == Application.MicrophoneType.Microphone49520)
+                                if (microphoneType == Application.MicrophoneType.M49520)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect495290":
-                                if (microphoneType == Application.MicrophoneType.Microphone495290)
+                                if (microphoneType == Application.MicrophoneType.M495290)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect4950":
-                                if (microphoneType == Application.MicrophoneType.Microphone4950)
+                                if (microphoneType == Application.MicrophoneType.M4950)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect4939":
-                                if (microphoneType == Application.MicrophoneType.Microphone4939)
+                                if (microphoneType == Application.MicrophoneType.M4939)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect4197":
-                                if (microphoneType == Application.MicrophoneType.Microphone4197)
+                                if (microphoneType == Application.MicrophoneType.M4197)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
 
                                 break;
                             case "WindScreenAutoDetect4181":
-                                if (microphoneType == Application.MicrophoneType.Microphone4181)
+                                if (microphoneType == Application.MicrophoneType.M4181)
                                 {
                                     changeParameter.Value = parameter.Value;
                                 }
@@ -612,7 +604,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                     break;
-                case Platform.Utility.ParameterChange.VisibleAfterChange:
+                case Platform.Utility.ParameterChange.Active:
                     SetupParameterChanged(true);
                     break;
             }
@@ -637,11 +629,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case Platform.Utility.ParameterChange.VisibleAfterChange:
+                case Platform.Utility.ParameterChange.Active:
                     SetupParameterChanged(true);
                     break;
-                case Platform.Utility.ParameterChange.ValueAfterChange:
-                case Platform.Utility.ParameterChange.ValueAsString:
+                case Platform.Utility.ParameterChange.Value:
+                case Platform.Utility.ParameterChange.Text:
                     // We need to check whether the channel is even used. If not skip the frontend update
                     if (!((IModel)(model)).ValidChannelUsed(channel))
                     {
@@ -667,7 +659,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case Application.MicrophoneType.Unknown:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrectionUnknown" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection)
                                     {
                                         // The Unknown microphone type accepts only No. Any other
                                         // choice is rolled back.
@@ -683,11 +675,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4189:
+                            case Application.MicrophoneType.M4189:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4189" + channelName];
-                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Yes) ||
+                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237) ||
                                         ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Auto))
                                     {
                                         // The 4189 and 4190 types accept No, Yes and Auto.
@@ -699,11 +691,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4190:
+                            case Application.MicrophoneType.M4190:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4190" + channelName];
-                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Yes) ||
+                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237) ||
                                         ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Auto))
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
@@ -714,11 +706,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4191:
+                            case Application.MicrophoneType.M4191:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4191" + channelName];
-                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Yes))
+                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237))
                                     {
                                         // The 4191 and 4193 types accept only No and Yes.
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
@@ -729,11 +721,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4193:
+                            case Application.MicrophoneType.M4193:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4193" + channelName];
-                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Yes))
+                                    if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237))
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }
@@ -743,7 +735,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone49520:
+                            case Application.MicrophoneType.M49520:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection49520" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.WC10000Hz)
@@ -758,7 +750,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone495290:
+                            case Application.MicrophoneType.M495290:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection495290" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.WC10000Hz)
@@ -771,7 +763,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4184A0:
+                            case Application.MicrophoneType.M4184A0:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4184A0" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Acoustical)
@@ -785,7 +777,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4184A90:
+                            case Application.MicrophoneType.M4184A90:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4184A90" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Acoustical)
@@ -798,10 +790,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4950:
+                            case Application.MicrophoneType.M4950:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4950" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No ||
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
                                         (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Correction4950)
                                     {
                                         // The 4950 type accepts No or Correction4950.
@@ -813,11 +805,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4197:
+                            case Application.MicrophoneType.M4197:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4197" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No ||
-                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.CorrectionStandard)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
+                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection)
                                     {
                                         // The 4197, 4181 and 4939 types accept No or
                                         // CorrectionStandard.
@@ -829,11 +821,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4181:
+                            case Application.MicrophoneType.M4181:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4181" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No ||
-                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.CorrectionStandard)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
+                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection)
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }
@@ -843,11 +835,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 }
                                 break;
-                            case Application.MicrophoneType.Microphone4939:
+                            case Application.MicrophoneType.M4939:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4939" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.No ||
-                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.CorrectionStandard)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
+                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection)
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }

@@ -35,14 +35,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // microphone branch sets windScreenCorrection to false.
                 switch (this.model.InstrumentType)
                 {                    
-                    case InstrumentTypes.FFT:
-                    case InstrumentTypes.FFTLPX:
-                    case InstrumentTypes.CICSAQ:
+                    case InstrumentTypes.Type2250Light:
+                    case InstrumentTypes.Type2250MatronLight:
                         enabled = false;
                         break;
 
-                    case InstrumentTypes.TBS:
-                    case InstrumentTypes.SONOWEAR:                        
+                    case InstrumentTypes.Type2250:
+                    case InstrumentTypes.Type2270:                        
                         enabled = true;
                         break;
                 }
@@ -50,8 +49,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.ValueChangedExternal:
+                case ParameterChange.Value:
                     // Unused channels skip all wind screen handling but still run
                     // ActionsAfterChange. SetupParameterChanged is not raised for them.
                     if (!model.ValidChannelUsed(channel))
@@ -63,7 +61,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // This is the fallback result for microphone types that do not set their own
                     // value below. Wind_on gives false and any other setting gives true.
                     bool windScreenCorrection = true;
-                    if ((WindScreenAutoDetect)parameter.Value != WindScreenAutoDetect.Wind_on)
+                    if ((WindScreenAutoDetect)parameter.Value != WindScreenAutoDetect.On)
                     {
                         windScreenCorrection = true;
                     }
@@ -87,14 +85,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // For this type the value is not mirrored, and windScreenCorrection keeps
                         // the fallback computed above.
-                        case MicrophoneType.MobilettePrepol:
+                        case MicrophoneType.Unknown:
                             autoDetect = this.setupParameters["WindScreenAutoDetect" + channelString];
                             break;
 
-                        case MicrophoneType.MobilettePrepol4189r40:
+                        case MicrophoneType.M4189:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4189" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect) eventArgs.Value;
-                            if ((WindScreenAutoDetect)eventArgs.Value != WindScreenAutoDetect.Wind_on)
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
+                            if ((WindScreenAutoDetect)eventArgs.NewValue != WindScreenAutoDetect.On)
                             {
                                 windScreenCorrection = true;
                             }
@@ -104,10 +102,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             break;
 
-                        case MicrophoneType.MicrophoneCLD:
+                        case MicrophoneType.M4190:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4190" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect) eventArgs.Value;
-                            if ((WindScreenAutoDetect)eventArgs.Value != WindScreenAutoDetect.Wind_on)
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
+                            if ((WindScreenAutoDetect)eventArgs.NewValue != WindScreenAutoDetect.On)
                             {
                                 windScreenCorrection = true;
                             }
@@ -117,10 +115,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             break;
 
-                        case MicrophoneType.Microphone4191:
+                        case MicrophoneType.M4191:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4191" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.Value;
-                            if ((WindScreenAutoDetect)eventArgs.Value != WindScreenAutoDetect.Wind_on)
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
+                            if ((WindScreenAutoDetect)eventArgs.NewValue != WindScreenAutoDetect.On)
                             {
                                 windScreenCorrection = true;
                             }
@@ -130,10 +128,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             break;
 
-                        case MicrophoneType.Microphone4193:
+                        case MicrophoneType.M4193:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4193" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect) eventArgs.Value;
-                            if ((WindScreenAutoDetect)eventArgs.Value != WindScreenAutoDetect.Wind_on)
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
+                            if ((WindScreenAutoDetect)eventArgs.NewValue != WindScreenAutoDetect.On)
                             {
                                 windScreenCorrection = true;
                             }
@@ -145,60 +143,60 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // For these types windScreenCorrection is set to false, so whether the
                         // correction is enabled depends on the instrument type alone.
-                        case MicrophoneType.MobProCondenserHard:
+                        case MicrophoneType.M49520:
                             autoDetect = this.setupParameters["WindScreenAutoDetect49520" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.Value;
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
                             windScreenCorrection = false;
                             break;
 
-                        case MicrophoneType.MobProCondenserSoft:
+                        case MicrophoneType.M495290:
                             autoDetect = this.setupParameters["WindScreenAutoDetect495290" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.Value;
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
                             windScreenCorrection = false;
                             break;
 
-                        case MicrophoneType.MobilettePrepol4184A0r30:
+                        case MicrophoneType.M4184A0:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4184A0" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.Value;
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
                             windScreenCorrection = false;
                             break;
 
-                        case MicrophoneType.MobilettePrepol4184A90r30:
+                        case MicrophoneType.M4184A90:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4184A90" + channelString];
-                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.Value;
+                            autoDetect.Value = (WindScreenAutoDetect)eventArgs.NewValue;
                             windScreenCorrection = false;
                             break;
 
                         // These types do not support wind screen detection. Both the type specific
                         // copy and the sender are forced back to WindOff, whatever the user chose,
                         // and the correction stays enabled.
-                        case MicrophoneType.NoiseAnalysis:
+                        case MicrophoneType.M4950:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4950" + channelString];
-                            autoDetect.Value = WindScreenAutoDetect.WindOff;
+                            autoDetect.Value = WindScreenAutoDetect.Off;
                             // The sender's own value is overwritten here, so the user's selection
                             // does not survive for this microphone type.
-                            parameter.Value = WindScreenAutoDetect.WindOff;
+                            parameter.Value = WindScreenAutoDetect.Off;
                             windScreenCorrection = true;
                             break;
 
-                        case MicrophoneType.MicrophoneType4197:
+                        case MicrophoneType.M4197:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4197" + channelString];
-                            autoDetect.Value = WindScreenAutoDetect.WindOff;
-                            parameter.Value = WindScreenAutoDetect.WindOff;
+                            autoDetect.Value = WindScreenAutoDetect.Off;
+                            parameter.Value = WindScreenAutoDetect.Off;
                             windScreenCorrection = true;
                             break;
 
-                        case MicrophoneType.MicrophoneType4181:
+                        case MicrophoneType.M4181:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4181" + channelString];
-                            autoDetect.Value = WindScreenAutoDetect.WindOff;
-                            parameter.Value = WindScreenAutoDetect.WindOff;
+                            autoDetect.Value = WindScreenAutoDetect.Off;
+                            parameter.Value = WindScreenAutoDetect.Off;
                             windScreenCorrection = true;
                             break;
 
-                        case MicrophoneType.Microphone4939:
+                        case MicrophoneType.M4939:
                             autoDetect = this.setupParameters["WindScreenAutoDetect4939" + channelString];
-                            autoDetect.Value = WindScreenAutoDetect.WindOff;
-                            parameter.Value = WindScreenAutoDetect.WindOff;
+                            autoDetect.Value = WindScreenAutoDetect.Off;
+                            parameter.Value = WindScreenAutoDetect.Off;
                             windScreenCorrection = true;
                             break;
 
@@ -221,7 +219,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 // A unit conversion changes only how the value is shown, so the change is reported
                 // without touching the dependent parameters.
-                case ParameterChange.UnitConversion:
+                case ParameterChange.Unit:
                     this.SetupParameterChanged(true);
                     break;                
             }
@@ -255,8 +253,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
 
-                case ParameterChange.ValueChanged:
-                case ParameterChange.ValueChangedExternal:
+                case ParameterChange.Value:
 
                     // Unused channels are not passed to the hardware, but ActionsAfterChange still
                     // runs so dependent state stays consistent.
@@ -285,7 +282,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SoundFieldAfterChangeHandlerDerived(sender, eventArgs);
                     break;
                 
-                case ParameterChange.UnitConversion:
+                case ParameterChange.Unit:
                     this.SetupParameterChanged(true);
                     this.SoundFieldAfterChangeHandlerDerived(sender, eventArgs);
                     break;
@@ -308,8 +305,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.ValueChangedExternal:
+                case ParameterChange.Value:
 
                     // Loopback is a pure hardware setting and raises no setup change notification.
                     if (this.measurementsSupported)
@@ -318,7 +314,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;                
 
-                case ParameterChange.UnitConversion:
+                case ParameterChange.Unit:
                     break;
             }
         }
@@ -339,8 +335,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.ValueChangedExternal:
+                case ParameterChange.Value:
 
                     if (this.measurementsSupported)
                     {
@@ -354,7 +349,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterNotCriticalChanged(false);
                     break;
 
-                case ParameterChange.UnitConversion:
+                case ParameterChange.Unit:
                     this.SetupParameterNotCriticalChanged(false);
                     break;
             }
@@ -376,8 +371,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.ValueChangedExternal:
+                case ParameterChange.Value:
 
                     if (this.measurementsSupported)
                     {
@@ -389,7 +383,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterNotCriticalChanged(false);
                     break;
 
-                case ParameterChange.UnitConversion:
+                case ParameterChange.Unit:
                     this.SetupParameterNotCriticalChanged(false);
                     break;
             }
@@ -413,13 +407,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.ValueChangedExternal:
+                case ParameterChange.Value:
 
                     switch ((CalibrationState)parameter.Value)
                     {
-                        case CalibrationState.PauseCalibrating:
-                        case CalibrationState.CaptureCalibration:
+                        case CalibrationState.Success:
                             // StopCalibration runs on its own named thread so that this handler
                             // returns without waiting for calibration to stop.
                             Thread thread = new Thread(this.StopCalibration);
@@ -429,7 +421,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // The CIC capture state has its own stop routine and thread name, separate
                         // from the normal calibration stop.
-                        case CalibrationState.CaptureCICCalibration:
+                        case CalibrationState.CICSuccess:
                             Thread thread1 = new Thread(this.StopCICCalibration);
                             thread1.Name = "CICCalibrationStop";
                             thread1.Start();
@@ -437,21 +429,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // Cancel requests from every origin return the calibration to Idle
                         // straight away.
-                        case CalibrationState.Cancel:
-                        case CalibrationState.CancelFromFarfield:
-                        case CalibrationState.CancelFromNacelle:
-                            calibration.CurrentCalibrationState = CalibrationState.Idle;
+                        case CalibrationState.UserReject:
+                        case CalibrationState.UserRejectPhase:
+                            calibration.CurrentCalibrationState = CalibrationState.Stopped;
                             break;
 
                         // Every final result, whether success or any kind of failure, returns the
                         // calibration to Idle, so the next calibration starts from a known state.
-                        case CalibrationState.CalibrationDone:
-                        case CalibrationState.CalibrationFailed:
-                        case CalibrationState.CalibrationTimeout:
-                        case CalibrationState.CalibrationOverload:
-                        case CalibrationState.CalibrationLowLevel:
-                        case CalibrationState.CalibrationHighLevel:
-                            calibration.CurrentCalibrationState = CalibrationState.Idle;
+                        case CalibrationState.MeasurementDone:
+                        case CalibrationState.Failed:
+                        case CalibrationState.FailedFieldCheckLevel:
+                        case CalibrationState.LevelStableOutOfRange:
+                            calibration.CurrentCalibrationState = CalibrationState.Stopped;
                             break;
 
                         // Other states, including Idle itself, need no action here.
@@ -481,7 +470,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <returns>The inputsignal at the measurement input.</returns>
         private TInputSignal InputSignal(InputEnum input, FamilyEnum family, bool useCCLD, TChannels channel)
         {
-            TInputSignal returnValue = TInputSignal.Voltage;
+            TInputSignal returnValue = TInputSignal.Direct;
             string ch = Model.ChannelName(channel);
 
             // At the SoundField input every path returns Voltage. At Input the Prepol1613,
@@ -489,27 +478,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // other case returns Voltage.
             switch (input)
             {
-                case InputEnum.SoundField:
+                case InputEnum.TopSocket:
                     switch (family)
                     {
-                        case FamilyEnum.Prepol1613:
-                            returnValue = TInputSignal.Voltage;
+                        case FamilyEnum.Microphone:
+                            returnValue = TInputSignal.Direct;
                             this.setupParameters["SoundField" + ch].Enabled = false;
-                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                             this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;
                             this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             break;
 
-                        case FamilyEnum.Prepol1615:
-                            returnValue = TInputSignal.Voltage;
+                        case FamilyEnum.Auxiliary:
+                            returnValue = TInputSignal.Direct;
                             this.setupParameters["SoundField" + ch].Enabled = false;
-                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                             this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                            
                             this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             break;
 
-                        case FamilyEnum.ICP:
-                            returnValue = TInputSignal.Voltage;
+                        case FamilyEnum.Accelerometer:
+                            returnValue = TInputSignal.Direct;
 
                             // With no microphone type stored, all three sound field settings are
                             // disabled, as for the prepolarized families.
@@ -517,41 +506,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
 
                                 this.setupParameters["SoundField" + ch].Enabled = false;
-                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                 this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                                    
                                 this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             }
                             else
                             {
-                                if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobilettePrepol)
+                                if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.Unknown)
                                 {
                                     this.setupParameters["SoundField" + ch].Enabled = false;
-                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                     this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                                  
                                     this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                                 }
-                                else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobProCondenserHard ||
-                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobProCondenserSoft)
+                                else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M49520 ||
+                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M495290)
                                 {
                                     this.setupParameters["SoundField" + ch].Enabled = true;
-                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                     this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;
                                     this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                                 }
-                                else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobilettePrepol4184A0r30 ||
-                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobilettePrepol4184A90r30)
+                                else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M4184A0 ||
+                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M4184A90)
                                 {
                                     this.setupParameters["SoundField" + ch].Enabled = true;
-                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                     this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;
                                     this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                                 }
-                                else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.Microphone4939 ||
-                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MicrophoneType4197 ||
-                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MicrophoneType4181)
+                                else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M4939 ||
+                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M4197 ||
+                                         (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M4181)
                                 {
                                     this.setupParameters["SoundField" + ch].Enabled = true;
-                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                    this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                     this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;
                                     this.setupParameters["WindScreenCorrection" + ch].Enabled = true;
                                 }
@@ -562,7 +551,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // which matches the rule in the wind screen handler.
                                     this.setupParameters["SoundField" + ch].Enabled = true;
                                     this.setupParameters["WindScreenAutoDetect" + ch].Enabled = true;
-                                    if ((WindScreenAutoDetect)this.setupParameters["WindScreenAutoDetect" + ch].Value == WindScreenAutoDetect.Wind_on)
+                                    if ((WindScreenAutoDetect)this.setupParameters["WindScreenAutoDetect" + ch].Value == WindScreenAutoDetect.On)
                                     {
                                         this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                                     }
@@ -576,19 +565,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // Other families change no parameter states here and fall back to Voltage.
                         default:
-                            returnValue = TInputSignal.Voltage;
+                            returnValue = TInputSignal.Direct;
                             break;
                     }
 
                     break;
 
-                case InputEnum.Input:
+                case InputEnum.Direct:
                     switch (family)
                     {
-                        case FamilyEnum.Prepol1613:
+                        case FamilyEnum.Microphone:
                             if (useCCLD)
                             {
-                                returnValue = TInputSignal.Pressure;
+                                returnValue = TInputSignal.Microphone;
                             }
                             else
                             {
@@ -596,15 +585,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
 
                             this.setupParameters["SoundField" + ch].Enabled = false;
-                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                             this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                                        
                             this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             break;
 
-                        case FamilyEnum.Prepol1615:
+                        case FamilyEnum.Auxiliary:
                             if (useCCLD)
                             {
-                                returnValue = TInputSignal.Pressure;
+                                returnValue = TInputSignal.Microphone;
                             }
                             else
                             {
@@ -612,15 +601,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
 
                             this.setupParameters["SoundField" + ch].Enabled = false;
-                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                            this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                             this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                            
                             this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             break;
 
-                        case FamilyEnum.ICP:
+                        case FamilyEnum.Accelerometer:
                             if (useCCLD)
                             {
-                                returnValue = TInputSignal.Pressure;
+                                returnValue = TInputSignal.Microphone;
                             }
                             else
                             {
@@ -629,33 +618,33 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // At the Input connector the remaining ICP types get the correction
                             // enabled and auto detect forced off, unlike the SoundField branch
                             // above, which keeps the auto detect value.
-                            if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobilettePrepol)
+                            if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.Unknown)
                             {
                                 this.setupParameters["SoundField" + ch].Enabled = false;
-                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                 this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                                        
                                 this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             }
-                            else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobProCondenserHard ||
-                                     (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobProCondenserSoft)
+                            else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M49520 ||
+                                     (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M495290)
                             {
                                 this.setupParameters["SoundField" + ch].Enabled = true;
-                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                 this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                                        
                                 this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             }
-                            else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobilettePrepol4184A0r30 ||
-                                     (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.MobilettePrepol4184A90r30)
+                            else if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M4184A0 ||
+                                     (MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.M4184A90)
                             {
                                 this.setupParameters["SoundField" + ch].Enabled = true;
-                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                 this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                                                                        
                                 this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             }
                             else
                             {
                                 this.setupParameters["SoundField" + ch].Enabled = true;
-                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.WindOff;
+                                this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                                 this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                                        
                                 this.setupParameters["WindScreenCorrection" + ch].Enabled = true;
                             }
@@ -665,13 +654,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Other families at the Input connector are treated as plain voltage and
                         // change no parameter states.
                         default:
-                            returnValue = TInputSignal.Voltage;
+                            returnValue = TInputSignal.Direct;
                             break;
                     }
                     break;
 
                 default:
-                    returnValue = TInputSignal.Voltage;
+                    returnValue = TInputSignal.Direct;
                     break;
             }
 
@@ -687,15 +676,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The Prepol1615 family shows volts, Prepol1613 shows m/s², and ICP and all other
             // families show dB.
             IUnit unit = null;
-            if (transducer == FamilyEnum.Prepol1615)
+            if (transducer == FamilyEnum.Auxiliary)
             {
                 unit = ModelUnits.UnitV;
             }
-            else if ( transducer == FamilyEnum.Prepol1613)
+            else if ( transducer == FamilyEnum.Microphone)
             {
                 unit = ModelUnits.UnitmPers2;
             }
-            else if (transducer == FamilyEnum.ICP)
+            else if (transducer == FamilyEnum.Accelerometer)
             {
                 unit = ModelUnits.UnitdB;
             }
@@ -713,10 +702,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (this.templateModel.TemplateModelType == BasicEnvTemplateModel.FFT)
             {
                 IParameter sysPhysUnit = this.model.SystemParameters["PhysicalUnit"];
-                if( (transducer == FamilyEnum.Prepol1613) && (sysPhysUnit != null))
+                if( (transducer == FamilyEnum.Microphone) && (sysPhysUnit != null))
                 {
                     PhysicalUnit sysUnit = (PhysicalUnit)sysPhysUnit.Value;
-                    if (sysUnit == PhysicalUnit.Acceleration)
+                    if (sysUnit == PhysicalUnit.USUK)
                     {
                         unit = ModelUnits.UnitmPers2;
                     }
@@ -754,8 +743,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Without measurement support no unit conversion data is updated at all.
             if (this.measurementsSupported)
             {
-                TInput transducerCh1 = this.model.GetCurrentTransducer(TChannels.Ch1).Family;
-                TInput transducerCh2 = this.model.GetCurrentTransducer(TChannels.Ch2).Family;
+                TInput transducerCh1 = (TInput)this.model.GetCurrentTransducer(TChannels.Ch1).Family;
+                TInput transducerCh2 = (TInput)this.model.GetCurrentTransducer(TChannels.Ch2).Family;
 
                 // The unsuffixed parameter belongs to channel 1. Channel 2 uses the name with the
                 // channel suffix.
@@ -773,12 +762,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (maxInputLevel.Unit != null && maxInputLevel.Unit.UserObject != null)
                 {
                     ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).TInput = transducerCh1;
-                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Acceleration;
+                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                 }
                 if (maxInputLevel.UnitOutput != null && maxInputLevel.UnitOutput.UserObject != null)
                 {
                     ((UnitUserObjectForUnitConversion)maxInputLevel.UnitOutput.UserObject).TInput = transducerCh1;
-                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Acceleration;
+                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                 }
                 maxInputLevel = this.model.OutputParameters["MaxInputLevel" + Model.ChannelName(TChannels.Ch2)];
                 if (maxInputLevel.Unit != null && maxInputLevel.Unit.UserObject == null)
@@ -792,12 +781,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (maxInputLevel.Unit != null && maxInputLevel.Unit.UserObject != null)
                 {
                     ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).TInput = transducerCh2;
-                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Acceleration;
+                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                 }
                 if (maxInputLevel.UnitOutput != null && maxInputLevel.UnitOutput.UserObject != null)
                 {
                     ((UnitUserObjectForUnitConversion)maxInputLevel.UnitOutput.UserObject).TInput = transducerCh2;
-                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Acceleration;
+                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                 }
                 // The list is built once and then cached. Parameters added to the model later are
                 // not picked up by this loop.
@@ -815,7 +804,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     // This default applies to any name not listed below. It also applies to LCZF
                     // when the channel used is neither left nor right.
-                    TInput transducer = TInput.Prepol1613;
+                    TInput transducer = TInput.Microphone;
                     switch (parameter.Name)
                     {
                         // LCZF belongs to whichever channel is in use, so its transducer follows
@@ -823,11 +812,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         case "LCZF":
                             switch ((ChannelUsed) this.model.SetupParameters["ChannelUsed"].Value)
                             {
-                                case ChannelUsed.LeftChannel:
+                                case ChannelUsed.Channel1:
                                     transducer = transducerCh1;
                                     break;
 
-                                case ChannelUsed.RightChannel:
+                                case ChannelUsed.Channel2:
                                     transducer = transducerCh2;
                                     break;
 
@@ -863,12 +852,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (parameter.Unit != null && parameter.Unit.UserObject != null)
                     {
                         ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).TInput = transducer;
-                        ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Acceleration;
+                        ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                     }
                     if (parameter.UnitOutput != null && parameter.UnitOutput.UserObject != null)
                     {
                         ((UnitUserObjectForUnitConversion)parameter.UnitOutput.UserObject).TInput = transducer;
-                        ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).PhysicalUnitType = PhysicalUnit.Acceleration;
+                        ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                     }
                 }
             }

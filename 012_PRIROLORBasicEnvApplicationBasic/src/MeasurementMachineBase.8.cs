@@ -103,8 +103,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					// For a channel that is not used, only the after-change actions run. No icons,
 					// setup change or full scale are updated.
 					if (false == model.ValidChannelUsed(channel))
@@ -128,7 +128,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// A list change marks the setup changed with false, which differs from the sound
 				// recording handlers that pass true.
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(false);
 					break;
 			}
@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			ParameterChange part = eventArgs.Part;
 			// Derived handling runs only for value changes. Undefined and list changes are
 			// ignored.
-			if (part == ParameterChange.ValueChanged)
+			if (part == ParameterChange.Value)
 			{
 				TransducerIdAfterChangeHandlerDerived(sender, eventArgs);
 			}
@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (microphoneType)
 			{
-				case MicrophoneType.Unrecognized:
+				case MicrophoneType.Unknown:
 					q = setupParameters["WindScreenCorrectionUnknown" + ch];
 
 					z = q.List[0];
@@ -204,7 +204,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection" + ch].Value;
 					break;
-				case MicrophoneType.Mic4189:
+				case MicrophoneType.M4189:
 					q = setupParameters["WindScreenCorrection4189" + ch];
 
 					z = q.List[0];
@@ -219,7 +219,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4189" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4189" + ch].Value;
 					break;
-				case MicrophoneType.Mic4190:
+				case MicrophoneType.M4190:
 					q = setupParameters["WindScreenCorrection4190" + ch];
 
 					z = q.List[0];
@@ -234,7 +234,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4190" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4190" + ch].Value;
 					break;
-				case MicrophoneType.Mic4191:
+				case MicrophoneType.M4191:
 					q = setupParameters["WindScreenCorrection4191" + ch];
 
 					z = q.List[0];
@@ -246,7 +246,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4191" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4191" + ch].Value;
 					break;
-				case MicrophoneType.Mic4193:
+				case MicrophoneType.M4193:
 					q = setupParameters["WindScreenCorrection4193" + ch];
 
 					z = q.List[0];
@@ -258,7 +258,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4193" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4193" + ch].Value;
 					break;
-				case MicrophoneType.Mic49520:
+				case MicrophoneType.M49520:
 					q = setupParameters["WindScreenCorrection49520" + ch];
 
 					z = q.List[0];
@@ -267,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect49520" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection49520" + ch].Value;
 					break;
-				case MicrophoneType.Mic495290:
+				case MicrophoneType.M495290:
 					q = setupParameters["WindScreenCorrection495290" + ch];
 
 					z = q.List[0];
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect495290" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection495290" + ch].Value;
 					break;
-				case MicrophoneType.Mic4184A0:
+				case MicrophoneType.M4184A0:
 					q = setupParameters["WindScreenCorrection4184A0" + ch];
 
 					z = q.List[0];
@@ -285,7 +285,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4184A0" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4184A0" + ch].Value;
 					break;
-				case MicrophoneType.Mic4184A90:
+				case MicrophoneType.M4184A90:
 					q = setupParameters["WindScreenCorrection4184A90" + ch];
 
 					z = q.List[0];
@@ -294,7 +294,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4184A90" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4184A90" + ch].Value;
 					break;
-				case MicrophoneType.Mic4950:
+				case MicrophoneType.M4950:
 					q = setupParameters["WindScreenCorrection4950" + ch];
 
 					z = q.List[0];
@@ -306,7 +306,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4950" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4950" + ch].Value;
 					break;
-				case MicrophoneType.Mic4197:
+				case MicrophoneType.M4197:
 					q = setupParameters["WindScreenCorrection4197" + ch];
 
 					z = q.List[0];
@@ -318,7 +318,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4197" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4197" + ch].Value;
 					break;
-				case MicrophoneType.Mic4181:
+				case MicrophoneType.M4181:
 					q = setupParameters["WindScreenCorrection4181" + ch];
 
 					z = q.List[0];
@@ -330,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					setupParameters["WindScreenAutoDetect" + ch].Value = setupParameters["WindScreenAutoDetect4181" + ch].Value;
 					setupParameters["WindScreenCorrection" + ch].Value = setupParameters["WindScreenCorrection4181" + ch].Value;
 					break;
-				case MicrophoneType.Mic4939:
+				case MicrophoneType.M4939:
 					q = setupParameters["WindScreenCorrection4939" + ch];
 
 					z = q.List[0];
@@ -367,8 +367,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (measurementsSupported)
 					{
 						// The frontend gets the new rate only when measurements are supported. The
@@ -379,7 +379,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -398,8 +398,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (measurementsSupported)
 					{
 						IParameter MaxPeakRecordingLevel = setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(channel)];
@@ -418,15 +418,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// the setup.
 						switch ((ChannelUsed)setupParameters["SoundRecordingChannel"].Value)
 						{
-							case ChannelUsed.OneChannel:
-								if (channel == TChannels.Input1)
+							case ChannelUsed.Channel1:
+								if (channel == TChannels.Ch1)
 								{
 									frontend.Settings.SetMaxRecordingLevel(channel, (MaxRecordingLevel)i);
 								}
 								break;
 
-							case ChannelUsed.TwoChannels:
-								if (channel == TChannels.Input2)
+							case ChannelUsed.BothChannels:
+								if (channel == TChannels.Ch2)
 								{
 									frontend.Settings.SetMaxRecordingLevel(channel, (MaxRecordingLevel)i);
 								}
@@ -437,7 +437,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -452,12 +452,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					// The gain query is raised only on a real value change from off to on, never
 					// on an undefined change. automaticGainControlBefore holds the state before
 					// this change.
-					if (eventArgs.Part == ParameterChange.ValueChanged)
+					if (eventArgs.Part == ParameterChange.Value)
 					{
 						if (automaticGainControlBefore == false &&
 							parameter.ValueBoolean == true)
@@ -468,7 +468,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					if (measurementsSupported)
 					{
-						if ((AutomaticGainControlType)parameter.Value == AutomaticGainControlType.AGCOn)
+						if ((AutomaticGainControlType)parameter.Value == AutomaticGainControlType.On)
 						{
 							// Init is forced to true while SoundBitsPerSample is changed below,
 							// then restored. This means the nested bits-per-sample handler runs
@@ -503,7 +503,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -520,8 +520,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					// The handler also does nothing to the hardware until the sound recording
 					// block exists.
 					if (measurementsSupported && soundRecordingBlock != null)
@@ -530,7 +530,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// With 8 bits the max peak level of the recording channel is reset to the
 						// first list entry. This code relies on that entry being the 0 dBPeak
 						// default.
-						if (frontend.Settings.SoundBitsPerSample == SoundBitsPerSample.Bits8)
+						if (frontend.Settings.SoundBitsPerSample == SoundBitsPerSample.Bits24)
 						{
 							// When bits per sample is 8 and SoundRecordingMaxPeakLevel is more than 0dBPeak
 							// return to the default value (0dBPeak)
@@ -545,7 +545,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -563,11 +563,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (measurementsSupported && soundRecordingBlock != null)
 					{
-						if (frontend.Settings.SoundBitsPerSample == SoundBitsPerSample.Bits8)
+						if (frontend.Settings.SoundBitsPerSample == SoundBitsPerSample.Bits24)
 						{
 							// When bits per sample is 8 and SoundRecordingMaxPeakLevel is more than 0dBPeak
 							// return to the default value (0dBPeak)
@@ -580,7 +580,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -598,13 +598,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (measurementsSupported)
 					{
 						// C_Ext is sent to the hardware as plain C weighting. Every other
 						// weighting is passed through unchanged.
-						if ((FreqWeight)parameter.Value == FreqWeight.C_Ext)
+						if ((FreqWeight)parameter.Value == FreqWeight.C)
 							frontend.Settings.SoundRecordingFreqWeight = FreqWeight.C;
 						else
 							frontend.Settings.SoundRecordingFreqWeight = (FreqWeight)parameter.Value;
@@ -612,7 +612,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -630,8 +630,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					// The default value follows every accepted value, so a later reset returns to
 					// the last chosen maximum input level.
 					parameter.DefaultValue = parameter.Value;
@@ -642,7 +642,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					break;
 
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					break;
 			}
 		}
@@ -657,8 +657,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					// Dividing ticks by 10,000,000 gives whole seconds and drops any fraction. For
 					// example, 90 s is 900,000,000 ticks and gives 90, while 2.5 s gives 2.
 					long ticks = ((TimeSpan)parameter.Value).Ticks / (long)(1E+7);
@@ -672,7 +672,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -688,8 +688,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (soundRecordingBlock != null)
 					{
 						// The cast to int truncates, so 2.9 s is stored as 2 seconds.
@@ -698,7 +698,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -714,8 +714,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (soundRecordingBlock != null)
 					{
 						// The minimum time reaches the block only when LimitedRecordingTime is
@@ -730,7 +730,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -746,8 +746,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if (soundRecordingBlock != null)
 					{
 						// The same rule applies to the maximum time: it is written only while
@@ -762,7 +762,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -778,8 +778,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					if ((LimitedRecordingTimeType)parameter.Value == LimitedRecordingTimeType.Off)
 					{
 						if (soundRecordingBlock != null)
@@ -811,7 +811,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -827,8 +827,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					// The chosen source is stored even when measurements are not supported.
 					triggerInputSource = (TriggerInputType)parameter.Value;
 
@@ -838,13 +838,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// input. Any other source leaves it as it is.
 						switch (triggerInputSource)
 						{
-							case TriggerInputType.Level:
+							case TriggerInputType.VoltageLevel:
 								StartStopTriggerInput(true);
 								break;
-							case TriggerInputType.Pk_C_or_Slow:
+							case TriggerInputType.VoltageAt:
 								StartStopTriggerInput(true);
 								break;
-							case TriggerInputType.Front_Panel_Control:
+							case TriggerInputType.ZH0666:
 								StartStopTriggerInput(true);
 								break;
 						}
@@ -853,7 +853,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ActionsAfterChange();
 					SetupParameterChanged(true);
 					break;
-				case ParameterChange.ListChanged:
+				case ParameterChange.ValueDomain:
 					SetupParameterChanged(true);
 					break;
 			}
@@ -869,7 +869,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
+				case ParameterChange.Value:
 					// Nothing is saved while a template or project is loading.
 					if (!(this.model.IsLoadingTemplateOrProject))
 					{
@@ -900,8 +900,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			switch (e.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					SetupParameterNotCriticalChanged(true);
 					break;
 			}
@@ -917,11 +917,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
-				case ParameterChange.UndefinedChanged:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					// The reminder is persisted only for a real value change. An undefined change
 					// just updates the enabled state below.
-					if (eventArgs.Part != ParameterChange.UndefinedChanged)
+					if (eventArgs.Part != ParameterChange.Undefined)
 					{
 						// Back up the setting for next time
 						this.model.PersistentData.TransducerDatabase.CalibrationSetup.AutomaticCalibrationReminder = (AutomaticCalibrationReminder)parameter.Value;
@@ -956,7 +956,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueChanged:
+				case ParameterChange.Value:
 					// Back up the setting for next time
 					this.model.PersistentData.TransducerDatabase.CalibrationSetup.CalibrationInterval = (CalibrationInterval)parameter.Value;
 
@@ -964,7 +964,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					System.DateTime dt = outputParameters["LastCalibration"].ValueDateTime;
 					// Any interval other than OneYear adds 24 months. A last calibration in March
 					// gives March of the following year for OneYear, or two years later otherwise.
-					if ((CalibrationInterval)parameter.Value== CalibrationInterval.OneYear)
+					if ((CalibrationInterval)parameter.Value== CalibrationInterval.Months12)
 					{
 						dt = dt.AddMonths(12);
 					}

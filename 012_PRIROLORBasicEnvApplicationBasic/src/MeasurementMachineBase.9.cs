@@ -25,7 +25,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The next calibration is one year after the last for OneYear and two years
 					// for any other interval. Example: last calibration 2.3 with OneYear gives
 					// next 2.3 one year later and an accredited reminder date two months earlier.
-					if ((CalibrationInterval)outputParameters["CalibrationInterval"].Value == CalibrationInterval.OneYear)
+					if ((CalibrationInterval)outputParameters["CalibrationInterval"].Value == CalibrationInterval.Months12)
 					{
 						lastCalibration = lastCalibration.AddMonths(12);
 					}
@@ -37,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// the reminder is set back to pending so it fires again for the new date.
 					outputParameters["NextCalibration"].Value = lastCalibration;
 					((IModel)model).PersistentData.TransducerDatabase.CalibrationSetup.NextAccreditedCalibrationDateTime = lastCalibration.AddMonths(-2);
-					((IModel)model).PersistentData.TransducerDatabase.CalibrationSetup.AccreditedReminder = AutomaticCalibrationReminder.Pending;
+					((IModel)model).PersistentData.TransducerDatabase.CalibrationSetup.AccreditedReminder = AutomaticCalibrationReminder.On;
 					break;
 			}
 		}
@@ -70,7 +70,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// the limit parameter is defined; with an undefined limit the current maximum
 					// is left as it is.
 					if (!isViewFinderModeON && !setupParameters["LimitedRecordingTime"].Undefined)
-						if (LimitedRecordingTimeType.Limited == (LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value)
+						if (LimitedRecordingTimeType.On == (LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value)
 						{
 							param = setupParameters["MaximumRecordingTime"];
 							if (soundRecordingBlock != null)
@@ -121,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case ParameterChange.Value:
 					// Refusing the confirmation sets Fail so the parameter keeps its old value;
 					// ActionsBeforeChange runs only once the change is accepted.
-					if (ConfirmChange(ConfirmedChange.Bits))
+					if (ConfirmChange(ConfirmedChange.Setup))
 						ActionsBeforeChange();
 					else
 						eventArgs.Fail = true;
@@ -137,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-					if (ConfirmChange(ConfirmedChange.Bits))
+					if (ConfirmChange(ConfirmedChange.Setup))
 						ActionsBeforeChange();
 					else
 						eventArgs.Fail = true;
@@ -175,7 +175,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case ParameterChange.Value:
 					// The time zone change uses the same confirmation as the recording settings; a
 					// refusal cancels it.
-					if (ConfirmChange(ConfirmedChange.Bits))
+					if (ConfirmChange(ConfirmedChange.Setup))
 						ActionsBeforeChange();
 					else
 						eventArgs.Fail = true;
@@ -191,16 +191,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					// Frontend settings are written only when measurements are supported, since
 					// the frontend is used only in that case.
 					if (measurementsSupported)
 					{
 						// OutputType4 is sent to the frontend as SloppyOutput1; every other type
 						// is passed through unchanged.
-						if ((HeadphoneOutputType)param.Value == HeadphoneOutputType.OutputType4)
+						if ((HeadphoneOutputType)param.Value == HeadphoneOutputType.Input)
 						{
-							frontend.Settings.HeadphoneOutput = HeadphoneOutputType.SloppyOutput1;
+							frontend.Settings.HeadphoneOutput = HeadphoneOutputType.InputAWeighted;
 						}
 						else
 						{
@@ -221,12 +221,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					if (measurementsSupported)
 					{
 						// With automatic gain on, the compressed gain feeds the AGC input gain;
 						// with it off, the HeadphoneGainInput value feeds the plain input gain.
-						if ((AutomaticGainControlType)param.Value == AutomaticGainControlType.AutomationOn)
+						if ((AutomaticGainControlType)param.Value == AutomaticGainControlType.On)
 						{
 							frontend.Settings.HeadphoneAGC = true;
 							frontend.Settings.HeadphoneOutputInputGainAGC = systemParameters["HeadphoneCompressedGain"].ValueSingle;
@@ -251,7 +251,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					if (measurementsSupported)
 					{
 						frontend.Settings.HeadphoneOutputInputGain = param.ValueSingle;
@@ -270,7 +270,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					if (measurementsSupported)
 					{
 						frontend.Settings.HeadphoneOutputInputGainAGC = param.ValueSingle;
@@ -289,7 +289,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					if (measurementsSupported)
 					{
 						frontend.Settings.HeadphoneOutputAnnotationGain = param.ValueSingle;
@@ -308,7 +308,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					if (!measurementsSupported)
 						break;
 					// Every output parameter whose name starts with WindSpeed is switched
@@ -343,7 +343,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					if (!measurementsSupported)
 						break;
 					// Every TemperatureAverage output follows the unit; any unit other than SI
@@ -378,7 +378,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					if (!measurementsSupported)
 						break;
 					// Every RainGaugeAverage output follows the unit; any unit other than SI
@@ -413,7 +413,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.DuringSave:
+				case ParameterChange.Synchronized:
 					// After-change actions run for value and save changes; setup is flagged as
 					// changed for undefined changes too.
 					ActionsAfterChange();
@@ -490,10 +490,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             systemParameters["MicrophonePart"].AfterChange -= new ParameterEventHandler(MicrophonePartAfterChangeHandler);
             systemParameters["MicrophonePart"].BeforeChange -= new ParameterBeforeChangeEventHandler(MicrophonePartBeforeChangeHandler);
             systemParameters["MicrophonePart" +
-                    Model.ChannelName(Hardware.TChannels.Channel2)].AfterChange -=
+                    Model.ChannelName(Hardware.TChannels.Ch2)].AfterChange -=
                     new ParameterEventHandler(MicrophonePartAfterChangeHandler);
             systemParameters["MicrophonePart" +
-                    Model.ChannelName(Hardware.TChannels.Channel2)].BeforeChange -=
+                    Model.ChannelName(Hardware.TChannels.Ch2)].BeforeChange -=
                     new ParameterBeforeChangeEventHandler(MicrophonePartBeforeChangeHandler);
             systemParameters["Loopback"].AfterChange -= new ParameterEventHandler(LoopbackAfterChangeHandler);
             systemParameters["Loopback"].BeforeChange -= new ParameterBeforeChangeEventHandler(LoopbackBeforeChangeHandler);
@@ -508,10 +508,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             systemParameters["TransducerId"].AfterChange -= new ParameterEventHandler(TransducerIdAfterChangeHandler);
             systemParameters["TransducerId"].BeforeChange -= new ParameterBeforeChangeEventHandler(TransducerIdBeforeChangeHandler);
             systemParameters["TransducerId" +
-                    Model.ChannelName(Hardware.TChannels.Channel2)].AfterChange -=
+                    Model.ChannelName(Hardware.TChannels.Ch2)].AfterChange -=
                     new ParameterEventHandler(TransducerIdAfterChangeHandler);
             systemParameters["TransducerId" +
-                    Model.ChannelName(Hardware.TChannels.Channel2)].BeforeChange -=
+                    Model.ChannelName(Hardware.TChannels.Ch2)].BeforeChange -=
                     new ParameterBeforeChangeEventHandler(TransducerIdBeforeChangeHandler);
         }
 
@@ -731,12 +731,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					return;
 				if (measurementsSupported)
 					SoundRecordingOnImageCapture();
-				if (actualRecordingMode == SoundRecordingMode.EventMode)
+				if (actualRecordingMode == SoundRecordingMode.AllEvents)
 				{
 					// Each event press toggles event recording, so presses alternate between start
 					// and stop.
 					eventButtonOn = !eventButtonOn;
-					SoundRecording(SoundRecordingMode.EventMode, eventButtonOn);
+					SoundRecording(SoundRecordingMode.AllEvents, eventButtonOn);
 				}
 			}
 			finally
@@ -764,9 +764,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				if (instrumentType == InstrumentTypes.Hand2255 && (int)((IModel)model).SlmGeneration < 4)
 					return;
 				// The voltage level drives image recording only when the trigger source is Event.
-				if (actualRecordingMode == SoundRecordingMode.ImageMode &&
-					triggerInputSource == TriggerInputType.Event)
-					SoundRecording(SoundRecordingMode.ImageMode, level);
+				if (actualRecordingMode == SoundRecordingMode.ImageEvent &&
+					triggerInputSource == TriggerInputType.VoltageLevel)
+					SoundRecording(SoundRecordingMode.ImageEvent, level);
 			}
 			finally
 			{

@@ -19,7 +19,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected const int PercentTotalSpace = 5; // 5% of the storage disk's total space is left unused     
         public const int WarningPeriodMs = 1000; // 1 sec.
 
-        protected static TraceSwitch traceParameterUsage = new TraceSwitch("LoggingParameterUsage", "Trace for parameter use by Logging");
+        protected static System.Diagnostics.TraceSwitch traceParameterUsage = new System.Diagnostics.TraceSwitch("LoggingParameterUsage", "Trace for parameter use by Logging");
 
         private readonly CriticalSection innerCriticalSection = new CriticalSection();
         private readonly CriticalSection annotationCriticalSection = new CriticalSection();
@@ -72,7 +72,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		protected bool listenToParameterEventChanged = true;
 
         [CLSCompliant(false)]
-		protected OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.WeightedLevels;
+		protected OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.Total;
 
         protected VibrationUnitConversionScaled vibrationUnitConversionScaled;
         protected SoundRecordingMode actualRecordingMode;
@@ -126,7 +126,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             physicalUnitChanged = false;
 
             // retrive performance measurement start counter
-            ModelPerformance.Start(ModelPerformanceType.CoInstantiate);
+            ModelPerformance.Start(ModelPerformanceType.MeasurementMachineBaseCreate);
 
             // Fail immediately if called with dangerous parameters
             if (model == null)
@@ -188,7 +188,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Connect a frontend to the model
                     var oldFrontend = model.FrontendBase;
                     var newFrontendName = templateModel.UsingFrontend;
-                    var externalAmp = model.InstrumentType == InstrumentTypes.BZ5306;
+                    var externalAmp = false;  // no instrument type of the program has the external amplifier
 
                     if (oldFrontend == null)
                     {
@@ -215,7 +215,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					frontend.PresetTimeReached += new FrontendBase.DelegatePresetTimeReached(PresetTimeReached);
 
 					// To avoid data being stored after preset time was reached
-					frontend.Settings.PresetTimeMode = TOnOff.On;
+					frontend.Settings.PresetTimeMode = TOnOff.EOn;
 
 					// setup what happens when buffer overrun appears 
 					frontend.BufferOverrun += new FrontendBase.DelegateBufferOverrun(bufferOverrunInFrontend);
@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             lC = new LC(model);
 
             // update performance measurement start and total
-            ModelPerformance.End(ModelPerformanceType.CoInstantiate);
+            ModelPerformance.End(ModelPerformanceType.MeasurementMachineBaseCreate);
         }
 
         protected bool Init
@@ -318,101 +318,101 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public void ConnectWindScreenParameters()
         {
             // Setup needed eventhandling to update parameters on WindScreenCorrection changed by user
-            setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Primary)].AfterChange +=
+            setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Ch1)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Primary)].AfterChange +=
+            setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Ch1)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Primary)].AfterChange +=
+            setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Ch1)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Primary)].AfterChange +=
+            setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Ch1)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Primary)].AfterChange +=
+            setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Ch1)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
 
-            setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenCorrectionUnknown" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection4189" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenCorrection4190" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection4191" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenCorrection4193" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenCorrection49520" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection495290" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection4950" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection4939" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection4197" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
-            setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection4181" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionsAfterChangeHandler);
 
             setupParameters["WindScreenCorrection"].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
             setupParameters["WindScreenCorrection"].BeforeChange +=
                 new ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
-            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenCorrectionAfterChangeHandler);
-            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Reference)].BeforeChange +=
+            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].BeforeChange +=
                 new ParameterBeforeChangeEventHandler(WindScreenCorrectionBeforeChangeHandler);
 
-            setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Primary)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Ch1)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
 
-            setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4189" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4190" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4191" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4193" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect49520" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect495290" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4950" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4939" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Reference)].AfterChange +=
+            setupParameters["WindScreenAutoDetect4197" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
-            setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Reference)].AfterChange += 
+            setupParameters["WindScreenAutoDetect4181" + Model.ChannelName(TChannels.Ch2)].AfterChange += 
                 new ParameterEventHandler(WindScreenAutoDetectsAfterChangeHandler);
         }
     }

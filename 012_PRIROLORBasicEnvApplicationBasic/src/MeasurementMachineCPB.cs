@@ -64,7 +64,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected override void UILanguageParam_AfterChange(object sender, ParameterEventArgs eventArgs)
         {
-            if ((eventArgs.Part & ParameterChange.enparamChange_Set) != 0)
+            if ((eventArgs.Part & ParameterChange.Value) != 0)
             {
                 BroadBandFreqWeight freqWeight;
                 FreqWeight peakFreqWeight;
@@ -110,9 +110,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -128,9 +128,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -146,9 +146,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -164,9 +164,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -182,9 +182,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -200,9 +200,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -218,9 +218,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -236,9 +236,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -254,9 +254,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -272,9 +272,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -290,9 +290,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -308,9 +308,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -326,9 +326,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange what = eventArgs.Part;
-            if (what != ParameterChange.enparamChange_Set)
+            if (what != ParameterChange.Value)
                 return;
-            if (ConfirmChange(ConfirmedChange.confirmSetupChange))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -345,13 +345,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         // Generator settings are enabled only when the aux output drives the noise
                         // generator. With an external generator, only type and timing can be
                         // edited.
-                        if ((AUXOutputType)setupParameters["AuxOutput"].Value == AUXOutputType.NoiseGenerator)
+                        if ((AUXOutputType)setupParameters["AuxOutput"].Value == AUXOutputType.Generator)
                         {
                             if ((GeneratorType)parameter.Value == GeneratorType.Internal)
                             {
@@ -395,7 +395,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -408,25 +408,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         if (measurementsSupported)
                         {
-                            if ((NoiseType)parameter.Value == NoiseType.PinkWithBellFilter)
+                            if ((NoiseType)parameter.Value == NoiseType.Pink)
                             {
-                                frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.PinkWithBellFilter;
+                                frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.Pink;
                             }
                             else
                             {
-                                frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.PinkWithoutFilter;
+                                frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.White;
                             }
                         }
                         ActionsAfterChange();
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -439,8 +439,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         if (measurementsSupported)
                         {
@@ -450,7 +450,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -463,8 +463,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         if (measurementsSupported)
                         {
@@ -474,7 +474,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -487,8 +487,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         // Build-up time is kept in a field for later use. Escape time has no value
                         // stored here.
@@ -497,7 +497,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -510,14 +510,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         ActionsAfterChange();
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -530,15 +530,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         PostProcessing.GetSetPercentile(model, parameter.Name);
                         PostProcessingCpb.GetSetPercentile(model, parameter.Name);
                         SetupParameterNotCriticalChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     {
                         SetupParameterNotCriticalChanged(true);
                         break;
@@ -553,15 +553,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         AdjustGeneratorFrequencyRange(AdjustFreqType.SetHigher);
                         ActionsAfterChange();
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -574,15 +574,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         AdjustGeneratorFrequencyRange(AdjustFreqType.SetLower);
                         ActionsAfterChange();
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -595,8 +595,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         DSPCpbBandwidth dSPCpbBandwidth;
 
@@ -615,18 +615,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // The DSP program comes from both the bandwidth and the extended
                                 // low-frequency flag. If that flag parameter is missing, the
                                 // non-extended programs are used.
-                                dSPCpbBandwidth = ((CpbBandwidth)parameter.Value == CpbBandwidth.NominalOctave) ?
-                                    DSPCpbBandwidth.NominalOctaveExtended : DSPCpbBandwidth.NominalThirdOctaveExtended;
+                                dSPCpbBandwidth = ((CpbBandwidth)parameter.Value == CpbBandwidth.Octaves) ?
+                                    DSPCpbBandwidth.ExtendedLowOctaves : DSPCpbBandwidth.ExtendedLowThirdOctaves;
                             }
                             else
                             {
-                                dSPCpbBandwidth = ((CpbBandwidth)parameter.Value == CpbBandwidth.NominalOctave) ?
-                                    DSPCpbBandwidth.NominalOctave : DSPCpbBandwidth.NominalThirdOctave;
+                                dSPCpbBandwidth = ((CpbBandwidth)parameter.Value == CpbBandwidth.Octaves) ?
+                                    DSPCpbBandwidth.Octaves : DSPCpbBandwidth.ThirdOctaves;
                             }
                         }
                         else
-                            dSPCpbBandwidth = ((CpbBandwidth)parameter.Value == CpbBandwidth.NominalOctave) ?
-                                DSPCpbBandwidth.NominalOctave : DSPCpbBandwidth.NominalThirdOctave;
+                            dSPCpbBandwidth = ((CpbBandwidth)parameter.Value == CpbBandwidth.Octaves) ?
+                                DSPCpbBandwidth.Octaves : DSPCpbBandwidth.ThirdOctaves;
 
                         if (toneProc != null)
                         {
@@ -637,7 +637,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             frontend.Settings.DSPProgram = dSPCpbBandwidth;
                         }
                         // Number of tones is reset to 0 only in octave mode.
-                        if ((CpbBandwidth)parameter.Value == CpbBandwidth.NominalOctave &&
+                        if ((CpbBandwidth)parameter.Value == CpbBandwidth.Octaves &&
                             model.OutputParameters["NumberOfTones"] != null)
                         {
                             model.OutputParameters["NumberOfTones"].SetValue(0);
@@ -646,7 +646,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -659,8 +659,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         // These handlers have no validity branch, so a validity change does not
                         // mark the setup as changed.
@@ -680,8 +680,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         TaiSILSetFrequencyNames();
                         TaiSILAdjustFrequencyRange(AdjustFreqType.SetHigher);
@@ -709,16 +709,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             FreqWeight freqWeight = (FreqWeight)model.SetupParameters["CpbFreqWeight"].Value;
             switch (freqWeight)
             {
-                case FreqWeight.FreqWeightA:
+                case FreqWeight.A:
                     parameter2.LocalName = model.Localization.GetString("LAeq.LocalName");
                     break;
-                case FreqWeight.FreqWeightB:
+                case FreqWeight.B:
                     parameter2.LocalName = model.Localization.GetString("LBeq.LocalName");
                     break;
-                case FreqWeight.FreqWeightC:
+                case FreqWeight.C:
                     parameter2.LocalName = model.Localization.GetString("LCeq.LocalName");
                     break;
-                case FreqWeight.FreqWeightZ:
+                case FreqWeight.Z:
                     parameter2.LocalName = model.Localization.GetString("LZeq.LocalName");
                     break;
             }
@@ -840,12 +840,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (parameterExtendedLowFrequency.ValueBoolean)
             {
-                freqList = cpbBandwidth == CpbBandwidth.NominalThirdOctave ?
+                freqList = cpbBandwidth == CpbBandwidth.ThirdOctaves ?
                     CPBParameterGroup.ExtendedThirdFrequencyList : CPBParameterGroup.ExtendedFrequencyList;
             }
             else
             {
-                freqList = cpbBandwidth == CpbBandwidth.NominalThirdOctave ?
+                freqList = cpbBandwidth == CpbBandwidth.ThirdOctaves ?
                     CPBParameterGroup.ThirdFrequencyList : CPBParameterGroup.FrequencyList;
             }
 
@@ -859,8 +859,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         TaiSILSetFrequencyNames();
                         TaiSILAdjustFrequencyRange(AdjustFreqType.SetBandwidth);
@@ -885,7 +885,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             IParameter adjustParameter = parameterHigherFreq;
                             string oldFrequency = adjustParameter.ValueString;
                             IValueDomainExplicitList adjustDomain = (IValueDomainExplicitList)adjustParameter.ValueDomain.Elements[0];
-                            string[] freqList = bandwidth == CpbBandwidth.NominalThirdOctave ?
+                            string[] freqList = bandwidth == CpbBandwidth.ThirdOctaves ?
                                 GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
 
                             int index = 0;
@@ -916,7 +916,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             IParameter adjustParameter = parameterLowerFreq;
                             string oldFrequency = adjustParameter.ValueString;
                             IValueDomainExplicitList adjustDomain = (IValueDomainExplicitList)adjustParameter.ValueDomain.Elements[0];
-                            string[] freqList = bandwidth == CpbBandwidth.NominalThirdOctave ?
+                            string[] freqList = bandwidth == CpbBandwidth.ThirdOctaves ?
                                 GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
 
                             int index = 0;
@@ -945,7 +945,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             IParameter adjustParameter = parameterLowerFreq;
                             string oldFrequency = adjustParameter.ValueString;
                             IValueDomainExplicitList adjustDomain = (IValueDomainExplicitList)adjustParameter.ValueDomain.Elements[0];
-                            string[] freqList = bandwidth == CpbBandwidth.NominalThirdOctave ?
+                            string[] freqList = bandwidth == CpbBandwidth.ThirdOctaves ?
                                 GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
                             adjustDomain.ListValues = freqList;
                             if (oldFrequency != adjustParameter.ValueString)
@@ -975,7 +975,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // index, not on top of the offset, because the higher list starts at the lower
                 // frequency. Example: third-octave, lower at position 2 and higher at position 5
                 // of their lists gives lower 19 and higher 24.
-                short indexOffset = (short)(bandwidth == CpbBandwidth.NominalThirdOctave ? 17 : 6);
+                short indexOffset = (short)(bandwidth == CpbBandwidth.ThirdOctaves ? 17 : 6);
                 short indexLowerFreq = (short)(ModelParameterGroup.ValueDomainIndexString(parameterLowerFreq) + indexOffset);
                 // The higher index only comes out right if the higher parameter's domain was
                 // already cut to begin at the lower frequency. The SetLower adjustment does that
@@ -1072,8 +1072,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         FreqWeight cpbFreqWeight = (FreqWeight)parameter.Value;
                         if (measurementsSupported)
@@ -1093,7 +1093,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1106,8 +1106,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         if (statisticsCpb != null)
                         {
@@ -1118,7 +1118,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1145,8 +1145,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.enparamChange_Set:
-                case ParameterChange.enparamChange_Initialize:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         DSPCpbBandwidth dSPCpbBandwidth;
 
@@ -1156,23 +1156,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             switch ((CpbBandwidth)parameterCpbBandwidth.Value)
                             {
-                                case CpbBandwidth.NominalOctave:
+                                case CpbBandwidth.Octaves:
                                     dSPCpbBandwidth = parameter.ValueBoolean ?
-                                        DSPCpbBandwidth.NominalOctaveExtended : DSPCpbBandwidth.NominalOctave;
+                                        DSPCpbBandwidth.ExtendedLowOctaves : DSPCpbBandwidth.Octaves;
                                     break;
-                                case CpbBandwidth.NominalThirdOctave:
+                                case CpbBandwidth.ThirdOctaves:
                                     dSPCpbBandwidth = parameter.ValueBoolean ?
-                                        DSPCpbBandwidth.NominalThirdOctaveExtended : DSPCpbBandwidth.NominalThirdOctave;
+                                        DSPCpbBandwidth.ExtendedLowThirdOctaves : DSPCpbBandwidth.ThirdOctaves;
                                     break;
                                 // Unknown bandwidth values fall back to octave. A missing
                                 // bandwidth parameter falls back to third-octave instead.
                                 default:
-                                    dSPCpbBandwidth = DSPCpbBandwidth.NominalOctave;
+                                    dSPCpbBandwidth = DSPCpbBandwidth.Octaves;
                                     break;
                             }
                         }
                         else
-                            dSPCpbBandwidth = DSPCpbBandwidth.NominalThirdOctave;
+                            dSPCpbBandwidth = DSPCpbBandwidth.ThirdOctaves;
 
                         if (toneProc != null)
                         {
@@ -1191,7 +1191,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.enparamChange_Validity:
+                case ParameterChange.Undefined:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1224,9 +1224,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Without a frontend the displays start with A weighting everywhere. The
                 // setup-parameter handlers adjust this later.
-                broadBandFreqWeight = BroadBandFreqWeight.A;
-                peakFreqWeight = FreqWeight.FreqWeightA;
-                cpbFreqWeight = FreqWeight.FreqWeightA;
+                broadBandFreqWeight = BroadBandFreqWeight.AC;
+                peakFreqWeight = FreqWeight.A;
+                cpbFreqWeight = FreqWeight.A;
             }
             DisplayBufferBase.SetBroadBandFreqWeight(model, this.slowMeasurementOutputs, broadBandFreqWeight);
             DisplayBufferBase.SetPeakFreqWeight(model, this.slowMeasurementOutputs, peakFreqWeight);
@@ -1315,7 +1315,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public override void Initialize(bool createFuntionBlocks)
         {
-            ModelPerformance.Start(ModelPerformanceType.BasicEnvInit);
+            ModelPerformance.Start(ModelPerformanceType.BasicEnvModelCreate);
 
             // Subscribes to the seven CPB percentile outputs LANCPB1 to LANCPB7. Dispose removes
             // exactly the same names. Outputs that are missing are skipped.
@@ -1346,7 +1346,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             PostProcessingCpb.GetSetPercentiles(model);
 
-            ModelPerformance.End(ModelPerformanceType.BasicEnvInit);
+            ModelPerformance.End(ModelPerformanceType.BasicEnvModelCreate);
         }
 
         protected override void CreateDisplayBuffers()
@@ -1384,7 +1384,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Only the left channel of the CPB frontend outputs feeds the displays.
             OutputsCPB outputsCPB = (OutputsCPB)frontend.Outputs;
-            ((CPBFastDisplayBuffer)fastDisplayBuffer).LCPBinstInput = outputsCPB.CpbLInstOutput[(int)TChannels.LeftChannel];
+            ((CPBFastDisplayBuffer)fastDisplayBuffer).LCPBinstInput = outputsCPB.CpbLInstOutput[(int)TChannels.Ch1];
         }
 
         protected override void ConnectFunctionBlocksToFrontend()
@@ -1398,11 +1398,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The frontend outputs must be the CPB kind, or this cast throws. Only left-channel
             // outputs are wired into the CPB blocks.
             OutputsCPB outputsCPB = (OutputsCPB)frontend.Outputs;
-            this.maxMinCpb.CpbMaxInput = outputsCPB.CpbMaxOutput[(int)TChannels.LeftChannel];
-            this.maxMinCpb.CpbMinInput = outputsCPB.CpbMinOutput[(int)TChannels.LeftChannel];
-            this.leqAveragerCpb.LeqCpbInput = outputsCPB.CpbLeqOutput[(int)TChannels.LeftChannel];
+            this.maxMinCpb.CpbMaxInput = outputsCPB.CpbMaxOutput[(int)TChannels.Ch1];
+            this.maxMinCpb.CpbMinInput = outputsCPB.CpbMinOutput[(int)TChannels.Ch1];
+            this.leqAveragerCpb.LeqCpbInput = outputsCPB.CpbLeqOutput[(int)TChannels.Ch1];
             this.leqAveragerCpb.FreqWeightCPB = frontend.Settings.CpbFreqWeight;
-            this.statisticsCpb.CpbInput = outputsCPB.CpbLInstOutput[(int)TChannels.LeftChannel];
+            this.statisticsCpb.CpbInput = outputsCPB.CpbLInstOutput[(int)TChannels.Ch1];
         }
 
         protected override void ConnectDisplayBuffersToFunctionBlocks()
@@ -1468,8 +1468,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Without measurement support there is no frontend to ask, so Z weighting is used.
             setupParameters["CpbFreqWeight"].Value = measurementsSupported ?
-                frontend.Settings.CpbFreqWeight : FreqWeight.FreqWeightZ;
-            setupParameters["StatisticsBaseCpb"].Value = StatisticsBaseCpb.Both;
+                frontend.Settings.CpbFreqWeight : FreqWeight.Z;
+            setupParameters["StatisticsBaseCpb"].Value = StatisticsBaseCpb.Fast;
         }
 
         public override void InitializeExtraSetupParameters()
@@ -1478,15 +1478,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // When measurements are supported, the start bandwidth is taken from the frontend's
             // DSP program value. It is stored into the CPBBandwidth parameter as is.
             setupParameters["CPBBandwidth"].Value = measurementsSupported ?
-                frontend.Settings.DSPProgram : DSPCpbBandwidth.NominalThirdOctave;
+                frontend.Settings.DSPProgram : DSPCpbBandwidth.ThirdOctaves;
             setupParameters["GeneratorType"].Value = GeneratorType.Internal;
-            setupParameters["NoiseType"].Value = NoiseType.PinkWithBellFilter;
+            setupParameters["NoiseType"].Value = NoiseType.Pink;
             setupParameters["NoiseLevel"].Value = -3.0f;
             setupParameters["EscapeTime"].Value = 3;
             setupParameters["BuildUpTime"].Value = 1;
             // The generator start band depends on the bandwidth already set above, so it must be
             // set after it. Octave uses 125 Hz to 4 kHz, third-octave uses 100 Hz to 3.15 kHz.
-            if ((CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.NominalOctave)
+            if ((CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.Octaves)
             {
                 setupParameters["GeneratorLowerFrequency"].Value = "125 Hz";
                 setupParameters["GeneratorHigherFrequency"].Value = "4 kHz";
@@ -1503,9 +1503,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = sender as IParameter;
             // Only values that are added trigger a recalculation. This handler also assumes the
             // sender is a parameter, since it has no null check.
-            if (eventArgs.Event != ParameterEvent.eventParameter_ValueChanged)
+            if (eventArgs.Event != ParameterEvent.AfterChange)
                 return;
-            if (eventArgs.EventChange != ParameterEventChange.eventChange_Add)
+            if (eventArgs.EventChange != ParameterEventChange.Add)
                 return;
             // CPB band outputs, named "LANCPB" plus a suffix, recalculate the CPB post-processing.
             // All other outputs recalculate the general post-processing. The name length check

@@ -104,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (eventArgs.Part == ParameterChange.Value)
             {
-                if (ConfirmChange(ConfirmedChange.UserDiagOrCalibResults))
+                if (ConfirmChange(ConfirmedChange.Template))
                 {
                     ActionsBeforeChange();
                 }
@@ -149,11 +149,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             this.model.Localization.GetString("GUI.Warning.CannotChangeSetup");
 
                         // warning
-                        this.model.QueryUser(strFuncShowWarning, PopUpButtons.OK, PopUpSeverity.Warning);
+                        this.model.QueryUser(strFuncShowWarning, PopUpButtons.Ok, PopUpSeverity.Warning);
                         eventArgs.Fail = true;
                         return;
                     }
-                    if (this.ConfirmChange(ConfirmedChange.UserDiagOrCalibResults))
+                    if (this.ConfirmChange(ConfirmedChange.Template))
                     {
                         // Records the value before the change. The after-change handler needs it
                         // to tell a real Separate/Simultaneous transition from a repeated value.
@@ -194,13 +194,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Undefined:
                     // A per-channel range can only be set in simultaneous two-channel operation.
                     // In one-channel operation every Value or Undefined change is rejected.
-                    if (((ChannelUsed)this.setupParameters["ChannelUsed"].Value) != ChannelUsed.Simultaneously)
+                    if (((ChannelUsed)this.setupParameters["ChannelUsed"].Value) != ChannelUsed.BothChannels)
                     {
                         eventArgs.Fail = true;
                     }
                     else
                     {
-                        if (this.ConfirmChange(ConfirmedChange.UserDiagOrCalibResults))
+                        if (this.ConfirmChange(ConfirmedChange.Template))
                         {
                             this.ActionsBeforeChange();
                         }
@@ -234,7 +234,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // parameters are enabled.
             bool readonly_standard_mod = currentFunction == BACalculation.SuppFunc.L1 ||
                                          currentFunction == BACalculation.SuppFunc.L2 ||
-                                         currentFunction == BACalculation.SuppFunc.L2mod;
+                                         currentFunction == BACalculation.SuppFunc.L1andL2;
 
             switch (eventArgs.Part)
             {
@@ -246,7 +246,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     switch ((GeneratorType)parameter.Value)
                     {
-                        case GeneratorType.UDF:
+                        case GeneratorType.Internal:
                             this.setupParameters["NoiseTypeBAL"].Enabled = true;
                             this.setupParameters["NoiseLevelBAL"].Enabled = true;
                             this.setupParameters["BuildUpTimeBAL"].Enabled = true;
@@ -255,25 +255,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // UDF and Noise both drive the aux output as NOISE. Toneburst uses
                             // INCREMENT instead.
                             if( readonly_standard_mod )
-                                this.setupParameters["AuxOutput"].Value = AUXOutputType.NOISE;
+                                this.setupParameters["AuxOutput"].Value = AUXOutputType.Generator;
                             break;
-                        case GeneratorType.Noise:
+                        case GeneratorType.External:
                             this.setupParameters["NoiseTypeBAL"].Enabled = false;
                             this.setupParameters["NoiseLevelBAL"].Enabled = false;
                             this.setupParameters["BuildUpTimeBAL"].Enabled = true;
                             this.setupParameters["EscapeTimeBAL"].Enabled = true;
                             this.setupParameters["SoundSourceEqualizationTypeBAL"].Enabled = false;
                             if( readonly_standard_mod )
-                                this.setupParameters["AuxOutput"].Value = AUXOutputType.NOISE;
+                                this.setupParameters["AuxOutput"].Value = AUXOutputType.Generator;
                             break;
-                        case GeneratorType.Toneburst:
+                        case GeneratorType.Off:
                             this.setupParameters["NoiseTypeBAL"].Enabled = false;
                             this.setupParameters["NoiseLevelBAL"].Enabled = false;
                             this.setupParameters["BuildUpTimeBAL"].Enabled = false;
                             this.setupParameters["EscapeTimeBAL"].Enabled = true;
                             this.setupParameters["SoundSourceEqualizationTypeBAL"].Enabled = false;
                             if( readonly_standard_mod )
-                                this.setupParameters["AuxOutput"].Value = AUXOutputType.INCREMENT;
+                                this.setupParameters["AuxOutput"].Value = AUXOutputType.Off;
                             break;
                     }
 
@@ -283,13 +283,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         if( readonly_standard_mod )
                             this.frontend.Settings.NoiseGeneratorInternal =
-                            ((GeneratorType)parameter.Value) == GeneratorType.UDF;
+                            ((GeneratorType)parameter.Value) == GeneratorType.Internal;
                     }
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Visible:
+                case ParameterChange.ValueDomain:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -328,13 +328,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (suppFunc == BACalculation.SuppFunc.L1)
                     {
                         if ((SimmultaneousSeparate)this.setupParameters["MeasL1andL2"].Value ==
-                            SimmultaneousSeparate.Separate)
+                            SimmultaneousSeparate.Separately)
                         {
                             this.model.SetupParameters["ChannelUsed"].Value = (ChannelUsed)parameter.Value;
                         }
                         else
                         {
-                            this.model.SetupParameters["ChannelUsed"].Value = ChannelUsed.Simultaneously;
+                            this.model.SetupParameters["ChannelUsed"].Value = ChannelUsed.BothChannels;
                         }
                     }
                     // ActionsAfterChange runs only for a real Value change. An Undefined change
@@ -352,7 +352,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SaveSetupToProject(true);
                     break;
 
-                case ParameterChange.Visible:
+                case ParameterChange.ValueDomain:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -388,13 +388,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (suppFunc == BACalculation.SuppFunc.L2)
                     {
                         if ((SimmultaneousSeparate)this.setupParameters["MeasL1andL2"].Value ==
-                            SimmultaneousSeparate.Separate)
+                            SimmultaneousSeparate.Separately)
                         {
                             this.model.SetupParameters["ChannelUsed"].Value = (ChannelUsed)parameter.Value;
                         }
                         else
                         {
-                            this.model.SetupParameters["ChannelUsed"].Value = ChannelUsed.Simultaneously;
+                            this.model.SetupParameters["ChannelUsed"].Value = ChannelUsed.BothChannels;
                         }
                     }
                     if (e.Part == ParameterChange.Value)
@@ -411,7 +411,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.Visible:
+                case ParameterChange.ValueDomain:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -463,7 +463,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.Visible:
+                case ParameterChange.ValueDomain:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -491,30 +491,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IParameter l2Input = this.setupParameters["L2Input"];
                     // In simultaneous mode both inputs are locked: L1 goes to Left and L2 to
                     // Right.
-                    if (((IParameter)sender).Value.Equals(SimmultaneousSeparate.Simultaneous))
+                    if (((IParameter)sender).Value.Equals(SimmultaneousSeparate.Simultaneously))
                     {
                         // L2Input is backed up only on a real Separate to Simultaneous transition.
                         // A repeated Simultaneous value would otherwise overwrite the backup with
                         // the forced Right.
-                        if (this.MeasL1andL2BeforeValue == SimmultaneousSeparate.Separate)
+                        if (this.MeasL1andL2BeforeValue == SimmultaneousSeparate.Separately)
                         {
                             this.L2InputBeforeMeasL1andL2Simultaneously = (ChannelUsed)this.setupParameters["L2Input"].Value;
                         }
                         l1Input.Enabled = false;
-                        l1Input.Value = ChannelUsed.Left;
+                        l1Input.Value = ChannelUsed.Channel1;
                         l2Input.Enabled = false;
-                        l2Input.Value = ChannelUsed.Right;
+                        l2Input.Value = ChannelUsed.Channel2;
 
                         // Task adjustment. 
-                        if (this.currentTask == BACalculation.SuppTask.MicReverb)
+                        if (this.currentTask == BACalculation.SuppTask.Impact)
                         {
-                            this.currentTask = BACalculation.SuppTask.Spk2Mic;
+                            this.currentTask = BACalculation.SuppTask.Airborne;
                         }
                     }
                     else
                     {
                         // In MicReverb, L1Input stays disabled even in separate mode.
-                        if (this.currentTask == BACalculation.SuppTask.MicReverb)
+                        if (this.currentTask == BACalculation.SuppTask.Impact)
                         {
                             l1Input.Enabled = false;
                         }
@@ -527,7 +527,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // Only on a real Simultaneous to Separate transition is the L2Input from
                         // before simultaneous mode restored.
-                        if (this.MeasL1andL2BeforeValue == SimmultaneousSeparate.Simultaneous)
+                        if (this.MeasL1andL2BeforeValue == SimmultaneousSeparate.Simultaneously)
                         {
                             l2Input.Value = this.L2InputBeforeMeasL1andL2Simultaneously;
                         }
@@ -538,7 +538,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     BACalculation.SuppFunc currentFunc = this.UpdateValueDomainBAFunction();
 
                     // Left is the fallback when the function matches no case.
-                    ChannelUsed channelUsed = ChannelUsed.Left;
+                    ChannelUsed channelUsed = ChannelUsed.Channel1;
                     switch (currentFunc)
                     {
                         case BACalculation.SuppFunc.L1:
@@ -553,8 +553,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         case BACalculation.SuppFunc.T2:
                             channelUsed = (ChannelUsed)this.model.SetupParameters["T2Input"].Value;
                             break;
-                        case BACalculation.SuppFunc.L2mod:
-                            channelUsed = ChannelUsed.Simultaneously;
+                        case BACalculation.SuppFunc.L1andL2:
+                            channelUsed = ChannelUsed.BothChannels;
                             break;
                     }
                     this.model.SetupParameters["ChannelUsed"].Value = channelUsed;
@@ -605,23 +605,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // branch throws between them, before Leave runs.
                         this.Enter();
 
-                        channelUsed = ChannelUsed.Left;
+                        channelUsed = ChannelUsed.Channel1;
                         switch (this.currentFunction)
                         {
-                            case BACalculation.SuppFunc.L2mod:
+                            case BACalculation.SuppFunc.L1andL2:
                                 {
                                     // L2mod is valid only in simultaneous mode, and L1 and L2 only
                                     // in separate mode. Any other combination means the function
                                     // list and MeasL1andL2 disagree.
                                     if (((SimmultaneousSeparate)this.setupParameters["MeasL1andL2"].Value) !=
-                                        SimmultaneousSeparate.Simultaneous)
+                                        SimmultaneousSeparate.Simultaneously)
                                     {
                                         throw new InvalidOperationException(
                                             "Parameter mismatch between MeasL1andL2 and Function.");
                                     }
                                     this.stateMachine.UseLeqStateMachine = true;
-                                    channelUsed = ChannelUsed.Simultaneously;
-                                    ((SettingsBA)this.frontend.Settings).SimulationTypeBA = SimulationTypeBA.L2mod;
+                                    channelUsed = ChannelUsed.BothChannels;
+                                    ((SettingsBA)this.frontend.Settings).SimulationTypeBA = SimulationTypeBA.L1andL2;
                                     ((SettingsBA)this.frontend.Settings).Leq1Sec = true;
                                 }
                                 break;
@@ -629,7 +629,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case BACalculation.SuppFunc.L1:
                                 {
                                     if (((SimmultaneousSeparate)this.setupParameters["MeasL1andL2"].Value) !=
-                                        SimmultaneousSeparate.Separate)
+                                        SimmultaneousSeparate.Separately)
                                     {
                                         throw new InvalidOperationException(
                                             "Parameter mismatch between MeasL1andL2 and Function.");
@@ -644,7 +644,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case BACalculation.SuppFunc.L2:
                                 {
                                     if (((SimmultaneousSeparate)this.setupParameters["MeasL1andL2"].Value) !=
-                                        SimmultaneousSeparate.Separate)
+                                        SimmultaneousSeparate.Separately)
                                     {
                                         throw new InvalidOperationException(
                                             "Parameter mismatch between MeasL1andL2 and Function.");
@@ -672,13 +672,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     this.stateMachine.UseLeqStateMachine = false;
                                     channelUsed = (ChannelUsed)this.model.SetupParameters["T2Input"].Value;
                                     excitation = (Excitation)this.model.SetupParameters["Excitation"].Value;
-                                    if (excitation == Excitation.BNS)
+                                    if (excitation == Excitation.InterruptedNoise)
                                     {
-                                        ((SettingsBA)this.frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2BNS;
+                                        ((SettingsBA)this.frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2InterruptedNoise;
                                     }
                                     else
                                     {
-                                        ((SettingsBA)this.frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2ES;
+                                        ((SettingsBA)this.frontend.Settings).SimulationTypeBA = SimulationTypeBA.T2Impulse;
                                     }
                                     ((SettingsBA)this.frontend.Settings).Leq1Sec = false;
                                 }
@@ -689,7 +689,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // In one-channel operation the channel 2 levels are marked undefined, so
                         // values from an earlier two-channel run are not shown.
-                        if (channelUsed != ChannelUsed.Simultaneously)
+                        if (channelUsed != ChannelUsed.BothChannels)
                         {
                             this.outputParameters["LACF-Ch2"].Undefined = true;
                             this.outputParameters["LCZF-Ch2"].Undefined = true;
@@ -707,14 +707,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (this.templateModel != null)
                     {
                         // Disconnect event on old relation selector parameter.
-                        functionToSetup = (BACalculation.SuppFunc.L2mod == this.FunctionBeforeValue) ? BACalculation.SuppFunc.L1 : this.FunctionBeforeValue;
+                        functionToSetup = (BACalculation.SuppFunc.L1andL2 == this.FunctionBeforeValue) ? BACalculation.SuppFunc.L1 : this.FunctionBeforeValue;
                         this.setupParameters["RelationSelector" + functionToSetup.ToString()].AfterChange -= this.RelationSelector_AfterChange;
 
                         // Switch to correct relation selector parameter.
                         ((BAModel)this.templateModel).UpdateRelationSelectorValueDomain();
 
                         // Connect event to RelationSelector
-                        functionToSetup = (BACalculation.SuppFunc.L2mod == this.currentFunction) ? BACalculation.SuppFunc.L1 : this.currentFunction;
+                        functionToSetup = (BACalculation.SuppFunc.L1andL2 == this.currentFunction) ? BACalculation.SuppFunc.L1 : this.currentFunction;
                         this.setupParameters["RelationSelector" + functionToSetup.ToString()].AfterChange += this.RelationSelector_AfterChange;
                     }
                     this.SaveSetupToProject(true);
@@ -747,7 +747,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     IParameter rangeSetting = this.setupParameters["RangeSetting"];
                     IParameter rangeSetting1 =
-                        this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)];
+                        this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)];
 
                     // Ranges can be set by hand only in simultaneous mode with autorange off. In
                     // one-channel mode both range parameters stay disabled.
@@ -756,15 +756,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ChannelUsed channelUsed = (ChannelUsed)this.setupParameters["ChannelUsed"].Value;
                     switch (channelUsed)
                     {
-                        case ChannelUsed.Left:
+                        case ChannelUsed.Channel1:
                             rangeSetting.Enabled = false;
                             rangeSetting1.Enabled = false;
                             break;
-                        case ChannelUsed.Right:
+                        case ChannelUsed.Channel2:
                             rangeSetting.Enabled = false;
                             rangeSetting1.Enabled = false;
                             break;
-                        case ChannelUsed.Simultaneously:
+                        case ChannelUsed.BothChannels:
                             rangeSetting.Enabled = !autorange;
                             rangeSetting1.Enabled = !autorange;
                             break;
@@ -803,7 +803,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // Frontend gain is written only in simultaneous mode, where per-channel ranges
                     // apply.
-                    if (((ChannelUsed)this.setupParameters["ChannelUsed"].Value) == ChannelUsed.Simultaneously)
+                    if (((ChannelUsed)this.setupParameters["ChannelUsed"].Value) == ChannelUsed.BothChannels)
                     {
                         this.SetFrontendInputGain(channel, inputGain);
                     }
@@ -815,7 +815,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // may have left a different gain in the frontend.
                 case ParameterChange.Enabled:
 
-                    if (((ChannelUsed)this.setupParameters["ChannelUsed"].Value) == ChannelUsed.Simultaneously)
+                    if (((ChannelUsed)this.setupParameters["ChannelUsed"].Value) == ChannelUsed.BothChannels)
                     {
                         if (parameter.Enabled)
                         {
@@ -846,14 +846,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 bool autorange;
                 switch (channelUsed)
                 {
-                    case ChannelUsed.Left:
-                    case ChannelUsed.Right:
+                    case ChannelUsed.Channel1:
+                    case ChannelUsed.Channel2:
 
-                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Left)].Enabled = false;
-                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].Enabled =
+                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = false;
+                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled =
                             false;
                         this.model.SetupParameters["Autorange"].Enabled = false;
-                        if (channelUsed == ChannelUsed.Left)
+                        if (channelUsed == ChannelUsed.Channel1)
                         {
                             enabled[0] = true;
                         }
@@ -865,10 +865,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.baDisplayBufferDualCh.DualChannel = false;
                         break;
 
-                    case ChannelUsed.Simultaneously:
+                    case ChannelUsed.BothChannels:
                         autorange = (Autorange.On == (Autorange)this.model.SetupParameters["Autorange"].Value);
-                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Left)].Enabled = !autorange;
-                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].Enabled = !autorange;
+                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = !autorange;
+                        this.model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = !autorange;
                         this.model.SetupParameters["Autorange"].Enabled = true;
 
                         enabled[0] = true;
@@ -1066,7 +1066,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Commands go only to the chain that matches the current mode. The other chain
                 // receives nothing.
-                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Simultaneously;
+                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
                 if (!simultaneously)
                 {
                     this.reverberationDecay.CommandHandler(command, data);
@@ -1079,7 +1079,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // ConfigurationChanged is never forwarded to the display buffers or the state
                     // block from here. AdjustFrequencyRangeFunctionBlocks sends it to them
                     // together with the axis descriptor.
-                    if (CommandType.ConfigurationChanged != command)
+                    if (CommandType.AxisDescriptor != command)
                     {
                         this.baDisplayBuffer.CommandHandler(command, data);
                         this.baFastDisplayBuffer.CommandHandler(command, data);
@@ -1097,9 +1097,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // one and resets the count to 0.
                     if (!this.outputParameters["MeasState"].Undefined)
                     {
-                        if ((States.Measuring == (States)this.outputParameters["MeasState"].Value))
+                        if ((States.Running == (States)this.outputParameters["MeasState"].Value))
                         {
-                            this.startCmd += (((command == CommandType.Start) || (command == CommandType.Resume)) ? 1 : 0);
+                            this.startCmd += (((command == CommandType.Start) || (command == CommandType.Continue)) ? 1 : 0);
 
                             if (this.startCmd > 1)
                             {
@@ -1115,7 +1115,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.calibration.CommandHandler(command, data);
                     this.gpsData.CommandHandler(command, data);
 
-                    if (CommandType.ConfigurationChanged != command)
+                    if (CommandType.AxisDescriptor != command)
                     {
                         this.baDisplayBufferDualCh.CommandHandler(command, data);
                         this.baFastDisplayBufferDualCh.CommandHandler(command, data);
@@ -1139,7 +1139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // When a decay finishes, the decay and T20/T30 inputs are connected again for the
             // current mode's display buffer.
-            bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Simultaneously;
+            bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
             switch (stateChange)
             {
                 case ReverberationDecay.ReverberationDecayState.Stopped:
@@ -1178,14 +1178,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // With impulse excitation, activating the decay counts as the trigger. With
                     // BNS, each new ensemble counts as reaching the escape time.
-                    if (Excitation.Impulse == (Excitation)this.setupParameters["Excitation"].Value)
+                    if (Excitation.Impulsive == (Excitation)this.setupParameters["Excitation"].Value)
                     {
                         this.stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.Trigged);
                     }
                     break;
 
                 case ReverberationDecay.ReverberationDecayState.NextEnsemble:
-                    if (Excitation.BNS == (Excitation)this.setupParameters["Excitation"].Value)
+                    if (Excitation.InterruptedNoise == (Excitation)this.setupParameters["Excitation"].Value)
                     {
                         this.stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.EscapeTimeReached);
                     }
@@ -1252,14 +1252,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 this.baFastDisplayBuffer.LCPBinstInput = this.cpbRangeAdjust.CpbInstOutput;
                 this.baDisplayBuffer.LeqInput = this.leqAveragerCpb.LeqCpbOutput;
                 this.baDisplayBuffer.LeqStatusInput = this.leqAveragerCpb.LeqCpbStatusOutput;
-                this.baDisplayBuffer.CommandHandler(CommandType.ConfigurationChanged, axisDescriptor);
-                this.baFastDisplayBuffer.CommandHandler(CommandType.ConfigurationChanged, axisDescriptor);
+                this.baDisplayBuffer.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
+                this.baFastDisplayBuffer.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
 
                 this.baFastDisplayBufferDualCh.LCPBinstInput = this.cpbRangeAdjustDualCh.CpbInstOutput;
                 this.baDisplayBufferDualCh.LeqInput = this.leqAveragerCpbDualCh.LeqCpbOutput;
                 this.baDisplayBufferDualCh.LeqStatusInput = this.leqAveragerCpbDualCh.LeqCpbStatusOutput;
-                this.baDisplayBufferDualCh.CommandHandler(CommandType.ConfigurationChanged, axisDescriptor);
-                this.baFastDisplayBufferDualCh.CommandHandler(CommandType.ConfigurationChanged, axisDescriptor);
+                this.baDisplayBufferDualCh.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
+                this.baFastDisplayBufferDualCh.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
 
                 this.currentBandwidth = bandwidth;
                 this.currentLowerIndex = lowerIndex;
@@ -1369,7 +1369,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get
             {
-                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Simultaneously;
+                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
                 // Returns the elapsed time of the display buffer that belongs to the current mode.
                 return simultaneously ? this.baDisplayBufferDualCh.ElapsedTime : this.baDisplayBuffer.ElapsedTime;
             }
@@ -1382,7 +1382,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get
             {
-                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Simultaneously;
+                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
                 if (!simultaneously)
                 {
                     return base.DisplayBufferCpuInstantaneousLoad;
@@ -1410,7 +1410,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected override void WaitForUpdateDone()
         {
-            bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Simultaneously;
+            bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
             if (!simultaneously)
             {
                 base.WaitForUpdateDone();
@@ -1440,7 +1440,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected override void ResetParametersDisplayBuffers()
         {
             // Buffers must be reset at start measurement
-            bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Simultaneously;
+            bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
             if (!simultaneously)
             {
                 base.ResetParametersDisplayBuffers();
@@ -1524,9 +1524,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.setupParameters["RangeSetting"].AfterChange += this.RangeSettingAfterChangeHandler;
             this.setupParameters["RangeSetting"].BeforeChange += this.RangeSettingBeforeChangeHandler;
 
-            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].AfterChange +=
+            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 this.RangeSettingAfterChangeHandler;
-            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].BeforeChange +=
+            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].BeforeChange +=
                 this.RangeSettingBeforeChangeHandler;
 
             // Output hooks are connected after the base call, and disconnected in the same order
@@ -1552,9 +1552,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.setupParameters["RangeSetting"].AfterChange -= this.RangeSettingAfterChangeHandler;
             this.setupParameters["RangeSetting"].BeforeChange -= this.RangeSettingBeforeChangeHandler;
 
-            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].AfterChange -=
+            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].AfterChange -=
                 this.RangeSettingAfterChangeHandler;
-            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].BeforeChange -=
+            this.setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].BeforeChange -=
                 this.RangeSettingBeforeChangeHandler;
 
             base.DisconnectSetupParameterEventHandlers();
@@ -1575,7 +1575,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             try
             {
-                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.Simultaneously;
+                bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
                 if (!simultaneously)
                 {
                     base.DeleteSoundRecordingAnnotations();
@@ -1592,7 +1592,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     string func = this.model.SetupParameters["BAFunction"].Value.ToString();
                     // Sound recordings for L2mod are kept under the L2 function.
-                    if (func == BACalculation.SuppFunc.L2mod.ToString())
+                    if (func == BACalculation.SuppFunc.L1andL2.ToString())
                     {
                         func = BACalculation.SuppFunc.L2.ToString();
                     }
@@ -1603,7 +1603,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     int count = annotationCollection.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        if (annotationCollection[i].Type == PersistentDataAnnotationType.SoundRecording)
+                        if (annotationCollection[i].Type == PersistentDataAnnotationType.SoundRec)
                         {
                             recordingNames.Add(annotationCollection[i].Name);
                         }
@@ -1633,8 +1633,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // The base handles the case only when the mode is not simultaneous and the function is
             // not L2mod.
-            if (ChannelUsed.Simultaneously != (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value &&
-                BACalculation.SuppFunc.L2mod != this.currentFunction)
+            if (ChannelUsed.BothChannels != (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value &&
+                BACalculation.SuppFunc.L1andL2 != this.currentFunction)
             {
                 return base.FindAndDeleteTemporaryRelation(delete);
             }
@@ -1649,7 +1649,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             IPersistentDataRelation persistentDataRelation = null;
             IPersistentDataRelation persistentDataRelation2 = null;
-            if (BACalculation.SuppFunc.L2mod == this.currentFunction)
+            if (BACalculation.SuppFunc.L1andL2 == this.currentFunction)
             {
                 // L2mod keeps its pair as SxRy under both L1 and L2. The other functions keep SxRy
                 // and SzRy under one function.
@@ -1674,7 +1674,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 PopUpAnswer popUpAnswer;
                 popUpAnswer = this.model.QueryUser(strFuncShowWarning,
-                    PopUpButtons.YesNo, PopUpSeverity.Warning);
+                    PopUpButtons.YesAndNo, PopUpSeverity.Warning);
                 if (popUpAnswer == PopUpAnswer.Yes)
                 {
                     if (delete)
@@ -1705,7 +1705,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <returns>True, if success, otherwise false.</returns>
         protected override bool SaveTemporaryRelation(bool load)
         {
-            if ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value != ChannelUsed.Simultaneously)
+            if ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value != ChannelUsed.BothChannels)
             {
                 return base.SaveTemporaryRelation(load);
             }
@@ -1720,7 +1720,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 IStorageRecording recording;
                 IStorageRecording recording2;
 
-                if (BACalculation.SuppFunc.L2mod == this.currentFunction)
+                if (BACalculation.SuppFunc.L1andL2 == this.currentFunction)
                 {
                     IPersistentDataRelation persistentDataRelation = project.Functions[BACalculation.SuppFunc.L1.ToString()].
                         Relations["SxRy"];
@@ -1798,7 +1798,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <returns>True, if both measurements existed.</returns>
         protected override bool InitStarMeasurement(object state)
         {
-            if ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value != ChannelUsed.Simultaneously)
+            if ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value != ChannelUsed.BothChannels)
             {
                 return base.InitStarMeasurement(state);
             }
@@ -1809,7 +1809,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (null != project)
             {
                 bool existed = false;
-                if (BACalculation.SuppFunc.L2mod == this.currentFunction)
+                if (BACalculation.SuppFunc.L1andL2 == this.currentFunction)
                 {
                     IPersistentDataFunction functionToMove1 = project.Functions[BACalculation.SuppFunc.L1.ToString()];
                     IPersistentDataFunction functionToMove2 = project.Functions[BACalculation.SuppFunc.L2.ToString()];
@@ -1881,7 +1881,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // A non-L2mod function reaching here in simultaneous mode must have its input
                     // set to Simultaneously.
                     if ((ChannelUsed)this.model.SetupParameters[functionName + "Input"].Value !=
-                        ChannelUsed.Simultaneously)
+                        ChannelUsed.BothChannels)
                     {
                         throw new InvalidOperationException("DualCh, InitStarMeasurement, " + functionName + "Input");
                     }
@@ -1969,9 +1969,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string functionName;
             switch (function)
             {
-                case BACalculation.SuppFunc.L2mod:
+                case BACalculation.SuppFunc.L1andL2:
                     if ((MeasurementFlow)this.model.SetupParameters["LevelMeasFlow"].Value ==
-                        MeasurementFlow.OptionProject)
+                        MeasurementFlow.Manual)
                     {
                         // L2mod does not advance while the level flow is OptionProject.
                         return;
@@ -1985,7 +1985,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 default:
                     functionName = function.ToString();
-                    if (ChannelUsed.Simultaneously == (ChannelUsed)this.model.SetupParameters[functionName + "Input"].Value)
+                    if (ChannelUsed.BothChannels == (ChannelUsed)this.model.SetupParameters[functionName + "Input"].Value)
                     {
                         // Unplanned simultaneous measurements jump to the last list entry. Planned
                         // ones advance by one pair.
@@ -1998,7 +1998,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             if (BACalculation.SuppFunc.T2 == function)
                             {
                                 if ((MeasurementFlow)this.model.SetupParameters["ReverbMeasFlow"].Value ==
-                                    MeasurementFlow.OptionProject)
+                                    MeasurementFlow.Manual)
                                 {
                                     return;
                                 }
@@ -2006,7 +2006,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             else
                             {
                                 if ((MeasurementFlow)this.model.SetupParameters["LevelMeasFlow"].Value ==
-                                    MeasurementFlow.OptionProject)
+                                    MeasurementFlow.Manual)
                                 {
                                     return;
                                 }
@@ -2019,7 +2019,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (BACalculation.SuppFunc.T2 == function)
                         {
                             if ((MeasurementFlow)this.model.SetupParameters["ReverbMeasFlow"].Value ==
-                                MeasurementFlow.OptionProject)
+                                MeasurementFlow.Manual)
                             {
                                 return;
                             }
@@ -2027,7 +2027,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             if ((MeasurementFlow)this.model.SetupParameters["LevelMeasFlow"].Value ==
-                                MeasurementFlow.OptionProject)
+                                MeasurementFlow.Manual)
                             {
                                 return;
                             }
@@ -2108,7 +2108,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         internal override void ClearTemporaryRelation()
         {
-            if ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value != ChannelUsed.Simultaneously)
+            if ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value != ChannelUsed.BothChannels)
             {
                 base.ClearTemporaryRelation();
                 return;
@@ -2123,7 +2123,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 IPersistentDataRelation persistentDataRelation = null;
                 IPersistentDataRelation persistentDataRelation2 = null;
-                if (BACalculation.SuppFunc.L2mod == this.currentFunction)
+                if (BACalculation.SuppFunc.L1andL2 == this.currentFunction)
                 {
                     persistentDataRelation = project.Functions[BACalculation.SuppFunc.L1.ToString()].Relations["SxRy"];
                     persistentDataRelation2 = project.Functions[BACalculation.SuppFunc.L2.ToString()].Relations["SxRy"];
@@ -2166,7 +2166,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <param name="function">Loads all values from the LxSxRy or NPL relation on T2 function.</param>
         public override void LoadRelationParametersLeq(BACalculation.SuppFunc function)
         {
-            if (BACalculation.SuppFunc.L2mod != function)
+            if (BACalculation.SuppFunc.L1andL2 != function)
             {
                 base.LoadRelationParametersLeq(function);
                 return;
@@ -2188,12 +2188,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         internal override void RelationData(BACalculation.SuppFunc function, string relation)
         {
             if ((null == this.templateModel) ||
-                (BACalculation.SuppFunc.NotUsed == function))
+                (BACalculation.SuppFunc.NoOfFuncs == function))
             {
                 return;
             }
 
-            if (BACalculation.SuppFunc.L2mod != function)
+            if (BACalculation.SuppFunc.L1andL2 != function)
             {
                 base.RelationData(function, relation);
                 return;
@@ -2263,7 +2263,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (IPersistentDataFunctionProject)this.model.SetupParameters["WorkingProject"].Value;
 
             if (null == project ||
-                BACalculation.SuppFunc.NotUsed == function)
+                BACalculation.SuppFunc.NoOfFuncs == function)
             {
                 return;
             }
@@ -2325,23 +2325,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (this.currentTask)
             {
-                case BACalculation.SuppTask.Spk2Mic:
-                case BACalculation.SuppTask.Spk2Spk:
+                case BACalculation.SuppTask.Airborne:
+                case BACalculation.SuppTask.Facade:
                     {
                         if ((SimmultaneousSeparate)this.setupParameters["MeasL1andL2"].Value ==
-                            SimmultaneousSeparate.Simultaneous)
+                            SimmultaneousSeparate.Simultaneously)
                         {
                             valueDomainListRecord = new ValueDomainListRecord();
                             valueDomainListRecord.Text = this.model.Localization.GetString("BAFunction.Enum." +
-                                BACalculation.SuppFunc.L2mod.ToString());
-                            valueDomainListRecord.Value = BACalculation.SuppFunc.L2mod;
+                                BACalculation.SuppFunc.L1andL2.ToString());
+                            valueDomainListRecord.Value = BACalculation.SuppFunc.L1andL2;
                             parameter.ValueDomain.List.Add(valueDomainListRecord);
 
                             // A level function is mapped to the mode's equivalent: L1 or L2
                             // becomes L2mod, and L2mod becomes L1 in separate mode.
                             selectedFunction = (selectedFunction == BACalculation.SuppFunc.L1 ||
                                 selectedFunction == BACalculation.SuppFunc.L2) ?
-                                BACalculation.SuppFunc.L2mod : selectedFunction;
+                                BACalculation.SuppFunc.L1andL2 : selectedFunction;
                         }
                         else
                         {
@@ -2357,13 +2357,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             valueDomainListRecord.Value = BACalculation.SuppFunc.L2;
                             parameter.ValueDomain.List.Add(valueDomainListRecord);
 
-                            selectedFunction = (selectedFunction == BACalculation.SuppFunc.L2mod) ?
+                            selectedFunction = (selectedFunction == BACalculation.SuppFunc.L1andL2) ?
                                 BACalculation.SuppFunc.L1 : selectedFunction;
                         }
                     }
                     break;
 
-                case BACalculation.SuppTask.MicReverb:
+                case BACalculation.SuppTask.Impact:
 
                     valueDomainListRecord = new ValueDomainListRecord();
                     valueDomainListRecord.Text =
@@ -2372,7 +2372,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.ValueDomain.List.Add(valueDomainListRecord);
 
                     selectedFunction = (selectedFunction == BACalculation.SuppFunc.L1 ||
-                        selectedFunction == BACalculation.SuppFunc.L2mod) ?
+                        selectedFunction == BACalculation.SuppFunc.L1andL2) ?
                         BACalculation.SuppFunc.L2 : selectedFunction;
                     break;
             }

@@ -39,29 +39,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (loggingDisplayBuffer != null)
                         {
                             // to SetupSettings
-                            ((SettingsLogging)frontend.Settings).LogRate = (long)setupTimespanArray[(int)OutputParameterGroupIndex.PeriodLogging].ValueTimeSpan.TotalSeconds;
+                            ((SettingsLogging)frontend.Settings).LogRate = (long)setupTimespanArray[(int)OutputParameterGroupIndex.Logged].ValueTimeSpan.TotalSeconds;
                             // The critical sections of the logging and report buffers are entered
                             // here and only left after all recording sizes are recomputed further
                             // down. If a call in between throws, these sections are never left,
                             // because there is no try/finally.
                             loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
-                            loggingDisplayBuffer.ProfilePeriodTime(setupTimespanArray[(int)OutputParameterGroupIndex.PeriodLogging].ValueTimeSpan);
+                            loggingDisplayBuffer.ProfilePeriodTime(setupTimespanArray[(int)OutputParameterGroupIndex.Logged].ValueTimeSpan);
                         }
                         if (reportLoggingDisplayBuffer != null)
                         {
                             // to SetupSettings
-                            ((SettingsEnhancedLogging)frontend.Settings).EnhancedLogRate = (long)setupTimespanArray[(int)OutputParameterGroupIndex.ReportLogging].ValueTimeSpan.TotalSeconds;
+                            ((SettingsEnhancedLogging)frontend.Settings).EnhancedLogRate = (long)setupTimespanArray[(int)OutputParameterGroupIndex.Report].ValueTimeSpan.TotalSeconds;
                             reportLoggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
-                            reportLoggingDisplayBuffer.ProfilePeriodTime(setupTimespanArray[(int)OutputParameterGroupIndex.ReportLogging].ValueTimeSpan);
+                            reportLoggingDisplayBuffer.ProfilePeriodTime(setupTimespanArray[(int)OutputParameterGroupIndex.Report].ValueTimeSpan);
                         }
 
                         // Check for profiling in fast logging and logging periodic recordings
-                        loggingRecordingSize = this.ProfilePeriodTime(loggingMeasurementOutputs, setupTimespanArray[(int)OutputParameterGroupIndex.PeriodLogging].ValueTimeSpan);
+                        loggingRecordingSize = this.ProfilePeriodTime(loggingMeasurementOutputs, setupTimespanArray[(int)OutputParameterGroupIndex.Logged].ValueTimeSpan);
                         StatisticsBase statisticsBase = (StatisticsBase)setupParameters["StatisticsBase"].Value;
-                        loggingRecordingSize = this.SetStatisticsDataType(loggingMeasurementOutputs, statisticsBase, setupTimespanArray[(int)OutputParameterGroupIndex.PeriodLogging].ValueTimeSpan);
+                        loggingRecordingSize = this.SetStatisticsDataType(loggingMeasurementOutputs, statisticsBase, setupTimespanArray[(int)OutputParameterGroupIndex.Logged].ValueTimeSpan);
 
-                        enhancedLoggingRecordingSize = this.ProfilePeriodTime(enhancedLoggingMeasurementOutputs, setupTimespanArray[(int)OutputParameterGroupIndex.ReportLogging].ValueTimeSpan);
-                        enhancedLoggingRecordingSize = this.SetStatisticsDataType(enhancedLoggingMeasurementOutputs, statisticsBase, setupTimespanArray[(int)OutputParameterGroupIndex.ReportLogging].ValueTimeSpan);
+                        enhancedLoggingRecordingSize = this.ProfilePeriodTime(enhancedLoggingMeasurementOutputs, setupTimespanArray[(int)OutputParameterGroupIndex.Report].ValueTimeSpan);
+                        enhancedLoggingRecordingSize = this.SetStatisticsDataType(enhancedLoggingMeasurementOutputs, statisticsBase, setupTimespanArray[(int)OutputParameterGroupIndex.Report].ValueTimeSpan);
 
                         if (loggingDisplayBuffer != null)
                         {
@@ -80,20 +80,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         // This explicitly calls the base ProfilePeriodTime for the fast outputs,
                         // while the logging and report outputs use this class's version.
-                        fastLoggingRecordingSize = base.ProfilePeriodTime(fastLoggingMeasurementOutputs, setupTimespanArray[(int)OutputParameterGroupIndex.FastLogging].ValueTimeSpan);
+                        fastLoggingRecordingSize = base.ProfilePeriodTime(fastLoggingMeasurementOutputs, setupTimespanArray[(int)OutputParameterGroupIndex.Fast].ValueTimeSpan);
                         if (fastLoggingDisplayBuffer != null)
                         {
-                            fastLoggingDisplayBuffer.ProfilePeriodTime(setupTimespanArray[(int)OutputParameterGroupIndex.FastLogging].ValueTimeSpan);
+                            fastLoggingDisplayBuffer.ProfilePeriodTime(setupTimespanArray[(int)OutputParameterGroupIndex.Fast].ValueTimeSpan);
                             fastLoggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();
                         }
 
                         // Update result setup parameter
-                        if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                        if (resultSelector == OutputParameterGroupIndex.Logged)
                         {
                             this.setupParameters["LoggingPeriodTimespan-Result"].ValueTimeSpan = timespan;
                         }
 
-                        if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                        if (resultSelector == OutputParameterGroupIndex.Report)
                         {
                             this.setupParameters["LoggingPeriodTimespan-Result"].ValueTimeSpan = timespan;
                         }
@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // Snapshot browsing only applies while frozen. Live mode and the current
                         // settings view take the relay-seek branch instead.
-                        if (freezeMode && resultSelector != OutputParameterGroupIndex.CurrentLLsettings)
+                        if (freezeMode && resultSelector != OutputParameterGroupIndex.Total)
                         {
                             // While the result selector itself is being switched, this re-entrant
                             // call must not mark the other groups dirty. If it did, the next group
@@ -147,13 +147,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             if (!this.settingResultSelector)
                             {
                                 // Not when just setting result selector
-                                if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                                if (resultSelector == OutputParameterGroupIndex.Report)
                                 {
                                     // current snapshot time selected will only affect fast and logging file times
                                     this.currentFastLoggingTimeDirty =
                                     this.currentLoggingTimeDirty = true;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                                else if (resultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     // current snapshot time selected will only affect fast file time
                                     this.currentFastLoggingTimeDirty = true;
@@ -162,15 +162,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             // Find wanted recording file and absolute time span
                             IStorageOpenRecording openBK = null;
-                            if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                            if (resultSelector == OutputParameterGroupIndex.Logged)
                             {
                                 openBK = this.openLoggingRecording[this.currentLoggingRecording];
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+                            else if (resultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 openBK = this.openFastLoggingRecording[this.currentFastLoggingRecording];
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                            else if (resultSelector == OutputParameterGroupIndex.Report)
                             {
                                 openBK = this.openReportLoggingRecording[this.currentReportLoggingRecording];
                             }
@@ -197,7 +197,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // Open recording at day with current snapshot time
                                 // but check for time difference over midnight
 
-                                if (resultSelector != OutputParameterGroupIndex.CurrentLLsettings)
+                                if (resultSelector != OutputParameterGroupIndex.Total)
                                 {
                                     // Find absolute time of recording
                                     long beginTicks, endTicks;
@@ -268,7 +268,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // differ from the time the user asked for.
                                     currentTimeSelect.DateTime = beginTime + new BKTimeSpan(recordingTime).TimeSpan;
 
-                                    if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                                    if (resultSelector == OutputParameterGroupIndex.Logged)
                                     {
                                         // Adjust current envelope
                                         AdjustBeginEnd(beginEnvelope, endTime, currentTimeSelect.DateTime, 1000L * 10000L * loggingTimeSpan, ref loadLoggingTimeBegin, ref loadLoggingTimeEnd);
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         loadTimeBegin.ValueDateTime = loadLoggingTimeBegin;
                                         loadTimeEnd.ValueDateTime = loadLoggingTimeEnd;
                                     }
-                                    else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+                                    else if (resultSelector == OutputParameterGroupIndex.Fast)
                                     {
                                         // Adjust current envelope
                                         AdjustBeginEnd(beginEnvelope, endTime, currentTimeSelect.DateTime, 1 * 1000 * 1000L, ref loadFastLoggingTimeBegin, ref loadFastLoggingTimeEnd);
@@ -284,7 +284,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         loadTimeBegin.ValueDateTime = loadFastLoggingTimeBegin;
                                         loadTimeEnd.ValueDateTime = loadFastLoggingTimeEnd;
                                     }
-                                    else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                                    else if (resultSelector == OutputParameterGroupIndex.Report)
                                     {
                                         // Adjust current envelope
                                         AdjustBeginEnd(beginEnvelope, endTime, currentTimeSelect.DateTime, 1000L * 10000L * loggingTimeSpanReport, ref loadReportTimeBegin, ref loadReportTimeEnd);
@@ -298,7 +298,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             // relay seek
-                            if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                            if (resultSelector == OutputParameterGroupIndex.Logged)
                             {
                                 loadLoggingTimeEnd = currentTimeSelect.DateTime;
                                 // Outside freeze mode, the window ends at the selected time and
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 loadTimeEnd.ValueDateTime = loadLoggingTimeEnd;
                                 this.loadCurrentLoggingTime = currentTimeSelect.DateTime;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+                            else if (resultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 loadFastLoggingTimeEnd = currentTimeSelect.DateTime;
                                 // The fast window reaches back 99,000,000 ticks, which is 9.9 s.
@@ -320,7 +320,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 loadTimeEnd.ValueDateTime = loadFastLoggingTimeEnd;
                                 this.loadCurrentFastLoggingTime = currentTimeSelect.DateTime;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                            else if (resultSelector == OutputParameterGroupIndex.Report)
                             {
                                 loadReportTimeEnd = currentTimeSelect.DateTime;
                                 // The report window reaches back 99 report periods from the
@@ -447,17 +447,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     reportLoggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
                                 }
 
-                                if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                                if (resultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     // from LL recordings
                                     LoadLoggedLiveData();
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+                                else if (resultSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     // from Fast recordings
                                     LoadFastLiveData();
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                                else if (resultSelector == OutputParameterGroupIndex.Report)
                                 {
                                     // from Report recordings
                                     LoadPeriodLiveData();
@@ -572,15 +572,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 loadEnd = loadEndPar.ValueDateTime;
             }
-            if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+            if (resultSelector == OutputParameterGroupIndex.Logged)
             {
                 this.LoadLoggedData(loadBegin, loadEnd, (DateTime)currentLoggingTime);
             }
-            else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+            else if (resultSelector == OutputParameterGroupIndex.Fast)
             {
                 this.LoadFastData(loadBegin, loadEnd, (DateTime)currentLoggingTime);
             }
-            else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+            else if (resultSelector == OutputParameterGroupIndex.Report)
             {
                 this.LoadPeriodLoggedData(loadBegin, loadEnd, (DateTime)currentLoggingTime);
             }
@@ -618,22 +618,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             IParameterTimeHistory ptpar = par as IParameterTimeHistory;
                             switch (resultSelector)
                             {
-                                case OutputParameterGroupIndex.CurrentLLsettings:
+                                case OutputParameterGroupIndex.Total:
                                     resetDateTime = (DateTimeZone)par.Value;
                                     break;
-                                case OutputParameterGroupIndex.PeriodLogging:
+                                case OutputParameterGroupIndex.Logged:
                                     if (ptpar.NumberEntries > 0)
                                     {
                                         resetDateTime = (DateTimeZone)((IParameter)ptpar).Value;
                                     }
                                     break;
-                                case OutputParameterGroupIndex.FastLogging:
+                                case OutputParameterGroupIndex.Fast:
                                     if (ptpar.NumberEntries > 0)
                                     {
                                         resetDateTime = (DateTimeZone)((IParameter)ptpar).Value;
                                     }
                                     break;
-                                case OutputParameterGroupIndex.ReportLogging:
+                                case OutputParameterGroupIndex.Report:
                                     if (ptpar.NumberEntries > 0)
                                     {
                                         resetDateTime = (DateTimeZone)((IParameter)ptpar).Value;
@@ -654,31 +654,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             // Coming from the current settings view, each group returns to its own
                             // stored snapshot time.
-                            if (oldSelector == OutputParameterGroupIndex.CurrentLLsettings)
+                            if (oldSelector == OutputParameterGroupIndex.Total)
                             {
                                 // Set to snapshot time
-                                if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                                if (resultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     setupParameters["CurrentLoggingTime-Set"].Value = this.loadCurrentLoggingTime;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+                                else if (resultSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     setupParameters["CurrentLoggingTime-Set"].Value = this.loadCurrentFastLoggingTime;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                                else if (resultSelector == OutputParameterGroupIndex.Report)
                                 {
                                     setupParameters["CurrentLoggingTime-Set"].Value = this.loadCurrentReportTime;
                                 }
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.CurrentLLsettings)
+                            else if (resultSelector == OutputParameterGroupIndex.Total)
                             {
                                 // Set to snapshot start time
                                 setupParameters["CurrentLoggingTime-Set"].Value = this.outputParameters["StartDateTime"].Value;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.PeriodLogging)
+                            else if (resultSelector == OutputParameterGroupIndex.Logged)
                             {
                                 DateTime currentTime;
-                                if (oldSelector == OutputParameterGroupIndex.FastLogging)
+                                if (oldSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     // Set to fast logging snapshot
                                     currentTime = loadCurrentFastLoggingTime - new TimeSpan(loadCurrentFastLoggingTime.Millisecond * 10 * 1000L);
@@ -705,13 +705,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 setupParameters["LoadLoggingTimeEnd"].Value = (object)this.loadLoggingTimeEnd;
                                 setupParameters["CurrentLoggingTime-Set"].Value = currentTime;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+                            else if (resultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 DateTime currentTime;
                                 if (currentFastLoggingTimeDirty)
                                 {
                                     //If periodic logging time was last changed accordingly set to related fast logging result time
-                                    if (oldSelector == OutputParameterGroupIndex.PeriodLogging)
+                                    if (oldSelector == OutputParameterGroupIndex.Logged)
                                     {
                                         currentTime = loadCurrentLoggingTime;
                                     }
@@ -731,12 +731,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 setupParameters["LoadLoggingTimeEnd"].Value = (object)this.loadFastLoggingTimeEnd;
                                 setupParameters["CurrentLoggingTime-Set"].Value = currentTime;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                            else if (resultSelector == OutputParameterGroupIndex.Report)
                             {
                                 int loggingTimeSpanReport = (int)setupParameters["LoggingPeriodTimespan-Report"].ValueTimeSpan.TotalSeconds;
 
                                 DateTime currentTime;
-                                if (oldSelector == OutputParameterGroupIndex.FastLogging)
+                                if (oldSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     // Set to fast logging snapshot
                                     currentTime = new DateTime((loadCurrentFastLoggingTime.Ticks / 10000L / 1000L / loggingTimeSpanReport) * loggingTimeSpanReport * 10000L * 1000L);
@@ -767,7 +767,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Undefined:
                     {
                         // An undefined selector falls back to periodic logging.
-                        resultSelector = OutputParameterGroupIndex.PeriodLogging;
+                        resultSelector = OutputParameterGroupIndex.Logged;
                     }
                     break;
             }
@@ -963,16 +963,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string localBase = "";
             switch (freqWeight)
             {
-                case FreqWeight.A_weighted:
+                case FreqWeight.A:
                     localBase = ((IModel)this.model).Localization.GetString("LAeq.LocalName");
                     break;
-                case FreqWeight.B_weighted:
+                case FreqWeight.B:
                     localBase = ((IModel)this.model).Localization.GetString("LBeq.LocalName");
                     break;
-                case FreqWeight.C_weighted:
+                case FreqWeight.C:
                     localBase = ((IModel)this.model).Localization.GetString("LCeq.LocalName");
                     break;
-                case FreqWeight.Z_weighted:
+                case FreqWeight.Z:
                     localBase = ((IModel)this.model).Localization.GetString("LZeq.LocalName");
                     break;
                 // Unknown weightings are labelled as A-weighted.

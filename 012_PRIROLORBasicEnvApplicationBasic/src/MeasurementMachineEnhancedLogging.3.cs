@@ -26,8 +26,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     // The triggers are only touched when measurements are supported. The change
                     // actions and the setup-changed flag still run on every AfterChange and
                     // OnRead.
@@ -43,8 +43,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
                                 switch (iLTrigger)
                                 {
-                                    case ILTrigger.Disabled: internalLevelTriggerEnhanced[i].Enabled = false; setupParameters["StartTime" + istr].Enabled = false; setupParameters["StopTime" + istr].Enabled = false; setupParameters["HoldOffTime" + istr].Enabled = false; setupParameters["LevelSlope" + istr].Enabled = false; setupParameters["StartLevel" + istr].Enabled = false; setupParameters["StartDuration" + istr].Enabled = false; setupParameters["StopLevel" + istr].Enabled = false; setupParameters["StopDuration" + istr].Enabled = false; setupParameters["BBParameter" + istr].Enabled = false; break;
-                                    case ILTrigger.Enabled: internalLevelTriggerEnhanced[i].Enabled = true; setupParameters["StartTime" + istr].Enabled = true; setupParameters["StopTime" + istr].Enabled = true; setupParameters["HoldOffTime" + istr].Enabled = true; setupParameters["LevelSlope" + istr].Enabled = true; setupParameters["StartLevel" + istr].Enabled = true; setupParameters["StartDuration" + istr].Enabled = true; setupParameters["StopLevel" + istr].Enabled = true; setupParameters["StopDuration" + istr].Enabled = true; setupParameters["BBParameter" + istr].Enabled = true; break;
+                                    case ILTrigger.Off: internalLevelTriggerEnhanced[i].Enabled = false; setupParameters["StartTime" + istr].Enabled = false; setupParameters["StopTime" + istr].Enabled = false; setupParameters["HoldOffTime" + istr].Enabled = false; setupParameters["LevelSlope" + istr].Enabled = false; setupParameters["StartLevel" + istr].Enabled = false; setupParameters["StartDuration" + istr].Enabled = false; setupParameters["StopLevel" + istr].Enabled = false; setupParameters["StopDuration" + istr].Enabled = false; setupParameters["BBParameter" + istr].Enabled = false; break;
+                                    case ILTrigger.On: internalLevelTriggerEnhanced[i].Enabled = true; setupParameters["StartTime" + istr].Enabled = true; setupParameters["StopTime" + istr].Enabled = true; setupParameters["HoldOffTime" + istr].Enabled = true; setupParameters["LevelSlope" + istr].Enabled = true; setupParameters["StartLevel" + istr].Enabled = true; setupParameters["StartDuration" + istr].Enabled = true; setupParameters["StopLevel" + istr].Enabled = true; setupParameters["StopDuration" + istr].Enabled = true; setupParameters["BBParameter" + istr].Enabled = true; break;
                                 }
                             }
                         }
@@ -55,7 +55,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // A value read back from the instrument only marks the setup as changed. It does
                 // not push the value to the triggers again.
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -72,8 +72,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         TimeSpan startTime = StartTime.ValueTimeSpan;
@@ -90,7 +90,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -108,8 +108,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         TimeSpan stopTime = StopTime.ValueTimeSpan;
@@ -126,7 +126,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -144,8 +144,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         // The hold-off time is truncated to whole seconds. For example, 2.9 s
@@ -164,7 +164,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -182,8 +182,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         // Any slope other than Rising is passed to the trigger as a falling edge.
@@ -201,7 +201,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -219,8 +219,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         double startLevel = StartLevel.ValueDouble;
@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -255,8 +255,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         // The start duration goes both to the trigger and to the switch input with
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -294,8 +294,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         double stopLevel = StopLevel.ValueDouble;
@@ -312,7 +312,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -330,8 +330,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         // The stop duration is mirrored into the switch input with the same index,
@@ -351,7 +351,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -369,8 +369,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AfterChange:
-                case ParameterChange.OnRead:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         // The BB setup value holds the name of an output parameter. The looked-up
@@ -389,7 +389,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ValueAfterRead:
+                case ParameterChange.Validating:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -425,10 +425,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.PartTimeHistory)
             {
-                case ParameterTimeHistoryChange.Cleared:
+                case ParameterTimeHistoryChange.Remove:
                     break;
 
-                case ParameterTimeHistoryChange.DeletedRecord:
+                case ParameterTimeHistoryChange.Delete:
                     {
                         int deletedRecords = eventArgs.DeletedRecords.Length;
                         for (int i = 0; i < deletedRecords; i++)
@@ -456,7 +456,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected override void frontend_ExecuteCommand(CommandType commandType, object data)
         {
-            if ((commandType != CommandType.FreezeModelOff) && (commandType != CommandType.FreezeModelOn))
+            if ((commandType != CommandType.None) && (commandType != CommandType.ResetTotalPeriodEarlyWarning))
             {
                 this.calibration.CommandHandler(commandType, data);
                 this.timerTrigger.CommandHandler(commandType, data);
@@ -481,8 +481,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // added to the default branch will also not see these two commands from this method.
             switch (commandType)
             {//NOTE: manual processing of time critical command executions
-                case CommandType.Startmeasurement:
-                case CommandType.FreezeModelOff:
+                case CommandType.ResetTotalPeriodEarlyWarning:
+                case CommandType.None:
                     // in this case DO NOT call command handlers of classes
                     break;
 
@@ -508,7 +508,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // do processing for all command types except Startmeasurement
-            if (commandType != CommandType.Startmeasurement)
+            if (commandType != CommandType.ResetTotalPeriodEarlyWarning)
             {
                 this.taktMaxEnhancedLogging.CommandHandler(commandType, data);
                 this.maxMinPeakEnhancedLogging.CommandHandler(commandType, data);
@@ -537,7 +537,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // On Initialize, the load windows are widened to the full DateTime range, so later
             // loads are not limited by times from a previous measurement. The current logging
             // times are marked dirty and the freeze time is cleared.
-            if (commandType == CommandType.Initialize)
+            if (commandType == CommandType.None)
             {
                 loadLoggingTimeBegin = DateTime.MinValue;
                 loadLoggingTimeEnd = DateTime.MaxValue;
@@ -550,7 +550,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 freezeTime = DateTime.MinValue;
             }
 
-            if (commandType == CommandType.ResetCIC)
+            if (commandType == CommandType.Start)
             {
                 // The CIC parameters are only reset while the slow display buffer is not
                 // suspended. The LAeq dT result is reset either way.
@@ -583,7 +583,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters["MeasurementMachine"].SetValue(MeasurementStateMachine.States.Running);
 
             // this pops up the message window
-            model.QueryUser(model.Localization.GetString("GUI.BufferOverrun"), PopUpButtons.OK, PopUpSeverity.Error);
+            model.QueryUser(model.Localization.GetString("GUI.BufferOverrun"), PopUpButtons.Ok, PopUpSeverity.Error);
 
             // set the state machine to Stored, in all other circumstances the transition from Stored to Stored is done from 
             // the Abort and Escape commands in method StateMachineAfterEnteredHandler, but in this case the state machine is not 
@@ -625,7 +625,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter param;
             switch (eventArgs.EventChange)
             {
-                case ParameterEventChange.Removed:
+                case ParameterEventChange.Remove:
                     // When the last handler is removed from the group's result parameter, elements
                     // 1 to 3 are marked as no longer in use.
                     if (eventOutput.NumberAfterChangeEventHandlers == 0)
@@ -655,7 +655,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterEventChange.Added:
+                case ParameterEventChange.Add:
                     // Runs only when the first handler is added, so that adding more viewers does
                     // not reload the data.
                     if (eventOutput.NumberAfterChangeEventHandlers == 1)
@@ -717,15 +717,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             if (resultParameter == eventOutput)
                             {
-                                if (this.resultSelector == OutputParameterGroupIndex.Log)
+                                if (this.resultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     this.LoadLoggedData(resultParameter, startlogging, stoplogging);
                                 }
-                                else if (this.resultSelector == OutputParameterGroupIndex.FastLog)
+                                else if (this.resultSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     this.LoadFastData(resultParameter, startlogging, stoplogging);
                                 }
-                                else if (this.resultSelector == OutputParameterGroupIndex.PeriodLog)
+                                else if (this.resultSelector == OutputParameterGroupIndex.Report)
                                 {
                                     this.LoadPeriodLoggedData(resultParameter, startlogging, stoplogging);
                                 }
@@ -742,21 +742,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         // The begin and end times are both set to that time.
                                         if (resultParameter.NumberAfterChangeEventHandlers == 0)
                                         {
-                                            if (this.resultSelector == OutputParameterGroupIndex.Log)
+                                            if (this.resultSelector == OutputParameterGroupIndex.Logged)
                                             {
                                                 this.LoadLoggedData(resultParameter, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
                                             }
-                                            else if (this.resultSelector == OutputParameterGroupIndex.FastLog)
+                                            else if (this.resultSelector == OutputParameterGroupIndex.Fast)
                                             {
                                                 this.LoadFastData(resultParameter, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
                                             }
-                                            else if (this.resultSelector == OutputParameterGroupIndex.PeriodLog)
+                                            else if (this.resultSelector == OutputParameterGroupIndex.Report)
                                             {
                                                 this.LoadPeriodLoggedData(resultParameter, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
                                             }
                                         }
                                         int selectedIndex = -1;
-                                        this.UpdateResultParameter(this.resultSelector, groupParameter, ParameterChange.AfterChange, null, ref selectedIndex);
+                                        this.UpdateResultParameter(this.resultSelector, groupParameter, ParameterChange.Value, null, ref selectedIndex);
                                     }
                                 }
                             }
@@ -764,7 +764,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else if (param != null)
                         {
                             int selectedIndex = -1;
-                            this.UpdateResultParameter(this.resultSelector, groupParameter, ParameterChange.AfterChange, null, ref selectedIndex);
+                            this.UpdateResultParameter(this.resultSelector, groupParameter, ParameterChange.Value, null, ref selectedIndex);
                         }
                     }
                     break;
@@ -798,8 +798,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ParameterChange partElement = args.PartElement;
                     switch (partElement)
                     {
-                        case ParameterChange.AfterChange:
-                        case ParameterChange.ValueAfterRead: // read from instrument caused a change
+                        case ParameterChange.Value:
+                        case ParameterChange.Validating: // read from instrument caused a change
 				            int arrayIndex = args.Index;
 
                             IParameter groupIndexOfCellChanged = eventParameterGroup[arrayIndex];
@@ -816,7 +816,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     switch (partElement)
                                     {
-                                        case ParameterChange.AfterChange:
+                                        case ParameterChange.Value:
                                             DateTimeZone newcurrentLoggingTime = null;
                                             // Index 0 uses the plain start time. Indexes 1 to 3
                                             // take the start time from the profile, fast profile
@@ -856,7 +856,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                             this.outputParameters["UpdateFinished-Result"].Value = groupIndexOfCellChanged.Value;
                                             break;
 
-                                        case ParameterChange.ValueAfterRead:
+                                        case ParameterChange.Validating:
                                             // A read-back that leaves the cell undefined also
                                             // makes the current logging time undefined.
                                             if (groupIndexOfCellChanged.Undefined == true)
@@ -871,10 +871,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterArrayChange.Insert:   // Element of array has been inserted
+                case ParameterArrayChange.Assign:   // Element of array has been inserted
                     break;
 
-                case ParameterArrayChange.Remove:   // Element of array has been removed
+                case ParameterArrayChange.Clear:   // Element of array has been removed
                     break;
             }
        }

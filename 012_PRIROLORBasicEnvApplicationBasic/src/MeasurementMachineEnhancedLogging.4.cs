@@ -329,9 +329,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void CreateEnhancedLoggingSLMFunctionBlocks()
         {
             // Every enhanced logging block reads only channel Tch1.
-            maxMinPeakEnhancedLogging              = new MaxMinPeak(TChannels.Tch1, frontend);
+            maxMinPeakEnhancedLogging              = new MaxMinPeak(TChannels.Ch1, frontend);
             taktMaxEnhancedLogging                 = new TaktMax();
-            leqAveragerEnhancedLogging             = new LeqAverager(TChannels.Tch1, frontend);
+            leqAveragerEnhancedLogging             = new LeqAverager(TChannels.Ch1, frontend);
             statisticsEnhancedLogging              = new Statistics();
             leqDifferencesEnhancedLogging          = new LeqDifferences();
             weatherAveragerEnhancedLogging = new WeatherAverager(weatherHandler);
@@ -402,28 +402,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // FastDisplayBuffer
             CPBFastDisplayBuffer fDB = (CPBFastDisplayBuffer)fastDisplayBuffer;
             // Both the broadband and the CPB instantaneous values come from channel Tch1.
-            fDB.LinstInput      = outputsCPB.LInstOutput[(int)TChannels.Tch1];
-            fDB.LCPBinstInput   = outputsCPB.CpbLInstOutput[(int)TChannels.Tch1];
+            fDB.LinstInput      = outputsCPB.LInstOutput[(int)TChannels.Ch1];
+            fDB.LCPBinstInput   = outputsCPB.CpbLInstOutput[(int)TChannels.Ch1];
 
             // fastLoggingDisplayBuffer
-            fastLoggingDisplayBuffer.Linst100msInput  = outputsCPB.LInstOutput[(int)TChannels.Tch1];
-            fastLoggingDisplayBuffer.Leq100msInput    = outputsCPB.Leq100msOutput[(int)TChannels.Tch1];
-            fastLoggingDisplayBuffer.OverloadInput = outputsCPB.Overload100msOutput[(int)TChannels.Tch1];
+            fastLoggingDisplayBuffer.Linst100msInput  = outputsCPB.LInstOutput[(int)TChannels.Ch1];
+            fastLoggingDisplayBuffer.Leq100msInput    = outputsCPB.Leq100msOutput[(int)TChannels.Ch1];
+            fastLoggingDisplayBuffer.OverloadInput = outputsCPB.Overload100msOutput[(int)TChannels.Ch1];
 
             // SlowDisplayBuffer
             EnhancedLoggingCPBSlowDisplayBuffer sDB = (EnhancedLoggingCPBSlowDisplayBuffer)slowDisplayBuffer;
-            sDB.Lpeak1sInput   = outputsCPB.LpkOutput[(int)TChannels.Tch1];
-            sDB.LinstInput     = outputsCPB.LInstOutput[(int)TChannels.Tch1];
+            sDB.Lpeak1sInput   = outputsCPB.LpkOutput[(int)TChannels.Ch1];
+            sDB.LinstInput     = outputsCPB.LInstOutput[(int)TChannels.Ch1];
             // LsplInput is fed from the LMax output, not from the instantaneous level.
-            sDB.LsplInput      = outputsCPB.LMaxOutput[(int)TChannels.Tch1];
+            sDB.LsplInput      = outputsCPB.LMaxOutput[(int)TChannels.Ch1];
 
             // LoggingDisplayBuffer
-            loggingDisplayBuffer.LinstInput    = outputsCPB.LInstOutput[(int)TChannels.Tch1];
-            loggingDisplayBuffer.LsplInput     = outputsCPB.LMaxOutput[(int)TChannels.Tch1];
+            loggingDisplayBuffer.LinstInput    = outputsCPB.LInstOutput[(int)TChannels.Ch1];
+            loggingDisplayBuffer.LsplInput     = outputsCPB.LMaxOutput[(int)TChannels.Ch1];
 
             // ReportLoggingDisplayBuffer
-            reportLoggingDisplayBuffer.LinstInput    = outputsCPB.LInstOutput[(int)TChannels.Tch1];
-            reportLoggingDisplayBuffer.LsplInput     = outputsCPB.LMaxOutput[(int)TChannels.Tch1];
+            reportLoggingDisplayBuffer.LinstInput    = outputsCPB.LInstOutput[(int)TChannels.Ch1];
+            reportLoggingDisplayBuffer.LsplInput     = outputsCPB.LMaxOutput[(int)TChannels.Ch1];
         }
 
         protected override void ConnectFunctionBlocksToFrontend()
@@ -459,10 +459,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // These two blocks take the whole OutputsCPB object rather than single outputs.
             maxMinPeakEnhancedLogging.FrontendInputs = outputsCPB;
-            taktMaxEnhancedLogging.LMaxInput         = outputsCPB.LMaxOutput[(int)TChannels.Tch1];
+            taktMaxEnhancedLogging.LMaxInput         = outputsCPB.LMaxOutput[(int)TChannels.Ch1];
             leqAveragerEnhancedLogging.FrontendInputs = outputsCPB;
-            statisticsEnhancedLogging.LInst10msInput = outputsCPB.LInst10msOutput[(int)TChannels.Tch1];
-            statisticsEnhancedLogging.Leq1sInput     = outputsCPB.LeqOutput[(int)TChannels.Tch1];
+            statisticsEnhancedLogging.LInst10msInput = outputsCPB.LInst10msOutput[(int)TChannels.Ch1];
+            statisticsEnhancedLogging.Leq1sInput     = outputsCPB.LeqOutput[(int)TChannels.Ch1];
 
             // All enhanced blocks share the calibration's AutomaticCICRunning output.
             maxMinPeakEnhancedLogging.AutomaticCicRunning = calibration.AutomaticCICRunning;
@@ -474,11 +474,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // outputs and differ only in their parameters.
             for (int channelIndex = 0; channelIndex < 4; channelIndex++)
             {
-                internalLevelTriggerEnhanced[channelIndex].LimInput = outputsCPB.LimOutput[(int)TChannels.Tch1];
-                internalLevelTriggerEnhanced[channelIndex].LeqInput = outputsCPB.LeqOutput[(int)TChannels.Tch1];
-                internalLevelTriggerEnhanced[channelIndex].LMaxInput = outputsCPB.LMaxOutput[(int)TChannels.Tch1];
-                internalLevelTriggerEnhanced[channelIndex].LMinInput = outputsCPB.LMinOutput[(int)TChannels.Tch1];
-                internalLevelTriggerEnhanced[channelIndex].LpkInput = outputsCPB.LpkOutput[(int)TChannels.Tch1];
+                internalLevelTriggerEnhanced[channelIndex].LimInput = outputsCPB.LimOutput[(int)TChannels.Ch1];
+                internalLevelTriggerEnhanced[channelIndex].LeqInput = outputsCPB.LeqOutput[(int)TChannels.Ch1];
+                internalLevelTriggerEnhanced[channelIndex].LMaxInput = outputsCPB.LMaxOutput[(int)TChannels.Ch1];
+                internalLevelTriggerEnhanced[channelIndex].LMinInput = outputsCPB.LMinOutput[(int)TChannels.Ch1];
+                internalLevelTriggerEnhanced[channelIndex].LpkInput = outputsCPB.LpkOutput[(int)TChannels.Ch1];
                 // This reads the CPB averager created in CreateCPBFunctionBlocks, not
                 // leqAveragerCpbEnhancedLogging.
                 internalLevelTriggerEnhanced[channelIndex].LACZeqInput = leqAveragerCpb.LeqTaiSIL1sOutput;
@@ -506,10 +506,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             OutputsCPB outputsCPB = (OutputsCPB)frontend.Outputs;
 
             // Only channel Tch1 is used for CPB max, min, Leq and statistics.
-            maxMinCpbEnhancedLogging.CpbMaxInput             = outputsCPB.CpbMaxOutput[(int)TChannels.Tch1];
-            maxMinCpbEnhancedLogging.CpbMinInput             = outputsCPB.CpbMinOutput[(int)TChannels.Tch1];
-            leqAveragerCpbEnhancedLogging.LeqCpbInput        = outputsCPB.CpbLeqOutput[(int)TChannels.Tch1];
-            statisticsEnhancedLoggingCpb.CpbInput            = outputsCPB.CpbLInstOutput[(int)TChannels.Tch1];
+            maxMinCpbEnhancedLogging.CpbMaxInput             = outputsCPB.CpbMaxOutput[(int)TChannels.Ch1];
+            maxMinCpbEnhancedLogging.CpbMinInput             = outputsCPB.CpbMinOutput[(int)TChannels.Ch1];
+            leqAveragerCpbEnhancedLogging.LeqCpbInput        = outputsCPB.CpbLeqOutput[(int)TChannels.Ch1];
+            statisticsEnhancedLoggingCpb.CpbInput            = outputsCPB.CpbLInstOutput[(int)TChannels.Ch1];
 
             maxMinCpbEnhancedLogging.AutomaticCicRunning = calibration.AutomaticCICRunning;
             leqAveragerCpbEnhancedLogging.AutomaticCicRunning = calibration.AutomaticCICRunning;

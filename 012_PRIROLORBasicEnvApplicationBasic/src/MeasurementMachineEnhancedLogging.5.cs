@@ -27,7 +27,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			try
 			{
 				//If post save in progress, return.
-				if (swapTemporaryProjectSource == (int) TemporaryProjectSource.Stop)
+				if (swapTemporaryProjectSource == (int) TemporaryProjectSource.SaveNow)
 					return;
 
 				//Swap due to Save Now
@@ -63,7 +63,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// prepares that project. Later sources in the same swap reuse
 					// swapToTemporaryProjectIndex. For this to work, Nothing must have no bits
 					// set.
-					if (swapTemporaryProjectSource == (int) TemporaryProjectSource.Nothing)
+					if (swapTemporaryProjectSource == (int) TemporaryProjectSource.None)
 					{
 						//Swap to stand-by project
 						swapToTemporaryProjectIndex = SwapIndex(currentTemporaryProjectIndex);
@@ -376,7 +376,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// When both groups exist, the second LoadLive call overwrites
 					// measurementLoaded and allMarkersLoaded. The result then reflects the
 					// 100-sample load only.
-					measurementLoaded = loggedDataAdmin.LoadLive(openReportLoggingRecording[currentReportLoggingRecording], wo, enhancedLoggedDataBuffer, 1, OutputParameterGroupIndex.CompletePeriod, paramStartDateTimeProfileReport, paramStopDateTimeProfileReport,
+					measurementLoaded = loggedDataAdmin.LoadLive(openReportLoggingRecording[currentReportLoggingRecording], wo, enhancedLoggedDataBuffer, 1, OutputParameterGroupIndex.Report, paramStartDateTimeProfileReport, paramStopDateTimeProfileReport,
 						paramElapsedTimeProfileReport, paramPersistentOverloadProfileReport, out allMarkersLoaded);
 				}
 
@@ -386,7 +386,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				if (fourHundredSamples100ms.Count > 0)
 				{
 					wo = (MeasurementOutput[]) fourHundredSamples100ms.ToArray(typeof (MeasurementOutput));
-					measurementLoaded = loggedDataAdmin.LoadLive(openReportLoggingRecording[currentReportLoggingRecording], wo, enhancedLoggedDataBuffer, 100, OutputParameterGroupIndex.CompletePeriod, paramStartDateTimeProfileReport, paramStopDateTimeProfileReport, 
+					measurementLoaded = loggedDataAdmin.LoadLive(openReportLoggingRecording[currentReportLoggingRecording], wo, enhancedLoggedDataBuffer, 100, OutputParameterGroupIndex.Report, paramStartDateTimeProfileReport, paramStopDateTimeProfileReport, 
 						paramElapsedTimeProfileReport, paramPersistentOverloadProfileReport, out allMarkersLoaded);
 					// MarkersLoaded is written only when there is a 100-sample group. Otherwise it
 					// keeps its earlier value.
@@ -467,7 +467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							nextWriteTime = 47;
 							//Create the temporary project and recordings
 							CreateTemporaryProjectAndRecordings();
-							outputParameters["FeedBack"].SetValue(FeedBack.Running);
+							outputParameters["FeedBack"].SetValue(FeedBack.Start);
 							setupParameters["FreezeMode"].ValueBoolean = false;
 							Unlock = true;
 							frontend.Start();
@@ -561,7 +561,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case MeasurementStateMachine.StateOutputs.PauseStore:
 					try
 					{
-						outputParameters["FeedBack"].Value = FeedBack.StoreMeasInPaused;
+						outputParameters["FeedBack"].Value = FeedBack.PauseStore;
 						//Stop frontend
 						Unlock = true;
 						frontend.Pause();
@@ -636,7 +636,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					break;
 				case MeasurementStateMachine.StateOutputs.PauseBackErase:
-					outputParameters["FeedBack"].Value = FeedBack.Erase;
+					outputParameters["FeedBack"].Value = FeedBack.BackErase;
 					//Stop frontend
 					Unlock = true;
 					frontend.Pause();
@@ -648,7 +648,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					frontend.BackErase();
 					break;
 				case MeasurementStateMachine.StateOutputs.PresetPause:
-					outputParameters["FeedBack"].Value = FeedBack.Preset;
+					outputParameters["FeedBack"].Value = FeedBack.PresetPause;
 					InternalStopActiveEvents();
 					WaitForDisplayBuffers();
 					break;
@@ -693,7 +693,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						Unlock = false;
 						// Unlike the other catches, this one does not reset the frontend, which
 						// was already paused in PauseStore.
-						outputParameters["FeedBack"].Value = FeedBack.Stop;
+						outputParameters["FeedBack"].Value = FeedBack.Reset;
 						CloseMarkerFiles();
 					}
 					catch (IOException)
@@ -756,7 +756,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case MeasurementStateMachine.StateOutputs.Reset:
 					try
 					{
-						outputParameters["FeedBack"].Value = FeedBack.Initial;
+						outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
 						CloseOpenFilesAndDeleteTemporaryProject();
 						frontend.Reset();
 						model.CurrentProject = null;
@@ -780,7 +780,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					break;
 				case MeasurementStateMachine.StateOutputs.StartAfterInternalCalib:
-					outputParameters["FeedBack"].Value = FeedBack.Running;
+					outputParameters["FeedBack"].Value = FeedBack.Start;
 					setupParameters["FreezeMode"].ValueBoolean = false;
 					Unlock = true;
 					frontend.Start();
@@ -844,7 +844,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			bool windScreenCalibrationAlive = false;
 			// When this runs on the windscreen auto-detect thread, the timer update below is
 			// skipped.
-			if (windScreenAutoDetectThread != null && windScreenAutoDetectThread.ThreadId == (IntPtr) Win32.Thread.GetCurrentThreadId())
+			if (windScreenAutoDetectThread != null && windScreenAutoDetectThread.ThreadId == (IntPtr) PRIROLOR.Platform.Utility.Win32.Thread.GetCurrentThreadId())
 				windScreenCalibrationAlive = true;
 
 			//If not PresetPause

@@ -23,7 +23,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Value:
                     // The value change goes ahead only if the user confirms the level calibration
                     // change. A refusal sets Fail, which rejects the change before it is made.
-                    if (ConfirmChange(ConfirmedChange.LevelCalibration))
+                    if (ConfirmChange(ConfirmedChange.Setup))
                         ActionsBeforeChange();
                     else
                         eventArgs.Fail = true;
@@ -50,7 +50,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -87,7 +87,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -110,7 +110,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -133,7 +133,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -215,7 +215,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -253,7 +253,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -290,7 +290,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -316,7 +316,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -342,7 +342,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -369,7 +369,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -395,7 +395,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -427,7 +427,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -450,9 +450,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // Continuous logging turns preset time mode on in the frontend.
                         if (p.ValueBoolean)
-                            frontend.Settings.PresetTimeMode = TOnOff.On;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOn;
                         else
-                            frontend.Settings.PresetTimeMode = TOnOff.Off;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOff;
                     }
                     // The total logging time can only be edited when logging is not continuous.
                     setupParameters["TotalLoggingTimespan"].Enabled = (p.ValueBoolean == false);
@@ -538,7 +538,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // The result-side copy of the period is updated only while the
                     // enhanced-logging result group is selected.
-                    if (resultSelector == OutputParameterGroupIndex.LoggingEnhanced)
+                    if (resultSelector == OutputParameterGroupIndex.Report)
                         setupParameters["LoggingPeriodTimespan-Result"].ValueTimeSpan = p.ValueTimeSpan;
                     TimeSpan period = p.ValueTimeSpan;
                     // The marker time axis spans 100 periods. Example: a 1 min period gives a 100
@@ -560,7 +560,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -584,25 +584,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     switch (oldDailyCICNumber)
                     {
-                        case DailyCICNumber.One:
+                        case DailyCICNumber.Once:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = false;
                             setupParameters["ThirdCheck"].Enabled = false;
                             setupParameters["FourthCheck"].Enabled = false;
                             break;
-                        case DailyCICNumber.Two:
+                        case DailyCICNumber.Twice:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = true;
                             setupParameters["ThirdCheck"].Enabled = false;
                             setupParameters["FourthCheck"].Enabled = false;
                             break;
-                        case DailyCICNumber.Three:
+                        case DailyCICNumber.Thrice:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = true;
                             setupParameters["ThirdCheck"].Enabled = true;
                             setupParameters["FourthCheck"].Enabled = false;
                             break;
-                        case DailyCICNumber.Four:
+                        case DailyCICNumber.FourTimes:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = true;
                             setupParameters["ThirdCheck"].Enabled = true;
@@ -622,7 +622,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -664,7 +664,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -777,7 +777,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -811,7 +811,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.Default:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }

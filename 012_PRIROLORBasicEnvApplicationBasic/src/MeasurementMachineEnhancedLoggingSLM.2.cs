@@ -22,9 +22,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     break;
-                case ParameterChange.EVENT_AFTER_CHANGE:
+                case ParameterChange.Value:
                     IParameter parameterLoadLoggingTimeBegin = setupParameters["LoadLoggingTimeBegin"];
                     IParameter parameterLoadLoggingTimeEnd = setupParameters["LoadLoggingTimeEnd"];
                     IParameter parameterLoggedCurrentLoggingTime = setupParameters["CurrentLoggingTime-Result"];
@@ -46,7 +46,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     // Seeking through storage is only done while frozen, and never for the summary
                     // group, which has no recording to browse.
-                    if (freezeMode && resultSelector != OutputParameterGroupIndex.StartDateTimeGroup)
+                    if (freezeMode && resultSelector != OutputParameterGroupIndex.Total)
                     {
                         // Changing the report or logged time here makes the finer views stale.
                         // Their dirty flags tell ResultSelector_AfterChange to re-derive their
@@ -55,12 +55,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // alone.
                         if (!settingResultSelector)
                         {
-                            if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+                            if (resultSelector == OutputParameterGroupIndex.Report)
                             {
                                 currentFastLoggingTimeDirty = true;
                                 currentLoggingTimeDirty = true;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                            else if (resultSelector == OutputParameterGroupIndex.Logged)
                             {
                                 currentFastLoggingTimeDirty = true;
                             }
@@ -68,15 +68,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Only one recording is browsed, picked by the group that is shown; the
                         // index is the currently selected recording of that kind.
                         IStorageOpenRecording openStorageRecording = null;
-                        if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                        if (resultSelector == OutputParameterGroupIndex.Logged)
                         {
                             openStorageRecording = openLoggingRecording[currentLoggingRecording];
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Fast)
                         {
                             openStorageRecording = openFastLoggingRecording[currentFastLoggingRecording];
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Report)
                         {
                             openStorageRecording = openReportLoggingRecording[currentReportLoggingRecording];
                         }
@@ -99,7 +99,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         else
                         {
-                            if (resultSelector != OutputParameterGroupIndex.StartDateTimeGroup)
+                            if (resultSelector != OutputParameterGroupIndex.Total)
                             {
                                 long firstOffset;
                                 long lastOffset;
@@ -163,7 +163,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // that was asked for.
                                 newLoggingTime.DateTime = firstTime + new BKTimeSpan(seekOffset).TimeSpan;
 
-                                if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                                if (resultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     // Logged view: the window is aligned with the logged period in
                                     // ticks. The period is widened to long before multiplying, so
@@ -181,7 +181,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     parameterLoadLoggingTimeBegin.ValueDateTime = loadLoggingTimeBegin;
                                     parameterLoadLoggingTimeEnd.ValueDateTime = loadLoggingTimeEnd;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                                else if (resultSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     // Fast logging uses a fixed 100 ms step, whatever the setup
                                     // period is.
@@ -198,7 +198,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     parameterLoadLoggingTimeBegin.ValueDateTime = loadFastLoggingTimeBegin;
                                     parameterLoadLoggingTimeEnd.ValueDateTime = loadFastLoggingTimeEnd;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+                                else if (resultSelector == OutputParameterGroupIndex.Report)
                                 {
                                     // Report view: the window is aligned with the report period in
                                     // ticks.
@@ -222,7 +222,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // Live, or the summary is shown. The window ends at the new time and spans
                         // 99 periods before it, which is 100 entries counting the end one.
-                        if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                        if (resultSelector == OutputParameterGroupIndex.Logged)
                         {
                             loadLoggingTimeEnd = newLoggingTime.DateTime;
                             // Example: a 1 s logged period puts the begin 99 s before the end.
@@ -231,7 +231,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             parameterLoadLoggingTimeEnd.ValueDateTime = loadLoggingTimeEnd;           
                             loadCurrentLoggingTime = newLoggingTime.DateTime;
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Fast)
                         {
                             loadFastLoggingTimeEnd = newLoggingTime.DateTime;
                             // Fast window: 99 steps of 100 ms, so the begin is 9.9 s before the
@@ -241,7 +241,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             parameterLoadLoggingTimeEnd.ValueDateTime = loadFastLoggingTimeEnd;           
                             loadCurrentFastLoggingTime = newLoggingTime.DateTime;
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Report)
                         {
                             loadReportTimeEnd = newLoggingTime.DateTime;
                             loadReportTimeBegin = loadReportTimeEnd - new TimeSpan(TimeSpan.TicksPerSecond * reportLoggingPeriod * 99L);
@@ -288,7 +288,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 switch (eventArgs.Part)
                 {
-                    case ParameterChange.EVENT_AFTER_CHANGE:
+                    case ParameterChange.Value:
                         // LoadLoggingAll does nothing while live, so the loop below only refreshes
                         // descriptors in that case.
                         this.LoadLoggingAll();
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         // itself.
                                         int startElement = -1;
                                         // Get the result parameter reasonably up-to-date.
-                                        UpdateResultParameter(resultSelector, array, ParameterChange.EVENT_AFTER_CHANGE, null, ref startElement);
+                                        UpdateResultParameter(resultSelector, array, ParameterChange.Value, null, ref startElement);
                                         UpdateResultParameterDescriptors(resultSelector, array);
                                     }
                                 }
@@ -354,7 +354,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
+                case ParameterChange.Value:
                     bool newFreezeMode = parameter.ValueBoolean;
                     // Locks are only taken when unfreezing. The finally block tests the same
                     // newFreezeMode so that enters and leaves stay paired.
@@ -374,15 +374,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
                                 reportLoggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
                             }
-                            if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                            if (resultSelector == OutputParameterGroupIndex.Logged)
                             {
                                 LoadLoggedLiveData();
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                            else if (resultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 LoadFastLiveData();
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+                            else if (resultSelector == OutputParameterGroupIndex.Report)
                             {
                                 LoadPeriodLiveData();
                             }
@@ -439,7 +439,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     // A reset always leaves the machine and all display buffers frozen.
                     freezeMode = true;
                     loggingDisplayBuffer.FreezeMode = true;
@@ -487,18 +487,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 lastTime = loadLoggingTimeEnd.ValueDateTime;
             }
-            if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+            if (resultSelector == OutputParameterGroupIndex.Logged)
             {
                 // The summary group falls through every branch and loads nothing.
                 LoadLoggedData(firstTime, lastTime, (DateTime) currentLoggingTime);
                 return;
             }
-            if (resultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+            if (resultSelector == OutputParameterGroupIndex.Fast)
             {
                 LoadFastData(firstTime, lastTime, (DateTime) currentLoggingTime);
                 return;
             }
-            if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+            if (resultSelector == OutputParameterGroupIndex.Report)
             {
                 LoadPeriodLoggedData(firstTime, lastTime, (DateTime)currentLoggingTime);
             }
@@ -521,7 +521,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
+                case ParameterChange.Value:
 
                     // Marks the switch as in progress, so writes to CurrentLoggingTime-Set below
                     // do not set the dirty flags in CurrentLoggingTime_AfterChange. It is cleared
@@ -545,10 +545,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         switch (resultSelector)
                         {
-                            case OutputParameterGroupIndex.StartDateTimeGroup:
+                            case OutputParameterGroupIndex.Total:
                                 newLoggingTime = (DateTimeZone) outputParameter.Value;
                                 break;
-                            case OutputParameterGroupIndex.StartDateTimeLoggingGroup:
+                            case OutputParameterGroupIndex.Logged:
                                 // A time history with no entries has no value yet, so the time is
                                 // left unset and no seek is made.
                                 if(timeParameter.NumberEntries > 0)
@@ -556,13 +556,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     newLoggingTime = (DateTimeZone)((IParameter)timeParameter).Value;
                                 }
                                 break;
-                            case OutputParameterGroupIndex.StartDateTimeFastLoggingGroup:
+                            case OutputParameterGroupIndex.Fast:
                                 if (timeParameter.NumberEntries > 0)
                                 {
                                     newLoggingTime = (DateTimeZone)((IParameter)timeParameter).Value;
                                 }
                                 break;
-                            case OutputParameterGroupIndex.StartDateTimeReportGroup:
+                            case OutputParameterGroupIndex.Report:
                                 if (timeParameter.NumberEntries > 0)
                                 {
                                     newLoggingTime = (DateTimeZone)((IParameter)timeParameter).Value;
@@ -589,31 +589,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         // Coming from the summary, each view goes back to the position it last
                         // held.
-                        if (oldResultSelector == OutputParameterGroupIndex.StartDateTimeGroup)
+                        if (oldResultSelector == OutputParameterGroupIndex.Total)
                         {
-                            if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                            if (resultSelector == OutputParameterGroupIndex.Logged)
                             {
                                 setupParameters["CurrentLoggingTime-Set"].Value = loadCurrentLoggingTime;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                            else if (resultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 setupParameters["CurrentLoggingTime-Set"].Value = loadCurrentFastLoggingTime;
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+                            else if (resultSelector == OutputParameterGroupIndex.Report)
                             {
                                 setupParameters["CurrentLoggingTime-Set"].Value = loadCurrentReportTime;
                             }
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Total)
                         {
                             // Entering center summary so might as well re-sync with measurement.
                             setupParameters["CurrentLoggingTime-Set"].Value = outputParameters["StartDateTime"].Value;
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Logged)
                         {
                             DateTime dateTime;
                             // Coming from fast logging, the time is taken from the fast position.
-                            if (oldResultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                            if (oldResultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 // Align to the last fast logging period.  This ensures the time is always 
                                 // good for fast logging
@@ -642,14 +642,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             setupParameters["LoadLoggingTimeEnd"].Value = loadLoggingTimeEnd;
                             setupParameters["CurrentLoggingTime-Set"].Value = dateTime;
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Fast)
                         {
                             DateTime dateTime;
                             // If a coarser view was moved, follow it: logged when coming from
                             // logged, otherwise report.
                             if (currentFastLoggingTimeDirty == true)
                             {
-                                if (oldResultSelector == OutputParameterGroupIndex.StartDateTimeLoggingGroup)
+                                if (oldResultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     dateTime = loadCurrentLoggingTime;
                                 }
@@ -667,14 +667,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             setupParameters["LoadLoggingTimeEnd"].Value = loadFastLoggingTimeEnd;
                             setupParameters["CurrentLoggingTime-Set"].Value = dateTime;
                         }
-                        else if (resultSelector == OutputParameterGroupIndex.StartDateTimeReportGroup)
+                        else if (resultSelector == OutputParameterGroupIndex.Report)
                         {
                             // reportLoggingPeriod must be at least one second, because it is used
                             // as a divisor below.
                             int reportLoggingPeriod = (int)setupParameters["LoggingPeriodTimespan-Report"].ValueTimeSpan.TotalSeconds;
                             DateTime dateTime;
 
-                            if (oldResultSelector == OutputParameterGroupIndex.StartDateTimeFastLoggingGroup)
+                            if (oldResultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 // Round the fast time down to the start of its report period.
                                 // Example: a 300 s period turns 10:07:42.350 into 10:05:00.
@@ -701,9 +701,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     settingResultSelector = false;
                     setupParameters["SettingResultSelector"].ValueBoolean = settingResultSelector;
                     break;
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     // After a reset the logged group is shown.
-                    resultSelector = OutputParameterGroupIndex.StartDateTimeLoggingGroup;
+                    resultSelector = OutputParameterGroupIndex.Logged;
                     break;
             }
         }
@@ -732,8 +732,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
 
                     // Copy to the averager (no need to lock down the averager because no measurement
                     // is likely to be running when the user interface tweaks these parameters).
@@ -771,8 +771,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
 
                     // Copy to the averager (no need to lock down the averager because no measurement
                     // is likely to be running when the user interface tweaks these parameters).
@@ -808,8 +808,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
 
                     // Copy to the averager (no need to lock down the averager because no measurement
                     // is likely to be running when the user interface tweaks these parameters).
@@ -845,8 +845,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
 
                     // Copy to the averager (no need to lock down the averager because no measurement
                     // is likely to be running when the user interface tweaks these parameters).
@@ -884,8 +884,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
 
                     // Copy to the averager (no need to lock down the averager because no measurement
                     // is likely to be running when the user interface tweaks these parameters).
@@ -915,8 +915,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     // The lock value is copied to every model user, each time it changes and on
                     // initialize.
                     for (int i = 0; i < model.ModelUsers.Count; ++i)
@@ -940,8 +940,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // Set enabled on internal level triggers
@@ -991,7 +991,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1010,8 +1010,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         TimeSpan startTime = parameter.ValueTimeSpan;
@@ -1027,7 +1027,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1046,8 +1046,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         TimeSpan stopTime = parameter.ValueTimeSpan;
@@ -1063,7 +1063,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1082,8 +1082,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // The hold-off time is cut to whole seconds. Example: 2.9 s becomes 2.
@@ -1100,7 +1100,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1119,8 +1119,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // Rising maps to true; any other slope means a falling edge.
@@ -1137,7 +1137,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -1156,8 +1156,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EVENT_AFTER_CHANGE:
-                case ParameterChange.INITIALIZE:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // The level is passed to the trigger unchanged, in the parameter's own
@@ -1175,7 +1175,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.RESET:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }

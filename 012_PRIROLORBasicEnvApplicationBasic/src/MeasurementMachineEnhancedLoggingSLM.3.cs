@@ -26,8 +26,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.Loaded:
-				case ParameterChange.Restored:
+				case ParameterChange.Value:
+				case ParameterChange.Defaulted:
 					if (measurementsSupported)
 					{
 						int value = parameter.ValueInt32;
@@ -52,7 +52,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterChanged(true);
 					break;
 
-				case ParameterChange.NotRestored:
+				case ParameterChange.Validating:
 					SetupParameterChanged(true);
 					break;
 
@@ -71,8 +71,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.Loaded:
-				case ParameterChange.Restored:
+				case ParameterChange.Value:
+				case ParameterChange.Defaulted:
 					if (measurementsSupported)
 					{
 						double value = parameter.ValueDouble;
@@ -89,7 +89,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterChanged(true);
 					break;
 
-				case ParameterChange.NotRestored:
+				case ParameterChange.Validating:
 					SetupParameterChanged(true);
 					break;
 
@@ -108,8 +108,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.Loaded:
-				case ParameterChange.Restored:
+				case ParameterChange.Value:
+				case ParameterChange.Defaulted:
 					if (measurementsSupported)
 					{
 						int value = parameter.ValueInt32;
@@ -127,7 +127,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterChanged(true);
 					break;
 
-				case ParameterChange.NotRestored:
+				case ParameterChange.Validating:
 					SetupParameterChanged(true);
 					break;
 
@@ -146,8 +146,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.Loaded:
-				case ParameterChange.Restored:
+				case ParameterChange.Value:
+				case ParameterChange.Defaulted:
 					if (measurementsSupported)
 					{
 						// The setup value is the name of an output parameter, and it is the
@@ -166,7 +166,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterChanged(true);
 					break;
 
-				case ParameterChange.NotRestored:
+				case ParameterChange.Validating:
 					SetupParameterChanged(true);
 					break;
 
@@ -194,10 +194,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				switch (eventArgs.PartTimeHistory)
 				{
-					case ParameterTimeHistoryChange.Restored:
+					case ParameterTimeHistoryChange.Update:
 						break;
 					
-					case ParameterTimeHistoryChange.DeletedRange:
+					case ParameterTimeHistoryChange.Remove:
 						for (int i = 0; i < eventArgs.DeletedRecords.Length; i++)
 						{
 							DateTimeZone start = eventArgs.DeletedRecords[i].ValueMarker.StartTime;
@@ -206,10 +206,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 						break;
 					
-					case ParameterTimeHistoryChange.EndUpdated:
+					case ParameterTimeHistoryChange.EndUpdate:
 						break;
 					
-					case ParameterTimeHistoryChange.Deleted:
+					case ParameterTimeHistoryChange.Delete:
 						break;
 				}
 			}
@@ -224,7 +224,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		protected override void frontend_ExecuteCommand(CommandType commandType, object data)
 		{
 			// :NOTE: it's here, because an IParameterDependencyUpdateRequest can arrive during the template is updated
-			if ((commandType != CommandType.Restart) && (commandType != CommandType.Shutdown))
+			if ((commandType != CommandType.None) && (commandType != CommandType.ResetTotalPeriodEarlyWarning))
 			{
 				// command pass on to the components
 				calibration.CommandHandler(commandType, data);
@@ -245,10 +245,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (commandType)
 			{
-				case CommandType.ResetDisplay:
+				case CommandType.ResetTotalPeriodEarlyWarning:
 					break;
 				
-				case CommandType.Restart:
+				case CommandType.None:
 					break;
 				
 				default:
@@ -274,7 +274,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 
 			// commands pass directly on to the enhanced logging output values
-			if (commandType != CommandType.ResetDisplay)
+			if (commandType != CommandType.ResetTotalPeriodEarlyWarning)
 			{
 				taktMaxEnhancedLogging.CommandHandler(commandType, data);
 				maxMinPeakEnhancedLogging.CommandHandler(commandType, data);
@@ -362,7 +362,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			IParameter parameter = sender as IParameter;
 
-			if (eventArgs.Event != ParameterEvent.AfterChangeListEvent)
+			if (eventArgs.Event != ParameterEvent.AfterChange)
 			{
 				return;
 			}
@@ -388,7 +388,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.EventChange)
 			{
-				case ParameterEventChange.AfterChangeEventDeRegistered:
+				case ParameterEventChange.Remove:
 					// Only the removal of the last after-change handler counts; while other
 					// handlers remain, the result parameter is still in use.
 					if (parameter.NumberAfterChangeEventHandlers == 0)
@@ -423,7 +423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					break;
 
-				case ParameterEventChange.AfterChangeEventRegistered:
+				case ParameterEventChange.Add:
 					// Only the first registered handler triggers a load; later registrations find
 					// the data already loaded.
 					if (parameter.NumberAfterChangeEventHandlers == 1)
@@ -487,15 +487,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// full log.
 							if (parameterTimeHistory == parameter)
 							{
-								if (resultSelector == OutputParameterGroupIndex.Logging)
+								if (resultSelector == OutputParameterGroupIndex.Logged)
 								{
 									LoadLoggedData(parameterTimeHistory, loadLoggingTimeBegin, loadLoggingTimeEnd);
 								}
-								else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+								else if (resultSelector == OutputParameterGroupIndex.Fast)
 								{
 									LoadFastData(parameterTimeHistory, loadLoggingTimeBegin, loadLoggingTimeEnd);
 								}
-                                else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                                else if (resultSelector == OutputParameterGroupIndex.Report)
                                 {
                                     LoadPeriodLoggedData(parameterTimeHistory, loadLoggingTimeBegin, loadLoggingTimeEnd);
                                 }
@@ -512,15 +512,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									// collapsed to a single instant (begin equals end).
 									if (parameterTimeHistory.NumberAfterChangeEventHandlers == 0)
 									{
-										if (resultSelector == OutputParameterGroupIndex.Logging)
+										if (resultSelector == OutputParameterGroupIndex.Logged)
 										{
 											LoadLoggedData(parameterTimeHistory, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
 										}
-										else if (resultSelector == OutputParameterGroupIndex.FastLogging)
+										else if (resultSelector == OutputParameterGroupIndex.Fast)
 										{
 											LoadFastData(parameterTimeHistory, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
 										}
-                                        else if (resultSelector == OutputParameterGroupIndex.ReportLogging)
+                                        else if (resultSelector == OutputParameterGroupIndex.Report)
                                         {
                                             LoadPeriodLoggedData(parameterTimeHistory, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
                                         }
@@ -529,7 +529,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									// An index of -1 lets UpdateResultParameter choose the entry
 									// itself.
 									int index = -1;
-									this.UpdateResultParameter(resultSelector, groupParam, ParameterChange.Loaded, null, ref index);
+									this.UpdateResultParameter(resultSelector, groupParam, ParameterChange.Value, null, ref index);
 
 									return;
 								}
@@ -538,7 +538,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						else if ((selectedParameter != null))
 						{
 							int index = -1;
-							this.UpdateResultParameter(resultSelector, groupParam, ParameterChange.Loaded, null, ref index);
+							this.UpdateResultParameter(resultSelector, groupParam, ParameterChange.Value, null, ref index);
 						}
 					}
 					break;
@@ -569,11 +569,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs2.PartArray)
 			{
-				case ParameterArrayChange.Element:
+				case ParameterArrayChange.Change:
 					ParameterChange partChange = eventArgs2.PartElement;
 					// Only Loaded and NotRestored element changes matter; changes on elements
 					// other than the selected group are ignored just below.
-					if ((partChange != ParameterChange.Loaded) && (partChange != ParameterChange.NotRestored))
+					if ((partChange != ParameterChange.Value) && (partChange != ParameterChange.Validating))
 					{
 						return;
 					}
@@ -596,7 +596,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					switch (partChange)
 					{
-						case ParameterChange.Loaded:
+						case ParameterChange.Value:
 							// scope output parameters recalculation to avoid a restore that overriddes a recalculation
 							DateTimeZone dateTimeCIC = null;
 							{
@@ -643,7 +643,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							}
 							break;
 
-						case ParameterChange.NotRestored:
+						case ParameterChange.Validating:
 							// An undefined result also clears the current logging time, so the two
 							// never disagree.
 							if (parameter.Undefined)
@@ -657,10 +657,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					break;
 
-				case ParameterArrayChange.Registered:
+				case ParameterArrayChange.Assign:
 					break;
 
-				case ParameterArrayChange.Deregistered:
+				case ParameterArrayChange.Clear:
 					break;
 
 				default:

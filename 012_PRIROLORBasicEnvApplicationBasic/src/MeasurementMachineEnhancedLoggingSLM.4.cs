@@ -17,9 +17,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		protected void CreateEnhancedLoggingSLMFunctionBlocks()
 		{
-			this.maxMinPeakEnhancedLogging = new MaxMinPeak(TChannels.Channel1, frontend);
+			this.maxMinPeakEnhancedLogging = new MaxMinPeak(TChannels.Ch1, frontend);
             this.taktMaxEnhancedLogging = new TaktMax();
-            this.leqAveragerEnhancedLogging = new LeqAverager(TChannels.Channel1, frontend);
+            this.leqAveragerEnhancedLogging = new LeqAverager(TChannels.Ch1, frontend);
             this.statisticsEnhancedLogging = new Statistics();
             this.leqDifferencesEnhancedLogging = new LeqDifferences();
             this.weatherAveragerEnhancedLogging = new WeatherAverager(this.weatherHandler);
@@ -63,21 +63,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// </summary>
 		protected void ConnectSLMEnhancedLoggingDisplayBuffersToFrontend()
 		{
-			((SLMFastDisplayBuffer)this.fastDisplayBuffer).LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Channel1];
+			((SLMFastDisplayBuffer)this.fastDisplayBuffer).LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Ch1];
 
-            this.fastLoggingDisplayBuffer.Linst100msInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Channel1];
-			this.fastLoggingDisplayBuffer.Leq100msInput = ((OutputsCPB)this.frontend.Outputs).Leq100msOutput[(int)TChannels.Channel1];
-			this.fastLoggingDisplayBuffer.OverloadInput = ((OutputsCPB)this.frontend.Outputs).Overload100msOutput[(int)TChannels.Channel1];
+            this.fastLoggingDisplayBuffer.Linst100msInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Ch1];
+			this.fastLoggingDisplayBuffer.Leq100msInput = ((OutputsCPB)this.frontend.Outputs).Leq100msOutput[(int)TChannels.Ch1];
+			this.fastLoggingDisplayBuffer.OverloadInput = ((OutputsCPB)this.frontend.Outputs).Overload100msOutput[(int)TChannels.Ch1];
 
-            ((EnhancedLoggingSLMSlowDisplayBuffer)this.slowDisplayBuffer).Lpeak1sInput = ((OutputsCPB)this.frontend.Outputs).LpkOutput[(int)TChannels.Channel1];
-			((EnhancedLoggingSLMSlowDisplayBuffer)this.slowDisplayBuffer).LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Channel1];
-			((EnhancedLoggingSLMSlowDisplayBuffer)this.slowDisplayBuffer).LsplInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Channel1];
+            ((EnhancedLoggingSLMSlowDisplayBuffer)this.slowDisplayBuffer).Lpeak1sInput = ((OutputsCPB)this.frontend.Outputs).LpkOutput[(int)TChannels.Ch1];
+			((EnhancedLoggingSLMSlowDisplayBuffer)this.slowDisplayBuffer).LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Ch1];
+			((EnhancedLoggingSLMSlowDisplayBuffer)this.slowDisplayBuffer).LsplInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Ch1];
 
-			this.loggingDisplayBuffer.LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Channel1];
-			this.loggingDisplayBuffer.LsplInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Channel1];
+			this.loggingDisplayBuffer.LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Ch1];
+			this.loggingDisplayBuffer.LsplInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Ch1];
 
-			this.reportLoggingDisplayBuffer.LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Channel1];
-			this.reportLoggingDisplayBuffer.LsplInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Channel1];
+			this.reportLoggingDisplayBuffer.LinstInput = ((OutputsCPB)this.frontend.Outputs).LInstOutput[(int)TChannels.Ch1];
+			this.reportLoggingDisplayBuffer.LsplInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Ch1];
 		}
 
 		/// <summary>
@@ -98,12 +98,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			this.maxMinPeakEnhancedLogging.FrontendInputs = ((OutputsCPB)this.frontend.Outputs);
 
-			this.taktMaxEnhancedLogging.LMaxInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Channel1];
+			this.taktMaxEnhancedLogging.LMaxInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Ch1];
 
 			this.leqAveragerEnhancedLogging.FrontendInputs = ((OutputsCPB)this.frontend.Outputs);
 
-			this.statisticsEnhancedLogging.LInst10msInput = ((OutputsCPB)this.frontend.Outputs).LInst10msOutput[(int)TChannels.Channel1];
-			this.statisticsEnhancedLogging.Leq1sInput = ((OutputsCPB)this.frontend.Outputs).LeqOutput[(int)TChannels.Channel1];
+			this.statisticsEnhancedLogging.LInst10msInput = ((OutputsCPB)this.frontend.Outputs).LInst10msOutput[(int)TChannels.Ch1];
+			this.statisticsEnhancedLogging.Leq1sInput = ((OutputsCPB)this.frontend.Outputs).LeqOutput[(int)TChannels.Ch1];
 
 			// Each block receives the automatic CIC running flag so it can react while an
 			// automatic CIC check runs.
@@ -115,11 +115,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Handle Events
 			for (int index = 0; index < 4; index++)
 			{
-				this.internalLevelTriggerEnhanced[index].LimInput = ((OutputsCPB)this.frontend.Outputs).LimOutput[(int)TChannels.Channel1];
-				this.internalLevelTriggerEnhanced[index].LeqInput = ((OutputsCPB)this.frontend.Outputs).LeqOutput[(int)TChannels.Channel1];
-				this.internalLevelTriggerEnhanced[index].LMaxInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Channel1];
-				this.internalLevelTriggerEnhanced[index].LMinInput = ((OutputsCPB)this.frontend.Outputs).LMinOutput[(int)TChannels.Channel1];
-				this.internalLevelTriggerEnhanced[index].LpkInput = ((OutputsCPB)this.frontend.Outputs).LpkOutput[(int)TChannels.Channel1];
+				this.internalLevelTriggerEnhanced[index].LimInput = ((OutputsCPB)this.frontend.Outputs).LimOutput[(int)TChannels.Ch1];
+				this.internalLevelTriggerEnhanced[index].LeqInput = ((OutputsCPB)this.frontend.Outputs).LeqOutput[(int)TChannels.Ch1];
+				this.internalLevelTriggerEnhanced[index].LMaxInput = ((OutputsCPB)this.frontend.Outputs).LMaxOutput[(int)TChannels.Ch1];
+				this.internalLevelTriggerEnhanced[index].LMinInput = ((OutputsCPB)this.frontend.Outputs).LMinOutput[(int)TChannels.Ch1];
+				this.internalLevelTriggerEnhanced[index].LpkInput = ((OutputsCPB)this.frontend.Outputs).LpkOutput[(int)TChannels.Ch1];
 
 				// Each trigger gets the same CIC flag as the statistics blocks.
 				this.internalLevelTriggerEnhanced[index].AutomaticCicRunning = this.calibration.AutomaticCICRunning;
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			else
 			{
 				broadBandFreqWeight = BroadBandFreqWeight.Undefined;
-				peakFreqWeight = FreqWeight.Undefined;
+				peakFreqWeight = FreqWeight.NoFreqWeight;
 			}
 
 			DisplayBufferBase.SetBroadBandFreqWeight(this.model, this.slowMeasurementOutputs, broadBandFreqWeight);
@@ -691,7 +691,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// When the setting results are selected, the current time shows the measurement start
 			// instead of the first logged sample.
-			if (this.resultSelector == OutputParameterGroupIndex.Setting)
+			if (this.resultSelector == OutputParameterGroupIndex.Total)
 			{
 				this.setupParameters["CurrentLoggingTime-Set"].Value = this.outputParameters["StartDateTime"].Value;
 			}

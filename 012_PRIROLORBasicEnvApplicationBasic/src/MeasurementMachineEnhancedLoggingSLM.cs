@@ -23,8 +23,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // marks the setup as changed.
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         timerTrigger.Period = p.ValueTimeSpan;
@@ -32,7 +32,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -50,8 +50,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // The hardware timer is changed only when measurements are supported, but
@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -93,8 +93,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         timerTrigger.Duration = p.ValueTimeSpan;
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -120,8 +120,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         timerTrigger.SyncWithClock = p.ValueBoolean;
@@ -129,7 +129,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -147,8 +147,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // Init is held true while dependent parameters are re-set below, then
@@ -207,7 +207,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -225,8 +225,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     // Both the display buffers and the averagers take the exchange rate and the
                     // time weighting together. The time weighting is read from its own parameter
                     // so that one is not reset.
@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -262,8 +262,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     // The current exchange rate is read so the display buffers get both values.
                     // This mirrors ExchangeRateAfterChangeHandler.
                     IParameter s = setupParameters["ExchangeRate"];
@@ -280,7 +280,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -298,8 +298,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.ExposureTime = (TimeSpan)p.Value;
@@ -309,7 +309,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Unlike the other handlers, this one does not call ActionsAfterChange.
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -327,8 +327,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.ReferenceTime = (TimeSpan)p.Value;
@@ -338,7 +338,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -356,8 +356,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.ThresholdLevel = (double)p.Value;
@@ -367,7 +367,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -385,8 +385,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.CriterionLevel = (double)p.Value;
@@ -396,7 +396,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -414,8 +414,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         double x = (double)p.Value;
@@ -433,7 +433,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -451,19 +451,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         if (p.ValueBoolean)
                         {
                             // Continuous logging maps to the frontend preset time mode, using
                             // TOnOff.On when it is on and TOnOff.Off when it is off.
-                            frontend.Settings.PresetTimeMode = TOnOff.On;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOn;
                         }
                         else
                         {
-                            frontend.Settings.PresetTimeMode = TOnOff.Off;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOff;
                         }
                     }
                     // Continuous logging has no fixed end, so the total logging time field is
@@ -487,8 +487,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         ((SettingsEnhancedLogging)frontend.Settings).SaveLoggedDataAt = ((IParameter)sender).ValueDateTime;
@@ -511,8 +511,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     // Seconds are dropped so the period is whole minutes, with a one-minute floor.
                     // Example: 2 min 30 s becomes 2 min, and 45 s becomes 0, which is then raised
                     // to 1 min. Writing p.ValueTimeSpan raises this parameter's change event
@@ -558,7 +558,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         reportLoggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();
                     }
-                    if (resultSelector == OutputParameterGroupIndex.Logging)
+                    if (resultSelector == OutputParameterGroupIndex.Logged)
                     {
                         setupParameters["LoggingPeriodTimespan-Result"].ValueTimeSpan = p.ValueTimeSpan;
                     }
@@ -578,7 +578,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -596,32 +596,32 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     DailyCICNumber noOfCICChecks = (DailyCICNumber)p.Value;
                     // Only the first N check-time fields are enabled, where N is the number of
                     // daily checks. Any other value, including an unknown one, disables all four.
                     switch (noOfCICChecks)
                     {
-                        case DailyCICNumber.One:
+                        case DailyCICNumber.Once:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = false;
                             setupParameters["ThirdCheck"].Enabled = false;
                             setupParameters["FourthCheck"].Enabled = false;
                             break;
-                        case DailyCICNumber.Two:
+                        case DailyCICNumber.Twice:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = true;
                             setupParameters["ThirdCheck"].Enabled = false;
                             setupParameters["FourthCheck"].Enabled = false;
                             break;
-                        case DailyCICNumber.Three:
+                        case DailyCICNumber.Thrice:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = true;
                             setupParameters["ThirdCheck"].Enabled = true;
                             setupParameters["FourthCheck"].Enabled = false;
                             break;
-                        case DailyCICNumber.Four:
+                        case DailyCICNumber.FourTimes:
                             setupParameters["FirstCheck"].Enabled = true;
                             setupParameters["SecondCheck"].Enabled = true;
                             setupParameters["ThirdCheck"].Enabled = true;
@@ -642,7 +642,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -660,8 +660,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // Check times are 1-based, so FirstCheck is slot 1. Any other parameter
@@ -685,7 +685,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -752,8 +752,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     BroadBandFreqWeight v = (BroadBandFreqWeight)p.Value;
                     // Dependent parameters are adjusted before the new weight is sent to the
                     // hardware.
@@ -776,7 +776,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -794,8 +794,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     FreqWeight v = (FreqWeight)p.Value;
                     if (measurementsSupported)
                     {
@@ -811,7 +811,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -829,8 +829,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueInternal:
-                case ParameterChange.ValueExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     TimeSpan v = p.ValueTimeSpan;
                     // Raising the logging period above the total logging time pushes the total up
                     // to match. This is the reverse of the enhanced period handler, which lowers
@@ -878,18 +878,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     // The result field follows the period whether the selector is Profile or
                     // Logging.
-                    if (resultSelector == OutputParameterGroupIndex.Profile)
+                    if (resultSelector == OutputParameterGroupIndex.Logged)
                     {
                         setupParameters["LoggingPeriodTimespan-Result"].ValueTimeSpan = v;
                     }
-                    if (resultSelector == OutputParameterGroupIndex.Logging)
+                    if (resultSelector == OutputParameterGroupIndex.Logged)
                     {
                         setupParameters["LoggingPeriodTimespan-Result"].ValueTimeSpan = v;
                     }
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Updated:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }

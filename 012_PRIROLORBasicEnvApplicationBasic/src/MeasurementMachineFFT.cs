@@ -195,7 +195,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // setup parameters
                     systemParameters["TransducerId"].AfterChange -= InputSignalAfterChangeHandler;
-                    systemParameters["TransducerId" + Model.ChannelName(Hardware.TChannels.cB)].AfterChange -= InputSignalAfterChangeHandler;
+                    systemParameters["TransducerId" + Model.ChannelName(Hardware.TChannels.Ch2)].AfterChange -= InputSignalAfterChangeHandler;
 
                     outputParameters["Momentory_Exceedence"].AfterChange -= ToleranceExceedanceAfterChangeHandler;
 
@@ -286,8 +286,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 calibration = new Calibration(frontend);
 
                 // fft level stuff
-                leqAverager = new LeqAverager(Hardware.TChannels.cB, frontend);
-                maxMinPeak = new MaxMinPeak(Hardware.TChannels.cB, frontend);
+                leqAverager = new LeqAverager(Hardware.TChannels.Ch2, frontend);
+                maxMinPeak = new MaxMinPeak(Hardware.TChannels.Ch2, frontend);
                 taktMax = new TaktMax();
                 leqDifferences = new LeqDifferences();
                 fftLimitChecker = new FFTLimitChecker((Application.Model)model, this);
@@ -354,11 +354,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // The setup value follows the frontend's current sound state, so the UI matches
                 // the hardware at power-up.
-                setupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Enabled;
+                setupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Manual;
             }
             else
             {
-                setupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Disabled;
+                setupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Off;
             }
 
             // The unsupported modes must be pruned from the list before the parameter is enabled,
@@ -366,28 +366,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             AdjustSoundRecordingSetupParameters();
             setupParameters["SoundRecordingMode"].Enabled = true;
 
-            setupParameters["SoundSampleFrequency"].Value = measurementsSupported ? frontend.Settings.SoundSampleFreq : Application.SoundSampleFrequency.OnelHz;
+            setupParameters["SoundSampleFrequency"].Value = measurementsSupported ? frontend.Settings.SoundSampleFreq : Application.SoundSampleFrequency.SF48kHz;
 
             // MaxInputLevelA value must be setted before the values of the List are setted
-            var input1level = frontend.Settings.GetMaxInputLevel(Hardware.TChannels.cA);
-            var input2level = frontend.Settings.GetMaxInputLevel(Hardware.TChannels.cB);
+            var input1level = frontend.Settings.GetMaxInputLevel(Hardware.TChannels.Ch1);
+            var input2level = frontend.Settings.GetMaxInputLevel(Hardware.TChannels.Ch2);
             // Maximum input levels must be set before the peak-recording level lists are rebuilt
             // from them.
-            this.setupParameters["MaxInputLevel" + Model.ChannelName(Hardware.TChannels.cA)].Value = input1level;
-            this.setupParameters["MaxInputLevel" + Model.ChannelName(Hardware.TChannels.cB)].Value = input2level;
+            this.setupParameters["MaxInputLevel" + Model.ChannelName(Hardware.TChannels.Ch1)].Value = input1level;
+            this.setupParameters["MaxInputLevel" + Model.ChannelName(Hardware.TChannels.Ch2)].Value = input2level;
 
-            var maxPeakRecordingLevel = frontend.Settings.GetMaxRecordingLevel(Hardware.TChannels.cA);
-            var maxPeakRecordingLevel2 = frontend.Settings.GetMaxRecordingLevel(Hardware.TChannels.cB);
-            NewValueListMaxPeakRecordingLevel(input1level, maxPeakRecordingLevel, Hardware.TChannels.cA);
-            NewValueListMaxPeakRecordingLevel(input2level, maxPeakRecordingLevel2, Hardware.TChannels.cB);
+            var maxPeakRecordingLevel = frontend.Settings.GetMaxRecordingLevel(Hardware.TChannels.Ch1);
+            var maxPeakRecordingLevel2 = frontend.Settings.GetMaxRecordingLevel(Hardware.TChannels.Ch2);
+            NewValueListMaxPeakRecordingLevel(input1level, maxPeakRecordingLevel, Hardware.TChannels.Ch1);
+            NewValueListMaxPeakRecordingLevel(input2level, maxPeakRecordingLevel2, Hardware.TChannels.Ch2);
 
             if (frontend.Settings.SoundRecordingAGC)
             {
-                setupParameters["SoundRecordingAutomaticGainControl"].Value = Application.AutomaticGainControlType.OnorOff;
+                setupParameters["SoundRecordingAutomaticGainControl"].Value = Application.AutomaticGainControlType.On;
             }
             else
             {
-                setupParameters["SoundRecordingAutomaticGainControl"].Value = Application.AutomaticGainControlType.OffOnly;
+                setupParameters["SoundRecordingAutomaticGainControl"].Value = Application.AutomaticGainControlType.Off;
             }
 
             setupParameters["SoundRecordingFrequencyWeighting"].Value = Application.FreqWeight.Z;
@@ -397,7 +397,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // or post-recording time.
             setupParameters["MinimumRecordingTime"].Value = new TimeSpan(0, 0, 0, 5);
             setupParameters["MaximumRecordingTime"].Value = new TimeSpan(0, 0, 2, 0);
-            setupParameters["LimitedRecordingTime"].Value = Application.LimitedRecordingTimeType.Standard;
+            setupParameters["LimitedRecordingTime"].Value = Application.LimitedRecordingTimeType.Off;
 
             soundRecordingParamEnableDisable.Update();
         }
@@ -410,7 +410,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // setup parameters
             systemParameters["TransducerId"].AfterChange += InputSignalAfterChangeHandler;
-            systemParameters["TransducerId" + Model.ChannelName(Hardware.TChannels.cB)].AfterChange += InputSignalAfterChangeHandler;
+            systemParameters["TransducerId" + Model.ChannelName(Hardware.TChannels.Ch2)].AfterChange += InputSignalAfterChangeHandler;
 
             outputParameters["Momentory_Exceedence"].AfterChange += ToleranceExceedanceAfterChangeHandler;
 
@@ -470,7 +470,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Value:
                     if (!suspendSoundRecording)
                     {
-                        if(((Application.ToleranceResult)parameter.Value == Application.ToleranceResult.NoExceedance || (Application.ToleranceResult)parameter.Value == Application.ToleranceResult.Disabled))
+                        if(((Application.ToleranceResult)parameter.Value == Application.ToleranceResult.Passed || (Application.ToleranceResult)parameter.Value == Application.ToleranceResult.None))
                         {
                             SoundRecordingAction(false);
                         }
@@ -483,7 +483,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     else
                     { // If suspendSoundRecording is true then the variable indicating whether there is exceedance will be set to Disabled because future tolerance
                         //judgment holdoff will not work.
-                        parameter.SetValue(Application.ToleranceResult.Disabled);
+                        parameter.SetValue(Application.ToleranceResult.None);
                     }
                 break;
             }
@@ -495,10 +495,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         private void SoundRecordingAction(Boolean action)
         {
-            if (this.actualRecordingMode == Application.SoundRecordingMode.Disabled || IsRunning() == false)
+            if (this.actualRecordingMode == Application.SoundRecordingMode.Off || IsRunning() == false)
                 return;
 
-            this.soundRecordingBlock.SetActiveEvent(Application.SoundRecordingMode.OnToleranceExceedance,action);
+            this.soundRecordingBlock.SetActiveEvent(Application.SoundRecordingMode.ToleranceExceedance,action);
         }
 
         #region ParameterChanged_eventhandler
@@ -523,11 +523,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                             if (parameter.ValueBoolean)
                             {
-                                frontend.Settings.HighPassFilter = Hardware.THpfFrequency.hzExtended;
+                                frontend.Settings.HighPassFilter = Hardware.THpfFrequency.Hz01;
                             }
                             else
                             {
-                                frontend.Settings.HighPassFilter = Hardware.THpfFrequency.hz7;
+                                frontend.Settings.HighPassFilter = Hardware.THpfFrequency.Hz5;
                             }
                     }
 
@@ -602,29 +602,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         transducerType = ((FFTModel)templateModel).GetTypeOfTransducer(channel);
 
-                        var cd =  (ConstantBandwidthAxisDescriptor)procFFTOutput.Descriptors[DescriptorId.TOTAL];
+                        var cd =  (ConstantBandwidthAxisDescriptor)procFFTOutput.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                         
                         if (cd != null)        
                         {
-                            span100percent = ((ConstantBandwidthAxisDescriptor)procFFTOutput.Descriptors[DescriptorId.TOTAL]).Total;
+                            span100percent = ((ConstantBandwidthAxisDescriptor)procFFTOutput.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType]).Total;
                         }
 
                         ForceAxisDescriptor(procFFTOutput, lines, span, yMax, transducerType, span100percent, preweighting);
 
-                        cd = (ConstantBandwidthAxisDescriptor)procMaxOutput.Descriptors[DescriptorId.TOTAL];
+                        cd = (ConstantBandwidthAxisDescriptor)procMaxOutput.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                         if (cd != null)                
                         {
-                            span100percent = ((ConstantBandwidthAxisDescriptor)procMaxOutput.Descriptors[DescriptorId.TOTAL]).Total;
+                            span100percent = ((ConstantBandwidthAxisDescriptor)procMaxOutput.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType]).Total;
                         }
                        
                         ForceAxisDescriptor(procMaxOutput, lines, span, yMax, transducerType, span100percent, preweighting);
 
                         postProcessing.SuspendInputType = false;
-                        postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
+                        postProcessing.InputType = (TInput)model.GetCurrentTransducer(channel).Family;
                     }
                     // The input type is set even when transducer parameters are suspended, so
                     // post-processing units always follow the live transducer.
-                    postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
+                    postProcessing.InputType = (TInput)model.GetCurrentTransducer(channel).Family;
                     break;
             }
         }
@@ -633,7 +633,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (!postProcessing.SuspendTransducerParameters)
             {
-                postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
+                postProcessing.InputType = (TInput)model.GetCurrentTransducer(channel).Family;
                 UpdateInputSignalParameters(inputSignal, channel);
             }
         }
@@ -672,19 +672,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Both branches disable tone assessment and tone-at-cursor. The branches differ only
             // in whether the transducer is marked as a microphone, which decides what the user may
             // re-enable.
-            if (model.GetCurrentTransducer(channel).Family != FamilyEnum.MicPhone)
+            if (model.GetCurrentTransducer(channel).Family != Hardware.FamilyEnum.Microphone)
             {
                 toneAssessmentParamEnableDisable.isTransducerMicrophone = false;                
-                model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.ToneAssessmentDiabled;
-                model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.ToneAtCursorDisabled;    
+                model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.Off;
+                model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.Off;    
             }
             else
             {
                 toneAssessmentParamEnableDisable.isTransducerMicrophone = true;                
-                model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.ToneAssessmentDiabled;
-                model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.ToneAtCursorDisabled;    
+                model.SetupParameters["ToneAssessmentStatus"].Value = Application.ToneAssessmentState.Off;
+                model.SetupParameters["ToneAtCursorStatus"].Value = Application.ToneAtCursorState.Off;    
             }
-            if (model.GetCurrentTransducer(channel).Family == FamilyEnum.VdtMeasurement)
+            if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Accelerometer)
             {
                 // Vibration transducers get a wider, shifted range: -70..280 against -50..150.
                 yMin = -70f;
@@ -712,7 +712,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter2 = setupParameters["MaxInputLevel" + channelName];
             float calibrationValue = 0;
 
-            if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+            if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
             {
                 // value must be positive, or Log10 returns NaN or −∞.
                 calibrationValue = (float)(93.98 - 20 * System.Math.Log10(value));
@@ -724,26 +724,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch ((Application.ChannelUsed)(int)setupParameters["SoundRecordingChannel"].Value)
             {
-                case Application.ChannelUsed.Cable1:    // Input1 / PU
-                    if (channel == Hardware.TChannels.cA)
+                case Application.ChannelUsed.Channel1:    // Input1 / PU
+                    if (channel == Hardware.TChannels.Ch1)
                     {
                         soundRecordingBlock.TransducerSensitivity = value;
                     }
                     break;
-                case Application.ChannelUsed.Cable2:    // Input2 / Normal Sensitivity
-                    if (channel == Hardware.TChannels.cB)
+                case Application.ChannelUsed.Channel2:    // Input2 / Normal Sensitivity
+                    if (channel == Hardware.TChannels.Ch2)
                     {
                         soundRecordingBlock.TransducerSensitivity = value;
                     }
                     break;
-                case Application.ChannelUsed.Bothcables:
+                case Application.ChannelUsed.BothChannels:
                     // Two-channel sound recording is not supported, and this throws for
                     // Bothcables.
                     throw new NotImplementedException();
             }
 
             frontend.Settings.SetSensitivity(channel, calibrationValue);
-            postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
+            postProcessing.InputType = (TInput)model.GetCurrentTransducer(channel).Family;
             float fmsl = frontend.Settings.GetMaxInputLevel(channel);
             outputParameters["MaxInputLevel" + Model.ChannelName(channel)].SetValue(fmsl);
 
@@ -751,7 +751,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // peak-recording list is rebuilt directly. Otherwise the write triggers the rebuild.
             if (setupParameters["MaxInputLevel" + Model.ChannelName(channel)].ValueDouble == fmsl)
             {
-                NewValueListMaxPeakRecordingLevel(fmsl, Application.MaxRecordingLevel.Undefined, channel);
+                NewValueListMaxPeakRecordingLevel(fmsl, unchecked((Application.MaxRecordingLevel)(-1)), channel);
             }
             else
             {
@@ -782,7 +782,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Value:
                     // Post-processing updates are frozen as soon as calibration runs, so
                     // calibration-tone data never reaches the spectrum results.
-                    if ((Application.CalibrationState)parameter.Value == CalibrationState.Running)
+                    if ((Application.CalibrationState)parameter.Value == CalibrationState.LevelStable)
                     {
                         postProcessing.SuspendUpdate = true;
                     }
@@ -808,35 +808,35 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch ((Application.FFTSpan)parameter.Value)
             {
-                case Application.FFTSpan.FreqSpan100Hz:
+                case Application.FFTSpan.Hz100:
                     currentFrequency = 100;
                     break;
 
-                case Application.FFTSpan.FreqSpan200Hz:
+                case Application.FFTSpan.Hz200:
                     currentFrequency = 200;
                     break;
 
-                case Application.FFTSpan.FreqSpan500Hz:
+                case Application.FFTSpan.Hz500:
                     currentFrequency = 500;
                     break;
 
-                case Application.FFTSpan.FreqSpan1kHz:
+                case Application.FFTSpan.KHz1:
                     currentFrequency = 1000;
                     break;
 
-                case Application.FFTSpan.FreqSpan2kHz:
+                case Application.FFTSpan.KHz2:
                     currentFrequency = 2000;
                     break;
 
-                case Application.FFTSpan.FreqSpan5kHz:
+                case Application.FFTSpan.KHz5:
                     currentFrequency = 5000;
                     break;
 
-                case Application.FFTSpan.FreqSpan10kHz:
+                case Application.FFTSpan.KHz10:
                     currentFrequency = 10000;
                     break;
 
-                case Application.FFTSpan.FreqSpan20kHz:
+                case Application.FFTSpan.KHz20:
                     currentFrequency = 20000;
                     break;
             }
@@ -847,36 +847,36 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     switch (span[i])
                     {
-                        case (int)Application.FFTSpan.FreqSpan100Hz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan100Hz);
+                        case (int)Application.FFTSpan.Hz100:
+                            parameter.SetValue(Application.FFTSpan.Hz100);
                             break;
 
-                        case (int)Application.FFTSpan.FreqSpan200Hz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan200Hz);
+                        case (int)Application.FFTSpan.Hz200:
+                            parameter.SetValue(Application.FFTSpan.Hz200);
                             break;
 
-                        case (int)Application.FFTSpan.FreqSpan500Hz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan500Hz);
+                        case (int)Application.FFTSpan.Hz500:
+                            parameter.SetValue(Application.FFTSpan.Hz500);
                             break;
 
-                        case (int)Application.FFTSpan.FreqSpan1kHz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan1kHz);
+                        case (int)Application.FFTSpan.KHz1:
+                            parameter.SetValue(Application.FFTSpan.KHz1);
                             break;
 
-                        case (int)Application.FFTSpan.FreqSpan2kHz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan2kHz);
+                        case (int)Application.FFTSpan.KHz2:
+                            parameter.SetValue(Application.FFTSpan.KHz2);
                             break;
 
-                        case (int)Application.FFTSpan.FreqSpan5kHz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan5kHz);
+                        case (int)Application.FFTSpan.KHz5:
+                            parameter.SetValue(Application.FFTSpan.KHz5);
                             break;
 
-                        case (int)Application.FFTSpan.FreqSpan10kHz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan10kHz);
+                        case (int)Application.FFTSpan.KHz10:
+                            parameter.SetValue(Application.FFTSpan.KHz10);
                             break;
 
-                        case (int)Application.FFTSpan.FreqSpan20kHz:
-                            parameter.SetValue(Application.FFTSpan.FreqSpan20kHz);
+                        case (int)Application.FFTSpan.KHz20:
+                            parameter.SetValue(Application.FFTSpan.KHz20);
                             break;
                     }
 
@@ -887,7 +887,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public override void NoZoom()
         {
-            model.SetupParameters["Span"].SetValue(Application.FFTSpan.FreqSpan20kHz);
+            model.SetupParameters["Span"].SetValue(Application.FFTSpan.KHz20);
         }
 
         /// <summary>
@@ -913,7 +913,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                if (commandType == CommandType.Update)
+                if (commandType == CommandType.None)
                 {
                     if (!postProcessing.SuspendUpdate)
                     {
@@ -947,7 +947,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (args.stateOutputs)
             {
                 case MeasurementStateMachine.StateOutputs.BufferOverrunInFrontend:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Null;
+                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;
                     break;
 
                 case MeasurementStateMachine.StateOutputs.Start:
@@ -972,18 +972,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
                         model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetYAxisParameters].SetValue(true);
 
-                        TChannels channel1 = TChannels.cA;
+                        TChannels channel1 = TChannels.Ch1;
                         switch ((Application.ChannelUsed)(int)model.SetupParameters["ChannelUsed"].Value)
                         {
-                            case Application.ChannelUsed.Cable1:
-                                channel1 = TChannels.cA;
+                            case Application.ChannelUsed.Channel1:
+                                channel1 = TChannels.Ch1;
                                 break;
 
-                            case Application.ChannelUsed.Cable2:
-                                channel1 = TChannels.cB;
+                            case Application.ChannelUsed.Channel2:
+                                channel1 = TChannels.Ch2;
                                 break;
 
-                            case Application.ChannelUsed.Bothcables:
+                            case Application.ChannelUsed.BothChannels:
                                 throw new NotImplementedException();
                         }
                         string transducerType1 = GetTypeOfTransducer(channel1);
@@ -1021,7 +1021,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // resumes with Continue.
                     if (fftDisplayBuffer.ElapsedTime == 0)
                     {
-                        outputParameters["FeedBack"].Value = Application.FeedBack.Singlepreset; //WF-0201-0010 Setting back the sensor feedback parameter to new value when measurement is started.
+                        outputParameters["FeedBack"].Value = Application.FeedBack.Start; //WF-0201-0010 Setting back the sensor feedback parameter to new value when measurement is started.
                         Unlock = true;
                         frontend.Start();
                         Unlock = false;
@@ -1031,7 +1031,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        outputParameters["FeedBack"].Value = Application.FeedBack.Singleresume;//WF-0201-0010 Setting back the sensor feedback parameter to new value when measurement is resumed.
+                        outputParameters["FeedBack"].Value = Application.FeedBack.Continue;//WF-0201-0010 Setting back the sensor feedback parameter to new value when measurement is resumed.
                         Unlock = true;
                         frontend.Continue();
                         Unlock = false;
@@ -1142,11 +1142,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case MeasurementStateMachine.StateOutputs.PauseBackErase:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Null;//WF-0201-0010 Setting back the sensor feedback parameter to default value when Erase Back is selected.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//WF-0201-0010 Setting back the sensor feedback parameter to default value when Erase Back is selected.
                     break;
 
                 case MeasurementStateMachine.StateOutputs.PresetPause:  // triggered from threaded PresetTimer
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Autopausedecay;//WF-0201-0010 Setting back the sensor feedback parameter to new value when preset time is reached.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.PresetPause;//WF-0201-0010 Setting back the sensor feedback parameter to new value when preset time is reached.
                     StopActiveEvents();
                     break;
 
@@ -1176,12 +1176,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     soundRecordingBlock.WaitForSoundDone();
                     Unlock = false;
                     outputParameters["SaveYAxisParameters"].SetValue(true);
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Autopausestop;//WF-0201-0010 Setting back the sensor feedback parameter to new value when preset time is reached and when measurement is stored.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.Pause;//WF-0201-0010 Setting back the sensor feedback parameter to new value when preset time is reached and when measurement is stored.
                     outputParameters["SaveYAxisParameters"].SetValue(false);
                     break;
 
                 case MeasurementStateMachine.StateOutputs.BackErase:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Null;//WF-0201-0010 Setting back the sensor feedback parameter to default value when Erase Back is selected.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//WF-0201-0010 Setting back the sensor feedback parameter to default value when Erase Back is selected.
                     break;
 
                 // Restarting after a store mirrors ResetStart. The extra Reset before Start clears
@@ -1227,12 +1227,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ((FFTModel)this.templateModel).isRecall = false;
                     postProcessing.SuspendUpdate = true;
                     RemoveSoundRecordingAnnotations();
-                    outputParameters["FeedBack"].Value = Application.FeedBack.ResetPressed;//WF-0201-0010 Setting back the sensor feedback parameter to new value when reset button is selected.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.Reset;//WF-0201-0010 Setting back the sensor feedback parameter to new value when reset button is selected.
                     postProcessing.ResetParameters();
                     
                     // The frontend is only stopped and paused when it is not already stopped.
                     // SetDspAverageNumber runs on both paths before Reset.
-                    if (((Application.FrontendFFT)frontend).CurrentState != Application.mS.Stop)
+                    if (((Application.FrontendFFT)frontend).CurrentState != Application.mS.stopped)
                     {
                         Unlock = true;
                         frontend.Stop();
@@ -1266,7 +1266,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                case MeasurementStateMachine.StateOutputs.NoFunction:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Null;//Added for Jira issue WF-0201-0010 to set feedback-null during general setup.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//Added for Jira issue WF-0201-0010 to set feedback-null during general setup.
                     break;
                 // Listed before the no-op cases, but switch order does not matter here: those
                 // outputs still match their own case.
@@ -1353,7 +1353,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // PauseContinue()-command from User during Measurement-States 'Paused' and 'Stored'.
         protected override void LinearPauseMeasurementControl()  // called from a thread
         {
-            if (model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
+            if (model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.On)
             {
                 model.Commands["Save"].Execute(new object());
             }
@@ -1370,7 +1370,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 ZH0666On = false;
 
                 // If Trigger input source is Matron, led is turned off when matron measurement is paused or get stored
-                if (triggerInputSource == Application.TriggerInputType.RemoteUART &&
+                if (triggerInputSource == Application.TriggerInputType.ZH0666 &&
                         frontend.Settings.MatronEnable)
                 {
                     frontend.Settings.MatronLed = ZH0666On;
@@ -1413,28 +1413,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     stateMachine.CurrentState == MeasurementStateMachine.States.Stored)
             {
                 // Sound recording on the main device is refused outright, with a warning.
-                if (model.CurrentDevice.IsMainDevice && (Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Disabled)
+                if (model.CurrentDevice.IsMainDevice && (Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Off)
                 {
                     model.QueryUser(model.Localization.GetString("GUI.SoundSDCardRequired"),
-                                     Application.PopUpButtons.OK,
+                                     Application.PopUpButtons.Ok,
                                      Application.PopUpSeverity.Warning);
                     return;
                 }
 
                 if (!model.Timers.TimerStart)
                 {
-                    if ((Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Disabled &&
-                        (Application.AutomaticGainControlType)model.SetupParameters["SoundRecordingAutomaticGainControl"].Value == Application.AutomaticGainControlType.OnorOff &&
+                    if ((Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != Application.SoundRecordingMode.Off &&
+                        (Application.AutomaticGainControlType)model.SetupParameters["SoundRecordingAutomaticGainControl"].Value == Application.AutomaticGainControlType.On &&
                         model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean)
                     {
                         Application.PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.SoundAutomaticGainQuery"),
-                                                                          Application.PopUpButtons.YesNoCancel,
-                                                                          Application.PopUpSeverity.Info, 
+                                                                          Application.PopUpButtons.YesAndNo,
+                                                                          Application.PopUpSeverity.Information, 
                                                                           model.Localization.GetString("GUI.General.MessageBoxPrompt"));
 
                         // Timeout and Cancel both abort the start. No starts, and suppresses this
                         // question from then on.
-                        if (answer == Application.PopUpAnswer.Timeout)
+                        if (answer == Application.PopUpAnswer.None)
                         {
                             return;
                         }
@@ -1453,20 +1453,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 Application.ChannelUsed currentInput = (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
-                TChannels channel = Hardware.TChannels.cA;
+                TChannels channel = Hardware.TChannels.Ch1;
                 string channelName = "";
 
                 switch (currentInput)
                 {
-                    case Application.ChannelUsed.Cable1:
-                        channel = TChannels.cA;
+                    case Application.ChannelUsed.Channel1:
+                        channel = TChannels.Ch1;
                         break;
 
-                    case Application.ChannelUsed.Cable2:
-                        channel = TChannels.cB;
+                    case Application.ChannelUsed.Channel2:
+                        channel = TChannels.Ch2;
                         break;
 
-                    case Application.ChannelUsed.Bothcables:
+                    case Application.ChannelUsed.BothChannels:
                         throw new NotImplementedException();
                 }
 
@@ -1487,10 +1487,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (revisiting == true)
                     { 
-                        this.Model.UpdateCurrentTransducer(channel);
+                        this.model.UpdateCurrentTransducer(channel);
                     }
 
-                    postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
+                    postProcessing.InputType = (TInput)model.GetCurrentTransducer(channel).Family;
 
                     string transducerType = GetTypeOfTransducer(channel);
                     UpdateSpectrumDisplayAndYaxisParameters(transducerType);
@@ -1501,7 +1501,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // TemplateDirty is saved and restored so this toggle does not mark the
                     // template changed.
                     if ((Application.ToleranceCheck)model.SetupParameters["ToleranceCheck"].Value != Application.ToleranceCheck.On &&
-                                    (Application.ToleranceFor)model.SetupParameters["ToleranceFor"].Value == Application.ToleranceFor.CurrentChannel)
+                                    (Application.ToleranceFor)model.SetupParameters["ToleranceFor"].Value == Application.ToleranceFor.FFT)
                     {
                         bool isTemplateDirty = systemParameters["TemplateDirty"].ValueBoolean;
                         model.SetupParameters["ToleranceCheck"].Value = Application.ToleranceCheck.On;
@@ -1525,15 +1525,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (HardwareCCLDIncompatible && !model.Timers.TimerStart)
                     {
                         model.QueryUser(model.Localization.GetString("GUI.CCLDRequireUpdate"),
-                                                                        Application.PopUpButtons.OK,
-                                                                        Application.PopUpSeverity.Problem);
+                                                                        Application.PopUpButtons.Ok,
+                                                                        Application.PopUpSeverity.Error);
                     }
 
                     if (CCLDTransducerOnTopSocket() && !model.Timers.TimerStart)
                     {
                         Application.PopUpAnswer popUpAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
-                                                                Application.PopUpButtons.OKCancel,
-                                                                Application.PopUpSeverity.Problem);
+                                                                Application.PopUpButtons.OkAndCancel,
+                                                                Application.PopUpSeverity.Error);
 
                         if (popUpAnswer == Application.PopUpAnswer.Cancel)
                         {
@@ -1549,8 +1549,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (AvailableDiskSpace(true) == 0)
                 {
                     model.QueryUser(model.Localization.GetString("GUI.NoDiskSpaceForMeas"),
-                                    Application.PopUpButtons.OK,
-                                    Application.PopUpSeverity.Problem);
+                                    Application.PopUpButtons.Ok,
+                                    Application.PopUpSeverity.Error);
                     return;
                 }
 
@@ -1582,7 +1582,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (stateMachine.CurrentState == MeasurementStateMachine.States.Running)
             {
-                if (triggerInputSource == Application.TriggerInputType.RemoteUART)
+                if (triggerInputSource == Application.TriggerInputType.ZH0666)
                 {
                     ZH0666On = true;
 
@@ -1595,7 +1595,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else if (stateMachine.CurrentState == MeasurementStateMachine.States.Paused ||
                     stateMachine.CurrentState == MeasurementStateMachine.States.Stored)
             {
-                if (triggerInputSource == Application.TriggerInputType.RemoteUART)
+                if (triggerInputSource == Application.TriggerInputType.ZH0666)
                 {
                     ZH0666On = false;
                     if (measurementsSupported && frontend.Settings.MatronEnable)
@@ -1644,7 +1644,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             if (return_from_resetrest == 0)
             {
-                doReset = ConfirmChange(Application.ConfirmedChange.ResetOrStart);
+                doReset = ConfirmChange(Application.ConfirmedChange.Project);
             }
             else if (return_from_resetrest == 1)
             {
@@ -1678,20 +1678,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 Application.ChannelUsed currentInput =
                         (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
-                TChannels channel = Hardware.TChannels.cA;
+                TChannels channel = Hardware.TChannels.Ch1;
                 string channelName = "";
 
                 switch (currentInput)
                 {
-                    case Application.ChannelUsed.Cable1:
-                        channel = TChannels.cA;
+                    case Application.ChannelUsed.Channel1:
+                        channel = TChannels.Ch1;
                         break;
 
-                    case Application.ChannelUsed.Cable2:
-                        channel = TChannels.cB;
+                    case Application.ChannelUsed.Channel2:
+                        channel = TChannels.Ch2;
                         break;
 
-                    case Application.ChannelUsed.Bothcables:
+                    case Application.ChannelUsed.BothChannels:
                         throw new NotImplementedException();
                 }
 
@@ -1702,9 +1702,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (revisiting)
                 {
-                    this.Model.UpdateCurrentTransducer(channel);//CCLD detection
+                    this.model.UpdateCurrentTransducer(channel);//CCLD detection
                 }
-                postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
+                postProcessing.InputType = (TInput)model.GetCurrentTransducer(channel).Family;
 
                 string transducerType = GetTypeOfTransducer(channel);
                 UpdateSpectrumDisplayAndYaxisParameters(transducerType);
@@ -1731,18 +1731,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // parameter default is not relied on for this.
             System.TimeSpan AvgTimeWithOutBackgroundNoise = new System.TimeSpan(0, 1, 0);// SW00145294, fix, parameter's default can't be trusted so avoid using them
 
-            PreWeighting PreWeight = PreWeighting.Invalid;
+            PreWeighting PreWeight = PreWeighting.Undefined;
             IParameter toneStandard = model.SetupParameters[Application.BasicEnv.CommonParametersSupport.ToneStandard];
 
             // Any standard other than Epnl or Pnlt leaves PreWeight Invalid, so the comparison
             // below fails and a restore is always judged required.
             switch ((Application.ToneStandard)toneStandard.Value)
             {
-                case Application.ToneStandard.Epnl:
+                case Application.ToneStandard.ISO:
                     PreWeight = PreWeighting.A;
                     break;
 
-                case Application.ToneStandard.Pnlt:
+                case Application.ToneStandard.DS:
                     PreWeight = PreWeighting.Z;
                     break;
             }
@@ -1779,14 +1779,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // The question is asked only while tone assessment is enabled and the dialog is
                 // not suppressed. Otherwise DefaultSetupAction stays None and nothing is reset.
-                if (isChkBoxClicked == true && (Application.ToneAssessmentState)this.Model.SetupParameters["ToneAssessmentStatus"].Value == Application.ToneAssessmentState.ToneAssessmentEnable)
-                    DefaultSetupAction = model.QueryUser(model.Localization.GetString("GUI.ToneAssessmentMessages.RestoreDefaultSettings"), Application.PopUpButtons.YesNoCancel,
-                                                                     Application.PopUpSeverity.Info, model.Localization.GetString("GUI.General.MessageBoxPrompt"));
+                if (isChkBoxClicked == true && (Application.ToneAssessmentState)this.model.SetupParameters["ToneAssessmentStatus"].Value == Application.ToneAssessmentState.On)
+                    DefaultSetupAction = model.QueryUser(model.Localization.GetString("GUI.ToneAssessmentMessages.RestoreDefaultSettings"), Application.PopUpButtons.YesAndNo,
+                                                                     Application.PopUpSeverity.Information, model.Localization.GetString("GUI.General.MessageBoxPrompt"));
                 // Yes and No both apply the defaults. No and Timeout also suppress further
                 // prompts, so a Timeout suppresses the prompt without resetting.
                 if (DefaultSetupAction == Application.PopUpAnswer.Yes)
                     resetFlag = true;
-                else if (DefaultSetupAction == Application.PopUpAnswer.Timeout || DefaultSetupAction == Application.PopUpAnswer.No)
+                else if (DefaultSetupAction == Application.PopUpAnswer.None || DefaultSetupAction == Application.PopUpAnswer.No)
                 {
                     isChkBoxClicked = false;
                     if (DefaultSetupAction == Application.PopUpAnswer.No)
@@ -1794,16 +1794,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 if (resetFlag == true)
                 {
-                    PreWeighting PreWeight = PreWeighting.Invalid;
+                    PreWeighting PreWeight = PreWeighting.Undefined;
                     IParameter standardparameter = model.SetupParameters["ToneStandard"];
 
                     switch ((Application.ToneStandard)standardparameter.Value)
                     {
-                        case Application.ToneStandard.Epnl:
+                        case Application.ToneStandard.ISO:
                             PreWeight = PreWeighting.A;
                             break;
 
-                        case Application.ToneStandard.Pnlt:
+                        case Application.ToneStandard.DS:
                             PreWeight = PreWeighting.Z;
                             break;
                     }
@@ -1851,10 +1851,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         switch (setupParameterarrayindex)
                         {
                             case MM_MODE:
-                                if ((Application.MeasMode)model.SetupParameters["MeasurementMode"].Value == Application.MeasMode.Multiple)
+                                if ((Application.MeasMode)model.SetupParameters["MeasurementMode"].Value == Application.MeasMode.Triggered)
                                 {
                                     currentTriggerState = TriggerState.Stop;
-                                    model.SetupParameters["MeasurementMode"].SetValue(Application.MeasMode.Continuous);
+                                    model.SetupParameters["MeasurementMode"].SetValue(Application.MeasMode.Manual);
                                 }
                                 setupParameterarrayindex = PW_WEIGHTING;
                                 break;
@@ -1862,10 +1862,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case PW_WEIGHTING:
                                 if ((PreWeighting)model.SetupParameters["PreWeighting"].Value != PreWeight && !IsCancelClicked)
                                 {
-                                    if ((Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.ALwCLf225Hz)
-                                        model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.AllwCFlat);
-                                    else if ((Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.ALwCLf225HzInfra20Hz)
-                                        model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.ALwLowFAsOff);
+                                    if ((Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.BC)
+                                        model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.AC);
+                                    else if ((Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == Application.BroadBandFreqWeight.BZ)
+                                        model.SetupParameters["BroadBandFreqWeight"].SetValue(Application.BroadBandFreqWeight.AZ);
                                     if (!IsCancelClicked)
                                     {
                                         model.SetupParameters["PreWeighting"].SetValue(PreWeight);//set 'A' as pre-weighting filter if the standard is EPNL
@@ -1897,17 +1897,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 break;
 
                             case SCALING:
-                                model.SetupParameters["Scaling"].SetValue(Application.Scaling.Mag);
+                                model.SetupParameters["Scaling"].SetValue(Application.Scaling.RMS);
                                 setupParameterarrayindex = SPAN;
                                 break;
 
                             case SPAN:
-                                model.SetupParameters["Span"].SetValue(Application.FFTSpan.FreqSpan20kHz);
+                                model.SetupParameters["Span"].SetValue(Application.FFTSpan.KHz20);
                                 setupParameterarrayindex = LINES;
                                 break;
 
                             case LINES:
-                                model.SetupParameters["Lines"].SetValue(Application.FFTLines.FFTLines6400);
+                                model.SetupParameters["Lines"].SetValue(Application.FFTLines.Lines6400);
                                 setupParameterarrayindex = TONESEEKCRITERIAN;
                                 break;
 
@@ -1951,7 +1951,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		// during BackErase, while in Stop- or Paused-State
         public override void BackErase()
         {
-            outputParameters["FeedBack"].Value = Application.FeedBack.Null;
+            outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;
         }
 
         public override void SuspendUpdate(bool suspend)
@@ -2022,16 +2022,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (change)
             {
-                case Application.ConfirmedChange.CalibrationStart:
+                case Application.ConfirmedChange.AutoSuspend:
                     return true;
 
-                case Application.ConfirmedChange.ResetOrStart:
-                case Application.ConfirmedChange.TriggerInputTypeOnly:
+                case Application.ConfirmedChange.Project:
+                case Application.ConfirmedChange.Template:
                     // Reset warning
                     if (SetupChangeWarningNeeded())
                     {
                         question = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                        result = model.QueryUser(question, Application.PopUpButtons.OKCancel, Application.PopUpSeverity.Problem);
+                        result = model.QueryUser(question, Application.PopUpButtons.OkAndCancel, Application.PopUpSeverity.Error);
 
                         if (result == Application.PopUpAnswer.Cancel)
                         {
@@ -2043,8 +2043,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else if (model.CurrentProject != null)
                     {
-                        if (change == Application.ConfirmedChange.ResetOrStart ||
-                            change == Application.ConfirmedChange.TriggerInputTypeOnly)
+                        if (change == Application.ConfirmedChange.Project ||
+                            change == Application.ConfirmedChange.Template)
                         {
                             if (systemParameters["ProjectDirty"].ValueBoolean)
                             {
@@ -2063,20 +2063,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     return true;
 
-                case Application.ConfirmedChange.UserGroupsOnly:
-                case Application.ConfirmedChange.CalibrationNamesOnly:
+                case Application.ConfirmedChange.CurrentTransducer:
+                case Application.ConfirmedChange.Save:
                     // No reset warning
                     if (SetupChangeWarningNeeded())
                     {
                         string message; message = model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
-                        model.ShowMessage(message, Application.PopUpSeverity.Problem,5);
+                        model.ShowMessage(message, Application.PopUpSeverity.Error,5);
 
                         return false;
                     }
                     else if (model.CurrentProject != null)
                     {
-                        if (change == Application.ConfirmedChange.ResetOrStart ||
-                            change == Application.ConfirmedChange.TriggerInputTypeOnly)
+                        if (change == Application.ConfirmedChange.Project ||
+                            change == Application.ConfirmedChange.Template)
                         {
                             if (systemParameters["ProjectDirty"].ValueBoolean)
                             {
@@ -2115,29 +2115,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     string message1 = model.Localization.GetString(message2);
 
 
-                    model.ShowMessage(message1, Application.PopUpSeverity.Problem);
+                    model.ShowMessage(message1, Application.PopUpSeverity.Error);
                     return false;
 
-                case Application.ConfirmedChange.DateTimeChange:
-                case Application.ConfirmedChange.TimeZoneChange:
+                case Application.ConfirmedChange.DateTime:
+                case Application.ConfirmedChange.TimeZone:
                     if (HasBeenMeasuringForLongPeriod())
                     {
                         string text1 = "";
 
                         switch (change)
                         {
-                            case Application.ConfirmedChange.DateTimeChange: text1 = "GUI.Warning.NoDateTimeChangeWhenMeasuring"; break;
-                            case Application.ConfirmedChange.TimeZoneChange: text1 = "GUI.Warning.NoTimeZoneChangeWhenMeasuring"; break;
+                            case Application.ConfirmedChange.DateTime: text1 = "GUI.Warning.NoDateTimeChangeWhenMeasuring"; break;
+                            case Application.ConfirmedChange.TimeZone: text1 = "GUI.Warning.NoTimeZoneChangeWhenMeasuring"; break;
                         }
 
                         string text2 = model.Localization.GetString(text1);
-                        model.ShowMessage(text2, Application.PopUpSeverity.Problem);
+                        model.ShowMessage(text2, Application.PopUpSeverity.Error);
                         return false;
                     }
 
                     return true;
 
-                case Application.ConfirmedChange.CalibrationStop:
+                case Application.ConfirmedChange.Setup:
                     if (autoStarter != null && autoStarter.RunByTimer)
                     {
                         return false;
@@ -2165,7 +2165,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // by default, give it 2.0MB (1 min 20 sec of recording); also pads with 5% in case of configurations with small disk space
                 model.SystemParameters["AvailableSpace"].ValueInt64 = model.CurrentDevice.AvailableSpace;
-                if ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Disabled)
+                if ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
                 {
                     requiredFreeSpace = MINAVAILABLESPACEWITHSOUND;
                 }
@@ -2225,7 +2225,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if ((stateMachine.CurrentState == MeasurementStateMachine.States.WaitForTrigger &&
                     ((int)model.OutputParameters["CurrentTrigger"].ValueInt32 <= 0)) ||
                     (stateMachine.CurrentState == MeasurementStateMachine.States.Paused &&
-                    Application.MeasMode.Multiple == (Application.MeasMode)model.SetupParameters["MeasurementMode"].Value &&
+                    Application.MeasMode.Triggered == (Application.MeasMode)model.SetupParameters["MeasurementMode"].Value &&
                     (int)model.OutputParameters["CurrentTrigger"].ValueInt32 <= 0))
                 {
                     WarningNeeded = false;
@@ -2350,8 +2350,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         else
                         {
-                            outputParameters["MeasState"].Value = Application.States.Pending;
-                            model.CurrentUser.LastMeasState = Application.States.Pending;
+                            outputParameters["MeasState"].Value = Application.States.Stopped;
+                            model.CurrentUser.LastMeasState = Application.States.Stopped;
                         }
 
                         break;
@@ -2461,15 +2461,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 switch (model.InstrumentType)
                 {
                     // SN10
-                    case InstrumentTypes.ThinInstrument:
-                    case InstrumentTypes.EasyInstrument:
+                    case InstrumentTypes.Type2250Light:
+                    case InstrumentTypes.Type2250MatronLight:
                         return;
 
                     default: // SN9
-                        if (TriggerInputType.VoltageSignal == triggerInputSource)
+                        if (TriggerInputType.VoltageLevel == triggerInputSource)
                         {
                             if (Application.States.Running == (Application.States)model.OutputParameters["MeasState"].Value &&
-                                model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
+                                model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.On)
                             {
                                 model.Commands["Save"].Execute(new object());
                             }
@@ -2504,7 +2504,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 switch (model.InstrumentType)
                 {
                     // SN10
-                    case InstrumentTypes.ThinInstrument:
+                    case InstrumentTypes.Type2250Light:
                         // Thin instruments older than generation 4 ignore this event.
                         if ((int)model.SlmGeneration < 4)
                         {
@@ -2513,7 +2513,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         goto default;
 
                     default: // SN9
-                        if (triggerInputSource == Application.TriggerInputType.RemoteUART &&
+                        if (triggerInputSource == Application.TriggerInputType.ZH0666 &&
                             DoZH0666Event)
                         {
                             // Toggled before the action so the LED shows the new state even if the
@@ -2521,7 +2521,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             ZH0666On = !ZH0666On;
 
                             if (Application.States.Running == (Application.States)model.OutputParameters["MeasState"].Value &&
-                                model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.Save)
+                                model.SetupParameters["AutoSaveMeasurement"] != null && (Application.AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value == Application.AutoSaveMeasurement.On)
                             {
                                 model.Commands["Save"].Execute(new object());
                             }
@@ -2569,7 +2569,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                    stateMachine.CurrentState == MeasurementStateMachine.States.Stored)
             {
                 if (calibration.CalibrationActive ||
-                        !ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                        !ConfirmChange(Application.ConfirmedChange.Project))
                 {
                     Leave();
                     return;  // don't accept the command
@@ -2577,18 +2577,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // perform 'Start', but set 'running' after startup, hence not calling 'PauseContinue'
                 Application.ChannelUsed currentInput = (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
-                TChannels channel = Hardware.TChannels.cA;
+                TChannels channel = Hardware.TChannels.Ch1;
                 switch (currentInput)
                 {
-                    case Application.ChannelUsed.Cable1:
-                        channel = TChannels.cA;
+                    case Application.ChannelUsed.Channel1:
+                        channel = TChannels.Ch1;
                         break;
 
-                    case Application.ChannelUsed.Cable2:
-                        channel = TChannels.cB;
+                    case Application.ChannelUsed.Channel2:
+                        channel = TChannels.Ch2;
                         break;
 
-                    case Application.ChannelUsed.Bothcables:
+                    case Application.ChannelUsed.BothChannels:
                         throw new NotImplementedException();
                 }
 
@@ -2599,7 +2599,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 postProcessing.CalibrationActive = true;   // not effective in PostProcessing
 
                 postProcessing.SuspendInputType = false;
-                postProcessing.InputType = model.GetCurrentTransducer(channel).Family;
+                postProcessing.InputType = (TInput)model.GetCurrentTransducer(channel).Family;
 
                 string transducerType = GetTypeOfTransducer(channel);
                 UpdateSpectrumDisplayAndYaxisParameters(transducerType);
@@ -2619,8 +2619,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             if (currentCCLD)
                             {
                                 PopUpAnswer result = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCalibration"),
-                                                                     Application.PopUpButtons.OKCancel,
-                                                                     Application.PopUpSeverity.Problem);
+                                                                     Application.PopUpButtons.OkAndCancel,
+                                                                     Application.PopUpSeverity.Error);
 
                                 if (result == Application.PopUpAnswer.Cancel)
                                 {
@@ -2650,7 +2650,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Init is true while the calibration settings are written, so their change
                 // handlers do not ask for confirmation or reset the measurement.
                 Init = true;
-                calibration.TransducerFamily = model.GetCurrentTransducer(channel).Family;
+                calibration.TransducerFamily = (Application.FamilyEnum)model.GetCurrentTransducer(channel).Family;
                 CalibrationSettings(true);
                 Init = false;
 
@@ -2733,18 +2733,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void CalibrationSettings(bool storeCurrentSettings)
         {
             Application.ChannelUsed currentInput = (Application.ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
-            TChannels channel = Hardware.TChannels.cA;
+            TChannels channel = Hardware.TChannels.Ch1;
             switch (currentInput)
             {
-                case Application.ChannelUsed.Cable1:
-                    channel = TChannels.cA;
+                case Application.ChannelUsed.Channel1:
+                    channel = TChannels.Ch1;
                     break;
 
-                case Application.ChannelUsed.Cable2:
-                    channel = TChannels.cB;
+                case Application.ChannelUsed.Channel2:
+                    channel = TChannels.Ch2;
                     break;
 
-                case Application.ChannelUsed.Bothcables:
+                case Application.ChannelUsed.BothChannels:
                     throw new NotImplementedException();
             }
 
@@ -2757,7 +2757,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     transducer = transducerDatabase.GetTopSocketTransducer(channel, false);
                     break;
 
-                case InputEnum.RearSocket:
+                case InputEnum.Direct:
                     transducer = transducerDatabase.GetRearSocketTransducer(channel, false);
                     break;
 
@@ -2784,11 +2784,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (model.GetCurrentTransducer(channel).Family)
                 {
-                    case FamilyEnum.VdtMeasurement:
+                    case Hardware.FamilyEnum.Accelerometer:
                         oldAccelerometerType = frontend.Settings.GetAccelerometerType(channel);
                         break;
 
-                    case FamilyEnum.MicPhone:
+                    case Hardware.FamilyEnum.Microphone:
                         oldMicrophoneType = frontend.Settings.GetMicrophoneType(channel);
                         break;
                         
@@ -2798,12 +2798,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 oldHighPassFilter = frontend.Settings.GetHighPassFilter(channel);
                 oldSoundRecordingMode = (Application.SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value;
 
-                model.SetupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Disabled;
+                model.SetupParameters["SoundRecordingMode"].Value = Application.SoundRecordingMode.Off;
 
-                if (inputSignal == InputEnum.TopSocket && calibrator.CalibratorType == PersistentDataCalibratorType.Ext162)
+                if (inputSignal == InputEnum.TopSocket && calibrator.CalibratorType == PersistentDataCalibratorType.Type4231)
                 {
                     calibration.FrequencyWeight = Application.FreqWeight.A;
-                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.ALwLowFAsOff;     // 'A' -> 'z'
+                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.AZ;     // 'A' -> 'z'
                     calibration.AutomaticCalibration = true;
 
                     if (model.GetCurrentTransducer(channel) is IPersistentDataMicrophoneTransducer &&
@@ -2818,45 +2818,45 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         calibration.CalibratorLevel = calibrator.ReferenceLevel;
                     }
                 }
-                else if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                else if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                 {
                     calibration.AutomaticCalibration = false;
                     calibration.CalibratorLevel = calibrator.ReferenceLevel;
                     calibration.FrequencyWeight = Application.FreqWeight.A;
-                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.ALwLowFAsOff;             // 'A' -> 'z'
+                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.AZ;             // 'A' -> 'z'
                 }
                 else
                 {
                     calibration.FrequencyWeight = Application.FreqWeight.Z;
-                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.AllwCFlat;
+                    model.SetupParameters["BroadBandFreqWeight"].Value = Application.BroadBandFreqWeight.AC;
                     calibration.AutomaticCalibration = false;
                     calibration.CalibratorLevel = vibrationUnitConversionScaled.GetdBValueFromAcc(calibrator.ReferenceLevel);
                 }
 
-                frontend.Settings.PresetTimeMode = Hardware.TOnOff.Off;
+                frontend.Settings.PresetTimeMode = Hardware.TOnOff.EOff;
 
                 // setting sensitivity value for the dB reference value in full scale mic/acc calibration
                 model.SetupParameters["Sensitivity" + channelName].ValueSingle = (float)model.GetCurrentTransducer(channel).NominalSensitivity;
 
-                if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                 {
-                    frontend.Settings.SetMicrophoneType(channel, Application.MicrophoneType.Inverted);
+                    frontend.Settings.SetMicrophoneType(channel, Application.MicrophoneType.Unknown);
                     // Same dB conversion as SensitivityAfterChangeHandlerDerived: 93.98 dB
                     // reference for microphones, 120 dB for others.
                     calibration.CurrentSensitivity = (93.98 - 20 * System.Math.Log10(model.GetCurrentTransducer(channel).NominalSensitivity));
                 }
                 else
                 {
-                    if (FamilyEnum.VdtMeasurement == model.GetCurrentTransducer(channel).Family)
+                    if (Hardware.FamilyEnum.Accelerometer == model.GetCurrentTransducer(channel).Family)
                     {
-                        frontend.Settings.SetAccelerometerType(channel, Application.AccelerometerType.Standard);
+                        frontend.Settings.SetAccelerometerType(channel, Application.AccelerometerType.Unknown);
                     }
 
                     calibration.CurrentSensitivity = 120 - 20 * System.Math.Log10(model.GetCurrentTransducer(channel).NominalSensitivity);
                 }
 
-                frontend.Settings.SetHighPassFilter(channel, Hardware.THpfFrequency.hz7);
-                calibration.CurrentCalibrationState = Application.CalibrationState.Initialised;
+                frontend.Settings.SetHighPassFilter(channel, Hardware.THpfFrequency.Hz5);
+                calibration.CurrentCalibrationState = Application.CalibrationState.LevelDetect;
                 return;
             }
             else
@@ -2869,7 +2869,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // when the internal calibration process has been stopped, suppress any further calcucations
                 // or interpretation
                 if (calibration.CurrentCalibrationState != Application.CalibrationState.Stopped &&
-                        calibration.CurrentCalibrationState != Application.CalibrationState.OutOfRange)
+                        calibration.CurrentCalibrationState != Application.CalibrationState.LevelStableOutOfRange)
                 {
                     bool backupInit = Init;
                     Init = false;
@@ -2881,7 +2881,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     calibration.CalibrationSuccess = false;
                     calibration.CurrentCalibrationState = Application.CalibrationState.Failed;
                 }
-                else if (calibration.CurrentCalibrationState == Application.CalibrationState.OutOfRange)  // protect for HW-calibration level over max limit
+                else if (calibration.CurrentCalibrationState == Application.CalibrationState.LevelStableOutOfRange)  // protect for HW-calibration level over max limit
                 {
                     model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
                     calibration.CalibrationSuccess = false;
@@ -2890,11 +2890,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     string str = model.Localization.GetString("CalibrationState.Enum.Failed");
                     str += ".\r\n";
-                    if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                    if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                     {
                         str += model.Localization.GetString("GUI.Warning.CalibrationLevelOutOfRange");
                     }
-                    model.QueryUser(str, Application.PopUpButtons.OK, Application.PopUpSeverity.Warning);
+                    model.QueryUser(str, Application.PopUpButtons.Ok, Application.PopUpSeverity.Warning);
 
                     bool backupInit = Init;
                     Init = false;
@@ -2903,7 +2903,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else if (calibrationHistory.InitialCalibration != null && inputSignal == InputEnum.TopSocket &&
                               calibrationHistory.InitialCalibration.Input == InputEnum.TopSocket &&
-                                   model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                                   model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                 {
                     double initialSensitivity = calibrationHistory.InitialCalibration.Sensitivity;
                     initialSensitivity = 93.98 - 20 * System.Math.Log10(initialSensitivity);
@@ -2921,7 +2921,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         str += ".\r\n";
                         str += model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
 
-                        model.QueryUser(str, Application.PopUpButtons.OK, Application.PopUpSeverity.Warning);
+                        model.QueryUser(str, Application.PopUpButtons.Ok, Application.PopUpSeverity.Warning);
 
                         bool backupInit = Init;
                         Init = false;
@@ -2944,11 +2944,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     string question = string.Empty;
                     float newSensitivity = 0;
 
-                    IParameter sensitivityParameter = ParameterFactory.CreateScalarParameter("Sensitivity", ParameterDataType.Float);
+                    IParameter sensitivityParameter = ParameterFactory.CreateScalarParameter("Sensitivity", ParameterDataType.Single);
                     sensitivityParameter.Unit = parameter2.Unit;
                     sensitivityParameter.UnitOutput = parameter2.UnitOutput;
 
-                    if (model.GetCurrentTransducer(channel).Family == FamilyEnum.MicPhone)
+                    if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                     {
                         // Inverse of the dB conversion. A calculated 120.0 dB on a microphone
                         // gives 10^((93.98−120)/20) ≈ 0.05.
@@ -2977,7 +2977,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = newSensitivity;
                     model.SetupParameters["Sensitivity" + channelName].ValueSingle = newSensitivity;
 
-                    PopUpAnswer result = model.QueryUser(question, Application.PopUpButtons.YesNo, Application.PopUpSeverity.Info);
+                    PopUpAnswer result = model.QueryUser(question, Application.PopUpButtons.YesAndNo, Application.PopUpSeverity.Information);
 
                     bool backupInit = Init;
                     Init = false;
@@ -2988,13 +2988,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         model.SetupParameters["Sensitivity" + channelName].ValueSingle = newSensitivity;
                         calibration.CalibrationSuccess = true;
-                        calibration.CurrentCalibrationState = Application.CalibrationState.Successfull;
+                        calibration.CurrentCalibrationState = Application.CalibrationState.Success;
                     }
                     else
                     {
                         model.SetupParameters["Sensitivity" + channelName].ValueSingle = oldSensitivityParameter;
                         calibration.CalibrationSuccess = false;
-                        calibration.CurrentCalibrationState = Application.CalibrationState.Rejected;
+                        calibration.CurrentCalibrationState = Application.CalibrationState.UserReject;
                     }
                 }
             }
@@ -3007,11 +3007,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (model.GetCurrentTransducer(channel).Family)
             {
-                case FamilyEnum.VdtMeasurement:
+                case Hardware.FamilyEnum.Accelerometer:
                     frontend.Settings.SetAccelerometerType(channel, oldAccelerometerType);
                     break;
 
-                case FamilyEnum.MicPhone:
+                case Hardware.FamilyEnum.Microphone:
                     frontend.Settings.SetMicrophoneType(channel, oldMicrophoneType);
                     break;
                     
@@ -3048,7 +3048,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                    if (ConfirmChange(Application.ConfirmedChange.Project))
                     {
                         ActionsBeforeChange();
                     }
@@ -3110,13 +3110,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         switch (triggerInputSource)
                         {
-                            case Application.TriggerInputType.RemoteUART:
-                            case Application.TriggerInputType.VoltageSignal:
+                            case Application.TriggerInputType.ZH0666:
+                            case Application.TriggerInputType.VoltageLevel:
                                 bool init = Init;
                                 Init = false;
 
                                 // Transfer setup parameter values with disabling Event Handling/Change Notification
-                                setupParameters["Tacho"].Value = Application.TachoEnable.EnableTachoOverride;
+                                setupParameters["Tacho"].Value = Application.TachoEnable.On;
                                 setupParameters["TriggerType"].Value = Application.TriggerType.Internal;
                                 Init = init;
 
@@ -3124,7 +3124,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 StartStopTriggerInput(true);
                                 break;
 
-                            case Application.TriggerInputType.TachometerPulse:
+                            case Application.TriggerInputType.VoltageAt:
                                 // To Update-Parameters:
                                 // Delay/ Hysteresis/ HoldOff/ Slope/ ExternalLevel/ PullUpOrDown/ LRPM/ IRPM
                                 UpdateTachoTriggerParameters();
@@ -3206,9 +3206,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     postProcessing.UpdateUnit();
 
-                    if (measurementsSupported && Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    if (measurementsSupported && Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
-                        if (Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value)
+                        if (Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value)
                         {
                             if (triggerType.Equals(Application.TriggerType.Internal))
                             {
@@ -3219,9 +3219,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             else
                             {
-                                if ((Application.SoundSampleFrequency)setupParameters["SoundSampleFrequency"].Value == Application.SoundSampleFrequency.TwentysevenkHz
+                                if ((Application.SoundSampleFrequency)setupParameters["SoundSampleFrequency"].Value == Application.SoundSampleFrequency.SF48kHz
                                    && (Application.TriggerType)setupParameters["TriggerType"].Value == Application.TriggerType.External
-                                   && (Application.MeasMode)setupParameters["MeasurementMode"].Value == Application.MeasMode.Multiple)
+                                   && (Application.MeasMode)setupParameters["MeasurementMode"].Value == Application.MeasMode.Triggered)
                                 {
                                     soundRecordingBlock.ChannelMode = "SQ4";
                                 }
@@ -3264,7 +3264,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                    if (ConfirmChange(Application.ConfirmedChange.Project))
                     {
                         ActionsBeforeChange();
                     }
@@ -3312,15 +3312,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IParameter triggerType = model.SetupParameters["TriggerType"];
                     IParameter pullUp = model.SetupParameters["PullUp"];
 
-                    if ((Application.TachoEnable)parameter.Value == Application.TachoEnable.EnableTachoOverride)
+                    if ((Application.TachoEnable)parameter.Value == Application.TachoEnable.On)
                     {
                         // MinValue marks the RPM outputs as unavailable while tacho is overridden.
                         model.OutputParameters["Proc_LRPM"].SetValue(Double.MinValue);
                         model.OutputParameters["Proc_IRPM"].SetValue(Double.MinValue);
 
-                        if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                        if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                         {
-                            if ((Application.MeasMode)setupParameters["MeasurementMode"].Value == Application.MeasMode.Continuous ||
+                            if ((Application.MeasMode)setupParameters["MeasurementMode"].Value == Application.MeasMode.Manual ||
                                 (Application.TriggerType)triggerType.Value == Application.TriggerType.Internal)
                             {
                                 if (measurementsSupported)
@@ -3332,7 +3332,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         model.SetupParameters["GearRatio"].Enabled = false;
                     }
-                    else if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    else if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
                         // TachoEnableDisableAfterChangeHandler will call TachoPullUpEnableDisableAfterChangeHandler and this handler will eventually call 
                         // ProcessLRPM() if task is enabled. LRPM is calculated from last IRPM.
@@ -3383,12 +3383,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (gearRatio <= 0)
                     {
                         string message = model.Localization.GetString("GUI.Warning.InvalidGearRatio");
-                        model.QueryUser(message, Application.PopUpButtons.OK, Application.PopUpSeverity.Problem);
+                        model.QueryUser(message, Application.PopUpButtons.Ok, Application.PopUpSeverity.Error);
                         eventArgs.Fail = true;    // fail param change
                     }
                     else if (measurementsSupported)
                     {
-                        if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                        if (ConfirmChange(Application.ConfirmedChange.Project))
                         {
                             ActionsBeforeChange();
                         }
@@ -3437,7 +3437,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                    if (ConfirmChange(Application.ConfirmedChange.Project))
                     {
                         ActionsBeforeChange();
                     }
@@ -3462,11 +3462,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                 case ParameterChange.Undefined:
-                    if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
-                        if ((Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
+                        if ((Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
                             Application.TriggerType.External == (Application.TriggerType)setupParameters["TriggerType"].Value) ||
-                            Application.TachoEnable.DisableTachoOverride == (Application.TachoEnable)setupParameters["Tacho"].Value)
+                            Application.TachoEnable.Off == (Application.TachoEnable)setupParameters["Tacho"].Value)
                         {
                             if (measurementsSupported)
                             {
@@ -3500,7 +3500,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                    if (ConfirmChange(Application.ConfirmedChange.Project))
                     {
                         ActionsBeforeChange();
                     }
@@ -3527,10 +3527,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
-                        if (Application.TachoEnable.DisableTachoOverride == (Application.TachoEnable)setupParameters["Tacho"].Value ||
-                            Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value)
+                        if (Application.TachoEnable.Off == (Application.TachoEnable)setupParameters["Tacho"].Value ||
+                            Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value)
                         {
                             UpdateDelayValue(parameter);
                         }
@@ -3558,7 +3558,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Value:
                     if (!Init)
                     {
-                        if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                        if (ConfirmChange(Application.ConfirmedChange.Project))
                         {
                             ActionsBeforeChange();
                         }
@@ -3587,9 +3587,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // skip tacho handling though
                     IParameter triggerType = model.SetupParameters["TriggerType"];
 
-                    if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value &&
+                    if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value &&
                          Application.TriggerType.Internal == (Application.TriggerType)triggerType.Value &&
-                         Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
+                         Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
                          measurementsSupported)
                     {
                         ((Application.SettingsFFT)frontend.Settings).InternalTriggerLevel = (float)parameter.ValueDouble;
@@ -3625,11 +3625,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // skip tacho handling though
                     IParameter triggerType = model.SetupParameters["TriggerType"];
 
-                    if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
-                        if (Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
+                        if (Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
                             Application.TriggerType.External == (Application.TriggerType)triggerType.Value ||
-                            Application.TachoEnable.DisableTachoOverride == (Application.TachoEnable)setupParameters["Tacho"].Value)
+                            Application.TachoEnable.Off == (Application.TachoEnable)setupParameters["Tacho"].Value)
                         {
                             extlevel = externalTrigger = (double)parameter.Value;
                             // The remainder is taken in 1/10000 V units. For example, 1.03 V gives
@@ -3697,7 +3697,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                    if (ConfirmChange(Application.ConfirmedChange.Project))
                     {
                         ActionsBeforeChange();
                     }
@@ -3723,10 +3723,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                 case ParameterChange.Undefined:
-                    if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
-                        if (Application.TachoEnable.DisableTachoOverride == (Application.TachoEnable)setupParameters["Tacho"].Value ||
-                            Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value)
+                        if (Application.TachoEnable.Off == (Application.TachoEnable)setupParameters["Tacho"].Value ||
+                            Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value)
                         {
                             UpdateHoldOffValue(parameter);
                         }
@@ -3753,7 +3753,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                    if (ConfirmChange(Application.ConfirmedChange.Project))
                     {
                         ActionsBeforeChange();
                     }
@@ -3778,11 +3778,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                 case ParameterChange.Undefined:
-                    if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
-                        if ((Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
+                        if ((Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
                              Application.TriggerType.External == (Application.TriggerType)setupParameters["TriggerType"].Value) ||
-                            Application.TachoEnable.DisableTachoOverride == (Application.TachoEnable)setupParameters["Tacho"].Value)
+                            Application.TachoEnable.Off == (Application.TachoEnable)setupParameters["Tacho"].Value)
                         {
                             if ((double)parameter.ValueDouble < 0)
                                 parameter.SetValue(0.0);
@@ -3836,7 +3836,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    if (ConfirmChange(Application.ConfirmedChange.ResetOrStart))
+                    if (ConfirmChange(Application.ConfirmedChange.Project))
                     {
                         ActionsBeforeChange();
                     }
@@ -3861,17 +3861,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                 case ParameterChange.Undefined:
-                    if (Application.TriggerInputType.TachometerPulse == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
+                    if (Application.TriggerInputType.VoltageAt == (Application.TriggerInputType)setupParameters["TriggerInputType"].Value)
                     {
-                        if ((Application.MeasMode.Multiple == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
+                        if ((Application.MeasMode.Triggered == (Application.MeasMode)setupParameters["MeasurementMode"].Value &&
                                     Application.TriggerType.External == (Application.TriggerType)setupParameters["TriggerType"].Value) ||
-                            Application.TachoEnable.DisableTachoOverride == (Application.TachoEnable)setupParameters["Tacho"].Value)
+                            Application.TachoEnable.Off == (Application.TachoEnable)setupParameters["Tacho"].Value)
                         {
                             if (measurementsSupported && frontend.Settings.MatronSupported)
                             {
                                 // The hardware flag is inverted relative to the setting: selecting
                                 // PullUp writes false.
-                                if ((Application.TachoPullUp)parameter.Value == Application.TachoPullUp.PullUp)
+                                if ((Application.TachoPullUp)parameter.Value == Application.TachoPullUp.On)
                                 {
                                     ((Application.SettingsFFT)frontend.Settings).TachoPullUp = false;
                                 }
@@ -3924,7 +3924,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Tone-at-cursor is always disabled while a template loads.
             if (((FFTModel)this.templateModel).isTemplateLoading)
             {
-                parameter.SetValue(Application.ToneAtCursorState.ToneAtCursorDisabled);
+                parameter.SetValue(Application.ToneAtCursorState.Off);
             }
             ParameterChange part = eventArgs.Part;
             // Apply parameter value to SLM Harware
@@ -3932,7 +3932,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
 
-                    if ((Application.ToneAtCursorState)parameter.Value == Application.ToneAtCursorState.ToneAtCursorEnable)
+                    if ((Application.ToneAtCursorState)parameter.Value == Application.ToneAtCursorState.On)
                     {
                         frontend.Settings.ToneGeneratorLevel = (float)model.SetupParameters["Gain"].Value;
                         frontend.Settings.GeneratorSignalInHeadphone = true;
@@ -4034,24 +4034,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (part)
             {
                 case ParameterChange.Value:
-                    channel = TChannels.cA;
+                    channel = TChannels.Ch1;
                     switch ((Application.ChannelUsed)(int)model.SetupParameters["ChannelUsed"].Value)
                     {
-                        case Application.ChannelUsed.Cable1:
-                            channel = TChannels.cA;
+                        case Application.ChannelUsed.Channel1:
+                            channel = TChannels.Ch1;
                             break;
 
-                        case Application.ChannelUsed.Cable2:
-                            channel = TChannels.cB;
+                        case Application.ChannelUsed.Channel2:
+                            channel = TChannels.Ch2;
                             break;
 
-                        case Application.ChannelUsed.Bothcables:
+                        case Application.ChannelUsed.BothChannels:
                             throw new NotImplementedException();
                     }
                     // Tone assessment is forced off for any transducer that is not a microphone.
-                    if (model.GetCurrentTransducer(channel).Family != FamilyEnum.MicPhone)
+                    if (model.GetCurrentTransducer(channel).Family != Hardware.FamilyEnum.Microphone)
                     {
-                        parameter.SetValue(Application.ToneAssessmentState.ToneAssessmentDiabled);
+                        parameter.SetValue(Application.ToneAssessmentState.Off);
 
                         toneAssessmentParamEnableDisable.Update();
                     }
@@ -4086,25 +4086,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             soundRecordingBlock.PostRecordingOffset = 1;
 
             //if ONLINEIMAGICA support is disabled then remove ONLINEIMAGICA option
-            if (model.InstrumentType != InstrumentTypes.OnlineInstrument)
+            if (model.InstrumentType != InstrumentTypes.Type2270)
             {
-                record = parameter.List[(int)SoundRecordingMode.OnlyWhenOnline];
+                record = parameter.List[(int)SoundRecordingMode.ImageEvent];
                 parameter.List.Remove(record);
             }
 
-            record = parameter.List[(int)SoundRecordingMode.OnmeasFinish];
+            record = parameter.List[(int)SoundRecordingMode.Timer];
             parameter.List.Remove(record);
 
-            record = parameter.List[(int)SoundRecordingMode.LockToExceedance];
+            record = parameter.List[(int)SoundRecordingMode.Exclude];
             parameter.List.Remove(record);
 
-            record = parameter.List[(int)SoundRecordingMode.Startontrigger];
+            record = parameter.List[(int)SoundRecordingMode.Level];
             parameter.List.Remove(record);
 
-            record = parameter.List[(int)SoundRecordingMode.Simulation];
+            record = parameter.List[(int)SoundRecordingMode.AllEvents];
             parameter.List.Remove(record);
 
-            record = parameter.List[(int)SoundRecordingMode.Continuous];
+            record = parameter.List[(int)SoundRecordingMode.Automatic];
             parameter.List.Remove(record);
         }
 
@@ -4132,7 +4132,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         switch (actualRecordingMode)
                         {
-                            case Application.SoundRecordingMode.Disabled:
+                            case Application.SoundRecordingMode.Off:
                                 frontend.Settings.SoundEnable = Application.FrontendSettings.SoundRecording.Off;
                                 break;
                             default:
@@ -4140,13 +4140,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 break;
                         }
 
-                        if (actualRecordingMode != Application.SoundRecordingMode.Disabled)
+                        if (actualRecordingMode != Application.SoundRecordingMode.Off)
                         {
                             setupParameters["PreRecordingTime"].AlwaysUpdate = true;
 
                             // WORKAROUND (JIRA: DSBFK-471) to make sure that all pre-recording-samples
                             // are at least 15sec long to be stored in the WAV-buffers:
-                            if (actualRecordingMode == Application.SoundRecordingMode.OnToleranceExceedance)
+                            if (actualRecordingMode == Application.SoundRecordingMode.ToleranceExceedance)
                             {
                                 TimeSpan preTime = new TimeSpan(0, 1, 50);
                                 TimeSpan postTime = new TimeSpan(0, 2, 0);
@@ -4164,7 +4164,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             bool undefinedtest = setupParameters["LimitedRecordingTime"].Undefined;
                             if (!undefinedtest)
                             {
-                                if ((Application.LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == Application.LimitedRecordingTimeType.MaximumRecordingTime)
+                                if ((Application.LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == Application.LimitedRecordingTimeType.On)
                                 {
                                     setupParameters["MaximumRecordingTime"].AlwaysUpdate = true;
                                     setupParameters["MaximumRecordingTime"].Value = setupParameters["MaximumRecordingTime"].Value;

@@ -28,7 +28,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Per-window changes are ignored unless tolerance is assessed for windows.
             ToleranceFor toleranceFor = (ToleranceFor)model.SetupParameters["ToleranceFor"].Value;
 
-            if (toleranceFor == ToleranceFor.Windows)
+            if (toleranceFor == ToleranceFor.FFT)
             {
                 switch (changedParameter)
                 {
@@ -46,7 +46,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // one, so a check change counts only for a window that is already a
                             // single-frequency window.
                             if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
-                                                                            == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
+                                                                            == ToleranceValue.Peak)
                                 toleranceSetupChanged = true;
                         }
                         break;
@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
-                                                                            == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
+                                                                            == ToleranceValue.Peak)
                                 toleranceSetupChanged = true;
                         }
                         break;
@@ -88,7 +88,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
-                                                                            == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
+                                                                            == ToleranceValue.Peak)
                                 toleranceSetupChanged = true;
                         }
 
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
-                                                                            == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
+                                                                            == ToleranceValue.Peak)
                                 toleranceSetupChanged = true;
                         }
                         break;
@@ -115,7 +115,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             if (((ToleranceValue)model.SetupParameters["ToleranceValue" + winNumber].Value)
-                                                                            == ToleranceValue.SINGLE_FREQUENCY_WINDOW)
+                                                                            == ToleranceValue.Peak)
                                 toleranceSetupChanged = true;
                         }
                         break;
@@ -142,10 +142,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (HasSetupChanged(changedParameter, winNumber, eventArgs))
                 {
                     // A restart matters only if a measurement has already run (non-zero elapsed
-                    // time) and peak averaging is active; in every other case the change goes
+                    // time) and linear averaging is active; in every other case the change goes
                     // through with no prompt and false is returned.
                     if ((model.OutputParameters["ElapsedTime"].ValueTimeSpan.Ticks != 0)  &&
-                        ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Peak))
+                        ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Linear))
                     {
                         if (ToleranceSetupBatchMode && SetupChangeWarningNeeded())
                         {
@@ -157,7 +157,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         else
                         {
-                            if (ConfirmChange(ConfirmedChange.TW_RestartNeeded))
+                            if (ConfirmChange(ConfirmedChange.Setup))
                             {
                                 ActionsBeforeChange();
                                 return true;
@@ -284,9 +284,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     outputParameters["FullScaleLevel"].
                         AfterChange -= FullScaleLevelAfterChangeHandler;
 
-                    // The external channel's full-scale output shares the same handler as the
+                    // The second channel's full-scale output shares the same handler as the
                     // default one, so both subscriptions must be removed.
-                    outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ext0)].
+                    outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].
                         AfterChange -= FullScaleLevelAfterChangeHandler;
 
                     // setup parameter changed event handler.

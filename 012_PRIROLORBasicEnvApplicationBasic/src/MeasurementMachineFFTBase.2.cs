@@ -26,8 +26,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IPersistentDataAnnotationContainer CurrentAnnotationContainer = model.CurrentAnnotationContainer;
 
                     string annotationName = null;
-                    annotationName = CurrentAnnotationContainer.GenerateAnnotationName(PersistentDataAnnotationType.SoundAnnotation);
-                    soundAnnotation = CurrentAnnotationContainer.CreateAnnotationBegin(annotationName, PersistentDataAnnotationType.SoundAnnotation);
+                    annotationName = CurrentAnnotationContainer.GenerateAnnotationName(PersistentDataAnnotationType.Sound);
+                    soundAnnotation = CurrentAnnotationContainer.CreateAnnotationBegin(annotationName, PersistentDataAnnotationType.Sound);
                 }
             }
             finally
@@ -45,17 +45,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter frequencyweighting = setupParameters["SoundRecordingFrequencyWeighting"];
 
             ValueDomainListRecord itemToRemove = null;
-            // On models other than 7830 entry 9 is removed first, although the whole list is
+            // On models other than 2270 entry 9 is removed first, although the whole list is
             // cleared right after, which leaves no weighting in the list and the value set to
             // None.
-            if (model.InstrumentType != InstrumentTypes.Type7830)
+            if (model.InstrumentType != InstrumentTypes.Type2270)
             {
                 itemToRemove = frequencyweighting.List[9];
                 frequencyweighting.List.Remove(itemToRemove);
             }
 
             frequencyweighting.List.Clear();
-            frequencyweighting.SetValue(FreqWeight.None);
+            frequencyweighting.SetValue(FreqWeight.NoFreqWeight);
         }
         //
         // remove all the value from auxoutput list except input and tolerance check
@@ -113,15 +113,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 UpdateWindowTypeValueDomainList((MeasMode)model.SetupParameters["MeasurementMode"].Value);
 
                 ChannelUsed channelUsed = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
-                Hardware.TChannels channel = Hardware.TChannels.ChannelOne;
+                Hardware.TChannels channel = Hardware.TChannels.Ch1;
                 // Channel values other than ONE and TWO use channel one's transducer type.
                 switch (channelUsed)
                 {
-                    case ChannelUsed.ONE:
-                        channel = Hardware.TChannels.ChannelOne;
+                    case ChannelUsed.Channel1:
+                        channel = Hardware.TChannels.Ch1;
                         break;
-                    case ChannelUsed.TWO:
-                        channel = Hardware.TChannels.ChannelTwo;
+                    case ChannelUsed.Channel2:
+                        channel = Hardware.TChannels.Ch2;
                         break;
                     default:
                         break;
@@ -139,8 +139,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // it to 30 for the following round only, and it returns to 3 after that round's wait.
             int iSecondsBeforeUpdateRemaining = iSecondsBeforeUpdate;
             int iSleepTime = 1000;
-            PRIROLOR.BasicEnv.Application.WindScreenCorrection WindScreenCorrectionA = WindScreenCorrection.NONE;
-            PRIROLOR.BasicEnv.Application.WindScreenCorrection WindScreenCorrectionB = WindScreenCorrection.NONE;
+            PRIROLOR.BasicEnv.Application.WindScreenCorrection WindScreenCorrectionA = WindScreenCorrection.NoCorrection;
+            PRIROLOR.BasicEnv.Application.WindScreenCorrection WindScreenCorrectionB = WindScreenCorrection.NoCorrection;
             IParameter timeRemaining = outputParameters["TimeRemaining"];
             timeRemaining.Undefined = true;
             // Models missing from the switch keep the default of true and run auto-detection.
@@ -152,13 +152,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (model.InstrumentType)
             {
-                case InstrumentTypes.Type7830:
-                case InstrumentTypes.Type4438:
-                case InstrumentTypes.Type7899:
+                case InstrumentTypes.Type2270:
+                case InstrumentTypes.Type2250:
+                case InstrumentTypes.Type2250Light:
                     windScreenAutoDetectAvailableForCurrentModel = true;
                     break;
-                case InstrumentTypes.Type7841:
-                case InstrumentTypes.Type7831:
+                case InstrumentTypes.Type2250MatronLight:
+                case InstrumentTypes.TypeUnknown:
                     windScreenAutoDetectAvailableForCurrentModel = false;
                     break;
             }
@@ -167,8 +167,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // For models without auto-detection, both channels' auto-detect settings are
                 // forced off once, before the loop starts.
-                setupParameters["WindScreenAutoDetect"].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.OFF;
-                setupParameters["WindScreenAutoDetect" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.ChannelTwo)].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.OFF;
+                setupParameters["WindScreenAutoDetect"].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.Off;
+                setupParameters["WindScreenAutoDetect" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)].Value = PRIROLOR.BasicEnv.Application.WindScreenAutoDetect.Off;
             }
 
             while (windScreenAutoDetectRunning)
@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // Channel A and channel B corrections are written together,
                                     // and only after the user confirms.
                                     model.SetupParameters["WindScreenCorrection"].Value = WindScreenCorrectionA;
-                                    model.SetupParameters["WindScreenCorrection" + Model.ChannelName(Hardware.TChannels.ChannelTwo)].Value = WindScreenCorrectionB;
+                                    model.SetupParameters["WindScreenCorrection" + Model.ChannelName(Hardware.TChannels.Ch2)].Value = WindScreenCorrectionB;
                                 }
                                 else
                                 {
@@ -452,7 +452,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
         }
 
-        protected override void TransducerFamily(Hardware.TInputSignal inputSignal, Hardware.TChannels channel, Hardware.FamilyEnum family)
+        protected override void TransducerFamily(Hardware.TInputSignal inputSignal, Hardware.TChannels channel, FamilyEnum family)
         {
         }
 
@@ -472,27 +472,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // switch leave InputType unchanged.
             if (transducerFamilyparam.Undefined)
             {
-                postProcessing.InputType = Application.TInput.Microphon;
+                postProcessing.InputType = Application.TInput.Microphone;
                 return;
             }
             PRIROLOR.BasicEnv.Hardware.FamilyEnum familyEnum = (PRIROLOR.BasicEnv.Hardware.FamilyEnum)transducerFamilyparam.Value;
             switch (familyEnum)
             {            
-                case Hardware.FamilyEnum.mic:
-                    postProcessing.InputType = Application.TInput.Microphon;
+                case Hardware.FamilyEnum.Microphone:
+                    postProcessing.InputType = Application.TInput.Microphone;
                     break;
-                case Hardware.FamilyEnum.linear:
-                    postProcessing.InputType = Application.TInput.Linear;
+                case Hardware.FamilyEnum.Accelerometer:
+                    postProcessing.InputType = Application.TInput.Accelerometer;
                     break;
-                case Hardware.FamilyEnum.nonlinear:
-                    postProcessing.InputType = Application.TInput.NonLinear;
+                case Hardware.FamilyEnum.Auxiliary:
+                    postProcessing.InputType = Application.TInput.Direct;
                     break;
             }
         }
 
         protected virtual void InputSignalAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
         {
-            Application.TInput InputType = Application.TInput.Microphon;
+            Application.TInput InputType = Application.TInput.Microphone;
 
             IParameter sndr = sender as IParameter;
             if (sndr == null)
@@ -516,7 +516,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // double.MinValue marks "no total known" when the axis descriptor is missing. It is
             // passed through to ForceAxisDescriptor unchanged.
             double span = double.MinValue;
-            short PREWEIGHT = (int)PreWeighting.NONE;
+            short PREWEIGHT = (int)PreWeighting.Z;
             IParameter sp = model.OutputParameters["Proc_FFT"];
             IParameter mx = model.OutputParameters["Proc_MAX"];
             IParameter pSpan = model.SetupParameters["Span"];
@@ -558,7 +558,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         IParameter transducerFamilyparam = model.SystemParameters["TransducerFamily" + ch];
                         if (transducerFamilyparam.Undefined)
                         {
-                            InputType = Application.TInput.Microphon;
+                            InputType = Application.TInput.Microphone;
                             postProcessing.InputType = InputType;
                         }
                         else
@@ -566,16 +566,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             Hardware.FamilyEnum familyEnum = (Hardware.FamilyEnum)transducerFamilyparam.Value;
                             switch (familyEnum)
                             {
-                                case Hardware.FamilyEnum.nonlinear:
-                                    InputType = Application.TInput.NonLinear;
+                                case Hardware.FamilyEnum.Auxiliary:
+                                    InputType = Application.TInput.Direct;
                                     postProcessing.InputType = InputType;
                                     break;
-                                case Hardware.FamilyEnum.mic:
-                                    InputType = Application.TInput.Microphon;
+                                case Hardware.FamilyEnum.Microphone:
+                                    InputType = Application.TInput.Microphone;
                                     postProcessing.InputType = InputType;
                                     break;
-                                case Hardware.FamilyEnum.linear:
-                                    InputType = Application.TInput.Linear;
+                                case Hardware.FamilyEnum.Accelerometer:
+                                    InputType = Application.TInput.Accelerometer;
                                     postProcessing.InputType = InputType;
                                     break;
                             }
@@ -807,7 +807,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 float cf = 0;
                 int Lns = 0, Spx = 0;
                 string TRANSDUCER = "";
-                short PREWEIGHT = (int)PreWeighting.NONE;
+                short PREWEIGHT = (int)PreWeighting.Z;
                 IParameter oV= null;
                 IParameter spec = null;
                 if ("MAX" == spectrumType)
@@ -893,7 +893,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             float cf = 0;
             int Lns = 0, Spx = 0;
-            short PREWEIGHT = (int)PreWeighting.NONE;
+            short PREWEIGHT = (int)PreWeighting.Z;
             ConstantBandwidthAxisDescriptor z;
             // Nothing happens until a reference has been saved, because the raw reference has no
             // axis descriptor before that.
@@ -917,29 +917,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 model.SetupParameters["Span"].SetValue(Spx);
                 model.SetupParameters["CentreFrequency"].SetValue(cf);
                 // Broadband weighting follows the reference's pre-weighting and keeps its
-                // limited-filter variant. For example, a reference with no pre-weighting turns
-                // A_limitedFilter into Unweighted_limitedFilter. Other weightings are left as they
+                // limited-filter variant. For example, a reference with Z pre-weighting turns
+                // AZ into ZZ and AC into CZ. Other weightings are left as they
                 // are.
-                if (PREWEIGHT == (int)PreWeighting.NONE)
+                if (PREWEIGHT == (int)PreWeighting.Z)
                 {
-                    if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.A)
+                    if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.AC)
                     {
-                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.Unweighted);
+                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.CZ);
                     }
-                    else if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.A_limitedFilter)
+                    else if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.AZ)
                     {
-                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.Unweighted_limitedFilter);
+                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.ZZ);
                     }
                 }
                 else if (PREWEIGHT == (int)PreWeighting.A)
                 {
-                    if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.Unweighted)
+                    if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.CZ)
                     {
-                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.A);
+                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.AC);
                     }
-                    else if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.Unweighted_limitedFilter)
+                    else if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.ZZ)
                     {
-                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.A_limitedFilter);
+                        model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.AZ);
                     }
                 }
                 model.SetupParameters["PreWeighting"].SetValue((PreWeighting)PREWEIGHT);
@@ -961,7 +961,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // If the user declines to reset the measurement, the span change is
                         // vetoed, batch mode is turned off and isCancel is set for later handlers.
-                        if (ConfirmChange(ConfirmedChange.ResetMeasurement))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             // A confirmed change opens a before/after pair; ActionsAfterChange
                             // must follow so that refCount returns to zero and the measurement

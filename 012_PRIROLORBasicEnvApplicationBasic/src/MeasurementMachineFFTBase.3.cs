@@ -28,7 +28,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.DataValue:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         frontend.Settings.FrequencySpan = (int)param.Value;
@@ -77,7 +77,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.EditString:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         frontend.Settings.FrequencySpan = (int)param.Value;
@@ -321,35 +321,35 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             FFTSpan newSpan = changedSpan;
             switch (newSpan)
             {
-                case FFTSpan.Span20kHz:
+                case FFTSpan.KHz20:
                     samplingFrequency = 25600;
                     break;
 
-                case FFTSpan.Span10kHz:
+                case FFTSpan.KHz10:
                     samplingFrequency = 12800;
                     break;
 
-                case FFTSpan.Span5kHz:
+                case FFTSpan.KHz5:
                     samplingFrequency = 6400;
                     break;
 
-                case FFTSpan.Span2kHz:
+                case FFTSpan.KHz2:
                     samplingFrequency = 2560;
                     break;
 
-                case FFTSpan.Span1kHz:
+                case FFTSpan.KHz1:
                     samplingFrequency = 1280;
                     break;
 
-                case FFTSpan.Span500Hz:
+                case FFTSpan.Hz500:
                     samplingFrequency = 640;
                     break;
 
-                case FFTSpan.Span200Hz:
+                case FFTSpan.Hz200:
                     samplingFrequency = 256;
                     break;
 
-                case FFTSpan.Span100Hz:
+                case FFTSpan.Hz100:
                     samplingFrequency = 128;
                     break;
             }
@@ -389,11 +389,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EditString:
+                case ParameterChange.Defaulted:
                     {
                         if (measurementsSupported)
                         {
-                            if (ConfirmChange(ConfirmedChange.Measurement))
+                            if (ConfirmChange(ConfirmedChange.Setup))
                             {
                                 ActionsBeforeChange();
                                 isCancel = false;
@@ -429,7 +429,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.DataValue:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         frontend.Settings.NumberOfLines = (int)param.Value;
@@ -463,7 +463,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.EditString:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         frontend.Settings.NumberOfLines = (int)param.Value;
@@ -504,7 +504,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     cabandwidthDesc = (ConstantBandwidthAxisDescriptor)maxOutputParam.Descriptors[13L];
                     cabandwidthDesc.FFTLines = (int)param.Value;
 
-                    ToleranceCheck tolCheck = ToleranceCheck.Disable;
+                    ToleranceCheck tolCheck = ToleranceCheck.Off;
                     ToleranceValue tolValue = default(ToleranceValue);
                     // Tolerance window indices start at 1 and run up to and including
                     // MAX_TOL_WINDOWS, matching the parameter names ToleranceCheck1 and onward.
@@ -515,7 +515,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Only enabled dB/magnitude windows hold per-line data. That data needs
                         // one entry per line plus one, so it is resized when the line count
                         // changes.
-                        if (tolCheck == ToleranceCheck.Enable && ToleranceValue.dBorMag == tolValue)
+                        if (tolCheck == ToleranceCheck.On && ToleranceValue.Peak == tolValue)
                         {
                             short[] data = null;
                             data = (short[])model.OutputParameters["Raw_TW" + i].Value;
@@ -555,7 +555,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.EditString:
+                case ParameterChange.Defaulted:
                     // The entered value is kept so the warning can show what the user typed, after
                     // newFreq has been corrected.
                     float newFreq = (float)eventArgs.NewValue;
@@ -572,7 +572,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             model.QueryUser(
                                 string.Format(model.Localization.GetString("GUI.Warning.CenterFrequencyInvalid"), old.ToString()),
-                                PopUpButtons.OK, PopUpSeverity.Info);
+                                PopUpButtons.Ok, PopUpSeverity.Information);
                         }
                         eventArgs.Fail = true;
                         return;
@@ -581,7 +581,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // asked about an edit that will be rejected anyway.
                     if (measurementsSupported)
                     {
-                        if (ConfirmChange(ConfirmedChange.Measurement))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -607,7 +607,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.DataValue:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         frontend.Settings.CenterFrequency = (float)param.Value;
@@ -624,7 +624,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.EditString:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         frontend.Settings.CenterFrequency = (float)param.Value;
@@ -682,7 +682,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             short spectrumPerTrigger = (short)model.SetupParameters["NumberOfSpectraPerTrigger"].Value;
             short triggers = (short)model.SetupParameters["NumberOfTriggers"].Value;
             int totalTriggers = spectrumPerTrigger * triggers;
-            if ((MeasMode)MeasMode.Cyclic == (MeasMode)measParam.Value)
+            if ((MeasMode)MeasMode.Manual == (MeasMode)measParam.Value)
             {
                 if ((WindowType)windowParam.Value == WindowType.Hanning)
                 {
@@ -709,8 +709,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // where 1 ms is 10000 ticks.
             TimeSpan time = new TimeSpan((long)(10000 * (long)avgTime));
             averageParam.Value = time;
-            // In sequential mode the total equals a single averaging time.
-            if ((MeasMode)measParam.Value == MeasMode.Sequential)
+            // In triggered mode the total equals a single averaging time.
+            if ((MeasMode)measParam.Value == MeasMode.Triggered)
             {
                 totalAverageParam.SetValue(time);
                 totalAverageParamDisplay.SetValue(time);
@@ -722,17 +722,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
-        /// Tone assessment is allowed only on vibration instruments that hold the licence. In every
+        /// Tone assessment is allowed only on 2250 and 2270 instruments that hold the licence. In every
         /// other case the feature is switched off, along with its states and the cursor, and
-        /// pre-weighting is reset to dBA.
+        /// pre-weighting is reset to A.
         /// </summary>
         internal override void CheckForToneAssessmentLicense()
         {
             bool returnVal;
-            if (model.InstrumentType == InstrumentTypes.Vibration || model.InstrumentType == InstrumentTypes.Vibration4Channel)
+            if (model.InstrumentType == InstrumentTypes.Type2250 || model.InstrumentType == InstrumentTypes.Type2270)
             {
 
-                returnVal = this.licenseManager.IsToneAssessmentLicenseAvailable();
+                returnVal = this.lC.IsToneAssessmentLicenseAvailable();
                 if (returnVal == true)
                 {
 
@@ -753,7 +753,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             model.SetupParameters["ToneAssessmentStatus"].Value = ToneAssessmentState.Off;
             model.SetupParameters["ToneAtCursorStatus"].Value = ToneAtCursorState.Off;
             model.SetupParameters["ToneAtCursorStatus"].Enabled = false;
-            model.SetupParameters["PreWeighting"].Value = PreWeighting.dBA;
+            model.SetupParameters["PreWeighting"].Value = PreWeighting.A;
             toneAssessmentParamEnableDisable.Update();
             measurementControl.Update();
         }
@@ -874,7 +874,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 #region ParameterChange.EditString
-                case ParameterChange.EditString:
+                case ParameterChange.Defaulted:
                     {
                         // Instantaneous RPM is computed in software only when the tacho is off.
                         if ((TachoEnable)model.SetupParameters["Tacho"].Value == TachoEnable.Off)
@@ -885,7 +885,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 #endregion
                 #region ParameterChange.DataValue
-                case ParameterChange.DataValue:
+                case ParameterChange.Value:
                     break;
                     #endregion
             }

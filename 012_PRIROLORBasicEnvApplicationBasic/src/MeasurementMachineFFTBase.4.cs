@@ -54,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ProcessLRPM();
                     }
                     break;
-                case ParameterChange.Range:
+                case ParameterChange.ValueDomain:
                     break;
                 default:
                     break;
@@ -165,7 +165,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         /// <summary>
         /// Restarts a running exponential-average measurement after a confirmed setup change, but
-        /// only if a checked tolerance window has its value set to Outside. The reset is done
+        /// only if a checked tolerance window has its value set to Sum. The reset is done
         /// through the PauseContinue transition, wrapped in Enter and Leave.
         /// </summary>
         private void ResetStartMeasurementForTWSetupChange()
@@ -173,7 +173,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
             {
                 ToleranceCheck value = ToleranceCheck.Off;
-                ToleranceValue indicator = ToleranceValue.Inside;
+                ToleranceValue indicator = ToleranceValue.Peak;
                 bool windowSettingToCheck = false;
 
                 for (short i = 1; i <= MAX_TOL_WINDOWS; i++)
@@ -181,7 +181,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     value = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                     indicator = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
 
-                    if ((value == ToleranceCheck.On) && (indicator == ToleranceValue.Outside))
+                    if ((value == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
                     {
                         windowSettingToCheck = true;
                         break;
@@ -208,7 +208,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // do reset and start
             // Measurement started, but not during Overload/RT window.
-            if ((indicator == ToleranceValue.Outside) && (wasRunning))
+            if ((indicator == ToleranceValue.Sum) && (wasRunning))
             {
                 Enter();
                 stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.PauseContinue);
@@ -218,7 +218,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         /// <summary>
         /// Returns true only when the user confirmed stopping an exponential measurement that has
-        /// an active Outside tolerance window. In that case the after-change handler performs the
+        /// an active Sum tolerance window. In that case the after-change handler performs the
         /// restart. A refusal vetoes the change through Fail and returns false.
         /// </summary>
         private bool ResetDuringExponentialMeas(ParameterBeforeChangeEventArgs eventArgs)
@@ -226,7 +226,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
             {
                 ToleranceCheck value = ToleranceCheck.Off;
-                ToleranceValue indicator = ToleranceValue.Inside;
+                ToleranceValue indicator = ToleranceValue.Peak;
                 bool windowSettingToCheck = false;
 
                 for (short i = 1; i <= MAX_TOL_WINDOWS; i++)
@@ -234,7 +234,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     value = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                     indicator = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
 
-                    if ((value == ToleranceCheck.On) && (indicator == ToleranceValue.Outside))
+                    if ((value == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
                     {
                         windowSettingToCheck = true;
                         break;
@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // ask for change
                 if (windowSettingToCheck)
                 {
-                    if (ConfirmChange(ConfirmedChange.StopMeasurement))
+                    if (ConfirmChange(ConfirmedChange.Setup))
                     {
                         ActionsBeforeChange();
                         return true;
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // A range change only updates the display type and reports the setup change. There
                 // is no repaint or restart.
-                case ParameterChange.Range:
+                case ParameterChange.ValueDomain:
                     postProcessing.SpectrumDisplayType = (SpectrumDisplay)param.Value;
                     this.SetupParameterChanged(true);
                     break;
@@ -296,16 +296,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // get used channel
                     ChannelUsed channel = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
-                    TChannels tchannel = TChannels.Char_A;
+                    TChannels tchannel = TChannels.Ch1;
 
                     // Any channel other than A or B falls back to channel A.
                     switch (channel)
                     {
-                        case ChannelUsed.A:
-                            tchannel = TChannels.Char_A;
+                        case ChannelUsed.Channel1:
+                            tchannel = TChannels.Ch1;
                             break;
-                        case ChannelUsed.B:
-                            tchannel = TChannels.Char_B;
+                        case ChannelUsed.Channel2:
+                            tchannel = TChannels.Ch2;
                             break;
                     }
 
@@ -375,25 +375,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             // Both flags are reset on every PostWeighting change, so a value left
                             // over from an earlier change cannot trigger a restart. They become
-                            // true only when the change stays within Off/On, averaging is
-                            // exponential, and a checked tolerance window is Outside.
+                            // true only when the change stays within A/Z, averaging is
+                            // exponential, and a checked tolerance window is Sum.
                             callWeightingAfterChange = false;
                             callResetStartForWeighting = false;
-                            if ((PostWeighting)eventArgs.NewValue == PostWeighting.Off || (PostWeighting)eventArgs.NewValue == PostWeighting.On)
+                            if ((PostWeighting)eventArgs.NewValue == PostWeighting.A || (PostWeighting)eventArgs.NewValue == PostWeighting.Z)
                             {
-                                if ((value == PostWeighting.Off || value == PostWeighting.On))
+                                if ((value == PostWeighting.A || value == PostWeighting.Z))
                                 {
                                     if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
                                     {
                                         ToleranceCheck tcvalue = ToleranceCheck.Off;
-                                        ToleranceValue indicator = ToleranceValue.Inside;
+                                        ToleranceValue indicator = ToleranceValue.Peak;
 
                                         for (short i = 1; i <= MAX_TOL_WINDOWS; i++)
                                         {
                                             tcvalue = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                                             indicator = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
 
-                                            if ((tcvalue == ToleranceCheck.On) && (indicator == ToleranceValue.Outside))
+                                            if ((tcvalue == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
                                             {
                                                 callWeightingAfterChange = true;
                                                 callResetStartForWeighting = true;
@@ -407,7 +407,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // ask for change
                             if (callResetStartForWeighting)
                             {
-                                if (ConfirmChange(ConfirmedChange.StopMeasurement))
+                                if (ConfirmChange(ConfirmedChange.Setup))
                                 {
                                     ActionsBeforeChange();
                                     isCancel = false;
@@ -424,7 +424,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // which vetoes the change.
                         case "PreWeighting":
                             // ask for change
-                            if (ConfirmChange(ConfirmedChange.StopMeasurement))
+                            if (ConfirmChange(ConfirmedChange.Setup))
                             {
                                 ActionsBeforeChange();
                                 isCancel = false;
@@ -443,23 +443,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             callWeightingAfterChange = false;
                             callResetStartForWeighting = false;
-                            // A switch that stays within Unweighted/Optimized needs a restart only
-                            // under exponential averaging with an active Outside tolerance window.
-                            // Moving into or out of A, C or D weighting always needs confirmation.
-                            if (((Weighting)eventArgs.NewValue == Weighting.Unweighted || (Weighting)eventArgs.NewValue == Weighting.Optimized) &&
-                                (weighting == Weighting.Unweighted || weighting == Weighting.Optimized))
+                            // A switch that stays within Z/PostA needs a restart only
+                            // under exponential averaging with an active Sum tolerance window.
+                            // Moving into or out of pre-weighting always needs confirmation.
+                            if (((Weighting)eventArgs.NewValue == Weighting.Z || (Weighting)eventArgs.NewValue == Weighting.PostA) &&
+                                (weighting == Weighting.Z || weighting == Weighting.PostA))
                             {
                                 if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
                                 {
                                     ToleranceCheck value2 = ToleranceCheck.Off;
-                                    ToleranceValue indicator = ToleranceValue.Inside;
+                                    ToleranceValue indicator = ToleranceValue.Peak;
 
                                     for (short i = 1; i <= MAX_TOL_WINDOWS; i++)
                                     {
                                         value2 = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                                         indicator = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
 
-                                        if ((value2 == ToleranceCheck.On) && (indicator == ToleranceValue.Outside))
+                                        if ((value2 == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
                                         {
                                             callWeightingAfterChange = true;
                                             callResetStartForWeighting = true;
@@ -470,30 +470,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             else
                             {
-                                // change state and window definition for A/C or D weighting
-                                if ((Weighting)eventArgs.NewValue == Weighting.D_Weighting ||
-                                    (Weighting)eventArgs.NewValue == Weighting.A_Weighting ||
-                                    (Weighting)eventArgs.NewValue == Weighting.C_Weighting)
+                                // change state and window definition for pre-weighting
+                                if ((Weighting)eventArgs.NewValue == Weighting.PreA ||
+                                    (Weighting)eventArgs.NewValue == Weighting.PreB ||
+                                    (Weighting)eventArgs.NewValue == Weighting.PreC)
                                 {
                                     callWeightingAfterChange = true;
                                 }
                                 // change state and window definition for other weighting
                                 else
                                 {
-                                    if ((Weighting)eventArgs.NewValue == Weighting.Unweighted)
+                                    if ((Weighting)eventArgs.NewValue == Weighting.Z)
                                     {
-                                        // change from A/C or D weighting (to Unweighted)
-                                        if (weighting == Weighting.D_Weighting || weighting == Weighting.A_Weighting || weighting == Weighting.C_Weighting)
+                                        // change from pre-weighting (to Z)
+                                        if (weighting == Weighting.PreA || weighting == Weighting.PreB || weighting == Weighting.PreC)
                                         {
                                             callWeightingAfterChange = true;
                                         }
                                     }
                                     else
                                     {
-                                        if ((Weighting)eventArgs.NewValue == Weighting.Optimized)
+                                        if ((Weighting)eventArgs.NewValue == Weighting.PostA)
                                         {
-                                            // change from A/C or D weighting (to Optimized)
-                                            if (weighting == Weighting.D_Weighting || weighting == Weighting.A_Weighting || weighting == Weighting.C_Weighting)
+                                            // change from pre-weighting (to PostA)
+                                            if (weighting == Weighting.PreA || weighting == Weighting.PreB || weighting == Weighting.PreC)
                                             {
                                                 callWeightingAfterChange = true;
                                             }
@@ -504,7 +504,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // ask for change
                             if (callWeightingAfterChange)
                             {
-                                if (ConfirmChange(ConfirmedChange.StopMeasurement))
+                                if (ConfirmChange(ConfirmedChange.Setup))
                                 {
                                     ActionsBeforeChange();
                                     isCancel = false;
@@ -545,41 +545,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // between would leave weighting updates suspended.
                     suspendWeightingUpdate = true;
 
-                    // The three weighting parameters are coupled. Pre-weighting Unweighted, B or C
-                    // pins post-weighting to On and locks it, while D unlocks it. Post-weighting
-                    // Off forces pre-weighting D with Weighting Optimized.
+                    // The three weighting parameters are coupled. Pre-weighting A, B or C
+                    // pins post-weighting to Z and locks it, while Z unlocks it. Post-weighting
+                    // A forces pre-weighting Z with Weighting PostA.
                     switch (param.Name)
                     {
                         case "PreWeighting":
-                            if (((PreWeighting)param.Value) == PreWeighting.Unweighted)
+                            if (((PreWeighting)param.Value) == PreWeighting.A)
                             {
                                 // make s-t not modefiable
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                weightingParam.SetValue(Weighting.D_Weighting);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                weightingParam.SetValue(Weighting.PreA);
                                 postWeightingParam.Undefined = true;
                                 postWeightingParam.Enabled = false;
                             }
-                            else if (((PreWeighting)param.Value) == PreWeighting.B_Weighting)
+                            else if (((PreWeighting)param.Value) == PreWeighting.B)
                             {
                                 // make s-t not modifiable
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                weightingParam.SetValue(Weighting.A_Weighting);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                weightingParam.SetValue(Weighting.PreB);
                                 postWeightingParam.Undefined = true;
                                 postWeightingParam.Enabled = false;
                             }
-                            else if (((PreWeighting)param.Value) == PreWeighting.C_Weighting)
+                            else if (((PreWeighting)param.Value) == PreWeighting.C)
                             {
                                 // make s-t not modifiable
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                weightingParam.SetValue(Weighting.C_Weighting);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                weightingParam.SetValue(Weighting.PreC);
                                 postWeightingParam.Undefined = true;
                                 postWeightingParam.Enabled = false;
                             }
-                            else if (((PreWeighting)param.Value) == PreWeighting.D_Weighting)
+                            else if (((PreWeighting)param.Value) == PreWeighting.Z)
                             {
                                 // make s-t modifiable
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                weightingParam.SetValue(Weighting.Unweighted);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                weightingParam.SetValue(Weighting.Z);
                                 postWeightingParam.Undefined = false;
                                 postWeightingParam.Enabled = true;
                             }
@@ -593,19 +593,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             this.ActionsAfterChange();
                             break;
                         case "PostWeighting":
-                            if (((PostWeighting)param.Value) == PostWeighting.Off)
+                            if (((PostWeighting)param.Value) == PostWeighting.A)
                             {
-                                // make A/B/C/D not modifiable
-                                preWeightingParam.SetValue(PreWeighting.D_Weighting);
-                                weightingParam.SetValue(Weighting.Optimized);
+                                // make A/B/C/Z not modifiable
+                                preWeightingParam.SetValue(PreWeighting.Z);
+                                weightingParam.SetValue(Weighting.PostA);
                                 preWeightingParam.Undefined = true;
                                 preWeightingParam.Enabled = false;
                             }
-                            if (((PostWeighting)param.Value) == PostWeighting.On)
+                            if (((PostWeighting)param.Value) == PostWeighting.Z)
                             {
                                 // make A/B/C/D modifiable
-                                preWeightingParam.SetValue(PreWeighting.D_Weighting);
-                                weightingParam.SetValue(Weighting.Unweighted);
+                                preWeightingParam.SetValue(PreWeighting.Z);
+                                weightingParam.SetValue(Weighting.Z);
                                 preWeightingParam.Undefined = false;
                                 preWeightingParam.Enabled = true;
                             }
@@ -627,77 +627,77 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         case "Weighting":
                             // only issue if top-level changed and psot-process. changed
                             // weighting order is [Weighting, PostWeighting, PreWeighting]
-                            if (((Weighting)param.Value) == Weighting.Unweighted)
+                            if (((Weighting)param.Value) == Weighting.Z)
                             {
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                preWeightingParam.SetValue(PreWeighting.D_Weighting);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                preWeightingParam.SetValue(PreWeighting.Z);
                                 preWeightingParam.Undefined = false;
                                 preWeightingParam.Enabled = true;
                                 postWeightingParam.Undefined = false;
                                 postWeightingParam.Enabled = true;
-                                this.ActionAfterPostWeightingChanged(PostWeighting.On);
+                                this.ActionAfterPostWeightingChanged(PostWeighting.Z);
                             }
-                            else if (((Weighting)param.Value) == Weighting.D_Weighting)
+                            else if (((Weighting)param.Value) == Weighting.PreA)
                             {
                                 // keep broadband weighting consistent
-                                if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.BKWeight)
+                                if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.BZ)
                                 {
-                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.Unweighted);
+                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.AZ);
                                 }
-                                else if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.B)
+                                else if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.BC)
                                 {
-                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.A);
+                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.AC);
                                 }
                                 // use A,B,C order [A B C | A]
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                preWeightingParam.SetValue(PreWeighting.Unweighted);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                preWeightingParam.SetValue(PreWeighting.A);
                                 preWeightingParam.Undefined = false;
                                 preWeightingParam.Enabled = true;
                                 postWeightingParam.Undefined = true;
                                 postWeightingParam.Enabled = false;
                                 this.ActionAfterPreWeightingChanged((PreWeighting)preWeightingParam.Value);
                             }
-                            else if (((Weighting)param.Value) == Weighting.A_Weighting)
+                            else if (((Weighting)param.Value) == Weighting.PreB)
                             {
                                 // keep broadband weighting consistent
-                                if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.Unweighted)
+                                if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.AZ)
                                 {
-                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.BKWeight);
+                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.BZ);
                                 }
-                                if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.A)
+                                if (((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value) == BroadBandFreqWeight.AC)
                                 {
-                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.B);
+                                    model.SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.BC);
                                 }
                                 // use A,B,C order [A B C | A]
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                preWeightingParam.SetValue(PreWeighting.B_Weighting);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                preWeightingParam.SetValue(PreWeighting.B);
                                 preWeightingParam.Undefined = false;
                                 preWeightingParam.Enabled = true;
                                 postWeightingParam.Undefined = true;
                                 postWeightingParam.Enabled = false;
                                 this.ActionAfterPreWeightingChanged((PreWeighting)preWeightingParam.Value);
                             }
-                            else if (((Weighting)param.Value) == Weighting.C_Weighting)
+                            else if (((Weighting)param.Value) == Weighting.PreC)
                             {
                                 // use A,B,C order [A B C | A]
-                                postWeightingParam.SetValue(PostWeighting.On);
-                                preWeightingParam.SetValue(PreWeighting.C_Weighting);
+                                postWeightingParam.SetValue(PostWeighting.Z);
+                                preWeightingParam.SetValue(PreWeighting.C);
                                 preWeightingParam.Undefined = false;
                                 preWeightingParam.Enabled = true;
                                 postWeightingParam.Undefined = true;
                                 postWeightingParam.Enabled = false;
                                 this.ActionAfterPreWeightingChanged((PreWeighting)preWeightingParam.Value);
                             }
-                            else if (((Weighting)param.Value) == Weighting.Optimized)
+                            else if (((Weighting)param.Value) == Weighting.PostA)
                             {
                                 // use A,B,C order [A B C | A]
-                                postWeightingParam.SetValue(PostWeighting.Off);
-                                preWeightingParam.SetValue(PreWeighting.D_Weighting);
+                                postWeightingParam.SetValue(PostWeighting.A);
+                                preWeightingParam.SetValue(PreWeighting.Z);
                                 preWeightingParam.Undefined = true;
                                 preWeightingParam.Enabled = false;
                                 postWeightingParam.Undefined = false;
                                 postWeightingParam.Enabled = true;
-                                this.ActionAfterPostWeightingChanged((PostWeighting)PostWeighting.Off);
+                                this.ActionAfterPostWeightingChanged((PostWeighting)PostWeighting.A);
                             }
 
                             if (this.measurementsSupported)
@@ -718,11 +718,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             this.m_preNewWeighting = (PreWeighting)preWeightingParam.Value;
                             this.m_postNewWeighting = (PostWeighting)postWeightingParam.Value;
 
-                            // Switching between the D pre-weighting path and post-weighting Off
+                            // Switching between the Z pre-weighting path and post-weighting A
                             // counts as a non-critical change. Every other weighting combination
                             // is reported as a full setup change. This relies on the old values
                             // captured in WeightingBeforeChangeHandler for the same change.
-                            if ((m_preOldWeighting == PreWeighting.D_Weighting && m_postNewWeighting == PostWeighting.Off) || (m_preNewWeighting == PreWeighting.D_Weighting && m_postOldWeighting == PostWeighting.Off))
+                            if ((m_preOldWeighting == PreWeighting.Z && m_postNewWeighting == PostWeighting.A) || (m_preNewWeighting == PreWeighting.Z && m_postOldWeighting == PostWeighting.A))
                             {
                                 this.SetupParameterNotCriticalChanged(true);
                             }
@@ -744,10 +744,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter fftParam;
             IParameter maxParam;
 
-            // With a pre-weighting in use, post-weighting is always treated as On for spectrum
+            // With a pre-weighting in use, post-weighting is always treated as Z for spectrum
             // processing. The chosen pre-weighting is written into descriptor 13 of both the FFT
             // and MAX outputs so the two stay in step.
-            postProcessing.PostWeightingType = PostWeighting.On;
+            postProcessing.PostWeightingType = PostWeighting.Z;
 
             fftParam = model.OutputParameters["Proc_FFT"];
             maxParam = model.OutputParameters["Proc_MAX"];
@@ -779,9 +779,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // modify descriptors
             ConstantBandwidthAxisDescriptor axisDescriptor = (ConstantBandwidthAxisDescriptor)fftParam.Descriptors[13L];
-            axisDescriptor.PreWeightingType = (Int16)PreWeighting.D_Weighting;
+            axisDescriptor.PreWeightingType = (Int16)PreWeighting.Z;
             axisDescriptor = (ConstantBandwidthAxisDescriptor)maxParam.Descriptors[13L];
-            axisDescriptor.PreWeightingType = (Int16)PreWeighting.D_Weighting;
+            axisDescriptor.PreWeightingType = (Int16)PreWeighting.Z;
 
             // check whether we are paused
             state = model.OutputParameters["MeasState"];
@@ -843,7 +843,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Range:
+                case ParameterChange.ValueDomain:
                     postProcessing.ScalingType = (Scaling)param.Value;
                     this.SetupParameterChanged(true);
                     break;

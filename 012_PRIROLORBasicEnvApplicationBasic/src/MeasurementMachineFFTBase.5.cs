@@ -28,8 +28,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
 
-        // Appearance
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
+        // Value
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
           // The result is kept in a field so that the matching after-change handler can decide
           // whether to restart the measurement.
           tw_exponential_setupChanged = ResetDuringExponentialMeas(eventArgs);
@@ -58,14 +58,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
 
-        // Setup
-        case PRIROLOR.Platform.Utility.ParameterChange.Setup:
+        // Undefined
+        case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
            postProcessing.YAxisDisplay = (YaxisDisplay)param.Value;
            SetupParameterChanged(true);
            break;
 
-        // Appearance
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
+        // Value
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
 
            // Same Init save and restore pattern as in the physical unit handler. The previous
            // value is restored, not cleared.
@@ -119,8 +119,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
 
-        // Appearance
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
+        // Value
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
           // A level change caused by a physical unit change is not confirmed separately. Only a
           // direct user change asks for confirmation. If the user declines, the change is
           // cancelled through Fail and ActionsBeforeChange is not run.
@@ -160,8 +160,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // which part of the parameter has been changed.
       switch (eventArgs.Part)
       {
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
-        case PRIROLOR.Platform.Utility.ParameterChange.Setup:
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
+        case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
           // MEL has changed
 
           if (measurementsSupported)
@@ -178,18 +178,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               if ((double)MaxPeakRecordingLevelParameter.List[MPRLIndex].Value == param.ValueDouble) break;
 
             // The front end is only updated for the channel that matches the recording channel
-            // selection: CombinedChannel when none is selected, Channel2 for manual. Events for
+            // selection: Ch1 for Channel1, Ch2 for Channel2. Events for
             // other channels still mark the setup as changed.
             switch ((ChannelUsed)setupParameters["SoundRecordingChannel"].Value)
             {
-              case ChannelUsed.ChannelNone:
-                if (channel == TChannels.CombinedChannel)
+              case ChannelUsed.Channel1:
+                if (channel == TChannels.Ch1)
                 {
                   frontend.Settings.SetMaxRecordingLevel(channel, (MaxRecordingLevel)MPRLIndex);
                 }
                 break;
-              case ChannelUsed.ChannelManual:
-                if (channel == TChannels.Channel2)
+              case ChannelUsed.Channel2:
+                if (channel == TChannels.Ch2)
                 {
                   frontend.Settings.SetMaxRecordingLevel(channel, (MaxRecordingLevel)MPRLIndex);
                 }
@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
           SetupParameterChanged(true);
           break;
-        case PRIROLOR.Platform.Utility.ParameterChange.CalibrationRecord:
+        case PRIROLOR.Platform.Utility.ParameterChange.Defaulted:
           SetupParameterChanged(true);
           break;
       }
@@ -231,8 +231,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
 
-        // Appearance
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
+        // Value
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
           // The result is stored for PhysicalUnitAfterChangeHandler, which restarts the
           // measurement when it is set.
           tw_exponential_setupChanged = ResetDuringExponentialMeas(eventArgs);
@@ -268,8 +268,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
 
-        // Appearance
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
+        // Value
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
           // Init is forced on while derived parameters are rewritten and is then restored to its
           // previous value rather than set to false. This lets the handler be entered while Init
           // is already set.
@@ -282,8 +282,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
           if (measurementsSupported)
           {
-            TInputSignal inputType = TInputSignal.InputAcousticOnly;
-            InputEnum inputTerminal = InputEnum.inputTerminalTransducer;
+            TInputSignal inputType = TInputSignal.Microphone;
+            InputEnum inputTerminal = InputEnum.TopSocket;
 
             // FFT only support one channel
             TChannels channelUsed = new TChannels();
@@ -292,18 +292,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // reject.
             switch ((ChannelUsed)model1.SetupParameters["ChannelUsed"].Value)
             {
-              case ChannelUsed.ChannelNone:
-                channelUsed = TChannels.CombinedChannel;
+              case ChannelUsed.Channel1:
+                channelUsed = TChannels.Ch1;
                 break;
-              case ChannelUsed.ChannelManual:
-                channelUsed = TChannels.Channel2;
+              case ChannelUsed.Channel2:
+                channelUsed = TChannels.Ch2;
                 break;
             }
             if (model1.ValidChannelUsed(channelUsed))
             {
               frontend.Settings.GetInput(channelUsed, out inputType, out inputTerminal);
               UpdateInputSignalParameters(inputType, channelUsed);
-              UpdateUnitOfCalibrationParameters(model1.GetCurrentTransducer(channelUsed).Family, channelUsed);
+              UpdateUnitOfCalibrationParameters((FamilyEnum)model1.GetCurrentTransducer(channelUsed).Family, channelUsed);
             }
           }
 
@@ -325,7 +325,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
           SetupParameterChanged(true);
           break;
-        case PRIROLOR.Platform.Utility.ParameterChange.Setup:
+        case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
           SetupParameterChanged(true);
           break;
       }
@@ -363,7 +363,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           fcparam.ValueDomain.List.Add(rec1);
           fcparam.ValueDomain.List.Add(rec2);
           break;
-        case PRIROLOR.BasicEnv.Application.WindowType.Flat:
+        case PRIROLOR.BasicEnv.Application.WindowType.Rectangular:
           rec1.Value = FrequencyCorrection.Off;
           rec1.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.FCOff");
           fcparam.ValueDomain.List.Add(rec1);
@@ -455,7 +455,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             PRIROLOR.Platform.Utility.ValueDomainListRecord rec42 = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             rec32.Value = YaxisDisplay.dB;
             rec32.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.dB");
-            rec42.Value = YaxisDisplay.ENG;
+            rec42.Value = YaxisDisplay.Engineering;
             rec42.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Engineering");
             IpparamYAxisDisplay.ValueDomain.List.Add(rec32);
             IpparamYAxisDisplay.ValueDomain.List.Add(rec42);
@@ -473,18 +473,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // engineering axis and no physical unit.
             IpparamSpectrumDisplay.ValueDomain.List.Clear();
             PRIROLOR.Platform.Utility.ValueDomainListRecord recVol = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
-            recVol.Value = SpectrumDisplay.Volt;
+            recVol.Value = SpectrumDisplay.Voltage;
             recVol.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.V");
             IpparamSpectrumDisplay.ValueDomain.List.Add(recVol);
             IpparamSpectrumDisplay.Enabled = false;
-            IpparamSpectrumDisplay.Value = SpectrumDisplay.Volt;
+            IpparamSpectrumDisplay.Value = SpectrumDisplay.Voltage;
 
             IpparamYAxisDisplay.ValueDomain.List.Clear();
             PRIROLOR.Platform.Utility.ValueDomainListRecord rec31 = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             PRIROLOR.Platform.Utility.ValueDomainListRecord rec41 = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             rec31.Value = YaxisDisplay.dB;
             rec31.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.dB");
-            rec41.Value = YaxisDisplay.ENG;
+            rec41.Value = YaxisDisplay.Engineering;
             rec41.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Engineering");
             IpparamYAxisDisplay.ValueDomain.List.Add(rec31);
             IpparamYAxisDisplay.ValueDomain.List.Add(rec41);
@@ -517,9 +517,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // Step 0 : Set initial parameters
       switch (eventArgs.Part)
       {
-        // Setup
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
-        case PRIROLOR.Platform.Utility.ParameterChange.Setup:
+        // Undefined
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
+        case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
 
             // Step 1 : Update enable disable handling
             this.toleranceWindowParamEnableDisable.Update();
@@ -540,7 +540,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // empty, so the lookups below then use the base names.
             switch ((ToleranceFor)param.Value)
             {
-              case ToleranceFor.TW0:
+              case ToleranceFor.FFT:
                 // GetHashCode is used to get the enum's underlying number; for an int-based enum
                 // this is that value. A window number of 3 gives the suffix "3", so the lookup
                 // reads "ToleranceValue3".
@@ -548,31 +548,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 windowValueToUse = toleranceWindowNumber.ToString();
                 toleranceValueParam.Value = ((IModel)this.model).SetupParameters["ToleranceValue" + windowValueToUse].Value;
                 break;
-              case ToleranceFor.LAeq_LeftChannel_rms:
+              case ToleranceFor.LAeq:
                 windowValueToUse = "LAeq";
                 // A tolerance value only applies to numbered windows. Single-value targets always
-                // show ZeroValue.
-                toleranceValueParam.Value = ToleranceValue.ZeroValue;
+                // show Peak.
+                toleranceValueParam.Value = ToleranceValue.Peak;
                 break;
-              case ToleranceFor.LBeq_RightChannel_rms:
+              case ToleranceFor.LBeq:
                 windowValueToUse = "LBeq";
-                toleranceValueParam.Value = ToleranceValue.ZeroValue;
+                toleranceValueParam.Value = ToleranceValue.Peak;
                 break;
-              case ToleranceFor.LAF_LeftChannel_exp:
+              case ToleranceFor.LAF:
                 windowValueToUse = "LAF";
-                toleranceValueParam.Value = ToleranceValue.ZeroValue;
+                toleranceValueParam.Value = ToleranceValue.Peak;
                 break;
-              case ToleranceFor.LBF_RightChannel_exp:
+              case ToleranceFor.LBF:
                 windowValueToUse = "LBF";
-                toleranceValueParam.Value = ToleranceValue.ZeroValue;
+                toleranceValueParam.Value = ToleranceValue.Peak;
                 break;
-              case ToleranceFor.Proc_LRPM:
+              case ToleranceFor.AverageRPM:
                 windowValueToUse = "RPM";
-                toleranceValueParam.Value = ToleranceValue.ZeroValue;
+                toleranceValueParam.Value = ToleranceValue.Peak;
                 break;
-              case ToleranceFor.Proc_IRPM:
+              case ToleranceFor.InstantaneousRPM:
                 windowValueToUse = "InstRPM";
-                toleranceValueParam.Value = ToleranceValue.ZeroValue;
+                toleranceValueParam.Value = ToleranceValue.Peak;
                 break;
             }
 
@@ -629,9 +629,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // Step 2 : Handle After change on setup
       switch (eventArgs.Part)
       {
-        // Setup
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
-        case PRIROLOR.Platform.Utility.ParameterChange.Setup:
+        // Undefined
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
+        case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
 
           // Step 3 : Get attributes for comparison
           ToleranceCheck newToleranceCheck = (ToleranceCheck)param.Value;
@@ -645,37 +645,37 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Writes the edited check back into the stored set for the selected target. For
             // single-value targets the matching value is then checked at once against its window.
             // Both rms targets check "LACeq" and both exp targets check "LACF".
-            case ToleranceFor.TW0:
+            case ToleranceFor.FFT:
               ((IModel)this.model).SetupParameters["ToleranceCheck" + toleranceWindowNumber].Value = (ToleranceCheck)param.Value;
               windowValueToUse = toleranceWindowNumber.ToString();
               break;
 
-            case ToleranceFor.LAeq_LeftChannel_rms:
+            case ToleranceFor.LAeq:
                windowValueToUse = "LAeq";
                ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACeq");
                break;
-            case ToleranceFor.LBeq_RightChannel_rms:
+            case ToleranceFor.LBeq:
                windowValueToUse = "LBeq";
                ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACeq");
                break;
-            case ToleranceFor.LAF_LeftChannel_exp:
+            case ToleranceFor.LAF:
                windowValueToUse = "LAF";
                ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACF");
                break;
-            case ToleranceFor.LBF_RightChannel_exp:
+            case ToleranceFor.LBF:
                windowValueToUse = "LBF";
                ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACF");
                break;
-            case ToleranceFor.Proc_LRPM:
+            case ToleranceFor.AverageRPM:
                windowValueToUse = "RPM";
                ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("Proc_LRPM");
                break;
-            case ToleranceFor.Proc_IRPM:
+            case ToleranceFor.InstantaneousRPM:
                windowValueToUse = "InstRPM";
                ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("Proc_IRPM");
@@ -691,7 +691,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (newToleranceCheck != ToleranceCheck.Off)
             {
               PRIROLOR.Platform.Utility.IParameter paramMomExceedence = ((IModel)this.model).OutputParameters["Momentory_Exceedence"];
-              paramMomExceedence.SetValue(ToleranceResult.ULCF_Invalid);
+              paramMomExceedence.SetValue(ToleranceResult.None);
               ((IModel)this.model).OutputParameters["Raw_TW" + toleranceWindowNumber.ToString()].Undefined = true;
             }
 
@@ -732,8 +732,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        // Appearance
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
+        // Value
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
           short toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
           // Only the Appearance part is evaluated. The stored result is used by the after-change
           // handler that follows.
@@ -759,9 +759,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // Step 2 : Handle After change on setup
       switch (eventArgs.Part)
       {
-        // Setup
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
-        case PRIROLOR.Platform.Utility.ParameterChange.Setup:
+        // Undefined
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
+        case PRIROLOR.Platform.Utility.ParameterChange.Undefined:
 
           // Step 1 : Update enable disable handling
           this.toleranceWindowParamEnableDisable.Update();
@@ -771,7 +771,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           ToleranceFor toleranceForValue = (ToleranceFor)toleranceForParam.Value;
 
           // Step 3 : Nip out value if only TW0
-          if (toleranceForValue == ToleranceFor.TW0)
+          if (toleranceForValue == ToleranceFor.FFT)
           {
             toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
             ((IModel)this.model).SetupParameters["ToleranceValue" + toleranceWindowNumber].Value = (ToleranceValue)param.Value;
@@ -815,8 +815,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        // Appearance
-        case PRIROLOR.Platform.Utility.ParameterChange.Appearance:
+        // Value
+        case PRIROLOR.Platform.Utility.ParameterChange.Value:
           short toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
           // The result is kept for ToleranceValueAfterChangeHandler, which resets the measurement
           // and resumes it when it is set.

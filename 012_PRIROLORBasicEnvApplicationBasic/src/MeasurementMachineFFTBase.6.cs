@@ -24,7 +24,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.ResetToDefault:
+                case ParameterChange.Defaulted:
                     IParameter toleranceFor = model.SetupParameters["ToleranceFor"];
                     // ToleranceWindowNumber is turned into the numeric suffix of the per-window
                     // parameter names. twWindow must be set before the switch, because
@@ -33,13 +33,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     switch ((ToleranceFor)toleranceFor.Value)
                     {
-                        case ToleranceFor.RMS:
+                        case ToleranceFor.FFT:
                             twWindow = (short)((ToleranceWindowNumber)model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
                             model.SetupParameters["ToleranceWindowUpperLimit" + twWindow].Value = parameter.Value;
                             // Only delta-type windows have their result recalculated here, from
                             // the window's current TOTAL_RMS. Other window types get their results
                             // from the exceedance check below.
-                            if ((ToleranceValue)model.SetupParameters["ToleranceValue" + twWindow].Value == ToleranceValue.ToleranceDelta)
+                            if ((ToleranceValue)model.SetupParameters["ToleranceValue" + twWindow].Value == ToleranceValue.Sum)
                                 model.OutputParameters["ToleranceResult" + twWindow].SetValue(postProcessing.CalculateToleranceResultForDeltaWindow(twWindow,
                                                                                             model.OutputParameters["TOTAL_RMS" + twWindow].ValueDouble));
                             break;
@@ -63,12 +63,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             model.SetupParameters["ToleranceWindowUpperLimit" + dummy].Value = parameter.Value;
                             postProcessing.CheckSingleValueOnToleranceWindow("LACF");
                             break;
-                        case ToleranceFor.RPM:
+                        case ToleranceFor.AverageRPM:
                             dummy = "RPM";
                             model.SetupParameters["ToleranceWindowUpperLimit" + dummy].Value = parameter.Value;
                             postProcessing.CheckSingleValueOnToleranceWindow("Proc_LRPM");
                             break;
-                        case ToleranceFor.LAS:
+                        case ToleranceFor.InstantaneousRPM:
                             dummy = "InstRPM";
                             model.SetupParameters["ToleranceWindowUpperLimit" + dummy].Value = parameter.Value;
                             postProcessing.CheckSingleValueOnToleranceWindow("Proc_IRPM");
@@ -122,7 +122,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter toleranceForParameter = model.SetupParameters["ToleranceFor"];
             switch ((ToleranceFor)toleranceForParameter.Value)
             {
-                case ToleranceFor.RMS:
+                case ToleranceFor.FFT:
                     lowerLimit = (double)model.SetupParameters["ToleranceWindowLowerLimit" + twWindow].Value;
                     break;
                 case ToleranceFor.LAeq:
@@ -141,11 +141,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     dummy = "LBF";
                     lowerLimit = (double)model.SetupParameters["ToleranceWindowLowerLimit" + dummy].Value;
                     break;
-                case ToleranceFor.RPM:
+                case ToleranceFor.AverageRPM:
                     dummy = "RPM";
                     lowerLimit = (double)model.SetupParameters["ToleranceWindowLowerLimit" + dummy].Value;
                     break;
-                case ToleranceFor.LAS:
+                case ToleranceFor.InstantaneousRPM:
                     dummy = "InstRPM";
                     lowerLimit = (double)model.SetupParameters["ToleranceWindowLowerLimit" + dummy].Value;
                     break;
@@ -164,7 +164,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (double.IsInfinity((double)eventArgs.NewValue))
                 {
                     string message = model.Localization.GetString("GUI.Warning.UpperLimitZero");
-                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.OK, PopUpSeverity.Warning);
+                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.Ok, PopUpSeverity.Warning);
                     eventArgs.Fail = true;
                     return;
                 }
@@ -174,12 +174,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (lowerLimit > (double)eventArgs.NewValue)
                 {
                     string message = model.Localization.GetString("GUI.Warning.UpperLimitInvalid");
-                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.OK, PopUpSeverity.Warning);
+                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.Ok, PopUpSeverity.Warning);
                     eventArgs.Fail = true;
                     return;
                 }
             }
-            if ((ToleranceFor)toleranceForParameter.Value == ToleranceFor.RMS)
+            if ((ToleranceFor)toleranceForParameter.Value == ToleranceFor.FFT)
             {
                 // Only RMS windows record whether the edit changes the window setup. The
                 // after-change handler reads tw_rms_setupChanged to decide whether to run
@@ -205,15 +205,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.ResetToDefault:
+                case ParameterChange.Defaulted:
                     IParameter toleranceFor = model.SetupParameters["ToleranceFor"];
                     twWindow = (short)((ToleranceWindowNumber)model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
                     switch ((ToleranceFor)toleranceFor.Value)
                     {
-                        case ToleranceFor.RMS:
+                        case ToleranceFor.FFT:
                             twWindow = (short)((ToleranceWindowNumber)model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
                             model.SetupParameters["ToleranceWindowLowerLimit" + twWindow].Value = parameter.Value;
-                            if ((ToleranceValue)model.SetupParameters["ToleranceValue" + twWindow].Value == ToleranceValue.ToleranceDelta)
+                            if ((ToleranceValue)model.SetupParameters["ToleranceValue" + twWindow].Value == ToleranceValue.Sum)
                                 model.OutputParameters["ToleranceResult" + twWindow].SetValue(postProcessing.CalculateToleranceResultForDeltaWindow(twWindow,
                                                                                             model.OutputParameters["TOTAL_RMS" + twWindow].ValueDouble));
                             break;
@@ -237,12 +237,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             model.SetupParameters["ToleranceWindowLowerLimit" + dummy].Value = parameter.Value;
                             postProcessing.CheckSingleValueOnToleranceWindow("LACF");
                             break;
-                        case ToleranceFor.RPM:
+                        case ToleranceFor.AverageRPM:
                             dummy = "RPM";
                             model.SetupParameters["ToleranceWindowLowerLimit" + dummy].Value = parameter.Value;
                             postProcessing.CheckSingleValueOnToleranceWindow("Proc_LRPM");
                             break;
-                        case ToleranceFor.LAS:
+                        case ToleranceFor.InstantaneousRPM:
                             dummy = "InstRPM";
                             model.SetupParameters["ToleranceWindowLowerLimit" + dummy].Value = parameter.Value;
                             postProcessing.CheckSingleValueOnToleranceWindow("Proc_IRPM");
@@ -291,7 +291,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter toleranceForParameter = model.SetupParameters["ToleranceFor"];
             switch ((ToleranceFor)toleranceForParameter.Value)
             {
-                case ToleranceFor.RMS:
+                case ToleranceFor.FFT:
                     upperLimit = (double)model.SetupParameters["ToleranceWindowUpperLimit" + twWindow].Value;
                     // The batch flag is read only on the RMS branch. For every other ToleranceFor
                     // value it stays false, so those choices are always validated unless a recall
@@ -314,11 +314,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     dummy = "LBF";
                     upperLimit = (double)model.SetupParameters["ToleranceWindowUpperLimit" + dummy].Value;
                     break;
-                case ToleranceFor.RPM:
+                case ToleranceFor.AverageRPM:
                     dummy = "RPM";
                     upperLimit = (double)model.SetupParameters["ToleranceWindowUpperLimit" + dummy].Value;
                     break;
-                case ToleranceFor.LAS:
+                case ToleranceFor.InstantaneousRPM:
                     dummy = "InstRPM";
                     upperLimit = (double)model.SetupParameters["ToleranceWindowUpperLimit" + dummy].Value;
                     break;
@@ -334,7 +334,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (double.IsInfinity((double)eventArgs.NewValue))
                 {
                     string message = model.Localization.GetString("GUI.Warning.LowerLimitZero");
-                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.OK, PopUpSeverity.Warning);
+                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.Ok, PopUpSeverity.Warning);
                     eventArgs.Fail = true;
                     return;
                 }
@@ -343,13 +343,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if ((double)eventArgs.NewValue > upperLimit)
                 {
                     string message = model.Localization.GetString("GUI.Warning.LowerLimitInvalid");
-                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.OK, PopUpSeverity.Warning);
+                    model.QueryUser(string.Format(message, eventArgs.NewValue.ToString()), PopUpButtons.Ok, PopUpSeverity.Warning);
                     eventArgs.Fail = true;
                     return;
                 }
             }
 
-            if ((ToleranceFor)toleranceForParameter.Value == ToleranceFor.RMS)
+            if ((ToleranceFor)toleranceForParameter.Value == ToleranceFor.FFT)
             {
                 // Same rule as for the upper limit. The flag set here is read by
                 // ToleranceLowerLimitAfterChangeHandler after the value has been stored.
@@ -371,7 +371,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.ResetToDefault:
+                case ParameterChange.Defaulted:
                     twWindow = (short)((ToleranceWindowNumber)parameter.Value).GetHashCode();
                     IParameter toleranceCheck = model.SetupParameters["ToleranceCheck"];
                     IParameter toleranceValue = model.SetupParameters["ToleranceValue"];
@@ -423,8 +423,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         eventArgs.Fail = true;
                         string message = model.Localization.GetString("GUI.Warning.ToleranceCaptionInvalid");
-                        PopUpAnswer answer = model.QueryUser(String.Format(message, new object[] { }), PopUpButtons.OK, PopUpSeverity.Warning);
-                        if (answer == PopUpAnswer.OK)
+                        PopUpAnswer answer = model.QueryUser(String.Format(message, new object[] { }), PopUpButtons.Ok, PopUpSeverity.Warning);
+                        if (answer == PopUpAnswer.Ok)
                             eventArgs.Fail = true;
                     }
                     break;
@@ -446,11 +446,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.ResetToDefault:
+                case ParameterChange.Defaulted:
                     IParameter toleranceFor = model.SetupParameters["ToleranceFor"];
                     switch ((ToleranceFor)toleranceFor.Value)
                     {
-                        case ToleranceFor.RMS:
+                        case ToleranceFor.FFT:
                             twWindow = (short)((ToleranceWindowNumber)model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
                             string tWRMS = model.Localization.GetString("GUI.FFTSpectrum.Graph.TWRMS");
                             string tWMAX = model.Localization.GetString("GUI.FFTSpectrum.Graph.TWMAX");
@@ -465,11 +465,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // The label suffix for TW_LAF depends on the broadband weighting:
                             // Linear or A uses the LAF text, and B or C uses the LBF text. Any
                             // other weighting leaves the label unchanged.
-                            if ((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.Linear ||
-                                (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.A)
+                            if ((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AZ ||
+                                (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AC)
                                 model.OutputParameters["TW_LAF" + twWindow].LocalName = (string)parameter.Value + tWLAF;
-                            else if ((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.B ||
-                                    (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.C)
+                            else if ((BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.BC ||
+                                    (BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.CZ)
                                 model.OutputParameters["TW_LAF" + twWindow].LocalName = (string)parameter.Value + tWLBF;
                             break;
                         case ToleranceFor.LAeq:
@@ -492,12 +492,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             model.SetupParameters["ToleranceCaption" + dummy].Value = (string)parameter.Value;
                             model.OutputParameters["ToleranceResultLACF"].LocalName = (string)parameter.Value;
                             break;
-                        case ToleranceFor.RPM:
+                        case ToleranceFor.AverageRPM:
                             dummy = "RPM";
                             model.SetupParameters["ToleranceCaption" + dummy].Value = (string)parameter.Value;
                             model.OutputParameters["ToleranceResult" + dummy].LocalName = (string)parameter.Value;
                             break;
-                        case ToleranceFor.LAS:
+                        case ToleranceFor.InstantaneousRPM:
                             dummy = "InstRPM";
                             model.SetupParameters["ToleranceCaption" + dummy].Value = (string)parameter.Value;
                             model.OutputParameters["ToleranceResult" + dummy].LocalName = (string)parameter.Value;
@@ -545,7 +545,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             if (!((FFTModel)templateModel).isRecall && !((FFTModel)templateModel).isTemplateLoading)
                             {
                                 string message = model.Localization.GetString("GUI.Warning.FrequencyRangeInvalid");
-                                model.QueryUser(string.Format(message, tw_XMin.ToString(), xResolution.ToString(), eventArgs.NewValue.ToString()), PopUpButtons.OK, PopUpSeverity.Warning);
+                                model.QueryUser(string.Format(message, tw_XMin.ToString(), xResolution.ToString(), eventArgs.NewValue.ToString()), PopUpButtons.Ok, PopUpSeverity.Warning);
                                 eventArgs.Fail = true;
                                 return;
                             }
@@ -576,7 +576,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.ResetToDefault:
+                case ParameterChange.Defaulted:
                     twWindow = (short)((ToleranceWindowNumber)model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
                     model.SetupParameters["ToleranceFreqRangeUpperLimit" + twWindow].Value = (float)parameter.Value;
 

@@ -60,7 +60,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						{
 							string str = model.Localization.GetString("GUI.Warning.FrequencyRangeInvalid");
 							model.QueryUser(string.Format(str, lowFrequencyLimit.ToString(), rangeUpperLimitFrequency.ToString(), ((float)eventArgs.NewValue).ToString()),
-								PopUpButtons.OK, PopUpSeverity.Error);
+								PopUpButtons.Ok, PopUpSeverity.Error);
 							// Failing the event keeps the old value, and the break leaves
 							// tw_rms_setupChanged untouched for the after-change handler.
 							eventArgs.Fail = true;
@@ -89,7 +89,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Forced:
+				case ParameterChange.Defaulted:
 					float rangeLowerFrequency = (float)parameter.Value;
 					fcword = (short)((ToleranceWindowNumber)model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
 					// The per-window key must be written before CheckToleranceExceedance, so the
@@ -129,7 +129,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Forced:
+				case ParameterChange.Defaulted:
 					bool isOk = false;
 
 					float xMax = (float)model.SetupParameters["XMax"].Value;
@@ -153,67 +153,67 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								IParameter spanParam = model.SetupParameters["Span"];
 								switch ((FFTSpan)span[i])
 								{
-									case FFTSpan.Span100Hz:
-										if ((FFTSpan)spanParam.Value != FFTSpan.Span100Hz)
+									case FFTSpan.Hz100:
+										if ((FFTSpan)spanParam.Value != FFTSpan.Hz100)
 										{
 											isOk = true;
-											c1 = FFTSpan.Span100Hz;
+											c1 = FFTSpan.Hz100;
 										}
 										break;
 
-									case FFTSpan.Span200Hz:
-										if ((FFTSpan)spanParam.Value != FFTSpan.Span200Hz)
+									case FFTSpan.Hz200:
+										if ((FFTSpan)spanParam.Value != FFTSpan.Hz200)
 										{
 											isOk = true;
-											c1 = FFTSpan.Span200Hz;
+											c1 = FFTSpan.Hz200;
 										}
 										break;
 
-									case FFTSpan.Span500Hz:
-									if ((FFTSpan)spanParam.Value != FFTSpan.Span500Hz)
+									case FFTSpan.Hz500:
+									if ((FFTSpan)spanParam.Value != FFTSpan.Hz500)
 									{
 										isOk = true;
-										c1 = FFTSpan.Span500Hz;
+										c1 = FFTSpan.Hz500;
 									}
 									break;
 
-									case FFTSpan.Span1000Hz:
-									if ((FFTSpan)spanParam.Value != FFTSpan.Span1000Hz)
+									case FFTSpan.KHz1:
+									if ((FFTSpan)spanParam.Value != FFTSpan.KHz1)
 									{
 										isOk = true;
-										c1 = FFTSpan.Span1000Hz;
+										c1 = FFTSpan.KHz1;
 									}
 									break;
 
-									case FFTSpan.Span2000Hz:
-									if ((FFTSpan)spanParam.Value != FFTSpan.Span2000Hz)
+									case FFTSpan.KHz2:
+									if ((FFTSpan)spanParam.Value != FFTSpan.KHz2)
 									{
 										isOk = true;
-										c1 = FFTSpan.Span2000Hz;
+										c1 = FFTSpan.KHz2;
 									}
 									break;
 
-									case FFTSpan.Span5000Hz:
-									if ((FFTSpan)spanParam.Value != FFTSpan.Span5000Hz)
+									case FFTSpan.KHz5:
+									if ((FFTSpan)spanParam.Value != FFTSpan.KHz5)
 									{
 										isOk = true;
-										c1 = FFTSpan.Span5000Hz;
+										c1 = FFTSpan.KHz5;
 									}
 									break;
 
-									case FFTSpan.Span10000Hz:
-									if ((FFTSpan)spanParam.Value != FFTSpan.Span10000Hz)
+									case FFTSpan.KHz10:
+									if ((FFTSpan)spanParam.Value != FFTSpan.KHz10)
 									{
 										isOk = true;
-										c1 = FFTSpan.Span10000Hz;
+										c1 = FFTSpan.KHz10;
 									}
 									break;
 
-									case FFTSpan.Span20000Hz:
-									if ((FFTSpan)spanParam.Value != FFTSpan.Span20000Hz)
+									case FFTSpan.KHz20:
+									if ((FFTSpan)spanParam.Value != FFTSpan.KHz20)
 									{
 										isOk = true;
-										c1 = FFTSpan.Span20000Hz;
+										c1 = FFTSpan.KHz20;
 									}
 									break;
 								}
@@ -225,7 +225,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								if (!isOk)
 								{
 									string message = model.Localization.GetString("GUI.Warning.ZoomInRangeInvalid");
-									model.QueryUser(message, PopUpButtons.OK, PopUpSeverity.Error);
+									model.QueryUser(message, PopUpButtons.Ok, PopUpSeverity.Error);
 
 									float centreFrequency = (float)model.SetupParameters["CentreFrequency"].Value;
 									// Example: CentreFrequency 1000 with a span that converts to
@@ -269,7 +269,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Forced:
+				case ParameterChange.Defaulted:
 					vibrationUnitConversionScaled.LowFrequency = (float)parameter.Value;
 					break;
 			}
@@ -289,7 +289,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-					if (ConfirmChange())
+					if (ConfirmChange(ConfirmedChange.Setup))
 					{
 						// isCancel records whether the user declined the change, and is set on
 						// both paths.
@@ -337,9 +337,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// line spacing of 2.5, so the Hanning noise bandwidth shown is 3.75.
 					double lineSpacing = (double)((int)currentSpan) / (double)((int)lines);
 
-					// In Repetitive mode the window type chooses the signal type; in Continuous
+					// In Triggered mode the window type chooses the signal type; in Manual
 					// mode Hanning and Continuous are always used, whatever the chosen window.
-					if (MeasMode.Repetitive == (MeasMode)measMode.Value)
+					if (MeasMode.Triggered == (MeasMode)measMode.Value)
 					{
 						if ((WindowType)parameter.Value == WindowType.Hanning)
 						{
@@ -364,7 +364,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							setupParameters["NoiseBandwidthDisplay"].Value = lineSpacing;
 						}
 					}
-					else if ((MeasMode)measMode.Value == MeasMode.Continuous)
+					else if ((MeasMode)measMode.Value == MeasMode.Manual)
 					{
 						IParameter signalType = model.SetupParameters["SignalType"];
 						signalType.SetValue(SignalType.Continuous);
@@ -420,41 +420,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						{
 							ToleranceResult tolerance = (ToleranceResult)outputCheck.Value;
 
-							// Any result other than Deactivated resets the toggle, so the next
-							// Deactivated phase always starts at +165.
-							if (tolerance != ToleranceResult.Deactivated)
+							// Any result other than None resets the toggle, so the next
+							// None phase always starts at +165.
+							if (tolerance != ToleranceResult.None)
 							{
 								first = true;
 							}
 
 							// The AUX output is switched back on when a conclusive result arrives
-							// after an Inconclusive one has turned it off.
-							if (tolerance != ToleranceResult.Inconclusive && frontend.Settings.AUXOutput == AUXOutputType.NotActive)
+							// after a BeyondLimits one has turned it off.
+							if (tolerance != ToleranceResult.BeyondLimits && frontend.Settings.AUXOutput == AUXOutputType.Off)
 							{
-								frontend.Settings.AUXOutput = AUXOutputType.DCOutput;
+								frontend.Settings.AUXOutput = AUXOutputType.DCVoltage;
 							}
 
 							switch (tolerance)
 							{
-								case ToleranceResult.Inconclusive:
-									frontend.Settings.AUXOutput = AUXOutputType.NotActive;
+								case ToleranceResult.BeyondLimits:
+									frontend.Settings.AUXOutput = AUXOutputType.Off;
 									break;
 
-								case ToleranceResult.Pass:
+								case ToleranceResult.Passed:
 									frontend.Settings.AUXDCOutputLevel = 0;
 									break;
 
-								case ToleranceResult.Warning:
+								case ToleranceResult.AboveLimit:
 									frontend.Settings.AUXDCOutputLevel = 165;
 									break;
 
-								case ToleranceResult.Fail:
+								case ToleranceResult.BelowLimit:
 									frontend.Settings.AUXDCOutputLevel = -165;
 									break;
 
-								// Deactivated alternates the level between +165 and -165 on every
+								// None alternates the level between +165 and -165 on every
 								// pass, which is every 500 ms because of the sleep below.
-								case ToleranceResult.Deactivated:
+								case ToleranceResult.None:
 									if (first)
 										frontend.Settings.AUXDCOutputLevel = 165;
 									else
@@ -469,7 +469,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// at +165 once results arrive.
 							first = true;
 						}
-						// The 500 ms sleep sets both the update rate and the Deactivated
+						// The 500 ms sleep sets both the update rate and the None
 						// alternation period.
 						Thread.Sleep(500);
 						break;
@@ -479,35 +479,35 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						{
 							ToleranceResult tolerance = (ToleranceResult)outputLatching.Value;
 
-							if (tolerance != ToleranceResult.Deactivated)
+							if (tolerance != ToleranceResult.None)
 							{
 								firstLatched = true;
 							}
 
-							if (tolerance != ToleranceResult.Inconclusive && frontend.Settings.AUXOutput == AUXOutputType.NotActive)
+							if (tolerance != ToleranceResult.BeyondLimits && frontend.Settings.AUXOutput == AUXOutputType.Off)
 							{
-								frontend.Settings.AUXOutput = AUXOutputType.DCOutput;
+								frontend.Settings.AUXOutput = AUXOutputType.DCVoltage;
 							}
 
 							switch (tolerance)
 							{
-								case ToleranceResult.Inconclusive:
-									frontend.Settings.AUXOutput = AUXOutputType.NotActive;
+								case ToleranceResult.BeyondLimits:
+									frontend.Settings.AUXOutput = AUXOutputType.Off;
 									break;
 
-								case ToleranceResult.Pass:
+								case ToleranceResult.Passed:
 									frontend.Settings.AUXDCOutputLevel = 0;
 									break;
 
-								case ToleranceResult.Warning:
+								case ToleranceResult.AboveLimit:
 									frontend.Settings.AUXDCOutputLevel = 165;
 									break;
 
-								case ToleranceResult.Fail:
+								case ToleranceResult.BelowLimit:
 									frontend.Settings.AUXDCOutputLevel = -165;
 									break;
 
-								case ToleranceResult.Deactivated:
+								case ToleranceResult.None:
 									if (firstLatched)
 										frontend.Settings.AUXDCOutputLevel = 165;
 									else
@@ -620,42 +620,42 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			vdl = (IValueDomainExplicitList)(headphoneOutput.ValueDomain.Elements[0]);
 			object[] liststoreHeadphoneOutputType =
 			{
-				HeadphoneOutputType.OUT_OFF,
-				HeadphoneOutputType.OUT_REC_PLAY_ALTERNATED,
-				HeadphoneOutputType.OUT_REC_L_PLAY_L,
-				HeadphoneOutputType.OUT_REC_R_PLAY_R,
-				HeadphoneOutputType.OUT_A_B_ALTERNATED
+				HeadphoneOutputType.AnnotationsOnly,
+				HeadphoneOutputType.InputZWeighted,
+				HeadphoneOutputType.InputBWeighted,
+				HeadphoneOutputType.InputCWeighted,
+				HeadphoneOutputType.Input
 			};
 			vdl.ListValues = liststoreHeadphoneOutputType;
 
 			// The target list is one element shorter than the source list because the
-			// OUT_A_B_ALTERNATED entry is dropped.
+			// Input entry is dropped.
 			values = new object[headphoneOutput.List.Count - 1];
 
 			for (int i = 0, j = 0; i < headphoneOutput.List.Count; ++i)
 			{
 				HeadphoneOutputType item = (HeadphoneOutputType)headphoneOutput.List[i].Value;
 
-				if (item == HeadphoneOutputType.Out_A_B_ALTERNATED)
+				if (item == HeadphoneOutputType.InputAWeighted)
 				{
-					values[j++] = HeadphoneOutputType.OUT_REC_PLAY_ALTERNATED;
+					values[j++] = HeadphoneOutputType.InputZWeighted;
 				}
-				else if (item != HeadphoneOutputType.OUT_A_B_ALTERNATED)
+				else if (item != HeadphoneOutputType.Input)
 				{
 					values[j++] = item;
 				}
 			}
 			// The displayed value is moved to an entry that stays in the new list before the list
 			// is replaced, and is restored afterwards.
-			if (output == HeadphoneOutputType.OUT_A_B_ALTERNATED)
+			if (output == HeadphoneOutputType.Input)
 			{
-				headphoneOutput.Value = HeadphoneOutputType.OUT_REC_R_PLAY_R;
+				headphoneOutput.Value = HeadphoneOutputType.InputCWeighted;
 			}
 			vdl.ListValues = values;
 
-			if (output == HeadphoneOutputType.Out_A_B_ALTERNATED)
+			if (output == HeadphoneOutputType.InputAWeighted)
 			{
-				headphoneOutput.Value = HeadphoneOutputType.OUT_REC_PLAY_ALTERNATED;
+				headphoneOutput.Value = HeadphoneOutputType.InputZWeighted;
 			}
 
 			// The list is localized again because its elements have just been replaced.
@@ -678,7 +678,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-					if (ConfirmChange())
+					if (ConfirmChange(ConfirmedChange.Setup))
 					{
 						ActionsBeforeChange();
 					}
@@ -734,7 +734,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// the partial trigger, so CurrentTrigger is 3; counter 6 gives exactly 2.
 					linAvgSpectraCounter = (int)parameter.ValueDouble;
 
-					if (MeasMode.Repetitive == (MeasMode)measMode.Value)
+					if (MeasMode.Triggered == (MeasMode)measMode.Value)
 					{
 						currentTriggerState = TriggerState.TriggerReceived;
 						if ((double)parameter.Value <= linAvgSpectraTotal)
@@ -788,9 +788,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							currentSpectrumNum.SetValue((int)linAvgSpectraTotal);
 						}
 
-						// In Continuous mode the pause thread starts only for time averaging and
+						// In Manual mode the pause thread starts only for linear averaging and
 						// never during a recall.
-						if (measurementsSupported && ((FFTModel)templateModel).isRecall == false && (AveragingType)averageType.Value == AveragingType.TimeAverage)
+						if (measurementsSupported && ((FFTModel)templateModel).isRecall == false && (AveragingType)averageType.Value == AveragingType.Linear)
 						{
 							if (parameter.ValueDouble == linAvgSpectraTotal || parameter.ValueDouble == 8388607)
 							{
@@ -836,9 +836,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Hanning example: spectrum 10 with 400 lines and a span of 1000 gives (10 + 2) *
 				// 400 / 3000 = 1.6 s, stored as 1600 ms.
 				avgTime = ((double)currentSpectrumNo + 2) * ((int)lines).GetHashCode() / (3 * ((int)span).GetHashCode());
-				if (MeasMode.Repetitive == (MeasMode)measMode.Value)
+				if (MeasMode.Triggered == (MeasMode)measMode.Value)
 				{
-					// In Repetitive mode the level update period uses the spectra per trigger
+					// In Triggered mode the level update period uses the spectra per trigger
 					// rather than the current spectrum number.
 					periodOfLevelUpdates = ((noSpectraperTrigger + 2) * ((int) lines).GetHashCode()) /
 					                       (3.0 * ((int) span).GetHashCode());
@@ -880,7 +880,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-			        if (ConfirmChange())
+			        if (ConfirmChange(ConfirmedChange.Setup))
 			        {
 			            ActionsBeforeChange();
 			            break;

@@ -47,12 +47,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // is done in double so that the fraction is kept.
                     double scaleFactor = span.GetHashCode() / (double)lines.GetHashCode();
 
-                    if (MeasMode.TrackFollow == (MeasMode)measParam.Value)
+                    if (MeasMode.Triggered == (MeasMode)measParam.Value)
                     {
                         IParameter numOfSpectraPerTriggerParam = this.model.SetupParameters["NumberOfSpectraPerTrigger"];
                         var _ = (short)this.model.SetupParameters["NumberOfTriggers"].Value;
 
-                        if (SignalType.Periodic == (SignalType)param.Value)
+                        if (SignalType.Continuous == (SignalType)param.Value)
                         {
                             IParameter winTypeParam = this.model.SetupParameters["WindowType"];
                             winTypeParam.SetValue(WindowType.Hanning);
@@ -143,13 +143,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         eventArgs.Fail = true;
 
                         string strMessage = this.model.Localization.GetString("GUI.Warning.InvalidAveragedSpectra");
-                        PopUpAnswer answer = this.model.QueryUser(strMessage, PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                        PopUpAnswer answer = this.model.QueryUser(strMessage, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                         if (answer == PopUpAnswer.Cancel)
                         {
                             eventArgs.Fail = true;
                         }
                     }
-                    else if (this.ConfirmChange(ConfirmedChange.ParameterChange))
+                    else if (this.ConfirmChange(ConfirmedChange.Setup))
                     {
                         this.ActionsBeforeChange();
                     }
@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         IParameter numSpectraParam = this.model.SetupParameters["NumberOfSpectraPerTrigger"];
 
                         IParameter measurementModeParam = this.setupParameters["MeasurementMode"];
-                        if (MeasMode.TrackFollow == (MeasMode)measurementModeParam.Value)
+                        if (MeasMode.Triggered == (MeasMode)measurementModeParam.Value)
                         {
                             // In track-follow mode the average-spectra count is derived, not
                             // edited: triggers times spectra per trigger. For example, 10 triggers
@@ -239,7 +239,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         this.doStartAgainAvgType = this.IsRunning() ? true : false;
 
-                        if (this.ConfirmChange(ConfirmedChange.ParameterChange))
+                        if (this.ConfirmChange(ConfirmedChange.Setup))
                         {
                             eventArgs.Fail = false;
                             this.isCancel = false;
@@ -370,7 +370,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         //
                         this.doStartAgainAvgNum = this.IsRunning() ? true : false;
 
-                        if (this.ConfirmChange(ConfirmedChange.ParameterChange))
+                        if (this.ConfirmChange(ConfirmedChange.Setup))
                         {
                             eventArgs.Fail = false;
                             this.ActionsBeforeChange();
@@ -460,7 +460,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (this.measurementsSupported)
                     {
-                        if (this.ConfirmChange(ConfirmedChange.ParameterChange))
+                        if (this.ConfirmChange(ConfirmedChange.Setup))
                         {
                             this.ActionsBeforeChange();
                             this.isCancel = false;
@@ -493,12 +493,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (measMode)
             {
-                case MeasMode.Steady:
+                case MeasMode.Manual:
                     hanningRecord.Value = WindowType.Hanning;
                     hanningRecord.Text = this.model.Localization.GetString("GUI.FFTSpectrum.Graph.Hanning");
                     winTypeParam.ValueDomain.List.Add(hanningRecord);
                     break;
-                case MeasMode.TrackFollow:
+                case MeasMode.Triggered:
                     hanningRecord.Value = WindowType.Hanning;
                     hanningRecord.Text = this.model.Localization.GetString("GUI.FFTSpectrum.Graph.Hanning");
                     rectangularRecord.Value = WindowType.Rectangular;
@@ -536,9 +536,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Undefined:
                     IParameter windowTypeParam = this.model.SetupParameters["WindowType"];
 
-                    if ((MeasMode)param.Value == MeasMode.Steady)
+                    if ((MeasMode)param.Value == MeasMode.Manual)
                     {
-                        this.UpdateWindowTypeValueDomainList(MeasMode.Steady);
+                        this.UpdateWindowTypeValueDomainList(MeasMode.Manual);
 
                         // Without measurement support, the switch is left here before the
                         // recording block is touched.
@@ -547,7 +547,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        this.UpdateWindowTypeValueDomainList(MeasMode.TrackFollow);
+                        this.UpdateWindowTypeValueDomainList(MeasMode.Triggered);
                     }
 
                     break;
@@ -560,12 +560,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IParameter triggerTypeParam = this.model.SetupParameters["TriggerType"];
                     IParameter tachoParam = this.model.SetupParameters["Tacho"];
 
-                    if ((MeasMode)param.Value == MeasMode.Steady)
+                    if ((MeasMode)param.Value == MeasMode.Manual)
                     {
                         IParameter windowType = this.model.SetupParameters["WindowType"];
                         windowType.SetValue(WindowType.Hanning);
 
-                        this.UpdateWindowTypeValueDomainList(MeasMode.Steady);
+                        this.UpdateWindowTypeValueDomainList(MeasMode.Manual);
 
                         IParameter currentAvgNum = this.model.OutputParameters["CurrentAverageNumber"];
                         currentAvgNum.Undefined = false;
@@ -594,9 +594,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // "SQ4" is used only when all three conditions hold together: 40 kHz
                             // sampling, an external trigger and track-follow mode. Any other
                             // combination uses "SQ0".
-                            if ((SoundSampleFrequency)this.setupParameters["SoundSampleFrequency"].Value == SoundSampleFrequency.Sample40kHz
+                            if ((SoundSampleFrequency)this.setupParameters["SoundSampleFrequency"].Value == SoundSampleFrequency.SF48kHz
                                && (TriggerType)this.setupParameters["TriggerType"].Value == TriggerType.External
-                               && (MeasMode)this.setupParameters["MeasurementMode"].Value == MeasMode.TrackFollow)
+                               && (MeasMode)this.setupParameters["MeasurementMode"].Value == MeasMode.Triggered)
                             {
                                 this.soundRecordingBlock.ChannelMode = "SQ4";
                             }
@@ -620,12 +620,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         averagingTypeParam.SetValue(AveragingType.Linear);
 
                         IParameter signalTypeParam = this.model.SetupParameters["SignalType"];
-                        signalTypeParam.SetValue(SignalType.Periodic);
+                        signalTypeParam.SetValue(SignalType.Continuous);
 
                         IParameter winTypeParam = this.model.SetupParameters["WindowType"];
                         winTypeParam.SetValue(WindowType.Hanning);
 
-                        this.UpdateWindowTypeValueDomainList(MeasMode.TrackFollow);
+                        this.UpdateWindowTypeValueDomainList(MeasMode.Triggered);
 
                         short numOfTriggers = (short)this.model.SetupParameters["NumberOfTriggers"].Value;
                         short numOfSpectraPerTrig = (short)this.model.SetupParameters["NumberOfSpectraPerTrigger"].Value;
@@ -743,7 +743,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         eventArgs.Fail = true;
 
                         string strMessage = this.model.Localization.GetString("GUI.Warning.InvalidAveragedSpectra");
-                        PopUpAnswer answer = this.model.QueryUser(strMessage, PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                        PopUpAnswer answer = this.model.QueryUser(strMessage, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                         if (answer == PopUpAnswer.Cancel)
                         {
                             eventArgs.Fail = true;
@@ -751,7 +751,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else if (this.measurementsSupported)
                     {
-                        if (this.ConfirmChange(ConfirmedChange.ParameterChange))
+                        if (this.ConfirmChange(ConfirmedChange.Setup))
                         {
                             this.ActionsBeforeChange();
                         }
@@ -802,7 +802,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IParameter numOfTriggersParam = this.model.SetupParameters["NumberOfTriggers"];
 
                     IParameter measurementModeParam = this.setupParameters["MeasurementMode"];
-                    if (MeasMode.TrackFollow == (MeasMode)measurementModeParam.Value)
+                    if (MeasMode.Triggered == (MeasMode)measurementModeParam.Value)
                     {
                         avgSpectraParam.SetValue((short)param.Value * (short)numOfTriggersParam.Value);
                     }
@@ -835,7 +835,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void SetDspAverageNumber(AveragingType avgType)
         {
             IParameter measurementModeParam = this.setupParameters["MeasurementMode"];
-            if ((MeasMode)measurementModeParam.Value == MeasMode.Steady)
+            if ((MeasMode)measurementModeParam.Value == MeasMode.Manual)
             {
                 IParameter numOfAvgSpectraParam = this.setupParameters["NumberOfAverageSpectra"];
 
@@ -880,7 +880,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void SetDspAverageNumber()
         {
             IParameter measurementModeParam = this.setupParameters["MeasurementMode"];
-            if ((MeasMode)measurementModeParam.Value == MeasMode.Steady)
+            if ((MeasMode)measurementModeParam.Value == MeasMode.Manual)
             {
                 IParameter numOfAvgSpectraParam = this.setupParameters["NumberOfAverageSpectra"];
 
@@ -981,7 +981,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                     
-                    if( this.ConfirmChange(ConfirmedChange.ParameterChange))
+                    if( this.ConfirmChange(ConfirmedChange.Setup))
                     {
                         this.ActionsBeforeChange();
                     }
@@ -1011,7 +1011,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                    
-                    if( this.ConfirmChange(ConfirmedChange.ParameterChange))
+                    if( this.ConfirmChange(ConfirmedChange.Setup))
                     {
                         this.ActionsBeforeChange();
                         this.isCancel = false;

@@ -56,18 +56,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // new prewighting object array
                     Object[] obj = new Object[Fparameter.List.Count];
                     // The options list is rebuilt in place, entry for entry, so it keeps the same
-                    // length and order. Only the A/None slot changes meaning. For example, with
-                    // the list [None, X] and L5 selected, the list becomes [A, X].
+                    // length and order. Only the A/B slot changes meaning. For example, with
+                    // the list [B, X] and AZ selected, the list becomes [A, X].
                     switch ((BroadBandFreqWeight)parameter.Value)
                     {
 
-                        case BroadBandFreqWeight.L5:
-                        case BroadBandFreqWeight.L2:
-                            // If the BB Frequency weighting is not in V/T8 then Pre-weighting should not include None
+                        case BroadBandFreqWeight.AZ:
+                        case BroadBandFreqWeight.AC:
+                            // If the BB Frequency weighting is not in BZ/BC then Pre-weighting should not include B
                             for (Int32 statusIndex = 0; statusIndex < Fparameter.List.Count; statusIndex++)
                             {
                                 PreWeighting temp = (PreWeighting)Fparameter.List[statusIndex].Value;
-                                if (temp == PreWeighting.None)
+                                if (temp == PreWeighting.B)
                                 {
                                     obj[statusIndex] = PreWeighting.A;
                                 }
@@ -79,18 +79,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             // The current value is moved along with the list so that it stays a
                             // member of the new domain.
-                            if (p == PreWeighting.None)
+                            if (p == PreWeighting.B)
                                 p = PreWeighting.A;
                             break;
-                        case BroadBandFreqWeight.V:
-                        case BroadBandFreqWeight.T8:
-                            // If the BB Frequency weighting is in V/T8 then Pre-weighting should include None
+                        case BroadBandFreqWeight.BZ:
+                        case BroadBandFreqWeight.BC:
+                            // If the BB Frequency weighting is in BZ/BC then Pre-weighting should include B
                             for (Int32 statusIndex = 0; statusIndex < Fparameter.List.Count; statusIndex++)
                             {
                                 PreWeighting temp = (PreWeighting)Fparameter.List[statusIndex].Value;
                                 if (temp == PreWeighting.A)
                                 {
-                                    obj[statusIndex] = PreWeighting.None;
+                                    obj[statusIndex] = PreWeighting.B;
                                 }
                                 else
                                 {
@@ -98,7 +98,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
                             }
                             if (p == PreWeighting.A)
-                                p = PreWeighting.None;
+                                p = PreWeighting.B;
 
                             break;
                     }
@@ -146,7 +146,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
                     break;
-                case ParameterChange.Localization:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                      ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.Localization:
+                case ParameterChange.LocalName:
                     SetupParameterChanged(true);
                     break;
             }
@@ -250,9 +250,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             String localLAF;
             Int16 iNumTolWin;
 
-            // The V/T8 and L2/L5 branches are mirror images, and each undoes the other's renaming.
+            // The BZ/BC and AZ/AC branches are mirror images, and each undoes the other's renaming.
             // Any other broadband weighting leaves every parameter untouched.
-            if (freqWeight == BroadBandFreqWeight.T8 || freqWeight == BroadBandFreqWeight.V)
+            if (freqWeight == BroadBandFreqWeight.BC || freqWeight == BroadBandFreqWeight.BZ)
             {
                 //  PeakFreqWeight:
                 parameter = setupParameters["PeakFreqWeight"];
@@ -265,7 +265,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (j = 0; j < parameter.List.Count; j++)
                 {
                     tempFreqWeight = (FreqWeight)parameter.List[j].Value;
-                    if (tempFreqWeight == FreqWeight.None)
+                    if (tempFreqWeight == FreqWeight.NoFreqWeight)
                     {
                         valueList[j] = FreqWeight.Z;
                     }
@@ -279,7 +279,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
                 // The value is moved after the list is replaced, so Z is already a valid option
                 // when it is assigned.
-                if (freqWeightValue == FreqWeight.None)
+                if (freqWeightValue == FreqWeight.NoFreqWeight)
                 {
                     parameter.Value = FreqWeight.Z;
                 }
@@ -292,12 +292,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Object[] objList = new Object[5];
                 // The list is reset to this fixed set of five before it is filtered. That way the
                 // result does not depend on which branch ran last, because the previous pass
-                // already replaced E or T8.
-                objList[0] = HeadphoneOutputType.Z;
-                objList[1] = HeadphoneOutputType.E;
-                objList[2] = HeadphoneOutputType.L2;
-                objList[3] = HeadphoneOutputType.L5;
-                objList[4] = HeadphoneOutputType.V2;
+                // already replaced InputZWeighted or InputAWeighted.
+                objList[0] = HeadphoneOutputType.AnnotationsOnly;
+                objList[1] = HeadphoneOutputType.InputZWeighted;
+                objList[2] = HeadphoneOutputType.InputBWeighted;
+                objList[3] = HeadphoneOutputType.InputCWeighted;
+                objList[4] = HeadphoneOutputType.Input;
                 headphoneList = objList;
                 valueDomainList.ListValues = headphoneList;
                 //  Now restrict list as necc:
@@ -308,29 +308,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     tempHeadphone = (HeadphoneOutputType)parameter.List[iHp].Value;
                     //  if new V-weighted BB weighting...
-                    if (tempHeadphone == HeadphoneOutputType.E)
+                    if (tempHeadphone == HeadphoneOutputType.InputZWeighted)
                     {
-                        valueList[iNonv++] = HeadphoneOutputType.T8; //  .. switch E to LinT8
+                        valueList[iNonv++] = HeadphoneOutputType.InputAWeighted; //  .. switch InputZWeighted to InputAWeighted
                     }
                     else
-                    if (tempHeadphone != HeadphoneOutputType.V2)  //  else preserve 2250-E .. no restrictions:
+                    if (tempHeadphone != HeadphoneOutputType.Input)  //  else preserve 2250-E .. no restrictions:
                     {
                         valueList[iNonv++] = tempHeadphone;
                     }
                 }
-                // A V2 value is moved to L5 while V2 is still in the domain, before the shorter
+                // A Input value is moved to InputCWeighted while Input is still in the domain, before the shorter
                 // list replaces it.
-                if (headphoneValue == HeadphoneOutputType.V2)
+                if (headphoneValue == HeadphoneOutputType.Input)
                 {
-                    parameter.Value = HeadphoneOutputType.L5;
+                    parameter.Value = HeadphoneOutputType.InputCWeighted;
                 }
                 valueDomainList.ListValues = valueList;
 
-                // A value of E is changed to T8 only after the new list is in place, because T8 is
+                // A value of InputZWeighted is changed to InputAWeighted only after the new list is in place, because InputAWeighted is
                 // not in the five-entry list.
-                if (headphoneValue == HeadphoneOutputType.E)
+                if (headphoneValue == HeadphoneOutputType.InputZWeighted)
                 {
-                    parameter.Value = HeadphoneOutputType.T8;
+                    parameter.Value = HeadphoneOutputType.InputAWeighted;
                 }
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
 
@@ -342,7 +342,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (k = 0; k < parameter.List.Count; k++)
                 {
                     tempFreqImpulse = (FreqWeight)parameter.List[k].Value;
-                    if (tempFreqImpulse == FreqWeight.None)
+                    if (tempFreqImpulse == FreqWeight.NoFreqWeight)
                     {
                         valueList[k] = FreqWeight.Z;
                     }
@@ -353,7 +353,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 }
                 valueDomainList.ListValues = valueList;
-                if (freqImpulse == FreqWeight.None)
+                if (freqImpulse == FreqWeight.NoFreqWeight)
                 {
                     parameter.Value = FreqWeight.Z;
                 }
@@ -368,16 +368,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (int n = 0; n < parameter.List.Count; n++)
                 {
                     tempAUX2 = (AUXOutputType)parameter.List[n].Value;
-                    // AuxOutput pairs are renamed V to L5 and E to T8. The L2/L5 branch maps them
+                    // AuxOutput pairs are renamed InputZWeighted to InputAWeighted and IntensityZWeighted to IntensityAWeighted. The AZ/AC branch maps them
                     // back.
-                    if (tempAUX2 == AUXOutputType.V)
+                    if (tempAUX2 == AUXOutputType.InputZWeighted)
                     {
-                        valueList[n] = AUXOutputType.L5;
+                        valueList[n] = AUXOutputType.InputAWeighted;
                     }
                     else
-                    if (tempAUX2 == AUXOutputType.E)
+                    if (tempAUX2 == AUXOutputType.IntensityZWeighted)
                     {
-                        valueList[n] = AUXOutputType.T8;
+                        valueList[n] = AUXOutputType.IntensityAWeighted;
                     }
                     else
                     {
@@ -385,14 +385,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomainList.ListValues = valueList;
-                if (tempAUX == AUXOutputType.V)
+                if (tempAUX == AUXOutputType.InputZWeighted)
                 {
-                    parameter.Value = AUXOutputType.L5;
+                    parameter.Value = AUXOutputType.InputAWeighted;
                 }
                 else
-                if (tempAUX == AUXOutputType.E)
+                if (tempAUX == AUXOutputType.IntensityZWeighted)
                 {
-                    parameter.Value = AUXOutputType.T8;
+                    parameter.Value = AUXOutputType.IntensityAWeighted;
                 }
 
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -404,21 +404,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (iStat = 0; iStat < parameter.List.Count; iStat++)
                 {
                     tempSB = (StatisticsBase)parameter.List[iStat].Value;
-                    // StatisticsBase pairs are renamed V to L5, E to L2 and Z to S. For example,
-                    // [V, E, Z, X] becomes [L5, L2, S, X].
-                    if (tempSB == StatisticsBase.V)
+                    // StatisticsBase pairs are renamed LBeq to Leq, LBF to LAF and LBS to LAS. For example,
+                    // [LBeq, LBF, LBS, X] becomes [Leq, LAF, LAS, X].
+                    if (tempSB == StatisticsBase.LBeq)
                     {
-                        valueList[iStat] = StatisticsBase.L5;
+                        valueList[iStat] = StatisticsBase.Leq;
                     }
                     else
-                    if (tempSB == StatisticsBase.E)
+                    if (tempSB == StatisticsBase.LBF)
                     {
-                        valueList[iStat] = StatisticsBase.L2;
+                        valueList[iStat] = StatisticsBase.LAF;
                     }
                     else
-                    if (tempSB == StatisticsBase.Z)
+                    if (tempSB == StatisticsBase.LBS)
                     {
-                        valueList[iStat] = StatisticsBase.S;
+                        valueList[iStat] = StatisticsBase.LAS;
                     }
                     else
                     {
@@ -426,19 +426,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomainList.ListValues = valueList;
-                if (statistValue == StatisticsBase.V)
+                if (statistValue == StatisticsBase.LBeq)
                 {
-                    parameter.Value = StatisticsBase.L5;
+                    parameter.Value = StatisticsBase.Leq;
                 }
                 else
-                if (statistValue == StatisticsBase.E)
+                if (statistValue == StatisticsBase.LBF)
                 {
-                    parameter.Value = StatisticsBase.L2;
+                    parameter.Value = StatisticsBase.LAF;
                 }
                 else
-                if (statistValue == StatisticsBase.Z)
+                if (statistValue == StatisticsBase.LBS)
                 {
-                    parameter.Value = StatisticsBase.S;
+                    parameter.Value = StatisticsBase.LAS;
                 }
 
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -455,7 +455,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     for (iCpb = 0; iCpb < parameter.List.Count; iCpb++)
                     {
                         tempFreqCpb = (FreqWeight)parameter.List[iCpb].Value;
-                        if (tempFreqCpb == FreqWeight.None)
+                        if (tempFreqCpb == FreqWeight.NoFreqWeight)
                         {
                             valueList[iCpb] = FreqWeight.Z;
                         }
@@ -467,7 +467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     valueDomainList.ListValues = valueList;
                     ((IModel)model).Localization.Localize(parameter, parameter.Name);
-                    if (freqCpbValue == FreqWeight.None)
+                    if (freqCpbValue == FreqWeight.NoFreqWeight)
                     {
                         parameter.Value = FreqWeight.Z;
                     }
@@ -486,23 +486,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The tolerance list is replaced by a fixed set of five options rather than
                     // mapped from the old list. Every other option is dropped.
                     valueList = new Object[5];
-                    valueList[0] = ToleranceFor.None;
-                    valueList[1] = ToleranceFor.LACeq;
-                    valueList[2] = ToleranceFor.LACF;
-                    valueList[3] = ToleranceFor.LZeqDLeqFr50HzPeak;
-                    valueList[4] = ToleranceFor.LZeqDLeqCpb;
+                    valueList[0] = ToleranceFor.FFT;
+                    valueList[1] = ToleranceFor.LAeq;
+                    valueList[2] = ToleranceFor.LAF;
+                    valueList[3] = ToleranceFor.AverageRPM;
+                    valueList[4] = ToleranceFor.InstantaneousRPM;
                     valueDomainList.ListValues = valueList;
                     ((IModel)model).Localization.Localize(parameter, parameter.Name);
 
                     // Change weighting List	:
                     if (toleranceValue == ToleranceFor.LBeq)
                     {
-                        parameter.Value = ToleranceFor.LACeq;
+                        parameter.Value = ToleranceFor.LAeq;
                     }
                     else
                     if (toleranceValue == ToleranceFor.LBF)
                     {
-                        parameter.Value = ToleranceFor.LACF;
+                        parameter.Value = ToleranceFor.LAF;
                     }
                     else
                     {
@@ -525,9 +525,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 #endregion Tolerance Localization and Adjustments
 
-            }  //  if: V or T8
+            }  //  if: BZ or BC
             else
-            if (freqWeight == BroadBandFreqWeight.L2 || freqWeight == BroadBandFreqWeight.L5)
+            if (freqWeight == BroadBandFreqWeight.AC || freqWeight == BroadBandFreqWeight.AZ)
             {
                 //  PeakFreqWeight --> Change x to Linear and also localization
                 parameter = setupParameters["PeakFreqWeight"];
@@ -537,10 +537,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (j = 0; j < parameter.List.Count; j++)
                 {
                     tempFreqWeight = (FreqWeight)parameter.List[j].Value;
-                    // This is the reverse of the V/T8 mapping: Z is shown as None.
+                    // This is the reverse of the BZ/BC mapping: A is shown as B.
                     if (tempFreqWeight == FreqWeight.Z)
                     {
-                        valueList[j] = FreqWeight.None;
+                        valueList[j] = FreqWeight.NoFreqWeight;
                     }
                     else
                     {
@@ -548,12 +548,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                 }
-                // Here the value is corrected before localizing, while the V/T8 branch localizes
+                // Here the value is corrected before localizing, while the BZ/BC branch localizes
                 // first. In both branches the list is replaced before the value is set.
                 valueDomainList.ListValues = valueList;
                 if (freqWeightValue == FreqWeight.Z)
                 {
-                    parameter.Value = FreqWeight.None;
+                    parameter.Value = FreqWeight.NoFreqWeight;
                 }
 
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -563,46 +563,46 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 headphoneValue = (HeadphoneOutputType)parameter.Value;
                 valueDomainList = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
                 Object[] objList1 = new Object[5];
-                objList1[0] = HeadphoneOutputType.Z;
-                objList1[1] = HeadphoneOutputType.E;
-                objList1[2] = HeadphoneOutputType.L2;
-                objList1[3] = HeadphoneOutputType.L5;
-                objList1[4] = HeadphoneOutputType.V2;
+                objList1[0] = HeadphoneOutputType.AnnotationsOnly;
+                objList1[1] = HeadphoneOutputType.InputZWeighted;
+                objList1[2] = HeadphoneOutputType.InputBWeighted;
+                objList1[3] = HeadphoneOutputType.InputCWeighted;
+                objList1[4] = HeadphoneOutputType.Input;
                 headphoneList = objList1;
                 valueDomainList.ListValues = headphoneList;
 
-                // This is the same one-V2 precondition as the V/T8 branch. For example, [Z, E, L2,
-                // L5, V2] becomes [Z, E, L2, L5], where E is kept rather than renamed.
+                // This is the same one-Input precondition as the BZ/BC branch. For example, [AnnotationsOnly, InputZWeighted, InputBWeighted,
+                // InputCWeighted, Input] becomes [AnnotationsOnly, InputZWeighted, InputBWeighted, InputCWeighted], where InputZWeighted is kept rather than renamed.
                 valueList = new Object[parameter.List.Count - 1];
                 iHp = 0;
                 iNonv = 0;
                 for (; iHp < parameter.List.Count; iHp++)
                 {
                     tempHeadphone = (HeadphoneOutputType)parameter.List[iHp].Value;
-                    // After the reset above the list holds no T8, so this branch only matters if
+                    // After the reset above the list holds no InputAWeighted, so this branch only matters if
                     // that reset is removed.
-                    if (tempHeadphone == HeadphoneOutputType.T8)
+                    if (tempHeadphone == HeadphoneOutputType.InputAWeighted)
                     {
-                        valueList[iNonv++] = HeadphoneOutputType.E; //  .. switch LinT8 to E
+                        valueList[iNonv++] = HeadphoneOutputType.InputZWeighted; //  .. switch InputAWeighted to InputZWeighted
                     }
                     else
-                    if (tempHeadphone != HeadphoneOutputType.V2)  //  else preserve 2250-L
+                    if (tempHeadphone != HeadphoneOutputType.Input)  //  else preserve 2250-L
                     {
                         valueList[iNonv++] = tempHeadphone;
                     }
                 }
-                if (headphoneValue == HeadphoneOutputType.V2)
+                if (headphoneValue == HeadphoneOutputType.Input)
                 {
-                    parameter.Value = HeadphoneOutputType.L5;
+                    parameter.Value = HeadphoneOutputType.InputCWeighted;
                 }
 
                 valueDomainList.ListValues = valueList;
 
-                // The list that was just built never contains T8, so a T8 value is moved to E to
+                // The list that was just built never contains InputAWeighted, so a InputAWeighted value is moved to InputZWeighted to
                 // stay valid.
-                if (headphoneValue == HeadphoneOutputType.T8)
+                if (headphoneValue == HeadphoneOutputType.InputAWeighted)
                 {
-                    parameter.Value = HeadphoneOutputType.E;
+                    parameter.Value = HeadphoneOutputType.InputZWeighted;
                 }
 
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -616,7 +616,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     tempFreqImpulse = (FreqWeight)parameter.List[k].Value;
                     if (tempFreqImpulse == FreqWeight.Z)
                     {
-                        valueList[k] = FreqWeight.None;
+                        valueList[k] = FreqWeight.NoFreqWeight;
                     }
                     else
                     {
@@ -627,7 +627,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 valueDomainList.ListValues = valueList;
                 if (freqImpulse == FreqWeight.Z)
                 {
-                    parameter.Value = FreqWeight.None;
+                    parameter.Value = FreqWeight.NoFreqWeight;
                 }
 
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -640,15 +640,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (int n = 0; n < parameter.List.Count; n++)
                 {
                     tempAUX2 = (AUXOutputType)parameter.List[n].Value;
-                    // These AuxOutput mappings reverse the V/T8 branch: L5 to V and T8 to E.
-                    if (tempAUX2 == AUXOutputType.L5)
+                    // These AuxOutput mappings reverse the BZ/BC branch: InputAWeighted to InputZWeighted and IntensityAWeighted to IntensityZWeighted.
+                    if (tempAUX2 == AUXOutputType.InputAWeighted)
                     {
-                        valueList[n] = AUXOutputType.V;
+                        valueList[n] = AUXOutputType.InputZWeighted;
                     }
                     else
-                    if (tempAUX2 == AUXOutputType.T8)
+                    if (tempAUX2 == AUXOutputType.IntensityAWeighted)
                     {
-                        valueList[n] = AUXOutputType.E;
+                        valueList[n] = AUXOutputType.IntensityZWeighted;
                     }
                     else
                     {
@@ -656,14 +656,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomainList.ListValues = valueList;
-                if (tempAUX == AUXOutputType.L5)
+                if (tempAUX == AUXOutputType.InputAWeighted)
                 {
-                    parameter.Value = AUXOutputType.V;
+                    parameter.Value = AUXOutputType.InputZWeighted;
                 }
                 else
-                if (tempAUX == AUXOutputType.T8)
+                if (tempAUX == AUXOutputType.IntensityAWeighted)
                 {
-                    parameter.Value = AUXOutputType.E;
+                    parameter.Value = AUXOutputType.IntensityZWeighted;
                 }
 
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -675,21 +675,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (iStat = 0; iStat < parameter.List.Count; iStat++)
                 {
                     tempSB = (StatisticsBase)parameter.List[iStat].Value;
-                    // These StatisticsBase mappings reverse the V/T8 branch: L5 to V, L2 to E and
-                    // S to Z.
-                    if (tempSB == StatisticsBase.L5)
+                    // These StatisticsBase mappings reverse the BZ/BC branch: Leq to LBeq, LAF to LBF and
+                    // LAS to LBS.
+                    if (tempSB == StatisticsBase.Leq)
                     {
-                        valueList[iStat] = StatisticsBase.V;
+                        valueList[iStat] = StatisticsBase.LBeq;
                     }
                     else
-                    if (tempSB == StatisticsBase.L2)
+                    if (tempSB == StatisticsBase.LAF)
                     {
-                        valueList[iStat] = StatisticsBase.E;
+                        valueList[iStat] = StatisticsBase.LBF;
                     }
                     else
-                    if (tempSB == StatisticsBase.S)
+                    if (tempSB == StatisticsBase.LAS)
                     {
-                        valueList[iStat] = StatisticsBase.Z;
+                        valueList[iStat] = StatisticsBase.LBS;
                     }
                     else
                     {
@@ -697,19 +697,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomainList.ListValues = valueList;
-                if (tempStatistBase == StatisticsBase.L5)
+                if (tempStatistBase == StatisticsBase.Leq)
                 {
-                    parameter.Value = StatisticsBase.V;
+                    parameter.Value = StatisticsBase.LBeq;
                 }
                 else
-                if (tempStatistBase == StatisticsBase.L2)
+                if (tempStatistBase == StatisticsBase.LAF)
                 {
-                    parameter.Value = StatisticsBase.E;
+                    parameter.Value = StatisticsBase.LBF;
                 }
                 else
-                if (tempStatistBase == StatisticsBase.S)
+                if (tempStatistBase == StatisticsBase.LAS)
                 {
-                    parameter.Value = StatisticsBase.Z;
+                    parameter.Value = StatisticsBase.LBS;
                 }
 
                 ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -726,7 +726,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         tempFreqCpb = (FreqWeight)parameter.List[iCpb].Value;
                         if (tempFreqCpb == FreqWeight.Z)
                         {
-                            valueList[iCpb] = FreqWeight.None;
+                            valueList[iCpb] = FreqWeight.NoFreqWeight;
                         }
                         else
                         {
@@ -737,7 +737,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     valueDomainList.ListValues = valueList;
                     if (freqCpbValue == FreqWeight.Z)
                     {
-                        parameter.Value = FreqWeight.None;
+                        parameter.Value = FreqWeight.NoFreqWeight;
                     }
 
                     ((IModel)model).Localization.Localize(parameter, parameter.Name);
@@ -755,21 +755,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     valueDomainList = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
                     // This is the fixed A/F set: the B-type options replace LACeq and LACF.
                     valueList = new Object[5];
-                    valueList[0] = ToleranceFor.None;
+                    valueList[0] = ToleranceFor.FFT;
                     valueList[1] = ToleranceFor.LBeq;
                     valueList[2] = ToleranceFor.LBF;
-                    valueList[3] = ToleranceFor.LZeqDLeqFr50HzPeak;
-                    valueList[4] = ToleranceFor.LZeqDLeqCpb;
+                    valueList[3] = ToleranceFor.AverageRPM;
+                    valueList[4] = ToleranceFor.InstantaneousRPM;
                     valueDomainList.ListValues = valueList;
                     ((IModel)model).Localization.Localize(parameter, parameter.Name);
 
                     // Change weighting List	:
-                    if (toleranceValue == ToleranceFor.LACeq)
+                    if (toleranceValue == ToleranceFor.LAeq)
                     {
                         parameter.Value = ToleranceFor.LBeq;
                     }
                     else
-                    if (toleranceValue == ToleranceFor.LACF)
+                    if (toleranceValue == ToleranceFor.LAF)
                     {
                         parameter.Value = ToleranceFor.LBF;
                     }
@@ -791,7 +791,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 #endregion Tolerance Localization and Adjustments
 
-            }  //  if: A or L2/L5
+            }  //  if: A or AZ/AC
         }  //  void  AdjustParametersToNewBBFreqWeight (BroadBandFreqWeight freqWeight)
 
 

@@ -175,8 +175,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// </summary>
 		private PreWeighting m_preOldWeighting = (PreWeighting)(-1);
 		private PreWeighting m_preNewWeighting = (PreWeighting)(-1);
-		private PostWeighting m_postOldWeighting = PostWeighting.None;
-		private PostWeighting m_postNewWeighting = PostWeighting.None;
+		private PostWeighting m_postOldWeighting = PostWeighting.Z;
+		private PostWeighting m_postNewWeighting = PostWeighting.Z;
 
 		#region Reset Meas data members
 		protected bool isResetMeasurement = false;
@@ -199,17 +199,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			toleranceWindowParamEnableDisable = new ToleranceWindowParamEnableDisable(setupParameters);
             toneAssessmentParamEnableDisable = new ToneAssessmentParamEnableDisable(setupParameters);
 			// Get frontend input and transducer parameters
-			TChannels channel = TChannels.Left;
-			// Summed throws. Any value not listed keeps the Left default.
+			TChannels channel = TChannels.Ch1;
+			// BothChannels throws. Any value not listed keeps the Channel1 default.
 			switch((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
 			{
-				case ChannelUsed.Left:
-					channel = TChannels.Left;
+				case ChannelUsed.Channel1:
+					channel = TChannels.Ch1;
 					break;
-				case ChannelUsed.Right:
-					channel = TChannels.Right;
+				case ChannelUsed.Channel2:
+					channel = TChannels.Ch2;
 					break;
-				case ChannelUsed.Summed:
+				case ChannelUsed.BothChannels:
 					throw new NotSupportedException();
 			}
 			string channelName = Model.ChannelName(channel);
@@ -222,10 +222,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// transducer is never left null past this point.
 			switch(inputSignal)
 			{
-				case InputEnum.Top:
+				case InputEnum.TopSocket:
 					transducer = transducerDatabase.GetTopSocketTransducer(channel, false);
 					break;
-				case InputEnum.Rear:
+				case InputEnum.Direct:
 					transducer = transducerDatabase.GetRearSocketTransducer(channel, false);
 					break;
 				default:
@@ -258,7 +258,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			outputParameters["MeasurementMachine"].AlwaysUpdate = true;
 			outputParameters["MeasurementMachine"].Value = stateMachine != null
 				? this.stateMachine.CurrentState
-				: MeasurementStateMachine.States.NoMeasurements;
+				: MeasurementStateMachine.States.Halted;
 			((IModel)model).OutputParameters["Raw_LRPM"].AfterChange += LatchedRPM_AfterChangeHandler;
 			((IModel)model).OutputParameters["Raw_IRPM"].AfterChange += InstantaneousRPM_AfterChangeHandler;
 			((IModel)model).OutputParameters["LACF"].AfterChange += LACFAfterChangeHandler;
@@ -288,7 +288,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			outputParameters["CurrentSpectrum"].AfterChange += CurrentSpectrumAfterChangeHandler;
 			outputParameters["FullScaleLevel"].AfterChange += FullScaleLevelAfterChangeHandler;
 			// The unsuffixed and the right-channel full scale outputs share one handler.
-			outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Right)].AfterChange += FullScaleLevelAfterChangeHandler;
+			outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
 			#region Measurement Control
 			setupParameters["FullScaleLevel"].AfterChange += SetupFullScaleLevelAfterChangeHandler;
 			setupParameters["Span"].AfterChange += SpanAfterChangeHandler;
@@ -356,7 +356,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			setupParameters["BroadBandFreqWeight"].BeforeChange += BroadBandFreqWeightBeforeChangeHandler;
 			setupParameters["PeakFreqWeight"].AfterChange += PeakFreqWeightAfterChangeHandler;
 			setupParameters["PeakFreqWeight"].BeforeChange += PeakFreqWeightBeforeChangeHandler;
-			postProcessing.unlockToneAssessmentOnNT += new EventHandler(this.UnlockToneAssessmentOnNT);
+			postProcessing.unlockToneAssessmentOnNT += new System.EventHandler(this.UnlockToneAssessmentOnNT);
 			
 		}
 
@@ -365,7 +365,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			#region TriggerInputType
 			setupParameters["TriggerInputType"].Enabled = true;
-			setupParameters["TriggerInputType"].Value = TriggerInputType.Manual;
+			setupParameters["TriggerInputType"].Value = TriggerInputType.NoneForFFT;
 			#endregion TriggerInputType
 		}
 
@@ -378,7 +378,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			IParameter parameter = setupParameters["TriggerInputType"];
 			parameter.Enabled = true;
 			// The value is set to Manual before the list is trimmed.
-			parameter.Value = TriggerInputType.Manual;
+			parameter.Value = TriggerInputType.NoneForFFT;
 			if(measurementsSupported)
 			{
 				// Entries are removed by index, highest first: 3, then 1, then 0. Each removal
@@ -415,8 +415,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			TChannels channel = Model.GetChannel(parameter.Name);
 			switch (eventArgs.Part)
 			{
-			case ParameterChange.ValueChange:
-			case ParameterChange.StatusChange:
+			case ParameterChange.Value:
+			case ParameterChange.Undefined:
                 // Changes for a channel that is not in use are ignored.
                 if (false == ((IModel)model).ValidChannelUsed(channel))
                 {
@@ -438,7 +438,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				    else UpdateSpectrumDisplayAndYaxisParameters(transducerType);
 				    if(measurementsSupported == true)
 				    {
-					    Hardware.TInputSignal currentInput = Hardware.TInputSignal.Sound;
+					    Hardware.TInputSignal currentInput = Hardware.TInputSignal.Microphone;
 					    InputEnum currentSource = 0;
 					    // The defaults above are overwritten by GetInput through the out
 					    // parameters.
@@ -450,7 +450,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IParameter paramRef = (IParameter)((IModel)model).RetriveValue("REFSPECTRUM_KEY");
 				    // Expects the reference parameter to carry a constant bandwidth axis
 				    // descriptor. ForceAxisDescriptor creates one when it is absent.
-				    ConstantBandwidthAxisDescriptor axisDescriptor = (ConstantBandwidthAxisDescriptor)paramRef.Descriptors[(long)DescriptorTypes.Type.ConstantBandwidthAxisDescriptor];
+				    ConstantBandwidthAxisDescriptor axisDescriptor = (ConstantBandwidthAxisDescriptor)paramRef.Descriptors[(long)ConstantBandwidthAxisDescriptor.DescriptorType];
 				    // The stored total is shown only when the reference spectrum was saved with
 				    // the same transducer type. Otherwise double.MinValue is written as the
 				    // no-reference value.
@@ -460,7 +460,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				    #endregion check on total (spectrum difference DASY3)
                 }
 				break;
-			case ParameterChange.RefoundObjects:
+			case ParameterChange.Defaulted:
 				break;
 			default:
 				break;
@@ -475,14 +475,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if(parameter == null)
 				return;
 			// An existing descriptor is reused, so a parameter never receives a second one.
-			if(parameter.Descriptors[(long)DescriptorTypes.Type.ConstantBandwidthAxisDescriptor] == null)
+			if(parameter.Descriptors[(long)ConstantBandwidthAxisDescriptor.DescriptorType] == null)
 			{
 				// This field always ends up pointing at the descriptor of the last parameter
 				// passed in.
 				this.constBandwidthDescriptor = new PRIROLOR.Platform.Data.ConstantBandwidthAxisDescriptor();
 				parameter.Descriptors.Add(this.constBandwidthDescriptor);
 			}
-			else this.constBandwidthDescriptor = (PRIROLOR.Platform.Data.ConstantBandwidthAxisDescriptor)parameter.Descriptors[(long)DescriptorTypes.Type.ConstantBandwidthAxisDescriptor];
+			else this.constBandwidthDescriptor = (PRIROLOR.Platform.Data.ConstantBandwidthAxisDescriptor)parameter.Descriptors[(long)ConstantBandwidthAxisDescriptor.DescriptorType];
 			this.constBandwidthDescriptor.FFTLines = lines;
 			this.constBandwidthDescriptor.Span = span;
 			this.constBandwidthDescriptor.CenterFrequency = centreFrequency;
@@ -508,13 +508,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// string.
 				switch(((IModel)this.model).GetCurrentTransducer(channel).Family)
 				{
-					case FamilyEnum.Accelerometer:
+					case Hardware.FamilyEnum.Accelerometer:
 						transducer = ACCELEROMETER;
 						break;
-					case FamilyEnum.Direct:
+					case Hardware.FamilyEnum.Auxiliary:
 						transducer = DIRECT;
 						break;
-					case FamilyEnum.Microphone:
+					case Hardware.FamilyEnum.Microphone:
 						transducer = MICROPHONE;
 						break;
 				}
@@ -529,7 +529,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				FamilyEnum transducerInstance = (FamilyEnum)transducerParameter.Value;
 				switch(transducerInstance)
 				{
-					case FamilyEnum.Direct:
+					case FamilyEnum.Auxiliary:
 						transducer = DIRECT;
 						break;
 					case FamilyEnum.Accelerometer:
@@ -634,8 +634,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					return returnValue;
 				if(
 					callersMode == SoundRecordingMode.Off ||
-					callersMode == SoundRecordingMode.Threshold || 
-					callersMode == SoundRecordingMode.IOMode
+					callersMode == SoundRecordingMode.Automatic || 
+					callersMode == SoundRecordingMode.AllEvents
 					)
 					throw new InvalidOperationException("MeasurementMachineSLMCPB.SoundRecording: callersMode not valid.");
 				#region SoundRecordingMeasurementControl
@@ -658,10 +658,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				return;
 			switch(eventArgs.Part)
 			{
-				case ParameterChange.ValueChange:
+				case ParameterChange.Value:
 					// If the user declines turning off sound recording, the change is cancelled
 					// and ActionsBeforeChange is not run.
-					if (false == ConfirmChange(ConfirmedChange.TurnOffSoundRecording))
+					if (false == ConfirmChange(ConfirmedChange.Setup))
 					{
 						eventArgs.Fail = true;
 						break;
@@ -681,8 +681,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				return;
 			switch  (eventArgs.Part)
 			{
-				case ParameterChange.ValueChange:
-				case ParameterChange.StatusChange:
+				case ParameterChange.Value:
+				case ParameterChange.Undefined:
 					#region frontend If backup of soundSampleFreq when background changes (change setting coll. storage).
 					// Without measurement support the frontend and channel mode are not touched,
 					// but the change is still reported below.
@@ -692,9 +692,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// SQ4 is used only for Seg360 together with Histogram triggering in
 						// Separate mode. Every other combination gets SQ0.
 						if(
-							(SoundSampleFrequency)setupParameters["SoundSampleFrequency"].Value == SoundSampleFrequency.Seg360 &&
-							(TriggerType)setupParameters["TriggerType"].Value == TriggerType.Histogram &&
-							(MeasMode)setupParameters["MeasurementMode"].Value == MeasMode.Separate
+							(SoundSampleFrequency)setupParameters["SoundSampleFrequency"].Value == SoundSampleFrequency.SF48kHz &&
+							(TriggerType)setupParameters["TriggerType"].Value == TriggerType.External &&
+							(MeasMode)setupParameters["MeasurementMode"].Value == MeasMode.Triggered
 							)
 						{
 							soundRecordingBlock.ChannelMode = "SQ4";
@@ -709,7 +709,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterChanged(true);
 					break;
 				// Refound objects only mark the setup as changed. The frontend is not written.
-				case ParameterChange.RefoundObjects:
+				case ParameterChange.Defaulted:
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -730,7 +730,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				switch(triggerInputSource)
 				{
-					case TriggerInputType.Matron:
+					case TriggerInputType.ZH0666:
 						frontend.WaitForMatronSwitch();
 						// WaitForMatronSwitch blocks. A stop request made while it waits is
 						// checked again here so no event fires after stopping. The continue
@@ -739,7 +739,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							continue;
 						EventZH0666();
 						break;
-					case TriggerInputType.External:
+					case TriggerInputType.VoltageLevel:
 						// This inner loop leaves only when triggerInputRunning turns false, so the
 						// source is not re-read while External is selected.
 						while(triggerInputRunning)

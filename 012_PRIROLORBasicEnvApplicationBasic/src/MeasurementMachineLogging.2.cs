@@ -142,12 +142,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         frontend.PresetTime = (int)pTotalLoggingTimespan.ValueTimeSpan.TotalSeconds;
                         // preset time is always in Second mode
-                        frontend.PresetTimeMode = TOnOff.Off;
+                        frontend.PresetTimeMode = TOnOff.EOff;
                     }
                     SetupParameterChanged(true);
                 }
                     break;
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                 {
                     SetupParameterChanged(true);
                     break;
@@ -182,7 +182,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         // Only a change to undefined is forwarded. A change back to defined
                         // arrives with the next value change.
@@ -219,7 +219,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         if (pChanged.Undefined)
                             pCurrentLoggingTime.Undefined = true;
@@ -254,7 +254,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         if (pChanged.Undefined)
                             pCurrentLoggingTime.Undefined = true;
@@ -316,7 +316,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     // An undefined time resets the recorded start and end times and forgets the
                     // current time.
-                    case ParameterChange.ValueUndefined:        // the undefined value changed
+                    case ParameterChange.Undefined:        // the undefined value changed
                         {
                             loggedDataAdmin.ResetStartEndTimes();
                             this.currentLoggingTime = null;
@@ -541,7 +541,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         // Undefined means frozen. The three buffers are dereferenced here without
                         // null checks, so they must exist by the time the value can become
@@ -586,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         pChanged.Undefined = true;
                         break;
                     }
-                case ParameterChange.ValueUndefined:    // the undefined value changed
+                case ParameterChange.Undefined:    // the undefined value changed
                     {
                         break;
                     }
@@ -726,7 +726,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         // An undefined selector falls back to Logging.
                         resultSelector = OutputParameterGroupIndex.Logging;
@@ -770,7 +770,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         SetupParameterChanged(true);
                         break;
@@ -869,7 +869,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         SetupParameterChanged(true);
                         break;
@@ -901,7 +901,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         SetupParameterChanged(true);
                         break;
@@ -937,7 +937,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         SetupParameterChanged(true);
                         break;
@@ -1057,7 +1057,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ValueUndefined:        // the undefined value changed
+                case ParameterChange.Undefined:        // the undefined value changed
                     {
                         SetupParameterChanged(true);
                         break;

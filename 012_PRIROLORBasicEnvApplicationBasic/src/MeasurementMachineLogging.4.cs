@@ -195,7 +195,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // TotalOutputParameter_AfterChangeHandler instead.
                             case OutputParameterGroupIndex.Logged:
                             case OutputParameterGroupIndex.Fast:
-                            case OutputParameterGroupIndex.Result:
+                            case OutputParameterGroupIndex.Total:
                                 IParameter totalParam = paramArray[(int)resultSelector];
                                 if (totalParam != null)
                                     totalParam.AfterChange -= groupEventHandler;
@@ -228,7 +228,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // the same selector values, or handlers pile up or stay attached.
                                 case OutputParameterGroupIndex.Logged:
                                 case OutputParameterGroupIndex.Fast:
-                                case OutputParameterGroupIndex.Result:
+                                case OutputParameterGroupIndex.Total:
                                     IParameter totalParam = paramArray[(int)resultSelector];
                                     if (totalParam != null)
                                         totalParam.AfterChange += groupEventHandler;

@@ -516,7 +516,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Take the frequency weightings from the Frontend-class
 			BroadBandFreqWeight freqWeightBB = frontend != null ? ((BroadBandFreqWeight)frontend.BroadBandFreqWeight) : BroadBandFreqWeight.Off;
-			FreqWeight freqWeightPeak = frontend != null ? ((FreqWeight)frontend.PeakFreqWeight) : FreqWeight.Off;
+			FreqWeight freqWeightPeak = frontend != null ? ((FreqWeight)frontend.PeakFreqWeight) : FreqWeight.NoFreqWeight;
 
 			DisplayBufferBase.SetBroadBandFreqWeight(model,loggingMeasurementOutputs,freqWeightBB);
 			DisplayBufferBase.SetBroadBandFreqWeight(model,fastLoggingMeasurementOutputs,freqWeightBB);
@@ -527,7 +527,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if (templateModel.TemplateModelType == BasicEnvTemplateModel.LoggingCPB || 
 				templateModel.TemplateModelType == BasicEnvTemplateModel.EnhancedLoggingCPB)
 			{
-				FreqWeight freqWeightCpb = frontend != null ? ((FreqWeight)frontend.CpbFreqWeight) : FreqWeight.Off;
+				FreqWeight freqWeightCpb = frontend != null ? ((FreqWeight)frontend.CpbFreqWeight) : FreqWeight.NoFreqWeight;
 
 				DisplayBufferBase.SetCPBFreqWeight(model,loggingMeasurementOutputs,freqWeightCpb);
 			}
@@ -600,7 +600,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						if(transducerIsCcldPowered)
 						{
-							PopUpAnswer yesNoAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesNo, PopUpSeverity.Error);
+							PopUpAnswer yesNoAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesAndNo, PopUpSeverity.Error);
 							// Only an explicit No cancels; Yes continues with the CCLD-powered
 							// transducer.
 							if (yesNoAnswer == PopUpAnswer.No)
@@ -631,7 +631,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						if (restartProjectAutomatic)
 						{
-							PopUpAnswer yesNoAnswer = model.QueryUser(model.Localization.GetString("GUI.InsufficientDiskSpace"), PopUpButtons.YesNoCancel, PopUpSeverity.Warning);
+							PopUpAnswer yesNoAnswer = model.QueryUser(model.Localization.GetString("GUI.InsufficientDiskSpace"), PopUpButtons.YesAndNo, PopUpSeverity.Warning);
 							if (yesNoAnswer == PopUpAnswer.No)
 							{
 								return;

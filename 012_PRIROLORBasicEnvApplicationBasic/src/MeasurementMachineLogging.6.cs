@@ -218,7 +218,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					if(ccldPowered)
 					{
 						PopUpAnswer pu = model.QueryUser(
-							model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesNo,
+							model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesAndNo,
 							PopUpSeverity.Error);
 						if(pu == PopUpAnswer.No)
 						{
@@ -685,7 +685,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			// With preset time off, the slow display buffer's remaining measurement time also
 			// limits the result. With preset time on, only disk space counts.
-			if(frontend.PresetTimeMode == TOnOff.Off)
+			if(frontend.PresetTimeMode == TOnOff.EOff)
 				timeRemaining = Math.Min(measurementTimeRemaining, timeDiskSpace);
 			else
 				timeRemaining = timeDiskSpace;
@@ -731,7 +731,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// The popup is shown after Leave, so the state lock is not held while the modal
 				// dialog waits for the user.
-				model.QueryUser(model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.OK, PopUpSeverity.FatalError);
+				model.QueryUser(model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.Ok, PopUpSeverity.FatalError);
 			}
 			return new TimeSpan(timeRemaining * TimeSpan.TicksPerSecond);
 		}

@@ -1001,7 +1001,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             for (int i = 0, n = measurementOutputs.Length; i < n; i++)
             {
-                if (measurementOutputs[i].AnalysisType == AnalysisType.Cpb)
+                if (measurementOutputs[i].AnalysisType == AnalysisType.CPB)
                     measurementOutputs[i].Save = save;
             }
 

@@ -165,13 +165,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:
+        case ParameterChange.Defaulted:
           PostProcessing.GetSetPercentile(model, param.Name);
           PostProcessingCpb.GetSetPercentile(model, param.Name);
           SetupParameterNotCriticalChanged(true);
           break;                        
  
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterNotCriticalChanged(true);
           break;
       }
@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -216,7 +216,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -240,7 +240,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -264,7 +264,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -288,7 +288,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -312,7 +312,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -335,7 +335,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
       switch (eventArgs.Part) {
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -359,7 +359,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value: {
-            if (!ConfirmChange(ConfirmedChange.ModeDurationTrigger)) {
+            if (!ConfirmChange(ConfirmedChange.Setup)) {
               eventArgs.Fail = true;
               return;
             }
@@ -380,13 +380,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:          
+        case ParameterChange.Defaulted:          
           bool init = Init;
           Init = true;
           // Init is forced true while the outputs are reconfigured and restored afterwards, even
           // when it was already true.
           switch ((ParametersToLog)param.Value) {
-            case ParametersToLog.Off:
+            case ParametersToLog.None:
               SetParameterEnabled("CpbLoggingParameter1", false);
               SetParameterEnabled("CpbLoggingParameter2", false);
               SetParameterEnabled("CpbLoggingParameter3", false);
@@ -397,7 +397,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
               loggingRecordingSize = SaveAllCpbParameters(loggingMeasurementOutputs, true);
               if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();              
               break;
-            case ParametersToLog.RMS:
+            case ParametersToLog.All:
               SetParameterEnabled("CpbLoggingParameter1", false);
               SetParameterEnabled("CpbLoggingParameter2", false);
               SetParameterEnabled("CpbLoggingParameter3", false);
@@ -407,7 +407,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
               break;
             // Custom first clears the Save flag of every third-octave output. Only the three
             // selected parameters are then marked for saving again.
-            case ParametersToLog.Custom: // custom
+            case ParametersToLog.Selected: // custom
               if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
               loggingRecordingSize = SaveAllCpbParameters(loggingMeasurementOutputs, false);
               if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();
@@ -424,7 +424,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           SetupParameterChanged(true);
           break;
 
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterChanged(true);
           break;
       }
@@ -441,11 +441,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:          
+        case ParameterChange.Defaulted:          
           IParameter loggingSelector = setupParameters["CpbLoggingSelector"];
           // Only in Custom mode. The flags are cleared before the three selections are re-enabled,
           // so a deselected parameter stops being saved.
-          if ((ParametersToLog)loggingSelector.Value == ParametersToLog.Custom) {
+          if ((ParametersToLog)loggingSelector.Value == ParametersToLog.Selected) {
             if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
             loggingRecordingSize = SaveAllCpbParameters(loggingMeasurementOutputs, false);
             if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();
@@ -457,7 +457,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           SetupParameterChanged(true);
           break;
 
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterChanged(true);
           break;
       }
@@ -474,7 +474,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:                    
+        case ParameterChange.Defaulted:                    
             // Only the LANCPB-Profile output is switched. Its Save flag follows the selector's
             // boolean value.
             if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
@@ -484,7 +484,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           SetupParameterChanged(true);        
           break;
         
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterChanged(true);
           break;
       }
@@ -501,7 +501,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:          
+        case ParameterChange.Defaulted:          
           // Recalculate the generator range based on new bandwidth
           AdjustGeneratorFrequencyRange(AdjustFreqType.SetBandwidth);
 
@@ -514,23 +514,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           IParameter extendedLowFrequency = setupParameters["ExtendedLowFrequency"];
           if (extendedLowFrequency != null) {
             if (extendedLowFrequency.ValueBoolean) {
-              if ((CpbBandwidth)param.Value == CpbBandwidth.Octave) {
-                dsp = DSPCpbBandwidth.ExtendedCPBOctave;
+              if ((CpbBandwidth)param.Value == CpbBandwidth.Octaves) {
+                dsp = DSPCpbBandwidth.ExtendedLowOctaves;
               } else {
-                dsp = DSPCpbBandwidth.ExtendedCPBThirdOctave;
+                dsp = DSPCpbBandwidth.ExtendedLowThirdOctaves;
               }
             } else {
-              if ((CpbBandwidth)param.Value == CpbBandwidth.Octave) {
-                dsp = DSPCpbBandwidth.CPBOctave;
+              if ((CpbBandwidth)param.Value == CpbBandwidth.Octaves) {
+                dsp = DSPCpbBandwidth.Octaves;
               } else {
-                dsp = DSPCpbBandwidth.CPBThirdOctave;
+                dsp = DSPCpbBandwidth.ThirdOctaves;
               }
             }
           } else {
-            if ((CpbBandwidth)param.Value == CpbBandwidth.Octave) {
-              dsp = DSPCpbBandwidth.CPBOctave;
+            if ((CpbBandwidth)param.Value == CpbBandwidth.Octaves) {
+              dsp = DSPCpbBandwidth.Octaves;
             } else {
-              dsp = DSPCpbBandwidth.CPBThirdOctave;
+              dsp = DSPCpbBandwidth.ThirdOctaves;
             }
           }
 
@@ -543,7 +543,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           }
 
           // if current parameter is octave band then set number of tones to zero
-          if ((CpbBandwidth)param.Value == CpbBandwidth.Octave) {
+          if ((CpbBandwidth)param.Value == CpbBandwidth.Octaves) {
             if (model.OutputParameters["NumberOfTones"] != null) {
               model.OutputParameters["NumberOfTones"].SetValue(0);
             }
@@ -553,7 +553,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           SetupParameterChanged(true);
           break;
         
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterChanged(true);
           break;
       }
@@ -570,7 +570,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:
+        case ParameterChange.Defaulted:
           // Let us change the higher frequency limit
           TaiSILSetFrequencyNames();
           TaiSILAdjustFrequencyRange(AdjustFreqType.SetLower);
@@ -591,7 +591,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:
+        case ParameterChange.Defaulted:
           // Let us change the lower frequency limit
           TaiSILSetFrequencyNames();
           TaiSILAdjustFrequencyRange(AdjustFreqType.SetHigher);
@@ -749,9 +749,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       string[] frequencies;
 
       if (extendedLowFrequency.ValueBoolean)
-        frequencies = cpbBandwidth == CpbBandwidth.ThirdOctave ? CPBParameterGroup.ExtendedThirdFrequencyList : CPBParameterGroup.ExtendedFrequencyList;
+        frequencies = cpbBandwidth == CpbBandwidth.ThirdOctaves ? CPBParameterGroup.ExtendedThirdFrequencyList : CPBParameterGroup.ExtendedFrequencyList;
       else
-        frequencies = cpbBandwidth == CpbBandwidth.ThirdOctave ? CPBParameterGroup.ThirdFrequencyList : CPBParameterGroup.FrequencyList;
+        frequencies = cpbBandwidth == CpbBandwidth.ThirdOctaves ? CPBParameterGroup.ThirdFrequencyList : CPBParameterGroup.FrequencyList;
 
       return frequencies;
     }
@@ -767,7 +767,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:
+        case ParameterChange.Defaulted:
           // Only the names and the value lists contain the decimal point. The limits are rebuilt
           // as after a bandwidth change.
           TaiSILSetFrequencyNames();
@@ -783,7 +783,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
     private int SaveAllCpbParameters(MeasurementOutput[] measurementOutputs, bool save) {
       int len = measurementOutputs.Length;
       for (int i = 0; i < len; i++) {
-          if (measurementOutputs[i].AnalysisType == AnalysisType.OneThirdOctave) {
+          if (measurementOutputs[i].AnalysisType == AnalysisType.CPB) {
             measurementOutputs[i].Save = save;
           }
       }
@@ -804,7 +804,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           case AdjustFreqType.SetLower: {
               string curVal = higherParam.ValueString;
               IValueDomainExplicitList valueSet = (IValueDomainExplicitList)higherParam.ValueDomain.Elements[0];
-              string[] freqList = cpbBandwidth == CpbBandwidth.ThirdOctave ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+              string[] freqList = cpbBandwidth == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
               int indexlow = 0;
               for (int index = 0; index < freqList.Length; index++) {
                 if (loweParam.ValueString == freqList[index]) {
@@ -829,7 +829,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           case AdjustFreqType.SetHigher: {
               string curVal = loweParam.ValueString;
               IValueDomainExplicitList valueSet = (IValueDomainExplicitList)loweParam.ValueDomain.Elements[0];
-              string[] freqList = cpbBandwidth == CpbBandwidth.ThirdOctave ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+              string[] freqList = cpbBandwidth == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
               int index_high = 0;
               for (int index = 0; index < freqList.Length; index++) {
                 if (higherParam.ValueString == freqList[index]) {
@@ -856,7 +856,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           case AdjustFreqType.SetBandwidth: {
               string curVal = loweParam.ValueString;
               IValueDomainExplicitList valueSet = (IValueDomainExplicitList)loweParam.ValueDomain.Elements[0];
-              string[] frequencyList = cpbBandwidth == CpbBandwidth.ThirdOctave ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+              string[] frequencyList = cpbBandwidth == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
               valueSet.ListValues = frequencyList;
               if (curVal != loweParam.ValueString) {
                 loweParam.Value = GetNewFrequencyFromOld(curVal, frequencyList);
@@ -877,7 +877,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         // shifted by a fixed start (17 for third octave, 6 for octave), and the higher limit's
         // index in its narrowed list is added on top. Example: third octave, lower at index 2 and
         // higher at index 5 of its list gives lower = 2 + 17 = 19 and higher = 5 + 19 = 24.
-        short additional = (short)(cpbBandwidth == CpbBandwidth.ThirdOctave ? 17 : 6);
+        short additional = (short)(cpbBandwidth == CpbBandwidth.ThirdOctaves ? 17 : 6);
         short lower = (short) (ModelParameterGroup.ValueDomainIndexString(loweParam) + additional);
         // This sum works only because SetLower has just made the higher list start at the lower
         // limit's position. The higher index alone is relative to that position.
@@ -971,7 +971,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect: {
+        case ParameterChange.Defaulted: {
           FreqWeight cpbFreqWeight = (FreqWeight)param.Value;
             if (measurementsSupported) {
                 frontend.Settings.CpbFreqWeight = cpbFreqWeight;
@@ -997,7 +997,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           }
           break;
 
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterChanged(true);
           break;
       }
@@ -1014,7 +1014,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       switch (eventArgs.Part) {
 
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:
+        case ParameterChange.Defaulted:
           // The logging statistics follow the display statistics through the derived hook. That
           // hook expects statisticsLoggingCpb to exist.
           if (statisticsCpb != null) {
@@ -1027,7 +1027,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           SetupParameterChanged(true);
           break;
 
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterChanged(true);
           break;
       }
@@ -1063,7 +1063,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
     /// </summary>
     public virtual bool ToneLicense {
       get {
-        return (measurementsSupported && licenseContainer.IsToneAssessmentLicenseAvailable());
+        return (measurementsSupported && lC.IsToneAssessmentLicenseAvailable());
       }
     }
 
@@ -1119,7 +1119,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         cpbFreqWeight = frontend.Settings.CpbFreqWeight;
       } else {
         // Defaults used without measurements: broadband Z, peak A, CPB A.
-        broadBandFreqWeight = BroadBandFreqWeight.Z;
+        broadBandFreqWeight = BroadBandFreqWeight.ZZ;
         peakFreqWeight = FreqWeight.A;
         cpbFreqWeight = FreqWeight.A;
       }
@@ -1151,25 +1151,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
       switch (eventArgs.Part) {
         case ParameterChange.Value:
-        case ParameterChange.ValueHadAfterEffect:
+        case ParameterChange.Defaulted:
           DSPCpbBandwidth dspCpbBandwidth;
           IParameter cpbBandwidth = setupParameters["CPBBandwidth"];
           if (cpbBandwidth != null) {
             switch ((CpbBandwidth)cpbBandwidth.Value) {
-              case CpbBandwidth.Octave:
-                dspCpbBandwidth = param.ValueBoolean ? DSPCpbBandwidth.ExtendedCPBOctave : DSPCpbBandwidth.CPBOctave;
+              case CpbBandwidth.Octaves:
+                dspCpbBandwidth = param.ValueBoolean ? DSPCpbBandwidth.ExtendedLowOctaves : DSPCpbBandwidth.Octaves;
                 break;
-              case CpbBandwidth.ThirdOctave:
-                dspCpbBandwidth = param.ValueBoolean ? DSPCpbBandwidth.ExtendedCPBThirdOctave : DSPCpbBandwidth.CPBThirdOctave;
+              case CpbBandwidth.ThirdOctaves:
+                dspCpbBandwidth = param.ValueBoolean ? DSPCpbBandwidth.ExtendedLowThirdOctaves : DSPCpbBandwidth.ThirdOctaves;
                 break;
               // An unknown bandwidth falls back to the plain octave program, but a missing
               // CPBBandwidth parameter falls back to plain third octave.
               default:
-                dspCpbBandwidth = DSPCpbBandwidth.CPBOctave;
+                dspCpbBandwidth = DSPCpbBandwidth.Octaves;
                 break;
             }
           } else {
-            dspCpbBandwidth = DSPCpbBandwidth.CPBThirdOctave;
+            dspCpbBandwidth = DSPCpbBandwidth.ThirdOctaves;
           }
 
           if (toneProc != null) {
@@ -1191,7 +1191,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           SetupParameterChanged(true);
           break;
 
-        case ParameterChange.UserInterfaceUpdated:
+        case ParameterChange.Validating:
           SetupParameterChanged(true);
           break;
       }
@@ -1208,18 +1208,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       // Set after the other extra parameters have been initialized. Without measurements the
       // third-octave program is used.
       setupParameters["CPBBandwidth"].Value = measurementsSupported ?
-        frontend.Settings.DSPProgram : DSPCpbBandwidth.CPBThirdOctave;
+        frontend.Settings.DSPProgram : DSPCpbBandwidth.ThirdOctaves;
     }
 
     protected void InternalInitializeExtraSetupParameters() {
       base.InitializeExtraSetupParameters();
       setupParameters["CpbFreqWeight"].Value = measurementsSupported ? frontend.Settings.CpbFreqWeight : FreqWeight.Z;
-      setupParameters["StatisticsBaseCpb"].Value = StatisticsBaseCpb.TwentyMilliseconds;
+      setupParameters["StatisticsBaseCpb"].Value = StatisticsBaseCpb.Fast;
         
       // Logging parameters
       IParameter cpbLoggingSelector = setupParameters["CpbLoggingSelector"];
       // Defaults: custom logging of CPBLACZeq-Profile only, with CPB statistics logging off.
-      cpbLoggingSelector.Value = ParametersToLog.Custom;
+      cpbLoggingSelector.Value = ParametersToLog.Selected;
       IParameter cpbLoggingParameter1 = setupParameters["CpbLoggingParameter1"];
       cpbLoggingParameter1.ValueString = "CPBLACZeq-Profile";
       cpbLoggingParameter1.Enabled = true;
@@ -1273,7 +1273,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
     public override void Initialize(bool createFunctionBlocks) {
 
-      ModelPerformance.Start(ModelPerformanceType.InitializeBasicEnv);
+      ModelPerformance.Start(ModelPerformanceType.MeasurementMachineLoggingInitialize);
       // everything done by calling base, since we need to expect that derived class does 
       // some additional things after that call, we only do basic initialization here
       base.Initialize(false);
@@ -1287,7 +1287,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       }
       // Percentiles are fetched after the base class has initialized the parameters.
       PostProcessingCpb.GetSetPercentiles(model);
-      ModelPerformance.End(ModelPerformanceType.InitializeBasicEnv);
+      ModelPerformance.End(ModelPerformanceType.MeasurementMachineLoggingInitialize);
     }
 
     #region Display buffers, Function blocks & Connections between them
@@ -1466,7 +1466,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
     protected override void frontend_ExecuteCommand(CommandType commandType, object data) {
       // Logging blocks get every command except Meas100ms_0. Display blocks below also skip
       // MainsFrequencyChange. The watchdog and all display buffers get every command.
-      if (commandType != CommandType.Meas100ms_0) {
+      if (commandType != CommandType.None) {
         // The following function blocks are updated with commands:
         // OverallExecute, AutomaticCIC, LinstExecute, Overload, LeqExecute, MeterHold,
         // InternalLevelTriggerExecute, MinMaxExecute, MinMaxStart
@@ -1484,9 +1484,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
       }
       if (watchdog != null) watchdog.CommandHandler(commandType, data);
       switch (commandType) {
-        case CommandType.MainsFrequencyChange:
+        case CommandType.ResetTotalPeriodEarlyWarning:
           break;
-        case CommandType.Meas100ms_0:
+        case CommandType.None:
           break;
         default:
           taktMax.CommandHandler(commandType, data);
@@ -1523,7 +1523,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         freezeTime = DateTime.MinValue;
       }
 
-      if (commandType == CommandType.Measurements) {
+      if (commandType == CommandType.Start) {
         // The CIC results are reset only while the slow buffer is updating. LAeqdT is reset on
         // every Measurements command.
         if (!slowDisplayBuffer.SuspendUpdate) {

@@ -58,7 +58,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
        }
        // Work before the change runs only after the user confirms. The change itself is not marked
        // failed in that case, so it goes ahead.
-       if ( this.ConfirmChange( ConfirmedChange.ConfirmedChange2 ) == true )
+       if ( this.ConfirmChange( ConfirmedChange.Setup ) == true )
        {
          ActionsBeforeChange();
          return;
@@ -73,12 +73,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     protected override void InitializeTriggerInputSetupParameters()
     {
-      if( model.SlmGeneration >= SlmGeneration.Generation4 )
+      if( model.SlmGeneration >= PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4 )
       {
         this.setupParameters[ "TriggerInputType" ].Enabled = true;
         
         // TriggerInputType default value = NoTriggerInput
-        this.setupParameters[ "TriggerInputType" ].Value = TriggerInputType.NoTriggerInput;
+        this.setupParameters[ "TriggerInputType" ].Value = TriggerInputType.None;
 
         // No measurements trigger when not supported
         if( measurementsSupported == true )
@@ -221,7 +221,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       setupParameters[ "CurrentLoggingTime-Set" ].Value = tempTime;
 
       // If the measurement input mode is read only, overwrite the setup parameter with the logging time of the recording
-      if( resultSelector == OutputParameterGroupIndex.Light )
+      if( resultSelector == OutputParameterGroupIndex.Total )
         setupParameters[ "CurrentLoggingTime-Set" ].Value = outputParameters[ "StartDateTime" ].Value;
            
       if( MeasurementMachineBase.traceParameterUsage.TraceInfo )
@@ -251,7 +251,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       p.List.Remove( record );
       // Entry 4 is kept only on Generation4 and later instruments; on older generations it is
       // removed as well.
-      if( model.SlmGeneration < SlmGeneration.Generation4 )
+      if( model.SlmGeneration < PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4 )
       {
         record = p.List[ 4 ];
         p.List.Remove( record );
@@ -349,7 +349,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
       else
       {
-        freqWeightBroadband = BroadBandFreqWeight.A;
+        freqWeightBroadband = BroadBandFreqWeight.AC;
         freqWeightPeak = FreqWeight.A;
         freqWeightCPB = FreqWeight.A;
       }
@@ -545,7 +545,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       // The logging blocks and calibration receive every command except Processing, including
       // StartMeasurement.
-      if( commandType != CommandType.Processing )
+      if( commandType != CommandType.None )
       {
         calibration.CommandHandler( commandType, data );
         taktMaxLogging.CommandHandler( commandType, data );
@@ -567,9 +567,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // command reaches them.
       switch( commandType )
       {
-        case CommandType.StartMeasurement:
+        case CommandType.ResetTotalPeriodEarlyWarning:
           break;
-        case CommandType.Processing:
+        case CommandType.None:
           break;
         default:
           taktMax.CommandHandler( commandType, data );
@@ -600,7 +600,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     slowDisplayBuffer.CommandHandler( commandType, data );
 
       // handle logging parameters that need access to the recordings
-      if( commandType == CommandType.FactoryReset )
+      if( commandType == CommandType.Reset )
       {
         // On a factory reset the load windows are widened back to the full DateTime range and the
         // freeze time is cleared.
@@ -618,7 +618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
 
       // Reset the CIC parameters
-      if( commandType == CommandType.OnStart )
+      if( commandType == CommandType.Start )
       {
         // SuspendUpdate controls both internal auto CIC FB and ResetCicParameters
         // If it was suspened, the CIC has already been run, so no need to reset it again

@@ -71,7 +71,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        if (ConfirmChange(ConfirmedChange.LongMeasure)) 
+                        if (ConfirmChange(ConfirmedChange.Setup)) 
                         {
                             // This runs while the old value is still in place, because the handler
                             // fires before the change is committed.
@@ -90,27 +90,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected override void InitializeTriggerInputSetupParameters()
         {
             // On generations before Gen4 the trigger input list and its value are left unchanged.
-            if (model.SlmGeneration >= SlmGeneration.Gen4)
+            if (model.SlmGeneration >= PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4)
             {
                 // Both internal and external trigger are enabled on generation 4, 
                 // HWIVB Analog input, Trigger output, modem, CALLB and REMOTE disabled
                 setupParameters["TriggerInputType"].Enabled = true;
-                setupParameters["TriggerInputType"].Value = TriggerInputType.IntAndExt; //workaround for missing dB GUI references
+                setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageAt; //workaround for missing dB GUI references
                 // Trimming happens only when measurements are supported. Otherwise every trigger
                 // choice stays in the list.
                 if (measurementsSupported)
                 {
                     // No internal trigger if measurements are supported
                     IParameter p = setupParameters["TriggerInputType"];
-                    ValueDomainListRecord v = p.List[(int)TriggerInputType.Trigger];
+                    ValueDomainListRecord v = p.List[(int)TriggerInputType.VoltageLevel];
                     p.List.Remove(v);
-                    v = p.List[(int)TriggerInputType.HWIVB];
+                    v = p.List[(int)TriggerInputType.VoltageAt];
                     p.List.Remove(v);
                     // No external trigger if Matron is not supported
                     if (!frontend.Settings.MatronSupported)
                     {
                         p = setupParameters["TriggerInputType"];
-                        v = p.List[(int)TriggerInputType.External];
+                        v = p.List[(int)TriggerInputType.VoltageLevel];
                         p.List.Remove(v);
                     }
                 }
@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["CurrentLoggingTime-Set"].Value = new DateTimeZone( start, timeZone, internalClock);
 
             // Keep the result time update on project open, when recording initial feedback from UI template parameter group change
-            if (resultSelector==OutputParameterGroupIndex.Recording)
+            if (resultSelector==OutputParameterGroupIndex.Total)
             {
                 setupParameters["CurrentLoggingTime-Set"].Value = outputParameters["StartDateTime"].Value;
             }
@@ -277,7 +277,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             soundRecordingSetupParameter.List.Remove(item); // PreR Support is removed.
             item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.CntPostR];
             soundRecordingSetupParameter.List.Remove(item); // PostTR and PostR Support are removed.
-            if (model.SlmGeneration < SlmGeneration.Gen4)
+            if (model.SlmGeneration < PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4)
             {
                 item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.OnAll];
                 soundRecordingSetupParameter.List.Remove(item);
@@ -556,7 +556,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (commandType)
             {
-                case CommandType.ExecuteSubSamples:
+                case CommandType.None:
                     break;
                 default:
                     calibration.CommandHandler(commandType, data);
@@ -578,9 +578,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (commandType)
             {
-                case CommandType.ExecuteSubSamples:
+                case CommandType.None:
                     break;
-                case CommandType.BlockProperties:
+                case CommandType.ResetTotalPeriodEarlyWarning:
                     break;
                 default:
                     taktMax.CommandHandler(commandType, data);
@@ -608,7 +608,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // A model reset widens the load windows back to the full range. It also marks the
                 // fast logging time dirty and clears the freeze time.
-                case CommandType.ResetModel:
+                case CommandType.Reset:
                 {
                     loadLoggingTimeBegin = DateTime.MinValue;
                     loadLoggingTimeEnd = DateTime.MaxValue;
@@ -618,7 +618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     freezeTime = DateTime.MinValue;
                     break;
                 }
-                case CommandType.Burst:
+                case CommandType.Start:
                     // CIC parameters are reset only while the slow buffer is updating. The LAeq dT
                     // result is reset on every burst.
                     if (!slowDisplayBuffer.SuspendUpdate)

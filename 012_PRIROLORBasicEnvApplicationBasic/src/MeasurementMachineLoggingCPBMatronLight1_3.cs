@@ -50,13 +50,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange change = eventArgs.Part;
-            if (change != ParameterChange.Forced)
+            if (change != ParameterChange.Value)
                 return;
             // Any forced bandwidth other than Third is rejected, keeping the bandwidth fixed at
             // third octave.
             DSPCpbBandwidth newValue = (DSPCpbBandwidth)eventArgs.NewValue;
             // Can not set bandwidth
-            if (newValue != DSPCpbBandwidth.Third)
+            if (newValue != DSPCpbBandwidth.ThirdOctaves)
                 eventArgs.Fail = true;
         }
 
@@ -71,7 +71,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null)
                 return;
             ParameterChange change = eventArgs.Part;
-            if (change != ParameterChange.Forced)
+            if (change != ParameterChange.Value)
                 return;
             // Turning the extended low-frequency option on is always refused. Turning it off goes
             // ahead only if the change is confirmed, and the pre-change actions run before it is
@@ -79,7 +79,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             bool newValue = (bool)eventArgs.NewValue;
             if (newValue)
                 eventArgs.Fail = true;
-            else if (ConfirmChange(ConfirmedChange.ExtendedLowFrequency))
+            else if (ConfirmChange(ConfirmedChange.Setup))
                 ActionsBeforeChange();
             else
                 eventArgs.Fail = true;
@@ -108,7 +108,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Runs whether or not measurements are supported, so the trigger input always ends up
             // enabled and External.
             setupParameters["TriggerInputType"].Enabled = true;
-            setupParameters["TriggerInputType"].Value = TriggerInputType.External;
+            setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageLevel;
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // The bandwidth is fixed at Third and locked, both disabled and inactive, before the
             // shared initialization runs.
-            setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.Third;
+            setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.ThirdOctaves;
             setupParameters["CPBBandwidth"].Enabled = false;
             setupParameters["CPBBandwidth"].Active = false;
             InternalInitializeExtraSetupParameters();
@@ -233,9 +233,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                broadBandFreqWeight = BroadBandFreqWeight.A;
-                peakFreqWeight = FreqWeight.LIN;
-                cpbFreqWeight = FreqWeight.LIN;
+                broadBandFreqWeight = BroadBandFreqWeight.AC;
+                peakFreqWeight = FreqWeight.Z;
+                cpbFreqWeight = FreqWeight.Z;
             }
             DisplayBufferBase.SetBroadBandFreqWeight(model, slowMeasurementOutputs, broadBandFreqWeight);
             DisplayBufferBase.SetPeakFreqWeight(model, slowMeasurementOutputs, peakFreqWeight);
@@ -406,7 +406,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected override void frontend_ExecuteCommand(CommandType commandType, object data)
         {
-            if (commandType != CommandType.Uninitialize)
+            if (commandType != CommandType.None)
             {
                 calibration.CommandHandler(commandType, data);
                 taktMaxLogging.CommandHandler(commandType, data);
@@ -423,7 +423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 watchdog.CommandHandler(commandType, data);
             switch (commandType)
             {
-                case CommandType.Uninitialize:
+                case CommandType.None:
                     break;
                 case CommandType.Reset:
                     break;
@@ -460,7 +460,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				currentFastLoggingTimeDirty = true;
 				freezeTime = System.DateTime.MinValue;
 			}
-			if (commandType == CommandType.PauseContinue)
+			if (commandType == CommandType.Start)
 			{
 				// CIC parameters are reset only while the slow display is updating. The LAeq dT
 				// result is reset on every pause or continue.

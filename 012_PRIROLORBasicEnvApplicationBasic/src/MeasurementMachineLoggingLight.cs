@@ -82,25 +82,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Trigger inputs are changed only on Gen4 and later. Older generations keep the list
             // and value as they are.
-            if (model.SlmGeneration >= SlmGeneration.Gen4)
+            if (model.SlmGeneration >= PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4)
             {
                 // Both internal and external trigger are enabled on generation 4, 
                 // HWIVB Analog input, Trigger output, modem, CALLB and REMOTE disabled
                 setupParameters["TriggerInputType"].Enabled = true;
-                setupParameters["TriggerInputType"].Value = TriggerInputType.IntAndExt; //workaround for missing dB GUI references
+                setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageAt; //workaround for missing dB GUI references
                 if (measurementsSupported)
                 {
                     // No internal trigger if measurements are supported
                     IParameter p = setupParameters["TriggerInputType"];
-                    ValueDomainListRecord v = p.List[(int)TriggerInputType.Trigger];
+                    ValueDomainListRecord v = p.List[(int)TriggerInputType.VoltageLevel];
                     p.List.Remove(v);
-                    v = p.List[(int)TriggerInputType.HWIVB];
+                    v = p.List[(int)TriggerInputType.VoltageAt];
                     p.List.Remove(v);
                     // No external trigger if Matron is not supported
                     if (!frontend.Settings.MatronSupported)
                     {
                         p = setupParameters["TriggerInputType"];
-                        v = p.List[(int)TriggerInputType.External];
+                        v = p.List[(int)TriggerInputType.VoltageLevel];
                         p.List.Remove(v);
                     }
                 }
@@ -232,7 +232,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["CurrentLoggingTime-Set"].Value = new DateTimeZone( start, timeZone, internalClock);
 
             // Keep the result time update on project open, when recording initial feedback from UI template parameter group change
-            if (resultSelector==OutputParameterGroupIndex.Recording)
+            if (resultSelector==OutputParameterGroupIndex.Total)
             {
                 setupParameters["CurrentLoggingTime-Set"].Value = outputParameters["StartDateTime"].Value;
             }
@@ -264,7 +264,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             soundRecordingSetupParameter.List.Remove(item); // PreR Support is removed.
             item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.CntPostR];
             soundRecordingSetupParameter.List.Remove(item); // PostTR and PostR Support are removed.
-            if (model.SlmGeneration < SlmGeneration.Gen4)
+            if (model.SlmGeneration < PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4)
             {
                 item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.OnAll];
                 soundRecordingSetupParameter.List.Remove(item);

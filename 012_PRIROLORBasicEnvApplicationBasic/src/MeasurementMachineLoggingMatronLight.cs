@@ -61,8 +61,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                broadBandFreqWeight = BroadBandFreqWeight.A;
-                peakFreqWeight = FreqWeight.LIN;
+                broadBandFreqWeight = BroadBandFreqWeight.AC;
+                peakFreqWeight = FreqWeight.Z;
             }
             DisplayBufferBase.SetBroadBandFreqWeight(model, slowMeasurementOutputs, broadBandFreqWeight);
             DisplayBufferBase.SetPeakFreqWeight(model, slowMeasurementOutputs, peakFreqWeight);
@@ -99,7 +99,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // This runs even without measurement support, so the parameter is always enabled and
             // set to External whether or not the list was trimmed.
             setupParameters["TriggerInputType"].Enabled = true;
-            setupParameters["TriggerInputType"].Value = TriggerInputType.External;
+            setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageLevel;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
+                case ParameterChange.Value:
                     {
                         // The flag is raised for the whole switch and mirrored into the
                         // "SettingResultSelector" setup parameter, so handlers fired by the writes
@@ -55,14 +55,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             switch (resultSelector)
                             {
-                                case OutputParameterGroupIndex.Slow:
+                                case OutputParameterGroupIndex.Total:
                                     // The Slow start parameter is read directly. Its time-history
                                     // cast is never dereferenced on this path, so a non-history
                                     // parameter is acceptable here.
                                     newDateTimeZone = (DateTimeZone)startParameter.Value;
                                     break;
 
-                                case OutputParameterGroupIndex.Fast:
+                                case OutputParameterGroupIndex.Logged:
                                     // Fast and FastLog read the latest entry of a time history.
                                     // With no entries yet, the current time is left unchanged
                                     // instead of being set from an empty history.
@@ -71,7 +71,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         newDateTimeZone = (DateTimeZone)startParameterTimeHistory.Value;
                                     }
                                     break;
-                                case OutputParameterGroupIndex.FastLog:
+                                case OutputParameterGroupIndex.Fast:
                                     if (startParameterTimeHistory.NumberEntries > 0)
                                     {
                                         newDateTimeZone = (DateTimeZone)startParameterTimeHistory.Value;
@@ -95,13 +95,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
 
                             // Leaving Slow: restore the time saved for the Fast or FastLog view.
-                            if (oldResultSelector == OutputParameterGroupIndex.Slow)
+                            if (oldResultSelector == OutputParameterGroupIndex.Total)
                             {
-                                if (resultSelector == OutputParameterGroupIndex.Fast)
+                                if (resultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     setupParameters["CurrentLoggingTime-Set"].Value = loadCurrentLoggingTime;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.FastLog)
+                                else if (resultSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     setupParameters["CurrentLoggingTime-Set"].Value = loadCurrentFastLoggingTime;
                                 }
@@ -111,11 +111,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // Leaving Fast or FastLog: Slow returns to its result start time,
                                 // while Fast and FastLog also reload their own begin and end
                                 // bounds before the time is set.
-                                if (resultSelector == OutputParameterGroupIndex.Slow)
+                                if (resultSelector == OutputParameterGroupIndex.Total)
                                 {
                                     setupParameters["CurrentLoggingTime-Set"].Value = outputParameters["StartDateTime"].Value;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.Fast)
+                                else if (resultSelector == OutputParameterGroupIndex.Logged)
                                 {
                                     // The milliseconds are stripped because one millisecond is
                                     // 10000 ticks. For example, 12:00:05.730 becomes 12:00:05.000,
@@ -129,7 +129,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     setupParameters["LoadLoggingTimeEnd"].Value = loadLoggingTimeEnd;
                                     setupParameters["CurrentLoggingTime-Set"].Value = loadCurrentFastLoggingTimeAdjusted;
                                 }
-                                else if (resultSelector == OutputParameterGroupIndex.FastLog)
+                                else if (resultSelector == OutputParameterGroupIndex.Fast)
                                 {
                                     DateTime value;
                                     // When the FastLog time has been marked dirty, the shared
@@ -163,11 +163,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.ChangeRange:
+                case ParameterChange.ValueDomain:
                     {
                         // A range change always resets the selector to Fast without touching
                         // parameters. No time or period is recalculated on this path.
-                        resultSelector = OutputParameterGroupIndex.Fast;
+                        resultSelector = OutputParameterGroupIndex.Logged;
                     }
                     break;
             }
@@ -185,8 +185,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         IParameter totalLoggingParameter = setupParameters["LoggingPeriodTimespan-Logged"];
                         TimeSpan newTotalLoggingTimeSpan = newParameter.ValueTimeSpan;
@@ -208,12 +208,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             frontend.Settings.PresetTime = (int)newParameter.ValueTimeSpan.TotalSeconds;
                         }
                         ActionsAfterChange();
-                        SetupParameterChanged();
+                        SetupParameterChanged(true);
                     }
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -231,8 +231,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         if (measurementsSupported == true)
                         {
@@ -242,12 +242,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
 
                         ActionsAfterChange();
-                        SetupParameterChanged();
+                        SetupParameterChanged(true);
                     }
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -265,8 +265,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     TimeSpan newLoggingTimeSpan = newParameter.ValueTimeSpan;
                     // Make sure Total logging time >= logging period
                     IParameter totalLoggingParameter = setupParameters["TotalLoggingTimespan"];
@@ -318,7 +318,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // Only the Fast view shows this period directly, so the displayed result
                     // period is updated only when Fast is selected.
-                    if (resultSelector == OutputParameterGroupIndex.Fast)
+                    if (resultSelector == OutputParameterGroupIndex.Logged)
                     {
                         setupParameters["LoggingPeriodTimespan-Result"].ValueTimeSpan = newLoggingTimeSpan;
                     }
@@ -338,11 +338,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     ActionsAfterChange();
-                    SetupParameterChanged();
+                    SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -359,19 +359,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported == true)
                     {
                         ((SettingsLogging)frontend.Settings).SyncLoggingPeriodsWithClock = newParameter.ValueBoolean;
                     }
 
                     ActionsAfterChange();
-                    SetupParameterChanged();
+                    SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -387,8 +387,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (loggingDisplayBuffer != null)
                     {
                         loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
@@ -402,11 +402,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     ActionsAfterChange();
-                    SetupParameterChanged();
+                    SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -455,8 +455,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     {
                         // Init is forced to true while the selector parameters are toggled, and
                         // the previous value is restored afterwards, so the nested parameter
@@ -468,7 +468,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             // In AllLogged mode the individual selectors are disabled and all
                             // broadband outputs are saved.
-                            case ParametersToLog.AllLogged:
+                            case ParametersToLog.All:
                                 SetParameterEnabled("BroadbandLoggingParameter1", false);
                                 SetParameterEnabled("BroadbandLoggingParameter2", false);
                                 SetParameterEnabled("BroadbandLoggingParameter3", false);
@@ -490,7 +490,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
                                 break;
 
-                            case ParametersToLog.SelectionLogged:
+                            case ParametersToLog.Selected:
                                 if (loggingDisplayBuffer != null)
                                 {
                                     loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
@@ -531,12 +531,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         Init = init;
 
                         ActionsAfterChange();
-                        SetupParameterChanged();
+                        SetupParameterChanged(true);
                     }
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -552,9 +552,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
-                    if ((ParametersToLog)setupParameters["BroadbandLoggingSelector"].Value == ParametersToLog.SelectionLogged)
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
+                    if ((ParametersToLog)setupParameters["BroadbandLoggingSelector"].Value == ParametersToLog.Selected)
                     {
                         if (loggingDisplayBuffer != null)
                         {
@@ -583,11 +583,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     ActionsAfterChange();
-                    SetupParameterChanged();
+                    SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -634,18 +634,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     SetFastParameterSaveEnable("Leq100msLogged");
                     SetFastParameterSaveEnable("Inst100msLoggedFast");
                     SetFastParameterSaveEnable("Inst100msLoggedSlow");
 
                     ActionsAfterChange();
-                    SetupParameterChanged();
+                    SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -661,8 +661,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeInitial:
-                case ParameterChange.ChangeValue:
+                case ParameterChange.Defaulted:
+                case ParameterChange.Value:
                     {
                         String setupName = parameter.Name;
 
@@ -700,11 +700,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // open.
                             descriptors[markerIndex] = markerFile[currentMarkerFile].Descriptors[markerIndex];
                         }
-                        SetupParameterNotCriticalChanged(); // some auto naming provider could depend on changed name of the marker.
+                        SetupParameterNotCriticalChanged(true); // some auto naming provider could depend on changed name of the marker.
                     }
                     break;
-                case ParameterChange.ChangeRange:
-                    SetupParameterNotCriticalChanged(); // some auto naming provider could depend on changed name of the marker.
+                case ParameterChange.ValueDomain:
+                    SetupParameterNotCriticalChanged(true); // some auto naming provider could depend on changed name of the marker.
                     break;
             }
         }
@@ -719,13 +719,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeInitial:
-                case ParameterChange.ChangeValue:
+                case ParameterChange.Defaulted:
+                case ParameterChange.Value:
                     preMarkerTime = parameter.ValueInt32;
-                    SetupParameterNotCriticalChanged();
+                    SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.ChangeRange:
-                    SetupParameterNotCriticalChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterNotCriticalChanged(true);
                     break;
             }
         }
@@ -766,7 +766,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (parameterTimeHistoryEventArgs.PartTimeHistory)
                 {
-                    case ParameterTimeHistoryChange.Erase:
+                    case ParameterTimeHistoryChange.EndUpdate:
                         markerFile[currentMarkerFile].Commit();
                         break;
                     case ParameterTimeHistoryChange.Add:
@@ -829,7 +829,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         DateTime endTime1 = data.EndTime.DateTime;
                         markerFile[currentMarkerFile].UpdateEntry((short)description.Id, tempDateTime, annotationIndex, startTime1, endTime1);
                         break;
-                    case ParameterTimeHistoryChange.DiscardHistory:
+                    case ParameterTimeHistoryChange.Remove:
                         for (int j = parameterTimeHistoryEventArgs.Count, i_Marker = 0; i_Marker < j; ++i_Marker)
                         {
                             ITimeHistoryRecord record = parameterTimeHistoryEventArgs.DeletedRecords[i_Marker];
@@ -906,8 +906,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     BroadBandFreqWeight broadBandFreqWeight = (BroadBandFreqWeight)newParameter.Value;
                     AdjustParametersToNewBBFreqWeight(broadBandFreqWeight);
 
@@ -928,11 +928,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     LAeqdTName();
 
                     ActionsAfterChange();
-                    SetupParameterChanged();
+                    SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -948,8 +948,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ChangeValue:
-                case ParameterChange.ChangeInitial:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     FreqWeight peakFreqWeight = (FreqWeight)newParameter.Value;
 
                     if (measurementsSupported == true)
@@ -963,11 +963,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     DisplayBufferBase.SetPeakFreqWeight(model, fastMeasurementOutputs, peakFreqWeight);
 
                     ActionsAfterChange();
-                    SetupParameterChanged();
+                    SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.ChangeRange:
-                    SetupParameterChanged();
+                case ParameterChange.ValueDomain:
+                    SetupParameterChanged(true);
                     break;
             }
         }

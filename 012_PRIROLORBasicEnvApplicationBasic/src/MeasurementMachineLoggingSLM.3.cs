@@ -57,7 +57,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -80,7 +80,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -103,7 +103,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -126,7 +126,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -151,8 +151,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (parameterTimeHistoryEventArgs.PartTimeHistory)
                 {
-                    case ParameterTimeHistoryChange.Value:
-                    case ParameterTimeHistoryChange.Undefined:
+                    case ParameterTimeHistoryChange.EntryValue:
+                    case ParameterTimeHistoryChange.EntryUndefined:
                         break;
                     case ParameterTimeHistoryChange.Delete:
                         int num = parameterTimeHistoryEventArgs.DeletedRecords.Length;
@@ -165,9 +165,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             this.soundRecordingBlock.SoundMarkerDeleted(startTime, endTime);
                         }
                         break;
-                    case ParameterTimeHistoryChange.Descriptor:
-                    case ParameterTimeHistoryChange.OldTime:
-                    case ParameterTimeHistoryChange.NewTime:
+                    case ParameterTimeHistoryChange.EntryUserObject:
+                    case ParameterTimeHistoryChange.EntryTime:
+                    case ParameterTimeHistoryChange.Move:
                         break;
                 }
             }
@@ -197,7 +197,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -225,7 +225,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -248,7 +248,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -281,8 +281,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case SoundRecordingMode.Off:
                                 frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.Off;
                                 break;
-                            case SoundRecordingMode.LevelTriggered:
-                            case SoundRecordingMode.TriggerTriggered:
+                            case SoundRecordingMode.Level:
+                            case SoundRecordingMode.TriggerInput:
                                 frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.On;
                                 break;
                             // Any recording mode other than Off and the two triggered modes also
@@ -330,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -350,7 +350,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     SetupParameterChanged(true);
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     SetupParameterChanged(true);
                     break;
             }
@@ -373,7 +373,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected override void frontend_ExecuteCommand(CommandType commandType, object data)
         {
-            if (commandType != CommandType.Data)
+            if (commandType != CommandType.None)
             {
                 calibration.CommandHandler(commandType, data);
 
@@ -396,10 +396,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (commandType)
             {
-                case CommandType.Setup:
+                case CommandType.AxisDescriptor:
                     break;
 
-                case CommandType.Data:
+                case CommandType.None:
                     break;
 
                 default:
@@ -439,7 +439,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Entering the window resets the load intervals to the full range and clears the
             // freeze time, so data is loaded fresh each time.
-            if (commandType == CommandType.WindowEnter)
+            if (commandType == CommandType.Reset)
             {
                 loadLoggingTimeBegin = DateTime.MinValue;
                 loadLoggingTimeEnd = DateTime.MaxValue;
@@ -448,7 +448,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 currentFastLoggingTimeDirty = true;
                 freezeTime = DateTime.MinValue;
             }
-            if (commandType == CommandType.CleanUp)
+            if (commandType == CommandType.Start)
             {
                 // The CIC results are reset only while the slow display buffer is updating; the
                 // LAeq dT result is always reset on clean up.
@@ -486,10 +486,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Only value, descriptor and descriptor-history changes are passed on. In freeze mode
             // value changes are dropped too, so the frozen result is not overwritten while
             // descriptors still follow the source.
-            if ((change != ParameterChange.Value) && (change != ParameterChange.Descriptor) && (change != ParameterChange.DtHist))
+            if ((change != ParameterChange.Value) && (change != ParameterChange.Descriptors) && (change != ParameterChange.Synchronized))
                 return;
             if (freezeMode)
-                if ((change != ParameterChange.Descriptor) && (change != ParameterChange.DtHist))
+                if ((change != ParameterChange.Descriptors) && (change != ParameterChange.Synchronized))
                     return;
 
             indexTimeHistoryRecord = -1;
@@ -513,8 +513,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         return;
                     UpdateResultParameterFromTotal(param, change, eventArgs);
                     break;
-                case ParameterChange.Descriptor:
-                case ParameterChange.DtHist:
+                case ParameterChange.Descriptors:
+                case ParameterChange.Synchronized:
                     UpdateResultParameterFromTotal(param, change, eventArgs);
                     break;
             }
@@ -552,7 +552,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.EventChange)
             {
-                case ParameterEventChange.HandlerRemoved:
+                case ParameterEventChange.Remove:
                     if (param.NumberAfterChangeEventHandlers == 0)
                     {
                         groupUserObject = (UserObject)groupParameter.UserObject;
@@ -578,7 +578,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterEventChange.HandlerAdded:
+                case ParameterEventChange.Add:
                     // Runs only on the transition from zero to one after-change handler, so extra
                     // subscribers do not reload the data.
                     if (param.NumberAfterChangeEventHandlers == 1)
@@ -624,9 +624,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             if (sourceParameterTimeHistory == param)
                             {
-                                if (resultSelector == OutputParameterGroupIndex.LoggingData)
+                                if (resultSelector == OutputParameterGroupIndex.Logged)
                                     LoadLoggedData(sourceParameterTimeHistory, timeHistoryInterval_From, timeHistoryInterval_To);
-                                else if (resultSelector == OutputParameterGroupIndex.FastLoggingData)
+                                else if (resultSelector == OutputParameterGroupIndex.Fast)
                                     LoadFastData(sourceParameterTimeHistory, timeHistoryInterval_From, timeHistoryInterval_To);
                             }
                             else
@@ -638,9 +638,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // equal) before the result is filled.
                                     if (sourceParameterTimeHistory.NumberAfterChangeEventHandlers == 0)
                                     {
-                                        if (resultSelector == OutputParameterGroupIndex.LoggingData)
+                                        if (resultSelector == OutputParameterGroupIndex.Logged)
                                             LoadLoggedData(sourceParameterTimeHistory, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
-                                        else if (resultSelector == OutputParameterGroupIndex.FastLoggingData)
+                                        else if (resultSelector == OutputParameterGroupIndex.Fast)
                                             LoadFastData(sourceParameterTimeHistory, (DateTime)currentLoggingTime, (DateTime)currentLoggingTime);
                                     }
                                     int index = -1;
@@ -788,12 +788,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     if (sourceParameter.Undefined)
                         resultParameter.Undefined = true;
                     break;
 
-                case ParameterChange.DtHist:
+                case ParameterChange.Synchronized:
                     // DtHist changes always come with ParameterDescriptorEventArgs; the cast
                     // throws for any other argument type.
                     ParameterDescriptorEventArgs descriptorEventArgs = (ParameterDescriptorEventArgs)extensionEventArgs;
@@ -804,7 +804,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             resultParameter.Descriptors.Add(addDescriptor);
                             break;
 
-                        case ParameterDescriptorChange.Delete:
+                        case ParameterDescriptorChange.Remove:
                             IDescriptor deleteDescriptor = descriptorEventArgs.Descriptor;
                             // The descriptor is removed by matching type on the result parameter,
                             // since the result parameter may hold its own copy rather than the
@@ -909,7 +909,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.DtHist:
+                case ParameterChange.Synchronized:
                     ParameterDescriptorEventArgs descriptorEventArgs = (ParameterDescriptorEventArgs)eventArgs;
                     switch (descriptorEventArgs.PartDescriptor)
                     {
@@ -918,7 +918,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             resultParameter.Descriptors.Add(addDescriptor);
                             break;
 
-                        case ParameterDescriptorChange.Delete:
+                        case ParameterDescriptorChange.Remove:
                             IDescriptor deleteDescriptor = descriptorEventArgs.Descriptor;
                             IDescriptor deleteDescriptorTmp = resultParameter.Descriptors[deleteDescriptor.Type];
                             if (deleteDescriptorTmp != null)
@@ -926,7 +926,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             break;
                     }
                     break;
-                case ParameterChange.Descriptor:
+                case ParameterChange.Descriptors:
                     // Only an undefined total clears the result here; a defined total with a
                     // descriptor change leaves the result as it is. The CPB noise results also
                     // have their post-processing reset.

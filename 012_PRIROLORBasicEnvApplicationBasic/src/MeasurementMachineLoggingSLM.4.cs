@@ -29,14 +29,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (changedArrayParameter == null)
                 return;
 
-            if (eventArgs.Part != ParameterPart.Value)
+            if (eventArgs.Part != ParameterChange.Value)
 				return;
 
 			ParameterArrayEventArgs e = eventArgs as ParameterArrayEventArgs;
 
             switch (e.PartArray)
             {
-                case ParameterArrayChange.Element:
+                case ParameterArrayChange.Change:
                     ParameterChange pc = e.PartElement;
 					if ((pc != ParameterChange.Value) && (pc != ParameterChange.Undefined))
 						return;
@@ -88,9 +88,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				    }
 
                     break;
-                case ParameterArrayChange.Insert:
+                case ParameterArrayChange.Assign:
                     break;
-                case ParameterArrayChange.Remove:
+                case ParameterArrayChange.Clear:
                     break;
             }
         }
@@ -150,7 +150,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// for each marker description
 			for (int i = 0; i < nrMarkerDescriptions; i++)
 			{
-				MarkerDescriptor markerDescription = LoggingSLMModel.MarkerDescriptions[i];
+				LoggingSLMModel.MarkerDescription markerDescription = LoggingSLMModel.MarkerDescriptions[i];
 				if (markerDescription.IsAnnotation == false)
 				{	// setup parameter on annotations cannot be changed at run time and are not in the setup parameters
 					string markerName = markerDescription.SetupName;
@@ -355,7 +355,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		public override void Initialize(bool createFuntionBlocks)
 		{
 			// initialize module performance measurement
-			ModelPerformance.Start(ModelPerformanceType.InitializeMeasurementMachine);
+			ModelPerformance.Start(ModelPerformanceType.MeasurementMachineLoggingInitialize);
 			
 			for (int i = outputParameters.Count, j = 0; j < i; j++)
 			{
@@ -380,7 +380,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			InitializeLoggingSetupParameters();
 			InitializeMarkerParameterEvents();
 
-			ModelPerformance.End(ModelPerformanceType.InitializeMeasurementMachine);
+			ModelPerformance.End(ModelPerformanceType.MeasurementMachineLoggingInitialize);
 		}
 
 		/// <summary>
@@ -439,9 +439,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		protected void CreateLoggingSLMFunctionBlocks()
 		{
 			// Create and initialize functionblocks
-			maxMinPeakLogging = new MaxMinPeak(TChannels.Channel1, frontend);
+			maxMinPeakLogging = new MaxMinPeak(TChannels.Ch1, frontend);
 			taktMaxLogging = new TaktMax();
-			leqAveragerLogging = new LeqAverager(TChannels.Channel1, frontend);
+			leqAveragerLogging = new LeqAverager(TChannels.Ch1, frontend);
 			statisticsLogging = new Statistics();
 			leqDifferencesLogging = new LeqDifferences();
 			weatherAveragerLogging = new WeatherAverager(weatherHandler);
@@ -457,7 +457,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			loggingOverview = new LoggingOverview();
 			loggingOverview.FreqWeight =(BroadBandFreqWeight)frontend.Settings.BroadBandFreqWeight;
 
-			watchdog = new WatchDogBlock(model);
+			watchdog = new WatchDogBlock((Model)model);
 		}
 
 
@@ -485,18 +485,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		protected void ConnectSLMLoggingDisplayBuffersToFrontend()
 		{
 			OutputsCPB outputs = (OutputsCPB)frontend.Outputs;
-			((SLMFastDisplayBuffer)fastDisplayBuffer).LinstInput = outputs.LInstOutput[(int)TChannels.Channel1];
-			fastLoggingDisplayBuffer.Linst100msInput = outputs.LInstOutput[(int)TChannels.Channel1];
-			fastLoggingDisplayBuffer.Leq100msInput = outputs.Leq100msOutput[(int)TChannels.Channel1];
-			fastLoggingDisplayBuffer.OverloadInput = outputs.Overload100msOutput[(int)TChannels.Channel1];
+			((SLMFastDisplayBuffer)fastDisplayBuffer).LinstInput = outputs.LInstOutput[(int)TChannels.Ch1];
+			fastLoggingDisplayBuffer.Linst100msInput = outputs.LInstOutput[(int)TChannels.Ch1];
+			fastLoggingDisplayBuffer.Leq100msInput = outputs.Leq100msOutput[(int)TChannels.Ch1];
+			fastLoggingDisplayBuffer.OverloadInput = outputs.Overload100msOutput[(int)TChannels.Ch1];
 
 			LoggingSLMSlowDisplayBuffer loggingSlowDisplayBuffer = (LoggingSLMSlowDisplayBuffer)slowDisplayBuffer; //specific "logging" part 
-			loggingSlowDisplayBuffer.Lpeak1sInput = outputs.LpkOutput[(int)TChannels.Channel1];
-			loggingSlowDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.Channel1];
-			loggingSlowDisplayBuffer.LsplInput = outputs.LMaxOutput[(int)TChannels.Channel1];
+			loggingSlowDisplayBuffer.Lpeak1sInput = outputs.LpkOutput[(int)TChannels.Ch1];
+			loggingSlowDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.Ch1];
+			loggingSlowDisplayBuffer.LsplInput = outputs.LMaxOutput[(int)TChannels.Ch1];
 
-			loggingDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.Channel1];
-			loggingDisplayBuffer.LsplInput = outputs.LMaxOutput[(int)TChannels.Channel1];
+			loggingDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.Ch1];
+			loggingDisplayBuffer.LsplInput = outputs.LMaxOutput[(int)TChannels.Ch1];
 		}
 
 		/// <summary>
@@ -546,15 +546,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Connect INSTINPUT signal source to analyzers
 			maxMinPeakLogging.FrontendInputs = outputs;
-			taktMaxLogging.LMaxInput = outputs.LMaxOutput[(int)TChannels.Channel1];
+			taktMaxLogging.LMaxInput = outputs.LMaxOutput[(int)TChannels.Ch1];
 			leqAveragerLogging.FrontendInputs = outputs;
-			statisticsLogging.LInst10msInput = outputs.LInst10msOutput[(int)TChannels.Channel1];
-			statisticsLogging.Leq1sInput = outputs.LeqOutput[(int)TChannels.Channel1];
+			statisticsLogging.LInst10msInput = outputs.LInst10msOutput[(int)TChannels.Ch1];
+			statisticsLogging.Leq1sInput = outputs.LeqOutput[(int)TChannels.Ch1];
 
 			// Connect to Calibration
-			calibration.SyncInfoInput = outputs.SyncInfoOutput[(int)TChannels.Channel1];
+			calibration.SyncInfoInput = outputs.SyncInfoOutput[(int)TChannels.Ch1];
 
-			loggingOverview.LeqInput = outputs.LeqOutput[(int)TChannels.Channel1];
+			loggingOverview.LeqInput = outputs.LeqOutput[(int)TChannels.Ch1];
 		}
 
 		/// <summary>
@@ -564,11 +564,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			OutputsCPB outputs = (OutputsCPB)frontend.Outputs;
 
-			internalLevelTrigger.LimInput = outputs.LimOutput[(int)TChannels.Channel1];
-			internalLevelTrigger.LeqInput = outputs.LeqOutput[(int)TChannels.Channel1];
-			internalLevelTrigger.LMaxInput = outputs.LMaxOutput[(int)TChannels.Channel1];
-			internalLevelTrigger.LMinInput = outputs.LMinOutput[(int)TChannels.Channel1];
-			internalLevelTrigger.LpkInput = outputs.LpkOutput[(int)TChannels.Channel1];
+			internalLevelTrigger.LimInput = outputs.LimOutput[(int)TChannels.Ch1];
+			internalLevelTrigger.LeqInput = outputs.LeqOutput[(int)TChannels.Ch1];
+			internalLevelTrigger.LMaxInput = outputs.LMaxOutput[(int)TChannels.Ch1];
+			internalLevelTrigger.LMinInput = outputs.LMinOutput[(int)TChannels.Ch1];
+			internalLevelTrigger.LpkInput = outputs.LpkOutput[(int)TChannels.Ch1];
 
 			// let the trigger watch the movingLAeq function block
 			internalLevelTrigger.MovLAeqInput = movingLAeq.LAeqOutput;
@@ -688,8 +688,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			else
 			{
-				bfw = BroadBandFreqWeight.VelocityWeighting;
-				pfw = FreqWeight.FreqWeightU;
+				bfw = BroadBandFreqWeight.ZZ;
+				pfw = FreqWeight.NoFreqWeight;
 			}
 			
 			// Handle output parameters with broadband frequency weight

@@ -30,7 +30,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // A status of 0 stops the check at once, and no speed test is made.
             if (fileSystemStatus == 0)
             {       // Disk is formatted non FAT32 or no filesystem exists
-                model.QueryUser(this.model.Localization.GetString("GUI.Explorer.NonDefaultDiscFormat"), PopUpButtons.OK, PopUpSeverity.MessageBox);
+                model.QueryUser(this.model.Localization.GetString("GUI.Explorer.NonDefaultDiscFormat"), PopUpButtons.Ok, PopUpSeverity.Information);
                 result = false;
                 return result;
             }
@@ -43,13 +43,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 switch (model.CurrentDevice.DiskSpeed)
                 {
                     // Disk does not have the speed required
-                    case DiskSpeedStatus.DiskSpeedAccordingToDefaultForceTruncateMode_false:
-                    case DiskSpeedStatus.DiskSpeedAccordingToDefaultForceTruncateMode_true_OK_NOT_OK:
+                    case DiskSpeedStatus.Ok:
+                    case DiskSpeedStatus.Unknown:
                         result = false;
                         break;
 
                     // passed the speed test
-                    case DiskSpeedStatus.DiskSpeedAccordingToDefaultForceTruncateMode_true:
+                    case DiskSpeedStatus.Fail:
                         result = true;
                         break;
                 }
@@ -106,7 +106,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 restartAutomatic = System.Configuration.ConfigurationManager.AppSettings["RestartProjectAutomatic"].ToUpper() == "YES";
                 // All the start prompts and the speed test are skipped when the last measurement
                 // state was calibration.
-                if (this.model.CurrentUser.initialLastMeasState != States.CALIB)
+                if (this.model.CurrentUser.initialLastMeasState != States.RunningCalib)
                 {
                     if (restartAutomatic)
                         if (!this.SpeedTestResult())
@@ -115,10 +115,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (this.model.CurrentDevice.IsMainDevice)
                 {
-                    this.model.QueryUser(this.model.Localization.GetString("GUI.SDCardRequired"), PopUpButtons.OK, PopUpSeverity.Error);
+                    this.model.QueryUser(this.model.Localization.GetString("GUI.SDCardRequired"), PopUpButtons.Ok, PopUpSeverity.Error);
                     return;
                 }
-                if (this.model.CurrentUser.initialLastMeasState != States.CALIB)
+                if (this.model.CurrentUser.initialLastMeasState != States.RunningCalib)
                 {
                     if ((restartAutomatic) && (this.model.Timers.TimerStart == false) &&
                        ((SoundRecordingMode)this.model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Off) &&
@@ -126,7 +126,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                             (this.model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean))
                     {
                         // Automatic gain is on, query if sound recording should be used to store AGC settings, (settings loaded)
-                        ret = this.model.QueryUser(this.model.Localization.GetString("GUI.SoundAutomaticGainQuery"), PopUpButtons.YesNoNotAgain, PopUpSeverity.MessageBox, this.model.Localization.GetString("GUI.General.MessageBoxPrompt"));
+                        ret = this.model.QueryUser(this.model.Localization.GetString("GUI.SoundAutomaticGainQuery"), PopUpButtons.YesAndNo, PopUpSeverity.Information, this.model.Localization.GetString("GUI.General.MessageBoxPrompt"));
                         // No and Cancel both abandon the start. YesNotAgain turns the question off
                         // for later starts and stores that setting.
                         if (ret == PopUpAnswer.No)
@@ -137,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             return;
                         }
-                        else if (ret == PopUpAnswer.YesNotAgain)
+                        else if (ret == PopUpAnswer.Yes)
                         {
                             this.model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean = false;
                             this.SetupParameterChanged(true);
@@ -150,19 +150,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (this.slowDisplayBuffer.ElapsedTime == 0)
                 {
                     templateModel.PostProcessingResumeUpdate(false);
-                    if ((this.HardwareCCLDIncompatible) && (this.model.CurrentUser.initialLastMeasState != States.CALIB))
+                    if ((this.HardwareCCLDIncompatible) && (this.model.CurrentUser.initialLastMeasState != States.RunningCalib))
                     {
                         if ((restartAutomatic) && (this.model.Timers.TimerStart == false))
                         {
-                            this.model.QueryUser(this.model.Localization.GetString("GUI.CCLDRequireUpdate"), PopUpButtons.OK, PopUpSeverity.Warning);
+                            this.model.QueryUser(this.model.Localization.GetString("GUI.CCLDRequireUpdate"), PopUpButtons.Ok, PopUpSeverity.Warning);
                         }
                     }
 
-                    if ((this.CCLDTransducerOnTopSocket()) && (this.model.CurrentUser.initialLastMeasState != States.CALIB))
+                    if ((this.CCLDTransducerOnTopSocket()) && (this.model.CurrentUser.initialLastMeasState != States.RunningCalib))
                     {
                         if ((restartAutomatic) && (this.model.Timers.TimerStart == false))
                         {
-                            ret = this.model.QueryUser(this.model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                            ret = this.model.QueryUser(this.model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                             if (ret == PopUpAnswer.No)
                             {
                                 return;
@@ -186,18 +186,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // measurement time is left to the user to accept.
                 if (this.AvailableDiskSpace(true) == 0)
                 {
-                    this.model.QueryUser(this.model.Localization.GetString("GUI.NoDiskSpaceForMeas"), PopUpButtons.OK, PopUpSeverity.Warning);
+                    this.model.QueryUser(this.model.Localization.GetString("GUI.NoDiskSpaceForMeas"), PopUpButtons.Ok, PopUpSeverity.Warning);
                     return;
                 }
                 else
                 {
                     // The stop is offered only when the disk runs out before the planned run ends,
                     // and never in a calibration state.
-                    if ((diskTimeRemainingSeconds < slowDisplayBuffer.TimeRemaining) && (this.model.CurrentUser.initialLastMeasState != States.CALIB))
+                    if ((diskTimeRemainingSeconds < slowDisplayBuffer.TimeRemaining) && (this.model.CurrentUser.initialLastMeasState != States.RunningCalib))
                     {
                         if (restartAutomatic)
                         {
-                            ret = this.model.QueryUser(this.model.Localization.GetString("GUI.InsufficientDiskSpace"), PopUpButtons.YesNo, PopUpSeverity.MessageBox);
+                            ret = this.model.QueryUser(this.model.Localization.GetString("GUI.InsufficientDiskSpace"), PopUpButtons.YesAndNo, PopUpSeverity.Information);
                             if (ret == PopUpAnswer.No)
                             {
                                 return;
@@ -243,7 +243,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // CIC is considered only when the CICCheck parameter exists and is On. In every
                 // other case the plain pause/continue transition below runs.
-                if (this.setupParameters["CICCheck"] != null && ((OffOn)this.setupParameters["CICCheck"].Value == OffOn.On))   //CIC switch on is a condition without which CIC must not be started
+                if (this.setupParameters["CICCheck"] != null && ((OffOn)this.setupParameters["CICCheck"].Value == OffOn.on))   //CIC switch on is a condition without which CIC must not be started
                 {
                     switch (this.stateMachine.CurrentState)
                     {
@@ -264,7 +264,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     frontend.Settings.ClearActuator();
                                 }
-                                this.StartCICCalibrationInternal(CICType.StartupCIC);
+                                this.StartCICCalibrationInternal(CICType.BeforeMeasCIC);
                                 return;
                             }
                             // Reserved marks that no startup CIC is pending, so a later preset
@@ -298,7 +298,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (this.criticalSection.TryEnter())
             {
                 if (stateMachine.CurrentState == MeasurementStateMachine.States.Running && CICType.Reserved == this.currentCICType
-                    && this.setupParameters["CICCheck"] != null && ((OffOn)this.setupParameters["CICCheck"].Value == OffOn.On))
+                    && this.setupParameters["CICCheck"] != null && ((OffOn)this.setupParameters["CICCheck"].Value == OffOn.on))
                 {
                     this.presetTimeCIC = true;
                     // The calibration start runs on its own thread so this callback can finish and
@@ -311,7 +311,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // With CIC check on and currentCICType at Reserved, the block above has just
                 // started a CIC. The preset-time pause is then left to that CIC, and only a None
                 // type lets the pause through here.
-                if (this.currentCICType == CICType.None)
+                if (this.currentCICType == CICType.NoCIC)
                 {
                     allow = true;
 
@@ -330,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.calibration.CICCalibrationActive = false;
                         frontend.Settings.PresetTimeMode = this.oldPresetTimeMode;
                         // reset calibration.CurrentCalibrationState
-                        calibration.CurrentCalibrationState = CalibrationState.NotActive;
+                        calibration.CurrentCalibrationState = CalibrationState.Stopped;
 
                         this.CICAutomaticRunningReset();
                     }
@@ -341,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected void DoStartCICCalibration()
         {
-            this.StartCICCalibration(CICType.InPausePresetTime);
+            this.StartCICCalibration(CICType.PresetTimeAfterCIC);
         }
         
         /// <summary>
@@ -358,10 +358,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     return;
                 }
-                if (model.InstrumentType == InstrumentTypes.PortableSoundLevelMeter || model.InstrumentType == InstrumentTypes.SoundLevelMeter
-                        || model.InstrumentType == InstrumentTypes.MobileSoundLevelMeter|| model.InstrumentType == InstrumentTypes.FieldPulse)
+                if (model.InstrumentType == InstrumentTypes.Type2250Light || model.InstrumentType == InstrumentTypes.Type2250
+                        || model.InstrumentType == InstrumentTypes.Type2250MatronLight|| model.InstrumentType == InstrumentTypes.Type2270)
                 {
-                    exclude = SoundRecording(SoundRecordingMode.DatarecordingAction, !excludeMarkerActive);
+                    exclude = SoundRecording(SoundRecordingMode.Exclude, !excludeMarkerActive);
 
                     // A DateTime.MinValue result is the sign that sound recording is off. The
                     // marker then takes the stop time of the fast logging buffer.
@@ -371,7 +371,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         exclude = fastLoggingDisplayBuffer.StopDateTimeZone;
                     }
                 }
-                else if (model.InstrumentType == InstrumentTypes.AcousticCamera)
+                else if (model.InstrumentType == InstrumentTypes.TypeUnknown)
                 {
                     exclude = fastLoggingDisplayBuffer.StopDateTimeZone;
                 }
@@ -422,10 +422,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (!this.isViewFinderModeON)
                 {
                     DateTimeZone time = null;
-                    if (model.InstrumentType == InstrumentTypes.PortableSoundLevelMeter || model.InstrumentType == InstrumentTypes.SoundLevelMeter
-                        || model.InstrumentType == InstrumentTypes.MobileSoundLevelMeter|| model.InstrumentType == InstrumentTypes.FieldPulse)
+                    if (model.InstrumentType == InstrumentTypes.Type2250Light || model.InstrumentType == InstrumentTypes.Type2250
+                        || model.InstrumentType == InstrumentTypes.Type2250MatronLight|| model.InstrumentType == InstrumentTypes.Type2270)
                     {
-                        time = SoundRecording(SoundRecordingMode.Event, !eventMarkerActive);
+                        time = SoundRecording(SoundRecordingMode.AllEvents, !eventMarkerActive);
 
                         if (time.DateTime == DateTime.MinValue)
                         {
@@ -433,7 +433,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             time = fastLoggingDisplayBuffer.StopDateTimeZone;
                         }
                     }
-                    else if (model.InstrumentType == InstrumentTypes.AcousticCamera)
+                    else if (model.InstrumentType == InstrumentTypes.TypeUnknown)
                     {
                         time = fastLoggingDisplayBuffer.StopDateTimeZone;
                     }
@@ -463,10 +463,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 DateTimeZone time=null;
-                if (model.InstrumentType == InstrumentTypes.PortableSoundLevelMeter || model.InstrumentType == InstrumentTypes.SoundLevelMeter 
-                        || model.InstrumentType == InstrumentTypes.MobileSoundLevelMeter|| model.InstrumentType == InstrumentTypes.FieldPulse)
+                if (model.InstrumentType == InstrumentTypes.Type2250Light || model.InstrumentType == InstrumentTypes.Type2250 
+                        || model.InstrumentType == InstrumentTypes.Type2250MatronLight|| model.InstrumentType == InstrumentTypes.Type2270)
                 {
-                    time = SoundRecording(SoundRecordingMode.Event, !lightMarkerActive);
+                    time = SoundRecording(SoundRecordingMode.AllEvents, !lightMarkerActive);
 
                     if (time.DateTime == DateTime.MinValue)
                     {
@@ -474,7 +474,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         time = fastLoggingDisplayBuffer.StopDateTimeZone;
                     }
                 }
-                else if (model.InstrumentType == InstrumentTypes.AcousticCamera)
+                else if (model.InstrumentType == InstrumentTypes.TypeUnknown)
                 {
                     time = fastLoggingDisplayBuffer.StopDateTimeZone;
                 }
@@ -515,7 +515,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 if (dragResult != null)
                 {
-                    this.model.QueryUser(dragResult, PopUpButtons.OK, PopUpSeverity.Warning);
+                    this.model.QueryUser(dragResult, PopUpButtons.Ok, PopUpSeverity.Warning);
                 }
             }
             finally
@@ -539,18 +539,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 switch (model.InstrumentType)
                 {
-                    case InstrumentTypes.SoundLevelMeter:
+                    case InstrumentTypes.Type2250:
                         // Sound level meters older than this generation ignore trigger-input
                         // edges. Acoustic cameras always ignore them.
-                        if (model.SlmGeneration >= SLMGenerations.BZ7227_5_BK && triggerInputSource == TriggerInputType.Edge)
+                        if (model.SlmGeneration >= SlmGeneration.G4 && triggerInputSource == TriggerInputType.VoltageAt)
                         {
                             SoundRecording(SoundRecordingMode.TriggerInput, level);
                         }
                         break;
-                    case InstrumentTypes.AcousticCamera:
+                    case InstrumentTypes.TypeUnknown:
                         break;
                     default:
-                        if (triggerInputSource == TriggerInputType.Edge)
+                        if (triggerInputSource == TriggerInputType.VoltageAt)
                         {
                             SoundRecording(SoundRecordingMode.TriggerInput, level);
                         }
@@ -573,11 +573,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     return;
                 }
                 // Older sound level meter generations ignore this trigger input.
-                if (model.InstrumentType == InstrumentTypes.SoundLevelMeter && model.SlmGeneration < SLMGenerations.BZ7227_5_BK)
+                if (model.InstrumentType == InstrumentTypes.Type2250 && model.SlmGeneration < SlmGeneration.G4)
                 {
                     return;
                 }
-                if (triggerInputSource == TriggerInputType.Zh0666 && DoZH0666Event)
+                if (triggerInputSource == TriggerInputType.ZH0666 && DoZH0666Event)
                 {
                     // Each trigger pulse flips the state, so sound recording starts and stops on
                     // alternate pulses.
@@ -807,7 +807,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string message;
             switch (change)
             {
-                case ConfirmedChange.Device:                       //Change of device
+                case ConfirmedChange.CurrentDevice:                       //Change of device
                     // A device change while measuring is always accepted. The running measurement
                     // is moved to its disk-removed state first.
                     if (this.IsMeasuring())
@@ -823,7 +823,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                     return true;
-                case ConfirmedChange.DeviceDuringAutoCalibration:
+                case ConfirmedChange.CurrentDeviceRemoved:
                     // During auto calibration a device change is refused as long as a measurement
                     // is running.
                     if (this.IsMeasuring())
@@ -879,7 +879,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Query User
-            if (ConfirmChange(ConfirmedChange.MachineReset))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 // Stop all active events.
                 InternalStopActiveEvents();
@@ -906,9 +906,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // begins at once. Otherwise startWithCIC makes the next PauseContinue start
                     // it.
                     if (MeasurementStateMachine.States.Running == stateMachine.CurrentState 
-                        && this.setupParameters["CICCheck"] != null && ((OffOn)this.setupParameters["CICCheck"].Value == OffOn.On)) //CIC switch on is a condition without which CIC must not be started
+                        && this.setupParameters["CICCheck"] != null && ((OffOn)this.setupParameters["CICCheck"].Value == OffOn.on)) //CIC switch on is a condition without which CIC must not be started
                     {
-                        StartCICCalibration(CICType.StartupCIC);
+                        StartCICCalibration(CICType.BeforeMeasCIC);
                     }
                     else
                     {
@@ -942,7 +942,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if ((stateMachine.CurrentState == MeasurementStateMachine.States.Paused) ||
                 (stateMachine.CurrentState == MeasurementStateMachine.States.Stored))
             {
-                if (calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.MachineReset))
+                if (calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.Setup))
                 {
                     this.Leave();
                     return;
@@ -950,7 +950,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 templateModel.PostProcessingResumeUpdate(false);
                 if (CCLDTransducerOnTopSocket())
                 {
-                    PopUpAnswer ret = this.model.QueryUser(this.model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                    PopUpAnswer ret = this.model.QueryUser(this.model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                     if (ret == PopUpAnswer.No)
                     {
                         this.Leave();
@@ -1014,11 +1014,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             TChannels trans;
             switch ((ChannelUsed)this.setupParameters["SoundRecordingChannel"].Value)
             {
-                case ChannelUsed.AChannel:
-                    trans = TChannels.AChannel;
+                case ChannelUsed.Channel1:
+                    trans = TChannels.Ch1;
                     break;
-                case ChannelUsed.BChannel:
-                    trans = TChannels.BChannel;
+                case ChannelUsed.Channel2:
+                    trans = TChannels.Ch2;
                     break;
                 default:
                     return false;

@@ -53,9 +53,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // act on a check that never began.
                 if ((calibration.CalibrationActive) || 
                     (currentCICType == CICType.FirstLeqdT
-                     && !ConfirmChange(ConfirmedChange.First)))
+                     && !ConfirmChange(ConfirmedChange.Setup)))
                 {
-                    currentCICType = CICType.Off;
+                    currentCICType = CICType.NoCIC;
                     return;
                 }
 
@@ -75,12 +75,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (CCLDTransducerOnTopSocket())
                 {
                     PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
-                                                         PopUpButtons.OK_Cancel,
+                                                         PopUpButtons.OkAndCancel,
                                                          PopUpSeverity.Warning);
 
                     if (answer == PopUpAnswer.Cancel)
                     {
-                        currentCICType = CICType.Off;
+                        currentCICType = CICType.NoCIC;
                         return;
                     }
                 }
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The preset time mode is saved here and forced on. StopCICCalibration
                     // restores it from oldPresetTimeMode.
                     oldPresetTimeMode = frontend.Settings.PresetTimeMode;
-                    frontend.Settings.PresetTimeMode = TOnOff.On;
+                    frontend.Settings.PresetTimeMode = TOnOff.EOn;
 
                     // Back-erase is only requested when no exclude marker is already active.
                     if (!excludeMarkerActive)
@@ -168,7 +168,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // with the lock released. These calls are made outside the machine
                                 // lock.
                                 Leave();
-                                soundRecordingBlock.CommandHandler(CommandType.Off, null);
+                                soundRecordingBlock.CommandHandler(PRIROLOR.BasicEnv.Application.CommandType.Stop, null);
 
                                 if (soundMarkerActive)
                                 {
@@ -190,7 +190,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             setupParameters["AutoCICCheckOn"].ValueBoolean = true;
                             calibration.AutomaticCICRunning[0] = true;
                             oldPresetTimeMode = frontend.Settings.PresetTimeMode;
-                            frontend.Settings.PresetTimeMode = TOnOff.On;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOn;
                             calibration.CICCalibrationActive = true;
 
                             if (!excludeMarkerActive)
@@ -215,7 +215,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 else
                 {
                     startCalibrationInProgress = false;
-                    currentCICType = CICType.Off;
+                    currentCICType = CICType.NoCIC;
 
                     throw new System.InvalidOperationException("MeasurementMachineSLM.StartCICCalibration - cannot start CIC Check in state " + stateMachine.CurrentState);
                 }
@@ -262,11 +262,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (channelUsed)
             {
-                case ChannelUsed.Channel0:
-                    channelName = Model.ChannelName(TChannels.Channel0);
-                    break;
                 case ChannelUsed.Channel1:
-                    channelName = Model.ChannelName(TChannels.Channel1);
+                    channelName = Model.ChannelName(TChannels.Ch1);
+                    break;
+                case ChannelUsed.Channel2:
+                    channelName = Model.ChannelName(TChannels.Ch2);
                     break;
             }
 
@@ -307,7 +307,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             Enter();
-            currentCICType = CICType.Off;
+            currentCICType = CICType.NoCIC;
             calibration.CICCalibrationActive = false;
             Leave();
             return false;
@@ -319,7 +319,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected void CICAutomaticRunningReset()
         {
-            if (calibration.CurrentCalibrationState == CalibrationState.SuccessSPLT_CIC
+            if (calibration.CurrentCalibrationState == CalibrationState.CICAutoSuccess
                 && calibration.AutomaticCICRunning[0])
             {
                 calibration.AutomaticCICRunning[0] = false;
@@ -342,11 +342,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (channelUsed)
                 {
-                    case ChannelUsed.Channel0:
-                        channelName = Model.ChannelName(TChannels.Channel0);
-                        break;
                     case ChannelUsed.Channel1:
-                        channelName = Model.ChannelName(TChannels.Channel1);
+                        channelName = Model.ChannelName(TChannels.Ch1);
+                        break;
+                    case ChannelUsed.Channel2:
+                        channelName = Model.ChannelName(TChannels.Ch2);
                         break;
                 }
 
@@ -387,7 +387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (minBground + 16 * 100 >= calibration.CICMeasLevelOutput[0])
             {
-                return CICStatusInformation.TooHighBackgroundNoise;
+                return CICStatusInformation.BackgroundNoiseTooHigh;
             }
 
 
@@ -401,10 +401,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (cicLevel + 2 * 100 >= tempCICReference
                     && cicLevel - 2 * 100 <= tempCICReference)
                 {
-                    return CICStatusInformation.Ok;
+                    return CICStatusInformation.Success;
                 }
 
-                return CICStatusInformation.OutsideTolerances;
+                return CICStatusInformation.DeviationFromReferenceTolerance;
             }
             else
             {
@@ -412,10 +412,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (cicLevel + 0.5 * 100 >= cicRef
                     && cicLevel - 0.5 * 100 <= cicRef)
                 {
-                    return CICStatusInformation.Ok;
+                    return CICStatusInformation.Success;
                 }
 
-                return CICStatusInformation.OutsideReferenceLevel;
+                return CICStatusInformation.DeviationFromReference;
             }
         }
 
@@ -464,7 +464,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (systemParameters["CICReferenceLevel" + channelName].Undefined)
             {
                 outputParameters[cicName + "CICDeviationFromReference"].Value = (short)0;
-                currentCICStatus = CICStatusInformation.NoReferenceAvailable;
+                currentCICStatus = CICStatusInformation.ReferenceUndefined;
             }
             else
             {
@@ -481,7 +481,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected virtual void UpdateAutoCICValues(string channelName)
         {
-            if ((OffOn)setupParameters["CICCheck"].Value == OffOn.On)
+            if ((OffOn)setupParameters["CICCheck"].Value == OffOn.on)
             {
                 if (currentCICType == CICType.FirstSPLTCIC)
                 {
@@ -510,13 +510,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (channelUsed)
             {
-                case ChannelUsed.Channel0:
-                    channelName = Model.ChannelName(TChannels.Channel0);
-                    transducer = model.GetCurrentTransducer(TChannels.Channel0);
-                    break;
                 case ChannelUsed.Channel1:
-                    channelName = Model.ChannelName(TChannels.Channel1);
-                    transducer = model.GetCurrentTransducer(TChannels.Channel1);
+                    channelName = Model.ChannelName(TChannels.Ch1);
+                    transducer = model.GetCurrentTransducer(TChannels.Ch1);
+                    break;
+                case ChannelUsed.Channel2:
+                    channelName = Model.ChannelName(TChannels.Ch2);
+                    transducer = model.GetCurrentTransducer(TChannels.Ch2);
                     break;
             }
 
@@ -535,7 +535,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         case CICType.SecondSPLT:
                             // SecondSPLT returns early, skipping the preset-time restore and the
                             // flag reset below.
-                            currentCICType = CICType.Off;
+                            currentCICType = CICType.NoCIC;
                             Leave();
                             return;
                         case CICType.SPLStartSPLT:
@@ -560,7 +560,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     calibration.CICCalibrationActive = false;
                     frontend.Settings.PresetTimeMode = oldPresetTimeMode;
-                    calibration.CurrentCalibrationState = CalibrationState.SuccessSPLT_CIC;
+                    calibration.CurrentCalibrationState = CalibrationState.CICAutoSuccess;
 
                     // SPLStart keeps the automatic-CIC flag. FirstSPLTCIC keeps its type so that
                     // the following check can follow on from it.
@@ -571,7 +571,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (currentCICType != CICType.FirstSPLTCIC)
                     {
-                        currentCICType = CICType.Off;
+                        currentCICType = CICType.NoCIC;
                     }
                 }
                 else
@@ -583,7 +583,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // The manual branch resumes the measurement, then resets it and restores the sound
                 // recording mode that StartCICCalibrationInternal saved.
-                currentCICType = CICType.Off;
+                currentCICType = CICType.NoCIC;
                 stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.PauseContinue);
                 calibration.CICCalibrationActive = false;
                 stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.Reset);
@@ -597,47 +597,47 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (statusInfo)
                 {
-                    case CICStatusInformation.TooHighBackgroundNoise:
+                    case CICStatusInformation.BackgroundNoiseTooHigh:
                         message = "GUI.Warning.CICResultBackgroundNoise";
                         answer = model.QueryUser(model.Localization.GetString(message),
-                                                 PopUpButtons.OK,
+                                                 PopUpButtons.Ok,
                                                  PopUpSeverity.Error);
                         break;
 
-                    case CICStatusInformation.OutsideReferenceLevel:
+                    case CICStatusInformation.DeviationFromReference:
                         message = "GUI.Warning.CICResultDeviationFromReference";
                         answer = model.QueryUser(model.Localization.GetString(message),
-                                                 PopUpButtons.OK_Custom,
+                                                 PopUpButtons.OkAndCancel,
                                                  PopUpSeverity.Information,
                                                  model.Localization.GetString("GUI.General.CICReferencePrompt"));
 
-                        if (answer == PopUpAnswer.Custom)
+                        if (answer == PopUpAnswer.Cancel)
                         {
                             saveAsRefCic = true;
                         }
 
                         break;
-                    case CICStatusInformation.OutsideTolerances:
+                    case CICStatusInformation.DeviationFromReferenceTolerance:
                         message = "GUI.Warning.CICResultDeviationFromReferenceTolerance";
                         answer = model.QueryUser(model.Localization.GetString(message),
-                                                 PopUpButtons.OK_Custom,
+                                                 PopUpButtons.OkAndCancel,
                                                  PopUpSeverity.Information,
                                                  model.Localization.GetString("GUI.General.CICReferencePrompt"));
 
-                        if (answer == PopUpAnswer.Custom)
+                        if (answer == PopUpAnswer.Cancel)
                         {
                             saveAsRefCic = true;
                         }
 
                         break;
-                    case CICStatusInformation.Ok:
+                    case CICStatusInformation.Success:
                         message = "GUI.Warning.CICResultSuccess";
                         answer = model.QueryUser(model.Localization.GetString(message),
-                                                 PopUpButtons.OK_Custom,
+                                                 PopUpButtons.OkAndCancel,
                                                  PopUpSeverity.Information,
                                                  model.Localization.GetString("GUI.General.CICReferencePrompt"));
 
-                        if (answer == PopUpAnswer.Custom)
+                        if (answer == PopUpAnswer.Cancel)
                         {
                             saveAsRefCic = true;
                         }
@@ -653,7 +653,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         transducer.CalibrationHistory.CICCalibration.CICReferenceLevel = PersistentDataCICCalibration.CICDefaultReferenceLevel;
                     }
-                    statusInfo = CICStatusInformation.Ok;
+                    statusInfo = CICStatusInformation.Success;
                 }
 
                 int cicLevel = calibration.CICMeasLevelOutput[0]
@@ -677,13 +677,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     systemParameters["CICDeviationFromReference" + channelName].ValueDouble = deviation;
                 }
                 systemParameters["CICStatus" + channelName].Value = statusInfo;
-                if (statusInfo == CICStatusInformation.Ok)
+                if (statusInfo == CICStatusInformation.Success)
                 {
-                    calibration.CurrentCalibrationState = CalibrationState.Success_CIC;
+                    calibration.CurrentCalibrationState = CalibrationState.CICSuccess;
                 }
                 else
                 {
-                    calibration.CurrentCalibrationState = CalibrationState.Fail_CIC;
+                    calibration.CurrentCalibrationState = CalibrationState.CICFailed;
                 }
 
                 model.SystemParameters["CalibrationState"].Value = calibration.CurrentCalibrationState;
@@ -904,7 +904,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             
             // The Exposure view starts from the stored start date and time, including its time
             // zone and sync flag, rather than from the first logged sample.
-            if (resultSelector == OutputParameterGroupIndex.Exposure)
+            if (resultSelector == OutputParameterGroupIndex.Total)
             {
                 setupParameters["CurrentLoggingTime-Set"].Value = outputParameters["StartDateTime"].Value;
             }
@@ -988,11 +988,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
 
                         string annotationName;
-                        if (type == PersistentDataAnnotationType.VoiceAnnotation)
+                        if (type == PersistentDataAnnotationType.Sound)
                         {
                             annotationName = "VoiceAnnotation";
                         }
-                        else if (type == PersistentDataAnnotationType.TextAnnotation)
+                        else if (type == PersistentDataAnnotationType.Text)
                         {
                             annotationName = "TextAnnotation";
                         }

@@ -21,7 +21,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         throw new NullReferenceException("MeasurementMachineLogging.CreateSoundAnnotation: profileContainerAnnotations is null");
                     }
-                    iDataPropertyValue = profileContainerAnnotations.CreateAnnotationBegin(null, PersistentDataAnnotationType.String);
+                    iDataPropertyValue = profileContainerAnnotations.CreateAnnotationBegin(null, PersistentDataAnnotationType.Text);
                 }
             }
             finally
@@ -174,26 +174,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // The sample rate in Hz defaults to 48 kHz for any frequency not listed.
                 int num3 = 0xbb80;
                 SoundSampleFrequency soundSampleFreq = base.frontend.Settings.SoundSampleFreq;
-                if (soundSampleFreq == SoundSampleFrequency._8kHz)
+                if (soundSampleFreq == SoundSampleFrequency.SF8kHz)
                 {
                     num3 = 0x1f40;
                 }
-                else if (soundSampleFreq == SoundSampleFrequency._16kHz)
+                else if (soundSampleFreq == SoundSampleFrequency.SF16kHz)
                 {
                     num3 = 0x3e80;
                 }
-                else if (soundSampleFreq == SoundSampleFrequency._24kHz)
+                else if (soundSampleFreq == SoundSampleFrequency.SF24kHz)
                 {
                     num3 = 0x5dc0;
                 }
-                else if (soundSampleFreq == SoundSampleFrequency._48kHz)
+                else if (soundSampleFreq == SoundSampleFrequency.SF48kHz)
                 {
                     num3 = 0xbb80;
                 }
                 // The audio rate is the sample rate times 2 bytes for 16-bit samples, or times 3
                 // bytes otherwise. For example, 48,000 Hz at 24 bits gives 144,000 bytes per
                 // second.
-                if ((SoundBitsPerSample)this.setupParameters["SoundBitsPerSample"].Value == SoundBitsPerSample._16Bit)
+                if ((SoundBitsPerSample)this.setupParameters["SoundBitsPerSample"].Value == SoundBitsPerSample.Bits16)
                 {
                     num2 = num3 * 2;
                 }
@@ -225,7 +225,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             // The disk limit only caps the time when preset time is off. With a preset, the disk
             // estimate is used as it stands.
-            if (base.frontend.Settings.PresetTimeMode == TOnOff.Off)
+            if (base.frontend.Settings.PresetTimeMode == PRIROLOR.BasicEnv.Hardware.TOnOff.EOff)
             {
                 this.timeRemaining = Math.Min((long)this.measurementTimeRemaining, this.diskTimeRemainingSeconds);
             }
@@ -262,7 +262,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     base.Leave();
                 }
-                base.model.QueryUser(base.model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.OK, PopUpSeverity.Warning);
+                base.model.QueryUser(base.model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.Ok, PopUpSeverity.Warning);
             }
             return new TimeSpan(this.timeRemaining * 0x989680L);
         }
@@ -293,7 +293,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case MeasurementStateMachine.StateOutputs.BufferOverrunInFrontend:
                 {
-                    base.outputParameters["FeedBack"].Value = FeedBack.PausingMeas;
+                    base.outputParameters["FeedBack"].Value = FeedBack.Pause;
                     base.soundRecordingBlock.WaitForSoundDone();
                     this.InternalStopActiveEvents();
                     break;
@@ -325,7 +325,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // begins a new measurement.
                             this.nextWriteTime = 0x2fL;
                             this.CreateTemporaryProjectAndRecordings();
-                            base.outputParameters["FeedBack"].SetValue(FeedBack.Running);
+                            base.outputParameters["FeedBack"].SetValue(FeedBack.Start);
                             base.setupParameters["FreezeMode"].ValueBoolean = false;
                             base.Unlock = true;
                             base.frontend.Start();
@@ -354,7 +354,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        base.outputParameters["FeedBack"].Value = FeedBack.ContinuingMeas;
+                        base.outputParameters["FeedBack"].Value = FeedBack.Continue;
                         base.setupParameters["FreezeMode"].ValueBoolean = false;
                         base.Unlock = true;
                         base.frontend.Continue();
@@ -366,7 +366,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 case MeasurementStateMachine.StateOutputs.Pause:
                 {
-                    base.outputParameters["FeedBack"].Value = FeedBack.PausingMeas;
+                    base.outputParameters["FeedBack"].Value = FeedBack.Pause;
                     base.Unlock = true;
                     base.frontend.Pause();
                     // Sound recording and active events are finished before the display buffers
@@ -414,7 +414,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     try
                     {
-                        base.outputParameters["FeedBack"].Value = FeedBack.PausingMeasToStore;
+                        base.outputParameters["FeedBack"].Value = FeedBack.PauseStore;
                         base.Unlock = true;
                         base.frontend.Pause();
                         base.soundRecordingBlock.WaitForSoundDone();
@@ -446,7 +446,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     try
                     {
                         this.diskTimeRemainingSeconds = 0L;
-                        base.outputParameters["FeedBack"].Value = FeedBack.DiscardingMeas;
+                        base.outputParameters["FeedBack"].Value = FeedBack.Reset;
                         base.Unlock = true;
                         base.frontend.Pause();
                         base.soundRecordingBlock.WaitForSoundDone();
@@ -484,7 +484,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 case MeasurementStateMachine.StateOutputs.PauseBackErase:
                 {
-                    base.outputParameters["FeedBack"].Value = FeedBack.BackErasingMeas;
+                    base.outputParameters["FeedBack"].Value = FeedBack.BackErase;
                     base.Unlock = true;
                     base.frontend.Pause();
                     base.soundRecordingBlock.WaitForSoundDone();
@@ -496,7 +496,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 case MeasurementStateMachine.StateOutputs.PresetPause:
                 {
-                    base.outputParameters["FeedBack"].Value = FeedBack.PresetPausingMeas;
+                    base.outputParameters["FeedBack"].Value = FeedBack.PresetPause;
                     this.InternalStopActiveEvents();
                     this.WaitForDisplayBuffers();
                     break;
@@ -537,7 +537,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         base.Unlock = true;
                         base.soundRecordingBlock.WaitForSoundDone();
                         base.Unlock = false;
-                        base.outputParameters["FeedBack"].Value = FeedBack.AddingMeasToStored;
+                        base.outputParameters["FeedBack"].Value = FeedBack.Store;
                         this.CloseMarkerFiles();
                     }
                     catch (IOException)
@@ -561,7 +561,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     if (base.leqAverager.BackEraseAllowed)
                     {
-                        base.outputParameters["FeedBack"].Value = FeedBack.BackErasingStored;
+                        base.outputParameters["FeedBack"].Value = FeedBack.PauseBackErase;
                     }
                     else
                     {
@@ -581,7 +581,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         this.CloseOpenFilesAndDeleteTemporaryProject();
                         this.CreateTemporaryProjectAndRecordings();
-                        base.outputParameters["FeedBack"].Value = FeedBack.DiscardingMeas;
+                        base.outputParameters["FeedBack"].Value = FeedBack.Reset;
                         base.frontend.Reset();
                         base.model.CurrentProject = null;
                         base.setupParameters["FreezeMode"].ValueBoolean = false;
@@ -611,7 +611,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     try
                     {
-                        base.outputParameters["FeedBack"].Value = FeedBack.DiscardingStored;
+                        base.outputParameters["FeedBack"].Value = FeedBack.Reset;
                         this.CloseOpenFilesAndDeleteTemporaryProject();
                         base.frontend.Reset();
                         base.model.CurrentProject = null;
@@ -635,7 +635,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 case MeasurementStateMachine.StateOutputs.StartAfterInternalCalib:
                 {
-                    base.outputParameters["FeedBack"].Value = FeedBack.Running;
+                    base.outputParameters["FeedBack"].Value = FeedBack.Start;
                     base.setupParameters["FreezeMode"].ValueBoolean = false;
                     base.Unlock = true;
                     base.frontend.Start();
@@ -701,7 +701,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // flag is true when this runs on the wind screen auto detect thread. The preset-time
             // timer is not touched from that thread, and it is not touched for PresetPause either.
             bool flag = false;
-            if ((this.windScreenAutoDetectThread != null) && (Win32.Thread.GetCurrentThreadId() == this.windScreenAutoDetectThread.ThreadId))
+            if ((this.windScreenAutoDetectThread != null) && ((IntPtr)PRIROLOR.Platform.Utility.Win32.Thread.GetCurrentThreadId() == this.windScreenAutoDetectThread.ThreadId))
             {
                 flag = true;
             }
@@ -772,7 +772,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 parameter.AfterChange += pHandler;
                 this.descriptors[i] = new PRIROLOR.BasicEnv.Application.MarkerDescriptor();
                 // Unused marker slots get type id 0xff instead of their enum value.
-                this.descriptors[i].TypeID = ((description2.Id != Model.MarkerIds.MarkerNotUsed) ? ((byte)description2.Id) : ((byte)0xff));
+                this.descriptors[i].TypeID = ((description2.Id != EMarkerIds.Undefined) ? ((byte)description2.Id) : ((byte)0xff));
                 this.descriptors[i].Name = parameter.LocalName;
             }
             parameter = base.outputParameters["StartDateTime-Group"];

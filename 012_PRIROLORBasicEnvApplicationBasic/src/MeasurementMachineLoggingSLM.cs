@@ -30,11 +30,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -53,11 +53,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -76,11 +76,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -99,11 +99,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -122,11 +122,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -145,11 +145,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -168,11 +168,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -191,11 +191,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -224,11 +224,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ParameterChange part = eventArgs.Part;
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.AllChanges))
+            if (ConfirmChange(ConfirmedChange.Setup))
             {
                 ActionsBeforeChange();
             }
@@ -251,8 +251,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     IParameter timeWeighting = setupParameters["TimeWeightingUS"];
                     ExchangeRateType exchangeRate = (ExchangeRateType)parameter.Value;
                     if (measurementsSupported)
@@ -269,7 +269,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 // A value check only marks the setup as changed without applying it to the
                 // calculations.
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -301,8 +301,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     IParameter exchangeRate = setupParameters["ExchangeRate"];
                     TimeWeight timeWeighting = (TimeWeight)parameter.Value;
                     if (measurementsSupported)
@@ -315,7 +315,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -334,8 +334,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.ExposureTime = (TimeSpan)parameter.Value;
@@ -343,7 +343,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -358,8 +358,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.ReferenceTime = (TimeSpan)parameter.Value;
@@ -368,7 +368,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -383,8 +383,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.ThresholdLevel = (double)parameter.Value;
@@ -393,7 +393,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -408,8 +408,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         leqAverager.CriterionLevel = (double)parameter.Value;
@@ -418,7 +418,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -433,8 +433,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         double peakLevel = (double)parameter.Value;
@@ -447,7 +447,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterChanged(true);
                     break;
             }
@@ -466,17 +466,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.AnyNormal:
-                case ParameterChange.Dependent:
+                case ParameterChange.Value:
+                case ParameterChange.Defaulted:
                     IParameter totalLoggingTimespan = setupParameters["TotalLoggingTimespan"];
                     if (measurementsSupported)
                     {
                         frontend.Settings.PresetTime = (int)totalLoggingTimespan.ValueTimeSpan.TotalSeconds;
-                        frontend.Settings.PresetTimeMode = TOnOff.toOff;
+                        frontend.Settings.PresetTimeMode = TOnOff.EOff;
                     }
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -489,11 +489,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             IParameterDateTimeZone newCurTime = (IParameterDateTimeZone)sender;
             ParameterChange part = eventArgs.Part;
-            if (part == ParameterChange.OnlyValueChecked)
+            if (part == ParameterChange.Validating)
             {
                 return;
             }
-            if (part != ParameterChange.AnyNormal)
+            if (part != ParameterChange.Value)
             {
                 return;
             }
@@ -510,20 +510,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             // The recording is searched only in freeze mode with logged or fast-logged data
             // selected; otherwise the window simply ends at the new time.
-            if ((freezeMode) && (resultSelector != OutputParameterGroupIndex.LiveData))
+            if ((freezeMode) && (resultSelector != OutputParameterGroupIndex.Total))
             {
-                if ((settingResultSelector == false) && (resultSelector == OutputParameterGroupIndex.LoggedData))
+                if ((settingResultSelector == false) && (resultSelector == OutputParameterGroupIndex.Logged))
                 {
                     // Marks fast-logging time dirty when logged data is browsed outside a selector
                     // switch, so fast-logged measurements are reloaded only when next needed.
                     currentFastLoggingTimeDirty = true; // skip loading unused measurements when dirty returned to logging mode
                 }
                 IStorageOpenRecording? openLogging = null;
-                if (resultSelector == OutputParameterGroupIndex.LoggedData)
+                if (resultSelector == OutputParameterGroupIndex.Logged)
                 {
                     openLogging = openLoggingRecording[currentLoggingRecording];
                 }
-                else if (resultSelector == OutputParameterGroupIndex.FastLoggedData)
+                else if (resultSelector == OutputParameterGroupIndex.Fast)
                 {
                     openLogging = openFastLoggingRecording[currentFastLoggingRecording];
                 }
@@ -535,7 +535,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     currentLoggingTimeRez.Value = currentLoggingTimeRez.Value; // no RefreshDisplay call within Load*All when reading failed
                     return;
                 }
-                if (resultSelector != OutputParameterGroupIndex.LiveData)
+                if (resultSelector != OutputParameterGroupIndex.Total)
                 {
                     long startTimeTicks, endTimeTicks;
                     // The recording's start and end offsets are in recording ticks relative to
@@ -592,7 +592,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The shown time is the decoded time of the measurement actually found, not
                     // the raw requested time.
                     newValue.DateTime = recStartTime + new BKTimeSpan(startTimeTicks2).TimeSpan; // measurement closest to newValue, decoded
-                    if (resultSelector == OutputParameterGroupIndex.LoggedData)
+                    if (resultSelector == OutputParameterGroupIndex.Logged)
                     {
                         // Logged data uses one period of totalLogged seconds (10000000 ticks per
                         // second); for example, 60 s periods give a window of 99 minutes.
@@ -601,7 +601,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         loadLoggingTimeBeginParameter.ValueDateTime = this.loadLoggingTimeBegin;
                         loadLoggingTimeEndParameter.ValueDateTime = this.loadLoggingTimeEnd;
                     }
-                    else if (resultSelector == OutputParameterGroupIndex.FastLoggedData)
+                    else if (resultSelector == OutputParameterGroupIndex.Fast)
                     {
                         // Fast-logged data uses a fixed unit of 1000000 ticks (0.1 s), so its
                         // window is 9.9 s long.
@@ -612,7 +612,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
             }
-            else if (resultSelector == OutputParameterGroupIndex.LoggedData)
+            else if (resultSelector == OutputParameterGroupIndex.Logged)
             {
                 loadLoggingTimeEnd = newValue.DateTime;
                 // Outside freeze mode the window ends at the new time and reaches back 99 logging
@@ -622,7 +622,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 loadLoggingTimeEndParameter.ValueDateTime = this.loadLoggingTimeEnd;
                 loadCurrentLoggingTime = newValue.DateTime;
             }
-            else if (resultSelector == OutputParameterGroupIndex.FastLoggedData)
+            else if (resultSelector == OutputParameterGroupIndex.Fast)
             {
                 loadFastLoggingTimeEnd = newValue.DateTime;
                 // Fast-logged live window reaches back 99 units of 0.1 s, that is 9.9 s.
@@ -724,7 +724,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 switch (eventArgs.Part)
                 {
-                    case ParameterChange.AnyNormal:
+                    case ParameterChange.Value:
                         LoadLoggingAll();
                         // Only array outputs whose user object carries a result parameter are
                         // refreshed.
@@ -740,7 +740,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 continue;
                             }
                             int parametersNeedingUpdating = -1;
-                            UpdateResultParameter(resultSelector, parameter, ParameterChange.AnyNormal, null, ref parametersNeedingUpdating);
+                            UpdateResultParameter(resultSelector, parameter, ParameterChange.Value, null, ref parametersNeedingUpdating);
                             UpdateResultParameterDescriptors(resultSelector, parameter);
                         }
                         break;
@@ -770,7 +770,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // When switching to live data, both display buffers are locked while live data is
                 // loaded, and are unlocked in finally only in that same case.
-                case ParameterChange.AnyNormal: // only when changed
+                case ParameterChange.Value: // only when changed
                     bool newFreezeModeValue = parameter.ValueBoolean;
                     try
                     {
@@ -784,11 +784,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
                                 fastLoggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
                             }
-                            if (resultSelector == OutputParameterGroupIndex.LoggedData)
+                            if (resultSelector == OutputParameterGroupIndex.Logged)
                             {
                                 LoadLoggedLiveData();
                             }
-                            else if (resultSelector == OutputParameterGroupIndex.FastLoggedData)
+                            else if (resultSelector == OutputParameterGroupIndex.Fast)
                             {
                                 LoadFastLiveData();
                             }
@@ -833,7 +833,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 // A value check forces freeze mode on all three display buffers; these buffers are
                 // dereferenced here without a null test.
-                case ParameterChange.OnlyValueChecked:
+                case ParameterChange.Validating:
                     freezeMode = true;
                     loggingDisplayBuffer.FreezeMode = true;
                     fastLoggingDisplayBuffer.FreezeMode = true;
@@ -876,11 +876,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 loadLoggingTimeEnd = loadTimeEnd.ValueDateTime;
             }
-            if (resultSelector == OutputParameterGroupIndex.LoggedData)
+            if (resultSelector == OutputParameterGroupIndex.Logged)
             {
                 LoadLoggedData(loadLoggingTimeBegin, loadLoggingTimeEnd, (DateTime)currentLoggingTime);
             }
-            else if (resultSelector == OutputParameterGroupIndex.FastLoggedData)
+            else if (resultSelector == OutputParameterGroupIndex.Fast)
             {
                 LoadFastData(loadLoggingTimeBegin, loadLoggingTimeEnd, (DateTime)currentLoggingTime);
             }

@@ -917,13 +917,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						// Warn about incompatible CCLD hardware is selected
 						model.QueryUser(((IModel)model).Localization.GetString("GUI.CCLDRequireUpdate"),
-							PopUpButtons.OK, PopUpSeverity.Warning);
+							PopUpButtons.Ok, PopUpSeverity.Warning);
 					}
 					if (CCLDTransducerOnTopSocket())
 					{
 						PopUpAnswer answer = model.QueryUser(
 						((IModel)model).Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
-						PopUpButtons.OKCancel, PopUpSeverity.Warning);
+						PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
 						// Cancel aborts the start before Enter, leaving the state machine
 						// untouched.
 						if (answer == PopUpAnswer.Cancel)

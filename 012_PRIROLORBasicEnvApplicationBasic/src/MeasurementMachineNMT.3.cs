@@ -62,13 +62,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         weatherHandler = new WeatherHandler(utilityBoard);
         alarmData = new AlarmData(this);
 
-        nmtLeqAverager = new NMTLeqAverager(TChannels.Channel1, this);
-        nmtMax = new NMTMax(TChannels.Channel1, this);
-        oneMinuteData = new OneMinuteData(TChannels.Channel1, this);
+        nmtLeqAverager = new NMTLeqAverager(TChannels.Ch1, this);
+        nmtMax = new NMTMax(TChannels.Ch1, this);
+        oneMinuteData = new OneMinuteData(TChannels.Ch1, this);
         variableMinuteData = new VariableMinuteData(this);
         oneHourData = new OneHourData(this);
-        cicData = new CicData(TChannels.Channel1, this);
-        eventData = new EventData(TChannels.Channel1, model, this);
+        cicData = new CicData(TChannels.Ch1, this);
+        eventData = new EventData(TChannels.Ch1, model, this);
         weatherData = new WeatherData(this);
         weatherUpdate = new WeatherUpdate(this, model);
         timeSynchronization = new TimeSynchronization(this);
@@ -106,7 +106,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         fastDisplayBuffer = new CPBFastDisplayBuffer(this, model, outputParameters);
         CPBFastDisplayBuffer cpbFastDisplayBuffer = (CPBFastDisplayBuffer) fastDisplayBuffer;
 
-        slowDisplayBuffer = new NMTDisplayBuffer(TChannels.Channel1, this, model, frontend, outputParameters, templateModel, m_NoiseAcquisition);
+        slowDisplayBuffer = new NMTDisplayBuffer(TChannels.Ch1, this, model, frontend, outputParameters, templateModel, m_NoiseAcquisition);
         NMTDisplayBuffer nmtDisplayBuffer = (NMTDisplayBuffer) slowDisplayBuffer;
 
         nmtSoundRecordingBlock = new NMTSoundRecording((Model) model, this, this.frontend);
@@ -128,8 +128,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         OutputsCPB outputs = (OutputsCPB) frontend.Outputs;
 
-        cpbFastDisplayBuffer.LinstInput = outputs.LInstOutput[(int) TChannels.Channel1];
-        cpbFastDisplayBuffer.LCPBinstInput = outputs.CpbLInstOutput[(int) TChannels.Channel1];
+        cpbFastDisplayBuffer.LinstInput = outputs.LInstOutput[(int) TChannels.Ch1];
+        cpbFastDisplayBuffer.LCPBinstInput = outputs.CpbLInstOutput[(int) TChannels.Ch1];
         nmtDisplayBuffer.FrontendInputs = outputs;
         nmtLeqAverager.FrontendInputs = outputs;
         nmtMax.FrontendInputs = outputs;
@@ -162,8 +162,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         nmtDisplayBuffer.TimeSynchronizationInputs = timeSynchronization.Outputs;
 
         nmtDisplayBuffer.CalibrationStateInput = calibration.CurrentCalibStateOutput;
-        calibration.Leq100msInput = outputs.CalibrationLeq100msOutput[(int) TChannels.Channel1];
-        calibration.LeqCpbInput = outputs.CpbLeqOutput[(int) TChannels.Channel1];
+        calibration.Leq100msInput = outputs.CalibrationLeq100msOutput[(int) TChannels.Ch1];
+        calibration.LeqCpbInput = outputs.CpbLeqOutput[(int) TChannels.Ch1];
         calibration.NoOfInputSamplesPerSec = 5;
         calibration.TimingFactor = 2;
 

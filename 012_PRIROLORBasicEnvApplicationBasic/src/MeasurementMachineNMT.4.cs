@@ -143,7 +143,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["PresetTimespan"].Enabled = false;
             setupParameters["PresetTimespan"].Active = false;
             setupParameters["PresetTimespan"].ValueTimeSpan = TimeSpan.FromSeconds(30);
-            setupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.A;
+            setupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.AC;
             setupParameters["PeakFreqWeight"].Value = FreqWeight.Z;
             setupParameters["CpbFreqWeight"].Value = FreqWeight.C;
             setupParameters["WindScreenAutoDetect"].Value = WindScreenAutoDetect.Off;
@@ -240,7 +240,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Reset();
                     frontend.Start();
                     Unlock = false;
-                    frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.Off;
+                    frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.EOff;
                     break;
 
                 case NMTMeasurementStateMachine.StateOutputs.DoPauseRunning:
@@ -406,9 +406,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         break;
 
-                    case States.Measuring:
-                        outputParameters["MeasState"].Value = States.Measuring;
-                        model.CurrentUser.LastMeasState = States.Measuring;
+                    case States.Running:
+                        outputParameters["MeasState"].Value = States.Running;
+                        model.CurrentUser.LastMeasState = States.Running;
                         break;
 
                     default:
@@ -491,7 +491,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 PopUpAnswer answer =
                     model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
-                        PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                        PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                 if (answer == PopUpAnswer.Cancel)
                 {
                     Leave();
@@ -556,7 +556,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 
                 // Auto-restart applies only when the last state before power loss or wake-up was
                 // Measuring, and the last template is one of the listed logging types.
-                if ((model.CurrentUser.initialLastMeasState == States.Measuring) &&
+                if ((model.CurrentUser.initialLastMeasState == States.Running) &&
                     ((model.CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingCPB") ||
                      (model.CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingSLM") ||
                      (model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPB") ||

@@ -33,19 +33,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			double plCalTolerance = 0.15; //[dB]
 
 			IPersistentDataTransducerDatabase transducerDatabase = null;
-			TChannels channel = TChannels.LeftChannel;
+			TChannels channel = TChannels.Ch1;
 
 			// Top maps to the left channel and Bottom to the right. The Sensitivity and Input
 			// parameter names take that channel's suffix.
 			switch((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
 			{
 				case ChannelUsed.Top:
-					channel = TChannels.LeftChannel;
+					channel = TChannels.Ch1;
 					break;
 				case ChannelUsed.Bottom:
-					channel = TChannels.RightChannel;
+					channel = TChannels.Ch2;
 					break;
-				case ChannelUsed.Both:
+				case ChannelUsed.BothChannels:
 					throw new NotImplementedException();
 			}
 			
@@ -56,10 +56,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			IPersistentDataTransducer transducerUsedForCalibration = null;
 			switch (inputOfGUI)
 			{
-				case InputEnum.Top:
+				case InputEnum.TopSocket:
 					transducerUsedForCalibration = transducerDatabase.GetTopSocketTransducer(channel, false);
 					break;
-				case InputEnum.Rear:
+				case InputEnum.RearSocket:
 					transducerUsedForCalibration = transducerDatabase.GetRearSocketTransducer(channel, false);
 					break;
 				default:
@@ -88,14 +88,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				SaveSettingsBeforeCalibration(channel);
 				// Automatic calibration is used only when the top socket is paired with an
 				// automatic calibrator.
-				if((InputEnum.Top == inputOfGUI) && 
+				if((InputEnum.TopSocket == inputOfGUI) && 
 					(PersistentDataCalibratorType.Automatic == selectedCalibrator.CalibratorType))
 				{
 					// if the input device (top/rear) is the top socket and the chosen calibrator 
 					// is the automatic calibrator, then changes must be done 
 					// to the frequency weighting and the autocalibration setting:
 					//
-					calibration.FrequencyWeight = FreqWeight.Linear;
+					calibration.FrequencyWeight = FreqWeight.Z;
 					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Linear;
 					calibration.AutomaticCalibration = true;
 					//
@@ -119,7 +119,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				//
 				else if(FamilyEnum.Microphone == model.GetCurrentTransducer(channel).Family)
 				{
-					calibration.FrequencyWeight = FreqWeight.Linear;
+					calibration.FrequencyWeight = FreqWeight.Z;
 					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Linear;
 					calibration.AutomaticCalibration = false;
 					calibration.CalibratorLevel = selectedCalibrator.ReferenceLevel;
@@ -129,7 +129,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// accelerometer family
 					//
 					calibration.FrequencyWeight = FreqWeight.C;
-					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.C;
+					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.CZ;
 					calibration.AutomaticCalibration = false;
 					// The accelerometer calibrator reference is an acceleration, so it is
 					// converted to dB before use as a level.
@@ -213,7 +213,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     String message = model.Localization.GetString("CalibrationState.Enum.Failed");
                     message += ".\r\n";
                     message += model.Localization.GetString("GUI.Warning.CalibrationLevelOutOfRange");
-					model.QueryUser(message, PopUpButtons.OK, PopUpSeverity.Error);
+					model.QueryUser(message, PopUpButtons.Ok, PopUpSeverity.Error);
 					
 					bWasInit = Init;
 					Init = false;
@@ -225,8 +225,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The deviation check runs only when the current and the initial calibration
 					// both used the top input and the transducer is a microphone. Every other case
 					// goes straight on to the acceptance dialog.
-					if((InputEnum.Top == inputOfGUI) &&
-						(InputEnum.Top == calibrationHistory.InitialCalibration.Input) && 
+					if((InputEnum.TopSocket == inputOfGUI) &&
+						(InputEnum.TopSocket == calibrationHistory.InitialCalibration.Input) && 
 						(FamilyEnum.Microphone == model.GetCurrentTransducer(channel).Family))
 					{
 						double initialCalibrationLevel = calibrationHistory.InitialCalibration.Sensitivity;
@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							String message = model.Localization.GetString("CalibrationState.Enum.Failed");
 							message += ".\r\n";
 							message += model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
-							model.QueryUser(message, PopUpButtons.OK, PopUpSeverity.Error);
+							model.QueryUser(message, PopUpButtons.Ok, PopUpSeverity.Error);
 
 					
 							bWasInit = Init;
@@ -270,7 +270,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					//
 					string calParamDescription = string.Empty;
 					float newSensitivity = 0.0f;
-					IParameter transducerNominalSensParam = ParameterFactory.CreateScalarParameter("Sensitivity", ParameterDataType.Float);
+					IParameter transducerNominalSensParam = ParameterFactory.CreateScalarParameter("Sensitivity", ParameterDataType.Single);
 					transducerNominalSensParam.Unit = _calSensitivity.Unit; transducerNominalSensParam.UnitOutput = _calSensitivity.UnitOutput;
 					if(FamilyEnum.Microphone == model.GetCurrentTransducer(channel).Family)
 					{
@@ -306,7 +306,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// back.
 					model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = newSensitivity;
 					model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = newSensitivity;
-                    PopUpAnswer userAnswer = model.QueryUser(calParamDescription, PopUpButtons.YesNo, PopUpSeverity.Debug);
+                    PopUpAnswer userAnswer = model.QueryUser(calParamDescription, PopUpButtons.YesAndNo, PopUpSeverity.Debug);
 					// restore settings:
 					bWasInit = Init;
 					Init = false;
@@ -414,7 +414,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			Enter();
 			try
 			{
-				if(stateMachine.CurrentState == States.Measuring)
+				if(stateMachine.CurrentState == States.Running)
                 {
                     const long minLength = 1000;
                     
@@ -768,7 +768,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if(environMentSupportingWindscreenDetectionFunctionality == false)
 			{
 				setupParameters["WindScreenAutoDetect"].Value = WindScreenAutoDetect.Off;
-				setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.RightChannel)].Value = WindScreenAutoDetect.Off;
+				setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Value = WindScreenAutoDetect.Off;
 			}
 
 			while(windScreenAutoDetectRunning == true)
@@ -832,7 +832,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									if(ConfirmWindScreenCorrection() == true)
 									{
 										model.SetupParameters["WindScreenCorrection"].Value = newCorrectionTop;
-										model.SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.RightChannel)].Value = newCorrectionRear;
+										model.SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Value = newCorrectionRear;
 									}
 									else
 									{
@@ -853,18 +853,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						Enter();
 						if (cclErrorVerifyReset == true)
 						{
-							if(stateMachine.CurrentState == States.Measuring) 
+							if(stateMachine.CurrentState == States.Running) 
 							{
 								// lastState makes the CCLD warning appear once per move into
 								// Measuring or into a stopped state, and not while the start timer
 								// runs.
-								if(lastState != States.Measuring)
+								if(lastState != States.Running)
 								{
 									if(frontend.GetCCLError == true && model.Timers.TimerStart == false)
 									{
-                                        model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.OK, PopUpSeverity.Warning);
+                                        model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.Ok, PopUpSeverity.Warning);
 									}
-									lastState = States.Measuring;
+									lastState = States.Running;
 								}
 							}
 							else if(stateMachine.CurrentState == States.Init || stateMachine.CurrentState == States.MeasurementStopped)
@@ -873,7 +873,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								{
 									if(frontend.GetCCLError == true && model.Timers.TimerStart == false)
 									{
-                                        model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.OK, PopUpSeverity.Warning);
+                                        model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.Ok, PopUpSeverity.Warning);
 									}
 									lastState = States.Init;
 								}

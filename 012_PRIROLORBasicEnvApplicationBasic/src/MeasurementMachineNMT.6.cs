@@ -180,7 +180,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				cicData.TimeWeighting = setupInfo.timeWeight;
 
 				nmtSoundRecordingBlock.RecordingMode = setupInfo.recordingMode;
-				if ( setupInfo.recordingMode == NMTSoundRecordingMode.Event )
+				if ( setupInfo.recordingMode == NMTSoundRecordingMode.EventReport )
 				{
 					// In event mode the recording is triggered by the event block, in short mode
 					// by the variable-minute block, and in continuous mode by the continuous
@@ -195,7 +195,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						m_StreamerManager.ContinuousRecordingMode(false);
 					}
 				}
-				else if ( setupInfo.recordingMode == NMTSoundRecordingMode.Short )
+				else if ( setupInfo.recordingMode == NMTSoundRecordingMode.ShortReport )
 				{
 					nmtSoundRecordingBlock.Trigger = variableMinuteData.Outputs.soundTrigger;
 					nmtSoundRecordingBlock.Duration = setupInfo.shortRecordingLength;
@@ -463,13 +463,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				case ChannelUsed.A:
 					{
-						usedChannel = TChannels.A;
+						usedChannel = TChannels.Ch1;
 						break;
 					}
 
 				case ChannelUsed.B:
 					{
-						usedChannel = TChannels.B;
+						usedChannel = TChannels.Ch2;
 						break;
 					}
 
@@ -515,7 +515,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// Only the 4189 depends on both windscreen and sound field. Combinations not
 				// listed, such as 4189 without windscreen in a diffuse field, report None.
-				if ( MicrophoneType.Type4189 == microphoneType )
+				if ( MicrophoneType.M4189 == microphoneType )
 				{
 					if ( WindScreenCorrection.None == windScreenCorrection )
 					{
@@ -552,7 +552,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Type4955;
 				}
-				else if ( MicrophoneType.Type4950 == microphoneType )
+				else if ( MicrophoneType.M4950 == microphoneType )
 				{
 					if ( SoundField.FreeField == soundField )
 					{
@@ -737,7 +737,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							{
 								case FreqWeight.A:
 									if ( newSetupInfo.freqWeight2 == FreqWeight.Z )
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.A;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.AC;
 									else
 										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.ALowpass;
 									break;
@@ -755,7 +755,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									break;
 								case FreqWeight.Z:
 									if ( newSetupInfo.freqWeight2 == FreqWeight.A )
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.A;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.AC;
 									else
 										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.ADenominator;
 									break;

@@ -423,7 +423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // five entries, whichever weighting was active before; filtering the current list would
         // compound earlier substitutions.
         var fullList2 = new object[] {
-          HeadphoneOutputType.Off,
+          HeadphoneOutputType.AnnotationsOnly,
           HeadphoneOutputType.OnABMetering,
           HeadphoneOutputType.OnLinear,
           HeadphoneOutputType.OnCMetering,
@@ -630,7 +630,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         HeadphoneOutputType parameterValue2 = (HeadphoneOutputType) parameter.Value;
         element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
         var fullList = new object[] {
-          HeadphoneOutputType.Off,
+          HeadphoneOutputType.AnnotationsOnly,
           HeadphoneOutputType.OnABMetering,
           HeadphoneOutputType.OnLinear,
           HeadphoneOutputType.OnCMetering,

@@ -38,13 +38,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       {
         // Both defined variants apply the new value. An undefined value only reports the change
         // and leaves the frequency range and post-processing as they were.
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           AdjustFrequencyRange(AdjustFreqType.SetWBLower);
           ((ReverberationTimeModel)templateModel).RTPostProcessing.LowerFrequency = param.ValueString;
           SetupParameterNotCriticalChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterNotCriticalChanged(true);
           break;
       }
@@ -66,13 +66,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           AdjustFrequencyRange(AdjustFreqType.SetWBHigher);
           ((ReverberationTimeModel)templateModel).RTPostProcessing.UpperFrequency = param.ValueString;
           SetupParameterNotCriticalChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterNotCriticalChanged(true);
           break;
       }
@@ -94,15 +94,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           // The relations are reloaded at once, so stored room averages are recomputed in the
           // newly chosen averaging mode.
           ensembleAveraging = (EnsembleAveraging)param.Value;
           LoadRelationParameters();
           SetupParameterNotCriticalChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterNotCriticalChanged(true);
           break;
       }
@@ -124,12 +124,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           // Only interrupted excitation changes what is enabled here. Build-up and escape time
           // stay enabled with any generator. Noise type, level and equalisation are enabled only
           // with the internal generator.
-          if ((Excitation)setupParameters["Excitation"].Value == Excitation.Interrupted)
+          if ((Excitation)setupParameters["Excitation"].Value == Excitation.InterruptedNoise)
           {
             if ((GeneratorType)param.Value == GeneratorType.Internal)
             {
@@ -157,7 +157,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           // averaging, build-up time and measurement mode report a non-critical change instead.
           SetupParameterChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterChanged(true);
           break;
       }
@@ -179,20 +179,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           if (measurementsSupported)
           {
-            // Any noise type other than Music is sent to the frontend as white noise.
-            if ((NoiseType)param.Value == NoiseType.Music)
-              frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.Music;
+            // Any noise type other than Pink is sent to the frontend as white noise.
+            if ((NoiseType)param.Value == NoiseType.Pink)
+              frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.Pink;
             else
-              frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.WhiteNoise;
+              frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.White;
           }
           ActionsAfterChange();
           SetupParameterChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterChanged(true);
           break;
       }
@@ -214,14 +214,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           if (measurementsSupported)
             frontend.Settings.NoiseGeneratorLevel = param.ValueSingle;
           ActionsAfterChange();
           SetupParameterChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterChanged(true);
           break;
       }
@@ -243,14 +243,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           if (measurementsSupported)
             frontend.Settings.NoiseGeneratorEqualization = (SoundSourceEqualizationType)param.Value;
           ActionsAfterChange();
           SetupParameterChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterChanged(true);
           break;
       }
@@ -272,15 +272,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           // The stored value is one above the parameter value, so a parameter value of 3 gives a
           // buildUpTime of 4. Any code that reads buildUpTime gets this shifted value, not the raw
           // parameter.
           buildUpTime = param.ValueInt32 + 1;
           SetupParameterNotCriticalChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterNotCriticalChanged(true);
           break;
       }
@@ -302,7 +302,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
+        case ParameterChange.Value:
           // changedFromProject is set only during an open operation. Without it, a device name
           // change does nothing here.
           if (changedFromProject != null)
@@ -415,15 +415,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           if (measurementsSupported)
           {
             MeasurementMode newVal = (MeasurementMode)param.Value;
 
-            // Manual and ensemble modes pass -1 to AdjustSingleFrequencyBandToCopy before serial
+            // Parallel and mixed modes pass -1 to AdjustSingleFrequencyBandToCopy before serial
             // init. Serial mode only reinitialises.
-            if (newVal == MeasurementMode.Manual || newVal == MeasurementMode.Ensemble)
+            if (newVal == MeasurementMode.Parallel || newVal == MeasurementMode.Mixed)
             {
               AdjustSingleFrequencyBandToCopy(-1);
               SerialMeasurementInit();
@@ -433,7 +433,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
           SetupParameterNotCriticalChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterNotCriticalChanged(true);
           break;
       }
@@ -454,11 +454,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-        case ParameterChange.DefinedAndValue:
+        case ParameterChange.Value:
+        case ParameterChange.Defaulted:
           SetupParameterNotCriticalChanged(true);
           break;
-        case ParameterChange.UndefinedAndValue:
+        case ParameterChange.Undefined:
           SetupParameterNotCriticalChanged(true);
           break;
       }
@@ -594,8 +594,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               statusParam[rtIndex][relativeOffset + valueIndex] = status[valueIndex];
             }
 
-            // Calculate common spectrum in average mode
-            if (!relation.Temporary && !relation.Excluded && ensembleAveraging == EnsembleAveraging.Average)
+            // Calculate common spectrum when ensemble averaging is off
+            if (!relation.Temporary && !relation.Excluded && ensembleAveraging == EnsembleAveraging.off)
             {
               // Initialisation runs once, on the first time of the first counted relation.
               // firstPoint is cleared inside the rtIndex loop, so later times and relations only
@@ -607,7 +607,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               firstPoint = false;
             }
           }
-          if (!relation.Temporary && !relation.Excluded && ensembleAveraging == EnsembleAveraging.Ensemble)
+          if (!relation.Temporary && !relation.Excluded && ensembleAveraging == EnsembleAveraging.on)
           {
             // In ensemble mode the first counted relation seeds the average with its T20
             // regression, decay and status. Every later counted relation is added to it.
@@ -631,7 +631,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // Save common room and ensemble spectrum
       if (!firstPoint)
       {
-        if (ensembleAveraging == EnsembleAveraging.Average)
+        if (ensembleAveraging == EnsembleAveraging.off)
           ((ReverberationTimeModel)templateModel).RTPostProcessing.RoomAverage.GetAverageRT(out roomSpectrum, out roomSpectrumDouble, out roomStatus);
         else
           ((ReverberationTimeModel)templateModel).RTPostProcessing.RoomAverage.GetAverageRTEnsemble(out roomSpectrum, out roomSpectrumDouble, out roomStatus, out ensembleSpectrum, out averageEnsambleSpectrum);
@@ -672,7 +672,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           roomParam.Value = roomStatus[rtIndex];
         }
 
-        if (ensembleAveraging == EnsembleAveraging.Ensemble)
+        if (ensembleAveraging == EnsembleAveraging.on)
         {
           for (int rtIndex = 0; rtIndex < numRt; rtIndex++)
           {
@@ -710,10 +710,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     /// <returns>True if nothing was written in project mode or writing failed, false when written</returns>
     private bool SaveRoomParameters()
     {
-      // Outside project mode nothing is written and true is returned. The same value is returned
+      // Outside instrument mode nothing is written and true is returned. The same value is returned
       // when there is no working project or the write fails. false means the room parameters were
       // written.
-      if ((ModelMode)systemParameters["ModelMode"].Value != ModelMode.Project)
+      if ((ModelMode)systemParameters["ModelMode"].Value != ModelMode.Instrument)
         return true;
 
       IPersistentDataFunctionProject workingProject = (IPersistentDataFunctionProject)model.SetupParameters["WorkingProject"].Value;
@@ -844,9 +844,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
+        case ParameterChange.Value:
           // Weighting changes skip the critical-setup check and need only the user's confirmation.
-          if (ConfirmChange(ConfirmedChange.ValueWillBeChanged))
+          if (ConfirmChange(ConfirmedChange.Setup))
             ActionsBeforeChange();
           else
             eventArgs.Fail = true;
@@ -869,8 +869,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-          if (ConfirmChange(ConfirmedChange.ValueWillBeChanged))
+        case ParameterChange.Value:
+          if (ConfirmChange(ConfirmedChange.Setup))
             ActionsBeforeChange();
           else
             eventArgs.Fail = true;
@@ -892,7 +892,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
+        case ParameterChange.Value:
           // A locked relation vetoes the change after warning the user.
           if (model.SetupParameters["RelationLocked"].ValueBoolean)
           {
@@ -919,10 +919,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
+        case ParameterChange.Value:
           // CriticalSetupChangeAllowed is tested first. When it fails, the user is not asked to
           // confirm and the change is refused.
-          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ValueWillBeChanged))
+          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
             ActionsBeforeChange();
           else
             eventArgs.Fail = true;
@@ -946,8 +946,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ValueWillBeChanged))
+        case ParameterChange.Value:
+          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
             ActionsBeforeChange();
           else
             eventArgs.Fail = true;
@@ -972,8 +972,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ValueWillBeChanged))
+        case ParameterChange.Value:
+          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
             ActionsBeforeChange();
           else
             eventArgs.Fail = true;
@@ -998,8 +998,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       switch (eventArgs.Part)
       {
-        case ParameterChange.DefinedAndOrValue:
-          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.ValueWillBeChanged))
+        case ParameterChange.Value:
+          if (CriticalSetupChangeAllowed() && ConfirmChange(ConfirmedChange.Setup))
           {
             if (Init)
               ActionsBeforeChange();

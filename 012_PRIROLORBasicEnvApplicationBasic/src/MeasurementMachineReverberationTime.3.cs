@@ -21,7 +21,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             switch(change) {
             // Always accepted. The state machine takes the DiskRemoved transition under the lock,
             // and the finally block releases the lock even if the transition throws.
-            case ConfirmedChange.NoImpulseResponsesStored:
+            case ConfirmedChange.CurrentDeviceRemoved:
                 Enter();
                 try {
                     stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.DiskRemoved);
@@ -30,9 +30,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 }
                 return true;
             // Records which function project was active before the front-end change, so that
-            // ChangeRoomSettings can copy its data later. The current project is preferred and the
+            // CurrentJobSameDevice can copy its data later. The current project is preferred and the
             // temporary project is the fallback.
-            case ConfirmedChange.ChangeFrontEndSettings:
+            case ConfirmedChange.CurrentDevice:
                 if(IsMeasuring()) {
                     string message = model.Localization.GetString("GUI.Warning.NoDeviceChangeWhenMeasuring");
                     model.ShowMessage(message, PopUpSeverity.Error);
@@ -47,14 +47,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                         functionProject = model.TemporaryProject as IPersistentDataFunctionProject;
                     }
                     // changedFromProject stays null when neither project is an
-                    // IPersistentDataFunctionProject. ChangeRoomSettings dereferences it without a
+                    // IPersistentDataFunctionProject. CurrentJobSameDevice dereferences it without a
                     // null check.
                     changedFromProject = functionProject;
                     return true;
                 }
-            // Same capture as ChangeFrontEndSettings, but for job settings. It is refused while a
+            // Same capture as CurrentDevice, but for job settings. It is refused while a
             // measurement runs.
-            case ConfirmedChange.ChangeJobSettings:
+            case ConfirmedChange.CurrentJob:
                 if (IsMeasuring()) {
                     string message = model.Localization.GetString("GUI.Warning.NoJobChangeWhenMeasuring");
                     model.ShowMessage(message, PopUpSeverity.Error);
@@ -74,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             // are deleted. The receiver and source folders of the recorded project's T2 function
             // are then copied into the newly created temporary project, so room settings are
             // edited on a copy.
-            case ConfirmedChange.ChangeRoomSettings:
+            case ConfirmedChange.CurrentJobSameDevice:
                 IPersistentDataFunctionProject tempProject = model.TemporaryProject as IPersistentDataFunctionProject;
                 if (tempProject != changedFromProject) {
                     model.DeleteTemporaryProjects();
@@ -109,13 +109,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return true;
             // Also used by Reset, ResetRT and StartCalibration to confirm that the current result
             // may be discarded. A false return cancels the caller's action.
-            case ConfirmedChange.T20StartMeas:
-            case ConfirmedChange.T20StopMeas:
+            case ConfirmedChange.Project:
+            case ConfirmedChange.Template:
                 // When a setup-change warning is needed, the user has to agree to discarding the
                 // result. No automatic save happens on this path.
                 if (SetupChangeWarningNeeded()) {
                     string message = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                    PopUpAnswer answer = model.QueryUser(message, PopUpButtons.YesNo, PopUpSeverity.Error);
+                    PopUpAnswer answer = model.QueryUser(message, PopUpButtons.YesAndNo, PopUpSeverity.Error);
                     if (answer == PopUpAnswer.No) {
                         return false;
                     }
@@ -123,7 +123,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 else {
                     IPersistentDataProject project = model.CurrentProject as IPersistentDataProject;
                     if (project != null) {
-                        if (change == PRIROLOR.BasicEnv.Application.ConfirmedChange.T20StartMeas) {
+                        if (change == PRIROLOR.BasicEnv.Application.ConfirmedChange.Project) {
                             // Auto-save only applies when starting, and only for a project that is
                             // dirty but was saved before. It also requires a Stored or Paused
                             // state, which means result data exists. The save runs silently.
@@ -137,14 +137,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                 }
                 return true;
-            case ConfirmedChange.NoChangeWhenUnsavedData:
+            case ConfirmedChange.CurrentTransducer:
                 if (SetupChangeWarningNeeded()) {
                     string message = model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
                     model.ShowMessage(message, PopUpSeverity.Error,5);
                     return false;
                 }
                 return true;
-            case ConfirmedChange.DirectoryNavigation:
+            case ConfirmedChange.Save:
                 if (UnsavedDataInProject) {
                     string message = model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
                     model.ShowMessage(message, PopUpSeverity.Error, 5);
@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return true;
             // Power-off is refused during a long-running measurement, or while results are still
             // storable, meaning they have not been stored yet. In every other case it is allowed.
-            case ConfirmedChange.SelfPowerOff:
+            case ConfirmedChange.PowerOff:
                 string stringId = null;
                 if (HasBeenMeasuringForLongPeriod()) {
                     stringId = "GUI.Warning.NoPowerOffWhenMeasuring";
@@ -167,17 +167,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 string warning = model.Localization.GetString(stringId);
                 model.ShowMessage(warning, PopUpSeverity.Error);
                 return false;
-            case ConfirmedChange.DateTimeSetting:
-            case ConfirmedChange.ChangeTimeZone:
+            case ConfirmedChange.DateTime:
+            case ConfirmedChange.TimeZone:
                 // Changing date or time zone mid-measurement is refused. A change made before the
                 // measurement has run for long is allowed.
                 if (HasBeenMeasuringForLongPeriod()) {
                     string dateTimeErrString = "";
                     switch(change) {
-                    case(PRIROLOR.BasicEnv.Application.ConfirmedChange.DateTimeSetting):
+                    case(PRIROLOR.BasicEnv.Application.ConfirmedChange.DateTime):
                         dateTimeErrString = "GUI.Warning.NoDateTimeChangeWhenMeasuring";
                         break;
-                    case(PRIROLOR.BasicEnv.Application.ConfirmedChange.ChangeTimeZone):
+                    case(PRIROLOR.BasicEnv.Application.ConfirmedChange.TimeZone):
                         dateTimeErrString = "GUI.Warning.NoTimeZoneChangeWhenMeasuring";
                         break;
                     // Not reachable, because the outer case admits only these two values. If it
@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return true;
             // Setup parameters can never change while a timer-driven auto start is active.
             // Otherwise they can change only in an idle state: Paused, Stored or Stopped.
-            case ConfirmedChange.SetupParameter:
+            case ConfirmedChange.Setup:
                 bool changeAllowed =
                     autoStarter != null && autoStarter.RunByTimer
                         ? false
@@ -233,8 +233,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 peakFreqWeightSlow = frontend.Settings.PeakFreqWeight;
             }
             else {
-                bbFreqWeightSlow = BroadBandFreqWeight.LinSlow;
-                peakFreqWeightSlow = FreqWeight.Linear;
+                bbFreqWeightSlow = BroadBandFreqWeight.ZZ;
+                peakFreqWeightSlow = FreqWeight.Z;
             }
             DisplayBufferBase.SetBroadBandFreqWeight(model, slowMeasurementOutputs, bbFreqWeightSlow);
             DisplayBufferBase.SetPeakFreqWeight(model, slowMeasurementOutputs, peakFreqWeightSlow);
@@ -246,7 +246,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 freqWeightSlow = frontend.Settings.CpbFreqWeight;
             }
             else {
-                freqWeightSlow = FreqWeight.Linear;
+                freqWeightSlow = FreqWeight.Z;
             }
 
             DisplayBufferBase.SetCPBFreqWeight(model, slowMeasurementOutputs, freqWeightSlow);
@@ -297,15 +297,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     
                     // The wiring assumes the front-end outputs are OutputsRT. Only the left
                     // channel feeds the decay analysis, the display buffers and the calibration.
-                    this.fastDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.LeftCh];
+                    this.fastDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.Ch1];
                     this.fastDisplayBuffer.LCPBinstInput = this.reverberationDecay.CpbInstOutput;
-                    this.reverberationDecay.CpbInstInput = outputs.CpbLInstOutput[(int)TChannels.LeftCh];
-                    this.reverberationDecay.CpbInput = outputs.CpbLeqOutput[(int)TChannels.LeftCh];
-                    this.reverberationDecay.GeneratorOnInput = outputs.NoiseGeneratorOutput[(int)TChannels.LeftCh];
+                    this.reverberationDecay.CpbInstInput = outputs.CpbLInstOutput[(int)TChannels.Ch1];
+                    this.reverberationDecay.CpbInput = outputs.CpbLeqOutput[(int)TChannels.Ch1];
+                    this.reverberationDecay.GeneratorOnInput = outputs.NoiseGeneratorOutput[(int)TChannels.Ch1];
                     this.reverberationTimeDisplayBuffer.DataAvailableInput = this.reverberationDecay.DataAvailableOutput;
 
-                    this.reverberationDecay.OverloadInput = outputs.FastOverloadOutput[(int)TChannels.LeftCh];
-                    this.reverberationTimeDisplayBuffer.OverloadInput = outputs.OverloadOutput[(int)TChannels.LeftCh];
+                    this.reverberationDecay.OverloadInput = outputs.FastOverloadOutput[(int)TChannels.Ch1];
+                    this.reverberationTimeDisplayBuffer.OverloadInput = outputs.OverloadOutput[(int)TChannels.Ch1];
 
                     this.reverberationTimeDisplayBuffer.CalibrationStateInput = this.calibration.CurrentCalibStateOutput;
                     
@@ -323,7 +323,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     this.reverberationTimeDisplayBuffer.EdtRegressionInput = this.reverberationDecay.EdtRegression;
 
 
-                    this.reverberationTimeDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.LeftCh];                    
+                    this.reverberationTimeDisplayBuffer.LinstInput = outputs.LInstOutput[(int)TChannels.Ch1];                    
 
                     this.reverberationTimeDisplayBuffer.GpsDataInputs = gpsData.Outputs;
                    
@@ -332,8 +332,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     // only.
                     this.reverberationDecay.StateChange += new ReverberationDecay.StateChangeEventHandler(ReverberationDecay_StateChange);
 
-                    this.calibration.Leq100msInput = outputs.CalibrationLeq100msOutput[(int)TChannels.LeftCh];
-                    this.calibration.LeqCpbInput   = outputs.CpbLeqOutput[(int)TChannels.LeftCh];
+                    this.calibration.Leq100msInput = outputs.CalibrationLeq100msOutput[(int)TChannels.Ch1];
+                    this.calibration.LeqCpbInput   = outputs.CpbLeqOutput[(int)TChannels.Ch1];
                     // The calibration input is fed at 5 samples per second, which matches a 100 ms
                     // Leq input.
                     this.calibration.NoOfInputSamplesPerSec = 5;
@@ -347,8 +347,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
             // The sound field is forced to Free, both globally and for the left channel, before
             // the setup parameters and their events are initialised.
-            setupParameters["SoundField"].Value = SoundField.Free;
-            setupParameters["SoundField" + Model.ChannelName(TChannels.LeftCh)].Value = SoundField.Free;
+            setupParameters["SoundField"].Value = SoundField.FreeField;
+            setupParameters["SoundField" + Model.ChannelName(TChannels.Ch1)].Value = SoundField.FreeField;
 
             this.InitializeReverberationTimeSetupParameterEvents();
             this.InitializeReverberationTimeSetupParameters();
@@ -387,8 +387,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     if(!setupParamValidation.Validate()) {
                         return;
                     }
-                    if (model.CurrentDevice.IsMainDevice && ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) != SoundRecordingMode.Disabled) {
-                        model.QueryUser(model.Localization.GetString("GUI.SoundSDCardRequired"), PopUpButtons.OK, PopUpSeverity.Information);
+                    if (model.CurrentDevice.IsMainDevice && ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) != SoundRecordingMode.Off) {
+                        model.QueryUser(model.Localization.GetString("GUI.SoundSDCardRequired"), PopUpButtons.Ok, PopUpSeverity.Information);
                         return;
                     }
                     // An elapsed time of 0 means nothing has been measured yet. Hardware and
@@ -397,33 +397,33 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                         templateModel.PostProcessingResumeUpdate(false);
                         
                         if (this.HardwareCCLDIncompatible) {
-                            model.QueryUser(model.Localization.GetString("GUI.CCLDRequireUpdate"), PopUpButtons.OK, PopUpSeverity.Error);
+                            model.QueryUser(model.Localization.GetString("GUI.CCLDRequireUpdate"), PopUpButtons.Ok, PopUpSeverity.Error);
                         }
 
                         if (CCLDTransducerOnTopSocket()) {
-                            PopUpAnswer confirmationAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesNo, PopUpSeverity.Error);
+                            PopUpAnswer confirmationAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesAndNo, PopUpSeverity.Error);
                             if (confirmationAnswer == PopUpAnswer.No) {
                                 return;
                             }
                         }
                     }
                     if(this.AvailableDiskSpace(true) == 0) {
-                        model.QueryUser(model.Localization.GetString("GUI.NoDiskSpaceForMeas"), PopUpButtons.OK, PopUpSeverity.Error);
+                        model.QueryUser(model.Localization.GetString("GUI.NoDiskSpaceForMeas"), PopUpButtons.Ok, PopUpSeverity.Error);
                         return;
                     }
                     MeasurementMode mode = (MeasurementMode)setupParameters["ReverbMeasurementMode"].Value;
                     // In serial band modes, -1 means no band is selected yet. The method looks up
                     // the next band, and short.MinValue afterwards means none is enabled. In
-                    // individual mode the index is cleared again after the check.
-                    if (mode == MeasurementMode.ContinuousBands || mode == MeasurementMode.IndividualBands){
+                    // mixed mode the index is cleared again after the check.
+                    if (mode == MeasurementMode.Serial || mode == MeasurementMode.Mixed){
                         if (SerialFrequencyBandIndex == -1) {
                             NextBandToMeasureSerially();
                             if (BkIndexToMeasureSerially == short.MinValue) {
-                                model.QueryUser(model.Localization.GetString("GUI.NoSerialBandsSelected"), PopUpButtons.OK, PopUpSeverity.Error);
+                                model.QueryUser(model.Localization.GetString("GUI.NoSerialBandsSelected"), PopUpButtons.Ok, PopUpSeverity.Error);
                                 return;
                             } 
                             else {
-                                if (mode == MeasurementMode.IndividualBands) {
+                                if (mode == MeasurementMode.Mixed) {
                                     SerialFrequencyBandIndex = -1;
                                     BkIndexToMeasureSerially = short.MinValue;
                                 }
@@ -437,7 +437,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     // confirm it.
                     if(stateMachine.CurrentState == RTMeasurementStateMachine.States.Paused) {
                         string message = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                        PopUpAnswer answer = model.QueryUser(message, PopUpButtons.YesNo, PopUpSeverity.Error);
+                        PopUpAnswer answer = model.QueryUser(message, PopUpButtons.YesAndNo, PopUpSeverity.Error);
                         if (answer == PopUpAnswer.No) {
                             return;
                         }
@@ -446,7 +446,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     // without the lock, it may have changed in the meantime.
                     Enter();
                     held = true;
-                    if ((Excitation)model.SetupParameters["Excitation"].Value == Excitation.Impulse) {
+                    if ((Excitation)model.SetupParameters["Excitation"].Value == Excitation.Impulsive) {
                         stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.StartImpulse);
                     }
                     else {
@@ -473,8 +473,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 if(calibration.CalibrationActive) {
                     return;
                 }
-                if(actualRecordingMode == SoundRecordingMode.RecordExtOrIntSignalInWaitTrig && triggerInputSource == TriggerInputType.Voltage) {
-                    SoundRecording(SoundRecordingMode.RecordExtOrIntSignalInWaitTrig, level);
+                if(actualRecordingMode == SoundRecordingMode.TriggerInput && triggerInputSource == TriggerInputType.VoltageLevel) {
+                    SoundRecording(SoundRecordingMode.TriggerInput, level);
                 }
             }
             finally {
@@ -533,7 +533,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             }
             // Unsaved data needs confirmation first. Serial band progress and active events are
             // cleared before the state machine resets.
-            if (ConfirmChange(ConfirmedChange.T20StartMeas)) {
+            if (ConfirmChange(ConfirmedChange.Project)) {
                 this.SerialMeasurementInit();
                 StopActiveEvents();
                 Enter();
@@ -557,10 +557,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return;
             }
             if (!UnsavedDataInProject) {
-                outputParameters["FeedBack"].Value = FeedBack.Transparent;
+                outputParameters["FeedBack"].Value = FeedBack.NoFunction;
                 return;
             }
-            if (ConfirmChange(ConfirmedChange.T20StartMeas)) {
+            if (ConfirmChange(ConfirmedChange.Project)) {
                 StopActiveEvents();
                 Enter();
                 stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.Reset);
@@ -590,12 +590,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         public override void StartCalibration() {
             Enter();
             if(this.stateMachine.CurrentState == RTMeasurementStateMachine.States.Paused || this.stateMachine.CurrentState == RTMeasurementStateMachine.States.Stopped || this.stateMachine.CurrentState == RTMeasurementStateMachine.States.Stored) {
-                if(calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.T20StartMeas)) {
+                if(calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.Project)) {
                     Leave();
                     return;
                 }
                 if (CCLDTransducerOnTopSocket()) {
-                    PopUpAnswer confirmationAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesNo, PopUpSeverity.Error);
+                    PopUpAnswer confirmationAnswer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.YesAndNo, PopUpSeverity.Error);
                     if (confirmationAnswer == PopUpAnswer.No) {
                         Leave();
                         return;
@@ -613,19 +613,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 Init = true;
                 TChannels usedChannel = new TChannels(); //Init for to remove warning
                 switch((ChannelUsed)model.SetupParameters["ChannelUsed"].Value) {
-                    case ChannelUsed.Left:
-                        usedChannel = TChannels.LeftCh;
+                    case ChannelUsed.Channel1:
+                        usedChannel = TChannels.Ch1;
                         break;
-                    case ChannelUsed.Right:
-                        usedChannel = TChannels.RightCh;
+                    case ChannelUsed.Channel2:
+                        usedChannel = TChannels.Ch2;
                         break;
                     // Calibrating both channels throws while the lock is still held, and
                     // startCalibrationInProgress stays true, which blocks StopCalibration
                     // afterwards.
-                    case ChannelUsed.Both:
+                    case ChannelUsed.BothChannels:
                         throw new NotImplementedException();
                 }
-                calibration.TransducerFamily = model.GetCurrentTransducer(usedChannel).Family;
+                calibration.TransducerFamily = (Application.FamilyEnum)model.GetCurrentTransducer(usedChannel).Family;
                 CalibrationSettings(true);
                 Init = false;
                 // Start has to come before StartAfterInternalCalib, so the machine runs before it
@@ -746,8 +746,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     if (workingProject != null) {
                         IPersistentDataRelation relation = workingProject.Functions["T2"].Relations["SxRy"];
                         IPersistentDataAnnotationContainer dataAnnotationContainer = relation;
-                        string name = dataAnnotationContainer.GenerateAnnotationName(PersistentDataAnnotationType.Recording);
-                        newAnnotation = dataAnnotationContainer.CreateAnnotationBegin(name, PersistentDataAnnotationType.Recording);
+                        string name = dataAnnotationContainer.GenerateAnnotationName(PersistentDataAnnotationType.SoundRec);
+                        newAnnotation = dataAnnotationContainer.CreateAnnotationBegin(name, PersistentDataAnnotationType.SoundRec);
                     }
                 } 
             }

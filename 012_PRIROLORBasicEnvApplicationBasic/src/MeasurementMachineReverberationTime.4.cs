@@ -9,17 +9,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     public partial class MeasurementMachineReverberationTime : MeasurementMachineBase, IMeasurementMachine
     {
         /// <summary>
-        /// For the 1000 Hz and 500 Hz broadband weightings, Z becomes Ln in the peak, sound
-        /// recording and CPB lists, and the headphone and AUX lists switch to the vibrator B and
-        /// 5265 entries. For Linear and A, those replacements are undone. Any other weighting
+        /// For the CZ and AC broadband weightings, Z becomes C in the peak, sound
+        /// recording and CPB lists, and the headphone and AUX lists switch to the A-weighted and
+        /// intensity entries. For ZZ and AZ, those replacements are undone. Any other weighting
         /// leaves every list unchanged.
         /// </summary>
         private void AdjustParametersToNewBBFreqWeight(BroadBandFreqWeight freqWeight)
         {
-            if (freqWeight == BroadBandFreqWeight._1000Hz || freqWeight == BroadBandFreqWeight._500Hz)
+            if (freqWeight == BroadBandFreqWeight.CZ || freqWeight == BroadBandFreqWeight.AC)
             {
                 // The current value is read before the list is replaced, so a Z selection can then
-                // be carried over to Ln.
+                // be carried over to C.
                 FreqWeight freqWeightSave = (FreqWeight)setupParameters["PeakFreqWeight"].Value;
                 IValueDomainExplicitList vd = (IValueDomainExplicitList)setupParameters["PeakFreqWeight"].ValueDomain.Elements[0];
                 // The replacement keeps the list length and order, so each entry maps one-to-one
@@ -30,7 +30,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     FreqWeight available = (FreqWeight)setupParameters["PeakFreqWeight"].List[i].Value;
                     if (available == FreqWeight.Z)
                     {
-                        newValues[i] = FreqWeight.Ln;
+                        newValues[i] = FreqWeight.C;
                     }
                     else
                     {
@@ -42,45 +42,45 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 model.Localization.Localize(setupParameters["PeakFreqWeight"], setupParameters["PeakFreqWeight"].Name);
                 if (freqWeightSave == FreqWeight.Z)
                 {
-                    setupParameters["PeakFreqWeight"].Value = FreqWeight.Ln;
+                    setupParameters["PeakFreqWeight"].Value = FreqWeight.C;
                 }
 
                 vd = (IValueDomainExplicitList)systemParameters["HeadphoneOutput"].ValueDomain.Elements[0];
                 HeadphoneOutputType headphoneOutputTypeSave = (HeadphoneOutputType)systemParameters["HeadphoneOutput"].Value;
                 // The domain is first reset to a fixed five-entry list, so the List read below
-                // reflects these five values. After that, _UniversalInput is filtered out and
-                // _VibratorA is replaced by _VibratorB, which leaves four entries.
-                vd.ListValues = new object[] { HeadphoneOutputType._None, HeadphoneOutputType._VibratorA, HeadphoneOutputType._Soundcard, HeadphoneOutputType._Local, HeadphoneOutputType._UniversalInput };
-                // The new list is one shorter than the current list because _UniversalInput is
+                // reflects these five values. After that, Input is filtered out and
+                // InputZWeighted is replaced by InputAWeighted, which leaves four entries.
+                vd.ListValues = new object[] { HeadphoneOutputType.AnnotationsOnly, HeadphoneOutputType.InputZWeighted, HeadphoneOutputType.InputBWeighted, HeadphoneOutputType.InputCWeighted, HeadphoneOutputType.Input };
+                // The new list is one shorter than the current list because Input is
                 // dropped and every other entry is copied or mapped one-to-one. If the current
-                // list had no _UniversalInput, the last slot stays null.
+                // list had no Input, the last slot stays null.
                 newValues = new object[systemParameters["HeadphoneOutput"].List.Count - 1];
                 int index = 0;
                 int newIndex = 0;
                 for (; index < systemParameters["HeadphoneOutput"].List.Count; index++)
                 {
-                    if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value == HeadphoneOutputType._VibratorA)
+                    if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value == HeadphoneOutputType.InputZWeighted)
                     {
-                        newValues[newIndex++] = HeadphoneOutputType._VibratorB;
+                        newValues[newIndex++] = HeadphoneOutputType.InputAWeighted;
                     }
                     else
-                        if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value != HeadphoneOutputType._UniversalInput)
+                        if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value != HeadphoneOutputType.Input)
                     {
                         newValues[newIndex++] = (HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value;
                     }
                 }
-                // A saved _UniversalInput is moved to _Local before the narrowed list is set, so
+                // A saved Input is moved to InputCWeighted before the narrowed list is set, so
                 // the value never points outside the new domain.
-                if (headphoneOutputTypeSave == HeadphoneOutputType._UniversalInput)
+                if (headphoneOutputTypeSave == HeadphoneOutputType.Input)
                 {
-                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType._Local;
+                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType.InputCWeighted;
                 }
                 vd.ListValues = newValues;
-                // A saved _VibratorA is remapped only after the new list holds _VibratorB, because
-                // _VibratorB is not in the domain until then.
-                if (headphoneOutputTypeSave == HeadphoneOutputType._VibratorA)
+                // A saved InputZWeighted is remapped only after the new list holds InputAWeighted, because
+                // InputAWeighted is not in the domain until then.
+                if (headphoneOutputTypeSave == HeadphoneOutputType.InputZWeighted)
                 {
-                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType._VibratorB;
+                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType.InputAWeighted;
                 }
                 model.Localization.Localize(systemParameters["HeadphoneOutput"], systemParameters["HeadphoneOutput"].Name);
 
@@ -92,7 +92,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     FreqWeight available = (FreqWeight)setupParameters["SoundRecordingFrequencyWeighting"].List[i].Value;
                     if (available == FreqWeight.Z)
                     {
-                        newValues[i] = FreqWeight.Ln;
+                        newValues[i] = FreqWeight.C;
                     }
                     else
                     {
@@ -104,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (soundRecordingFreqWeightSave == FreqWeight.Z)
                 {
-                    setupParameters["SoundRecordingFrequencyWeighting"].Value = FreqWeight.Ln;
+                    setupParameters["SoundRecordingFrequencyWeighting"].Value = FreqWeight.C;
                 }
                 model.Localization.Localize(setupParameters["SoundRecordingFrequencyWeighting"], setupParameters["SoundRecordingFrequencyWeighting"].Name);
 
@@ -112,17 +112,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 vd = (IValueDomainExplicitList)setupParameters["AuxOutput"].ValueDomain.Elements[0];
                 newValues = new object[setupParameters["AuxOutput"].List.Count];
 
-                // _UniversalOutput becomes _VibratorB and _VibratorA becomes _VibratorA_5265, and
+                // InputZWeighted becomes InputAWeighted and IntensityZWeighted becomes IntensityAWeighted, and
                 // all other outputs keep their place.
                 for (int i = 0; i < setupParameters["AuxOutput"].List.Count; i++)
                 {
-                    if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType._UniversalOutput)
+                    if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType.InputZWeighted)
                     {
-                        newValues[i] = AUXOutputType._VibratorB;
+                        newValues[i] = AUXOutputType.InputAWeighted;
                     }
-                    else if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType._VibratorA)
+                    else if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType.IntensityZWeighted)
                     {
-                        newValues[i] = AUXOutputType._VibratorA_5265;
+                        newValues[i] = AUXOutputType.IntensityAWeighted;
                     }
                     else
                     {
@@ -134,13 +134,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // A saved choice is remapped to its counterpart so it stays within the rewritten
                 // list.
-                if (aUXOutputTypeSave == AUXOutputType._UniversalOutput)
+                if (aUXOutputTypeSave == AUXOutputType.InputZWeighted)
                 {
-                    setupParameters["AuxOutput"].Value = AUXOutputType._VibratorB;
+                    setupParameters["AuxOutput"].Value = AUXOutputType.InputAWeighted;
                 }
-                else if (aUXOutputTypeSave == AUXOutputType._VibratorA)
+                else if (aUXOutputTypeSave == AUXOutputType.IntensityZWeighted)
                 {
-                    setupParameters["AuxOutput"].Value = AUXOutputType._VibratorA_5265;
+                    setupParameters["AuxOutput"].Value = AUXOutputType.IntensityAWeighted;
                 }
                 model.Localization.Localize(setupParameters["AuxOutput"], setupParameters["AuxOutput"].Name);
 
@@ -158,7 +158,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         FreqWeight available = (FreqWeight)setupParameters["CpbFreqWeight"].List[i].Value;
                         if (available == FreqWeight.Z)
                         {
-                            newValues[i] = FreqWeight.Ln;
+                            newValues[i] = FreqWeight.C;
                         }
                         else
                         {
@@ -170,20 +170,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (cpbFreqWeightSave == FreqWeight.Z)
                     {
-                        setupParameters["CpbFreqWeight"].Value = FreqWeight.Ln;
+                        setupParameters["CpbFreqWeight"].Value = FreqWeight.C;
                     }
                 }
             }
-            else if (freqWeight == BroadBandFreqWeight._Linear || freqWeight == BroadBandFreqWeight._A)
+            else if (freqWeight == BroadBandFreqWeight.ZZ || freqWeight == BroadBandFreqWeight.AZ)
             {
-                // This mirrors the 1000/500 Hz branch, mapping Ln back to Z.
+                // This mirrors the CZ/AC branch, mapping C back to Z.
                 FreqWeight freqWeightSave = (FreqWeight)setupParameters["PeakFreqWeight"].Value;
                 IValueDomainExplicitList vd = (IValueDomainExplicitList)setupParameters["PeakFreqWeight"].ValueDomain.Elements[0];
                 object[] newValues = new object[setupParameters["PeakFreqWeight"].List.Count];
                 for (int i = 0; i < newValues.Length; i++)
                 {
                     FreqWeight available = (FreqWeight)setupParameters["PeakFreqWeight"].List[i].Value;
-                    if (available == FreqWeight.Ln)
+                    if (available == FreqWeight.C)
                     {
                         newValues[i] = FreqWeight.Z;
                     }
@@ -193,7 +193,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 vd.ListValues = newValues;
-                if (freqWeightSave == FreqWeight.Ln)
+                if (freqWeightSave == FreqWeight.C)
                 {
                     setupParameters["PeakFreqWeight"].Value = FreqWeight.Z;
                 }
@@ -201,36 +201,36 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 vd = (IValueDomainExplicitList)systemParameters["HeadphoneOutput"].ValueDomain.Elements[0];
                 HeadphoneOutputType headphoneOutputTypeSave = (HeadphoneOutputType)systemParameters["HeadphoneOutput"].Value;
-                // This is the same fixed five-entry reset as the other branch, but here _VibratorB
-                // is mapped back to _VibratorA. The fixed list already holds _VibratorA, so the
-                // loop mostly drops _UniversalInput.
-                vd.ListValues = new object[] { HeadphoneOutputType._None, HeadphoneOutputType._VibratorA, HeadphoneOutputType._Soundcard,
-                                           HeadphoneOutputType._Local, HeadphoneOutputType._UniversalInput};
+                // This is the same fixed five-entry reset as the other branch, but here InputAWeighted
+                // is mapped back to InputZWeighted. The fixed list already holds InputZWeighted, so the
+                // loop mostly drops Input.
+                vd.ListValues = new object[] { HeadphoneOutputType.AnnotationsOnly, HeadphoneOutputType.InputZWeighted, HeadphoneOutputType.InputBWeighted,
+                                           HeadphoneOutputType.InputCWeighted, HeadphoneOutputType.Input};
                 newValues = new object[systemParameters["HeadphoneOutput"].List.Count - 1];
                 int index = 0;
                 int newIndex = 0;
                 for (; index < systemParameters["HeadphoneOutput"].List.Count; index++)
                 {
-                    if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value == HeadphoneOutputType._VibratorB)
+                    if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value == HeadphoneOutputType.InputAWeighted)
                     {
-                        newValues[newIndex++] = HeadphoneOutputType._VibratorA;
+                        newValues[newIndex++] = HeadphoneOutputType.InputZWeighted;
                     }
                     else 
-                        if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value != HeadphoneOutputType._UniversalInput)
+                        if ((HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value != HeadphoneOutputType.Input)
                     {
                         newValues[newIndex++] = (HeadphoneOutputType)systemParameters["HeadphoneOutput"].List[index].Value;
                     }
                 }
-                if (headphoneOutputTypeSave == HeadphoneOutputType._UniversalInput)
+                if (headphoneOutputTypeSave == HeadphoneOutputType.Input)
                 {
-                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType._Local;
+                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType.InputCWeighted;
                 }
                 vd.ListValues = newValues;
-                // The remap waits until the list holds _VibratorA. Because the fixed list has no
-                // _VibratorB, a saved _VibratorB is only seen if the parameter value kept it.
-                if (headphoneOutputTypeSave == HeadphoneOutputType._VibratorB)
+                // The remap waits until the list holds InputZWeighted. Because the fixed list has no
+                // InputAWeighted, a saved InputAWeighted is only seen if the parameter value kept it.
+                if (headphoneOutputTypeSave == HeadphoneOutputType.InputAWeighted)
                 {
-                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType._VibratorA;
+                    systemParameters["HeadphoneOutput"].Value = HeadphoneOutputType.InputZWeighted;
                 }
                 model.Localization.Localize(systemParameters["HeadphoneOutput"], systemParameters["HeadphoneOutput"].Name);
 
@@ -240,7 +240,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 for (int i = 0; i < setupParameters["SoundRecordingFrequencyWeighting"].List.Count; i++)
                 {
                     FreqWeight available = (FreqWeight)setupParameters["SoundRecordingFrequencyWeighting"].List[i].Value;
-                    if (available == FreqWeight.Ln)
+                    if (available == FreqWeight.C)
                     {
                         newValues[i] = FreqWeight.Z;
                     }
@@ -250,7 +250,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 vd.ListValues = newValues;
-                if (soundRecordingFreqWeightSave == FreqWeight.Ln)
+                if (soundRecordingFreqWeightSave == FreqWeight.C)
                 {
                     setupParameters["SoundRecordingFrequencyWeighting"].Value = FreqWeight.Z;
                 }
@@ -259,17 +259,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 AUXOutputType aUXOutputTypeSave = (AUXOutputType)setupParameters["AuxOutput"].Value;
                 vd = (IValueDomainExplicitList)setupParameters["AuxOutput"].ValueDomain.Elements[0];
                 newValues = new object[setupParameters["AuxOutput"].List.Count];
-                // This is the reverse AUX mapping, with _VibratorB back to _UniversalOutput and
-                // _VibratorA_5265 back to _VibratorA.
+                // This is the reverse AUX mapping, with InputAWeighted back to InputZWeighted and
+                // IntensityAWeighted back to IntensityZWeighted.
                 for (int i = 0; i < setupParameters["AuxOutput"].List.Count; i++)
                 {
-                    if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType._VibratorB)
+                    if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType.InputAWeighted)
                     {
-                        newValues[i] = AUXOutputType._UniversalOutput;
+                        newValues[i] = AUXOutputType.InputZWeighted;
                     }
-                    else if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType._VibratorA_5265)
+                    else if ((AUXOutputType)setupParameters["AuxOutput"].List[i].Value == AUXOutputType.IntensityAWeighted)
                     {
-                        newValues[i] = AUXOutputType._VibratorA;
+                        newValues[i] = AUXOutputType.IntensityZWeighted;
                     }
                     else
                     {
@@ -278,13 +278,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 vd.ListValues = newValues;
 
-                if (aUXOutputTypeSave == AUXOutputType._VibratorB)
+                if (aUXOutputTypeSave == AUXOutputType.InputAWeighted)
                 {
-                    setupParameters["AuxOutput"].Value = AUXOutputType._UniversalOutput;
+                    setupParameters["AuxOutput"].Value = AUXOutputType.InputZWeighted;
                 }
-                else if (aUXOutputTypeSave == AUXOutputType._VibratorA_5265)
+                else if (aUXOutputTypeSave == AUXOutputType.IntensityAWeighted)
                 {
-                    setupParameters["AuxOutput"].Value = AUXOutputType._VibratorA;
+                    setupParameters["AuxOutput"].Value = AUXOutputType.IntensityZWeighted;
                 }
                 model.Localization.Localize(setupParameters["AuxOutput"], setupParameters["AuxOutput"].Name);
 
@@ -298,7 +298,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     for (int i = 0; i < newValues.Length; i++)
                     {
                         FreqWeight available = (FreqWeight)setupParameters["CpbFreqWeight"].List[i].Value;
-                        if (available == FreqWeight.Ln)
+                        if (available == FreqWeight.C)
                         {
                             newValues[i] = FreqWeight.Z;
                         }
@@ -309,7 +309,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     vd.ListValues = newValues;
 
-                    if (cpbFreqWeightSave == FreqWeight.Ln)
+                    if (cpbFreqWeightSave == FreqWeight.C)
                     {
                         setupParameters["CpbFreqWeight"].Value = FreqWeight.Z;
                     }
@@ -350,7 +350,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // the early return and on the exception too.
                 this.Enter();
                 // SoundRecording only possible if SoundRecording is turned on in setup and a measurement is running
-                if (this.actualRecordingMode == SoundRecordingMode._None ||
+                if (this.actualRecordingMode == SoundRecordingMode.Off ||
                     (stateMachine.CurrentState != RTMeasurementStateMachine.States.RunningImpulse &&
                     stateMachine.CurrentState != RTMeasurementStateMachine.States.RunningInterrupted &&
                     stateMachine.CurrentState != RTMeasurementStateMachine.States.WaitForTrigger &&
@@ -363,8 +363,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // _None, _Automatic and _BuildUpEvent are rejected with an exception. This check
                 // comes after the early return, so an invalid mode only throws while recording is
                 // on and a measurement runs.
-                if (callersMode == SoundRecordingMode._None || callersMode == SoundRecordingMode._Automatic ||
-                    callersMode == SoundRecordingMode._BuildUpEvent)
+                if (callersMode == SoundRecordingMode.Off || callersMode == SoundRecordingMode.Automatic ||
+                    callersMode == SoundRecordingMode.AllEvents)
                 {
                     throw new InvalidOperationException("MeasurementMachineReverberationTime.SoundRecording: callersMode not valid.");
                 }
@@ -384,46 +384,46 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected override void InitializeBaseSetupParameters()
         {
-            outputParameters["MeasState"].Value = States.Stopped_Overview;
+            outputParameters["MeasState"].Value = States.Stopped;
             outputParameters["MeasState"].AlwaysUpdate = true;
-            outputParameters["FeedBack"].Value = FeedBack.OK;
+            outputParameters["FeedBack"].Value = FeedBack.NoFunction;
             outputParameters["FeedBack"].AlwaysUpdate = true;
             
             // These defaults are used when measurementsSupported is false and GetInput is not
             // called. Channel B then inherits whatever channel A left in them.
-            InputEnum inputEnumVal = InputEnum.Internal;
-            TInputSignal inputSignalVal = TInputSignal.Dynamic; // just to make the compiler happy          
+            InputEnum inputEnumVal = InputEnum.TopSocket;
+            TInputSignal inputSignalVal = TInputSignal.Microphone; // just to make the compiler happy          
             
             #region Channel 0 Parameters
             if (measurementsSupported)
-                frontend.Settings.GetInput(TChannels.A, out inputSignalVal, out inputEnumVal);
+                frontend.Settings.GetInput(TChannels.Ch1, out inputSignalVal, out inputEnumVal);
             setupParameters["Input"].Value = inputEnumVal;
             #endregion Channel 0 Parameters
 
             #region Channel 1 Parameters
             if (measurementsSupported)
-                frontend.Settings.GetInput(TChannels.B, out inputSignalVal, out inputEnumVal);
-            setupParameters["Input" + Model.ChannelName(TChannels.B)].Value = inputEnumVal;
+                frontend.Settings.GetInput(TChannels.Ch2, out inputSignalVal, out inputEnumVal);
+            setupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value = inputEnumVal;
             #endregion Channel 1 Parameters
                         
             setupParameters["Sensitivity"].ValueSingle = 0.05f;
-            setupParameters["Sensitivity" + Model.ChannelName(TChannels.B)].ValueSingle = 0.05f;
+            setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch2)].ValueSingle = 0.05f;
 
-            setupParameters["SoundField"].Value = measurementsSupported ? frontend.Settings.GetSoundField(TChannels.A) : SoundField.Free;
-            setupParameters["SoundField" + Model.ChannelName(TChannels.B)].Value = measurementsSupported ? frontend.Settings.GetSoundField(TChannels.B) : SoundField.Free;
+            setupParameters["SoundField"].Value = measurementsSupported ? frontend.Settings.GetSoundField(TChannels.Ch1) : SoundField.FreeField;
+            setupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Value = measurementsSupported ? frontend.Settings.GetSoundField(TChannels.Ch2) : SoundField.FreeField;
             
-            setupParameters["WindScreenCorrection"].Value = measurementsSupported ? frontend.Settings.GetWindScreenCorrection(TChannels.A) : WindScreenCorrection.On;
+            setupParameters["WindScreenCorrection"].Value = measurementsSupported ? frontend.Settings.GetWindScreenCorrection(TChannels.Ch1) : WindScreenCorrection.UA1650;
             // Windscreen correction is shown but locked in this mode for both channels.
             setupParameters["WindScreenCorrection"].Enabled = false;
-            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.B)].Value = measurementsSupported ? frontend.Settings.GetWindScreenCorrection(TChannels.B) : WindScreenCorrection.On;
-            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.B)].Enabled = false;
+            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Value = measurementsSupported ? frontend.Settings.GetWindScreenCorrection(TChannels.Ch2) : WindScreenCorrection.UA1650;
+            setupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
             
             setupParameters["WindScreenAutoDetect"].Value = WindScreenAutoDetect.On;
-            setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.B)].Value = WindScreenAutoDetect.On;
+            setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Value = WindScreenAutoDetect.On;
             
             // AUX output starts off, with gain and DC level at zero and disabled. The adjust hook
             // is empty in this mode.
-            setupParameters["AuxOutput"].Value = AUXOutputType._Off;
+            setupParameters["AuxOutput"].Value = AUXOutputType.Off;
             setupParameters["AuxOutputGainInput"].Value = 0f;
             setupParameters["AuxOutputGainInput"].Enabled = false;
             setupParameters["AuxDCOutputLevel"].Value = 0f;
@@ -561,9 +561,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void InitializeReverberationTimeSetupParameters()
         {
             setupParameters["MeasurementFlow"].Value = MeasurementFlow.Manual;
-            setupParameters["Excitation"].Value = Excitation.Trigger;
+            setupParameters["Excitation"].Value = Excitation.Impulsive;
             setupParameters["TriggerLevel"].Value = 80.0;
-            setupParameters["CPBBandwidth"].Value = CpbBandwidth._Third;
+            setupParameters["CPBBandwidth"].Value = CpbBandwidth.ThirdOctaves;
 
             // This reads the locale decimal point, but the strings below do not use it.
             string localeDecimalPoint = (string)systemParameters["DecimalPoint"].ValueString;
@@ -572,31 +572,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["LowerFrequency"].Value = "100 Hz";
             setupParameters["HigherFrequency"].Value =  "3.15 kHz";
             
-            setupParameters["MapBased"].Value = MapBased._OneSource;
-            setupParameters["MeasAllPos"].Value = MeasAllPos._MeasOnePosition;
+            setupParameters["MapBased"].Value = MapBased.off;
+            setupParameters["MeasAllPos"].Value = MeasAllPos.off;
             setupParameters["NoPosPerSource"].Value = 1;
 
-            setupParameters["AutoSave"].Value = AutoSave._Off;
+            setupParameters["AutoSave"].Value = AutoSave.off;
             setupParameters["MeasTime"].Value = 3;
             setupParameters["NoOfMeasurements"].Value = 3;
-            setupParameters["TriggerRepeat"].Value = TriggerRepeat._No;
-            setupParameters["EnsembleAveraging"].Value = EnsembleAveraging._Normal;
+            setupParameters["TriggerRepeat"].Value = TriggerRepeat.off;
+            setupParameters["EnsembleAveraging"].Value = EnsembleAveraging.off;
 
             setupParameters["WBLowerFrequency"].Value = "400 Hz";   
             setupParameters["WBHigherFrequency"].Value = "1.25 kHz";
 
-            setupParameters["SoundRecordingMode"].Value = SoundRecordingMode._None;
-            setupParameters["SoundSampleFrequency"].Value = SoundSampleFrequency._48;
+            setupParameters["SoundRecordingMode"].Value = SoundRecordingMode.Off;
+            setupParameters["SoundSampleFrequency"].Value = SoundSampleFrequency.SF48kHz;
             setupParameters["SoundRecordingFrequencyWeighting"].Value = FreqWeight.A;
             setupParameters["SoundRecordingAutomaticGainControl"].Value = AutomaticGainControlType.Off;
             // Max peak recording level defaults to the first list entry on both channels, so each
             // list must not be empty.
             setupParameters["MaxPeakRecordingLevel"].Value = setupParameters["MaxPeakRecordingLevel"].List[0].Value;
-            setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.B)].Value = 
-                setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.B)].List[0].Value;
+            setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Ch2)].Value = 
+                setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Ch2)].List[0].Value;
 
-            setupParameters["GeneratorType"].Value = GeneratorType.None_;
-            setupParameters["NoiseType"].Value = NoiseType._100Hz_1kHz_5kHz;
+            setupParameters["GeneratorType"].Value = GeneratorType.Off;
+            setupParameters["NoiseType"].Value = NoiseType.Pink;
             // Noise level defaults to -3, with the generator type set to None_.
             setupParameters["NoiseLevel"].Value = -3f;
 

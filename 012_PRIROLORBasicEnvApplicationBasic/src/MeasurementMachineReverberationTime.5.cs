@@ -25,8 +25,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Defaults for SLM weighting: Z broadband, linear peak, and extended low frequency
             // off.
-            setupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Z;
-            setupParameters["PeakFreqWeight"].Value = FreqWeight.Lin;
+            setupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
+            setupParameters["PeakFreqWeight"].Value = FreqWeight.Z;
             setupParameters["ExtendedLowFrequency"].ValueBoolean = false;
         }
 
@@ -232,7 +232,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Map-based runs keep the user's selected relation name. Position-based runs name
                 // the temporary relation from the function's measurement counter.
-                bool mapBased = (MapBased)model.SetupParameters["MapBased"].Value == MapBased.MapBased;
+                bool mapBased = (MapBased)model.SetupParameters["MapBased"].Value == MapBased.on;
                 IParameter selector = model.SetupParameters["RelationSelector"];
                 if (mapBased)
                 {
@@ -281,13 +281,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         internal void ActivateNextRelation()
         {
-            // Relative flow never advances the relation. Only map-based absolute flow steps to the
+            // Manual flow never advances the relation. Only map-based absolute flow steps to the
             // next relation after a measurement.
-            if ((MeasurementFlow)model.SetupParameters["MeasurementFlow"].Value==MeasurementFlow.Relative)
+            if ((MeasurementFlow)model.SetupParameters["MeasurementFlow"].Value==MeasurementFlow.Manual)
             {
                 return;
             }
-            if ((MapBased)model.SetupParameters["MapBased"].Value == MapBased.MapBased)
+            if ((MapBased)model.SetupParameters["MapBased"].Value == MapBased.on)
             {
                 NextRelation();
             }
@@ -441,7 +441,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IValueDomainExplicitList vd = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
 
             CpbBandwidth bandwidth = (CpbBandwidth)setupParameters["CPBBandwidth"].Value;
-            string[] frequencyList = bandwidth == CpbBandwidth.CPB1_3Octave ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+            string[] frequencyList = bandwidth == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
 
             int lowerIndex = 0;
             int upperIndex = frequencyList.Length - 1;
@@ -498,7 +498,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter WBhigherFrequency = setupParameters["WBHigherFrequency"];
             IParameter frequencySelector = setupParameters["FrequencySelector"];
 
-            string[] frequencyList = bandwidth == CpbBandwidth.CPB1_3Octave ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+            string[] frequencyList = bandwidth == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
             switch (adjust)
             {
                 // Order matters. Each bound's list is rebuilt from values set by the calls before
@@ -553,18 +553,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             // Fixed offset that turns a position in the LowerFrequency list into the band index
             // the axis and function blocks use. It depends on the bandwidth.
-            short dADS = (short)(bandwidth == CpbBandwidth.CPB1_3Octave ? 17 : 6);
+            short dADS = (short)(bandwidth == CpbBandwidth.ThirdOctaves ? 17 : 6);
             short minIndex = (short)(ModelParameterGroup.ValueDomainIndexString(lowerFrequency) + dADS);
             // HigherFrequency's list starts at the current LowerFrequency, so its position is
             // relative. For example, with 1/3 octave, lower at position 0 and higher at position
             // 10 give minIndex 17, maxIndex 27 and Count 11.
             short maxIndex = (short)(ModelParameterGroup.ValueDomainIndexString(higherFrequency) + minIndex);
             AxisDescriptor axisDescriptor = new AxisDescriptor(
-                DataDescriptorCategory.PersistentBasicAxis,
-                0, 0, AxisType.ValueDomain, 0, 0, 0);
+                DataDescriptorCategory.Axis,
+                0, 0, AxisType.CPB10, 0, 0, 0);
             axisDescriptor.FirstValue = minIndex;
             axisDescriptor.Count = maxIndex - minIndex + 1; // Total frequency bands we observe
-            if (bandwidth == CpbBandwidth.CPB1Octave)
+            if (bandwidth == CpbBandwidth.Octaves)
             {
                 // Octave bands advance one step per band. Third-octave bands use a delta of 3 on
                 // the same axis.
@@ -661,8 +661,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 reverberationDecay.FrequencyRange(bandwidth, lowerIndex, higherIndex);
                 fastDisplayBuffer.LCPBinstInput = reverberationDecay.CpbInstOutput;
-                reverberationTimeDisplayBuffer.CommandHandler(CommandType.PostSetFrequencyRange, axisDescriptor);
-                fastDisplayBuffer.CommandHandler(CommandType.PostSetFrequencyRange, axisDescriptor);
+                reverberationTimeDisplayBuffer.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
+                fastDisplayBuffer.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
                 frontend.Settings.SetNoiseGeneratorFrequencyRange(bandwidth, lowerIndex, higherIndex);
                 currentBandwidth = bandwidth;
                 currentLowerIndex = lowerIndex;
@@ -921,12 +921,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             bool TL = TryEnter();
             MeasurementMode mm = (MeasurementMode)setupParameters["ReverbMeasurementMode"].Value;
             // SerialFrequencyBandIndex of -1 means no further selected band remains, so serial
-            // runs end the same way as a single band run.
-            if (mm == MeasurementMode.SingleFrequencyBand || SerialFrequencyBandIndex == -1)//If single mode or last serial freq bad
+            // runs end the same way as a parallel run.
+            if (mm == MeasurementMode.Parallel || SerialFrequencyBandIndex == -1)//If single mode or last serial freq bad
             {
                 stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.EscapeTimeReached);
             }
-            else if (mm == MeasurementMode.Serial || mm == MeasurementMode.Overview)
+            else if (mm == MeasurementMode.Serial || mm == MeasurementMode.Mixed)
             {
                 stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.NextSerialFrequencyBand);
             }
@@ -956,11 +956,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     stateMachine.CurrentState == RTMeasurementStateMachine.States.RunningInterrupted)
                 {
                     MeasurementMode mm = (MeasurementMode)setupParameters["ReverbMeasurementMode"].Value;
-                    if (mm == MeasurementMode.SingleFrequencyBand)
+                    if (mm == MeasurementMode.Parallel)
                     {
                         AutoSave autoSave = (AutoSave)setupParameters["AutoSave"].Value;
 
-                        if (autoSave == AutoSave.Automatic_Store)
+                        if (autoSave == AutoSave.on)
                         {
                             stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.MeasurementDoneStore);
                         }
@@ -969,7 +969,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.MeasurementDone);
                         }
                     }
-                    else if (mm == MeasurementMode.Serial || mm == MeasurementMode.Overview)
+                    else if (mm == MeasurementMode.Serial || mm == MeasurementMode.Mixed)
                     {
                         // Advances to the next selected band before deciding. Only when none is
                         // left does autosave choose between a plain done and done-and-store.
@@ -982,7 +982,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             AutoSave autoSave = (AutoSave)setupParameters["AutoSave"].Value;
 
-                            if (autoSave == AutoSave.Automatic_Store)
+                            if (autoSave == AutoSave.on)
                             {
                                 stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.MeasurementDoneStore);
                             }

@@ -2,6 +2,7 @@ using System;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility.Win32;
+using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
@@ -31,7 +32,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				//Update parameter value
 				model.SystemParameters["AvailableSpace"].ValueInt64 = (Int64)model.CurrentDevice.AvailableSpace;
 				//Minimum reserved space is 2 MB when storing sound and 512 kB when not storing sound
-				if ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.EOff)
+				if ((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
 				{
 					// A sound recording writes far more data, so the reserve is larger whenever
 					// SoundRecordingMode is anything but EOff.
@@ -123,7 +124,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					// The user is asked only after Leave, because QueryUser may block waiting for
 					// the OK press and must not hold the lock.
-					model.QueryUser(model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.EOk, PopUpSeverity.EInformation);
+					model.QueryUser(model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.Ok, PopUpSeverity.Information);
 				}
 			}
 			return time;
@@ -314,7 +315,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         goto case RTMeasurementStateMachine.StateOutputs.DoNothing;
 
                     case RTMeasurementStateMachine.StateOutputs.DoResetStored:
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         frontend.Reset();
                         this.SerialMeasurementInit();
 						goto case RTMeasurementStateMachine.StateOutputs.DoNothing;
@@ -325,7 +326,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         soundRecordingBlock.WaitForSoundDone();
                         Unlock = false;
                         this.RemoveSoundRecordingAnnotations();
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         templateModel.PostProcessingResumeUpdate(false);
                         model.SetupParameters["RelationLocked"].ValueBoolean = false;
                         this.ClearTemporaryRelation();
@@ -334,8 +335,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     case RTMeasurementStateMachine.StateOutputs.DoStartImpulseStopped:
                         // A fresh start and a restart from stored use different feedback values:
-                        // this one waits for a trigger, the stored one reports a selection change.
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBackWaitForTrigger;
+                        // this one reports Start, the stored one reports ResetStart.
+                        outputParameters["FeedBack"].Value = FeedBack.Start;
                         InitStarMeasurement();
                         // The relation is locked for the whole measurement. Every stop, pause and
                         // reset path unlocks it again.
@@ -349,7 +350,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     case RTMeasurementStateMachine.StateOutputs.DoResetPaused:
                         this.RemoveSoundRecordingAnnotations();
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         templateModel.PostProcessingResumeUpdate(false);
                         model.SetupParameters["RelationLocked"].ValueBoolean = false;
                         frontend.Reset();
@@ -369,7 +370,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // reuses the frontend.
                             model.SoundPlayer.StopPlaying();
                         }
-                        outputParameters["FeedBack"].Value = FeedBack.ESelectionChanged;
+                        outputParameters["FeedBack"].Value = FeedBack.ResetStart;
                         frontend.Reset();
                         InitStarMeasurement();
                         model.SetupParameters["RelationLocked"].ValueBoolean = true;
@@ -380,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         goto case RTMeasurementStateMachine.StateOutputs.DoNothing;
 
                     case RTMeasurementStateMachine.StateOutputs.DoResetWaitForTrigger:
-                        outputParameters["FeedBack"].Value = FeedBack.ESelectionChanged;
+                        outputParameters["FeedBack"].Value = FeedBack.ResetStart;
                         Unlock = true;
                         frontend.Pause();
                         // Reset waits for the current sound to finish and then restarts the
@@ -399,7 +400,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         soundRecordingBlock.WaitForSoundDone();
                         Unlock = false;
                         this.RemoveSoundRecordingAnnotations();
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         templateModel.PostProcessingResumeUpdate(false);
                         model.SetupParameters["RelationLocked"].ValueBoolean = false;
                         this.ClearTemporaryRelation();
@@ -419,7 +420,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // store feedback is posted.
                         this.SerialMeasurementInit();
                         Unlock = false;
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBackDataDisk;
+                        outputParameters["FeedBack"].Value = FeedBack.Store;
 						goto case RTMeasurementStateMachine.StateOutputs.DoNothing;
                         
                     case RTMeasurementStateMachine.StateOutputs.DoPausewfpause:
@@ -450,7 +451,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						goto case RTMeasurementStateMachine.StateOutputs.DoNothing;
 
                     case RTMeasurementStateMachine.StateOutputs.DoResetRunningImpulse:
-                        outputParameters["FeedBack"].Value = FeedBack.ESelectionChanged;
+                        outputParameters["FeedBack"].Value = FeedBack.ResetStart;
                         Unlock = true;
                         frontend.Pause();
                         soundRecordingBlock.WaitForSoundDone();
@@ -467,7 +468,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         soundRecordingBlock.WaitForSoundDone();
                         Unlock = false;
                         this.RemoveSoundRecordingAnnotations();
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         templateModel.PostProcessingResumeUpdate(false);
                         model.SetupParameters["RelationLocked"].ValueBoolean = false;
                         this.ClearTemporaryRelation();
@@ -482,7 +483,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         soundRecordingBlock.WaitForSoundDone();
                         Unlock = false;
                         this.RemoveSoundRecordingAnnotations();
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         templateModel.PostProcessingResumeUpdate(false);
                         model.SetupParameters["RelationLocked"].ValueBoolean = false;
                         frontend.Reset();
@@ -547,7 +548,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         soundRecordingBlock.WaitForSoundDone();
                         Unlock = false;
                         this.RemoveSoundRecordingAnnotations();
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         frontend.Reset();
                         templateModel.PostProcessingResumeUpdate(false);
                         model.SetupParameters["RelationLocked"].ValueBoolean = false;
@@ -572,7 +573,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case RTMeasurementStateMachine.StateOutputs.DoPauseEscape:
                         frontend.Reset();
                         this.RemoveSoundRecordingAnnotations();
-                        outputParameters["FeedBack"].Value = FeedBack.ENoFeedBack;
+                        outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
                         templateModel.PostProcessingResumeUpdate(false);
                         model.SetupParameters["RelationLocked"].ValueBoolean = false;
                         this.SerialMeasurementInit();
@@ -587,7 +588,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             model.SoundPlayer.StopPlaying();
                         }
-                        outputParameters["FeedBack"].Value = FeedBack.ESelectionChanged;
+                        outputParameters["FeedBack"].Value = FeedBack.ResetStart;
                         this.InitStarMeasurement();
                         model.SetupParameters["RelationLocked"].ValueBoolean = true;
                         frontend.Reset();
@@ -804,12 +805,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if (model.SaveProject(false))
 			{
 				// may be same number
-				if ((TriggerRepeat)setupParameters["TriggerRepeat"].Value == TriggerRepeat.EInfinite &&
-						(Excitation)setupParameters["Excitation"].Value == Excitation.EExternal)
+				if ((TriggerRepeat)setupParameters["TriggerRepeat"].Value == TriggerRepeat.on &&
+						(Excitation)setupParameters["Excitation"].Value == Excitation.Impulsive)
 				{
 					//continue to trig
 					Enter();
-					// With infinite repeat and external excitation, measurement restarts at once
+					// With trigger repeat on and impulsive excitation, measurement restarts at once
 					// to wait for the next trigger. Every other combination stops after storing.
 					this.stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.StartImpulse);
 					Leave();

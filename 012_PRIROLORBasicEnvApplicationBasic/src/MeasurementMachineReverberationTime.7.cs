@@ -27,13 +27,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // value other than the two single-channel cases, channel keeps its default value.
             switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
             {
-                case ChannelUsed.OnlyChannel1:
-                    channel = TChannels.Channel1;
+                case ChannelUsed.Channel1:
+                    channel = TChannels.Ch1;
                     break;
-                case ChannelUsed.OnlyChannel2:
-                    channel = TChannels.Channel2;
+                case ChannelUsed.Channel2:
+                    channel = TChannels.Ch2;
                     break;
-                case ChannelUsed.Channels1_2:
+                case ChannelUsed.BothChannels:
                     throw new NotImplementedException();
             }
             string ch = Model.ChannelName(channel);
@@ -42,10 +42,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             InputEnum input = (InputEnum)model.SetupParameters[(string)("Input" + ch)].Value;
             switch (input)
             {
-                case InputEnum.Top:
+                case InputEnum.TopSocket:
                     transducer = transducerDatabase.GetTopSocketTransducer(channel, false);
                     break;
-                case InputEnum.Rear:
+                case InputEnum.Direct:
                     transducer = transducerDatabase.GetRearSocketTransducer(channel, false);
                     break;
                 default:
@@ -76,10 +76,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // whatever value it had from an earlier call.
                 switch (family)
                 {
-                    case FamilyEnum.Accelerometers:
+                    case Hardware.FamilyEnum.Accelerometer:
                         this.oldAccelerometerType = frontend.Settings.GetAccelerometerType(channel);
                         break;
-                    case FamilyEnum.Microphones:
+                    case Hardware.FamilyEnum.Microphone:
                         this.oldMicrophoneType = frontend.Settings.GetMicrophoneType(channel);
                         break;
                     default:
@@ -91,14 +91,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // previous mode is restored in the reset branch.
                 model.SetupParameters["SoundRecordingMode"].Value = SoundRecordingMode.Off;
 
-                // Automatic calibration is used only on the top socket with a sensitivity-type
+                // Automatic calibration is used only on the top socket with a Type4231
                 // calibrator. Other microphones use linear weighting with manual calibration.
                 // Remaining transducers use A-weighting, with the reference level converted from
                 // acceleration to dB.
-                if (input == InputEnum.Top && calibrator.CalibratorType == PersistentDataCalibratorType.Sensitivity)
+                if (input == InputEnum.TopSocket && calibrator.CalibratorType == PersistentDataCalibratorType.Type4231)
                 {
-                    calibration.FrequencyWeight = FreqWeight.LinearIEC;
-                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.LinearIEC;
+                    calibration.FrequencyWeight = FreqWeight.Z;
+                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
                     calibration.AutomaticCalibration = true;
                     if (transducer is IPersistentDataMicrophoneTransducer && ((IPersistentDataMicrophoneTransducer)transducer).IsFreeField)
                     {
@@ -109,30 +109,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         calibration.CalibratorLevel = calibrator.ReferenceLevel;
                     }
                 }
-                else if (model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphones)
+                else if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                 {
-                    calibration.FrequencyWeight = FreqWeight.LinearIEC;
-                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.LinearIEC;
+                    calibration.FrequencyWeight = FreqWeight.Z;
+                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
                     calibration.AutomaticCalibration = false;
                     calibration.CalibratorLevel = calibrator.ReferenceLevel;
                 }
                 else // dB or g
                 {
-                    calibration.FrequencyWeight = FreqWeight.AFrequencyWeighting;
-                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.A;
+                    calibration.FrequencyWeight = FreqWeight.A;
+                    model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.AC;
                     calibration.AutomaticCalibration = false;
                     calibration.CalibratorLevel = vibrationUnitConversionScaled.GetdBValueFromAcc(calibrator.ReferenceLevel);
                 }
 
-                frontend.Settings.PresetTimeMode = TOnOff.On;
+                frontend.Settings.PresetTimeMode = TOnOff.EOn;
 
                 // The nominal sensitivity is applied during calibration so that the measured level
                 // is computed against a known starting point.
                 model.SetupParameters[string.Format("Sensitivity{0}", ch)].ValueSingle = (float)model.GetCurrentTransducer(channel).NominalSensitivity;
 
-                if (model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphones)
+                if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                 {
-                    frontend.Settings.MicrophoneType = MicrophoneType.CCLD10mA;
+                    frontend.Settings.MicrophoneType = MicrophoneType.Unknown;
                     // Expresses the nominal sensitivity as a level on a 93.98 dB scale. For
                     // example, 50 gives 93.98 - 20*log10(50) = 93.98 - 33.98 = 60 dB. The reset
                     // branch inverts this same formula, so the two constants must stay in step.
@@ -140,9 +140,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
-                    if (FamilyEnum.Accelerometers == model.GetCurrentTransducer(channel).Family)
+                    if (Hardware.FamilyEnum.Accelerometer == model.GetCurrentTransducer(channel).Family)
                     {
-                        frontend.Settings.AccelerometerType = AccelerometerType.Charge;
+                        frontend.Settings.AccelerometerType = AccelerometerType.Unknown;
                     }
 
                     // Accelerometers and other families use a 120 dB scale. For example, 10 gives
@@ -151,18 +151,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 // Both the high-pass filter and the transducer type are restored in the reset
                 // branch.
-                frontend.Settings.SetHighPassFilter(channel, THpfFrequency.Hpf_0_08_Hz);
-                calibration.CurrentCalibrationState = CalibrationState.Prepared;
+                frontend.Settings.SetHighPassFilter(channel, THpfFrequency.Hz01);
+                calibration.CurrentCalibrationState = CalibrationState.LevelDetect;
             }
             else // Re-setting
             {
                 bool storeWarningStopMeasurement = true;
 
-                // Any state other than RunningAccepting or AutoinputIncompleteWarning means the
+                // Any state other than LevelStable or LevelStableOutOfRange means the
                 // calibration never reached a result. It is treated as unsuccessful and the saved
                 // sensitivity is restored without asking the user.
-                if (calibration.CurrentCalibrationState != CalibrationState.RunningAccepting &&
-                    CalibrationState.AutoinputIncompleteWarning != calibration.CurrentCalibrationState)
+                if (calibration.CurrentCalibrationState != CalibrationState.LevelStable &&
+                    CalibrationState.LevelStableOutOfRange != calibration.CurrentCalibrationState)
                 {
                     // Init is cleared around the Stop transition and then restored to its previous
                     // value. The same pattern is repeated in every branch below.
@@ -176,13 +176,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     model.SetupParameters[string.Format("Sensitivity{0}", ch)].ValueSingle = oldSensitivityParameter;
 
                     calibration.CalibrationSuccess = false;
-                    calibration.CurrentCalibrationState = CalibrationState.ResultUnsuccessful;
+                    calibration.CurrentCalibrationState = CalibrationState.Failed;
                 }
-                else if (calibration.CurrentCalibrationState == CalibrationState.AutoinputIncompleteWarning)
+                else if (calibration.CurrentCalibrationState == CalibrationState.LevelStableOutOfRange)
                 {
                     model.SetupParameters[string.Format("Sensitivity{0}", ch)].ValueSingle = oldSensitivityParameter; // Store behind
                     calibration.CalibrationSuccess = false;
-                    calibration.CurrentCalibrationState = CalibrationState.ResultUnsuccessful;
+                    calibration.CurrentCalibrationState = CalibrationState.Failed;
 
                     storeWarningStopMeasurement = false;
                     string poptext = model.Localization.GetString("CalibrationState.Enum.Failed") + ".\r\n";
@@ -194,8 +194,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.Init = init;
                 }
                 else if (calibrationHistory.InitialCalibration != null &&
-                    input == InputEnum.Top && calibrationHistory.InitialCalibration.Input == InputEnum.Top &&
-                    model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphones)
+                    input == InputEnum.TopSocket && calibrationHistory.InitialCalibration.Input == InputEnum.TopSocket &&
+                    model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                 {
                     var calibratedSensitivity = calibrationHistory.InitialCalibration.Sensitivity;
                     // Converts the initial calibration's sensitivity to a level on the same 93.98
@@ -206,7 +206,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         model.SetupParameters[string.Format("Sensitivity{0}", ch)].ValueSingle = oldSensitivityParameter;
                         calibration.CalibrationSuccess = false;
-                        calibration.CurrentCalibrationState = CalibrationState.ResultUnsuccessful;
+                        calibration.CurrentCalibrationState = CalibrationState.Failed;
 
                         storeWarningStopMeasurement = false;
                         string poptext = model.Localization.GetString("CalibrationState.Enum.Failed") + ".\r\n";
@@ -238,7 +238,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     sensParam.Unit = s.Unit;
                     sensParam.UnitOutput = s.UnitOutput;
 
-                    if (model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphones)
+                    if (model.GetCurrentTransducer(channel).Family == Hardware.FamilyEnum.Microphone)
                     {
                         // Inverts the 93.98 dB mapping: a calculated level of 120 dB gives
                         // 10^((93.98-120)/20), about 0.0497. The result is in the same unit as
@@ -268,7 +268,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // saved value below.
                     model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = sensitivity;
                     model.SetupParameters[string.Format("Sensitivity{0}", ch)].ValueSingle = sensitivity;
-                    PopUpAnswer answer = model.QueryUser(poptext, PopUpButtons.YesNo, PopUpSeverity.Information);
+                    PopUpAnswer answer = model.QueryUser(poptext, PopUpButtons.YesAndNo, PopUpSeverity.Information);
 
                     bool init = this.Init;
                     this.Init = false;
@@ -278,13 +278,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         model.SetupParameters[string.Format("Sensitivity{0}", ch)].ValueSingle = sensitivity;
                         calibration.CalibrationSuccess = true;
-                        calibration.CurrentCalibrationState = CalibrationState.ResultSuccessful;
+                        calibration.CurrentCalibrationState = CalibrationState.Success;
                     }
                     else
                     {
                         model.SetupParameters[string.Format("Sensitivity{0}", ch)].ValueSingle = oldSensitivityParameter;
                         calibration.CalibrationSuccess = false;
-                        calibration.CurrentCalibrationState = CalibrationState.ResultNotAccepted;
+                        calibration.CurrentCalibrationState = CalibrationState.UserReject;
                     }
                 }
 
@@ -297,10 +297,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // since the start, the type that was saved may not be the one restored.
                 switch (model.GetCurrentTransducer(channel).Family)
                 {
-                    case FamilyEnum.Accelerometers:
+                    case Hardware.FamilyEnum.Accelerometer:
                         frontend.Settings.SetAccelerometerType(channel, this.oldAccelerometerType);
                         break;
-                    case FamilyEnum.Microphones:
+                    case Hardware.FamilyEnum.Microphone:
                         frontend.Settings.SetMicrophoneType(channel, this.oldMicrophoneType);
                         break;
                     default:

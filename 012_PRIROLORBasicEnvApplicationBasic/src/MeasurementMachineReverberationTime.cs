@@ -111,7 +111,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     BroadBandFreqWeight weight = (BroadBandFreqWeight)param.Value;
                     this.AdjustParametersToNewBBFreqWeight(weight);
                     if (measurementsSupported)
@@ -131,7 +131,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 				break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 				break;
 			}
@@ -145,7 +145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     FreqWeight peakWeight = (FreqWeight)param.Value;
                     if (measurementsSupported)
                     {
@@ -159,7 +159,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
                     break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The indexer result is checked for null just below, so a relation name
                     // missing from the function is treated like a relation without stored data.
                     IPersistentDataRelation persistentDataRelation = project.Functions[function].Relations[relation];
-                    IStorageRecording recording = null;
+                    PRIROLOR.BasicEnv.Storage.IStorageRecording recording = null;
 
                     if (persistentDataRelation != null)
                         recording = persistentDataRelation.StorageFolder.GetRecording("Data");
@@ -235,13 +235,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     // MapBased gates both NoPosPerSource and MeasAllPos. MeasurementFlow is
                     // enabled only when map-based mode and measure-all-positions are both on.
                     // MeasAllPos_AfterChange applies the same rule, so the two handlers must stay
                     // consistent.
-                    bool mapBased = ((MapBased)((IParameter)sender).Value == MapBased.MapBasedYes) ? true : false;
-                    bool measAllPos = ((MeasAllPos)setupParameters["MeasAllPos"].Value == MeasAllPos.MeasureYes) ? true : false;
+                    bool mapBased = ((MapBased)((IParameter)sender).Value == MapBased.on) ? true : false;
+                    bool measAllPos = ((MeasAllPos)setupParameters["MeasAllPos"].Value == MeasAllPos.on) ? true : false;
                     setupParameters["NoPosPerSource"].Enabled = mapBased && !measAllPos;
                     setupParameters["MeasAllPos"].Enabled = mapBased;
                     if (mapBased && measAllPos)
@@ -284,7 +284,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ((ReverberationTimeModel)templateModel).UpdateRelationSelectorValueDomain();
 					break;
 
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -295,9 +295,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
-                    bool mapBased = ((MapBased)setupParameters["MapBased"].Value == MapBased.MapBasedYes) ? true : false;
-                    bool measAllPos = ((MeasAllPos)((IParameter)sender).Value == MeasAllPos.MeasureYes) ? true : false;
+                case ParameterChange.Defaulted:
+                    bool mapBased = ((MapBased)setupParameters["MapBased"].Value == MapBased.on) ? true : false;
+                    bool measAllPos = ((MeasAllPos)((IParameter)sender).Value == MeasAllPos.on) ? true : false;
                     setupParameters["NoPosPerSource"].Enabled = mapBased && !measAllPos;
 
                     if (mapBased && measAllPos)
@@ -311,7 +311,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -325,7 +325,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public bool CheckAndConvertBetweenMapModes(MeasAllPos measAllPos)
         {
-            if (measAllPos == MeasAllPos.MeasureNo)
+            if (measAllPos == MeasAllPos.off)
             {
                 //Convert from measure all pos to per source (fix NoPosPerSource receivers for each source)
                 int noPosPerSource = (int)setupParameters["NoPosPerSource"].ValueInt32;
@@ -370,14 +370,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (templateModel != null && !Init)
                         ((ReverberationTimeModel)templateModel).UpdateRelationSelectorValueDomain();
 					this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -388,13 +388,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (templateModel != null && !Init)
                         ((ReverberationTimeModel)templateModel).UpdateRelationSelectorValueDomain();
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 			}
@@ -406,14 +406,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     // TriggerRepeat is meaningful only when results are saved automatically.
-                    bool autoSave = ((AutoSave)((IParameter)sender).Value == AutoSave.AutoSaveOn) ? true : false;
+                    bool autoSave = ((AutoSave)((IParameter)sender).Value == AutoSave.on) ? true : false;
                     setupParameters["TriggerRepeat"].Enabled = autoSave;
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 			}
@@ -425,13 +425,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                         reverberationDecay.TriggerLevel = (short)(100.0 * ((IParameter)sender).ValueDouble);
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 			}
@@ -442,7 +442,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         reverberationDecay.MaxDecayTime = ((IParameter)sender).ValueInt32;
@@ -454,7 +454,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 			}
@@ -465,18 +465,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
-                    // Burst excitation drives the generator. Noise adds noise, equalization and
-                    // ensemble-average settings, while the trigger level is unused. Stationary
-                    // excitation does the opposite: the generator settings are disabled and the
-                    // trigger level is enabled. AuxOutput is forced to pressure level for burst
-                    // and switched off for stationary.
-                    if ((Excitation)((IParameter)sender).Value == Excitation.ReverbMethodBurst)
+                case ParameterChange.Defaulted:
+                    // Interrupted noise excitation drives the generator. Noise adds noise,
+                    // equalization and ensemble-average settings, while the trigger level is
+                    // unused. Impulsive excitation does the opposite: the generator settings are
+                    // disabled and the trigger level is enabled. AuxOutput is set to the generator
+                    // for interrupted noise and switched off for impulsive excitation.
+                    if ((Excitation)((IParameter)sender).Value == Excitation.InterruptedNoise)
                     {
                         if (measurementsSupported)
-                            ((SettingsRT)frontend.Settings).SimulationTypeRT = SimulationTypeRT.Burst;
+                            ((SettingsRT)frontend.Settings).SimulationTypeRT = SimulationTypeRT.T2InterruptedNoise;
                         setupParameters["GeneratorType"].Enabled = true;
-                        if ((GeneratorType)setupParameters["GeneratorType"].Value == GeneratorType.GeneratorTypeNoise)
+                        if ((GeneratorType)setupParameters["GeneratorType"].Value == GeneratorType.Internal)
                         {
                             setupParameters["NoiseType"].Enabled = true;
                             setupParameters["NoiseLevel"].Enabled = true;
@@ -496,12 +496,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             setupParameters["NoOfMeasurements"].Enabled = false;
                             setupParameters["TriggerLevel"].Enabled = false;
                         }
-                        setupParameters[ "AuxOutput" ].Value = AUXOutputType.AUXOutputLevelPressure;
+                        setupParameters[ "AuxOutput" ].Value = AUXOutputType.Generator;
                     }
                     else
                     {
                         if (measurementsSupported)
-                            ((SettingsRT)frontend.Settings).SimulationTypeRT = SimulationTypeRT.Stationary;
+                            ((SettingsRT)frontend.Settings).SimulationTypeRT = SimulationTypeRT.T2Impulse;
                         setupParameters["GeneratorType"].Enabled = false;
                         setupParameters["NoiseType"].Enabled = false;
                         setupParameters["NoiseLevel"].Enabled = false;
@@ -510,7 +510,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["SoundSourceEqualizationType"].Enabled = false;
                         setupParameters["NoOfMeasurements"].Enabled = false;
                         setupParameters["TriggerLevel"].Enabled = true;
-                        setupParameters["AuxOutput"].Value = AUXOutputType.AUXOutputOff;
+                        setupParameters["AuxOutput"].Value = AUXOutputType.Off;
                     }
                     if (measurementsSupported)
                     {
@@ -524,7 +524,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.SetupParameterChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -535,13 +535,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (e.Part)
 			{
 				case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                         reverberationDecay.NoEnsembleAverages = (int)((IParameter)sender).Value;
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 					
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterNotCriticalChanged(true);
 					break;
 			}
@@ -560,7 +560,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // Init is raised while the recording parameters are re-applied, so the
@@ -573,7 +573,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         soundRecordingBlock.RecordingMode = actualRecordingMode;
                         switch (actualRecordingMode)
                         {
-                            case SoundRecordingMode.RecordingModeOff:
+                            case SoundRecordingMode.Off:
                                 frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.Off;
                                 break;
                             default:
@@ -581,7 +581,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 break;
                         }
 
-                        if (actualRecordingMode != SoundRecordingMode.RecordingModeOff)
+                        if (actualRecordingMode != SoundRecordingMode.Off)
                         {
                             // AlwaysUpdate forces the assignment of an unchanged value to fire its
                             // change handler, which pushes the stored time into the recording
@@ -594,7 +594,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // is written. Nothing is done when LimitedRecordingTime is undefined.
                             if (!setupParameters["LimitedRecordingTime"].Undefined)
                             {
-                                if ((LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == LimitedRecordingTimeType.LimitedRecordingTimeCheckBoxSelected)
+                                if ((LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == LimitedRecordingTimeType.On)
                                 {
                                     setupParameters["MaximumRecordingTime"].AlwaysUpdate = true;
                                     setupParameters["MaximumRecordingTime"].Value = setupParameters["MaximumRecordingTime"].Value;
@@ -614,7 +614,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
                     break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
                     break;
             }
@@ -627,13 +627,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                         frontend.Settings.SoundSampleFreq = (SoundSampleFrequency)param.Value;
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 					break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -646,20 +646,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                     {
                         // AGC forces 16-bit samples and turns off the PRIROLOR chunk, with Init
                         // raised so that the bit-depth change is applied as initialisation.
                         // Without AGC the chunk is enabled again, but the bit depth is left as it
                         // is.
-                        if ((AutomaticGainControlType)param.Value == AutomaticGainControlType.AutomaticGainControlTypeAGC)
+                        if ((AutomaticGainControlType)param.Value == AutomaticGainControlType.On)
                         {
                             bool init = Init;
                             Init = true;
 
                             frontend.Settings.SoundRecordingAGC = true;
-                            model.SetupParameters["SoundBitsPerSample"].Value = SoundBitsPerSample.BitsPerSample16;
+                            model.SetupParameters["SoundBitsPerSample"].Value = SoundBitsPerSample.Bits16;
                             soundRecordingBlock.EnableBKChunk = false;
                             soundRecordingParamEnableDisable.Update();
 
@@ -675,7 +675,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 					break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -688,13 +688,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     if (measurementsSupported)
                         frontend.Settings.SoundRecordingFreqWeight = (FreqWeight)param.Value;
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 					break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -708,13 +708,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part) 
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     // The chosen level becomes the default, so a later reset keeps the user's
                     // maximum input level for this channel.
                     param.DefaultValue = param.Value;
-                    this.NewValueListMaxPeakRecordingLevel((double)param.Value, MaxRecordingLevel.Undefined, channel);
+                    this.NewValueListMaxPeakRecordingLevel((double)param.Value, unchecked((MaxRecordingLevel)(-1)), channel);
                     break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
 					return;
 			}
 		}
@@ -762,13 +762,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
                     DSPCpbBandwidth dspBandwidth;
                     // Any bandwidth other than 1/3 octave is mapped to the 1/1-octave DSP program.
-                    if ((CpbBandwidth)param.Value == CpbBandwidth.CpbBandwidth13)
-                        dspBandwidth = DSPCpbBandwidth.CpbBandwidth13;
+                    if ((CpbBandwidth)param.Value == CpbBandwidth.ThirdOctaves)
+                        dspBandwidth = DSPCpbBandwidth.ThirdOctaves;
                     else
-                        dspBandwidth = DSPCpbBandwidth.CpbBandwidth3;
+                        dspBandwidth = DSPCpbBandwidth.Octaves;
                     if (measurementsSupported)
                         frontend.Settings.DSPProgram = dspBandwidth;
 
@@ -782,7 +782,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 					break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -795,12 +795,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
 					AdjustFrequencyRange(AdjustFreqType.SetLower);
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 					break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}
@@ -813,12 +813,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
 			{
                 case ParameterChange.Value:
-                case ParameterChange.RemoteValue:
+                case ParameterChange.Defaulted:
 					AdjustFrequencyRange(AdjustFreqType.SetHigher);
                     this.ActionsAfterChange();
                     this.SetupParameterChanged(true);
 					break;
-                case ParameterChange.Lang:
+                case ParameterChange.LocalName:
                     this.SetupParameterChanged(true);
 					break;
 			}

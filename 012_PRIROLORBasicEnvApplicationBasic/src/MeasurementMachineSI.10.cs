@@ -51,33 +51,33 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Enter();
             switch (siCalibration.CurrentCalibrationState)
             {
-                case CalibrationState.Passive:
+                case CalibrationState.FirstPassFieldCheck:
                     // The simulation type and calibration signal are changed only while stopped,
                     // and take effect on the next Start.
                     stateMachine.DoTransition(SIStateMachine.StateTransitions.Stop);
-                    ((SettingsSI)frontend.Settings).SimulationTypeSI = SimulationTypeSI.SimGenerator;
+                    ((SettingsSI)frontend.Settings).SimulationTypeSI = SimulationTypeSI.SIFieldCheck1;
                     frontend.Settings.CalibrationSignal = true;
                     stateMachine.DoTransition(SIStateMachine.StateTransitions.Start);
                     // Auto-save is off so the field-check run is never stored as a measurement.
                     // Manual stop lets it run until StopFieldCheck is called.
-                    setupParameters["AutoSave"].Value = AutoSave.AutoSaveOff;
-                    setupParameters["StopMode"].Value = StopMode.StopModeManual;
+                    setupParameters["AutoSave"].Value = AutoSave.off;
+                    setupParameters["StopMode"].Value = StopMode.Manual;
                     siCalibration.AcousticCalibrationRunning = true;
                     stateMachine.DoTransition(SIStateMachine.StateTransitions.StartAfterInternalCalib);
                     break;
-                case CalibrationState.FieldCheckSetup:
+                case CalibrationState.FirstPassDoneFieldCheck:
                     outputParameters["IntensityCPBLZeq"].Undefined = true;
                     // Read the elapsed time before the Stop transition, which may reset the
                     // display buffer.
                     long elapsedTime = slowDisplayBuffer.ElapsedTime;
                     stateMachine.DoTransition(SIStateMachine.StateTransitions.Stop);
-                    ((SettingsSI)frontend.Settings).SimulationTypeSI = SimulationTypeSI.SimSignal;
+                    ((SettingsSI)frontend.Settings).SimulationTypeSI = SimulationTypeSI.SIFieldCheck2;
                     frontend.Settings.CalibrationSignal = true;
                     stateMachine.DoTransition(SIStateMachine.StateTransitions.Start);
-                    setupParameters["AutoSave"].Value = AutoSave.AutoSaveOff;
+                    setupParameters["AutoSave"].Value = AutoSave.off;
                     // The check run stops by itself after the same duration as the setup run, so
                     // the two can be compared.
-                    setupParameters["StopMode"].Value = StopMode.StopModePresetTime;
+                    setupParameters["StopMode"].Value = StopMode.Preset;
                     // The preset time is the elapsed time of the setup run in whole seconds.
                     // ElapsedTime is divided by 1000, so it is taken as milliseconds: 12500 gives
                     // 12 s, and anything under 1000 gives a zero preset.
@@ -94,16 +94,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Enter();
             switch (siCalibration.CurrentCalibrationState)
             {
-                case CalibrationState.GeneratorRunning:
-                case CalibrationState.FieldCheckCalibration:
+                case CalibrationState.FirstPassFieldCheck:
+                case CalibrationState.SecondPassFieldCheck:
                     // PauseContinue is done before StopHandler so the running measurement is held
                     // when the calibration object reads its result.
                     stateMachine.DoTransition(SIStateMachine.StateTransitions.PauseContinue);
                     siCalibration.StopHandler();
                     break;
-                case CalibrationState.PassiveInternalCalibRunning:
-                case CalibrationState.ActiveInternalCalibRunning:
-                case CalibrationState.ActiveInternalCalibPreset:
+                case CalibrationState.InternalCalibration:
+                case CalibrationState.InternalPhaseCalibration:
+                case CalibrationState.LevelDetect:
                     // Internal calibration states only need the signal turned off. No state
                     // transition is made.
                     frontend.Settings.CalibrationSignal = false;
@@ -111,9 +111,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 // No action is taken in these states, and any other state also falls through with
                 // no action.
-                case CalibrationState.PassiveInternalCalibResultShown:
+                case CalibrationState.LevelStable:
                     break;
-                case CalibrationState.FieldCheckSetup:
+                case CalibrationState.FirstPassDoneFieldCheck:
                     break;
             }
             Leave();
@@ -124,12 +124,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Enter();
             IPersistentDataTransducerDatabase td = ((IModel)model).PersistentData.TransducerDatabase;
             IPersistentDataTransducer socket = null;
-            String acCh = Model.ChannelName(TChannels.TransducerCh1);
+            String acCh = Model.ChannelName(TChannels.Ch1);
             InputEnum input = (InputEnum)((IModel)model).SetupParameters["Input" + acCh].Value;
             switch (input)
             {
-                case InputEnum.Top: socket = td.GetTopSocketTransducer(TChannels.TransducerCh1, true); break;
-                case InputEnum.Direct: socket = td.GetRearSocketTransducer(TChannels.TransducerCh1, true); break;
+                case InputEnum.TopSocket: socket = td.GetTopSocketTransducer(TChannels.Ch1, true); break;
+                case InputEnum.Direct: socket = td.GetRearSocketTransducer(TChannels.Ch1, true); break;
                 // Only the top and rear sockets carry a calibrated transducer. Any other input
                 // value is an error.
                 default: throw new InvalidOperationException(String.Format("MeasurementMachineSI.CalibrationSettings - unknown Channel 1 'Input' value: {0}", input.ToString()));
@@ -177,7 +177,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 bool autoProjectRestart = ConfigurationManager.AppSettings["RestartProjectAutomatic"].ToUpper() == "YES";
 
                 // Only logging templates whose last state was Run are restarted.
-                if (((IModel)model).CurrentUser.initialLastMeasState == States.Run &&
+                if (((IModel)model).CurrentUser.initialLastMeasState == States.Running &&
                     (((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingCPB" ||
                     ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingSLM" ||
                     ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPB" ||
@@ -230,7 +230,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 PauseContinue();
                             }
                         }
-                        ((IModel)model).CurrentUser.initialLastMeasState = States.Setup;
+                        ((IModel)model).CurrentUser.initialLastMeasState = States.Paused;
 
                         for (int i = 0; i < ((IModel)model).ModelUsers.Count; i++)
                             ((IModel)model).ModelUsers[i].WaitBusy(false);
@@ -293,7 +293,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             windScreenAutoDetectThread.Name = "Windscreen Detect(2)";
             windScreenAutoDetectThread.Start();
             // The quantum is set after Start, once the thread exists.
-            windScreenAutoDetectThread.SetThreadQuantum(0U);
+            windScreenAutoDetectThread.SetThreadQuantum(0);
             Leave();
         }
 
@@ -305,7 +305,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (change)
             {
-                case ConfirmedChange.DiskRemoved:
+                case ConfirmedChange.CurrentDeviceRemoved:
                     // A removed disk is always accepted. A running measurement is moved through
                     // the DiskRemoved transition, and the lock is released even if that transition
                     // throws.
@@ -325,7 +325,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // The project being left is kept in changedFromProject. It falls back to the
                 // temporary project when no project is current.
-                case ConfirmedChange.Setup:
+                case ConfirmedChange.CurrentDevice:
                     if (IsMeasuring())
                     {
                         String msg = ((IModel)model).Localization.GetString("GUI.Warning.NoDeviceChangeWhenMeasuring");
@@ -346,7 +346,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     changedFromProject = project;
                     return true;
 
-                case ConfirmedChange.DeviceName:
+                case ConfirmedChange.CurrentJob:
                     if (IsMeasuring())
                     {
                         string msg = ((IModel)model).Localization.GetString("GUI.Warning.NoJobChangeWhenMeasuring");
@@ -358,7 +358,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // A new device starts with a cleared current project. Its data nodes and
                 // annotations are carried over to the temporary project and to the device level
                 // first.
-                case ConfirmedChange.NewDevice:
+                case ConfirmedChange.CurrentJobSameDevice:
 
                     IPersistentDataProject oldProjectSI = model.TemporaryProject;
                     if (((IModel)model).CurrentProject != null)
@@ -372,7 +372,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Copy all sound recordings in the projhect to the new temporary project.
                         foreach (IStorageNode node in ((IModel)model).CurrentProject.StorageFolder.Nodes)
                         {
-                            if (node.Type == StorageNodeType.Data)
+                            if (node.Type == StorageNodeType.Recording)
                             {
                                 node.CopyTo(oldProjectSI.StorageFolder);
                             }
@@ -439,11 +439,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           
                     return true;
 
-                case ConfirmedChange.Time: // Controls when applying new time setting (not when confirm press ok).
-                case ConfirmedChange.Calibrating:
+                case ConfirmedChange.Project: // Controls when applying new time setting (not when confirm press ok).
+                case ConfirmedChange.Template:
                     return WarnIfNeeded(change);
 
-                case ConfirmedChange.Off:
+                case ConfirmedChange.PowerOff:
                     // Power off is refused during a long measurement and while data is unsaved. It
                     // is allowed only when CantStore is true.
                     if (HasBeenMeasuringForLongPeriod())
@@ -463,8 +463,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         return true;
                     }
 
-                case ConfirmedChange.All:
-                case ConfirmedChange.Initialize:
+                case ConfirmedChange.CurrentTransducer:
+                case ConfirmedChange.Save:
                     if (SetupChangeWarningNeeded() == true)
                     {
                         String msg = ((IModel)model).Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
@@ -477,8 +477,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         if (((IModel)model).CurrentProject != null)
                         {
-                            if (change == ConfirmedChange.Time ||
-                                change == ConfirmedChange.Calibrating)
+                            if (change == ConfirmedChange.Project ||
+                                change == ConfirmedChange.Template)
                             {
                                 if (systemParameters["ProjectDirty"].ValueBoolean == true &&
                                     templateModel.CurrentProjectIsSaved == true &&
@@ -492,17 +492,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     return true;
 
-                case ConfirmedChange.ApplyTime:
-                case ConfirmedChange.TimZone:
+                case ConfirmedChange.DateTime:
+                case ConfirmedChange.TimeZone:
                     if (HasBeenMeasuringForLongPeriod())
                     {
                         string msgKey = "";
                         switch (change)
                         {
-                            case ConfirmedChange.ApplyTime:
+                            case ConfirmedChange.DateTime:
                                 msgKey = "GUI.Warning.NoDateTimeChangeWhenMeasuring";
                                 break;
-                            case ConfirmedChange.TimZone:
+                            case ConfirmedChange.TimeZone:
                                 msgKey = "GUI.Warning.NoTimeZoneChangeWhenMeasuring";
                                 break;
                         }
@@ -512,7 +512,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     return true;
 
-                case ConfirmedChange.Reset:
+                case ConfirmedChange.Setup:
                     // A reset is refused while a timer-run auto start is active. Otherwise it is
                     // allowed only when the state machine is not running.
                     if (autoStarter != null &&
@@ -528,7 +528,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         return retVal;
                     }
 
-                case ConfirmedChange.SurfaceChanges: // When pressing the SURFACE button.
+                case ConfirmedChange.Surface: // When pressing the SURFACE button.
                     if (TotalSurface != null && TotalSurface.CurrentSurface != null)
                     {
                         // A surface with recorded segments cannot be changed. Without recordings,
@@ -546,7 +546,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     return true;
 
-                case ConfirmedChange.NewSurface:
+                case ConfirmedChange.AllSurfaces:
                     if (TotalSurface != null)
                     {
                         if (TotalSurface.AnyData() == true)
@@ -604,7 +604,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 stopMeasurement = true;
 
                 String msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                PopUpAnswer ans = model.QueryUser(msg, PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                PopUpAnswer ans = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
 
                 if (ans == PopUpAnswer.Cancel)
                 {
@@ -629,7 +629,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (calibActive)
                 return;
             // The Time rule is used so that a dirty, saved project is stored before the reset.
-            if (ConfirmChange(ConfirmedChange.Time))
+            if (ConfirmChange(ConfirmedChange.Project))
             {
                 Enter();
                 stateMachine.DoTransition(SIStateMachine.StateTransitions.Reset);
@@ -642,7 +642,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (SetupChangeWarningNeeded() == true)
             {
                 string msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                PopUpAnswer ans = model.QueryUser(msg, PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                PopUpAnswer ans = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                 if (ans == PopUpAnswer.Cancel)
                 {
                     return false;
@@ -653,8 +653,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Enter();
                 if (((IModel)model).CurrentProject != null)
                 {
-                    if (change == ConfirmedChange.Time ||
-                        change == ConfirmedChange.Calibrating)
+                    if (change == ConfirmedChange.Project ||
+                        change == ConfirmedChange.Template)
                     {
                         // The project is auto-saved only when it is dirty, was saved before, and
                         // no measurement is running.
@@ -747,17 +747,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     case ChannelUsed.Channel1:
                     case ChannelUsed.Channel2:
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.TransducerCh1)].Enabled = false;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.TransducerCh2)].Enabled = false;
+                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = false;
+                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
                         break;
                     
                     // For both channels the range settings are enabled. For a single channel they
                     // are disabled.
                     case ChannelUsed.BothChannels:
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.TransducerCh1)].Enabled = false;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.TransducerCh2)].Enabled = false;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.TransducerCh1)].Enabled = true;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.TransducerCh2)].Enabled = true;
+                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = false;
+                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = true;
+                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
                         break;
                 }
 
@@ -883,7 +883,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // A field check run ending on its preset time is finished by the calibration
                 // object. It is neither stored nor counted as a surface.
-                if (siCalibration.CurrentCalibrationState == CalibrationState.FieldCheckCalibration)
+                if (siCalibration.CurrentCalibrationState == CalibrationState.SecondPassFieldCheck)
                 {
                     stateMachine.DoTransition(SIStateMachine.StateTransitions.PresetTimeReached);
                     siCalibration.StopHandler();
@@ -904,10 +904,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                autoStore = (AutoSave)((IModel)model).SetupParameters["AutoSave"].Value == AutoSave.AutoSaveOn;
+                autoStore = (AutoSave)((IModel)model).SetupParameters["AutoSave"].Value == AutoSave.on;
                 if (TotalSurface.CurrentSurface != null)
                 {
-                    TotalSurface.CurrentSurface.State = SegmentState.MeasuredBeforeStop;
+                    TotalSurface.CurrentSurface.State = SegmentState.Paused;
                 }
             }
 

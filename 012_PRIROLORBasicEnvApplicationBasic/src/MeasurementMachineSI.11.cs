@@ -39,21 +39,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int windScreenPeriodMs = windScreenTime;
 
             int k;
-            WindScreenCorrection windScreenCorrection = WindScreenCorrection.Off;  // min value on enum
-            WindScreenCorrection windScreenCorrection1 = WindScreenCorrection.Off;  // min value on enum
+            WindScreenCorrection windScreenCorrection = WindScreenCorrection.NoCorrection;  // min value on enum
+            WindScreenCorrection windScreenCorrection1 = WindScreenCorrection.NoCorrection;  // min value on enum
             bool active = true;
 
             // Only the 2250 variants check for a windscreen. The 2270 variants never do, and any
             // type not listed keeps the default of active.
             switch (model.InstrumentType)
             {
-                case InstrumentTypes.Instr2250:
-                case InstrumentTypes.Instr2250L:
-                case InstrumentTypes.Instr2250LFG:
+                case InstrumentTypes.Type2250:
+                case InstrumentTypes.Type2250Light:
+                case InstrumentTypes.Type2250MatronLight:
                     active = true;
                     break;
-                case InstrumentTypes.Instr2270:
-                case InstrumentTypes.Instr2270LFG:
+                case InstrumentTypes.Type2270:
+                case InstrumentTypes.TypeUnknown:
                     active = false;
                     break;
             }
@@ -458,7 +458,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The ANSI standard selects ANSITotalSurface and every other standard selects
             // SITotalSurface. Both are held through the SITotalSurface property.
-            if ( SIStandard.ANSI == (SIStandard)model.SetupParameters["Standard"].Value )
+            if ( SIStandard.ANSIs12_2 == (SIStandard)model.SetupParameters["Standard"].Value )
                 TotalSurface = new ANSITotalSurface(model);
             else
                 TotalSurface = new SITotalSurface( model );
@@ -509,7 +509,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // For ANSI we have even surfaces adopting N and odd adopting N/2
-            if (surfaceNumber > 0 && SIStandard.ANSI == (SIStandard)this.setupParameters["Standard"].Value)
+            if (surfaceNumber > 0 && SIStandard.ANSIs12_2 == (SIStandard)this.setupParameters["Standard"].Value)
             {
                 // Under ANSI, even surfaces take fullN and have rows, columns, surface size and
                 // segment size locked. Odd surfaces take halfN and stay editable. For example,
@@ -656,7 +656,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // told only after the save.
             stateMachine.DoTransition(SIStateMachine.StateTransitions.BufferOverrunInFrontend);
             model.SaveProject(false);
-            model.QueryUser(this.model.Localization.GetString("GUI.BufferOverrun"), PopUpButtons.OK, PopUpSeverity.Bug);
+            model.QueryUser(this.model.Localization.GetString("GUI.BufferOverrun"), PopUpButtons.Ok, PopUpSeverity.Error);
         }
 
         #region IDISPOSABLE

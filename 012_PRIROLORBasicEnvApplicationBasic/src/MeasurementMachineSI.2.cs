@@ -19,16 +19,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
+                case ParameterChange.Value:
                     Enter();
                     if (measurementsSupported && !stateMachine.Running)
                     {
                         // The aural feedback measurement starts or pauses with the panel, but only
                         // while no measurement sequence is running.
                         if (parameter.ValueBoolean)
-                            siAuralFeedbackMeasurement.CommandHandler(CommandType.MeasurementStart, null);
+                            siAuralFeedbackMeasurement.CommandHandler(CommandType.Start, null);
                         else
-                            siAuralFeedbackMeasurement.CommandHandler(CommandType.MeasurementPause, null);
+                            siAuralFeedbackMeasurement.CommandHandler(CommandType.Reset, null);
                     }
                     Leave();
                     break;
@@ -43,23 +43,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The octave and fractional-band lists share this handler, but only the list that
             // matches the current bandwidth is allowed to act. A change to the other list is
             // ignored.
-            if ((CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.Octave)
+            if ((CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.Octaves)
             {
-                if (parameter.Name != SetupParameterGroup.OctExcludedBandsName)
+                if (parameter.Name != SIParameterGroup.OctExcludedBandsName)
                     return;
             }
             else
             {
-                if (parameter.Name != SetupParameterGroup.ExcludedBandsName)
+                if (parameter.Name != SIParameterGroup.ExcludedBandsName)
                     return;
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     bool[] bands = (bool[])parameter.Value;
                     int numExcBands = bands.Length;
-                    IParameter freqParam = model.OutputParameters[ModelParameterGroup.IntensityCPBLZeqName];
+                    IParameter freqParam = model.OutputParameters["IntensityCPBLZeq"];
                     if (freqParam != null)
                     {
                         short[] values = (short[])freqParam.Value;
@@ -91,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             TotalSurface.RecalculateSurfaceValues();
                             TotalSurface.RecalculateAllSurfaces();
                             // output new data to display
-                            templateModel.UpdateDisplayFromCurrentProject();
+                            (templateModel as SIModel).UpdateDisplayFromCurrentProject();
                         }
                     }
                     if (siCalibration != null)
@@ -100,7 +100,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         siScanAverager.ExcludedBands = bands;
                     // A restore only pushes the bands to the calculators. Only a real user change
                     // marks the setup as changed.
-                    if (eventArgs.Part == ParameterChange.ValueAfter)
+                    if (eventArgs.Part == ParameterChange.Value)
                         SetupParameterChanged(true);
                     break;
             }
@@ -114,7 +114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
+                case ParameterChange.Value:
                     if (model.CurrentProject != null && this.TotalSurface.CurrentSurface != null)
                     {
                         TotalSurface.RecalculateSegmentValues();
@@ -132,19 +132,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (model.CurrentProject != null && this.TotalSurface.CurrentSurface != null)
                     {
                         TotalSurface.RecalculateSegmentValues();
                         TotalSurface.RecalculateSurfaceValues();
                         TotalSurface.RecalculateAllSurfaces();
                         // output new data to display
-                        templateModel.UpdateDisplayFromCurrentProject();
+                        (templateModel as SIModel).UpdateDisplayFromCurrentProject();
                     }
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -158,8 +158,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported)
                     {
                         // The temporal variability calculator is disabled before its period is
@@ -169,12 +169,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         siTemporalVariability.Period = parameter.ValueInt32;
                     }
                     IParameter siTask = setupParameters["SITask"];
-                    if ((SITask)siTask.Value == SITask.TemporalVariability)
+                    if ((SITask)siTask.Value == SITask.TV)
                     {
                         if (measurementsSupported)
                         {
                             frontend.Settings.PresetTime = parameter.ValueInt32 * 10;
-                            frontend.Settings.PresetTimeMode = TOnOff.Off;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOff;
                             stateMachine = stateMachineContainer.SITempVarStateMachine;
                             siScanAverager.Enabled = false;
                             siTemporalVariability.Enabled = true;
@@ -182,7 +182,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -196,8 +196,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     StopMode localStopMode;
                     if (measurementsSupported)
                     {
@@ -206,10 +206,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // For a survey, simple standards (GB, JIS, Traffic) use the simple
                         // sequence without scan averaging, and all other standards use the scan
                         // sequence.
-                        if ((SITask)parameter.Value == SITask.Survey)
+                        if ((SITask)parameter.Value == SITask.SP)
                         {
-                            if (newStandard == SIStandard.GB3096_2008 || newStandard == SIStandard.JISC1509_1_2005
-                                || newStandard == SIStandard.Traffic)
+                            if (newStandard == SIStandard.None || newStandard == SIStandard.ISO9614_1
+                                || newStandard == SIStandard.ANSIs12_2)
                             {
                                 stateMachine = stateMachineContainer.SISimpleStateMachine;
                                 siScanAverager.Enabled = false;
@@ -220,28 +220,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 siScanAverager.Enabled = true;
                             }
                             localStopMode = (StopMode)setupParameters[SetupParameterGroup.StopModeName].Value;
-                            if (localStopMode == StopMode.UserDefined)
-                                frontend.Settings.PresetTimeMode = TOnOff.On;
+                            if (localStopMode == StopMode.Preset)
+                                frontend.Settings.PresetTimeMode = TOnOff.EOn;
                             else
-                                frontend.Settings.PresetTimeMode = TOnOff.Off;
+                                frontend.Settings.PresetTimeMode = TOnOff.EOff;
                             frontend.Settings.PresetTime = (int)(setupParameters[SetupParameterGroup.PresetTimespanName].ValueTimeSpan.TotalSeconds);
                         }
-                        else if ((SITask)parameter.Value == SITask.TemporalVariability)
+                        else if ((SITask)parameter.Value == SITask.TV)
                         {
                             // The short averaging time is multiplied by ten before it is used as
                             // the front-end preset time, in the same way as the TV averaging
                             // handler.
-                            frontend.Settings.PresetTime = setupParameters[SetupParameterGroup.TVShortAvgTimeName].ValueInt32 * 10;
-                            frontend.Settings.PresetTimeMode = TOnOff.Off;
+                            frontend.Settings.PresetTime = setupParameters[SIParameterGroup.TVShortAvgTimeName].ValueInt32 * 10;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOff;
                             stateMachine = stateMachineContainer.SITempVarStateMachine;
                             siScanAverager.Enabled = false;
                             siTemporalVariability.Enabled = true;
                         }
-                        else if ((SITask)parameter.Value == SITask.Calibration)
+                        else if ((SITask)parameter.Value == SITask.CP)
                         {
                             stateMachine = stateMachineContainer.SISimpleStateMachine;
                             siScanAverager.Enabled = false;
-                            frontend.Settings.PresetTimeMode = TOnOff.On;
+                            frontend.Settings.PresetTimeMode = TOnOff.EOn;
                         }
                     }
                     ActionsAfterChange();
@@ -250,19 +250,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ISurfaceManager currentSurface = this.TotalSurface != null ? this.TotalSurface.CurrentSurface : null;
                     // Surface results are recalculated only for the Survey task, and only when no
                     // surface change is in progress.
-                    if (!model.SetupParameters[SetupParameterGroup.ChangingSurfaceSurfaceName].ValueBoolean
-                        && model.CurrentProject != null && (SITask)parameter.Value == SITask.Survey && currentSurface != null)
+                    if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean
+                        && model.CurrentProject != null && (SITask)parameter.Value == SITask.SP && currentSurface != null)
                     {
                         TotalSurface.RecalculateSegmentValues();
                         TotalSurface.RecalculateSurfaceValues();
                         TotalSurface.RecalculateAllSurfaces();
                         // output new data to display
-                        templateModel.UpdateDisplayFromCurrentProject();
+                        (templateModel as SIModel).UpdateDisplayFromCurrentProject();
                     }
 
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -276,15 +276,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
+                case ParameterChange.Value:
                     // The rows and columns names are reset here because the Traffic branch below
                     // appends halfN to them. Without this reset, choosing Traffic again would keep
                     // appending the suffix.
                     RowsColsLocalName(-1); //set back to standard
-                    setupParameters[SetupParameterGroup.DoubleNoOfName].Enabled = false;
+                    setupParameters[SINoSaveParameterGroup.DoubleNoOfName].Enabled = false;
                     newStandard = (SIStandard)parameter.Value;
                     //decide what to do
-                    if (!model.SetupParameters[SetupParameterGroup.ChangingSurfaceSurfaceName].ValueBoolean && oldStandard == SIStandard.Traffic && newStandard != SIStandard.Traffic)
+                    if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean && oldStandard == SIStandard.ANSIs12_2 && newStandard != SIStandard.ANSIs12_2)
                     {
                         //make ordinary surface from ANSI surface
                         if (this.TotalSurface != null)
@@ -336,7 +336,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             else
                             {
-                                model.QueryUser("This should not happen:\n(TotalSurface is not ANSITotalSurface)!", PopUpButtons.OK, PopUpSeverity.Error);
+                                model.QueryUser("This should not happen:\n(TotalSurface is not ANSITotalSurface)!", PopUpButtons.Ok, PopUpSeverity.Error);
                             }
                         }
                         else
@@ -354,14 +354,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         switch (newStandard)
                         {
-                            case SIStandard.GB3096_2008:
-                            case SIStandard.JISC1509_1_2005:
-                            case SIStandard.Traffic:
+                            case SIStandard.None:
+                            case SIStandard.ISO9614_1:
+                            case SIStandard.ANSIs12_2:
                                 siScanAverager.Enabled = false;
                                 stateMachine = stateMachineContainer.SISimpleStateMachine;
                                 break;
-                            case SIStandard.ANSIS12_9_3:
-                            case SIStandard.ANSIS12_18:
+                            case SIStandard.ISO9614_2:
+                            case SIStandard.ECMA160:
                                 siScanAverager.Enabled = true;
                                 stateMachine = stateMachineContainer.SIScanStateMachine;
                                 break;
@@ -369,22 +369,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     switch (newStandard)
                     {
-                        case SIStandard.JISC1509_1_2005:
+                        case SIStandard.ISO9614_1:
                             if (measurementsSupported)
                                 siAuralFeedbackMeasurement.FirstPeriodCount = 25;
                             break;
-                        case SIStandard.ANSIS12_9_3:
-                        case SIStandard.ANSIS12_18:
+                        case SIStandard.ISO9614_2:
+                        case SIStandard.ECMA160:
                             if (measurementsSupported)
                                 siAuralFeedbackMeasurement.FirstPeriodCount = 20;
                             break;
-                        case SIStandard.Traffic:
+                        case SIStandard.ANSIs12_2:
                             if (measurementsSupported)
                                 siAuralFeedbackMeasurement.FirstPeriodCount = 30;
-                            setupParameters[SetupParameterGroup.RowsName].LocalName += halfN;
-                            setupParameters[SetupParameterGroup.ColumnsName].LocalName += halfN;
-                            setupParameters[SetupParameterGroup.DoubleNoOfName].Enabled = true;
-                            if (!model.SetupParameters[SetupParameterGroup.ChangingSurfaceSurfaceName].ValueBoolean && !(this.TotalSurface is ANSITotalSurface))
+                            setupParameters[SINoSaveParameterGroup.RowsName].LocalName += halfN;
+                            setupParameters[SINoSaveParameterGroup.ColumnsName].LocalName += halfN;
+                            setupParameters[SINoSaveParameterGroup.DoubleNoOfName].Enabled = true;
+                            if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean && !(this.TotalSurface is ANSITotalSurface))
                             {
                                 ANSITotalSurface newTotal = new ANSITotalSurface(model);
                                 // This is the inverse of the pair mapping: ordinary surface n
@@ -423,7 +423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -436,8 +436,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported)
                     {
                         siLeqAverager.FullScaleLevel = parameter.ValueDouble;
@@ -454,8 +454,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     FreqWeight freqWeight = (FreqWeight)parameter.Value;
                     if (measurementsSupported)
                     {
@@ -469,7 +469,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -482,8 +482,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (frontend != null)
                         frontend.Settings.AUXOutput = (AUXOutputType)parameter.Value;
                     // Only noise-generator routing enables the generator fields, and only the
@@ -491,37 +491,37 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // switch the generator on by itself.
                     switch ((AUXOutputType)parameter.Value)
                     {
-                        case AUXOutputType.NO:
+                        case AUXOutputType.Off:
                             SetNoiseGenerator(false);
-                            setupParameters[SetupParameterGroup.ZeroVoltagedBValueName].Enabled = false;
-                            setupParameters[SetupParameterGroup.NoiseTypeName].Enabled = false;
-                            setupParameters[SetupParameterGroup.NoiseLevelName].Enabled = false;
-                            setupParameters[SetupParameterGroup.GeneratorHigherFrequencyName].Enabled = false;
-                            setupParameters[SetupParameterGroup.GeneratorLowerFrequencyName].Enabled = false;
+                            setupParameters[SIParameterGroup.ZeroVoltagedBValueName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.NoiseTypeName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.NoiseLevelName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.GeneratorHigherFrequencyName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.GeneratorLowerFrequencyName].Enabled = false;
                             break;
-                        case AUXOutputType.AtoB:
-                        case AUXOutputType.CtoB:
-                        case AUXOutputType.AtoC:
+                        case AUXOutputType.IntensityAWeighted:
+                        case AUXOutputType.IntensityCWeighted:
+                        case AUXOutputType.IntensityZWeighted:
                             SetNoiseGenerator(false);
-                            setupParameters[SetupParameterGroup.ZeroVoltagedBValueName].Enabled = true;
-                            setupParameters[SetupParameterGroup.NoiseTypeName].Enabled = false;
-                            setupParameters[SetupParameterGroup.NoiseLevelName].Enabled = false;
-                            setupParameters[SetupParameterGroup.GeneratorHigherFrequencyName].Enabled = false;
-                            setupParameters[SetupParameterGroup.GeneratorLowerFrequencyName].Enabled = false;
+                            setupParameters[SIParameterGroup.ZeroVoltagedBValueName].Enabled = true;
+                            setupParameters[GeneratorSetupParameterGroup.NoiseTypeName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.NoiseLevelName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.GeneratorHigherFrequencyName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.GeneratorLowerFrequencyName].Enabled = false;
                             break;
-                        case AUXOutputType.NG:
+                        case AUXOutputType.Generator:
                             if (frontend != null)
                                 frontend.Settings.NoiseGeneratorOn = false;
-                            setupParameters[SetupParameterGroup.ZeroVoltagedBValueName].Enabled = false;
-                            setupParameters[SetupParameterGroup.NoiseTypeName].Enabled = true;
-                            setupParameters[SetupParameterGroup.NoiseLevelName].Enabled = true;
-                            setupParameters[SetupParameterGroup.GeneratorHigherFrequencyName].Enabled = true;
-                            setupParameters[SetupParameterGroup.GeneratorLowerFrequencyName].Enabled = true;
+                            setupParameters[SIParameterGroup.ZeroVoltagedBValueName].Enabled = false;
+                            setupParameters[GeneratorSetupParameterGroup.NoiseTypeName].Enabled = true;
+                            setupParameters[GeneratorSetupParameterGroup.NoiseLevelName].Enabled = true;
+                            setupParameters[GeneratorSetupParameterGroup.GeneratorHigherFrequencyName].Enabled = true;
+                            setupParameters[GeneratorSetupParameterGroup.GeneratorLowerFrequencyName].Enabled = true;
                             break;
                     }
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -534,13 +534,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (frontend != null)
                         ((SettingsSI)frontend.Settings).ZeroVoltagedBValue = parameter.ValueInt16;
                     SetupParameterNotCriticalChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterNotCriticalChanged(true);
                     break;
             }
@@ -553,14 +553,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     //make max range constrains according CpbBandwidth
                     AdjustGeneratorFrequencyRange(AdjustFreqType.SetHigher);
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -573,14 +573,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     //make max range constrains according CpbBandwidth
                     AdjustGeneratorFrequencyRange(AdjustFreqType.SetLower);
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -588,9 +588,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         private void AdjustGeneratorFrequencyRange(AdjustFreqType adjust)
         {
-            CpbBandwidth localOctave = (CpbBandwidth)setupParameters[SetupParameterGroup.CPBBandwidthName].Value;
-            IParameter lowerFrequency = setupParameters[SetupParameterGroup.GeneratorLowerFrequencyName];
-            IParameter higherFrequency = setupParameters[SetupParameterGroup.GeneratorHigherFrequencyName];
+            CpbBandwidth localOctave = (CpbBandwidth)setupParameters[CPBParameterGroup.CPBBandwidthName].Value;
+            IParameter lowerFrequency = setupParameters[GeneratorSetupParameterGroup.GeneratorLowerFrequencyName];
+            IParameter higherFrequency = setupParameters[GeneratorSetupParameterGroup.GeneratorHigherFrequencyName];
             short low;
             short high;
 
@@ -604,7 +604,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // The parameter's domain is expected to hold a single explicit list as its
                         // first element, so the cast fails for any other domain shape.
                         IValueDomainExplicitList valueDomain = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0]; //the only member of discrete List of the Domain!
-                        string[] frequencies= localOctave == CpbBandwidth.Band ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+                        string[] frequencies= localOctave == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
                         string[] newFrequencies;
                         int minIndex = 0;
                         // If the lower frequency is not found in the list, minIndex stays 0 and
@@ -636,7 +636,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         parameter = lowerFrequency;
                         string oldLowerValue = parameter.ValueString;
                         valueDomain = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0]; //the only member of discrete List of the Domain!
-                        frequencies = localOctave == CpbBandwidth.Band ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+                        frequencies = localOctave == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
                         int maxIndex = 0;
                         for (int k = 0; k < frequencies.Length; k++)
                         {
@@ -664,7 +664,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         parameter = lowerFrequency;
                         oldLowerValue = parameter.ValueString;
                         valueDomain = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0]; //the only member of discrete List of the Domain!
-                        frequencies = localOctave == CpbBandwidth.Band ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
+                        frequencies = localOctave == CpbBandwidth.ThirdOctaves ? GeneratorSetupParameterGroup.FrequencyList : GeneratorSetupParameterGroup.FrequencyListO;
                         // On a bandwidth change, the lower list is reset to the full list for the
                         // new bandwidth, and both limits are then re-narrowed against each other.
                         valueDomain.ListValues = frequencies;
@@ -685,7 +685,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         break;
                 }
                 //end of setting bandwith
-                low = (short)(localOctave == CpbBandwidth.Band ? 17 : 6);
+                low = (short)(localOctave == CpbBandwidth.ThirdOctaves ? 17 : 6);
                 high = (short)(ModelParameterGroup.ValueDomainIndexString(lowerFrequency) + low);
                 // The generator range is built from three offsets: low starts at 17 for
                 // one-third-octave bands or 6 for octaves, high adds the lower frequency's list
@@ -779,22 +779,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported)
                     {
                         // Choosing a noise type also switches the generator to its internal
                         // source.
                         frontend.Settings.NoiseGeneratorInternal = true;
-                        if ((NoiseType)parameter.Value == NoiseType.Normal)
-                            frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.Normal;
+                        if ((NoiseType)parameter.Value == NoiseType.Pink)
+                            frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.Pink;
                         else
-                            frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.Uniform;
+                            frontend.Settings.NoiseGeneratorType = NoiseGeneratorType.White;
                     }
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -807,8 +807,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueAfter:
-                case ParameterChange.ValueRestored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if (measurementsSupported)
 					{
 						frontend.Settings.NoiseGeneratorLevel = parameter.ValueSingle;
@@ -816,7 +816,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ActionsAfterChange();
                     SetupParameterChanged(true);
                     break;
-                case ParameterChange.LocalNameAfter:
+                case ParameterChange.ValueDomain:
                     SetupParameterChanged(true);
                     break;
             }
@@ -830,10 +830,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueBefore:
+                case ParameterChange.Value:
                     // If the user declines, Fail cancels the bandwidth change and nothing below
                     // runs.
-                    if (!ConfirmChange(ConfirmedChange.CpbBandwidth))
+                    if (!ConfirmChange(ConfirmedChange.Setup))
                     {
                         eventArgs.Fail = true;
                         break;
@@ -842,8 +842,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The excluded-bands handlers are detached, and the calculators' bands are
                     // cleared, before the bandwidth changes. The old band arrays would not match
                     // the new band count.
-                    setupParameters[SetupParameterGroup.OctExcludedBandsName].AfterChange -= new ParameterEventHandler(ExcludedBandsAfterChangeHandler);
-                    setupParameters[SetupParameterGroup.ExcludedBandsName].AfterChange -= new ParameterEventHandler(ExcludedBandsAfterChangeHandler);
+                    setupParameters[SIParameterGroup.OctExcludedBandsName].AfterChange -= new ParameterEventHandler(ExcludedBandsAfterChangeHandler);
+                    setupParameters[SIParameterGroup.ExcludedBandsName].AfterChange -= new ParameterEventHandler(ExcludedBandsAfterChangeHandler);
                     if (siInstantaneous != null)
                         siInstantaneous.ExcludedBands(null);
                     if (siCalibration != null)
@@ -861,10 +861,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueBefore:
+                case ParameterChange.Value:
                     // If the user declines, Fail cancels the change and no before-change actions
                     // run.
-                    if (!ConfirmChange(ConfirmedChange.Default))
+                    if (!ConfirmChange(ConfirmedChange.Setup))
                     {
                         eventArgs.Fail = true;
                         break;

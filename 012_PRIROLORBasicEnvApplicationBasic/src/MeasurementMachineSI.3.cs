@@ -33,7 +33,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // through.
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
                         int newValue = (int)eventArgs.NewValue;
                         // When ChangingSurfaceSurface is already true, a surface rebuild is in
@@ -45,7 +45,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // Under ANSI only odd surface numbers can be resized directly. Even
                             // numbers are the twins that are added next to each odd surface, so a
                             // change aimed at an even surface is refused without a message.
-                            if (Standard.ANSI == (SIStandard)setupParameters["Standard"].Value) //  if Standard == ANSI
+                            if (SIStandard.ANSIs12_2 == (SIStandard)setupParameters["Standard"].Value) //  if Standard == ANSI
                             {
                                 if ((setupParameters["SurfaceNumber"].ValueInt32 % 2) == 0)
                                 {
@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
                         int newValue = (int)eventArgs.NewValue;
                         bool allowsChanging = model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean;
@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             // Same ANSI rule as for rows: even surface numbers are twins and
                             // cannot be resized directly.
-                            if (Standard.ANSI == (SIStandard)setupParameters["Standard"].Value) //  if Standard == ANSI
+                            if (SIStandard.ANSIs12_2 == (SIStandard)setupParameters["Standard"].Value) //  if Standard == ANSI
                             {
                                 if ((setupParameters["SurfaceNumber"].ValueInt32 % 2) == 0)
                                 {
@@ -294,18 +294,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     // The range can only be changed while the pressure channel is in use.
                     // Otherwise the change is refused without a message.
-                    if ((ChannelUsed)setupParameters["ChannelUsed"].Value != ChannelUsed.PressureP)
+                    if ((ChannelUsed)setupParameters["ChannelUsed"].Value != ChannelUsed.Channel1)
                     {
                         eventArgs.Fail = true;
                         break;
                     }
                     // SetModified confirmation, unlike the AbortMeasurement confirmation used for
                     // the standard.
-                    if (ConfirmChange(ConfirmedChange.SetModified))
+                    if (ConfirmChange(ConfirmedChange.Setup))
                     {
                         ActionsBeforeChange();
                     }
@@ -343,10 +343,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -384,10 +384,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -425,10 +425,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -466,9 +466,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -506,9 +506,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -546,11 +546,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
                         // Switching standard needs the stronger AbortMeasurement confirmation,
                         // because the surface layout differs between ISO and ANSI.
-                        if (ConfirmChange(ConfirmedChange.AbortMeasurement))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             // Read before the change is applied, so this is still the previous
                             // standard.
@@ -592,9 +592,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -633,9 +633,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -673,9 +673,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -713,9 +713,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
-                        if (ConfirmChange(ConfirmedChange.SetModified))
+                        if (ConfirmChange(ConfirmedChange.Setup))
                         {
                             ActionsBeforeChange();
                         }
@@ -755,14 +755,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // A forced external change only updates whether NumberOfSurfaces is editable and
                 // does not rebuild any surfaces.
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Undefined:
                     {
                         model.SetupParameters["NumberOfSurfaces"].Enabled =
-                            (TotalSurfaceType)parameter.Value == TotalSurfaceType.OneSurface;
+                            (TotalSurfaceType)parameter.Value == TotalSurfaceType.Custom;
                         break;
                     }
 
-                case ParameterChange.Internal:
+                case ParameterChange.Value:
                     {
                         // Setting ChangingSurfaceSurface to true keeps the rows, columns and
                         // height after-change handlers from resizing surfaces while the surface
@@ -780,13 +780,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 TotalSurface.RemoveSurface(i);
                             }
 
-                            if ((TotalSurfaceType)parameter.Value == TotalSurfaceType.OneSurface)
+                            if ((TotalSurfaceType)parameter.Value == TotalSurfaceType.Custom)
                             {
                                 // The label is the localized plane text with the number 1
                                 // appended.
                                 string planeString =
                                     ((IModel)model).Localization.GetString("GUI.SI.Plane") + 1;
-                                if (Standard.ANSI != standard)
+                                if (SIStandard.ANSIs12_2 != standard)
                                 {
                                     TotalSurface.AddSurface(1, planeString);
                                 }
@@ -798,11 +798,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
                             }
 
-                            if ((TotalSurfaceType)parameter.Value == TotalSurfaceType.DemarcationSurface)
+                            if ((TotalSurfaceType)parameter.Value == TotalSurfaceType.Box)
                             {
                                 string planeString = "";
 
-                                if (Standard.ANSI != standard)
+                                if (SIStandard.ANSIs12_2 != standard)
                                 {
                                     // Non-ANSI demarcation gets five surfaces numbered 1 to 5:
                                     // Front, Left, Back, Right, Top.
@@ -829,7 +829,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         TotalSurface.AddSurface(i + 1, planeString);
                                     } //  for
                                 }
-                                else //  if standard == Standard.ANSI
+                                else //  if standard == SIStandard.ANSIs12_2
                                 {
                                     // ANSI demarcation uses odd numbers 1, 3, 5, 7, 9 for Front,
                                     // Left, Back, Right, Top. The even numbers after each are
@@ -869,11 +869,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean = false;
                         }
                         ((IModel)model).SetupParameters["NumberOfSurfaces"].Enabled =
-                            (TotalSurfaceType)parameter.Value == TotalSurfaceType.OneSurface;
+                            (TotalSurfaceType)parameter.Value == TotalSurfaceType.Custom;
 
                         ActionsAfterChange();
                         // Only user-driven internal changes mark the template as modified.
-                        if ((int)ParameterChange.Internal == (int)eventArgs.Part)
+                        if ((int)ParameterChange.Value == (int)eventArgs.Part)
                         {
                             systemParameters["TemplateDirty"].SetValue(true);
                         }
@@ -908,8 +908,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         // With no current surface, nothing is resized and only the after-change
                         // bookkeeping below runs.
@@ -936,7 +936,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 currentSurface.SaveSurfaceInfo();
 
                                 //  assuming the twin if ANSI
-                                if (Standard.ANSI == (SIStandard)setupParameters["Standard"].Value)
+                                if (SIStandard.ANSIs12_2 == (SIStandard)setupParameters["Standard"].Value)
                                 {
                                     // Under ANSI, twin 0 is kept in step with the current surface.
                                     IANSISurfaceManager twin = TotalSurface.TwinSurface(0);
@@ -964,7 +964,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // back after resizing.
                             setupParameters["SegmentHeight"].ValueSingle = currentSurface.SegmentHeight;
 
-                            if ((int)ParameterChange.Internal == (int)eventArgs.Part)
+                            if ((int)ParameterChange.Value == (int)eventArgs.Part)
                             {
                                 systemParameters["TemplateDirty"].SetValue(true);
                             }
@@ -1024,8 +1024,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         ISurfaceManager currentSurface = (null != TotalSurface)? TotalSurface.CurrentSurface : null;
                         if (null != currentSurface)
@@ -1049,7 +1049,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 currentSurface.SaveSurfaceInfo();
 
                                 //  assuming the twin if ANSI
-                                if (Standard.ANSI == (SIStandard)setupParameters["Standard"].Value)
+                                if (SIStandard.ANSIs12_2 == (SIStandard)setupParameters["Standard"].Value)
                                 {
                                     IANSISurfaceManager twin = TotalSurface.TwinSurface(0);
                                     cursor = twin.CurrentSegment;
@@ -1072,7 +1072,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             // The segment width follows from the new column count.
                             setupParameters["SegmentWidth"].ValueSingle = currentSurface.SegmentWidth;
-                            if ((int)ParameterChange.Internal == (int)eventArgs.Part)
+                            if ((int)ParameterChange.Value == (int)eventArgs.Part)
                             {
                                 systemParameters["TemplateDirty"].SetValue(true);
                             }
@@ -1127,8 +1127,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         if (null != TotalSurface && null != TotalSurface.CurrentSurface)
                         {
@@ -1150,7 +1150,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 // External changes only report a non-critical setup change and do not touch the
                 // surfaces.
-                case ParameterChange.External:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterNotCriticalChanged(true);
                         break;
@@ -1178,15 +1178,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         ISurfaceManager currentSurface = (null != TotalSurface)? TotalSurface.CurrentSurface : null;
                         if (null != currentSurface)
                         {
                             // Under ANSI, every primary surface has a twin at the next number that
                             // must get the same dimension.
-                            bool isANSI = (SIStandard)setupParameters["Standard"].Value == SIStandard.ANSI;
+                            bool isANSI = (SIStandard)setupParameters["Standard"].Value == SIStandard.ANSIs12_2;
                             float newDim = parameter.ValueSingle;
 
                             if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
@@ -1203,7 +1203,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                 // In a demarcation layout, surfaces share edges, so one height
                                 // change is spread to the neighbouring surfaces.
-                                if (TotalSurfaceType.DemarcationSurface == (TotalSurfaceType)setupParameters["TotalSurfaceType"].Value)
+                                if (TotalSurfaceType.Box == (TotalSurfaceType)setupParameters["TotalSurfaceType"].Value)
                                 {
                                     // Non-ANSI: the side surfaces are 1 to 4 and the top is 5.
                                     // ANSI: the sides are 1, 3, 5, 7 and the top is 9.
@@ -1268,7 +1268,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             // The segment height follows from the new surface height.
                             setupParameters["SegmentHeight"].ValueSingle = currentSurface.SegmentHeight;
-                            if ((int)ParameterChange.Internal == (int)eventArgs.Part)
+                            if ((int)ParameterChange.Value == (int)eventArgs.Part)
                             {
                                 systemParameters["TemplateDirty"].SetValue(true);
                             }
@@ -1331,16 +1331,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.Initial:
-                case ParameterChange.Internal:
-                case ParameterChange.ForcedExternal:
+                case ParameterChange.Defaulted:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         // Init is forced to true while the surface is switched and set back to its
                         // earlier value afterwards.
                         bool wasInit = this.Init;
                         this.Init = true;
 
-                        SegmentState prevState = SegmentState.Clear;
+                        SegmentState prevState = SegmentState.None;
                         bool prePause = false;
 
                         // When paused, the current segment state is captured before GridCursor is
@@ -1365,13 +1365,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         int newVal = parameter.ValueInt32;
                         // Only internal and initial changes actually select, save and load the new
                         // surface. Forced external changes only refresh names and the display.
-                        if (ParameterChange.Internal == eventArgs.Part ||
-                            ParameterChange.Initial == eventArgs.Part)
+                        if (ParameterChange.Value == eventArgs.Part ||
+                            ParameterChange.Defaulted == eventArgs.Part)
                         {
                             TotalSurface.SelectedSurface = newVal;
                             TotalSurface.Save();
                             SetCurrentSurface(newVal);
-                            if ((int)ParameterChange.Internal == (int)eventArgs.Part)
+                            if ((int)ParameterChange.Value == (int)eventArgs.Part)
                             {
                                 systemParameters["TemplateDirty"].SetValue(true);
                             }
@@ -1419,7 +1419,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
 
                         ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean = wasChanging;
-                        if ((int)ParameterChange.Internal == (int)eventArgs.Part)
+                        if ((int)ParameterChange.Value == (int)eventArgs.Part)
                         {
                             systemParameters["TemplateDirty"].SetValue(true);
                         }

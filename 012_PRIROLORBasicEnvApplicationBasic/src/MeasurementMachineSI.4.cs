@@ -20,7 +20,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                     // While ChangingSurfaceSurface is set, the parameters are being loaded from
                     // another surface, so nothing is written back to the surface. The template is
                     // still marked dirty below for every ValueChanged.
@@ -34,14 +34,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             TotalSurface.CurrentSurface.SaveSurfaceInfo();
 
 
-                            if (ParameterChange.ValueChanged == eventArgs.Part)
+                            if (ParameterChange.Value == eventArgs.Part)
                                 systemParameters["TemplateDirty"].SetValue(true);
 
 
                             // With AIRBUS, the twin of the surface also gets the new base name,
                             // but keeps its own type suffix. current is false so the selected
                             // SurfaceNames value is not replaced by the twin's name.
-                            if ((SIStandard)Enum.Parse(typeof(SIStandard), setupParameters["Standard"].Value.ToString()) == SIStandard.AIRBUS)
+                            if ((SIStandard)Enum.Parse(typeof(SIStandard), setupParameters["Standard"].Value.ToString()) == SIStandard.ANSIs12_2)
                             {
                                 IANSISurfaceManager twinSurface = TotalSurface.TwinSurface(surfaceNumber);
                                 twinSurface.Name = NewSurfaceName(parameter.ValueString, twinSurface.SurfaceNumber, false);
@@ -51,11 +51,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
 
                     }
-                    if (ParameterChange.ValueChanged == eventArgs.Part)
+                    if (ParameterChange.Value == eventArgs.Part)
                         systemParameters["TemplateDirty"].SetValue(true);
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -67,7 +67,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                 {
                     if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                     {
@@ -78,18 +78,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             TotalSurface.CurrentSurface.SaveSurfaceInfo();
 
-                            if (ParameterChange.ValueChanged == eventArgs.Part)
+                            if (ParameterChange.Value == eventArgs.Part)
                                 systemParameters["TemplateDirty"].SetValue(true);
 
                         }
                     }
 
-                    if (ParameterChange.ValueChanged == eventArgs.Part)
+                    if (ParameterChange.Value == eventArgs.Part)
                         systemParameters["TemplateDirty"].SetValue(true);
                 }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -101,7 +101,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                     {
                         if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                         {
@@ -112,18 +112,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                 TotalSurface.CurrentSurface.SaveSurfaceInfo();
 
-                                if (ParameterChange.ValueChanged == eventArgs.Part)
+                                if (ParameterChange.Value == eventArgs.Part)
                                     systemParameters["TemplateDirty"].SetValue(true);
 
                             }
                         }
 
-                        if (ParameterChange.ValueChanged == eventArgs.Part)
+                        if (ParameterChange.Value == eventArgs.Part)
                             systemParameters["TemplateDirty"].SetValue(true);
                     }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -136,7 +136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                 {
                     if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                     {
@@ -147,18 +147,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             TotalSurface.CurrentSurface.SaveSurfaceInfo();
 
-                            if (ParameterChange.ValueChanged == eventArgs.Part)
+                            if (ParameterChange.Value == eventArgs.Part)
                                 systemParameters["TemplateDirty"].SetValue(true);
 
                         }
                     }
 
-                    if (ParameterChange.ValueChanged == eventArgs.Part)
+                    if (ParameterChange.Value == eventArgs.Part)
                         systemParameters["TemplateDirty"].SetValue(true);
                 }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -171,7 +171,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                     {
                         if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                         {
@@ -182,18 +182,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                 TotalSurface.CurrentSurface.SaveSurfaceInfo();
 
-                                if (ParameterChange.ValueChanged == eventArgs.Part)
+                                if (ParameterChange.Value == eventArgs.Part)
                                     systemParameters["TemplateDirty"].SetValue(true);
 
                             }
                         }
 
-                        if (ParameterChange.ValueChanged == eventArgs.Part)
+                        if (ParameterChange.Value == eventArgs.Part)
                             systemParameters["TemplateDirty"].SetValue(true);
                     }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -257,8 +257,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.Restored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if ((TotalSurface != null) && (TotalSurface.CurrentSurface != null))
                     {
                         if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
@@ -267,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             TotalSurface.CurrentSurface.SaveSurfaceInfo();
 
                             if ((SIStandard)Enum.Parse(typeof(SIStandard), setupParameters["Standard"].Value.ToString()) ==
-                                SIStandard.AIRBUS)
+                                SIStandard.ANSIs12_2)
                             {
                                 // The twin here comes from TwinSurface(0), while the name handler
                                 // passes the surface number. The image settings of both surfaces
@@ -278,13 +278,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 twinSurface.SaveSurfaceInfo();
                             }
 
-                            if (ParameterChange.ValueChanged == eventArgs.Part)
+                            if (ParameterChange.Value == eventArgs.Part)
                                 systemParameters["TemplateDirty"].SetValue(true);
                         }
                     }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -296,8 +296,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.Restored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     if ((TotalSurface != null) && (TotalSurface.CurrentSurface != null))
                     {
                         if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             TotalSurface.CurrentSurface.SaveSurfaceInfo();
 
                             if ((SIStandard)Enum.Parse(typeof(SIStandard), setupParameters["Standard"].Value.ToString()) ==
-                                SIStandard.AIRBUS)
+                                SIStandard.ANSIs12_2)
                             {
                                 IANSISurfaceManager twinSurface = TotalSurface.TwinSurface(0);
 
@@ -318,13 +318,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 twinSurface.SaveSurfaceInfo();
                             }
 
-                            if (ParameterChange.ValueChanged == eventArgs.Part)
+                            if (ParameterChange.Value == eventArgs.Part)
                                 systemParameters["TemplateDirty"].SetValue(true);
                         }
                     }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -336,14 +336,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                 {
                     SetupParameterChanged(true);
                     SaveSetupToProject(true);
                 }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                 {
                     SetupParameterChanged(true);
                 }
@@ -358,13 +358,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.Restored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     ISurfaceManager curSurface = TotalSurface != null ? TotalSurface.CurrentSurface : null;
                     if (curSurface != null)
                     {
                         bool ansi = (SIStandard)Enum.Parse(typeof(SIStandard), setupParameters["Standard"].Value.ToString()) ==
-                                    SIStandard.AIRBUS;
+                                    SIStandard.ANSIs12_2;
 
                         float surfaceWidth = parameter.ValueSingle;
                         if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
@@ -382,7 +382,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             // change to one is copied to the others. With AIRBUS every surface has
                             // a twin at the next number, so the numbers double (source 3, medium
                             // 7, creation 9, step 4) compared with 2, 4, 5 and step 2 otherwise.
-                            if ((TotalSurfaceType)Enum.Parse(typeof(TotalSurfaceType), setupParameters["TotalSurfaceType"].Value.ToString()) == TotalSurfaceType.SurfacePlusContour)
+                            if ((TotalSurfaceType)Enum.Parse(typeof(TotalSurfaceType), setupParameters["TotalSurfaceType"].Value.ToString()) == TotalSurfaceType.Box)
                             {
                                 int contour = 1;
                                 int sourceOrSource2 = ansi ? 3 : 2;
@@ -461,7 +461,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // SegmentWidth parameter is read back from the surface and not worked out
                         // again here.
                         setupParameters["SegmentWidth"].ValueSingle = curSurface.SegmentWidth;
-                        if (ParameterChange.ValueChanged == eventArgs.Part)
+                        if (ParameterChange.Value == eventArgs.Part)
                             systemParameters["TemplateDirty"].SetValue(true);
                     }
                     if (DontStopStartMeasurement != 0)
@@ -485,7 +485,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -497,8 +497,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.Restored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     ISurfaceManager curSurface = TotalSurface != null ? TotalSurface.CurrentSurface : null;
                     if (curSurface != null)
                     {
@@ -531,11 +531,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                         DontStopStartMeasurement--;
-                    if (ParameterChange.ValueChanged == eventArgs.Part)
+                    if (ParameterChange.Value == eventArgs.Part)
                         systemParameters["TemplateDirty"].SetValue(true);
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                 {
                     SetupParameterChanged(true);
                 }
@@ -550,8 +550,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                case ParameterChange.Restored:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     ISurfaceManager curSurface = TotalSurface != null ? TotalSurface.CurrentSurface : null;
                     if (curSurface != null)
                     {
@@ -595,11 +595,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                         DontStopStartMeasurement--;
-                    if (ParameterChange.ValueChanged == eventArgs.Part)
+                    if (ParameterChange.Value == eventArgs.Part)
                         systemParameters["TemplateDirty"].SetValue(true);
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterChanged(true);
                     }
@@ -613,13 +613,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = sender as IParameter;
             if (parameter == null) return;
 
-            if (ParameterChange.ValueChanged == eventArgs.Part)
+            if (ParameterChange.Value == eventArgs.Part)
             {
                 // Changing DoubleWhat only takes effect when the standard is AIRBUS both before
                 // and after the change. It is also refused once the current surface has any
                 // segment recordings, because the existing data would no longer match.
                 if (TotalSurface != null &&
-                    oldStandard == SIStandard.AIRBUS &&
+                    oldStandard == SIStandard.ANSIs12_2 &&
                     oldStandard == (SIStandard)Enum.Parse(typeof(SIStandard), setupParameters["Standard"].Value.ToString()))
                 {
                     if (!model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
@@ -628,7 +628,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             TotalSurface.AlterDoubleWhat((DoubleWhat)parameter.Value);
                     }
 
-                    if (ParameterChange.ValueChanged == eventArgs.Part)
+                    if (ParameterChange.Value == eventArgs.Part)
                         systemParameters["TemplateDirty"].SetValue(true);
                 }
                 ActionsAfterChange();
@@ -655,11 +655,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                 {
                     if (
                         (model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean == false) && 
-                        ((SIStandard) Enum.Parse(typeof (SIStandard), setupParameters["Standard"].Value.ToString()) == SIStandard.AIRBUS) &&
+                        ((SIStandard) Enum.Parse(typeof (SIStandard), setupParameters["Standard"].Value.ToString()) == SIStandard.ANSIs12_2) &&
                         (setupParameters["SurfaceNumber"].ValueInt32%2 == 0))
                     {
                         eventArgs.Fail = true;
@@ -688,7 +688,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -706,8 +706,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
-                    if (ConfirmChange(ConfirmedChange.ChangeStandardParameters))
+                case ParameterChange.Value:
+                    if (ConfirmChange(ConfirmedChange.Setup))
                     {
                         // If there is more than one surface, the user has to confirm that the
                         // surfaces will be deleted, because changing the total surface type throws
@@ -719,7 +719,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 model.Localization.GetString("GUI.SI.SurfacesDelete"),
                                 "!"
                             }));
-                            PopUpAnswer answer = model.QueryUser(text, PopUpButtons.YesNo, PopUpSeverity.Information);
+                            PopUpAnswer answer = model.QueryUser(text, PopUpButtons.YesAndNo, PopUpSeverity.Information);
 
                             if (PopUpAnswer.No == answer)
                             {
@@ -733,7 +733,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     eventArgs.Fail = true;
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -788,7 +788,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                     bool validate = true;
                     int no = (int)eventArgs.NewValue;
                     string projectPath = TotalSurface.CurrentPath;
@@ -798,9 +798,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // surface has a twin. Reducing the count is refused if any surface that would
                     // be removed already has recorded segment coordinates. Each recording that is
                     // opened is closed again.
-                    if (TotalSurfaceType.MatrixSurface == total)
+                    if (TotalSurfaceType.Custom == total)
                     {
-                        if ((SIStandard.AIRBUS == si) && ((no % 2) != 0))
+                        if ((SIStandard.ANSIs12_2 == si) && ((no % 2) != 0))
                         {
                             string text = model.Localization.GetString("GUI.Warning.MustBeEqual");
                             model.QueryUser(text,
@@ -840,9 +840,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                         }
                     }
-                    else if (TotalSurfaceType.SurfacePlusContour == total)
+                    else if (TotalSurfaceType.Box == total)
                     {
-                        if (SIStandard.AIRBUS == si)
+                        if (SIStandard.ANSIs12_2 == si)
                         {
                             if (no != 10)
                                 validate = false;
@@ -867,7 +867,34 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Brings the total surface to the new number of surfaces: surfaces above it are removed and
+        /// missing ones are added. The count before the change is the one the before-change handler kept.
+        /// </summary>
+        protected virtual void NumberOfSurfacesAfterChangeHandler(object sender, ParameterEventArgs eventArgs)
+        {
+            IParameter parameter = sender as IParameter;
+            if (parameter == null) return;
+
+            switch (eventArgs.Part)
+            {
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
+                    if (!Init && TotalSurface != null && !((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
+                    {
+                        int no = parameter.ValueInt32;
+                        for (int i = oldNumberOfSurfaces; i > no; i--)
+                            TotalSurface.RemoveSurface(i);
+                        for (int i = oldNumberOfSurfaces + 1; i <= no; i++)
+                            TotalSurface.AddSurface(i, null);
+                        ActionsAfterChange();
+                    }
+                    SetupParameterChanged(true);
                     break;
             }
         }
@@ -881,14 +908,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             // A Default change made with validation turned off comes from the program itself, so
             // it is prepared without asking the user.
-            if ((eventArgs.Part == ParameterChange.Default) && (!parameter.Validating))
+            if ((eventArgs.Part == ParameterChange.Value) && (!parameter.Validating))
             {
                 ActionsBeforeChange();
                 return;
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                     bool validate = true;
                     int newValue = (int)eventArgs.NewValue;
                     int noOfSurfaces = model.SetupParameters["NumberOfSurfaces"].ValueInt32;
@@ -920,7 +947,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }
@@ -930,13 +957,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                     // Same AIRBUS twin rule as for the other surface parameters: an even surface
                     // number rejects the edit unless the program is switching surfaces.
                     if (
                         (model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean == false) && 
                         ((SIStandard)Enum.Parse(typeof(SIStandard), setupParameters["Standard"].Value.ToString()) ==
-                            SIStandard.AIRBUS) && (setupParameters["SurfaceNumber"].ValueInt32 % 2 == 0))
+                            SIStandard.ANSIs12_2) && (setupParameters["SurfaceNumber"].ValueInt32 % 2 == 0))
                     {
                         eventArgs.Fail = true;
                         break;
@@ -975,7 +1002,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
 
                     break;
             }
@@ -987,11 +1014,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueChanged:
+                case ParameterChange.Value:
                     {
                         if (
                             (model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean == false) &&
-                            ((SIStandard)Enum.Parse(typeof (SIStandard),setupParameters["Standard"].Value.ToString()) == SIStandard.AIRBUS) &&
+                            ((SIStandard)Enum.Parse(typeof (SIStandard),setupParameters["Standard"].Value.ToString()) == SIStandard.ANSIs12_2) &&
                             (setupParameters["SurfaceNumber"].ValueInt32%2 == 0))
                         {
                             eventArgs.Fail = true;
@@ -1028,7 +1055,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         break;
                     }
-                case ParameterChange.FactoryDefaults:
+                case ParameterChange.ValueDomain:
                     break;
             }
         }

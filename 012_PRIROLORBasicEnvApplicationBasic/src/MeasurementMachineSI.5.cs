@@ -10,7 +10,6 @@ using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.DotNETExtensions;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 
-using file = System.IO;
 using App2270 = PRIROLOR.BasicEnv.Application.BasicEnv;
 
 
@@ -33,15 +32,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Only value changes are screened; any other part of a parameter change passes through
             // without running ActionsBeforeChange.
-            if (eventArgs.Part != ParameterChange.ValueChange)
+            if (eventArgs.Part != ParameterChange.Value)
                 return;
 
-            if ((SIStandard)setupParameters["Standard"].Value == SIStandard.ANSI &&
+            if ((SIStandard)setupParameters["Standard"].Value == SIStandard.ANSIs12_2 &&
                 !((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
             {
                 string message = ((IModel)model).Localization.GetString("GUI.Warning.SegmentsMeasured");
 
-                if (ConfirmChange(ConfirmedChange.DoubleNoOf))
+                if (ConfirmChange(ConfirmedChange.Setup))
                 {
                     IANSISurfaceManager surface =
                         TotalSurface.TwinSurface(0);
@@ -103,8 +102,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         *****************************************************************************/
         public override void PauseContinue()
         {
-            IPersistentDataTransducer transducerLeft = ((IModel)model).GetCurrentTransducer(TChannels.Left);
-            IPersistentDataTransducer transducerRight = ((IModel)model).GetCurrentTransducer(TChannels.Right);
+            IPersistentDataTransducer transducerLeft = ((IModel)model).GetCurrentTransducer(TChannels.Ch1);
+            IPersistentDataTransducer transducerRight = ((IModel)model).GetCurrentTransducer(TChannels.Ch2);
             // A measurement cannot be started or continued unless the left and right transducers
             // form a probe. The user is informed and nothing changes.
             if (!Model.IsProbe(transducerLeft, transducerRight))
@@ -198,7 +197,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (measurementsSupported)
             {
                 // The weighting obtained here is not used afterwards.
-                IFrequencyWeights frequencyWeights = frontend.Settings.BroadBandFreqWeight;
+                BroadBandFreqWeight frequencyWeights = frontend.Settings.BroadBandFreqWeight;
             }
 
             // Localize
@@ -363,11 +362,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter auxOutput = setupParameters["AuxOutput"];
             IValueDomainExplicitList vd =
                (IValueDomainExplicitList)auxOutput.ValueDomain.Elements[0];
-            vd.ListValues = new object[]{AUXOutputType.AuxOutputOff,
-                                                          AUXOutputType.WindOverload,
-                                                          AUXOutputType.SoundIntensityAlarm,
-                                                          AUXOutputType.GNG,
-                                                          AUXOutputType.RemoteTrigger
+            vd.ListValues = new object[]{AUXOutputType.Off,
+                                                          AUXOutputType.IntensityAWeighted,
+                                                          AUXOutputType.IntensityCWeighted,
+                                                          AUXOutputType.Generator,
+                                                          AUXOutputType.IntensityZWeighted
                                                      };
             ((IModel)model).Localization.Localize(auxOutput, auxOutput.Name);
         }
@@ -478,9 +477,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 new ParameterBeforeChangeEventHandler(RangeSettingBeforeChangeHandler);
 
             // The right-channel range setting shares the handlers of the left one.
-            setupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].AfterChange +=
+            setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
                 new ParameterEventHandler(RangeSettingAfterChangeHandler);
-            setupParameters["RangeSetting" + Model.ChannelName(TChannels.Right)].BeforeChange +=
+            setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].BeforeChange +=
                 new ParameterBeforeChangeEventHandler(RangeSettingBeforeChangeHandler);
 
             setupParameters["AuralFeedback"].AfterChange +=
@@ -527,10 +526,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Only the left-channel phase correction parameters are hooked up. Their before-change
             // uses the default handler.
-            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.Left)].AfterChange += new ParameterEventHandler(AcousticPhaseCorrectionHFAfterChangeHandler);
-            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.Left)].BeforeChange += new ParameterBeforeChangeEventHandler(DefaultBeforeChangeHandler);
-            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.Left)].AfterChange += new ParameterEventHandler(AcousticPhaseCorrectionLFAfterChangeHandler);
-            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.Left)].BeforeChange += new ParameterBeforeChangeEventHandler(DefaultBeforeChangeHandler);
+            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.Ch1)].AfterChange += new ParameterEventHandler(AcousticPhaseCorrectionHFAfterChangeHandler);
+            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.Ch1)].BeforeChange += new ParameterBeforeChangeEventHandler(DefaultBeforeChangeHandler);
+            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.Ch1)].AfterChange += new ParameterEventHandler(AcousticPhaseCorrectionLFAfterChangeHandler);
+            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.Ch1)].BeforeChange += new ParameterBeforeChangeEventHandler(DefaultBeforeChangeHandler);
 
             outputParameters["FullScaleLevel"].AfterChange +=
                 new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
@@ -589,16 +588,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             setupParameters["CpbFreqWeight"].Value = FreqWeight.Z;
 
-            setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Left)].Value = WindScreenAutoDetect.Off;
-            setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Right)].Value = WindScreenAutoDetect.Off;
+            setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch1)].Value = WindScreenAutoDetect.Off;
+            setupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Value = WindScreenAutoDetect.Off;
 
             setupParameters["AuralFeedbackGain"].Value = -10.0f;
 
             setupParameters["PeakFreqWeight"].Value = FreqWeight.Z;
             // Render mode must be set before the UIDrawer is started!
 
-            setupParameters["SurfaceResultRenderMode"].Value = RenderMode.Intensity_Vector;
-            setupParameters["TotalSurfaceRenderMode"].Value = RenderMode.Intensity_Vector;
+            setupParameters["SurfaceResultRenderMode"].Value = RenderMode.Number;
+            setupParameters["TotalSurfaceRenderMode"].Value = RenderMode.Number;
         }
 
         public void InitializeSIOutputParameter()

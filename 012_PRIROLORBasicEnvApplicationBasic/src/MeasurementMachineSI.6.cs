@@ -66,8 +66,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["RangeSetting"].BeforeChange -= this.RangeSettingBeforeChangeHandler;
             // The range handlers are attached twice, once to the plain parameter and once to the
             // External channel variant, so both must be detached.
-            setupParameters["RangeSetting" + Model.ChannelName(TChannels.External)].AfterChange -= this.RangeSettingAfterChangeHandler;
-            setupParameters["RangeSetting" + Model.ChannelName(TChannels.External)].BeforeChange -= this.RangeSettingBeforeChangeHandler;            
+            setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].AfterChange -= this.RangeSettingAfterChangeHandler;
+            setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].BeforeChange -= this.RangeSettingBeforeChangeHandler;            
             setupParameters["AuralFeedback"].AfterChange -= this.AuralFeedbackAfterChangeHandler;
             setupParameters["AuralFeedbackGain"].AfterChange -= this.AuralFeedbackGainAfterChangeHandler;
             systemParameters["AmbientTemperature"].AfterChange -= this.AmbientTemperatureAfterChangeHandler;
@@ -86,10 +86,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["Standard"].BeforeChange -= this.SIStandardBeforeChangeHandler;
             // Only the Microphone0 channel variants of the phase correction parameters are
             // detached here.
-            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(Hardware.TChannels.Microphone0)].AfterChange -= AcousticPhaseCorrectionHFAfterChangeHandler;
-            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(Hardware.TChannels.Microphone0)].BeforeChange -= DefaultBeforeChangeHandler;
-            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(Hardware.TChannels.Microphone0)].AfterChange -= AcousticPhaseCorrectionLFAfterChangeHandler;
-            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(Hardware.TChannels.Microphone0)].BeforeChange -= DefaultBeforeChangeHandler;
+            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(Hardware.TChannels.Ch1)].AfterChange -= AcousticPhaseCorrectionHFAfterChangeHandler;
+            systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(Hardware.TChannels.Ch1)].BeforeChange -= DefaultBeforeChangeHandler;
+            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(Hardware.TChannels.Ch1)].AfterChange -= AcousticPhaseCorrectionLFAfterChangeHandler;
+            systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(Hardware.TChannels.Ch1)].BeforeChange -= DefaultBeforeChangeHandler;
             outputParameters["FullScaleLevel"].AfterChange -= this.FullScaleLevelAfterChangeHandler;
             setupParameters["PeakFreqWeight"].AfterChange -= this.PeakFreqWeightAfterChangeHandler;
             setupParameters["PeakFreqWeight"].BeforeChange -= this.PeakFreqWeightBeforeChangeHandler;
@@ -156,7 +156,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (stateOut)
             {
                 case SISimpleStateMachine.StateOutputs.NoFunction:
-                    outputParameters["FeedBack"].Value = FeedBack.None;
+                    outputParameters["FeedBack"].Value = FeedBack.NoFunction;
                     break;
                 case SISimpleStateMachine.StateOutputs.Start:
                     setupParameters["SIAverageDataAvailable"].ValueBoolean = false;
@@ -171,21 +171,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Reset();
                     break;
                 case SISimpleStateMachine.StateOutputs.StartAfterInternalCalib:
-                    outputParameters["FeedBack"].Value = FeedBack.QuestionForStart;
+                    outputParameters["FeedBack"].Value = FeedBack.Start;
                     // This is refreshed before Start so the value matches the calibration state at
                     // the moment the measurement begins.
                     UpdateResidualPIIndex(); // used for calculation of mediumSPLdBABalanced when pressure balancing (current calibration, difference noreficalibrationsincestart - noselficalibrationssincestart)
                     frontend.Start();
                     break;
                 case SISimpleStateMachine.StateOutputs.Pause:
-                    outputParameters["FeedBack"].Value = FeedBack.ResetStopRequest;
+                    outputParameters["FeedBack"].Value = FeedBack.ResetStart;
                     Unlock = true;
                     frontend.Pause();
                     Unlock = false;
                     // CurrentSurface can be null, so every segment state update is guarded.
                     if (this.TotalSurface.CurrentSurface != null)
                     {
-                      this.TotalSurface.CurrentSurface.State = SegmentState.PartialMeasurement;
+                      this.TotalSurface.CurrentSurface.State = SegmentState.Paused;
                     }
                     break;
                 case SISimpleStateMachine.StateOutputs.PauseStop:
@@ -200,11 +200,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     instDisplayBuffer.ResetParameters();
                     if (this.TotalSurface.CurrentSurface != null)
                     {
-                      this.TotalSurface.CurrentSurface.State = SegmentState.Preview;
+                      this.TotalSurface.CurrentSurface.State = SegmentState.None;
                     }
                     break;
                 case SISimpleStateMachine.StateOutputs.PauseStore:
-                    outputParameters["FeedBack"].Value = FeedBack.QuestionForStop;
+                    outputParameters["FeedBack"].Value = FeedBack.Pause;
                     
                     Unlock = true;
                     frontend.Pause();
@@ -218,7 +218,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (slowDisplayBuffer.ElapsedTime == 0)
                     {
                         UpdateResidualPIIndex(); // used for calculation of mediumSPLdBABalanced when pressure balancing (current calibration, difference noreficalibrationsincestart - noselficalibrationssincestart). Used during measurement start and after reset from stop
-                        outputParameters["FeedBack"].Value = FeedBack.QuestionForStart;
+                        outputParameters["FeedBack"].Value = FeedBack.Start;
                         
                         Unlock = true;
                         frontend.Start();
@@ -226,7 +226,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        outputParameters["FeedBack"].Value = FeedBack.QuestionForReset;
+                        outputParameters["FeedBack"].Value = FeedBack.Reset;
                        
                         Unlock = true;
                         frontend.Continue();
@@ -247,12 +247,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     instDisplayBuffer.ResetParameters();
                     if (this.TotalSurface.CurrentSurface != null)
                     {
-                      this.TotalSurface.CurrentSurface.State = SegmentState.Preview;
+                      this.TotalSurface.CurrentSurface.State = SegmentState.None;
                     }
                     break;
                 case SISimpleStateMachine.StateOutputs.Reset:
                     setupParameters["SIAverageDataAvailable"].ValueBoolean = false;
-                    outputParameters["FeedBack"].Value = FeedBack.ResetRequest;
+                    outputParameters["FeedBack"].Value = FeedBack.Reset;
 
                     // Reset frequency weighting to Z:
                     setupParameters["PeakFreqWeight"].Value = FreqWeight.Z;
@@ -261,13 +261,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Reset();
                     if (this.TotalSurface.CurrentSurface != null)
                     {
-                      this.TotalSurface.CurrentSurface.State = SegmentState.Preview;
+                      this.TotalSurface.CurrentSurface.State = SegmentState.None;
                     }
                     break;
                 case SISimpleStateMachine.StateOutputs.ResetStart:
                     UpdateResidualPIIndex(); // used for calculation of mediumSPLdBABalanced when pressure balancing (current calibration, difference noreficalibrationsincestart - noselficalibrationssincestart)
 
-                    outputParameters["FeedBack"].Value = FeedBack.LongPressResetRequest;
+                    outputParameters["FeedBack"].Value = FeedBack.Reset;
                     Unlock = true;
                     frontend.Pause();
                     Unlock = false;
@@ -285,7 +285,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // A restart from stored data marks average data as available at once, unlike a
                     // plain Start, which clears the flag.
                     setupParameters["SIAverageDataAvailable"].ValueBoolean = true;
-                    outputParameters["FeedBack"].Value = FeedBack.LongPressResetRequest;
+                    outputParameters["FeedBack"].Value = FeedBack.Reset;
                     
                     frontend.Reset();
                     Unlock = true;
@@ -297,7 +297,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
                 case SISimpleStateMachine.StateOutputs.BackErase:
-                    outputParameters["FeedBack"].Value = FeedBack.BackEraseRequest;
+                    outputParameters["FeedBack"].Value = FeedBack.BackEraseSI;
                     frontend.BackErase();
                     // The flag is cleared only if the back erase removed all averaged time. If
                     // some time remains, the data stays available.
@@ -311,16 +311,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // remains, it goes back to Preview.
                         if (slowDisplayBuffer.ElapsedTime != 0)
                         {
-                            this.TotalSurface.CurrentSurface.State = SegmentState.PartialMeasurement;
+                            this.TotalSurface.CurrentSurface.State = SegmentState.Paused;
                         }
                         else
                         {
-                            this.TotalSurface.CurrentSurface.State = SegmentState.Preview;
+                            this.TotalSurface.CurrentSurface.State = SegmentState.None;
                         }
                     }
                     break;
                 case SISimpleStateMachine.StateOutputs.PauseBackErase:
-                    outputParameters["FeedBack"].Value = FeedBack.BackEraseResetStopRequest;
+                    outputParameters["FeedBack"].Value = FeedBack.PauseBackEraseSI;
                     Unlock = true;
                     frontend.Pause();
                     Unlock = false;
@@ -335,16 +335,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         if (slowDisplayBuffer.ElapsedTime != 0)
                         {
-                            this.TotalSurface.CurrentSurface.State = SegmentState.PartialMeasurement;
+                            this.TotalSurface.CurrentSurface.State = SegmentState.Paused;
                         }
                         else
                         {
-                            this.TotalSurface.CurrentSurface.State = SegmentState.Preview;
+                            this.TotalSurface.CurrentSurface.State = SegmentState.None;
                         }
                     }
                     break;
                 case SISimpleStateMachine.StateOutputs.PresetPause:
-                    outputParameters["FeedBack"].Value = FeedBack.PresetTimeReachedQuestionForReset;
+                    outputParameters["FeedBack"].Value = FeedBack.PresetPause;
                     break;
                 case SISimpleStateMachine.StateOutputs.PresetTimeReached:
                     // Nothing is done here; only the MeasurementMachine parameter below is
@@ -356,12 +356,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     StartThreadStore();
                     break;
                 case SISimpleStateMachine.StateOutputs.BufferOverrunInFrontend:
-                    outputParameters["FeedBack"].Value = FeedBack.ResetStopRequest;
+                    outputParameters["FeedBack"].Value = FeedBack.ResetStart;
                     break;
                 case SISimpleStateMachine.StateOutputs.StoreMeasFromPaused:
                     setupParameters["SIAverageDataAvailable"].ValueBoolean = false;
 
-                    outputParameters["FeedBack"].Value = FeedBack.QuestionForContinue;
+                    outputParameters["FeedBack"].Value = FeedBack.Continue;
 
                     break;
                 case SISimpleStateMachine.StateOutputs.DiskRemovedFromStored:
@@ -381,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case SISimpleStateMachine.StateOutputs.Autorange:
                   setupParameters["SIAverageDataAvailable"].ValueBoolean = false;
                     // Set the input gain and start the frontend
-                    foreach (TChannels channel in new TChannels[] { TChannels.Microphone0, TChannels.External })
+                    foreach (TChannels channel in new TChannels[] { TChannels.Ch1, TChannels.Ch2 })
                     {
                         // Both the Microphone0 and External channels are given input gain 30
                         // before autoranging starts.

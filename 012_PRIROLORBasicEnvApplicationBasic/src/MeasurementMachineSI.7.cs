@@ -34,14 +34,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					}
 				case SIScanStateMachine.StateOutputs.StartAfterInternalCalib:
 					{
-						outputParameters["FeedBack"].Value = (FeedBack.RunDaqMinimal);
+						outputParameters["FeedBack"].Value = (FeedBack.Recording);
 						UpdateResidualPIIndex();
 						frontend.Start();
 						break;
 					}
 				case SIScanStateMachine.StateOutputs.PauseScan1:
 					{
-						outputParameters["FeedBack"].Value = FeedBack.PauseMinimal;
+						outputParameters["FeedBack"].Value = FeedBack.Pause;
 						// FirstScan records which of the two scans was paused, so the averager
 						// knows whether the next data belongs to scan 1 or scan 2.
 						siScanAverager.FirstScan = true;
@@ -54,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					}
 				case SIScanStateMachine.StateOutputs.PauseScan2:
 					{
-						outputParameters["FeedBack"].Value = FeedBack.PauseMinimal;
+						outputParameters["FeedBack"].Value = FeedBack.Pause;
 						siScanAverager.FirstScan = false;
 						Unlock = true;
 						frontend.Pause();   //VS2015 prepared: ReactiveStateMachine.Simulink
@@ -76,7 +76,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						slowDisplayBuffer.ResetParameters();
 						instDisplayBuffer.ResetParameters();
 						if (TotalSurface.CurrentSurface != null)
-							TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
+							TotalSurface.CurrentSurface.State = SegmentState.None;
 						break;
 					}
 				case SIScanStateMachine.StateOutputs.Continue:
@@ -88,30 +88,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						if (slowDisplayBuffer.ElapsedTime == 0)
 						{
 							UpdateResidualPIIndex();
-							outputParameters["FeedBack"].Value = (FeedBack.RunDaqMinimal);
+							outputParameters["FeedBack"].Value = (FeedBack.Recording);
 							Unlock = true;
 							frontend.Start();
 							Unlock = false;
 						}
 						else
 						{
-							outputParameters["FeedBack"].Value = FeedBack.RunDaqContinue;
+							outputParameters["FeedBack"].Value = FeedBack.Continue;
 							Unlock = true;
 							frontend.Continue();
 							Unlock = false;
 						}
 						if (TotalSurface.CurrentSurface != null)
-                            TotalSurface.CurrentSurface.State = SegmentState.Measuring;
+                            TotalSurface.CurrentSurface.State = SegmentState.Running;
 						break;
 					}
 				case SIScanStateMachine.StateOutputs.StartScan2:
 					{
-						outputParameters["FeedBack"].Value = (FeedBack.RunDaqMinimal);
+						outputParameters["FeedBack"].Value = (FeedBack.Recording);
 						Unlock = true;
 						frontend.Start();
 						Unlock = false;
 						if (TotalSurface.CurrentSurface != null)
-							TotalSurface.CurrentSurface.State = SegmentState.Measuring;
+							TotalSurface.CurrentSurface.State = SegmentState.Running;
 						break;
 					}
 
@@ -121,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						// The surface is marked NotStarted before the frontend stops, while Unlock
 						// is still raised.
 						if (TotalSurface.CurrentSurface != null)
-							TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
+							TotalSurface.CurrentSurface.State = SegmentState.None;
 						frontend.Stop();
 						Unlock = false;
 						fastDisplayBuffer.ResetParameters();
@@ -138,7 +138,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						setupParameters["PeakFreqWeight"].Value = (FreqWeight.Z);
 						frontend.Reset();
 						if (TotalSurface.CurrentSurface != null)
-							TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
+							TotalSurface.CurrentSurface.State = SegmentState.None;
 						break;
 					}
 				case SIScanStateMachine.StateOutputs.ResetStart:
@@ -146,7 +146,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						// The residual index is recomputed before restarting, because the spacer
 						// or bandwidth may have changed since the last run.
 						UpdateResidualPIIndex();
-						outputParameters["FeedBack"].Value = (FeedBack.RunDaqCalibFromFreshIn);
+						outputParameters["FeedBack"].Value = (FeedBack.Start);
 						Unlock = true;
 						frontend.Pause();   //VS2015 prepared: ReactiveStateMachine.Simulink
 						Unlock = false;
@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					{
 						UpdateResidualPIIndex();
 						setupParameters["SIAverageDataAvailable"].ValueBoolean = true;
-						outputParameters["FeedBack"].Value = (FeedBack.RunDaqCalibFromFreshIn);
+						outputParameters["FeedBack"].Value = (FeedBack.Start);
 
 						frontend.Reset();
 						Unlock = true;
@@ -172,7 +172,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					}
 				case SIScanStateMachine.StateOutputs.BackErase:
 					{
-						outputParameters["FeedBack"].Value = (FeedBack.BackEraseFeedBack);
+						outputParameters["FeedBack"].Value = (FeedBack.BackEraseSI);
 						frontend.BackErase();
 						// After a back-erase, an empty slow buffer means no averaged data is left,
 						// so the surface returns to NotStarted. Otherwise it stays Paused with the
@@ -182,7 +182,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 							setupParameters["SIAverageDataAvailable"].ValueBoolean = false;
 
 							if (TotalSurface.CurrentSurface != null)
-								TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
+								TotalSurface.CurrentSurface.State = SegmentState.None;
 						}
 						else
 						{
@@ -203,7 +203,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 							setupParameters["SIAverageDataAvailable"].ValueBoolean = false;
 
 							if (TotalSurface.CurrentSurface != null)
-								TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
+								TotalSurface.CurrentSurface.State = SegmentState.None;
 						}
 						else
 						{
@@ -214,7 +214,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					}
 				case SIScanStateMachine.StateOutputs.PresetPause:
 					{
-						outputParameters["FeedBack"].Value = FeedBack.PausePreset;
+						outputParameters["FeedBack"].Value = FeedBack.PresetPause;
 						siScanAverager.FirstScan=true;
 						if (TotalSurface.CurrentSurface != null)
 							TotalSurface.CurrentSurface.State = SegmentState.Paused;
@@ -222,7 +222,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					}
 				case SIScanStateMachine.StateOutputs.PresetPause2:
 					{
-						outputParameters["FeedBack"].Value = FeedBack.PausePreset;
+						outputParameters["FeedBack"].Value = FeedBack.PresetPause;
 						siScanAverager.FirstScan=false;
 						if (TotalSurface.CurrentSurface != null)
 							TotalSurface.CurrentSurface.State = SegmentState.Paused;
@@ -267,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				case SIScanStateMachine.StateOutputs.Autorange:
 					{
 						setupParameters["SIAverageDataAvailable"].ValueBoolean = false;
-						TChannels[] inputChannels = { TChannels.ch1, TChannels.ch2 };
+						TChannels[] inputChannels = { TChannels.Ch1, TChannels.Ch2 };
 						foreach (TChannels channel in inputChannels)
 						{
 							// Gain 30 is the value this class treats as Auto. Both channels get it
@@ -334,11 +334,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						// exists. If so, the inputs offer Load instead of Start.
 						if (((SIModel)templateModel).LoadTemporalVariability())
 						{
-							setupParameters["TempVarInputs"].Value = TVinputs.Load;
+							setupParameters["TempVarInputs"].Value = TVinputs.reset;
 						}
 						else
 						{
-							setupParameters["TempVarInputs"].Value = TVinputs.Start;
+							setupParameters["TempVarInputs"].Value = TVinputs.start;
 						}
 						break;
 					}
@@ -352,10 +352,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				case SITempVarStateMachine.StateOutputs.StartAfterInternalCalib:
 					{
 						setupParameters["TVShortAvgTime"].Enabled = false;
-						outputParameters["FeedBack"].Value = FeedBack.RunDaqMinimal;
+						outputParameters["FeedBack"].Value = FeedBack.Recording;
 						UpdateResidualPIIndex();
 						frontend.Start();
-						setupParameters["TempVarInputs"].Value = TVinputs.TVRunning;
+						setupParameters["TempVarInputs"].Value = TVinputs.start;
 						break;
 					}
 				case SITempVarStateMachine.StateOutputs.PauseStop:
@@ -366,18 +366,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						((SIModel)templateModel).LoadTemporalVariability();
 						Unlock = false;
 						if (TotalSurface.CurrentSurface != null)
-							TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
+							TotalSurface.CurrentSurface.State = SegmentState.None;
 						break;
 					}
 				case SITempVarStateMachine.StateOutputs.PauseStart:
 					{
 						setupParameters["TVShortAvgTime"].Enabled = false;
-						outputParameters["FeedBack"].Value = (FeedBack.RunDaqMinimal);
+						outputParameters["FeedBack"].Value = (FeedBack.Recording);
 						UpdateResidualPIIndex();
 						Unlock = true;
 						frontend.Start();
 						Unlock = false;
-						setupParameters["TempVarInputs"].Value = TVinputs.TVRunning;
+						setupParameters["TempVarInputs"].Value = TVinputs.start;
 						break;
 					}
 				case SITempVarStateMachine.StateOutputs.Stop:
@@ -387,7 +387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						Unlock = false;
 						((SIModel)templateModel).LoadTemporalVariability();
 						if (TotalSurface.CurrentSurface != null)
-							TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
+							TotalSurface.CurrentSurface.State = SegmentState.None;
 						break;
 					}
 
@@ -398,14 +398,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						frontend.Reset();
 
 						if (TotalSurface.CurrentSurface != null)
-							TotalSurface.CurrentSurface.State = SegmentState.NotStarted;
-						setupParameters["TempVarInputs"].Value = TVinputs.Start;
+							TotalSurface.CurrentSurface.State = SegmentState.None;
+						setupParameters["TempVarInputs"].Value = TVinputs.start;
 						break;
 					}
 				case SITempVarStateMachine.StateOutputs.ResetStart:
 					{
 						setupParameters["TVShortAvgTime"].Enabled = false;
-						outputParameters["FeedBack"].Value = (FeedBack.RunDaqCalibFromFreshIn);
+						outputParameters["FeedBack"].Value = (FeedBack.Start);
 						UpdateResidualPIIndex();
 						Unlock = true;
 						frontend.Pause();   //VS2015 prepared: ReactiveStateMachine.Simulink
@@ -414,25 +414,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						Unlock = true;
 						frontend.Start();
 						Unlock = false;
-						setupParameters["TempVarInputs"].Value = TVinputs.TVRunning;
+						setupParameters["TempVarInputs"].Value = TVinputs.start;
 
 						break;
 					}
 				case SITempVarStateMachine.StateOutputs.ResetStartFromStored:
 					{
 						setupParameters["TVShortAvgTime"].Enabled = false;
-						outputParameters["FeedBack"].Value = (FeedBack.RunDaqCalibFromFreshIn);
+						outputParameters["FeedBack"].Value = (FeedBack.Start);
 						UpdateResidualPIIndex();
 						frontend.Reset();
 						Unlock = true;
 						frontend.Start();
 						Unlock = false;
-						setupParameters["TempVarInputs"].Value = TVinputs.TVRunning;
+						setupParameters["TempVarInputs"].Value = TVinputs.start;
 						break;
 					}
 				case SITempVarStateMachine.StateOutputs.PresetPause:
 					{
-						outputParameters["FeedBack"].Value = FeedBack.PausePreset;
+						outputParameters["FeedBack"].Value = FeedBack.PresetPause;
 
 						break;
 					}
@@ -441,7 +441,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						StartThreadStoreTemporalVariability();
 						// TempVarInputs is set to Store right after the save thread starts, so the
 						// save may still be running when this value is seen.
-						setupParameters["TempVarInputs"].Value = TVinputs.Store;
+						setupParameters["TempVarInputs"].Value = TVinputs.presetTimExp;
 						break;
 					}
 				case SITempVarStateMachine.StateOutputs.BufferOverrunInFrontend:
@@ -467,7 +467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					}
 				case SITempVarStateMachine.StateOutputs.Autorange:
 					{
-						TChannels[] inputChannels = { TChannels.ch1, TChannels.ch2 };
+						TChannels[] inputChannels = { TChannels.Ch1, TChannels.Ch2 };
 						foreach (TChannels channel in inputChannels)
 						{
 							frontend.Settings.SetInputgain(channel, 30);
@@ -542,12 +542,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
             // Both channels are refreshed because autorange may have changed the gain on either
             // one. Full scale and the range setting shown must follow the gain the frontend
             // settled on.
-            foreach (TChannels channel in new TChannels[] { TChannels.ch1, TChannels.ch2 })
+            foreach (TChannels channel in new TChannels[] { TChannels.Ch1, TChannels.Ch2 })
             {
                 UpdateFullScale(channel);
                 // Gain 0 reads back as Fixed and any other gain as Auto, matching
                 // RangeSettingAfterChangeHandler, which writes 30 for Auto and 0 for Fixed.
-                setupParameters["RangeSetting" + Model.ChannelName(channel)].Value = (frontend.Settings.GetInputgain(channel) == 0) ? RangeSetting.Fixed : RangeSetting.Auto;
+                setupParameters["RangeSetting" + Model.ChannelName(channel)].Value = (frontend.Settings.GetInputgain(channel) == 0) ? RangeSetting.High : RangeSetting.Low;
             }
 			outputParameters["MeasurementMachine"].SetValue(stateMachine.CurrentState);
 			Leave();
@@ -574,8 +574,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 		{
 			if (measurementsSupported)
 			{
-				TInput family1 = model.GetCurrentTransducer(TChannels.ch1).Family;
-				TInput family2 = model.GetCurrentTransducer(TChannels.ch2).Family;
+				TInput family1 = (TInput)model.GetCurrentTransducer(TChannels.Ch1).Family;
+				TInput family2 = (TInput)model.GetCurrentTransducer(TChannels.Ch2).Family;
 				// The collection is built once. A transducer change later updates the families,
 				// but a parameter added here after the first call would not appear until
 				// unitParameters is cleared.
@@ -584,8 +584,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					unitParameters = new ParameterCollection(); // add if needed
 					unitParameters.Add(model.SetupParameters["MaxPeakRecordingLevel"]);
 					unitParameters.Add(model.SetupParameters["MaxInputLevel"]);
-					unitParameters.Add(model.SetupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.ch2)]);
-					unitParameters.Add(model.SetupParameters["MaxInputLevel" + Model.ChannelName(TChannels.ch2)]);
+					unitParameters.Add(model.SetupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Ch2)]);
+					unitParameters.Add(model.SetupParameters["MaxInputLevel" + Model.ChannelName(TChannels.Ch2)]);
 					unitParameters.Add(model.OutputParameters["LCZF"]);
 					// The LCZF-Ch2 parameter is null on single-channel systems, so it is skipped
 					// there.
@@ -596,8 +596,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				foreach (IParameter end in unitParameters)
 				{
 					// now add the events
-					TInput family = TInput.Unset;
-					// Names not listed keep TInput.Unset as their family.
+					TInput family = TInput.Microphone;
+					// Names not listed keep TInput.Microphone as their family.
 					switch (end.Name)
 					{
 						case "MaxPeakRecordingLevel":
@@ -619,13 +619,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					{
 						((UnitUserObjectForUnitConversion)end.Unit.UserObject).TInput = family;
 						// Unit is meant for gui-views
-						((UnitUserObjectForUnitConversion)end.Unit.UserObject).PhysicalUnitType = PhysicalUnit.PI;
+						((UnitUserObjectForUnitConversion)end.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 					}
 					if (end.UnitOutput != null && end.UnitOutput.UserObject != null)
 					{
 						((UnitUserObjectForUnitConversion)end.UnitOutput.UserObject).TInput = family;
 						// UnitOutput is meant for outputs, which are antecedents to PhysicalUnits.
-						((UnitUserObjectForUnitConversion)end.Unit.UserObject).PhysicalUnitType = PhysicalUnit.PI;
+						((UnitUserObjectForUnitConversion)end.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 					}
 				}
 				// The MaxInputLevel output parameters use PO, while the setup parameters above use
@@ -639,17 +639,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				{
 					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).TInput = family1;
 					// Unit is meant for gui-views
-					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.PO;
+					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 				}
 				if (parameter1.UnitOutput != null && parameter1.UnitOutput.UserObject != null)
 				{
 					((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).TInput = family1;
 					// UnitOutput is meant for outputs, which are antecedents to PhysicalUnits.
-					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.PO;
+					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 				}
 				// The channel 2 output must exist. Unlike LCZF-Ch2, it is read without a null
 				// check.
-				parameter1 = model.OutputParameters["MaxInputLevel" + Model.ChannelName(TChannels.ch2)];
+				parameter1 = model.OutputParameters["MaxInputLevel" + Model.ChannelName(TChannels.Ch2)];
 				if (parameter1.Unit != null && parameter1.Unit.UserObject == null)
 					parameter1.Unit.UserObject = new UnitUserObjectForUnitConversion();
 				if (parameter1.UnitOutput != null && parameter1.UnitOutput.UserObject == null)
@@ -658,13 +658,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				{
 					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).TInput = family2;
 					// Unit is meant for gui-views
-					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.PO;
+					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 				}
 				if (parameter1.UnitOutput != null && parameter1.UnitOutput.UserObject != null)
 				{
 					((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).TInput = family2;
 					// UnitOutput is meant for outputs, which are antecedents to PhysicalUnits.
-					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.PO;
+					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 				}
 			}
 		}
@@ -682,27 +682,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 			RangeSetting rangeSetting = (RangeSetting)par.Value;
 			// Auto maps to gain 30 and Fixed maps to gain 0, the same mapping DoPauseReset reads
 			// back.
-			int inputGain = rangeSetting == RangeSetting.Auto ? 30 : 0;
+			int inputGain = rangeSetting == RangeSetting.Low ? 30 : 0;
 			// Range setting is kept equal on both channels. Writing the other channel's parameter
 			// raises this handler for that channel too, which then writes back the same value.
 			switch (channel)
 			{
-				case TChannels.ch1:
-					setupParameters["RangeSetting"+Model.ChannelName(TChannels.ch2)].Value = (RangeSetting)par.Value;
+				case TChannels.Ch1:
+					setupParameters["RangeSetting"+Model.ChannelName(TChannels.Ch2)].Value = (RangeSetting)par.Value;
 					break;
-				case TChannels.ch2:
-					setupParameters["RangeSetting"+Model.ChannelName(TChannels.ch1)].Value = (RangeSetting)par.Value;
+				case TChannels.Ch2:
+					setupParameters["RangeSetting"+Model.ChannelName(TChannels.Ch1)].Value = (RangeSetting)par.Value;
 					break;
 			}
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-				case ParameterChange.Textual:
+				case ParameterChange.Undefined:
 					{
 						// Frontend gain and the averagers only follow the range when both channels
 						// are in use and measurements are supported. Otherwise only the parameter
 						// itself changes.
-						if ((ChannelUsed)setupParameters["ChannelUsed"].Value == ChannelUsed.Ch1AndCh2 && measurementsSupported)
+						if ((ChannelUsed)setupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels && measurementsSupported)
 						{
 							SetFrontendInputGain(channel, inputGain);
 							siLeqAverager.RangeSetting = inputGain;
@@ -717,7 +717,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				case ParameterChange.Enabled:
 					{
 						if (measurementsSupported)
-							if ((ChannelUsed)setupParameters["ChannelUsed"].Value == ChannelUsed.Ch1AndCh2)
+							if ((ChannelUsed)setupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels)
 								if (par.Enabled)
 								{
 									SetFrontendInputGain(channel, inputGain);
@@ -739,7 +739,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Textual:
+                case ParameterChange.Undefined:
                     {
                         // DisplayBufferBase.Bandwidth respons to CompletedSeconds and GetCurrentAverage functions giving PressureResidualIntensityIndexXXXX significance
                         if ((CpbBandwidth)setupParameters["CPBBandwidth"].Value == CpbBandwidth.Octaves)

@@ -37,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Only value or subscription changes update the frontend; any other change part
             // returns without touching settings or the changed flag.
             if (!(eventArgs.Part == ParameterChange.Value
-                || eventArgs.Part == ParameterChange.Subscription))
+                || eventArgs.Part == ParameterChange.Undefined))
             {
                 return;
             }
@@ -71,7 +71,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter p = sender as IParameter;
 
             if (eventArgs.Part == ParameterChange.Value
-                || eventArgs.Part == ParameterChange.Subscription)
+                || eventArgs.Part == ParameterChange.Undefined)
             {
                 // Unit values other than SI and USCustomary leave the output units unchanged but
                 // still mark a non-critical change.
@@ -84,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.setupParameters["SegmentWidth"].UnitOutput = ModelUnits.Unitm;
 
                         break;
-                   case PhysicalUnit.USCustomary:
+                   case PhysicalUnit.USUK:
                        this.setupParameters["SurfaceHeight"].UnitOutput = ModelUnits.UnitFt;
                         this.setupParameters["SurfaceWidth"].UnitOutput = ModelUnits.UnitFt;
                         this.setupParameters["SegmentHeight"].UnitOutput = ModelUnits.UnitFt;
@@ -97,7 +97,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // non-critical setup change; a list change is reported as a full setup change.
                 this.SetupParameterNotCriticalChanged(true);
             }
-            else if (eventArgs.Part == ParameterChange.List)
+            else if (eventArgs.Part == ParameterChange.ValueDomain)
             {
                 this.SetupParameterChanged(true);
             }
@@ -120,7 +120,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter p = sender as IParameter;
 
             if (eventArgs.Part == ParameterChange.Value
-                || eventArgs.Part == ParameterChange.Subscription)
+                || eventArgs.Part == ParameterChange.Undefined)
             {
                 if (measurementsSupported)
                 {
@@ -158,7 +158,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter p = sender as IParameter;
 
             if (eventArgs.Part == ParameterChange.Value
-                || eventArgs.Part == ParameterChange.Subscription)
+                || eventArgs.Part == ParameterChange.Undefined)
             {
                 if (measurementsSupported)
                 {
@@ -208,58 +208,58 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 switch ((States)p.Value)
                 {
-                    case States.Idle:
-                    case States.Active:
-                    case States.SIWaiting:
-                    case States.SIPreSTART:
-                    case States.SIIntStart:
-                    case States.SIStopped:
-                    case States.SIExtStart:
+                    case States.wfstore:
+                    case States.wfpauseStore:
+                    case States.ptReached:
+                    case States.ptReachedScan2:
+                    case States.Autorange:
+                    case States.AutorangeEnding:
+                    case States.wfpause:
                         {
                             break;
                         }
                     // While running or paused, the general measurement state is reported as Idle,
                     // not as a running state.
-                    case States.SIRunning:
+                    case States.Running:
                         {
-                            outputParameters["MeasState"].Value = States.Idle;
-                            model.CurrentUser.LastMeasState = States.Idle;
+                            outputParameters["MeasState"].Value = States.Running;
+                            model.CurrentUser.LastMeasState = States.Running;
 
                             break;
                         }
-                    case States.SIPaused:
+                    case States.RunningScan2:
                         {
-                            outputParameters["MeasState"].Value = States.Idle;
-                            model.CurrentUser.LastMeasState = States.Idle;
+                            outputParameters["MeasState"].Value = States.Running;
+                            model.CurrentUser.LastMeasState = States.Running;
 
                             break;
                         }
                     case States.Stopped:
-                    case States.SIResetted:
-                    case States.SIIdle:
-                    case States.SIAborted:
+                    case States.Paused:
+                    case States.Scan1Done:
+                    case States.Scan2Done:
                         {
                             // only idle if nothing stored this measurement
                             if (this.slowDisplayBuffer.ElapsedTime == 0)
                             {
-                                outputParameters["MeasState"].Value = States.Idle;
-                                model.CurrentUser.LastMeasState = States.Idle;
+                                outputParameters["MeasState"].Value = States.Stopped;
+                                model.CurrentUser.LastMeasState = States.Stopped;
                             }
                             else
                             {
-                                outputParameters["MeasState"].Value = States.Stopped;
-                                model.CurrentUser.LastMeasState = States.Stopped;
+                                outputParameters["MeasState"].Value = States.Paused;
+                                model.CurrentUser.LastMeasState = States.Paused;
                             }
 
                             break;
                         }
                     // Initialized and back-erased states both map to the general Initialized
                     // state.
-                    case States.Initialized:
-                    case States.SIBackErased:
+                    case States.Stored:
+                    case States.PausedBeforeStore:
                         {
-                            this.outputParameters["MeasState"].Value = States.Initialized;
-                            this.model.CurrentUser.LastMeasState = States.Initialized;
+                            this.outputParameters["MeasState"].Value = States.Paused;
+                            this.model.CurrentUser.LastMeasState = States.Paused;
 
                             break;
                         }
@@ -267,15 +267,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // reported as Aborted.
                     case States.Error:
                         {
-                            outputParameters["MeasState"].Value = States.Idle;
-                            model.CurrentUser.LastMeasState = States.Idle;
+                            outputParameters["MeasState"].Value = States.Stopped;
+                            model.CurrentUser.LastMeasState = States.Stopped;
 
                             break;
                         }
-                    case States.Aborted:
+                    case States.Halted:
                         {
-                            outputParameters["MeasState"].Value = States.Aborted;
-                            model.CurrentUser.LastMeasState = States.Aborted;
+                            outputParameters["MeasState"].Value = States.Stopped;
+                            model.CurrentUser.LastMeasState = States.Stopped;
 
                             break;
                         }
@@ -371,7 +371,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // while measuring -> keep measuring - return to running state
                 if (PopUpAnswer.Ok == model.QueryUser(
                     model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement"),
-                    PopUpButtons.OkCancel,
+                    PopUpButtons.OkAndCancel,
                     PopUpSeverity.Warning))
                 {
                     this.stateMachine.DoTransition(SIStateMachine.StateTransitions.Reset);
@@ -404,8 +404,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // if stored data ' Query user about new project
                     if (PopUpAnswer.Yes == model.QueryUser(
                         model.Localization.GetString("GUI.Warning.ResetProjectWithSavedData"),
-                        PopUpButtons.YesNoCancel,
-                        PopUpSeverity.Question))
+                        PopUpButtons.YesAndNo,
+                        PopUpSeverity.Information))
                     {
                         // Copy data from current project to temporary project
                         // delete previous temporary projects
@@ -417,7 +417,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // projects are already deleted and before any data is copied.
                         if (dest == null)
                         {
-                            this.GUIFeedBack(FeedBack.PlayNegative);
+                            this.GUIFeedBack(FeedBack.NoFeedBack);
                             return;
                         }
 
@@ -429,7 +429,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // so to move segments, move the StorageFolders
                         foreach (IStorageNode node in model.CurrentProject.StorageFolder.Nodes)
                         {
-                            if (node.Type == StorageNodeType.StorageFolder)
+                            if (node.Type == StorageNodeType.Folder)
                             {
                                 node.CopyTo(dest.StorageFolder);
                             }
@@ -519,7 +519,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 else
                 {
                     // Nothing stored, still idle, play -
-                    GUIFeedBack(FeedBack.PlayNegative);
+                    GUIFeedBack(FeedBack.NoFeedBack);
                 }
             }
         }
@@ -636,7 +636,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             stateMachine.DoTransition(SIStateMachine.StateTransitions.Stop);
 
             frontend.Settings.DoInternalCalibration();
-            ((SettingsSI)frontend.Settings).SimulationTypeSI = SimulationTypeSI.Normal;
+            ((SettingsSI)frontend.Settings).SimulationTypeSI = SimulationTypeSI.SIPressure;
             frontend.Settings.CalibrationSignal = true;
             // Init stays true across the Start transition so the initialization state applies the
             // calibration sensitivity and range; it is cleared right after.
@@ -721,13 +721,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // calibrated; any other input value aborts calibration with an exception.
             switch (ch1Input)
             {
-                case InputEnum.Top:
+                case InputEnum.TopSocket:
                     {
                         transducerCh1 = transducerDatabase.GetTopSocketTransducer(ch1, true);
                         break;
                     }
 
-                case InputEnum.Rear:
+                case InputEnum.Direct:
                     {
                         transducerCh1 = transducerDatabase.GetRearSocketTransducer(ch1, true);
                         break;
@@ -747,11 +747,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // settings are applied.
             switch (ch2Input)
             {
-                case InputEnum.Top:
+                case InputEnum.TopSocket:
                     transducerCh2 = transducerDatabase.GetTopSocketTransducer(ch2, true);
                     break;
 
-                case InputEnum.Rear:
+                case InputEnum.Direct:
                     transducerCh2 = transducerDatabase.GetRearSocketTransducer(ch2, true);
                     break;
 
@@ -776,8 +776,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Dereferencing is only reached after both null checks above have passed.
-            TransducerCalibrationHistoryStruct calibHistoryCh1 = transducerCh1.CalibrationHistory;
-            TransducerCalibrationHistoryStruct calibHistoryCh2 = transducerCh2.CalibrationHistory;
+            IPersistentDataCalibrationHistory calibHistoryCh1 = transducerCh1.CalibrationHistory;
+            IPersistentDataCalibrationHistory calibHistoryCh2 = transducerCh2.CalibrationHistory;
 
             // Get calibrator that is used
             IPersistentDataCalibrator calibrator = transducerDatabase.CalibrationSetup.SelectedCalibrator(transducerCh1);
@@ -786,12 +786,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // AutomaticCalibration and CalibratorLevel.
             siCalibration.AutomaticCalibration = false;
             siCalibration.FrequencyWeight = FreqWeight.Z;
-            this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Z;
+            this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
 
             // Calibrator types not listed leave CalibratorLevel unchanged.
             switch (calibrator.CalibratorType)
             {
-                case PersistentDataCalibratorType.Pistonphone:
+                case PersistentDataCalibratorType.Type4231:
 
                     var al = model.SystemParameters["AmbientPressure"];
                     // Pistonphone output follows ambient pressure, so the reference level is
@@ -803,13 +803,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The pressure correction is applied only for a top-socket input or a
                     // microphone on channel 1; otherwise CalibratorLevel keeps whatever value it
                     // already had.
-                    if (ch1Input == InputEnum.Top || model.GetCurrentTransducer(ch1).Family == FamilyEnum.Microphone)
+                    if (ch1Input == InputEnum.TopSocket || model.GetCurrentTransducer(ch1).Family == FamilyEnum.Microphone)
                         siCalibration.CalibratorLevel = calibrator.ReferenceLevel + dif;
 
                     break;
 
-                case PersistentDataCalibratorType.CA114Cal:
-                    if (ch1Input == InputEnum.Top)
+                case PersistentDataCalibratorType.Type3541:
+                    if (ch1Input == InputEnum.TopSocket)
                     {
                         // Automatic calibration is enabled only for this calibrator on the top
                         // socket; every other path leaves it false from the reset above.
@@ -837,24 +837,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case PersistentDataCalibratorType.SC250:
-                case PersistentDataCalibratorType.NotCalibrated:
-                    if (ch1Input == InputEnum.Top || model.GetCurrentTransducer(ch1).Family == FamilyEnum.Microphone)
+                case PersistentDataCalibratorType.Type4297:
+                case PersistentDataCalibratorType.Custom:
+                    if (ch1Input == InputEnum.TopSocket || model.GetCurrentTransducer(ch1).Family == FamilyEnum.Microphone)
                         siCalibration.CalibratorLevel = calibrator.ReferenceLevel;
                     break;
             }
 
             // Apply settings
-            this.model.SetupParameters["StopMode"].Value = StopMode.Linear;
-            this.model.SetupParameters["AutoSave"].Value = AutoSave.Off;
-            this.model.SetupParameters["RangeSetting"].Value = RangeSetting.Auto;
+            this.model.SetupParameters["StopMode"].Value = StopMode.Manual;
+            this.model.SetupParameters["AutoSave"].Value = AutoSave.off;
+            this.model.SetupParameters["RangeSetting"].Value = RangeSetting.Low;
             this.model.SetupParameters["Sensitivity" + ch1Name].ValueSingle = (float)model.GetCurrentTransducer(TChannels.Ch1).NominalSensitivity;
             this.model.SetupParameters["Sensitivity" + ch2Name].ValueSingle = (float)model.GetCurrentTransducer(TChannels.Ch2).NominalSensitivity;
 
             // Channel 1 settings
             if (model.GetCurrentTransducer(ch1).Family == FamilyEnum.Microphone)
             {
-                this.frontend.Settings.SetMicrophoneType(ch1, MicrophoneType.Electret);
+                this.frontend.Settings.SetMicrophoneType(ch1, MicrophoneType.Unknown);
                 // Level for a microphone channel derived from nominal sensitivity: e.g. a
                 // sensitivity of 50 gives 93.98 - 20*log10(50) ≈ 93.98 - 33.98 = 60.0. A
                 // sensitivity of zero or below makes Log10 return -Infinity or NaN, which
@@ -863,9 +863,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                if (FamilyEnum.ICP_Accelerometer == model.GetCurrentTransducer(ch1).Family)
+                if (FamilyEnum.Accelerometer == model.GetCurrentTransducer(ch1).Family)
                 {
-                    this.frontend.Settings.SetAccelerometerType(ch1, AccelerometerType.IEPE);
+                    this.frontend.Settings.SetAccelerometerType(ch1, AccelerometerType.Unknown);
                 }
 
                 // Non-microphone channels use a base of 120.0 instead of 93.98: e.g. a sensitivity
@@ -876,15 +876,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Channel 2 settings
             if (model.GetCurrentTransducer(ch2).Family == FamilyEnum.Microphone)
             {
-                this.frontend.Settings.SetMicrophoneType(ch2, MicrophoneType.Electret);
+                this.frontend.Settings.SetMicrophoneType(ch2, MicrophoneType.Unknown);
                 // Same derivation as channel 1, applied to the channel 2 transducer.
                 siCalibration.CurrentSensitivityCh2 = 93.98 - 20 * Math.Log10(model.GetCurrentTransducer(ch2).NominalSensitivity);
             }
             else
             {
-                if (FamilyEnum.ICP_Accelerometer == model.GetCurrentTransducer(ch2).Family)
+                if (FamilyEnum.Accelerometer == model.GetCurrentTransducer(ch2).Family)
                 {
-                    this.frontend.Settings.SetAccelerometerType(ch2, AccelerometerType.IEPE);
+                    this.frontend.Settings.SetAccelerometerType(ch2, AccelerometerType.Unknown);
                 }
 
                 // Same derivation as channel 1 for a non-microphone transducer on channel 2.
@@ -892,8 +892,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // High pass filter is fixed during intensity calibration
-            this.frontend.Settings.SetHighPassFilter(TChannels.Ch1, THpfFrequency.HPF_10Hz);
-            this.frontend.Settings.SetHighPassFilter(TChannels.Ch2, THpfFrequency.HPF_10Hz);
+            this.frontend.Settings.SetHighPassFilter(TChannels.Ch1, THpfFrequency.Hz5);
+            this.frontend.Settings.SetHighPassFilter(TChannels.Ch2, THpfFrequency.Hz5);
         }
         #endregion SIStateMachine entry points
         #endregion methods

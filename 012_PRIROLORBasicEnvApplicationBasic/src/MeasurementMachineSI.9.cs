@@ -21,16 +21,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // define the different transducers
             IPersistentDataTransducerDatabase PersistentData = model.PersistentData.TransducerDatabase;
             IPersistentDataTransducer transducerCh1 = null, transducerCh2 = null;
-            String nameCh1 = Model.ChannelName(TChannels.ChannelOne);
-            String nameCh2 = Model.ChannelName(TChannels.ChannelTwo);
+            String nameCh1 = Model.ChannelName(TChannels.Ch1);
+            String nameCh2 = Model.ChannelName(TChannels.Ch2);
             InputEnum inputSettingCh1 = (InputEnum)model.SetupParameters["Input" + nameCh1].Value;
-            const TChannels chCh1 = TChannels.ChannelOne;
+            const TChannels chCh1 = TChannels.Ch1;
             switch (inputSettingCh1)
             {
-                case InputEnum.Top:
+                case InputEnum.TopSocket:
                     transducerCh1 = PersistentData.GetTopSocketTransducer(chCh1, true);
                     break;
-                case InputEnum.Rear:
+                case InputEnum.Direct:
                     transducerCh1 = PersistentData.GetRearSocketTransducer(chCh1, true);
                     break;
                 default:
@@ -39,13 +39,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         inputSettingCh1.ToString()));
             }
             InputEnum inputSettingCh2 = (InputEnum)model.SetupParameters["Input" + nameCh2].Value;
-            const TChannels chCh2 = TChannels.ChannelTwo;
+            const TChannels chCh2 = TChannels.Ch2;
             switch (inputSettingCh2)
             {
-                case InputEnum.Top:
+                case InputEnum.TopSocket:
                     transducerCh2 = PersistentData.GetTopSocketTransducer(chCh2, true);
                     break;
-                case InputEnum.Rear:
+                case InputEnum.Direct:
                     transducerCh2 = PersistentData.GetRearSocketTransducer(chCh2, true);
                     break;
                 default:
@@ -81,10 +81,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // goes straight to the user.
                     if (calibrationHistoryCh1.InitialCalibration != null &&
                         calibrationHistoryCh2.InitialCalibration != null &&
-                        inputSettingCh1 == InputEnum.Top &&
-                        inputSettingCh2 == InputEnum.Top &&
-                        calibrationHistoryCh1.InitialCalibration.Input == InputEnum.Top &&
-                        calibrationHistoryCh2.InitialCalibration.Input == InputEnum.Top &&
+                        inputSettingCh1 == InputEnum.TopSocket &&
+                        inputSettingCh2 == InputEnum.TopSocket &&
+                        calibrationHistoryCh1.InitialCalibration.Input == InputEnum.TopSocket &&
+                        calibrationHistoryCh2.InitialCalibration.Input == InputEnum.TopSocket &&
                         model.GetCurrentTransducer(chCh1).Family == FamilyEnum.Microphone &&
                         model.GetCurrentTransducer(chCh2).Family == FamilyEnum.Microphone)
                     {
@@ -117,7 +117,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             localizedCalibrationState = model.Localization.GetString("CalibrationState.Enum.Failed");
                             localizedCalibrationState += ".\r\n";
                             localizedCalibrationState += model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
-                            PopUpAnswer a = model.QueryUser(localizedCalibrationState, PopUpButtons.OK, PopUpSeverity.Error);
+                            PopUpAnswer a = model.QueryUser(localizedCalibrationState, PopUpButtons.Ok, PopUpSeverity.Error);
                             // Init is cleared only for the Stop transition and then put back to
                             // its previous value. Every Stop in this method follows the same save,
                             // clear, transition and restore pattern.
@@ -144,12 +144,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     Single[] newSensitivity = new Single[2];
 
                     // New sensitivity Channel 1
-                    IParameter newSensitivityParameter = ParameterFactory.CreateScalarParameter("Sensitivity" + nameCh1, ParameterDataType.Float);
+                    IParameter newSensitivityParameter = ParameterFactory.CreateScalarParameter("Sensitivity" + nameCh1, ParameterDataType.Single);
                     newSensitivityParameter.Unit = sensitivityCh1.Unit;
                     newSensitivityParameter.UnitOutput = sensitivityCh1.UnitOutput;
 
                     // New sensitivity Channel 2
-                    IParameter newSensitivityParameterCh2 = ParameterFactory.CreateScalarParameter("Sensitivity" + nameCh2, ParameterDataType.Float);
+                    IParameter newSensitivityParameterCh2 = ParameterFactory.CreateScalarParameter("Sensitivity" + nameCh2, ParameterDataType.Single);
                     newSensitivityParameterCh2.Unit = sensitivityCh2.Unit;
                     newSensitivityParameterCh2.UnitOutput = sensitivityCh2.UnitOutput;
 
@@ -221,7 +221,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     model.SetupParameters["Sensitivity" + nameCh1].ValueSingle = newSensitivity[0];
                     model.SetupParameters["Sensitivity" + nameCh2].ValueSingle = newSensitivity[1];
 
-                    PopUpAnswer answer = model.QueryUser(localizedCalibrationState, PopUpButtons.YesNo, PopUpSeverity.Information);
+                    PopUpAnswer answer = model.QueryUser(localizedCalibrationState, PopUpButtons.YesAndNo, PopUpSeverity.Information);
                     oldInit = Init;
                     Init = false;
                     // The Stop transition runs after the dialog closes, whichever answer the user
@@ -256,7 +256,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // SuccessOffLinearity counts as a failure: the old sensitivities are restored and
                 // the user is shown a level-out-of-range error.
-                case CalibrationState.SuccessOffLinearity:
+                case CalibrationState.LevelStableOutOfRange:
 
                     model.SetupParameters["Sensitivity" + nameCh1].ValueSingle = oldSensitivityParameter[0];
                     model.SetupParameters["Sensitivity" + nameCh2].ValueSingle = oldSensitivityParameter[1];
@@ -267,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     localizedCalibrationState = model.Localization.GetString("CalibrationState.Enum.Failed");
                     localizedCalibrationState += ".\r\n";
                     localizedCalibrationState += model.Localization.GetString("GUI.Warning.CalibrationLevelOutOfRange");
-                    PopUpAnswer a1 = model.QueryUser(localizedCalibrationState, PopUpButtons.OK, PopUpSeverity.Error);
+                    PopUpAnswer a1 = model.QueryUser(localizedCalibrationState, PopUpButtons.Ok, PopUpSeverity.Error);
                     oldInit = Init;
                     Init = false;
                     this.stateMachine.DoTransition(SIStateMachine.StateTransitions.Stop);
@@ -277,7 +277,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // NotCalibrated leaves the sensitivities as they are and performs no Stop
                 // transition.
-                case CalibrationState.NotCalibrated:
+                case CalibrationState.Stopped:
                     break;
 
                 // Any other state restores the old sensitivities and is marked Failed, without
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The loop relies on ChannelOne and ChannelTwo being consecutive enum values, and the
             // cast to int is used as the array index.
-            for (TChannels channel = TChannels.ChannelOne; channel <= TChannels.ChannelTwo; channel++)
+            for (TChannels channel = TChannels.Ch1; channel <= TChannels.Ch2; channel++)
             {
                 String name = Model.ChannelName(channel);
                 switch (this.model.GetCurrentTransducer(channel).Family)
@@ -321,7 +321,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case FamilyEnum.Microphone:
                         this.oldMicrophoneType[(int)channel] = this.frontend.Settings.GetMicrophoneType(channel);
                         break;
-                    case FamilyEnum.Vibrometer:
+                    case FamilyEnum.Auxiliary:
                         break;
                 }
                 this.oldHighPassFilter[(int)channel] = this.frontend.Settings.GetHighPassFilter(channel);
@@ -342,7 +342,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.model.SetupParameters["AutoSave"].Value = this.oldAutoSave;
 
             String indicatorName = "";
-            for (TChannels channel = TChannels.ChannelOne; channel <= TChannels.ChannelTwo; channel++)
+            for (TChannels channel = TChannels.Ch1; channel <= TChannels.Ch2; channel++)
             {
                 indicatorName += Model.ChannelName(channel);
                 switch (this.model.GetCurrentTransducer(channel).Family)
@@ -353,7 +353,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case FamilyEnum.Microphone:
                         this.frontend.Settings.SetMicrophoneType(channel, this.oldMicrophoneType[(int)channel]);
                         break;
-                    case FamilyEnum.Vibrometer:
+                    case FamilyEnum.Auxiliary:
                         break;
                 }
                 this.frontend.Settings.SetHighPassFilter(channel, this.oldHighPassFilter[(int)channel]);
@@ -401,24 +401,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.siCalibration.Bandwidth = this.oldBandwidthParameter;
             this.siCalibration.PressureResidualIntensityIndexSpectrumOctaves = 
                 (Int16[])this.systemParameters[ "PressureResidualIntensityIndexOctaves" +
-                Model.ChannelName( TChannels.ChannelOne ) ].Value;
+                Model.ChannelName( TChannels.Ch1 ) ].Value;
             this.siCalibration.PressureResidualIntensityIndexSpectrumThirdOctaves = 
                 (Int16[])this.systemParameters[ "PressureResidualIntensityIndexThirdOctave" +
-                Model.ChannelName( TChannels.ChannelOne ) ].Value;
+                Model.ChannelName( TChannels.Ch1 ) ].Value;
             IParameter spacerParameter = this.model.SetupParameters["Spacer"];
             this.siCalibration.SpacerSize = spacerParameter.ValueDouble;
             ((SettingsSI)this.frontend.Settings).Spacer = 6.0 / 1000.0; //Spacer Error + 6 mm
-            IPersistentDataCalibrator selectedCalibrator = this.model.PersistentData.TransducerDatabase.CalibrationSetup.SelectedCalibrator(this.model.GetCurrentTransducer(TChannels.ChannelOne));
+            IPersistentDataCalibrator selectedCalibrator = this.model.PersistentData.TransducerDatabase.CalibrationSetup.SelectedCalibrator(this.model.GetCurrentTransducer(TChannels.Ch1));
             this.siCalibration.CalibratorType = selectedCalibrator.CalibratorType;
 
             // Init stays true while the setup parameters are changed, and is cleared only after
             // the Start transition.
             this.Init = true;
             this.model.SetupParameters["StopMode"].Value = StopMode.Manual;
-            this.model.SetupParameters["AutoSave"].Value = AutoSave.Off;
+            this.model.SetupParameters["AutoSave"].Value = AutoSave.off;
             // Manual range is used because Fixed is not possible in calibration mode.
             this.model.SetupParameters["RangeSetting"].Value = 
-                RangeSetting.Manual; //RangeSetting.Fixed is not possible in calibration mode
+                RangeSetting.Low; //RangeSetting.Fixed is not possible in calibration mode
 
             IParameter ambientPressureParameter = model.SystemParameters["AmbientPressure"];
             siCalibration.AmbientPressure = ambientPressureParameter.ValueInt32;
@@ -433,8 +433,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ambientPressureParameter.ValueInt32 = siCalibration.AmbientPressure;
             ambientTemperatureParameter.ValueDouble = siCalibration.AmbientTemperature;
 
-            siCalibration.TransducerFamilyCh1 = model.GetCurrentTransducer(TChannels.ChannelOne).Family;
-            siCalibration.TransducerFamilyCh2 = model.GetCurrentTransducer(TChannels.ChannelTwo).Family;
+            siCalibration.TransducerFamilyCh1 = model.GetCurrentTransducer(TChannels.Ch1).Family;
+            siCalibration.TransducerFamilyCh2 = model.GetCurrentTransducer(TChannels.Ch2).Family;
             siCalibration.SetPhaseCalibStartState();
 
             this.stateMachine.DoTransition(SIStateMachine.StateTransitions.Start);
@@ -489,15 +489,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.Init = true;
             // Measurement always uses whole octaves here. StopPhaseCalibration switches back to
             // the bandwidth saved at initialization.
-            this.model.SetupParameters["CPBBandwidth"].Value = CpbBandwidth.WholeOctave;
+            this.model.SetupParameters["CPBBandwidth"].Value = CpbBandwidth.Octaves;
             // Any value other than 0 selects the HP signal, which is the verify path.
             if (phaseCalib == 0) // phase cal
             {
-                ((SettingsSI)this.frontend.Settings).SimulationTypeSI = SimulationTypeSI.PhaseCalibrationSignal;
+                ((SettingsSI)this.frontend.Settings).SimulationTypeSI = SimulationTypeSI.SIPhaseCalib;
             }
             else
             {
-                ((SettingsSI)this.frontend.Settings).SimulationTypeSI = SimulationTypeSI.PhaseCalibrationSignalHP;
+                ((SettingsSI)this.frontend.Settings).SimulationTypeSI = SimulationTypeSI.SIPhaseVerify;
             }
             this.frontend.Settings.CalibrationSignal = true;
 
@@ -516,7 +516,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             this.stateMachine.DoTransition(SIStateMachine.StateTransitions.Stop);
 
-            ((SettingsSI)this.frontend.Settings).SimulationTypeSI = SimulationTypeSI.PhaseCalibrationSignal;
+            ((SettingsSI)this.frontend.Settings).SimulationTypeSI = SimulationTypeSI.SIPhaseCalib;
             this.frontend.Settings.CalibrationSignal = true;
 
             this.stateMachine.DoTransition(SIStateMachine.StateTransitions.Start);
@@ -546,13 +546,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             AfterPhaseCalibrationActions();
 
-            if (this.siCalibration.Bandwidth == CpbBandwidth.ThirdOctave)
+            if (this.siCalibration.Bandwidth == CpbBandwidth.ThirdOctaves)
             {
-                this.model.SetupParameters["CPBBandwidth"].Value = CpbBandwidth.ThirdOctave;
+                this.model.SetupParameters["CPBBandwidth"].Value = CpbBandwidth.ThirdOctaves;
             }
             else
             {
-                this.model.SetupParameters["CPBBandwidth"].Value = CpbBandwidth.WholeOctave;
+                this.model.SetupParameters["CPBBandwidth"].Value = CpbBandwidth.Octaves;
             }
 
             this.frontend.Settings.CalibrationSignal = false;
@@ -584,7 +584,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         localizedStr = model.Localization.GetString("GUI.Calibration.NewPhaseVerify");
                     }
 
-                    answer = model.QueryUser(localizedStr, PopUpButtons.YesNo, PopUpSeverity.Information);
+                    answer = model.QueryUser(localizedStr, PopUpButtons.YesAndNo, PopUpSeverity.Information);
                     oldInit = Init;
                     Init = false;
                     this.stateMachine.DoTransition(SIStateMachine.StateTransitions.Stop);
@@ -594,42 +594,42 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // On acceptance, the current sensitivities are recorded as the last
                         // calibration for both channels.
-                        this.model.SystemParameters["LastCalibrationSensitivity" + Model.ChannelName(TChannels.ChannelOne)].ValueSingle = 
-                            this.model.SetupParameters["Sensitivity" + Model.ChannelName(TChannels.ChannelOne)].ValueSingle;
-                        this.model.SystemParameters["LastCalibrationSensitivity" + Model.ChannelName(TChannels.ChannelTwo)].ValueSingle = 
-                            this.model.SetupParameters["Sensitivity" + Model.ChannelName(TChannels.ChannelTwo)].ValueSingle;
+                        this.model.SystemParameters["LastCalibrationSensitivity" + Model.ChannelName(TChannels.Ch1)].ValueSingle = 
+                            this.model.SetupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch1)].ValueSingle;
+                        this.model.SystemParameters["LastCalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)].ValueSingle = 
+                            this.model.SetupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch2)].ValueSingle;
 
                         // Phase corrections are stored only for a complete phase calibration. A
                         // verify run updates only the residual intensity index spectra.
                         if (siCalibration.CompletePhaseCalibration)
                         {
-                            this.systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.ChannelOne)].Value =
+                            this.systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.Ch1)].Value =
                                 siCalibration.AcousticPhaseCorrectionLF;
-                            this.systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.ChannelOne)].Value =
+                            this.systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.Ch1)].Value =
                                 siCalibration.AcousticPhaseCorrectionHF;
                         }
                         // Each channel receives its own clone, so the stored parameters do not
                         // share one array with each other or with siCalibration.
                         this.systemParameters["PressureResidualIntensityIndexOctaves" +
-                            Model.ChannelName(TChannels.ChannelOne)].Value =
+                            Model.ChannelName(TChannels.Ch1)].Value =
                             siCalibration.NewPressureResidualIntensityIndexSpectrumOctaves.Clone();
                         this.systemParameters["PressureResidualIntensityIndexThirdOctave" +
-                            Model.ChannelName(TChannels.ChannelOne)].Value =
+                            Model.ChannelName(TChannels.Ch1)].Value =
                             siCalibration.NewPressureResidualIntensityIndexSpectrumThirdOctaves.Clone();
 
                         if (siCalibration.CompletePhaseCalibration)
                         {
                             // Both channels receive the same LF and HF correction values.
-                            this.systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.ChannelTwo)].Value =
+                            this.systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.Ch2)].Value =
                                 siCalibration.AcousticPhaseCorrectionLF;
-                            this.systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.ChannelTwo)].Value =
+                            this.systemParameters["AcousticPhaseCorrectionHF" + Model.ChannelName(TChannels.Ch2)].Value =
                                 siCalibration.AcousticPhaseCorrectionHF;
                         }
                         this.systemParameters["PressureResidualIntensityIndexOctaves" +
-                            Model.ChannelName(TChannels.ChannelTwo)].Value =
+                            Model.ChannelName(TChannels.Ch2)].Value =
                             siCalibration.NewPressureResidualIntensityIndexSpectrumOctaves.Clone();
                         this.systemParameters["PressureResidualIntensityIndexThirdOctave" +
-                            Model.ChannelName(TChannels.ChannelTwo)].Value =
+                            Model.ChannelName(TChannels.Ch2)].Value =
                             siCalibration.NewPressureResidualIntensityIndexSpectrumThirdOctaves.Clone();
 
                         siCalibration.CalibrationSuccess = true;
@@ -657,12 +657,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             ((SettingsSI)this.frontend.Settings).AcousticPhaseCorrectionLF = this.systemParameters[ "AcousticPhaseCorrectionLF" +
-                Model.ChannelName( TChannels.ChannelOne ) ].ValueDouble;   // For the use of the SM2050 To set back in the frontend any parameter used with the 2-load method
+                Model.ChannelName( TChannels.Ch1 ) ].ValueDouble;   // For the use of the SM2050 To set back in the frontend any parameter used with the 2-load method
             // The LF value is written back to the system parameter as the frontend now reports it.
-            this.systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.ChannelOne)].ValueDouble = 
+            this.systemParameters["AcousticPhaseCorrectionLF" + Model.ChannelName(TChannels.Ch1)].ValueDouble = 
                 ((SettingsSI)this.frontend.Settings).AcousticPhaseCorrectionLF;
             ((SettingsSI)this.frontend.Settings).AcousticPhaseCorrectionHF = this.systemParameters[ "AcousticPhaseCorrectionHF" +
-                Model.ChannelName( TChannels.ChannelOne ) ].ValueDouble;   // For the use of the SM2050 To set back in the frontend any parameter used with the 2-load method
+                Model.ChannelName( TChannels.Ch1 ) ].ValueDouble;   // For the use of the SM2050 To set back in the frontend any parameter used with the 2-load method
         }
 
         #endregion Acoustic Calibration

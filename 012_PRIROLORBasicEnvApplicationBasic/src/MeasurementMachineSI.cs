@@ -119,8 +119,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         if (changedFromProject != null)
                         {
@@ -300,22 +300,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         DSPCpbBandwidth bandwidth;
                         string[] frequencies;
 
                         // Any bandwidth other than Octave is treated as third-octave, with the
                         // full frequency list.
-                        if ((CpbBandwidth)parameter.Value == CpbBandwidth.Octave)
+                        if ((CpbBandwidth)parameter.Value == CpbBandwidth.Octaves)
                         {
-                            bandwidth = DSPCpbBandwidth.Octave;
+                            bandwidth = DSPCpbBandwidth.Octaves;
                             frequencies = SINoSaveParameterGroup.FrequencyListO;
                         }
                         else
                         {
-                            bandwidth = DSPCpbBandwidth.Third;
+                            bandwidth = DSPCpbBandwidth.ThirdOctaves;
                             frequencies = SINoSaveParameterGroup.FrequencyList;
                         }
 
@@ -347,7 +347,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 // When calculation is suppressed, only the setup-changed flag is raised. No
                 // frontend or selector work is done.
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterChanged(true);
                         break;
@@ -377,7 +377,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // list. The first octave entry equal to the band before, the band itself or the band
             // after is taken instead. An empty string stands for a missing neighbour at either end
             // of the list.
-            if (bandwidth == DSPCpbBandwidth.Octave)
+            if (bandwidth == DSPCpbBandwidth.Octaves)
             {
                 int curFrequency = -1;
                 for (int i = 0; i < parameterFreq.Length; i++)
@@ -532,14 +532,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         ActionsAfterChange();
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterChanged(true);
                         break;
@@ -560,16 +560,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 IPersistentDataTransducer transducer1 = null;
                 IPersistentDataTransducer transducer2 = null;
 
-                if (channel == TChannels.Left)
+                if (channel == TChannels.Ch1)
                 {
                     transducer1 = ((IModel)model).GetCurrentTransducer(channel);
-                    channel = TChannels.Right;
+                    channel = TChannels.Ch2;
                     transducer2 = ((IModel)model).GetCurrentTransducer(channel);
                 }
                 else
                 {
                     transducer2 = ((IModel)model).GetCurrentTransducer(channel);
-                    channel = TChannels.Left;
+                    channel = TChannels.Ch1;
                     transducer1 = ((IModel)model).GetCurrentTransducer(channel);
                 }
                 isProbe = Model.IsProbe(transducer1, transducer2);
@@ -636,8 +636,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = sender as IParameter;
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         if (measurementsSupported)
                         {
@@ -648,7 +648,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterChanged(true);
                         break;
@@ -669,8 +669,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = sender as IParameter;
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         if (measurementsSupported)
                         {
@@ -681,7 +681,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterChanged(true);
                         break;
                     }
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterChanged(true);
                         break;
@@ -709,32 +709,32 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         switch (channel)
                         {
-                            case TChannels.Left:
+                            case TChannels.Ch1:
                                 transducer1 = ((IModel)model).GetCurrentTransducer(channel);
                                 if (transducer1 != null && transducer1 is IPersistentDataMicrophonePartTransducer)
                                 {
                                     transducer2 = ((IPersistentDataMicrophonePartTransducer)transducer1).OtherPart;
                                     if (Model.IsProbe(transducer1, transducer2) &&
-                                        (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Left)].Value ==
-                                        (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Right)].Value &&
-                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Right)].ValueString != transducer2.Id)
+                                        (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value ==
+                                        (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value &&
+                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].ValueString != transducer2.Id)
                                     {
-                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Right)].ValueString = transducer2.Id;
+                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].ValueString = transducer2.Id;
                                     }
                                 }
 
                                 break;
-                            case TChannels.Right:
+                            case TChannels.Ch2:
                                 transducer2 = ((IModel)model).GetCurrentTransducer(channel);
                                 if (transducer2 != null && transducer2 is IPersistentDataMicrophonePartTransducer)
                                 {
                                     transducer1 = ((IPersistentDataMicrophonePartTransducer)transducer2).OtherPart;
                                     if (Model.IsProbe(transducer1, transducer2) &&
-                                         (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Left)].Value ==
-                                        (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Right)].Value &&
-                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Left)].ValueString != transducer1.Id)
+                                         (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value ==
+                                        (InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value &&
+                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Ch1)].ValueString != transducer1.Id)
                                     {
-                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Left)].ValueString = transducer1.Id;
+                                        systemParameters["TransducerId" + Model.ChannelName(TChannels.Ch1)].ValueString = transducer1.Id;
                                     }
                                 }
                                 break;
@@ -756,24 +756,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (channel)
                 {
-                    case TChannels.Left:
+                    case TChannels.Ch1:
                         {
                             // Both probe channels are kept on the same input. The write happens
                             // only when the values differ, so the partner's change event does not
                             // bounce back endlessly.
-                            if ((InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Right)].Value !=
+                            if ((InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value !=
                                 newInput)
                             {
-                                setupParameters["Input" + Model.ChannelName(TChannels.Right)].Value = newInput;
+                                setupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value = newInput;
                             }
                             break;
                         }
-                    case TChannels.Right:
+                    case TChannels.Ch2:
                         {
-                            if ((InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Left)].Value !=
+                            if ((InputEnum)setupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value !=
                                 newInput)
                             {
-                                setupParameters["Input" + Model.ChannelName(TChannels.Left)].Value = newInput;
+                                setupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value = newInput;
                             }
                             break;
                         }
@@ -798,8 +798,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         // The preset time and AutoSave are usable only in AtStopTime mode. In
                         // Manual mode they are disabled and the frontend preset timer is switched
@@ -814,11 +814,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     setupParameters["AutoSave"].Enabled = false;
                                     if (measurementsSupported)
                                     {
-                                        frontend.Settings.PresetTimeMode = TOnOff.Off;
+                                        frontend.Settings.PresetTimeMode = TOnOff.EOff;
                                     }
                                     break;
                                 }
-                            case PRIROLOR.BasicEnv.Application.StopMode.AtStopTime:
+                            case PRIROLOR.BasicEnv.Application.StopMode.Preset:
                                 {
                                     stopTimeParameter.Enabled = true;
                                     stopTimeParameter.Active = true;
@@ -828,7 +828,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         // Seconds are truncated by the int cast. For example, 90.7
                                         // s becomes a preset of 90 s.
                                         frontend.Settings.PresetTime = (int)stopTimeParameter.ValueTimeSpan.TotalSeconds;
-                                        frontend.Settings.PresetTimeMode = TOnOff.On;
+                                        frontend.Settings.PresetTimeMode = TOnOff.EOn;
                                     }
                                     break;
                                 }
@@ -837,7 +837,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterNotCriticalChanged(true);
                         break;
                     }
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterNotCriticalChanged(true);
                         break;
@@ -858,8 +858,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (parameter == null) return;
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         if (measurementsSupported)
                         {
@@ -870,7 +870,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterNotCriticalChanged(true);
                         break;
                     }
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterChanged(true);
                         break;
@@ -885,13 +885,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         switch ((CalibrationState)parameter.Value)
                         {
-                            case CalibrationState.NotCalibrating:
-                            case CalibrationState.OutputsError:
+                            case CalibrationState.Stopped:
+                            case CalibrationState.Failed:
                                 // StopCalibration runs on its own thread, so this parameter-change
                                 // handler returns without waiting for calibration to stop. This
                                 // happens both for a normal end and for an output error.
@@ -917,15 +917,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         // The headphone generator and both aural feedback objects are switched
                         // together. The gain setting is enabled only while feedback is on, whether
                         // or not measurements are supported.
                         switch ((OffOn)parameter.Value)
                         {
-                            case OffOn.Off:
+                            case OffOn.off:
                                 if (measurementsSupported)
                                 {
                                     frontend.Settings.GeneratorSignalInHeadphone = false;
@@ -934,7 +934,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
                                 setupParameters["AuralFeedbackGain"].Enabled = false;
                                 break;
-                            case OffOn.On:
+                            case OffOn.on:
                                 if (measurementsSupported)
                                 {
                                     frontend.Settings.GeneratorSignalInHeadphone = true;
@@ -947,7 +947,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterNotCriticalChanged(true);
                         break;
                     }
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterNotCriticalChanged(true);
                         break;
@@ -968,8 +968,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.After:
-                case ParameterChange.Synthetic:
+                case ParameterChange.Value:
+                case ParameterChange.Undefined:
                     {
                         if (measurementsSupported)
                         {
@@ -981,7 +981,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetupParameterNotCriticalChanged(true);
                         break;
                     }
-                case ParameterChange.CalculationSupressed:
+                case ParameterChange.ValueDomain:
                     {
                         SetupParameterNotCriticalChanged(true);
                         break;

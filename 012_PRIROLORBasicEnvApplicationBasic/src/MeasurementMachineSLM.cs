@@ -93,7 +93,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (measurementsSupported)
                     {
                         // Init is raised so the nested parameter writes below do not trigger stop
@@ -107,7 +106,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         switch (this.actualRecordingMode)
                         {
-                            case SoundRecordingMode.NoRecording:
+                            case SoundRecordingMode.Off:
                                 this.frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.Off;
                                 break;
                             default:
@@ -115,7 +114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 break;
                         }
 
-                        if (this.actualRecordingMode != SoundRecordingMode.NoRecording)
+                        if (this.actualRecordingMode != SoundRecordingMode.Off)
                         {
                             // The current value is assigned again with AlwaysUpdate raised, so
                             // PreRecordingTime is re-applied for the new recording mode.
@@ -170,7 +169,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     IParameter timeWeightingParam = this.setupParameters["TimeWeightingUS"];
                     exchangeRateParameter = (ExchangeRateType)parameter.Value;
 
@@ -208,7 +206,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     // Only the seconds component (0 to 59) is checked and removed; minutes and
                     // hours are kept. 2 min 30 s becomes 2 min, while 45 s becomes 0 and is raised
                     // to the 1 minute minimum. Whole-minute values pass unchanged.
@@ -255,7 +252,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     IParameter exchangeRateParam = this.setupParameters["ExchangeRate"];
                     timeWeightingParameter = (TimeWeight)parameter.Value;
 
@@ -291,7 +287,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (measurementsSupported)
                     {
                         this.leqAverager.ExposureTime = (TimeSpan)parameter.Value;
@@ -319,7 +314,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (measurementsSupported)
                     {
                         this.leqAverager.ReferenceTime = (TimeSpan)parameter.Value;
@@ -348,7 +342,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (measurementsSupported)
                     {
                         this.leqAverager.ThresholdLevel = (double)parameter.Value;
@@ -377,7 +370,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (measurementsSupported)
                     {
                         this.leqAverager.CriterionLevel = (double)parameter.Value;
@@ -406,7 +398,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (measurementsSupported)
                     {
                         double peakExposureLimitThresholdLevel = (double)parameter.Value;
@@ -450,7 +441,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     IParameter stopTime = this.setupParameters["PresetTimespan"];
 
                     switch ((StopMode)parameter.Value)
@@ -462,11 +452,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (this.measurementsSupported)
                             {
-                                this.frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.Off;
+                                this.frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.EOff;
                             }
                             break;
 
-                        case StopMode.Automatic:
+                        case StopMode.Preset:
                             // enable stopTime parameter
                             stopTime.Enabled = true;
                             stopTime.Active = true;
@@ -477,7 +467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // truncated (90.7 s gives 90). It is written before the mode is
                                 // switched on.
                                 this.frontend.Settings.PresetTime = (int)(stopTime.ValueTimeSpan.TotalSeconds);
-                                this.frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.On;
+                                this.frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.EOn;
                             }
                             break;
                     }
@@ -504,7 +494,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (this.measurementsSupported)
                     {
                         // Written to the frontend even in manual stop mode, where preset time mode
@@ -534,7 +523,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     broadBandFreqWeight = (BroadBandFreqWeight)parameter.Value;
 
                     // The dependent lists are adjusted before the frontend is set, so the value it
@@ -585,7 +573,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     peakFreqWeight = (FreqWeight)parameter.Value;
 
                     if (this.measurementsSupported)
@@ -624,7 +611,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     if (this.measurementsSupported)
                     {
                         this.frontend.Settings.StatisticsBase = (StatisticsBase)parameter.Value;
@@ -667,7 +653,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
-                case ParameterChange.ListExtended:
                     // Change percentile n
                     PostProcessing.GetSetPercentile(model, parameter.Name);
                     // Non-critical: one percentile is recalculated without stopping the
@@ -729,7 +714,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -755,7 +740,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -781,7 +766,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -814,7 +799,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -840,7 +825,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -866,7 +851,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -892,7 +877,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -932,7 +917,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -958,7 +943,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -984,7 +969,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.ActionsBeforeChange();
             }
@@ -1054,7 +1039,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         break;
 
                     case MeasurementStateMachine.States.Buildup:
-                        this.outputParameters["MeasState"].Value = States.Buildup;
+                        this.outputParameters["MeasState"].Value = States.BuildUp;
                         this.model.CurrentUser.LastMeasState = States.Running;
                         break;
 
@@ -1069,13 +1054,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected virtual void MeasurementMachine_EventChanged(Object sender, ParameterEventChangeArgs eventArgs)
         {
-            if (eventArgs.Event != ParameterEvent.OutputValueChanged)
+            if (eventArgs.Event != ParameterEvent.AfterChange)
             {
                 return;
             }
 
             // Post-processing is recalculated each time one of LAN1 to LAN7 or StdDev is set.
-            if (eventArgs.EventChange == ParameterEventChange.Set)
+            if (eventArgs.EventChange == ParameterEventChange.None)
             {
                 this.templateModel.PostProcessing.ReCalculate(null);
             }
@@ -1145,7 +1130,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.BufferOverrunInFrontend);
             this.model.SaveProject(false);            
             this.model.QueryUser(this.model.Localization.GetString("GUI.BufferOverrun"),
-                                    PopUpButtons.OK,
+                                    PopUpButtons.Ok,
                                     PopUpSeverity.Error);
         }
 
@@ -1347,8 +1332,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             int warningPeriodMs = WarningPeriodMs;
 
-            PRIROLOR.BasicEnv.Application.WindScreenCorrection ch0WindScreenCorrection = PRIROLOR.BasicEnv.Application.WindScreenCorrection.Off;
-            PRIROLOR.BasicEnv.Application.WindScreenCorrection ch1WindScreenCorrection = PRIROLOR.BasicEnv.Application.WindScreenCorrection.Off;
+            PRIROLOR.BasicEnv.Application.WindScreenCorrection ch0WindScreenCorrection = PRIROLOR.BasicEnv.Application.WindScreenCorrection.NoCorrection;
+            PRIROLOR.BasicEnv.Application.WindScreenCorrection ch1WindScreenCorrection = PRIROLOR.BasicEnv.Application.WindScreenCorrection.NoCorrection;
 
             bool windscreenChanged;
             bool ch1usingWindscreen;
@@ -1358,27 +1343,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter trp = this.outputParameters["TimeRemaining"];
             trp.Undefined = true;
 
-            /* Windscreen autodection is only available to Spectrum, RDPwrfreqDB and Attest. */
+            /* Windscreen autodection is only available to the 2250 and the 2270. */
             bool isToShow = true;
             // Instrument types not listed keep isToShow true.
             switch (model.InstrumentType)
             {
-                case PRIROLOR.BasicEnv.Application.InstrumentTypes.Attest:
-                case PRIROLOR.BasicEnv.Application.InstrumentTypes.Spectrum:
-                case PRIROLOR.BasicEnv.Application.InstrumentTypes.RDPwrfreqDB:
+                case PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2250:
+                case PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2270:
                     isToShow = true;
                     break;
-                case PRIROLOR.BasicEnv.Application.InstrumentTypes.KE150:
-                case PRIROLOR.BasicEnv.Application.InstrumentTypes.KE50:
+                case PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2250Light:
+                case PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2250MatronLight:
                     isToShow = false;
                     break;
             }
-            // KE150 and KE50 get windscreen autodetection forced off on both channels.
+            // The Light instruments get windscreen autodetection forced off on both channels.
             if (!isToShow)
             {
                 setupParameters["WindScreenAutoDetect"].Value = WindScreenAutoDetect.Off; // in case we have a stored value
                 
-                string channel1Name = PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Channel1);
+                string channel1Name = PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
                 setupParameters["WindScreenAutoDetect" + channel1Name].Value = WindScreenAutoDetect.Off; // in case we have a stored value
             }
 
@@ -1456,7 +1440,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 if (this.ConfirmWindScreenCorrection())
                                 {
                                     this.model.SetupParameters["WindScreenCorrection"].Value = ch0WindScreenCorrection;
-                                    this.model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Channel1)].Value = ch1WindScreenCorrection;
+                                    this.model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)].Value = ch1WindScreenCorrection;
                                 }
                                 else
                                 {
@@ -1491,7 +1475,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         if (frontend.GetCCLError && 
                                             !model.Timers.TimerStart /* at POR */)
                                         {
-                                            model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.OK, PopUpSeverity.Warning);
+                                            model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.Ok, PopUpSeverity.Warning);
                                         }
                                         lastState = MeasurementStateMachine.States.Running;
                                     }
@@ -1506,7 +1490,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         if (frontend.GetCCLError && 
                                             !model.Timers.TimerStart /* at POR */)
                                         {
-                                            model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.OK, PopUpSeverity.Warning);
+                                            model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.Ok, PopUpSeverity.Warning);
                                         }
                                         lastState = MeasurementStateMachine.States.Paused;
                                     }
@@ -1574,14 +1558,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (change)
             {
-                #region Calibration
-                case ConfirmedChange.Calibrator:
-                    // No need to check, occurs during the calibration only ...
-                    return true;
-                #endregion
-
                 #region No Measurements
-                case ConfirmedChange.SetupAll:
                 case ConfirmedChange.Setup:
                     // User are asked whether he wants to change settings which cause a reset
                     // on the current measurement (to happen automatically)
@@ -1591,7 +1568,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         String errorMessage;
 
                         errorMessage = this.model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-                        popUpAnswer = this.model.QueryUser(errorMessage, PopUpButtons.OKCancel, PopUpSeverity.Warning);
+                        popUpAnswer = this.model.QueryUser(errorMessage, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                         if (popUpAnswer == PopUpAnswer.Cancel)
                         {
                             return false;
@@ -1606,7 +1583,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else if (
                              (this.model.CurrentProject != null) &&
-                             ((change == ConfirmedChange.SetupAll) || (change == ConfirmedChange.Setup))
+                             ((change == ConfirmedChange.Setup) || (change == ConfirmedChange.Setup))
                              )
                     {
                         // Without a pending reset warning, a dirty project that was saved before
@@ -1629,29 +1606,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     return true;
                 #endregion
 
-                #region Measurements
-                case ConfirmedChange.Calibration:
-                case ConfirmedChange.Frequency:
-                    // Calibration and frequency changes are refused outright with a message
-                    // instead of a question.
-                    if (this.SetupChangeWarningNeeded())
-                    {
-                        errorText = this.model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
-                        this.model.ShowMessage(errorText, PopUpSeverity.Warning, 5);
-                        return false;
-                    }
-                    else  if ((model.CurrentProject != null) && ((change == ConfirmedChange.SetupAll) || (change == ConfirmedChange.Setup)))
-                    {
-                        if (systemParameters["ProjectDirty"].ValueBoolean && templateModel.CurrentProjectIsSaved)
-                        {
-                            if (stateMachine.CurrentState == MeasurementStateMachine.States.Stored || stateMachine.CurrentState == MeasurementStateMachine.States.Paused)
-                            {
-                                model.SaveProject(false); // no query to user
-                            }
-                        }
-                    }
-                    return true;
-                #endregion
                 #region No PowerOff
                 case ConfirmedChange.PowerOff:
                     errorText = null; // will be set below
@@ -1677,8 +1631,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     return false;
                 #endregion
                 #region No Date / Time Change when measuring
-                case ConfirmedChange.DateChange:
-                case ConfirmedChange.TimeZoneChange:
+                case ConfirmedChange.DateTime:
+                case ConfirmedChange.TimeZone:
                     errorText = String.Empty;
                     
                     // Date and time zone changes are refused only while running with an elapsed
@@ -1687,10 +1641,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         switch (change)
                         {
-                            case ConfirmedChange.DateChange:
+                            case ConfirmedChange.DateTime:
                                 errorText = "GUI.Warning.NoDateTimeChangeWhenMeasuring";
                                 break;
-                            case ConfirmedChange.TimeZoneChange:
+                            case ConfirmedChange.TimeZone:
                                 errorText = "GUI.Warning.NoTimeZoneChangeWhenMeasuring";
                                 break;
                         }
@@ -1702,18 +1656,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     return true;
-                #endregion
-                #region No Restart allowed on Timer
-                case ConfirmedChange.Start:
-                    // We don't let the user Restart the measurement while we are in Timed measurement context
-                    if ((this.autoStarter != null) && (this.autoStarter.RunByTimer))
-                    {
-                        return false;
-                    }
-                    // A start is allowed only from Paused or Stored.
-                    bool allow = ((this.stateMachine.CurrentState == MeasurementStateMachine.States.Paused) ||
-                                  (this.stateMachine.CurrentState == MeasurementStateMachine.States.Stored));
-                    return allow;
                 #endregion
             }
 
@@ -1748,7 +1690,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 // Without measurement support the weights default to Zero and Z.
-                broadBandFreqWeight = BroadBandFreqWeight.Zero;
+                broadBandFreqWeight = BroadBandFreqWeight.ZZ;
                 peakFreqWeight = FreqWeight.Z;
             }
 
@@ -1786,7 +1728,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public override void Initialize(Boolean createFuntionBlocks)
         {
-            ModelPerformance.Start(ModelPerformanceType.InitializeMMSLM);
+            ModelPerformance.Start(ModelPerformanceType.MeasurementMachineSLMCPBInitialize);
 
             // Seven percentile outputs, LAN1 to LAN7, plus StdDev. Dispose removes the same
             // handlers.
@@ -1836,7 +1778,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Percentiles are refreshed after the statistics parameters have their defaults.
             PostProcessing.GetSetPercentiles(model);
 
-            ModelPerformance.End(ModelPerformanceType.InitializeMMSLM);
+            ModelPerformance.End(ModelPerformanceType.MeasurementMachineSLMCPBInitialize);
 
         }
 
@@ -1861,11 +1803,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void CreateSLMFunctionBlocks()
         {
             /* peaks */
-            this.maxMinPeak = new MaxMinPeak(PRIROLOR.BasicEnv.Hardware.TChannels.Channel1, this.frontend);
+            this.maxMinPeak = new MaxMinPeak(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1, this.frontend);
             this.taktMax = new TaktMax();
 
             /* Leq & co */
-            this.leqAverager = new LeqAverager(PRIROLOR.BasicEnv.Hardware.TChannels.Channel1, this.frontend);
+            this.leqAverager = new LeqAverager(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1, this.frontend);
             this.movingLAeq = new MovingLAeq();
 
             this.statistics = new Statistics();
@@ -2041,12 +1983,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // 30 s default. The parameter is disabled because StopMode starts as Manual.
             this.setupParameters["PresetTimespan"].ValueTimeSpan = TimeSpan.FromSeconds(30);
 
-            this.setupParameters["BroadBandFreqWeight"].Value = this.measurementsSupported ? this.frontend.Settings.BroadBandFreqWeight : BroadBandFreqWeight.Zero;
+            this.setupParameters["BroadBandFreqWeight"].Value = this.measurementsSupported ? this.frontend.Settings.BroadBandFreqWeight : BroadBandFreqWeight.ZZ;
             this.setupParameters["PeakFreqWeight"].Value = this.measurementsSupported ? this.frontend.Settings.PeakFreqWeight : FreqWeight.Z;
 
             // LevelZ is used when no statistics block exists, which is the case without
             // measurement support.
-            this.setupParameters["StatisticsBase"].Value = this.statistics != null ? this.statistics.StatisticsBase : StatisticsBase.LevelZ;
+            this.setupParameters["StatisticsBase"].Value = this.statistics != null ? this.statistics.StatisticsBase : StatisticsBase.Leq;
 
             // Defaults for StatisticsPercentile1 to StatisticsPercentile7, in that order.
             float[] percentiles = new float[7] { 1, 5, 10, 50, 90, 95, 99 };
@@ -2102,7 +2044,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         /// <summary>
         /// Returns a DateTime.MinValue stamp when recording is off or the measurement is not
-        /// running. NoRecording, Continuous and Limit32Sec are rejected as caller modes and throw
+        /// running. Off and Automatic are rejected as caller modes and throw
         /// InvalidOperationException.
         /// </summary>
         public override DateTimeZone SoundRecording(SoundRecordingMode callersMode, bool setSoundRecordingOn)
@@ -2116,16 +2058,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Enter();
 
                 if (
-                    (actualRecordingMode == SoundRecordingMode.NoRecording) ||
+                    (actualRecordingMode == SoundRecordingMode.Off) ||
                     (stateMachine.CurrentState != MeasurementStateMachine.States.Running)
                    )
                 {
                     return result;
                 }
                 if (
-                    (callersMode == SoundRecordingMode.NoRecording) ||
-                    (callersMode == SoundRecordingMode.Continuous) ||
-                    (callersMode == SoundRecordingMode.Limit32Sec))
+                    (callersMode == SoundRecordingMode.Off) ||
+                    (callersMode == SoundRecordingMode.Automatic))
                 {
                     throw new InvalidOperationException("MeasurementMachineSLMCPB.SoundRecording: callersMode not valid.");
                 }
@@ -2155,7 +2096,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (triggerInput)
                 {
-                    case TriggerInputType.Time:
+                    case TriggerInputType.VoltageAt:
                         {
                             if (this.model.SystemParameters["TriggerInputVoltageStatus"] != null)
                             {
@@ -2175,7 +2116,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             break;
 
                         }
-                    case TriggerInputType.Changed:
+                    case TriggerInputType.VoltageLevel:
                         {
                             if (this.model.SystemParameters["TriggerInputVoltageStatus"] != null)
                             {
@@ -2243,7 +2184,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             break;
                         }
-                    case TriggerInputType.NONE:
+                    case TriggerInputType.None:
                         {
                             while (this.triggerInputRunning)
                             {
@@ -2291,7 +2232,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             /* PreRecording values that are not allowed */
             this.soundRecordingBlock.PostRecordingOffset = 1;
-            if (model.InstrumentType != InstrumentTypes.Attest)
+            if (model.InstrumentType != InstrumentTypes.Type2250)
             {
                 // Entries are looked up by position after earlier removals. Each removal here must
                 // therefore hit a higher position than the ones after it, and the enum values give
@@ -2299,16 +2240,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 valueDomainList = soundRecordingModeParam.List[9];
                 soundRecordingModeParam.List.Remove(valueDomainList);
             }
-            valueDomainList = soundRecordingModeParam.List[(int)SoundRecordingMode.Limit60Sec];
-            soundRecordingModeParam.List.Remove(valueDomainList);
-            valueDomainList = soundRecordingModeParam.List[(int)SoundRecordingMode.Limit32Sec];
-            soundRecordingModeParam.List.Remove(valueDomainList);
-            valueDomainList = soundRecordingModeParam.List[(int)SoundRecordingMode.Limit16Sec];
-            soundRecordingModeParam.List.Remove(valueDomainList);
-            valueDomainList = soundRecordingModeParam.List[(int)SoundRecordingMode.Limit8Sec];
-            soundRecordingModeParam.List.Remove(valueDomainList);
-            valueDomainList = soundRecordingModeParam.List[(int)SoundRecordingMode.Limit4Sec];
-            soundRecordingModeParam.List.Remove(valueDomainList);
 
             IParameter soundRecordingFrequencyWeightingParam = this.setupParameters["SoundRecordingFrequencyWeighting"];
             for (int ix = 0; ix < soundRecordingFrequencyWeightingParam.List.Count; ix++)
@@ -2395,7 +2326,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         
         protected virtual void InitializeOccupationalHealthSetupParameters()
         {
-            this.setupParameters["ExchangeRate"].Value = ExchangeRateType.ER3;
+            this.setupParameters["ExchangeRate"].Value = ExchangeRateType.dB4;
             // The exposure time is 7 h 30 min (27000 s) and the reference time 8 h.
             this.setupParameters["ExposureTime"].ValueTimeSpan = TimeSpan.FromHours(7) + TimeSpan.FromMinutes(30);
             this.setupParameters["ReferenceTime"].ValueTimeSpan = TimeSpan.FromHours(8);
@@ -2465,8 +2396,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int ih;
             FreqWeight cpbFreqWeight;
 
-            if (freqWeight == BroadBandFreqWeight.C ||
-                 freqWeight == BroadBandFreqWeight.A)
+            if (freqWeight == BroadBandFreqWeight.CZ ||
+                 freqWeight == BroadBandFreqWeight.AC)
             {
                 // PeakFreqWeight
                 parameter = this.setupParameters["PeakFreqWeight"];
@@ -2507,11 +2438,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 valueDomain = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
 
                 newVD = new object[5] {
-                                        HeadphoneOutputType.Off,
-                                        HeadphoneOutputType.BroadbandZ,
-                                        HeadphoneOutputType.Spectrum,
-                                        HeadphoneOutputType.Octave3,
-                                        HeadphoneOutputType.Octave3NoarmscaleZ};
+                                        HeadphoneOutputType.AnnotationsOnly,
+                                        HeadphoneOutputType.InputZWeighted,
+                                        HeadphoneOutputType.InputBWeighted,
+                                        HeadphoneOutputType.InputCWeighted,
+                                        HeadphoneOutputType.Input};
 
                 // The headphone list is first reset to the fixed five entries, then rebuilt one
                 // shorter without Octave3NoarmscaleZ. The Count - 1 array size relies on that
@@ -2525,12 +2456,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     headphone = (HeadphoneOutputType)parameter.List[i].Value;
 
-                    if (headphone == HeadphoneOutputType.BroadbandZ)
+                    if (headphone == HeadphoneOutputType.InputZWeighted)
                     {
                         // replace
-                        aux[j++] = HeadphoneOutputType.BroadbandAC;
+                        aux[j++] = HeadphoneOutputType.InputAWeighted;
                     }
-                    else if (headphone == HeadphoneOutputType.Octave3NoarmscaleZ)
+                    else if (headphone == HeadphoneOutputType.Input)
                     {
                         // We allow for implicit elimination (i.e. don't copy ...)
                     }
@@ -2544,15 +2475,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // A selected Octave3NoarmscaleZ is moved to Octave3 before the shortened list is
                 // installed. A selected BroadbandZ is moved to BroadbandAC afterwards, once that
                 // entry exists in the list.
-                if (headphoneSelected == HeadphoneOutputType.Octave3NoarmscaleZ)
+                if (headphoneSelected == HeadphoneOutputType.Input)
                 {
                     // changed to be set normally
-                    parameter.Value = HeadphoneOutputType.Octave3;
+                    parameter.Value = HeadphoneOutputType.InputCWeighted;
                 }
                 valueDomain.ListValues = aux;
-                if (headphoneSelected == HeadphoneOutputType.BroadbandZ)
+                if (headphoneSelected == HeadphoneOutputType.InputZWeighted)
                 {
-                    parameter.Value = HeadphoneOutputType.BroadbandAC;
+                    parameter.Value = HeadphoneOutputType.InputAWeighted;
                 }
 
                 this.model.Localization.Localize(parameter, parameter.Name);
@@ -2601,15 +2532,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     aux2 = (AUXOutputType)parameter.List[iz].Value;
 
-                    if (aux2 == AUXOutputType.BroadbandZ)
+                    if (aux2 == AUXOutputType.InputZWeighted)
                     {
                         // replace
-                        aux[iz] = AUXOutputType.BroadbandAC;
+                        aux[iz] = AUXOutputType.InputAWeighted;
                     }
-                    else if (aux2 == AUXOutputType.NoaurscaleZ)
+                    else if (aux2 == AUXOutputType.IntensityZWeighted)
                     {
                         // replace
-                        aux[iz] = AUXOutputType.NoaurscaleAC;
+                        aux[iz] = AUXOutputType.IntensityAWeighted;
                     }
                     else
                     {
@@ -2618,15 +2549,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomain.ListValues = aux;
-                if (auxSelected == AUXOutputType.BroadbandZ)
+                if (auxSelected == AUXOutputType.InputZWeighted)
                 {
                     // Reset value
-                    parameter.Value = AUXOutputType.BroadbandAC;
+                    parameter.Value = AUXOutputType.InputAWeighted;
                 }
-                else if (auxSelected == AUXOutputType.NoaurscaleZ)
+                else if (auxSelected == AUXOutputType.IntensityZWeighted)
                 {
                     // Reset value
-                    parameter.Value = AUXOutputType.NoaurscaleAC;
+                    parameter.Value = AUXOutputType.IntensityAWeighted;
                 }
 
                 this.model.Localization.Localize(parameter, parameter.Name);
@@ -2643,20 +2574,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     statistic = (StatisticsBase)parameter.List[ixx].Value;
 
-                    if (statistic == StatisticsBase.LevelZ)
+                    if (statistic == StatisticsBase.LBeq)
                     {
                         // replace
-                        aux[ixx] = StatisticsBase.LevelAC;
+                        aux[ixx] = StatisticsBase.Leq;
                     }
-                    else if (statistic == StatisticsBase.AddOneDot5DbZ)
+                    else if (statistic == StatisticsBase.LBF)
                     {
                         // replace
-                        aux[ixx] = StatisticsBase.AddOneDot5DbAC;
+                        aux[ixx] = StatisticsBase.LAF;
                     }
-                    else if (statistic == StatisticsBase.ExceedEvery5DbZ)
+                    else if (statistic == StatisticsBase.LBS)
                     {
                         // replace
-                        aux[ixx] = StatisticsBase.ExceedEvery5DbAC;
+                        aux[ixx] = StatisticsBase.LAS;
                     }
                     else
                     {
@@ -2665,20 +2596,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
                 valueDomain.ListValues = aux;
-                if (statisticsBaseSelected == StatisticsBase.LevelZ)
+                if (statisticsBaseSelected == StatisticsBase.LBeq)
                 {
                     // Reset value
-                    parameter.Value = StatisticsBase.LevelAC;
+                    parameter.Value = StatisticsBase.Leq;
                 }
-                else if (statisticsBaseSelected == StatisticsBase.AddOneDot5DbZ)
+                else if (statisticsBaseSelected == StatisticsBase.LBF)
                 {
                     // Reset value
-                    parameter.Value = StatisticsBase.AddOneDot5DbAC;
+                    parameter.Value = StatisticsBase.LAF;
                 }
-                else if (statisticsBaseSelected == StatisticsBase.ExceedEvery5DbZ)
+                else if (statisticsBaseSelected == StatisticsBase.LBS)
                 {
                     // Reset value
-                    parameter.Value = StatisticsBase.ExceedEvery5DbAC;
+                    parameter.Value = StatisticsBase.LAS;
                 }
 
                 this.model.Localization.Localize(parameter, parameter.Name);
@@ -2717,8 +2648,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
             }
-            else if (freqWeight == BroadBandFreqWeight.Cz ||
-                      freqWeight == BroadBandFreqWeight.Zero)
+            else if (freqWeight == BroadBandFreqWeight.CZ ||
+                      freqWeight == BroadBandFreqWeight.ZZ)
             {
                 // PeakFreqWeight
                 parameter = this.setupParameters["PeakFreqWeight"];
@@ -2761,11 +2692,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 valueDomain = (IValueDomainExplicitList)parameter.ValueDomain.Elements[0];
 
                 newVD = new object[5] {
-                                        HeadphoneOutputType.Off,
-                                        HeadphoneOutputType.BroadbandZ,
-                                        HeadphoneOutputType.Spectrum,
-                                        HeadphoneOutputType.Octave3,
-                                        HeadphoneOutputType.Octave3NoarmscaleZ };
+                                        HeadphoneOutputType.AnnotationsOnly,
+                                        HeadphoneOutputType.InputZWeighted,
+                                        HeadphoneOutputType.InputBWeighted,
+                                        HeadphoneOutputType.InputCWeighted,
+                                        HeadphoneOutputType.Input };
 
                 valueDomain.ListValues = newVD;
 
@@ -2777,12 +2708,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     headphone = (HeadphoneOutputType)parameter.List[i].Value;
 
-                    if (headphone == HeadphoneOutputType.BroadbandAC)
+                    if (headphone == HeadphoneOutputType.InputAWeighted)
                     {
                         // replace
-                        aux[j++] = HeadphoneOutputType.BroadbandZ;
+                        aux[j++] = HeadphoneOutputType.InputZWeighted;
                     }
-                    else if (headphone == HeadphoneOutputType.Octave3NoarmscaleZ)
+                    else if (headphone == HeadphoneOutputType.Input)
                     {
                         // We allow for implicit elimination (i.e. don't copy ...)
                     }
@@ -2793,15 +2724,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
 
-                if (headphoneSelected == HeadphoneOutputType.Octave3NoarmscaleZ)
+                if (headphoneSelected == HeadphoneOutputType.Input)
                 {
-                    parameter.Value = HeadphoneOutputType.Octave3;
+                    parameter.Value = HeadphoneOutputType.InputCWeighted;
                 }
                 valueDomain.ListValues = aux;
-                if (headphoneSelected == HeadphoneOutputType.BroadbandAC)
+                if (headphoneSelected == HeadphoneOutputType.InputAWeighted)
                 {
                     // Reset value
-                    parameter.Value = HeadphoneOutputType.BroadbandZ;
+                    parameter.Value = HeadphoneOutputType.InputZWeighted;
                 }
 
                 this.model.Localization.Localize(parameter, parameter.Name);
@@ -2851,15 +2782,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     aux2 = (AUXOutputType)parameter.List[iz].Value;
 
-                    if (aux2 == AUXOutputType.BroadbandAC)
+                    if (aux2 == AUXOutputType.InputAWeighted)
                     {
                         // replace
-                        aux[iz] = AUXOutputType.BroadbandZ;
+                        aux[iz] = AUXOutputType.InputZWeighted;
                     }
-                    else if (aux2 == AUXOutputType.NoaurscaleAC)
+                    else if (aux2 == AUXOutputType.IntensityAWeighted)
                     {
                         // replace
-                        aux[iz] = AUXOutputType.NoaurscaleZ;
+                        aux[iz] = AUXOutputType.IntensityZWeighted;
                     }
                     else
                     {
@@ -2869,15 +2800,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 valueDomain.ListValues = aux;
-                if (auxSelected == AUXOutputType.BroadbandAC)
+                if (auxSelected == AUXOutputType.InputAWeighted)
                 {
                     // Reset value
-                    parameter.Value = AUXOutputType.BroadbandZ;
+                    parameter.Value = AUXOutputType.InputZWeighted;
                 }
-                else if (auxSelected == AUXOutputType.NoaurscaleAC)
+                else if (auxSelected == AUXOutputType.IntensityAWeighted)
                 {
                     // Reset value
-                    parameter.Value = AUXOutputType.NoaurscaleZ;
+                    parameter.Value = AUXOutputType.IntensityZWeighted;
                 }
 
                 this.model.Localization.Localize(parameter, parameter.Name);
@@ -2894,20 +2825,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     statistic = (StatisticsBase)parameter.List[ixx].Value;
 
-                    if (statistic == StatisticsBase.LevelAC)
+                    if (statistic == StatisticsBase.Leq)
                     {
                         // replace
-                        aux[ixx] = StatisticsBase.LevelZ;
+                        aux[ixx] = StatisticsBase.LBeq;
                     }
-                    else if (statistic == StatisticsBase.AddOneDot5DbAC)
+                    else if (statistic == StatisticsBase.LAF)
                     {
                         // replace
-                        aux[ixx] = StatisticsBase.AddOneDot5DbZ;
+                        aux[ixx] = StatisticsBase.LBF;
                     }
-                    else if (statistic == StatisticsBase.ExceedEvery5DbAC)
+                    else if (statistic == StatisticsBase.LAS)
                     {
                         // replace
-                        aux[ixx] = StatisticsBase.ExceedEvery5DbZ;
+                        aux[ixx] = StatisticsBase.LBS;
                     }
                     else
                     {
@@ -2917,20 +2848,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 valueDomain.ListValues = aux;
 
-                if (statisticsBaseSelected == StatisticsBase.LevelAC)
+                if (statisticsBaseSelected == StatisticsBase.Leq)
                 {
                     // Reset value
-                    parameter.Value = StatisticsBase.LevelZ;
+                    parameter.Value = StatisticsBase.LBeq;
                 }
-                else if (statisticsBaseSelected == StatisticsBase.AddOneDot5DbAC)
+                else if (statisticsBaseSelected == StatisticsBase.LAF)
                 {
                     // Reset value
-                    parameter.Value = StatisticsBase.AddOneDot5DbZ;
+                    parameter.Value = StatisticsBase.LBF;
                 }
-                else if (statisticsBaseSelected == StatisticsBase.ExceedEvery5DbAC)
+                else if (statisticsBaseSelected == StatisticsBase.LAS)
                 {
                     // Reset value
-                    parameter.Value = StatisticsBase.ExceedEvery5DbZ;
+                    parameter.Value = StatisticsBase.LBS;
                 }
 
                 this.model.Localization.Localize(parameter, parameter.Name);
@@ -3008,10 +2939,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (model.CurrentDevice.IsMainDevice)
                 {
                     SoundRecordingMode prop = (SoundRecordingMode)this.model.SetupParameters["SoundRecordingMode"].Value;
-                    if (prop != SoundRecordingMode.NoRecording)
+                    if (prop != SoundRecordingMode.Off)
                     {
                         model.QueryUser(this.model.Localization.GetString("GUI.SoundSDCardRequired"),
-                                        PopUpButtons.OK,
+                                        PopUpButtons.Ok,
                                         PopUpSeverity.Error);
                         return;
                     }
@@ -3022,7 +2953,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // later starts and continues; No and Cancel both abort.
                 if (
                     (!model.Timers.TimerStart) &&
-                    (SoundRecordingMode.NoRecording != (SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) &&
+                    (SoundRecordingMode.Off != (SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) &&
                     (AutomaticGainControlType.On == (AutomaticGainControlType)model.SetupParameters["SoundRecordingAutomaticGainControl"].Value) &&
                     model.SetupParameters["SoundAutomaticGainQuery"].ValueBoolean
                     )
@@ -3030,8 +2961,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // reset pre/postamp
                     PopUpAnswer popUpAnwser;
                     popUpAnwser = this.model.QueryUser(this.model.Localization.GetString("GUI.SoundAutomaticGainQuery"),
-                                            PopUpButtons.YesNoCancel,
-                                            PopUpSeverity.Question, this.model.Localization.GetString("GUI.General.MessageBoxPrompt"));
+                                            PopUpButtons.YesAndNo,
+                                            PopUpSeverity.Information, this.model.Localization.GetString("GUI.General.MessageBoxPrompt"));
 
                     if (popUpAnwser == PopUpAnswer.Cancel)
                     {
@@ -3055,7 +2986,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (HardwareCCLDIncompatible && !model.Timers.TimerStart)  // avoid confusion at POR
                     {
-                        model.QueryUser(model.Localization.GetString("GUI.CCLDRequireUpdate"), PopUpButtons.OK, PopUpSeverity.Warning);
+                        model.QueryUser(model.Localization.GetString("GUI.CCLDRequireUpdate"), PopUpButtons.Ok, PopUpSeverity.Warning);
                     }
 
                     if (
@@ -3065,7 +2996,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         PopUpAnswer popUpAnswer;
 
                         popUpAnswer = this.model.QueryUser(this.model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
-                                                            PopUpButtons.OKCancel,
+                                                            PopUpButtons.OkAndCancel,
                                                             PopUpSeverity.Warning);
 
                         if (popUpAnswer == PopUpAnswer.Cancel)
@@ -3079,7 +3010,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (AvailableDiskSpace(true) == 0)
                 {
                     model.QueryUser(this.model.Localization.GetString("GUI.NoDiskSpaceForMeas"),
-                                    PopUpButtons.OK,
+                                    PopUpButtons.Ok,
                                     PopUpSeverity.Warning);
                     return;
                 }
@@ -3127,7 +3058,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // With AUX set to Escape, the escape and build-up variant of the transition is used.
-            if ((AUXOutputType)setupParameters["AuxOutput"].Value == AUXOutputType.Escape)
+            if ((AUXOutputType)setupParameters["AuxOutput"].Value == AUXOutputType.Generator)
             {
                 stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.PauseContinueEscape);    
             }
@@ -3153,21 +3084,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     return;
                 }
                 // Only the LCeqMarker mode driven by the Changed trigger source passes the level
-                // on. KE150 and KE50 ignore it.
+                // on. The Light instruments ignore it.
                 switch (model.InstrumentType)
                 {
-                    case InstrumentTypes.KE150:
-                    case InstrumentTypes.KE50:
+                    case InstrumentTypes.Type2250Light:
+                    case InstrumentTypes.Type2250MatronLight:
                         break;
-                    case InstrumentTypes.Attest:
-                    case InstrumentTypes.Spectrum:
-                    case InstrumentTypes.RDPwrfreqDB:
+                    case InstrumentTypes.Type2250:
+                    case InstrumentTypes.Type2270:
                     default:
                         if (
-                            (this.actualRecordingMode == SoundRecordingMode.LCeqMarker) &&
-                            (this.triggerInputSource == TriggerInputType.Changed))
+                            (this.actualRecordingMode == SoundRecordingMode.Level) &&
+                            (this.triggerInputSource == TriggerInputType.VoltageLevel))
                         {
-                            SoundRecording(SoundRecordingMode.LCeqMarker, level);
+                            SoundRecording(SoundRecordingMode.Level, level);
                         }
                         break;
                 }
@@ -3214,7 +3144,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (this.ConfirmChange(ConfirmedChange.SetupAll))
+            if (this.ConfirmChange(ConfirmedChange.Setup))
             {
                 this.StopActiveEvents();
                 
@@ -3230,7 +3160,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 
                 Enter();
 
-                if ((AUXOutputType)setupParameters["AuxOutput"].Value == AUXOutputType.Escape)
+                if ((AUXOutputType)setupParameters["AuxOutput"].Value == AUXOutputType.Generator)
                 {
                     stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.ResetEscape);
                 }
@@ -3290,7 +3220,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (this.stateMachine.CurrentState == MeasurementStateMachine.States.Paused ||
                 this.stateMachine.CurrentState == MeasurementStateMachine.States.Stored)
             {
-                if (this.calibration.CalibrationActive || (!this.ConfirmChange(ConfirmedChange.SetupAll)))
+                if (this.calibration.CalibrationActive || (!this.ConfirmChange(ConfirmedChange.Setup)))
                 {
                     Leave();
                     return;
@@ -3303,7 +3233,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     PopUpAnswer popUpAnswer;
 
                     popUpAnswer = this.model.QueryUser(this.model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
-                                                        PopUpButtons.OKCancel,
+                                                        PopUpButtons.OkAndCancel,
                                                         PopUpSeverity.Warning);
                     if (popUpAnswer == PopUpAnswer.Cancel)
                     {
@@ -3328,21 +3258,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // ActionsBeforeChange and ActionsAfterChange.
                 Init = true;
 
-                PRIROLOR.BasicEnv.Hardware.TChannels channel = PRIROLOR.BasicEnv.Hardware.TChannels.Channel0;
+                PRIROLOR.BasicEnv.Hardware.TChannels channel = PRIROLOR.BasicEnv.Hardware.TChannels.Ch1;
 
                 switch ((ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value)
                 {
-                    case ChannelUsed.One:
-                        channel = PRIROLOR.BasicEnv.Hardware.TChannels.Channel0;
+                    case ChannelUsed.Channel1:
+                        channel = PRIROLOR.BasicEnv.Hardware.TChannels.Ch1;
                         break;
-                    case ChannelUsed.Two:
-                        channel = PRIROLOR.BasicEnv.Hardware.TChannels.Channel1;
+                    case ChannelUsed.Channel2:
+                        channel = PRIROLOR.BasicEnv.Hardware.TChannels.Ch1;
                         break;
-                    case ChannelUsed.TwoSum:
+                    case ChannelUsed.BothChannels:
                         throw new NotImplementedException();
                 }
 
-                this.calibration.TransducerFamily = this.model.GetCurrentTransducer(channel).Family;
+                this.calibration.TransducerFamily = (FamilyEnum)this.model.GetCurrentTransducer(channel).Family;
 
                 this.CalibrationSettings(true);
 
@@ -3614,8 +3544,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     IPersistentDataAnnotationContainer annotations;
 
                     annotations = this.model.CurrentAnnotationContainer;
-                    String newAnnotationName = annotations.GenerateAnnotationName(PersistentDataAnnotationType.Time);
-                    soundAnnotation = annotations.CreateAnnotationBegin(newAnnotationName, PersistentDataAnnotationType.Time);
+                    String newAnnotationName = annotations.GenerateAnnotationName(PersistentDataAnnotationType.SoundRec);
+                    soundAnnotation = annotations.CreateAnnotationBegin(newAnnotationName, PersistentDataAnnotationType.SoundRec);
                 }
             }
             finally
@@ -3873,7 +3803,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 this.model.SystemParameters["AvailableSpace"].ValueInt64 = model.CurrentDevice.AvailableSpace;
 
-                if ((SoundRecordingMode)this.model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.NoRecording)
+                if ((SoundRecordingMode)this.model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
                 {
                     /* somewhere in the future we can set this to the sound record lenght. But when the measurement
                      * should be blocked in reasons of not enough space for sound recording we are still blocking sometimes when
@@ -3940,21 +3870,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 switch (ssFreq)
                 {
-                    case SoundSampleFrequency.Freq8000:
+                    case SoundSampleFrequency.SF8kHz:
                         sampleFreq = 8000;
                         break;
-                    case SoundSampleFrequency.Freq16000:
+                    case SoundSampleFrequency.SF16kHz:
                         sampleFreq = 16000;
                         break;
-                    case SoundSampleFrequency.Freq24000:
+                    case SoundSampleFrequency.SF24kHz:
                         sampleFreq = 24000;
                         break;
-                    case SoundSampleFrequency.Freq48000:
+                    case SoundSampleFrequency.SF48kHz:
                         sampleFreq = 48000;
                         break;
                 }
 
-                if ((SoundBitsPerSample)this.setupParameters["SoundBitsPerSample"].Value == SoundBitsPerSample.Sound16Bit)
+                if ((SoundBitsPerSample)this.setupParameters["SoundBitsPerSample"].Value == SoundBitsPerSample.Bits16)
                 {
                     /* 16 bits = 2 Bytes */
                     sampleSizeInBytes = sampleFreq * 2;
@@ -3994,7 +3924,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // With preset time on and sound recording active, the smaller value wins: 600 s preset
             // against 450 s of disk gives 450 s. Without recording, only the preset time counts.
-            if (this.frontend.Settings.PresetTimeMode == PRIROLOR.BasicEnv.Hardware.TOnOff.On)
+            if (this.frontend.Settings.PresetTimeMode == PRIROLOR.BasicEnv.Hardware.TOnOff.EOn)
             {
                 if (sampleSizeInBytes > 0)
                 {
@@ -4036,7 +3966,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 model.QueryUser(model.Localization.GetString("GUI.MeasPausedDiskFull"),
-                            PopUpButtons.OK,
+                            PopUpButtons.Ok,
                             PopUpSeverity.Error);
             }
 
@@ -4138,7 +4068,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 #endregion
                 #region PauseStore
                 case MeasurementStateMachine.StateOutputs.PauseStore:
-                    outputParameters["FeedBack"].Value = FeedBack.StoreMeasFromCont;
+                    outputParameters["FeedBack"].Value = FeedBack.Store;
                     Unlock = true;
                     // Pause the frontend
                     this.frontend.Pause();
@@ -4176,7 +4106,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 #endregion
                 #region PauseBackErase
                 case MeasurementStateMachine.StateOutputs.PauseBackErase:
-                    outputParameters["FeedBack"].Value = FeedBack.BackEraseCalculation;
+                    outputParameters["FeedBack"].Value = FeedBack.BackErase;
                     Unlock = true;
                     // Pause the frontend
                     this.frontend.Pause();
@@ -4189,7 +4119,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 #endregion
                 #region PresetPause
                 case MeasurementStateMachine.StateOutputs.PresetPause:
-                    outputParameters["FeedBack"].Value = FeedBack.PresetTimeReached;
+                    outputParameters["FeedBack"].Value = FeedBack.PresetPause;
                     StopActiveEvents();
                     this.NoiseGenerator = false;                    
                     goto case MeasurementStateMachine.StateOutputs.Nothing;
@@ -4216,7 +4146,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Wait until the SoundRecording thread is done
                     this.soundRecordingBlock.WaitForSoundDone();
                     Unlock = false;                    
-                    outputParameters["FeedBack"].Value = FeedBack.StoreMeasFromPaused;
+                    outputParameters["FeedBack"].Value = FeedBack.PauseStore;
                     goto case MeasurementStateMachine.StateOutputs.Nothing;
                 #endregion
                 #region BackErase
@@ -4258,7 +4188,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 #region Reset
                 case MeasurementStateMachine.StateOutputs.Reset:
                     RemoveSoundRecordingAnnotations();
-                    outputParameters["FeedBack"].Value = FeedBack.Erase;
+                    outputParameters["FeedBack"].Value = FeedBack.BackErase;
                     this.frontend.Reset();
                     this.model.CurrentProject = null; // deassociate project
 
@@ -4494,16 +4424,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
             {
-                case ChannelUsed.One:
-                    channel = PRIROLOR.BasicEnv.Hardware.TChannels.Channel0;
+                case ChannelUsed.Channel1:
+                    channel = PRIROLOR.BasicEnv.Hardware.TChannels.Ch1;
                     break;
-                case ChannelUsed.Two:
-                    channel = PRIROLOR.BasicEnv.Hardware.TChannels.Channel1;
+                case ChannelUsed.Channel2:
+                    channel = PRIROLOR.BasicEnv.Hardware.TChannels.Ch1;
                     break;
-                case ChannelUsed.TwoSum:
+                case ChannelUsed.BothChannels:
                     throw new NotImplementedException();
                 default:
-                    channel = PRIROLOR.BasicEnv.Hardware.TChannels.Channel0;
+                    channel = PRIROLOR.BasicEnv.Hardware.TChannels.Ch1;
                     break;
             }
             key = Model.ChannelName(channel);
@@ -4511,10 +4441,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (inputEnum)
             {
-                case InputEnum.Top:
+                case InputEnum.TopSocket:
                     transducer = transducerDB.GetTopSocketTransducer(channel, false);
                     break;
-                case InputEnum.Rear:
+                case InputEnum.Direct:
                     transducer = transducerDB.GetRearSocketTransducer(channel, false);
                     break;
                 default:
@@ -4536,10 +4466,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Only a top-socket transducer with a daily calibrator gets automatic calibration.
                 // Every other case sets AutomaticCalibration to false and uses the calibrator
                 // level as it is, converted to dB for non-microphones.
-                if (inputEnum == InputEnum.Top && calibrator.CalibratorType == PersistentDataCalibratorType.DailyCalibrator)
+                if (inputEnum == InputEnum.TopSocket && calibrator.CalibratorType == PersistentDataCalibratorType.Type4231)
                 {
                     this.calibration.FrequencyWeight = FreqWeight.A;
-                    this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Cz;
+                    this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.CZ;
                     this.calibration.AutomaticCalibration = true;
 
                     if (
@@ -4557,17 +4487,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
-                    if (this.model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphone)
+                    if (this.model.GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                     {
                         this.calibration.FrequencyWeight = FreqWeight.A;
-                        this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Cz;
+                        this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.CZ;
                         this.calibration.AutomaticCalibration = false;
                         this.calibration.CalibratorLevel = calibrator.ReferenceLevel;
                     }
                     else
                     {
-                        this.calibration.FrequencyWeight = FreqWeight.Linear;
-                        this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Zero;
+                        this.calibration.FrequencyWeight = FreqWeight.Z;
+                        this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
                         this.calibration.AutomaticCalibration = false;
                         this.calibration.CalibratorLevel = this.vibrationUnitConversionScaled.GetdBValueFromAcc(calibrator.ReferenceLevel);
                     }
@@ -4575,22 +4505,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // Preset time is switched off for calibration. The mode saved beforehand comes
                 // back in RestoreSettingsAfterCalibration.
-                this.frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.Off;
+                this.frontend.Settings.PresetTimeMode = PRIROLOR.BasicEnv.Hardware.TOnOff.EOff;
 
                 model.SetupParameters["Sensitivity" + key].ValueSingle = (float)this.model.GetCurrentTransducer(channel).NominalSensitivity;
 
-                if (this.model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphone)
+                if (this.model.GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                 {
-                    this.frontend.Settings.SetMicrophoneType(channel, MicrophoneType.ExterQuarterInch);
+                    this.frontend.Settings.SetMicrophoneType(channel, MicrophoneType.Unknown);
                     // Sensitivity in dB from the nominal value: 93.98 - 20·log10(S). S = 0.05
                     // gives 93.98 + 26.02 = 120.00.
                     this.calibration.CurrentSensitivity = 93.98 - 20 * Math.Log10(this.model.GetCurrentTransducer(channel).NominalSensitivity);
                 }
                 else
                 {
-                    if (FamilyEnum.Accelerometer == this.model.GetCurrentTransducer(channel).Family)
+                    if (PRIROLOR.BasicEnv.Hardware.FamilyEnum.Accelerometer == this.model.GetCurrentTransducer(channel).Family)
                     {
-                        this.frontend.Settings.SetAccelerometerType(channel, AccelerometerType.Internal);
+                        this.frontend.Settings.SetAccelerometerType(channel, AccelerometerType.Unknown);
                     }
                     // Non-microphone transducers use 120 instead of 93.98. S = 0.01 gives 120 + 40
                     // = 160.
@@ -4599,8 +4529,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // The high-pass filter is set to Hz00 for calibration. The previous filter was
                 // saved and is restored afterwards.
-                this.frontend.Settings.SetHighPassFilter(channel, PRIROLOR.BasicEnv.Hardware.THpfFrequency.Hz00);
-                this.calibration.CurrentCalibrationState = CalibrationState.Progress;
+                this.frontend.Settings.SetHighPassFilter(channel, PRIROLOR.BasicEnv.Hardware.THpfFrequency.DC);
+                this.calibration.CurrentCalibrationState = CalibrationState.InternalCalibration;
                 return;
             }
 
@@ -4609,8 +4539,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Any state other than Immediately or RangesControlFailed counts as a failed
             // calibration. The old sensitivity goes back into both the system and the setup
             // parameter, and the measurement is stopped.
-            if ((this.calibration.CurrentCalibrationState != CalibrationState.Immediately) &&
-                (this.calibration.CurrentCalibrationState != CalibrationState.RangesControlFailed))
+            if ((this.calibration.CurrentCalibrationState != CalibrationState.Success) &&
+                (this.calibration.CurrentCalibrationState != CalibrationState.LevelStableOutOfRange))
             {
                 // Init is lowered only for the Stop transition and then put back to the caller's
                 // value. The same pattern repeats for every Stop below.
@@ -4629,7 +4559,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                if (this.calibration.CurrentCalibrationState == CalibrationState.RangesControlFailed)
+                if (this.calibration.CurrentCalibrationState == CalibrationState.LevelStableOutOfRange)
                 {
                     this.model.SetupParameters["Sensitivity" + key].ValueSingle = oldSensitivityParameter;
 
@@ -4643,7 +4573,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     errorMessage += this.model.Localization.GetString("GUI.Warning.CalibrationLevelOutOfRange");
 
                     this.model.QueryUser(errorMessage,
-                                         PopUpButtons.OK,
+                                         PopUpButtons.Ok,
                                          PopUpSeverity.Error);
                     wasInit = this.Init;
                     this.Init = false;
@@ -4653,11 +4583,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 else
                 {
                     if ((calHistory.InitialCalibration != null) &&
-                        inputEnum == InputEnum.Top)
+                        inputEnum == InputEnum.TopSocket)
                     {
                         if (
-                            calHistory.InitialCalibration.Input == InputEnum.Top &&
-                            model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphone)
+                            calHistory.InitialCalibration.Input == InputEnum.TopSocket &&
+                            model.GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                         {
                             deviation = calHistory.InitialCalibration.Sensitivity;
                             // The initial sensitivity is turned into dB with the same formula, and
@@ -4681,7 +4611,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 errorMessage += this.model.Localization.GetString("GUI.Warning.CalibrationResultOutOfRange");
 
                                 this.model.QueryUser(errorMessage,
-                                                     PopUpButtons.OK,
+                                                     PopUpButtons.Ok,
                                                      PopUpSeverity.Error);
                                 wasInit = this.Init;
                                 this.Init = false;
@@ -4714,7 +4644,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 numberParameter.Unit = param.Unit;
                 numberParameter.UnitOutput = param.UnitOutput;
 
-                if (model.GetCurrentTransducer(channel).Family == FamilyEnum.Microphone)
+                if (model.GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                 {
                     // This reverses the dB formula used when calibration starts. A calculated
                     // 120.00 turns back into 10^((93.98 - 120.00) / 20) = 0.05.
@@ -4748,24 +4678,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // is answered, it is written again or replaced by the old value.
                 this.model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = dispNumber;
                 this.model.SetupParameters["Sensitivity" + key].ValueSingle = dispNumber;
-                popUpAnswer = this.model.QueryUser(errorText, PopUpButtons.YesNo, PopUpSeverity.Question);
+                popUpAnswer = this.model.QueryUser(errorText, PopUpButtons.YesAndNo, PopUpSeverity.Information);
 
                 wasInit = this.Init;
                 this.Init = false;
                 this.stateMachine.DoTransition(MeasurementStateMachine.StateTransitions.Stop);
                 this.Init = wasInit;
 
-                if (popUpAnswer == PopUpAnswer.OK)
+                if (popUpAnswer == PopUpAnswer.Ok)
                 {
                     this.model.SetupParameters["Sensitivity" + key].ValueSingle = dispNumber;
                     this.calibration.CalibrationSuccess = true;
-                    this.calibration.CurrentCalibrationState = CalibrationState.Valid;
+                    this.calibration.CurrentCalibrationState = CalibrationState.Success;
                 }
                 else
                 {
                     this.model.SetupParameters["Sensitivity" + key].ValueSingle = oldSensitivityParameter;
                     this.calibration.CalibrationSuccess = false;
-                    this.calibration.CurrentCalibrationState = CalibrationState.Cancelled;
+                    this.calibration.CurrentCalibrationState = CalibrationState.UserReject;
                 }
             }
 
@@ -4794,7 +4724,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone:
                     oldMicrophoneType = this.frontend.Settings.GetMicrophoneType(channel);
                     break;
-                case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Switch:
+                case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Auxiliary:
                     break;
             }
 
@@ -4804,7 +4734,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.oldSoundRecordingMode = (SoundRecordingMode)this.model.SetupParameters["SoundRecordingMode"].Value;
             // Sound recording stays off for the whole calibration. The old mode is restored
             // together with the other settings.
-            this.model.SetupParameters["SoundRecordingMode"].Value = SoundRecordingMode.NoRecording;
+            this.model.SetupParameters["SoundRecordingMode"].Value = SoundRecordingMode.Off;
         }
 
         /// <summary>
@@ -4841,7 +4771,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone:
                     this.frontend.Settings.SetMicrophoneType(channel, oldMicrophoneType);
                     break;
-                case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Switch:
+                case PRIROLOR.BasicEnv.Hardware.FamilyEnum.Auxiliary:
                     break;
             }
 
@@ -4856,7 +4786,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             set
             {
                 //  AUX used for Supersonic Noise Generator
-                if (measurementsSupported && (null != setupParameters["AuxOutput"]) && (((AUXOutputType)setupParameters["AuxOutput"].Value) == AUXOutputType.Escape))
+                if (measurementsSupported && (null != setupParameters["AuxOutput"]) && (((AUXOutputType)setupParameters["AuxOutput"].Value) == AUXOutputType.Generator))
                 {
                     if (value == true)
                     {

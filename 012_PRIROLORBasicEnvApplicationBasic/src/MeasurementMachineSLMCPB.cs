@@ -118,7 +118,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                 case ParameterChange.NewValueList:
                     if (parameter.Undefined == false)
                     {
@@ -145,7 +145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             FreqWeight freqWeight;
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                 case ParameterChange.NewValueList:
                     freqWeight = (FreqWeight)parameter.Value;
 
@@ -196,7 +196,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                 case ParameterChange.NewValueList:
                     if (frontend != null)
                     {
@@ -271,7 +271,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 				case ParameterChange.NewValueList:
 					if (frontend != null)
 					{
@@ -296,7 +296,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 				case ParameterChange.NewValueList:
 					if (frontend != null)
 					{
@@ -330,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 				case ParameterChange.NewValueList:
 					if (frontend != null)
 					{
@@ -366,7 +366,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 				case ParameterChange.NewValueList:
 
 					if (frontend != null)
@@ -392,7 +392,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 				case ParameterChange.NewValueList:
 					parameter.DefaultValue = parameter.Value;
 					if (SuspendMaxPeakRecordingLevel == false)
@@ -414,7 +414,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 				case ParameterChange.NewValueList:
 					long soundRecordingPreseconds = ((TimeSpan)parameter.Value).Ticks / TimeSpan.TicksPerSecond;
                     if ((SoundRecordingMode)setupParameters["SoundRecordingMode"].Value == SoundRecordingMode.LevelTriggerRecording)
@@ -445,7 +445,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 				case ParameterChange.NewValueList:
 					if (soundRecordingBlock != null)
 					{
@@ -470,7 +470,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                 case ParameterChange.NewValueList:
                     if (soundRecordingBlock != null)
                     {
@@ -500,7 +500,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                 case ParameterChange.NewValueList:
                     if (soundRecordingBlock != null)
                     {
@@ -530,7 +530,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                 case ParameterChange.NewValueList:
                     if ((LimitedRecordingTimeType)parameter.Value == LimitedRecordingTimeType.Off)
                     {
@@ -571,7 +571,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                 case ParameterChange.NewValueList:
                     triggerInputSource = (TriggerInputType)parameter.Value;
                     if (frontend != null)
@@ -618,7 +618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					if (frontend != null)
 					{
                         if (ConfirmChange(ConfirmedChange.SoundRecording))
@@ -642,7 +642,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.SoundRecording))
 					{
                         ActionsBeforeChange();
@@ -663,7 +663,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.SoundRecording))
 					{
                         ActionsBeforeChange();
@@ -684,7 +684,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.SoundRecording))
 					{
 						ActionsBeforeChange();
@@ -705,7 +705,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.SoundRecording))
 					{
 						ActionsBeforeChange();
@@ -726,7 +726,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					// no change here, it is adjusted as reaction to sensitivity
 					break;
 			} // switch
@@ -740,7 +740,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.SoundRecording))
 					{
 						ActionsBeforeChange();
@@ -761,7 +761,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.NewValue:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.SoundRecording))
 					{
 						ActionsBeforeChange();
@@ -782,7 +782,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                     if (ConfirmChange(ConfirmedChange.SoundRecording))
                     {
                         ActionsBeforeChange();
@@ -803,7 +803,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                     if (ConfirmChange(ConfirmedChange.SoundRecording))
                     {
                         ActionsBeforeChange();
@@ -824,7 +824,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                     if (ConfirmChange(ConfirmedChange.SoundRecording))
                     {
                         ActionsBeforeChange();
@@ -845,7 +845,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                     if (frontend != null)
                     {
                         if ((frontend.MatronSupported == false) &&
@@ -873,7 +873,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if (parameter == null)
 				return;
 
-			if ((eventArgs.Part & ParameterChange.NewValue) == 0)
+			if ((eventArgs.Part & ParameterChange.Value) == 0)
 				return;
 			
 			if (frontend != null)
@@ -1136,7 +1136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			        if (SetupChangeWarningNeeded())
 			        {
 			            string message = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-			            PopUpAnswer answer = model.QueryUser(message, PopUpButtons.OkCancel, PopUpSeverity.Warning);
+			            PopUpAnswer answer = model.QueryUser(message, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
 			            if (answer == PopUpAnswer.Cancel)
 			                return false;
 			        } // if
@@ -1205,7 +1205,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				fastDisplayBuffer.MeasurementOutputs = fastMeasurementOutputs;
 
 			BroadBandFreqWeight broadBandFreqWeight = frontend == null ? BroadBandFreqWeight.Linear : frontend.BroadBandFreqWeight;
-			FreqWeight peakFreqWeight = frontend == null ? FreqWeight.Linear : frontend.PeakFreqWeight;
+			FreqWeight peakFreqWeight = frontend == null ? FreqWeight.Z : frontend.PeakFreqWeight;
 
 			DisplayBufferBase.SetBroadBandFreqWeight(model, slowMeasurementOutputs, broadBandFreqWeight);
 			DisplayBufferBase.SetPeakFreqWeight(model, slowMeasurementOutputs, peakFreqWeight);
@@ -1216,7 +1216,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				(templateModel.TemplateModelType == BasicEnvTemplateModel.LoggingCPB) ||
 				(templateModel.TemplateModelType == BasicEnvTemplateModel.EnhancedLoggingCPB))
 			{
-				FreqWeight freqWeight = frontend == null ? FreqWeight.Linear : frontend.CpbFreqWeight;
+				FreqWeight freqWeight = frontend == null ? FreqWeight.Z : frontend.CpbFreqWeight;
 
 				DisplayBufferBase.SetCPBFreqWeight(model, slowMeasurementOutputs, freqWeight);
 				DisplayBufferBase.SetCPBFreqWeight(model, fastMeasurementOutputs, freqWeight);
@@ -1377,7 +1377,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         if (isCCLDPowered == true)
                         {
-                            PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkCancel, PopUpSeverity.Warning);
+                            PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                             if (answer == PopUpAnswer.Cancel)
                             {
                                 return;
@@ -1559,7 +1559,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					if (isCCLDPowered == true)
 					{
-						PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkCancel, PopUpSeverity.Warning);
+						PopUpAnswer answer = model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"), PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
 						if (answer == PopUpAnswer.Cancel)
 						{
 							Leave();
@@ -2532,7 +2532,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					result += model.Localization.GetString("GUI.Calibration.AcceptCalibration");
                     model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = newSensitivity;
-					PopUpAnswer answer = model.QueryUser(result, PopUpButtons.YesNo, PopUpSeverity.Information);
+					PopUpAnswer answer = model.QueryUser(result, PopUpButtons.YesAndNo, PopUpSeverity.Information);
 
 					oldInit = Init;
 					Init = false;

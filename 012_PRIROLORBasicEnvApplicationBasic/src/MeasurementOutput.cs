@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             fastHistoryRecord[i] = new TimeHistoryRecordTimeSpanUser();
                         }
                         break;
-                    case DataType.Int16:
+                    case DataType.Short:
                         for (int i = 0; i < bufferSize; i++)
                         {
                             fastHistoryRecord[i] = new TimeHistoryRecordInt16User();
@@ -167,7 +167,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameter = parameters[name];
             // For grouped outputs the named parameter is an array, and the member at groupIndex is
             // used. The null check below then also covers a missing member.
-            if (groupIndex != OutputParameterGroupIndex.NotGroup)
+            if (groupIndex != OutputParameterGroupIndex.None)
             {
                 groupParameter = parameter as IParameterArray;
                 parameter = groupParameter[(int)groupIndex];
@@ -207,7 +207,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Keeps the low 24 bits of the caller's group flags and sets the owner flag.
                 // Example: group 0x12345678 keeps 0x00345678 and then ORs in
                 // PARGATTRIB_OWNER_BASICENV.
-                EParameterGroup resultGroup = (group & (EParameterGroup)0x00ffffff) | EParameterGroup.PARGATTRIB_OWNER_BASICENV;
+                EParameterGroup resultGroup = (group & (EParameterGroup)0x00ffffff) | EParameterGroup.ResultMask;
                 BasicEnvModel.AddBasicEnvUserObjectInfo(resultParameter, type, resultGroup, displayType);
 
                 // The result parameter is also linked to the group array and to every non-null
@@ -230,7 +230,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // A positive count makes this a vector output. The flag cannot change later, and
             // VectorCount relies on it.
             this.isVector = (count > 0);
-            this.isCpb = (analysisType == AnalysisType.Cpb);
+            this.isCpb = (analysisType == AnalysisType.CPB);
             this.isStatisticsCpb = (analysisType == AnalysisType.StatisticsCpb);
             this.isReverberation = (analysisType == AnalysisType.Reverberation);
             this.isBuildingAcoustics = (analysisType == AnalysisType.BuildingAcoustics);
@@ -250,7 +250,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 //Create Buffer of correct type
                 switch (parameter.DataType)
                 {
-                    case ParameterDataType.Short:
+                    case ParameterDataType.Int16:
                         if (count > 0)
                         {
                             dataRecords = new DataRecordShortVector[bufferSize];
@@ -278,7 +278,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                         }
                         break;                  
-                    case ParameterDataType.Int:
+                    case ParameterDataType.Int32:
                         if (count > 0)
                         {
                             dataRecords = new DataRecordIntVector[bufferSize];
@@ -316,7 +316,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             ((DataRecordDouble)dataRecords[i]).doubleScalarValue = Double.NaN;
                         }
                         break;          
-                    case ParameterDataType.PrecisionTime:
+                    case ParameterDataType.DateTimeZone:
                         dataRecords = new DataRecordBase[bufferSize];
                         for (int i = 0; i < bufferSize; i++)
                         {
@@ -327,7 +327,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             dataRecords[i].dateTimeZoneValue = new DateTimeZone(dummyDateTimeZone);
                         }
                         break;
-                    case ParameterDataType.Text:
+                    case ParameterDataType.String:
                         dataRecords = new DataRecordString[bufferSize];
                         for (int i = 0; i < bufferSize; i++)
                         {
@@ -348,7 +348,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         break;
                     // ShortBool reuses short records, with 0 meaning false.
-                    case ParameterDataType.ShortBool:
+                    case ParameterDataType.Boolean:
                         dataRecords = new DataRecordShort[bufferSize];
                         for (int i = 0; i < bufferSize; i++)
                         {
@@ -373,8 +373,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.detectorType = detectorType;
             this.analysisType = analysisType;
             this.group = group;
-
-            SSI_INTERFACE_DESCRIPTOR[] data = parameter.Descriptors;
 
             this.signalGroup = signalGroup;
             this.signal = signal;
@@ -751,7 +749,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
                                 case ParameterDataType.String: 
                                     continue;
-                                case ParameterDataType.Short:
+                                case ParameterDataType.Int16:
                                     // short.MinValue is the sentinel the constructor writes into
                                     // every fresh short record.
                                     if (((DataRecordShort)this.dataRecords[i]).shortScalarValue == short.MinValue)
@@ -763,7 +761,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         parameterTimeHistory.Add(dataRecords[i].timeHistoryDateTimeZone, ((DataRecordShort)this.dataRecords[i]).shortScalarValue, false);
                                     }
                                     continue;
-                                case ParameterDataType.Int:
+                                case ParameterDataType.Int32:
                                     // int.MinValue is the sentinel for int records.
                                     if (((DataRecordInt)this.dataRecords[i]).intScalarValue == int.MinValue)
                                     {
@@ -779,7 +777,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // into the history as a value, not as an undefined sample.
                                     parameterTimeHistory.Add(dataRecords[i].timeHistoryDateTimeZone, ((DataRecordDouble)this.dataRecords[i]).doubleScalarValue, false);
                                     continue;
-                                case ParameterDataType.PrecisionTime:
+                                case ParameterDataType.DateTimeZone:
                                     // A DateTime of DateTime.MinValue marks an unset time value.
                                     if (this.dataRecords[i].dateTimeZoneValue.DateTime == DateTime.MinValue)
                                     {
@@ -801,26 +799,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             case ParameterDataType.String:
                                 continue;
-                            case ParameterDataType.StringArray:
+                            case ParameterDataType.Array:
                                 continue;                                
-                            case ParameterDataType.Text:
-                                continue;
-                            case ParameterDataType.Short:
+                            case ParameterDataType.Int16:
                                 parameterTimeHistory.Add(dataRecords[i].timeHistoryDateTimeZone, ((DataRecordShortVector)this.dataRecords[i]).shortVectorValue, false);
                                 continue;                               
-                            case ParameterDataType.Int:
+                            case ParameterDataType.Int32:
                                 parameterTimeHistory.Add(dataRecords[i].timeHistoryDateTimeZone, ((DataRecordIntVector)this.dataRecords[i]).intVectorValue, false);
                                 continue;
                             case ParameterDataType.Double:
                                 parameterTimeHistory.Add(dataRecords[i].timeHistoryDateTimeZone, ((DataRecordDouble)this.dataRecords[i]).doubleScalarValue, false);
                                 continue;
-                            case ParameterDataType.PrecisionTime:
+                            case ParameterDataType.DateTimeZone:
                                 parameterTimeHistory.Add(dataRecords[i].timeHistoryDateTimeZone, (object)this.dataRecords[i].dateTimeZoneValue, false);
                                 continue;
                             case ParameterDataType.TimeSpan:
                                 parameterTimeHistory.Add(dataRecords[i].timeHistoryDateTimeZone, ((DataRecordTimeSpan)this.dataRecords[i]).timeSpanValue, false);
                                 continue;
-                            case ParameterDataType.ShortBool:
+                            case ParameterDataType.Boolean:
                                 // ShortBool stores 0 as false and any other value as true.
                                 if (((DataRecordShort)this.dataRecords[i]).shortScalarValue == 0)
                                 {
@@ -846,7 +842,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
                                 case ParameterDataType.String: 
                                     continue;
-                                case ParameterDataType.Short:
+                                case ParameterDataType.Int16:
                                     if (((DataRecordShort)this.dataRecords[i]).shortScalarValue == short.MinValue)
                                     {
                                         parameterTimeHistory.Lock(true);
@@ -860,7 +856,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         parameterTimeHistory.Unlock(true);
                                     }
                                     continue;
-                                case ParameterDataType.Int:
+                                case ParameterDataType.Int32:
                                     if (((DataRecordInt)this.dataRecords[i]).intScalarValue == int.MinValue)
                                     {
                                         parameterTimeHistory.Lock(true);
@@ -890,7 +886,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         parameterTimeHistory.Unlock(true);
                                     }
                                     continue;
-                                case ParameterDataType.PrecisionTime:
+                                case ParameterDataType.DateTimeZone:
                                     if (this.dataRecords[i].dateTimeZoneValue.DateTime == DateTime.MinValue)
                                     {
                                         parameterTimeHistory.Lock(true);
@@ -915,22 +911,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             parameterTimeHistory.Lock(true);
                             switch (this.parameter.DataType)
                             {
-                                case ParameterDataType.Short:
+                                case ParameterDataType.Int16:
                                     parameterTimeHistory.SetValue(((DataRecordShortVector)this.dataRecords[i]).shortVectorValue);
                                     break;
-                                case ParameterDataType.Int:
+                                case ParameterDataType.Int32:
                                     parameterTimeHistory.SetValue(((DataRecordIntVector)this.dataRecords[i]).intVectorValue);
                                     break;
                                 case ParameterDataType.Double:
                                     parameterTimeHistory.SetValue(((DataRecordDouble)this.dataRecords[i]).doubleScalarValue);
                                     break;
-                                case ParameterDataType.PrecisionTime:
+                                case ParameterDataType.DateTimeZone:
                                     parameterTimeHistory.SetValue((DateTime)this.dataRecords[i].dateTimeZoneValue);
                                     break;
                                 case ParameterDataType.TimeSpan:
                                     parameterTimeHistory.SetValue(((DataRecordTimeSpan)this.dataRecords[i]).timeSpanValue);
                                     break;
-                                case ParameterDataType.ShortBool:
+                                case ParameterDataType.Boolean:
                                     if (((DataRecordShort)this.dataRecords[i]).shortScalarValue == 0)
                                     {
                                         parameterTimeHistory.SetValue(false);
@@ -942,9 +938,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     break;
                                 case ParameterDataType.String: ;
                                     break;
-                                case ParameterDataType.StringArray: ;
-                                    break;
-                                case ParameterDataType.Text: ;
+                                case ParameterDataType.Array: ;
                                     break;
                             }
                             parameterTimeHistory.Unlock(true);
@@ -959,11 +953,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         switch (this.parameter.DataType)
                         {
-                            case ParameterDataType.String:
-                            case ParameterDataType.StringArray:
+                            case ParameterDataType.Array:
                             case ParameterDataType.TimeSpan:
                                 continue;
-                            case ParameterDataType.Short:
+                            case ParameterDataType.Int16:
                                 if (((DataRecordShort)this.dataRecords[i]).shortScalarValue == short.MinValue)
                                 {
                                     parameter.Undefined = true;
@@ -973,7 +966,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     parameter.SetValue(((DataRecordShort)this.dataRecords[i]).shortScalarValue);
                                 }
                                 continue;
-                            case ParameterDataType.Int:
+                            case ParameterDataType.Int32:
                                 if (((DataRecordInt)this.dataRecords[i]).intScalarValue == int.MinValue)
                                 {
                                     parameter.Undefined = true;
@@ -983,7 +976,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     parameter.SetValue(((DataRecordInt)this.dataRecords[i]).intScalarValue);
                                 }
                                 continue;
-                            case ParameterDataType.Float:
+                            case ParameterDataType.Single:
                                 // NaN is the float sentinel for an undefined value.
                                 if (Single.IsNaN(((DataRecordSingle)this.dataRecords[i]).singleScalarValue))
                                 {
@@ -1006,7 +999,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     parameter.SetValue(((DataRecordDouble)this.dataRecords[i]).doubleScalarValue);
                                 }
                                 continue;
-                            case ParameterDataType.PrecisionTime:
+                            case ParameterDataType.DateTimeZone:
                                 if (this.dataRecords[i].dateTimeZoneValue.DateTime == DateTime.MinValue)
                                 {
                                     parameter.Undefined = true;
@@ -1016,7 +1009,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     parameter.Value = this.dataRecords[i].dateTimeZoneValue;
                                 }
                                 continue;                                
-                            case ParameterDataType.Text:
+                            case ParameterDataType.String:
                                 // A null text record is shown as an empty string, not as
                                 // undefined.
                                 if (((DataRecordString)this.dataRecords[i]).stringScalarValue == null)
@@ -1039,19 +1032,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // values.
                         switch (this.parameter.DataType)
                         {                               
-                            case ParameterDataType.Short:
+                            case ParameterDataType.Int16:
                                 parameter.SetValue(((DataRecordShortVector)this.dataRecords[i]).shortVectorValue);
                                 continue;                              
-                            case ParameterDataType.Int:
+                            case ParameterDataType.Int32:
                                 parameter.SetValue(((DataRecordIntVector)this.dataRecords[i]).intVectorValue);
                                 continue;                           
-                            case ParameterDataType.PrecisionTime:
+                            case ParameterDataType.DateTimeZone:
                                 parameter.Value = this.dataRecords[i].dateTimeZoneValue;
                                 continue;
                             case ParameterDataType.TimeSpan:
                                 parameter.SetValue(((DataRecordTimeSpan)this.dataRecords[i]).timeSpanValue);
                                 continue;
-                            case ParameterDataType.ShortBool:
+                            case ParameterDataType.Boolean:
                                 if (((DataRecordShort)this.dataRecords[i]).shortScalarValue == 0)
                                 {
                                     parameter.SetValue(false);
@@ -1061,10 +1054,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     parameter.SetValue(true);
                                 }
                                 continue;
-                            case ParameterDataType.UShort :
+                            case ParameterDataType.UInt16 :
                                 parameter.SetValue(((DataRecordShort)this.dataRecords[i]).shortScalarValue);
                                 continue;
-                            case ParameterDataType.Float :
+                            case ParameterDataType.Single :
                                 parameter.SetValue(((DataRecordSingle)this.dataRecords[i]).singleScalarValue);
                                 continue;
                             case ParameterDataType.Double :
@@ -1133,7 +1126,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case DataType.TimeSpan:
                         fastHistoryRecord[actualCount].ValueTimeSpan = ((DataRecordTimeSpan)this.dataRecords[i]).timeSpanValue;
                         break;
-                    case DataType.Int16:
+                    case DataType.Short:
                         fastHistoryRecord[actualCount].ValueInt16 = ((DataRecordShort)this.dataRecords[i]).shortScalarValue;
                         break;
                 }
@@ -1166,7 +1159,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         for (int i = 0; i < bufferSize; i++)
                         {
-                            if (this.parameter.DataType == ParameterDataType.Short)
+                            if (this.parameter.DataType == ParameterDataType.Int16)
                             {
                                 ((DataRecordShortVector)this.dataRecords[i]).shortVectorValue = new short[this.count];
                                 for (int j = 0; j < this.count; j++)
@@ -1174,7 +1167,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     ((DataRecordShortVector)this.dataRecords[i]).shortVectorValue[j] = short.MinValue;
                                 }
                             }
-                            else if (this.parameter.DataType == ParameterDataType.Int)
+                            else if (this.parameter.DataType == ParameterDataType.Int32)
                             {
                                 ((DataRecordIntVector)this.dataRecords[i]).intVectorValue = new int[this.count];
                                 for (int j = 0; j < this.count; j++)
@@ -1373,15 +1366,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 if (this.count == 0)
                 {
-                    if (this.parameter.DataType == ParameterDataType.Short)
+                    if (this.parameter.DataType == ParameterDataType.Int16)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordShort)dataRecordBase).shortScalarValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.Int)
+                    else if (this.parameter.DataType == ParameterDataType.Int32)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordInt)dataRecordBase).intScalarValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.Float)
+                    else if (this.parameter.DataType == ParameterDataType.Single)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, (double)((DataRecordSingle)dataRecordBase).singleScalarValue);
                     }
@@ -1389,7 +1382,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordDouble)dataRecordBase).doubleScalarValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.PrecisionTime)
+                    else if (this.parameter.DataType == ParameterDataType.DateTimeZone)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, dataRecordBase.dateTimeZoneValue);
                     }
@@ -1397,11 +1390,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
-                    if (this.parameter.DataType == ParameterDataType.Short)
+                    if (this.parameter.DataType == ParameterDataType.Int16)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordShortVector)dataRecordBase).shortVectorValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.Int)
+                    else if (this.parameter.DataType == ParameterDataType.Int32)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordIntVector)dataRecordBase).intVectorValue);
                     }
@@ -1411,15 +1404,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 if (this.count == 0)
                 {
-                    if (this.parameter.DataType == ParameterDataType.Short)
+                    if (this.parameter.DataType == ParameterDataType.Int16)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordShort)dataRecordBase).shortScalarValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.Int)
+                    else if (this.parameter.DataType == ParameterDataType.Int32)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordInt)dataRecordBase).intScalarValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.Float)
+                    else if (this.parameter.DataType == ParameterDataType.Single)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, (double)((DataRecordSingle)dataRecordBase).singleScalarValue);
                     }
@@ -1427,7 +1420,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordDouble)dataRecordBase).doubleScalarValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.PrecisionTime)
+                    else if (this.parameter.DataType == ParameterDataType.DateTimeZone)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, dataRecordBase.dateTimeZoneValue);
                     }
@@ -1435,11 +1428,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
-                    if (this.parameter.DataType == ParameterDataType.Short)
+                    if (this.parameter.DataType == ParameterDataType.Int16)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordShortVector)dataRecordBase).shortVectorValue);
                     }
-                    else if (this.parameter.DataType == ParameterDataType.Int)
+                    else if (this.parameter.DataType == ParameterDataType.Int32)
                     {
                         this.openRecording.SetSignalValue(this.saveSignal, ((DataRecordIntVector)dataRecordBase).intVectorValue);
                     }

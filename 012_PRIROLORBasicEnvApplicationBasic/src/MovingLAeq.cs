@@ -198,22 +198,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						maxMovinglAeqOutput[0] = maxValue;
 					}
 					break;
-				// CirStart clears the window, while CirContinue keeps the readings gathered before
+				// Start clears the window, while Continue keeps the readings gathered before
 				// the pause.
-				case CommandType.CirStart :
+				case CommandType.Start:
 					ResetLeqAverager();
 					running = true;
 					ResetBackErase();
 					break;
-				case CommandType.CirContinue :
+				case CommandType.Continue:
 					running = true;
 					ResetBackErase();
 					break;
 				case CommandType.Stop :
-				case CommandType.Pause :
 					running = false;
 					break;
-				case CommandType.RestartStop :
+				case CommandType.Reset:
 					ResetLeqAverager();
 					running = false;
 					ResetBackErase();
@@ -221,9 +220,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					maxMovinglAeqOutput[0] = maxValue;
 					break;
 
-				// Each Timers.Reset tick processes one reading, which is one second of input.
-				case CommandType.UserReset:
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.Reset){
+				// Each Timer3 tick processes one reading, which is one second of input.
+				case CommandType.Compute:
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3){
 						Compute();
 					}
 					break;
@@ -232,10 +231,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				default : 
 					throw new System.ArgumentOutOfRangeException("LeqAveragerXMin: Unknown command:" + command);
 				case CommandType.None :
-				case CommandType.Grouping :
-				case CommandType.FilterCalibrate :
-				case CommandType.PostPause : 
-				case CommandType.PostProcessReset :
+				case CommandType.BufferOverrun:
+				case CommandType.AxisDescriptor:
 					break;
 			}
 		}

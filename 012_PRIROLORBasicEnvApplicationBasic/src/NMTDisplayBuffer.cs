@@ -144,214 +144,214 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Overall values
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, // Parameters
 				"LACF", null,												// Name and description
-				OutputParameterGroupIndex.Undefined,						// Parameter group
+				OutputParameterGroupIndex.None,						// Parameter group
 				( int )MeasurementInputSelector.Linst, 0, 0,				// SignalGroup, Signal and Count
-				AnalysisType.Overall, DetectorType.FAST,					// Analysis and detector type
-				EParameterType.Inst, EParameterGroup.InstantaneousLevel,	// SetupParameter and group
-				EDisplayType.Meter, "LACF", null, null,						// DisplayType, mnemonic and unit
-				1, measurementsSupported, TChannels.Total ) );	// Options
+				AnalysisType.BroadBand, DetectorType.Fast,					// Analysis and detector type
+				EParameterType.Inst, EParameterGroup.Lp,	// SetupParameter and group
+				EDisplayType.BroadBandSlow, "LACF", null, null,						// DisplayType, mnemonic and unit
+				1, measurementsSupported, TChannels.Ch1 ) );	// Options
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACS", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Linst, 1, 0,
-				AnalysisType.Overall, DetectorType.SLOW,
-				EParameterType.Inst, EParameterGroup.InstantaneousLevel,
-				EDisplayType.Meter, "LACS", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Slow,
+				EParameterType.Inst, EParameterGroup.Lp,
+				EDisplayType.BroadBandSlow, "LACS", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACI", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Linst, 2, 0,
-				AnalysisType.Overall, DetectorType.IMPULSE,
-				EParameterType.Inst, EParameterGroup.InstantaneousLevel,
-				EDisplayType.Meter, "LACI", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Impulse,
+				EParameterType.Inst, EParameterGroup.Lp,
+				EDisplayType.BroadBandSlow, "LACI", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZF", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Linst, 3, 0,
-				AnalysisType.Overall, DetectorType.FAST,
-				EParameterType.Inst, EParameterGroup.InstantaneousLevel,
-				EDisplayType.Meter, "LCZF", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Fast,
+				EParameterType.Inst, EParameterGroup.Lp,
+				EDisplayType.BroadBandSlow, "LCZF", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZS", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Linst, 4, 0,
-				AnalysisType.Overall, DetectorType.SLOW,
-				EParameterType.Inst, EParameterGroup.InstantaneousLevel,
-				EDisplayType.Meter, "LCZS", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Slow,
+				EParameterType.Inst, EParameterGroup.Lp,
+				EDisplayType.BroadBandSlow, "LCZS", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZI", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Linst, 5, 0,
-				AnalysisType.Overall, DetectorType.IMPULSE,
-				EParameterType.Inst, EParameterGroup.InstantaneousLevel,
-				EDisplayType.Meter, "LCZI", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Impulse,
+				EParameterType.Inst, EParameterGroup.Lp,
+				EDisplayType.BroadBandSlow, "LCZI", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACF(SPL)", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lspl, 0, 0,
-				AnalysisType.Overall, DetectorType.FAST,
-				EParameterType.max, EParameterGroup.InstantaneousPeakLevel,
-				EDisplayType.Meter, "LACF(SPL)", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Fast,
+				EParameterType.max, EParameterGroup.LSPL,
+				EDisplayType.BroadBandSlow, "LACF(SPL)", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACS(SPL)", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lspl, 1, 0,
-				AnalysisType.Overall, DetectorType.SLOW,
-				EParameterType.max, EParameterGroup.InstantaneousPeakLevel,
-				EDisplayType.Meter, "LACS(SPL)", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Slow,
+				EParameterType.max, EParameterGroup.LSPL,
+				EDisplayType.BroadBandSlow, "LACS(SPL)", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACI(SPL)", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lspl, 2, 0,
-				AnalysisType.Overall, DetectorType.IMPULSE,
-				EParameterType.max, EParameterGroup.InstantaneousPeakLevel,
-				EDisplayType.Meter, "LACI(SPL)", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Impulse,
+				EParameterType.max, EParameterGroup.LSPL,
+				EDisplayType.BroadBandSlow, "LACI(SPL)", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZF(SPL)", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lspl, 3, 0,
-				AnalysisType.Overall, DetectorType.FAST,
-				EParameterType.max, EParameterGroup.InstantaneousPeakLevel,
-				EDisplayType.Meter, "LCZF(SPL)", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Fast,
+				EParameterType.max, EParameterGroup.LSPL,
+				EDisplayType.BroadBandSlow, "LCZF(SPL)", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZS(SPL)", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lspl, 4, 0,
-				AnalysisType.Overall, DetectorType.SLOW,
-				EParameterType.max, EParameterGroup.InstantaneousPeakLevel,
-				EDisplayType.Meter, "LCZS(SPL)", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Slow,
+				EParameterType.max, EParameterGroup.LSPL,
+				EDisplayType.BroadBandSlow, "LCZS(SPL)", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZI(SPL)", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lspl, 5, 0,
-				AnalysisType.Overall, DetectorType.IMPULSE,
-				EParameterType.max, EParameterGroup.InstantaneousPeakLevel,
-				EDisplayType.Meter, "LCZI(SPL)", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Impulse,
+				EParameterType.max, EParameterGroup.LSPL,
+				EDisplayType.BroadBandSlow, "LCZI(SPL)", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACFmax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lmax, 0, 0,
-				AnalysisType.Overall, DetectorType.FAST,
-				EParameterType.maxmax, EParameterGroup.CurrentMaximumLevel,
-				EDisplayType.Meter, "LACFmax", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Fast,
+				EParameterType.maxmax, EParameterGroup.Lmax,
+				EDisplayType.BroadBandSlow, "LACFmax", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACSmax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lmax, 1, 0,
-				AnalysisType.Overall, DetectorType.SLOW,
-				EParameterType.maxmax, EParameterGroup.CurrentMaximumLevel,
-				EDisplayType.Meter, "LACSmax", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Slow,
+				EParameterType.maxmax, EParameterGroup.Lmax,
+				EDisplayType.BroadBandSlow, "LACSmax", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACImax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lmax, 2, 0,
-				AnalysisType.Overall, DetectorType.IMPULSE,
-				EParameterType.maxmax, EParameterGroup.CurrentMaximumLevel,
-				EDisplayType.Meter, "LACImax", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Impulse,
+				EParameterType.maxmax, EParameterGroup.Lmax,
+				EDisplayType.BroadBandSlow, "LACImax", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZFmax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lmax, 3, 0,
-				AnalysisType.Overall, DetectorType.FAST,
-				EParameterType.maxmax, EParameterGroup.CurrentMaximumLevel,
-				EDisplayType.Meter, "LCZFmax", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Fast,
+				EParameterType.maxmax, EParameterGroup.Lmax,
+				EDisplayType.BroadBandSlow, "LCZFmax", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZSmax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lmax, 4, 0,
-				AnalysisType.Overall, DetectorType.SLOW,
-				EParameterType.maxmax, EParameterGroup.CurrentMaximumLevel,
-				EDisplayType.Meter, "LCZSmax", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Slow,
+				EParameterType.maxmax, EParameterGroup.Lmax,
+				EDisplayType.BroadBandSlow, "LCZSmax", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZImax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Lmax, 5, 0,
-				AnalysisType.Overall, DetectorType.IMPULSE,
-				EParameterType.maxmax, EParameterGroup.CurrentMaximumLevel,
-				EDisplayType.Meter, "LCZImax", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Impulse,
+				EParameterType.maxmax, EParameterGroup.Lmax,
+				EDisplayType.BroadBandSlow, "LCZImax", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACZpeak", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Peak, 0, 0,
-				AnalysisType.Overall, DetectorType.PEAK,
-				EParameterType.pk, EParameterGroup.PeakLevel,
-				EDisplayType.Meter, "LACZpeak", null, null,
-				1, measurementsSupported, TChannels.Total )  );
+				AnalysisType.BroadBand, DetectorType.Peak,
+				EParameterType.pk, EParameterGroup.Lpeak,
+				EDisplayType.BroadBandSlow, "LACZpeak", null, null,
+				1, measurementsSupported, TChannels.Ch1 )  );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACeq", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Leq, 0, 0,
-				AnalysisType.Overall, DetectorType.LEQ,
-				EParameterType.eq, EParameterGroup.EquivalentLevel,
-				EDisplayType.Meter, "LACeq", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Leq,
+				EParameterType.eq, EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow, "LACeq", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZeq", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.Leq, 1, 0,
-				AnalysisType.Overall, DetectorType.LEQ,
-				EParameterType.eq, EParameterGroup.EquivalentLevel,
-				EDisplayType.Meter, "LCZeq", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Leq,
+				EParameterType.eq, EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow, "LCZeq", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LACIeq", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.LIeq, 0, 0,
-				AnalysisType.Overall, DetectorType.LEQ,
-				EParameterType.eq, EParameterGroup.EquivalentLevel,
-				EDisplayType.Meter, "LACIeq", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Leq,
+				EParameterType.eq, EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow, "LACIeq", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "LCZIeq", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.LIeq, 1, 0,
-				AnalysisType.Overall, DetectorType.LEQ,
-				EParameterType.eq, EParameterGroup.EquivalentLevel,
-				EDisplayType.Meter, "LCZIeq", null, null,
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.BroadBand, DetectorType.Leq,
+				EParameterType.eq, EParameterGroup.Leq,
+				EDisplayType.BroadBandSlow, "LCZIeq", null, null,
+				1, measurementsSupported, TChannels.Ch1 ) );
 			
 			// Spectrum values
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "CPBLACZeq", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.LeqCpb, 0, 36,
-				AnalysisType.Spectrum, DetectorType.LEQ,
-				EParameterType.eq, EParameterGroup.EquivalentCpbSpectrum,
-				EDisplayType.Spectrum, "CPBLACZeq", "LACeq", "LCZeq",
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.CPB, DetectorType.Leq,
+				EParameterType.eq, EParameterGroup.CpbLeq,
+				EDisplayType.CPBSlow, "CPBLACZeq", "LACeq", "LCZeq",
+				1, measurementsSupported, TChannels.Ch1 ) );
 			
 			// The two names after the mnemonic match overall outputs registered above.
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "CPBLACZFmax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.LmaxCpb, 0, 36,
-				AnalysisType.Spectrum, DetectorType.FAST,
-				EParameterType.maxmax, EParameterGroup.MaximumCpbSpectrum,
-				EDisplayType.Spectrum, "CPBLACZFmax", "LACFmax", "LCZFmax",
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.CPB, DetectorType.Fast,
+				EParameterType.maxmax, EParameterGroup.CpbLmax,
+				EDisplayType.CPBSlow, "CPBLACZFmax", "LACFmax", "LCZFmax",
+				1, measurementsSupported, TChannels.Ch1 ) );
 			
 			measurementOutputs.Add( new MeasurementOutput( outputParameters, "CPBLACZSmax", null,
-				OutputParameterGroupIndex.Undefined,
+				OutputParameterGroupIndex.None,
 				( int )MeasurementInputSelector.LmaxCpb, 1, 36,
-				AnalysisType.Spectrum, DetectorType.SLOW,
-				EParameterType.maxmax, EParameterGroup.MaximumCpbSpectrum,
-				EDisplayType.Spectrum, "CPBLACZSmax", "LACSmax", "LCZSmax",
-				1, measurementsSupported, TChannels.Total ) );
+				AnalysisType.CPB, DetectorType.Slow,
+				EParameterType.maxmax, EParameterGroup.CpbLmax,
+				EDisplayType.CPBSlow, "CPBLACZSmax", "LACSmax", "LCZSmax",
+				1, measurementsSupported, TChannels.Ch1 ) );
 
 			return measurementOutputs;
 
@@ -381,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			elapsedTimeParameter		= outputParameters["ElapsedTime"];
 
 			calibrationStateParameter	= model.SystemParameters["CalibrationState"];
-			calibrationStateParameter.SetValue( CalibrationState.NotCalibrating );
+			calibrationStateParameter.SetValue( CalibrationState.Stopped );
 			calibrationStateParameter.Undefined = false;
 		}
 
@@ -536,20 +536,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							}
 
 							// Store the realtime LEQ measurement on the noise acquisition object.
-							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.LEQAf,
+							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.REALTIME_LEQ,
 																						 machine.CurrentTime.Ticks, sf ) );
-							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.LEQAp,
+							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.REALTIME_LEQ2,
 																						 machine.CurrentTime.Ticks, sp ) );
 							// Store the realtime SPL measurement on the noise acquisition object.
-							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.SPLf,
+							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.REALTIME_SPL,
 																						 machine.CurrentTime.Ticks, limf ) );
-							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.SPLp,
+							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.REALTIME_SPL2,
 																						 machine.CurrentTime.Ticks, limp ) );
 							// Store the realtime peak measurement on the noise acquisition object.
-							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.PeakLEVEL,
+							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.REALTIME_LPEAK,
 																						 machine.CurrentTime.Ticks, peakMax ) );
 							// Store the realtime impulse measurement on the noise acquisition object.
-							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.IeqLEVEL,
+							noiseAcquisition.PushData( new NMTStreamer.EnmRealtimeLevel( EnmNoiseTypes.REALTIME_LIEQ,
 																						 machine.CurrentTime.Ticks, li ) );
 						}
 					}
@@ -609,40 +609,40 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						{
 							if ( frequencyWeighting == FreqWeight.B || frequencyWeighting == FreqWeight.C )
 							{
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQAAs,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 1 ] ) );
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXAs,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL_HALF_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 1 ] ) );
 							}
 							else
 							{
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQAAs,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 0 ] ) );
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXAs,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL_HALF_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 0 ] ) );
 							}
 						}
 						else
 						{
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQAAs,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 0 ] ) );
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXAs,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL_HALF_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 0 ] ) );
 
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQBs,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ2_HALF_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 1 ] ) );
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXBs,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL2_HALF_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 1 ] ) );
 						}
-						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LPEAKs,
+						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LPEAK_HALF_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lpeakSamples ) );
-						noiseAcquisition.PushData( new EnmSpectraReport( ( fullOctave ? EnmNoiseTypes.CPBs_BAND :
-							EnmNoiseTypes.CPBs ), oneMinuteInputs.startTime.Ticks, oneMinuteInputs.cpbLeqSamples ) );
-						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNLsAF,
+						noiseAcquisition.PushData( new EnmSpectraReport( ( fullOctave ? EnmNoiseTypes.OCTAVE_SPECTRA_HALF_SECOND_REPORT_TYPE :
+							EnmNoiseTypes.THIRD_OCTAVE_SPECTRA_HALF_SECOND_REPORT_TYPE ), oneMinuteInputs.startTime.Ticks, oneMinuteInputs.cpbLeqSamples ) );
+						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNL_HALF_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.pnlSamples ) );
-						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNLTsAF,
+						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNLT_HALF_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.pnltSamples ) );
-						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LIEQsA,
+						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LIEQ_HALF_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lieqSamples[ 0 ] ) );
 					}
 					else
@@ -651,45 +651,45 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						{
 							if ( frequencyWeighting == FreqWeight.B || frequencyWeighting == FreqWeight.C )
 							{
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQB,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ2_ONE_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 1 ] ) );
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXB,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL2_ONE_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 1 ] ) );
 							}
 							else
 							{
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQAF,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ_ONE_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 0 ] ) );
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXAF,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL_ONE_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 0 ] ) );
 							}
 						}
 						else
 						{
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQAF,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ_ONE_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 0 ] ) );
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXAF,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL_ONE_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 0 ] ) );
 
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQB,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ2_ONE_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 1 ] ) );
-							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LAMAXB,
+							noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL2_ONE_SECOND_REPORT_TYPE,
 								oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 1 ] ) );
 						}
-						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LPEAK,
+						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LPEAK_ONE_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lpeakSamples ) );
-						noiseAcquisition.PushData( new EnmSpectraReport( ( fullOctave ? EnmNoiseTypes.CPB_BAND :
-							EnmNoiseTypes.CPB ), oneMinuteInputs.startTime.Ticks, oneMinuteInputs.cpbLeqSamples ) );
-						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNLAF,
+						noiseAcquisition.PushData( new EnmSpectraReport( ( fullOctave ? EnmNoiseTypes.OCTAVE_SPECTRA_ONE_SECOND_REPORT_TYPE :
+							EnmNoiseTypes.THIRD_OCTAVE_SPECTRA_ONE_SECOND_REPORT_TYPE ), oneMinuteInputs.startTime.Ticks, oneMinuteInputs.cpbLeqSamples ) );
+						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNL_ONE_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.pnlSamples ) );
-						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNLTAF,
+						noiseAcquisition.PushData( new EnmPnlPnltReport( EnmNoiseTypes.PNLT_ONE_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.pnltSamples ) );
-						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LIEQA,
+						noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LIEQ_ONE_SECOND_REPORT_TYPE,
 							oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lieqSamples[ 0 ] ) );
 					}
 
 					// One second wind data
-					noiseAcquisition.PushData( new EnmOneSecondWind( EnmNoiseTypes.WINDreport,
+					noiseAcquisition.PushData( new EnmOneSecondWind( EnmNoiseTypes.WIND_ONE_SECOND_REPORT_TYPE,
 						oneMinuteInputs.startTime.Ticks, oneMinuteInputs.windDirection, oneMinuteInputs.windSpeed ) );
 				}
 
@@ -701,7 +701,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Handle data stored in 'variable minute data exchanged' module
 				if ( variableMinuteInputs.endOfData && noiseAcquisition != null )
 				{
-					if ( recordingMode == PRIROLOR.BasicEnv.Application.NMTSoundRecordingMode.ShortTerm )
+					if ( recordingMode == PRIROLOR.BasicEnv.Application.NMTSoundRecordingMode.ShortReport )
 					{
 						soundRecordingFilepath = soundRecordingInputs.filePath;
 					}
@@ -738,7 +738,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// sample.
 					if ( oneHourInputs.gpsDataValidCount > 0 )
 					{
-						noiseAcquisition.PushData( new EnmGPSReport( EnmNoiseTypes.GPSreport, setupInfo.halfSecond,
+						noiseAcquisition.PushData( new EnmGPSReport( EnmNoiseTypes.GPS_REPORT_TYPE, setupInfo.halfSecond,
 						oneHourInputs.startTime.Ticks, oneHourInputs.stopTime.Ticks -
 						TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ),
 						oneHourInputs.longitude, oneHourInputs.latitude, oneHourInputs.altitude,
@@ -746,7 +746,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						oneHourInputs.gpsDataValidCount, oneHourInputs.longitudeMin, oneHourInputs.longitudeMax,
 						oneHourInputs.latitudeMin, oneHourInputs.latitudeMax ) );
 					}
-					noiseAcquisition.PushData( new EnmOneHourHealthReport( EnmNoiseTypes.HlTHreport,
+					noiseAcquisition.PushData( new EnmOneHourHealthReport( EnmNoiseTypes.ONE_HOUR_HEALTH_REPORT_TYPE,
 						oneHourInputs.startTime.Ticks, oneHourInputs.ubTemperature, oneHourInputs.ubBatteryVoltage,
 						oneHourInputs.ubMainsVoltage, oneHourInputs.ubDcVoltage ) );
 				}
@@ -754,14 +754,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Handle data stored in 'time synchronization data exchanged' module
 				if ( timeSyncInputs.endOfData && noiseAcquisition != null )
 				{
-					noiseAcquisition.PushData( new EnmTimeSyncReport( EnmNoiseTypes.SRREPORT, timeSyncInputs.startTime.Ticks,
+					noiseAcquisition.PushData( new EnmTimeSyncReport( EnmNoiseTypes.TIMESYNC_REPORT_TYPE, timeSyncInputs.startTime.Ticks,
 						timeSyncInputs.deviation, timeSyncInputs.latency ) );
 				}
 
 				// Handle data stored in 'event data exchanged' module
 				if ( eventInputs.endOfData && noiseAcquisition != null )
 				{
-					if ( recordingMode == PRIROLOR.BasicEnv.Application.NMTSoundRecordingMode.Event )
+					if ( recordingMode == PRIROLOR.BasicEnv.Application.NMTSoundRecordingMode.EventReport )
 					{
 						soundRecordingFilepath = soundRecordingInputs.filePath;
 					}
@@ -772,33 +772,33 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The spectra event report goes out only when halfSecond is false. Every other
 					// event report type goes out only when halfSecond is true. Any other
 					// combination pushes no event report at all for this block.
-					if ( setupInfo.noiseEventReportType == EnmNoiseTypes.NEVSPEC || setupInfo.noiseEventReportType == EnmNoiseTypes.NEVSPEC0 )
+					if ( setupInfo.noiseEventReportType == EnmNoiseTypes.EVENT_SPECTRA_REPORT_TYPE || setupInfo.noiseEventReportType == EnmNoiseTypes.EVENT_SPECTRA_REPORT_SWP27_TYPE )
 					{
 						if ( !setupInfo.halfSecond )
 						{
-							NMTStreamer.EnmNoiseEventSpectraReport.TriggerType eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.None;
-							// Any trigger value not listed keeps the initial None.
+							NMTStreamer.EnmNoiseEventSpectraReport.TriggerType eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.LEQ;
+							// Any trigger value not listed keeps the initial LEQ.
 							switch ( eventInputs.triggerType )
 							{
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.None:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Leq:
 								{
-									eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.None;
+									eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.LEQ;
 									break;
 								}
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.LexFAST:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Spl:
 								{
-									eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.LexFAST;
+									eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.SPL;
 									break;
 								}
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.Channel2:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Leq2:
 								{
 									eventTriggerType =
-										NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.Channel2;
+										NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.LEQ2;
 									break;
 								}
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.Channel1:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Spl2:
 								{
-									eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.Channel1;
+									eventTriggerType = NMTStreamer.EnmNoiseEventSpectraReport.TriggerType.SPL2;
 									break;
 								}
 							}
@@ -820,28 +820,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						if ( setupInfo.halfSecond )
 						{
-							NMTStreamer.EnmNoiseEventReport.TriggerType eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.None;
+							NMTStreamer.EnmNoiseEventReport.TriggerType eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.LEQ;
 							switch ( eventInputs.triggerType )
 							{
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.None:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Leq:
 								{
-									eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.None;
+									eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.LEQ;
 									break;
 								}
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.LexFAST:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Spl:
 								{
-									eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.LexFAST;
+									eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.SPL;
 									break;
 								}
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.Channel2:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Leq2:
 								{
 									eventTriggerType =
-										NMTStreamer.EnmNoiseEventReport.TriggerType.Channel2;
+										NMTStreamer.EnmNoiseEventReport.TriggerType.LEQ2;
 									break;
 								}
-								case PRIROLOR.BasicEnv.Application.EventTriggerType.Channel1:
+								case PRIROLOR.BasicEnv.Application.EventTriggerType.Spl2:
 								{
-									eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.Channel1;
+									eventTriggerType = NMTStreamer.EnmNoiseEventReport.TriggerType.SPL2;
 									break;
 								}
 							}
@@ -868,44 +868,44 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// are truncated to int.
 					if ( weatherInputs.weatherCountR1 > 0 )
 					{
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WINDSPEEDreport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_WIND_SPEED_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.windSpeedMin,
 							( int )weatherInputs.windSpeedAverage, ( int )weatherInputs.windSpeedMax ) );
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WINDDIRECTIONreport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_WIND_DIRECTION_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.windDirectionMin,
 							( int )weatherInputs.windDirectionAverage, ( int )weatherInputs.windDirectionMax ) );
 					}
 					if ( weatherInputs.weatherCountR2 > 0 )
 					{
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.TEMPERATUREreport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_TEMPERATURE_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.temperatureMin,
 							( int )weatherInputs.temperatureAverage, ( int )weatherInputs.temperatureMax ) );
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.HUMIDITYreport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_HUMIDITY_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.humidityMin,
 							( int )weatherInputs.humidityAverage, ( int )weatherInputs.humidityMax ) );
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.PRESSUREreport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_PRESSURE_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.pressureMin,
 							( int )weatherInputs.pressureAverage, ( int )weatherInputs.pressureMax ) );
 					}
 					if ( weatherInputs.weatherCountR3 > 0 )
 					{
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.RAINGAUGEreport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_RAIN_GAUGE_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.rainGaugeMin,
 							( int )weatherInputs.rainGaugeAverage, ( int )weatherInputs.rainGaugeMax ) );
 					}
 					if ( weatherInputs.weatherCountR5 > 0 )
 					{
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.INTEMPEREport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_INTERNAL_TEMPERATURE_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.internalTemperatureMin,
 							( int )weatherInputs.internalTemperatureAverage, ( int )weatherInputs.internalTemperatureMax ) );
-						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.NPOWERreport,
+						noiseAcquisition.PushData( new EnmWeatherReport( EnmNoiseTypes.WEATHER_EXTERNAL_POWER_REPORT_TYPE,
 							setupInfo.halfSecond, weatherInputs.startTime.Ticks, weatherInputs.stopTime.Ticks -
 							TimeSpan.TicksPerSecond / ( setupInfo.halfSecond ? 2 : 1 ), ( int )weatherInputs.externalPowerMin,
 							( int )weatherInputs.externalPowerAverage, ( int )weatherInputs.externalPowerMax ) );
@@ -915,29 +915,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Handle data stored in 'alarm data exchanged' module
 				if ( alarmInputs.endOfDoorAlarmData && noiseAcquisition != null )
 				{
-					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.DOORreport,
+					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.DOOR_ALARM_REPORT_TYPE,
 						alarmInputs.doorAlarmTime.Ticks, alarmInputs.doorOpen ) );
 				}
 				if ( alarmInputs.endOfMainsAlarmData && noiseAcquisition != null )
 				{
-					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.MAINSreport,
+					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.POWER_ALARM_REPORT_TYPE,
 						alarmInputs.mainsAlarmTime.Ticks, alarmInputs.mainsOn ) );
 				}
 				if ( alarmInputs.endOfVoltageAlarmData && noiseAcquisition != null )
 				{
 					// The flag is inverted here, so a high voltage is reported as false. The other
 					// alarm reports pass their flag unchanged.
-					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.VOLTAGEreport,
+					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.BATTERY_ALARM_REPORT_TYPE,
 						alarmInputs.voltageAlarmTime.Ticks, !alarmInputs.voltageHigh ) );
 				}
 				if ( alarmInputs.endOfTemperatureAlarmData && noiseAcquisition != null )
 				{
-					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.TEMPERATUREalarmreport,
+					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.TEMPERATURE_ALARM_REPORT_TYPE,
 						alarmInputs.temperatureAlarmTime.Ticks, alarmInputs.temperatureHigh ) );
 				}
 				if ( alarmInputs.endOfModemPowerAlarmData && noiseAcquisition != null )
 				{
-					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.MODEMreport,
+					noiseAcquisition.PushData( new EnmAlarmReport( EnmNoiseTypes.ROUTER_POWER_ALARM_REPORT_TYPE,
 						alarmInputs.modemPowerAlarmTime.Ticks, alarmInputs.modemPowerOn ) );
 				}
 
@@ -947,13 +947,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The actuator report carries no cicLevel, unlike the calibration report.
 					if ( !setupInfo.actuator )
 					{
-						noiseAcquisition.PushData( new EnmCalibrationReport( EnmNoiseTypes.CALreport,
+						noiseAcquisition.PushData( new EnmCalibrationReport( EnmNoiseTypes.CALIBRATION_REPORT_TYPE,
 							cicInputs.startTime.Ticks, cicInputs.leqUnder, cicInputs.cicLevel, cicInputs.leqBefore,
 							cicInputs.leqAfter ) );
 					}
 					else
 					{
-						noiseAcquisition.PushData( new EnmActuatorReport( EnmNoiseTypes.ACTreport,
+						noiseAcquisition.PushData( new EnmActuatorReport( EnmNoiseTypes.ACTUATOR_REPORT_TYPE,
 							cicInputs.startTime.Ticks, cicInputs.leqUnder, cicInputs.leqBefore, cicInputs.leqAfter ) );
 					}
 				}

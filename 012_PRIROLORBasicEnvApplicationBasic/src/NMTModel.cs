@@ -52,10 +52,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm);
             internalLevelTriggerSetupParameterGroup.ConnectTo(model.SetupParameters);
 
-            inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Channel1);
+            inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch1);
             inputParameterGroup.ConnectTo(model.SetupParameters);
 
-            inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Channel2);
+            inputParameterGroupCh2 = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch2);
             inputParameterGroupCh2.ConnectTo(model.SetupParameters);
 
             outputParameterGroup = new OutputParameterGroup(lm, true);
@@ -673,16 +673,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                             model.SystemParameters["CalibrationSensitivity"]);
 
                 AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"],
-                                            model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Channel2)],
-                                            model.SystemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Channel2)]);
+                                            model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)],
+                                            model.SystemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
 
                 // The wind screen parameters are reconnected only after the read, so that loading
                 // does not trigger their change handling. Full scale is then refreshed for both
                 // channels.
                 measurementMachine.ConnectWindScreenParameters();
 
-                measurementMachine.UpdateFullScale(TChannels.Channel1);
-                measurementMachine.UpdateFullScale(TChannels.Channel2);
+                measurementMachine.UpdateFullScale(TChannels.Ch1);
+                measurementMachine.UpdateFullScale(TChannels.Ch2);
             }
         }
 
@@ -743,11 +743,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ilt.ConnectTo(setupParameters);
             storageSetup.AddGroup(ilt);
 
-            InputParameterGroup ipg = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+            InputParameterGroup ipg = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             ipg.ConnectTo(setupParameters);
             storageSetup.AddGroup(ipg);
 
-            InputParameterGroup ipg2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+            InputParameterGroup ipg2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             ipg2.ConnectTo(setupParameters);
             storageSetup.AddGroup(ipg2);
 
@@ -759,10 +759,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             staticspg.ConnectTo(setupParameters);
             storageSetup.AddGroup(staticspg);
 
-            TransducerParameterGroup transpg = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel1);
+            TransducerParameterGroup transpg = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             transpg.ConnectTo(systemParameters);
             storageSetup.AddGroup(transpg);
-            TransducerParameterGroup transpgCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Channel2);
+            TransducerParameterGroup transpgCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             transpgCh2.ConnectTo(systemParameters);
             storageSetup.AddGroup(transpgCh2);
 
@@ -806,8 +806,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     systemParameters["CalibrationSensitivity"]);
 
                 AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"],
-                                    systemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Channel2)],
-                                    systemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Channel2)]);
+                                    systemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)],
+                                    systemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
             }
 
             ((ModelParameterGroup)sspg).RemoveAutoLocalization();
@@ -943,7 +943,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     States.Preset_ACS,
                     States.CZF,
                     States.CZS,
-                    States.Idle);
+                    States.Stopped);
 
             stateParameter.UserObject = new UserObject();
 
@@ -1000,7 +1000,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters.Add(maxInputLevelParameter);
 
             IParameter fullscaleLevelParameter2;
-            fullscaleLevelParameter2 = ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.Channel2), ParameterDataType.Double);
+            fullscaleLevelParameter2 = ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             fullscaleLevelParameter2.UnitOutput = ModelUnits.UnitdB;
             fullscaleLevelParameter2.UserObject = new UserObject();
             fullscaleLevelParameter2.Validating = false;
@@ -1018,7 +1018,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters.Add(fullscaleLevelParameter2);
 
             IParameter maxInputLevelParameter2;
-            maxInputLevelParameter2 = ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.Channel2), ParameterDataType.Double);
+            maxInputLevelParameter2 = ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             maxInputLevelParameter2.Unit = ModelUnits.UnitdB;
             maxInputLevelParameter2.UnitOutput = ModelUnits.UnitdB;
             maxInputLevelParameter2.UserObject = new UserObject();
@@ -1086,7 +1086,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             #endregion
 
             #region Connection
-            IParameter incomingMessageCountParameter = ParameterFactory.CreateScalarParameter("IncomingMessageCount", ParameterDataType.Int);
+            IParameter incomingMessageCountParameter = ParameterFactory.CreateScalarParameter("IncomingMessageCount", ParameterDataType.Int32);
             incomingMessageCountParameter.UndefinedValue = 0;
             incomingMessageCountParameter.DefaultValue = 0;
             incomingMessageCountParameter.UserObject = new UserObject();
@@ -1096,7 +1096,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(incomingMessageCountParameter);
 
-            IParameter outgoingMessageCountParameter = ParameterFactory.CreateScalarParameter("OutgoingMessageCount", ParameterDataType.Int);
+            IParameter outgoingMessageCountParameter = ParameterFactory.CreateScalarParameter("OutgoingMessageCount", ParameterDataType.Int32);
             outgoingMessageCountParameter.UndefinedValue = 0;
             outgoingMessageCountParameter.DefaultValue = 0;
             outgoingMessageCountParameter.UserObject = new UserObject();
@@ -1116,7 +1116,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(connectionTimeParameter);
 
-            IParameter connectionCountParameter = ParameterFactory.CreateScalarParameter("ConnectionCount", ParameterDataType.Int);
+            IParameter connectionCountParameter = ParameterFactory.CreateScalarParameter("ConnectionCount", ParameterDataType.Int32);
             connectionCountParameter.UndefinedValue = 0;
             connectionCountParameter.DefaultValue = 0;
             connectionCountParameter.UserObject = new UserObject();
@@ -1208,7 +1208,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(dataStatusClearTimeParameter);
 
-            IParameter nmtStatusParameter = ParameterFactory.CreateScalarParameter("NMTStatus", ParameterDataType.Int);
+            IParameter nmtStatusParameter = ParameterFactory.CreateScalarParameter("NMTStatus", ParameterDataType.Int32);
             nmtStatusParameter.DefaultValue = 0;
             nmtStatusParameter.UserObject = new UserObject();
             if (model != null)
@@ -1272,7 +1272,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(modemOnParameter);
 
-            IParameter boardTemperatureParameter = ParameterFactory.CreateScalarParameter("UtilityBoardTemperature", ParameterDataType.Float);
+            IParameter boardTemperatureParameter = ParameterFactory.CreateScalarParameter("UtilityBoardTemperature", ParameterDataType.Single);
             boardTemperatureParameter.Undefined = true;
             boardTemperatureParameter.UserObject = new UserObject();
             ((UserObject)boardTemperatureParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1282,7 +1282,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(boardTemperatureParameter);
 
-            IParameter mainVoltageParameter = ParameterFactory.CreateScalarParameter("UtilityBoardMainVoltage", ParameterDataType.Float);
+            IParameter mainVoltageParameter = ParameterFactory.CreateScalarParameter("UtilityBoardMainVoltage", ParameterDataType.Single);
             mainVoltageParameter.Undefined = true;
             mainVoltageParameter.UserObject = new UserObject();
             ((UserObject)mainVoltageParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1292,7 +1292,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(mainVoltageParameter);
 
-            IParameter externalDCVoltageParameter = ParameterFactory.CreateScalarParameter("UtilityBoardExternalDCVoltage", ParameterDataType.Float);
+            IParameter externalDCVoltageParameter = ParameterFactory.CreateScalarParameter("UtilityBoardExternalDCVoltage", ParameterDataType.Single);
             externalDCVoltageParameter.Undefined = true;
             externalDCVoltageParameter.UserObject = new UserObject();
             ((UserObject)externalDCVoltageParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1302,7 +1302,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(externalDCVoltageParameter);
 
-            IParameter batteryVoltageParameter = ParameterFactory.CreateScalarParameter("UtilityBoardBatteryVoltage", ParameterDataType.Float);
+            IParameter batteryVoltageParameter = ParameterFactory.CreateScalarParameter("UtilityBoardBatteryVoltage", ParameterDataType.Single);
             batteryVoltageParameter.Undefined = true;
             batteryVoltageParameter.UserObject = new UserObject();
             ((UserObject)batteryVoltageParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1341,7 +1341,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             #endregion
 
             #region Weather_Station
-            IParameter windSpeedParameter = ParameterFactory.CreateScalarParameter("WeatherStationWindSpeed", ParameterDataType.Float);
+            IParameter windSpeedParameter = ParameterFactory.CreateScalarParameter("WeatherStationWindSpeed", ParameterDataType.Single);
             windSpeedParameter.Undefined = true;
             windSpeedParameter.UserObject = new UserObject();
             ((UserObject)windSpeedParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1351,7 +1351,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(windSpeedParameter);
 
-            IParameter windDirectionParameter = ParameterFactory.CreateScalarParameter("WeatherStationWindDirection", ParameterDataType.Float);
+            IParameter windDirectionParameter = ParameterFactory.CreateScalarParameter("WeatherStationWindDirection", ParameterDataType.Single);
             windDirectionParameter.Undefined = true;
             windDirectionParameter.UserObject = new UserObject();
             ((UserObject)windDirectionParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1361,7 +1361,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(windDirectionParameter);
 
-            IParameter weatherTemperatureParameter = ParameterFactory.CreateScalarParameter("WeatherStationTemperature", ParameterDataType.Float);
+            IParameter weatherTemperatureParameter = ParameterFactory.CreateScalarParameter("WeatherStationTemperature", ParameterDataType.Single);
             weatherTemperatureParameter.Undefined = true;
             weatherTemperatureParameter.UserObject = new UserObject();
             ((UserObject)weatherTemperatureParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1371,7 +1371,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(weatherTemperatureParameter);
 
-            IParameter humidityParameter = ParameterFactory.CreateScalarParameter("WeatherStationHumidity", ParameterDataType.Float);
+            IParameter humidityParameter = ParameterFactory.CreateScalarParameter("WeatherStationHumidity", ParameterDataType.Single);
             humidityParameter.Undefined = true;
             humidityParameter.UserObject = new UserObject();
             ((UserObject)humidityParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1381,7 +1381,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(humidityParameter);
 
-            IParameter pressureParameter = ParameterFactory.CreateScalarParameter("WeatherStationPressure", ParameterDataType.Float);
+            IParameter pressureParameter = ParameterFactory.CreateScalarParameter("WeatherStationPressure", ParameterDataType.Single);
             pressureParameter.Undefined = true;
             pressureParameter.UserObject = new UserObject();
             ((UserObject)pressureParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1391,7 +1391,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(pressureParameter);
 
-            IParameter rainGaugeParameter = ParameterFactory.CreateScalarParameter("WeatherStationRainGauge", ParameterDataType.Float);
+            IParameter rainGaugeParameter = ParameterFactory.CreateScalarParameter("WeatherStationRainGauge", ParameterDataType.Single);
             rainGaugeParameter.Undefined = true;
             rainGaugeParameter.UserObject = new UserObject();
             ((UserObject)rainGaugeParameter.UserObject).SpecificUserObject = new BasicEnvUserObject();
@@ -1487,7 +1487,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // method returns false and the base check is never reached.
                 if (!newDevice.IsValid)
                 {
-                    model.QueryUser(model.Localization.GetString("GUI.DeviceNotValid"), PopUpButtons.OK, PopUpSeverity.Error);
+                    model.QueryUser(model.Localization.GetString("GUI.DeviceNotValid"), PopUpButtons.Ok, PopUpSeverity.Error);
                     return false;
                 }
                 // Only devices other than "main" get the ready, read-only, disk space and LC
@@ -1496,12 +1496,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     if (!device.IsReady)
                     {
-                        model.QueryUser(model.Localization.GetString("GUI.StorageDeviceNotReady"), PopUpButtons.OK, PopUpSeverity.Error);
+                        model.QueryUser(model.Localization.GetString("GUI.StorageDeviceNotReady"), PopUpButtons.Ok, PopUpSeverity.Error);
                         return false;
                     }
                     if (device.IsReadOnly)
                     {
-                        model.QueryUser(model.Localization.GetString("GUI.StorageDeviceReadOnly"), PopUpButtons.OK, PopUpSeverity.Error);
+                        model.QueryUser(model.Localization.GetString("GUI.StorageDeviceReadOnly"), PopUpButtons.Ok, PopUpSeverity.Error);
                         return false;
                     }
                     MeasurementMachineNMT mm = (MeasurementMachineNMT)measurementMachine;

@@ -118,12 +118,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case CommandType.Pause:
+                case CommandType.Continue:
                     // A Pause command is treated as a resume and sets running back to true.
                     this.running = true;    // Resume
                     break;
 
-                case CommandType.Finish:
                 case CommandType.Stop:
                     this.running = false;
                     break;
@@ -135,21 +134,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.totalTime = 0;
                     break;
 
-                case CommandType.Time:
+                case CommandType.Compute:
                     // We are only interested in the single second timer. It controls the total aquisition
                     // time ticker.
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.SingleSecondTimer)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                     {
                         Compute();
                     }
-                    break;
-
-                case CommandType.Calibrate:
-                case CommandType.Communicate:
-                case CommandType.Error:
-                case CommandType.ModeSelection:
-                case CommandType.New:
-                case CommandType.Select:
                     break;
 
                 default:

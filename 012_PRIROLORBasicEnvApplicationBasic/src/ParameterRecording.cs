@@ -219,7 +219,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread.CurrentThread.Name == "Dispatcher")
                         {
                             model.QueryUser("Internal error. Please repeat the measurement",
-                                            PopUpButtons.OK, PopUpSeverity.Bad);
+                                            PopUpButtons.Ok, PopUpSeverity.Error);
                             DebugPrint.Trace("BA recording: ParameterCollection count incorrect: " + cnt.ToString());
                         }
                     }
@@ -344,7 +344,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
 
                 // First the general descriptors
-                if(descriptor.Category == DataDescriptorCategory.Application ||
+                if(descriptor.Category == DataDescriptorCategory.Other ||
                     descriptor.Category == DataDescriptorCategory.Recording)
                 {
                     if (recordingDescriptors != null)

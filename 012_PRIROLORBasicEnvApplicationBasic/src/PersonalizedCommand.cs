@@ -91,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             if ((dataFound) && (model.TemporaryProject != null))
                             {
                                 if (model.QueryUser(model.Localization.GetString("GUI.Warning.ResetProjectWithSavedData"),
-                                    PopUpButtons.YesNo, PopUpSeverity.Question) == PopUpAnswer.Yes)
+                                    PopUpButtons.YesAndNo, PopUpSeverity.Information) == PopUpAnswer.Yes)
                                 {
                                     if (model.TemplateModel.TemplateTypeName == ModelManager.RT)
                                     {

@@ -70,7 +70,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// <summary>
 		/// Selected result group
 		/// </summary>
-		protected OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.Results;
+		protected OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.Total;
 
 		/// <summary>
 		///  Flag indicating that freeze mode in setup is on 
@@ -230,7 +230,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// them. LnReports instances look those result parameters up by name, so Results
 				// must be created first or they get null. Profiles instances only add a profile
 				// entry.
-				if (groupIndex == OutputParameterGroupIndex.Results)
+				if (groupIndex == OutputParameterGroupIndex.Total)
 				{
 					IParameterArray pa = grpParam as IParameterArray;
 
@@ -238,7 +238,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					IParameter indexLN = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
 							group, indexProfile, groupIndex, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-					BasicEnvModel.AddBasicEnvUserObjectInfo(indexLN, EParameterType.N, EParameterGroup.Statistics_AllN, EDisplayType.Normal);
+					BasicEnvModel.AddBasicEnvUserObjectInfo(indexLN, EParameterType.N, EParameterGroup.LN, EDisplayType.BroadBandSlow);
 					string resultName = tindex + "-Result";
 
 					IParameter resultGroup = BasicEnvModel.CreateAddResultOutputParameter(model, parameters,
@@ -246,7 +246,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 													   ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 					BasicEnvModel.AddUserObjectInfo(resultGroup, resultName, null, null);
-					BasicEnvModel.AddBasicEnvUserObjectInfo(resultGroup, EParameterType.N, EParameterGroup.ResultStatistics_AllN, EDisplayType.Normal);
+					BasicEnvModel.AddBasicEnvUserObjectInfo(resultGroup, EParameterType.N, EParameterGroup.LNResult, EDisplayType.BroadBandSlow);
 
 					((UserObject)pa.UserObject).ResultParameter = resultGroup;
 					for (int index = 0; index < ((IParameter[])pa.Value).Length; index++)
@@ -258,7 +258,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					}
 				}
-				else if (groupIndex == OutputParameterGroupIndex.LnReports)
+				else if (groupIndex == OutputParameterGroupIndex.Report)
 				{
 					IParameterArray pa = grpParam as IParameterArray;
 
@@ -266,7 +266,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					IParameter indexLN = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
 																	group, reportName, groupIndex, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-					BasicEnvModel.AddBasicEnvUserObjectInfo(indexLN, EParameterType.N, EParameterGroup.StatisticsReports_AllN, EDisplayType.Normal);
+					BasicEnvModel.AddBasicEnvUserObjectInfo(indexLN, EParameterType.N, EParameterGroup.LNReport, EDisplayType.BroadBandSlow);
 
 					string resultName = tindex + "-Result";
 					// Looks up the result created by the Results instance. It is null if that
@@ -282,11 +282,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					}
 				}
-				else if (groupIndex == OutputParameterGroupIndex.Profiles)
+				else if (groupIndex == OutputParameterGroupIndex.Logged)
 				{
 					grpParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
 														 group, tindex, groupIndex, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-					BasicEnvModel.AddBasicEnvUserObjectInfo(grpParam, EParameterType.N, EParameterGroup.StatisticsProfiles_AllN, EDisplayType.Normal);
+					BasicEnvModel.AddBasicEnvUserObjectInfo(grpParam, EParameterType.N, EParameterGroup.LNProfile, EDisplayType.BroadBandSlow);
 					BasicEnvModel.AddUserObjectInfo(grpParam, tindex, "", "");
 				}
 				else
@@ -306,7 +306,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				StdDevgrpParam = BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, StdDevgroup, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			}
 
-			if (groupIndex == OutputParameterGroupIndex.Results)
+			if (groupIndex == OutputParameterGroupIndex.Total)
 			{
 				IParameterArray StdDevpa = StdDevgrpParam as IParameterArray;
 
@@ -317,7 +317,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 												   ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 				BasicEnvModel.AddUserObjectInfo(resultGroup, resultName, null, null);
-				BasicEnvModel.AddBasicEnvUserObjectInfo(resultGroup, EParameterType.N, EParameterGroup.ResultStatistics_StdDevN, EDisplayType.Normal);
+				BasicEnvModel.AddBasicEnvUserObjectInfo(resultGroup, EParameterType.N, EParameterGroup.LNResult, EDisplayType.BroadBandSlow);
 
 				((UserObject)StdDevpa.UserObject).ResultParameter = resultGroup;
 				for (int index = 0; index < ((IParameter[])StdDevpa.Value).Length; index++)
@@ -329,7 +329,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 				}
 			}
-			else if (groupIndex == OutputParameterGroupIndex.LnReports)
+			else if (groupIndex == OutputParameterGroupIndex.Report)
 			{
 				IParameterArray StdDevpa = StdDevgrpParam as IParameterArray;
 
@@ -337,7 +337,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				IParameter indexLN = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
 															 StdDevgroup, reportName, groupIndex, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-				BasicEnvModel.AddBasicEnvUserObjectInfo(indexLN, EParameterType.N, EParameterGroup.StatisticsReports_StdDevN, EDisplayType.Normal);
+				BasicEnvModel.AddBasicEnvUserObjectInfo(indexLN, EParameterType.N, EParameterGroup.LNReport, EDisplayType.BroadBandSlow);
 
 				string resultName = StdDev + "-Result";
 				IParameter resultGroup = outputParameters[resultName];
@@ -352,11 +352,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 
 			}
-			else if (groupIndex == OutputParameterGroupIndex.Profiles)
+			else if (groupIndex == OutputParameterGroupIndex.Logged)
 			{
 				StdDevgrpParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
 												 StdDevgroup, StdDev, groupIndex, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-				BasicEnvModel.AddBasicEnvUserObjectInfo(StdDevgrpParam, EParameterType.N, EParameterGroup.StatisticsProfiles_StdDevN, EDisplayType.Normal);
+				BasicEnvModel.AddBasicEnvUserObjectInfo(StdDevgrpParam, EParameterType.N, EParameterGroup.LNProfile, EDisplayType.BroadBandSlow);
 				BasicEnvModel.AddUserObjectInfo(StdDevgrpParam, StdDev, "", "");
 			}
 			else
@@ -426,7 +426,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						default:
 							throw new InvalidOperationException(string.Format("Unknown 'StatisticsBase enum value: {0}", statisticsBase.ToString()));
-						case StatisticsBase.A:
+						case StatisticsBase.Leq:
 							{
 								// The "LAN" prefix is replaced by the prefix of the chosen
 								// statistics base, and the result is stored as BaseLocalName. An
@@ -434,27 +434,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								paramName = paramName.Replace("LAN", "LA");
 								break;
 							}
-						case StatisticsBase.AF:
+						case StatisticsBase.LAF:
 							{
 								paramName = paramName.Replace("LAN", "LAF");
 								break;
 							}
-						case StatisticsBase.AS:
+						case StatisticsBase.LAS:
 							{
 								paramName = paramName.Replace("LAN", "LAS");
 								break;
 							}
-						case StatisticsBase.B:
+						case StatisticsBase.LBeq:
 							{
 								paramName = paramName.Replace("LAN", "LB");
 								break;
 							}
-						case StatisticsBase.BF:
+						case StatisticsBase.LBF:
 							{
 								paramName = paramName.Replace("LAN", "LBF");
 								break;
 							}
-						case StatisticsBase.BS:
+						case StatisticsBase.LBS:
 							{
 								paramName = paramName.Replace("LAN", "LBS");
 								break;
@@ -511,32 +511,32 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				default:
 					throw new InvalidOperationException(string.Format("Unknown 'StatisticsBase enum value: {0}", statisticsBase.ToString()));
-				case StatisticsBase.A:
+				case StatisticsBase.Leq:
 					{
 						name = name.Replace("LAN", "LA");
 						break;
 					}
-				case StatisticsBase.AF:
+				case StatisticsBase.LAF:
 					{
 						name = name.Replace("LAN", "LAF");
 						break;
 					}
-				case StatisticsBase.AS:
+				case StatisticsBase.LAS:
 					{
 						name = name.Replace("LAN", "LAS");
 						break;
 					}
-				case StatisticsBase.B:
+				case StatisticsBase.LBeq:
 					{
 						name = name.Replace("LAN", "LB");
 						break;
 					}
-				case StatisticsBase.BF:
+				case StatisticsBase.LBF:
 					{
 						name = name.Replace("LAN", "LBF");
 						break;
 					}
-				case StatisticsBase.BS:
+				case StatisticsBase.LBS:
 					{
 						name = name.Replace("LAN", "LBS");
 						break;
@@ -592,8 +592,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									// classes of width 10 and a limit of 13000, the under range
 									// limit is 12000.
 									underRangeLimit = (short)(overRangeLimit - size * classWidth);
-									short[] lnProfileParameterValues = Statistics.LnValues(lnPercentage, value, 0, size, value[size], value[size + 1], value[size + 2], underRangeLimit, overRangeLimit, classWidth);
-									short stdDev = Statistics.StdDev(value, 0, size, underRangeLimit, classWidth);
+									short[] lnProfileParameterValues = PRIROLOR.BasicEnv.Calculations.Statistics.LnValues(lnPercentage, value, 0, size, value[size], value[size + 1], value[size + 2], underRangeLimit, overRangeLimit, classWidth);
+									short stdDev = PRIROLOR.BasicEnv.Calculations.Statistics.StdDev(value, 0, size, underRangeLimit, classWidth);
 									AddValuesToParameters(lnProfileParameterValues, stdDev);
 								}
 							}
@@ -886,8 +886,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// profile in use.
 					underRangeLimit = (short)(overRangeLimit - size * classWidth);
 
-					short[] lnProfileParameterValues = Statistics.LnValues(lnPercentage, profile, 0, size, profile[size], profile[size + 1], profile[size + 2], underRangeLimit, overRangeLimit, classWidth);
-					short stdDev = Statistics.StdDev(profile, 0, size, underRangeLimit, classWidth);
+					short[] lnProfileParameterValues = PRIROLOR.BasicEnv.Calculations.Statistics.LnValues(lnPercentage, profile, 0, size, profile[size], profile[size + 1], profile[size + 2], underRangeLimit, overRangeLimit, classWidth);
+					short stdDev = PRIROLOR.BasicEnv.Calculations.Statistics.StdDev(profile, 0, size, underRangeLimit, classWidth);
 
 					AddValuesToParameters(lnProfileParameterValues, stdDev);
 				}
@@ -923,7 +923,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					case ParameterChange.Undefined:
 						{
-							resultSelector = OutputParameterGroupIndex.Results;
+							resultSelector = OutputParameterGroupIndex.Total;
 							break;
 						}
 				}

@@ -91,7 +91,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ModelUnits.UnitdB );
                 }
 
-                if( groupIndex == OutputParameterGroupIndex.Profile )
+                if( groupIndex == OutputParameterGroupIndex.Logged )
                 {
                     //instantaneous
                     IParameterArray lanXCpbInstantGroupParameter = lanXCpbGroupParameter as IParameterArray;
@@ -111,8 +111,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     BasicEnvModel.AddBasicEnvUserObjectInfo(
                         lanXCpbInstantChannelParameter,
                         EParameterType.N,
-                        EParameterGroup.Level,
-                        EDisplayType.Bar );
+                        EParameterGroup.Leq,
+                        EDisplayType.CPBSlow );
 
                     // short-reporting
                     string lanXCpbReportingBase = lanXCpbBase + "-Result";
@@ -130,8 +130,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     BasicEnvModel.AddBasicEnvUserObjectInfo(
                         lanXCpbReportingParameter,
                         EParameterType.N,
-                        EParameterGroup.Spectrum,
-                        EDisplayType.Bar );
+                        EParameterGroup.CpbLeq,
+                        EDisplayType.CPBSlow );
                     BasicEnvModel.AddUserObjectInfo(
                         lanXCpbReportingParameter,
                         lanXCpbReportingBase,
@@ -172,8 +172,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     BasicEnvModel.AddBasicEnvUserObjectInfo(
                         lanXCpbReportingParameter,
                         EParameterType.N,
-                        EParameterGroup.Report,
-                        EDisplayType.Bar );
+                        EParameterGroup.ReportMask,
+                        EDisplayType.CPBSlow );
 
                     // String base
                     string lanXCpbResultBase= lanXCpbBase + "-Result";
@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                 }
-                else if(groupIndex == OutputParameterGroupIndex.Result )
+                else if(groupIndex == OutputParameterGroupIndex.Total )
                 {
                     // reporting
                     lanXCpbGroupParameter = BasicEnvModel.CreateAddToGroupOutputParameter( 
@@ -209,8 +209,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     BasicEnvModel.AddBasicEnvUserObjectInfo(
                         lanXCpbGroupParameter,
                         EParameterType.N,
-                        EParameterGroup.WriteEvent,
-                        EDisplayType.Bar );
+                        EParameterGroup.HouseKeeping,
+                        EDisplayType.CPBSlow );
                     BasicEnvModel.AddUserObjectInfo(
                         lanXCpbGroupParameter,
                         lanXCpbBase,
@@ -442,13 +442,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						AddLnValuesToParameters( lnSpectralValues );
 						break;
 
-					case ParameterChange.UndefinedOn :
+					case ParameterChange.Undefined :
 						if( parameterSender.Undefined )
 						{
 							Undefined();
 						}
 						break;
-					case ParameterChange.Dimension :
+					case ParameterChange.Rank :
 						// A dimension change without descriptors carries no axis, so the outputs
 						// keep their current axis.
 						if(((ICollection)parameterSender.Descriptors).Count <= 0)
@@ -580,8 +580,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case ParameterChange.Value :
                         paramLNCpb_AfterChange(paramLNCpb, new ParameterEventArgs(ParameterChange.Value));
                         break;
-                    case ParameterChange.UndefinedOn :
-                        paramLNCpb_AfterChange(paramLNCpb, new ParameterEventArgs(ParameterChange.UndefinedOn));
+                    case ParameterChange.Undefined :
+                        paramLNCpb_AfterChange(paramLNCpb, new ParameterEventArgs(ParameterChange.Undefined));
                         break;
                 }
             }

@@ -46,8 +46,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         private FFTTone fftTone;
 
-        private PostWeighting postWeightingType = PostWeighting.Flat;
-        private Scaling scalingType = Scaling.MaxPeak;
+        private PostWeighting postWeightingType = PostWeighting.Z;
+        private Scaling scalingType = Scaling.Peak;
         private FrequencyRangeType frequencyRangeType;
         private TInput inputType;
         private bool measurementSupported = false;
@@ -79,7 +79,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private int fftStatusIndicator = 0;
         private int maxStatusIndicator = 0;
 
-        internal EventHandler unlockToneAssessmentOnNT = null;
+        internal System.EventHandler unlockToneAssessmentOnNT = null;
 
 		private bool isAboveLimit = false;
         private bool isBelowLimit = false;
@@ -135,8 +135,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // line or Y-maximum change.
             UnitOutputSetupParameters.Add(model.SetupParameters["MaxPeakRecordingLevel"]);
             UnitOutputSetupParameters.Add(model.SetupParameters["MaxInputLevel"]);
-            UnitOutputSetupParameters.Add(model.SetupParameters["MaxPeakRecordingLevel" + Model.ChannelName(Hardware.TChannels.TChannel_2)]);
-            UnitOutputSetupParameters.Add(model.SetupParameters["MaxInputLevel" + Model.ChannelName(Hardware.TChannels.TChannel_2)]);
+            UnitOutputSetupParameters.Add(model.SetupParameters["MaxPeakRecordingLevel" + Model.ChannelName(Hardware.TChannels.Ch2)]);
+            UnitOutputSetupParameters.Add(model.SetupParameters["MaxInputLevel" + Model.ChannelName(Hardware.TChannels.Ch2)]);
             UnitOutputSetupParameters.Add(model.SetupParameters["Level"]);
             UnitOutputSetupParameters.Add(model.SetupParameters["ToleranceWindowUpperLimit"]);
             UnitOutputSetupParameters.Add(model.SetupParameters["ToleranceWindowLowerLimit"]);
@@ -219,7 +219,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // A descriptor with FFTLines of -1 is treated as having no reference to reprocess.
                 // Otherwise the stored raw reference is rescaled with the new setting so
                 // Proc_RefSpectrum and TOTAL_REF follow the change.
-                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[PRIROLOR.Platform.Data.DataDescriptorsConstants.ConstantBandwidth];
+                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                 if (-1 != constBandwidthDescriptor.FFTLines)
                 {
                     int lines = constBandwidthDescriptor.FFTLines;
@@ -260,7 +260,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // This reprocesses the stored reference, as in ScalingType, so the reference
                 // follows a new post-weighting.
-                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[PRIROLOR.Platform.Data.DataDescriptorsConstants.ConstantBandwidth];
+                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                 if (-1 != constBandwidthDescriptor.FFTLines)
                 {
                     int lines = constBandwidthDescriptor.FFTLines;
@@ -297,7 +297,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 UpdateUnit();
                 // This reprocesses the reference after the unit change, as in ScalingType.
-                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[PRIROLOR.Platform.Data.DataDescriptorsConstants.ConstantBandwidth];
+                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                 if (-1 != constBandwidthDescriptor.FFTLines)
                 {
                     int lines = constBandwidthDescriptor.FFTLines;
@@ -338,7 +338,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     UpdateUnit();
 
-                    constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[PRIROLOR.Platform.Data.DataDescriptorsConstants.ConstantBandwidth];
+                    constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                     if (-1 != constBandwidthDescriptor.FFTLines)
                     {
                         int lines = constBandwidthDescriptor.FFTLines;
@@ -387,7 +387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 SpectrumDisplayChangeHandler();
 
                 // This reprocesses the reference for the new display type, as in ScalingType.
-                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[PRIROLOR.Platform.Data.DataDescriptorsConstants.ConstantBandwidth];
+                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                 if (-1 != constBandwidthDescriptor.FFTLines)
                 {
                     int lines = constBandwidthDescriptor.FFTLines;
@@ -523,7 +523,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 if (fftTone != null)
                 {
-                    fftTone.tonelineProgress -= new EventHandler(ShowAssessmentProgress);
+                    fftTone.tonelineProgress -= new System.EventHandler(ShowAssessmentProgress);
                     fftTone.Dispose();
                     this.fftTone = null;
                 }
@@ -532,11 +532,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // fftTone to be non-null.
                 switch (toneStandard)
                 {
-                    case ToneStandard.ISO7779:
+                    case ToneStandard.ISO:
                         fftTone = new FFTToneISO();
                         break;
 
-                    case ToneStandard.ECMADS418:
+                    case ToneStandard.DS:
                         fftTone = new FFTToneDS();
                         break;
 
@@ -545,7 +545,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             break;
                         }
                 }
-                fftTone.tonelineProgress += new EventHandler(ShowAssessmentProgress);
+                fftTone.tonelineProgress += new System.EventHandler(ShowAssessmentProgress);
             }
         }
 
@@ -621,14 +621,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             paramSolidProcSpectrum = model.OutputParameters["Proc_FFT"];
             ConstantBandwidthAxisDescriptor fAxisDescriptor
-                = (ConstantBandwidthAxisDescriptor)paramSolidProcSpectrum.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+                = (ConstantBandwidthAxisDescriptor)paramSolidProcSpectrum.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 
             switch (eventArgs.Part)
             {
                 case ParameterChange.Undefined:
                     {
                         ConstantBandwidthAxisDescriptor fAxisDescriptorProcessed
-                            = (ConstantBandwidthAxisDescriptor)this.model.OutputParameters["Proc_TW" + twLocalName].Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+                            = (ConstantBandwidthAxisDescriptor)this.model.OutputParameters["Proc_TW" + twLocalName].Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 
                         // double.MinValue is the "no value" marker used for every total and
                         // descriptor Total in this class.
@@ -690,7 +690,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             local_TotalRMS = CalculateTotal(paramSolidProcSpectrumValue, 0, l_NoOfLines, YAxisDisplay);
 
                             ConstantBandwidthAxisDescriptor fAxisDescriptorProcessed
-                                = (ConstantBandwidthAxisDescriptor)this.model.OutputParameters["Proc_TW" + twLocalName].Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+                                = (ConstantBandwidthAxisDescriptor)this.model.OutputParameters["Proc_TW" + twLocalName].Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 
                             fAxisDescriptorProcessed.Total = local_TotalRMS;
                             fAxisDescriptorProcessed.FFTLines = fAxisDescriptor.FFTLines;
@@ -705,7 +705,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             short[] dataBuffer = (short[])paramSolidRawSpectrum.Value;
                             ConstantBandwidthAxisDescriptor fAxisDescriptorProcessed
-                                = (ConstantBandwidthAxisDescriptor)this.model.OutputParameters["Proc_TW" + twLocalName].Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+                                = (ConstantBandwidthAxisDescriptor)this.model.OutputParameters["Proc_TW" + twLocalName].Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 
                             fAxisDescriptorProcessed.Total = double.MinValue;
                             fAxisDescriptorProcessed.FFTLines = fAxisDescriptor.FFTLines;
@@ -831,7 +831,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
 
                             IParameter solidProc = model.OutputParameters["Proc_FFT"]; 
-                            ConstantBandwidthAxisDescriptor aDescriptor = (ConstantBandwidthAxisDescriptor)solidProc.Descriptors[DataDescriptorsConstants.ConstantBandwidth];                             
+                            ConstantBandwidthAxisDescriptor aDescriptor = (ConstantBandwidthAxisDescriptor)solidProc.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];                             
                             
                             // The total is cleared first. If no line is defined, TOTAL_FFT stays
                             // at double.MinValue and Proc_FFT keeps its previous value.
@@ -846,7 +846,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 ProcessSpectrum(fftDataBuffer, true);
 
                                 solidProc = model.OutputParameters["Proc_FFT"];
-                                aDescriptor = (ConstantBandwidthAxisDescriptor)solidProc.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+                                aDescriptor = (ConstantBandwidthAxisDescriptor)solidProc.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
                                 // The total runs up to the descriptor's FFTLines, not the
                                 // numberOfLines used for the copy. Both must agree for the total
                                 // to cover exactly the copied lines.
@@ -910,7 +910,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
 
                             IParameter solidMax = model.OutputParameters["Proc_MAX"];
-                            ConstantBandwidthAxisDescriptor aDescriptor = (ConstantBandwidthAxisDescriptor)solidMax.Descriptors[DataDescriptorsConstants.ConstantBandwidth]; 
+                            ConstantBandwidthAxisDescriptor aDescriptor = (ConstantBandwidthAxisDescriptor)solidMax.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType]; 
                             
                             // This mirrors the FFT handler: the total is cleared first and only
                             // restored when at least one MAX line is defined.
@@ -922,7 +922,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 ProcessSpectrum(maxDataBuffer, false);
                                 
                                 solidMax = model.OutputParameters["Proc_MAX"];
-                                aDescriptor = (ConstantBandwidthAxisDescriptor)solidMax.Descriptors[DataDescriptorsConstants.ConstantBandwidth];                                
+                                aDescriptor = (ConstantBandwidthAxisDescriptor)solidMax.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];                                
                                 local_TotalRMS = CalculateTotal(maxDataBuffer, 0, aDescriptor.FFTLines, YAxisDisplay);
                                 aDescriptor.Total = local_TotalRMS;
                                 model.OutputParameters["TOTAL_MAX"].SetValue(local_TotalRMS);
@@ -953,7 +953,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             criticalSection.Enter();
                             // Nothing is processed when the raw reference has no
                             // constant-bandwidth descriptor.
-                            if (null != paramRawReference.Descriptors[DataDescriptorsConstants.ConstantBandwidth])
+                            if (null != paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType])
                             {
                                 IParameter currentNoOfLines = model.SetupParameters["Lines"];
 
@@ -981,8 +981,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
 
                                 IParameter solidRef = model.OutputParameters["Proc_RefSpectrum"];
-                                ConstantBandwidthAxisDescriptor procRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)solidRef.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
-                                ConstantBandwidthAxisDescriptor rawRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[DataDescriptorsConstants.ConstantBandwidth]; 
+                                ConstantBandwidthAxisDescriptor procRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)solidRef.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
+                                ConstantBandwidthAxisDescriptor rawRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType]; 
 
                                 //Update the proc reference. Please note that proc reference is not a physical parameter so framework won't
                                 //handle this initialization correctly on need basis
@@ -995,8 +995,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     ProcessSpectrum(refDataBuffer, false);
 
-                                    procRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)solidRef.Descriptors[DataDescriptorsConstants.ConstantBandwidth]; 
-                                    rawRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+                                    procRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)solidRef.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType]; 
+                                    rawRefAxisDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 
                                     // The axis settings are copied from the raw reference
                                     // descriptor, so the processed reference keeps the lines, span
@@ -1029,14 +1029,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private void ForceAxisDescriptor( IParameter parameter, int lines, int span, float centreFrequency,
                             string transducer,double total , short preWeightingType)
         {
-            if (null == parameter.Descriptors[DataDescriptorsConstants.ConstantBandwidth])
+            if (null == parameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType])
             {
                 constBandwidthDescriptor = new ConstantBandwidthAxisDescriptor();
                 parameter.Descriptors.Add(constBandwidthDescriptor);
             }
             else
             {
-                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)parameter.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+                constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)parameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
             }
 
             constBandwidthDescriptor.FFTLines = lines;
@@ -1355,7 +1355,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 // Bit 4 is set whenever any averaging is active.
-                if ((AveragingType)model.SetupParameters["AveragingType"].Value != AveragingType.none)
+                if ((AveragingType)model.SetupParameters["AveragingType"].Value != AveragingType.Exponential)
                 {
                     statusIndicator |= 4;
                 }
@@ -1369,7 +1369,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // 4096.
                 switch ((ToneStandard)paramToneStandard.Value)
                 {
-                    case ToneStandard.ISO7779:
+                    case ToneStandard.ISO:
                         {
                             PreWeighting value1 = (PreWeighting)paramPreWeight.Value;
                             switch (value1)
@@ -1377,7 +1377,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 case PreWeighting.A:
                                     {
                                         PostWeighting value2 = (PostWeighting)paramPostWeight.Value;
-                                        if (value2 != PostWeighting.Flat)
+                                        if (value2 != PostWeighting.Z)
                                         {
                                             statusIndicator |= 4096;
                                         }
@@ -1395,7 +1395,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             break;
                         }
-                    case ToneStandard.ECMADS418:
+                    case ToneStandard.DS:
                         {
                             PreWeighting value1 = (PreWeighting)paramPreWeight.Value;
                             switch (value1)
@@ -1474,7 +1474,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter solidProc = model.OutputParameters["Proc_FFT"];
             ConstantBandwidthAxisDescriptor aDescriptor = null;
 
-            aDescriptor = (ConstantBandwidthAxisDescriptor)solidProc.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+            aDescriptor = (ConstantBandwidthAxisDescriptor)solidProc.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
             if (aDescriptor != null)
             {
                 aDescriptor.Total = double.MinValue;
@@ -1483,7 +1483,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             IParameter solidMax = model.OutputParameters["Proc_MAX"];
 
-            aDescriptor = (ConstantBandwidthAxisDescriptor)solidMax.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+            aDescriptor = (ConstantBandwidthAxisDescriptor)solidMax.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
             if (aDescriptor != null)
             {
                 aDescriptor.Total = double.MinValue;
@@ -1496,7 +1496,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 
             // Added for Binary Toggle
-            model.OutputParameters["Tolerance_Persistent_Exceedence"].SetValue(ToleranceResult.Undefined);
+            model.OutputParameters["Tolerance_Persistent_Exceedence"].SetValue(ToleranceResult.None);
 
             // Added to clear RPM Proc parameter data
             model.OutputParameters["Proc_LRPM"].SetValue(double.MinValue);
@@ -1510,7 +1510,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             IParameter param = model.OutputParameters["CurrentAverageNumber"];
             // The average count is reset only for stationary signals.
-            if ((SignalType)(model.SetupParameters["SignalType"].Value) == SignalType.Stationary)
+            if ((SignalType)(model.SetupParameters["SignalType"].Value) == SignalType.Continuous)
             {
                 param.SetValue(0);
             }
@@ -1525,7 +1525,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             param = model.OutputParameters["CurrentTrigger"];
             // In continuous mode the trigger count restarts at 0. Otherwise it is marked
             // undefined.
-            if (MeasMode.Continuous == (MeasMode)model.SetupParameters["MeasurementMode"].Value)
+            if (MeasMode.Manual == (MeasMode)model.SetupParameters["MeasurementMode"].Value)
             {
                 param.SetValue(0);
             }
@@ -1545,7 +1545,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //Reset the Tolerance Output Parameters
             for (short i = 1; i <= 10; i++)
             {
-                model.OutputParameters["ToleranceResult" + i.ToString()].SetValue(ToleranceResult.Undefined);
+                model.OutputParameters["ToleranceResult" + i.ToString()].SetValue(ToleranceResult.None);
 
                 model.OutputParameters["TOTAL_RMS" + i].Value = double.MinValue;
                 model.OutputParameters["MAX_RMS" + i].Value = double.MinValue;
@@ -1556,10 +1556,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 ResetToleranceSpectrum(i);
             }
             
-            model.OutputParameters["ToleranceResultLACeq"].SetValue(ToleranceResult.Undefined);
-            model.OutputParameters["ToleranceResultRPM"].SetValue(ToleranceResult.Undefined);
-            model.OutputParameters["ToleranceResultInstRPM"].SetValue(ToleranceResult.Undefined);
-            model.OutputParameters["Momentory_Exceedence"].SetValue(ToleranceResult.Undefined);
+            model.OutputParameters["ToleranceResultLACeq"].SetValue(ToleranceResult.None);
+            model.OutputParameters["ToleranceResultRPM"].SetValue(ToleranceResult.None);
+            model.OutputParameters["ToleranceResultInstRPM"].SetValue(ToleranceResult.None);
+            model.OutputParameters["Momentory_Exceedence"].SetValue(ToleranceResult.None);
         }
 
         /// <summary>
@@ -1615,10 +1615,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int nLines = (int)model.SetupParameters["Lines"].Value;
 
             solidParameter = model.OutputParameters["Proc_FFT"];
-            axisDescriptor = (ConstantBandwidthAxisDescriptor)solidParameter.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+            axisDescriptor = (ConstantBandwidthAxisDescriptor)solidParameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 
             // Tolerance spectra are only recomputed under linear averaging.
-            if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.linear)
+            if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Linear)
             {
                 for (short i = 1; i <= 10; i++)
                 {
@@ -1676,7 +1676,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ProcessSpectrum(fftDataBuffer, true);
 
             solidParameter = model.OutputParameters["Proc_FFT"];
-            ConstantBandwidthAxisDescriptor fftDescriptor = (ConstantBandwidthAxisDescriptor)solidParameter.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+            ConstantBandwidthAxisDescriptor fftDescriptor = (ConstantBandwidthAxisDescriptor)solidParameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
             double total = CalculateTotal(fftDataBuffer, 0, fftDescriptor.FFTLines, YAxisDisplay);
             fftDescriptor.Total = total;
             model.OutputParameters["TOTAL_FFT"].SetValue(total);
@@ -1693,7 +1693,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ProcessSpectrum(maxDataBuffer, false);
 
             solidParameter = model.OutputParameters["Proc_MAX"];
-            ConstantBandwidthAxisDescriptor maxDescriptor = (ConstantBandwidthAxisDescriptor)solidParameter.Descriptors[DataDescriptorsConstants.ConstantBandwidth];
+            ConstantBandwidthAxisDescriptor maxDescriptor = (ConstantBandwidthAxisDescriptor)solidParameter.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
             total = CalculateTotal(maxDataBuffer, 0, maxDescriptor.FFTLines, YAxisDisplay);
             maxDescriptor.Total = total;
             model.OutputParameters["TOTAL_MAX"].SetValue(total);
@@ -1701,7 +1701,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 
             // Update Proc_RefSpectrum
-            constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[PRIROLOR.Platform.Data.DataDescriptorsConstants.ConstantBandwidth];
+            constBandwidthDescriptor = (ConstantBandwidthAxisDescriptor)paramRawReference.Descriptors[ConstantBandwidthAxisDescriptor.DescriptorType];
 
             // This is the same reference refresh as in the property setters. It is skipped when
             // the reference descriptor has FFTLines of -1.
@@ -1770,24 +1770,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (SpectrumDisplayType == SpectrumDisplay.Velocity
                     && PhysicalUnitType != PhysicalUnit.SI)
                 {
-                    if (ScalingType == Scaling.MaxPeak
-                        || ScalingType == Scaling.CurrentAve
-                        || ScalingType == Scaling.Overall_RMS)
+                    if (ScalingType == Scaling.Peak
+                        || ScalingType == Scaling.RMS
+                        || ScalingType == Scaling.PeakPeak)
                     {
                         model.SetupParameters["Unit"].Value = "in/s";
                         sUnit = "in/s";
                     }
-                    else if (ScalingType == Scaling.PowerSpectrum)
+                    else if (ScalingType == Scaling.Pwr)
                     {
                         model.SetupParameters["Unit"].Value = "(in/s)\u00B2";
                         sUnit = "(in/s)\u00B2";
                     }
-                    else if (ScalingType == Scaling.EnergySpectrum)
+                    else if (ScalingType == Scaling.ESD)
                     {
                         model.SetupParameters["Unit"].Value = "(in/s)\u00B2 s/Hz";
                         sUnit = "(in/s)\u00B2 s/Hz";
                     }
-                    else if (ScalingType == Scaling.PowerSpectralDensity)
+                    else if (ScalingType == Scaling.PSD)
                     {
                         model.SetupParameters["Unit"].Value = "(in/s)\u00B2/Hz"; 
                         sUnit = "(in/s)\u00B2/Hz";
@@ -1801,7 +1801,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 unitConversionScale = ModelUnits.UnitScaling;
                 // With a linear Y axis, a Signal input shows plain "dB". Other inputs show dB
                 // followed by the converter's unit string.
-                if (inputType == TInput.Signal)
+                if (inputType == TInput.Direct)
                 {
                     model.SetupParameters["ReferenceString"].Value = "";
                     model.SetupParameters["Unit"].Value = "dB";
@@ -1823,7 +1823,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The limit units are only retargeted when tolerance is not set up over RPM. RPM
             // limits keep their own unit.
-            if ((ToleranceFor)model.SetupParameters["ToleranceFor"].Value != ToleranceFor.Over_RPM && (ToleranceFor)model.SetupParameters["ToleranceFor"].Value != ToleranceFor.Over_IRPM)
+            if ((ToleranceFor)model.SetupParameters["ToleranceFor"].Value != ToleranceFor.AverageRPM && (ToleranceFor)model.SetupParameters["ToleranceFor"].Value != ToleranceFor.InstantaneousRPM)
             {
                 //Only do this if the ToleranceFor is not LRPM.IRPM
                 model.SetupParameters["ToleranceWindowLowerLimit"].UnitOutput = null;
@@ -1877,14 +1877,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             model.OutputParameters["TOTAL_REF"].Unit = unitConversionScale;
 
             SpectrumDisplay sd = SpectrumDisplayType;
-            Hardware.TChannels channel = Hardware.TChannels.TChannel_1;
+            Hardware.TChannels channel = Hardware.TChannels.Ch1;
             switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
             {
-                case ChannelUsed.None:
-                    channel = Hardware.TChannels.TChannel_1;
+                case ChannelUsed.Channel1:
+                    channel = Hardware.TChannels.Ch1;
                     break;
-                case ChannelUsed.ChannelA:
-                    channel = Hardware.TChannels.TChannel_2;
+                case ChannelUsed.Channel2:
+                    channel = Hardware.TChannels.Ch2;
                     break;
             }
             IUnit lAeqUnit = ModelUnits.UnitdB;
@@ -1978,9 +1978,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             double YMax = 0;
 
-            if (YAxisDisplay == YaxisDisplay.dBA)
+            if (YAxisDisplay == YaxisDisplay.dB)
             {
-                // In dBA mode the Y maximum is rounded up to the next multiple of 10. this.YMax is
+                // In dB mode the Y maximum is rounded up to the next multiple of 10. this.YMax is
                 // the stored value times 100, so dividing by 100 gives back the stored value. For
                 // example, 133 has last digit 3, so it becomes 133 + 7 = 140. A value of 140 has
                 // digit 0 and stays 140. The result then gets ScalingCompensationFactor / DB100
@@ -2098,7 +2098,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             double YMax = 0;
 
-            if (YAxisDisplay == YaxisDisplay.dBA)
+            if (YAxisDisplay == YaxisDisplay.dB)
             {
                 // This is the same rounding as in the parameterless overload: it rounds up to a
                 // multiple of 10 in dBA only. For example, 127 becomes 130. Keep both overloads in
@@ -2211,7 +2211,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
             }
 
-            if (yAxisType == YaxisDisplay.dBA)
+            if (yAxisType == YaxisDisplay.dB)
             {
                 // Bug 18389 For A scaling noise bandwidth has to be calculated. CalculateTotal takes the abs spectrum values. To avoid corruption in spectrum call this function. 
 
@@ -2226,10 +2226,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Other scalings return the linear total as computed.
                 switch (ScalingType)
                 {
-                    case Scaling.PowerSpectrum:
-                    case Scaling.PowerSpectralDensity:
-                    case Scaling.EnergySpectrum:
-                    case Scaling.MaxPeak:
+                    case Scaling.Pwr:
+                    case Scaling.PSD:
+                    case Scaling.ESD:
+                    case Scaling.Peak:
                         {
                             local_totalRMS = this.vibrationUnitConversionScaled.ConvertAbsTodBValue(local_totalRMS) / DB100;
                             break;
@@ -2263,13 +2263,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string localName = "ToleranceResult";
 
             ToleranceCheck check = ToleranceCheck.Off;
-            ToleranceValue toleranceValue = ToleranceValue.Undefined;
+            ToleranceValue toleranceValue = ToleranceValue.Peak;
 
             check = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + tolWinNumber.ToString()].Value;
             toleranceValue = (ToleranceValue)model.SetupParameters["ToleranceValue" + tolWinNumber.ToString()].Value;
-            // The spectrum line-by-line check applies when ToleranceValue is Undefined and the
-            // check is On. dBRMS windows instead compare a band total in the branch below.
-            if (ToleranceValue.Undefined == toleranceValue && check == ToleranceCheck.On)
+            // The spectrum line-by-line check applies when ToleranceValue is Peak and the
+            // check is On. Sum windows instead compare a band total in the branch below.
+            if (ToleranceValue.Peak == toleranceValue && check == ToleranceCheck.On)
             {
                 // copyBuffer is set to true once per CheckToleranceExceedance pass. Only the first
                 // spectrum-mode window copies fftScaledTempBuffer, so all ten windows in one pass
@@ -2345,13 +2345,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if ((isAbove == true) && (isBelow == true))
                 {
-                    model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.Passfail);
+                    model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.BeyondLimits);
                 }
                 else
                 {
                     if (isAbove)
                     {
-                        model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.Fail);
+                        model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.AboveLimit);
                     }
                     else if (isBelow)
                     {
@@ -2359,15 +2359,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.Pass);
+                        model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.Passed);
                     }
                 }
             }
-            else if (ToleranceValue.dBRMS == toleranceValue && check == ToleranceCheck.On)
+            else if (ToleranceValue.Sum == toleranceValue && check == ToleranceCheck.On)
             {
-                // The dBRMS band total is computed only when averaging is none. With averaging
+                // The Sum band total is computed only when averaging is exponential. With averaging
                 // active, TOTAL_RMS for this window is not written here.
-                if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.none)
+                if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
                 {
                     for (short i = 0; i <= numberOfLines; i++)
                     {
@@ -2418,7 +2418,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else if (ToleranceCheck.Off == check)
             {
-                model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.Undefined);
+                model.OutputParameters[localName + tolWinNumber.ToString()].SetValue(ToleranceResult.None);
                 model.OutputParameters["TOTAL_RMS" + tolWinNumber].SetValue(double.MinValue);
             }
         }
@@ -2480,7 +2480,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 upperLimit = (double)model.SetupParameters["ToleranceWindowUpperLimit" + singleValueName].Value;
                 // Only the level limits are scaled by 100 in dBA. RPM limits are compared as
                 // entered.
-                if (YAxisDisplay == YaxisDisplay.dBA && (singleValueName != "RPM" && singleValueName != "InstRPM"))
+                if (YAxisDisplay == YaxisDisplay.dB && (singleValueName != "RPM" && singleValueName != "InstRPM"))
                 {
                     upperLimit *= 100;
                     lowerLimit *= 100;
@@ -2497,11 +2497,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if ((isAbove == true) && (isBelow == true))
                 {
-                    model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.Passfail);
+                    model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.BeyondLimits);
                 }
                 else if (isAbove)
                 {
-                    model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.Fail);
+                    model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.AboveLimit);
                 }
                 else if (isBelow)
                 {
@@ -2509,7 +2509,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
-                    model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.Pass);
+                    model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.Passed);
                     // isPassed is set here but recomputed from the stored results in
                     // CalculateOverallAndPersistentResults.
                     isPassed = true;
@@ -2522,7 +2522,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 else if (paramSpl.Name == "LACF")
                     singleValueName = "LACF";
 
-                model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.Undefined);
+                model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.None);
             }
             // Requirement HPBF-148: Tolerance Mode-1 : Inactive , 2 : active -->> Always want the LACF to be unselected.
             //for the toleranceWindow, only LACF is the parameter always selected. Hence LACF is evaluated separately. 
@@ -2532,7 +2532,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (((FFTModel)templateModel).isRecall)
             {
-                model.OutputParameters[localName + "LACF"].SetValue(ToleranceResult.Undefined);
+                model.OutputParameters[localName + "LACF"].SetValue(ToleranceResult.None);
             }
         }
 
@@ -2557,7 +2557,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Undefined is passed as the latched delta result, so here the persistent result only
             // depends on the momentary checks.
-            CalculateOverallAndPersistentResults(isRunning, ToleranceResult.Undefined);
+            CalculateOverallAndPersistentResults(isRunning, ToleranceResult.None);
         }
 
         public void CalculateOverallAndPersistentResults(bool isRunning, ToleranceResult latchedToleranceResultFromDeltaSum)
@@ -2571,7 +2571,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             for (short i = 1; i <= 10; i++)
             {
-                if ((ToleranceResult)model.OutputParameters["ToleranceResult" + i.ToString()].Value == ToleranceResult.Fail)
+                if ((ToleranceResult)model.OutputParameters["ToleranceResult" + i.ToString()].Value == ToleranceResult.AboveLimit)
                 {
                     isAboveLimit = true;
                 }
@@ -2579,21 +2579,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     isBelowLimit = true;
                 }
-                else if ((ToleranceResult)model.OutputParameters["ToleranceResult" + i.ToString()].Value == ToleranceResult.Pass)
+                else if ((ToleranceResult)model.OutputParameters["ToleranceResult" + i.ToString()].Value == ToleranceResult.Passed)
                 {
                     isPassed = true;
                 }
-                else if ((ToleranceResult)model.OutputParameters["ToleranceResult" + i.ToString()].Value == ToleranceResult.Passfail)
+                else if ((ToleranceResult)model.OutputParameters["ToleranceResult" + i.ToString()].Value == ToleranceResult.BeyondLimits)
                 {
                     isAboveLimit = true;
                     isBelowLimit = true;
                 }
             }
 
-            if ((ToleranceResult)this.model.OutputParameters["ToleranceResultLACeq"].Value == ToleranceResult.Fail
-                || (ToleranceResult)this.model.OutputParameters["ToleranceResultLACF"].Value == ToleranceResult.Fail
-                || (ToleranceResult)this.model.OutputParameters["ToleranceResultRPM"].Value == ToleranceResult.Fail
-                || (ToleranceResult)this.model.OutputParameters["ToleranceResultInstRPM"].Value == ToleranceResult.Fail)
+            if ((ToleranceResult)this.model.OutputParameters["ToleranceResultLACeq"].Value == ToleranceResult.AboveLimit
+                || (ToleranceResult)this.model.OutputParameters["ToleranceResultLACF"].Value == ToleranceResult.AboveLimit
+                || (ToleranceResult)this.model.OutputParameters["ToleranceResultRPM"].Value == ToleranceResult.AboveLimit
+                || (ToleranceResult)this.model.OutputParameters["ToleranceResultInstRPM"].Value == ToleranceResult.AboveLimit)
             {
                 isAboveLimit = true;
             }
@@ -2607,10 +2607,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
 
-            if ((ToleranceResult)this.model.OutputParameters["ToleranceResultLACeq"].Value == ToleranceResult.Pass
-                || (ToleranceResult)this.model.OutputParameters["ToleranceResultLACF"].Value == ToleranceResult.Pass
-                || (ToleranceResult)this.model.OutputParameters["ToleranceResultRPM"].Value == ToleranceResult.Pass
-                || (ToleranceResult)this.model.OutputParameters["ToleranceResultInstRPM"].Value == ToleranceResult.Pass)
+            if ((ToleranceResult)this.model.OutputParameters["ToleranceResultLACeq"].Value == ToleranceResult.Passed
+                || (ToleranceResult)this.model.OutputParameters["ToleranceResultLACF"].Value == ToleranceResult.Passed
+                || (ToleranceResult)this.model.OutputParameters["ToleranceResultRPM"].Value == ToleranceResult.Passed
+                || (ToleranceResult)this.model.OutputParameters["ToleranceResultInstRPM"].Value == ToleranceResult.Passed)
             {
                 isPassed = true;
             }
@@ -2619,15 +2619,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter paramMomentaryResult = this.model.OutputParameters["Momentory_Exceedence"];
             IParameter paramPersistentResult = this.model.OutputParameters["Tolerance_Persistent_Exceedence"];
 
-            // Precedence: both directions give Passfail, then Fail, then BelowLimit, then Pass.
-            // With no evaluated check the result is Undefined.
+            // Precedence: both directions give BeyondLimits, then AboveLimit, then BelowLimit, then Passed.
+            // With no evaluated check the result is None.
             if (isAboveLimit && isBelowLimit)
             {
-                paramMomentaryResult.SetValue(ToleranceResult.Passfail);
+                paramMomentaryResult.SetValue(ToleranceResult.BeyondLimits);
             }
             else if (isAboveLimit)
             {
-                paramMomentaryResult.SetValue(ToleranceResult.Fail);
+                paramMomentaryResult.SetValue(ToleranceResult.AboveLimit);
             }
             else if (isBelowLimit)
             {
@@ -2635,60 +2635,60 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else if (isPassed)
             {
-                paramMomentaryResult.SetValue(ToleranceResult.Pass);
+                paramMomentaryResult.SetValue(ToleranceResult.Passed);
             }
             else
             {
-                paramMomentaryResult.SetValue(ToleranceResult.Undefined);
+                paramMomentaryResult.SetValue(ToleranceResult.None);
             }
 
             // The persistent result is only updated while a measurement runs and not during a
-            // recall. It can only escalate: Pass or Undefined take the current result, Fail and
-            // BelowLimit only move to Passfail, and Passfail never changes back until
-            // ResetParameters sets it to Undefined.
+            // recall. It can only escalate: Passed or None take the current result, AboveLimit and
+            // BelowLimit only move to BeyondLimits, and BeyondLimits never changes back until
+            // ResetParameters sets it to None.
             if (true == isRunning && false == ((FFTModel)this.templateModel).isRecall)             
             {
                 // This merges the momentary result with the latched delta-window result before
-                // latching. For example, a momentary Fail plus a latched BelowLimit gives
-                // Passfail. A momentary Pass plus a latched Fail gives Fail. A momentary Undefined
+                // latching. For example, a momentary AboveLimit plus a latched BelowLimit gives
+                // BeyondLimits. A momentary Passed plus a latched AboveLimit gives AboveLimit. A momentary None
                 // takes the latched value unchanged.
                 ToleranceResult currentToleranceResult = (ToleranceResult)(paramMomentaryResult.Value);
                 switch (currentToleranceResult)
                 {
-                    case ToleranceResult.Undefined:
+                    case ToleranceResult.None:
                         {
                             currentToleranceResult = latchedToleranceResultFromDeltaSum;
 
                             break;
                         }
 
-                    case ToleranceResult.Pass:
+                    case ToleranceResult.Passed:
                         {
-                            if (latchedToleranceResultFromDeltaSum != ToleranceResult.Undefined)
+                            if (latchedToleranceResultFromDeltaSum != ToleranceResult.None)
                                 currentToleranceResult = latchedToleranceResultFromDeltaSum;
 
                             break;
                         }
 
-                    case ToleranceResult.Fail:
+                    case ToleranceResult.AboveLimit:
                         {
-                            if (latchedToleranceResultFromDeltaSum == ToleranceResult.BelowLimit || latchedToleranceResultFromDeltaSum == ToleranceResult.Passfail)
-                                currentToleranceResult = ToleranceResult.Passfail;
+                            if (latchedToleranceResultFromDeltaSum == ToleranceResult.BelowLimit || latchedToleranceResultFromDeltaSum == ToleranceResult.BeyondLimits)
+                                currentToleranceResult = ToleranceResult.BeyondLimits;
 
                             break;
                         }
 
                     case ToleranceResult.BelowLimit:
                         {
-                            if (latchedToleranceResultFromDeltaSum == ToleranceResult.Fail || latchedToleranceResultFromDeltaSum == ToleranceResult.Passfail)
-                                currentToleranceResult = ToleranceResult.Passfail;
+                            if (latchedToleranceResultFromDeltaSum == ToleranceResult.AboveLimit || latchedToleranceResultFromDeltaSum == ToleranceResult.BeyondLimits)
+                                currentToleranceResult = ToleranceResult.BeyondLimits;
 
                             break;
                         }
 
-                    case ToleranceResult.Passfail:
+                    case ToleranceResult.BeyondLimits:
                         {
-                            currentToleranceResult = ToleranceResult.Passfail;
+                            currentToleranceResult = ToleranceResult.BeyondLimits;
 
                             break;
                         }
@@ -2701,30 +2701,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 switch ((ToleranceResult)paramPersistentResult.Value)
                 {
 
-                    case ToleranceResult.Pass:
-                    case ToleranceResult.Undefined:
+                    case ToleranceResult.Passed:
+                    case ToleranceResult.None:
                         {
                             paramPersistentResult.SetValue(currentToleranceResult);
                             break;
                         }
 
-                    case ToleranceResult.Fail:
+                    case ToleranceResult.AboveLimit:
                         {
-                            if (currentToleranceResult == ToleranceResult.BelowLimit || currentToleranceResult == ToleranceResult.Passfail)
-                                paramPersistentResult.SetValue(ToleranceResult.Passfail);
+                            if (currentToleranceResult == ToleranceResult.BelowLimit || currentToleranceResult == ToleranceResult.BeyondLimits)
+                                paramPersistentResult.SetValue(ToleranceResult.BeyondLimits);
                             break;
                         }
 
                     case ToleranceResult.BelowLimit:
                         {
-                            if (currentToleranceResult == ToleranceResult.Fail || currentToleranceResult == ToleranceResult.Passfail)
-                                paramPersistentResult.SetValue(ToleranceResult.Passfail);
+                            if (currentToleranceResult == ToleranceResult.AboveLimit || currentToleranceResult == ToleranceResult.BeyondLimits)
+                                paramPersistentResult.SetValue(ToleranceResult.BeyondLimits);
                             break;
                         }
 
-                    case ToleranceResult.Passfail:
+                    case ToleranceResult.BeyondLimits:
                         {
-                            paramPersistentResult.SetValue(ToleranceResult.Passfail);
+                            paramPersistentResult.SetValue(ToleranceResult.BeyondLimits);
                             break;
                         }
                 }
@@ -2741,10 +2741,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             ToleranceCheck check = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + tolWinNumber].Value;
             ToleranceValue toleranceValue = (ToleranceValue)model.SetupParameters["ToleranceValue" + tolWinNumber].Value;
-            ToleranceResult tolResult = ToleranceResult.Undefined;
+            ToleranceResult tolResult = ToleranceResult.None;
 
-            // Only dBRMS windows that are switched on give a result. All others return Undefined.
-            if (ToleranceValue.dBRMS == toleranceValue && check == ToleranceCheck.On)
+            // Only Sum windows that are switched on give a result. All others return None.
+            if (ToleranceValue.Sum == toleranceValue && check == ToleranceCheck.On)
             {
                 lowerLimit = (double)model.SetupParameters["ToleranceWindowLowerLimit" + tolWinNumber.ToString()].Value;
                 upperLimit = (double)model.SetupParameters["ToleranceWindowUpperLimit" + tolWinNumber.ToString()].Value;
@@ -2767,11 +2767,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // result is Undefined, not BelowLimit.
                 if (deltaSum == double.MinValue)
                 {
-                    tolResult = ToleranceResult.Undefined;
+                    tolResult = ToleranceResult.None;
                 }
                 else if (deltaSum > upperLimit)
                 {
-                    tolResult = ToleranceResult.Fail;
+                    tolResult = ToleranceResult.AboveLimit;
                 }
                 else if (deltaSum < lowerLimit)
                 {
@@ -2779,7 +2779,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
-                    tolResult = ToleranceResult.Pass;
+                    tolResult = ToleranceResult.Passed;
                 }
             }
             return tolResult;
@@ -2848,7 +2848,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (fftTone != null)
                 {
-                    fftTone.tonelineProgress -= new EventHandler(ShowAssessmentProgress);
+                    fftTone.tonelineProgress -= new System.EventHandler(ShowAssessmentProgress);
                     fftTone.Dispose();
                     this.fftTone = null;
                 }

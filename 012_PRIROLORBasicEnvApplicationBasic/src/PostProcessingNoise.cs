@@ -85,8 +85,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ReCalculate(parameter);
                     break;
 
-                case ParameterChange.AfterChangeHandlerAdded:
-                case ParameterChange.AfterChangeHandlerRemoved:
+                case ParameterChange.EventRegister:
                     ResetParameters();
                     break;
             }
@@ -114,7 +113,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outLinearNoiseSelections = StatusIndicatorNC | StatusIndicatorNR | StatusIndicatorNCB | StatusIndicatorRC;
 
             if (outLinearNoiseSelections == 0)
-                outLinearNoiseSelections |= (int)NoiseSelectionBits.NoiseNone;
+                outLinearNoiseSelections |= (int)NoiseSelectionStatus.NoNoiseParameterSelected;
 
             outLinearNoiseSelections |= StatusIndicatorLoudness;
 
@@ -132,22 +131,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // With three logged parameters, NoisePB is set only when none of the three
                     // slots logs "CPBLACZeq-Profile". With one logged parameter, the slots are not
                     // checked. In both cases the PFR result group never gets NoisePB.
-                    if ((ParametersToLog)param.Value == ParametersToLog.Three)
+                    if ((ParametersToLog)param.Value == ParametersToLog.Selected)
                     {
                         if (model.SetupParameters[paramName1].ValueString != "CPBLACZeq-Profile"
                             && model.SetupParameters[paramName2].ValueString != "CPBLACZeq-Profile"
                             && model.SetupParameters[paramName3].ValueString != "CPBLACZeq-Profile")
                         {
-                            if ((OutputParameterGroupIndex)resultSelectorParam.Value != OutputParameterGroupIndex.PFR)
+                            if ((OutputParameterGroupIndex)resultSelectorParam.Value != OutputParameterGroupIndex.Total)
                             {
-                                outLinearNoiseSelections |= (int)NoiseSelectionBits.NoisePB;
+                                outLinearNoiseSelections |= (int)NoiseSelectionStatus.LZeqNotLogged;
                             }
                         }
                     }
-                    else if ((ParametersToLog)param.Value == ParametersToLog.One)
-                        if ((OutputParameterGroupIndex)resultSelectorParam.Value != OutputParameterGroupIndex.PFR)
+                    else if ((ParametersToLog)param.Value == ParametersToLog.All)
+                        if ((OutputParameterGroupIndex)resultSelectorParam.Value != OutputParameterGroupIndex.Total)
                         {
-                            outLinearNoiseSelections |= (int)NoiseSelectionBits.NoisePB;
+                            outLinearNoiseSelections |= (int)NoiseSelectionStatus.LZeqNotLogged;
                         }
                 }
 
@@ -167,13 +166,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // besides this class also consumes the levels. The curve is then reported as NC;
                 // otherwise only the Linear bit is raised for it.
                 if (parameterLzeq.NumberAfterChangeEventHandlers >= afterchangeCount && paramNC_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseNC;
+                    outNoiseSelections |= (int)NoiseSelectionStatus.LZeqAndNCSelected;
 
                 if (parameterLzeq.NumberAfterChangeEventHandlers < afterchangeCount && paramNC_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseLinear;
+                    outNoiseSelections |= (int)NoiseSelectionStatus.OnlyNoiseSelected;
 
                 if (paramNC.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS || paramNCDecisiveBand.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseParameter;
+                    outNoiseSelections |= (int)NoiseSelectionStatus.NoiseParamonValuePanel;
 
                 return outNoiseSelections;
             }
@@ -186,13 +185,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 int outNoiseSelections = 0;
 
                 if (parameterLzeq.NumberAfterChangeEventHandlers >= afterchangeCount && paramNR_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseNR;
+                    outNoiseSelections |= (int)NoiseSelectionStatus.LZeqAndNRSelected;
 
                 if (parameterLzeq.NumberAfterChangeEventHandlers < afterchangeCount && paramNR_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseLinear;
+                    outNoiseSelections |= (int)NoiseSelectionStatus.OnlyNoiseSelected;
 
                 if (paramNR.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS || paramNRDecisiveBand.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseParameter;
+                    outNoiseSelections |= (int)NoiseSelectionStatus.NoiseParamonValuePanel;
 
                 return outNoiseSelections;
             }
@@ -212,7 +211,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     || paramNCBrv1_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                     || paramNCBrv2_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                         )
-                        outNoiseSelections |= (int)NoiseSelectionBits.NoiseNCB;
+                        outNoiseSelections |= (int)NoiseSelectionStatus.LZeqAndNCBSelected;
                 }
 
                 if (parameterLzeq.NumberAfterChangeEventHandlers < afterchangeCount)
@@ -223,11 +222,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     || paramNCBrv1_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                     || paramNCBrv2_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                         )
-                        outNoiseSelections |= (int)NoiseSelectionBits.NoiseLinear;
+                        outNoiseSelections |= (int)NoiseSelectionStatus.OnlyNoiseSelected;
                 }
 
                 if (paramNCB.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS || paramNCBCriteria.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseParameter;
+                    outNoiseSelections |= (int)NoiseSelectionStatus.NoiseParamonValuePanel;
 
                 return outNoiseSelections;
             }
@@ -247,7 +246,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     || paramRCrv1_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                     || paramRCrv2_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                         )
-                        outNoiseSelections |= (int)NoiseSelectionBits.NoiseRC;
+                        outNoiseSelections |= (int)NoiseSelectionStatus.LZeqAndRCSelected;
                 }
 
                 if (parameterLzeq.NumberAfterChangeEventHandlers < afterchangeCount)
@@ -258,11 +257,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     || paramRCrv1_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                     || paramRCrv2_Curve.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS
                         )
-                        outNoiseSelections |= (int)NoiseSelectionBits.NoiseLinear;
+                        outNoiseSelections |= (int)NoiseSelectionStatus.OnlyNoiseSelected;
                 }
 
                 if (paramRC.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS || paramRCCriteria.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
-                    outNoiseSelections |= (int)NoiseSelectionBits.NoiseParameter; //Parameter with eventhandler
+                    outNoiseSelections |= (int)NoiseSelectionStatus.NoiseParamonValuePanel; //Parameter with eventhandler
 
                 return outNoiseSelections;
             }
@@ -274,7 +273,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 int outLoudnessSelections = 0;
                 if (paramLoudness.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS || paramLoudnessLevel.NumberAfterChangeEventHandlers >= MAX_NOISE_EVENT_HANDLERS)
                 {
-                    outLoudnessSelections |= (int)NoiseSelectionBits.Loudness;
+                    outLoudnessSelections |= (int)NoiseSelectionStatus.LoudnessSelected;
                 }
                 return outLoudnessSelections;
             }
@@ -408,7 +407,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         SetStatusIndication();
 
-                        if (resultSelector == OutputParameterGroupIndex.Profile)
+                        if (resultSelector == OutputParameterGroupIndex.Logged)
                         {
                             ResetParameters();
                         }
@@ -461,13 +460,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             String chName = "";
             // When both channels are used, the correction follows channel 0.
-            if ((param == ChannelUsed.OnlyCh0) || (param == ChannelUsed.OnlyCh1))
+            if ((param == ChannelUsed.Channel1) || (param == ChannelUsed.Channel1))
             {
-                chName = PRIROLOR.BasicEnv.Application.Model.ChannelName((PRIROLOR.BasicEnv.Hardware.TChannels)((param == ChannelUsed.OnlyCh0) ? 0 : 1));
+                chName = PRIROLOR.BasicEnv.Application.Model.ChannelName((PRIROLOR.BasicEnv.Hardware.TChannels)((param == ChannelUsed.Channel1) ? 0 : 1));
             }
             else
             {
-                chName = PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch0);
+                chName = PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
             }
 
 
@@ -485,15 +484,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Only microphones that are not of the locate-unit family are checked against the
             // pressure microphone list.
-            if (family == FamilyEnum.NoLocateUnit)
+            if (family == FamilyEnum.Microphone)
             {
-                if ((MicrophoneType.MT_4231 == (MicrophoneType)micTypeParameterValue.Value) ||
-                    (MicrophoneType.MT_4966 == (MicrophoneType)micTypeParameterValue.Value) ||
-                    (MicrophoneType.MT_4955 == (MicrophoneType)micTypeParameterValue.Value) ||
-                    (MicrophoneType.MT_4166 == (MicrophoneType)micTypeParameterValue.Value) ||
-                    (MicrophoneType.MT_4190 == (MicrophoneType)micTypeParameterValue.Value) ||
-                    (MicrophoneType.MT_4191 == (MicrophoneType)micTypeParameterValue.Value) ||
-                    (MicrophoneType.MT_4192 == (MicrophoneType)micTypeParameterValue.Value))
+                if ((MicrophoneType.M4190 == (MicrophoneType)micTypeParameterValue.Value) ||
+                    (MicrophoneType.M4191 == (MicrophoneType)micTypeParameterValue.Value))
                 {
                     pressureMicrophone = true;
                 }
@@ -506,7 +500,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (pressureMicrophone)
             {
-                if (loudness == PRIROLOR.BasicEnv.Application.Loudness.InputSetting)
+                if (loudness == PRIROLOR.BasicEnv.Application.Loudness.Auto)
                     soundFieldCorrection = (short)soundField;
                 else
                     soundFieldCorrection = (short)loudness;
@@ -520,7 +514,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (intransducerFreeField)
                     noFreefield = 0;
 
-                if (loudness == PRIROLOR.BasicEnv.Application.Loudness.InputSetting)
+                if (loudness == PRIROLOR.BasicEnv.Application.Loudness.Auto)
                     soundFieldCorrection = noFreefield;
                 else
                     soundFieldCorrection = (short)loudness;
@@ -538,13 +532,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterEvent.AfterChange:
                     ActualLeqCPBParameter();
-                    if (eventArgs.EventChange == ParameterEventChange.Value)
+                    if (eventArgs.EventChange == ParameterEventChange.Add)
                     {
                         SetStatusIndication();
                         // This is read back right after SetStatusIndication so the NoiseNone and
                         // Loudness checks see the fresh bits.
                         int noiseSelection = model.OutputParameters["NoiseSelection"].ValueInt32;
-                        if ((noiseSelection & (int)NoiseSelectionBits.NoiseNone) != (int)NoiseSelectionBits.NoiseNone)
+                        if ((noiseSelection & (int)NoiseSelectionStatus.NoNoiseParameterSelected) != (int)NoiseSelectionStatus.NoNoiseParameterSelected)
                         {
                             CalculateNC();
                             CalculateNR();
@@ -552,7 +546,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             CalculateRC();
                         }
 
-                        if ((noiseSelection & (int)NoiseSelectionBits.Loudness) == (int)NoiseSelectionBits.Loudness)
+                        if ((noiseSelection & (int)NoiseSelectionStatus.LoudnessSelected) == (int)NoiseSelectionStatus.LoudnessSelected)
                         {
                             CalculateLoudness();
                         }
@@ -562,7 +556,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // For an undefined change, all calculations run without checking the selection
                     // bits. Each Calculate method still requires listeners before it does any
                     // work.
-                    if (eventArgs.EventChange == ParameterEventChange.Undefined)
+                    if (eventArgs.EventChange == ParameterEventChange.Remove)
                     {
                         SetStatusIndication();
                         CalculateNC();
@@ -728,7 +722,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Only the out-of-range flag is cleared. A zero selection is left unwritten.
             if (outLinearNoiseSelections != 0)
             {
-                outLinearNoiseSelections &= ~(int)NoiseSelectionBits.NoiseOutsideLUT;
+                outLinearNoiseSelections &= ~(int)NoiseSelectionStatus.SpectrumDataNotInLUT;
                 model.OutputParameters["NoiseSelection"].SetValue(outLinearNoiseSelections);
             }
 
@@ -776,7 +770,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (isLoggingTemplate)
             {
                 int selection = model.OutputParameters["NoiseSelection"].ValueInt32;
-                if ((selection & (int)NoiseSelectionBits.NoisePB) == (int)NoiseSelectionBits.NoisePB)
+                if ((selection & (int)NoiseSelectionStatus.LZeqNotLogged) == (int)NoiseSelectionStatus.LZeqNotLogged)
                     return;
             }
             long elapsedTime = 0;
@@ -885,7 +879,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int outNoiseSelectAligned = model.OutputParameters["NoiseSelection"].ValueInt32;
             // The out-of-range flag is cleared first and set again only by this run. The value is
             // written back after the branch even when elapsedTime is 0.
-            outNoiseSelectAligned &= ~(int)NoiseSelectionBits.NoiseOutsideLUT;
+            outNoiseSelectAligned &= ~(int)NoiseSelectionStatus.SpectrumDataNotInLUT;
 
             // With zero elapsed time there is no averaged level, so the curves are marked
             // undefined. The RC value and criteria text are left as they are.
@@ -903,7 +897,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     if (((int)orTab[0] & (int)ValueOutsideLUTForParameter.RC) == (int)ValueOutsideLUTForParameter.RC)
                     {
-                        outNoiseSelectAligned |= (int)NoiseSelectionBits.NoiseOutsideLUT;
+                        outNoiseSelectAligned |= (int)NoiseSelectionStatus.SpectrumDataNotInLUT;
                     }
                 }
                 paramRC.SetValue(parameter);
@@ -1003,7 +997,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 RV2[i] = 0;
             }
             int outNoiseSelectAligned = model.OutputParameters["NoiseSelection"].ValueInt32;
-            outNoiseSelectAligned &= ~(int)NoiseSelectionBits.NoiseOutsideLUT;
+            outNoiseSelectAligned &= ~(int)NoiseSelectionStatus.SpectrumDataNotInLUT;
             if (elapsedTime != 0)
             {
                 balancednoiseCriterion.Calculate(LeqValues, isExtendedOn, bandwidth.ToString(), frequencyWeight.ToString(), elapsedTime, instrumentName.ToString(), ref parameter, ref criteria, ref RefCurve, ref RumblyCurve, ref HissyCurve, ref RV1, ref RV2, ref orTab[0]);
@@ -1016,7 +1010,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     if (((int)orTab[0] & (int)ValueOutsideLUTForParameter.NCB) == (int)ValueOutsideLUTForParameter.NCB)
                     {
-                        outNoiseSelectAligned |= (int)NoiseSelectionBits.NoiseOutsideLUT;
+                        outNoiseSelectAligned |= (int)NoiseSelectionStatus.SpectrumDataNotInLUT;
                     }
                 }
                 paramNCB.SetValue(parameter);
@@ -1095,7 +1089,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             double decisiveBand = 0;
 
             int outNoiseSelect = model.OutputParameters["NoiseSelection"].ValueInt32;
-            outNoiseSelect &= ~(int)NoiseSelectionBits.NoiseOutsideLUT;
+            outNoiseSelect &= ~(int)NoiseSelectionStatus.SpectrumDataNotInLUT;
             if (elapsedTime != 0)
             {
                 NRCurve = noiseRating.Calculate(LeqValues, isExtendedOn, bandwidth.ToString(), frequencyWeight.ToString(), elapsedTime, instrumentName.ToString(), ref parameter, ref decisiveBand, ref OR);
@@ -1104,7 +1098,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // checking for listeners.
                 if (OR == ValueOutsideLUTForParameter.NR)
                 {
-                    outNoiseSelect |= (int)NoiseSelectionBits.NoiseOutsideLUT;
+                    outNoiseSelect |= (int)NoiseSelectionStatus.SpectrumDataNotInLUT;
                 }
 
                 paramNR.SetValue(parameter);
@@ -1149,14 +1143,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             double decisiveBand = 0;
 
             int outNoiseSelect = model.OutputParameters["NoiseSelection"].ValueInt32;
-            outNoiseSelect &= ~(int)NoiseSelectionBits.NoiseOutsideLUT;
+            outNoiseSelect &= ~(int)NoiseSelectionStatus.SpectrumDataNotInLUT;
             if (elapsedTime != 0)
             {
                 NCCurve = noiseCriterion.Calculate(LeqValues, isExtendedOn, bandwidth.ToString(), frequencyWeight.ToString(), elapsedTime, instrumentName.ToString(), ref parameter, ref decisiveBand, ref OR);
 
                 if (OR == ValueOutsideLUTForParameter.NC)
                 {
-                    outNoiseSelect |= (int)NoiseSelectionBits.NoiseOutsideLUT;
+                    outNoiseSelect |= (int)NoiseSelectionStatus.SpectrumDataNotInLUT;
                 }
 
                 paramNC.SetValue(parameter);

@@ -34,7 +34,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		private IParameter                  paramLeq;
 
-		protected OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.LacMax;
+		protected OutputParameterGroupIndex resultSelector = OutputParameterGroupIndex.Total;
 
 		protected bool                      freezeMode;
 
@@ -90,7 +90,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 								// Recalculates the outputs at once from the current level, the
 								// same way a level change would.
-								this.LeqOutputParameterAfterChangeHandler(paramLeq, new ParameterEventArgs(ParameterChange.AfterChange));
+								this.LeqOutputParameterAfterChangeHandler(paramLeq, new ParameterEventArgs(ParameterChange.Value));
 							}
 						finally
 							{
@@ -151,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					BasicEnvModel.AddUserObjectInfo(parameterOutput, parameterName, null, null);
 					BasicEnvModel.AddBasicEnvUserObjectInfo(parameterOutput, parameterType, 
 						EParameterGroup.None, 
-						EDisplayType.Normal);
+						EDisplayType.BroadBandSlow);
 					model.Localization.Localize(parameterOutput, name);
 
 					((UserObject)listOutput.UserObject).ResultParameter = parameterOutput;
@@ -165,8 +165,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					IParameter parameterCollectionOutput = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, parameterNameGroup, parameterNameReport, groupIndex, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 					BasicEnvModel.AddBasicEnvUserObjectInfo(parameterCollectionOutput, parameterType, 
-						EParameterGroup.Hidden, 
-						EDisplayType.Normal);
+						EParameterGroup.None, 
+						EDisplayType.BroadBandSlow);
 					
 					model.Localization.Localize(parameterCollectionOutput, name);
 
@@ -187,13 +187,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								}
 						}
 				}
-			else if (groupIndex == OutputParameterGroupIndex.LepMax)
+			else if (groupIndex == OutputParameterGroupIndex.Total)
 				{
-					IParameter parameterCollectionOutput = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, parameterNameGroup, name, OutputParameterGroupIndex.LepMax, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+					IParameter parameterCollectionOutput = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, parameterNameGroup, name, OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 					BasicEnvModel.AddBasicEnvUserObjectInfo(parameterCollectionOutput, parameterType, 
-						EParameterGroup.Default, 
-						EDisplayType.Normal);
+						EParameterGroup.None, 
+						EDisplayType.BroadBandSlow);
 					
 					BasicEnvModel.AddUserObjectInfo(parameterCollectionOutput, name, "", "");
 				}
@@ -213,11 +213,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 					switch (eventArgs.Part)
 						{
-							case ParameterChange.BeforeChange		: break;
 							
 							// Recalculation only runs when something listens to the output of that
 							// name, and only for the LAeq element.
-							case ParameterChange.AfterChange		: if (AnyEventHandler(sendingParameter))																
+							case ParameterChange.Value		: if (AnyEventHandler(sendingParameter))																
 								{	
 									if (sendingParameter.LocalName == "LAeq")
 										this.CalculateLepValues(sendingParameter.ValueInt16);         
@@ -225,11 +224,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								
 								break; 
 
-							case ParameterChange.ValueIncrease		: break;
-							case ParameterChange.ValueDecrease		: break;	
+							case ParameterChange.Adjust		: break;
 
 							// Undefined outputs are set only if the sender really is undefined.
-							case ParameterChange.ValueUndefined		: if (sendingParameter.Undefined)
+							case ParameterChange.Undefined		: if (sendingParameter.Undefined)
 								this.Undefined();
 
 								break;
@@ -395,21 +393,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					
 					switch (eventArgs.Part)
 						{
-							case ParameterChange.BeforeChange		: break;
+							case ParameterChange.Value		: break;
 								
-							case ParameterChange.AfterChange		: 
+							case ParameterChange.Adjust		: break;
+								
+							case ParameterChange.Undefined		: 
 							{
-								// resultSelector is stored but not read within this class.
-								resultSelector = (OutputParameterGroupIndex)parameter.Value;
-								break;
-							}
-								
-							case ParameterChange.ValueIncrease		: break;
-							case ParameterChange.ValueDecrease		: break;	
-								
-							case ParameterChange.ValueUndefined		: 
-							{
-								resultSelector = OutputParameterGroupIndex.LacMax;
+								resultSelector = OutputParameterGroupIndex.Total;
 								break;
 							}
 						}
@@ -433,17 +423,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					
 					switch (eventArgs.Part)
 						{
-							case ParameterChange.BeforeChange		: break;
 								
-							case ParameterChange.AfterChange		: this.freezeMode = parameter.ValueBoolean;
+							case ParameterChange.Value		: this.freezeMode = parameter.ValueBoolean;
 								
 								break; 
 
-							case ParameterChange.ValueIncrease		: break;
-							case ParameterChange.ValueDecrease		: break;	
+							case ParameterChange.Adjust		: break;
 
 							// An undefined FreezeMode falls back to live (non-frozen) operation.
-							case ParameterChange.ValueUndefined		: this.freezeMode = false;
+							case ParameterChange.Undefined		: this.freezeMode = false;
 								break;
 						}
 				}

@@ -79,12 +79,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // 1/3-octave bandwidths, or any reverberation-time template, refresh CPB every 5
                 // ticks; 1/1-octave bandwidths every 10. Any other bandwidth keeps the previous
                 // rate.
-                if (dSPCpbBandwidth == DSPCpbBandwidth.CPB33_16kHz || dSPCpbBandwidth == DSPCpbBandwidth.CPB33_50kHz
+                if (dSPCpbBandwidth == DSPCpbBandwidth.ThirdOctaves || dSPCpbBandwidth == DSPCpbBandwidth.ExtendedLowThirdOctaves
                     || (model.TemplateModel is ReverberationTimeModel))
                 {
                     lInstUpdatesPerSec = 5;
                 }
-                else if (dSPCpbBandwidth == DSPCpbBandwidth.CPB133_16kHz || dSPCpbBandwidth == DSPCpbBandwidth.CPB133_50kHz)
+                else if (dSPCpbBandwidth == DSPCpbBandwidth.Octaves || dSPCpbBandwidth == DSPCpbBandwidth.ExtendedLowOctaves)
                 {
                     lInstUpdatesPerSec = 10;
                 }
@@ -102,21 +102,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             list.Add(new MeasurementOutput(outputParameters,
                 "LACF(100ms)", // Name
                 null, // Resource name
-                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                OutputParameterGroupIndex.None, // OutputParameterGroupIndex
                 (int)MeasurementInputSelector.Linst, //Signal Group
                 0, // signal
                 0, // Count
-                AnalysisType.SlowPeakLevel, // Analysis Type
+                AnalysisType.BroadBand, // Analysis Type
                 DetectorType.Fast, //detector type
                 EParameterType.Inst, // Parameter type
-                EParameterGroup.MeasurementData, // Parameter group in which to include this output parameter. DataMemory etc.
-                EDisplayType.Level, // Display type
-                PRIROLOR.BasicEnv.Application.OutputParameters.LACF, //name in output dialog
+                EParameterGroup.None, // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.BroadBandFast, // Display type
+                "LACF", //name in output dialog
                 null, // Relates To
                 null, // enumerator indication name
                 1, // Count per instance
                 measurementsSupported,
-                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+                PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)); // Channel
 
 
             // Signal 3 selects element 3 of the wideband Linst array, where the first output uses
@@ -124,63 +124,62 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             list.Add(new MeasurementOutput(outputParameters,
                 "LCZF(100ms)", // Name
                 null, // Resource name
-                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                OutputParameterGroupIndex.None, // OutputParameterGroupIndex
                 (int)MeasurementInputSelector.Linst, //Signal Group
                 3, // signal
                 0, // Count
-                AnalysisType.SlowPeakLevel, // Analysis Type
+                AnalysisType.BroadBand, // Analysis Type
                 DetectorType.Fast, //detector type
                 EParameterType.Inst, // Parameter type
-                EParameterGroup.MeasurementData, // Parameter group in which to include this output parameter. DataMemory etc.
-                EDisplayType.Level, // Display type
-                PRIROLOR.BasicEnv.Application.OutputParameters.LCZF, //name in output dialog
+                EParameterGroup.None, // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.BroadBandFast, // Display type
+                "LCZF", //name in output dialog
                 null, // relates to parameter name
                 null, // enumerator indication name
                 1, // Count per instance
                 measurementsSupported,
-                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+                PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)); // Channel
 
-            // The parameter group is offset past the regular 1/3-octave band sets; unchecked lets
-            // the sum become an enum value that need not be declared.
+            // The 100 ms CPB spectrum is published in the CPB Lp parameter group.
             list.Add(new MeasurementOutput(outputParameters,
                 "CPBLACZF(100ms)", // Name
                 null, // Resource name
-                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                OutputParameterGroupIndex.None, // OutputParameterGroupIndex
                 (int)MeasurementInputSelector.LCPBinst, //Signal Group
                 0, // signal
-                OctaveBandConstants.CPBNoOfBands, // Count
-                AnalysisType.APeakCPBThirdBand, // Analysis Type
+                MeasurementDataLengths.CPBSpectrumLength, // Count
+                AnalysisType.CPB, // Analysis Type
                 DetectorType.Fast, //detector type
                 EParameterType.Inst, // Parameter type
-                unchecked((EParameterGroup)((int)EParameterGroup.CPBThirdBands + OctaveBandConstants.CPBNoOf3rdBandSets)), // Parameter group in which to include this output parameter. DataMemory etc.
-                EDisplayType.CPB, // Display type
-                OutputParameters.CPBLACZF, // name in output dialog
+                EParameterGroup.CpbLp, // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.CPBFast, // Display type
+                "CPBLACZF", // name in output dialog
                 "LACF(100ms)", // Relates To
                 "LCZF(100ms)", // enumerator indication name
                 1, // Count per instance
                 measurementsSupported,
-                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+                PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)); // Channel
 
             // Same CPB source as above, but published in the measurement data group under the
             // display name itself.
             list.Add(new MeasurementOutput(outputParameters,
-                OutputParameters.CPBLACZF, // Name
+                "CPBLACZF", // Name
                 null, // Resource name
-                OutputParameterGroupIndex.NotSet, // OutputParameterGroupIndex
+                OutputParameterGroupIndex.None, // OutputParameterGroupIndex
                 (int)MeasurementInputSelector.LCPBinst, //Signal Group
                 0, // signal
-                OctaveBandConstants.CPBNoOfBands, // Count
-                AnalysisType.APeakCPBThirdBand, // Analysis Type
+                MeasurementDataLengths.CPBSpectrumLength, // Count
+                AnalysisType.CPB, // Analysis Type
                 DetectorType.Fast, //detector type
                 EParameterType.Inst, // Parameter type
-                EParameterGroup.MeasurementData, // Parameter group in which to include this output parameter. DataMemory etc.
-                EDisplayType.CPB, // Display type
-                OutputParameters.CPBLACZF, // name in output dialog
+                EParameterGroup.None, // Parameter group in which to include this output parameter. DataMemory etc.
+                EDisplayType.CPBFast, // Display type
+                "CPBLACZF", // name in output dialog
                 null, // Relates To
                 null, // enumerator indication name
                 1, // Count per instance
                 measurementsSupported,
-                PRIROLOR.BasicEnv.Hardware.TChannels.Left)); // Channel
+                PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)); // Channel
             return list;
         }
 
@@ -217,31 +216,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (command)
             {
                 case CommandType.Start:
-                case CommandType.ChangeState:
-                case CommandType.Measure:
-                case CommandType.ActivateContinous:
-                case CommandType.Pause:
-                case CommandType.Continue:
-                case CommandType.Store:
-                case CommandType.BackErase:
+                case CommandType.None:
+                case CommandType.BufferOverrun:
+                case CommandType.ResetPeriodReport:
                 case CommandType.Stop:
+                case CommandType.Continue:
+                case CommandType.ResetLogging:
+                case CommandType.BackErase:
                     break;
-                case CommandType.ResetData:
+                case CommandType.Reset:
                     // Skipped while updates are suspended so displayed values are not cleared
                     // during that time.
                     if (!SuspendUpdate)
                         ResetParameters();
                     break;
-                case CommandType.CBAxisDescriptor:
+                case CommandType.AxisDescriptor:
                     // Stored as a clone so later changes to the sender's descriptor do not reach
                     // the parameters.
                     axisDescriptor = (AxisDescriptor)((AxisDescriptor)data).Clone();
                     ForceAxisDescriptorUpdate();
                     break;
-                case CommandType.ActivateTime:
+                case CommandType.Compute:
                     // Only the data-processing timer drives display updates; other timer ticks are
                     // ignored.
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.DataProcessing)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2)
                     {
                         Compute();
                     }
@@ -273,7 +271,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         measurementOutput.VectorCount = newVectorCount;
                         //Replace the current axis descriptor of the parameter with new one
                         IDescriptor axisDescriptorL =
-                            measurementOutput.Parameter.Descriptors[(long)PST.AxisDescriptor,
+                            measurementOutput.Parameter.Descriptors[(long)AxisDescriptor.DescriptorType,
                             axisDescriptor.Category];
                         // Any descriptor of the same category is removed first so each CPB
                         // parameter holds only one axis descriptor per category.
@@ -302,7 +300,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case (int)MeasurementInputSelector.LCPBinst:
                         // The CPB outputs are throttled by separate counters; with a rate of 5 the
                         // band vector refreshes on ticks 5, 10, 15 and so on.
-                        if (measurementOutput.Parameter.Name == OutputParameters.CPBLACZF)
+                        if (measurementOutput.Parameter.Name == "CPBLACZF")
                         {
                             CPBLACZFInst1SecCounter++;
                             // This break leaves only the switch, so the loop goes on to the next
@@ -313,7 +311,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             measurementOutput.SetDB100(lCPBinstInput, measurementOutput.Signal, measurementOutput.Count);
                             CPBLACZFInst1SecCounter = 0;
                         }
-                        else if (measurementOutput.Parameter.Name == OutputParameters.CPBLACZS)
+                        else if (measurementOutput.Parameter.Name == "CPBLACZS")
                         {
                             CPBLACZSInst1SecCounter++;
                             if (CPBLACZSInst1SecCounter < lInstUpdatesPerSec)

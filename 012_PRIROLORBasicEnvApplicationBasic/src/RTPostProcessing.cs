@@ -82,15 +82,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Add parameters used to check validity
             foreach (string rtParamName in ReverberationTimeSetupParameterGroup.rtParamNames)
             {
-                if (rtParamName != ReverberationTimeSetupParameterGroup.None)
+                if (rtParamName != BasicEnvModel.NoneName)
                 {
                     IParameter p1 = (IParameter)model.OutputParameters[rtParamName];
                     p1.AfterChange += new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                    IParameter p = (IParameter)model.OutputParameters[rtParamName + OutputParameters.RoomAverage];
+                    IParameter p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage];
                     p.AfterChange += new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                    p = (IParameter)model.OutputParameters[rtParamName + OutputParameters.Status];
+                    p = (IParameter)model.OutputParameters[rtParamName + Parameters.Status];
                     p.AfterChange += new ParameterEventHandler(ParamReverberationStatus_AfterChange);
-                    p = (IParameter)model.OutputParameters[rtParamName + OutputParameters.RoomAverage + OutputParameters.Status];
+                    p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage + Parameters.Status];
                     p.AfterChange += new ParameterEventHandler(ParamReverberationStatus_AfterChange);
                 }
             }
@@ -101,7 +101,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 .AfterChange += new ParameterEventHandler(WBHigherFrequencyAfterChangeHandler);
             // Decimal point and language changes only relabel the averages; they do not recompute
             // them.
-            model.SystemParameters[SystemParameters.DecimalPoint]
+            model.SystemParameters["DecimalPoint"]
                 .AfterChange += new ParameterEventHandler(DecimalPointAfterChangeHandler);
             model.SystemParameters["UILanguage"].AfterChange += new ParameterEventHandler(UILanguageParam_AfterChange);
             // Created after the subscriptions; an event raised inside this constructor would still
@@ -117,9 +117,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (eventArgs.Part)
             {
-                // Validity changes also recompute, so an average follows its source when that
+                // Undefined changes also recompute, so an average follows its source when that
                 // becomes undefined or valid again.
-                case ParameterChange.Validity:
+                case ParameterChange.Undefined:
                 case ParameterChange.Value:
                     SetFrequencyAverageParameter(parameter);
                     break;
@@ -133,7 +133,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private void SetFrequencyAverageParameter(IParameter parameter)
         {
             string name = parameter.Name;
-            IParameter averageParameter = model.OutputParameters[name + OutputParameters.Average];
+            IParameter averageParameter = model.OutputParameters[name + Parameters.Average];
             // An undefined source marks the average undefined.
             if (parameter.Undefined)
             {
@@ -177,7 +177,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Undefined bands are left out of both the sum and the count; for 100, undefined,
                 // 120 the mean is 220 / 2 = 110.
-                if (value[iFrequencyIndex] != UndefinedValues.Short)
+                if (value[iFrequencyIndex] != short.MinValue)
                 {
                     sum += value[iFrequencyIndex];
                     len++;
@@ -209,7 +209,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private void SetFrequencyAverageStatusParameter(IParameter parameter)
         {
             string name = parameter.Name;
-            IParameter averageParameter = model.OutputParameters[name + OutputParameters.Average];
+            IParameter averageParameter = model.OutputParameters[name + Parameters.Average];
             if (parameter.Undefined)
             {
                 averageParameter.Undefined = true;
@@ -302,10 +302,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Immediate:
+                case ParameterChange.Defaulted:
                     {
-                        // Immediate changes are also taken so labels follow the decimal point
-                        // while it is still being edited.
+                        // Defaulted changes are also taken so labels follow the decimal point
+                        // when it returns to its default.
                         decimalPoint = parameter.ValueString;
 
                         SetAverageParameterNames();
@@ -339,13 +339,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             foreach (string rtParamName in ReverberationTimeSetupParameterGroup.rtParamNames)
             {
-                if (rtParamName != ReverberationTimeSetupParameterGroup.None)
+                if (rtParamName != BasicEnvModel.NoneName)
                 {
                     SetFrequencyAverageParameter(model.OutputParameters[rtParamName]);
-                    SetFrequencyAverageStatusParameter(model.OutputParameters[rtParamName + OutputParameters.Status]);
+                    SetFrequencyAverageStatusParameter(model.OutputParameters[rtParamName + Parameters.Status]);
 
-                    SetFrequencyAverageParameter(model.OutputParameters[rtParamName + OutputParameters.RoomAverage]);
-                    SetFrequencyAverageStatusParameter(model.OutputParameters[rtParamName + OutputParameters.RoomAverage + OutputParameters.Status]);
+                    SetFrequencyAverageParameter(model.OutputParameters[rtParamName + Parameters.RoomAverage]);
+                    SetFrequencyAverageStatusParameter(model.OutputParameters[rtParamName + Parameters.RoomAverage + Parameters.Status]);
                 }
             }
         }
@@ -357,20 +357,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             foreach (string rtParamName in ReverberationTimeSetupParameterGroup.rtParamNames)
             {
-                if (rtParamName != ReverberationTimeSetupParameterGroup.None)
+                if (rtParamName != BasicEnvModel.NoneName)
                 {
                     //Get strings with correct decimal delimiter
                     string averageParameterPostfix = string.Format(" ({0}-{1})", lowerFrequency.Replace(".", decimalPoint),
                         upperFrequency.Replace(".", decimalPoint));
 
                     IParameter inputParameter = (IParameter)model.OutputParameters[rtParamName];
-                    IParameter averageParameter = (IParameter)model.OutputParameters[rtParamName + OutputParameters.Average];
+                    IParameter averageParameter = (IParameter)model.OutputParameters[rtParamName + Parameters.Average];
                     string localName = inputParameter.LocalName + averageParameterPostfix;
                     averageParameter.LocalName = localName;
                     // Room averages go into RoomAverageAverage, not RoomAverage plus Average as in
                     // the calculation methods.
-                    inputParameter = (IParameter)model.OutputParameters[rtParamName + OutputParameters.RoomAverage];
-                    averageParameter = (IParameter)model.OutputParameters[rtParamName + OutputParameters.RoomAverageAverage];
+                    inputParameter = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage];
+                    averageParameter = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverageAverage];
                     localName = inputParameter.LocalName + averageParameterPostfix;
                     averageParameter.LocalName = localName;
                 }
@@ -430,17 +430,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         //Unsubscribe from model parameters used in calculations.
                         foreach (string rtParamName in ReverberationTimeSetupParameterGroup.rtParamNames)
                         {
-                            if (rtParamName != ReverberationTimeSetupParameterGroup.None)
+                            if (rtParamName != BasicEnvModel.NoneName)
                             {
                                 IParameter p = (IParameter)model.OutputParameters[rtParamName];
                                 // Removal works with a new delegate instance because delegates to
                                 // the same method and target compare equal.
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                                p = (IParameter)model.OutputParameters[rtParamName + OutputParameters.RoomAverage];
+                                p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage];
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                                p = (IParameter)model.OutputParameters[rtParamName + OutputParameters.Status];
+                                p = (IParameter)model.OutputParameters[rtParamName + Parameters.Status];
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationStatus_AfterChange);
-                                p = (IParameter)model.OutputParameters[rtParamName + OutputParameters.RoomAverage + OutputParameters.Status];
+                                p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage + Parameters.Status];
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationStatus_AfterChange);
                             }
                         }
@@ -449,7 +449,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             .AfterChange -= new ParameterEventHandler(WBLowerFrequencyAfterChangeHandler);
                         model.SetupParameters["WBHigherFrequency"]
                             .AfterChange -= new ParameterEventHandler(WBHigherFrequencyAfterChangeHandler);
-                        model.SystemParameters[SystemParameters.DecimalPoint]
+                        model.SystemParameters["DecimalPoint"]
                             .AfterChange -= new ParameterEventHandler(DecimalPointAfterChangeHandler);
                         model.SystemParameters["UILanguage"].AfterChange -= new ParameterEventHandler(UILanguageParam_AfterChange);
                     }

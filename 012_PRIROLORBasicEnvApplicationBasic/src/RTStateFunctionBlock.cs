@@ -108,35 +108,34 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.ChangeState:
+                case CommandType.Start:
                     running = true;
                     break;
 
-                case CommandType.ActivateContinous:
+                case CommandType.Continue:
                     running = true;
                     break;
-                case CommandType.Measure:
+                case CommandType.BufferOverrun:
                     running = false;
                     break;
                 case CommandType.Stop:
                     running = false;
                     break;
-                case CommandType.ResetData:
+                case CommandType.Reset:
                     running = false;
                     break;
-                case CommandType.ActivateTime:
+                case CommandType.Compute:
                     // Only the state-machine timer advances the countdowns; other timer ticks are
                     // ignored.
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.StateMachine)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                     {
                         Compute();
                     }
                     break;
-                case CommandType.Start:
-                case CommandType.Pause:
-                case CommandType.CBAxisDescriptor:
-                case CommandType.Continue:
-                case CommandType.Store:
+                case CommandType.ResetPeriodReport:
+                case CommandType.AxisDescriptor:
+                case CommandType.ResetTotalPeriod:
+                case CommandType.ResetLogging:
                 case CommandType.BackErase:
                     break;
                 default:
@@ -175,7 +174,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else if (startEscape)
             {
-                // Escape continues after Stop or Measure, since those clear running but not
+                // Escape continues after Stop or BufferOverrun, since those clear running but not
                 // startEscape.
                 escapeTimerCounter--;
                 if (escapeTimerCounter <= 0)

@@ -3,6 +3,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	using System;
 	using PRIROLOR.BasicEnv.Calculations;
 	using PRIROLOR.Platform.Data;
+	using CommandType = PRIROLOR.BasicEnv.Application.CommandType;
 
 	/// <summary>
 	/// Records one decay per start. It keeps a pre-trigger ring in front of the samples, can
@@ -100,7 +101,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private bool automatic = true;
 		private bool latchedOverload = false;
 		private bool[] overloadBuffer;
-		private Excitation reverberationMethod = Excitation.Impulse;
+		private Excitation reverberationMethod = Excitation.Impulsive;
 		private int maxDecayTime = maxDectctableReverberationTime;
 		private short triggerLevel = 8000;
 
@@ -124,7 +125,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private bool calibrationActive = false;
 		private bool previousGeneratorOn = false;
 
-		private BACalculation.SuppStd standard = BACalculation.SuppStd.ISO3382;
+		private BACalculation.SuppStd standard = BACalculation.SuppStd.ISO;
 
 		private bool updateSingleFrequencyBand = false;
 		private int singleFrequencyBandToCopy = 0;
@@ -229,14 +230,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		public ReverberationDecay()
 		{
-			standard = BACalculation.SuppStd.ISO3382;
+			standard = BACalculation.SuppStd.ISO;
 			dataAvailable = new bool[1];
 			elapsedTime = new long[1];
 
 			automatic = true;
 			triggerLevel = 8000;
 
-			reverberationMethod = Excitation.Impulse;
+			reverberationMethod = Excitation.Impulsive;
 
 			noPreRecordings = noAutoDetectSamples;
 			maxDecayTime = maxDectctableReverberationTime;
@@ -327,26 +328,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					started = false;
 					break;
 
-				case CommandType.Suspend:
+				case CommandType.BackErase:
 					started = false;
 					// short.MinValue marks a result as not available.
 					ResetOutputs();
 					break;
 
-				case CommandType.Timer:
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.BandAccumulatedValueTransferTimer)
+				case CommandType.Compute:
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer1)
 						Compute();
-					else if ((FrontendBase.Timers)data == FrontendBase.Timers.InstBandAccumulatedValueTransferTimer)
+					else if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2)
                         CopyToCpbInstOutput();
 					break;
 
 				case CommandType.Stop:
-				case CommandType.Resume:
+				case CommandType.None:
 				case CommandType.Reset:
-				case CommandType.Save:
-				case CommandType.Load:
-				case CommandType.Clear:
-				case CommandType.Calibrate:
+				case CommandType.ResetLogging:
+				case CommandType.ResetPeriodReport:
+				case CommandType.ResetTotalPeriod:
+				case CommandType.BufferOverrun:
 					break;
 
 				default:
@@ -356,10 +357,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		public void FrequencyRange(CpbBandwidth bandwidth, short lowerIndex, short higherIndex)
 		{
-			if (bandwidth == CpbBandwidth.OneOctave)
-				this.bandwidth = BandwidthCpb.OneOctave;
-			else if (bandwidth == CpbBandwidth.ThirdOctave)
-				this.bandwidth  = BandwidthCpb.ThirdOctave;
+			if (bandwidth == CpbBandwidth.Octaves)
+				this.bandwidth = BandwidthCpb.Octaves;
+			else if (bandwidth == CpbBandwidth.ThirdOctaves)
+				this.bandwidth  = BandwidthCpb.ThirdOctaves;
 			else
 				throw (new InvalidOperationException("Incorrect bandwidth, value: " + bandwidth.ToString()));
 
@@ -413,7 +414,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				ensembleAveragingInputBuffer[i] = 0;
 			}
 
-			if (reverberationMethod == Excitation.Impulse)
+			if (reverberationMethod == Excitation.Impulsive)
 				noEnsembleAverages = 1;
 
 			decayOutputTemp[0] = ensembleAveragingInputBuffer[0] = (short)version;
@@ -530,7 +531,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 				else
 				{
-					if (reverberationMethod == Excitation.Impulse)
+					if (reverberationMethod == Excitation.Impulsive)
 					{
 						// The ring has wrapped, so it must be rotated into time order before
 						// integrating. Otherwise the backward integration would run over scrambled
@@ -629,7 +630,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				bool triggerFound = false;
 
 				// For an impulse, any band above triggerLevel starts the decay.
-				if (reverberationMethod == Excitation.Impulse)
+				if (reverberationMethod == Excitation.Impulsive)
 				{
 					for (int frequencyIndex = 0; frequencyIndex < noSpectralLines; frequencyIndex++)
 					{

@@ -399,8 +399,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Commit and rollback clear the cached availability and elapsed time for all
                 // channels and rearm the counter. This happens before the command is forwarded, so
                 // a state change raised during forwarding counts against a fresh set.
-                case CommandType.DataCommitTransactionCommand :
-                case CommandType.DataRollbackTransactionCommand :
+                case CommandType.Start :
+                case CommandType.Reset :
                     for (int i = 0; i < numberOfChannels; ++i)
                     {
                         dataAvailable[i] = false;
@@ -417,7 +417,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // ResetOutputData reaches every channel, disabled ones too, so no stale results
                 // survive a later enable. Every other command goes only to enabled channels.
-                if (enabled[i] || (command == CommandType.ResetOutputData))
+                if (enabled[i] || (command == CommandType.BackErase))
                 {
                     reverberationDecay[i].CommandHandler(command, data);
                 }

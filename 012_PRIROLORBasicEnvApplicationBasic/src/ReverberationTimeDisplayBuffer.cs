@@ -48,7 +48,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			calibrationStateParameter = model.SystemParameters["CalibrationState"];
 			// Until a calibration state arrives from input, the display shows no calibration.
-			calibrationStateParameter.SetValue(CalibrationState.noCalibration);
+			calibrationStateParameter.SetValue(CalibrationState.Stopped);
 			calibrationStateParameter.Undefined = false;
 
             criticalSectionElapsedTime = new CriticalSection();
@@ -165,24 +165,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			ArrayList measurementOutputs = new ArrayList();
 
 			// The third number appears to be 1 for vector outputs and 0 for single values.
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "ReverberationDecay", null, OutputParameterGroupIndex.Undefined, 0, 0, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, null, null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T20", null, OutputParameterGroupIndex.Undefined, 0, 1, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, "T20", null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T30", null, OutputParameterGroupIndex.Undefined, 0, 2, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, "T30", null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "EDT", null, OutputParameterGroupIndex.Undefined, 0, 3, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, "EDT", null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T20Status", null, OutputParameterGroupIndex.Undefined, 0, 4, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, null, null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T30Status", null, OutputParameterGroupIndex.Undefined, 0, 5, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, null, null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "EDTStatus", null, OutputParameterGroupIndex.Undefined, 0, 6, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, null, null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T20Regression", null, OutputParameterGroupIndex.Undefined, 0, 7, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, null, null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T30Regression", null, OutputParameterGroupIndex.Undefined, 0, 8, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, null, null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "EDTRegression", null, OutputParameterGroupIndex.Undefined, 0, 9, 1, AnalysisType.direct, DetectorType.none, EParameterType.None, EParameterGroup.None, EDisplayType.Vector, null, null, null, 1, measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "LACF", null, OutputParameterGroupIndex.Undefined, 1, 0, 0, AnalysisType.none, DetectorType.simple, EParameterType.Inst, EParameterGroup.FrequencyWeightingInst, EDisplayType.ParameterValue, "LACF", measurementsSupported, Hardware.TChannels.A));
-			measurementOutputs.Add(new MeasurementOutput(outputParameters, "LCZF", null, OutputParameterGroupIndex.Undefined, 1, 3, 0, AnalysisType.none, DetectorType.simple, EParameterType.Inst, EParameterGroup.FrequencyWeightingInst, EDisplayType.ParameterValue, "LCZF", measurementsSupported, Hardware.TChannels.A));
-            measurementOutputs.Add(new MeasurementOutput(outputParameters, "CalibrationSensitivity", null, OutputParameterGroupIndex.Undefined, 0, 10, 0, AnalysisType.undefined, DetectorType.none, EParameterType.None, EParameterGroup.Undefined, EDisplayType.ParameterValue, "CalibrationSensitivity", measurementsSupported, Hardware.TChannels.A));
-            measurementOutputs.Add(new MeasurementOutput(outputParameters, "TransducerSerialNo", null, OutputParameterGroupIndex.Undefined, 0, 11, 0, AnalysisType.undefined, DetectorType.none, EParameterType.None, EParameterGroup.Undefined, EDisplayType.ParameterValue, "TransducerSerialNo", measurementsSupported, Hardware.TChannels.A));
-            measurementOutputs.Add(new MeasurementOutput(outputParameters, "CalibrationTime", null, OutputParameterGroupIndex.Undefined, 0, 12, 0, AnalysisType.undefined, DetectorType.none, EParameterType.None, EParameterGroup.Undefined, EDisplayType.ParameterValue, "CalibrationTime", measurementsSupported, Hardware.TChannels.A));
-            measurementOutputs.Add(new MeasurementOutput(outputParameters, "TransducerPreampSerialNo", null, OutputParameterGroupIndex.Undefined, 0, 13, 0, AnalysisType.undefined, DetectorType.none, EParameterType.None, EParameterGroup.Undefined, EDisplayType.ParameterValue, "TransducerPreampSerialNo", measurementsSupported, Hardware.TChannels.A));
-            measurementOutputs.Add(new MeasurementOutput(outputParameters, "GPSLatitudeInst", null, OutputParameterGroupIndex.Undefined, 2, 0, 0, AnalysisType.none, DetectorType.none, EParameterType.None, EParameterGroup.LocationInst, EDisplayType.Text, "GPSLatitudeInst", measurementsSupported, Hardware.TChannels.A));
-            measurementOutputs.Add(new MeasurementOutput(outputParameters, "GPSLongitudeInst", null, OutputParameterGroupIndex.Undefined, 2, 1, 0, AnalysisType.none, DetectorType.none, EParameterType.None, EParameterGroup.LocationInst, EDisplayType.Text, "GPSLongitudeInst", measurementsSupported, Hardware.TChannels.A));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "ReverberationDecay", null, OutputParameterGroupIndex.None, 0, 0, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, null, null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T20", null, OutputParameterGroupIndex.None, 0, 1, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, "T20", null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T30", null, OutputParameterGroupIndex.None, 0, 2, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, "T30", null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "EDT", null, OutputParameterGroupIndex.None, 0, 3, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, "EDT", null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T20Status", null, OutputParameterGroupIndex.None, 0, 4, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, null, null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T30Status", null, OutputParameterGroupIndex.None, 0, 5, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, null, null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "EDTStatus", null, OutputParameterGroupIndex.None, 0, 6, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, null, null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T20Regression", null, OutputParameterGroupIndex.None, 0, 7, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, null, null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "T30Regression", null, OutputParameterGroupIndex.None, 0, 8, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, null, null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "EDTRegression", null, OutputParameterGroupIndex.None, 0, 9, 1, AnalysisType.Reverberation, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.CPBSlow, null, null, null, 1, measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "LACF", null, OutputParameterGroupIndex.None, 1, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst, EParameterGroup.Lp, EDisplayType.BroadBandSlow, "LACF", measurementsSupported, Hardware.TChannels.Ch1));
+			measurementOutputs.Add(new MeasurementOutput(outputParameters, "LCZF", null, OutputParameterGroupIndex.None, 1, 3, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Inst, EParameterGroup.Lp, EDisplayType.BroadBandSlow, "LCZF", measurementsSupported, Hardware.TChannels.Ch1));
+            measurementOutputs.Add(new MeasurementOutput(outputParameters, "CalibrationSensitivity", null, OutputParameterGroupIndex.None, 0, 10, 0, AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow, "CalibrationSensitivity", measurementsSupported, Hardware.TChannels.Ch1));
+            measurementOutputs.Add(new MeasurementOutput(outputParameters, "TransducerSerialNo", null, OutputParameterGroupIndex.None, 0, 11, 0, AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow, "TransducerSerialNo", measurementsSupported, Hardware.TChannels.Ch1));
+            measurementOutputs.Add(new MeasurementOutput(outputParameters, "CalibrationTime", null, OutputParameterGroupIndex.None, 0, 12, 0, AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow, "CalibrationTime", measurementsSupported, Hardware.TChannels.Ch1));
+            measurementOutputs.Add(new MeasurementOutput(outputParameters, "TransducerPreampSerialNo", null, OutputParameterGroupIndex.None, 0, 13, 0, AnalysisType.Unknown, DetectorType.None, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow, "TransducerPreampSerialNo", measurementsSupported, Hardware.TChannels.Ch1));
+            measurementOutputs.Add(new MeasurementOutput(outputParameters, "GPSLatitudeInst", null, OutputParameterGroupIndex.None, 2, 0, 0, AnalysisType.BroadBand, DetectorType.None, EParameterType.None, EParameterGroup.EnvInst, EDisplayType.Weather, "GPSLatitudeInst", measurementsSupported, Hardware.TChannels.Ch1));
+            measurementOutputs.Add(new MeasurementOutput(outputParameters, "GPSLongitudeInst", null, OutputParameterGroupIndex.None, 2, 1, 0, AnalysisType.BroadBand, DetectorType.None, EParameterType.None, EParameterGroup.EnvInst, EDisplayType.Weather, "GPSLongitudeInst", measurementsSupported, Hardware.TChannels.Ch1));
 			return measurementOutputs;
 		}
 
@@ -196,40 +196,40 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (command)
 			{
-				case CommandType.start:
+				case CommandType.Start:
 					executeStart = true;
 					running = true;
 					break;
 
-				case CommandType.run:
-				case CommandType.resume:
+				case CommandType.Continue:
+				case CommandType.ResetPeriodReport:
 					running = true;
 					break;
 
-				case CommandType.pause:
-				case CommandType.stop:
-				case CommandType.exit:
+				case CommandType.BufferOverrun:
+				case CommandType.Stop:
+				case CommandType.ResetLogging:
 					running = false;
 					break;
 
 				// Reset takes over the current elapsed time input, clears the saved outputs and
 				// reports the update as finished, since no update cycle follows a reset.
-				case CommandType.reset:
+				case CommandType.Reset:
 					running = false;
 					elapsedTime = elapsedTimeInput[0];
 					ResetParameters();
 					updateFinished.Value = true;
 					break;
 
-				case CommandType.setAxisDescriptor:
+				case CommandType.AxisDescriptor:
 					// The descriptor is cloned so that later changes by the sender do not reach
 					// the parameters it is attached to.
 					AxisDescriptor axisDescriptor = ((AxisDescriptor)data).Clone() as AxisDescriptor;
 					ForceAxisDescriptorUpdate(axisDescriptor);
 					break;
 
-				case CommandType.timeElapsed:
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.MeasurementTiming)
+				case CommandType.Compute:
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 					{
 						this.Compute();
 					}
@@ -292,15 +292,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
 			{
-				case ChannelUsed.A:
-					channelString = Model.ChannelName(Hardware.TChannels.A);
+				case ChannelUsed.Channel1:
+					channelString = Model.ChannelName(Hardware.TChannels.Ch1);
 					break;
 
-				case ChannelUsed.B:
-					channelString = Model.ChannelName(Hardware.TChannels.B);
+				case ChannelUsed.Channel2:
+					channelString = Model.ChannelName(Hardware.TChannels.Ch2);
 					break;
 
-				case ChannelUsed.AB:
+				case ChannelUsed.BothChannels:
 					// Running on both channels at once is not handled, so Compute throws while
 					// ChannelUsed is AB.
 					throw new NotImplementedException();

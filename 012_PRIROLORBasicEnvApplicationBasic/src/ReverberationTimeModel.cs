@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			try
 			{
 				// Find old setup in templateFolder:
-				setupFile = storageFolder.GetSetup( this.SetupName );
+				setupFile = storageFolder.GetSetup( SetupName );
 				// Any setup with the same name is removed first, so the template or project never
 				// holds two setups under one name.
 				if( setupFile != null )
@@ -171,7 +171,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				}
 
 				// Create the new setup file:
-				setupFile = storageFolder.CreateSetup( this.SetupName );
+				setupFile = storageFolder.CreateSetup( SetupName );
 
 				// Create a configuration datafile to be written by all groups
 				currentSetup = setupFile.CreateBegin();
@@ -210,7 +210,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// Uses the storage path when the setup file object exists, otherwise only the
 				// setup name, so the message is meaningful even if GetSetup or CreateSetup threw.
 				string exceptionText = string.Format( "Could not write set-up to file: {0}",
-													( setupFile != null ) ? setupFile.FullPath : this.SetupName );
+													( setupFile != null ) ? setupFile.FullPath : SetupName );
 				DebugPrint.Trace( exceptionText );
 				throw new InvalidOperationException( exceptionText, e );
 			}
@@ -315,7 +315,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				throw new ArgumentException( "LoadFromProject (RT): Not an IPersistentDataFunctionProject" );
 			}
 
-			ModelPerformance.Start( ModelPerformanceType.LoadFromProject );
+			ModelPerformance.Start( ModelPerformanceType.TemplateModelLoadFromProject );
 
 			bool retValue = false;
 
@@ -344,7 +344,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 			// A project without a setup file is still loaded; only the return value reports that
 			// no setup was found.
-			IStorageSetup setupFile = storageFolder.GetSetup( this.SetupName );
+			IStorageSetup setupFile = storageFolder.GetSetup( SetupName );
 
 			if( setupFile != null )
 			{
@@ -363,7 +363,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			// when the selector value has not changed, and lowered again so ordinary edits behave
 			// normally.
 			relationParameter.AlwaysUpdate = true;
-			(measurementMachine as MeasurementMachineReverberationTime).RelationSelector_AfterChange( relationParameter, new ParameterEventArgs( ParameterChange.ValueValidated ) );
+			(measurementMachine as MeasurementMachineReverberationTime).RelationSelector_AfterChange( relationParameter, new ParameterEventArgs( ParameterChange.Value ) );
 			relationParameter.AlwaysUpdate = false;
 
 			// Marks the loaded data as stored; ConfirmChange uses this flag to decide whether an
@@ -372,7 +372,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 			this.PostProcessingSuspendUpdate();
 			rTPostProcessing.ReCalculate();
-			ModelPerformance.End( ModelPerformanceType.LoadFromProject );
+			ModelPerformance.End( ModelPerformanceType.TemplateModelLoadFromProject );
 
 			// Data from a stored project is present as soon as loading finishes, unlike
 			// LoadFromTemplate which sets this to false.
@@ -407,7 +407,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// identifying the template type, its version and the data file type;
 				// DataFileVersion is fixed at 1.
 				string setDescription = "ApplicationDescription=" + this.applicationDescription + ";TemplateTypeName=" + this.TemplateTypeName + ";TemplateTypeVersion=" + this.templateTypeVersion + ";DataFileType=" + this.templateModelType.ToString() + ";DataFileVersion=1";
-				ApplicationDataDescriptor applicationDataDescriptor = new ApplicationDataDescriptor(DataDescriptorCategory.Generic, 0, 0, dataSetName, setDescription);
+				ApplicationDataDescriptor applicationDataDescriptor = new ApplicationDataDescriptor(DataDescriptorCategory.Other, 0, 0, dataSetName, setDescription);
 				dataDescriptorCollection.Add( applicationDataDescriptor );
 
 				parameterRecording.Write( dataDescriptorCollection );
@@ -444,13 +444,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					// instrument is closing.
 					if (!shutdown)
 					{
-						measurementMachine.GUIFeedBack(FeedBack.NoStorageDone);
+						measurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
 					}
 					return false;
 				}
 			}
 
-			ModelPerformance.Start( ModelPerformanceType.SaveToProject );
+			ModelPerformance.Start( ModelPerformanceType.ModelSaveModelToProject );
 
 			// The machine is moved into its stored state before any storage work, so failures
 			// below report DataNotStored rather than leaving a running state.
@@ -502,7 +502,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 				// With map based measurements the source and receiver folders are kept, so the
 				// stored project retains its geometry.
-				bool mapBased = (MapBased)model.SetupParameters[Model.ParameterMapBased].Value == MapBased.On;
+				bool mapBased = (MapBased)model.SetupParameters[Parameters.MapBased].Value == MapBased.on;
 				if (!mapBased) // For map based measurements, it is prefererable to keep the geometry folders for the existing measurements. So don't delete these, only clear if not map based. 
 				{
 					// Deleting index 0 until the count reaches zero avoids skipping entries as the
@@ -558,7 +558,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					if (serialMeas && (existingRelationbyName == null))
 					{
 						string warningString = model.Localization.GetString("GUI.Warning.SerialMeasInEmptyMeas");
-						PopUpAnswer popUpAnswer = model.QueryUser(warningString, PopUpButtons.YesNo, PopUpSeverity.Warning);
+						PopUpAnswer popUpAnswer = model.QueryUser(warningString, PopUpButtons.YesAndNo, PopUpSeverity.Warning);
 						if (popUpAnswer == PopUpAnswer.No)
 						{
 							this.measurementMachine.DataNotStored();
@@ -579,7 +579,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						{
 							warningString = model.Localization.GetString("GUI.Warning.OverWriteMeasurement");
 						}
-						PopUpAnswer popUpAnswer = model.QueryUser(warningString, PopUpButtons.YesNo, PopUpSeverity.Warning);
+						PopUpAnswer popUpAnswer = model.QueryUser(warningString, PopUpButtons.YesAndNo, PopUpSeverity.Warning);
 						if (popUpAnswer == PopUpAnswer.No)
 						{
 							this.measurementMachine.DataNotStored();
@@ -640,7 +640,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 						// In non map based mode the function counts measurements, so each new
 						// relation advances the counter.
-						if ((MapBased)this.model.SetupParameters[Model.ParameterMapBased].Value == MapBased.Off)
+						if ((MapBased)this.model.SetupParameters[Parameters.MapBased].Value == MapBased.off)
 						{
 							currentFunction.MeasurementCounter += 1;
 
@@ -678,7 +678,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					// Transfer annotations made for temporary measurement to existing measurement or newly created recording (works on annotations, so no difference...)
 					for (int counter = 0; counter < existingRelation.Annotations.Count; counter++)
 					{
-						if (existingRelation.Annotations[counter].Type == PersistentDataAnnotationType.Heading)
+						if (existingRelation.Annotations[counter].Type == PersistentDataAnnotationType.Text)
 						{
 							existingRelation.Annotations[counter].Delete();
 						}
@@ -687,7 +687,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					IPersistentDataRelation temporaryMeasurement = model.CurrentFunctionProject.Functions["T2"].Relations["SxRy"];
 					for (int counter = 0; counter < temporaryMeasurement.Annotations.Count; counter++)
 					{
-						if (temporaryMeasurement.Annotations[counter].Type == PersistentDataAnnotationType.Heading)
+						if (temporaryMeasurement.Annotations[counter].Type == PersistentDataAnnotationType.Text)
 						{
 							temporaryMeasurement.Annotations[0].MoveTo(existingRelation);
 						}
@@ -729,13 +729,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// So, don't throw an exception - just tell the user.
 				model.CurrentFunctionProject = null;
 				this.measurementMachine.DataNotStored();
-				ModelPerformance.End( ModelPerformanceType.SaveToProject );
+				ModelPerformance.End( ModelPerformanceType.ModelSaveModelToProject );
 				model.ShowMessage(model.Localization.GetString("GUI.DeviceRemoved"), PopUpSeverity.Warning);
 
 				return false;
 			}
 
-			ModelPerformance.End( ModelPerformanceType.SaveToProject );
+			ModelPerformance.End( ModelPerformanceType.ModelSaveModelToProject );
 
 			// just to make the temporary one ready for the next begin..
 			((MeasurementMachineReverberationTime)this.measurementMachine).ActivateNextRelation();
@@ -918,7 +918,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		{
 			// Saves the setup plus the source and receiver folders of the working project into the
 			// template, but no measurement data.
-			ModelPerformance.Start( ModelPerformanceType.SaveToTemplate );
+			ModelPerformance.Start( ModelPerformanceType.TemplateModelSaveToTemplate );
 
 			if( template == null )
 			{
@@ -972,7 +972,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					workingProject.Functions["T2"].Sources[i].StorageFolder.CopyTo( templateFolder );
 				}
 
-				ModelPerformance.End( ModelPerformanceType.SaveToTemplate );
+				ModelPerformance.End( ModelPerformanceType.TemplateModelSaveToTemplate );
 			}
 			else
 			{
@@ -1091,7 +1091,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			// Apply setupParameter "RelationSelector":
 			IParameter relationParameter = model.SetupParameters["RelationSelector"];
 			relationParameter.AlwaysUpdate = true;
-			(measurementMachine as MeasurementMachineReverberationTime).RelationSelector_AfterChange( relationParameter, new ParameterEventArgs( ParameterChange.ValueValidated ) );
+			(measurementMachine as MeasurementMachineReverberationTime).RelationSelector_AfterChange( relationParameter, new ParameterEventArgs( ParameterChange.Value ) );
 			relationParameter.AlwaysUpdate = false;
 			
 			// A new session from a template has no results yet.
@@ -1195,8 +1195,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			// change is accepted and the measurement must restart.
 			switch( change )
 			{
-				case ConfirmedChange.CPBBandwidth:
-				case ConfirmedChange.GeneratorEscapeTime:
+				case ConfirmedChange.Project:
+				case ConfirmedChange.Template:
 				{
 					bool ok = measurementMachine.ConfirmChange( change );
 					if( ok )
@@ -1206,13 +1206,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					return ok;
 				}
 				// This change is always accepted without asking the measurement machine.
-				case ConfirmedChange.MaxPeakRecordingLevel:
+				case ConfirmedChange.Setup:
 				{
 					return true;
 				}
-				case ConfirmedChange.NoOfMeasurements:
-				case ConfirmedChange.WBHigherFrequency:
-				case ConfirmedChange.WBLowerFrequency:
+				case ConfirmedChange.CurrentDevice:
+				case ConfirmedChange.CurrentJob:
+				case ConfirmedChange.CurrentJobSameDevice:
 				{
 					// Without a measurement machine these changes are refused rather than
 					// accepted.
@@ -1222,7 +1222,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					}
 					return measurementMachine.ConfirmChange( change );
 				}
-				case ConfirmedChange.AbsoluteTime:
+				case ConfirmedChange.Save:
 				{
 					if (measurementMachine == null || !measurementMachine.ConfirmChange(change))
 					{
@@ -1237,7 +1237,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					}
 					return true;
 				}
-				case ConfirmedChange.LowerFrequency:
+				case ConfirmedChange.CurrentTransducer:
 				{
 					bool ok = measurementMachine.ConfirmChange( change );
 					if (ok)
@@ -1250,9 +1250,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					}
 					return ok;
 				}
-				case ConfirmedChange.NoOfTriggers:
-				case ConfirmedChange.TriggerLevel:
-				case ConfirmedChange.TriggerRepeat:
+				case ConfirmedChange.PowerOff:
+				case ConfirmedChange.DateTime:
+				case ConfirmedChange.TimeZone:
 				{
 					if( measurementMachine == null )
 					{
@@ -1260,7 +1260,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					}
 					return measurementMachine.ConfirmChange( change );
 				}
-				case ConfirmedChange.EnsembleAveraging:
+				case ConfirmedChange.AutoSuspend:
 				{
 					return true;
 				}
@@ -1519,7 +1519,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				string[] requiredLicense = DefaultRequiredLicense( model.InstrumentType );
 
 				// then add any additional license for other functionality, like SoundRecording.
-				if( ( soundRecordingParameterGroup.Parameters["SoundRecordingMode"] != null ) && ( (SoundRecordingMode)(soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value) != SoundRecordingMode.None ) )
+				if( ( soundRecordingParameterGroup.Parameters["SoundRecordingMode"] != null ) && ( (SoundRecordingMode)(soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value) != SoundRecordingMode.Off ) )
 				{
 					requiredLicense = AddSoundRecording( requiredLicense );
 				}
@@ -1809,7 +1809,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		{
 
 			// Decay data is stored as 16 bit values in hundredths of a dB and shown in dB.
-			IParameter p =	BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "ReverberationDecay", (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			IParameter p =	BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "ReverberationDecay", (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// Validation is off and updates are forced so every new array is accepted and passed
 			// on, even if it equals the previous one.
 			p.Validating = false;
@@ -1825,18 +1825,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					// Each result name gets a value array, a status array and a regression array;
 					// the status and regression names are built with the same suffixes used in
 					// BackupDataParallel and MergeDataSerial.
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S16, ModelUnits.Units100, ModelUnits.Units );
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units );
 					p.Validating = false;
 					p.AlwaysUpdate = true;
 					updateAxisDescriptorParameters.Add(p);
 
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.Status, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S32, null, null );
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.Status, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int32, null, null );
 					p.Validating = false;
 					p.AlwaysUpdate = true;
 					updateAxisDescriptorParameters.Add(p);
 
 
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.Regression, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S16, null, null );
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.Regression, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int16, null, null );
 					p.Validating = false;
 					p.AlwaysUpdate = true;
 					updateAxisDescriptorParameters.Add(p);
@@ -1847,7 +1847,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
 			model.Localization.Localize(p, p.Name);
 
-			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CalibrationSensitivity", 0, ParameterDataType.R64, ModelUnits.UnitVPerPa, ModelUnits.UnitmVPerPa);
+			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CalibrationSensitivity", 0, ParameterDataType.Double, ModelUnits.UnitVPerPa, ModelUnits.UnitmVPerPa);
 			BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
 			model.Localization.Localize(p, p.Name);
 
@@ -1859,17 +1859,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
 			model.Localization.Localize(p, p.Name);
 
-			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "FullScaleLevelShadow", 0, ParameterDataType.R64, ModelUnits.UnitdB, ModelUnits.UnitdB);
+			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "FullScaleLevelShadow", 0, ParameterDataType.Double, ModelUnits.UnitdB, ModelUnits.UnitdB);
 			BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
 			// 140 dB is the value reported while the shadow level is undefined.
 			p.UndefinedValue = 140d;
-			((BasicEnvUserObject)p.UserObject.SpecificUserObject).BaseLocalName = Parameters.FullScaleLevelName;
+			((BasicEnvUserObject)((UserObject)p.UserObject).SpecificUserObject).BaseLocalName = Parameters.FullScaleLevelName;
 			model.Localization.Localize(p, Parameters.FullScaleLevelName);
 
-			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MaxInputLevelShadow", 0, ParameterDataType.R64, ModelUnits.UnitdB, ModelUnits.UnitdB);
+			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MaxInputLevelShadow", 0, ParameterDataType.Double, ModelUnits.UnitdB, ModelUnits.UnitdB);
 			BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
 			p.UndefinedValue = 140d;
-			((BasicEnvUserObject)p.UserObject.SpecificUserObject).BaseLocalName = Parameters.MaxInputLevelName;
+			((BasicEnvUserObject)((UserObject)p.UserObject).SpecificUserObject).BaseLocalName = Parameters.MaxInputLevelName;
 			model.Localization.Localize(p, Parameters.MaxInputLevelName);
 		}
 
@@ -1888,7 +1888,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				string             name     = parameters[i].Name;
 				PRIROLOR.Platform.Data.DataType type     = parameters[i].DataFormatDataType;
 				int                isArray  = parameters[i].Rank > 0 ? 1 : 0;
-				IParameter         parameter = ParameterFactory.CreateParameter( name, type, isArray == 1, true );
+				IParameter         parameter = ParameterFactory.CreateParameter( name, type, isArray, true );
 				parameter.UserObject = new UserObject(); 
 				((UserObject)parameter.UserObject).SpecificUserObject = new BasicEnvUserObject(); 
 				parameter.Validating	 = parameters[i].Validating;
@@ -1905,14 +1905,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 		{
 			BasicEnvModel.CreateNoSaveParameters(model, parameters, outputParameters );
-			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LACF", 0, ParameterDataType.S16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
-			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LCZF", 0, ParameterDataType.S16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
-			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LACF(100ms)", 0, ParameterDataType.S16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
-			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LCZF(100ms)", 0, ParameterDataType.S16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
+			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LACF", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
+			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LCZF", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
+			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LACF(100ms)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
+			BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "LCZF(100ms)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB );
 
 			// A parameter that gives the state of the statemachine is added.
 			string delegateName = "MeasurementMachine";
-			int mType = (int)ParameterDataType.Enumeration;
+			int mType = (int)ParameterDataType.Enum;
 			IParameter p;
 			// The state parameter's enumeration lists every state the state machine may report.
 			p = ParameterFactory.CreateScalarParameter( delegateName, (ParameterDataType)mType, new object[] {
@@ -1955,49 +1955,49 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			parameters.Add(p);
 			outputParameters.Add(p);
 
-			BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.S16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-			BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.S16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 			// Room average parameters are also collected in roomParameters so they can be handled
 			// as one set.
-			p =	BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "ReverberationDecayRoomAverage", (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S16, null, null );
-			((BasicEnvUserObject)p.UserObject.SpecificUserObject).BaseLocalName = p.Name;
+			p =	BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, "ReverberationDecayRoomAverage", (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int16, null, null );
+			((BasicEnvUserObject)((UserObject)p.UserObject).SpecificUserObject).BaseLocalName = p.Name;
 			roomParameters.Add(p);
 
 			foreach( string parameterNames in ReverberationTimeSetupParameterGroup.rtParamNames )
 			{
 				if(parameterNames != BasicEnvModel.NoneName)  
 				{
-					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.RelationSpectrum, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S16, ModelUnits.Units100, ModelUnits.Units );
-					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.RelationStatus, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S32, null, null );
+					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.RelationSpectrum, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units );
+					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.RelationStatus, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int32, null, null );
 
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.RoomAverage, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S16, ModelUnits.Units100, ModelUnits.Units );
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.RoomAverage, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units );
 					BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
-					BasicEnvModel.AddUserObjectInfo(p, parameterNames + Model.RoomAverage, "", "");
-					((BasicEnvUserObject)p.UserObject.SpecificUserObject).BaseLocalName = p.Name;
+					BasicEnvModel.AddUserObjectInfo(p, parameterNames + Parameters.RoomAverage, "", "");
+					((BasicEnvUserObject)((UserObject)p.UserObject).SpecificUserObject).BaseLocalName = p.Name;
 					roomParameters.Add(p);
 
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.RoomAverageStatus, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S32, null, null );
-					((BasicEnvUserObject)p.UserObject.SpecificUserObject).BaseLocalName = p.Name;
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.RoomAverageStatus, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int32, null, null );
+					((BasicEnvUserObject)((UserObject)p.UserObject).SpecificUserObject).BaseLocalName = p.Name;
 					roomParameters.Add(p);
 
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.RoomAverageRegression, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.S16, null, null );
-					((BasicEnvUserObject)p.UserObject.SpecificUserObject).BaseLocalName = p.Name;
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.RoomAverageRegression, (int)ArrayLength.LengthReverberationDecay, ParameterDataType.Int16, null, null );
+					((BasicEnvUserObject)((UserObject)p.UserObject).SpecificUserObject).BaseLocalName = p.Name;
 					roomParameters.Add(p);
 
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.Average, 0, ParameterDataType.S16, ModelUnits.Units100, ModelUnits.Units );
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.Average, 0, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units );
 					// These averages are marked with a specific parameter group value used
 					// elsewhere for display.
 					BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)(268435479), (EDisplayType)0);
-					BasicEnvModel.AddUserObjectInfo(p, parameterNames + Model.Average, "", "");
+					BasicEnvModel.AddUserObjectInfo(p, parameterNames + Parameters.Average, "", "");
 
-					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.StatusAverage, 0, ParameterDataType.S32, null, null );
+					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.StatusAverage, 0, ParameterDataType.Int32, null, null );
 
-					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.RoomAverageAverage, 0, ParameterDataType.S16, ModelUnits.Units100, ModelUnits.Units );
+					p = BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.RoomAverageAverage, 0, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units );
 					BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)(268435479), (EDisplayType)0);
-					BasicEnvModel.AddUserObjectInfo(p, parameterNames + Model.RoomAverageAverage, "", "");
+					BasicEnvModel.AddUserObjectInfo(p, parameterNames + Parameters.RoomAverageAverage, "", "");
 
-					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Model.RoomAverageStatusAverage, 0, ParameterDataType.S32, null, null );
+					BasicEnvModel.CreateAddSimpleOutputParameter( model.Localization, parameters, outputParameters, parameterNames + Parameters.RoomAverageStatusAverage, 0, ParameterDataType.Int32, null, null );
 				}
 			}
 
@@ -2008,7 +2008,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			toRealTime.Value = false;
 
 			// Full scale and max input levels for both channels
-			p = ParameterFactory.CreateScalarParameter( Parameters.FullScaleLevelName, ParameterDataType.R64 );
+			p = ParameterFactory.CreateScalarParameter( Parameters.FullScaleLevelName, ParameterDataType.Double );
 			p.UnitOutput = ModelUnits.UnitdB;
 			p.UserObject = new UserObject();
 			p.Validating = false;
@@ -2024,7 +2024,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			parameters.Add( p );
 			outputParameters.Add( p );
 
-			p = ParameterFactory.CreateScalarParameter( Parameters.MaxInputLevelName, ParameterDataType.R64 );
+			p = ParameterFactory.CreateScalarParameter( Parameters.MaxInputLevelName, ParameterDataType.Double );
 			p.Unit = ModelUnits.UnitdB;
 			p.UnitOutput = ModelUnits.UnitdB;
 			p.UserObject = new UserObject();
@@ -2038,7 +2038,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			parameters.Add( p );
 			outputParameters.Add( p );
 
-			p = ParameterFactory.CreateScalarParameter( Parameters.FullScaleLevelName + Model.ChannelName(TChannels.Ch2), ParameterDataType.R64 );
+			p = ParameterFactory.CreateScalarParameter( Parameters.FullScaleLevelName + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double );
 			p.UnitOutput = ModelUnits.UnitdB;
 			p.UserObject = new UserObject();
 			p.Validating = false;
@@ -2052,7 +2052,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			parameters.Add( p );
 			outputParameters.Add( p );
 
-			p = ParameterFactory.CreateScalarParameter( Parameters.MaxInputLevelName + Model.ChannelName(TChannels.Ch2), ParameterDataType.R64 );
+			p = ParameterFactory.CreateScalarParameter( Parameters.MaxInputLevelName + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double );
 			p.Unit = ModelUnits.UnitdB;
 			p.UnitOutput = ModelUnits.UnitdB;
 			p.UserObject = new UserObject();
@@ -2083,8 +2083,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 			switch( eventArgs.Part )
 			{
-				case ParameterChange.ValueValidated: // From wrapper
-				case ParameterChange.ValueChanged:
+				case ParameterChange.Defaulted: // From wrapper
+				case ParameterChange.Value:
 				{
 					// Ch2
 					TChannels ch = Model.GetChannel(p.Name);
@@ -2098,8 +2098,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					}
 					return;
 				}
+				case ParameterChange.UndefinedValue:
 				case ParameterChange.Undefined:
-				case ParameterChange.UndefinedReset:
 				{
 					return;
 				}
@@ -2139,11 +2139,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				IParameter measurementFlow = model.SetupParameters[Parameters.MeasurementFlowName];
 				int receiverCount = function.Receivers.Count;
 				int sourceCount = function.Sources.Count;
-				bool mapBased = (MapBased)model.SetupParameters[Parameters.MapBased].Value == MapBased.On;
+				bool mapBased = (MapBased)model.SetupParameters[Parameters.MapBased].Value == MapBased.on;
 
 				if (mapBased)
 				{
-					bool measAll = (MeasAllPos)model.SetupParameters[Parameters.MeasAllPos].Value == MeasAllPos.On;
+					bool measAll = (MeasAllPos)model.SetupParameters[Parameters.MeasAllPos].Value == MeasAllPos.on;
 					int noPosPerSource = model.SetupParameters[Parameters.NoPosPerSource].ValueInt32;
 					IParameter relationSelector = model.SetupParameters[Parameters.RelationSelectorName];
 					string currentSelectedParam = relationSelector.ValueString;
@@ -2201,7 +2201,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 					// Receiver centred flow orders names by receiver first, then source; every
 					// other case orders by source first.
-					if( measAll && (MeasurementFlow)measurementFlow.Value == MeasurementFlow.ReceiverCenter )
+					if( measAll && (MeasurementFlow)measurementFlow.Value == MeasurementFlow.ReceiversFirst )
 					{
 						for( int receiverCounter = 0; receiverCounter < receiverCount; receiverCounter++ )
 						{
@@ -2421,28 +2421,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					// Rename, delete and move change the available relations, so the list is
 					// rebuilt; rename and delete also mark the template as changed.
 					if( (PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Renamed ||
-						(PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Deleted ||
-						(PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Moved )
+						(PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.RelationDeleted ||
+						(PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.RelationAdded )
 					{
 
 
 						this.UpdateRelationSelectorValueDomain();
 						
-						if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Renamed || (PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Deleted)
+						if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Renamed || (PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.RelationDeleted)
 						{
 							model.SystemParameters["TemplateDirty"].SetValue(true);
 						}
 					}
 					// After a move the relation parameters are reloaded and the current selection
 					// is applied again for the moved project.
-					if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Moved)
+					if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.RelationAdded)
 					{
 						(this.measurementMachine as MeasurementMachineReverberationTime).LoadRelationParameters();
 						(this.measurementMachine as MeasurementMachineReverberationTime).RelationSelector_AfterChange(
 							this.model.SetupParameters["RelationSelector"],
-							new ParameterEventArgs(ParameterChange.ValueValidated));
+							new ParameterEventArgs(ParameterChange.Value));
 					}
-					if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.Edited)
+					if ((PersistentDataProjectEventType)eventType == PersistentDataProjectEventType.AnnotationAdded)
 					{
 						// An edited project only flags its metadata; it is written at the next
 						// SaveToProject.
@@ -2451,7 +2451,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				}
 					break;
 
-				case PersistentDataObjectType.FunctionSource:
+				case PersistentDataObjectType.Source:
 				{
 					// A created source adds names to the list; a deleted one only marks the
 					// template changed.
@@ -2460,7 +2460,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						this.UpdateRelationSelectorValueDomain();
 						model.SystemParameters["TemplateDirty"].SetValue(true);
 					}
-					else if ((PersistentDataSourceEventType)eventType == PersistentDataSourceEventType.DeletedAfter)
+					else if ((PersistentDataSourceEventType)eventType == PersistentDataSourceEventType.Temporary)
 					{
 						model.SystemParameters["TemplateDirty"].SetValue(true);
 					}
@@ -2469,7 +2469,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					break;
 
 
-				case PersistentDataObjectType.FunctionReceiver:
+				case PersistentDataObjectType.Receiver:
 				{
 					// Same handling as for sources.
 					if( (PersistentDataReceiverEventType)eventType == PersistentDataReceiverEventType.Created )
@@ -2477,7 +2477,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						this.UpdateRelationSelectorValueDomain();
 						model.SystemParameters["TemplateDirty"].SetValue(true);
 					}
-					else if ((PersistentDataReceiverEventType)eventType == PersistentDataReceiverEventType.DeletedAfter)
+					else if ((PersistentDataReceiverEventType)eventType == PersistentDataReceiverEventType.Temporary)
 					{
 						model.SystemParameters["TemplateDirty"].SetValue(true);
 					}
@@ -2485,7 +2485,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					break;
 
 
-				case PersistentDataObjectType.FunctionRecording:
+				case PersistentDataObjectType.Relation:
 				{
 					// A new recording adds a relation name; an edited one reloads the relation
 					// parameters.
@@ -2494,7 +2494,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						// Update the valueDomain:
 						this.UpdateRelationSelectorValueDomain();
 					}
-					else if( (PersistentDataRelationEventType)eventType == PersistentDataRelationEventType.EditedAfter )
+					else if( (PersistentDataRelationEventType)eventType == PersistentDataRelationEventType.Excluded )
 					{
 						(this.measurementMachine as MeasurementMachineReverberationTime).LoadRelationParameters();
 					}
@@ -2508,9 +2508,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		{
 			// With AutoSave on, a manual save is refused unless the machine is paused, and the
 			// user is told that nothing was stored.
-			if (cmdName == "Save" && RTMeasurementStateMachine.States.Paused != (RTMeasurementStateMachine.States)model.OutputParameters["MeasurementMachine"].Value && AutoSave.On == (AutoSave)model.SetupParameters["AutoSave"].Value)
+			if (cmdName == "Save" && RTMeasurementStateMachine.States.Paused != (RTMeasurementStateMachine.States)model.OutputParameters["MeasurementMachine"].Value && AutoSave.on == (AutoSave)model.SetupParameters["AutoSave"].Value)
 			{
-				this.measurementMachine.GUIFeedBack(FeedBack.NoStorageDone);
+				this.measurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
 				return false;
 			}
 			return true;

@@ -96,7 +96,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Compute.
             switch (command)
             {
-                case CommandType.StartMeasurement:
+                case CommandType.Start:
                     measuring = true;
                     break;
                 case CommandType.Stop:
@@ -105,11 +105,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case CommandType.Continue:
                     measuring = true;
                     break;
-                case CommandType.Pause:
+                case CommandType.Reset:
                     measuring = false;
                     break;
-                case CommandType.MeasurementReady:
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Averaging)
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2)
                     {
                         this.Compute();
                     }

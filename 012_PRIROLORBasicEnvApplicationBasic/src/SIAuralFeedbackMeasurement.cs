@@ -92,7 +92,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.StartMeasurement:
+                case CommandType.Start:
                     this.running = true;
                     // Start and Continue restart the tone pattern from count 0.
                     count = 0;
@@ -113,16 +113,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     frontend.Settings.ToneGeneratorLevel = toneLevel;
                     frontend.Settings.HeadphoneGeneratorOutputDecay = 0x434C;
                     break;
-                case CommandType.Pause:
+                case CommandType.Reset:
                     this.running = false;
                     DoTone((int)Tone.A3);
                     frontend.Settings.HeadphoneGeneratorOutputGain = 0;
                     frontend.Settings.HeadphoneGeneratorOutputDecay = 0x7FFFFF;
                     break;
-                case CommandType.MeasurementReady:
+                case CommandType.Compute:
                     // Only the averaging timer's ready event produces a tone; other timers are
                     // ignored.
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Averaging)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2)
                     {
                         this.Compute();
                     }

@@ -56,25 +56,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					running = false;
 					
 					break;
-				case CommandType.Pause:
+				case CommandType.Continue:
 					running = true;
 					
 					break;
-				case CommandType.Resume:
+				case CommandType.Reset:
 					running = false;
 					
 					break;
 				case CommandType.Compute:
-					if ((FrontendBase.Timers) data == FrontendBase.Timers.Presentation)
+					if ((FrontendBase.Timers) data == FrontendBase.Timers.Timer3)
 					{
 						Compute();
 					}
 
 					break;
-				case CommandType.RecallPaused:
-				case CommandType.Capture:
-				case CommandType.Present:
-				case CommandType.Ramp:
+				case CommandType.BackErase:
+				case CommandType.AxisDescriptor:
+				case CommandType.BufferOverrun:
+				case CommandType.None:
 					break;
 			}
 		}
@@ -89,23 +89,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // Limits are in hundredths of a dB, as lpkInput is compared against them. With full scale
         // 120 and Normal range the limit is (120 - 20) * 100 = 10000; any other range setting
         // lowers it by a further 30 dB to 7000.
-        double overloadLimit = (fullScaleLevel - overloadHeadroom + (rangeSetting == RangeSetting.Normal ? 0 : -30)) * 100;
+        double overloadLimit = (fullScaleLevel - overloadHeadroom + (rangeSetting == RangeSetting.Low ? 0 : -30)) * 100;
 
         // Only index 0 of each channel's overload flags is read; an overload on either channel
         // drops the gain on both.
-        if(overloadInput[(int) TChannels.Channel1][0] || overloadInput[(int) TChannels.Channel2][0])
+        if(overloadInput[(int) TChannels.Ch1][0] || overloadInput[(int) TChannels.Ch2][0])
         {
-          frontend.Settings.SetInputgain( TChannels.Channel1, 0 );
-          frontend.Settings.SetInputgain( TChannels.Channel2, 0 );
+          frontend.Settings.SetInputgain( TChannels.Ch1, 0 );
+          frontend.Settings.SetInputgain( TChannels.Ch2, 0 );
         }
         else
         {
           // Index 2 of each channel's peak values is checked against the limit, so a channel can
           // lower the gain without overloading.
-          if(lpkInput[(int) TChannels.Channel1][2] > overloadLimit || lpkInput[(int) TChannels.Channel2][2] > overloadLimit)
+          if(lpkInput[(int) TChannels.Ch1][2] > overloadLimit || lpkInput[(int) TChannels.Ch2][2] > overloadLimit)
           {
-            frontend.Settings.SetInputgain( TChannels.Channel1, 0 );
-            frontend.Settings.SetInputgain( TChannels.Channel2, 0 );
+            frontend.Settings.SetInputgain( TChannels.Ch1, 0 );
+            frontend.Settings.SetInputgain( TChannels.Ch2, 0 );
           }
         }
 

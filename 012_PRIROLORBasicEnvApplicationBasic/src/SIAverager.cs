@@ -116,21 +116,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           // resets again.
           SaveBackErase();
 					break;
-				case CommandType.Stop:
+				case CommandType.Reset:
 					running = false;
 					Reset();
 					break;
-				case CommandType.Pause:
+				case CommandType.Continue:
           SaveBackErase();
           running = true;
 					break;
-				case CommandType.Resume:
+				case CommandType.Stop:
 					running = false;
 					break;
-				case CommandType.RecallPaused:
+				case CommandType.BackErase:
           RecallBackErase();
           break;
-        case CommandType.UpdateFilter:
+        case CommandType.AxisDescriptor:
           AxisDescriptor axisDescriptor = (AxisDescriptor)data;
 
           // A Delta of 1 is read as full octave, which selects the octave A-weighting table; any
@@ -142,15 +142,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           aWeighting = fullOctave ? SICalculation.aWeightingOctave : SICalculation.aWeightingThirdOctave;
 				  break;
 				case CommandType.Compute:
-					if ((FrontendBase.Timers) data == FrontendBase.Timers.Presentation)
+					if ((FrontendBase.Timers) data == FrontendBase.Timers.Timer3)
 					{
 						Compute();
 					}
   	
 					break;
-				case CommandType.Capture:
-				case CommandType.Present:
-				case CommandType.Ramp:
+				case CommandType.BufferOverrun:
+				case CommandType.None:
+				case CommandType.ResetLogging:
 					break;
 			}
 		}
@@ -214,13 +214,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         // Check for overload
-        if (overloadInput[(int)TChannels.Channel1][0] || overloadInput[(int)TChannels.Channel2][0])
+        if (overloadInput[(int)TChannels.Ch1][0] || overloadInput[(int)TChannels.Ch2][0])
         {
           outputs.latchedOverload = true;
         }
 
-        outputs.elapsedTime = count * SevenOne.DateTimeConstants.MSecsPerSec;
-        outputs.measurementTime = countTotal * SevenOne.DateTimeConstants.MSecsPerSec;
+        outputs.elapsedTime = count * 1000;
+        outputs.measurementTime = countTotal * 1000;
 			}
 		}
 
@@ -228,15 +228,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			for (int band = 0; band < noBands; band++)
 			{
-				pressureDoseCpb[band] += DB100.FromdB100(pressureCpbLeqInput[(int)TChannels.Channel1, band]);
+				pressureDoseCpb[band] += DB100.FromdB100(pressureCpbLeqInput[(int)TChannels.Ch1, band]);
 				// Intensity is summed with its sign, so opposite directions cancel; the band
 				// magnitude and direction are taken from the signed sum afterwards.
-				intensityDoseCpb[band] += (directionCpbLeqInput[(int)TChannels.Channel1, band] ? -1 : 1) * DB100.FromdB100(intensityCpbLeqInput[(int)TChannels.Channel1, band]);
+				intensityDoseCpb[band] += (directionCpbLeqInput[(int)TChannels.Ch1, band] ? -1 : 1) * DB100.FromdB100(intensityCpbLeqInput[(int)TChannels.Ch1, band]);
 			}
 
 			// The overload input is converted from hundredths of a dB like the levels, then
 			// summed.
-			overloadPercentDose += DB100.FromdB100(overloadPercentInput[(int)TChannels.Channel1]);
+			overloadPercentDose += DB100.FromdB100(overloadPercentInput[(int)TChannels.Ch1]);
 		}
 
 		private void CalculatePressureIntensitySpectra()
@@ -290,7 +290,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
 
       // measurementTime is left as it was; only elapsedTime follows the recalled count.
-      outputs.elapsedTime = count * SevenOne.DateTimeConstants.MSecsPerSec;
+      outputs.elapsedTime = count * 1000;
     }
 
 		// IDisposable

@@ -5,6 +5,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
   using PRIROLOR.BasicEnv.Calculations;
   using PRIROLOR.BasicEnv.Hardware;
   using PRIROLOR.Platform.Data;
+  using CommandType = PRIROLOR.BasicEnv.Application.CommandType;
   using PRIROLOR.Platform.Utility;
   using PRIROLOR.Platform.Utility.Win32;
 
@@ -121,8 +122,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     private Int16[] lastIEC61043ComplianceSpectrumOctaves = new Int16[maxNoSpectralLines / 3];
     private double[] pressureResidualIntensityHFDoses = new double[maxNoSpectralLines];
 
-    private PersistentDataCalibratorType calibratorType = PersistentDataCalibratorType.LinearSensitivityAdjustMethod;
-    private FreqWeight frequencyWeight = FreqWeight.ChannelFweighting;
+    private PersistentDataCalibratorType calibratorType = PersistentDataCalibratorType.Type4231;
+    private FreqWeight frequencyWeight = FreqWeight.Z;
 
     // Data inputs
     private Int16[,] pressureCpbInput;
@@ -258,7 +259,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       switch (command)
       {
-        case CommandType.RangeChangeOK:
+        case CommandType.AxisDescriptor:
           axisDescriptor = (AxisDescriptor)((AxisDescriptor)data).Clone();
           // Delta 1 marks octave spacing; the band indices below are counted from the first band
           // of the axis.
@@ -283,7 +284,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
           aWeighting = fullOctave ? SICalculation.aWeightingOctave : SICalculation.aWeightingThirdOctave;
           break;
-        case CommandType.PhaseCalibStart:
+        case CommandType.Continue:
           running = true;
           break;
         case CommandType.Start:
@@ -292,25 +293,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         case CommandType.Stop:  // called when settings are changing
           running = false;
           break;
-        case CommandType.Break:
+        case CommandType.Reset:
           running = false;
           break;
-        case CommandType.Pause:
+        case CommandType.BufferOverrun:
           running = false;
           break;
-        case CommandType.ADATimerInd:
-          if ((FrontendBase.Timers)data == FrontendBase.Timers.START_TIMER_1_SEC)
+        case CommandType.Compute:
+          if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
           {
             // Calculation runs once per one-second timer tick, so all counts and doses are in
             // one-second blocks.
             Compute();
           }
           break;
-        case CommandType.DefaultSettings:
-        case CommandType.HWVersionChange:
-        case CommandType.ForceOverload:
-        case CommandType.Trigger:
-        case CommandType.IntervalTimeout:
+        case CommandType.BackErase:
+        case CommandType.None:
+        case CommandType.ResetLogging:
+        case CommandType.ResetPeriodReport:
+        case CommandType.ResetTotalPeriod:
           break;
         default:
           // Commands not listed here throw, so any new command needs a case.
@@ -917,24 +918,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             totalPhaseCorrectionLF = ((SettingsSI)frontend.Settings).ElectricPhaseCorrection;
 
             acousticPhaseCorrectionLF = 0.0;
-            Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
-            Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
+            PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
+            PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
 
             ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionLF = acousticPhaseCorrectionLF;
             acousticPhaseCorrectionLF = ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionLF;
             totalPhaseCorrectionLF = acousticPhaseCorrectionLF + ((SettingsSI)frontend.Settings).ElectricPhaseCorrection;
 
-            Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
-            Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
+            PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
+            PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
 
             acousticPhaseCorrectionHF = 0.0;
 
             ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionHF = acousticPhaseCorrectionHF;
 
-            Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionHF " + acousticPhaseCorrectionHF + "\r\n");
+            PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionHF " + acousticPhaseCorrectionHF + "\r\n");
 
             // Synkronisera instr med CalibrationParameters
-            Thread.Sleep(2000);
+            System.Threading.Thread.Sleep(2000);
             frontend.Settings.SyncInfo = true;
             waitSyncInfo = true;
 
@@ -951,27 +952,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               // adds deltaKLF to the total.
               totalPhaseCorrectionLF += deltaKLF;
               acousticPhaseCorrectionLF = totalPhaseCorrectionLF - ((SettingsSI)frontend.Settings).ElectricPhaseCorrection;
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
 
               // Update Settings before next run.
               ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionLF = acousticPhaseCorrectionLF;
               acousticPhaseCorrectionLF = ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionLF;
               totalPhaseCorrectionLF = acousticPhaseCorrectionLF + ((SettingsSI)frontend.Settings).ElectricPhaseCorrection;
 
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
 
 
               // The HF correction builds up the same way, adding this run's deltaKHF.
               acousticPhaseCorrectionHF += deltaKHF;
 
               ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionHF = acousticPhaseCorrectionHF;
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionHF " + acousticPhaseCorrectionHF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionHF " + acousticPhaseCorrectionHF + "\r\n");
 
 
               // Synchronize instrument and GUI
-              Thread.Sleep(2000);
+              System.Threading.Thread.Sleep(2000);
               frontend.Settings.SyncInfo = true;
               waitSyncInfo = true;
 
@@ -988,24 +989,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
               totalPhaseCorrectionLF += deltaKLF;
               acousticPhaseCorrectionLF = totalPhaseCorrectionLF - ((SettingsSI)frontend.Settings).ElectricPhaseCorrection;
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
 
               // Update Settings.
               ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionLF = acousticPhaseCorrectionLF;
               acousticPhaseCorrectionLF = ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionLF;
               totalPhaseCorrectionLF = acousticPhaseCorrectionLF + ((SettingsSI)frontend.Settings).ElectricPhaseCorrection;
 
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "totalPhaseCorrectionLF " + totalPhaseCorrectionLF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionLF " + acousticPhaseCorrectionLF + "\r\n");
 
               acousticPhaseCorrectionHF += deltaKHF;
 
               ((SettingsSI)frontend.Settings).AcousticPhaseCorrectionHF = acousticPhaseCorrectionHF;
-              Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionHF " + acousticPhaseCorrectionHF + "\r\n");
+              PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(DateTime.Now.ToString("HH:mm:ss.ff") + " " + "acousticPhaseCorrectionHF " + acousticPhaseCorrectionHF + "\r\n");
 
               // Synkronisera instr med CalibrationParameters
-              Thread.Sleep(2000);
+              System.Threading.Thread.Sleep(2000);
               frontend.Settings.SyncInfo = true;
               waitSyncInfo = true;
 
@@ -1353,7 +1354,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         switch (channel)
         {
 
-          case ChannelUsed.Ch1:
+          case ChannelUsed.Channel1:
             // Two level windows are accepted: the calibrator level ±4 dB, or 16 to 24 dB above it.
             // A switch between windows first reports unstable and records the new window.
             if (Leq[0] >= calibratorLevel - 4.0 && Leq[0] <= calibratorLevel + 4.0)
@@ -1386,7 +1387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             break;
 
-          case ChannelUsed.Ch2:
+          case ChannelUsed.Channel2:
             if (Leq[1] >= calibratorLevel - 4.0 && Leq[1] <= calibratorLevel + 4.0)
             {
               if (useLowerLevelForTest == true)
@@ -1417,7 +1418,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             break;
 
-          case ChannelUsed.Ch1Ch2:
+          case ChannelUsed.BothChannels:
             // With both channels together each window is shifted up by 3 dB.
             if (Leq[0] >= calibratorLevel + 3.0 - 4.0 && Leq[0] <= calibratorLevel + 3.0 + 4.0 &&
                 Leq[1] >= calibratorLevel + 3.0 - 4.0 && Leq[1] <= calibratorLevel + 3.0 + 4.0)
@@ -1474,12 +1475,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           {
             switch (calibratorType)
             {
-              case PersistentDataCalibratorType.LinearSensitivityAdjustMethod:
+              case PersistentDataCalibratorType.Type4231:
                 // Sensitivity moves by the level error in dB. Example: current -26.0, calibrator
                 // 94.0, measured 93.6, which gives -25.6.
                 calculatedSensitivity[(int)channel] = currentSensitivity[(int)channel] + (calibratorLevel - leqAverage[(int)channel]);
                 break;
-              case PersistentDataCalibratorType.GoalSeekOutputLevelMethod:
+              case PersistentDataCalibratorType.Custom:
                 calculatedSensitivity[(int)channel] = currentSensitivity[(int)channel] + (calibratorLevel - leqAverage[(int)channel]);
                 break;
             }
@@ -1524,11 +1525,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           {
             switch (calibratorType)
             {
-              case PersistentDataCalibratorType.LinearCh1SensitivityAdjustMethodWithOutputLevel3dBMoreThanCh2:
+              case PersistentDataCalibratorType.Type3541:
                 calculatedSensitivity[0] = currentSensitivity[0] + (calibratorLevel - leqAverage[0]);
                 calculatedSensitivity[1] = currentSensitivity[1] + (calibratorLevel - leqAverage[1]);
                 break;
-              case PersistentDataCalibratorType.LinearSensitivityAdjustMethod:
+              case PersistentDataCalibratorType.Type4231:
                 // If drop in sensitivity then differences in level are +ve
                 // For a deduction in channel 2 sensitivity (+ve diff) 
                 //   - add the difference, then subtract
@@ -1551,7 +1552,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                   calculatedSensitivity[1] += 20.0;
                 }
                 break;
-              case PersistentDataCalibratorType.DualSourceMethod:
+              case PersistentDataCalibratorType.Type4297:
                 calculatedSensitivity[0] = currentSensitivity[0] + (calibratorLevel - leqAverage[0]);
                 calculatedSensitivity[1] = currentSensitivity[1] + (calibratorLevel - leqAverage[1]);
                 break;
@@ -1585,7 +1586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       for (int i = 0; i < noOfInputSamplesPerSec; ++i)
       {
         // Sum only individual channel data depending on the option
-        if (channel == ChannelUsed.Ch1 || channel == ChannelUsed.Ch1Ch2)
+        if (channel == ChannelUsed.Channel1 || channel == ChannelUsed.BothChannels)
         {
           this.Leq[0] = leq100msInput[0][i * 4 + (int)FrequencyWeight];
           double leq0 = this.Leq[0] / 100.0;
@@ -1597,7 +1598,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           squaredSum[0] = squaredSum[0] + (leq0 - leqAverage[0]) * (leq0 - leqAverage[0]);
         }
 
-        if (channel == ChannelUsed.Ch2 || channel == ChannelUsed.Ch1Ch2)
+        if (channel == ChannelUsed.Channel2 || channel == ChannelUsed.BothChannels)
         {
           this.Leq[1] = leq100msInput[1][i * 4 + (int)FrequencyWeight];
           double leq1 = this.Leq[1] / 100.0;
@@ -1611,18 +1612,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       SICalibrationStateMachine.StateTransitions stateMachineTransition = SICalibrationStateMachine.StateTransitions.NoTransition;
       switch (channel)
       {
-        case ChannelUsed.Ch1:
+        case ChannelUsed.Channel1:
 
-          stateMachineTransition = EvaluateCalibrationChannelResult(TChannels.CH1);
+          stateMachineTransition = EvaluateCalibrationChannelResult(TChannels.Ch1);
           calibrationStateMachine.DoTransition((int)stateMachineTransition);
           break;
 
-        case ChannelUsed.Ch2:
+        case ChannelUsed.Channel2:
 
-          stateMachineTransition = EvaluateCalibrationChannelResult(TChannels.CH2);
+          stateMachineTransition = EvaluateCalibrationChannelResult(TChannels.Ch2);
           calibrationStateMachine.DoTransition((int)stateMachineTransition);
           break;
-        case ChannelUsed.Ch1Ch2:
+        case ChannelUsed.BothChannels:
           stateMachineTransition = EvaluateCalibrationChannelsResult();
           calibrationStateMachine.DoTransition((int)stateMachineTransition);
           break;
@@ -1640,7 +1641,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // The difference is recomputed every second while the second pass runs, so the StopHandler
         // verdict uses the latest values.
-        if (this.calibrationStateMachine.CurrentState==CalibrationState.FirstPassComplete)// Recalculate difference
+        if (this.calibrationStateMachine.CurrentState==CalibrationState.SecondPassFieldCheck)// Recalculate difference
         {
           CalculateDifference();
         }
@@ -1675,27 +1676,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           break;
 
         case SICalibrationStateMachine.StateOutputs.UpdateCh1:
-          CheckForStableInputSignal(ChannelUsed.Ch1);
+          CheckForStableInputSignal(ChannelUsed.Channel1);
           break;
 
         case SICalibrationStateMachine.StateOutputs.UpdateCh2:
-          CheckForStableInputSignal(ChannelUsed.Ch2);
+          CheckForStableInputSignal(ChannelUsed.Channel2);
           break;
 
         case SICalibrationStateMachine.StateOutputs.UpdateCh1Ch2:
-          CheckForStableInputSignal(ChannelUsed.Ch1Ch2);
+          CheckForStableInputSignal(ChannelUsed.BothChannels);
           break;
 
         case SICalibrationStateMachine.StateOutputs.CalculateCh1:
-          CalculateResultingLeqAndDeviation(ChannelUsed.Ch1);
+          CalculateResultingLeqAndDeviation(ChannelUsed.Channel1);
           break;
 
         case SICalibrationStateMachine.StateOutputs.CalculateCh2:
-          CalculateResultingLeqAndDeviation(ChannelUsed.Ch2);
+          CalculateResultingLeqAndDeviation(ChannelUsed.Channel2);
           break;
 
         case SICalibrationStateMachine.StateOutputs.CalculateCh1Ch2:
-          CalculateResultingLeqAndDeviation(ChannelUsed.Ch1Ch2);
+          CalculateResultingLeqAndDeviation(ChannelUsed.BothChannels);
           break;
 
         case SICalibrationStateMachine.StateOutputs.InitPhaseCalib:
@@ -1805,16 +1806,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // startTransition.
       switch (calibratorType)
       {
-        case PersistentDataCalibratorType.LinearSensitivityAdjustMethod:
+        case PersistentDataCalibratorType.Type4231:
           startTransition = SICalibrationStateMachine.StateTransitions.Start4231;
           break;
-        case PersistentDataCalibratorType.LinearCh1SensitivityAdjustMethodWithOutputLevel3dBMoreThanCh2:
+        case PersistentDataCalibratorType.Type3541:
           startTransition = SICalibrationStateMachine.StateTransitions.Start3541;
           break;
-        case PersistentDataCalibratorType.DualSourceMethod:
+        case PersistentDataCalibratorType.Type4297:
           startTransition = SICalibrationStateMachine.StateTransitions.Start4297;
           break;
-        case PersistentDataCalibratorType.GoalSeekOutputLevelMethod:
+        case PersistentDataCalibratorType.Custom:
           startTransition = SICalibrationStateMachine.StateTransitions.StartCustom;
           break;
       }
@@ -1831,16 +1832,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       switch (calibratorType)
       {
-        case PersistentDataCalibratorType.LinearSensitivityAdjustMethod:
+        case PersistentDataCalibratorType.Type4231:
           startTransition = SICalibrationStateMachine.StateTransitions.StartPhase4231;
           break;
-        case PersistentDataCalibratorType.LinearCh1SensitivityAdjustMethodWithOutputLevel3dBMoreThanCh2:
+        case PersistentDataCalibratorType.Type3541:
           startTransition = SICalibrationStateMachine.StateTransitions.StartPhase3541;
           break;
-        case PersistentDataCalibratorType.DualSourceMethod:
+        case PersistentDataCalibratorType.Type4297:
           startTransition = SICalibrationStateMachine.StateTransitions.StartPhase4297;
           break;
-        case PersistentDataCalibratorType.GoalSeekOutputLevelMethod:
+        case PersistentDataCalibratorType.Custom:
           startTransition = SICalibrationStateMachine.StateTransitions.StartPhaseCustom;
           break;
       }
@@ -1881,12 +1882,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       {
         switch (calibrationStateMachine.CurrentState)
         {
-          case CalibrationState.FirstPassField:
+          case CalibrationState.FirstPassFieldCheck:
             {
               calibrationStateMachine.DoTransition(SICalibrationStateMachine.StateTransitions.PauseFieldCheck);
               break;
             }
-          case CalibrationState.FirstPassComplete:
+          case CalibrationState.SecondPassFieldCheck:
             {
               calibrationStateMachine.DoTransition(SICalibrationStateMachine.StateTransitions.PauseFieldCheck);
               // maxIndex comes from the first pass, so the verdict depends only on the band that

@@ -436,732 +436,732 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // state. Idle has 10: the four level starts, four phase starts, the field check, and
             // the site calibration details. Each count has to be updated together with that
             // state's RegisterTransition calls.
-            RegisterState((int)CalibrationState.Idle, 10);
-            RegisterState((int)CalibrationState.Start4231Calibrator, 2);
-            RegisterState((int)CalibrationState.Start3541Calibrator, 2);
-            RegisterState((int)CalibrationState.Start4297Calibrator, 2);
-            RegisterState((int)CalibrationState.StartCustomCalibrator, 2);
-            RegisterState((int)CalibrationState.StartFieldCheck, 2);
+            RegisterState((int)CalibrationState.Stopped, 10);
+            RegisterState((int)CalibrationState.Calib4231, 2);
+            RegisterState((int)CalibrationState.Calib3541, 2);
+            RegisterState((int)CalibrationState.Calib4297, 2);
+            RegisterState((int)CalibrationState.CalibCustom, 2);
+            RegisterState((int)CalibrationState.CalibFieldCheck, 2);
             // Only Terminate is registered from here. Reaching this state fires NoFunction, and
             // the only way on is back to Idle.
-            RegisterState((int)CalibrationState.StartSiteCalibration, 1);
+            RegisterState((int)CalibrationState.CalibDetails, 1);
             // The 4231 and custom phase starts register only Terminate, so no phase measurement
             // can run for those calibrators. The 3541 and 4297 phase starts register three
             // transitions each.
-            RegisterState((int)CalibrationState.StartPhase4231Calibrator, 1);
-            RegisterState((int)CalibrationState.StartPhase3541Calibrator, 3);
-            RegisterState((int)CalibrationState.StartPhase4297Calibrator, 3);
-            RegisterState((int)CalibrationState.StartPhaseCustomCalibrator, 1);
+            RegisterState((int)CalibrationState.CalibPhase4231, 1);
+            RegisterState((int)CalibrationState.CalibPhase3541, 3);
+            RegisterState((int)CalibrationState.CalibPhase4297, 3);
+            RegisterState((int)CalibrationState.CalibPhaseCustom, 1);
             // The measurement states loop on Update and Calculate, move to StableLevel on
             // LevelStable, and leave on Stop. That is 4 transitions. StableLevel states add
             // LevelUnstable, CalibOutOfRange and CalibDone, which gives 6.
-            RegisterState((int)CalibrationState.StartCh2Meas4231, 4);
-            RegisterState((int)CalibrationState.StableLevelCh2Meas4231, 6);
-            RegisterState((int)CalibrationState.AdjustmentMeasWait4231, 2);
-            RegisterState((int)CalibrationState.StartCh1Ch2Meas4231, 4);
-            RegisterState((int)CalibrationState.StableLevelCh1Ch2Meas4231, 6);
-            RegisterState((int)CalibrationState.StartCh1Ch2Meas3541, 4);
-            RegisterState((int)CalibrationState.StableLevelCh1Ch2Meas3541, 6);
-            RegisterState((int)CalibrationState.StartCh1Ch2Meas4297, 4);
-            RegisterState((int)CalibrationState.StableLevelCh1Ch2Meas4297, 6);
-            RegisterState((int)CalibrationState.StartCh1MeasCustom, 4);
-            RegisterState((int)CalibrationState.StableLevelCh1MeasCustom, 6);
-            RegisterState((int)CalibrationState.AdjustmentMeasWaitCustom, 2);
-            RegisterState((int)CalibrationState.StartCh2MeasCustom, 4);
-            RegisterState((int)CalibrationState.StableLevelCh2MeasCustom, 6);
-            RegisterState((int)CalibrationState.PhaseCalibrationMeas3541, 4);
-            RegisterState((int)CalibrationState.PhaseCalibrationDone3541, 2);
-            RegisterState((int)CalibrationState.PhaseVerifyMeas3541, 3);
-            RegisterState((int)CalibrationState.PhaseVerifyDone3541, 2);
-            RegisterState((int)CalibrationState.PhaseCalibrationMeas4297, 4);
-            RegisterState((int)CalibrationState.PhaseCalibrationDone4297, 2);
-            RegisterState((int)CalibrationState.PhaseVerifyMeas4297, 3);
-            RegisterState((int)CalibrationState.PhaseVerifyDone4297, 2);
-            RegisterState((int)CalibrationState.CommonStartFieldCheck, 2);
-            RegisterState((int)CalibrationState.CommonPauseFieldCheck, 2);
-            RegisterState((int)CalibrationState.CommonStartFieldCheckMeas, 2);
+            RegisterState((int)CalibrationState.LevelDetect4231Ch2, 4);
+            RegisterState((int)CalibrationState.LevelStable4231Ch2, 6);
+            RegisterState((int)CalibrationState.FirstMeasDone4231, 2);
+            RegisterState((int)CalibrationState.LevelDetect4231Ch1Ch2, 4);
+            RegisterState((int)CalibrationState.LevelStable4231Ch1Ch2, 6);
+            RegisterState((int)CalibrationState.LevelDetect3541Ch1Ch2, 4);
+            RegisterState((int)CalibrationState.LevelStable3541Ch1Ch2, 6);
+            RegisterState((int)CalibrationState.LevelDetect4297Ch1Ch2, 4);
+            RegisterState((int)CalibrationState.LevelStable4297Ch1Ch2, 6);
+            RegisterState((int)CalibrationState.LevelDetectCustomCh1, 4);
+            RegisterState((int)CalibrationState.LevelStableCustomCh1, 6);
+            RegisterState((int)CalibrationState.FirstMeasDoneCustom, 2);
+            RegisterState((int)CalibrationState.LevelDetectCustomCh2, 4);
+            RegisterState((int)CalibrationState.LevelStableCustomCh2, 6);
+            RegisterState((int)CalibrationState.AcousticPhaseCorrMeas3541, 4);
+            RegisterState((int)CalibrationState.PhaseCorrDone3541, 2);
+            RegisterState((int)CalibrationState.PResISpectrumMeas3541, 3);
+            RegisterState((int)CalibrationState.PResIDone3541, 2);
+            RegisterState((int)CalibrationState.AcousticPhaseCorrMeas4297, 4);
+            RegisterState((int)CalibrationState.PhaseCorrDone4297, 2);
+            RegisterState((int)CalibrationState.PResISpectrumMeas4297, 3);
+            RegisterState((int)CalibrationState.PResIDone4297, 2);
+            RegisterState((int)CalibrationState.FirstPassFieldCheck, 2);
+            RegisterState((int)CalibrationState.FirstPassDoneFieldCheck, 2);
+            RegisterState((int)CalibrationState.SecondPassFieldCheck, 2);
             // CommonMeasDone takes three result inputs plus Stop, which gives 4.
-            RegisterState((int)CalibrationState.CommonMeasDone, 4);
+            RegisterState((int)CalibrationState.MeasurementDoneFieldCheck, 4);
             // CalibDone and PhaseDone take three user or limit decisions each and have no Stop.
             // The machine leaves them only through one of the result states.
-            RegisterState((int)CalibrationState.CalibDone, 3);
-            RegisterState((int)CalibrationState.CalibOutOfRange, 1);
-            RegisterState((int)CalibrationState.PhaseDone, 3);
+            RegisterState((int)CalibrationState.MeasurementDone, 3);
+            RegisterState((int)CalibrationState.LevelStableOutOfRange, 1);
+            RegisterState((int)CalibrationState.PhaseMeasurementDone, 3);
             // Each result state registers only Stop, so it waits for Stop and then returns to
             // Idle.
-            RegisterState((int)CalibrationState.CalibWithinLimits, 1);
-            RegisterState((int)CalibrationState.FieldCheckWithinLimits, 1);
-            RegisterState((int)CalibrationState.CalibLimitsExceeded, 1);
-            RegisterState((int)CalibrationState.FieldCheckLimitsExceeded, 1);
-            RegisterState((int)CalibrationState.FieldCheckWrongDirection, 1);
-            RegisterState((int)CalibrationState.CalibRejectedByUser, 1);
-            RegisterState((int)CalibrationState.PhaseCalibOk, 1);
-            RegisterState((int)CalibrationState.PhaseVerifyOk, 1);
-            RegisterState((int)CalibrationState.PhaseRejectedByUser, 1);
+            RegisterState((int)CalibrationState.Success, 1);
+            RegisterState((int)CalibrationState.SuccessFieldCheck, 1);
+            RegisterState((int)CalibrationState.Failed, 1);
+            RegisterState((int)CalibrationState.FailedFieldCheckLevel, 1);
+            RegisterState((int)CalibrationState.FailedFieldCheckDirection, 1);
+            RegisterState((int)CalibrationState.UserReject, 1);
+            RegisterState((int)CalibrationState.SuccessPhaseCalib, 1);
+            RegisterState((int)CalibrationState.SuccessPhaseVerify, 1);
+            RegisterState((int)CalibrationState.UserRejectPhase, 1);
             #endregion
 
             #region Register transitions
             //Idle transitions
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.Start4231,
-                               (int)CalibrationState.Start4231Calibrator,
+                               (int)CalibrationState.Calib4231,
                                new OnTransitionHandler(DoStart4231));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.Start3541,
-                               (int)CalibrationState.Start3541Calibrator,
+                               (int)CalibrationState.Calib3541,
                                new OnTransitionHandler(DoStart3541));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.Start4297,
-                               (int)CalibrationState.Start4297Calibrator,
+                               (int)CalibrationState.Calib4297,
                                new OnTransitionHandler(DoStart4297));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.StartCustom,
-                               (int)CalibrationState.StartCustomCalibrator,
+                               (int)CalibrationState.CalibCustom,
                                new OnTransitionHandler(DoStartCustom));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.StartFieldCheck,
-                               (int)CalibrationState.StartFieldCheck,
+                               (int)CalibrationState.CalibFieldCheck,
                                new OnTransitionHandler(DoStartFieldCheck));
             // StartCalibDetails enters StartSiteCalibration, whose only way out is Terminate. The
             // NoFunction output tells listeners the state changed.
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.StartCalibDetails,
-                               (int)CalibrationState.StartSiteCalibration,
+                               (int)CalibrationState.CalibDetails,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.StartPhase4231,
-                               (int)CalibrationState.StartPhase4231Calibrator,
+                               (int)CalibrationState.CalibPhase4231,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.StartPhase3541,
-                               (int)CalibrationState.StartPhase3541Calibrator,
+                               (int)CalibrationState.CalibPhase3541,
                                new OnTransitionHandler(DoInitPhaseCalib));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.StartPhase4297,
-                               (int)CalibrationState.StartPhase4297Calibrator,
+                               (int)CalibrationState.CalibPhase4297,
                                new OnTransitionHandler(DoInitPhaseCalib));
-            RegisterTransition((int)CalibrationState.Idle,
+            RegisterTransition((int)CalibrationState.Stopped,
                                (int)StateTransitions.StartPhaseCustom,
-                               (int)CalibrationState.StartPhaseCustomCalibrator,
+                               (int)CalibrationState.CalibPhaseCustom,
                                new OnTransitionHandler(DoNoFunction));
 
             // Start4231Calibrator transitions
-            RegisterTransition((int)CalibrationState.Start4231Calibrator,
+            RegisterTransition((int)CalibrationState.Calib4231,
                                (int)StateTransitions.Run,
-                               (int)CalibrationState.StartCh2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch2,
                                new OnTransitionHandler(DoStartMeas));
-            RegisterTransition((int)CalibrationState.Start4231Calibrator,
+            RegisterTransition((int)CalibrationState.Calib4231,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // Start3541Calibrator transitions
-            RegisterTransition((int)CalibrationState.Start3541Calibrator,
+            RegisterTransition((int)CalibrationState.Calib3541,
                                (int)StateTransitions.Run,
-                               (int)CalibrationState.StartCh1Ch2Meas3541,
+                               (int)CalibrationState.LevelDetect3541Ch1Ch2,
                                new OnTransitionHandler(DoStartMeas));
-            RegisterTransition((int)CalibrationState.Start3541Calibrator,
+            RegisterTransition((int)CalibrationState.Calib3541,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // Start4297Calibrator transitions
-            RegisterTransition((int)CalibrationState.Start4297Calibrator,
+            RegisterTransition((int)CalibrationState.Calib4297,
                                (int)StateTransitions.Run,
-                               (int)CalibrationState.StartCh1Ch2Meas4297,
+                               (int)CalibrationState.LevelDetect4297Ch1Ch2,
                                new OnTransitionHandler(DoStartMeas));
-            RegisterTransition((int)CalibrationState.Start4297Calibrator,
+            RegisterTransition((int)CalibrationState.Calib4297,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // StartCustomCalibrator transitions
-            RegisterTransition((int)CalibrationState.StartCustomCalibrator,
+            RegisterTransition((int)CalibrationState.CalibCustom,
                                (int)StateTransitions.Run,
-                               (int)CalibrationState.StartCh1MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh1,
                                new OnTransitionHandler(DoStartMeas));
-            RegisterTransition((int)CalibrationState.StartCustomCalibrator,
+            RegisterTransition((int)CalibrationState.CalibCustom,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // StartFieldCheck transitions
-            RegisterTransition((int)CalibrationState.StartFieldCheck,
+            RegisterTransition((int)CalibrationState.CalibFieldCheck,
                                (int)StateTransitions.Run,
-                               (int)CalibrationState.CommonStartFieldCheck,
+                               (int)CalibrationState.FirstPassFieldCheck,
                                new OnTransitionHandler(DoFirstPassFieldCheck));
-            RegisterTransition((int)CalibrationState.StartFieldCheck,
+            RegisterTransition((int)CalibrationState.CalibFieldCheck,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // StartSiteCalibration transitions
-            RegisterTransition((int)CalibrationState.StartSiteCalibration,
+            RegisterTransition((int)CalibrationState.CalibDetails,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // StartPhase4231Calibrator transitions
-            RegisterTransition((int)CalibrationState.StartPhase4231Calibrator,
+            RegisterTransition((int)CalibrationState.CalibPhase4231,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // StartPhase3541Calibrator transitions
-            RegisterTransition((int)CalibrationState.StartPhase3541Calibrator,
+            RegisterTransition((int)CalibrationState.CalibPhase3541,
                                (int)StateTransitions.PhaseCalib,
-                               (int)CalibrationState.PhaseCalibrationMeas3541,
+                               (int)CalibrationState.AcousticPhaseCorrMeas3541,
                                new OnTransitionHandler(DoStartPhaseCalib));
-            RegisterTransition((int)CalibrationState.StartPhase3541Calibrator,
+            RegisterTransition((int)CalibrationState.CalibPhase3541,
                                (int)StateTransitions.PhaseVerify,
-                               (int)CalibrationState.PhaseVerifyMeas3541,
+                               (int)CalibrationState.PResISpectrumMeas3541,
                                new OnTransitionHandler(DoStartPhaseVerify));
-            RegisterTransition((int)CalibrationState.StartPhase3541Calibrator,
+            RegisterTransition((int)CalibrationState.CalibPhase3541,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // StartPhase4297Calibrator transitions
-            RegisterTransition((int)CalibrationState.StartPhase4297Calibrator,
+            RegisterTransition((int)CalibrationState.CalibPhase4297,
                                (int)StateTransitions.PhaseCalib,
-                               (int)CalibrationState.PhaseCalibrationMeas4297,
+                               (int)CalibrationState.AcousticPhaseCorrMeas4297,
                                new OnTransitionHandler(DoStartPhaseCalib));
-            RegisterTransition((int)CalibrationState.StartPhase4297Calibrator,
+            RegisterTransition((int)CalibrationState.CalibPhase4297,
                                (int)StateTransitions.PhaseVerify,
-                               (int)CalibrationState.PhaseVerifyMeas4297,
+                               (int)CalibrationState.PResISpectrumMeas4297,
                                new OnTransitionHandler(DoStartPhaseVerify));
-            RegisterTransition((int)CalibrationState.StartPhase4297Calibrator,
+            RegisterTransition((int)CalibrationState.CalibPhase4297,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
 
             // StartPhaseCustomCalibrator transitions
-            RegisterTransition((int)CalibrationState.StartPhaseCustomCalibrator,
+            RegisterTransition((int)CalibrationState.CalibPhaseCustom,
                                (int)StateTransitions.Terminate,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoNoFunction));
             
             // StartCh2Meas4231 transitions
-            RegisterTransition((int)CalibrationState.StartCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StartCh2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch2,
                                new OnTransitionHandler(DoUpdateCh2));
-            RegisterTransition((int)CalibrationState.StartCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StartCh2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch2,
                                new OnTransitionHandler(DoCalculateCh2));
-            RegisterTransition((int)CalibrationState.StartCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch2,
                                (int)StateTransitions.LevelStable,
-                               (int)CalibrationState.StableLevelCh2Meas4231,
+                               (int)CalibrationState.LevelStable4231Ch2,
                                new OnTransitionHandler(DoStableLevel));
-            RegisterTransition((int)CalibrationState.StartCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StableLevelCh2Meas4231 transitions
-            RegisterTransition((int)CalibrationState.StableLevelCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StableLevelCh2Meas4231,
+                               (int)CalibrationState.LevelStable4231Ch2,
                                new OnTransitionHandler(DoUpdateCh2));
-            RegisterTransition((int)CalibrationState.StableLevelCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StableLevelCh2Meas4231,
+                               (int)CalibrationState.LevelStable4231Ch2,
                                new OnTransitionHandler(DoCalculateCh2));
             // A drop back from the stable to the measuring state keeps the same channel set, so
             // measurement resumes without restarting the sequence.
-            RegisterTransition((int)CalibrationState.StableLevelCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch2,
                                (int)StateTransitions.LevelUnstable,
-                               (int)CalibrationState.StartCh2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch2,
                                new OnTransitionHandler(DoUnstableLevel));
-            RegisterTransition((int)CalibrationState.StableLevelCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch2,
                                (int)StateTransitions.CalibOutOfRange,
-                               (int)CalibrationState.CalibOutOfRange,
+                               (int)CalibrationState.LevelStableOutOfRange,
                                new OnTransitionHandler(DoCalibOutOfRange));
             // CalibDone on the first 4231 step is not the end of the sequence. It leads to
             // AdjustmentMeasWait4231, which waits for Continue (to the channel 1 and 2 step) or
             // Stop.
-            RegisterTransition((int)CalibrationState.StableLevelCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch2,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.AdjustmentMeasWait4231,
+                               (int)CalibrationState.FirstMeasDone4231,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.StableLevelCh2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // AdjustmentMeasWait4231 transitions
-            RegisterTransition((int)CalibrationState.AdjustmentMeasWait4231,
+            RegisterTransition((int)CalibrationState.FirstMeasDone4231,
                                (int)StateTransitions.Continue,
-                               (int)CalibrationState.StartCh1Ch2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch1Ch2,
                                new OnTransitionHandler(DoContinue4231));
-            RegisterTransition((int)CalibrationState.AdjustmentMeasWait4231,
+            RegisterTransition((int)CalibrationState.FirstMeasDone4231,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
     
             // StartCh1Ch2Meas4231 transitions
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch1Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StartCh1Ch2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch1Ch2,
                                new OnTransitionHandler(DoUpdateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch1Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StartCh1Ch2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch1Ch2,
                                new OnTransitionHandler(DoCalculateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch1Ch2,
                                (int)StateTransitions.LevelStable,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas4231,
+                               (int)CalibrationState.LevelStable4231Ch1Ch2,
                                new OnTransitionHandler(DoStableLevel));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelDetect4231Ch1Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StableLevelCh1Ch2Meas4231 transitions
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch1Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas4231,
+                               (int)CalibrationState.LevelStable4231Ch1Ch2,
                                new OnTransitionHandler(DoUpdateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch1Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas4231,
+                               (int)CalibrationState.LevelStable4231Ch1Ch2,
                                new OnTransitionHandler(DoCalculateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch1Ch2,
                                (int)StateTransitions.LevelUnstable,
-                               (int)CalibrationState.StartCh1Ch2Meas4231,
+                               (int)CalibrationState.LevelDetect4231Ch1Ch2,
                                new OnTransitionHandler(DoUnstableLevel));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch1Ch2,
                                (int)StateTransitions.CalibOutOfRange,
-                               (int)CalibrationState.CalibOutOfRange,
+                               (int)CalibrationState.LevelStableOutOfRange,
                                new OnTransitionHandler(DoCalibOutOfRange));
             // Only here, after the second step of the 4231 sequence, does CalibDone finish the
             // calibration.
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch1Ch2,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.CalibDone,
+                               (int)CalibrationState.MeasurementDone,
                                new OnTransitionHandler(DoCalibDone));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4231,
+            RegisterTransition((int)CalibrationState.LevelStable4231Ch1Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StartCh1Ch2Meas3541 transitions
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelDetect3541Ch1Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StartCh1Ch2Meas3541,
+                               (int)CalibrationState.LevelDetect3541Ch1Ch2,
                                new OnTransitionHandler(DoUpdateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelDetect3541Ch1Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StartCh1Ch2Meas3541,
+                               (int)CalibrationState.LevelDetect3541Ch1Ch2,
                                new OnTransitionHandler(DoCalculateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelDetect3541Ch1Ch2,
                                (int)StateTransitions.LevelStable,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas3541,
+                               (int)CalibrationState.LevelStable3541Ch1Ch2,
                                new OnTransitionHandler(DoStableLevel));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelDetect3541Ch1Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StableLevelCh1Ch2Meas3541 transitions
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelStable3541Ch1Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas3541,
+                               (int)CalibrationState.LevelStable3541Ch1Ch2,
                                new OnTransitionHandler(DoUpdateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelStable3541Ch1Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas3541,
+                               (int)CalibrationState.LevelStable3541Ch1Ch2,
                                new OnTransitionHandler(DoCalculateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelStable3541Ch1Ch2,
                                (int)StateTransitions.LevelUnstable,
-                               (int)CalibrationState.StartCh1Ch2Meas3541,
+                               (int)CalibrationState.LevelDetect3541Ch1Ch2,
                                new OnTransitionHandler(DoUnstableLevel));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelStable3541Ch1Ch2,
                                (int)StateTransitions.CalibOutOfRange,
-                               (int)CalibrationState.CalibOutOfRange,
+                               (int)CalibrationState.LevelStableOutOfRange,
                                new OnTransitionHandler(DoCalibOutOfRange));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelStable3541Ch1Ch2,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.CalibDone,
+                               (int)CalibrationState.MeasurementDone,
                                new OnTransitionHandler(DoCalibDone));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas3541,
+            RegisterTransition((int)CalibrationState.LevelStable3541Ch1Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StartCh1Ch2Meas4297 transitions
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelDetect4297Ch1Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StartCh1Ch2Meas4297,
+                               (int)CalibrationState.LevelDetect4297Ch1Ch2,
                                new OnTransitionHandler(DoUpdateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelDetect4297Ch1Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StartCh1Ch2Meas4297,
+                               (int)CalibrationState.LevelDetect4297Ch1Ch2,
                                new OnTransitionHandler(DoCalculateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelDetect4297Ch1Ch2,
                                (int)StateTransitions.LevelStable,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas4297,
+                               (int)CalibrationState.LevelStable4297Ch1Ch2,
                                new OnTransitionHandler(DoStableLevel));
-            RegisterTransition((int)CalibrationState.StartCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelDetect4297Ch1Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StableLevelCh1Ch2Meas4297 transitions
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelStable4297Ch1Ch2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas4297,
+                               (int)CalibrationState.LevelStable4297Ch1Ch2,
                                new OnTransitionHandler(DoUpdateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelStable4297Ch1Ch2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StableLevelCh1Ch2Meas4297,
+                               (int)CalibrationState.LevelStable4297Ch1Ch2,
                                new OnTransitionHandler(DoCalculateCh1Ch2));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelStable4297Ch1Ch2,
                                (int)StateTransitions.LevelUnstable,
-                               (int)CalibrationState.StartCh1Ch2Meas4297,
+                               (int)CalibrationState.LevelDetect4297Ch1Ch2,
                                new OnTransitionHandler(DoUnstableLevel));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelStable4297Ch1Ch2,
                                (int)StateTransitions.CalibOutOfRange,
-                               (int)CalibrationState.CalibOutOfRange,
+                               (int)CalibrationState.LevelStableOutOfRange,
                                new OnTransitionHandler(DoCalibOutOfRange));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelStable4297Ch1Ch2,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.CalibDone,
+                               (int)CalibrationState.MeasurementDone,
                                new OnTransitionHandler(DoCalibDone));
-            RegisterTransition((int)CalibrationState.StableLevelCh1Ch2Meas4297,
+            RegisterTransition((int)CalibrationState.LevelStable4297Ch1Ch2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StartCh1MeasCustom transitions
-            RegisterTransition((int)CalibrationState.StartCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh1,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StartCh1MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh1,
                                new OnTransitionHandler(DoUpdateCh1));
-            RegisterTransition((int)CalibrationState.StartCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh1,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StartCh1MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh1,
                                new OnTransitionHandler(DoCalculateCh1));
-            RegisterTransition((int)CalibrationState.StartCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh1,
                                (int)StateTransitions.LevelStable,
-                               (int)CalibrationState.StableLevelCh1MeasCustom,
+                               (int)CalibrationState.LevelStableCustomCh1,
                                new OnTransitionHandler(DoStableLevel));
-            RegisterTransition((int)CalibrationState.StartCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh1,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StableLevelCh1MeasCustom transitions
-            RegisterTransition((int)CalibrationState.StableLevelCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh1,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StableLevelCh1MeasCustom,
+                               (int)CalibrationState.LevelStableCustomCh1,
                                new OnTransitionHandler(DoUpdateCh1));
-            RegisterTransition((int)CalibrationState.StableLevelCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh1,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StableLevelCh1MeasCustom,
+                               (int)CalibrationState.LevelStableCustomCh1,
                                new OnTransitionHandler(DoCalculateCh1));
-            RegisterTransition((int)CalibrationState.StableLevelCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh1,
                                (int)StateTransitions.LevelUnstable,
-                               (int)CalibrationState.StartCh1MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh1,
                                new OnTransitionHandler(DoUnstableLevel));
-            RegisterTransition((int)CalibrationState.StableLevelCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh1,
                                (int)StateTransitions.CalibOutOfRange,
-                               (int)CalibrationState.CalibOutOfRange,
+                               (int)CalibrationState.LevelStableOutOfRange,
                                new OnTransitionHandler(DoCalibOutOfRange));
             // As with 4231, CalibDone on the first custom step only leads to an adjustment wait.
             // Here the step was channel 1 and the wait leads on to channel 2.
-            RegisterTransition((int)CalibrationState.StableLevelCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh1,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.AdjustmentMeasWaitCustom,
+                               (int)CalibrationState.FirstMeasDoneCustom,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.StableLevelCh1MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh1,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // AdjustmentMeasWaitCustom transitions
-            RegisterTransition((int)CalibrationState.AdjustmentMeasWaitCustom,
+            RegisterTransition((int)CalibrationState.FirstMeasDoneCustom,
                                (int)StateTransitions.Continue,
-                               (int)CalibrationState.StartCh2MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh2,
                                new OnTransitionHandler(DoContinueCustom));
-            RegisterTransition((int)CalibrationState.AdjustmentMeasWaitCustom,
+            RegisterTransition((int)CalibrationState.FirstMeasDoneCustom,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
             
             // StartCh2MeasCustom transitions
-            RegisterTransition((int)CalibrationState.StartCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StartCh2MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh2,
                                new OnTransitionHandler(DoUpdateCh2));
-            RegisterTransition((int)CalibrationState.StartCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StartCh2MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh2,
                                new OnTransitionHandler(DoCalculateCh2));
-            RegisterTransition((int)CalibrationState.StartCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh2,
                                (int)StateTransitions.LevelStable,
-                               (int)CalibrationState.StableLevelCh2MeasCustom,
+                               (int)CalibrationState.LevelStableCustomCh2,
                                new OnTransitionHandler(DoStableLevel));
-            RegisterTransition((int)CalibrationState.StartCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelDetectCustomCh2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // StableLevelCh2MeasCustom transitions
-            RegisterTransition((int)CalibrationState.StableLevelCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh2,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.StableLevelCh2MeasCustom,
+                               (int)CalibrationState.LevelStableCustomCh2,
                                new OnTransitionHandler(DoUpdateCh2));
-            RegisterTransition((int)CalibrationState.StableLevelCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh2,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.StableLevelCh2MeasCustom,
+                               (int)CalibrationState.LevelStableCustomCh2,
                                new OnTransitionHandler(DoCalculateCh2));
-            RegisterTransition((int)CalibrationState.StableLevelCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh2,
                                (int)StateTransitions.LevelUnstable,
-                               (int)CalibrationState.StartCh2MeasCustom,
+                               (int)CalibrationState.LevelDetectCustomCh2,
                                new OnTransitionHandler(DoUnstableLevel));
-            RegisterTransition((int)CalibrationState.StableLevelCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh2,
                                (int)StateTransitions.CalibOutOfRange,
-                               (int)CalibrationState.CalibOutOfRange,
+                               (int)CalibrationState.LevelStableOutOfRange,
                                new OnTransitionHandler(DoCalibOutOfRange));
-            RegisterTransition((int)CalibrationState.StableLevelCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh2,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.CalibDone,
+                               (int)CalibrationState.MeasurementDone,
                                new OnTransitionHandler(DoCalibDone));
-            RegisterTransition((int)CalibrationState.StableLevelCh2MeasCustom,
+            RegisterTransition((int)CalibrationState.LevelStableCustomCh2,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseCalibrationMeas3541 transitions
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas3541,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas3541,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.PhaseCalibrationMeas3541,
+                               (int)CalibrationState.AcousticPhaseCorrMeas3541,
                                new OnTransitionHandler(DoUpdatePI));
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas3541,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas3541,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.PhaseCalibrationMeas3541,
+                               (int)CalibrationState.AcousticPhaseCorrMeas3541,
                                new OnTransitionHandler(DoCalculatePhaseCorrection));
             // This CalibDone carries NoFunction and waits in PhaseCalibrationDone3541. Continue
             // then starts verification through DoStartPResI.
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas3541,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas3541,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.PhaseCalibrationDone3541,
+                               (int)CalibrationState.PhaseCorrDone3541,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas3541,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas3541,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseCalibrationDone3541 transitions
-            RegisterTransition((int)CalibrationState.PhaseCalibrationDone3541,
+            RegisterTransition((int)CalibrationState.PhaseCorrDone3541,
                                (int)StateTransitions.Continue,
-                               (int)CalibrationState.PhaseVerifyMeas3541,
+                               (int)CalibrationState.PResISpectrumMeas3541,
                                new OnTransitionHandler(DoStartPResI));
-            RegisterTransition((int)CalibrationState.PhaseCalibrationDone3541,
+            RegisterTransition((int)CalibrationState.PhaseCorrDone3541,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseVerifyMeas3541 transitions
-            RegisterTransition((int)CalibrationState.PhaseVerifyMeas3541,
+            RegisterTransition((int)CalibrationState.PResISpectrumMeas3541,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.PhaseVerifyMeas3541,
+                               (int)CalibrationState.PResISpectrumMeas3541,
                                new OnTransitionHandler(DoUpdatePResI));
             // Ending verification raises SaveSpectrum. Continue then leads to the shared PhaseDone
             // state.
-            RegisterTransition((int)CalibrationState.PhaseVerifyMeas3541,
+            RegisterTransition((int)CalibrationState.PResISpectrumMeas3541,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.PhaseVerifyDone3541,
+                               (int)CalibrationState.PResIDone3541,
                                new OnTransitionHandler(DoSaveSpectrum));
-            RegisterTransition((int)CalibrationState.PhaseVerifyMeas3541,
+            RegisterTransition((int)CalibrationState.PResISpectrumMeas3541,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseVerifyDone3541 transitions
-            RegisterTransition((int)CalibrationState.PhaseVerifyDone3541,
+            RegisterTransition((int)CalibrationState.PResIDone3541,
                                (int)StateTransitions.Continue,
-                               (int)CalibrationState.PhaseDone,
+                               (int)CalibrationState.PhaseMeasurementDone,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.PhaseVerifyDone3541,
+            RegisterTransition((int)CalibrationState.PResIDone3541,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseCalibrationMeas4297 transitions
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas4297,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas4297,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.PhaseCalibrationMeas4297,
+                               (int)CalibrationState.AcousticPhaseCorrMeas4297,
                                new OnTransitionHandler(DoUpdatePI));
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas4297,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas4297,
                                (int)StateTransitions.Calculate,
-                               (int)CalibrationState.PhaseCalibrationMeas4297,
+                               (int)CalibrationState.AcousticPhaseCorrMeas4297,
                                new OnTransitionHandler(DoCalculatePhaseCorrection));
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas4297,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas4297,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.PhaseCalibrationDone4297,
+                               (int)CalibrationState.PhaseCorrDone4297,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.PhaseCalibrationMeas4297,
+            RegisterTransition((int)CalibrationState.AcousticPhaseCorrMeas4297,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseCalibrationDone4297 transitions
-            RegisterTransition((int)CalibrationState.PhaseCalibrationDone4297,
+            RegisterTransition((int)CalibrationState.PhaseCorrDone4297,
                                (int)StateTransitions.Continue,
-                               (int)CalibrationState.PhaseVerifyMeas4297,
+                               (int)CalibrationState.PResISpectrumMeas4297,
                                new OnTransitionHandler(DoStartPResI));
-            RegisterTransition((int)CalibrationState.PhaseCalibrationDone4297,
+            RegisterTransition((int)CalibrationState.PhaseCorrDone4297,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseVerifyMeas4297 transitions
-            RegisterTransition((int)CalibrationState.PhaseVerifyMeas4297,
+            RegisterTransition((int)CalibrationState.PResISpectrumMeas4297,
                                (int)StateTransitions.Update,
-                               (int)CalibrationState.PhaseVerifyMeas4297,
+                               (int)CalibrationState.PResISpectrumMeas4297,
                                new OnTransitionHandler(DoUpdatePResI));
-            RegisterTransition((int)CalibrationState.PhaseVerifyMeas4297,
+            RegisterTransition((int)CalibrationState.PResISpectrumMeas4297,
                                (int)StateTransitions.CalibDone,
-                               (int)CalibrationState.PhaseVerifyDone4297,
+                               (int)CalibrationState.PResIDone4297,
                                new OnTransitionHandler(DoSaveSpectrum));
-            RegisterTransition((int)CalibrationState.PhaseVerifyMeas4297,
+            RegisterTransition((int)CalibrationState.PResISpectrumMeas4297,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // PhaseVerifyDone4297 transitions
-            RegisterTransition((int)CalibrationState.PhaseVerifyDone4297,
+            RegisterTransition((int)CalibrationState.PResIDone4297,
                                (int)StateTransitions.Continue,
-                               (int)CalibrationState.PhaseDone,
+                               (int)CalibrationState.PhaseMeasurementDone,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.PhaseVerifyDone4297,
+            RegisterTransition((int)CalibrationState.PResIDone4297,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // CalibDone transitions
-            RegisterTransition((int)CalibrationState.CalibDone,
+            RegisterTransition((int)CalibrationState.MeasurementDone,
                                (int)StateTransitions.LimitsExceeded,
-                               (int)CalibrationState.CalibLimitsExceeded,
+                               (int)CalibrationState.Failed,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.CalibDone,
+            RegisterTransition((int)CalibrationState.MeasurementDone,
                                (int)StateTransitions.WithinLimits,
-                               (int)CalibrationState.CalibWithinLimits,
+                               (int)CalibrationState.Success,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.CalibDone,
+            RegisterTransition((int)CalibrationState.MeasurementDone,
                                (int)StateTransitions.RejectedByUser,
-                               (int)CalibrationState.CalibRejectedByUser,
+                               (int)CalibrationState.UserReject,
                                new OnTransitionHandler(DoNoFunction));
 
             // PhaseDone transitions
-            RegisterTransition((int)CalibrationState.PhaseDone,
+            RegisterTransition((int)CalibrationState.PhaseMeasurementDone,
                                (int)StateTransitions.PhaseVerifyOk,
-                               (int)CalibrationState.PhaseVerifyOk,
+                               (int)CalibrationState.SuccessPhaseVerify,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.PhaseDone,
+            RegisterTransition((int)CalibrationState.PhaseMeasurementDone,
                                (int)StateTransitions.PhaseCalibOk,
-                               (int)CalibrationState.PhaseCalibOk,
+                               (int)CalibrationState.SuccessPhaseCalib,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.PhaseDone,
+            RegisterTransition((int)CalibrationState.PhaseMeasurementDone,
                                (int)StateTransitions.RejectedByUser,
-                               (int)CalibrationState.PhaseRejectedByUser,
+                               (int)CalibrationState.UserRejectPhase,
                                new OnTransitionHandler(DoNoFunction));
 
             // CommonStartFieldCheck transitions
-            RegisterTransition((int)CalibrationState.CommonStartFieldCheck,
+            RegisterTransition((int)CalibrationState.FirstPassFieldCheck,
                                (int)StateTransitions.PauseFieldCheck,
-                               (int)CalibrationState.CommonPauseFieldCheck,
+                               (int)CalibrationState.FirstPassDoneFieldCheck,
                                new OnTransitionHandler(DoFirstPassFieldCheckEnd));
-            RegisterTransition((int)CalibrationState.CommonStartFieldCheck,
+            RegisterTransition((int)CalibrationState.FirstPassFieldCheck,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // CommonPauseFieldCheck transitions
-            RegisterTransition((int)CalibrationState.CommonPauseFieldCheck,
+            RegisterTransition((int)CalibrationState.FirstPassDoneFieldCheck,
                                (int)StateTransitions.Run,
-                               (int)CalibrationState.CommonStartFieldCheckMeas,
+                               (int)CalibrationState.SecondPassFieldCheck,
                                new OnTransitionHandler(DoSecondPassFieldCheck));
-            RegisterTransition((int)CalibrationState.CommonPauseFieldCheck,
+            RegisterTransition((int)CalibrationState.FirstPassDoneFieldCheck,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
             
             // CommonStartFieldCheckMeas transitions
-            RegisterTransition((int)CalibrationState.CommonStartFieldCheckMeas,
+            RegisterTransition((int)CalibrationState.SecondPassFieldCheck,
                                (int)StateTransitions.PauseFieldCheck,
-                               (int)CalibrationState.CommonMeasDone,
+                               (int)CalibrationState.MeasurementDoneFieldCheck,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.CommonStartFieldCheckMeas,
+            RegisterTransition((int)CalibrationState.SecondPassFieldCheck,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // CommonMeasDone transitions
-            RegisterTransition((int)CalibrationState.CommonMeasDone,
+            RegisterTransition((int)CalibrationState.MeasurementDoneFieldCheck,
                                (int)StateTransitions.LimitsExceeded,
-                               (int)CalibrationState.FieldCheckLimitsExceeded,
+                               (int)CalibrationState.FailedFieldCheckLevel,
                                new OnTransitionHandler(DoNoFunction));
             // WrongDirection is only registered from CommonMeasDone, so it applies to field checks
             // alone.
-            RegisterTransition((int)CalibrationState.CommonMeasDone,
+            RegisterTransition((int)CalibrationState.MeasurementDoneFieldCheck,
                                (int)StateTransitions.WrongDirection,
-                               (int)CalibrationState.FieldCheckWrongDirection,
+                               (int)CalibrationState.FailedFieldCheckDirection,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.CommonMeasDone,
+            RegisterTransition((int)CalibrationState.MeasurementDoneFieldCheck,
                                (int)StateTransitions.WithinLimits,
-                               (int)CalibrationState.FieldCheckWithinLimits,
+                               (int)CalibrationState.SuccessFieldCheck,
                                new OnTransitionHandler(DoNoFunction));
-            RegisterTransition((int)CalibrationState.CommonMeasDone,
+            RegisterTransition((int)CalibrationState.MeasurementDoneFieldCheck,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
 
             // CalibOutOfRange transitions
-            RegisterTransition((int)CalibrationState.CalibOutOfRange,
+            RegisterTransition((int)CalibrationState.LevelStableOutOfRange,
                                (int)StateTransitions.LimitsExceeded,
-                               (int)CalibrationState.CalibLimitsExceeded,
+                               (int)CalibrationState.Failed,
                                new OnTransitionHandler(DoNoFunction));
 
             // Result state transitions
-            RegisterTransition((int)CalibrationState.CalibWithinLimits,
+            RegisterTransition((int)CalibrationState.Success,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.FieldCheckWithinLimits,
+            RegisterTransition((int)CalibrationState.SuccessFieldCheck,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.CalibLimitsExceeded,
+            RegisterTransition((int)CalibrationState.Failed,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.FieldCheckLimitsExceeded,
+            RegisterTransition((int)CalibrationState.FailedFieldCheckLevel,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.FieldCheckWrongDirection,
+            RegisterTransition((int)CalibrationState.FailedFieldCheckDirection,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.CalibRejectedByUser,
+            RegisterTransition((int)CalibrationState.UserReject,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.PhaseVerifyOk,
+            RegisterTransition((int)CalibrationState.SuccessPhaseVerify,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.PhaseCalibOk,
+            RegisterTransition((int)CalibrationState.SuccessPhaseCalib,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
-            RegisterTransition((int)CalibrationState.PhaseRejectedByUser,
+            RegisterTransition((int)CalibrationState.UserRejectPhase,
                                (int)StateTransitions.Stop,
-                               (int)CalibrationState.Idle,
+                               (int)CalibrationState.Stopped,
                                new OnTransitionHandler(DoStop));
         
             #endregion
@@ -1172,7 +1172,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Start comes after every RegisterState and RegisterTransition call so that the whole
             // table exists before the first state is entered. Every sequence begins and ends in
             // Idle. Each result and run state has a Stop or Terminate path back to it.
-            Start((int)CalibrationState.Idle);
+            Start((int)CalibrationState.Stopped);
         }
         #endregion
 
@@ -1236,12 +1236,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             get 
             {
                 bool inLevelStableState = false;
-                if (base.CurrentState == (int)CalibrationState.StableLevelCh1Ch2Meas3541 ||
-                    base.CurrentState == (int)CalibrationState.StableLevelCh1Ch2Meas4231 ||
-                    base.CurrentState == (int)CalibrationState.StableLevelCh2Meas4231 ||
-                    base.CurrentState == (int)CalibrationState.StableLevelCh1Ch2Meas4297 ||
-                    base.CurrentState == (int)CalibrationState.StableLevelCh1MeasCustom ||
-                    base.CurrentState == (int)CalibrationState.StableLevelCh2MeasCustom)
+                if (base.CurrentState == (int)CalibrationState.LevelStable3541Ch1Ch2 ||
+                    base.CurrentState == (int)CalibrationState.LevelStable4231Ch1Ch2 ||
+                    base.CurrentState == (int)CalibrationState.LevelStable4231Ch2 ||
+                    base.CurrentState == (int)CalibrationState.LevelStable4297Ch1Ch2 ||
+                    base.CurrentState == (int)CalibrationState.LevelStableCustomCh1 ||
+                    base.CurrentState == (int)CalibrationState.LevelStableCustomCh2)
                 {
                     inLevelStableState = true;
                 }

@@ -23,6 +23,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			noOfMeasurementInputSelectors
 		}
 
+		/// <summary>
+		/// Kind of measurement an output holds; its value is the buffer size passed to each output.
+		/// </summary>
+		protected enum MeasurementType
+		{
+			BroadBand = 1
+		}
+
 		private bool momentaryOverload;
 		private bool momentaryUnderrange;
 		private IParameter momentaryOverloadParameter;
@@ -53,119 +61,119 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			System.Collections.ArrayList measurements = new System.Collections.ArrayList();
 
 			measurements.Add( new MeasurementOutput(outputParameters, "PressureZInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.Linst, 0, 0,
-				AnalysisType.Single, DetectorType.RMS, 
-				EParameterType.eq, TPart.PressurePartIndex | TPart.Linst, 
-				EDisplayType.LevelSingle, "PressureZInst", null, null, 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.BroadBand, DetectorType.Fast, 
+				EParameterType.eq, TPart.SIInstantaneous | TPart.SIInstantaneous, 
+				EDisplayType.IntensityBroadBand, "PressureZInst", null, null, 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "PressureAInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.Linst, 1, 0,
-				AnalysisType.Single, DetectorType.RMS, 
-				EParameterType.eq, TPart.PressurePartIndex | TPart.Linst, 
-				EDisplayType.LevelSingle, "PressureAInst", null, null, 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.BroadBand, DetectorType.Fast, 
+				EParameterType.eq, TPart.SIInstantaneous | TPart.SIInstantaneous, 
+				EDisplayType.IntensityBroadBand, "PressureAInst", null, null, 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 
 			// The Z intensity value and the A intensity value are each a two-element array, and
 			// Compute copies output.Count elements of them.
 			measurements.Add( new MeasurementOutput(outputParameters, "IntensityZInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.Linst, 2, 2,
-				AnalysisType.Spectral20to10000Hz24Point, DetectorType.RMS,
-				EParameterType.eq, TPart.PressurePartIndex | TPart.Linst, 
-				EDisplayType.LevelDoubleComplexSpectrum, "IntensityZInst", null, null, 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.IntensityBroadBand, DetectorType.Fast,
+				EParameterType.eq, TPart.SIInstantaneous | TPart.SIInstantaneous, 
+				EDisplayType.IntensityBroadBand, "IntensityZInst", null, null, 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "IntensityAInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.Linst, 3, 2,
-				AnalysisType.Spectral20to10000Hz24Point, DetectorType.RMS,
-				EParameterType.eq, TPart.PressurePartIndex | TPart.Linst, 
-				EDisplayType.LevelDoubleComplexSpectrum, "IntensityAInst", null, null, 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.IntensityBroadBand, DetectorType.Fast,
+				EParameterType.eq, TPart.SIInstantaneous | TPart.SIInstantaneous, 
+				EDisplayType.IntensityBroadBand, "IntensityAInst", null, null, 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 
 			measurements.Add( new MeasurementOutput(outputParameters, "PIIndexZInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.Linst, 4, 2,
-				AnalysisType.Spectral20to10000Hz24Point, DetectorType.RMS,
-				EParameterType.eq, TPart.PressurePartIndex | TPart.Linst, 
-				EDisplayType.LevelDoubleComplexSpectrum, "PIIndexInst", null, null,
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.IntensityBroadBand, DetectorType.Fast,
+				EParameterType.eq, TPart.SIInstantaneous | TPart.SIInstantaneous, 
+				EDisplayType.IntensityBroadBand, "PIIndexInst", null, null,
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "PIIndexAInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.Linst, 5, 2,
-				AnalysisType.Spectral20to10000Hz24Point, DetectorType.RMS,
-				EParameterType.eq, TPart.PressurePartIndex | TPart.Linst, 
-				EDisplayType.LevelDoubleComplexSpectrum, "PIIndexInst", null, null,
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.IntensityBroadBand, DetectorType.Fast,
+				EParameterType.eq, TPart.SIInstantaneous | TPart.SIInstantaneous, 
+				EDisplayType.IntensityBroadBand, "PIIndexInst", null, null,
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 
 			// The 36 here is only a starting size. ForceAxisDescriptorUpdate resets VectorCount
 			// from the axis once the spectrum axis is known.
 			measurements.Add( new MeasurementOutput(outputParameters, "PressureCPBZInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.LinstCpb, 0, 36,
-				AnalysisType.Thirdoctave, DetectorType.RMS, 
+				AnalysisType.CPB, DetectorType.Fast, 
 				EParameterType.eq, 0, 
-				EDisplayType.LevelSingleMVComplexSpectrum, "PressureCPBZInst", "PressureAInst", "PressureZInst", 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				EDisplayType.IntensityCPB, "PressureCPBZInst", "PressureAInst", "PressureZInst", 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "PressureCPBAInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.LinstCpb, 1, 36,
-				AnalysisType.Thirdoctave, DetectorType.RMS, 
+				AnalysisType.CPB, DetectorType.Fast, 
 				EParameterType.eq, 0, 
-				EDisplayType.LevelSingleMVComplexSpectrum, "PressureCPBAInst", "PressureAInst", "PressureZInst", 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				EDisplayType.IntensityCPB, "PressureCPBAInst", "PressureAInst", "PressureZInst", 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "IntensityCPBZInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.LinstCpb, 2, 36,
-				AnalysisType.ThirdoctaveVector, DetectorType.RMS, 
+				AnalysisType.IntensityCpb, DetectorType.Fast, 
 				EParameterType.eq, 0, 
-				EDisplayType.LevelDoubleMVComplexSpectrum, "IntensityCPBZInst", "IntensityAInst", "IntensityZInst", 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				EDisplayType.IntensityCPB, "IntensityCPBZInst", "IntensityAInst", "IntensityZInst", 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "IntensityCPBAInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.LinstCpb, 3, 36,
-				AnalysisType.ThirdoctaveVector, DetectorType.RMS, 
+				AnalysisType.IntensityCpb, DetectorType.Fast, 
 				EParameterType.eq, 0, 
-				EDisplayType.LevelDoubleMVComplexSpectrum, "IntensityCPBAInst", "IntensityAInst", "IntensityZInst", 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				EDisplayType.IntensityCPB, "IntensityCPBAInst", "IntensityAInst", "IntensityZInst", 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "PIIndexCPBInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.LinstCpb, 4, 36,
-				AnalysisType.ThirdoctaveVector, DetectorType.RMS, 
+				AnalysisType.IntensityCpb, DetectorType.Fast, 
 				EParameterType.eq, 0, 
-				EDisplayType.LevelDoubleMVComplexSpectrum, "PIIndexCPBInst", "PIIndexAInst", "PIIndexZInst", 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				EDisplayType.IntensityCPB, "PIIndexCPBInst", "PIIndexAInst", "PIIndexZInst", 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 
 			// Signal 3 is used here as both the selector and the index into the bar-graph array,
 			// so that array needs at least four entries.
 			measurements.Add( new MeasurementOutput(outputParameters, "LCZF", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.LinstBarGraphCh1, 3, 0,
-				AnalysisType.Single, DetectorType.RMS,
+				AnalysisType.BroadBand, DetectorType.Fast,
 				EParameterType.Inst, 0, 
-				EDisplayType.LevelSingle, "LCZF", null, null, 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.onlyCh1 ));
+				EDisplayType.IntensityBroadBand, "LCZF", null, null, 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "LCZF-Ch2", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.LinstBarGraphCh2, 3, 0,
-				AnalysisType.Single, DetectorType.RMS,
+				AnalysisType.BroadBand, DetectorType.Fast,
 				EParameterType.Inst, 0, 
-				EDisplayType.LevelSingle, "LCZF-Ch2", null, null,
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.onlyCh2 ));
+				EDisplayType.IntensityBroadBand, "LCZF-Ch2", null, null,
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch2 ));
 
 			measurements.Add( new MeasurementOutput(outputParameters, "GPSLatitudeInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.EnvInst, 0, 0,
-				AnalysisType.Single, DetectorType.Undefined,
-				EParameterType.None, TPart.GPSGroup | TPart.Environment, EDisplayType.StringDisplay, "GPSLatitudeInst", null, null, 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.BroadBand, DetectorType.None,
+				EParameterType.None, TPart.EnvInst | TPart.EnvInst, EDisplayType.Weather, "GPSLatitudeInst", null, null, 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 			measurements.Add( new MeasurementOutput(outputParameters, "GPSLongitudeInst", null, 
-				OutputParameterGroupIndex.Invalid, 
+				OutputParameterGroupIndex.None, 
 				(int)MeasurementInputSelector.EnvInst, 1, 0,
-				AnalysisType.Single, DetectorType.Undefined,
-				EParameterType.None, TPart.GPSGroup | TPart.Environment, EDisplayType.StringDisplay, "GPSLongitudeInst", null, null, 
-				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.ChannelMask ));
+				AnalysisType.BroadBand, DetectorType.None,
+				EParameterType.None, TPart.EnvInst | TPart.EnvInst, EDisplayType.Weather, "GPSLongitudeInst", null, null, 
+				(int)MeasurementType.BroadBand, measurementsSupported, TChannels.Ch1 ));
 
 
 			return measurements;
@@ -187,20 +195,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				for ( int i = 0; i < count; i ++) 
 				{
 					MeasurementOutput measurement = (MeasurementOutput) measurementOutputs[i];
-					if (measurement.AnalysisType == AnalysisType.ThirdoctaveVector)
+					if (measurement.AnalysisType == AnalysisType.IntensityCpb)
 					{
 						measurement.VectorCount = 2 * noOfBands;
-						IDescriptor axis = measurement.Parameter.Descriptors[(long) DescriptorIndex.Axis];
+						IDescriptor axis = measurement.Parameter.Descriptors[AxisDescriptor.DescriptorType];
 						if (axis != null)
 						{
 							measurement.Parameter.Descriptors.Remove(axis);
 						}
 						measurement.Parameter.Descriptors.Add(axisDescriptor);
 					}
-					if (measurement.AnalysisType == AnalysisType.Thirdoctave)
+					if (measurement.AnalysisType == AnalysisType.CPB)
 					{
 						measurement.VectorCount = noOfBands;
-						IDescriptor axis = measurement.Parameter.Descriptors[(long) DescriptorIndex.Axis];
+						IDescriptor axis = measurement.Parameter.Descriptors[AxisDescriptor.DescriptorType];
 						if (axis != null)
 						{
 							measurement.Parameter.Descriptors.Remove(axis);
@@ -242,7 +250,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			criticalSectionupdateParameters.Enter();
 			switch (command)
 			{
-				case CommandType.Activation:
+				case CommandType.Reset:
 					if (!this.SuspendUpdate)
 					{
 						ResetParameters();
@@ -250,16 +258,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					break;
 
-				case CommandType.SpectrumAxis:
+				case CommandType.AxisDescriptor:
 					// A clone is stored so that later changes to the caller's descriptor do not
 					// alter the axis used here.
 					axisDescriptor = (AxisDescriptor)((AxisDescriptor)data).Clone();
 					ForceAxisDescriptorUpdate();
 					break;
 
-				case CommandType.TimerInterrupt:
+				case CommandType.Compute:
 					// Only the ExpFastTimer tick recomputes. Other timers are ignored.
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.ExpFastTimer)
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2)
 					{
 						Compute();
 					}
@@ -267,15 +275,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// These commands are accepted but need no action, so they do not fall through to
 				// the exception.
-				case CommandType.Reset:
+				case CommandType.Continue:
 				case CommandType.Start:
 				case CommandType.Stop:
-				case CommandType.Pause:
-				case CommandType.LocalSPLMeasurementChanged:
-				case CommandType.BalanceSPL:
-				case CommandType.RelativeToAbsolute:
-				case CommandType.AbsoluteToRelative:
-				case CommandType.SetDefault:
+				case CommandType.BackErase:
+				case CommandType.BufferOverrun:
+				case CommandType.ResetLogging:
+				case CommandType.ResetPeriodReport:
+				case CommandType.ResetTotalPeriod:
+				case CommandType.ResetTotalPeriodEarlyWarning:
 					break;
 
 				default:

@@ -66,7 +66,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			switch (command)
 			{
-				case CommandType.SpectrumAxis:
+				case CommandType.AxisDescriptor:
 				{
 					AxisDescriptor axisDescriptor = (AxisDescriptor) data;
 					// An axis step of 1 means full octaves, and those use the octave A-weighting
@@ -76,9 +76,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					aWeighting = fullOctave ? SICalculation.aWeightingOctave : SICalculation.aWeightingThirdOctave;
 					break;
 				}
-				case CommandType.TimerInterrupt:
+				case CommandType.Compute:
 				{
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.FastTimer)
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer2)
 					{
 						Compute();
 					}

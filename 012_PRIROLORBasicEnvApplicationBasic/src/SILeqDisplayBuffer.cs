@@ -91,164 +91,164 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
 				"PressureCPBLZeq", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.LeqCpb, 0, 1,
-                PRIROLOR.Platform.Data.AnalysisType.TimeReverberation,
-                DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.CPB,
+                DetectorType.Leq,
                 EParameterType.eq,
-				EParameterGroup.TabTimeresultTabCustommeasurementsTable,
-				EDisplayType.ALepqD,
+				EParameterGroup.SICpbSegment,
+				EDisplayType.IntensityCPB,
 				"PressureCPBLZeq", // variable name
 				"PressureLAeq", // variable name
 				"PressureLZeq", // variable name
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
             measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
                 "IntensityCPBLZeq", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.LeqCpb, 1, 1,
-                PRIROLOR.Platform.Data.AnalysisType.TimeReverberationIntensity,
-                DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.IntensityCpb,
+                DetectorType.Leq,
                 EParameterType.eq,
-				EParameterGroup.TabTimeresultTabCustommeasurementsTable,
-				EDisplayType.ALLevelResult,
+				EParameterGroup.SICpbSegment,
+				EDisplayType.IntensityCPB,
 				"IntensityCPBLZeq", // variable name
 				"IntensityLAeq", // variable name
 				"IntensityLZeq", // variable name
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
 			measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
                 "FieldCheckDifferenceCPB", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.LeqCpb, 2, 1,
-                PRIROLOR.Platform.Data.AnalysisType.TimeReverberation,
-                DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.CPB,
+                DetectorType.Leq,
                 EParameterType.eq,
-				EParameterGroup.Undefined,
-				EDisplayType.ALepqD,
+				EParameterGroup.None,
+				EDisplayType.IntensityCPB,
 				null, // variable name
 				null, // variable name
 				null, // variable name
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
 			measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
                 "FieldCheckDifferenceStatusCPB", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.LeqCpb, 3, 1,
-                PRIROLOR.Platform.Data.AnalysisType.TimeReverberation,
-                DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.CPB,
+                DetectorType.Leq,
                 EParameterType.eq,
-				EParameterGroup.Undefined,
-				EDisplayType.ALepqD,
+				EParameterGroup.None,
+				EDisplayType.IntensityCPB,
 				null, // variable name
 				null, // variable name
 				null, // variable name
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
             measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
                 "PResIIndexCPB", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.LeqCpb, 4, 1,
-                PRIROLOR.Platform.Data.AnalysisType.TimeReverberationIntensity,
-				DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.IntensityCpb,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Undefined,
-				EDisplayType.ALLevelResult,
+				EParameterGroup.None,
+				EDisplayType.IntensityCPB,
 				null, // variable name
 				null, // variable name
 				null, // variable name,
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
             measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
                 "IECComplianceStatusCPB", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.LeqCpb, 5, 1,
-                PRIROLOR.Platform.Data.AnalysisType.TimeReverberation,
-				DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.CPB,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Undefined,
-				EDisplayType.ALepqD,
+				EParameterGroup.None,
+				EDisplayType.IntensityCPB,
 				null, // variable name
 				null, // variable name
 				null,  // variable name
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
 			measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
 				"ScanDifferenceCPB", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.LeqCpb, 6, 1,
-                PRIROLOR.Platform.Data.AnalysisType.TimeReverberation,
-				DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.CPB,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.TabTimeresultTabCustommeasurementsTable,
-				EDisplayType.ALepqD,
+				EParameterGroup.SICpbSegment,
+				EDisplayType.IntensityCPB,
 				"ScanDifferenceCPB", // variable name
 				"ScanDifferenceA", // variable name
 				"ScanDifferenceZ", // variable name,
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
 
 			measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
                 "ScanDifferenceZ", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.Leq, 0, 0,
-                PRIROLOR.Platform.Data.AnalysisType.Invalid,
-				DetectorType.Linear,
+                PRIROLOR.Platform.Data.AnalysisType.Unknown,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Undefined,
-                EDisplayType.Unknown,
+				EParameterGroup.None,
+                EDisplayType.IntensityBroadBand,
                 "ScanDifferenceZ",
                 null,
                 null,
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
 			measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
 				"ScanDifferenceA", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.Leq, 1, 0,
-				PRIROLOR.Platform.Data.AnalysisType.Invalid,
-				DetectorType.Linear,
+				PRIROLOR.Platform.Data.AnalysisType.Unknown,
+				DetectorType.Leq,
 				EParameterType.eq,
-				EParameterGroup.Undefined,
-				EDisplayType.Unknown,
+				EParameterGroup.None,
+				EDisplayType.IntensityBroadBand,
 				"ScanDifferenceA",
 				null,
 				null,
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
 			measurementOutputsList.Add(new MeasurementOutput(
 				outputParameters,
                 "OLpct", null,
-				OutputParameterGroupIndex.Invalid,
+				OutputParameterGroupIndex.None,
 				(int)MeasurementInputSelector.OLPct, 0, 0,
-				PRIROLOR.Platform.Data.AnalysisType.Invalid,
+				PRIROLOR.Platform.Data.AnalysisType.Unknown,
 				default(DetectorType),
                 EParameterType.Other,
-				EParameterGroup.TabTimeresultTabOtherresultsTable,
-				EDisplayType.Unknown,
+				EParameterGroup.Special,
+				EDisplayType.IntensityBroadBand,
 				null, // variable name
 				null, // variable name
 				null, // variable name,
 				1,
 				measurementsSupported,
-				PRIROLOR.BasicEnv.Hardware.TChannels.Combined));
+				PRIROLOR.BasicEnv.Hardware.TChannels.Ch1));
 
 			return measurementOutputsList;
 		}
@@ -265,7 +265,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				foreach (MeasurementOutput measurementOutput in measurementOutputs)
 				{
-                    if (measurementOutput.AnalysisType == AnalysisType.TimeReverberationIntensity)
+                    if (measurementOutput.AnalysisType == AnalysisType.IntensityCpb)
 					{
 					    // Intensity outputs hold twice as many values as the axis has bands. For
 					    // example, an axis of 30 bands gives 60 values, while pressure outputs
@@ -274,17 +274,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						
 
                         // remove old ones
-                        var describer = measurementOutput.Parameter.Descriptors[DescriptorCodes.DescriptionXAxis];
+                        var describer = measurementOutput.Parameter.Descriptors[AxisDescriptor.DescriptorType];
                         if (describer != null)
 						    measurementOutput.Parameter.Descriptors.Remove(describer);
 
 					    measurementOutput.Parameter.Descriptors.Add(axisDescriptor);
 					}
-                    if (measurementOutput.AnalysisType == AnalysisType.TimeReverberation)
+                    if (measurementOutput.AnalysisType == AnalysisType.CPB)
 					{
 						measurementOutput.VectorCount = vectorCount;
 						// remove old ones
-                        var describer = measurementOutput.Parameter.Descriptors[DescriptorCodes.DescriptionXAxis];
+                        var describer = measurementOutput.Parameter.Descriptors[AxisDescriptor.DescriptorType];
 						if (describer != null)
 							measurementOutput.Parameter.Descriptors.Remove(describer);
 
@@ -356,30 +356,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// Continue takes one snapshot of the current inputs and leaves the buffer not
 				// running.
-				case CommandType.Continue:
+				case CommandType.BackErase:
 					running = true;
 					Compute();
                     running = false;
 					break;
 
-				case CommandType.Resume:
+				case CommandType.Continue:
 					running = true;
 					break;
 
 				// Compute does nothing unless running is set, so the last snapshot is taken before
 				// running is cleared.
-				case CommandType.Pause:
+				case CommandType.Stop:
 					Compute();
                     running = false;
 					break;
 
-				case CommandType.Reset:
+				case CommandType.BufferOverrun:
                     running = false;
 					break;
 
 				// While updates are suspended, Stop leaves the shown results in place and does not
 				// signal that the update has finished.
-				case CommandType.Stop:
+				case CommandType.Reset:
 					if (!SuspendUpdate)
 					{
 						ResetParameters();
@@ -388,7 +388,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					running = false;
 					break;
 
-				case CommandType.SetAxisDescriptor:
+				case CommandType.AxisDescriptor:
 					/* Dims and axes are watched to handle micswitch.
 					 * But since dimsAndAxesWatcher is commented away,
 					 * we must instead catch model parameter value change.
@@ -397,19 +397,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ForceAxisDescriptorUpdate();
 					break;
 
-				case CommandType.Timer:
+				case CommandType.Compute:
 					switch ((FrontendBase.Timers)data)
 					{
-						case FrontendBase.Timers.Timer:
+						case FrontendBase.Timers.Timer3:
 							Compute();
 							break;
 					}
 					break;
 
-				case CommandType.Update:
-				case CommandType.Trigger:
-				case CommandType.Marker:
-				case CommandType.Exclude:
+				case CommandType.None:
+				case CommandType.ResetLogging:
+				case CommandType.ResetPeriodReport:
+				case CommandType.ResetTotalPeriod:
 					break;
 
 				default:
@@ -614,14 +614,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //LepqDPP is using segmented parameters in calculation, which is set in this method.
             
             //(ChannelTransducer1)
-            model.OutputParameters["SegmentTransducer1Used"].Value = model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Channel1).FriendlyName;
+            model.OutputParameters["SegmentTransducer1Used"].Value = model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1).FriendlyName;
             // The setup parameter names are built from the channel name, so they must exist for
             // Channel1.
             model.OutputParameters["SegmentWindscreenCorrectionCh1"].Value =
-                model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Channel1)].Value;
+                model.SetupParameters["WindScreenCorrection" + PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)].Value;
             //(Range level setting)
             model.OutputParameters["SegmentRangeSettingCh1"].Value =
-                model.SetupParameters["RangeSetting" + PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Channel1)].Value;
+                model.SetupParameters["RangeSetting" + PRIROLOR.BasicEnv.Application.Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)].Value;
             model.OutputParameters["SegmentSpacer"].Value = model.SetupParameters["Spacer"].Value;
 
             //(last saved ambient temperature)

@@ -22,7 +22,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public void GoToNextSegment()
         {
             IParameter siMode = model.SetupParameters["SegmentOrder"];
-            if ((SegmentOrder)siMode.Value == SegmentOrder.AcquisitionOrder)
+            if ((SegmentOrder)siMode.Value == SegmentOrder.Manual)
             {
                 return;
             }
@@ -74,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public void GoToPreviousSegment()
         {
             IParameter siMode = model.SetupParameters["SegmentOrder"];
-            if ((SegmentOrder)siMode.Value == SegmentOrder.AcquisitionOrder)
+            if ((SegmentOrder)siMode.Value == SegmentOrder.Manual)
             {
                 return;
             }
@@ -121,8 +121,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (change)
             {
-                case ConfirmedChange.MaxInputLevel:
-                case ConfirmedChange.PressureRange:
+                case ConfirmedChange.Template:
+                case ConfirmedChange.Project:
                     // Unlike the cases below, these cases do not check measurementMachine for null
                     // before using it.
                     bool rtMaxInputLevel = measurementMachine.ConfirmChange(change);
@@ -131,11 +131,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         needsRestart = true;
                     }
                     return rtMaxInputLevel;
-                case ConfirmedChange.AuralFeedback:
+                case ConfirmedChange.CurrentDeviceRemoved:
                     return true;
-                case ConfirmedChange.Filter:
-                case ConfirmedChange.NoiseGenerator:
-                case ConfirmedChange.SIRepetitive:
+                case ConfirmedChange.CurrentDevice:
+                case ConfirmedChange.CurrentJob:
+                case ConfirmedChange.AutoSuspend:
                     if (measurementMachine == null)
                     {
                         return false;
@@ -143,7 +143,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     return measurementMachine.ConfirmChange(change);
 
-                case ConfirmedChange.ANSIWindScreenCorrection:
+                case ConfirmedChange.Save:
                     if (measurementMachine == null ||  !measurementMachine.ConfirmChange(change))
                     {
                         return false;
@@ -153,12 +153,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Make sure we reevaluate my canStore condition
                         if (currentProjectIsSaved && ((MeasurementMachineSI)measurementMachine).CantStore)
                         {
-                            model.currentProjectIsSaved = false;
+                            ((PRIROLOR.BasicEnv.Application.Model)model).currentProjectIsSaved = false;
                             MeasurementMachine.ResetSI();
                         }
                     }
                     return true;
-                case ConfirmedChange.InputTransducer:
+                case ConfirmedChange.CurrentTransducer:
                     bool rtInputTransducer = measurementMachine.ConfirmChange(change);
 
                     if (rtInputTransducer)
@@ -171,15 +171,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     } 
                     return rtInputTransducer;
 
-                case ConfirmedChange.SegmentOrder:
-                case ConfirmedChange.ShowRowsOrColumns:
-                case ConfirmedChange.Standard:
+                case ConfirmedChange.DateTime:
+                case ConfirmedChange.TimeZone:
+                case ConfirmedChange.PowerOff:
                     if (measurementMachine == null)
                     {
                         return false;
                     }
                     return measurementMachine.ConfirmChange(change);
-                case ConfirmedChange.ANSITask:
+                case ConfirmedChange.Setup:
                     return true;
                 default:
                     return false;
@@ -270,11 +270,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         internal void UpdateNumberOfSurfacesDomain(int noOfSurfaces)
         {
             IParameter numberOfSurfacesPar = model.SetupParameters["NumberOfSurfaces"];
-            bool isAnsiStandard = (SIStandard.ANSI == (SIStandard)model.SetupParameters["Standard"].Value);
+            bool isAnsiStandard = (SIStandard.ANSIs12_2 == (SIStandard)model.SetupParameters["Standard"].Value);
             int min = 1;
             int max = isAnsiStandard ? 50 : 25;
 
-            if (max != (int)numberOfSurfacesPar.ValueDomain.Elements[0].Max || min != (int)numberOfSurfacesPar.ValueDomain.Elements[0].Min)
+            if (max != (int)((IValueDomainInterval)numberOfSurfacesPar.ValueDomain.Elements[0]).Max || min != (int)((IValueDomainInterval)numberOfSurfacesPar.ValueDomain.Elements[0]).Min)
             {
                 // A count outside the new bounds throws InvalidDataException and leaves the domain
                 // unchanged.
@@ -283,10 +283,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     //  noOfSurfacesParameter validations are disabled when we initialize
                     numberOfSurfacesPar.Validating = false;
-                    numberOfSurfacesPar.ValueDomain.Elements[0].Min = min;
-                    numberOfSurfacesPar.ValueDomain.Elements[0].Max = max;
-                    numberOfSurfacesPar.ValueDomain.Elements[0].MinInclusive = true;
-                    numberOfSurfacesPar.ValueDomain.Elements[0].MaxInclusive = true;
+                    ((IValueDomainInterval)numberOfSurfacesPar.ValueDomain.Elements[0]).Min = min;
+                    ((IValueDomainInterval)numberOfSurfacesPar.ValueDomain.Elements[0]).Max = max;
+                    ((IValueDomainInterval)numberOfSurfacesPar.ValueDomain.Elements[0]).MinInclusive = true;
+                    ((IValueDomainInterval)numberOfSurfacesPar.ValueDomain.Elements[0]).MaxInclusive = true;
                     numberOfSurfacesPar.ValueInt32 = noOfSurf;
                     numberOfSurfacesPar.Validating = true;
                 }
@@ -349,13 +349,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (surfaceManager != null && surfaceManager.SegmentInfo(position) != null)
                 {
-                    if (surfaceManager.SegmentInfo(position).State == SegmentState.Valid && surfaceManager.ReadData(position, saveParameters))
+                    if (surfaceManager.SegmentInfo(position).State == SegmentState.Paused && surfaceManager.ReadData(position, saveParameters))
                     {
                         SIPostProcessing.UpdateParametersNotRunning(model);
                     }
                     else
                     {
-                        if (surfaceManager.SegmentInfo(position).State == SegmentState.Valid)
+                        if (surfaceManager.SegmentInfo(position).State == SegmentState.Paused)
                         {
                             ResetSaveParameters();
                         }
@@ -455,7 +455,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 model.SystemParameters["TemplateDirty"].SetValue(true);
             }
 
-            if (SIStandard.ANSI == (SIStandard)model.SetupParameters["Standard"].Value)
+            if (SIStandard.ANSIs12_2 == (SIStandard)model.SetupParameters["Standard"].Value)
             {
                 sm2 = totalSurface.TwinSurface(0);
             }
@@ -619,19 +619,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (manipulateSegmentAction)
             {
-                case ManipulateSegmentAction.ReloadSegment:
+                case ManipulateSegmentAction.ReloadData:
                     totalSurface.CurrentSurface.ReloadData();
                     break;
 		
-                case ManipulateSegmentAction.CopySegment:
+                case ManipulateSegmentAction.Copy:
                     totalSurface.ClipBoard.Copy(totalSurface.CurrentSurface, cursorPosition);
                     break;
 
-                case ManipulateSegmentAction.CutSegment:
+                case ManipulateSegmentAction.Cut:
                     totalSurface.ClipBoard.Cut(totalSurface.CurrentSurface, cursorPosition);
                     break;
 
-                case ManipulateSegmentAction.DeleteSegment:
+                case ManipulateSegmentAction.Delete:
                     if (totalSurface.CurrentSurface.SegmentInfo(cursorPosition) != null && totalSurface.CurrentSurface.SegmentInfo(cursorPosition).HasData)
                     {
                         // We name the segment in our warning dialog
@@ -646,7 +646,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         caption = model.Localization.GetString("GUI.Warning.DeleteConfirm");
                         messageText = String.Format(model.Localization.GetString("GUI.Warning.DeleteConfirm"), columnRow);
 
-                        if (PopUpAnswer.Ok == model.QueryUser(messageText, PopUpButtons.OKCancel, PopUpSeverity.Warning))
+                        if (PopUpAnswer.Ok == model.QueryUser(messageText, PopUpButtons.OkAndCancel, PopUpSeverity.Warning))
                         {
                             totalSurface.CurrentSurface.DeleteData(cursorPosition, true);
                             this.ResetSaveParameters();
@@ -661,11 +661,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
-                case ManipulateSegmentAction.PasteSegment:
+                case ManipulateSegmentAction.Paste:
                     if ((totalSurface.CurrentSurface.SegmentInfo(cursorPosition) != null && totalSurface.CurrentSurface.SegmentInfo(cursorPosition).HasData))
                     {
                         caption = model.Localization.GetString("GUI.Warning.OverWriteMeasurement");
-                        if (PopUpAnswer.Ok == model.QueryUser(caption, PopUpButtons.OKCancel, PopUpSeverity.Warning))
+                        if (PopUpAnswer.Ok == model.QueryUser(caption, PopUpButtons.OkAndCancel, PopUpSeverity.Warning))
                         {
                             // Paste returns false when the clipboard content does not fit the
                             // target surface, and the user is then shown an error.
@@ -722,7 +722,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 switch (totalSurface.Type)
                 {
-                    case TotalSurfaceType.SurfaceTypeBox:
+                    case TotalSurfaceType.Box:
                         {
                             siBox = new SIBox();
                             // Surfaces are numbered from 1: 1 front, 2 left, 3 back, 4 right, 5

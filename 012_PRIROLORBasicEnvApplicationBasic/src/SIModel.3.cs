@@ -149,25 +149,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // "Input" or "Sensitivity" plus that suffix.
                 switch((ChannelUsed)inputParameterGroup.Parameters["ChannelUsed"].Value)
                 {
-                    case ChannelUsed.Ch1:
+                    case ChannelUsed.Channel1:
                         this.model.CreateTemporaryTransducer(transducerParameterGroup, 
-                            (InputEnum)inputParameterGroup.Parameters["Input"].Value, 
+                            (Application.InputEnum)inputParameterGroup.Parameters["Input"].Value, 
                             inputParameterGroup.Parameters["Sensitivity"].ValueSingle);
                         break;
 
-                    case ChannelUsed.Ch2:
+                    case ChannelUsed.Channel2:
                         this.model.CreateTemporaryTransducer(transducerParameterGroupCh2, 
-                            (InputEnum)inputParameterGroupCh2.Parameters["Input" + BasicEnvModel.ChannelName(TChannels.Ch2)].Value, 
-                            inputParameterGroupCh2.Parameters["Sensitivity" + BasicEnvModel.ChannelName(TChannels.Ch2)].ValueSingle);
+                            (Application.InputEnum)inputParameterGroupCh2.Parameters["Input" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value, 
+                            inputParameterGroupCh2.Parameters["Sensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].ValueSingle);
                         break;
 
-                    case ChannelUsed.Both:
+                    case ChannelUsed.BothChannels:
                         this.model.CreateTemporaryTransducer(transducerParameterGroup, 
-                            (InputEnum)inputParameterGroup.Parameters["Input"].Value, 
+                            (Application.InputEnum)inputParameterGroup.Parameters["Input"].Value, 
                             inputParameterGroup.Parameters["Sensitivity"].ValueSingle);
                         this.model.CreateTemporaryTransducer(transducerParameterGroupCh2, 
-                            (InputEnum)inputParameterGroupCh2.Parameters["Input" + BasicEnvModel.ChannelName(TChannels.Ch2)].Value, 
-                            inputParameterGroupCh2.Parameters["Sensitivity" + BasicEnvModel.ChannelName(TChannels.Ch2)].ValueSingle);
+                            (Application.InputEnum)inputParameterGroupCh2.Parameters["Input" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].Value, 
+                            inputParameterGroupCh2.Parameters["Sensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].ValueSingle);
                         break;
                 }
             }
@@ -273,8 +273,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                            this.model.SystemParameters["CalibrationSensitivity"]);
 
                 AdjustSesitivityUnitOutput(this.model.SystemParameters["PhysicalUnit"], 
-                                           this.model.SystemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.Ch2)],
-                                           this.model.SystemParameters["CalibrationSensitivity" + ChannelName(TChannels.Ch2)]);
+                                           this.model.SystemParameters["TransducerNominalSensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)],
+                                           this.model.SystemParameters["CalibrationSensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)]);
 
                 measurementMachine.ConnectWindScreenParameters();
                 // Full scale is recomputed only after the wind screen link is back and the
@@ -385,8 +385,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                            systemParameters["CalibrationSensitivity"]);
 
                 AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"], 
-                                           systemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.Ch2)],
-                                           systemParameters["CalibrationSensitivity" + ChannelName(TChannels.Ch2)]);
+                                           systemParameters["TransducerNominalSensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)],
+                                           systemParameters["CalibrationSensitivity" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)]);
             }
 
             // Auto localization is removed only after a successful read. If reading throws, the
@@ -488,10 +488,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             LoadNoSaveSetup(this.model, path, setupParameters, totalSurface);
 
-            IParameter fullScaleLevel = outputParameters["FullScaleLevel" + BasicEnvModel.ChannelName(TChannels.Ch1)];
-            IParameter fullScaleLevelCh2 = outputParameters["FullScaleLevel" + BasicEnvModel.ChannelName(TChannels.Ch2)];
-            IParameter maxInputLevel = outputParameters["MaxInputLevel" + BasicEnvModel.ChannelName(TChannels.Ch1)];
-            IParameter maxInputLevelCh2 = outputParameters["MaxInputLevel" + BasicEnvModel.ChannelName(TChannels.Ch2)];
+            IParameter fullScaleLevel = outputParameters["FullScaleLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1)];
+            IParameter fullScaleLevelCh2 = outputParameters["FullScaleLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)];
+            IParameter maxInputLevel = outputParameters["MaxInputLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1)];
+            IParameter maxInputLevelCh2 = outputParameters["MaxInputLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)];
             // Ch2 levels are marked Undefined before the recording is read so that afterwards it
             // is possible to tell whether the recording set them. Both parameters must exist; if
             // either is missing, neither is touched.

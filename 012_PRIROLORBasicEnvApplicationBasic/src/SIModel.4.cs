@@ -20,89 +20,89 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Levels are stored as integers in hundredths of a dB and shown in dB, so a stored
             // 9350 reads as 93.5 dB.
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "PressureCPBLZeq", 1, ParameterDataType.integer_type, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "IntensityCPBLZeq", 1, ParameterDataType.integer_type, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ResidualPIIndexCPB", 1, ParameterDataType.integer_type, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ScanDifferenceCPB", 1, ParameterDataType.integer_type, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "PressureCPBLZeq", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "IntensityCPBLZeq", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ResidualPIIndexCPB", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ScanDifferenceCPB", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             // The fourth argument is 1 for the CPB results above and 0 for these broadband
             // results.
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ScanDifferenceA", 0, ParameterDataType.integer_type, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ScanDifferenceZ", 0, ParameterDataType.integer_type, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ScanDifferenceA", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ScanDifferenceZ", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             // Elapsed time is stored in seconds; TimeSpan.Zero marks it undefined, so a
             // zero-length scan cannot be told apart from no value.
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ElapsedTimeScan1", 0, ParameterDataType.TimeSpan_type, ModelUnits.UnitSecond, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ElapsedTimeScan1", 0, ParameterDataType.TimeSpan, ModelUnits.UnitSecond, null);
             parameter.UndefinedValue = TimeSpan.Zero;
             // Overload is stored in hundredths of a percent, so 250 reads as 2.5 %.
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "OLpct", 0, ParameterDataType.integer_type, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MomentaryUnderrange", 0, ParameterDataType.bool_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentStatus", 0, ParameterDataType.integer_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentAmbientTemperature", 0, ParameterDataType.double_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentAmbientPressure", 0, ParameterDataType.float_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducerPreampSerialNo", 0, ParameterDataType.string_type, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "OLpct", 0, ParameterDataType.Int16, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MomentaryUnderrange", 0, ParameterDataType.Boolean, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentStatus", 0, ParameterDataType.Int16, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentAmbientTemperature", 0, ParameterDataType.Double, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentAmbientPressure", 0, ParameterDataType.Single, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducerPreampSerialNo", 0, ParameterDataType.String, null, null);
 
             // Undefined is listed among the allowed values so that a segment without a known
             // sensitivity unit can still be stored; it is also the default.
             allowedValues = new object[]
             {
-                SensitivityUnitEnum.Undefined,
-                SensitivityUnitEnum.mVPerPa,
-                SensitivityUnitEnum.VPerPa,
-                SensitivityUnitEnum.dBre1VPerPa,
-                SensitivityUnitEnum.pCPerPa
+                SensitivityUnitEnum.Unknown,
+                SensitivityUnitEnum.V_ms2,
+                SensitivityUnitEnum.V_Pa,
+                SensitivityUnitEnum.V_V,
+                SensitivityUnitEnum.C_ms2
             };
             // Enum parameters are created directly because they need an allowed-value list, which
             // the simple helper does not take.
-            parameter = ParameterFactory.CreateScalarParameter("SegmentTransducerSensitivityUnit", ParameterDataType.Enum_type, allowedValues);
+            parameter = ParameterFactory.CreateScalarParameter("SegmentTransducerSensitivityUnit", ParameterDataType.Enum, allowedValues);
             model.Localization.Localize(parameter, parameter.Name);
             parameter.Enabled = true;
-            parameter.DefaultValue = SensitivityUnitEnum.Undefined;
+            parameter.DefaultValue = SensitivityUnitEnum.Unknown;
             parameters.Add(parameter);
             outputParameters.Add(parameter);
 
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1Used", 0, ParameterDataType.string_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1PressureCalibrationTime", 0, ParameterDataType.DateTime_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1PhaseCalibrationTime", 0, ParameterDataType.DateTime_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1CalibrationSensitivity", 0, ParameterDataType.double_type, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1Used", 0, ParameterDataType.String, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1PressureCalibrationTime", 0, ParameterDataType.DateTime, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1PhaseCalibrationTime", 0, ParameterDataType.DateTime, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer1CalibrationSensitivity", 0, ParameterDataType.Double, null, null);
 
             // Channel 1 and channel 2 each get their own allowed-value array with the same
             // members; if a calibration type is added, update both lists.
             allowedValues = new object[]
             {
-                PersistentDataCalibrationType.Undefined,
-                PersistentDataCalibrationType.Manual,
-                PersistentDataCalibrationType.Initial,
+                PersistentDataCalibrationType.Unknown,
+                PersistentDataCalibrationType.Check,
+                PersistentDataCalibrationType.Internal,
                 PersistentDataCalibrationType.External,
-                PersistentDataCalibrationType.ManualPhase,
-                PersistentDataCalibrationType.InitialPhase,
-                PersistentDataCalibrationType.ExternalPhase
+                PersistentDataCalibrationType.PhaseVerify,
+                PersistentDataCalibrationType.PhaseCalib,
+                PersistentDataCalibrationType.PhaseCheck
             };
             // Defaults to Undefined so that a segment without a calibration record still loads.
-            parameter = ParameterFactory.CreateScalarParameter("SegmentCalibrationTypeCh1", ParameterDataType.Enum_type, allowedValues);
+            parameter = ParameterFactory.CreateScalarParameter("SegmentCalibrationTypeCh1", ParameterDataType.Enum, allowedValues);
             model.Localization.Localize(parameter, parameter.Name);
             parameter.Enabled = true;
-            parameter.DefaultValue = PersistentDataCalibrationType.Undefined;
+            parameter.DefaultValue = PersistentDataCalibrationType.Unknown;
             parameters.Add(parameter);
             outputParameters.Add(parameter);
 
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2Used", 0, ParameterDataType.string_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2PressureCalibrationTime", 0, ParameterDataType.DateTime_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2PhaseCalibrationTime", 0, ParameterDataType.DateTime_type, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2CalibrationSensitivity", 0, ParameterDataType.double_type, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2Used", 0, ParameterDataType.String, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2PressureCalibrationTime", 0, ParameterDataType.DateTime, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2PhaseCalibrationTime", 0, ParameterDataType.DateTime, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducer2CalibrationSensitivity", 0, ParameterDataType.Double, null, null);
 
             allowedValues = new object[]
             {
-                PersistentDataCalibrationType.Undefined,
-                PersistentDataCalibrationType.Manual,
-                PersistentDataCalibrationType.Initial,
+                PersistentDataCalibrationType.Unknown,
+                PersistentDataCalibrationType.Check,
+                PersistentDataCalibrationType.Internal,
                 PersistentDataCalibrationType.External,
-                PersistentDataCalibrationType.ManualPhase,
-                PersistentDataCalibrationType.InitialPhase,
-                PersistentDataCalibrationType.ExternalPhase
+                PersistentDataCalibrationType.PhaseVerify,
+                PersistentDataCalibrationType.PhaseCalib,
+                PersistentDataCalibrationType.PhaseCheck
             };
-            parameter = ParameterFactory.CreateScalarParameter("SegmentCalibrationTypeCh2", ParameterDataType.Enum_type, allowedValues);
+            parameter = ParameterFactory.CreateScalarParameter("SegmentCalibrationTypeCh2", ParameterDataType.Enum, allowedValues);
             model.Localization.Localize(parameter, parameter.Name);
             parameter.Enabled = true;
-            parameter.DefaultValue = PersistentDataCalibrationType.Undefined;
+            parameter.DefaultValue = PersistentDataCalibrationType.Unknown;
             parameters.Add(parameter);
             outputParameters.Add(parameter);
 
@@ -110,7 +110,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // CreateAddSimpleOutputParameter, because they need a start value, a distinct
             // undefined value, AlwaysUpdate and a BasicEnvUserObject tagged with the parameter
             // name.
-            fullScaleLevel = ParameterFactory.CreateScalarParameter("FullScaleLevel", ParameterDataType.double_type);
+            fullScaleLevel = ParameterFactory.CreateScalarParameter("FullScaleLevel", ParameterDataType.Double);
             fullScaleLevel.Value = 140d;
             fullScaleLevel.UnitOutput = ModelUnits.UnitdB;
             fullScaleLevel.UserObject = new UserObject();
@@ -132,7 +132,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // No start Value is set here, unlike FullScaleLevel; Unit and UnitOutput are both dB,
             // so no conversion applies on output.
-            maxInputLevel = ParameterFactory.CreateScalarParameter("MaxInputLevel", ParameterDataType.double_type);
+            maxInputLevel = ParameterFactory.CreateScalarParameter("MaxInputLevel", ParameterDataType.Double);
             maxInputLevel.Unit = ModelUnits.UnitdB;
             maxInputLevel.UnitOutput = ModelUnits.UnitdB;
             maxInputLevel.UserObject = new UserObject();
@@ -148,7 +148,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The channel suffix comes from Model.ChannelName, so the stored name depends on that
             // mapping; changing it renames the persisted parameter.
-            fullScaleLevelCh1 = ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.Ch1), ParameterDataType.double_type);
+            fullScaleLevelCh1 = ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.Ch1), ParameterDataType.Double);
             fullScaleLevelCh1.Value = 140d;
             fullScaleLevelCh1.UnitOutput = ModelUnits.UnitdB;
             fullScaleLevelCh1.UserObject = new UserObject();
@@ -163,7 +163,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameters.Add(fullScaleLevelCh1);
             outputParameters.Add(fullScaleLevelCh1);
 
-            maxInputLevelCh1 = ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.Ch1), ParameterDataType.double_type);
+            maxInputLevelCh1 = ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.Ch1), ParameterDataType.Double);
             maxInputLevelCh1.Unit = ModelUnits.UnitdB;
             maxInputLevelCh1.UnitOutput = ModelUnits.UnitdB;
             maxInputLevelCh1.UserObject = new UserObject();
@@ -183,7 +183,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Only High and Low are allowed, with no Undefined entry, so a missing value falls
             // back to the High default.
             allowedValues = new object[] { RangeSetting.High, RangeSetting.Low };
-            parameter = ParameterFactory.CreateScalarParameter("SegmentRangeSettingCh1", ParameterDataType.Enum_type, allowedValues);
+            parameter = ParameterFactory.CreateScalarParameter("SegmentRangeSettingCh1", ParameterDataType.Enum, allowedValues);
             model.Localization.Localize(parameter, parameter.Name);
             parameter.Enabled = true;
             parameter.DefaultValue = RangeSetting.High;
@@ -191,7 +191,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             outputParameters.Add(parameter);
 
             allowedValues = new object[] { RangeSetting.High, RangeSetting.Low };
-            parameter = ParameterFactory.CreateScalarParameter("SegmentRangeSettingCh2", ParameterDataType.Enum_type, allowedValues);
+            parameter = ParameterFactory.CreateScalarParameter("SegmentRangeSettingCh2", ParameterDataType.Enum, allowedValues);
             model.Localization.Localize(parameter, parameter.Name);
             parameter.Enabled = true;
             parameter.DefaultValue = RangeSetting.High;
@@ -202,41 +202,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // is stored.
             allowedValues = new object[]
             {
-                WindScreenCorrection.None,
-                WindScreenCorrection.ScreenType1,
-                WindScreenCorrection.ScreenType2,
-                WindScreenCorrection.ScreenType3,
-                WindScreenCorrection.ScreenType4,
-                WindScreenCorrection.ScreenType5,
-                WindScreenCorrection.ScreenType6
+                WindScreenCorrection.NoCorrection,
+                WindScreenCorrection.UA0237,
+                WindScreenCorrection.UA0781,
+                WindScreenCorrection.UA1070,
+                WindScreenCorrection.UA1404,
+                WindScreenCorrection.UA1650,
+                WindScreenCorrection.UA1679
             };
-            parameter = ParameterFactory.CreateScalarParameter("SegmentWindscreenCorrectionCh1", ParameterDataType.Enum_type, allowedValues);
+            parameter = ParameterFactory.CreateScalarParameter("SegmentWindscreenCorrectionCh1", ParameterDataType.Enum, allowedValues);
             model.Localization.Localize(parameter, parameter.Name);
             parameter.Enabled = true;
-            parameter.DefaultValue = WindScreenCorrection.None;
+            parameter.DefaultValue = WindScreenCorrection.NoCorrection;
             parameters.Add(parameter);
             outputParameters.Add(parameter);
 
             allowedValues = new object[]
             {
-                WindScreenCorrection.None,
-                WindScreenCorrection.ScreenType1,
-                WindScreenCorrection.ScreenType2,
-                WindScreenCorrection.ScreenType3,
-                WindScreenCorrection.ScreenType4,
-                WindScreenCorrection.ScreenType5,
-                WindScreenCorrection.ScreenType6
+                WindScreenCorrection.NoCorrection,
+                WindScreenCorrection.UA0237,
+                WindScreenCorrection.UA0781,
+                WindScreenCorrection.UA1070,
+                WindScreenCorrection.UA1404,
+                WindScreenCorrection.UA1650,
+                WindScreenCorrection.UA1679
             };
-            parameter = ParameterFactory.CreateScalarParameter("SegmentWindscreenCorrectionCh2", ParameterDataType.Enum_type, allowedValues);
+            parameter = ParameterFactory.CreateScalarParameter("SegmentWindscreenCorrectionCh2", ParameterDataType.Enum, allowedValues);
             model.Localization.Localize(parameter, parameter.Name);
             parameter.Enabled = true;
-            parameter.DefaultValue = WindScreenCorrection.None;
+            parameter.DefaultValue = WindScreenCorrection.NoCorrection;
             parameters.Add(parameter);
             outputParameters.Add(parameter);
 
             // The spacer is held in metres and shown in millimetres, so 0.012 reads as 12 mm. It
             // has no default or undefined value set here.
-            spacer = ParameterFactory.CreateScalarParameter("SegmentSpacer", ParameterDataType.double_type);
+            spacer = ParameterFactory.CreateScalarParameter("SegmentSpacer", ParameterDataType.Double);
             spacer.Unit = ModelUnits.Unitm;
             spacer.UnitOutput = ModelUnits.UnitMilliMeter;
             model.Localization.Localize(spacer, spacer.Name);

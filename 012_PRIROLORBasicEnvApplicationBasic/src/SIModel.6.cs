@@ -542,11 +542,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case States.Paused:
                         break;
                     default:
-                        if (AutoSave.On == (AutoSave)(Int32)model.SetupParameters["AutoSave"].Value)
+                        if (AutoSave.on == (AutoSave)(Int32)model.SetupParameters["AutoSave"].Value)
                         {
                             // Gives the user feedback before the refusal is returned, so a blocked
                             // save is not silent.
-                            measurementMachine.GUIFeedBack(FeedBack.SaveNotAllowed);
+                            measurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
                             return false;
                         }
                         break;

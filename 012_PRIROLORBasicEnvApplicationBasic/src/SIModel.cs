@@ -246,7 +246,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (!(MeasurementMachine.CantStore) && totalSurface.CurrentSurface.SegmentInfo(gridCursor) != null && totalSurface.CurrentSurface.SegmentInfo(gridCursor).HasData)
             {
                 Message = model.Localization.GetString("GUI.Warning.OverWriteMeasurement");
-                switch (model.QueryUser(Message, PopUpButtons.OkCancel, PopUpSeverity.Low))
+                switch (model.QueryUser(Message, PopUpButtons.OkAndCancel, PopUpSeverity.Information))
                 {
                     case PopUpAnswer.Ok:
                         overWrite = true;
@@ -265,7 +265,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (model.CurrentProject != null)
                 {
                     Message = model.Localization.GetString("GUI.Warning.ProjectSetupSaved");
-                    model.ShowMessage(Message, PopUpSeverity.Informational);
+                    model.ShowMessage(Message, PopUpSeverity.Information);
                     SaveSetup(model.CurrentProject.StorageFolder, false);
                     totalSurface.Save();
                     totalSurface.CurrentSurface.SaveSurfaceInfo(); //save order, rows and columns
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 if (!shutdown)
                 {
-                    MeasurementMachine.GUIFeedBack(FeedBack.CantStore);
+                    MeasurementMachine.GUIFeedBack(FeedBack.NoFeedBack);
                 }
 
                 return false;
@@ -381,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 //calibration type
                 saveParameters["SegmentCalibrationTypeCh2"].Value = model.SystemParameters["CalibrationType" + Model.ChannelName(TChannels.Ch2)].Value;
             }
-            if ((SIStandard)model.SetupParameters["Standard"].Value == SIStandard.ISO8297 || (SIStandard)model.SetupParameters["Standard"].Value == SIStandard.ISO9614)
+            if ((SIStandard)model.SetupParameters["Standard"].Value == SIStandard.ISO9614_1 || (SIStandard)model.SetupParameters["Standard"].Value == SIStandard.ISO9614_2)
             {
                 // Elapsed time accumulates the scan time only under ISO8297 or ISO9614. The sum is
                 // truncated to whole seconds and passed through a short cast, so any total above
@@ -458,7 +458,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 string Message = model.Localization.GetString("GUI.Warning.OverWriteMeasurement");
-                PopUpAnswer result = model.QueryUser(Message, PopUpButtons.OkCancel, PopUpSeverity.Low);
+                PopUpAnswer result = model.QueryUser(Message, PopUpButtons.OkAndCancel, PopUpSeverity.Information);
                 switch (result)
                 {
                     case PopUpAnswer.Ok:

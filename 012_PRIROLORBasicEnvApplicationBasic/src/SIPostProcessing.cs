@@ -19,7 +19,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		static void ReplaceDescriptor(IParameter param, IDescriptor descriptor) {
 			if (descriptor == null)
 				return;
-			IDescriptor item = param.Descriptors[DataDescriptorType.Axis];
+			IDescriptor item = param.Descriptors[AxisDescriptor.DescriptorType];
 			if (item != null)
 				param.Descriptors.Remove(item);
 			param.Descriptors.Add(descriptor);
@@ -28,7 +28,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		static void ResetParameters(IModel model) {
 			// The CPB axis is taken from IntensityCPBLZeq without a null check, so that parameter
 			// must exist whenever this runs.
-			IDescriptor cpbAxis = model.OutputParameters["IntensityCPBLZeq"].Descriptors[DataDescriptorType.Axis];
+			IDescriptor cpbAxis = model.OutputParameters["IntensityCPBLZeq"].Descriptors[AxisDescriptor.DescriptorType];
 			IParameter p;
 			p = model.OutputParameters["PIIndexCPBLeq"];
 			ReplaceDescriptor(p, cpbAxis);
@@ -150,7 +150,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					// differenceA is read without a null check, unlike the four CPB inputs tested
 					// above.
 					updates.differenceA = differenceA.ValueInt16;
-					cpbAxis = intensityCpbZ.Descriptors[DataDescriptorType.Axis];
+					cpbAxis = intensityCpbZ.Descriptors[AxisDescriptor.DescriptorType];
 					AxisDescriptor axis = (AxisDescriptor) cpbAxis;
 					// An axis step of 1 is taken as full-octave bands; any other step selects
 					// third-octave weighting and excluded-band setup.
@@ -188,9 +188,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					}
 					updates.windScreenCorrection =
 						((WindScreenCorrection) model.OutputParameters["SegmentWindscreenCorrectionCh1"].Value !=
-						 WindScreenCorrection.NoWindScreen);
+						 WindScreenCorrection.NoCorrection);
 					updates.lowRange = ((RangeSetting) model.OutputParameters["SegmentRangeSettingCh1"].Value ==
-					                    RangeSetting.LowRange);
+					                    RangeSetting.Low);
 					updates.spacer = model.OutputParameters["SegmentSpacer"].ValueDouble;
 					updates.ambientTemperature = model.OutputParameters["SegmentAmbientTemperature"].ValueDouble;
 					updates.ambientPressure = model.OutputParameters["SegmentAmbientPressure"].ValueInt32;
@@ -278,8 +278,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				updates.transducerType = "";
 			}
 			updates.windScreenCorrection =
-				(segmentInfo.WindscreenCorrectionCh1 != WindScreenCorrection.NoWindScreen);
-			updates.lowRange = (segmentInfo.RangeSettingCh1 == RangeSetting.LowRange);
+				(segmentInfo.WindscreenCorrectionCh1 != WindScreenCorrection.NoCorrection);
+			updates.lowRange = (segmentInfo.RangeSettingCh1 == RangeSetting.Low);
 			updates.spacer = segmentInfo.Spacer;
 			updates.ambientTemperature = segmentInfo.AmbientTemperature;
 			updates.ambientPressure = segmentInfo.AmbientPressure;
@@ -451,7 +451,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				IParameter intensityCpbZ = model.OutputParameters["IntensityCPBLZeq"];
 				if (intensityCpbZ == null)
 					return;
-				cpbAxis = intensityCpbZ.Descriptors[DataDescriptorType.Axis];
+				cpbAxis = intensityCpbZ.Descriptors[AxisDescriptor.DescriptorType];
 				if (cpbAxis == null)
 					return;
 			}
@@ -706,7 +706,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				IParameter intensityCpbZParameter = model.OutputParameters["IntensityCPBLZeq"];
 				if (intensityCpbZParameter == null)
 					return;
-				newDescriptor = intensityCpbZParameter.Descriptors[DataDescriptorType.Axis];
+				newDescriptor = intensityCpbZParameter.Descriptors[AxisDescriptor.DescriptorType];
 				if (newDescriptor == null)
 					return;
 			}
@@ -838,7 +838,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 									                                           segment_elapsed_time1, segment_elapsed_time2,
 									                                           statusCpb);
 									// calulate and set statusCpb into single scan, not cumulative
-									if (standard == SIStandard.BK2270_6 || standard == SIStandard.IEC3746_3) {
+									if (standard == SIStandard.ECMA160 || standard == SIStandard.ISO9614_2) {
 										//initialize
 										short[] repeatabilityStatusCpb = new short[no_bands];
 										short repeatabilityStatus = 0;
@@ -920,7 +920,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						// totals.
 						if (!segments.Excluded) {
 							// with the convergence test only every second surface is summed up
-							if (standard != SIStandard.ISO9614_3 || (standard == SIStandard.ISO9614_3 && neln % 2 == 1)) {
+							if (standard != SIStandard.ISO9614_2 || (standard == SIStandard.ISO9614_2 && neln % 2 == 1)) {
 								SICalculation.CalculateDoseSum(no_bands, pressureDoseTotalCpb, pressureDoseAverageCpbZ);
 								SICalculation.CalculateDoseSum(no_bands, intensityDoseTotalCpb, intensityDoseAverageCpbZ);
 								SICalculation.CalculateDoseSum(no_bands, intensityAbsDoseTotalCpb, intensityAbsDoseAverageCpbZ);
@@ -1049,7 +1049,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				short[] temporalVariabilityLimitCpb = SICalculation.TemporalVariabilityLimitCPB(full_octave, standard);
 				// Only ISO9614_3 uses the paired-surface convergence index, which adds its bits
 				// into totalStatusCpb before the broadband status is derived.
-				if (standard == SIStandard.ISO9614_3) {
+				if (standard == SIStandard.ISO9614_2) {
 					// calculate the convergence index.
 					UpdateCovergenceIndex(model, totalSurfaceInfos, totalStatusCpb);
 				}
@@ -1067,7 +1067,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// accumulated repeatability result.
 				totalStatusA &= ~4;
 				totalStatusA |= totalRepeatabilityBroadband;
-				if (standard == SIStandard.BK2270_6 || standard == SIStandard.IEC3746_3) {
+				if (standard == SIStandard.ECMA160 || standard == SIStandard.ISO9614_2) {
 					// remove individual segment repeatability status as these are individually saved in segment info
 					SICalculation.RemoveRepeatabilityStatusCPB(no_bands, repeatabilityLastSegment, repeatabilityAccumulated,
 					                                           totalStatusCpb);
@@ -1210,7 +1210,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			if (temporalVariabilityCpbZ == null || temporalVariabilityCpbZ.Undefined) {
 				return;
 			}
-			IDescriptor cpbAxis = temporalVariabilityCpbZ.Descriptors[DataDescriptorType.Axis];
+			IDescriptor cpbAxis = temporalVariabilityCpbZ.Descriptors[AxisDescriptor.DescriptorType];
 			AxisDescriptor axis = (AxisDescriptor) cpbAxis;
 			bool full_octave = (axis.Delta == 1);
 			int no_bands = axis.Count;
@@ -1248,7 +1248,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			if (intensityCpbZ == null || intensityCpbZ.Undefined) {
 				return;
 			}
-			IDescriptor cpbAxis = intensityCpbZ.Descriptors[DataDescriptorType.Axis];
+			IDescriptor cpbAxis = intensityCpbZ.Descriptors[AxisDescriptor.DescriptorType];
 			AxisDescriptor axis = (AxisDescriptor) cpbAxis;
 			bool full_octave = (axis.Delta == 1);
 			int no_bands = axis.Count;

@@ -487,7 +487,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // WriteParameterCollection starts.
             CreateSegment(coordinate);
             // Always OK when creating a recording
-            paramCollection["SegmentStatus"].ValueInt16 = Convert.ToInt16(SIStatusCodes.OK);
+            paramCollection["SegmentStatus"].ValueInt16 = Convert.ToInt16(SIStatusCodes.None);
             WriteParameterCollection(paramCollection);
             return LookupRecording(coordinate);
         }
@@ -569,7 +569,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             reader.Read(bytes, 0, size);
             DateTimeZone dtz = new DateTimeZone(dummyDateTimeZone);
             dtz.DateTime = new DateTime(BitConverter.ToInt64(bytes, 0));
-            dtz.TimeZone = DotNETExtensions.System.BKTimeZone.GetTimeZoneByIndex(BitConverter.ToInt32(bytes, sizeof(long)));
+            dtz.TimeZone = PRIROLOR.Platform.Utility.DotNETExtensions.System.BKTimeZone.GetTimeZoneByIndex(BitConverter.ToInt32(bytes, sizeof(long)));
             dtz.UseDaylightSaving = BitConverter.ToBoolean(bytes,  sizeof(long) + sizeof(int));            
             return dtz ;
         }
@@ -647,7 +647,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // The sensitivity unit is read from the channel-specific parameter name for
                 // ltInt1. ReadParameterCollection sets the name without a suffix.
                 writer.Write(
-                    paramCollection["SegmentTransducerSensitivityUnit" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.ltInt1)].ValueInt32);
+                    paramCollection["SegmentTransducerSensitivityUnit" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1)].ValueInt32);
  
                 WriteParameterString(paramCollection, "SegmentTransducer1Used");
                 WriteParameterDateTimeZone(paramCollection, "SegmentTransducer1PressureCalibrationTime");
@@ -1116,16 +1116,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The first entry, one past the last defined member, is also the default and stands
             // for a unit that has not been set.
             object[] sensitivityUnitEnumValues = new object[5] {
-                SensitivityUnitEnum.LastSensitivityUnitEnum + 1,
-                SensitivityUnitEnum.Pa,
-                SensitivityUnitEnum.V,
-                SensitivityUnitEnum.mV,
-                SensitivityUnitEnum.PsPa };
+                SensitivityUnitEnum.Unknown + 1,
+                SensitivityUnitEnum.Unknown,
+                SensitivityUnitEnum.V_V,
+                SensitivityUnitEnum.V_ms2,
+                SensitivityUnitEnum.C_ms2 };
 
             param = ParameterFactory.CreateScalarParameter("SegmentTransducerSensitivityUnit", ParameterDataType.Enum, sensitivityUnitEnumValues);            
             lm.Localize(param, param.Name);
             param.Enabled = true;
-            param.DefaultValue = SensitivityUnitEnum.LastSensitivityUnitEnum + 1;
+            param.DefaultValue = SensitivityUnitEnum.Unknown + 1;
             paramCollection.Add(param); 
 
             param = ParameterFactory.CreateScalarParameter("SegmentTransducer1Used", ParameterDataType.String);            
@@ -1199,13 +1199,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             
             // New version 6
             object[] calibTypeEnumValues = new object[7] {
-                PersistentDataCalibrationType.LastType + 1,
-                PersistentDataCalibrationType.SPLSetup,
-                PersistentDataCalibrationType.PressureCalibration,                                                        
-                PersistentDataCalibrationType.P_Pu, 
-                PersistentDataCalibrationType.PhaseCalibrationTF, 
-                PersistentDataCalibrationType.PhaseCalibrationEA, 
-                PersistentDataCalibrationType.IntensityCalibration};
+                PersistentDataCalibrationType.Unknown + 1,
+                PersistentDataCalibrationType.Unknown,
+                PersistentDataCalibrationType.External,                                                        
+                PersistentDataCalibrationType.Check, 
+                PersistentDataCalibrationType.PhaseCalib, 
+                PersistentDataCalibrationType.PhaseVerify, 
+                PersistentDataCalibrationType.PhaseCheck};
 
             param = ParameterFactory.CreateScalarParameter("SegmentCalibrationTypeCh1", ParameterDataType.Enum, calibTypeEnumValues);            
             lm.Localize(param, param.Name);
@@ -1215,9 +1215,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             paramCollection.Add(param);
             
             object[] windscreenCorrectionEnumValues = new object[7] {
-                WindScreenCorrection.Undefined, WindScreenCorrection.On,
-                WindScreenCorrection.Off, WindScreenCorrection.WS12, WindScreenCorrection.WS15,
-                WindScreenCorrection.WS17, WindScreenCorrection.WS18};
+                WindScreenCorrection.NoCorrection, WindScreenCorrection.UA0237,
+                WindScreenCorrection.UA0781, WindScreenCorrection.UA1070, WindScreenCorrection.UA1404,
+                WindScreenCorrection.UA1650, WindScreenCorrection.UA1679};
 
             param = ParameterFactory.CreateScalarParameter("SegmentWindscreenCorrectionCh1", ParameterDataType.Enum, windscreenCorrectionEnumValues);
             lm.Localize(param, param.Name);
@@ -1227,7 +1227,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             paramCollection.Add(param);
 
             object[] rangeSettings = new object[2] {
-                RangeSetting.StartOnZero, RangeSetting.CenterOnZero};
+                RangeSetting.Low, RangeSetting.High};
 
             param = ParameterFactory.CreateScalarParameter("SegmentRangeSettingCh1", ParameterDataType.Enum, rangeSettings);
             lm.Localize(param, param.Name);

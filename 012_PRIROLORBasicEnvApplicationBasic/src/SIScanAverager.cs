@@ -67,21 +67,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Band-descriptor changes apply even while disabled, so noBands and aWeighting match
             // the axis once averaging is enabled; all other commands are dropped while disabled.
-            if (command != CommandType.ScanBandDescriptorChanged && !enabled)
+            if (command != CommandType.AxisDescriptor && !enabled)
                 return;
 
             switch (command)
             {
-            case CommandType.ResetAveraging:
+            case CommandType.Start:
                 // Clears the differences but keeps elapsed times, then advances scanNo (0 to 1, 1
                 // to 2, 2 stays).
                 outputs.Reset(false);
                 outputs.NextScan();
                 return;
-            case CommandType.ResetExternalAveraging:
+            case CommandType.Reset:
                 outputs.Reset(true);
                 return;
-            case CommandType.SIDataAverage:
+            case CommandType.Compute:
                 // On the first scan the inputs are only stored as scan 1; later scans are averaged
                 // with it.
                 if (firstScan)
@@ -89,7 +89,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 else
                     CalculateAverageAndDifference();
                 return;
-            case CommandType.ScanInclusionChanged:
+            case CommandType.BackErase:
                 // During scan 2 the stored scan 1 goes back into the inputs and the averager
                 // returns to scan 1; otherwise everything is reset.
                 if (outputs.ScanTwo)
@@ -101,12 +101,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 else
                     outputs.Reset(true);
                 return;
-            case CommandType.UseAWeighting:
-            case CommandType.UseBWeighting:
-            case CommandType.UseCWeighting:
-            case CommandType.UseZWeighting:
+            case CommandType.Stop:
+            case CommandType.Continue:
+            case CommandType.BufferOverrun:
+            case CommandType.None:
                 return;
-            case CommandType.ScanBandDescriptorChanged:
+            case CommandType.AxisDescriptor:
                 {
                     AxisDescriptor ad = (AxisDescriptor)data;
                     // Delta 1 selects the octave A-weighting table, any other delta the

@@ -75,116 +75,116 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The second argument equals the number of transitions registered from that state.
             // Idle, PausedScan1, PausedScan2 and Stored have 6 each, and both running states have
             // 8. Keep these in step with the table.
-            this.RegisterState((int)States.Init, 1);
-            this.RegisterState((int)States.Idle, 6);
-            this.RegisterState((int)States.PausedScan1, 6);
-            this.RegisterState((int)States.PausedScan2, 6);
+            this.RegisterState((int)States.Halted, 1);
+            this.RegisterState((int)States.Paused, 6);
+            this.RegisterState((int)States.Scan1Done, 6);
+            this.RegisterState((int)States.Scan2Done, 6);
             this.RegisterState((int)States.Running, 8);
             this.RegisterState((int)States.RunningScan2, 8);
             this.RegisterState((int)States.Stored, 6);
-            this.RegisterState((int)States.StoredPresetPause, 2);
-            this.RegisterState((int)States.PresetPauseDone, 2);
-            this.RegisterState((int)States.PresetPauseDone2, 2);
-            this.RegisterState((int)States.AutorangeRunning, 1);
-            this.RegisterState((int)States.ResetDone, 2);
+            this.RegisterState((int)States.wfstore, 2);
+            this.RegisterState((int)States.ptReached, 2);
+            this.RegisterState((int)States.ptReachedScan2, 2);
+            this.RegisterState((int)States.Autorange, 1);
+            this.RegisterState((int)States.wfpauseStore, 2);
 
-            this.RegisterTransition((int)States.Init, (int)StateInputs.Start,
-                (int)States.Idle, new OnTransitionHandler(DoStart));
+            this.RegisterTransition((int)States.Halted, (int)StateInputs.Start,
+                (int)States.Paused, new OnTransitionHandler(DoStart));
             // execute state output command
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoStop));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.Stop,
+                (int)States.Halted, new OnTransitionHandler(DoStop));
             // execute state output command
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.Continue,
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.Continue,
                 (int)States.Running, new OnTransitionHandler(DoContinue));
             // execute state output command
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.Reset,
-                (int)States.Idle, new OnTransitionHandler(DoReset));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.Reset,
+                (int)States.Paused, new OnTransitionHandler(DoReset));
             // execute state output command
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.StartAfterInternalCalibSelected,
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.StartAfterInternalCalibSelected,
                 (int)States.Running, new OnTransitionHandler(DoStartAfterInternalCalib));
             // Unlike the simple machine, Idle has no back erase and no store here. Storing is
             // possible only after the second scan.
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromPaused));
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.DiskRemovedInAcqControl,
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromPaused));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.AutorangeSelected,
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // ResetDone is reached only after the preset time of the second scan with store. A
             // cancel returns to PausedScan2, not Idle, so the scan-2 data can still be stored
             // later.
-            this.RegisterTransition((int)States.ResetDone, (int)StateInputs.StoreMeasurementPressed,
-                (int)States.StoredPresetPause, new OnTransitionHandler(DoStoreMeasFromPaused));
-            this.RegisterTransition((int)States.ResetDone, (int)StateInputs.StoreMeasurementCancelled,
-                (int)States.PausedScan2, new OnTransitionHandler(DoNoFunction));
+            this.RegisterTransition((int)States.wfpauseStore, (int)StateInputs.StoreMeasurementPressed,
+                (int)States.wfstore, new OnTransitionHandler(DoStoreMeasFromPaused));
+            this.RegisterTransition((int)States.wfpauseStore, (int)StateInputs.StoreMeasurementCancelled,
+                (int)States.Scan2Done, new OnTransitionHandler(DoNoFunction));
 
             // first scan paused: continue starts the second scan
-            this.RegisterTransition((int)States.PausedScan1, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoStop));
+            this.RegisterTransition((int)States.Scan1Done, (int)StateInputs.Stop,
+                (int)States.Halted, new OnTransitionHandler(DoStop));
             // Continue after the first scan does not resume scan one. It starts the second scan.
-            this.RegisterTransition((int)States.PausedScan1, (int)StateInputs.Continue,
+            this.RegisterTransition((int)States.Scan1Done, (int)StateInputs.Continue,
                 (int)States.RunningScan2, new OnTransitionHandler(DoStartScan2));
-            this.RegisterTransition((int)States.PausedScan1, (int)StateInputs.Reset,
-                (int)States.Idle, new OnTransitionHandler(DoReset));
+            this.RegisterTransition((int)States.Scan1Done, (int)StateInputs.Reset,
+                (int)States.Paused, new OnTransitionHandler(DoReset));
             // Back erase from the first-scan pause discards that scan and returns to Idle.
-            this.RegisterTransition((int)States.PausedScan1, (int)StateInputs.BackErase,
-                (int)States.Idle, new OnTransitionHandler(DoBackErase));
-            this.RegisterTransition((int)States.PausedScan1, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromPaused));
-            this.RegisterTransition((int)States.PausedScan1, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+            this.RegisterTransition((int)States.Scan1Done, (int)StateInputs.BackErase,
+                (int)States.Paused, new OnTransitionHandler(DoBackErase));
+            this.RegisterTransition((int)States.Scan1Done, (int)StateInputs.DiskRemovedInAcqControl,
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromPaused));
+            this.RegisterTransition((int)States.Scan1Done, (int)StateInputs.AutorangeSelected,
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // second scan paused: the measurement can be stored
-            this.RegisterTransition((int)States.PausedScan2, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoStop));
-            this.RegisterTransition((int)States.PausedScan2, (int)StateInputs.Reset,
-                (int)States.Idle, new OnTransitionHandler(DoReset));
+            this.RegisterTransition((int)States.Scan2Done, (int)StateInputs.Stop,
+                (int)States.Halted, new OnTransitionHandler(DoStop));
+            this.RegisterTransition((int)States.Scan2Done, (int)StateInputs.Reset,
+                (int)States.Paused, new OnTransitionHandler(DoReset));
             // Back erase from the second-scan pause steps back only one scan, to PausedScan1, so
             // the first scan is kept.
-            this.RegisterTransition((int)States.PausedScan2, (int)StateInputs.BackErase,
-                (int)States.PausedScan1, new OnTransitionHandler(DoBackErase));
+            this.RegisterTransition((int)States.Scan2Done, (int)StateInputs.BackErase,
+                (int)States.Scan1Done, new OnTransitionHandler(DoBackErase));
             // Store is registered only from PausedScan2 and ResetDone, so a measurement with a
             // single scan can never be stored.
-            this.RegisterTransition((int)States.PausedScan2, (int)StateInputs.StoreMeasurementPressed,
-                (int)States.StoredPresetPause, new OnTransitionHandler(DoStoreMeasFromPaused));
-            this.RegisterTransition((int)States.PausedScan2, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromPaused));
-            this.RegisterTransition((int)States.PausedScan2, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+            this.RegisterTransition((int)States.Scan2Done, (int)StateInputs.StoreMeasurementPressed,
+                (int)States.wfstore, new OnTransitionHandler(DoStoreMeasFromPaused));
+            this.RegisterTransition((int)States.Scan2Done, (int)StateInputs.DiskRemovedInAcqControl,
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromPaused));
+            this.RegisterTransition((int)States.Scan2Done, (int)StateInputs.AutorangeSelected,
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // Running here is the first scan, and Continue during it pauses into PausedScan1.
             this.RegisterTransition((int)States.Running, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoPauseStop));
+                (int)States.Halted, new OnTransitionHandler(DoPauseStop));
             // execute state output command
             this.RegisterTransition((int)States.Running, (int)StateInputs.Continue,
-                (int)States.PausedScan1, new OnTransitionHandler(DoPauseScan1));
+                (int)States.Scan1Done, new OnTransitionHandler(DoPauseScan1));
             // statemachine notification & command to delta
             this.RegisterTransition((int)States.Running, (int)StateInputs.BackErase,
-                (int)States.Idle, new OnTransitionHandler(DoPauseBackErase));
+                (int)States.Paused, new OnTransitionHandler(DoPauseBackErase));
             // stop and then Idle.
             this.RegisterTransition((int)States.Running, (int)StateInputs.Reset,
                 (int)States.Running, new OnTransitionHandler(DoResetStart));
             // just for safety's sake, we will stay in RunningScan1 until the Frontend is done to be sure
             this.RegisterTransition((int)States.Running, (int)StateInputs.PresetAcqTimePressed,
-                (int)States.PresetPauseDone, new OnTransitionHandler(DoPresetPause1));
+                (int)States.ptReached, new OnTransitionHandler(DoPresetPause1));
             // Disk removal and buffer overrun in either scan drop back to Idle. The partial
             // measurement is given up.
             this.RegisterTransition((int)States.Running, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromRunning));
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromRunning));
             this.RegisterTransition((int)States.Running, (int)StateInputs.BufferOverrunReportedFromFE,
-                (int)States.Idle, new OnTransitionHandler(DoBufferOverrunInFrontend));
+                (int)States.Paused, new OnTransitionHandler(DoBufferOverrunInFrontend));
             this.RegisterTransition((int)States.Running, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // The second scan has the same set of inputs as the first. Its targets keep the
             // progress of scan one, except Stop, Reset, disk removal, overrun and autorange.
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoPauseStop));
+                (int)States.Halted, new OnTransitionHandler(DoPauseStop));
             // execute state output command
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.Continue,
-                (int)States.PausedScan2, new OnTransitionHandler(DoPauseScan2));
+                (int)States.Scan2Done, new OnTransitionHandler(DoPauseScan2));
             // statemachine notification & command to delta
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.BackErase,
-                (int)States.PausedScan1, new OnTransitionHandler(DoPauseBackErase));
+                (int)States.Scan1Done, new OnTransitionHandler(DoPauseBackErase));
             // Reset during the second scan restarts at the first scan, in Running, and not at the
             // beginning of scan two.
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.Reset,
@@ -192,63 +192,63 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Preset time in scan two has its own output and its own waiting state, so the result
             // can be stored when the time is reached.
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.PresetAcqTimePressed,
-                (int)States.PresetPauseDone2, new OnTransitionHandler(DoPresetPause2));
+                (int)States.ptReachedScan2, new OnTransitionHandler(DoPresetPause2));
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromRunning));
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromRunning));
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.BufferOverrunReportedFromFE,
-                (int)States.Idle, new OnTransitionHandler(DoBufferOverrunInFrontend));
+                (int)States.Paused, new OnTransitionHandler(DoBufferOverrunInFrontend));
             this.RegisterTransition((int)States.RunningScan2, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // Stored has no back erase or store transitions here. Such inputs are passed over as
             // unregistered.
             this.RegisterTransition((int)States.Stored, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoStop));
+                (int)States.Halted, new OnTransitionHandler(DoStop));
             // execute state output command
             this.RegisterTransition((int)States.Stored, (int)StateInputs.Continue,
                 (int)States.Running, new OnTransitionHandler(DoResetStartFromStored));
             this.RegisterTransition((int)States.Stored, (int)StateInputs.Reset,
-                (int)States.Idle, new OnTransitionHandler(DoReset));
+                (int)States.Paused, new OnTransitionHandler(DoReset));
             // execute state output command
             this.RegisterTransition((int)States.Stored, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromStored));
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromStored));
             // A buffer overrun after storing returns to Idle without a command.
             this.RegisterTransition((int)States.Stored, (int)StateInputs.BufferOverrunReportedFromFE,
-                (int)States.Idle, new OnTransitionHandler(DoNoFunction));
+                (int)States.Paused, new OnTransitionHandler(DoNoFunction));
             this.RegisterTransition((int)States.Stored, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // in stored state, do nothing when certain states occur
-            this.RegisterTransition((int)States.StoredPresetPause, (int)StateInputs.MeasurementStored,
+            this.RegisterTransition((int)States.wfstore, (int)StateInputs.MeasurementStored,
                 (int)States.Stored, new OnTransitionHandler(DoNoFunction));
             // A cancelled store falls back to PausedScan2, keeping both scans so the store can be
             // tried again.
-            this.RegisterTransition((int)States.StoredPresetPause, (int)StateInputs.StoreMeasurementCancelled,
-                (int)States.PausedScan2, new OnTransitionHandler(DoNoFunction));
+            this.RegisterTransition((int)States.wfstore, (int)StateInputs.StoreMeasurementCancelled,
+                (int)States.Scan2Done, new OnTransitionHandler(DoNoFunction));
 
             // In scan one, both preset-reached inputs only pause into PausedScan1 with the plain
             // PresetTimeReached output. A store request is not followed, because one scan cannot
             // be stored.
-            this.RegisterTransition((int)States.PresetPauseDone, (int)StateInputs.PresetAcqTimeReached,
-                (int)States.PausedScan1, new OnTransitionHandler(DoPresetTimeReached));
-            this.RegisterTransition((int)States.PresetPauseDone, (int)StateInputs.PresetAcqTimeReachedStore,
-                (int)States.PausedScan1, new OnTransitionHandler(DoPresetTimeReached));
+            this.RegisterTransition((int)States.ptReached, (int)StateInputs.PresetAcqTimeReached,
+                (int)States.Scan1Done, new OnTransitionHandler(DoPresetTimeReached));
+            this.RegisterTransition((int)States.ptReached, (int)StateInputs.PresetAcqTimeReachedStore,
+                (int)States.Scan1Done, new OnTransitionHandler(DoPresetTimeReached));
 
             // These are for the intermediate state when second scan is done and we must wait a moment before stopping
-            this.RegisterTransition((int)States.PresetPauseDone2, (int)StateInputs.PresetAcqTimeReached,
-                (int)States.PausedScan2, new OnTransitionHandler(DoPresetTimeReached));
+            this.RegisterTransition((int)States.ptReachedScan2, (int)StateInputs.PresetAcqTimeReached,
+                (int)States.Scan2Done, new OnTransitionHandler(DoPresetTimeReached));
             // Only the second-scan preset reached with store leads to ResetDone, where the store
             // is then carried out.
-            this.RegisterTransition((int)States.PresetPauseDone2, (int)StateInputs.PresetAcqTimeReachedStore,
-                (int)States.ResetDone, new OnTransitionHandler(DoPresetTimeReachedStore));
+            this.RegisterTransition((int)States.ptReachedScan2, (int)StateInputs.PresetAcqTimeReachedStore,
+                (int)States.wfpauseStore, new OnTransitionHandler(DoPresetTimeReachedStore));
 
             // Autorange from any state ends in Idle, so any scan progress is not resumed after it.
-            this.RegisterTransition((int)States.AutorangeRunning, (int)StateInputs.AutorangeDone,
-                (int)States.Idle, new OnTransitionHandler(DoAutorangeDone));
+            this.RegisterTransition((int)States.Autorange, (int)StateInputs.AutorangeDone,
+                (int)States.Paused, new OnTransitionHandler(DoAutorangeDone));
 
             // Inputs with no registered transition are ignored through the empty OnNullTransition.
             AllowNullTransitions = true;
-            Start((int)States.Init);
+            Start((int)States.Halted);
         }
 
         #region Transition Handlers
@@ -516,8 +516,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get
             {
-                return ((CurrentState == States.PausedScan1) ||
-                        (CurrentState == States.PausedScan2) ||
+                return ((CurrentState == States.Scan1Done) ||
+                        (CurrentState == States.Scan2Done) ||
                         (CurrentState == States.Running) ||
                         (CurrentState == States.RunningScan2));
             }
@@ -531,8 +531,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get
             {
-                return (((CurrentState == States.Idle) ||
-                       (CurrentState == States.PausedScan2)) &&
+                return (((CurrentState == States.Paused) ||
+                       (CurrentState == States.Scan2Done)) &&
                        (measurementMachine as MeasurementMachineSI).HasMeasured);
             }
         }
@@ -545,9 +545,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get
             {
-                return ((CurrentState == States.PausedScan2) ||
+                return ((CurrentState == States.Scan2Done) ||
                          (CurrentState == States.RunningScan2) ||
-                        ((CurrentState == States.ResetDone) &&
+                        ((CurrentState == States.wfpauseStore) &&
                          (measurementMachine as MeasurementMachineSI).HasMeasured));
             }
         }

@@ -75,86 +75,86 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // registered from that state further down. Init has 1, Idle has 8, Running has 9 and
             // Stored has 8. Update the count whenever a transition is added or dropped for that
             // state.
-            this.RegisterState((int)States.Init, 1);
-            this.RegisterState((int)States.Idle, 8);
+            this.RegisterState((int)States.Halted, 1);
+            this.RegisterState((int)States.Paused, 8);
             this.RegisterState((int)States.Running, 9);
             this.RegisterState((int)States.Stored, 8);
-            this.RegisterState((int)States.StoredPresetPause, 3);
-            this.RegisterState((int)States.PresetPauseDone, 2);
-            this.RegisterState((int)States.AutorangeRunning, 1);
-            this.RegisterState((int)States.ResetDone, 2);
+            this.RegisterState((int)States.wfstore, 3);
+            this.RegisterState((int)States.ptReached, 2);
+            this.RegisterState((int)States.Autorange, 1);
+            this.RegisterState((int)States.wfpauseStore, 2);
 
-            this.RegisterTransition((int)States.Init, (int)StateInputs.Start,
-                (int)States.Idle, new OnTransitionHandler(DoStart));
+            this.RegisterTransition((int)States.Halted, (int)StateInputs.Start,
+                (int)States.Paused, new OnTransitionHandler(DoStart));
             // execute state output command
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoStop));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.Stop,
+                (int)States.Halted, new OnTransitionHandler(DoStop));
             // execute state output command
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.Continue,
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.Continue,
                 (int)States.Running, new OnTransitionHandler(DoContinue));
             // execute state output command
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.BackErase,
-                (int)States.Idle, new OnTransitionHandler(DoBackErase));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.BackErase,
+                (int)States.Paused, new OnTransitionHandler(DoBackErase));
             // Execute Background erase.
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.Reset,
-                (int)States.Idle, new OnTransitionHandler(DoReset));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.Reset,
+                (int)States.Paused, new OnTransitionHandler(DoReset));
             // Storing from Idle passes through StoredPresetPause. The state becomes Stored only
             // when MeasurementStored arrives, and a cancel returns to Idle.
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.StoreMeasurementPressed,
-                (int)States.StoredPresetPause, new OnTransitionHandler(DoStoreMeasFromPaused));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.StoreMeasurementPressed,
+                (int)States.wfstore, new OnTransitionHandler(DoStoreMeasFromPaused));
             // StartAfterInternalCalibSelected is accepted only from Idle. From any other state it
             // is an unregistered input.
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.StartAfterInternalCalibSelected,
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.StartAfterInternalCalibSelected,
                 (int)States.Running, new OnTransitionHandler(DoStartAfterInternalCalib));
             // Removing the disk while paused keeps the machine in Idle and only reports the event.
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromPaused));
-            this.RegisterTransition((int)States.Idle, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.DiskRemovedInAcqControl,
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromPaused));
+            this.RegisterTransition((int)States.Paused, (int)StateInputs.AutorangeSelected,
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // ResetDone is entered only after the preset time has been reached with store. Its
             // only ways out are a store, which waits for MeasurementStored, and a cancel back to
             // Idle.
-            this.RegisterTransition((int)States.ResetDone, (int)StateInputs.StoreMeasurementPressed,
-                (int)States.StoredPresetPause, new OnTransitionHandler(DoStoreMeasFromPaused));
-            this.RegisterTransition((int)States.ResetDone, (int)StateInputs.StoreMeasurementCancelled,
-                (int)States.Idle, new OnTransitionHandler(DoNoFunction));
+            this.RegisterTransition((int)States.wfpauseStore, (int)StateInputs.StoreMeasurementPressed,
+                (int)States.wfstore, new OnTransitionHandler(DoStoreMeasFromPaused));
+            this.RegisterTransition((int)States.wfpauseStore, (int)StateInputs.StoreMeasurementCancelled,
+                (int)States.Paused, new OnTransitionHandler(DoNoFunction));
 
             this.RegisterTransition((int)States.Running, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoPauseStop));
+                (int)States.Halted, new OnTransitionHandler(DoPauseStop));
             // execute state output command
             this.RegisterTransition((int)States.Running, (int)StateInputs.Continue,
-                (int)States.Idle, new OnTransitionHandler(DoPause));
+                (int)States.Paused, new OnTransitionHandler(DoPause));
             // statemachine notification & command to delta
             this.RegisterTransition((int)States.Running, (int)StateInputs.BackErase,
-                (int)States.Idle, new OnTransitionHandler(DoPauseBackErase));
+                (int)States.Paused, new OnTransitionHandler(DoPauseBackErase));
             // stop and then Idle.
             this.RegisterTransition((int)States.Running, (int)StateInputs.Reset,
                 (int)States.Running, new OnTransitionHandler(DoResetStart));
             // just for safety's sake, we will stay in Running until the Frontend is done to be sure
             this.RegisterTransition((int)States.Running, (int)StateInputs.StoreMeasurementPressed,
-                (int)States.StoredPresetPause, new OnTransitionHandler(DoPauseStore));
+                (int)States.wfstore, new OnTransitionHandler(DoPauseStore));
             // Preset time does not go straight to Idle. It waits in PresetPauseDone for the
             // acquisition to report PresetAcqTimeReached or PresetAcqTimeReachedStore, and those
             // reports decide whether a store follows.
             this.RegisterTransition((int)States.Running, (int)StateInputs.PresetAcqTimePressed,
-                (int)States.PresetPauseDone, new OnTransitionHandler(DoPresetPause));
+                (int)States.ptReached, new OnTransitionHandler(DoPresetPause));
             // Disk removal and frontend buffer overrun both stop a run and leave the machine
             // paused in Idle. Each one sends its own output so the measurement machine can tell
             // them apart.
             this.RegisterTransition((int)States.Running, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromRunning));
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromRunning));
             // A buffer overrun is registered only from Running. In Stored it is absorbed with
             // NoFunction, and in the other states it is an unregistered input.
             this.RegisterTransition((int)States.Running, (int)StateInputs.BufferOverrunReportedFromFE,
-                (int)States.Idle, new OnTransitionHandler(DoBufferOverrunInFrontend));
+                (int)States.Paused, new OnTransitionHandler(DoBufferOverrunInFrontend));
             // Autorange can be entered from Idle, Running or Stored. The only way out is
             // AutorangeDone, which always lands in Idle whatever the state was before.
             this.RegisterTransition((int)States.Running, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             this.RegisterTransition((int)States.Stored, (int)StateInputs.Stop,
-                (int)States.Init, new OnTransitionHandler(DoStop));
+                (int)States.Halted, new OnTransitionHandler(DoStop));
             // execute state output command
             this.RegisterTransition((int)States.Stored, (int)StateInputs.Continue,
                 (int)States.Running, new OnTransitionHandler(DoResetStartFromStored));
@@ -163,47 +163,47 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.RegisterTransition((int)States.Stored, (int)StateInputs.BackErase,
                 (int)States.Stored, new OnTransitionHandler(DoNoFunction));
             this.RegisterTransition((int)States.Stored, (int)StateInputs.Reset,
-                (int)States.Idle, new OnTransitionHandler(DoReset));
+                (int)States.Paused, new OnTransitionHandler(DoReset));
             // execute state output command
             this.RegisterTransition((int)States.Stored, (int)StateInputs.StoreMeasurementPressed,
                 (int)States.Stored, new OnTransitionHandler(DoNoFunction));
             // The Stored state has its own disk-removed output, so the measurement machine knows
             // the stored result was already written.
             this.RegisterTransition((int)States.Stored, (int)StateInputs.DiskRemovedInAcqControl,
-                (int)States.Idle, new OnTransitionHandler(DoDiskRemovedFromStored));
+                (int)States.Paused, new OnTransitionHandler(DoDiskRemovedFromStored));
             // A buffer overrun after storing drops the machine to Idle and sends no command.
             this.RegisterTransition((int)States.Stored, (int)StateInputs.BufferOverrunReportedFromFE,
-                (int)States.Idle, new OnTransitionHandler(DoNoFunction));
+                (int)States.Paused, new OnTransitionHandler(DoNoFunction));
             this.RegisterTransition((int)States.Stored, (int)StateInputs.AutorangeSelected,
-                (int)States.AutorangeRunning, new OnTransitionHandler(DoAutorange));
+                (int)States.Autorange, new OnTransitionHandler(DoAutorange));
 
             // A repeated store press while a store is pending is ignored, so the store is not
             // issued twice.
-            this.RegisterTransition((int)States.StoredPresetPause, (int)StateInputs.StoreMeasurementPressed,
-                (int)States.StoredPresetPause, new OnTransitionHandler(DoNoFunction));
+            this.RegisterTransition((int)States.wfstore, (int)StateInputs.StoreMeasurementPressed,
+                (int)States.wfstore, new OnTransitionHandler(DoNoFunction));
             // Completion of the store is reported back by the acquisition side as
             // MeasurementStored.
-            this.RegisterTransition((int)States.StoredPresetPause, (int)StateInputs.MeasurementStored,
+            this.RegisterTransition((int)States.wfstore, (int)StateInputs.MeasurementStored,
                 (int)States.Stored, new OnTransitionHandler(DoNoFunction));
-            this.RegisterTransition((int)States.StoredPresetPause, (int)StateInputs.StoreMeasurementCancelled,
-                (int)States.Idle, new OnTransitionHandler(DoNoFunction));
+            this.RegisterTransition((int)States.wfstore, (int)StateInputs.StoreMeasurementCancelled,
+                (int)States.Paused, new OnTransitionHandler(DoNoFunction));
             // don't register for back erase as this could cause problems if
             // back erase is executed at end of run
 
-            this.RegisterTransition((int)States.PresetPauseDone, (int)StateInputs.PresetAcqTimeReached,
-                (int)States.Idle, new OnTransitionHandler(DoPresetTimeReached));
+            this.RegisterTransition((int)States.ptReached, (int)StateInputs.PresetAcqTimeReached,
+                (int)States.Paused, new OnTransitionHandler(DoPresetTimeReached));
             // Preset time reached with store goes to ResetDone rather than Idle. The following
             // StoreMeasurementPressed then triggers the actual store.
-            this.RegisterTransition((int)States.PresetPauseDone, (int)StateInputs.PresetAcqTimeReachedStore,
-                (int)States.ResetDone, new OnTransitionHandler(DoPresetTimeReachedStore));
+            this.RegisterTransition((int)States.ptReached, (int)StateInputs.PresetAcqTimeReachedStore,
+                (int)States.wfpauseStore, new OnTransitionHandler(DoPresetTimeReachedStore));
 
-            this.RegisterTransition((int)States.AutorangeRunning, (int)StateInputs.AutorangeDone,
-                (int)States.Idle, new OnTransitionHandler(DoAutorangeDone));
+            this.RegisterTransition((int)States.Autorange, (int)StateInputs.AutorangeDone,
+                (int)States.Paused, new OnTransitionHandler(DoAutorangeDone));
 
             // Together with the empty OnNullTransition, this makes an input that has no transition
             // registered for the current state be passed over instead of treated as an error.
             AllowNullTransitions = true;
-            Start((int)States.Init);
+            Start((int)States.Halted);
         }
 
         #region Transition Handlers
@@ -468,7 +468,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             get
             {
                 return ((CurrentState == States.Running) ||
-                        ((CurrentState == States.Idle) && (measurementMachine as MeasurementMachineSI).HasMeasured));
+                        ((CurrentState == States.Paused) && (measurementMachine as MeasurementMachineSI).HasMeasured));
             }
         }
 
@@ -479,7 +479,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get
             {
-                return ((CurrentState == States.Idle) && (measurementMachine as MeasurementMachineSI).HasMeasured);
+                return ((CurrentState == States.Paused) && (measurementMachine as MeasurementMachineSI).HasMeasured);
             }
         }
 
@@ -492,8 +492,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             get
             {
                 return ((CurrentState == States.Running) ||
-                        (((CurrentState == States.Idle) ||
-                          (CurrentState == States.ResetDone)) &&
+                        (((CurrentState == States.Paused) ||
+                          (CurrentState == States.wfpauseStore)) &&
                         (measurementMachine as MeasurementMachineSI).HasMeasured));
             }
         }

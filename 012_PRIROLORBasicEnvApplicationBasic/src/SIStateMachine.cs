@@ -48,6 +48,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
+        /// Inputs of the SI state machines, named after what causes them. Each input has the number of
+        /// the StateTransitions value that DoTransition passes on, so both name the same transition.
+        /// </summary>
+        public enum StateInputs
+        {
+            Start = (int)StateTransitions.Start,
+            Stop = (int)StateTransitions.Stop,
+            Continue = (int)StateTransitions.PauseContinue,
+            BackErase = (int)StateTransitions.BackErase,
+            Reset = (int)StateTransitions.Reset,
+            StoreMeasurementPressed = (int)StateTransitions.Store,
+            MeasurementStored = (int)StateTransitions.HasStoredData,
+            PresetAcqTimePressed = (int)StateTransitions.PauseFromPresetTime,
+            StoreMeasurementCancelled = (int)StateTransitions.HasNotStoredData,
+            StartAfterInternalCalibSelected = (int)StateTransitions.StartAfterInternalCalib,
+            PresetAcqTimeReached = (int)StateTransitions.PresetTimeReached,
+            PresetAcqTimeReachedStore = (int)StateTransitions.PresetTimeReachedStore,
+            DiskRemovedInAcqControl = (int)StateTransitions.DiskRemoved,
+            BufferOverrunReportedFromFE = (int)StateTransitions.BufferOverrunInFrontend,
+            AutorangeSelected = (int)StateTransitions.Autorange,
+            AutorangeDone = (int)StateTransitions.AutorangeDone
+        }
+
+
+        /// <summary>
 		/// Base class for event arguments.
 		/// </summary>
 		public abstract class TransitionArgsBase

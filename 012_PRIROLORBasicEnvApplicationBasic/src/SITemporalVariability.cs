@@ -106,7 +106,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // While disabled, only axis changes are handled, so the axis stays current for the
             // next enable.
-            if (!enabled && command != CommandType.CHANGED_TEMPORAL_VARIABILITY_AXIS)
+            if (!enabled && command != CommandType.AxisDescriptor)
             {
                 return;
             }
@@ -114,7 +114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IDescriptor descriptor;
             switch (command)
             {
-                case CommandType.AFTER_START_MEASUREMENT:
+                case CommandType.Start:
                     running = true;
 
                     // The descriptor at index 13 is replaced by the current axis descriptor.
@@ -130,26 +130,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     Reset();
                     break;
 
-                case CommandType.AFTER_STOP_MEASUREMENT:
+                case CommandType.Reset:
                     running = false;
                     Reset();
                     break;
 
-                case CommandType.BEFORE_STOP_MEASUREMENT:
+                case CommandType.Stop:
                     // running is cleared first, so no further Compute adds to the sums.
                     running = false;
                     CalculateTemporalVariability();
                     break;
 
-                case CommandType.CHANGED_TEMPORAL_VARIABILITY_AXIS:
+                case CommandType.AxisDescriptor:
                     axisDescriptor = (AxisDescriptor)data;
                     noBands = axisDescriptor.Count;
                     // Only this array follows the new band count; the other three keep length 27.
                     temporalVariability = new short[noBands];
                     break;
 
-                case CommandType.IDLE_DONE:
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.POST_BLOCK_SPECTRUM_CALCULATIONS)
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                     {
                         Compute();
                     }

@@ -47,7 +47,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		public SITotalSurface()
 		{
 			clipBoard = new ClipBoard();
-			type = TotalSurfaceType.None;
+			type = TotalSurfaceType.Undefined;
 			currSurf = 1;
 			delayCalculation = false;
 		}
@@ -56,7 +56,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			this.model = model;
 			surfaceCollection = new SurfaceCollection(this.model);
-			type = TotalSurfaceType.None;
+			type = TotalSurfaceType.Undefined;
 			currSurf = 1;
 			delayCalculation = false;
 			clipBoard = new ClipBoard();
@@ -81,9 +81,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// Type None means TotalSurface.xml was missing or unreadable. This is treated as
 				// first use: the file is written as Single with surface 1 selected.
-				if( type == TotalSurfaceType.None )
+				if( type == TotalSurfaceType.Undefined )
 				{
-					Type = TotalSurfaceType.Single;
+					Type = TotalSurfaceType.Custom;
 					SelectedSurface = 1;
 					Save();
 					justWritten = true;
@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			returnValue = !this.CurrentSurface.RowsHasData(newNoOfRows);
 
-			if(returnValue && SIStandard.ANSI == (SIStandard)model.SetupParameters["Standard"].Value)
+			if(returnValue && SIStandard.ANSIs12_2 == (SIStandard)model.SetupParameters["Standard"].Value)
 			{
 				// Under ANSI the surface numbered one higher is taken as the twin, and it must
 				// exist as an IANSISurfaceManager. If its rows are doubled, the check uses twice
@@ -268,7 +268,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			bool returnValue = false;
 			
 			returnValue = !this.CurrentSurface.ColumnsHasData(newNoOfColumns);
-			if (returnValue && SIStandard.ANSI == (SIStandard) model.SetupParameters["Standard"].Value)
+			if (returnValue && SIStandard.ANSIs12_2 == (SIStandard) model.SetupParameters["Standard"].Value)
 			{
 				// Same twin rule as RowsCanBeDeleted, applied to columns.
 				int idx = 1 + this.CurrentSurface.SurfaceNumber;
@@ -635,7 +635,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			currSurf = 1;
 			// Defaults apply when the file is missing. Type None is what LoadData takes as first
 			// use.
-			type = TotalSurfaceType.None;
+			type = TotalSurfaceType.Undefined;
 
 			try
 			{

@@ -96,36 +96,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					break;
 
                 case CommandType.Stop:
-                case CommandType.PauseMemory:
 					this.running = false;
 					break;
 
-                case CommandType.Pause:
-					this.running = false;
-					break;
-
-                case CommandType.Time:
+                case CommandType.Compute:
 					// Only LTimer ticks advance the counters; any other timer is ignored.
-					if((FrontendBase.Timers)data == FrontendBase.Timers.LTimer)
+					if((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 						this.Compute();
 					break;
 
-                case CommandType.Ticks:
-					break;
-
-                case CommandType.PostProcessingUpdate:
-                    break;
-
-                case CommandType.Calibrate:
-                    break;
-
-                case CommandType.CalibrateStop:
-                    break;
-
-                case CommandType.ContinueCalibrate:
-                    break;
-
-				case CommandType.SetRunning:
+                case CommandType.None:
 					break;
 
 				default:

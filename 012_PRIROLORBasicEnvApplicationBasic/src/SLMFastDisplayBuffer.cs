@@ -50,22 +50,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ArrayList measurementOutputList = new ArrayList();
             // The fifth argument is the index into linstInput. The indices used are 0, 1, 3 and 4,
             // so linstInput needs at least 5 elements.
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LACF(100ms)", null, OutputParameterGroupIndex.Undefined,
-                                                            (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.Standard, DetectorType.Fast,
-                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.Outstanding, "LACF", null, null,
-                                                            DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LACS(100ms)", null, OutputParameterGroupIndex.Undefined,
-                                                            (int)MeasurementInputSelector.Linst, 1, 0, AnalysisType.Standard, DetectorType.Slow,
-                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.Outstanding, "LACS", null, null,
-                                                            DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LCZF(100ms)", null, OutputParameterGroupIndex.Undefined,
-                                                            (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.Standard, DetectorType.Fast,
-                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.Outstanding, "LCZF", null, null,
-                                                            DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
-            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LCZS(100ms)", null, OutputParameterGroupIndex.Undefined,
-                                                            (int)MeasurementInputSelector.Linst, 4, 0, AnalysisType.Standard, DetectorType.Slow,
-                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.Outstanding, "LCZS", null, null,
-                                                            DetectorService.InfiniteIntegration, measurementsSupported, TChannels.eLeftChannel));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LACF(100ms)", null, OutputParameterGroupIndex.None,
+                                                            (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.CPB, DetectorType.Fast,
+                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LACF", null, null,
+                                                            measurementsSupported, TChannels.Ch1));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LACS(100ms)", null, OutputParameterGroupIndex.None,
+                                                            (int)MeasurementInputSelector.Linst, 1, 0, AnalysisType.CPB, DetectorType.Slow,
+                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LACS", null, null,
+                                                            measurementsSupported, TChannels.Ch1));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LCZF(100ms)", null, OutputParameterGroupIndex.None,
+                                                            (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.CPB, DetectorType.Fast,
+                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LCZF", null, null,
+                                                            measurementsSupported, TChannels.Ch1));
+            measurementOutputList.Add(new MeasurementOutput(outputParameters, "LCZS(100ms)", null, OutputParameterGroupIndex.None,
+                                                            (int)MeasurementInputSelector.Linst, 4, 0, AnalysisType.CPB, DetectorType.Slow,
+                                                            EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LCZS", null, null,
+                                                            measurementsSupported, TChannels.Ch1));
 
             return measurementOutputList;
 
@@ -114,36 +114,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             criticalSectionupdateParameters.Enter();
             switch (command)
             {
-                case CommandType.SetAxisDescriptor:
+                case CommandType.AxisDescriptor:
                     // A clone is stored rather than the sender's instance, then the axis update is
                     // forced.
                     axisDescriptor = (AxisDescriptor)(((DescriptorBase)data).Clone());
                     ForceAxisDescriptorUpdate();
                     break;
 
-                case CommandType.BeginRun:
+                case CommandType.Start:
                     // While updates are suspended, the displayed values are kept over a new run.
                     if (!SuspendUpdate)
                         ResetParameters();
                     break;
 
-                case CommandType.NoiseFloorLevelReady:
+                case CommandType.Compute:
                     // Only the RT timer drives the display. Notifications from other timers are
                     // ignored.
-                    if ((FrontendBase.Timers)data != FrontendBase.Timers.RT)
+                    if ((FrontendBase.Timers)data != FrontendBase.Timers.Timer2)
                         break;
                     Compute();
                     break;
 
-                case CommandType.Init:
-                case CommandType.Start:
+                case CommandType.None:
                 case CommandType.Stop:
-                case CommandType.EndRun:
-                case CommandType.Pause:
                 case CommandType.Continue:
                 case CommandType.BackErase:
-                case CommandType.ClearBackErase:
-                case CommandType.Exit:
                     // These commands are accepted on purpose and do nothing here. Any command not
                     // listed here throws.
                     break;

@@ -77,32 +77,32 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Create the LAeq and Lden calculators
-            this.postProcessing = new PostProcessing(model, false, OutputParameterGroupIndex.OverallIndependent);
+            this.postProcessing = new PostProcessing(model, false, OutputParameterGroupIndex.Total);
             this.postProcessing.CreateNoSaveParameters(model, this.noSaveParameters, outputParameters);
 
             // Connect to the FullScaleLevel event
-            outputParameters[Model.FullScaleLevelName].AfterChange += FullScaleLevelAfterChangeHandler;
+            outputParameters[Parameters.FullScaleLevelName].AfterChange += FullScaleLevelAfterChangeHandler;
             // Channel 2 full scale uses the same handler; it tells the channels apart by parameter
             // name.
-            outputParameters[SLMModel.FullScaleLevelName + Model.ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
+            outputParameters[Parameters.FullScaleLevelName + Model.ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
 
             // Create the calculations for the EVS
-            this.postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.OverallIndependent);
+            this.postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Total);
             this.postProcessingOccHealth.CreateNoSaveParameters(model, this.noSaveParameters, outputParameters);
 
             // The occupational health post processing is created before these handlers are
             // attached, because the handlers write into it.
-            IParameter paramValidator = model.SetupParameters[SLMModel.ExposureTimeName];
+            IParameter paramValidator = model.SetupParameters[OccupationalHealthSetupParameterGroup.ExposureTimeTypeName];
             paramValidator.AfterChange += ExposureTimeAfterChangeHandler;
                                                                                      
-            IParameter paramValidatorReferenceTime = model.SetupParameters[SLMModel.ReferenceTimeName];
+            IParameter paramValidatorReferenceTime = model.SetupParameters[OccupationalHealthSetupParameterGroup.ReferenceTimeTypeName];
             paramValidatorReferenceTime.AfterChange += ReferenceTimeAfterChangeHandler;
 
 
             // Lock parameters during measurement
             this.lockParamNames = new string[2];
-            this.lockParamNames[0] = SLMModel.StopModeName;
-            this.lockParamNames[1] = SLMModel.PresetTimespanName;
+            this.lockParamNames[0] = SetupParameterGroup.StopModeName;
+            this.lockParamNames[1] = SetupParameterGroup.PresetTimespanName;
             for (short i = 0; i < this.lockParamNames.Length; ++i)
             {
                 model.SetupParameters[this.lockParamNames[i]].BeforeChange += LockSetupParametersBeforeChangeHandler;
@@ -166,13 +166,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.measurementMachine = null;
 
                     // Disconnect from the FullScaleLevel event
-                    model.OutputParameters[Model.FullScaleLevelName].AfterChange -= this.FullScaleLevelAfterChangeHandler;
-                    model.OutputParameters[SLMModel.FullScaleLevelName + Model.ChannelName(TChannels.Ch2)].AfterChange -= this.FullScaleLevelAfterChangeHandler;
+                    model.OutputParameters[Parameters.FullScaleLevelName].AfterChange -= this.FullScaleLevelAfterChangeHandler;
+                    model.OutputParameters[Parameters.FullScaleLevelName + Model.ChannelName(TChannels.Ch2)].AfterChange -= this.FullScaleLevelAfterChangeHandler;
 
                     // Remove subscription to the 'after change' event
-                    IParameter paramValidator = model.SetupParameters[SLMModel.ExposureTimeName];
+                    IParameter paramValidator = model.SetupParameters[OccupationalHealthSetupParameterGroup.ExposureTimeTypeName];
                     paramValidator.AfterChange -= this.ExposureTimeAfterChangeHandler;
-                    IParameter paramReferenceValidator = model.SetupParameters[SLMModel.ReferenceTimeName];
+                    IParameter paramReferenceValidator = model.SetupParameters[OccupationalHealthSetupParameterGroup.ReferenceTimeTypeName];
                     paramReferenceValidator.AfterChange -= this.ReferenceTimeAfterChangeHandler;
 
                     // Set all the parameters to lock it from change
@@ -285,7 +285,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
 
             // Start performance time
-            ModelPerformance.Start (ModelPerformanceType.SaveProjectTemplateTime);
+            ModelPerformance.Start (ModelPerformanceType.TemplateModelSaveToProject);
 
             // Ensure there is a template to load
             if (template == null)
@@ -302,7 +302,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             SaveSetup (templateFolder, true);
 
             // End performance time
-            ModelPerformance.End (ModelPerformanceType.SaveProjectTemplateTime);
+            ModelPerformance.End (ModelPerformanceType.TemplateModelSaveToProject);
 
             // Always true; a failed setup save throws from SaveSetup instead.
             return  true;
@@ -327,20 +327,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     SaveSetup(model.CurrentProject.StorageFolder, false);
                     model.SaveModelToProject();
-                    model.SystemParameters[Model.ProjectDirtyName].SetValue(false);
+                    model.SystemParameters[SystemParameterGroup.ProjectDirtyName].SetValue(false);
                     return true;
                 }
                 // During shutdown no feedback is shown, since the GUI may already be going away;
                 // the caller still gets false.
                 if(!shutdown)
                 {
-                    measurementMachine.GUIFeedBack(FeedBack.CantStore);  
+                    measurementMachine.GUIFeedBack(FeedBack.NoFunction);  
                 }
                 return false;
             }
 
             // Start performance time
-            ModelPerformance.Start (ModelPerformanceType.SaveProjectTime);
+            ModelPerformance.Start (ModelPerformanceType.ModelSaveProject);
 
             // Tell the measurment machine that we are storing
             measurementMachine.Store ();
@@ -363,7 +363,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Create the project ready for saving the data
-            string projectName = model.SystemParameters[Model.ProjectNameName].ValueString;
+            string projectName = model.SystemParameters[SystemParameterGroup.ProjectNameName].ValueString;
             try
             {
                 IPersistentDataProject project = job.GetProject (projectName);
@@ -414,7 +414,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ";DataFileType="          + this.templateModelType.ToString() + 
                         ";DataFileVersion=1"; // Application version is manually set - it is not correlated with the data file version number
                     ApplicationDataDescriptor descriptor = new ApplicationDataDescriptor(
-                        DataDescriptorCategory.Current, // Category of data
+                        DataDescriptorCategory.Other, // Category of data
                         0,                              // 1 dimension in the data
                         0,                              // 1 sample in the data
                         name1, 
@@ -435,7 +435,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 model.SaveModelToProject();
 
                 // Mark the project as stored
-                model.SystemParameters[Model.ProjectDirtyName].SetValue(false);
+                model.SystemParameters[SystemParameterGroup.ProjectDirtyName].SetValue(false);
 
                 // Start recording
                 measurementMachine.DataStored ();
@@ -462,7 +462,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 measurementMachine.DataNotStored ();
             
                 // End performance time
-                ModelPerformance.End (ModelPerformanceType.SaveProjectTime);
+                ModelPerformance.End (ModelPerformanceType.ModelSaveProject);
 
                 // Show a message box
                 model.ShowMessage(model.Localization.GetString("GUI.DeviceRemoved"), PopUpSeverity.Information);
@@ -470,7 +470,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // End performance time
-            ModelPerformance.End (ModelPerformanceType.SaveProjectTime);
+            ModelPerformance.End (ModelPerformanceType.ModelSaveProject);
             return true;
         }
 
@@ -561,7 +561,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // AN17 instruments get a two-channel input page with per-channel headlines and -Ch2
             // parameters, plus a second maximum peak recording level; other instruments show one
             // channel only.
-            if (instrumentType == InstrumentTypes.AN17)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 // Group names here must match the ParameterGroup entries in SetupParameterNodes
                 // exactly, since the nodes refer to the groups by name.
@@ -716,7 +716,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public static string SetupParameterNodes(InstrumentTypes instrumentType)
         {
-            if (instrumentType == InstrumentTypes.AN17)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 // Each Node refers to a group name from SetupParameterGroups; renaming a group on
                 // one side only leaves that node empty.
@@ -827,9 +827,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // The sound recording licence is added only when the mode parameter exists and is
                 // set to anything other than Off.
-                if (this.soundRecordingParameterGroup.Parameters[SoundRecordingModelBase.SoundRecordingModeName] != null)
+                if (this.soundRecordingParameterGroup.Parameters[SoundRecordingSetupParameterGroup.SoundRecordingModeName] != null)
                 {
-                    if((SoundRecordingMode)this.soundRecordingParameterGroup.Parameters[SoundRecordingModelBase.SoundRecordingModeName].Value != SoundRecordingMode.Off)
+                    if((SoundRecordingMode)this.soundRecordingParameterGroup.Parameters[SoundRecordingSetupParameterGroup.SoundRecordingModeName].Value != SoundRecordingMode.Off)
                     {
                         licenseRequired = AddSoundRecording(licenseRequired);
                     }
@@ -937,14 +937,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 // Take into account the units when calculating the output sensitivities
                 BasicEnvModel.AdjustSesitivityUnitOutput(
-                    model.SystemParameters[Model.PhysicalUnitName],
-                    model.SystemParameters[Model.TransducerNominalSensitivityName],
-                    model.SystemParameters[Model.CalibrationSensitivityName]
+                    model.SystemParameters[Parameters.ParameterPhysicalUnit],
+                    model.SystemParameters[TransducerParameterGroup.TransducerNominalSensitivityName],
+                    model.SystemParameters[TransducerParameterGroup.CalibrationSensitivityName]
                 );
                 BasicEnvModel.AdjustSesitivityUnitOutput(
-                    model.SystemParameters[Model.PhysicalUnitName],
-                    model.SystemParameters[Model.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
-                    model.SystemParameters[Model.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]
+                    model.SystemParameters[Parameters.ParameterPhysicalUnit],
+                    model.SystemParameters[TransducerParameterGroup.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
+                    model.SystemParameters[TransducerParameterGroup.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]
                 );
             }
         }
@@ -1101,14 +1101,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // Take into account the units when calculating the output sensitivities
                 BasicEnvModel.AdjustSesitivityUnitOutput(
-                    setupParameters[Model.PhysicalUnitName],
-                    systemParameters[Model.TransducerNominalSensitivityName],
-                    systemParameters[Model.CalibrationSensitivityName]
+                    setupParameters[Parameters.ParameterPhysicalUnit],
+                    systemParameters[TransducerParameterGroup.TransducerNominalSensitivityName],
+                    systemParameters[TransducerParameterGroup.CalibrationSensitivityName]
                 );
                 BasicEnvModel.AdjustSesitivityUnitOutput(
-                    setupParameters[Model.PhysicalUnitName],
-                    systemParameters[Model.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
-                    systemParameters[Model.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]
+                    setupParameters[Parameters.ParameterPhysicalUnit],
+                    systemParameters[TransducerParameterGroup.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
+                    systemParameters[TransducerParameterGroup.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]
                 );
             }
 
@@ -1206,7 +1206,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Create the measurement state information
             IParameter parameter = ParameterFactory.CreateScalarParameter(
                 "MeasurementMachine",
-                ParameterDataType.ShortInteger,
+                ParameterDataType.Int16,
                 MeasurementStateMachine.States.Error,
                 MeasurementStateMachine.States.Halted,
                 MeasurementStateMachine.States.Paused,
@@ -1257,7 +1257,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Current:
                     // Both channel full scale parameters share this handler; the channel comes
                     // from the parameter name, and only a channel in use sets the single full
                     // scale level in post processing.
@@ -1289,7 +1288,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Current:
                 {
                     // The parameter value is expected to be a TimeSpan; any other type makes the
                     // cast throw.
@@ -1316,7 +1314,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Current:
                 {
                     // Reference time is handled like exposure time; both reach only the
                     // occupational health post processing.

@@ -6,6 +6,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using PRIROLOR.BasicEnv.Hardware;
     using PRIROLOR.Platform.Data;
     using PRIROLOR.Platform.Utility;
+    using CommandType = PRIROLOR.BasicEnv.Application.CommandType;
 
     /// <summary>
     /// Display buffer for basic environment.
@@ -118,7 +119,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         IParameter calibrationStateParameter;
         IParameter soundBufferStartTimeParameter;
         
-        private System.Threading.CriticalSection criticalSectionElapsedTime;
+        private CriticalSection criticalSectionElapsedTime;
         private FrontendBase frontend;
         private bool executeStart;
         private IBasicEnvTemplateModel templateModel;
@@ -340,382 +341,382 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 new MeasurementOutput(outputParameters, "LACF", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Linst,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.Inst,
-                    EParameterGroup.SoundInst, // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACF", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lp, // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACF", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACS", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Linst,
                     1, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.Inst,
-                    EParameterGroup.SoundInst,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACS", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lp,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACS", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACI", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Linst,
                     2, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.Inst,
-                    EParameterGroup.SoundInst,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACI", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lp,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACI", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZF", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Linst,
                     3, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.Inst,
-                    EParameterGroup.SoundInst,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZF", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lp,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZF", null, null, 1, measurementsSupported, TChannels.Ch1));
             
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZS", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Linst,
                     4, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.Inst,
-                    EParameterGroup.SoundInst,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZS", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lp,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZS", null, null, 1, measurementsSupported, TChannels.Ch1));
                                                                                                              
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZI", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Linst,
                     5, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.Inst,
-                    EParameterGroup.SoundInst,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZI", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lp,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZI", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Max-group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACF(SPL)", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Lspl,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.max,
-                    EParameterGroup.SoundMax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACF(SPL)", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.LSPL,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACF(SPL)", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACS(SPL)", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Lspl,
                     1, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.max,
-                    EParameterGroup.SoundMax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACS(SPL)", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.LSPL,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACS(SPL)", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACI(SPL)", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Lspl,
                     2, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.max,
-                    EParameterGroup.SoundMax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACI(SPL)", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.LSPL,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACI(SPL)", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZF(SPL)", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Lspl,
                     3, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.max,
-                    EParameterGroup.SoundMax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZF(SPL)", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.LSPL,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZF(SPL)", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZS(SPL)", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Lspl,
                     4, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.max,
-                    EParameterGroup.SoundMax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZS(SPL)", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.LSPL,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZS(SPL)", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZI(SPL)", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Lspl,
                     5, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.max,
-                    EParameterGroup.SoundMax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZI(SPL)", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.LSPL,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZI(SPL)", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Tm5-group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LAFTeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LTeq,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.Tm5,
-                    EParameterGroup.SoundImpulsive,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LAFTeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Special,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LAFTeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Maxmax group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACFmax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmax,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.maxmax,
-                    EParameterGroup.MaxInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACFmax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACFmax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACSmax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmax,
                     1, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.maxmax,
-                    EParameterGroup.MaxInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACSmax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACSmax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACImax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmax,
                     2, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.maxmax,
-                    EParameterGroup.MaxInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACImax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACImax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZFmax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmax,
                     3, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.maxmax,
-                    EParameterGroup.MaxInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZFmax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZFmax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZSmax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmax,
                     4, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.maxmax,
-                    EParameterGroup.MaxInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZSmax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZSmax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZImax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmax,
                     5, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.maxmax,
-                    EParameterGroup.MaxInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZImax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmax,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZImax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Minmin group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACFmin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmin,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.minmin,
-                    EParameterGroup.MinInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACFmin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmin,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACFmin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACSmin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmin,
                     1, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.minmin,
-                    EParameterGroup.MinInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACSmin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmin,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACSmin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACImin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmin,
                     2, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.minmin,
-                    EParameterGroup.MinInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACImin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmin,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACImin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZFmin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmin,
                     3, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.minmin,
-                    EParameterGroup.MinInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZFmin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmin,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZFmin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZSmin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmin,
                     4, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.minmin,
-                    EParameterGroup.MinInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZSmin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmin,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZSmin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZImin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lmin,
                     5, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAI,
+                    AnalysisType.BroadBand,
+                    DetectorType.Impulse,
                     EParameterType.minmin,
-                    EParameterGroup.MinInForAtLeastTs,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZImin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lmin,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZImin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Peak group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACZpeak-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lpeak,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LCpeak,
+                    AnalysisType.BroadBand,
+                    DetectorType.Peak,
                     EParameterType.pkmax,
-                    EParameterGroup.SoundPeak,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACZpeak", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lpeak,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACZpeak", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "TACZpeak-Group", "TACZpeak-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.TimeOfMaxPeak,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LCpeak,
+                    AnalysisType.BroadBand,
+                    DetectorType.Peak,
                     EParameterType.pkmax,
-                    EParameterGroup.SoundPeak,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "TACZpeak", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lpeak,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "TACZpeak", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACZpeak1s", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.Lpeak1s,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LCpeak,
+                    AnalysisType.BroadBand,
+                    DetectorType.Peak,
                     EParameterType.pk,
-                    EParameterGroup.SoundPeak,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACZpeak1s", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Lpeak,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACZpeak1s", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Im group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACIeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LIeq,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAIeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.ILeq,
                     EParameterType.Im,
-                    EParameterGroup.SoundImpulsive,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACIeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Special,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACIeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZIeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LIeq,
                     1, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAIeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.ILeq,
                     EParameterType.Im,
-                    EParameterGroup.SoundImpulsive,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZIeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Special,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZIeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Leq group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Leq,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.Sound,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Leq,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Leq,
                     1, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.Sound,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Leq,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LACE-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LE,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.Sound,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LACE", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Leq,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LACE", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCZE-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LE,
-                    0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    1, 0,                              // No post processing
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.Sound,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCZE", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Leq,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCZE", null, null, 1, measurementsSupported, TChannels.Ch1));
 
 
             // LA(I)eqxx-group
@@ -724,46 +725,46 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 new MeasurementOutput(outputParameters, "LAIeq-LAeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LAIeq_LAeq,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.SoundImpulsive,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LAIeq-LAeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Special,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LAIeq-LAeq", null, null, 1, measurementsSupported, TChannels.Ch1));
             
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LCeq-LAeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LCeq_LAeq,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.Sound,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LCeq-LAeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Leq,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LCeq-LAeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LAFTeq-LAeq-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LTeq_LAeq,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.SoundImpulsive,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LAFTeq-LAeq", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Special,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LAFTeq-LAeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Measurement group
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "OLpct-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.OLPct,
                     0, 0,                              // No post processing
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.Other,
-                    EParameterGroup.OverLoad,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "OLpct", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.HouseKeeping,  // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "OLpct", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // Statistics is the only output here with a post-processing mode. Compute hands it the
             // whole statistics array.
@@ -772,66 +773,66 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     (int)MeasurementInputSelector.Statistics,
                     0,
                     PostProcessing.noLevelCountersPlusExtras,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.N,
-                    EParameterGroup.SoundStatistics,
-                    EDisplayType.Value,
-                    "LAN", null, null, 1, measurementsSupported, TChannels.Signal));            
+                    EParameterGroup.LN,
+                    EDisplayType.BroadBandSlow,
+                    "LAN", null, null, 1, measurementsSupported, TChannels.Ch1));            
             
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LAFSavQ-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Lav,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,EParameterType.lav,
-                    EParameterGroup.SoundDoseQ,
-                    EDisplayType.Current,
-                    "LAFSavQ", null, null, 1, measurementsSupported, TChannels.Signal));
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,EParameterType.lav,
+                    EParameterGroup.OccHealthUS,
+                    EDisplayType.BroadBandSlow,
+                    "LAFSavQ", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "TWA-Group", "TWA-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.TWA,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.twa,
-                    EParameterGroup.SoundDoseQ,
-                    EDisplayType.Value,
-                    "TWA", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthUS,
+                    EDisplayType.BroadBandSlow,
+                    "TWA", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "TWAv-Group", "TWAv-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.TWAv,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAS,
+                    AnalysisType.BroadBand,
+                    DetectorType.Slow,
                     EParameterType.twav,
-                    EParameterGroup.SoundDoseQ,
-                    EDisplayType.Value,
-                    "TWAv", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthUS,
+                    EDisplayType.BroadBandSlow,
+                    "TWAv", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "EA-Group", "EA-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.EA,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.se,
-                    EParameterGroup.SoundDose,
-                    EDisplayType.Value,
-                    "EA", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthISOEU,
+                    EDisplayType.BroadBandSlow,
+                    "EA", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "DoseA-Group", "DoseA-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.DosePercentage,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.dose,
-                    EParameterGroup.SoundDose,
-                    EDisplayType.Value,
-                    "DoseA", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthISOEU,
+                    EDisplayType.BroadBandSlow,
+                    "DoseA", null, null, 1, measurementsSupported, TChannels.Ch1));
             
             // DoseAFSQ reads index 1 of the dose array, while DoseA reads index 0. The same split
             // holds for PROJDoseA and PROJDoseAFSQ below.
@@ -839,67 +840,67 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 new MeasurementOutput(outputParameters, "DoseAFSQ-Group", "DoseAFSQ-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.DosePercentage,
                     1, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.doseq,
-                    EParameterGroup.SoundDoseQ,
-                    EDisplayType.Current,
-                    "DoseAFSQ", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthUS,
+                    EDisplayType.BroadBandSlow,
+                    "DoseAFSQ", null, null, 1, measurementsSupported, TChannels.Ch1));
     
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "PROJDoseA-Group", "PROJDoseA-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.PROJPercentage,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.proj,
-                    EParameterGroup.SoundDose,
-                    EDisplayType.Value,
-                    "PROJDoseA", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthISOEU,
+                    EDisplayType.BroadBandSlow,
+                    "PROJDoseA", null, null, 1, measurementsSupported, TChannels.Ch1));
 
 			outputArray.Add(
                 new MeasurementOutput(outputParameters, "PROJDoseAFSQ-Group", "PROJDoseAFSQ-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.PROJPercentage,
                     1, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LA,
+                    AnalysisType.BroadBand,
+                    DetectorType.Fast,
                     EParameterType.projq,
-                    EParameterGroup.SoundDoseQ,
-                    EDisplayType.Current,
-                    "PROJDoseAFSQ", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthUS,
+                    EDisplayType.BroadBandSlow,
+                    "PROJDoseAFSQ", null, null, 1, measurementsSupported, TChannels.Ch1));
 			
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "ACZPeaksLimit-Group", "ACZPeaksLimit-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.PeaksOver,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LCpeak,
+                    AnalysisType.BroadBand,
+                    DetectorType.Peak,
                     EParameterType.pksover,
-                    EParameterGroup.SoundDose,
-                    EDisplayType.Value,
-                    "ACZPeaksLimit", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthISOEU,
+                    EDisplayType.BroadBandSlow,
+                    "ACZPeaksLimit", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "ACZPeaksUpper-Group", "ACZPeaksUpper-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.PeaksUpperLimit,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LCpeak,
+                    AnalysisType.BroadBand,
+                    DetectorType.Peak,
                     EParameterType.pkupplim,
-                    EParameterGroup.SoundDose,
-                    EDisplayType.Value,
-                    "ACZPeaksUpper", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthISOEU,
+                    EDisplayType.BroadBandSlow,
+                    "ACZPeaksUpper", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "ACZPeaksLower-Group", "ACZPeaksLower-Result", OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.PeaksLowerLimit,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LCpeak,
+                    AnalysisType.BroadBand,
+                    DetectorType.Peak,
                     EParameterType.pklowlim,
-                    EParameterGroup.SoundDose,
-                    EDisplayType.Value,
-                    "ACZPeaksLower", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.OccHealthISOEU,
+                    EDisplayType.BroadBandSlow,
+                    "ACZPeaksLower", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             // The index after the selector picks the weather field in Compute: 0 to 2 are wind
             // direction, 3 to 5 wind speed, then temperature, humidity, pressure and rain gauge.
@@ -907,177 +908,177 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 new MeasurementOutput(outputParameters, "WindDirectionAverage-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     0, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "WindDirectionAverage", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "WindDirectionAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "WindDirectionMin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     1, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "WindDirectionMin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "WindDirectionMin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "WindDirectionMax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     2, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "WindDirectionMax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "WindDirectionMax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "WindSpeedAverage-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     3, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "WindSpeedAverage", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "WindSpeedAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "WindSpeedMin-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     4, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "WindSpeedMin", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "WindSpeedMin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "WindSpeedMax-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     5, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "WindSpeedMax", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "WindSpeedMax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "TemperatureAverage-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     6, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "TemperatureAverage", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "TemperatureAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "HumidityAverage-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     7, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "HumidityAverage", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "HumidityAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "PressureAverage-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     8, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "PressureAverage", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "PressureAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "RainGaugeAverage-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.Weather,
                     9, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
-                    EParameterGroup.Env,
-                    EDisplayType.None,
-                    "RainGaugeAverage", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.EnvInst,
+                    EDisplayType.BroadBandSlow,
+                    "RainGaugeAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "WindDirectionInst", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.EnvInst,
                     0, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
                     EParameterGroup.EnvInst,
-                    EDisplayType.None,
-                    "WindDirectionInst", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EDisplayType.BroadBandSlow,
+                    "WindDirectionInst", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "WindSpeedInst", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.EnvInst,
                     1, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
                     EParameterGroup.EnvInst,
-                    EDisplayType.None,
-                    "WindSpeedInst", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EDisplayType.BroadBandSlow,
+                    "WindSpeedInst", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "GPSLatitudeInst", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.EnvInst,
                     2, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
                     EParameterGroup.EnvInst,
-                    EDisplayType.None,
-                    "GPSLatitudeInst", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EDisplayType.BroadBandSlow,
+                    "GPSLatitudeInst", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "GPSLongitudeInst", null, OutputParameterGroupIndex.None,
                     (int)MeasurementInputSelector.EnvInst,
                     3, 0,
-                    AnalysisType.SoundLevel,
+                    AnalysisType.BroadBand,
                     DetectorType.None,
                     EParameterType.None,
                     EParameterGroup.EnvInst,
-                    EDisplayType.None,
-                    "GPSLongitudeInst", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EDisplayType.BroadBandSlow,
+                    "GPSLongitudeInst", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "LAeqdT-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.LAeqdT,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.Sound, // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "LAeqdT", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Leq, // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "LAeqdT", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             outputArray.Add(
                 new MeasurementOutput(outputParameters, "MaxLAeqdT-Group", null, OutputParameterGroupIndex.Total,
                     (int)MeasurementInputSelector.MaxLAeqdT,
                     0, 0,
-                    AnalysisType.SoundLevel,
-                    DetectorType.LAeq,
+                    AnalysisType.BroadBand,
+                    DetectorType.Leq,
                     EParameterType.eq,
-                    EParameterGroup.Sound, // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
-                    EDisplayType.Value,
-                    "MaxLAeqdT", null, null, 1, measurementsSupported, TChannels.Signal));
+                    EParameterGroup.Leq, // Need to set group for measurement parameters to keep special handling of meas parameters in HTModel working.
+                    EDisplayType.BroadBandSlow,
+                    "MaxLAeqdT", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             return outputArray;
         }
@@ -1162,7 +1163,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.calibrationStateParameter = model.SystemParameters["CalibrationState"];
             // Calibration state starts as not started and is defined from the start, unlike the
             // time parameters.
-            this.calibrationStateParameter.SetValue(CalibrationState.CalibrationNotStarted);
+            this.calibrationStateParameter.SetValue(CalibrationState.Stopped);
             this.calibrationStateParameter.Undefined = false;
 
             // Sound buffer start time
@@ -1173,7 +1174,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // This section is separate from the base class's update section and guards only
             // elapsedTime.
-            this.criticalSectionElapsedTime = new System.Threading.CriticalSection();
+            this.criticalSectionElapsedTime = new CriticalSection();
             // -1 is what TimeRemaining returns until Compute has read a remaining-time input.
             this.timeRemaining = -1;
 
@@ -1216,7 +1217,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         break;
 
-                    case CommandType.ForceStop:
                     case CommandType.Stop:
                         {
                             // Both stop commands only clear running, and the last computed results
@@ -1256,64 +1256,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         break;
 
-                    case CommandType.UserInterfaceLock:
-                        {
-                            // This is a one-shot flag. The next UpdateParameters writes it to the
-                            // setup parameters and clears it.
-                            this.userInterfaceLock = true;
-                        }
-                        break;
-
-                    case CommandType.SwapMacroRecording:
-                        {
-                            // When running, the current results are published and saved before the
-                            // temporary project is swapped. The stop time is used as both interval
-                            // bounds, and every output is then marked undefined so the next
-                            // interval starts empty.
-                            if(this.running)
-                            {
-                                this.UpdateParameters();
-                                this.templateModel.SaveTotalParameterRecording();
-                                // The temporary project swap is given the current stop time as
-                                // both bounds of the recorded interval.
-                                this.measurementMachine.SwapTemporaryProject(
-                                    TemporaryProjectSource.SlowDisplayBuffer, this.stopDateTimeZone, this.stopDateTimeZone);
-                                // Reset elapsed time for slow measurement outputs (time interval during which parameters
-                                // contain valid measurement results).
-                                for (int i = 0, length = this.measurementOutputs.Length; i < length; ++i)
-                                {
-                                    // Each output is marked undefined individually, so nothing
-                                    // from the finished interval carries into the next one.
-                                    MeasurementOutput outputElement = this.measurementOutputs[i];
-                                    outputElement.Undefined();
-                                }
-                                // This is raised here because the swap already published the
-                                // results directly, outside a compute cycle.
-                                this.updateFinished.Value = true;
-
-                                if (this.elapsedTimeInput != null)
-                                {
-                                    // elapsedTime is refreshed after the swap so the next interval
-                                    // counts from the producer's current value.
-                                    this.elapsedTime = this.elapsedTimeInput[0];
-                                }
-                                // For sample macro - when updates are stopped or started
-                                // total elapsed time remains the same.
-                                this.startDateTimeZone.DateTime = this.stopDateTimeZone.DateTime;
-                            }
-                            else
-                            {
-                                // When not running, the undefined values are published first so
-                                // the saved project matches what is on display. The swap is tagged
-                                // SaveNow instead of SlowDisplayBuffer.
-                                this.UpdateParameters(); // Publish Undefined values of parameters.
-                                this.measurementMachine.SwapTemporaryProject(
-                                    TemporaryProjectSource.SaveNow, this.stopDateTimeZone, this.stopDateTimeZone);
-                            }
-                        }
-                        break;
-
-                    case CommandType.SetupRecorded:
+                    case CommandType.AxisDescriptor:
                         {
                             // A clone is kept instead of the caller's instance. data must be an
                             // AxisDescriptor, or the cast throws.
@@ -1322,11 +1265,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         break;
 
-                    case CommandType.AppTimerTick:
+                    case CommandType.Compute:
                         {
                             // Only the work timer drives a compute cycle, and ticks from other
                             // timers are ignored. data must be a boxed FrontendBase.Timers value.
-                            if ((FrontendBase.Timers)data == FrontendBase.Timers.WorkTimer)
+                            if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                             {
                                 this.Compute();
                             }
@@ -1335,9 +1278,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // These commands need nothing here. They are listed only so they don't reach
                     // the default branch, which throws.
-                    case CommandType.exit:
-                    case CommandType.Pause:
-                    case CommandType.Save:
+                    case CommandType.None:
                         {
                         }
                         break;

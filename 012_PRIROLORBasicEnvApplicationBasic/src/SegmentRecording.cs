@@ -26,7 +26,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /** First band (Typically one if bandpass filter else 0) */
         private Int32 firstBand;
         // Axis type
-        private AxisType axisType = AxisType.NoAxis;
+        private AxisType axisType = AxisType.Unknown;
         /** Sound pressure array of spectral lines with reference to PersistentData.SPLReference */
         private Int16[] pressureSpectrum;
         /** Acoustic inteneisty array of spectral lines with reference to PersistentData.AcousticIntensitySPLReference */
@@ -65,7 +65,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /** Transducer pre amplifier serial number */
         private string transducerPreAmpSerialNo="";
         /** Transducer sensitivity unit (none - not possible to calculate) <- R-type variable */
-        private SensitivityUnitEnum transducerSensitivityUnit = SensitivityUnitEnum.None;
+        private SensitivityUnitEnum transducerSensitivityUnit = SensitivityUnitEnum.Unknown;
 
         /** Calculated difference in spectrum between scan 1 and 2 */
         private Int16[] differenceSpectrum;
@@ -109,10 +109,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private double maxInputLevelCh2 = 123.8;
 
         /** Calibration type */
-        private PersistentDataCalibrationType calibrationTypeCh1 = PersistentDataCalibrationType.PressureFreeField;
+        private PersistentDataCalibrationType calibrationTypeCh1 = PersistentDataCalibrationType.Internal;
 
         // Calibration type channel 2
-        private PersistentDataCalibrationType calibrationTypeCh2 = PersistentDataCalibrationType.PressureFreeField;
+        private PersistentDataCalibrationType calibrationTypeCh2 = PersistentDataCalibrationType.Internal;
 
         /// <summary>
         /// Exposed as Spacer; 0 until set.
@@ -261,16 +261,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             get
             {
                 // Reads only the Exluded bit of status; the other status bits do not affect it.
-                return ((status & System.Convert.ToInt16(SIStatusCodes.Exluded)) > 0);
+                return ((status & System.Convert.ToInt16(SIStatusCodes.SegmentExcluded)) > 0);
             }
             set
             {
                 // OR sets just this bit and AND with the complement clears just this bit, so the
                 // other status bits are kept.
                 if (value)
-                    status |= System.Convert.ToInt16(SIStatusCodes.Exluded);
+                    status |= System.Convert.ToInt16(SIStatusCodes.SegmentExcluded);
                 else
-                    status &= System.Convert.ToInt16(~SIStatusCodes.Exluded);
+                    status &= System.Convert.ToInt16(~SIStatusCodes.SegmentExcluded);
             }
         }
 

@@ -91,9 +91,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			variableMinuteDataLnPercentages[3] = 90;
 			variableMinuteDataLnPercentages[4] = 99;
 
-      broadBandFreqWeight = BroadBandFreqWeight.A;
+      broadBandFreqWeight = BroadBandFreqWeight.AC;
       freqWeight = FreqWeight.A;
-      freqWeight2 = FreqWeight.Poff;
+      freqWeight2 = FreqWeight.NoFreqWeight;
       peakFreqWeight = FreqWeight.C;
 			cpbBandwidth = CpbBandwidth.ThirdOctaves;
 			timeWeight = TimeWeight.Fast;
@@ -106,17 +106,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			eventLevels[0].minDuration = 5;
 			eventLevels[0].maxDuration = 50;
 			eventLevels[0].endDuration = 1;
-      eventLevels[0].triggerType = EventTriggerType.LEQ;
+      eventLevels[0].triggerType = EventTriggerType.Leq;
       
 			microphone = false;
 			microphoneType = MicrophoneType._1_2_Inch;
 			microphoneSerialNumber = "1234567";
 
-			soundField = SoundField.Free;
-			windscreenCorrection = WindScreenCorrection.NA;
+			soundField = SoundField.FreeField;
+			windscreenCorrection = WindScreenCorrection.NoCorrection;
 			peakRecordingLevel = 70;
 
-			recordingMode = NMTSoundRecordingMode.Short;
+			recordingMode = NMTSoundRecordingMode.ShortReport;
 			recordingQuality = NMTSoundRecordingQuality.Analysis;
 			shortRecordingLength = 10;
 			eventRecordingLength = 10;
@@ -215,25 +215,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           {
             case XmlConstants.VALUE_A:
               freqWeight = FreqWeight.A;
-              broadBandFreqWeight = BroadBandFreqWeight.A;
+              broadBandFreqWeight = BroadBandFreqWeight.AC;
               break;
             case XmlConstants.VALUE_B:
               freqWeight = FreqWeight.B;
-              broadBandFreqWeight = BroadBandFreqWeight.B;
+              broadBandFreqWeight = BroadBandFreqWeight.BC;
               break;
             case XmlConstants.VALUE_C:
               freqWeight = FreqWeight.C;
-              broadBandFreqWeight = BroadBandFreqWeight.C;
+              broadBandFreqWeight = BroadBandFreqWeight.CZ;
               break;
             // Z keeps the broadband weighting at A, since broadband has no Z counterpart in this
             // mapping.
             case XmlConstants.VALUE_Z:
               freqWeight = FreqWeight.Z;
-              broadBandFreqWeight = BroadBandFreqWeight.A;
+              broadBandFreqWeight = BroadBandFreqWeight.AC;
               break;
             default:
               freqWeight = FreqWeight.A;
-              broadBandFreqWeight = BroadBandFreqWeight.A;
+              broadBandFreqWeight = BroadBandFreqWeight.AC;
               break;
           }
         }
@@ -297,16 +297,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           switch (node.ChildNodes[4].FirstChild.Value)
           {
             case XmlConstants.VALUE_SPL:
-              eventLevels[eventLevelIndex].triggerType = EventTriggerType.SPL;
+              eventLevels[eventLevelIndex].triggerType = EventTriggerType.Spl;
               break;
             case XmlConstants.VALUE_LEQ:
-              eventLevels[eventLevelIndex].triggerType = EventTriggerType.LEQ;
+              eventLevels[eventLevelIndex].triggerType = EventTriggerType.Leq;
               break;
             case XmlConstants.VALUE_SPL2:
-              eventLevels[eventLevelIndex].triggerType = EventTriggerType.SPL2;
+              eventLevels[eventLevelIndex].triggerType = EventTriggerType.Spl2;
               break;
             case XmlConstants.VALUE_LEQ2:
-              eventLevels[eventLevelIndex].triggerType = EventTriggerType.LEQ2;
+              eventLevels[eventLevelIndex].triggerType = EventTriggerType.Leq2;
               break;
           }
           // The count follows the index, so the last event level parsed sets how many are in use.
@@ -325,52 +325,52 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               break;
             case "2": // 2638_0L08 + 1_2 INCH
               microphoneType = MicrophoneType._1_2_Inch;
-              soundField = SoundField.Free;
-              windscreenCorrection = WindScreenCorrection.UA_1404;
+              soundField = SoundField.FreeField;
+              windscreenCorrection = WindScreenCorrection.UA1404;
               break;
             case "3": // 4165 PWR_POL + 1_2 INCH
               microphoneType = MicrophoneType._1_2_Inch;
-              soundField = SoundField.Free;
-              windscreenCorrection = WindScreenCorrection.NA;
+              soundField = SoundField.FreeField;
+              windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "5":	// 4189-0L06 + 1_2 INCH
               microphoneType = MicrophoneType._1_2_Inch;
-              soundField = SoundField.Free;
-              windscreenCorrection = WindScreenCorrection.UA_0237;
+              soundField = SoundField.FreeField;
+              windscreenCorrection = WindScreenCorrection.UA0237;
               break;
             case "6":	// RANDOM + 1_2 INCH UA_1439
               microphoneType = MicrophoneType._1_2_Inch;
-              soundField = SoundField.Diffuse;
-              windscreenCorrection = WindScreenCorrection.NA;
+              soundField = SoundField.DifuseField;
+              windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "8":	// DIFFUSE + 1_2 INCH UA_1440
               microphoneType = MicrophoneType._1_2_Inch;
-              soundField = SoundField.Diffuse;
-              windscreenCorrection = WindScreenCorrection.UA_0237;
+              soundField = SoundField.DifuseField;
+              windscreenCorrection = WindScreenCorrection.UA0237;
               break;
             case "9":	// 4179_0L08 + 1_4 INCH
               microphoneType = MicrophoneType._1_4_Inch_Prepolarized;
-              soundField = SoundField.Free;
-              windscreenCorrection = WindScreenCorrection.NA;
+              soundField = SoundField.FreeField;
+              windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "10":	// 4180_0L05 + 1_4 INCH WS	
               microphoneType = MicrophoneType._1_4_Inch_External;
-              soundField = SoundField.Free;
-              windscreenCorrection = WindScreenCorrection.NA;
+              soundField = SoundField.FreeField;
+              windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "11":	// DIFFUSE + 1_4_INCH	
               microphoneType = MicrophoneType._1_4_Inch_Prepolarized;
-              soundField = SoundField.Diffuse;
-              windscreenCorrection = WindScreenCorrection.NA;
+              soundField = SoundField.DifuseField;
+              windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "12":	// 4188-0L06 + 1_2_INCH Nyboe	
               microphoneType = MicrophoneType._1_2_Inch_Nyboer;
-              soundField = SoundField.Free;
+              soundField = SoundField.FreeField;
               windscreenCorrection = WindScreenCorrection.UA_1475;
               break;
             case "13":	// 4952 0.7 INCH MIDBORASS	
               microphoneType = MicrophoneType._0_7_Inch_MidBor;
-              soundField = SoundField.Free;
+              soundField = SoundField.FreeField;
               windscreenCorrection = WindScreenCorrection.UA_1475;
               break;
           }
@@ -408,10 +408,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               recordingMode = NMTSoundRecordingMode.Off;
               break;
             case XmlConstants.VALUE_EVENT:
-              recordingMode = NMTSoundRecordingMode.Event;
+              recordingMode = NMTSoundRecordingMode.EventReport;
               break;
             case XmlConstants.VALUE_SHORT:
-              recordingMode = NMTSoundRecordingMode.Short;
+              recordingMode = NMTSoundRecordingMode.ShortReport;
               break;
             case XmlConstants.VALUE_CONTINUOUS:
               recordingMode = NMTSoundRecordingMode.Continuous;

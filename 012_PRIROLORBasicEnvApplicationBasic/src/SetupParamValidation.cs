@@ -188,9 +188,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			noOfL1PerSource				=	noOfL1PerSourceParam == null ? 5 : noOfL1PerSourceParam.ValueInt32;
 			noOfL2PerSource				=	noOfL2PerSourceParam == null ? 5 : noOfL2PerSourceParam.ValueInt32;
 			noOfT2PerSource				=	noOfT2PerSourceParam == null ? 3 : noOfT2PerSourceParam.ValueInt32;
-			MeasL1andL2					=	measL1andL2Param == null ? SimmultaneousSeparate.Separate : (SimmultaneousSeparate)measL1andL2Param.Value;
+			MeasL1andL2					=	measL1andL2Param == null ? SimmultaneousSeparate.Separately : (SimmultaneousSeparate)measL1andL2Param.Value;
 			baFunction					=	bAFunctionParam == null ? SuppFunc.None : (SuppFunc)bAFunctionParam.Value;
-			bothChannels				=	channelUsedParam == null ? false : ChannelUsed.DualChannel == (ChannelUsed)channelUsedParam.Value;
+			bothChannels				=	channelUsedParam == null ? false : ChannelUsed.BothChannels == (ChannelUsed)channelUsedParam.Value;
 			timerTriggerEnable			=	timerTriggerEnableParam == null ? false : timerTriggerEnableParam.ValueBoolean;
 			timerTriggerDuration		=	timerTriggerDurationParam == null ? 0 : ((TimeSpan)timerTriggerDurationParam.Value).Ticks;
 
@@ -218,11 +218,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch ( baFunction )
 			{
 				
-				case SuppFunc.Neg:		newNoOfPosPerSource	= noOfL1PerSource;
+				case SuppFunc.L1:		newNoOfPosPerSource	= noOfL1PerSource;
 					break;
-				case SuppFunc.Reverb:	newNoOfPosPerSource	= noOfL2PerSource;
+				case SuppFunc.L2:	newNoOfPosPerSource	= noOfL2PerSource;
 					break;
-				case SuppFunc.t2:		newNoOfPosPerSource	= noOfT2PerSource;
+				case SuppFunc.T2:		newNoOfPosPerSource	= noOfT2PerSource;
 					break;
 				default:				newNoOfPosPerSource	= 1;
 					break;
@@ -501,7 +501,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 
 			// Scenario 3
-			if ( (SoundRecordingMode)recordingModeParam.Value == SoundRecordingMode.TimerTrig && !timerTriggerEnable )
+			if ( (SoundRecordingMode)recordingModeParam.Value == SoundRecordingMode.Timer && !timerTriggerEnable )
 			{
 				newTimerTriggerEnable = true;
 			}
@@ -534,7 +534,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if ( excitationParam != null )
 			{
 				// BKAT or FRA
-				if ( SuppFunc.t2 == baFunction || model.TemplateModel.TemplateTypeName == PRIROLOR.BasicEnv.Application.ReverberationTimeModel.TemplateModelTemplateTypeName )
+				if ( SuppFunc.T2 == baFunction || model.TemplateModel.TemplateTypeName == PRIROLOR.BasicEnv.Application.ReverberationTimeModel.TemplateModelTemplateTypeName )
 				{
 					CheckT2MeasMode( lm );
 				
@@ -556,13 +556,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 			}
 
-			if (bAStandardParam != null && bATaskParam != null && ((OffOn)levelPlannedParam.Value == OffOn.Off) )
+			if (bAStandardParam != null && bATaskParam != null && ((OffOn)levelPlannedParam.Value == OffOn.off) )
 			{
 				if ( ((SuppStd)bAStandardParam.Value == SuppStd.Pressure && (SuppTask)bATaskParam.Value == SuppTask.Effect)
 					|| ((SuppStd)bAStandardParam.Value == SuppStd.IntensityISO9614 || ((SuppStd)bAStandardParam.Value == SuppStd.IntensityISO3740 && (SuppTask)bATaskParam.Value != SuppTask.Reverberation) )
 					)
 				{
-					newLevelPlanned = OffOn.On;
+					newLevelPlanned = OffOn.on;
 				}
 			}
 
@@ -579,9 +579,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			if (generatorTypeParam != null )
 			{
-				if (baFunction != SuppFunc.t2)
+				if (baFunction != SuppFunc.T2)
 				{
-					if ( generatorType != GeneratorType.Default)
+					if ( generatorType != GeneratorType.Off)
 					{
 						CheckLevelMeasMode(lm);
 					}
@@ -589,17 +589,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				
 				if (bATaskParam != null && measL1andL2Param != null)
 				{
-					if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.PinkNoise && (SuppTask)bATaskParam.Value != SuppTask.Insulation )
+					if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.Internal && (SuppTask)bATaskParam.Value != SuppTask.Insulation )
 					{
-						newGeneratorType = GeneratorType.Default;
+						newGeneratorType = GeneratorType.Off;
 					}
-					else if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.PinkNoise && (SuppTask)bATaskParam.Value == SuppTask.Insulation )
+					else if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.Internal && (SuppTask)bATaskParam.Value == SuppTask.Insulation )
 					{
-						newMeasL1andL2 = SimmultaneousSeparate.Simmultaneous;
+						newMeasL1andL2 = SimmultaneousSeparate.Simultaneously;
 					}
 					else if ( (SuppTask)bATaskParam.Value == SuppTask.Reverberation )
 					{
-						newMeasL1andL2 = SimmultaneousSeparate.Separate;						
+						newMeasL1andL2 = SimmultaneousSeparate.Separately;						
 					}				
 				}
 			}
@@ -613,25 +613,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				switch ( baFunction )
 				{
-					case SuppFunc.Neg:
-					case SuppFunc.Reverb:
+					case SuppFunc.L1:
+					case SuppFunc.L2:
 						// Dual-channel measurement takes positions in pairs, so an odd count is
 						// rounded up to even; 5 becomes 6.
-						if ( OffOn.On == (OffOn)levelPlannedParam.Value && (newNoOfPosPerSource % 2 != 0) )  
+						if ( OffOn.on == (OffOn)levelPlannedParam.Value && (newNoOfPosPerSource % 2 != 0) )  
 						{
 							newNoOfPosPerSource++;
 						}
 					break;
 
-					case SuppFunc.t2:
-						if ( OffOn.On == (OffOn)reverbPlannedParam.Value && (newNoOfPosPerSource % 2 != 0) ) 
+					case SuppFunc.T2:
+						if ( OffOn.on == (OffOn)reverbPlannedParam.Value && (newNoOfPosPerSource % 2 != 0) ) 
 						{
 							newNoOfPosPerSource++;
 						}
 					break;
 
-					case SuppFunc.Both:
-						if ( OffOn.On == (OffOn)levelPlannedParam.Value ) 
+					case SuppFunc.L1andL2:
+						if ( OffOn.on == (OffOn)levelPlannedParam.Value ) 
 						{
 							// For both functions, the L1 count is aligned to the L2 count.
 							newNoOfL1PerSource = noOfL2PerSource;
@@ -656,22 +656,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						tmpDataChecks = null;
 						tmpInOrder = null;
 						break;
-					case DailyCICNumber.One:
+					case DailyCICNumber.Once:
 						enumLength = 1;
 						tmpDataChecks = new double[]{ saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds};
 						tmpInOrder = new double[]{saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds};
 						break;
-					case DailyCICNumber.Two:
+					case DailyCICNumber.Twice:
 						enumLength = 2;
 						tmpDataChecks = new double[]{ saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds, secondCheckName.TotalSeconds };
 						tmpInOrder = new double[]{ saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds, secondCheckName.TotalSeconds };
 						break;
-					case DailyCICNumber.Three:
+					case DailyCICNumber.Thrice:
 						enumLength = 3;
 						tmpDataChecks = new double[]{ saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds, secondCheckName.TotalSeconds, thirdCheckName.TotalSeconds };
 						tmpInOrder = new double[]{ saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds, secondCheckName.TotalSeconds, thirdCheckName.TotalSeconds };
 						break;
-					case DailyCICNumber.Four:
+					case DailyCICNumber.FourTimes:
 						enumLength = 4;
 						tmpDataChecks = new double[]{ saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds, secondCheckName.TotalSeconds, thirdCheckName.TotalSeconds, fourthCheckName.TotalSeconds };
 						tmpInOrder = new double[]{ saveLoggedDataAtName.TotalSeconds, firstCheckName.TotalSeconds, secondCheckName.TotalSeconds, thirdCheckName.TotalSeconds, fourthCheckName.TotalSeconds };
@@ -765,20 +765,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					case DailyCICNumber.None: 
 						break;
-					case DailyCICNumber.One:
+					case DailyCICNumber.Once:
 						// Check times go from seconds back to ticks, 10,000,000 per second.
 						newFirstCheckName		= new System.TimeSpan((long)(tmpInOrder[1] * 1e+07));
 						break;
-					case DailyCICNumber.Two:
+					case DailyCICNumber.Twice:
 						newFirstCheckName		= new System.TimeSpan((long)(tmpInOrder[1] * 1e+07));
 						newSecondCheckName		= new System.TimeSpan((long)(tmpInOrder[2] * 1e+07));
 						break;
-					case DailyCICNumber.Three:
+					case DailyCICNumber.Thrice:
 						newFirstCheckName		= new System.TimeSpan((long)(tmpInOrder[1] * 1e+07));
 						newSecondCheckName		= new System.TimeSpan((long)(tmpInOrder[2] * 1e+07));
 						newThirdCheckName		= new System.TimeSpan((long)(tmpInOrder[3] * 1e+07));
 						break;
-					case DailyCICNumber.Four:
+					case DailyCICNumber.FourTimes:
 						newFirstCheckName		= new System.TimeSpan((long)(tmpInOrder[1] * 1e+07));
 						newSecondCheckName		= new System.TimeSpan((long)(tmpInOrder[2] * 1e+07));
 						newThirdCheckName		= new System.TimeSpan((long)(tmpInOrder[3] * 1e+07));
@@ -835,19 +835,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					case DailyCICNumber.None: 
 						break;
-					case DailyCICNumber.One:
+					case DailyCICNumber.Once:
 						Update( firstCheckNameParam, firstCheckName, newFirstCheckName, newFirstCheckName);
 						break;
-					case DailyCICNumber.Two:
+					case DailyCICNumber.Twice:
 						Update( firstCheckNameParam, firstCheckName, newFirstCheckName, newFirstCheckName);
 						Update( secondCheckNameParam, secondCheckName, newSecondCheckName, newSecondCheckName);
 						break;
-					case DailyCICNumber.Three:
+					case DailyCICNumber.Thrice:
 						Update( firstCheckNameParam, firstCheckName, newFirstCheckName, newFirstCheckName);
 						Update( secondCheckNameParam, secondCheckName, newSecondCheckName, newSecondCheckName);
 						Update( thirdCheckNameParam, thirdCheckName, newThirdCheckName, newThirdCheckName);
 						break;
-					case DailyCICNumber.Four:
+					case DailyCICNumber.FourTimes:
 						Update( firstCheckNameParam, firstCheckName, newFirstCheckName, newFirstCheckName);
 						Update( secondCheckNameParam, secondCheckName, newSecondCheckName, newSecondCheckName);
 						Update( thirdCheckNameParam, thirdCheckName, newThirdCheckName, newThirdCheckName);
@@ -875,16 +875,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				switch (baFunction)
 				{
-					case SuppFunc.Neg:
+					case SuppFunc.L1:
 						Update( noOfL1PerSourceParam, noOfL1PerSource, newNoOfPosPerSource, newNoOfPosPerSource );
 						break;
-					case SuppFunc.Reverb :
+					case SuppFunc.L2 :
 						Update( noOfL2PerSourceParam, noOfL2PerSource, newNoOfPosPerSource, newNoOfPosPerSource );
 						break;
-					case SuppFunc.t2:
+					case SuppFunc.T2:
 						Update( noOfT2PerSourceParam, noOfT2PerSource, newNoOfPosPerSource, newNoOfPosPerSource );
 						break;
-					case SuppFunc.Both:
+					case SuppFunc.L1andL2:
 						Update( noOfL1PerSourceParam, noOfL1PerSource, newNoOfL1PerSource, newNoOfL1PerSource );
 						break;
 				}
@@ -951,7 +951,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		private void InformUserAboutNewSetupParameterValues(string text)
 		{
-			((ITemplateModelSupport)model).QueryUser( model.Localization.GetString("GUI.SetupParamtersChanged") + text, PopUpButtons.OK, PopUpSeverity.Warning );
+			((ITemplateModelSupport)model).QueryUser( model.Localization.GetString("GUI.SetupParamtersChanged") + text, PopUpButtons.Ok, PopUpSeverity.Warning );
 		}
 		
 		/// <summary>
@@ -964,22 +964,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				long res;
 				SoundBitsPerSample	bits = (SoundBitsPerSample)model.SetupParameters["SoundBitsPerSample"].Value;
-				if (model.SlmGeneration >= SlmGeneration.Odin)
+				if (model.SlmGeneration >= SlmGeneration.G4)
 				{
 					SoundSampleFrequency freq	= (SoundSampleFrequency)samplingFrequencyParam.Value;
 					switch (freq)
 					{
-						case SoundSampleFrequency.F48000:
-							res = (bits == SoundBitsPerSample.S16Bits ? 4700000000L : 3100000000L);
+						case SoundSampleFrequency.SF48kHz:
+							res = (bits == SoundBitsPerSample.Bits16 ? 4700000000L : 3100000000L);
 							break;
-						case SoundSampleFrequency.F24000:
-							res = (bits == SoundBitsPerSample.S16Bits ? 2300000000L : 1500000000L);
+						case SoundSampleFrequency.SF24kHz:
+							res = (bits == SoundBitsPerSample.Bits16 ? 2300000000L : 1500000000L);
 							break;
 						case SoundSampleFrequency.F12000:
-							res = (bits == SoundBitsPerSample.S16Bits ? 1500000000L : 960000000L);
+							res = (bits == SoundBitsPerSample.Bits16 ? 1500000000L : 960000000L);
 							break;
 						case SoundSampleFrequency.F4000:
-							res = (bits == SoundBitsPerSample.S16Bits ? 700000000L : 430000000L);
+							res = (bits == SoundBitsPerSample.Bits16 ? 700000000L : 430000000L);
 							break;
 						default:
 							throw new System.InvalidOperationException("Non supported sampling frequency");
@@ -989,8 +989,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					switch ((SoundSampleFrequency)samplingFrequencyParam.Value)
 					{
-						case SoundSampleFrequency.F48000:
-							if (bits == SoundBitsPerSample.S16Bits)
+						case SoundSampleFrequency.SF48kHz:
+							if (bits == SoundBitsPerSample.Bits16)
 							{
 								res = 1100000000;
 							}
@@ -999,8 +999,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								res = 700000000;
 							}
 							break;
-						case SoundSampleFrequency.F24000:
-							if (bits == SoundBitsPerSample.S16Bits)
+						case SoundSampleFrequency.SF24kHz:
+							if (bits == SoundBitsPerSample.Bits16)
 							{
 								res = 500000000;
 							}
@@ -1010,7 +1010,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							}
 							break;
 						case SoundSampleFrequency.F12000:
-							if (bits == SoundBitsPerSample.S16Bits)
+							if (bits == SoundBitsPerSample.Bits16)
 							{
 								res = 300000000;
 							}
@@ -1020,7 +1020,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							}
 							break;
 						case SoundSampleFrequency.F4000:
-							if (bits == SoundBitsPerSample.S16Bits)
+							if (bits == SoundBitsPerSample.Bits16)
 							{
 								res = 100000000;
 							}
@@ -1129,7 +1129,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				MeasurementMode tmpMeasurementMode = (MeasurementMode)T2MeasureModeParam.Value;
 				if ( MeasurementMode.Sweep == tmpMeasurementMode || MeasurementMode.E_MLS ==tmpMeasurementMode )
 				{
-					if ( Excitation.External != (Excitation)excitationParam.Value || GeneratorType.Default != (GeneratorType)T2GeneratorTypeParam.Value )
+					if ( Excitation.External != (Excitation)excitationParam.Value || GeneratorType.Off != (GeneratorType)T2GeneratorTypeParam.Value )
 					{
 						string tempWarning					= lm.GetString("GUI.SetupConflict") + "\\n";
 						tempWarning							= tempWarning + T2MeasureModeParam.LocalName + " = " + T2MeasureModeParam.Text() + "\\n";
@@ -1197,7 +1197,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// </summary>
 		private void CheckMicrophones(ILocalizationManager lm)
 		{
-			IPersistentDataTransducer ch0Transducer = model.GetCurrentTransducer(TChannels.Ch0);
+			IPersistentDataTransducer ch0Transducer = model.GetCurrentTransducer(TChannels.Ch1);
 			IPersistentDataTransducer ch1Transducer = model.GetCurrentTransducer(TChannels.Ch1);
 			if ( ch0Transducer is PersistentDataMicrophoneTransducer && ch1Transducer is PersistentDataMicrophoneTransducer )
 			{
@@ -1236,7 +1236,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			public WarningArgs(string text)
 			{
 				warning			= text;
-				useButtons		= PopUpButtons.OkCancel;
+				useButtons		= PopUpButtons.OkAndCancel;
 				parameter		= null;
 				newValue		= null;
 				goOnOk			= true;
@@ -1248,7 +1248,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			public WarningArgs(string text, bool continueOnOk)
 			{
 				warning			= text;
-				useButtons		= PopUpButtons.OK;
+				useButtons		= PopUpButtons.Ok;
 				parameter		= null;
 				newValue		= null;
 				goOnOk			= continueOnOk;
@@ -1260,7 +1260,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			public WarningArgs(string text, IParameter param, object value)
 			{
 				warning			= text;
-				useButtons		= PopUpButtons.OkCancel;
+				useButtons		= PopUpButtons.OkAndCancel;
 				parameter		= param;
 				newValue		= value;
 				goOnOk			= true;

@@ -81,8 +81,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		private BitArray soundRecordingEventMask = new BitArray(10, false);
 		private object eventLock = new object();
-		private SoundRecordingMode firstEvent = SoundRecordingMode.Undefined;
-		private SoundRecordingMode lastEvent = SoundRecordingMode.Undefined;
+		private SoundRecordingMode firstEvent = SoundRecordingMode.Off;
+		private SoundRecordingMode lastEvent = SoundRecordingMode.Off;
 		private int maxSecondsLeft = int.MinValue;
 		private int minSecondsLeft = int.MinValue;
 		private int postSecondsLeft = int.MinValue;
@@ -348,24 +348,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				index = stringToBytes("NoChannels=1", ref chunkData, index, 10);
 
 				string unitParameter = "";
-				TChannels tchannel = TChannels.CTChannelsCh1;
+				TChannels tchannel = TChannels.Ch1;
 				switch ((ChannelUsed)model.SetupParameters["SoundRecordingChannel"].Value)
 				{
-					case ChannelUsed.Ch1:
-						tchannel = TChannels.CTChannelsCh1;
+					case ChannelUsed.Channel1:
+						tchannel = TChannels.Ch1;
 						index = stringToBytes("[Channel 1]", ref chunkData, index, 10);
 						break;
-					case ChannelUsed.Ch2:
-						tchannel = TChannels.CTChannelsCh2;
+					case ChannelUsed.Channel2:
+						tchannel = TChannels.Ch2;
 						index = stringToBytes("[Channel 2]", ref chunkData, index, 10);
 						break;
 				}
-				switch (model.GetCurrentTransducer(tchannel).Family)
+				switch ((FamilyEnum)model.GetCurrentTransducer(tchannel).Family)
 				{
-					case FamilyEnum.Vibration:
+					case FamilyEnum.Accelerometer:
 						{
 							IParameter physicalUnit = model.SetupParameters["PhysicalUnit"];
-							if ((physicalUnit != null) && ((PhysicalUnit)physicalUnit.Value) == PhysicalUnit.Acceleration)
+							if ((physicalUnit != null) && ((PhysicalUnit)physicalUnit.Value) == PhysicalUnit.USUK)
 							{
 								unitParameter = "Unit=g";
 							}
@@ -375,10 +375,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							}
 							break;
 						}
-					case FamilyEnum.Charge:
+					case FamilyEnum.Auxiliary:
 						unitParameter = "Unit=V";
 						break;
-					case FamilyEnum.Sound:
+					case FamilyEnum.Microphone:
 						unitParameter = "Unit=Pa";
 						break;
 				}
@@ -386,10 +386,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				switch ((ChannelUsed)model.SetupParameters["SoundRecordingChannel"].Value)
 				{
-					case ChannelUsed.Ch1:
+					case ChannelUsed.Channel1:
 						index = stringToBytes("Name=Ch1", ref chunkData, index, 10);
 						break;
-					case ChannelUsed.Ch2:
+					case ChannelUsed.Channel2:
 						index = stringToBytes("Name=Ch2", ref chunkData, index, 10);
 						break;
 				}
@@ -458,22 +458,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				float g = 1f;
 				string transducerSensString = ((float)transducerSensitivity).ToString();
 
-				TChannels chan = TChannels.CTChannelsCh1;
+				TChannels chan = TChannels.Ch1;
 
 				switch ((ChannelUsed)model.SetupParameters["SoundRecordingChannel"].Value)
 				{
-					case ChannelUsed.Ch1:
-						chan = TChannels.CTChannelsCh1;
+					case ChannelUsed.Channel1:
+						chan = TChannels.Ch1;
 						break;
-					case ChannelUsed.Ch2:
-						chan = TChannels.CTChannelsCh2;
+					case ChannelUsed.Channel2:
+						chan = TChannels.Ch2;
 						break;
 				}
 
-				switch (model.GetCurrentTransducer(chan).Family)
+				switch ((FamilyEnum)model.GetCurrentTransducer(chan).Family)
 				{
-					case FamilyEnum.Vibration:
-						if (((PhysicalUnit)model.SystemParameters["PhysicalUnit"].Value) == PhysicalUnit.Velocity)
+					case FamilyEnum.Accelerometer:
+						if (((PhysicalUnit)model.SystemParameters["PhysicalUnit"].Value) == PhysicalUnit.SI)
 						{
 							transducerSensString += " " + ModelUnits.UnitVPermPers2.UnitText;
 						}
@@ -486,10 +486,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							transducerSensString += " " + ModelUnits.UnitVPerg.UnitText;
 						}
 						break;
-					case FamilyEnum.Charge:
+					case FamilyEnum.Auxiliary:
 						transducerSensString += " " + ModelUnits.UnitVPerV.UnitText;
 						break;
-					case FamilyEnum.Sound:
+					case FamilyEnum.Microphone:
 						transducerSensString += " " + ModelUnits.UnitVPerPa.UnitText;
 						break;
 				}
@@ -510,21 +510,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				float angPeakSoundRec = 0.0f, angPeakFullRes = 0.0f;
 				switch (frontEnd.Settings.GetTransducerFamily(chan))
 				{
-					case FamilyEnum.Vibration:
+					case FamilyEnum.Accelerometer:
 						// Max angle rec.Value shall be = FMaxRecord.Value - pregain - 20*log10(sensitivity*1.0e-9);
 						angPeakSoundRec = (float)(20 * Math.Log10(frontEnd.Settings.GetMaxSoundRecordingLevel(chan)) + 120.0
 							- 20 * Math.Log10(g));
 						// 100 % modulation is equal to zero dB in full resolution
 						angPeakFullRes = (float)((1e-6f) * Math.Pow(10, ((angPeakSoundRec) / 20)));
 						break;
-					case FamilyEnum.Charge:
+					case FamilyEnum.Auxiliary:
 						// Max angle rec.Value shall be = FMaxRecord.Value - pregain - 20*log10(sensitivity*1.0e-12);
 						angPeakSoundRec = (float)(20 * Math.Log10(frontEnd.Settings.GetMaxSoundRecordingLevel(chan)) + 120.0
 							- 20 * Math.Log10(g));
 						// 100 % modulation is equal to zero dB in full resolution
 						angPeakFullRes = (float)((1e-6f) * Math.Pow(10, ((angPeakSoundRec) / 20)));
 						break;
-					case FamilyEnum.Sound:
+					case FamilyEnum.Microphone:
 						// Max angle rec.Value shall be = FMaxRecord.Value - pregain - 20*log10(sensitivity);
 						angPeakSoundRec = (float)(20 * Math.Log10(frontEnd.Settings.GetMaxSoundRecordingLevel(chan)) + 93.98000335693359375
 							- 20 * Math.Log10(g));
@@ -538,7 +538,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				index = stringToBytes(channelModeInformation, ref chunkData, index, 0);
 
-				if (model.InstrumentType == InstrumentTypes.ShortTime)
+				if (model.InstrumentType == InstrumentTypes.Type2270)
 				{
 					index = stringToBytes("2270", ref chunkData, index, 0);		// so calibration will start at tape for ST
 				}
@@ -721,7 +721,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					if (postSecondsLeft >= 0)
 					{
 						fromTime = DateTimeZoneToDSPTime(currentDateTimeZone);
-						DateTimeZone toDateTimeZone = new DateTimeZone(currentDateTimeZone);
+						toDateTimeZone = new DateTimeZone(currentDateTimeZone);
 						toDateTimeZone.DateTime = toDateTimeZone.DateTime.AddSeconds(1);
 						toTime = fromTime + 1000;
 						recordingCommandInstance.InsertCommandRecord(new SoundRecordingCommandRecord(
@@ -735,7 +735,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// recording.
 					if ((maxSecondsLeft == 0) || (minSecondsLeft == 0))		// Since Recording and PostRecording can happen simultaneusly
 					{
-						if (GetActiveEvent((int)SoundRecordingMode.ZH0666))
+						if (GetActiveEvent((int)SoundRecordingMode.TriggerInput))
 							measurementMachine.ResetZH0666Event();
 
 						maxSecondsLeft = int.MinValue;
@@ -747,8 +747,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					if (postSecondsLeft == -1)
 						stateMachine.DoTransition(RecordingTransitions.postExhausted);
 					break;
-				case RecordingOutputs.DoOpenNew:
-					break;
 				case RecordingOutputs.DoContinue:
 					ResetMinMax();
 					postSecondsLeft = int.MinValue;
@@ -757,19 +755,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					ResetMinMax();
 					// Modes ordered at or above PreRecording in the enum use pre-recording; the
 					// lower modes open the file exactly at the start time.
-					if (recordingMode >= SoundRecordingMode.PreRecording)
+					if (recordingMode >= SoundRecordingMode.TriggerInput)
 					{
 						int actualPreRecordingSeconds = preRecordingSeconds;
-						if (recordingMode == SoundRecordingMode.Trigger) 
+						if (recordingMode == SoundRecordingMode.TriggerInput) 
 						{
 							// In trigger mode the trigger has already been active for its start
 							// duration minus one second before it fires, so that time is also
 							// taken from the buffer.
 							actualPreRecordingSeconds += triggerStartDuration[0] - 1;
 						}
-						if (recordingMode == SoundRecordingMode.CombinedTrigger) 
+						if (recordingMode == SoundRecordingMode.TriggerInput) 
 						{
-							if (SoundRecordingMode.Trigger == GetFirstEvent())
+							if (SoundRecordingMode.TriggerInput == GetFirstEvent())
 							{
 								actualPreRecordingSeconds += triggerStartDuration[0] - 1;
 							}
@@ -812,15 +810,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// postRecordingSeconds is ignored.
 							postSecondsLeft = postRecordingOffset;
 							break;
-						case SoundRecordingMode.ViewFinder: // fall thru
 						case SoundRecordingMode.Level: // fall thru
-						case SoundRecordingMode.TimerTrigger:
+						case SoundRecordingMode.Timer:
 							postSecondsLeft = postRecordingSeconds + postRecordingOffset;
 							break;
-						case SoundRecordingMode.FatalCondition:
+						case SoundRecordingMode.ToleranceExceedance:
 							postSecondsLeft = postRecordingSeconds;
 							break;
-						case SoundRecordingMode.Trigger:
+						case SoundRecordingMode.TriggerInput:
 							// The trigger's stop duration has already passed in recording, so it
 							// is subtracted from the post time, with a floor of zero, before the
 							// offset is added. For example, 5 s post with a 2 s stop duration and
@@ -829,26 +826,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							if (postSecondsLeft < 0)
 								postSecondsLeft = 0;
 							postSecondsLeft += postRecordingOffset;
-							break;
-						case SoundRecordingMode.CombinedTrigger:
-							if (SoundRecordingMode.Trigger == GetLastEvent())
-							{
-								postSecondsLeft = postRecordingSeconds - triggerStopDuration[0];
-								if (postSecondsLeft < 0)
-									postSecondsLeft = 0;
-								postSecondsLeft += postRecordingOffset;
-							}
-							else
-							{
-								if (viewFinderMode)
-								{
-									postSecondsLeft = postRecordingSeconds;
-								}
-								else
-								{
-									postSecondsLeft = postRecordingSeconds + postRecordingOffset;
-								}
-							}
 							break;
 						default:
 							postSecondsLeft = postRecordingSeconds;
@@ -895,18 +872,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				switch (command)
 				{
-					case CommandType.CommandMeasurementAbort:
+					case CommandType.Reset:
 						measRunning = false;               // Turn off meas on abort
-						if (recordingMode != SoundRecordingMode.None)
+						if (recordingMode != SoundRecordingMode.Off)
 						{
 							superviseTrigger = superviseTimerTrigger = false;
 							StopActiveEvents();
 							stateMachine.DoTransition(RecordingTransitions.stopRecording);
 						}
 						break;
-					case CommandType.CommandMeasurementStart:
+					case CommandType.Start:
 						measRunning = true;
-						if (recordingMode != SoundRecordingMode.None)
+						if (recordingMode != SoundRecordingMode.Off)
 						{
 							// The DSP time at start pairs with the frontend start time for all
 							// later time conversions.
@@ -925,15 +902,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							}
 							else
 							{
-								superviseTrigger = recordingMode == SoundRecordingMode.Trigger || recordingMode == SoundRecordingMode.CombinedTrigger;
-								superviseTimerTrigger = recordingMode == SoundRecordingMode.TimerTrigger || recordingMode == SoundRecordingMode.CombinedTrigger;
+								superviseTrigger = recordingMode == SoundRecordingMode.TriggerInput || recordingMode == SoundRecordingMode.TriggerInput;
+								superviseTimerTrigger = recordingMode == SoundRecordingMode.Timer || recordingMode == SoundRecordingMode.TriggerInput;
 								triggerState = timerTriggerState = false;
 							}
 						}
 						break;
-					case CommandType.CommandPause:
+					case CommandType.Continue:
 						measRunning = true;
-						if (recordingMode != SoundRecordingMode.None)
+						if (recordingMode != SoundRecordingMode.Off)
 						{
 							measurementMachine.ResetVoltageLevelEvent();
 							if (recordingMode == SoundRecordingMode.Manual)
@@ -942,46 +919,43 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							}
 							else
 							{
-								superviseTrigger = recordingMode == SoundRecordingMode.Trigger || recordingMode == SoundRecordingMode.CombinedTrigger;
-								superviseTimerTrigger = recordingMode == SoundRecordingMode.TimerTrigger || recordingMode == SoundRecordingMode.CombinedTrigger;
+								superviseTrigger = recordingMode == SoundRecordingMode.TriggerInput || recordingMode == SoundRecordingMode.TriggerInput;
+								superviseTimerTrigger = recordingMode == SoundRecordingMode.Timer || recordingMode == SoundRecordingMode.TriggerInput;
 								triggerState = timerTriggerState = false;
 							}
 						}
 						break;
-					case CommandType.CommandMeasurementStop:
+					case CommandType.Stop:
 						measRunning = false;               // Turn off meas on stop
-						if (recordingMode != SoundRecordingMode.None)
+						if (recordingMode != SoundRecordingMode.Off)
 						{
 							superviseTrigger = superviseTimerTrigger = false;
 							StopActiveEvents();
 							stateMachine.DoTransition(RecordingTransitions.stopRecording);
 						}
 						break;
-					case CommandType.CommandStandby:
-						measRunning = false;           // Turn off meas when entering Standby mode
-						break;
-					case CommandType.CommandTotal:
+					case CommandType.ResetTotalPeriod:
 						if (measRunning)
 							stateMachine.DoTransition(RecordingTransitions.resetTotalPeriod);
 						break;
-					case CommandType.FrontEndChanged:
+					case CommandType.Compute:
 						// This runs once per second on the volt-to-CPU timer: it samples the
 						// trigger inputs, writes one second, and then moves the clock 1000 ms
 						// ahead.
-						if ((recordingMode != SoundRecordingMode.None) &&
-							((FrontendBase.Timers)(data) == FrontendBase.Timers.VoltToCpuTimer)) //synkar med frontenden
+						if ((recordingMode != SoundRecordingMode.Off) &&
+							((FrontendBase.Timers)(data) == FrontendBase.Timers.Timer3)) //synkar med frontenden
 						{
 							// Only changes of an input are passed on, so a level that holds
 							// produces one event and not one per second.
 							if (superviseTrigger && (triggerState != triggedInput[0]))
 							{
 								triggerState = triggedInput[0];
-								SetActiveEvent(SoundRecordingMode.Trigger, triggerState);
+								SetActiveEvent(SoundRecordingMode.TriggerInput, triggerState);
 							}
 							if (superviseTimerTrigger && (timerTriggerState != timerTriggerInput[0]))
 							{
 								timerTriggerState = timerTriggerInput[0];
-								SetActiveEvent(SoundRecordingMode.TimerTrigger, timerTriggerState);
+								SetActiveEvent(SoundRecordingMode.Timer, timerTriggerState);
 							}
 							if ((stateMachine.CurrentState == RecordingStates.Recording) || (stateMachine.CurrentState == RecordingStates.PostRecording))
 							{
@@ -1295,7 +1269,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// In combined mode every source may set its own bit; otherwise only the active
 				// mode's source counts.
-				if (recordingMode == callersMode || recordingMode == SoundRecordingMode.CombinedTrigger)
+				if (recordingMode == callersMode || recordingMode == SoundRecordingMode.TriggerInput)
 				{
 					lock (eventLock)
 						soundRecordingEventMask.Set(eventNo, on);
@@ -1315,7 +1289,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// source is kept for the post-time rules.
 							if (NoActiveEvents())               // Log the last even as the one turning off the recording
 							{
-								firstEvent = SoundRecordingMode.None;
+								firstEvent = SoundRecordingMode.Off;
 								lastEvent = callersMode;
 
 								// turn off recording
@@ -1336,7 +1310,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							if (maxSecondsLeft == int.MinValue || maxSecondsLeft > 0) // Figure out when the event shall be made
 							{
 								firstEvent = callersMode;
-								lastEvent = SoundRecordingMode.None;
+								lastEvent = SoundRecordingMode.Off;
 
 								// turn on recording
 								recording(true);

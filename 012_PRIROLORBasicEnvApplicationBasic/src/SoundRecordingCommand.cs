@@ -122,7 +122,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						// The Delete lock keeps the annotation from being removed while its file
 						// is open; it is released on close.
-						lockObject = annotation.Lock( PersistentDataLockType.Delete );
+						lockObject = annotation.Lock( PersistentDataLockType.Exclusive );
 						// Dock the annotation in all applicable windows.
 						model.TemplateModel.SoundMarker( annotation, commandRec.currentDateTimeZone );
 						
@@ -245,7 +245,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// Create the new sound file
 					annotation = model.TemplateModel.CreateSoundAnnotation( commandRec.currentDateTimeZone );
 					// No null check precedes this lock, unlike the openRecording path.
-					lockObject = annotation.Lock( PersistentDataLockType.Delete );
+					lockObject = annotation.Lock( PersistentDataLockType.Exclusive );
 
 					// Dock the annotation in all applicable windows.
 					model.TemplateModel.SoundMarker( annotation, commandRec.currentDateTimeZone );
@@ -288,7 +288,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The replacement annotation comes from the measurement machine rather than
 					// the template model.
 					annotation = measurementMachine.SwapSound( commandRec.currentDateTimeZone );
-					lockObject = annotation.Lock( PersistentDataLockType.Delete );
+					lockObject = annotation.Lock( PersistentDataLockType.Exclusive );
 
 					string diskPath = null;
 					if ( annotation != null )
@@ -308,7 +308,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// Drag select writes a separate file in one pass, with its own lock
 						// released in finally, and leaves the live recording's annotation and lock
 						// untouched.
-						IPersistentDataLock lockObj = dragAnnotation.Lock( PersistentDataLockType.Delete );
+						IPersistentDataLock lockObj = dragAnnotation.Lock( PersistentDataLockType.Exclusive );
                         if (lockObj != null)
                         {
                             try

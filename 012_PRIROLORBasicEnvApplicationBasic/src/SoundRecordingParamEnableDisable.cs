@@ -74,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
    {
      // RecordForever greys out every recording option. Later rules may add the same parameters
      // again, which has no further effect.
-     if ((SoundRecordingMode)setupParameters["SoundRecordingMode"].Value == SoundRecordingMode.RecordForever)
+     if ((SoundRecordingMode)setupParameters["SoundRecordingMode"].Value == SoundRecordingMode.Automatic)
      {
        this.disableParameters.Add(sampleFrequencyParam);
        this.disableParameters.Add(automaticGainControlParam);
@@ -99,14 +99,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
      // KeepRecordingForTime disables both minimum and maximum time. This is checked independently
      // of mode, so it also applies in Manual.
-     if ((LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == LimitedRecordingTimeType.KeepRecordingForTime)
+     if ((LimitedRecordingTimeType)setupParameters["LimitedRecordingTime"].Value == LimitedRecordingTimeType.On)
      {
        this.disableParameters.Add(minimumRecordingTimeParam);
        this.disableParameters.Add(maximumRecordingTimeParam);
      }
 
      // With automatic gain on, the peak levels for both channels and the bit depth are disabled.
-     if ((AutomaticGainControlType)setupParameters["SoundRecordingAutomaticGainControl"].Value == AutomaticGainControlType.AutomaticGainControlEnable)
+     if ((AutomaticGainControlType)setupParameters["SoundRecordingAutomaticGainControl"].Value == AutomaticGainControlType.On)
      {
        this.disableParameters.Add(maxPeakRecordingLevelParam);
        this.disableParameters.Add(maxPeakRecordingLevelParamCh2);
@@ -116,7 +116,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
      // Exactly one of the two peak levels is always disabled here. For example, Single leaves only
      // channel 1 enabled, and any other value leaves only channel 2 enabled, unless another rule
      // disables it too.
-     if ((ChannelUsed)setupParameters["ChannelUsed"].Value == ChannelUsed.Single)
+     if ((ChannelUsed)setupParameters["ChannelUsed"].Value == ChannelUsed.Channel1)
         this.disableParameters.Add(this.maxPeakRecordingLevelParamCh2);
      else
         this.disableParameters.Add(this.maxPeakRecordingLevelParam);

@@ -20,61 +20,61 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Every state except readyToOpen is registered with DoCloseOpen as its output;
 			// readyToOpen gets no transitions here, so it cannot be reached from closed.
-			RegisterState( (int)RecordingStates.readyToOpen, (int)RecordingOutputs.DoNothing );
-			RegisterState( (int)RecordingStates.closed, (int)RecordingOutputs.DoCloseOpen );
-			RegisterState( (int)RecordingStates.openWriting, (int)RecordingOutputs.DoCloseOpen );
-			RegisterState( (int)RecordingStates.closeWriting, (int)RecordingOutputs.DoCloseOpen );
-			RegisterState( (int)RecordingStates.openOnHold, (int)RecordingOutputs.DoCloseOpen );
+			RegisterState( (int)RecordingStates.NotRecording, (int)RecordingOutputs.DoNothing );
+			RegisterState( (int)RecordingStates.NotRecording, (int)RecordingOutputs.DoCloseOpen );
+			RegisterState( (int)RecordingStates.Recording, (int)RecordingOutputs.DoCloseOpen );
+			RegisterState( (int)RecordingStates.WaitForRecordingDone, (int)RecordingOutputs.DoCloseOpen );
+			RegisterState( (int)RecordingStates.PostRecording, (int)RecordingOutputs.DoCloseOpen );
 
 			// Each state registers a transition for every input so no input is left unhandled;
 			// inputs that do not apply map back to the same state with DoNothing.
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.start, (int)RecordingStates.openWriting, DoStart );
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.stop, (int)RecordingStates.closed, DoNothing );
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.write, (int)RecordingStates.closed, DoNothing );
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.startPost, (int)RecordingStates.closed, DoNothing );
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.stopPost, (int)RecordingStates.closed, DoNothing );
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.doContinue, (int)RecordingStates.closed, DoNothing );
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.closeDone, (int)RecordingStates.closed, DoNothing );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.startRecording, (int)RecordingStates.Recording, DoStart );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.stopRecording, (int)RecordingStates.NotRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.writeRecording, (int)RecordingStates.NotRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.postRecording, (int)RecordingStates.NotRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.postExhausted, (int)RecordingStates.NotRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.continueRecording, (int)RecordingStates.NotRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.closeDone, (int)RecordingStates.NotRecording, DoNothing );
 			// In closed and openOnHold a closeOpen request swaps the temporary project instead of
 			// closing and reopening a file, because no file is being written.
-			RegisterTransition( (int)RecordingStates.closed, (int)RecordingTransitions.closeOpen, (int)RecordingStates.closed, DoSwapTemporaryProject );
+			RegisterTransition( (int)RecordingStates.NotRecording, (int)RecordingTransitions.closeDone, (int)RecordingStates.NotRecording, DoSwapTemporaryProject );
 			
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.write, (int)RecordingStates.openWriting, DoWrite );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.writeRecording, (int)RecordingStates.Recording, DoWrite );
 			// startPost moves to closeWriting; later writes there are routed to DoWritePost rather
 			// than DoWrite.
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.startPost, (int)RecordingStates.closeWriting, DoStartPost );
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.stop, (int)RecordingStates.openOnHold, DoStop );
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.start, (int)RecordingStates.openWriting, DoNothing );
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.stopPost, (int)RecordingStates.openWriting, DoNothing );
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.doContinue, (int)RecordingStates.openWriting, DoNothing );
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.closeDone, (int)RecordingStates.openWriting, DoNothing );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.postRecording, (int)RecordingStates.WaitForRecordingDone, DoStartPost );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.stopRecording, (int)RecordingStates.PostRecording, DoStop );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.startRecording, (int)RecordingStates.Recording, DoNothing );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.postExhausted, (int)RecordingStates.Recording, DoNothing );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.continueRecording, (int)RecordingStates.Recording, DoNothing );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.closeDone, (int)RecordingStates.Recording, DoNothing );
 			// closeOpen while writing keeps the state but asks the listener to close the current
 			// file and open a new one.
-			RegisterTransition( (int)RecordingStates.openWriting, (int)RecordingTransitions.closeOpen, (int)RecordingStates.openWriting, DoCloseOpen );
+			RegisterTransition( (int)RecordingStates.Recording, (int)RecordingTransitions.closeDone, (int)RecordingStates.Recording, DoCloseOpen );
 
 			// doContinue returns from post writing to normal writing.
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.doContinue, (int)RecordingStates.openWriting, DoContinue );
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.write, (int)RecordingStates.closeWriting, DoWritePost );
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.stopPost, (int)RecordingStates.openOnHold, DoStop );
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.stop, (int)RecordingStates.openOnHold, DoStop );
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.start, (int)RecordingStates.closeWriting, DoNothing );
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.startPost, (int)RecordingStates.closeWriting, DoNothing );
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.closeDone, (int)RecordingStates.closeWriting, DoNothing );
-			RegisterTransition( (int)RecordingStates.closeWriting, (int)RecordingTransitions.closeOpen, (int)RecordingStates.closeWriting, DoCloseOpen );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.continueRecording, (int)RecordingStates.Recording, DoContinue );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.writeRecording, (int)RecordingStates.WaitForRecordingDone, DoWritePost );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.postExhausted, (int)RecordingStates.PostRecording, DoStop );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.stopRecording, (int)RecordingStates.PostRecording, DoStop );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.startRecording, (int)RecordingStates.WaitForRecordingDone, DoNothing );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.postRecording, (int)RecordingStates.WaitForRecordingDone, DoNothing );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.closeDone, (int)RecordingStates.WaitForRecordingDone, DoNothing );
+			RegisterTransition( (int)RecordingStates.WaitForRecordingDone, (int)RecordingTransitions.closeDone, (int)RecordingStates.WaitForRecordingDone, DoCloseOpen );
 
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.doContinue, (int)RecordingStates.openOnHold, DoNothing );
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.write, (int)RecordingStates.openOnHold, DoNothing );
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.stopPost, (int)RecordingStates.openOnHold, DoNothing );
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.start, (int)RecordingStates.openWriting, DoStart );
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.stop, (int)RecordingStates.openOnHold, DoNothing );
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.startPost, (int)RecordingStates.openOnHold, DoNothing );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.continueRecording, (int)RecordingStates.PostRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.writeRecording, (int)RecordingStates.PostRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.postExhausted, (int)RecordingStates.PostRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.startRecording, (int)RecordingStates.Recording, DoStart );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.stopRecording, (int)RecordingStates.PostRecording, DoNothing );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.postRecording, (int)RecordingStates.PostRecording, DoNothing );
 			// Only openOnHold leaves to closed, and only on closeDone, so a stop must come before
 			// the file is reported closed.
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.closeDone, (int)RecordingStates.closed, DoCloseDone );
-			RegisterTransition( (int)RecordingStates.openOnHold, (int)RecordingTransitions.closeOpen, (int)RecordingStates.openOnHold, DoSwapTemporaryProject );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.closeDone, (int)RecordingStates.NotRecording, DoCloseDone );
+			RegisterTransition( (int)RecordingStates.PostRecording, (int)RecordingTransitions.closeDone, (int)RecordingStates.PostRecording, DoSwapTemporaryProject );
 
 			// The machine starts in closed, waiting for a start.
-			Start( (int)RecordingStates.closed );
+			Start( (int)RecordingStates.NotRecording );
 		}
 
 		/// <summary>

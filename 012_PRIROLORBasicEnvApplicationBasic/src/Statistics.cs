@@ -80,7 +80,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // (14000 - 1000) / 20 gives 650 level classes.
             this.levelCounters = new int[(this.overRangeLimit - this.underRangeLimit) / Statistics.classWidth];
             this.running = false;
-            this.statisticsBase = StatisticsBase.L_Aeq;
+            this.statisticsBase = StatisticsBase.LAS;
             this.noOfInputSamples = 100;
             this.dBValue = new short[this.noOfInputSamples];
             this.dBValueLeq = new short[1];
@@ -127,40 +127,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ResetBackErase();
                     break;
                 case CommandType.Stop:
-                case CommandType.Pause:
                     this.running = false;
                     break;
-                case CommandType.Abort:
+                case CommandType.Reset:
                     this.ResetStatistics();
                     this.running = false;
                     this.ResetBackErase();
                     break;
-                case CommandType.AutomaticCicEnds:
-                    if (this.running)
-                    {
-                        this.ResetStatistics();
-                        this.ResetBackErase();
-                    }
-                    break;
-                case CommandType.FrontendHasBeenReset:
-                case CommandType.BufferFromEEPROM:
+                case CommandType.BufferOverrun:
                     this.ResetStatistics();
                     this.ResetBackErase();
                     break;
-                case CommandType.Triggered:
+                case CommandType.Compute:
                     FrontendBase.Timers ratesConsidered = (FrontendBase.Timers)data;
-                    if (ratesConsidered == FrontendBase.Timers.Hi)
+                    if (ratesConsidered == FrontendBase.Timers.Timer3)
                          this.Compute(); // Compute statictics only
 
                     break;
-                case CommandType.BackFromFuture:
+                case CommandType.BackErase:
                     // Recall needs at least two snapshots or a wrapped buffer; with only the reset
                     // snapshot there is nothing older to go back to.
                     if (this.backEraseBufferFull == true || this.backEraseWrite > 1)
                         this.RecallBackErase();
                     break;
-                case CommandType.NoSpectralLines:
-                case CommandType.Initialize:
+                case CommandType.None:
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException("MaxMinCpb: Unknown command:" + command);
@@ -179,19 +169,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     // L_Aeq and L_AF both use row 0 of the 10 ms levels and R_Aeq and R_AF row 1,
                     // which gives 100 samples per call. Other bases add one Leq1s value per call.
-                    if ((this.statisticsBase == StatisticsBase.L_Aeq) || (this.statisticsBase == StatisticsBase.L_AF))
+                    if ((this.statisticsBase == StatisticsBase.LAS) || (this.statisticsBase == StatisticsBase.LAF))
                     {
                         for (int i = 0; i < this.noOfInputSamples; i++)
                             this.dBValue[i] = this.lInst10msInput[0, i]; // L_AF
                         this.IncrementCounter(this.dBValue);
                     }
-                    else if ((this.statisticsBase == StatisticsBase.R_Aeq) || (this.statisticsBase == StatisticsBase.R_AF))
+                    else if ((this.statisticsBase == StatisticsBase.LBS) || (this.statisticsBase == StatisticsBase.LBF))
                     {
                         for (int i = 0; i < this.noOfInputSamples; i++)
                             this.dBValue[i] = this.lInst10msInput[1, i];
                         this.IncrementCounter(this.dBValue);
                     }
-                    else if (statisticsBase == StatisticsBase.Leq1s)
+                    else if (statisticsBase == StatisticsBase.Leq)
                     { 
                         this.dBValueLeq[0] = this.leq1sInput[3]; // Leq1s;
                         this.IncrementCounter(this.dBValueLeq); 

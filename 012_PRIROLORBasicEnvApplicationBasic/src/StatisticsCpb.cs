@@ -58,7 +58,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Room for 36 bands. A NoSpectralLines count above 36 would index past the array.
             this.fullStatisticsOutput = new int[36 * (this.noLevelCountersPlusExtras)];
             this.running = false;
-            this.statisticsBase = StatisticsBaseCpb.L_Aeq;
+            this.statisticsBase = StatisticsBaseCpb.Fast;
             this.ResetStatistics();
             
             /* BackErase */
@@ -84,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.NoSpectralLines:
+                case CommandType.AxisDescriptor:
                     AxisDescriptor e = (AxisDescriptor)data;
                     // Must arrive before Start, because reset, counting and erase-back all loop
                     // over this count.
@@ -100,37 +100,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ResetBackErase();
                     break;
                 case CommandType.Stop:
-                case CommandType.Pause:
                     this.running = false;
                     break;
-                case CommandType.Abort:
+                case CommandType.Reset:
                     this.ResetStatistics();
                     this.running = false;
                     this.ResetBackErase();
                     break;
-                case CommandType.AutomaticCicEnds:
-                    if (this.running)
-                    {
-                        this.ResetStatistics();
-                        this.ResetBackErase();
-                    }
-                    break;
-                case CommandType.FrontendHasBeenReset:
-                case CommandType.BufferFromEEPROM:
+                case CommandType.BufferOverrun:
                     this.ResetStatistics();
                     this.ResetBackErase();
                     break;
-                case CommandType.Triggered:
+                case CommandType.Compute:
                     FrontendBase.Timers ratesConsidered = (FrontendBase.Timers)data;
-                    if (ratesConsidered == FrontendBase.Timers.FastSlow)
+                    if (ratesConsidered == FrontendBase.Timers.Timer0)
                         this.Compute(); // Compute statictics only
                     break;
-               case CommandType.BackFromFuture:
+               case CommandType.BackErase:
                     if (this.backEraseBufferFull == true || this.backEraseWrite > 1)
                         this.RecallBackErase();
                     break;
                 
-                case CommandType.Initialize:
+                case CommandType.None:
                     // Returns instead of breaking; the effect is the same because nothing follows
                     // the switch.
                     return;
@@ -148,9 +139,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 if (acOn == false)
                 {
-                    if (this.statisticsBase == StatisticsBaseCpb.L_Aeq)
+                    if (this.statisticsBase == StatisticsBaseCpb.Fast)
                         this.IncrementCounter(this.cpbInput, 0);
-                    else if (this.statisticsBase == StatisticsBaseCpb.R_Aeq)
+                    else if (this.statisticsBase == StatisticsBaseCpb.Slow)
                         this.IncrementCounter(this.cpbInput, 1);
 
                     // A snapshot is taken every fifth counted Compute, so each erase-back step

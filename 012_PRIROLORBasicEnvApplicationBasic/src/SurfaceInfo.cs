@@ -144,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         #endregion
         private bool excluded;         // Nicht messbare Untersuchungsfläche
 
-        private DoubleWhat doubleNoOf = DoubleWhat.NoOfInitialAreas;
+        private DoubleWhat doubleNoOf = DoubleWhat.Rows;
 
         private short[] dynamicCapabilityCpb;
 
@@ -168,7 +168,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             segments = new ISegmentInfo[rows, columns];
 
             excluded = false;
-            doubleNoOf = DoubleWhat.NoOfInitialAreas;
+            doubleNoOf = DoubleWhat.Rows;
         }
 
         public SurfaceInfo(int rows, int columns) {
@@ -186,7 +186,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
             excluded = false;
 
-            doubleNoOf = DoubleWhat.NoOfInitialAreas;
+            doubleNoOf = DoubleWhat.Rows;
         }
 
         /// <summary>

@@ -222,7 +222,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// <summary>
         /// Gets & sets the current segment being worked on
         /// </summary>
-        public Application.IGridCoordinates CurrentSegment {
+        public IGridCoordinates CurrentSegment {
             // Derived from currentIndex on each read, so it follows StepPattern changes.
             get {
                 int row, column;
@@ -256,7 +256,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// <summary>
         /// Query the first segment.
         /// </summary>
-        public Application.IGridCoordinates FirstSegment {
+        public IGridCoordinates FirstSegment {
             get {
                 int row, column;
                 GetRowAndColumnFromIndex(out row, out column, 0);
@@ -267,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// <summary>
         /// Query the last segment.
         /// </summary>
-        public Application.IGridCoordinates LastSegment {
+        public IGridCoordinates LastSegment {
             get {
                 int row, column;
                 // With 3 rows and 4 columns the last index is 11; under TopRightTopLeft that is
@@ -281,7 +281,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Moves to next segment in supplied order.
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates NextSegment() {
+        public IGridCoordinates NextSegment() {
             return NextSegment(true);
         }
 
@@ -289,7 +289,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Moves to next segment in supplied order.
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates NextSegment(bool cursorUpdate) {
+        public IGridCoordinates NextSegment(bool cursorUpdate) {
             // Steps currentIndex by one in StepPattern order, wrapping from the last index to 0.
             // The cell being left gets an empty entry if it has none. cursorUpdate false moves the
             // index without touching the GridCursor parameter or sending notices.
@@ -317,7 +317,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Move to previous segment. 
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates PreviousSegment() {
+        public IGridCoordinates PreviousSegment() {
             return PreviousSegment(true);
         }
 
@@ -325,7 +325,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Move to previous segment. 
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates PreviousSegment(bool cursorUpdate) {
+        public IGridCoordinates PreviousSegment(bool cursorUpdate) {
             // Mirror of NextSegment: wraps from index 0 to rows*columns-1.
             Int32 row, column;
             GetRowAndColumnFromIndex(out row, out column, currentIndex);
@@ -352,7 +352,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Move to the segment in the next row of the same column.
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates AboveSegment() {
+        public IGridCoordinates AboveSegment() {
             // Above, Below, Right and Left wrap within the same column or row and change only
             // currentIndex. They create no grid entries, do not move the GridCursor parameter and
             // send no notices.
@@ -371,7 +371,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Move to the segment in the previous row of the same column.
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates BelowSegment() {
+        public IGridCoordinates BelowSegment() {
             int row, column;
             GetRowAndColumnFromIndex(out row, out column, currentIndex);
 
@@ -387,7 +387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Move to the segment to the right.
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates RightSegment() {
+        public IGridCoordinates RightSegment() {
             int row, column;
             GetRowAndColumnFromIndex(out row, out column, currentIndex);
 
@@ -403,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// Move to the segment to the left.
         /// </summary>
         /// <returns></returns>
-        public Application.IGridCoordinates LeftSegment() {
+        public IGridCoordinates LeftSegment() {
             int row, column;
             GetRowAndColumnFromIndex(out row, out column, currentIndex);
 
@@ -458,8 +458,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 return false;
             }
 
-            recording = SIRecording.GetRecording(recordingPath, FileMode.Open);
-            if (recording == null) {
+            this.recording = SIRecording.GetRecording(recordingPath, FileMode.Open);
+            if (this.recording == null) {
                 return false;
             }
 
@@ -801,7 +801,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             Application.ISegmentInfo info = new SegmentInfo((Int16)row, (Int16)column);
             if (surfaceInfo[previousRow, previousColumn] != null) {
                 info.State = surfaceInfo[previousRow, previousColumn].State;
-                surfaceInfo[previousRow, previousColumn].State = SegmentState.NotDone;
+                surfaceInfo[previousRow, previousColumn].State = SegmentState.None;
             }
             if (surfaceInfo[row, column] == null) {
                 surfaceInfo[row, column] = info;
@@ -1033,7 +1033,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// </summary>
         private void GetRowAndColumnFromIndex(out Int32 row, out Int32 column, Int32 index) {
             switch (segmentOrder) {
-                case SegmentOrder.AlternateBottomLeft:
+                case SegmentOrder.RightDownRight:
                     row = index / columns;
                     column = index % columns;
                     if ((row % 2) == 0) {
@@ -1041,7 +1041,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateBottomRight:
+                case SegmentOrder.RightUpRight:
                     row = rows - (index / columns) - 1;
                     column = index % columns;
                     if (((rows - row) % 2) == 1) {
@@ -1049,7 +1049,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateTopLeft:
+                case SegmentOrder.LeftDownLeft:
                     row = index / columns;
                     column = index % columns;
                     if ((row % 2) == 1) {
@@ -1057,7 +1057,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateTopRight:
+                case SegmentOrder.LeftUpLeft:
                     row = rows - (index / columns) - 1;
                     column = index % columns;
                     if (((rows - row) % 2) == 0) {
@@ -1065,7 +1065,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateLeftBottom:
+                case SegmentOrder.UpLeftUp:
                     column = columns - (index / rows) - 1;
                     row = index % rows;
                     if (((columns - column) % 2) == 0) {
@@ -1073,7 +1073,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateLeftTop:
+                case SegmentOrder.UpRightUp:
                     column = index / rows;
                     row = index % rows;
                     if ((column % 2) == 1) {
@@ -1081,7 +1081,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateRightBottom:
+                case SegmentOrder.DownLeftDown:
                     column = columns - (index / rows) - 1;
                     row = index % rows;
                     if (((columns - column) % 2) == 1) {
@@ -1089,7 +1089,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateRightTop:
+                case SegmentOrder.DownRightDown:
                     column = index / rows;
                     row = index % rows;
                     if ((column % 2) == 0) {
@@ -1097,42 +1097,42 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.BottomRightBottomLeft:
+                case SegmentOrder.RightDownLeft:
                     row = index / columns;
                     column = columns - (index % columns) - 1;
                     break;
 
-                case SegmentOrder.BottomLeftBottomRight:
+                case SegmentOrder.RightUpLeft:
                     row = rows - (index / columns) - 1;
                     column = columns - (index % columns) - 1;
                     break;
 
-                case SegmentOrder.TopRightTopLeft:
+                case SegmentOrder.LeftDownRight:
                     row = index / columns;
                     column = (index % columns);
                     break;
 
-                case SegmentOrder.TopLeftTopRight:
+                case SegmentOrder.LeftUpRight:
                     row = rows - (index / columns) - 1;
                     column = (index % columns);
                     break;
 
-                case SegmentOrder.LeftBottomRightBottom:
+                case SegmentOrder.UpLeftDown:
                     row = (index % rows);
                     column = columns - (index / rows) - 1;
                     break;
 
-                case SegmentOrder.RightTopLeftTop:
+                case SegmentOrder.UpRightDown:
                     row = (index % rows);
                     column = (index / rows);
                     break;
 
-                case SegmentOrder.LeftTopRightTop:
+                case SegmentOrder.DownLeftUp:
                     row = rows - (index % rows) - 1;
                     column = columns - (index / rows) - 1;
                     break;
 
-                case SegmentOrder.RightBottomLeftBottom:
+                case SegmentOrder.DownRightUp:
                     row = rows - (index % rows) - 1;
                     column = (index / rows);
                     break;
@@ -1159,7 +1159,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         /// </summary>
         private void GetIndexFromRowAndColumn(out int index, int row, int column) {
             switch (segmentOrder) {
-                case SegmentOrder.AlternateBottomLeft:
+                case SegmentOrder.RightDownRight:
                     if ((row % 2) == 0) { // even rows count from right
                         index = ((row + 1) * columns) - column - 1;
                     } else { // odd rows count from left
@@ -1167,7 +1167,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateBottomRight:
+                case SegmentOrder.RightUpRight:
                     if (((rows - row) % 2) == 0) {
                         index = ((rows - row - 1) * columns) + column;
                     } else {
@@ -1175,7 +1175,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateTopLeft:
+                case SegmentOrder.LeftDownLeft:
                     if ((row % 2) == 0) { // even rows count from left
                         index = (row * columns) + column;
                     } else { // odd rows count from right
@@ -1183,7 +1183,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateTopRight:
+                case SegmentOrder.LeftUpLeft:
                     if (((rows - row) % 2) == 0) { // even rows count from right
                         index = ((rows - row) * columns) - column - 1;
                     } else { // odd rows count from left
@@ -1191,7 +1191,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateLeftBottom:
+                case SegmentOrder.UpLeftUp:
                     if (((columns - column) % 2) == 0) {
                         index = ((columns - column) * rows) - row - 1;
                     } else {
@@ -1199,7 +1199,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateLeftTop:
+                case SegmentOrder.UpRightUp:
                     if ((column % 2) == 0) {
                         index = (column * rows) + row;
                     } else {
@@ -1207,7 +1207,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateRightBottom:
+                case SegmentOrder.DownLeftDown:
                     if (((columns - column) % 2) == 0) { // even columns count from top
                         index = ((columns - column - 1) * rows) + row;
                     } else { // odd columns count from bottom
@@ -1215,7 +1215,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.AlternateRightTop:
+                case SegmentOrder.DownRightDown:
                     if ((column % 2) == 0) { // even columns count from bottom
                         index = ((column + 1) * rows) - row - 1;
                     } else { // odd columns count from top
@@ -1223,35 +1223,35 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     }
                     break;
 
-                case SegmentOrder.BottomRightBottomLeft:
+                case SegmentOrder.RightDownLeft:
                     index = ((row + 1) * columns) - column - 1;
                     break;
 
-                case SegmentOrder.BottomLeftBottomRight:
+                case SegmentOrder.RightUpLeft:
                     index = ((rows - row) * columns) - column - 1;
                     break;
 
-                case SegmentOrder.TopRightTopLeft:
+                case SegmentOrder.LeftDownRight:
                     index = (row * columns) + column;
                     break;
 
-                case SegmentOrder.TopLeftTopRight:
+                case SegmentOrder.LeftUpRight:
                     index = ((rows - row - 1) * columns) + column;
                     break;
 
-                case SegmentOrder.LeftBottomRightBottom:
+                case SegmentOrder.UpLeftDown:
                     index = (rows * (columns - column - 1)) + row;
                     break;
 
-                case SegmentOrder.RightTopLeftTop:
+                case SegmentOrder.UpRightDown:
                     index = (rows * column) + row;
                     break;
 
-                case SegmentOrder.LeftTopRightTop:
+                case SegmentOrder.DownLeftUp:
                     index = (rows * (columns - column)) - row - 1;
                     break;
 
-                case SegmentOrder.RightBottomLeftBottom:
+                case SegmentOrder.DownRightUp:
                     index = (rows * (column + 1)) - row - 1;
                     break;
 

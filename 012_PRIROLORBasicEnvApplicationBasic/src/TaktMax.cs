@@ -69,37 +69,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.ResetBackErase(); /* Back-erase. */
                     break;
                 case CommandType.Stop:
-                case CommandType.Pause:
                     this.running = false;
                     break;
-                case CommandType.Abort:
+                case CommandType.Reset:
                     this.running = false;
                     this.ResetCounters();
                     break;
-                case CommandType.AutomaticCicEnds:
-                    if (this.running)
-                    {
-                        this.ResetCounters();
-                    }
-                    break;
-                case CommandType.FrontendHasBeenReset:
-                case CommandType.BufferFromEEPROM:
+                case CommandType.BufferOverrun:
                     this.ResetCounters();
                     break;
-                case CommandType.Triggered:
+                case CommandType.Compute:
                     FrontendBase.Timers ratesConsidered = (FrontendBase.Timers)data;
-                    if (ratesConsidered == FrontendBase.Timers.Hi)
+                    if (ratesConsidered == FrontendBase.Timers.Timer3)
                     {
                         this.Compute();
                     }
                     break;
-                case CommandType.BackFromFuture:
+                case CommandType.BackErase:
                     if (this.backEraseBufferFull == true || this.backEraseWrite > 1)
                         this.RecallBackErase();
                     break;
-                case CommandType.NoSpectralLines:
-                    break;
-                case CommandType.Initialize:
+                case CommandType.None:
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException("TaktMax: Unknown command:" + command);

@@ -90,13 +90,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case CommandType.Stop:
-                case CommandType.Pause:
                     this.running = false;
                     this.timerTriggerOutput[0] = false;
                     this.Compute();
                     break;
 
-                case CommandType.Abort:
+                case CommandType.Reset:
                     this.running = false;
                     this.time = -1;
                     this.totalTime = -1;
@@ -105,19 +104,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.firstTrigger = true;
                     break;
 
-                case CommandType.Triggered:
+                case CommandType.Compute:
                     FrontendBase.Timers ratesConsidered = (FrontendBase.Timers)data;
-                    if (ratesConsidered == FrontendBase.Timers.Hi)
+                    if (ratesConsidered == FrontendBase.Timers.Timer3)
                     {
                         this.Compute();
                     }
                     break;
-                case CommandType.BufferFromEEPROM:
-                case CommandType.AutomaticCicEnds:
-                case CommandType.Initialize:
-                case CommandType.FrontendHasBeenReset:
-                case CommandType.BackFromFuture:
-                case CommandType.NoSpectralLines:
+                case CommandType.BufferOverrun:
+                case CommandType.BackErase:
+                case CommandType.None:
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException("TimerTrigger: Unknown command:" + command);

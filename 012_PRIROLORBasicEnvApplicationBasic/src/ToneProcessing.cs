@@ -16,7 +16,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         const byte noOfCPBSpectrumValues = 33;
         private short[] spectrumData = new short[noOfCPBSpectrumValues];
         private bool isCPBChkBoxClicked = true;
-        private DSPCpbBandwidth dspCPBBandwidthForTA = DSPCpbBandwidth.full;
+        private DSPCpbBandwidth dspCPBBandwidthForTA = DSPCpbBandwidth.ThirdOctaves;
 
         internal CPBTAParamEnableDisable cpbTAParamEnableDisable;
 
@@ -132,7 +132,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 cpbToneISO = CPBToneISO.ViewerInstance();
             }
 
-            originalListOfFrequencies = new object[(int)CPBFrequencyList.Total];
+            originalListOfFrequencies = new object[(int)CPBFrequencyList.NumberOfFrequencies];
             IValueDomainExplicitList originalIsoLowMidFreqVD = ((IValueDomainExplicitList)model.SetupParameters["ISOLowMidFrequency"].ValueDomain.Elements[0]);
             // Snapshot of the full low-mid domain list. It has to be taken before any call to
             // AdjustCPBISOFrequencyRange, which replaces the domain lists with narrowed copies.
@@ -218,11 +218,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Defaults are applied automatically only outside the extended bandwidth. There, a
             // low-mid of 6.3, 8 or 10 Hz is forced to 125 Hz, and in that case a mid-high of 8 or
             // 10 Hz is forced to 400 Hz.
-            if (dspCPBBandwidthForTA != DSPCpbBandwidth.extended)
+            if (dspCPBBandwidthForTA != DSPCpbBandwidth.ExtendedLowThirdOctaves)
             {
                 isAutoSetValid = true;
             }
-            int totalNoOfFreq = (int)CPBFrequencyList.Total;
+            int totalNoOfFreq = (int)CPBFrequencyList.NumberOfFrequencies;
             // These locals shadow the fields of the same names. The narrowed copies are built in
             // the locals, while this. refers to the full lists.
             object[] originalListOfFrequencies = null;
@@ -376,57 +376,57 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int toneSelected = 1;
             IParameter toneStandardParam = ((IModel)this.model).SetupParameters["CPBToneStandard"];
 
-            // For ECMA74_DIN45681 the CPB weighting becomes A. A broadband pair containing Z is
+            // For ISO the CPB weighting becomes A. A broadband pair containing Z is
             // first swapped for one that keeps A (AZ to AC, CZ to CA).
-            if ((CPBToneStandard)toneStandardParam.Value == CPBToneStandard.ECMA74_DIN45681)
+            if ((CPBToneStandard)toneStandardParam.Value == CPBToneStandard.ISO)
             {
-                if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AZWeighting)
+                if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AZ)
                 {
-                    ((IModel)this.model).SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.ACWeighting);
+                    ((IModel)this.model).SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.AC);
                     // The value is read back because a SetValue that did not take effect leaves
                     // the old value in place. The CPB weighting is changed only if the swap held.
-                    if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.ACWeighting)
+                    if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AC)
                     {
-                        ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.AWeighting);
+                        ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.A);
                     }
                     else
                     {
                         toneSelected = 0;
                     }
                 }
-                else if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.CZWeighting)
+                else if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.CZ)
                 {
-                    ((IModel)this.model).SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.CAWeighting);
-                    if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.CAWeighting)
+                    ((IModel)this.model).SetupParameters["BroadBandFreqWeight"].SetValue(BroadBandFreqWeight.AC);
+                    if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AC)
                     {
-                        ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.AWeighting);
+                        ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.A);
                     }
                     else
                     {
                         toneSelected = 0;
                     }
                 }
-                else if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.CAWeighting || (BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.ACWeighting)
+                else if ((BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AC || (BroadBandFreqWeight)((IModel)this.model).SetupParameters["BroadBandFreqWeight"].Value == BroadBandFreqWeight.AC)
                 {
-                    ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.AWeighting);
+                    ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.A);
                     // Any other broadband weighting leaves both weightings untouched, and the
                     // status stays 1.
-                    if ((FreqWeight)((IModel)this.model).SetupParameters["CpbFreqWeight"].Value != FreqWeight.AWeighting)
+                    if ((FreqWeight)((IModel)this.model).SetupParameters["CpbFreqWeight"].Value != FreqWeight.A)
                     {
                         toneSelected = 0;
                     }
                 }
             }
-            else if (CPBToneStandard.ISO1996_2 == (CPBToneStandard)toneStandardParam.Value)
+            else if (CPBToneStandard.DM == (CPBToneStandard)toneStandardParam.Value)
             {
                 IParameter cpbFreqWeightParam = ((IModel)this.model).SetupParameters["CpbFreqWeight"];
 
-                // For ISO1996_2 the CPB weighting is set to Z, but only when it differs, and then
+                // For DM the CPB weighting is set to Z, but only when it differs, and then
                 // read back to confirm.
-                if ((FreqWeight)FreqWeight.ZWeighting != (FreqWeight)cpbFreqWeightParam.Value)
+                if ((FreqWeight)FreqWeight.Z != (FreqWeight)cpbFreqWeightParam.Value)
                 {
-                    ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.ZWeighting);
-                    if ((FreqWeight)((IModel)this.model).SetupParameters["CpbFreqWeight"].Value != FreqWeight.ZWeighting)
+                    ((IModel)this.model).SetupParameters["CpbFreqWeight"].SetValue(FreqWeight.Z);
+                    if ((FreqWeight)((IModel)this.model).SetupParameters["CpbFreqWeight"].Value != FreqWeight.Z)
                     {
                         toneSelected = 0;
                     }
@@ -459,7 +459,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {            
             // OK is the result when no prompt is shown. It counts as neither Yes nor No, so
             // nothing is restored and IsRestoreDefaultAccepted becomes false.
-            PopUpAnswer answer = PopUpAnswer.OK;
+            PopUpAnswer answer = PopUpAnswer.Ok;
             bool isRunning = IsRunning();
             bool restoreDefaultSetup = false;            
             string askString = null;            
@@ -473,27 +473,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (isCPBChkBoxClicked && (CPBToneAssessmentState)this.model.SetupParameters["CPBToneAssessmentStatus"].Value == CPBToneAssessmentState.On)
                 {
                     askString = ((IModel)this.model).Localization.GetString("GUI.ToneAssessmentMessages.RestoreDefaultSettings");
-                    answer = model.QueryUser(askString, PopUpButtons.YesPlusNoAlways, PopUpSeverity.Normal, ((IModel)this.model).Localization.GetString("GUI.General.MessageBoxPrompt") );                    
+                    answer = model.QueryUser(askString, PopUpButtons.YesAndNo, PopUpSeverity.Information, ((IModel)this.model).Localization.GetString("GUI.General.MessageBoxPrompt") );                    
                 }
                 if (answer == PopUpAnswer.Yes)
                 {
                     restoreDefaultSetup = true;
                 }
-                else if (answer == PopUpAnswer.NoAlways || answer == PopUpAnswer.NoNever)
+                else if (answer == PopUpAnswer.No || answer == PopUpAnswer.No)
                 {
                     // Both answers stop further prompts. NoAlways still restores this time;
                     // NoNever does not.
                     isCPBChkBoxClicked = false;
-                    if (answer == PopUpAnswer.NoAlways)
+                    if (answer == PopUpAnswer.No)
                     {
                         restoreDefaultSetup = true;
                     }
                 }
                 if (restoreDefaultSetup)
                 {
-                    // ECMA defaults: tone adjustment 5, low-mid 125 Hz, mid-high 400 Hz, band
+                    // ISO defaults: tone adjustment 5, low-mid 125 Hz, mid-high 400 Hz, band
                     // criteria 15, 8 and 5. Each value is written only when it differs.
-                    if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ECMA74_DIN45681)
+                    if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ISO)
                     {
                         if ((Double)this.model.SetupParameters["ToneAdjustment"].Value != 5)
                         {
@@ -534,13 +534,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             setLowMidHighFreqToDefault = SET_NO_FREQ_TO_DEFAULT;
                         }
                     }
-                    else if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ISO1996_2)
+                    else if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.DM)
                     {
-                        // For ISO1996_2, only the ISO 226 version is restored here; the Z
+                        // For DM, only the ISO 226 version is restored here; the Z
                         // weighting is applied by ToneSelected below.
-                        if ((CPBToneDMStandardISO226)this.model.SetupParameters["CPBToneDMStandard"].Value != CPBToneDMStandardISO226.Iso2003_Gd)
+                        if ((CPBToneDMStandardISO226)this.model.SetupParameters["CPBToneDMStandard"].Value != CPBToneDMStandardISO226.ISO_2003)
                         {
-                            this.model.SetupParameters["CPBToneDMStandard"].Value = CPBToneDMStandardISO226.Iso2003_Gd;
+                            this.model.SetupParameters["CPBToneDMStandard"].Value = CPBToneDMStandardISO226.ISO_2003;
                         }
                     }
 
@@ -602,7 +602,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // ECMA uses CPBLACZeq-Profile and ISO uses CPBLACZFmin-Profile.
                                 // The profile is written only if none of the three slots already
                                 // holds it, then read back to confirm.
-                                if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ECMA74_DIN45681)
+                                if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ISO)
                                 {
                                     if (this.model.SetupParameters[parameter1].ValueString != "CPBLACZeq-Profile"
                                         && this.model.SetupParameters[parameter2].ValueString != "CPBLACZeq-Profile"
@@ -677,7 +677,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // ECMA checks every value RestoreDefaultSetupForStandard writes, plus A weighting for
             // the CPB spectrum. Any other standard checks only for the Ecma418 ISO 226 version or
             // a non-Z CPB weighting.
-            if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ECMA74_DIN45681)
+            if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ISO)
             {
                 if ((Double)this.model.SetupParameters["ToneAdjustment"].Value != 5
                     || (CPBFrequencyList)this.model.SetupParameters["ISOLowMidFrequency"].Value != CPBFrequencyList.Hz125
@@ -685,15 +685,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     || (Double)this.model.SetupParameters["ISOLowBandCriteria"].Value != 15
                     || (Double)this.model.SetupParameters["ISOMidBandCriteria"].Value != 8
                     || (Double)this.model.SetupParameters["ISOHighBandCriteria"].Value != 5
-                    || (FreqWeight)this.model.SetupParameters["CpbFreqWeight"].Value != FreqWeight.AWeighting)
+                    || (FreqWeight)this.model.SetupParameters["CpbFreqWeight"].Value != FreqWeight.A)
                 {
                     isRestoreDefaultRequired = true;
                 }
             }
             else
-                if ((CPBToneDMStandardISO226)this.model.SetupParameters["CPBToneDMStandard"].Value == CPBToneDMStandardISO226.Ecma418
+                if ((CPBToneDMStandardISO226)this.model.SetupParameters["CPBToneDMStandard"].Value == CPBToneDMStandardISO226.ISO_DiffusedField
 
-                    || (FreqWeight)this.model.SetupParameters["CpbFreqWeight"].Value != FreqWeight.ZWeighting)
+                    || (FreqWeight)this.model.SetupParameters["CpbFreqWeight"].Value != FreqWeight.Z)
                 {
                     isRestoreDefaultRequired = true;
                 }
@@ -719,7 +719,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         parameter3 = "CpbLoggingParameter3";
 
                         string zOption = string.Empty;
-                        if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ECMA74_DIN45681)
+                        if ((CPBToneStandard)this.model.SetupParameters["CPBToneStandard"].Value == CPBToneStandard.ISO)
                         {
                             zOption = "CPBLACZeq-Profile";
                         }
@@ -844,8 +844,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
-                case ParameterChange.AutoUserValue:
+                case ParameterChange.Value:
                     // Only the 6.3, 12.5 and 31.5 Hz entries get a fraction added to their integer
                     // enum value before it reaches the ISO calculation. Every other band passes
                     // its integer unchanged.
@@ -867,7 +866,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 // On creation, only the engine is notified; the calculator and the lists are left
                 // as they are.
-                case ParameterChange.ObjectCreation:
+                case ParameterChange.UserObject:
                     mInfo = typeMeasurementMachine.GetMethod("ToneParametersChanged");
                     mInfo.Invoke(measMachine, new object[] { true });
                     break;
@@ -895,8 +894,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
-                case ParameterChange.AutoUserValue:
+                case ParameterChange.Value:
                     value = ((Int32)param.Value);
                     if ((CPBFrequencyList)param.Value == CPBFrequencyList.Hz12_5 || (CPBFrequencyList)param.Value == CPBFrequencyList.Hz31_5)
                     {
@@ -914,7 +912,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     MethodInfo mInfo = typeMeasurementMachine.GetMethod("ToneParametersChanged");
                     mInfo.Invoke(measMachine, new object[] { true });
                     break;
-                case ParameterChange.ObjectCreation:
+                case ParameterChange.UserObject:
                     mInfo = typeMeasurementMachine.GetMethod("ToneParametersChanged");
                     mInfo.Invoke(measMachine, new object[] { true });
                     break;
@@ -936,8 +934,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
-                case ParameterChange.AutoUserValue:
+                case ParameterChange.Value:
                     cpbTAParamEnableDisable.Update();
                     // The enable/disable refresh runs on every change, but the engine is notified
                     // only when the state really differs from the last one seen.
@@ -967,12 +964,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             MethodInfo mInfo;
             switch (eventArgs.Part)
             {
-                case ParameterChange.AutoUserValue:
-                    cpbTAParamEnableDisable.Update();
-                    mInfo = typeMeasurementMachine.GetMethod("ToneParametersChanged");
-                    mInfo.Invoke(measMachine, new object[] { true });
-                    break;
-                case ParameterChange.NewValue:
+                case ParameterChange.Value:
                     cpbTAParamEnableDisable.Update();
                     mInfo = typeMeasurementMachine.GetMethod("ToneParametersChanged");
                     mInfo.Invoke(measMachine, new object[] { true });
@@ -996,8 +988,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
-                case ParameterChange.AutoUserValue:
+                case ParameterChange.Value:
                     // The three criteria are passed to the ISO calculator. ToneAdjustment has no
                     // calculator field here and only triggers the notification.
                     if (param.Name == ((IModel)this.model).SetupParameters["ISOLowBandCriteria"].Name)
@@ -1035,14 +1026,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             MethodInfo mInfo;
             switch (eventArgs.Part)
             {
-                case ParameterChange.NewValue:
-                case ParameterChange.AutoUserValue:
+                case ParameterChange.Value:
                     // Any value other than Iso1987 and Iso2003_Gd selects the ECMA-418 reference.
-                    if (CPBToneDMStandardISO226.Iso1987 == (CPBToneDMStandardISO226)param.Value)
+                    if (CPBToneDMStandardISO226.ISO_FreeField == (CPBToneDMStandardISO226)param.Value)
                     {
                         cpbToneDM.ToneISO226Version = CPBToneDM.ToneISO226RefVersion.ISO226_1987;
                     }
-                    else if ((CPBToneDMStandardISO226)param.Value == CPBToneDMStandardISO226.Iso2003_Gd)
+                    else if ((CPBToneDMStandardISO226)param.Value == CPBToneDMStandardISO226.ISO_2003)
                     {
                         cpbToneDM.ToneISO226Version = CPBToneDM.ToneISO226RefVersion.ISO226_2003;
                     }
@@ -1053,7 +1043,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     mInfo = typeMeasurementMachine.GetMethod("ToneParametersChanged");
                     mInfo.Invoke(measMachine, new object[] { true });
                     break;
-                case ParameterChange.ObjectCreation:
+                case ParameterChange.UserObject:
                     mInfo = typeMeasurementMachine.GetMethod("ToneParametersChanged");
                     mInfo.Invoke(measMachine, new object[] { true });
                     break;

@@ -14,7 +14,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     public class UtilityBoardHandler : IDisposable
     {
         protected bool m_disposed;
-        private System.Threading.CriticalSection m_criticalSection = new CriticalSection();
+        private CriticalSection m_criticalSection = new CriticalSection();
         private IUtilityBoard m_utilityBoard = null;
         private IParameterCollection m_outputParameters = null;
         private int m_doorOpen;

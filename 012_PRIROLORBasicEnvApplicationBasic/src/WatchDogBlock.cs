@@ -33,20 +33,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case CommandType.Reset:
 					running=true;
 					break;
-                case CommandType.Run:
+                case CommandType.Start:
 					running=true;
 					break;
                 case CommandType.Stop:
-				case CommandType.StopExport:
 					running=false;
 					break;
-                case CommandType.Erase:
-					running=false;
-					break;
-                case CommandType.Timer:
+                case CommandType.Compute:
 					// The tick data must be a boxed FrontendBase.Timers value. Only the 100 ms
 					// tick signals.
-					if((FrontendBase.Timers)data==FrontendBase.Timers.Lowrate100ms)
+					if((FrontendBase.Timers)data==FrontendBase.Timers.Timer2)
 					{
 						// Both branches signal, so the watchdog is fed whether or not a
 						// measurement is running.
@@ -67,11 +63,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					break;
                 case CommandType.BackErase:
-                case CommandType.Export:
-                case CommandType.Calibrate:
-                case CommandType.Pause:
                 case CommandType.Continue:
-                case CommandType.Done:
 					break;
 				// Commands not listed above throw, so any new command must be added as a case.
 				default:

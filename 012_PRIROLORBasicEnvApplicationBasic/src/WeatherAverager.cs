@@ -76,45 +76,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						RecallBackErase();
 					}
 					break;
-                case CommandType.Reset:
+                case CommandType.Start:
 					Reset();
 					running=true;
 					ResetBackErase();
 					break;
-                case CommandType.Run:
+                case CommandType.Continue:
 					running=true;
 					ResetBackErase();
 					break;
                 case CommandType.Stop:
-				case CommandType.StopExport:
 					running=false;
 					break;
-                case CommandType.Erase:
+                case CommandType.Reset:
 					Reset();
 					running=false;
 					ResetBackErase();
 					weatherHandler.ResetAll();
 					break;
-                case CommandType.Calibrate:
-					if(running)
-					{
-						Reset();
-						ResetBackErase();
-					}
-					break;
-                case CommandType.Export:
-                case CommandType.Continue:
-					Reset();
-					ResetBackErase();
-					break;
-                case CommandType.Timer:
-					if((FrontendBase.Timers)data==FrontendBase.Timers.Lowrate100ms)
+                case CommandType.Compute:
+					if((FrontendBase.Timers)data==FrontendBase.Timers.Timer2)
 					{
 						Compute();
 					}
 					break;
-                case CommandType.Pause:
-                case CommandType.Done:
+                case CommandType.None:
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("LeqAverager: Unknown command:" + command);

@@ -27,7 +27,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             String minimumStart = null, minimumEnd = null;
             // Octave high resolution maps to octaves for the calculation, and anything else maps
             // to third octaves.
-            if ((CpbBandwidth)(setupParameters["CPBBandwidth"].Value) == CpbBandwidth.OctaveHighResolution)
+            if ((CpbBandwidth)(setupParameters["CPBBandwidth"].Value) == CpbBandwidth.Octaves)
                 bandwidthComputation = BandwidthCpb.Octaves;
             else
                 bandwidthComputation = BandwidthCpb.ThirdOctaves;
@@ -37,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             baCalculation.GetMinimumFrequencyRange(standard, task, ref bandwidthComputation, ref valueDomainIndexMinimumStart, ref valueDomainIndexMinimumEnd, ref minimumStart, ref minimumEnd);
             CpbBandwidth newBandWidth;
             if (bandwidthComputation == BandwidthCpb.Octaves)
-                newBandWidth = CpbBandwidth.OctaveHighResolution;
+                newBandWidth = CpbBandwidth.Octaves;
             else
                 newBandWidth = CpbBandwidth.ThirdOctaves;
 
@@ -68,12 +68,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             short newEndIndex = (short)(ModelParameterGroup.ValueDomainIndexString(upperParam) + valueDomainIndexMinimumEnd);
 
             // refresh frequency axis
-            AxisDescriptor axisDescriptor = new AxisDescriptor(DataDescriptorCategory.Axis, 0, 0, AxisType.Cpb, 0, 0, 0);
+            AxisDescriptor axisDescriptor = new AxisDescriptor(DataDescriptorCategory.Axis, 0, 0, AxisType.CPB10, 0, 0, 0);
             axisDescriptor.FirstValue = newIndex;
             // Count includes both ends, so a first index of 20 and an end index of 37 give 18
             // bands.
             axisDescriptor.Count = newEndIndex - newIndex + 1;
-            if (newBandWidth == CpbBandwidth.OctaveHighResolution)
+            if (newBandWidth == CpbBandwidth.Octaves)
             {
                 axisDescriptor.Delta = 1;
             }
@@ -119,7 +119,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             short valueDomainIndexMinimumEnd = 0;
             String minimumStart = null, minimumEnd = null;
             // get minimum values for frequency axis reduction
-            if ((CpbBandwidth)(setupParameters["CPBBandwidth"].Value) == CpbBandwidth.OctaveHighResolution)
+            if ((CpbBandwidth)(setupParameters["CPBBandwidth"].Value) == CpbBandwidth.Octaves)
                 bandwidthComputation = BandwidthCpb.Octaves;
             else
                 bandwidthComputation = BandwidthCpb.ThirdOctaves;
@@ -160,10 +160,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             short newEndIndex = (short)(ModelParameterGroup.ValueDomainIndexString(upperParam) + valueDomainIndexMinimumEnd);
 
             // refresh frequency axis
-            AxisDescriptor axisDescriptor = new AxisDescriptor(DataDescriptorCategory.Axis, 0, 0, AxisType.Cpb, 0, 0, 0);
+            AxisDescriptor axisDescriptor = new AxisDescriptor(DataDescriptorCategory.Axis, 0, 0, AxisType.CPB10, 0, 0, 0);
             axisDescriptor.FirstValue = newIndex;
             axisDescriptor.Count = newEndIndex - newIndex + 1;
-            if (newBandWidth == CpbBandwidth.OctaveHighResolution)
+            if (newBandWidth == CpbBandwidth.Octaves)
             {
                 axisDescriptor.Delta = 1;
             }
@@ -258,7 +258,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             serialFrequencyBandIndex = -1;
             bkIndexToMeasureSerially = short.MinValue;
             int length;
-            if (currentFunction == BACalculation.SuppFunc.Reverberation)
+            if (currentFunction == BACalculation.SuppFunc.T2)
             {
                 // The status arrays are sized to the serial index array, one entry per slot.
                 length = ((short[])(setupParameters["ReverbSerialMeasurementIndexes"].Value)).Length;
@@ -294,7 +294,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void NextBandToMeasureSerially()
         {
             short[] bkIndexToMeasureSerially;
-            if (currentFunction == BACalculation.SuppFunc.Reverberation)
+            if (currentFunction == BACalculation.SuppFunc.T2)
             {
                 bkIndexToMeasureSerially = (short[])(setupParameters["ReverbSerialMeasurementIndexes"].Value);
             }
@@ -337,8 +337,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 baDisplayBuffer.LeqInput = leqAveragerCpb.LeqCpbOutput;
                 baDisplayBuffer.LeqStatusInput = leqAveragerCpb.LeqCpbStatusOutput;
-                baDisplayBuffer.CommandHandler(CommandType.AdjustAxisDescriptor, axisDescriptor);
-                baFastDisplayBuffer.CommandHandler(CommandType.AdjustAxisDescriptor, axisDescriptor);
+                baDisplayBuffer.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
+                baFastDisplayBuffer.CommandHandler(CommandType.AxisDescriptor, axisDescriptor);
 
                 // These are kept for SerialMeasurementInit, which reapplies the noise generator
                 // range.
@@ -455,7 +455,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             try
             {
                 // Only these states can count. DisplayBufferElapsedTime must reach 1000.
-                if (stateMachine.CurrentState == States.Measuring || stateMachine.CurrentState == States.MeasuringOver || stateMachine.CurrentState == States.EscapeTimeReached)
+                if (stateMachine.CurrentState == States.Running || stateMachine.CurrentState == States.BuildUp || stateMachine.CurrentState == States.WaitForTrigger)
                 {
                     return (DisplayBufferElapsedTime >= 1000);
                 }
@@ -480,11 +480,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             try
             {
                 // Presetting counts only once the display buffer shows elapsed time.
-                return ((stateMachine.CurrentState == States.Measuring)
-                        || (stateMachine.CurrentState == States.Gap)
-                        || (stateMachine.CurrentState == States.MeasuringOver)
-                        || (stateMachine.CurrentState == States.EscapeTimeReached)
-                        || ((stateMachine.CurrentState == States.Presetting)
+                return ((stateMachine.CurrentState == States.Running)
+                        || (stateMachine.CurrentState == States.Escape)
+                        || (stateMachine.CurrentState == States.BuildUp)
+                        || (stateMachine.CurrentState == States.WaitForTrigger)
+                        || ((stateMachine.CurrentState == States.Paused)
                             && (DisplayBufferElapsedTime != 0)));
             }
             finally
@@ -526,14 +526,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             allow = false;
             // Reverberation measurements never allow a preset-time pause.
-            bool reverberationMeasurement = (((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.Reverberation);
+            bool reverberationMeasurement = (((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.T2);
             if (reverberationMeasurement)
                 return;
             // The lock is tried without blocking. If it is busy, allow stays false and the request
             // is refused.
             if (criticalSection.TryEnter())
             {
-                if (stateMachine.CurrentState == States.Measuring)
+                if (stateMachine.CurrentState == States.Running)
                 {
                     allow = true;
                     stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.PauseFromPresetTime);
@@ -554,10 +554,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             MeasurementMode levelMode = (MeasurementMode)(setupParameters["LevelMeasurementMode"].Value);
             // Background noise always finishes like a normal measurement, whatever the level mode
             // is.
-            if (levelMode == MeasurementMode.Normal || ((BACalculation.SuppFunc)setupParameters["BAFunction"].Value == BACalculation.SuppFunc.BackgroundNoise))
+            if (levelMode == MeasurementMode.Parallel || ((BACalculation.SuppFunc)setupParameters["BAFunction"].Value == BACalculation.SuppFunc.B2))
             {
                 AutoSave autosave = (AutoSave)(setupParameters["LevelAutoSave"].Value);
-                if (autosave == AutoSave.Enabled)
+                if (autosave == AutoSave.on)
                 {
                     stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.PresetTimeReachedStore);
                 }
@@ -567,7 +567,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
             }
-            else if (levelMode == MeasurementMode.Serial || levelMode == MeasurementMode.LoudspeakerSerial)
+            else if (levelMode == MeasurementMode.Serial || levelMode == MeasurementMode.Mixed)
             {
                 IParameter statusParam = outputParameters["LeqStatus"];
                 IParameter statusParam_Chan2 = outputParameters["LeqStatus-Ch2"];
@@ -601,7 +601,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     statusParam.Value = serialSpectrumStatus[0];
                     if (statusParam_Chan2 != null) statusParam_Chan2.Value = serialSpectrumStatus[1];
                     AutoSave autosave = (AutoSave)(setupParameters["LevelAutoSave"].Value);
-                    if (autosave == AutoSave.Enabled)
+                    if (autosave == AutoSave.on)
                     {
                         stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.PresetTimeReachedStore);
                     }
@@ -622,7 +622,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             locked = TryEnter();
             MeasurementMode eMode;
             {
-                if (currentFunction == BACalculation.SuppFunc.Reverberation)
+                if (currentFunction == BACalculation.SuppFunc.T2)
                 {
                     eMode = (MeasurementMode)(setupParameters["ReverbMeasurementMode"].Value);
                 }
@@ -633,12 +633,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             // && binds tighter than ||, so this branch covers Normal mode, and LoudspeakerSerial
             // only while no band is selected.
-            if (eMode == MeasurementMode.Normal || eMode == MeasurementMode.LoudspeakerSerial && serialFrequencyBandIndex == -1)
+            if (eMode == MeasurementMode.Parallel || eMode == MeasurementMode.Mixed && serialFrequencyBandIndex == -1)
             {
 
                 stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.EscapeTimeReached);
             }
-            else if (serialFrequencyBandIndex > -1 && (eMode == MeasurementMode.Serial || eMode == MeasurementMode.LoudspeakerSerial))
+            else if (serialFrequencyBandIndex > -1 && (eMode == MeasurementMode.Serial || eMode == MeasurementMode.Mixed))
             {
                 stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.NextSerialFrequencyBand);
             }
@@ -683,15 +683,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // with no transition.
             if (criticalSection.TryEnter())
             {
-                if (stateMachine.CurrentState == States.Measuring)
+                if (stateMachine.CurrentState == States.Running)
                 {
                     // Only reverberation settings are read here. Normal mode and the end of a
                     // serial run lead to the same autosave choice.
                     MeasurementMode reverbMode = (MeasurementMode)(setupParameters["ReverbMeasurementMode"].Value);
-                    if (reverbMode == MeasurementMode.Normal)
+                    if (reverbMode == MeasurementMode.Parallel)
                     {
                         AutoSave autosave = (AutoSave)(setupParameters["ReverbAutoSave"].Value);
-                        if (autosave == AutoSave.Enabled)
+                        if (autosave == AutoSave.on)
                         {
                             stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.MeasurementDoneStore);
                         }
@@ -700,7 +700,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.MeasurementDone);
                         }
                     }
-                    else if (reverbMode == MeasurementMode.Serial || reverbMode == MeasurementMode.LoudspeakerSerial)
+                    else if (reverbMode == MeasurementMode.Serial || reverbMode == MeasurementMode.Mixed)
                     {
                         this.NextBandToMeasureSerially();
                         if (bkIndexToMeasureSerially != short.MinValue)
@@ -710,7 +710,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         else
                         {
                             AutoSave autosave = (AutoSave)(setupParameters["ReverbAutoSave"].Value);
-                            if (autosave == AutoSave.Enabled)
+                            if (autosave == AutoSave.on)
                             {
                                 stateMachine.DoTransition(BAMeasurementStateMachine.StateTransitions.MeasurementDoneStore);
                             }
@@ -755,11 +755,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // No warning is given while calibration is active. Reverberation warns in these states
             // at once, while level measurements warn only after DisplayBufferElapsedTime reaches
             // 1000.
-            if (state == States.Presetting || state == States.Measuring || state == States.MeasuringOver || state == States.PresetTimeReached || state == States.Gap)
+            if (state == States.Paused || state == States.Running || state == States.BuildUp || state == States.ptReached || state == States.Escape)
             {
                 if (calibration.CalibrationActive == false)
                 {
-                    bool reverberationMeasurement = (((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.Reverberation);
+                    bool reverberationMeasurement = (((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.T2);
                     if (reverberationMeasurement)
                     {
                         result = true;
@@ -791,7 +791,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 (((IModel)model).CurrentDevice.AvailableSpace);
                 // This reserve is kept back to finish saving a result: 2,000,000 with sound
                 // recording, else 512,000. It is doubled when a measurement is starting.
-                if (((SoundRecordingMode)((IModel)model).SetupParameters["SoundRecordingMode"].Value) != SoundRecordingMode.Disabled)
+                if (((SoundRecordingMode)((IModel)model).SetupParameters["SoundRecordingMode"].Value) != SoundRecordingMode.Off)
                 {
                     spaceNeeded = 2000000;
                 }
@@ -848,7 +848,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // It pauses only while a measurement runs. The user is told after the lock has
                 // been released.
-                if (stateMachine.CurrentState == States.Measuring || stateMachine.CurrentState == States.MeasuringOver || stateMachine.CurrentState == States.Gap || stateMachine.CurrentState == States.EscapeTimeReached)
+                if (stateMachine.CurrentState == States.Running || stateMachine.CurrentState == States.BuildUp || stateMachine.CurrentState == States.Escape || stateMachine.CurrentState == States.WaitForTrigger)
                 {
                     Enter();
                     try

@@ -11,6 +11,11 @@ namespace PRIROLOR.BasicEnv.Application
   {
     protected ChangeBase() { }
 
+    /// <summary>
+    /// The kind byte that Create reads after the header: 0 a parameter change, 1 a template name.
+    /// </summary>
+    protected enum Type : byte { Parameter = 0, TemplateName = 1 }
+
     protected static IFormatter formatter = new BinaryFormatter();
 
     public long ticks;

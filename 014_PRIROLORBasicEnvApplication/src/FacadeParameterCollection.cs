@@ -245,7 +245,7 @@ namespace PRIROLOR.BasicEnv.Application
         case ParameterDataType.Double:
           ret = 8;
           break;
-        case ParameterDataType.Int:
+        case ParameterDataType.Int32:
           ret = 4;
           break;
         default:
@@ -317,7 +317,7 @@ namespace PRIROLOR.BasicEnv.Application
             c = c + ret;
           }
           break;
-        case ParameterDataType.Int:
+        case ParameterDataType.Int32:
           for (int k = 0; k < numItems; ++k)
           {
             BitConverter.GetBytes((Int32)((object[])domElem.ListValues)[k]).CopyTo(preArr, c);

@@ -30,7 +30,7 @@ namespace PRIROLOR.BasicEnv.Application
       facadeParameterCollections[1] = new FacadeParameterCollection(model.OutputParameters, 1, this);
       facadeParameterCollections[2] = new FacadeParameterCollection(model.SystemParameters, 2, this);
       sequenceNumber = 0;
-      Win32.Time.QueryPerformanceFrequency(ref frequency);
+      PRIROLOR.Platform.Utility.Win32.Time.QueryPerformanceFrequency(ref frequency);
       buffer = new Buffer(200);
       clientConnected = false;
     }
@@ -166,7 +166,7 @@ namespace PRIROLOR.BasicEnv.Application
     internal void Enter(ChangeBase change)
     {
       long l = 0;
-      Win32.Time.QueryPerformanceCounter(ref l);
+      PRIROLOR.Platform.Utility.Win32.Time.QueryPerformanceCounter(ref l);
       change.ticks = 1000 * l / frequency;
       change.sequenceNumber = sequenceNumber++;
       buffer.Insert(change);

@@ -10,6 +10,11 @@ namespace PRIROLOR.BasicEnv.Application
 		public int part;
 
 		/// <summary>
+		/// The value-type byte that Create reads after the header fields.
+		/// </summary>
+		protected enum ParameterType : byte { Bool = 0, String = 1, ByteArray = 2 }
+
+		/// <summary>
 		/// Layout after the base fields: the Parameter tag, collection as one byte, nameIndex,
 		/// part, then the subclass's value-type byte and value. Create reads them back in this
 		/// order.

@@ -30,7 +30,7 @@ namespace PRIROLOR.BasicEnv.Application
 			lengthAnswerBuffer = 0;
 			string[] returnValue;
 			// These three version getters use the plain Read, because the stub answers them with
-			// the plain Write. The other calls use Version1 on both sides. Each pair must stay
+			// the plain Write. The other calls use ReleaseV1 on both sides. Each pair must stay
 			// matched.
 			formatter.Read(answer, ref lengthAnswerBuffer, out returnValue);
 			return returnValue;
@@ -79,14 +79,14 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, max, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, max, ref argBuffer, ref lengthAnswerBuffer);
 			// The suffix after "____" lists the argument types in order. This gives overloads
 			// distinct keys.
 			byte[] answer = remotingAdmin.SendCall(channelName, objectName, "GetChanges____In", argBuffer, lengthAnswerBuffer);
 
 			lengthAnswerBuffer = 0;
 			byte[] returnValue;
-			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, answer, ref lengthAnswerBuffer, out returnValue);
+			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, answer, ref lengthAnswerBuffer, out returnValue);
 			return returnValue;
 
 		}
@@ -103,10 +103,10 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, collection, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, part, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, val, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, collection, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, part, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, val, ref argBuffer, ref lengthAnswerBuffer);
 			// Nothing is read back. The call returns once the send returns.
 			remotingAdmin.SendCall(channelName, objectName, "ParameterChanged____InInInBya", argBuffer, lengthAnswerBuffer);
 
@@ -120,10 +120,10 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, collection, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, part, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, val, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, collection, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, part, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, val, ref argBuffer, ref lengthAnswerBuffer);
 			// Same layout as the byte-array overload; only the key suffix and the type of val
 			// differ.
 			remotingAdmin.SendCall(channelName, objectName, "ParameterChanged____InInInBo", argBuffer, lengthAnswerBuffer);
@@ -138,10 +138,10 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, collection, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, part, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, val, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, collection, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, part, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, val, ref argBuffer, ref lengthAnswerBuffer);
 			remotingAdmin.SendCall(channelName, objectName, "ParameterChanged____InInInSt", argBuffer, lengthAnswerBuffer);
 
 		}
@@ -154,13 +154,13 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, collection, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, collection, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, nameIndex, ref argBuffer, ref lengthAnswerBuffer);
 			byte[] answer = remotingAdmin.SendCall(channelName, objectName, "GetParameter____InIn", argBuffer, lengthAnswerBuffer);
 
 			lengthAnswerBuffer = 0;
 			byte[] returnValue;
-			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, answer, ref lengthAnswerBuffer, out returnValue);
+			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, answer, ref lengthAnswerBuffer, out returnValue);
 			return returnValue;
 
 		}
@@ -173,12 +173,12 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, collection, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, collection, ref argBuffer, ref lengthAnswerBuffer);
 			byte[] answer = remotingAdmin.SendCall(channelName, objectName, "GetParameterNames____In", argBuffer, lengthAnswerBuffer);
 
 			lengthAnswerBuffer = 0;
 			string[] returnValue;
-			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, answer, ref lengthAnswerBuffer, out returnValue);
+			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, answer, ref lengthAnswerBuffer, out returnValue);
 			return returnValue;
 
 		}
@@ -191,8 +191,8 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, tag, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, parameter, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, tag, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, parameter, ref argBuffer, ref lengthAnswerBuffer);
 			remotingAdmin.SendCall(channelName, objectName, "CommandExecute____StSt", argBuffer, lengthAnswerBuffer);
 
 		}
@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, tag, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, tag, ref argBuffer, ref lengthAnswerBuffer);
 			remotingAdmin.SendCall(channelName, objectName, "CommandExecute____St", argBuffer, lengthAnswerBuffer);
 
 		}
@@ -222,7 +222,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			lengthAnswerBuffer = 0;
 			string[] returnValue;
-			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, answer, ref lengthAnswerBuffer, out returnValue);
+			((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, answer, ref lengthAnswerBuffer, out returnValue);
 			return returnValue;
 
 		}
@@ -239,8 +239,8 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				formatter = remotingAdmin.GetFormatter(channelName);
 			}
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, name, ref argBuffer, ref lengthAnswerBuffer);
-			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, passwd, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, name, ref argBuffer, ref lengthAnswerBuffer);
+			((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, passwd, ref argBuffer, ref lengthAnswerBuffer);
 			remotingAdmin.SendCall(channelName, objectName, "Reset", argBuffer, lengthAnswerBuffer);
 
 		}

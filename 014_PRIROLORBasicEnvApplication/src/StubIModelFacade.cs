@@ -52,23 +52,23 @@ namespace PRIROLOR.BasicEnv.Application
 					// order.
 					int inPos = 0;
 					int max;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out max);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out max);
 					byte[] returnValue = obj.GetChanges(max);
 					answerBuffer = new byte[128];
-					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, returnValue, ref answerBuffer, ref answerBufferLength);
+					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, returnValue, ref answerBuffer, ref answerBufferLength);
 					return;
 				}
 				case "ParameterChanged____InInInBya":
 				{
 					int inPos = 0;
 					int collection;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out collection);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out collection);
 					int nameIndex;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out nameIndex);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out nameIndex);
 					int part;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out part);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out part);
 					byte[] val;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out val);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out val);
 					obj.ParameterChanged(collection, nameIndex, part, val);
 					return;
 				}
@@ -76,13 +76,13 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					int inPos = 0;
 					int collection;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out collection);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out collection);
 					int nameIndex;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out nameIndex);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out nameIndex);
 					int part;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out part);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out part);
 					bool val;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out val);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out val);
 					obj.ParameterChanged(collection, nameIndex, part, val);
 					return;
 				}
@@ -90,13 +90,13 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					int inPos = 0;
 					int collection;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out collection);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out collection);
 					int nameIndex;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out nameIndex);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out nameIndex);
 					int part;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out part);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out part);
 					string val;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out val);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out val);
 					obj.ParameterChanged(collection, nameIndex, part, val);
 					return;
 				}
@@ -104,31 +104,31 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					int inPos = 0;
 					int collection;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out collection);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out collection);
 					int nameIndex;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out nameIndex);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out nameIndex);
 					byte[] returnValue = obj.GetParameter(collection, nameIndex);
 					answerBuffer = new byte[128];
-					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, returnValue, ref answerBuffer, ref answerBufferLength);
+					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, returnValue, ref answerBuffer, ref answerBufferLength);
 					return;
 				}
 				case "GetParameterNames____In":
 				{
 					int inPos = 0;
 					int collection;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out collection);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out collection);
 					string[] returnValue = obj.GetParameterNames(collection);
 					answerBuffer = new byte[128];
-					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, returnValue, ref answerBuffer, ref answerBufferLength);
+					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, returnValue, ref answerBuffer, ref answerBufferLength);
 					return;
 				}
 				case "CommandExecute____StSt":
 				{
 					int inPos = 0;
 					string tag;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out tag);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out tag);
 					string parameter;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out parameter);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out parameter);
 					obj.CommandExecute(tag, parameter);
 					return;
 				}
@@ -136,7 +136,7 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					int inPos = 0;
 					string tag;
-					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out tag);
+					((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out tag);
 					obj.CommandExecute(tag);
 					return;
 				}
@@ -144,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					string[] returnValue = obj.GetCommandNames();
 					answerBuffer = new byte[128];
-					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.Version1, returnValue, ref answerBuffer, ref answerBufferLength);
+					((IFormatterCompatibility)formatter).Write(BinaryFormatterVersion.ReleaseV1, returnValue, ref answerBuffer, ref answerBufferLength);
 					return;
 				}
 				case "Reset":
@@ -156,8 +156,8 @@ namespace PRIROLOR.BasicEnv.Application
 					// always writes both strings.
 					if (argBuffer != null && argBuffer.Length > 0)
 					{
-						((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out name);
-						((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.Version1, argBuffer, ref inPos, out passwd);
+						((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out name);
+						((IFormatterCompatibility)formatter).Read(BinaryFormatterVersion.ReleaseV1, argBuffer, ref inPos, out passwd);
 					}
 					obj.Reset(name, passwd);
 					return;

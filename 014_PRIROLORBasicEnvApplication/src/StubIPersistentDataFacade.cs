@@ -7,7 +7,6 @@
 using System;
 using System.IO;
 using PRIROLOR.Platform.Communication;
-using PRIROLOR.Serialization;
 
 namespace PRIROLOR.BasicEnv.Application
 {

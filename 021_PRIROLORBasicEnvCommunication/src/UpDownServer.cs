@@ -359,7 +359,7 @@ namespace PRIROLOR.BasicEnv.Communication
 				}
 				DateTime	lastWriteTimeInstance;
 				lastWriteTimeInstance = new DateTime(lastWriteTime).AddYears(1600);
-				DotNETExtensions.System.IO.Directory.SetLastWriteTime(filename, lastWriteTimeInstance);
+				PRIROLOR.Platform.Utility.DotNETExtensions.System.IO.Directory.SetLastWriteTime(filename, lastWriteTimeInstance);
 			}
 			catch(Exception)
 			{

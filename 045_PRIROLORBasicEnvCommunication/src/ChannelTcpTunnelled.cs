@@ -292,7 +292,7 @@ namespace PRIROLOR.BasicEnv.Communication
 			try
 			{
                 DateTime now = DateTime.Now;
-                Win32.Kernel.NKDbgPrintfW(now.ToString("HH:mm:ss.ff ") + "ChannelTcpTunneled Socket.Connect to :" + remoteHostName + "\r\n");
+                PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(now.ToString("HH:mm:ss.ff ") + "ChannelTcpTunneled Socket.Connect to :" + remoteHostName + "\r\n");
 
 				socket.Connect(new IPEndPoint(IPAddress.Parse(remoteHostName), tunnelPort));
                    
@@ -577,7 +577,7 @@ namespace PRIROLOR.BasicEnv.Communication
                     }
                     catch (NullReferenceException)
                     {
-                        Debug.Trace(Debug.TraceLevel.Message, "Socket closed");
+                        Debug.Trace(Debug.TraceLevel.Info, "Socket closed");
                         return;
                     }
                     catch (SocketException e)

@@ -79,7 +79,7 @@ namespace HomepageWrapper
 			PRIROLOR.BasicEnv.Hardware.ISystemInfo systemInfo = PRIROLOR.BasicEnv.Hardware.SystemInfoFactory.CreateSystemInfo();
 			// The generation is read once per process; a null system info counts as not G4, so
 			// every call then goes to the older libraries.
-			isG4 = !(systemInfo == null) && systemInfo.SlmGeneration >= PRIROLOR.BasicEnv.Hardware.SlmGeneration.SgNz5;
+			isG4 = !(systemInfo == null) && systemInfo.SlmGeneration >= PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4;
 			
 			if(isG4)
 			{

@@ -2276,6 +2276,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     // The tick data may also have been written under the element name "ticks"
                     case "dateData":
+                    case "_dateData": // the field's name on Mono
                         object elementValue = ReadElementWithKnownType(reader, field.Name, field.FieldType, new string[] { "ticks" }, new Type[] { typeInt64 }, true);
 
                         if (elementValue.GetType() != field.FieldType)

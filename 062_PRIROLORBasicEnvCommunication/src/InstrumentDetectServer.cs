@@ -100,7 +100,7 @@ namespace PRIROLOR.BasicEnv.Communication
             lock (this)
             {
                 DebugTraces.DebugPrint.Trace("Adapter event " + e.NotificationType.ToString() + " for " + e.AdapterName + " received");
-                Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + "Adapter event " + e.NotificationType.ToString() + " for " + e.AdapterName + " received\r\n");
+                PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + "Adapter event " + e.NotificationType.ToString() + " for " + e.AdapterName + " received\r\n");
 
                 switch (e.NotificationType)
                 {
@@ -773,15 +773,15 @@ namespace PRIROLOR.BasicEnv.Communication
 
                                 if (!remoteEp.Address.ToString().Equals("0.0.0.0"))
                                 {
-                                    System.Net.IPEndPoint sendEp = new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, 1024);
+                                    System.Net.IPEndPoint sendEp = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["InstrumentDetectBroadcastAddress"] ?? "127.0.0.1"), 1024);
                                     int bytesSent = p_sender.Send(buffertoar, buffertoar.Length, sendEp);
                                     if (bytesSent != buffertoar.Length)
                                     {
-                                        Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: Buffer not all sent, sent: " + bytesSent + " bytes\r\n");
+                                        PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: Buffer not all sent, sent: " + bytesSent + " bytes\r\n");
                                     }
                                     else
                                     {
-                                        Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: ARP boot message sent from IP: " + remoteEp.Address.ToString() + "\r\n");
+                                        PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: ARP boot message sent from IP: " + remoteEp.Address.ToString() + "\r\n");
                                     }
                                 }
                             }
@@ -821,12 +821,12 @@ namespace PRIROLOR.BasicEnv.Communication
                                 ipadressARP = false; // IJC/ARP/IdaDiscovery/IdaRequest/IdaSetIP
                             else
                             {
-                                Win32.Kernel.NKDbgPrintfW("ARPBT: Received Non-ARP package from: " + senderEp.Address.ToString() + ", discarded" + "\r\n");
+                                PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW("ARPBT: Received Non-ARP package from: " + senderEp.Address.ToString() + ", discarded" + "\r\n");
                             }
                         }
                         else
                         {
-                            Win32.Kernel.NKDbgPrintfW("ARPBT: Received incomplete package from: " + senderEp.Address.ToString() + ", discarded" + "\r\n");
+                            PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW("ARPBT: Received incomplete package from: " + senderEp.Address.ToString() + ", discarded" + "\r\n");
                         }
                     } while (ipadressARP == false);
 
@@ -869,10 +869,10 @@ namespace PRIROLOR.BasicEnv.Communication
                                             int bytesSent = p_sender.Send(buffertoar, buffertoar.Length, senderEp);
                                             if (bytesSent != buffertoar.Length)
                                             {
-                                                Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: Buffer not all sent, sent: " + bytesSent + " bytes\r\n");
+                                                PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: Buffer not all sent, sent: " + bytesSent + " bytes\r\n");
                                             }
                                             else
-                                                Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: ARP reply message sent from IP: " + remoteEp.Address.ToString() + " to IP: " + senderEp.Address.ToString() + "\r\n");
+                                                PRIROLOR.Platform.Utility.Win32.Kernel.NKDbgPrintfW(System.DateTime.Now.ToString("HH:mm:ss.ff") + " ARPBT: ARP reply message sent from IP: " + remoteEp.Address.ToString() + " to IP: " + senderEp.Address.ToString() + "\r\n");
                                         }
                                     }
                                     catch (Exception e)

@@ -13,5 +13,7 @@ namespace PRIROLOR.BasicEnv.Hardware
 		int CpuClockFrequencyMhz { get; }
 		IPcbInfoCollection PcbInfos { get; }
 		string ServiceCode { get; }
+		/// <summary>Name of the operating-system image the instrument runs (the upgrade picks the firmware file by it).</summary>
+		string ImageName { get; }
 	}
 }

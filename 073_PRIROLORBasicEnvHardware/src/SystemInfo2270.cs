@@ -50,5 +50,10 @@ namespace PRIROLOR.BasicEnv.Hardware
 		{
 			get {return "";}
 		}
+
+		public string ImageName
+		{
+			get {return Environment.OSVersion.VersionString;}
+		}
 	}
 }

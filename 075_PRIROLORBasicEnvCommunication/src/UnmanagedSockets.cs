@@ -340,6 +340,74 @@ namespace PRIROLOR.BasicEnv.Communication
 
 
 
+		public static int Send(IntPtr socket, byte[] buffer, int offset, int size)
+
+		{
+
+			if(offset<0 || size<0 || offset+size>buffer.Length)
+
+				throw new ArgumentOutOfRangeException("offset");
+
+			int ret;
+
+			unsafe
+
+			{
+
+				fixed(byte* buf = buffer)
+
+				{
+
+					ret = SendExternal(socket, new IntPtr(buf+offset), size, 0);
+
+				}
+
+			}
+
+			if(ret == SOCKET_ERROR)
+
+				throw new SocketException(WSAGetLastError());
+
+			return ret;
+
+		}
+
+
+
+		public static int Receive(IntPtr socket, byte[] buffer, int offset, int size)
+
+		{
+
+			if(offset<0 || size<0 || offset+size>buffer.Length)
+
+				throw new ArgumentOutOfRangeException("offset");
+
+			int ret;
+
+			unsafe
+
+			{
+
+				fixed(byte* buf = buffer)
+
+				{
+
+					ret = RecvExternal(socket, new IntPtr(buf+offset), size, 0);
+
+				}
+
+			}
+
+			if(ret == SOCKET_ERROR)
+
+				throw new SocketException(WSAGetLastError());
+
+			return ret;
+
+		}
+
+
+
 		public static UsbAddress[] GetUsbHostList()
 
 		{

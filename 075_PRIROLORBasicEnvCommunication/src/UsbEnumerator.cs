@@ -5,7 +5,6 @@ using System.Threading;
 
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
 using PRIROLOR.Platform.Utility.Win32;
-using BKCorLib;
 
 namespace PRIROLOR.BasicEnv.Communication
 {
@@ -154,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Communication
 			eventThread = new PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread(new ThreadStart(EventThread));
 			eventThread.Name = "PRIROLOR.BasicEnv.Communication.UsbEnumerator.EventThread";
 			eventThread.Start();
-			eventThread.SetThreadQuantum(0u);
+			eventThread.SetThreadQuantum(0);
 		}
 
 		/// <summary>

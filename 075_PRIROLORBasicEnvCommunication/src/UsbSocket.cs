@@ -1,6 +1,5 @@
 using System;
 
-using BKCorLib;
 
 namespace PRIROLOR.BasicEnv.Communication
 {

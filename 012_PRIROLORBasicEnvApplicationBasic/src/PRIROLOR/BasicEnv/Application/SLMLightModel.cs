@@ -60,10 +60,10 @@ namespace PRIROLOR.BasicEnv.Application
                 noSaveParameters = new ParameterCollection();
                 CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 
-                // Only N300 and later get the trigger input voltage parameter. This matches
+                // Only generation G4 and later get the trigger input voltage parameter. This matches
                 // TriggerInputType in SetupParameterGroups and the MatronSwitchCommand registered
                 // below.
-                if (model.SlmGeneration >= SlmGeneration.N300)
+                if (model.SlmGeneration >= SlmGeneration.G4)
                 {
                     SLMModelBase.CreateTriggerInputVoltageNoSaveParameter(model, noSaveParameters, outputParameters);
                 }
@@ -121,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application
 				model.Commands.Add(new ResetCommand(model, measurementMachine));
 				model.Commands.Add(new EventCommand(model, measurementMachine));
 
-                if (model.SlmGeneration >= SlmGeneration.N300)
+                if (model.SlmGeneration >= SlmGeneration.G4)
                 {
                     model.Commands.Add(new MatronSwitchCommand(model, measurementMachine));
                 }
@@ -141,7 +141,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // commonGroups deliberately stops inside the open Input group. parameterGroups
                 // starts with trigPar and then the closing tag, so TriggerInputType becomes the
-                // last Input parameter on N300 and later. Before N300, trigPar is empty and the
+                // last Input parameter on generation G4 and later. Before G4, trigPar is empty and the
                 // group ends at WindScreenCorrection.
                 string commonGroups =
                     "<ParameterGroup>" +
@@ -172,7 +172,7 @@ namespace PRIROLOR.BasicEnv.Application
                         "<Parameter>SoundField</Parameter>" +
                         "<Parameter>WindScreenCorrection</Parameter>";
 
-                string trigPar = slmGeneration >= SlmGeneration.N300 ? "<Parameter>TriggerInputType</Parameter>" : "";
+                string trigPar = slmGeneration >= SlmGeneration.G4 ? "<Parameter>TriggerInputType</Parameter>" : "";
 
                 string parameterGroups = trigPar +
                     "</ParameterGroup>" +

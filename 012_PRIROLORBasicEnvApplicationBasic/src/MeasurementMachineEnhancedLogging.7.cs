@@ -1,0 +1,73 @@
+using System;
+using PRIROLOR.Platform.Utility;
+using PRIROLOR.BasicEnv.Storage;
+
+namespace PRIROLOR.BasicEnv.Application.BasicEnv
+{
+	/// <summary>
+	/// Enhanced logging CPB measurement machine: member declarations.
+	/// </summary>
+	internal partial class MeasurementMachineEnhancedLogging : MeasurementMachineLoggingCPB, IMeasurementMachine
+	{
+		// Function blocks calculating the report (enhanced logging) values
+		protected MaxMinPeak maxMinPeakEnhancedLogging;
+		protected TaktMax taktMaxEnhancedLogging;
+		protected LeqAverager leqAveragerEnhancedLogging;
+		protected LeqDifferences leqDifferencesEnhancedLogging;
+		protected Statistics statisticsEnhancedLogging;
+		protected WeatherAverager weatherAveragerEnhancedLogging;
+		protected LeqAveragerCpb leqAveragerCpbEnhancedLogging;
+		protected MaxMinCpb maxMinCpbEnhancedLogging;
+		protected StatisticsCpb statisticsEnhancedLoggingCpb;
+		// Triggers, checks and alarms of the enhanced logging
+		protected InternalLevelTriggerEnhanced[] internalLevelTriggerEnhanced;
+		protected InternalLevelTriggerEnhancedSwitch internalLevelTriggerEnhancedSwitch;
+		protected TimerTrigger timerTrigger;
+		protected OnTimeCICCheck onTimeCICCheck;
+		protected CICAlarm thirdCICAlarm;
+		protected CICAlarm fourthCICAlarm;
+		protected ReportAlarm reportAlarm;
+
+		// Report recording and the report period shown
+		protected int enhancedLoggingRecordingSize = 0;
+		protected DateTime loadCurrentReportTime = DateTime.MinValue;
+		protected DateTime loadReportTimeBegin = DateTime.MinValue;
+		protected DateTime loadReportTimeEnd = DateTime.MaxValue;
+		protected bool currentLoggingTimeDirty = true;
+		protected DateTime oldSaveLoggedDataAt;
+		protected int workingLoggingRecording;
+		protected int workingFastLoggingRecording;
+		protected int workingReportLoggingRecording;
+		protected int swapToTemporaryProjectIndex;
+		protected int currentTemporaryProjectIndex;
+		protected string finishedProjectName;
+
+		/// <summary>
+		/// Constructor of the machine measuring with the frontend.
+		/// </summary>
+		public MeasurementMachineEnhancedLogging(ITemplateModelSupport model, IBasicEnvTemplateModel templateModel, IParameterCollection outputParameters)
+			: this(model, templateModel, outputParameters, true)
+		{
+		}
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		/// <param name="measurementsSupported">false for the machine of a template without measurements.</param>
+		public MeasurementMachineEnhancedLogging(ITemplateModelSupport model, IBasicEnvTemplateModel templateModel, IParameterCollection outputParameters, bool measurementsSupported)
+			: base(model, templateModel, outputParameters, measurementsSupported)
+		{
+			// Two slots: the enhanced machine swaps between index 0 and 1 (SwapIndex).
+			enhancedLoggedDataBuffer = new LoggedDataBuffer();
+			openReportLoggingRecording = new IStorageOpenRecording[2];
+		}
+
+		/// <summary>
+		/// The recording the report values of the current measurement are written to (null when none).
+		/// </summary>
+		internal IStorageOpenRecording CurrentReportLoggingRecording
+		{
+			get { return openReportLoggingRecording == null ? null : openReportLoggingRecording[currentReportLoggingRecording]; }
+		}
+	}
+}
