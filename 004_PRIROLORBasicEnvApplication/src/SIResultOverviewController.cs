@@ -5,7 +5,6 @@ using System.Collections;
 using System.Reflection;
 using System.Resources;
 using PRIROLOR.Platform.Utility;
-using static PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.BasicEnv.DataDescriptors;
 using PRIROLOR.BasicEnv.Presentation;
 

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Collections;
 using System.Resources;
 using PRIROLOR.Platform.Utility;
-using static PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.BasicEnv.DataDescriptors;
 using PRIROLOR.BasicEnv.Presentation;
 

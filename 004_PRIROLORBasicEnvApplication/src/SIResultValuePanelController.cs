@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Resources;
 using System.Text;
 using PRIROLOR.Platform.Utility;
-using static PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.BasicEnv.DataDescriptors;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.BasicEnv.DebugTraces;

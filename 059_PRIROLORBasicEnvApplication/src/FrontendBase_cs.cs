@@ -70,6 +70,11 @@ namespace PRIROLOR.BasicEnv.Application
             nopDesc
         }
 
+        /// <summary>
+        /// Indexes the per-filter flags of the automatic CIC (autoCicRunning).
+        /// </summary>
+        public enum FilterTypes { OneThird }
+
         public enum Timers
         {
             Timer0,

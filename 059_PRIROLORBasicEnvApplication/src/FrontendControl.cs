@@ -36,23 +36,23 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		private const float CorrectionFactorMinus01dB = 0.9885531f;
 		private const float CorrectionFactor0dB = 1.0f;
-		private const int DEV_AUDIO = 2;			// Audio device
-		private const int MASTER_VOLUME_REG = 2;	// Controller reg. for master volume
+		internal const int DEV_AUDIO = 2;			// Audio device
+		internal const int MASTER_VOLUME_REG = 2;	// Controller reg. for master volume
 		private const string AC97DllName = "AC97.dll";
 
 		#region DLL imports
 
 		[DllImport(AC97DllName, EntryPoint = "AC97Init")]
-		private static extern int AC97InitDll(int dev);
+		internal static extern int AC97InitDll(int dev);
 
 		[DllImport(AC97DllName, EntryPoint = "AC97Deinit")]
-		private static extern int AC97DeinitDll(int dev);
+		internal static extern int AC97DeinitDll(int dev);
 
 		[DllImport(AC97DllName, EntryPoint = "AC97RegisterRead")]
 		private static extern int AC97RegisterReadDll(int offset,out int pData,int dev);
 
 		[DllImport(AC97DllName, EntryPoint = "AC97RegisterWrite")]
-		private static extern int AC97RegisterWriteDll(int offset,int data,int dev);
+		internal static extern int AC97RegisterWriteDll(int offset,int data,int dev);
 
 		#endregion
 

@@ -14,6 +14,14 @@ namespace PRIROLOR.BasicEnv.Application
 		private short measurementMode;
 		private float internalTriggerLevel;
 		private double rpm;
+		private short averagingType, triggerType, slope, preWeighting, noOfSpectraPerTrigger;
+		private int noOfAverageSpectra;
+		private bool tachoEnableDisable, tachoPullUp;
+		private float externalTriggerLevel, hysterisis;
+		/// <summary>
+		/// PreWeighting's values, A B C Z, as weightings.
+		/// </summary>
+		private static readonly FreqWeight[] preWeightings = { FreqWeight.A, FreqWeight.B, FreqWeight.C, FreqWeight.Z };
 
 		/// <summary>
 		/// Sets or clears one bit, read from the DSP constant of that name, in Par_FFTMode.
@@ -77,6 +85,122 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			get { return rpm; }
 			set { rpm = value; }
+		}
+
+		/// <summary>
+		/// 1 (exponential) sets the exponential-averaging bit, 0 (linear) clears it.
+		/// </summary>
+		public short AveragingType
+		{
+			get { return averagingType; }
+			set
+			{
+				averagingType = value;
+				SetFFTModeBit("ConFFTExp", value == 1);
+			}
+		}
+
+		public int NoOfAverageSpectra
+		{
+			get { return noOfAverageSpectra; }
+			set { noOfAverageSpectra = value; }
+		}
+
+		public short NoOfSpectraPerTrigger
+		{
+			get { return noOfSpectraPerTrigger; }
+			set { noOfSpectraPerTrigger = value; }
+		}
+
+		/// <summary>
+		/// The weighting (0 A, 1 B, 2 C, 3 Z) of the FFT's input nodes.
+		/// </summary>
+		public short PreWeighting
+		{
+			get { return preWeighting; }
+			set
+			{
+				preWeighting = value;
+				SetupInterface.SetDspSwi("Swi_FFTInH", FilterNode(preWeightings[value], "L"));
+				SetupInterface.SetDspSwi("Swi_FFTInL", FilterNode(preWeightings[value], "R"));
+			}
+		}
+
+		/// <summary>
+		/// 1 (external) sets the external-trigger bit, 0 (internal) clears it.
+		/// </summary>
+		public short TriggerType
+		{
+			get { return triggerType; }
+			set
+			{
+				triggerType = value;
+				SetFFTModeBit("ConFFTTrExt", value == 1);
+			}
+		}
+
+		/// <summary>
+		/// 1 (negative) triggers on the falling edge of the tacho.
+		/// </summary>
+		public short Slope
+		{
+			get { return slope; }
+			set
+			{
+				slope = value;
+				SetFFTModeBit("ConMTrTacNeg", value == 1);
+			}
+		}
+
+		/// <summary>
+		/// The tacho input's flags are inverted: EOff enables. The wrapper takes the trigger
+		/// level and hysteresis only while the tacho is enabled, so enabling writes the kept ones.
+		/// </summary>
+		public bool TachoEnableDisable
+		{
+			get { return tachoEnableDisable; }
+			set
+			{
+				tachoEnableDisable = value;
+				SetupInterface.TachoEnable = value ? TOnOff.EOff : TOnOff.EOn;
+				if (value)
+				{
+					SetupInterface.TachoHysteresis = hysterisis;
+					SetupInterface.TachoTrigLevel = externalTriggerLevel;
+				}
+			}
+		}
+
+		public bool TachoPullUp
+		{
+			get { return tachoPullUp; }
+			set
+			{
+				tachoPullUp = value;
+				SetupInterface.TachoPullUp = value ? TOnOff.EOff : TOnOff.EOn;
+			}
+		}
+
+		public float ExternalTriggerLevel
+		{
+			get { return externalTriggerLevel; }
+			set
+			{
+				externalTriggerLevel = value;
+				if (SetupInterface.TachoEnable == TOnOff.EOff)
+					SetupInterface.TachoTrigLevel = value;
+			}
+		}
+
+		public float Hysterisis
+		{
+			get { return hysterisis; }
+			set
+			{
+				hysterisis = value;
+				if (SetupInterface.TachoEnable == TOnOff.EOff)
+					SetupInterface.TachoHysteresis = value;
+			}
 		}
 	}
 }

@@ -7,6 +7,8 @@ namespace PRIROLOR.BasicEnv.Application
 	/// </summary>
 	public class SettingsRT : FrontendSettings
 	{
+		private SimulationTypeRT simulationTypeRT;
+
 		public int FirstBandIndex { get { return firstBandIndex; } }
 		public int NoOfBands { get { return noOfBands; } }
 		public int Bandwidth { get { return bandwidth; } }
@@ -19,6 +21,15 @@ namespace PRIROLOR.BasicEnv.Application
 		public int NoOfBandsToReceive
 		{
 			get { return bandwidth == 3 ? noOfBands + 3 : noOfBands + 1; }
+		}
+
+		/// <summary>
+		/// The decay the measurement expects (impulse or interrupted noise).
+		/// </summary>
+		public SimulationTypeRT SimulationTypeRT
+		{
+			get { return simulationTypeRT; }
+			set { simulationTypeRT = value; }
 		}
 	}
 }

@@ -9,6 +9,10 @@ namespace PRIROLOR.BasicEnv.Application
 	/// </summary>
 	public class SettingsSI : FrontendSettings
 	{
+		private double acousticPhaseCorrectionLF, acousticPhaseCorrectionHF, spacer, temperature, pressure;
+		private SimulationTypeSI simulationTypeSI;
+		private short zeroVoltagedBValue;
+
 		public int FirstBandIndex { get { return firstBandIndex; } }
 		public int NoOfBands { get { return noOfBands; } }
 		public int Bandwidth { get { return bandwidth; } }
@@ -17,6 +21,59 @@ namespace PRIROLOR.BasicEnv.Application
 		public int NoOfBandsToReceive
 		{
 			get { return bandwidth == 3 ? noOfBands + 3 : noOfBands + 1; }
+		}
+
+		public double AcousticPhaseCorrectionLF
+		{
+			get { return acousticPhaseCorrectionLF; }
+			set { acousticPhaseCorrectionLF = value; }
+		}
+
+		public double AcousticPhaseCorrectionHF
+		{
+			get { return acousticPhaseCorrectionHF; }
+			set { acousticPhaseCorrectionHF = value; }
+		}
+
+		/// <summary>
+		/// The phase mismatch of the two input channels, as the front end reports it.
+		/// </summary>
+		public double ElectricPhaseCorrection
+		{
+			get { return SetupInterface.PhaseCorrection; }
+		}
+
+		/// <summary>
+		/// The spacer between the probe's microphones in metres.
+		/// </summary>
+		public double Spacer
+		{
+			get { return spacer; }
+			set { spacer = value; }
+		}
+
+		public double Temperature
+		{
+			get { return temperature; }
+			set { temperature = value; }
+		}
+
+		public double Pressure
+		{
+			get { return pressure; }
+			set { pressure = value; }
+		}
+
+		public SimulationTypeSI SimulationTypeSI
+		{
+			get { return simulationTypeSI; }
+			set { simulationTypeSI = value; }
+		}
+
+		public short ZeroVoltagedBValue
+		{
+			get { return zeroVoltagedBValue; }
+			set { zeroVoltagedBValue = value; }
 		}
 
 		/// <summary>
