@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch(command)
             {
-                case CommandType.ResetOutputs:
+                case CommandType.Reset:
                     ResetDoorAlarm();
                     ResetMainsAlarm();
                     ResetVoltageAlarm();
@@ -170,10 +170,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ResetModemPowerAlarm();
                     break;
 
-                case CommandType.ComputeTimerElapsed:
+                case CommandType.Compute:
                     // Only the one-second timer drives evaluation, and other timers are ignored.
                     // data must hold a FrontendBase.Timers value, or the cast throws.
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.OneSec)
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                         Compute();
                     break;
             }
@@ -734,8 +734,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.ComputeTimerElapsed:
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.OneSec)
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                         Compute();
                     break;              
             }
@@ -947,13 +947,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch(command)
             {
-                case CommandType.ResetOutputs:
+                case CommandType.Reset:
                     // Clearing endOfData here drops a Trigged that was due on the next tick.
                     Reset();
                     break;
                 
-                case CommandType.ComputeTimerElapsed:
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.OneSec)
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                         Compute();
                     break;
             }

@@ -162,7 +162,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 				else
 				{
-					model.SetupParameters["StopMode"].Value = StopMode.PresetTimeOrPresetSamples;
+					model.SetupParameters["StopMode"].Value = StopMode.Preset;
 				}
 
 				// Wakes one second early. Example: start 10:00:05, now 10:00:00 gives 4000 ms. If

@@ -578,6 +578,36 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		{
 		switch (change)
 			{
+			case ConfirmedChange.Template :
+			case ConfirmedChange.Project :
+				        {
+						// Unlike the cases below, this case does not check measurementMachine for
+						// null.
+						bool ok = measurementMachine.ConfirmChange(change);
+						if (ok)
+							{
+							needsRestart = true;
+							}
+						return ok;
+				        }
+
+			case ConfirmedChange.CurrentDeviceRemoved :
+					    {
+						return true;
+					    }
+
+			case ConfirmedChange.PowerOff:
+			case ConfirmedChange.DateTime:
+			case ConfirmedChange.TimeZone:
+						{
+						if (measurementMachine == null)
+							{
+							return false;
+							}
+
+						return measurementMachine.ConfirmChange(change);
+						}
+
 			case ConfirmedChange.Save:
 					    {
 						// When the project is already saved and the machine cannot store, the
@@ -588,6 +618,32 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 							}
 						return true;
 					    }
+
+			case ConfirmedChange.CurrentTransducer:
+					    {
+						bool okOutput = measurementMachine.ConfirmChange(change);
+						if (okOutput)
+							{
+							needsRestart = true;
+							// The machine is stopped before it is reinitialized.
+							// ReInitialize(false) restarts it without reading from disk.
+							Stop();
+							measurementMachine.ReInitialize(false);		// we have to restart it, but not read from disk
+							}
+						return okOutput;
+					    }
+
+			case ConfirmedChange.CurrentDevice:
+			case ConfirmedChange.CurrentJob:
+			case ConfirmedChange.AutoSuspend:
+						{
+						if (measurementMachine == null)
+							{
+							return false;
+							}
+
+						return measurementMachine.ConfirmChange(change);
+						}
 
 			case ConfirmedChange.Setup:
 					    {
@@ -1792,6 +1848,24 @@ public class BasicEnvModel : IBasicEnvTemplateModel
         }
 
     /// <summary>
+    /// Create a new parameter without a unit and add it to the IParameterCollection
+    /// </summary>
+    /// <param name="name">name of the array</param>
+    /// <param name="count">size of the array</param>
+    /// <param name="dataType">type of data in the array</param>
+    /// <returns>the newly created Parameter</returns>
+	internal static IParameter CreateAddSimpleOutputParameter(
+		PRIROLOR.Platform.Utility.ILocalizationManager localiztionManager,
+        PRIROLOR.Platform.Utility.IParameterCollection parameters,
+		PRIROLOR.Platform.Utility.IParameterCollection outputParameters,
+		string name,
+		int count,
+		PRIROLOR.Platform.Utility.ParameterDataType dataType)
+		{
+		return CreateAddSimpleOutputParameter(localiztionManager, parameters, outputParameters, name, count, dataType, null, null, false);
+        }
+
+    /// <summary>
     /// Create a new parameter and add it to the IParameterCollection
     /// </summary>
     /// <param name="name">name of the array</param>
@@ -2179,7 +2253,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// Parameters group holding the elapsed time
 		CreateAddGroupOutputParameter(model, outputParameters, "ElapsedTime-Group", null, null);
 
-		IParameter newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ElapsedTime-Group", "ElapsedTime", OutputParameterGroupIndex.None,
+		IParameter newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ElapsedTime-Group", "ElapsedTime", OutputParameterGroupIndex.Total,
 			0, ParameterDataType.TimeSpan,
 			ModelUnits.UnitSecond, null);
 		// Localization and the user object are set again after creation, using the full name
@@ -2194,7 +2268,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		CreateAddGroupOutputParameter(model, outputParameters, "StartDateTime-Group", null, null);
 
 		// Start of measurement (profile) period 
-		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StartDateTime-Group", "StartDateTime", OutputParameterGroupIndex.None,
+		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StartDateTime-Group", "StartDateTime", OutputParameterGroupIndex.Total,
 			0, ParameterDataType.DateTimeZone,
 			null, null);
 		((UserObject)newParameter.UserObject).ParameterGroup = EParameterGroup.HouseKeeping;
@@ -2207,7 +2281,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		CreateAddGroupOutputParameter(model, outputParameters, "StopDateTime-Group", null, null);
 
 		// Stop of measurement (profile) period 
-		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StopDateTime-Group", "StopDateTime", OutputParameterGroupIndex.None,
+		newParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StopDateTime-Group", "StopDateTime", OutputParameterGroupIndex.Total,
 			0, ParameterDataType.DateTimeZone,
 			null, null);
 		((UserObject)newParameter.UserObject).ParameterGroup = EParameterGroup.HouseKeeping;
@@ -2232,7 +2306,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		// Parameters group for persistent overload
 		CreateAddGroupOutputParameter(model, outputParameters, "PersistentOverload-Group", null, null);
 
-		IParameter persistentOverload = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PersistentOverload-Group", "PersistentOverload", OutputParameterGroupIndex.None,
+		IParameter persistentOverload = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PersistentOverload-Group", "PersistentOverload", OutputParameterGroupIndex.Total,
 			0, ParameterDataType.Boolean,
 			null, null);
 		persistentOverload.UndefinedValue = false;
@@ -2577,7 +2651,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 
 		// 0-SLM update finished
 		IParameter currentProfileParameter = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "UpdateFinished-Group",
-			"UpdateFinished-Total", OutputParameterGroupIndex.None,
+			"UpdateFinished-Total", OutputParameterGroupIndex.Total,
 			0, PRIROLOR.Platform.Utility.ParameterDataType.Boolean,
 			null, null);
 

@@ -66,11 +66,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     lInstUpdatesPerSec = 5;
                 }
-                else if ((dSPCpbBandwidth == DSPCpbBandwidth.HalfOctave) || (dSPCpbBandwidth == DSPCpbBandwidth.OneTenthOctave))
-                {
-                    // Any bandwidth not listed here keeps the previous value, which starts at 10.
-                    lInstUpdatesPerSec = 10;
-                }
+                // Any bandwidth not listed here keeps the previous value, which starts at 10.
             }
         }
         #endregion

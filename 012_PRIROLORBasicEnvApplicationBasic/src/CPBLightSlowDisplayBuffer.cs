@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using PRIROLOR.Platform.Data;
 using PRIROLOR.Platform.Utility;
+using PRIROLOR.BasicEnv.Hardware;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
@@ -89,81 +90,81 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // and 1 for Slow. Each reads a count of 36 band values.
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBLACZFmax-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LmaxCpb, 0, 36, AnalysisType.Maximum, DetectorType.Fast,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 0, 36, AnalysisType.CPB, DetectorType.Fast,
                 EParameterType.maxmax,
-                EParameterGroup.CalculatedFromControlledParameters_Exposure,
-                EDisplayType.MessageField,
+                EParameterGroup.CpbLmax,
+                EDisplayType.CPBSlow,
                 "CPBLACZFmax", "LACFmax", "LCZFmax",
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBLACZSmax-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LmaxCpb, 1, 36, AnalysisType.Maximum, DetectorType.Slow,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 1, 36, AnalysisType.CPB, DetectorType.Slow,
                 EParameterType.maxmax,
-                EParameterGroup.CalculatedFromControlledParameters_Exposure,
-                EDisplayType.MessageField,
+                EParameterGroup.CpbLmax,
+                EDisplayType.CPBSlow,
                 "CPBLACZSmax", "LACSmax", "LCZSmax",
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
 
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBLACZFmin-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LminCpb, 0, 36, AnalysisType.Maximum, DetectorType.Fast,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 0, 36, AnalysisType.CPB, DetectorType.Fast,
                 EParameterType.minmin,
-                EParameterGroup.CalculatedFromControlledParameters_Exposure2,
-                EDisplayType.MessageField,
+                EParameterGroup.CpbLmin,
+                EDisplayType.CPBSlow,
                 "CPBLACZFmin", "LACFmin", "LCZFmin",
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBLACZSmin-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LminCpb, 1, 36, AnalysisType.Maximum, DetectorType.Slow,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 1, 36, AnalysisType.CPB, DetectorType.Slow,
                 EParameterType.minmin,
-                EParameterGroup.CalculatedFromControlledParameters_Exposure2,
-                EDisplayType.MessageField,
+                EParameterGroup.CpbLmin,
+                EDisplayType.CPBSlow,
                 "CPBLACZSmin", "LACSmin", "LCZSmin",
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
 
             // The equivalent level has one detector only, so it uses Signal 0 alone.
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBLACZeq-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LeqCpb, 0, 36, AnalysisType.Maximum, DetectorType.Eq,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqCpb, 0, 36, AnalysisType.CPB, DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.CalculatedFromControlledParameters_Level,
-                EDisplayType.MessageField,
+                EParameterGroup.CpbLeq,
+                EDisplayType.CPBSlow,
                 "CPBLACZeq", "LACeq", "LCZeq",
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
 
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBSIL-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LeqSIL, 0, 0, AnalysisType.Disabled, DetectorType.Eq,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.CalculatedFromControlledParameters_Rating,
-                EDisplayType.None,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBSIL", null, null,
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBPSIL-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LeqPSIL, 0, 0, AnalysisType.Disabled, DetectorType.Eq,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqPSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.CalculatedFromControlledParameters_Rating,
-                EDisplayType.None,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBPSIL", null, null,
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBSIL3-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LeqSIL3, 0, 0, AnalysisType.Disabled, DetectorType.Eq,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL3, 0, 0, AnalysisType.CPB, DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.CalculatedFromControlledParameters_Rating,
-                EDisplayType.None,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBSIL3", null, null,
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
 
             ret.Add(new MeasurementOutput(outputParameters,
                 "CPBTaiSIL-Group", null,
-                OutputParameterGroupIndex.Hardware, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0, AnalysisType.Disabled, DetectorType.Eq,
+                OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq,
                 EParameterType.eq,
-                EParameterGroup.CalculatedFromControlledParameters_Rating,
-                EDisplayType.None,
+                EParameterGroup.Special,
+                EDisplayType.CPBSlow,
                 "CPBTaiSIL", null, null,
-                1, measurementsSupported));
+                1, measurementsSupported, TChannels.Ch1));
 
             return ret;
         }

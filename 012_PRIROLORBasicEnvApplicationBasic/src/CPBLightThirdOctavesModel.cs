@@ -84,14 +84,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             
             // Post Processing after pausing
-            postProcessing              = new PostProcessing(model, false, OutputParameterGroupIndex.Measurement);
+            postProcessing              = new PostProcessing(model, false, OutputParameterGroupIndex.Total);
             postProcessing.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 
             // Update full scale level
             outputParameters["FullScaleLevel"].AfterChange += FullScaleLevelAfterChangeHandler;
-            outputParameters["FullScaleLevel" + ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
+            outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += FullScaleLevelAfterChangeHandler;
 
-            postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Measurement);
+            postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Total);
             // Occupational health post-processing adds its own no-save parameters to the same
             // collection.
             postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
@@ -212,7 +212,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Starts the timing of this load. The matching End call comes after the data recording
             // has been read.
-            ModelPerformance.Start(ModelPerformanceType.LoadFromProject);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelLoadFromProject);
 
             bool loadedSetup = false;
             // The tone processor may be null, and the licence check is skipped when it is.
@@ -266,7 +266,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // A project that was just loaded counts as saved.
             currentProjectIsSaved       = true;
             PostProcessingSuspendUpdate();
-            ModelPerformance.End(ModelPerformanceType.LoadFromProject);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // Post-processing is recalculated after the recording has been read into the save
             // parameters, so results come from the reloaded values.
@@ -542,7 +542,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Sound recording is added whenever its mode is anything but disabled. A missing
                 // SoundRecordingMode parameter adds nothing.
                 if (soundRecordingParameterGroup.Parameters["SoundRecordingMode"] != null &&
-                    (SoundRecordingMode) soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode._0_Disabled)
+                    (SoundRecordingMode) soundRecordingParameterGroup.Parameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
                 {
                     requiredLicense = AddSoundRecording(requiredLicense);
                 }
@@ -552,7 +552,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // licence, only the base and sound recording licences are returned.
                 if (cpbTAParameterGroup != null &&
                     cpbTAParameterGroup.Parameters["CPBToneAssessmentStatus"] != null &&
-                    (CPBToneAssessmentState) cpbTAParameterGroup.Parameters["CPBToneAssessmentStatus"].Value != CPBToneAssessmentState._0_Off &&
+                    (CPBToneAssessmentState) cpbTAParameterGroup.Parameters["CPBToneAssessmentStatus"].Value != CPBToneAssessmentState.Off &&
                     measurementMachine != null &&
                     ((MeasurementMachineCPBLight1_3) measurementMachine).ToneLicense) 
 
@@ -665,7 +665,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // the full scale of both channels are refreshed even when reading fails. Full
                 // scale is updated only after the wind screen parameters are connected again.
                 AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"], model.SystemParameters["TransducerNominalSensitivity"], model.SystemParameters["CalibrationSensitivity"]);
-                AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"], model.SystemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.Ch2)], model.SystemParameters["CalibrationSensitivity" + ChannelName(TChannels.Ch2)]);
+                AdjustSesitivityUnitOutput(model.SystemParameters["PhysicalUnit"], model.SystemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)], model.SystemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
                 measurementMachine.ConnectWindScreenParameters();
                 //update full scale
                 measurementMachine.UpdateFullScale(TChannels.Ch1);
@@ -788,7 +788,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     openSetupFile.Close();
                 }
                 AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"], systemParameters["TransducerNominalSensitivity"], systemParameters["CalibrationSensitivity"]);
-                AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"], systemParameters["TransducerNominalSensitivity" + ChannelName(TChannels.Ch2)], systemParameters["CalibrationSensitivity" + ChannelName(TChannels.Ch2)]);
+                AdjustSesitivityUnitOutput(setupParameters["PhysicalUnit"], systemParameters["TransducerNominalSensitivity" + Model.ChannelName(TChannels.Ch2)], systemParameters["CalibrationSensitivity" + Model.ChannelName(TChannels.Ch2)]);
             }
             // Auto localisation is removed from every group created here once reading has
             // finished.

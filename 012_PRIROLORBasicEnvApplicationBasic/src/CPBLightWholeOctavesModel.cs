@@ -38,9 +38,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			this.slmParameterGroup.ConnectTo(model.SetupParameters);
 			this.cpbParameterGroup = new CPBParameterGroup(localizationManager, true);
 			this.cpbParameterGroup.ConnectTo(model.SetupParameters);
-			this.inputParameterGroup = new InputParameterGroup(localizationManager, true, this.model.InstrumentType, TChannels.InputChannel1);
+			this.inputParameterGroup = new InputParameterGroup(localizationManager, true, this.model.InstrumentType, TChannels.Ch1);
 			this.inputParameterGroup.ConnectTo(model.SetupParameters);
-			this.inputParameterGroupCh2 = new InputParameterGroup(localizationManager, true, this.model.InstrumentType, TChannels.InputChannel2);
+			this.inputParameterGroupCh2 = new InputParameterGroup(localizationManager, true, this.model.InstrumentType, TChannels.Ch2);
 			this.inputParameterGroupCh2.ConnectTo(model.SetupParameters);
 			this.outputParameterGroup = new OutputParameterGroup(localizationManager, true);
 			this.outputParameterGroup.ConnectTo(model.SetupParameters);
@@ -86,12 +86,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 
 			// Instantiate the post processing
-			this.postProcessing = new PostProcessing(model, false, OutputParameterGroupIndex.A);
+			this.postProcessing = new PostProcessing(model, false, OutputParameterGroupIndex.Total);
 			this.postProcessing.CreateNoSaveParameters(model, this.noSaveParameters, outputParameters);
 			// Both channels' full scale levels share one handler.
 			outputParameters["FullScaleLevel"].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-			outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.InputChannel2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-			this.postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.A);
+			outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+			this.postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Total);
 			this.postProcessingOccHealth.CreateNoSaveParameters(model, this.noSaveParameters, outputParameters);
 
 			// Add parameter event handler
@@ -138,13 +138,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             try
             {
                 // Delete existing file
-                writeSetupFile = storageFolder.GetSetup(this.SetupName);
+                writeSetupFile = storageFolder.GetSetup(SetupName);
                 // Any existing setup with this name is removed first, so the new file is created
                 // from scratch.
                 if (writeSetupFile != null) writeSetupFile.Delete(false);
 
                 // Create setup file
-                writeSetupFile = storageFolder.CreateSetup(this.SetupName);
+                writeSetupFile = storageFolder.CreateSetup(SetupName);
 
                 // Create setup stream
                 stream = writeSetupFile.CreateBegin();
@@ -180,7 +180,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Report the full path when the setup object was obtained, otherwise the setup
                 // name. The original exception is kept as the inner exception.
-                string msg = String.Format("Could not write set-up to file: {0}", writeSetupFile != null ? writeSetupFile.FullPath : this.SetupName);
+                string msg = String.Format("Could not write set-up to file: {0}", writeSetupFile != null ? writeSetupFile.FullPath : SetupName);
                 DebugPrint.Trace(msg);
                 throw new InvalidOperationException(msg, exception);
             }
@@ -209,7 +209,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 throw new ArgumentNullException("project", "BasicEnvModel.LoadFromProject - a project must be specified");
             }
 
-            ModelPerformance.Start(ModelPerformanceType.ProjectLoading);
+            ModelPerformance.Start(ModelPerformanceType.TemplateModelLoadFromProject);
 
             bool hasSetup = false;
 
@@ -223,7 +223,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IStorageFolder storageFolder = project.StorageFolder;
 
             // Load setup
-            IStorageSetup setupFile = storageFolder.GetSetup(this.SetupName);
+            IStorageSetup setupFile = storageFolder.GetSetup(SetupName);
 
             if (setupFile != null)
             {
@@ -263,13 +263,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Resume post processing update
             this.PostProcessingSuspendUpdate();
 
-            ModelPerformance.End(ModelPerformanceType.ProjectLoading);
+            ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
 
             // Recalculate only after all values are in place. The momentary overload flag is then
             // cleared, so it is false after every load that gets this far, whatever the recorded
             // data held.
             this.postProcessing.ReCalculate(null);
-            this.model.OutputParameters[OutputParameterNames.MomentaryOverload].ValueBoolean = false;
+            this.model.OutputParameters["MomentaryOverload"].ValueBoolean = false;
             // True only when a setup file was found and the "Data" recording exists. A project
             // with data but no setup returns false after its data has been loaded.
             return hasSetup;
@@ -504,8 +504,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // The sound recording license is added only when the group has a
                 // SoundRecordingMode parameter and its value is not Off. A missing parameter means
                 // no extra license.
-                if (this.soundRecordingParameterGroup.Parameters[ParameterNames.SoundRecordingMode] != null
-					&& (SoundRecordingMode)this.soundRecordingParameterGroup.Parameters[ParameterNames.SoundRecordingMode].Value != SoundRecordingMode.Off) 
+                if (this.soundRecordingParameterGroup.Parameters[SoundRecordingSetupParameterGroup.SoundRecordingModeName] != null
+					&& (SoundRecordingMode)this.soundRecordingParameterGroup.Parameters[SoundRecordingSetupParameterGroup.SoundRecordingModeName].Value != SoundRecordingMode.Off) 
 				{
 					requiredLicense = AddSoundRecording(requiredLicense);
 				}
@@ -613,23 +613,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
     			// Make sure the parameters have the right values
 				AdjustSesitivityUnitOutput(
-					this.model.SystemParameters[SystemParameterNames.PhysicalUnit],
-					this.model.SystemParameters[SystemParameterNames.TransducerNominalSensitivity],
-					this.model.SystemParameters[SystemParameterNames.CalibrationSensitivity]
+					this.model.SystemParameters[UnitParameterGroup.PhysicalUniteName],
+					this.model.SystemParameters[TransducerParameterGroup.TransducerNominalSensitivityName],
+					this.model.SystemParameters[TransducerParameterGroup.CalibrationSensitivityName]
 					);
 				// Channel 2 shares the physical unit but uses its own nominal and calibration
 				// sensitivity, named by the channel suffix.
 				AdjustSesitivityUnitOutput(
-					this.model.SystemParameters[SystemParameterNames.PhysicalUnit],
-					this.model.SystemParameters[SystemParameterNames.TransducerNominalSensitivity + Model.ChannelName(TChannels.InputChannel2)],
-					this.model.SystemParameters[SystemParameterNames.CalibrationSensitivity + Model.ChannelName(TChannels.InputChannel2)]
+					this.model.SystemParameters[UnitParameterGroup.PhysicalUniteName],
+					this.model.SystemParameters[TransducerParameterGroup.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
+					this.model.SystemParameters[TransducerParameterGroup.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]
 					);
 
                 this.measurementMachine.ConnectWindScreenParameters();
                 // Full scale is recomputed for both channels after the reconnect, so it reflects
                 // the loaded setup.
-                this.measurementMachine.UpdateFullScale(TChannels.InputChannel1);
-                this.measurementMachine.UpdateFullScale(TChannels.InputChannel2);
+                this.measurementMachine.UpdateFullScale(TChannels.Ch1);
+                this.measurementMachine.UpdateFullScale(TChannels.Ch2);
             }
 		}
 
@@ -708,10 +708,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             CPBParameterGroup cpbParameterGroup = new CPBParameterGroup(lm, false);
             cpbParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(cpbParameterGroup);
-            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.InputChannel1);
+            InputParameterGroup inputParameterGroup = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             inputParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(inputParameterGroup);
-            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.InputChannel2);
+            InputParameterGroup inputParameterGroupCh2 = new InputParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             inputParameterGroupCh2.ConnectTo(setupParameters);
             stream.AddGroup(inputParameterGroupCh2);
             OutputParameterGroup outputParameterGroup = new OutputParameterGroup(lm, false);
@@ -720,10 +720,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             StatisticsParameterGroup statisticsParameterGroup = new StatisticsParameterGroup(lm, false);
             statisticsParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(statisticsParameterGroup);
-            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.InputChannel1);
+            TransducerParameterGroup transducerParameterGroup = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch1);
             transducerParameterGroup.ConnectTo(systemParameters);
             stream.AddGroup(transducerParameterGroup);
-            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.InputChannel2);
+            TransducerParameterGroup transducerParameterGroupCh2 = new TransducerParameterGroup(lm, false, instrumentType, TChannels.Ch2);
             transducerParameterGroupCh2.ConnectTo(systemParameters);
             stream.AddGroup(transducerParameterGroupCh2);
             SoundRecordingSetupParameterGroup soundRecordingSetupParameterGroup = new SoundRecordingSetupParameterGroup(lm, false, instrumentType);
@@ -771,14 +771,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // Make sure the parameters have the right values
                 AdjustSesitivityUnitOutput(
-                    setupParameters[Parameter.ParameterNames.PhysicalUnit],
-                    systemParameters[SystemParameterNames.TransducerNominalSensitivity],
-                    systemParameters[SystemParameterNames.CalibrationSensitivity]
+                    setupParameters[UnitParameterGroup.PhysicalUniteName],
+                    systemParameters[TransducerParameterGroup.TransducerNominalSensitivityName],
+                    systemParameters[TransducerParameterGroup.CalibrationSensitivityName]
                     );
                 AdjustSesitivityUnitOutput(
-                    setupParameters[Parameter.ParameterNames.PhysicalUnit],
-                    systemParameters[SystemParameterNames.TransducerNominalSensitivity + Model.ChannelName(TChannels.InputChannel2)],
-                    systemParameters[SystemParameterNames.CalibrationSensitivity + Model.ChannelName(TChannels.InputChannel2)]
+                    setupParameters[UnitParameterGroup.PhysicalUniteName],
+                    systemParameters[TransducerParameterGroup.TransducerNominalSensitivityName + Model.ChannelName(TChannels.Ch2)],
+                    systemParameters[TransducerParameterGroup.CalibrationSensitivityName + Model.ChannelName(TChannels.Ch2)]
                     );
             }
 

@@ -18,7 +18,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		bool useLowerLevelForTest;
 		bool internalCalibrationInProgress;
 		bool automaticCalibration;
-		FreqWeight frequencyWeight = FreqWeight.WFast;
+		FreqWeight frequencyWeight = FreqWeight.Z;
 		bool running;
 		bool cICCalibrationActive;
 		int index1KHz;
@@ -141,7 +141,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					{
 						// Starting CIC always restarts the sequence at the background measurement,
 						// whatever step was running before.
-						calibrationState = CalibrationState.CicSpectrumWaitState1;
+						calibrationState = CalibrationState.CICMeasuringBackground;
 						cICState = CICStates.BackgroundBefore;
 					}
 					if (value)
@@ -618,7 +618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								}
 								else
 								{
-									if (TransducerFamily == FamilyEnum.Transducer4180)
+									if (false) // FamilyEnum has no family that calibrates to Success here
 									{
 										calibrationState = CalibrationState.Success;
 									}
@@ -662,7 +662,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								break;
 							case CICStates.RMSReset:
 								cICState = CICStates.Done;
-								calibrationState = CalibrationState.CicSpectrumEndSuccess;
+								calibrationState = CalibrationState.CICDone;
 								break;
 							case CICStates.BackgroundAfter:
 								{
@@ -678,7 +678,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 									else
 									{
 										cICState = CICStates.Done;
-										calibrationState = CalibrationState.CicSpectrumEndSuccess;
+										calibrationState = CalibrationState.CICDone;
 									}
 
 									frontend.Settings.SyncInfo = true;
@@ -689,7 +689,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								{
 									// Spectrum obtained
 									backgroundLevelBeforeOutput[0] = leqCpbInput[0, index1KHz];
-									calibrationState = CalibrationState.CicSpectrumWaitState2;
+									calibrationState = CalibrationState.CICMeasuringCIC;
 									cICState = CICStates.CIC;
 									frontend.Settings.CIC = true;
 									frontend.Settings.SyncInfo = true;
@@ -701,7 +701,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 									// Spectrum obtained
 									cICMeasLevelOutput[0] = leqCpbInput[0, index1KHz];
 									// First setup CIC generator state
-									calibrationState = CalibrationState.CicSpectrumWaitState3;
+									calibrationState = CalibrationState.CICMeasuringCIC;
 
 									cICState = CICStates.CICGenerator;
 									frontend.Settings.CIC = false;
@@ -715,7 +715,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								cICGeneratorLevelOutput[0] = (short)(leqCpbInput[0, index1KHz] - (short)cicGeneratorAdjust);
 								// Disable CIC Generator
 								cICState = CICStates.BackgroundAfter;
-								calibrationState = CalibrationState.CicSpectrumWaitState1;
+								calibrationState = CalibrationState.CICMeasuringBackground;
 								frontend.Settings.CICGenerator(false,0);
 								frontend.Settings.SyncInfo = true;
 								waitSyncInfo = true;

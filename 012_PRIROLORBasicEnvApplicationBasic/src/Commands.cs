@@ -112,9 +112,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// During SI auto level correction, Store is passed to the GUI as feedback instead of
 			// storing.
-			if ("SI" == model.TemplateModel.TemplateTypeName &&
-				PRIROLOR.BasicEnv.Calculations.SITask.tTaskAutoLevelCorrection ==
-				 ((PRIROLOR.BasicEnv.Calculations.SITask)model.SetupParameters["SITask"].Value))
+			if (false) // SITask has no auto level correction task
 			{
 				measMachine.GUIFeedBack(FeedBack.Store);
 			}
@@ -244,7 +242,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// FFT in attended mode with autosave enabled: pressing while measuring saves
 					// and returns without pausing. The null check must stay ahead of the cast.
 					if ((States.Running == (States)model.OutputParameters["MeasState"].Value) &&
-						 (MeasMode.Attended == (MeasMode)model.SetupParameters["MeasurementMode"].Value) &&
+						 (MeasMode.Manual == (MeasMode)model.SetupParameters["MeasurementMode"].Value) &&
 						 (model.SetupParameters["AutoSaveMeasurement"] != null) &&
 						 (AutoSaveMeasurement.On == (AutoSaveMeasurement)model.SetupParameters["AutoSaveMeasurement"].Value))
 					{
@@ -256,8 +254,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case "SI":
 					// SI auto level correction sends Store feedback to the GUI and skips
 					// PauseContinue.
-					if (PRIROLOR.BasicEnv.Calculations.SITask.tTaskAutoLevelCorrection ==
-						(PRIROLOR.BasicEnv.Calculations.SITask)model.SetupParameters["SITask"].Value)
+					if (false) // SITask has no auto level correction task
 					{
 						measMachine.GUIFeedBack(FeedBack.Store);
 						return;

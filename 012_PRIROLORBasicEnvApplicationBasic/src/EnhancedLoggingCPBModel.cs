@@ -2000,18 +2000,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// <param name="outputParameters">Container of all output parameters.</param>
         private static void CreateExtraEnhancedNoSaveParameters( ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters )
         {
-            // The CPB max and min arrays hold PostProcessingCpb.noBandLevels entries, one per
+            // The CPB max and min arrays hold MeasurementDataLengths.CPBSpectrumLength entries, one per
             // band.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZFmaxGroupName, LoggingSLMModel.CPBLACZFmaxReportName,
-                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZSmaxGroupName, LoggingSLMModel.CPBLACZSmaxReportName,
-                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZFminGroupName, LoggingSLMModel.CPBLACZFminReportName,
-                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZSminGroupName, LoggingSLMModel.CPBLACZSminReportName,
-                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.CPBLACZeqGroupName, LoggingSLMModel.CPBLACZeqReportName,
-                OutputParameterGroupIndex.Report, PostProcessingCpb.noBandLevels, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                OutputParameterGroupIndex.Report, MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, EnhancedLoggingCPBModel.CPBSILGroupName, EnhancedLoggingCPBModel.CPBSILReportName,
                 OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
@@ -2028,7 +2028,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The size is counters times bands. For example, 10 counters and 30 bands give 300
             // entries.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, LoggingSLMModel.LANCPBGroupName, LoggingSLMModel.LANCPBReportName, 
-                OutputParameterGroupIndex.Report, PostProcessingCpb.noLevelCountersPlusExtras * PostProcessingCpb.noBandLevels, ParameterDataType.Int32, null, null, true, 1);
+                OutputParameterGroupIndex.Report, PostProcessingCpb.noLevelCountersPlusExtras * MeasurementDataLengths.CPBSpectrumLength, ParameterDataType.Int32, null, null, true, 1);
 
 
             // Daily noise exposure group

@@ -241,7 +241,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			set
 			{
 			 	// OFF cannot index the level arrays, so the second weighting falls back to A.
-			 	if(value != FreqWeight.OFF)
+			 	if(value != FreqWeight.NoFreqWeight)
 				{
 					frequencyWeighting2	= value;
 				}
@@ -408,7 +408,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			endDurationCount	= outputs.endDuration * samplesPerSecond;
 			outputs.setl		= 200;
 			setl 			= (short)(outputs.setl * 100.0f);
-			outputs.triggerType = EventTriggerType.PowerA;
+			outputs.triggerType = EventTriggerType.Leq;
 			outputs.soundTrigger[0] = NMTSoundRecording.SoundTriggerType.Idle;
 		}
 		
@@ -432,15 +432,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					Reset();
 					break;
 
-				case CommandType.Fire:
+				case CommandType.Compute:
 					// Events are evaluated only on this timer, so each call is one update period.
-					if((FrontendBase.Timers)data == FrontendBase.Timers.Timer14)
+					if((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 					{
 						Compute();
 					}
 					break;
 
-				case CommandType.SpectrumDefinition:
+				case CommandType.AxisDescriptor:
 					AxisDescriptor axis = (AxisDescriptor)data;
 					// A Delta of 1 means whole octaves. EPNL is computed only for the finer band
 					// spectra.
@@ -543,7 +543,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// revertedLeqOrder records the swap so that leq2_1 keeps the same sign convention.
 				switch(outputs.triggerType)
 				{
-					case 	EventTriggerType.SoundA:
+					case 	EventTriggerType.Spl:
 
 						trigLevel	= lmax;
 						eventLeq	= leq;
@@ -551,7 +551,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						revertedLeqOrder = false;
 						break;
 					
-					case 	EventTriggerType.PowerA:
+					case 	EventTriggerType.Leq:
 		
 						trigLevel	= leq;
 						eventLeq	= leq;
@@ -559,7 +559,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						revertedLeqOrder = false;
 						break;
 		
-					case 	EventTriggerType.Weighting2SoundA:
+					case 	EventTriggerType.Spl2:
 		
 						trigLevel	= lmax2;
 						eventLeq	= leqOther;
@@ -567,7 +567,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						revertedLeqOrder = true;
 						break;
 		
-					case 	EventTriggerType.Weighting2PowerA:
+					case 	EventTriggerType.Leq2:
 		
 						trigLevel	= leqOther;
 						eventLeq	= leqOther;
@@ -853,7 +853,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// startTime + 5.5 s.
 			int totalDurationUpdatePeriods 	= tgCount + (tgCount == maxDurationCount ? 0 : 1);
 			outputs.stopTime 				= outputs.startTime +
-                                                new TimeSpan(totalDurationUpdatePeriods * DateTime.TicksPerMillisecond * 1000L / samplesPerSecond);
+                                                new TimeSpan(totalDurationUpdatePeriods * TimeSpan.TicksPerMillisecond * 1000L / samplesPerSecond);
 			outputs.endOfData				= true;
 		}
 
@@ -873,8 +873,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			outputs.halfSecond				= (samplesPerSecond == 2);
 			
-			if((outputs.triggerType == EventTriggerType.SoundA) ||
-				(outputs.triggerType == EventTriggerType.Weighting2SoundA))
+			if((outputs.triggerType == EventTriggerType.Spl) ||
+				(outputs.triggerType == EventTriggerType.Spl2))
 			{
 				for(int n = 0; n < outputs.noEventLevels; n++)
 				{
@@ -953,8 +953,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 				else
 				{
-					bool splCase	=	(outputs.triggerType == EventTriggerType.SoundA ||
-						outputs.triggerType == EventTriggerType.Weighting2SoundA);
+					bool splCase	=	(outputs.triggerType == EventTriggerType.Spl ||
+						outputs.triggerType == EventTriggerType.Spl2);
 					int peakIndex	=	splCase ? maxSplIndex : maxLeqIndex;
 					for(int m = 0; m < maxNoFrequencies; m++)
 					{

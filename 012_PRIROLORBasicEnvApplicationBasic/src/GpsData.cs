@@ -53,11 +53,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // instantaneous strings keep updating after Stop.
             switch (command)
             {
-                case CommandType.StartNew:
+                case CommandType.Start:
                     Reset();
                     running = true;
                     break;
-                case CommandType.Resume:
+                case CommandType.Continue:
                     running = true;
                     break;
                 case CommandType.Stop:
@@ -67,9 +67,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     Reset();
                     running = false;
                     break;
-                case CommandType.TimerInterrupt:
+                case CommandType.Compute:
                     // data must be a boxed FrontendBase.Timers here, or the cast throws.
-                    if (FrontendBase.Timers.Gps == (FrontendBase.Timers)data)
+                    if (FrontendBase.Timers.Timer3 == (FrontendBase.Timers)data)
                     {
                         Compute();
                     }

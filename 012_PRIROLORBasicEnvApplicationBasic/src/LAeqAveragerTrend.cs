@@ -87,7 +87,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.RunCommand:
+                case CommandType.Start:
                     ResetLeqAverager();
                     this.ResetTrends();
                     this.running = true;
@@ -96,14 +96,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.running = true;
                     break;
                 case CommandType.Stop:
-                // Review freezes accumulation like Pause. The trends keep recomputing from the
-                // stored slots.
-                case CommandType.ReviewCommand:
                     this.running = false;
                     break;
-                case CommandType.AveTimeCommand:
-                case CommandType.SpeedCommand:
-                case CommandType.RestartCommand:
+                case CommandType.ResetLogging:
                     // The running sums restart, so the new slot holds only this period's samples.
                     ResetLeqAverager();
                     // Advances to the next slot in a ring and clears it, so the oldest period
@@ -116,17 +111,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.trendDose[this.trendIndex] = 0;
                     this.trendDoseCount[this.trendIndex] = 0;
                     break;
-                case CommandType.NextCommand:
-                    if ((Timers) data == Timers.Compute)
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers) data == FrontendBase.Timers.Timer3)
                     {
                         Compute();
                     }
                     break;
-                case CommandType.StartRefLevelSearchCommand:
-                case CommandType.StartLeqRecCommand:
-                case CommandType.Start:
-                    break;
-                case CommandType.WorkspaceLoadedCommand:
                 default:
                     throw new ArgumentOutOfRangeException("LeqAveragerXMin: Unknown command:" + command);
             }
@@ -160,7 +150,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (this.running == true )
             {
                 if (accumulate == true &&
-                    leqInput[0] != Application.Leq.Unvalid)                 // skip averaging for unvalid values
+                    leqInput[0] != short.MinValue)                 // skip averaging for unvalid values
                 {
                     // Averaging happens in the linear domain. The result is converted back to
                     // dB100 only at output.

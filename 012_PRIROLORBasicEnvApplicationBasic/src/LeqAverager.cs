@@ -169,8 +169,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public long[] MeasurementTimeOutput { get { return this.outputs.measurementTime; } }
         public int[] TimeRemainingOutput { get { return this.outputs.timeRemaining; } }
 
-        /// <summary>The measured time of the measurement, in seconds.</summary>
-        public long Total { get { return this.state.seconds; } }
+        /// <summary>True for the averager of the whole measurement in logging mode: its results stay over
+        /// the logging intervals. Otherwise each logging interval (ResetLogging) starts it anew.</summary>
+        public bool Total { set { this.total = value; } }
+        private bool total;
 
         /// <summary>True when there is an older state to go back to.</summary>
         public bool BackEraseAllowed
@@ -202,6 +204,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.running = false;
                     this.ResetBackErase();
                     this.ResetOutputs();
+                    break;
+                case CommandType.ResetLogging:
+                    if (!this.total)
+                    {
+                        this.state.Clear();
+                        this.ResetBackErase();
+                    }
                     break;
                 case CommandType.BufferOverrun:
                     this.running = false;

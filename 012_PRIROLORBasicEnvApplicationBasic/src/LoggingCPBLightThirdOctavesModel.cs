@@ -58,7 +58,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			loggingSlmSetupParameterGroup = new LoggingSLMSetupParameterGroup(localization);
 			loggingSlmSetupParameterGroup.ConnectTo(this.model.SetupParameters);
 
-			internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(localization);
+			internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(localization, 0);
 			internalLevelTriggerSetupParameterGroup.ConnectTo(this.model.SetupParameters);
 
 			loggingCpbSetupParameterGroup = new LoggingCPBSetupParameterGroup(localization);

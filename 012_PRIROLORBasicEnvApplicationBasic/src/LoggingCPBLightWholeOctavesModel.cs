@@ -56,7 +56,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             loggingSlmSetupParameterGroup = new LoggingSLMSetupParameterGroup(localization);
             loggingSlmSetupParameterGroup.ConnectTo(model.SetupParameters);
 
-            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(localization);
+            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(localization, 0);
             internalLevelTriggerSetupParameterGroup.ConnectTo(model.SetupParameters);
 
             loggingCpbSetupParameterGroup = new LoggingCPBSetupParameterGroup(localization);

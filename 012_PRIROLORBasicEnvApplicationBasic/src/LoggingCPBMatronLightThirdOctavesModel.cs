@@ -49,7 +49,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             loggingSlmSetupParameterGroup = new LoggingSLMSetupParameterGroup(mdl.Localization);
             loggingSlmSetupParameterGroup.ConnectTo(mdl.SetupParameters);
 
-            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(mdl.Localization);
+            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(mdl.Localization, 0);
             internalLevelTriggerSetupParameterGroup.ConnectTo(mdl.SetupParameters);
 
             loggingCpbSetupParameterGroup = new LoggingCPBSetupParameterGroup(mdl.Localization);

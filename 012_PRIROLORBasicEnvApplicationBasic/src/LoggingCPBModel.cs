@@ -56,7 +56,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			loggingSlmSetupParameterGroup = new LoggingSLMSetupParameterGroup(lm);
 			loggingSlmSetupParameterGroup.ConnectTo(model.SetupParameters);
 
-			internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm);
+			internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm, 0);
 			internalLevelTriggerSetupParameterGroup.ConnectTo(model.SetupParameters);
 
 			loggingCpbSetupParameterGroup = new LoggingCPBSetupParameterGroup(lm);
@@ -1171,7 +1171,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             loggingSlmSetupParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(loggingSlmSetupParameterGroup);
 
-            InternalLevelTriggerSetupParameterGroup internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm);
+            InternalLevelTriggerSetupParameterGroup internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm, 0);
             internalLevelTriggerSetupParameterGroup.ConnectTo(setupParameters);
             stream.AddGroup(internalLevelTriggerSetupParameterGroup);
 

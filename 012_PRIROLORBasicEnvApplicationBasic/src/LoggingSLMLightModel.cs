@@ -44,7 +44,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             loggingSlmSetupParameterGroup = new LoggingSLMSetupParameterGroup(localization);
             this.loggingSlmSetupParameterGroup.ConnectTo(model.SetupParameters);
             // Internal level trigger
-            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(localization);
+            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(localization, 0);
             this.internalLevelTriggerSetupParameterGroup.ConnectTo(model.SetupParameters);
             
             // Input

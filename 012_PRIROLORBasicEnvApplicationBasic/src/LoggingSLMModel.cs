@@ -403,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			loggingSlmSetupParameterGroup = new LoggingSLMSetupParameterGroup(lm);
 			loggingSlmSetupParameterGroup.ConnectTo(model.SetupParameters);
 
-			internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm);
+			internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm, 0);
 			internalLevelTriggerSetupParameterGroup.ConnectTo(model.SetupParameters);
 
 			inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch1);
@@ -1077,7 +1077,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			loggingSlmSetupParameterGroup.ConnectTo(setupParameters);
 			stream.AddGroup(loggingSlmSetupParameterGroup);
 
-			InternalLevelTriggerSetupParameterGroup internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm);
+			InternalLevelTriggerSetupParameterGroup internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm, 0);
 			internalLevelTriggerSetupParameterGroup.ConnectTo(setupParameters);
 			stream.AddGroup(internalLevelTriggerSetupParameterGroup);
 

@@ -29,7 +29,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             loggingMarkerParameterGroup.ConnectTo ( model.SetupParameters );
             loggingSlmSetupParameterGroup = new LoggingSLMSetupParameterGroup ( localization );
             loggingSlmSetupParameterGroup.ConnectTo ( model.SetupParameters );
-            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup ( localization );
+            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(localization, 0);
             internalLevelTriggerSetupParameterGroup.ConnectTo ( model.SetupParameters );
 
             // Each channel gets its own input group, told apart only by TChannels. Ch2 is what

@@ -28,7 +28,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       protected bool disposed;
 
       /// <summary>
-      /// Indexed by FrontendBase.FilterTypes.OneThird in Compute. When this is null, accumulation
+      /// Only element 0 is read in Compute. When this is null, accumulation
       /// is never blocked.
       /// </summary>
       private bool[]  autoCicRunning;
@@ -224,7 +224,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
          bool autoCIC;
 
          // Compute output
-         autoCIC = (autoCicRunning == null) || (autoCicRunning[(int) FrontendBase.FilterTypes.OneThird] == false);
+         autoCIC = (autoCicRunning == null) || (autoCicRunning[0] == false);
          if(running == true)
          {
             if(autoCIC == true)

@@ -305,7 +305,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
          short temp;
          int   i;
          bool  autoCIC;
-         autoCIC = (autoCicRunning == null) || (autoCicRunning[(int) FrontendBase.FilterTypes.OneThird] == false);
+         autoCIC = (autoCicRunning == null) || (autoCicRunning[0] == false);
          // Compute output
          if(running == true)
          {

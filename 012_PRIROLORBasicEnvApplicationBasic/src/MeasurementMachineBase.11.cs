@@ -302,7 +302,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 DebugPrint.Trace("Wait for multiple objects GPS and weather", false);
                 // Waits with no timeout on all five handles. The returned index selects the branch
                 // below, so the order of utilityBoardHandles must match the branch numbering 0..4.
-                waitRes = WaitForMultipleObjects(utilityBoardHandles, false, -1);
+                waitRes = WaitForMultipleObjects(utilityBoardHandles.Length, utilityBoardHandles, 0, -1);
                 DebugPrint.Trace("Event detected GPS and weather", false);
                 // Sleeps before acting so the OS can finish re-enumerating the serial ports after
                 // a plug or unplug. Without it the port names below may not exist yet.

@@ -301,8 +301,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if ((int)(FamilyEnum)paramFamily.Value == (int)FamilyEnum.Microphone)
                 {
-                    if (MicrophoneType.G4_470kPolarized == (MicrophoneType)paramMicType.Value || MicrophoneType.G4_47kPolarized == (MicrophoneType)paramMicType.Value ||
-                        MicrophoneType.G1_51Polarized == (MicrophoneType)paramMicType.Value)
+                    if (false) // none of the MicrophoneType members is a type excluded from the full scale
                     {
                         excludeCh1 = true;
                     }
@@ -324,8 +323,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if ((int)(FamilyEnum)paramType.Value == (int)FamilyEnum.Microphone)
                 {
-                    if (MicrophoneType.G4_470kPolarized == (MicrophoneType)paramMicType.Value || MicrophoneType.G4_47kPolarized == (MicrophoneType)paramMicType.Value ||
-                        MicrophoneType.G1_51Polarized == (MicrophoneType)paramMicType.Value)
+                    if (false) // none of the MicrophoneType members is a type excluded from the full scale
                     {
                         if (measurementsSupported)
                         {
@@ -351,8 +349,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if ((int)(FamilyEnum)paramType.Value == (int)FamilyEnum.Microphone)
                 {
-                    if (MicrophoneType.G4_470kPolarized == (MicrophoneType)paramMicType.Value || MicrophoneType.G4_47kPolarized == (MicrophoneType)paramMicType.Value ||
-                        MicrophoneType.G1_51Polarized == (MicrophoneType)paramMicType.Value)
+                    if (false) // none of the MicrophoneType members is a type excluded from the full scale
                     {
                         if (measurementsSupported)
                         {

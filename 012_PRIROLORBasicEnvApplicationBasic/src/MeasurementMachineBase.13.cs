@@ -54,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                         break;
 
-                    case MicrophoneType.MicrophoneTypeG1:
+                    case MicrophoneType.M4189:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
@@ -84,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 
 
-                    case MicrophoneType.MicrophoneTypeUC0213:
+                    case MicrophoneType.M4190:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
@@ -109,7 +109,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                         break;
 
-                    case MicrophoneType.MicrophoneTypeWA2478:
+                    case MicrophoneType.M4191:
                         WindScreenListAdjuster(type, channel);
                         if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.TopSocket)
                         {
@@ -132,7 +132,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         break;
 
-                    case MicrophoneType.MicrophoneTypeG2:
+                    case MicrophoneType.M4193:
                         WindScreenListAdjuster(type, channel);
                         if (((InputEnum)setupParameters["Input" + channelName].Value) == InputEnum.TopSocket)
                         {
@@ -157,41 +157,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // These types force a fixed correction value and turn auto-detect off, then
                     // lock both settings so the user cannot change them.
-                    case MicrophoneType.MicrophoneTypeWA1851:
+                    case MicrophoneType.M49520:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
-                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOn;
+                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.UA1679;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                         setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
-                    case MicrophoneType.MicrophoneTypeWA1851_1:
+                    case MicrophoneType.M495290:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
-                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOn;
+                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.UA1679;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                         setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
-                    case MicrophoneType.MicrophoneTypeWA2361:
+                    case MicrophoneType.M4184A0:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
-                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOnRsIncorrect;
+                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.UA1070;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                         setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
 
                         break;
 
-                    case MicrophoneType.MicrophoneTypeWA2361_A:
+                    case MicrophoneType.M4184A90:
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
-                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.CorrectionOnRsIncorrect;
+                        setupParameters["WindScreenCorrection" + channelName].Value = WindScreenCorrection.UA1070;
                         setupParameters["WindScreenCorrection" + channelName].Enabled = false;
                         setupParameters["WindScreenAutoDetect" + channelName].Value = WindScreenAutoDetect.Off;
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
@@ -199,7 +199,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     // Here correction stays open to the user, but auto-detect is forced off and
                     // locked.
-                    case MicrophoneType.MicrophoneTypeWA2125:
+                    case MicrophoneType.M4950:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
@@ -208,7 +208,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
-                    case MicrophoneType.MicrophoneTypeWA2125_1:
+                    case MicrophoneType.M4197:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
@@ -217,7 +217,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
-                    case MicrophoneType.MicrophoneTypeWA2136:
+                    case MicrophoneType.M4181:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;
@@ -226,7 +226,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["WindScreenAutoDetect" + channelName].Enabled = false;
                         break;
 
-                    case MicrophoneType.MicrophoneTypeOther:
+                    case MicrophoneType.M4939:
 
                         WindScreenListAdjuster(type, channel);
                         setupParameters["SoundField" + channelName].Enabled = true;

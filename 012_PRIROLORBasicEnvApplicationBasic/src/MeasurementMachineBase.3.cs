@@ -2,6 +2,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
 	using PU = PRIROLOR.Platform.Utility;
 	using Channels = PRIROLOR.BasicEnv.Hardware.TChannels;
+	using FamilyEnum = PRIROLOR.BasicEnv.Hardware.FamilyEnum;
 
 	public abstract partial class MeasurementMachineBase : IMeasurementMachine, System.IDisposable
 	{

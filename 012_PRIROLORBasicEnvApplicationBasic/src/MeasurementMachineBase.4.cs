@@ -7,6 +7,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
     using System;
     using PRIROLOR.Platform.Utility;
+    using FamilyEnum = PRIROLOR.BasicEnv.Hardware.FamilyEnum;
 
     /// <summary>
     /// Abstract MeasurementMachine class which SIModel and BAModel inherit from.

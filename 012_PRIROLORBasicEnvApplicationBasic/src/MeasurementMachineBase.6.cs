@@ -25,18 +25,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case Platform.Utility.ParameterChange.Text:
                     if (null != frontend)
                     {
-                        // The front-end has no sweep mode of its own, so LevelWithLogarithmicSweep
-                        // is sent as POUT.
-                        if ((Application.AUXOutputType)parameter.Value == Application.AUXOutputType.LevelWithLogarithmicSweep)
                         {
-                            frontend.Settings.AUXOutput = Application.AUXOutputType.POUT;
-                        }
-                        else
-                        {
-                            if ((Application.AUXOutputType)parameter.Value == Application.AUXOutputType.MeasuredDAC ||
-                                (Application.AUXOutputType)parameter.Value == Application.AUXOutputType.Input)
+                            if ((Application.AUXOutputType)parameter.Value == Application.AUXOutputType.ToleranceCheck ||
+                                (Application.AUXOutputType)parameter.Value == Application.AUXOutputType.LatchedToleranceCheck)
                             {
-                                // MeasuredDAC and InputDAC are both driven through the PowerDAC
+                                // The two tolerance-check outputs are driven through the DC voltage
                                 // output with the DC level forced to 0. Derived classes may then
                                 // set further state through AuxOutputAfterChangeHandlerDerived.
                                 frontend.Settings.AUXOutput = Application.AUXOutputType.DCVoltage;
@@ -102,8 +95,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["SoundSourceEqualizationType"].Enabled = false;
                     }
 
-                    // AuxOutputGainInput is editable only for the noise, POUT and sweep outputs.
-                    // AuxDCOutputLevel is editable only for PowerDAC.
+                    // AuxOutputGainInput is never editable here.
+                    // AuxDCOutputLevel is editable only for DCVoltage.
                     switch ((Application.AUXOutputType)parameter.Value)
                     {
                         case Application.AUXOutputType.Generator:
@@ -136,7 +129,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
                             }
                             break;
-                        case Application.AUXOutputType.Input:
+                        case Application.AUXOutputType.ToleranceCheck:
+                        case Application.AUXOutputType.LatchedToleranceCheck:
                             {
                                 setupParameters["AuxOutputGainInput"].Enabled = false;
                                 // AuxDCOutputLevel is not changed here for the DAC types. Its
@@ -161,7 +155,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
-        /// An override hook for the MeasuredDAC and InputDAC outputs. It runs after
+        /// An override hook for the ToleranceCheck and LatchedToleranceCheck outputs. It runs after
         /// AuxOutputGainInput has been disabled.
         /// </summary>
         protected virtual void AuxOutputAfterChangeHandlerDerived()
@@ -679,8 +673,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4189" + channelName];
                                     if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Auto))
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1650) ||
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1404))
                                     {
                                         // The 4189 and 4190 types accept No, Yes and Auto.
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
@@ -695,8 +689,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4190" + channelName];
                                     if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Auto))
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1650) ||
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1404))
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }
@@ -710,7 +704,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4191" + channelName];
                                     if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237))
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1650))
                                     {
                                         // The 4191 and 4193 types accept only No and Yes.
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
@@ -725,7 +719,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4193" + channelName];
                                     if (((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection) ||
-                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237))
+                                        ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1650))
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }
@@ -738,7 +732,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case Application.MicrophoneType.M49520:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection49520" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.WC10000Hz)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1679)
                                     {
                                         // The 49520 and 495290 types accept only WC10000Hz, so any
                                         // user change is rolled back to the stored value.
@@ -753,7 +747,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case Application.MicrophoneType.M495290:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection495290" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.WC10000Hz)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1679)
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }
@@ -766,7 +760,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case Application.MicrophoneType.M4184A0:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4184A0" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Acoustical)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1070)
                                     {
                                         // The 4184A0 and 4184A90 types accept only Acoustical.
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
@@ -780,7 +774,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             case Application.MicrophoneType.M4184A90:
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4184A90" + channelName];
-                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Acoustical)
+                                    if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA1070)
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }
@@ -794,7 +788,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4950" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
-                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.Correction4950)
+                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0237)
                                     {
                                         // The 4950 type accepts No or Correction4950.
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
@@ -809,7 +803,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4197" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
-                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection)
+                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0781)
                                     {
                                         // The 4197, 4181 and 4939 types accept No or
                                         // CorrectionStandard.
@@ -825,7 +819,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4181" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
-                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection)
+                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0781)
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }
@@ -839,7 +833,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 {
                                     Platform.Utility.IParameter changeParameter = setupParameters["WindScreenCorrection4939" + channelName];
                                     if ((Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection ||
-                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.NoCorrection)
+                                        (Application.WindScreenCorrection)parameter.Value == Application.WindScreenCorrection.UA0781)
                                     {
                                         changeParameter.Value = (Application.WindScreenCorrection)parameter.Value; // Update must come only if changing the correction
                                     }

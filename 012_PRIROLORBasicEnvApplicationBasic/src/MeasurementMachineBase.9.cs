@@ -757,12 +757,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				if (calibration.CalibrationActive)
 					return;
 				InstrumentTypes instrumentType = ((IModel)model).InstrumentType;
-				// Voltage level events are ignored on Studio2260 and on Hand2255 before generation
-				// 4.
-				if (instrumentType == InstrumentTypes.Studio2260)
-					return;
-				if (instrumentType == InstrumentTypes.Hand2255 && (int)((IModel)model).SlmGeneration < 4)
-					return;
 				// The voltage level drives image recording only when the trigger source is Event.
 				if (actualRecordingMode == SoundRecordingMode.ImageEvent &&
 					triggerInputSource == TriggerInputType.VoltageLevel)

@@ -272,7 +272,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // Used convert wait handle to UIntPtr(IntPtr) valid in all processes
         [DllImport("coredll.dll", SetLastError = true)]
-        static extern int WaitForMultipleObjects(int nCount, IntPtr lpHandles, int fWaitAll, int dwMilliseconds);
+        protected static extern int WaitForMultipleObjects(int nCount, IntPtr[] lpHandles, int fWaitAll, int dwMilliseconds);
         // interface IMeasurementMachine
         public abstract void PauseContinue();
         public abstract void ReInitialize(bool suspend);

@@ -632,6 +632,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             toneProc.DspCPBBandwidthForTA = dSPCpbBandwidth;
                         }
+                        if (leqAveragerCpb != null)
+                        {
+                            leqAveragerCpb.DSPBandwidth = dSPCpbBandwidth;
+                        }
                         if (measurementsSupported)
                         {
                             frontend.Settings.DSPProgram = dSPCpbBandwidth;
@@ -1559,6 +1563,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (statisticsCpb != null)
             {
                 statisticsCpb.DSPBandwidth = dSPCpbBandwidth;
+            }
+            if (leqAveragerCpb != null)
+            {
+                leqAveragerCpb.DSPBandwidth = dSPCpbBandwidth;
             }
         }
     }

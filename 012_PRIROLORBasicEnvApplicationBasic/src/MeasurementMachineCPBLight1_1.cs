@@ -50,7 +50,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (change)
 				{
 				case ParameterChange.Value:
-					if ((DSPCpbBandwidth) eventArgs.NewValue != DSPCpbBandwidth._14_1000)
+					if ((DSPCpbBandwidth) eventArgs.NewValue != DSPCpbBandwidth.Octaves)
 						{
 						eventArgs.Fail = true;
 						}
@@ -78,7 +78,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					else
 					{
-						if (ConfirmChange(ConfirmedChange.ExtendedLowFrequencyChange))
+						if (ConfirmChange(ConfirmedChange.Setup))
 						{
 							ActionsBeforeChange();
 						}
@@ -105,7 +105,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// The value is set before the parameter is disabled and deactivated, and before the
 			// shared initialisation runs, so that code already sees the fixed bandwidth.
-			setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth._14_1000;
+			setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.Octaves;
 			setupParameters["CPBBandwidth"].Enabled = false;
 			setupParameters["CPBBandwidth"].Active = false;
 
@@ -122,7 +122,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if ((int)((IModel)model).SlmGeneration >= 4)
 			{
 				setupParameters["TriggerInputType"].Enabled = true;
-				setupParameters["TriggerInputType"].Value = TriggerInputType.Trigerring;
+				setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageLevel;
 				// Records are removed from the highest index down, so the earlier indexes still
 				// point at the same entries. Removing index 3 before 4 would shift index 4 out of
 				// place, or past the end of a five-entry list.

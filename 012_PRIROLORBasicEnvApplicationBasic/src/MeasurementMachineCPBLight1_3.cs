@@ -50,7 +50,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (change)
 				{
 				case ParameterChange.Value:
-					if ((DSPCpbBandwidth) eventArgs.NewValue != DSPCpbBandwidth._24_63)
+					if ((DSPCpbBandwidth) eventArgs.NewValue != DSPCpbBandwidth.ThirdOctaves)
 						{
 						eventArgs.Fail = true;
 						}
@@ -78,7 +78,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					else
 					{
-						if (ConfirmChange(ConfirmedChange.ExtendedLowFrequencyChange))
+						if (ConfirmChange(ConfirmedChange.Setup))
 						{
 							ActionsBeforeChange();
 						}
@@ -104,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// The value is set before the parameter is locked and before the shared initialisation
 			// reads it.
-			setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth._24_63;
+			setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.ThirdOctaves;
 			setupParameters["CPBBandwidth"].Enabled = false;
 			setupParameters["CPBBandwidth"].Active = false;
 
@@ -121,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if ((int)((IModel) model).SlmGeneration >= 4)
 			{
 				setupParameters["TriggerInputType"].Enabled = true;
-				setupParameters["TriggerInputType"].Value = TriggerInputType.Trigerring;
+				setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageLevel;
 				// Records are removed from the highest index down, 4 and then 3, so the indexes
 				// stay valid. Index 1 is removed only without Matron support.
 				if (measurementsSupported)

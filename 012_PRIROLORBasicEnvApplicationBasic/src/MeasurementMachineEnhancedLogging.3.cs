@@ -440,10 +440,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     break;
-
-                case ParameterTimeHistoryChange.DeletedRecords:
-                case ParameterTimeHistoryChange.DeletedRecordsOutsideRange:
-                    break;
             }
         }
         #region overriden methods

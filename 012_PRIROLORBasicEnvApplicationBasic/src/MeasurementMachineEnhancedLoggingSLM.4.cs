@@ -275,7 +275,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			else
 			{
-				broadBandFreqWeight = BroadBandFreqWeight.Undefined;
+				broadBandFreqWeight = BroadBandFreqWeight.NoOfBroadBandFreqWeights;
 				peakFreqWeight = FreqWeight.NoFreqWeight;
 			}
 

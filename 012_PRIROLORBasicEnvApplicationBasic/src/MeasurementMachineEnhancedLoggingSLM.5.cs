@@ -66,6 +66,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			openReportLoggingRecording = new IStorageOpenRecording[2];
 		}
 
+		public override void InitializeOutputParameterEvents()
+		{
+			// The report profiles of the period logging, cached like the profiles of the logging
+			// base before its initialization runs.
+			paramStartDateTimeProfileReport = (IParameterTimeHistory)outputParameters[LoggingSLMModel.StartDateTimeReportName];
+			paramStopDateTimeProfileReport = (IParameterTimeHistory)outputParameters[LoggingSLMModel.StopDateTimeReportName];
+			paramElapsedTimeProfileReport = (IParameterTimeHistory)outputParameters[LoggingSLMModel.ElapsedTimeReportName];
+			paramPersistentOverloadProfileReport = (IParameterTimeHistory)outputParameters[LoggingSLMModel.PersistentOverloadReportName];
+
+			base.InitializeOutputParameterEvents();
+
+			paramStartDateTimeProfileReport.AfterChange += dummyHandler;
+		}
+
 		/// <summary>
 		/// The recording the report values of the current measurement are written to (null when none).
 		/// </summary>

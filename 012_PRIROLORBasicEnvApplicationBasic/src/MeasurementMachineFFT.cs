@@ -2650,7 +2650,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Init is true while the calibration settings are written, so their change
                 // handlers do not ask for confirmation or reset the measurement.
                 Init = true;
-                calibration.TransducerFamily = (Application.FamilyEnum)model.GetCurrentTransducer(channel).Family;
+                calibration.TransducerFamily = (Hardware.FamilyEnum)model.GetCurrentTransducer(channel).Family;
                 CalibrationSettings(true);
                 Init = false;
 

@@ -452,7 +452,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
         }
 
-        protected override void TransducerFamily(Hardware.TInputSignal inputSignal, Hardware.TChannels channel, FamilyEnum family)
+        protected override void TransducerFamily(Hardware.TInputSignal inputSignal, Hardware.TChannels channel, Hardware.FamilyEnum family)
         {
         }
 

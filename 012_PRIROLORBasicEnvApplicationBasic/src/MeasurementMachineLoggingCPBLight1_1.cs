@@ -34,9 +34,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       ParameterChange part = eventArgs.Part;
       if ( ParameterChange.Value != part )
         return;
-      // Only the native CPB bandwidth is accepted. Any other value makes the change fail, which
+      // Only the whole-octave (native) CPB bandwidth is accepted. Any other value makes the change fail, which
       // keeps the bandwidth fixed on this reduced band analysis.
-      if( ( DSPCpbBandwidth ) eventArgs.NewValue != DSPCpbBandwidth.CpbNative )
+      if( ( DSPCpbBandwidth ) eventArgs.NewValue != DSPCpbBandwidth.Octaves )
         eventArgs.Fail = true;
     }
 
@@ -267,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // breaks. Breaking at once also avoids stepping on past an index that has just shifted.
       for( int i = 0; i < p.List.Count; ++i )
       {
-        if( ( FreqWeight ) p.List[ i ].Value == FreqWeight.FrequencyWeightingCpb )
+        if( ( FreqWeight ) p.List[ i ].Value == FreqWeight.Input )
         {
           record = p.List[ i ];
           p.List.Remove( record );
@@ -290,7 +290,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // The bandwidth is set to native and then disabled and made inactive, so the user cannot
       // change it. The base class initialisation runs afterwards, with these values already in
       // place.
-      setupParameters[ "CPBBandwidth"].Value = DSPCpbBandwidth.CpbNative;
+      setupParameters[ "CPBBandwidth"].Value = DSPCpbBandwidth.Octaves;
       setupParameters[ "CPBBandwidth"].Enabled = false;
       setupParameters[ "CPBBandwidth" ].Active = false;
       base.InternalInitializeExtraSetupParameters();

@@ -9,7 +9,7 @@ using PRIROLOR.BasicEnv.Storage;
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
     /// <summary>
-    /// Octave-band logging engine locked to the light octave bandwidth. It reuses the CPB logging
+    /// Third-octave logging engine locked to the light third-octave bandwidth. It reuses the CPB logging
     /// base and swaps in the light display buffers and light CPB function blocks.
     /// </summary>
     class MeasurementMachineLoggingCPBLight1_3 : MeasurementMachineLoggingCPB
@@ -24,7 +24,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
-        /// Before-change veto for the CPB bandwidth. Any value other than LightSilOctave is
+        /// Before-change veto for the CPB bandwidth. Any value other than ThirdOctaves is
         /// rejected, so the parameter can only hold the value that InitializeExtraSetupParameters
         /// forces. Senders that are not parameters, and changes to other parts, pass through
         /// untouched.
@@ -42,7 +42,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value: /* Value changed */
                     DSPCpbBandwidth newvalue = (DSPCpbBandwidth)eventArgs.NewValue;
-                    if (newvalue != DSPCpbBandwidth.LightSilOctave)
+                    if (newvalue != DSPCpbBandwidth.ThirdOctaves)
                         eventArgs.Fail = true;
                     break;
             }
@@ -256,7 +256,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
-        /// Sets the post-recording offset to 1. It then trims the sound recording modes: OnAll is
+        /// Sets the post-recording offset to 1. It then trims the sound recording modes: AllEvents is
         /// kept only on Gen4 and later, and RepPost becomes the default. Finally it removes the CPB
         /// choice from the recording frequency weighting.
         /// </summary>
@@ -268,28 +268,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             soundRecordingBlock.PostRecordingOffset = 1;
 
             soundRecordingSetupParameter = setupParameters["SoundRecordingMode"];
-            
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.OnExc];
-            soundRecordingSetupParameter.List.Remove(item); // OnExc
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.InstantPreTr];
-            soundRecordingSetupParameter.List.Remove(item); // InstantPreTr
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.CntPreR];
-            soundRecordingSetupParameter.List.Remove(item); // PreR Support is removed.
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.CntPostR];
-            soundRecordingSetupParameter.List.Remove(item); // PostTR and PostR Support are removed.
             if (model.SlmGeneration < PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4)
             {
-                item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.OnAll];
+                item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.AllEvents];
                 soundRecordingSetupParameter.List.Remove(item);
             }
-            soundRecordingSetupParameter.Value = SoundRecordingMode.RepPost; //workaround for missing dB GUI references
+            soundRecordingSetupParameter.Value = SoundRecordingMode.Off; //workaround for missing dB GUI references
 
             soundRecordingSetupParameter = setupParameters["SoundRecordingFrequencyWeighting"];
             // The loop stops after the first Cpb entry, so removing an item never shifts an index
             // the loop still has to visit.
             for (int i = 0; i < soundRecordingSetupParameter.List.Count; i++)
             {
-                if ((FreqWeight)soundRecordingSetupParameter.List[i].Value == FreqWeight.Cpb)
+                if ((FreqWeight)soundRecordingSetupParameter.List[i].Value == FreqWeight.Input)
                 {
                     item = soundRecordingSetupParameter.List[i];
                     soundRecordingSetupParameter.List.Remove(item);
@@ -310,7 +301,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // The value is set before the parameter is disabled and hidden. The bandwidth
             // before-change handler would reject any other value anyway.
-            setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.LightSilOctave;
+            setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.ThirdOctaves;
             setupParameters["CPBBandwidth"].Enabled = false;
             setupParameters["CPBBandwidth"].Active = false;
             InternalInitializeExtraSetupParameters();
@@ -435,24 +426,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void ConnectCPBLoggingLightDisplayBuffersToFrontend()
         {
             // The cast requires the frontend outputs to be OutputsCPB. Every input here takes the
-            // A slot of the frequency weighting filter.
+            // first (channel 1) slot of the frontend outputs.
             OutputsCPB outputs = (OutputsCPB)frontend.Outputs;
 
             CPBFastDisplayBuffer cpbFastDisplayBuffer = (CPBFastDisplayBuffer)fastDisplayBuffer;
-            cpbFastDisplayBuffer.LinstInput = outputs.LInstOutput[FrequencyWeightingFilter.A];
-            cpbFastDisplayBuffer.LCPBinstInput = outputs.CpbLInstOutput[FrequencyWeightingFilter.A];
+            cpbFastDisplayBuffer.LinstInput = outputs.LInstOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            cpbFastDisplayBuffer.LCPBinstInput = outputs.CpbLInstOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
 
-            fastLoggingDisplayBuffer.Linst100msInput = outputs.LInstOutput[FrequencyWeightingFilter.A];
-            fastLoggingDisplayBuffer.Leq100msInput = outputs.Leq100msOutput[FrequencyWeightingFilter.A];
-            fastLoggingDisplayBuffer.OverloadInput = outputs.Overload100msOutput[FrequencyWeightingFilter.A];
+            fastLoggingDisplayBuffer.Linst100msInput = outputs.LInstOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            fastLoggingDisplayBuffer.Leq100msInput = outputs.Leq100msOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            fastLoggingDisplayBuffer.OverloadInput = outputs.Overload100msOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
 
             LoggingCPBLightSlowDisplayBuffer loggingCPBSlowDisplayBuffer = (LoggingCPBLightSlowDisplayBuffer)slowDisplayBuffer;
-            loggingCPBSlowDisplayBuffer.Lpeak1sInput = outputs.LpkOutput[FrequencyWeightingFilter.A];
-            loggingCPBSlowDisplayBuffer.LinstInput = outputs.LInstOutput[FrequencyWeightingFilter.A];
-            loggingCPBSlowDisplayBuffer.LsplInput = outputs.LMaxOutput[FrequencyWeightingFilter.A];
+            loggingCPBSlowDisplayBuffer.Lpeak1sInput = outputs.LpkOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            loggingCPBSlowDisplayBuffer.LinstInput = outputs.LInstOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            loggingCPBSlowDisplayBuffer.LsplInput = outputs.LMaxOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
 
-            loggingDisplayBuffer.LinstInput = outputs.LInstOutput[FrequencyWeightingFilter.A];
-            loggingDisplayBuffer.LsplInput = outputs.LMaxOutput[FrequencyWeightingFilter.A];
+            loggingDisplayBuffer.LinstInput = outputs.LInstOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            loggingDisplayBuffer.LsplInput = outputs.LMaxOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
         }
 
         /// <summary>
@@ -476,9 +467,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             OutputsCPB outputs = (OutputsCPB)frontend.Outputs;
 
-            maxMinCpb.CpbMaxInput = outputs.CpbMaxOutput[FrequencyWeightingFilter.A];
-            maxMinCpb.CpbMinInput = outputs.CpbMinOutput[FrequencyWeightingFilter.A];
-            leqAveragerCpb.LeqCpbInput = outputs.CpbLeqOutput[FrequencyWeightingFilter.A];
+            maxMinCpb.CpbMaxInput = outputs.CpbMaxOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            maxMinCpb.CpbMinInput = outputs.CpbMinOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            leqAveragerCpb.LeqCpbInput = outputs.CpbLeqOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
             leqAveragerCpb.FreqWeightCPB = frontend.Settings.CpbFreqWeight;
 
             // Both live CPB blocks share calibration's AutomaticCICRunning state. The logging CPB
@@ -491,9 +482,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             OutputsCPB outputs = (OutputsCPB)frontend.Outputs;
 
-            maxMinCpbLogging.CpbMaxInput = outputs.CpbMaxOutput[FrequencyWeightingFilter.A];
-            maxMinCpbLogging.CpbMinInput = outputs.CpbMinOutput[FrequencyWeightingFilter.A];
-            leqAveragerCpbLogging.LeqCpbInput = outputs.CpbLeqOutput[FrequencyWeightingFilter.A];
+            maxMinCpbLogging.CpbMaxInput = outputs.CpbMaxOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            maxMinCpbLogging.CpbMinInput = outputs.CpbMinOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
+            leqAveragerCpbLogging.LeqCpbInput = outputs.CpbLeqOutput[(int)PRIROLOR.BasicEnv.Hardware.TChannels.Ch1];
             leqAveragerCpbLogging.FreqWeightCPB = frontend.Settings.CpbFreqWeight;
         }
 

@@ -137,8 +137,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameter.List.Remove(record);		// Leq15min A
             record = parameter.List[1];
             parameter.List.Remove(record);		// Leq10s A
-            // Streaming is forced so the value never points at a removed mode.
-            parameter.Value = SoundRecordingMode.SoundStreaming;
+            // TriggerInput, the mode left at index 4, is forced so the value never points at a
+            // removed mode.
+            parameter.Value = SoundRecordingMode.TriggerInput;
             parameter = setupParameters["SoundRecordingFrequencyWeighting"];
             // Only the first record with value 5 is removed, and the loop breaks at once so the
             // index is never used after the list shrinks.

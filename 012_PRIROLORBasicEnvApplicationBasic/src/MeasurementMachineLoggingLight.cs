@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
-        /// Offset 1, a trimmed mode list with OnAll only on Gen4 and later, RepPost as the default,
+        /// Offset 1, a trimmed mode list with AllEvents only on Gen4 and later, RepPost as the default,
         /// and no Cpb recording weighting.
         /// </summary>
         protected override void AdjustSoundRecordingSetupParameters()
@@ -255,28 +255,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             soundRecordingBlock.PostRecordingOffset = 1;
 
             soundRecordingSetupParameter = setupParameters["SoundRecordingMode"];
-            
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.OnExc];
-            soundRecordingSetupParameter.List.Remove(item); // OnExc
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.InstantPreTr];
-            soundRecordingSetupParameter.List.Remove(item); // InstantPreTr
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.CntPreR];
-            soundRecordingSetupParameter.List.Remove(item); // PreR Support is removed.
-            item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.CntPostR];
-            soundRecordingSetupParameter.List.Remove(item); // PostTR and PostR Support are removed.
             if (model.SlmGeneration < PRIROLOR.BasicEnv.Hardware.SlmGeneration.G4)
             {
-                item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.OnAll];
+                item = soundRecordingSetupParameter.List[(int)SoundRecordingMode.AllEvents];
                 soundRecordingSetupParameter.List.Remove(item);
             }
-            soundRecordingSetupParameter.Value = SoundRecordingMode.RepPost; //workaround for missing dB GUI references
+            soundRecordingSetupParameter.Value = SoundRecordingMode.Off; //workaround for missing dB GUI references
 
             soundRecordingSetupParameter = setupParameters["SoundRecordingFrequencyWeighting"];
             // The loop ends after the first Cpb entry is removed, so the index shift from removal
             // is never revisited.
             for (int i = 0; i < soundRecordingSetupParameter.List.Count; i++)
             {
-                if ((FreqWeight)soundRecordingSetupParameter.List[i].Value == FreqWeight.Cpb)
+                if ((FreqWeight)soundRecordingSetupParameter.List[i].Value == FreqWeight.Input)
                 {
                     item = soundRecordingSetupParameter.List[i];
                     soundRecordingSetupParameter.List.Remove(item);

@@ -130,9 +130,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameter.List.Remove(record);		// Leq15min A
             record = parameter.List[1];
             parameter.List.Remove(record);		// Leq10s A
-            // Streaming is forced as the value so the parameter never keeps a mode that was just
-            // removed.
-            parameter.Value = SoundRecordingMode.SoundStreaming;
+            // TriggerInput, the mode left at index 4, is forced as the value so the parameter never
+            // keeps a mode that was just removed.
+            parameter.Value = SoundRecordingMode.TriggerInput;
             parameter = setupParameters["SoundRecordingFrequencyWeighting"];
             // Only the first record whose value is 5 is removed; the loop breaks at once so the
             // index is never used on a list that has just shrunk.

@@ -27,11 +27,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					if (measurementsSupported)
 					{
-						if ((AutomaticGainControlType)parameter.Value == AutomaticGainControlType.Adaptive)
+						if ((AutomaticGainControlType)parameter.Value == AutomaticGainControlType.On)
 						{
 							// Init is raised while the bit depth is reset so that the resulting
 							// SoundBitsPerSample change runs under the Init flag; the previous
@@ -41,7 +41,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							Init = true;
 							frontend.Settings.SoundRecordingAGC = true;
 							((IModel)model).SetupParameters["SoundBitsPerSample"].Value =
-								SoundBitsPerSample.Unknown;
+								SoundBitsPerSample.Bits24;
 							nmtSoundRecordingBlock.EnableBKChunk = false;
 							//Remove 16Bit from the enabled bits
 							soundRecordingParamEnableDisable.Update();
@@ -64,7 +64,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterChanged(true);
 					break;
 
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -88,14 +88,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					if (measurementsSupported && nmtSoundRecordingBlock != null)
 					{
 						frontend.Settings.SoundBitsPerSample = (SoundBitsPerSample)parameter.Value;
 						// If SoundBitsPerSample is set to 16 bit, Level recording range
 						// will automatically be set to -60 ... +10dB
-						if (frontend.Settings.SoundBitsPerSample == SoundBitsPerSample._16bit)
+						if (frontend.Settings.SoundBitsPerSample == SoundBitsPerSample.Bits16)
 						{
 							PRIROLOR.BasicEnv.Hardware.TChannels channel =
 								(PRIROLOR.BasicEnv.Hardware.TChannels)((IModel)model).SetupParameters["SoundRecordingChannel"].Value;
@@ -115,7 +115,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					SetupParameterChanged(true);
 					break;
 
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					// When the user declines the confirmation, Fail cancels the assignment and
 					// ActionsBeforeChange is not run.
 					if (ConfirmChange(ConfirmedChange.Setup))
@@ -170,7 +170,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					IStreamerManager mngr = m_StreamerManager;
 					if (mngr != null)
 					{
@@ -190,7 +190,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					}
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					break;
 				default:
 					break;
@@ -211,7 +211,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					IStreamerManager mngr = m_StreamerManager;
 					if (mngr != null)
 					{
@@ -228,7 +228,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					}
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					break;
 				default:
 					break;
@@ -249,7 +249,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					IStreamerManager mngr = m_StreamerManager;
 					if (mngr != null)
 					{
@@ -266,7 +266,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					}
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					break;
 				default:
 					break;
@@ -287,8 +287,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					// Unlike the other streamer handlers, programmatic assignments also reach the
 					// streamer here, and the field is read each time rather than copied to a
 					// local.
@@ -309,7 +309,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					}
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					break;
 				default:
 					break;
@@ -331,10 +331,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-					// A programmatic assignment only updates the status bit; the streamer itself
-					// is only started or stopped on a user assignment.
-					if ((NMTAutoConnect)parameter.Value == NMTAutoConnect.Off)
+				case ParameterChange.Defaulted:
+					// Defaulting the value only updates the status bit; the streamer itself
+					// is only started or stopped on a value change.
+					if ((NMTAutoConnect)parameter.Value == NMTAutoConnect.No)
 					{
 						outputParameters["NMTStatus"].ValueInt32 |= (int)NMTStatusBitMask.NMTConnDisabled;
 					}
@@ -343,11 +343,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						outputParameters["NMTStatus"].ValueInt32 &= ~((int)NMTStatusBitMask.NMTConnDisabled);
 					}
 					break;
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 
 					IStreamerManager mngr = m_StreamerManager;
 
-					if ((NMTAutoConnect)parameter.Value == NMTAutoConnect.Off)
+					if ((NMTAutoConnect)parameter.Value == NMTAutoConnect.No)
 					{
 						if (mngr != null)
 						{
@@ -360,7 +360,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 						// A "connecting" message would otherwise remain after disconnection, so it
 						// is replaced with the ready text.
-						if ((NMTServiceStates)outputParameters["ServiceState"].Value == NMTServiceStates.connecting)
+						if ((NMTServiceStates)outputParameters["ServiceState"].Value == NMTServiceStates.Init)
 						{
 							outputParameters["ServiceMessage"].ValueString =
 								((IModel)model).Localization.GetString("GUI.NMT.Service.Ready");
@@ -381,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						outputParameters["NMTStatus"].ValueInt32 &= ~((int)NMTStatusBitMask.NMTConnDisabled);
 					}
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					break;
 				default:
 					break;
@@ -403,7 +403,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					IStreamerManager mngr = m_StreamerManager;
 					if (mngr != null)
 					{
@@ -411,7 +411,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						mngr.DatastoreRetention = (uint)(parameter.ValueInt32 / (24 * 3600));
 					}
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					break;
 				default:
 					break;
@@ -432,8 +432,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					IParameter presetTimespan = setupParameters["PresetTimespan"];
 					// Manual
 					if ((StopMode)parameter.Value == StopMode.Manual)
@@ -444,7 +444,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						nmtLeqAverager.ManualStopMode = true;
 						nmtMax.ManualStopMode = true;
 					}
-					else if ((StopMode)parameter.Value == StopMode.AfterPresetTime)
+					else if ((StopMode)parameter.Value == StopMode.Preset)
 					{
 						// Auto
 						presetTimespan.Enabled = true;
@@ -456,7 +456,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterNotCriticalChanged(true);
 					break;
 				default:
@@ -479,15 +479,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					// Propagate value to data consumers
 					nmtLeqAverager.PresetTime = (int)parameter.ValueTimeSpan.TotalSeconds;
 					nmtMax.PresetTime = (int)parameter.ValueTimeSpan.TotalSeconds;
 
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					// A batched assignment escalates to SetupParameterChanged, while a single
 					// assignment above only reports a non-critical change.
 					SetupParameterChanged(true);
@@ -513,8 +513,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					switch ((PhysicalUnit)parameter.Value)
 					{
 						case PhysicalUnit.SI:
@@ -523,7 +523,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							setupParameters["ModemTemperatureHighLimit"].UnitOutput =
 								ModelUnits.UnitCelsius;
 							break;
-						case PhysicalUnit.NonSI:
+						case PhysicalUnit.USUK:
 							setupParameters["TemperatureHighLimit"].UnitOutput =
 								ModelUnits.UnitFahrenheit;
 							setupParameters["ModemTemperatureHighLimit"].UnitOutput =
@@ -532,7 +532,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -556,13 +556,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					//Update the alarm data internally
 					alarmData.VoltageLimit = (float)parameter.ValueDouble;
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -586,13 +586,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					//Update the alarm data internally
 					alarmData.TemperatureLimit = (float)(parameter.ValueDouble - 273.15);
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -616,13 +616,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					//Update the alarm data internally
 					alarmData.ModemTemperatureLimit = (float)(parameter.ValueDouble - 273.15);
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -645,13 +645,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					//Update the alarm data internally
 					alarmData.ModemPowerIntervalSec = parameter.ValueInt32;
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -675,13 +675,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					//Update the alarm data internally
 					alarmData.TemperatureControlledModemPower = (YesNo)parameter.Value;
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -705,13 +705,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.ValueAssigned:
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Defaulted:
+				case ParameterChange.Value:
 					//Update the alarm data internally
 					alarmData.TimeControlledModemPower = (YesNo)parameter.Value;
 					SetupParameterNotCriticalChanged(true);
 					break;
-				case ParameterChange.BatchedValueAssigned: // Not used
+				case ParameterChange.Undefined: // Not used
 					SetupParameterChanged(true);
 					break;
 				default:
@@ -734,7 +734,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.Setup))
 					{
 						ActionsBeforeChange();
@@ -765,7 +765,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.Setup))
 					{
 						ActionsBeforeChange();
@@ -795,7 +795,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.Setup))
 					{
 						ActionsBeforeChange();
@@ -825,7 +825,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.UserValueAssigned:
+				case ParameterChange.Value:
 					if (ConfirmChange(ConfirmedChange.Setup))
 					{
 						ActionsBeforeChange();
@@ -870,7 +870,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			get
 			{
 				// Reset unsuported during config stop
-				if (stateMachine.CurrentState == States.Config || stateMachine.CurrentState == States.ConfigReady)
+				if (stateMachine.CurrentState == States.Paused || stateMachine.CurrentState == States.Stopped)
 				{
 					return false;
 				}
@@ -892,7 +892,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				TraceOutputParameterUsage(stateMachine.CurrentState == States.Running ?
 					"Pausing" : "Continuing");
 			}
-			if (stateMachine.CurrentState == States.Config || stateMachine.CurrentState == States.ConfigReady)
+			if (stateMachine.CurrentState == States.Paused || stateMachine.CurrentState == States.Stopped)
 			{
 				// Only from config start do actions
 				if (!this.lC.Valid())
@@ -996,7 +996,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				// When measurements are not supported the frontend settings are not read and A
 				// weighting is used throughout.
-				broadband = BroadBandFreqWeight._A;
+				broadband = BroadBandFreqWeight.AC;
 				peak = FreqWeight.A;
 				cpb = FreqWeight.A;
 			}

@@ -12,6 +12,7 @@ using NMTStreamer;
 using PRIROLOR.Platform.Utility;
 using PRIROLOR.Platform.Utility.Win32;
 using PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading;
+using Thread = PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread;
 
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
@@ -98,7 +99,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         if (m_NoiseAcquisition != null)
         {
-          outputParameters["ServiceState"].Value = NMTServiceStates.Ready;
+          outputParameters["ServiceState"].Value = NMTServiceStates.Init;
           outputParameters["NMTStatus"].ValueInt32 &= ~(int) StreamerState.Error;
           outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.Ready");
         }
@@ -191,8 +192,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // Forces 1/1 octave bandwidth in both the setup parameter and the DSP program so the two
         // agree.
-        setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.bw1_1;
-        frontend.Settings.DSPProgram = DSPCpbBandwidth.bw1_1;
+        setupParameters["CPBBandwidth"].Value = DSPCpbBandwidth.Octaves;
+        frontend.Settings.DSPProgram = DSPCpbBandwidth.Octaves;
 
         if (measurementsSupported)
         {
@@ -315,7 +316,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         DebugPrint.Trace("Wait for multiple objects NMT", false);
         // Waits forever. The return value is the index of the signalled handle, so rc 0 to 3 match
         // the four named events above.
-        rc = WaitForMultipleObjects(utilityBoardHandles, false, -1);
+        rc = WaitForMultipleObjects(utilityBoardHandles.Length, utilityBoardHandles, 0, -1);
         DebugPrint.Trace("Event detected NMT", false);
 
         // Gives a newly attached or removed device time to settle before ports are closed and
@@ -444,9 +445,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               {
                 if (gpsHandler.GpggaValid)
                 {
-                  // The GPS type is set to Internal only once a valid GPGGA fix has been seen.
+                  // The GPS type is set to ZZ0229 (the internal receiver) only once a valid GPGGA fix has been seen.
                   // OpenGps leaves it as Unknown until then.
-                  GPSType = EnmResourceInfoReport.GPSType.Internal;
+                  GPSType = EnmResourceInfoReport.GPSType.ZZ0229;
                   owner.SetValue(gpsHandler.LongitudeDecimalDegrees);
                   lat.SetValue(gpsHandler.LatitudeDecimalDegrees);
                 }
@@ -466,7 +467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
               owner.Undefined = true;
               lat.Undefined = true;
-              GPSType = NMTStreamer.EnmResourceInfoReport.GPSType.NoGPS;
+              GPSType = NMTStreamer.EnmResourceInfoReport.GPSType.None;
             }
           }
         }
@@ -634,7 +635,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       if (!CheckForGPSConnectedToSerialPort(portName))
       {
         DebugPrint.Trace("Could not open GPS port", false);
-        GPSType = EnmResourceInfoReport.GPSType.NoGPS;
+        GPSType = EnmResourceInfoReport.GPSType.None;
         return;
       }
 
@@ -654,7 +655,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       else
       {
         DebugPrint.Trace("Could not open GPS port", false);
-        GPSType = EnmResourceInfoReport.GPSType.NoGPS;
+        GPSType = EnmResourceInfoReport.GPSType.None;
       }
     }
 
@@ -665,7 +666,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     {
       DebugPrint.Trace("Closing GPS port", false);
       serialPortGps.Close();
-      GPSType = EnmResourceInfoReport.GPSType.NoGPS;
+      GPSType = EnmResourceInfoReport.GPSType.None;
     }
 
     /// <summary>
@@ -678,7 +679,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       if (!CheckForWSConnectedToSerialPort(portName))
       {
-        WeatherStationType = EnmResourceInfoReport.WeatherStationType.NoWeatherStation;
+        WeatherStationType = EnmResourceInfoReport.WeatherStationType.None;
         DebugPrint.Trace("Could not open Weather port");
         return;
       }
@@ -691,7 +692,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
       else
       {
-        WeatherStationType = EnmResourceInfoReport.WeatherStationType.NoWeatherStation;
+        WeatherStationType = EnmResourceInfoReport.WeatherStationType.None;
         DebugPrint.Trace("Could not open Weather port");
       }
     }
@@ -707,7 +708,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       weatherHandler.ResetAll();
 
       serialPortWeather.Close();
-      WeatherStationType = EnmResourceInfoReport.WeatherStationType.NoWeatherStation;
+      WeatherStationType = EnmResourceInfoReport.WeatherStationType.None;
     }
 
     /// <summary>

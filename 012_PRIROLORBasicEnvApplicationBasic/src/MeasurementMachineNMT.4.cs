@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // not be empty.
             maxPeakParameter.Value = maxPeakParameter.List[0].Value;
             frontend.Settings.SoundEnable = FrontendSettings.SoundRecording.On;
-            outputParameters["ServiceState"].Value = NMTServiceStates.Ready;
+            outputParameters["ServiceState"].Value = NMTServiceStates.Init;
             // Clears bit 4 of NMTStatus at the same time as the service state is set to Ready.
             outputParameters["NMTStatus"].ValueInt32 &= ~4;
             outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.Ready");
@@ -225,7 +225,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (args.stateOutputs)
             {
                 case NMTMeasurementStateMachine.StateOutputs.DoNoFunction:
-                    outputParameters["FeedBack"].Value = FeedBack.Stop;
+                    outputParameters["FeedBack"].Value = FeedBack.NoFunction;
                     break;
 
                 case NMTMeasurementStateMachine.StateOutputs.DoInitializeStopped:
@@ -261,7 +261,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        outputParameters["FeedBack"].Value = FeedBack.Warning;
+                        outputParameters["FeedBack"].Value = FeedBack.Continue;
                     }
 
                     nmtLeqAverager.Running = true;
@@ -381,14 +381,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 switch ((States)parameter.Value)
                 {
-                    case States.StartingMeasurement:
-                        outputParameters["MeasState"].Value = States.Preparing;
-                        model.CurrentUser.LastMeasState = States.Preparing;
+                    case States.RunningCalib:
+                        outputParameters["MeasState"].Value = States.Stopped;
+                        model.CurrentUser.LastMeasState = States.Stopped;
                         break;
 
-                    case States.Preparing:
-                        outputParameters["MeasState"].Value = States.Preparing;
-                        model.CurrentUser.LastMeasState = States.Preparing;
+                    case States.Stopped:
+                        outputParameters["MeasState"].Value = States.Stopped;
+                        model.CurrentUser.LastMeasState = States.Stopped;
                         break;
 
                     // A pause with no elapsed time means nothing has been measured yet. It is
@@ -396,8 +396,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case States.Paused:
                         if (slowDisplayBuffer.ElapsedTime == 0)
                         {
-                            outputParameters["MeasState"].Value = States.Preparing;
-                            model.CurrentUser.LastMeasState = States.Preparing;
+                            outputParameters["MeasState"].Value = States.Stopped;
+                            model.CurrentUser.LastMeasState = States.Stopped;
                         }
                         else
                         {
@@ -465,6 +465,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Leave();
         }
 
+        public override void StartCICCalibration(CICType typeOfCIC)
+        {
+        }
+
         public override void StopCICCalibration()
         {
         }
@@ -482,7 +486,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             // A calibration already running, or a change the user did not confirm, ends the call
             // quietly.
-            if (calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.Calibration))
+            if (calibration.CalibrationActive || !ConfirmChange(ConfirmedChange.Setup))
             {
                 Leave();
                 return;

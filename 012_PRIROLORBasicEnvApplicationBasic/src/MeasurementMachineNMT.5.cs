@@ -39,10 +39,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// parameter names take that channel's suffix.
 			switch((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
 			{
-				case ChannelUsed.Top:
+				case ChannelUsed.Channel1:
 					channel = TChannels.Ch1;
 					break;
-				case ChannelUsed.Bottom:
+				case ChannelUsed.Channel2:
 					channel = TChannels.Ch2;
 					break;
 				case ChannelUsed.BothChannels:
@@ -59,7 +59,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case InputEnum.TopSocket:
 					transducerUsedForCalibration = transducerDatabase.GetTopSocketTransducer(channel, false);
 					break;
-				case InputEnum.RearSocket:
+				case InputEnum.Direct:
 					transducerUsedForCalibration = transducerDatabase.GetRearSocketTransducer(channel, false);
 					break;
 				default:
@@ -89,14 +89,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Automatic calibration is used only when the top socket is paired with an
 				// automatic calibrator.
 				if((InputEnum.TopSocket == inputOfGUI) && 
-					(PersistentDataCalibratorType.Automatic == selectedCalibrator.CalibratorType))
+					(PersistentDataCalibratorType.Type4231 == selectedCalibrator.CalibratorType))
 				{
 					// if the input device (top/rear) is the top socket and the chosen calibrator 
 					// is the automatic calibrator, then changes must be done 
 					// to the frequency weighting and the autocalibration setting:
 					//
 					calibration.FrequencyWeight = FreqWeight.Z;
-					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Linear;
+					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
 					calibration.AutomaticCalibration = true;
 					//
 					// For a free field microphone, 0.15dB is subtracted:
@@ -120,7 +120,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				else if(FamilyEnum.Microphone == model.GetCurrentTransducer(channel).Family)
 				{
 					calibration.FrequencyWeight = FreqWeight.Z;
-					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.Linear;
+					model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
 					calibration.AutomaticCalibration = false;
 					calibration.CalibratorLevel = selectedCalibrator.ReferenceLevel;
 				}
@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// Various common settings:
 				//
-				frontend.Settings.PresetTimeMode = TOnOff._On;
+				frontend.Settings.PresetTimeMode = TOnOff.EOn;
 				model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = 
 					(float)(model.GetCurrentTransducer(channel).NominalSensitivity);
 				
@@ -147,7 +147,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					// Set microphone type
 					//
-					frontend.Settings.SetMicrophoneType(channel, MicrophoneType._4188);
+					frontend.Settings.SetMicrophoneType(channel, MicrophoneType.M4190);
 					// Starting level from the nominal sensitivity: 93.98 - 20·log10(S). Example: S
 					// = 0.05 gives 93.98 + 26.02 = 120.0 dB.
 					calibration.CurrentSensitivity = 
@@ -159,7 +159,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					//
 					if(FamilyEnum.Accelerometer == model.GetCurrentTransducer(channel).Family) 
 					{
-						frontend.Settings.SetAccelerometerType(channel, AccelerometerType._2635Voltage);
+						frontend.Settings.SetAccelerometerType(channel, AccelerometerType.Unknown);
 					}
 					// Same conversion with a 120 dB reference. Example: S = 1 gives 120 dB, and S
 					// = 10 gives 100 dB.
@@ -168,8 +168,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 				// Calibration runs with the 0.1 Hz high-pass filter. The previous filter is
 				// restored afterwards.
-				frontend.Settings.SetHighPassFilter(channel, THpfFrequency._0_1Hz);	
-				calibration.CurrentCalibrationState = CalibrationState.Measure;
+				frontend.Settings.SetHighPassFilter(channel, THpfFrequency.Hz01);	
+				calibration.CurrentCalibrationState = CalibrationState.InternalCalibration;
 			}
 			else                                        
 			{
@@ -182,8 +182,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				double deviationFromInitialCalibration = 0.0;
 				// Any state other than Calibrated or CalibrationError counts as an incomplete run.
 				// The old sensitivity is put back and no acceptance dialog is shown.
-				if((CalibrationState.Calibrated != calibration.CurrentCalibrationState) && 
-				   (CalibrationState.CalibrationError != calibration.CurrentCalibrationState))
+				if((CalibrationState.Success != calibration.CurrentCalibrationState) && 
+				   (CalibrationState.LevelStableOutOfRange != calibration.CurrentCalibrationState))
 				{
 					// the calibration did not complete (e.g. it was cancelled by the user),
 					// so the final part of the restore settings process is skipped
@@ -200,15 +200,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = oldSensitivityParameter;
 					model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = oldSensitivityParameter;
 					calibration.CalibrationSuccess = false;
-					calibration.CurrentCalibrationState = CalibrationState.CalibratorChangedWhenCalibrating;
+					calibration.CurrentCalibrationState = CalibrationState.Failed;
 				}
-				else if(CalibrationState.CalibrationError == calibration.CurrentCalibrationState)
+				else if(CalibrationState.LevelStableOutOfRange == calibration.CurrentCalibrationState)
 				{
 					// A failed measurement also keeps the old sensitivity. The user is only told,
 					// and the measurement is stopped after the popup.
 					model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = oldSensitivityParameter;
 					calibration.CalibrationSuccess = false;
-					calibration.CurrentCalibrationState = CalibrationState.CalibratorChangedWhenCalibrating;
+					calibration.CurrentCalibrationState = CalibrationState.Failed;
 					restoreSettings = false;
                     String message = model.Localization.GetString("CalibrationState.Enum.Failed");
                     message += ".\r\n";
@@ -239,7 +239,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						{
 							model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = oldSensitivityParameter;
 							calibration.CalibrationSuccess = false;
-							calibration.CurrentCalibrationState = CalibrationState.CalibratorChangedWhenCalibrating;
+							calibration.CurrentCalibrationState = CalibrationState.Failed;
 							restoreSettings = false;
 							String message = model.Localization.GetString("CalibrationState.Enum.Failed");
 							message += ".\r\n";
@@ -306,7 +306,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// back.
 					model.SystemParameters["LastCalibrationSensitivity"].ValueSingle = newSensitivity;
 					model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = newSensitivity;
-                    PopUpAnswer userAnswer = model.QueryUser(calParamDescription, PopUpButtons.YesAndNo, PopUpSeverity.Debug);
+                    PopUpAnswer userAnswer = model.QueryUser(calParamDescription, PopUpButtons.YesAndNo, PopUpSeverity.Information);
 					// restore settings:
 					bWasInit = Init;
 					Init = false;
@@ -320,7 +320,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = newSensitivity;
 						// A success is reported only after the user accepts.
 						calibration.CalibrationSuccess = true;
-						calibration.CurrentCalibrationState = CalibrationState.CalibrationSuccess;
+						calibration.CurrentCalibrationState = CalibrationState.Success;
                         
 						PushEnmResourceInfoReport();
 					}
@@ -330,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						//
 						model.SetupParameters["Sensitivity" + Model.ChannelName(channel)].ValueSingle = oldSensitivityParameter;
 						calibration.CalibrationSuccess = false;
-						calibration.CurrentCalibrationState = CalibrationState.CalibrateNotOK;
+						calibration.CurrentCalibrationState = CalibrationState.UserReject;
 					}
 				}
 				// This runs on every restore path, including cancel, error and rejection. It
@@ -360,15 +360,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case FamilyEnum.Microphone:
 					oldMicrophoneType = frontend.Settings.GetMicrophoneType(channel);
 					break;
-				case FamilyEnum.ElectroMagnetic_E:
+				case FamilyEnum.Auxiliary:
 					break;
 			}
 			oldHighPassFilter= frontend.Settings.GetHighPassFilter(channel);
 			oldSensitivityParameter = (float)model.SetupParameters["Sensitivity" + suffix].ValueSingle;
 			oldSoundRecordingMode = (SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value;
-			// Sound recording is forced to _Unknown while calibrating and restored from
+			// Sound recording is forced to Off while calibrating and restored from
 			// oldSoundRecordingMode afterwards.
-			model.SetupParameters["SoundRecordingMode"].Value = SoundRecordingMode._Unknown;
+			model.SetupParameters["SoundRecordingMode"].Value = SoundRecordingMode.Off;
 		}
 
 		/// <summary>
@@ -387,7 +387,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case FamilyEnum.Microphone:
 					frontend.Settings.SetMicrophoneType(channel, oldMicrophoneType);
 					break;
-				case FamilyEnum.ElectroMagnetic_E:
+				case FamilyEnum.Auxiliary:
 					break;
 			}
 			frontend.Settings.SetHighPassFilter(channel, oldHighPassFilter);
@@ -444,16 +444,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case ConfirmedChange.None:
 					return true;
 
-				case ConfirmedChange.SetupFile:
-				case ConfirmedChange.UserSelectableSetup:
-				case ConfirmedChange.DisplayFilter:
-                case ConfirmedChange.EnvelopeSetupFile:
+				case ConfirmedChange.Setup:
+				case ConfirmedChange.Template:
 					// Setup-type changes ask the user first when a warning is needed. Cancel
 					// refuses the change.
 					if(SetupChangeWarningNeeded())
 					{
 						string message = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
-						PopUpAnswer answer = model.QueryUser(message, PopUpButtons.YesCancel, PopUpSeverity.Warning);
+						PopUpAnswer answer = model.QueryUser(message, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
 						if(answer == PopUpAnswer.Cancel)
 						{
 							return false;
@@ -461,13 +459,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					else if(model.CurrentProject != null)
 					{
-						if((change == ConfirmedChange.SetupFile) || (change == ConfirmedChange.EnvelopeSetupFile))
+						if(change == ConfirmedChange.Setup)
 						{
 							// Saved automatically only for setup-file changes, when the project is
 							// dirty, was saved before, and no measurement is running.
 							if(systemParameters["ProjectDirty"].ValueBoolean == true && templateModel.CurrentProjectIsSaved == true)
 							{
-                                if (stateMachine.CurrentState == States.MeasurementStopped || stateMachine.CurrentState == States.Init)
+                                if (stateMachine.CurrentState == States.Stopped || stateMachine.CurrentState == States.Halted)
                                 {
                                     model.SaveProject(false);
                                 }
@@ -499,8 +497,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					return false;
 				}
 
-				case ConfirmedChange.DateTimeCorrection:
-				case ConfirmedChange.TimeZoneCorrection:
+				case ConfirmedChange.DateTime:
+				case ConfirmedChange.TimeZone:
 				{
                     DateTime now = DateTime.UtcNow;
 
@@ -516,11 +514,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						string res = "";
 						switch(change)
 						{
-							case ConfirmedChange.DateTimeCorrection:
+							case ConfirmedChange.DateTime:
 								res = "GUI.Warning.NoDateTimeChangeWhenMeasuring";
 								break;
 
-							case ConfirmedChange.TimeZoneCorrection:
+							case ConfirmedChange.TimeZone:
 								res = "GUI.Warning.NoTimeZoneChangeWhenMeasuring";
 								break;
 						}
@@ -533,19 +531,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						return true;
 					}
 				}
-
-				case ConfirmedChange.Autorange:
-					// Autorange is refused while the auto starter runs by timer. Otherwise it is
-					// allowed only when stopped or in Init.
-					if(autoStarter != null && autoStarter.RunByTimer == true)
-					{
-						return false;
-					}
-					else
-					{
-						bool autoRangeAllowed = (stateMachine.CurrentState == States.MeasurementStopped || stateMachine.CurrentState == States.Init);
-						return autoRangeAllowed;
-					}
 
 				// Unknown change kinds are refused.
 				default:
@@ -739,25 +724,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			int waitPeriodMs = WarningPeriodMs;
 			
 			WindScreenCorrection 
-				newCorrectionTop = WindScreenCorrection._Default, 
-				newCorrectionRear = WindScreenCorrection._Default;
+				newCorrectionTop = WindScreenCorrection.NoCorrection, 
+				newCorrectionRear = WindScreenCorrection.NoCorrection;
 			
 			IParameter timeRemaining = outputParameters["TimeRemaining"];
 			timeRemaining.Undefined = true;
 
 			bool environMentSupportingWindscreenDetectionFunctionality = true;
 
-			States lastState = States.Init;
+			States lastState = States.Halted;
 
 			switch(model.InstrumentType)
 			{
-				case InstrumentTypes._2250:
-				case InstrumentTypes._2270:
-				case InstrumentTypes._3560:
+				case InstrumentTypes.Type2250:
+				case InstrumentTypes.Type2270:
 					environMentSupportingWindscreenDetectionFunctionality = true;
 					break;
-				case InstrumentTypes._2260:
-				case InstrumentTypes._Unknown:
+				case InstrumentTypes.TypeUnknown:
 					environMentSupportingWindscreenDetectionFunctionality = false;
 					break;
 				// Instrument types not listed keep detection enabled.
@@ -810,7 +793,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						// The windscreen is checked only when stopped or in Init. Otherwise the
 						// correction flags stay false.
-						if(stateMachine.CurrentState == States.Init || stateMachine.CurrentState == States.MeasurementStopped)
+						if(stateMachine.CurrentState == States.Halted || stateMachine.CurrentState == States.Stopped)
 						{
 							CheckWindScreen(out newCorrectionTop, out correctionNeededTop,
 								out newCorrectionRear, out correctionNeededRear);
@@ -867,15 +850,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									lastState = States.Running;
 								}
 							}
-							else if(stateMachine.CurrentState == States.Init || stateMachine.CurrentState == States.MeasurementStopped)
+							else if(stateMachine.CurrentState == States.Halted || stateMachine.CurrentState == States.Stopped)
 							{
-								if(lastState != States.Init)
+								if(lastState != States.Halted)
 								{
 									if(frontend.GetCCLError == true && model.Timers.TimerStart == false)
 									{
                                         model.QueryUser(model.Localization.GetString("GUI.Warning.CCLDCorruptData"), PopUpButtons.Ok, PopUpSeverity.Warning);
 									}
-									lastState = States.Init;
+									lastState = States.Halted;
 								}
 							}
 						}
@@ -1004,12 +987,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Monitor.Enter(this);
             try
             {
-				 // The watchdog is optional. Calibration gets every command except StreamingOn.
+				 // The watchdog is optional. Calibration gets every command except None.
 				 if(watchdog != null)
 				{
 					 watchdog.CommandHandler(commandType, data);
 				 }
-                if (commandType != CommandType.StreamingOn)
+                if (commandType != CommandType.None)
                 {
                     calibration.CommandHandler(commandType, data);
                 }
@@ -1077,9 +1060,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// king the calls off.
 				// M1062 - 8.5 - Parameter race condition 
 				//  - same issue could take place during shutdown.... 
-				if (this.m_StreamerManager != null || commandType != CommandType.StreamingData)
+				if (this.m_StreamerManager != null || commandType != CommandType.Compute)
 				{
-					// StreamingData ticks reach these blocks only once the streamer manager
+					// Compute ticks reach these blocks only once the streamer manager
 					// exists. All other commands always reach them.
 					cicData.CommandHandler(commandType, data);
 					timeSynchronization.CommandHandler(commandType, data);
@@ -1097,8 +1080,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 fastDisplayBuffer.CommandHandler(commandType, data);
                 slowDisplayBuffer.CommandHandler(commandType, data);
 				weatherUpdate.CommandHandler(commandType, data);
-				// The cast to Timers is reached only for StreamingData commands.
-				if (currentTime.Ticks != 0 && commandType == CommandType.StreamingData && (FrontendBase.Timers)data == FrontendBase.Timers.TimerStart)
+				// The cast to Timers is reached only for Compute commands.
+				if (currentTime.Ticks != 0 && commandType == CommandType.Compute && (FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 				{
 					// The measurement data time is published only on whole seconds and only while
 					// no measurement is busy.

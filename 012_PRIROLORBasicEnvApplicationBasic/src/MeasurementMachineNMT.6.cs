@@ -231,18 +231,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				maxLevelParameter.Value = maxLevelParameter.List[ids].Value;
 
 				// Compressed sample rate config
-				if ( setupInfo.recordingQuality == NMTSoundRecordingQuality.Compressed )
+				if ( setupInfo.recordingQuality == NMTSoundRecordingQuality.Listening )
 				{
 					// Continuous mode never reaches this branch, because Setup forces it to
-					// uncompressed, so continuous recording always runs at 32768 Hz with AGC.
-					setupParameters["SoundSampleFrequency"].Value = SoundSampleFrequency._8192;
-					setupParameters["SoundRecordingAutomaticGainControl"].Value = AutomaticGainControlType.NO_AGC;
+					// Analysis, so continuous recording always runs at 48 kHz with AGC.
+					setupParameters["SoundSampleFrequency"].Value = SoundSampleFrequency.SF8kHz;
+					setupParameters["SoundRecordingAutomaticGainControl"].Value = AutomaticGainControlType.Off;
 					maxLevelParameter.Enabled = false;
 				}
 				else
 				{
-					setupParameters["SoundSampleFrequency"].Value = SoundSampleFrequency._32768;
-					setupParameters["SoundRecordingAutomaticGainControl"].Value = AutomaticGainControlType.AGC_ON_NORMAL;
+					setupParameters["SoundSampleFrequency"].Value = SoundSampleFrequency.SF48kHz;
+					setupParameters["SoundRecordingAutomaticGainControl"].Value = AutomaticGainControlType.On;
 
 				}
 				setupParameters["NMTSoundRecordingQuality"].Value = setupInfo.recordingQuality;
@@ -461,19 +461,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// them.
 			switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
 			{
-				case ChannelUsed.A:
+				case ChannelUsed.Channel1:
 					{
 						usedChannel = TChannels.Ch1;
 						break;
 					}
 
-				case ChannelUsed.B:
+				case ChannelUsed.Channel2:
 					{
 						usedChannel = TChannels.Ch2;
 						break;
 					}
 
-				case ChannelUsed.Dual:
+				case ChannelUsed.BothChannels:
 					{
 						throw new NotSupportedException();
 					}
@@ -496,7 +496,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				IPersistentDataTransducer currentPersistentDataTransducer = this.model.GetCurrentTransducer( usedChannel );
 
-				MicrophoneType microphoneType = MicrophoneType.NONE;
+				MicrophoneType microphoneType = MicrophoneType.Unknown;
 
 				if
 				(
@@ -511,68 +511,45 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				WindScreenCorrection windScreenCorrection = this.frontend.Settings.GetWindScreenCorrection(usedChannel);
 
-				EnmResourceInfoReport.CorrectionFilterType correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.None;
+				EnmResourceInfoReport.CorrectionFilterType correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Uncompensated;
 
 				// Only the 4189 depends on both windscreen and sound field. Combinations not
-				// listed, such as 4189 without windscreen in a diffuse field, report None.
+				// listed, such as 4189 without windscreen in a diffuse field, report Uncompensated.
 				if ( MicrophoneType.M4189 == microphoneType )
 				{
-					if ( WindScreenCorrection.None == windScreenCorrection )
+					if ( WindScreenCorrection.NoCorrection == windScreenCorrection )
 					{
 						if ( SoundField.FreeField == soundField )
 						{
-							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.FreefieldNo;
+							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Uncompensated;
 						}
 					}
-					else if ( WindScreenCorrection.WithUA0237 == windScreenCorrection ||
-							  WindScreenCorrection.WithUA1650Windscreen == windScreenCorrection )
+					else if ( WindScreenCorrection.UA0237 == windScreenCorrection ||
+							  WindScreenCorrection.UA1650 == windScreenCorrection )
 					{
 						if ( SoundField.FreeField == soundField )
 						{
-							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.FreefieldUAXXXX;
+							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Type4189_Frontal_Windscreen_UA_0237;
 						}
-						else if ( SoundField.DiffusField == soundField )
+						else if ( SoundField.DifuseField == soundField )
 						{
-							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.DiffusefieldUAXXXX;
+							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Type4189_Random_Windscreen_UA_0237;
 						}
 					}
-					else if ( windScreenCorrection == WindScreenCorrection.Reflections )
-					{
-						if ( SoundField.FreeField == soundField )
-						{
-							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.FreefieldUnderIndicatedValues;
-						}
-						else if ( SoundField.DiffusField == soundField )
-						{
-							correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.DiffusefieldUnderIndicatedValues;
-						}
-					}
-				}
-				else if ( MicrophoneType.Type4955 == microphoneType )
-				{
-					correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Type4955;
 				}
 				else if ( MicrophoneType.M4950 == microphoneType )
 				{
 					if ( SoundField.FreeField == soundField )
 					{
-						correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.FreefieldPhasecorrected;
+						correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Uncompensated;
 					}
-					else if ( SoundField.DiffusField == soundField )
+					else if ( SoundField.DifuseField == soundField )
 					{
-						correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.DiffusfieldPhasecorrected;
+						correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Uncompensated;
 					}
-				}
-				else if ( MicrophoneType.Type2670 == microphoneType )
-				{
-					correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.Type2670;
-				}
-				else if ( MicrophoneType.BlueKeyMicrophone == microphoneType )
-				{
-					correctionFilterType = EnmResourceInfoReport.CorrectionFilterType.BlueKey;						
 				}
 
-				EnmResourceInfoReport.TransducerInputType transducerInputType = EnmResourceInfoReport.TransducerInputType.NotApplicable;
+				EnmResourceInfoReport.TransducerInputType transducerInputType = EnmResourceInfoReport.TransducerInputType.Unspecified;
 
 				string strChannelName = PRIROLOR.BasicEnv.Application.Model.ChannelName( usedChannel );
 
@@ -580,31 +557,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				switch ( input )
 				{
-					case InputEnum.Input4To20mA:
-					{
-						transducerInputType = EnmResourceInfoReport.TransducerInputType.FourToTwentyMilliamperes;
-						break;
-					}
-					case InputEnum.InputCCLD:
-					{
-						transducerInputType = EnmResourceInfoReport.TransducerInputType.InputCCLD;
-						break;
-					}
-
 					default:
 					{
-						transducerInputType = EnmResourceInfoReport.TransducerInputType.NotApplicable;
+						transducerInputType = EnmResourceInfoReport.TransducerInputType.Unspecified;
 						break;
 					}
 				}
 
-				EnmResourceInfoReport.TransducerType selectedTransducerType = EnmResourceInfoReport.TransducerType.None;
+				EnmResourceInfoReport.TransducerType selectedTransducerType = EnmResourceInfoReport.TransducerType.Unknown;
 
 				FamilyEnum family = ( currentPersistentDataTransducer != null ) ? currentPersistentDataTransducer.Family : default( FamilyEnum );
 
 				if ( currentPersistentDataTransducer == null )
 				{
-					selectedTransducerType = EnmResourceInfoReport.TransducerType.None;
+					selectedTransducerType = EnmResourceInfoReport.TransducerType.Unknown;
 				}
 				else
 				{
@@ -620,15 +586,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							selectedTransducerType = EnmResourceInfoReport.TransducerType.Accelerometer;
 							break;
 						}
-						case FamilyEnum.Humidity:
-						{
-							selectedTransducerType = EnmResourceInfoReport.TransducerType.CO2humidity;
-							break;
-						}
 
 						default:
 						{
-							selectedTransducerType = EnmResourceInfoReport.TransducerType.None;
+							selectedTransducerType = EnmResourceInfoReport.TransducerType.Unknown;
 							break;
 						}
 					}
@@ -726,7 +687,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						{
 							// Ignore this parameter and assume uncompressed PCM sample stream for correct handling of continuous samples saved
 							// and transmission of batch witout any time gaps in between
-							newSetupInfo.recordingQuality = NMTSoundRecordingQuality.Uncompressed;
+							newSetupInfo.recordingQuality = NMTSoundRecordingQuality.Analysis;
 						}
 						// A freqWeight2 of -1 means no second weighting was sent, so
 						// broadBandFreqWeight keeps its parsed value. Primary weightings other
@@ -737,27 +698,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							{
 								case FreqWeight.A:
 									if ( newSetupInfo.freqWeight2 == FreqWeight.Z )
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.AZ;
+									else
 										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.AC;
-									else
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.ALowpass;
 									break;
-								case FreqWeight.ALowpass:
+								case FreqWeight.B:
 									if ( newSetupInfo.freqWeight2 == FreqWeight.Z )
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.ADenominator;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.BZ;
 									else
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.APBLowpass;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.BC;
 									break;
 								case FreqWeight.C:
 									if ( newSetupInfo.freqWeight2 == FreqWeight.A )
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.ALowpass;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.AC;
 									else
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.APBLowpass;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.CZ;
 									break;
 								case FreqWeight.Z:
 									if ( newSetupInfo.freqWeight2 == FreqWeight.A )
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.AC;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.AZ;
 									else
-										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.ADenominator;
+										newSetupInfo.broadBandFreqWeight = BroadBandFreqWeight.CZ;
 									break;
 							}
 						}

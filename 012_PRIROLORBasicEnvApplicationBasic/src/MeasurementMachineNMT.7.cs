@@ -7,7 +7,6 @@ using PRIROLOR.BasicEnv.DebugTraces;
 using PRIROLOR.Platform.Utility;
 using NMTStreamer;
 using Timer = System.Timers.Timer;
-using DataStatus=NMTStreamer.DataStatus;
 using System.Timers;
 using Microsoft.Win32;
 using String = System.String;
@@ -321,8 +320,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (m_StreamerManager != null)
             {
                 outputParameters["ServiceState"].Value = NMTServiceStates.Paused;
-                // Bit 0x4 is set from the pause request until a path sets Ready or
-                // MediaRediscoverd. The OR and AND-NOT keep the other status bits. MissingMedia
+                // Bit 0x4 is set from the pause request until a path sets Init (Ready) or
+                // Success. The OR and AND-NOT keep the other status bits. Pausing (missing media)
                 // paths leave the bit set.
                 outputParameters["NMTStatus"].ValueInt32 |= 0x4;
                 outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.WaitForStreamerPause");
@@ -332,7 +331,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Without a streamer manager there is nothing to pause, so the service returns
                 // straight to Ready.
-                outputParameters["ServiceState"].Value = NMTServiceStates.Ready;
+                outputParameters["ServiceState"].Value = NMTServiceStates.Init;
                 outputParameters["NMTStatus"].ValueInt32 &= ~0x4;
                 outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.NoStreamer");
             }           
@@ -362,22 +361,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }                    
                     else
                     {//Ready to Remove                        
-                        outputParameters["ServiceState"].Value = NMTServiceStates.ReadyToRemove;
+                        outputParameters["ServiceState"].Value = NMTServiceStates.Paused;
                         outputParameters["NMTStatus"].ValueInt32 |= 0x4;
                         outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.RemoveDisk");
                     }
                     break;
 
-                case PauseResumeErrorCode.DiskResumeOtherKey:
-                case PauseResumeErrorCode.DiskResumeNoSetup:
-                case PauseResumeErrorCode.DiskResumeEmpty:
-                case PauseResumeErrorCode.InvalidDisk:
+                case PauseResumeErrorCode.ErrorIncorrectDisk:
+                case PauseResumeErrorCode.ErrorSetupMissing:
+                case PauseResumeErrorCode.ErrorDatastoreMissing:
+                case PauseResumeErrorCode.ErrorFatal:
                     // These codes belong to resuming, so getting them after a pause request is
                     // treated as a program error rather than shown to the user.
                     throw new InvalidProgramException("Fatal error pausing streamer");                                        
 
-                case PauseResumeErrorCode.DiskNotPaused:
-                    outputParameters["ServiceState"].Value = NMTServiceStates.Ready;
+                case PauseResumeErrorCode.ErrorAutoConnectOn:
+                    outputParameters["ServiceState"].Value = NMTServiceStates.Init;
                     outputParameters["NMTStatus"].ValueInt32 &= ~0x4;
                     outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.AutoConnectOn");
                     break;
@@ -393,50 +392,50 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case PauseResumeErrorCode.Success:
                     nmtSoundRecordingBlock.Enable(); 
-                    // MissingMedia is left by an earlier resume that failed on the disk contents,
+                    // Pausing (missing media) is left by an earlier resume that failed on the disk contents,
                     // so a successful retry reports the media as rediscovered instead of plain
                     // Ready.
-                    if ((NMTServiceStates)outputParameters["ServiceState"].Value == NMTServiceStates.MissingMedia)
+                    if ((NMTServiceStates)outputParameters["ServiceState"].Value == NMTServiceStates.Pausing)
                     {
-                        outputParameters["ServiceState"].Value = NMTServiceStates.MediaRediscoverd;                                                
+                        outputParameters["ServiceState"].Value = NMTServiceStates.Success;                                                
                         outputParameters["NMTStatus"].ValueInt32 &= ~0x4;
                         outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.Success");
                         
                     }
                     else if ((NMTServiceStates)outputParameters["ServiceState"].Value == NMTServiceStates.DismountFailed)
                     {
-                        outputParameters["ServiceState"].Value = NMTServiceStates.Ready;
+                        outputParameters["ServiceState"].Value = NMTServiceStates.Init;
                         outputParameters["NMTStatus"].ValueInt32 &= ~0x4;
                         outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.DismountFailed");
                     }
                     else
                     {
-                        outputParameters["ServiceState"].Value = NMTServiceStates.Ready;
+                        outputParameters["ServiceState"].Value = NMTServiceStates.Init;
                         outputParameters["NMTStatus"].ValueInt32 &= ~0x4;
                         outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.Ready");
                     }
                    
                     break;
 
-                case PauseResumeErrorCode.InvalidDisk:
-                case PauseResumeErrorCode.DiskNotPaused:
+                case PauseResumeErrorCode.ErrorFatal:
+                case PauseResumeErrorCode.ErrorAutoConnectOn:
                     // InvalidDisk and DiskNotPaused are not expected after a resume request; they
                     // end the callback with an exception.
                     throw new InvalidProgramException("Fatal error resuming streamer");                    
                     
-                case PauseResumeErrorCode.DiskResumeEmpty:
+                case PauseResumeErrorCode.ErrorDatastoreMissing:
                     // The streamer stays paused and recording stays disabled; the user can insert
                     // another disk and resume again.
-                    outputParameters["ServiceState"].Value = NMTServiceStates.MissingMedia;
+                    outputParameters["ServiceState"].Value = NMTServiceStates.Pausing;
                     outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.DatastoreMissing");
                     break;
 
-                case PauseResumeErrorCode.DiskResumeOtherKey:
-                    outputParameters["ServiceState"].Value = NMTServiceStates.MissingMedia;
+                case PauseResumeErrorCode.ErrorIncorrectDisk:
+                    outputParameters["ServiceState"].Value = NMTServiceStates.Pausing;
                     outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.IncorrectDisk");
                     break;
-                case PauseResumeErrorCode.DiskResumeNoSetup:
-                    outputParameters["ServiceState"].Value = NMTServiceStates.MissingMedia;
+                case PauseResumeErrorCode.ErrorSetupMissing:
+                    outputParameters["ServiceState"].Value = NMTServiceStates.Pausing;
                     outputParameters["ServiceMessage"].ValueString = model.Localization.GetString("GUI.NMT.Service.SetupMissing");
                     break;
 

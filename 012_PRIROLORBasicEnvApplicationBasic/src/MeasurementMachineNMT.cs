@@ -85,8 +85,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     private AlarmData alarmData;
     private INoiseAcquisition m_NoiseAcquisition;
 
-    private NMTStreamer.EnmResourceInfoReport.GPSType m_gpsType = EnmResourceInfoReport.GPSType.NoGPS;
-    private NMTStreamer.EnmResourceInfoReport.WeatherStationType m_weatherStationType = EnmResourceInfoReport.WeatherStationType.NoPortable;
+    private NMTStreamer.EnmResourceInfoReport.GPSType m_gpsType = EnmResourceInfoReport.GPSType.None;
+    private NMTStreamer.EnmResourceInfoReport.WeatherStationType m_weatherStationType = EnmResourceInfoReport.WeatherStationType.None;
 
     /// <summary>
     /// volatile because it is read from the parameter handlers while it may be set from the
@@ -132,19 +132,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
         case ParameterChange.Value:
-        // The hardware-handled notification is treated the same as a plain value change.
-        case ParameterChange.ValueAfterHardwareHandling:
+        // A defaulted value is treated the same as a plain value change.
+        case ParameterChange.Defaulted:
           CpbBandwidth CpbBandwidth = (CpbBandwidth)parameter.Value;
           DSPCpbBandwidth cpbBandwidth;
-          // Only the IEC619722007 bandwidth selects that DSP program; every other value falls back
-          // to the original filter.
-          if (CpbBandwidth == CpbBandwidth.IEC619722007)
+          // Only the Octaves bandwidth selects that DSP program; every other value falls back
+          // to third octaves.
+          if (CpbBandwidth == CpbBandwidth.Octaves)
           {
-            cpbBandwidth = DSPCpbBandwidth.IEC619722007;
+            cpbBandwidth = DSPCpbBandwidth.Octaves;
           }
           else
           {
-            cpbBandwidth = DSPCpbBandwidth.OriginalFilter;
+            cpbBandwidth = DSPCpbBandwidth.ThirdOctaves;
           }
           if (measurementsSupported)
           {
@@ -153,8 +153,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           ActionsAfterChange();
           break;
 
-        // A change of list alone only marks the setup as changed; nothing is sent to hardware.
-        case ParameterChange.List:
+        // A change of value domain alone only marks the setup as changed; nothing is sent to hardware.
+        case ParameterChange.ValueDomain:
           SetupParameterChanged(true);
           break;
       }
@@ -171,11 +171,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
         case ParameterChange.Value:
-        case ParameterChange.ValueAfterHardwareHandling:
+        case ParameterChange.Defaulted:
           ActionsAfterChange();
           break;
 
-        case ParameterChange.List:
+        case ParameterChange.ValueDomain:
           SetupParameterChanged(true);
           break;
       }
@@ -261,7 +261,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
         case ParameterChange.Value:
-        case ParameterChange.ValueAfterHardwareHandling:
+        case ParameterChange.Defaulted:
           BroadBandFreqWeight freqWeight = (BroadBandFreqWeight) parameter.Value;
 
           // Dependent setting lists are adjusted before the hardware is set, so the AuxOutput and
@@ -278,32 +278,32 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             frontend.Settings.AUXOutput = (AUXOutputType) setupParameters["AuxOutput"].Value;
             frontend.Settings.HeadphoneOutput = (HeadphoneOutputType) systemParameters["HeadphoneOutput"].Value;
 
-            FreqWeight fwFreqWeighting = FreqWeight.a;
-            FreqWeight fwFreqWeighting2 = FreqWeight.c;
+            FreqWeight fwFreqWeighting = FreqWeight.A;
+            FreqWeight fwFreqWeighting2 = FreqWeight.C;
 
-            // Main and second weighting per broadband choice: ac gives A and C, lin gives A and Z,
-            // Cc gives CCeq and C, CC gives CCeq and Z. An unmatched value keeps the defaults A
+            // Main and second weighting per broadband choice: AC gives A and C, AZ gives A and Z,
+            // BC gives B and C, BZ gives B and Z. An unmatched value keeps the defaults A
             // and C.
             switch (freqWeight)
             {
-              case BroadBandFreqWeight.ac:
-                fwFreqWeighting = FreqWeight.a;
-                fwFreqWeighting2 = FreqWeight.c;
+              case BroadBandFreqWeight.AC:
+                fwFreqWeighting = FreqWeight.A;
+                fwFreqWeighting2 = FreqWeight.C;
                 break;
 
-              case BroadBandFreqWeight.lin:
-                fwFreqWeighting = FreqWeight.a;
-                fwFreqWeighting2 = FreqWeight.z;
+              case BroadBandFreqWeight.AZ:
+                fwFreqWeighting = FreqWeight.A;
+                fwFreqWeighting2 = FreqWeight.Z;
                 break;
 
-              case BroadBandFreqWeight.Cc:
-                fwFreqWeighting = FreqWeight.Cceq;
-                fwFreqWeighting2 = FreqWeight.c;
+              case BroadBandFreqWeight.BC:
+                fwFreqWeighting = FreqWeight.B;
+                fwFreqWeighting2 = FreqWeight.C;
                 break;
 
-              case BroadBandFreqWeight.CC:
-                fwFreqWeighting = FreqWeight.Cceq;
-                fwFreqWeighting2 = FreqWeight.z;
+              case BroadBandFreqWeight.BZ:
+                fwFreqWeighting = FreqWeight.B;
+                fwFreqWeighting2 = FreqWeight.Z;
                 break;
             }
 
@@ -327,7 +327,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           SetupParameterChanged(true);
           break;
 
-        case ParameterChange.List:
+        case ParameterChange.ValueDomain:
           SetupParameterChanged(true);
           break;
       }
@@ -344,7 +344,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
         case ParameterChange.Value:
-        case ParameterChange.ValueAfterHardwareHandling:
+        case ParameterChange.Defaulted:
           FreqWeight freqWeight = (FreqWeight) parameter.Value;
 
           if (measurementsSupported)
@@ -363,14 +363,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           SetupParameterChanged(true);
           break;
 
-        case ParameterChange.List:
+        case ParameterChange.ValueDomain:
           SetupParameterChanged(true);
           break;
       }
     }
 
     /// <summary>
-    /// Swaps A-weighted choices for CCeq choices, or back, in every setting that depends on the
+    /// Swaps A-weighted choices for B choices, or back, in every setting that depends on the
     /// broadband weighting, so no setting offers a weighting the measurement cannot deliver. Each
     /// setting gets a rewritten list, and its current value is remapped when it held a swapped
     /// entry. Lists keep their length and order except for headphone output. BroadBandFreqWeight
@@ -385,9 +385,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       int i;
       FreqWeight fw;
 
-      // Cc and CC both use CCeq as the main weighting (see BroadBandFreqWeightAfterChangeHandler),
+      // BC and BZ both use B as the main weighting (see BroadBandFreqWeightAfterChangeHandler),
       // so A-weighted entries are replaced.
-      if (freqWeight == BroadBandFreqWeight.Cc || freqWeight == BroadBandFreqWeight.CC)
+      if (freqWeight == BroadBandFreqWeight.BC || freqWeight == BroadBandFreqWeight.BZ)
       {
         // reject A-weighting
         parameter = setupParameters["PeakFreqWeight"];
@@ -399,9 +399,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           fw = (FreqWeight) parameter.List[i].Value;
-          if (fw == FreqWeight.a)
+          if (fw == FreqWeight.A)
           {
-            newList[i] = FreqWeight.Cceq;
+            newList[i] = FreqWeight.B;
           }
           else
           {
@@ -411,9 +411,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         ((IValueDomainExplicitList) element).ListValues = (newList);
         model.Localization.Localize(parameter, parameter.Name);
 
-        if (parameterValue == FreqWeight.a)
+        if (parameterValue == FreqWeight.A)
         {
-          parameter.Value = FreqWeight.Cceq;
+          parameter.Value = FreqWeight.B;
         }
 
         parameter = systemParameters["HeadphoneOutput"];
@@ -424,44 +424,44 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // compound earlier substitutions.
         var fullList2 = new object[] {
           HeadphoneOutputType.AnnotationsOnly,
-          HeadphoneOutputType.OnABMetering,
-          HeadphoneOutputType.OnLinear,
-          HeadphoneOutputType.OnCMetering,
-          HeadphoneOutputType.OnCCeqMetering
+          HeadphoneOutputType.InputAWeighted,
+          HeadphoneOutputType.InputZWeighted,
+          HeadphoneOutputType.InputCWeighted,
+          HeadphoneOutputType.Input
         };
         ((IValueDomainExplicitList) element).ListValues = (fullList2);
-        // Room for one entry fewer than the full five-entry list: OnCCeqMetering is dropped and
-        // OnABMetering becomes OnABCeqMetering, so with a C/CCeq weighting the headphone choices
-        // are Off, OnABCeqMetering, OnLinear and OnCMetering.
+        // Room for one entry fewer than the full five-entry list: Input is dropped and
+        // InputAWeighted becomes InputBWeighted, so with a C/B weighting the headphone choices
+        // are Off, InputBWeighted, InputZWeighted and InputCWeighted.
         newList = new object[parameter.List.Count - 1];
         int count = 0;
         for (i = 0; i < parameter.List.Count; i++)
         {
           HeadphoneOutputType hp = (HeadphoneOutputType) parameter.List[i].Value;
-          if (hp == HeadphoneOutputType.OnABMetering)
+          if (hp == HeadphoneOutputType.InputAWeighted)
           {
-            newList[count++] = HeadphoneOutputType.OnABCeqMetering;
+            newList[count++] = HeadphoneOutputType.InputBWeighted;
           }
-          else if (hp != HeadphoneOutputType.OnCCeqMetering)
+          else if (hp != HeadphoneOutputType.Input)
           {
             newList[count++] = hp;
           }
         }
 
-        // The value is moved off OnCCeqMetering before the shortened list is installed, because
+        // The value is moved off Input before the shortened list is installed, because
         // that entry no longer exists in the new list.
-        if (parameterValue2 == HeadphoneOutputType.OnCCeqMetering)
+        if (parameterValue2 == HeadphoneOutputType.Input)
         {
-          parameter.Value = HeadphoneOutputType.OnCMetering;
+          parameter.Value = HeadphoneOutputType.InputCWeighted;
         }
 
         ((IValueDomainExplicitList) element).ListValues = (newList);
 
-        // The AB value is moved only after the new list is installed, since OnABCeqMetering exists
+        // The AB value is moved only after the new list is installed, since InputBWeighted exists
         // only in the new list.
-        if (parameterValue2 == HeadphoneOutputType.OnABMetering)
+        if (parameterValue2 == HeadphoneOutputType.InputAWeighted)
         {
-          parameter.Value = HeadphoneOutputType.OnABCeqMetering;
+          parameter.Value = HeadphoneOutputType.InputBWeighted;
         }
         model.Localization.Localize(parameter, parameter.Name);
 
@@ -472,9 +472,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           fw = (FreqWeight) parameter.List[i].Value;
-          if (fw == FreqWeight.a)
+          if (fw == FreqWeight.A)
           {
-            newList[i] = FreqWeight.Cceq;
+            newList[i] = FreqWeight.B;
           }
           else
           {
@@ -484,9 +484,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         ((IValueDomainExplicitList) element).ListValues = (newList);
 
-        if (parameterValue == FreqWeight.a)
+        if (parameterValue == FreqWeight.A)
         {
-          parameter.Value = FreqWeight.Cceq;
+          parameter.Value = FreqWeight.B;
         }
 
         model.Localization.Localize(parameter, parameter.Name);
@@ -498,14 +498,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           AUXOutputType aux = (AUXOutputType) parameter.List[i].Value;
-          if (aux == AUXOutputType.OnABMetering)
+          if (aux == AUXOutputType.InputAWeighted)
           {
-            aux = AUXOutputType.OnABCeqMetering;
+            aux = AUXOutputType.InputBWeighted;
             newList[i] = aux;
           }
-          else if (aux == AUXOutputType.OnCMetering)
+          else if (aux == AUXOutputType.InputCWeighted)
           {
-            aux = AUXOutputType.OnCCeqMetering;
+            aux = AUXOutputType.Input;
             newList[i] = aux;
           }
           else
@@ -516,19 +516,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         ((IValueDomainExplicitList) element).ListValues = (newList);
 
-        if (parameterValue3 == AUXOutputType.OnABMetering)
+        if (parameterValue3 == AUXOutputType.InputAWeighted)
         {
-          parameter.Value = AUXOutputType.OnABCeqMetering;
+          parameter.Value = AUXOutputType.InputBWeighted;
         }
-        else if (parameterValue3 == AUXOutputType.OnCMetering)
+        else if (parameterValue3 == AUXOutputType.InputCWeighted)
         {
-          parameter.Value = AUXOutputType.OnCCeqMetering;
+          parameter.Value = AUXOutputType.Input;
         }
 
         model.Localization.Localize(parameter, parameter.Name);
 
-        // Statistics mapping: AWeighted to CCeqFree, AWeightedExceedance to CCeqExceedance, Flat
-        // to CWeighted. The reverse branch undoes exactly this mapping.
+        // Statistics mapping: Leq to LBeq, LAF to LBF, LAS
+        // to LBS. The reverse branch undoes exactly this mapping.
         parameter = setupParameters["StatisticsBase"];
         StatisticsBase parameterValue4 = (StatisticsBase) parameter.Value;
         element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
@@ -536,17 +536,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           StatisticsBase stats = (StatisticsBase) parameter.List[i].Value;
-          if (stats == StatisticsBase.AWeighted)
+          if (stats == StatisticsBase.Leq)
           {
-            newList[i] = StatisticsBase.CCeqFree;
+            newList[i] = StatisticsBase.LBeq;
           }
-          else if (stats == StatisticsBase.AWeightedExceedance)
+          else if (stats == StatisticsBase.LAF)
           {
-            newList[i] = StatisticsBase.CCeqExceedance;
+            newList[i] = StatisticsBase.LBF;
           }
-          else if (stats == StatisticsBase.Flat)
+          else if (stats == StatisticsBase.LAS)
           {
-            newList[i] = StatisticsBase.CWeighted;
+            newList[i] = StatisticsBase.LBS;
           }
           else
           {
@@ -556,17 +556,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         ((IValueDomainExplicitList) element).ListValues = (newList);
 
-        if (parameterValue4 == StatisticsBase.AWeighted)
+        if (parameterValue4 == StatisticsBase.Leq)
         {
-          parameter.Value = StatisticsBase.CCeqFree;
+          parameter.Value = StatisticsBase.LBeq;
         }
-        else if (parameterValue4 == StatisticsBase.AWeightedExceedance)
+        else if (parameterValue4 == StatisticsBase.LAF)
         {
-          parameter.Value = StatisticsBase.CCeqExceedance;
+          parameter.Value = StatisticsBase.LBF;
         }
-        else if (parameterValue4 == StatisticsBase.Flat)
+        else if (parameterValue4 == StatisticsBase.LAS)
         {
-          parameter.Value = StatisticsBase.CWeighted;
+          parameter.Value = StatisticsBase.LBS;
         }
 
         model.Localization.Localize(parameter, parameter.Name);
@@ -582,9 +582,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           for (i = 0; i < parameter.List.Count; i++)
           {
             fw = (FreqWeight) parameter.List[i].Value;
-            if (fw == FreqWeight.a)
+            if (fw == FreqWeight.A)
             {
-              newList[i] = FreqWeight.Cceq;
+              newList[i] = FreqWeight.B;
             }
             else
             {
@@ -594,13 +594,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           ((IValueDomainExplicitList) element).ListValues = (newList);
           model.Localization.Localize(parameter, parameter.Name);
 
-          if (parameterValue == FreqWeight.a)
+          if (parameterValue == FreqWeight.A)
           {
-            parameter.Value = FreqWeight.Cceq;
+            parameter.Value = FreqWeight.B;
           }
         }
       }
-      else if (freqWeight == BroadBandFreqWeight.ac || freqWeight == BroadBandFreqWeight.lin)
+      else if (freqWeight == BroadBandFreqWeight.AC || freqWeight == BroadBandFreqWeight.AZ)
       {
         // need to modify parameters
         parameter = setupParameters["PeakFreqWeight"];
@@ -610,9 +610,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           fw = (FreqWeight) parameter.List[i].Value;
-          if (fw == FreqWeight.Cceq)
+          if (fw == FreqWeight.B)
           {
-            newList[i] = FreqWeight.a;
+            newList[i] = FreqWeight.A;
           }
           else
           {
@@ -620,9 +620,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
         }
         ((IValueDomainExplicitList) element).ListValues = (newList);
-        if (parameterValue == FreqWeight.Cceq)
+        if (parameterValue == FreqWeight.B)
         {
-          parameter.Value = FreqWeight.a;
+          parameter.Value = FreqWeight.A;
         }
         model.Localization.Localize(parameter, parameter.Name);
 
@@ -631,40 +631,40 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         element = parameter.ValueDomain.Elements[0] as IValueDomainExplicitList;
         var fullList = new object[] {
           HeadphoneOutputType.AnnotationsOnly,
-          HeadphoneOutputType.OnABMetering,
-          HeadphoneOutputType.OnLinear,
-          HeadphoneOutputType.OnCMetering,
-          HeadphoneOutputType.OnCCeqMetering
+          HeadphoneOutputType.InputAWeighted,
+          HeadphoneOutputType.InputZWeighted,
+          HeadphoneOutputType.InputCWeighted,
+          HeadphoneOutputType.Input
         };
 
         ((IValueDomainExplicitList) element).ListValues = (fullList);
-        // Same five-entry rebuild as the C/CCeq branch, but here OnABCeqMetering maps back to
-        // OnABMetering and OnCCeqMetering is dropped, leaving Off, OnABMetering, OnLinear and
-        // OnCMetering.
+        // Same five-entry rebuild as the C/B branch, but here InputBWeighted maps back to
+        // InputAWeighted and Input is dropped, leaving Off, InputAWeighted, InputZWeighted and
+        // InputCWeighted.
         newList = new object[parameter.List.Count - 1];
         int count = 0;
         for (i = 0; i < parameter.List.Count; i++)
         {
           HeadphoneOutputType hp = (HeadphoneOutputType) parameter.List[i].Value;
-          if (hp == HeadphoneOutputType.OnABCeqMetering)
+          if (hp == HeadphoneOutputType.InputBWeighted)
           {
-            newList[count++] = HeadphoneOutputType.OnABMetering;
+            newList[count++] = HeadphoneOutputType.InputAWeighted;
           }
-          else if (hp != HeadphoneOutputType.OnCCeqMetering)
+          else if (hp != HeadphoneOutputType.Input)
           {
             newList[count++] = hp;
           }
         }
-        // The value must leave OnCCeqMetering before the list without it is installed.
-        if (parameterValue2 == HeadphoneOutputType.OnCCeqMetering)
+        // The value must leave Input before the list without it is installed.
+        if (parameterValue2 == HeadphoneOutputType.Input)
         {
-          parameter.Value = HeadphoneOutputType.OnCMetering;
+          parameter.Value = HeadphoneOutputType.InputCWeighted;
         }
         ((IValueDomainExplicitList) element).ListValues = (newList);
-        // The value is mapped back only after the new list holds OnABMetering.
-        if (parameterValue2 == HeadphoneOutputType.OnABCeqMetering)
+        // The value is mapped back only after the new list holds InputAWeighted.
+        if (parameterValue2 == HeadphoneOutputType.InputBWeighted)
         {
-          parameter.Value = HeadphoneOutputType.OnABMetering;
+          parameter.Value = HeadphoneOutputType.InputAWeighted;
         }
         model.Localization.Localize(parameter, parameter.Name);
 
@@ -675,9 +675,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           fw = (FreqWeight) parameter.List[i].Value;
-          if (fw == FreqWeight.Cceq)
+          if (fw == FreqWeight.B)
           {
-            newList[i] = FreqWeight.a;
+            newList[i] = FreqWeight.A;
           }
           else
           {
@@ -685,9 +685,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
         }
         ((IValueDomainExplicitList) element).ListValues = (newList);
-        if (parameterValue == FreqWeight.Cceq)
+        if (parameterValue == FreqWeight.B)
         {
-          parameter.Value = FreqWeight.a;
+          parameter.Value = FreqWeight.A;
         }
         model.Localization.Localize(parameter, parameter.Name);
 
@@ -698,14 +698,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           AUXOutputType aux = (AUXOutputType) parameter.List[i].Value;
-          if (aux == AUXOutputType.OnABCeqMetering)
+          if (aux == AUXOutputType.InputBWeighted)
           {
-            aux = AUXOutputType.OnABMetering;
+            aux = AUXOutputType.InputAWeighted;
             newList[i] = aux;
           }
-          else if (aux == AUXOutputType.OnCCeqMetering)
+          else if (aux == AUXOutputType.Input)
           {
-            aux = AUXOutputType.OnCMetering;
+            aux = AUXOutputType.InputCWeighted;
             newList[i] = aux;
           }
           else
@@ -714,13 +714,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
         }
         ((IValueDomainExplicitList) element).ListValues = (newList);
-        if (parameterValue3 == AUXOutputType.OnABCeqMetering)
+        if (parameterValue3 == AUXOutputType.InputBWeighted)
         {
-          parameter.Value = AUXOutputType.OnABMetering;
+          parameter.Value = AUXOutputType.InputAWeighted;
         }
-        else if (parameterValue3 == AUXOutputType.OnCCeqMetering)
+        else if (parameterValue3 == AUXOutputType.Input)
         {
-          parameter.Value = AUXOutputType.OnCMetering;
+          parameter.Value = AUXOutputType.InputCWeighted;
         }
         model.Localization.Localize(parameter, parameter.Name);
 
@@ -731,17 +731,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         for (i = 0; i < parameter.List.Count; i++)
         {
           StatisticsBase stats = (StatisticsBase) parameter.List[i].Value;
-          if (stats == StatisticsBase.CCeqFree)
+          if (stats == StatisticsBase.LBeq)
           {
-            newList[i] = StatisticsBase.AWeighted;
+            newList[i] = StatisticsBase.Leq;
           }
-          else if (stats == StatisticsBase.CCeqExceedance)
+          else if (stats == StatisticsBase.LBF)
           {
-            newList[i] = StatisticsBase.AWeightedExceedance;
+            newList[i] = StatisticsBase.LAF;
           }
-          else if (stats == StatisticsBase.CWeighted)
+          else if (stats == StatisticsBase.LBS)
           {
-            newList[i] = StatisticsBase.Flat;
+            newList[i] = StatisticsBase.LAS;
           }
           else
           {
@@ -749,17 +749,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           }
         }
         ((IValueDomainExplicitList) element).ListValues = (newList);
-        if (parameterValue4 == StatisticsBase.CCeqFree)
+        if (parameterValue4 == StatisticsBase.LBeq)
         {
-          parameter.Value = StatisticsBase.AWeighted;
+          parameter.Value = StatisticsBase.Leq;
         }
-        else if (parameterValue4 == StatisticsBase.CCeqExceedance)
+        else if (parameterValue4 == StatisticsBase.LBF)
         {
-          parameter.Value = StatisticsBase.AWeightedExceedance;
+          parameter.Value = StatisticsBase.LAF;
         }
-        else if (parameterValue4 == StatisticsBase.CWeighted)
+        else if (parameterValue4 == StatisticsBase.LBS)
         {
-          parameter.Value = StatisticsBase.Flat;
+          parameter.Value = StatisticsBase.LAS;
         }
         model.Localization.Localize(parameter, parameter.Name);
 
@@ -772,9 +772,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           for (i = 0; i < parameter.List.Count; i++)
           {
             fw = (FreqWeight) parameter.List[i].Value;
-            if (fw == FreqWeight.Cceq)
+            if (fw == FreqWeight.B)
             {
-              newList[i] = FreqWeight.a;
+              newList[i] = FreqWeight.A;
             }
             else
             {
@@ -782,9 +782,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
           }
           ((IValueDomainExplicitList) element).ListValues = (newList);
-          if (parameterValue == FreqWeight.Cceq)
+          if (parameterValue == FreqWeight.B)
           {
-            parameter.Value = FreqWeight.a;
+            parameter.Value = FreqWeight.A;
           }
           model.Localization.Localize(parameter, parameter.Name);
         }
@@ -802,7 +802,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       switch (eventArgs.Part)
       {
         case ParameterChange.Value:
-        case ParameterChange.ValueAfterHardwareHandling:
+        case ParameterChange.Defaulted:
           FreqWeight freqWeight = (FreqWeight) parameter.Value;
           if (measurementsSupported)
           {
@@ -820,7 +820,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           SetupParameterChanged(true);
           break;
 
-        case ParameterChange.List:
+        case ParameterChange.ValueDomain:
           SetupParameterChanged(true);
           break;
       }

@@ -625,7 +625,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     case ChannelUsed.BothChannels:
                         throw new NotImplementedException();
                 }
-                calibration.TransducerFamily = (Application.FamilyEnum)model.GetCurrentTransducer(usedChannel).Family;
+                calibration.TransducerFamily = (Hardware.FamilyEnum)model.GetCurrentTransducer(usedChannel).Family;
                 CalibrationSettings(true);
                 Init = false;
                 // Start has to come before StartAfterInternalCalib, so the machine runs before it

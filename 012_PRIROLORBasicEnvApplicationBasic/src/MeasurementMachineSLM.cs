@@ -51,8 +51,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// These hold the disk estimate and the last result between TimeRemaining calls. ResetStart
         /// clears the first one.
         /// </summary>
-        private long diskTimeRemainingSeconds;
-        private long timeRemaining;
+        protected long diskTimeRemainingSeconds;
+        protected long timeRemaining;
 
         #endregion
 
@@ -1559,6 +1559,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (change)
             {
                 #region No Measurements
+                case ConfirmedChange.Template:
                 case ConfirmedChange.Setup:
                     // User are asked whether he wants to change settings which cause a reset
                     // on the current measurement (to happen automatically)
@@ -1583,7 +1584,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else if (
                              (this.model.CurrentProject != null) &&
-                             ((change == ConfirmedChange.Setup) || (change == ConfirmedChange.Setup))
+                             ((change == ConfirmedChange.Template) || (change == ConfirmedChange.Setup))
                              )
                     {
                         // Without a pending reset warning, a dirty project that was saved before
@@ -1603,6 +1604,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
 
+                    return true;
+                #endregion
+
+                #region Measurements
+                case ConfirmedChange.Project:
+                case ConfirmedChange.CurrentTransducer:
+                    // Project and transducer changes are refused outright with a message
+                    // instead of a question.
+                    if (this.SetupChangeWarningNeeded())
+                    {
+                        errorText = this.model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
+                        this.model.ShowMessage(errorText, PopUpSeverity.Warning, 5);
+                        return false;
+                    }
+                    else  if ((model.CurrentProject != null) && ((change == ConfirmedChange.Template) || (change == ConfirmedChange.Setup)))
+                    {
+                        if (systemParameters["ProjectDirty"].ValueBoolean && templateModel.CurrentProjectIsSaved)
+                        {
+                            if (stateMachine.CurrentState == MeasurementStateMachine.States.Stored || stateMachine.CurrentState == MeasurementStateMachine.States.Paused)
+                            {
+                                model.SaveProject(false); // no query to user
+                            }
+                        }
+                    }
                     return true;
                 #endregion
 

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Timers;
 using PRIROLOR.Platform.Utility;
+using PRIROLOR.BasicEnv.Hardware;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
@@ -41,41 +42,41 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Set before the lists are trimmed. It does not depend on them.
             soundRecordingBlock.PostRecordingOffset = 1;
             // adjust sound recording mode list
-            item = par.List[(int)SoundRecordingMode.SlowSequenceNonUnderloadRecording];    // 9
+            item = par.List[(int)SoundRecordingMode.ImageEvent];    // 9
             par.List.Remove(item);
 
-            item = par.List[(int)SoundRecordingMode.SlowContinuousNonUnderloadRecording];  // 8
+            item = par.List[(int)SoundRecordingMode.ToleranceExceedance];  // 8
             par.List.Remove(item);
 
-            item = par.List[(int)SoundRecordingMode.FastContinuousNonUnderloadRecording];  // 7
+            item = par.List[(int)SoundRecordingMode.AllEvents];  // 7
             par.List.Remove(item);
 
-            item = par.List[(int)SoundRecordingMode.SynchronizedRecording];                // 6
+            item = par.List[(int)SoundRecordingMode.Timer];                // 6
             par.List.Remove(item);
 
-            item = par.List[(int)SoundRecordingMode.RecordingExceedance];                  // 5
+            item = par.List[(int)SoundRecordingMode.Level];                  // 5
             par.List.Remove(item);
 
-            // Reverberation recording stays only on GenX3 or later. On older generations it is
+            // Trigger input recording stays only on G3 or later. On older generations it is
             // removed here, still in descending order, before index 3.
-            if (((IModel)model).SlmGeneration < SlmModelGeneration.GenX3)
+            if (((IModel)model).SlmGeneration < SlmGeneration.G3)
             {
-                item = par.List[(int)SoundRecordingMode.SAfReverbation];               // 4
+                item = par.List[(int)SoundRecordingMode.TriggerInput];               // 4
                 par.List.Remove(item);
             }
 
-            item = par.List[(int)SoundRecordingMode.StandardRecording];                    // 3
+            item = par.List[(int)SoundRecordingMode.Exclude];                    // 3
             par.List.Remove(item);
 
             //modify frequency weighting list
             par = setupParameters["SoundRecordingFrequencyWeighting"];
 
-            // find Flat
-            // Flat weighting must be at index 5 but...
+            // find Z
+            // Z is searched for, not taken by index
             for (int i = 0; i < ((ICollection)par.List).Count; i++)
             {
 
-                if ((FrequencyWeighting)par.List[i].Value == FrequencyWeighting.Flat)
+                if ((FreqWeight)par.List[i].Value == FreqWeight.Z)
                 {
                     item = par.List[i];
                     par.List.Remove(item);
@@ -86,11 +87,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected override void InitializeTriggerInputSetupParameters()
         {
-            // Before GenX3, the trigger input parameter keeps its base setup untouched.
-            if (((IModel)model).SlmGeneration >= SlmModelGeneration.GenX3)
+            // Before G3, the trigger input parameter keeps its base setup untouched.
+            if (((IModel)model).SlmGeneration >= SlmGeneration.G3)
             {
                 setupParameters["TriggerInputType"].Enabled = true;
-                setupParameters["TriggerInputType"].Value = TriggerInputType.TTL;
+                setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageLevel;
                 // Without measurement support, the trigger type is enabled and set to TTL, but its
                 // list keeps every entry.
                 if (measurementsSupported)
@@ -100,17 +101,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Each index is applied to the list as it stands after the previous removal.
                     // Reordering these steps, or changing the enum values, changes which entries
                     // go.
-                    ValueDomainListRecord item = par.List[(int)TriggerInputType.IRD2796]; //IRD2796
+                    ValueDomainListRecord item = par.List[(int)TriggerInputType.NoneForFFT];
                     par.List.Remove(item);
 
-                    item = par.List[(int)TriggerInputType.RC627]; //RC627/RC718/DOT cylinders
+                    item = par.List[(int)TriggerInputType.VoltageAt];
                     par.List.Remove(item);
 
-                    // RC813 stays only when the frontend reports Matron support.
+                    // ZH0666 stays only when the frontend reports Matron support.
                     if (!frontend.Settings.MatronSupported)
                     {
                         par = setupParameters["TriggerInputType"];
-                        item = par.List[(int)TriggerInputType.RC813]; // RC-813/KE0539
+                        item = par.List[(int)TriggerInputType.ZH0666];
                         par.List.Remove(item);
                     }
                 }

@@ -395,15 +395,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// A clone is stored, so later changes to the sender's descriptor do not reach this
 				// buffer. Delta 1 sets fullOctave, which switches the one-minute spectrum report
 				// to the band types.
-				case CommandType.DisplayAxisDescriptor:
+				case CommandType.AxisDescriptor:
 					axisDescriptor = (AxisDescriptor)((AxisDescriptor)data).Clone();
 					ForceAxisDescriptorUpdate();
 					fullOctave = axisDescriptor.Delta == 1;
 					break;
-				case CommandType.FrontEndTimeout:
-					// Only the running-mode timer drives Compute. Other timer timeouts are
+				case CommandType.Compute:
+					// Only the interval timer (Timer3) drives Compute. Other timer ticks are
 					// ignored.
-					if ( ((FrontendBase.Timers)data) == FrontendBase.Timers.RUNNING_MODE_TIMER )
+					if ( ((FrontendBase.Timers)data) == FrontendBase.Timers.Timer3 )
 					{
 						Compute();
 					}

@@ -100,8 +100,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.channel = channel;
             this.measurementMachine = measurementMachine;
 
-            frequencyWeighting = FreqWeight.freqA;
-            timeWeighting = TimeWeight.timeFast;
+            frequencyWeighting = FreqWeight.A;
+            timeWeighting = TimeWeight.Fast;
             WeightingIndex();
 
             samplesPerSecond = 2;
@@ -118,14 +118,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.cmdTaskInit:
+                case CommandType.Reset:
                     Reset();
                     break;
-                case CommandType.cmdMeasurementStart:
+                case CommandType.Start:
                     Reset();
                     break;
-                case CommandType.cmdTimer:
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.NMTMeasTimer) {
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3) {
                         Compute();
                     }
                     break;

@@ -171,45 +171,45 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			: base(6)
 		{
 			// The second argument looks like a per-state value of the base StateMachine, sized by
-			// the 6 passed to base. StateZ is checked by DoTransition and treated as the error
+			// the 6 passed to base. Error is checked by DoTransition and treated as the error
 			// state.
-			RegisterState((int)States.StateZ, 0);
-			RegisterState((int)States.StateX, 1);
-			RegisterState((int)States.StateS, 3);
-			RegisterState((int)States.StateP, 5);
-			RegisterState((int)States.StateR, 5);
-			RegisterState((int)States.StateC, 2);
+			RegisterState((int)States.Error, 0);
+			RegisterState((int)States.Halted, 1);
+			RegisterState((int)States.Stopped, 3);
+			RegisterState((int)States.Paused, 5);
+			RegisterState((int)States.Running, 5);
+			RegisterState((int)States.RunningCalib, 2);
 
-            // From StateX, Start leads to StateP and sends DoInitializeStopped.
-            RegisterTransition((int)States.StateX, (int)StateTransitions.Start, (int)States.StateP, new OnTransitionHandler(DoInitializeStopped));
-            RegisterTransition((int)States.StateS, (int)StateTransitions.Initialize, (int)States.StateP, new OnTransitionHandler(DoInitializeStopped));
-            RegisterTransition((int)States.StateS, (int)StateTransitions.StartAfterInternalCalib, (int)States.StateC, new OnTransitionHandler(DoStartAfterInternalCalib));
-            // From StateS, Halt leads to StateX without sending an event.
-            RegisterTransition((int)States.StateS, (int)StateTransitions.Halt, (int)States.StateX, new OnTransitionHandler(DoNothing));
+            // From Halted, Start leads to Paused and sends DoInitializeStopped.
+            RegisterTransition((int)States.Halted, (int)StateTransitions.Start, (int)States.Paused, new OnTransitionHandler(DoInitializeStopped));
+            RegisterTransition((int)States.Stopped, (int)StateTransitions.Initialize, (int)States.Paused, new OnTransitionHandler(DoInitializeStopped));
+            RegisterTransition((int)States.Stopped, (int)StateTransitions.StartAfterInternalCalib, (int)States.RunningCalib, new OnTransitionHandler(DoStartAfterInternalCalib));
+            // From Stopped, Halt leads to Halted without sending an event.
+            RegisterTransition((int)States.Stopped, (int)StateTransitions.Halt, (int)States.Halted, new OnTransitionHandler(DoNothing));
 
-            RegisterTransition((int)States.StateP, (int)StateTransitions.PauseContinue, (int)States.StateR, new OnTransitionHandler(DoStartPaused));
-            RegisterTransition((int)States.StateP, (int)StateTransitions.Stop, (int)States.StateS, new OnTransitionHandler(DoStopPaused));
-            // Reset keeps StateP and StateR in their current state; only an output event is sent.
-            RegisterTransition((int)States.StateP, (int)StateTransitions.Reset, (int)States.StateP, new OnTransitionHandler(DoResetPaused));
-            RegisterTransition((int)States.StateP, (int)StateTransitions.DiskRemoved, (int)States.StateP, new OnTransitionHandler(DoDiskRemovedPaused));
-            RegisterTransition((int)States.StateP, (int)StateTransitions.Halt, (int)States.StateX, new OnTransitionHandler(DoStopPaused));
+            RegisterTransition((int)States.Paused, (int)StateTransitions.PauseContinue, (int)States.Running, new OnTransitionHandler(DoStartPaused));
+            RegisterTransition((int)States.Paused, (int)StateTransitions.Stop, (int)States.Stopped, new OnTransitionHandler(DoStopPaused));
+            // Reset keeps Paused and Running in their current state; only an output event is sent.
+            RegisterTransition((int)States.Paused, (int)StateTransitions.Reset, (int)States.Paused, new OnTransitionHandler(DoResetPaused));
+            RegisterTransition((int)States.Paused, (int)StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedPaused));
+            RegisterTransition((int)States.Paused, (int)StateTransitions.Halt, (int)States.Halted, new OnTransitionHandler(DoStopPaused));
 
-            RegisterTransition((int)States.StateR, (int)StateTransitions.PauseContinue, (int)States.StateP, new OnTransitionHandler(DoPauseRunning));
-            RegisterTransition((int)States.StateR, (int)StateTransitions.Stop, (int)States.StateS, new OnTransitionHandler(DoStopRunning));
-            RegisterTransition((int)States.StateR, (int)StateTransitions.Reset, (int)States.StateR, new OnTransitionHandler(DoStartRunning));
-            // A removed disk in StateR forces StateP, so the measurement does not keep running
+            RegisterTransition((int)States.Running, (int)StateTransitions.PauseContinue, (int)States.Paused, new OnTransitionHandler(DoPauseRunning));
+            RegisterTransition((int)States.Running, (int)StateTransitions.Stop, (int)States.Stopped, new OnTransitionHandler(DoStopRunning));
+            RegisterTransition((int)States.Running, (int)StateTransitions.Reset, (int)States.Running, new OnTransitionHandler(DoStartRunning));
+            // A removed disk in Running forces Paused, so the measurement does not keep running
             // without storage.
-            RegisterTransition((int)States.StateR, (int)StateTransitions.DiskRemoved, (int)States.StateP, new OnTransitionHandler(DoDiskRemovedRunning));
-            RegisterTransition((int)States.StateR, (int)StateTransitions.Halt, (int)States.StateX, new OnTransitionHandler(DoStopRunning));
+            RegisterTransition((int)States.Running, (int)StateTransitions.DiskRemoved, (int)States.Paused, new OnTransitionHandler(DoDiskRemovedRunning));
+            RegisterTransition((int)States.Running, (int)StateTransitions.Halt, (int)States.Halted, new OnTransitionHandler(DoStopRunning));
 
-            RegisterTransition((int)States.StateC, (int)StateTransitions.Stop, (int)States.StateS, new OnTransitionHandler(DoStopRunningCalib));
-            RegisterTransition((int)States.StateC, (int)StateTransitions.Halt, (int)States.StateX, new OnTransitionHandler(DoStopRunningCalib));
+            RegisterTransition((int)States.RunningCalib, (int)StateTransitions.Stop, (int)States.Stopped, new OnTransitionHandler(DoStopRunningCalib));
+            RegisterTransition((int)States.RunningCalib, (int)StateTransitions.Halt, (int)States.Halted, new OnTransitionHandler(DoStopRunningCalib));
 
             // An unregistered transition is ignored through OnNullTransition instead of failing;
             // this is why DoTransition can be called in any state.
             AllowNullTransitions = true;		// We allow transitions to fail runtime for normal operation
 
-            Start((int)States.StateS);	// Start the machine in its initial state, Stopped
+            Start((int)States.Stopped);	// Start the machine in its initial state, Stopped
 		}
 
 		#endregion
@@ -232,9 +232,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				DoTransition((int)transition);
 
-				// Reaching StateZ is a fault. The exception names the transition and the state it
+				// Reaching Error is a fault. The exception names the transition and the state it
 				// started from.
-				if (CurrentState == States.StateZ)
+				if (CurrentState == States.Error)
 				{
 					throw new System.InvalidOperationException("Error State reached, transition " +
 						transition.ToString() + " was executed in state " + prevState.ToString());

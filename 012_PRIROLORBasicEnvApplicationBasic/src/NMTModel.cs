@@ -49,7 +49,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             cpbParameterGroup = new CPBParameterGroup(lm, true);
             cpbParameterGroup.ConnectTo(model.SetupParameters);
 
-            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm);
+            internalLevelTriggerSetupParameterGroup = new InternalLevelTriggerSetupParameterGroup(lm, 0);
             internalLevelTriggerSetupParameterGroup.ConnectTo(model.SetupParameters);
 
             inputParameterGroup = new InputParameterGroup(lm, true, model.InstrumentType, TChannels.Ch1);
@@ -263,12 +263,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <summary>
         /// The group definitions reference parameters by name, and those names must exist in the
         /// setup parameters. Each group name must match a ParameterGroup reference in
-        /// SetupParameterNodes. The NetinoneProBeam variant adds a channel selector and the channel
+        /// SetupParameterNodes. The Type2270 variant adds a channel selector and the channel
         /// 2 input parameters. The default variant leaves out WindScreenAutoDetect.
         /// </summary>
         public static string SetupParameterGroups(InstrumentTypes instrumentType)
         {
-            if (instrumentType == InstrumentTypes.NetinoneProBeam)
+            if (instrumentType == InstrumentTypes.Type2270)
             {
                 return @"<groups>
             <ParameterGroup>
@@ -344,7 +344,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             </ParameterGroup>
             </groups>";
             }
-            else if (instrumentType == InstrumentTypes.Netbook)
+            else if (instrumentType == InstrumentTypes.Type2250)
             {
                 return @"<groups>
             <ParameterGroup>
@@ -739,7 +739,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             spg.ConnectTo(setupParameters);
             storageSetup.AddGroup(spg);
 
-            InternalLevelTriggerSetupParameterGroup ilt = new InternalLevelTriggerSetupParameterGroup(lm);
+            InternalLevelTriggerSetupParameterGroup ilt = new InternalLevelTriggerSetupParameterGroup(lm, 0);
             ilt.ConnectTo(setupParameters);
             storageSetup.AddGroup(ilt);
 
@@ -875,74 +875,66 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public static void CreateExtraNoSaveParameters(ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters)
         {
             #region Output_LevelParameters
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF(100ms)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACS(100ms)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF(100ms)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZS(100ms)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF(100ms)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACS(100ms)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF(100ms)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZS(100ms)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACS", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACI", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZS", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZI", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACS", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACI", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZS", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZI", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACeq", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZeq", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACIeq", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZIeq", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACeq", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZeq", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACIeq", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZIeq", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF(SPL)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACS(SPL)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACI(SPL)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF(SPL)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZS(SPL)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZI(SPL)", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACF(SPL)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACS(SPL)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACI(SPL)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZF(SPL)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZS(SPL)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZI(SPL)", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACFmax", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACSmax", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACImax", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZFmax", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZSmax", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZImax", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACFmax", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACSmax", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACImax", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZFmax", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZSmax", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LCZImax", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACZpeak", 0, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "LACZpeak", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             #endregion
             #region Output_CPB_LevelParameters
             // The CPB level parameters are created with 36 elements, one per band value. The
             // broadband levels above are scalars, created with 0.
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZeq", 36, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZeq", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZFmax", 36, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZSmax", 36, ParameterDataType.Level, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZFmax", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZSmax", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             #endregion
 
             #region Output_MeasurementMachine_InitialState
-            // The list of allowed states contains States.ACF twice.
+            // The list of allowed states contains States.Error twice.
             IParameter stateParameter =
                 ParameterFactory.CreateScalarParameter(
                     "MeasurementMachine",
-                    ParameterDataType.StateMachineState,
-                    States.ACF_100ms,
-                    States.ACS_100ms,
-                    States.ACF_100ms_setup,
-                    States.ACF,
-                    States.ACS,
-                    States.Acoustical_Cal,
-                    States.Electrical_Cal,
-                    States.Beam_Pattern,
-                    States.ACF,
-                    States.CZF_100ms,
-                    States.CZS_100ms,
-                    States.Preset_ACS,
-                    States.CZF,
-                    States.CZS,
+                    ParameterDataType.Int16,
+                    States.Paused,
+                    States.Running,
+                    States.Halted,
+                    States.Error,
+                    States.RunningCalib,
+                    States.Error,
                     States.Stopped);
 
             stateParameter.UserObject = new UserObject();
@@ -1037,7 +1029,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             #endregion
 
             #region Event
-            IParameter eventIconParameter = ParameterFactory.CreateScalarParameter("EventIcon", ParameterDataType.Bool);
+            IParameter eventIconParameter = ParameterFactory.CreateScalarParameter("EventIcon", ParameterDataType.Boolean);
             eventIconParameter.UserObject = new UserObject();
             eventIconParameter.DefaultValue = false;
             if (model != null)
@@ -1169,7 +1161,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 resendStates[index] = Enum.ToObject(typeof(NMTStreamer.ResendStatus_type), index);
             }
-            IParameter resendStatusParameter = ParameterFactory.CreateScalarParameter("ResendStatus", ParameterDataType.StateMachineState, resendStates);
+            IParameter resendStatusParameter = ParameterFactory.CreateScalarParameter("ResendStatus", ParameterDataType.Int16, resendStates);
             resendStatusParameter.Undefined = true;
             resendStatusParameter.UserObject = new UserObject();
             if (model != null)
@@ -1234,7 +1226,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 serviceStates[index] = Enum.ToObject(typeof(NMTServiceStates), index);
             }
-            IParameter serviceStateParameter = ParameterFactory.CreateScalarParameter("ServiceState", ParameterDataType.StateMachineState, serviceStates);
+            IParameter serviceStateParameter = ParameterFactory.CreateScalarParameter("ServiceState", ParameterDataType.Int16, serviceStates);
             serviceStateParameter.Undefined = true;
             serviceStateParameter.UserObject = new UserObject();
             if (model != null)
@@ -1431,7 +1423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.Value:
-                case ParameterChange.Double:
+                case ParameterChange.Defaulted:
                     {
                         TChannels channel = Model.GetChannel(parameter.Name);
                         if (model.ValidChannelUsed(channel))
@@ -1525,7 +1517,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // With the service inactive, the streamer is rebuilt on the new device's path and
                 // handed to the slow display buffer. The display buffer must get the same
                 // NoiseAcquisition instance that the machine now holds.
-                if ((NMTServiceStates)this.model.OutputParameters["ServiceState"].Value == NMTServiceStates.Inactive)
+                if ((NMTServiceStates)this.model.OutputParameters["ServiceState"].Value == NMTServiceStates.Init)
                 {
                     MeasurementMachineNMT mm = (MeasurementMachineNMT)measurementMachine;
                     if (mm == null)
@@ -1541,7 +1533,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         throw new ArgumentNullException("SlowDisplayBuffer");
                     }
-                    this.model.OutputParameters["ServiceState"].Value = NMTServiceStates.Inactive;
+                    this.model.OutputParameters["ServiceState"].Value = NMTServiceStates.Init;
                     this.model.OutputParameters["ServiceMessage"].ValueString = this.model.Localization.GetString("GUI.NMT.Service.Ready");
                     // The display buffer is pointed at the new streamer last, after the service
                     // state has been set back to Inactive with the "ready" message.
@@ -1549,7 +1541,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else if (device.Name == "main")
                 {
-                    this.model.OutputParameters["ServiceState"].Value = NMTServiceStates.WaitingForNewDisk;
+                    this.model.OutputParameters["ServiceState"].Value = NMTServiceStates.DiskRemoved;
                     this.model.OutputParameters["ServiceMessage"].ValueString = string.Format(this.model.Localization.GetString("GUI.NMT.Service.InsertNewDisk"), this.model.SetupParameters["BKSerialNumber"].Text());
                 }
                 else

@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       DeleteSound();
       if (m_consumer != null)
       {
-        m_consumer.Dispose();
+        ((IDisposable)m_consumer).Dispose();
         m_consumer = null;
       }
       criticalSection.Leave();
@@ -170,11 +170,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			switch (command)
 			{
-				case CommandType.SoundClock:
+				case CommandType.Start:
 					soundClock = (long)data;
 					break;
 				case CommandType.Compute:
-					if ((FrontendBase.Timers)data == FrontendBase.Timers.Computation)
+					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 						Compute();
 					break;
 			}
@@ -329,7 +329,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
           if (m_consumer != null)
           {
-            m_consumer.Dispose();
+            ((IDisposable)m_consumer).Dispose();
             m_consumer = null;
           }
           disposed = true;

@@ -1,4 +1,3 @@
-using Parameter = PRIROLOR.Platform.Utility.Parameter;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv

@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         private void DoStartCICCalibration()
         {
-            measurementMachine.StartCICCalibration(CICType.OperationApplyCorrection);  // CIC operation, apply correction
+            measurementMachine.StartCICCalibration(CICType.OnTimeCIC);  // CIC operation, apply correction
         }
 
         /// <summary>

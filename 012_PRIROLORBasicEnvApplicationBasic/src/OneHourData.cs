@@ -124,14 +124,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch (command)
             {
-                case CommandType.Setup:
+                case CommandType.Start:
                     // A setup command discards whatever has been accumulated for the current hour.
                     Reset(2);
                     break;
-                case CommandType.Store:
+                case CommandType.Compute:
                     // Only the BasicEnState timer drives the aggregation; other store timers are
                     // ignored.
-                    if ((FrontendBase.Timers) data == FrontendBase.Timers.BasicEnState)
+                    if ((FrontendBase.Timers) data == FrontendBase.Timers.Timer3)
                     {
                         // Called after each store tick, so the hour closes once 60 completed
                         // minute sets have been counted.

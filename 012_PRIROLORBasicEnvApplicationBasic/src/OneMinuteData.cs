@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             { 
                 // Undefined falls back to A, so index arrays are never addressed with the
                 // undefined value.
-                if (value != FreqWeight.Undefined)
+                if (value != FreqWeight.NoFreqWeight)
                 {
                     frequencyWeighting2 = value;
                 }
@@ -233,19 +233,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             switch(command)
             {
-                case CommandType.Setup:
+                case CommandType.Start:
                     // Sampling only starts after a setup command; until then Compute does nothing
                     // but detect the station type.
                     running = true;
                     Reset(3);
                     break;
-                case CommandType.Store:
-                    if ((FrontendBase.Timers)data == FrontendBase.Timers.BasicEnState)
+                case CommandType.Compute:
+                    if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                     {
                         Compute();
                     }
                     break;
-                case CommandType.ConfigureFrontend:
+                case CommandType.AxisDescriptor:
                     AxisDescriptor axis = (AxisDescriptor) data;
                     // A delta of 1 selects full octaves, for which PNL and PNLT are not evaluated.
                     this.fullOctave = axis.Delta == 1;
@@ -467,10 +467,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.outputs.leqSumSquare += x * x;
                         this.outputs.leqDoseCount +=  1;
                         // The extremes remain in 0.01 dB; OneHourData divides them by 100.
-                        this.outputs.lmaxLeq = Math.Max((double)x, (double)this.outputs.lmaxLeq);
-                        this.outputs.lminLeq = Math.Min((double)x, (double)this.outputs.lminLeq);
-                        this.outputs.lmax = Math.Max((double)lmaxInput[splWeightingIndex], (double)this.outputs.lmax);
-                        this.outputs.lmin = Math.Min((double)lmaxInput[splWeightingIndex], (double)this.outputs.lmin);
+                        this.outputs.lmaxLeq = (short)Math.Max((double)x, (double)this.outputs.lmaxLeq);
+                        this.outputs.lminLeq = (short)Math.Min((double)x, (double)this.outputs.lminLeq);
+                        this.outputs.lmax = (short)Math.Max((double)lmaxInput[splWeightingIndex], (double)this.outputs.lmax);
+                        this.outputs.lmin = (short)Math.Min((double)lmaxInput[splWeightingIndex], (double)this.outputs.lmin);
                         if (overloadInput[0])
                         {
                             this.outputs.overload = true;
@@ -657,7 +657,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                        weatherStationType = NMTStreamer.EnmResourceInfoReport.WeatherStationType.WXT510;
                        break;
                    case "WXT520" :
-                       weatherStationType = NMTStreamer.EnmResourceInfoReport.WeatherStationType.WXT520;
+                       weatherStationType = NMTStreamer.EnmResourceInfoReport.WeatherStationType.WMT520;
                        break;
                    default : 
                        weatherStationType = NMTStreamer.EnmResourceInfoReport.WeatherStationType.Unknown;

@@ -62,12 +62,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             baFunction = (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value;
                         }
-                        // The pistonphone function keeps its relations under the Absorption
-                        // function, so that entry is searched instead.
-                        if (BACalculation.SuppFunc.ModPistonphone == baFunction)
-                        {
-                            baFunction = BACalculation.SuppFunc.Absorption;
-                        }
                         bool activeRelDataFound = false;
                         foreach (IPersistentDataRelation relation in tmpProject.Functions[baFunction.ToString()].Relations)
                         {
@@ -133,24 +127,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             else
                             {
-                                measMachine.GUIFeedBack(FeedBack.Ignored);
+                                measMachine.GUIFeedBack(FeedBack.NoFunction);
                                 return;
                             }
                         }
                     }
                     break;
                 case ModelManager.SI:
-                    // Replay shows stored data, so there is nothing to reset; the user gets
-                    // ignored-feedback instead.
-                    if (((SITask)model.SetupParameters["SITask"].Value) == SITask.Replay)
-                    {
-                        measMachine.GUIFeedBack(FeedBack.Ignored);
-                        return;
-                    }
                     // Without a loaded template SI has nothing to reset.
                     if (model.CurrentTemplate == null)
                     {
-                        measMachine.GUIFeedBack(FeedBack.Ignored);
+                        measMachine.GUIFeedBack(FeedBack.NoFunction);
                         return;
                     }
                     break;
@@ -263,17 +250,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public override void Execute()
         {
-            if (ModelManager.SI == model.TemplateModel.TemplateTypeName)
-            {
-                SITask task = (SITask)model.SetupParameters["SITask"].Value;
-                // Replay and Calibrate have no measured segment that could be erased.
-                if ((SITask.Replay == task) || (SITask.Calibrate == task))
-                {
-                    //do not go back when in Replay or Calibrate mode
-                    measMachine.GUIFeedBack(FeedBack.Ignored);
-                    return;
-                }
-            }
             measMachine.BackErase();
         }
     }
@@ -509,7 +485,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Add a new source
                 IPersistentDataSourceReceiverNode source = tmpProject.Functions[funcName].CreateSource(tmpProject.Functions[funcName].GenerateSourceName());
                 // Create all position if in "not all positions" mode
-                bool allPositions = ((MeasAllPos)this.model.SetupParameters["MeasAllPos"].Value == MeasAllPos.Yes);
+                bool allPositions = ((MeasAllPos)this.model.SetupParameters["MeasAllPos"].Value == MeasAllPos.on);
                 // When not every position is measured per source, the configured number of
                 // receivers is created and tied to the new source straight away; zero or a
                 // negative count creates none.
@@ -537,7 +513,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Add a new source
                 IPersistentDataSourceReceiverNode source = tmpProject.Functions[funcName].CreateSource(tmpProject.Functions[funcName].GenerateSourceName());
                 // Create all position if in "not all positions" mode
-                bool allPositions = ((MeasAllPos)this.model.SetupParameters["MeasAllPos"].Value == MeasAllPos.Yes);
+                bool allPositions = ((MeasAllPos)this.model.SetupParameters["MeasAllPos"].Value == MeasAllPos.on);
                 if (!allPositions)
                 {
                     int noPosPerSource = this.model.SetupParameters["NoPosPerSource"].ValueInt32;
@@ -754,7 +730,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // resumed anyway.
             if (DiskToolsWrapper.Mount(this.model.CurrentDevice.StorageDevice.DevicePath) != 1)
             {
-                this.model.QueryUser(this.model.Localization.GetString("GUI.NMT.Service.MountFailed"), PopUpButtons.Ok, PopUpSeverity.Failure);
+                this.model.QueryUser(this.model.Localization.GetString("GUI.NMT.Service.MountFailed"), PopUpButtons.Ok, PopUpSeverity.Error);
             }
             ((MeasurementMachineNMT)measMachine).ResumeStreamer();
         }

@@ -135,7 +135,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     BasicEnvModel.AddUserObjectInfo(
                         lanXCpbReportingParameter,
                         lanXCpbReportingBase,
-                        lanXCpbReporting);
+                        lanXCpbReporting,
+                        null);
 
                     // Set Alias to result parameter of profile parameter
                     ((UserObject)lanXCpbInstantGroupParameter.UserObject).ResultParameter = lanXCpbReportingParameter;
@@ -214,7 +215,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     BasicEnvModel.AddUserObjectInfo(
                         lanXCpbGroupParameter,
                         lanXCpbBase,
-                        lanXCpb);
+                        lanXCpb,
+                        null);
                 }
                 else
                 {

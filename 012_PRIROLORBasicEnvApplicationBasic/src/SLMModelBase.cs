@@ -43,59 +43,59 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// must exist before the member is added, and the two name strings must match exactly.
 			CreateAddGroupOutputParameter(model, outputParameters, "LAFTeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFTeq-Group", "LAFTeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFTeq-Group", "LAFTeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmax-Group", "LACFmax", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmax-Group", "LACFmax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACSmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACSmax-Group", "LACSmax", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACSmax-Group", "LACSmax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACImax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACImax-Group", "LACImax", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACImax-Group", "LACImax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmax-Group", "LCZFmax", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmax-Group", "LCZFmax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZSmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZSmax-Group", "LCZSmax", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZSmax-Group", "LCZSmax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZImax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZImax-Group", "LCZImax", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZImax-Group", "LCZImax", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmin-Group", "LACFmin", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACFmin-Group", "LACFmin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACSmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACSmin-Group", "LACSmin", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACSmin-Group", "LACSmin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACImin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACImin-Group", "LACImin", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACImin-Group", "LACImin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmin-Group", "LCZFmin", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZFmin-Group", "LCZFmin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZSmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZSmin-Group", "LCZSmin", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZSmin-Group", "LCZSmin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZImin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZImin-Group", "LCZImin", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZImin-Group", "LCZImin", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACZpeak-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACZpeak-Group", "LACZpeak", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);			
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACZpeak-Group", "LACZpeak", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);			
 			// ===========================================================================
 			DateTime noTimeAvailable = DateTime.MinValue;
 			// TACZpeak has no level unit, so its undefined value is a date/time with zone instead
@@ -104,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			BKTimeZone tz = BKTimeZone.GetTimeZoneByIndex(1);
 			DateTimeZone dateTimeZone = new DateTimeZone(noTimeAvailable, tz, false);
 			CreateAddGroupOutputParameter(model, outputParameters, "TACZpeak-Group", null, null);
-			IParameter parZpeak = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TACZpeak-Group", "TACZpeak", OutputParameterGroupIndex.None, 0, ParameterDataType.DateTimeZone, null, null);
+			IParameter parZpeak = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TACZpeak-Group", "TACZpeak", OutputParameterGroupIndex.Total, 0, ParameterDataType.DateTimeZone, null, null);
 			// Without this the parameter would fall back to whatever default the parameter type
 			// gives, and an unset peak time could be shown or saved as if it were a measured
 			// moment.
@@ -112,137 +112,137 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACIeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACIeq-Group", "LACIeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACIeq-Group", "LACIeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZIeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZIeq-Group", "LCZIeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZIeq-Group", "LCZIeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACeq-Group", "LACeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACeq-Group", "LACeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZeq-Group", "LCZeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZeq-Group", "LCZeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LACE-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACE-Group", "LACE", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LACE-Group", "LACE", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCZE-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZE-Group", "LCZE", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCZE-Group", "LCZE", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LAIeq-LAeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAIeq-LAeq-Group", "LAIeq-LAeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAIeq-LAeq-Group", "LAIeq-LAeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LCeq-LAeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCeq-LAeq-Group", "LCeq-LAeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LCeq-LAeq-Group", "LCeq-LAeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LAFTeq-LAeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFTeq-LAeq-Group", "LAFTeq-LAeq", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFTeq-LAeq-Group", "LAFTeq-LAeq", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "OLpct-Group", ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "OLpct-Group", "OLpct", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "OLpct-Group", "OLpct", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LAN-Group", null, null);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAN-Group", "LAN", OutputParameterGroupIndex.None, PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAN-Group", "LAN", OutputParameterGroupIndex.Total, PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "LAFSavQ-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFSavQ-Group", "LAFSavQ", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAFSavQ-Group", "LAFSavQ", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "TWA-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TWA-Group", "TWA", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TWA-Group", "TWA", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "TWAv-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TWAv-Group", "TWAv", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TWAv-Group", "TWAv", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "EA-Group", ModelUnits.UnitPa2h, ModelUnits.UnitPa2h);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "EA-Group", "EA", OutputParameterGroupIndex.None, 0, ParameterDataType.Double, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "EA-Group", "EA", OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "DoseA-Group", ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "DoseA-Group", "DoseA", OutputParameterGroupIndex.None,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "DoseA-Group", "DoseA", OutputParameterGroupIndex.Total,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "DoseAFSQ-Group", ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "DoseAFSQ-Group", "DoseAFSQ", OutputParameterGroupIndex.None,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "DoseAFSQ-Group", "DoseAFSQ", OutputParameterGroupIndex.Total,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "PROJDoseA-Group", ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PROJDoseA-Group", "PROJDoseA", OutputParameterGroupIndex.None,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PROJDoseA-Group", "PROJDoseA", OutputParameterGroupIndex.Total,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "PROJDoseAFSQ-Group", ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PROJDoseAFSQ-Group", "PROJDoseAFSQ", OutputParameterGroupIndex.None,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PROJDoseAFSQ-Group", "PROJDoseAFSQ", OutputParameterGroupIndex.Total,0, ParameterDataType.Int32, ModelUnits.UnitPercent100, ModelUnits.UnitPercent);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "ACZPeaksLimit-Group", ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ACZPeaksLimit-Group", "ACZPeaksLimit", OutputParameterGroupIndex.None,0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ACZPeaksLimit-Group", "ACZPeaksLimit", OutputParameterGroupIndex.Total,0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "ACZPeaksUpper-Group", ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ACZPeaksUpper-Group", "ACZPeaksUpper", OutputParameterGroupIndex.None,0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ACZPeaksUpper-Group", "ACZPeaksUpper", OutputParameterGroupIndex.Total,0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "ACZPeaksLower-Group", ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ACZPeaksLower-Group", "ACZPeaksLower", OutputParameterGroupIndex.None,0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "ACZPeaksLower-Group", "ACZPeaksLower", OutputParameterGroupIndex.Total,0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit);
 			// Weather Station values
 			CreateAddGroupOutputParameter(model, outputParameters, "WindDirectionAverage-Group", ModelUnits.UnitDeg, ModelUnits.UnitDeg);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionAverage-Group", "WindDirectionAverage", OutputParameterGroupIndex.None,0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionAverage-Group", "WindDirectionAverage", OutputParameterGroupIndex.Total,0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "WindDirectionMin-Group", ModelUnits.UnitDeg, ModelUnits.UnitDeg);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMin-Group", "WindDirectionMin", OutputParameterGroupIndex.None,0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMin-Group", "WindDirectionMin", OutputParameterGroupIndex.Total,0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "WindDirectionMax-Group", ModelUnits.UnitDeg, ModelUnits.UnitDeg);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMax-Group", "WindDirectionMax", OutputParameterGroupIndex.None,0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindDirectionMax-Group", "WindDirectionMax", OutputParameterGroupIndex.Total,0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "WindSpeedAverage-Group", ModelUnits.UnitmPers, ModelUnits.UnitmPers);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedAverage-Group", "WindSpeedAverage", OutputParameterGroupIndex.None,0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedAverage-Group", "WindSpeedAverage", OutputParameterGroupIndex.Total,0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "WindSpeedMin-Group", ModelUnits.UnitmPers, ModelUnits.UnitmPers);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMin-Group", "WindSpeedMin", OutputParameterGroupIndex.None,0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMin-Group", "WindSpeedMin", OutputParameterGroupIndex.Total,0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "WindSpeedMax-Group", ModelUnits.UnitmPers, ModelUnits.UnitmPers);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMax-Group", "WindSpeedMax", OutputParameterGroupIndex.None,0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "WindSpeedMax-Group", "WindSpeedMax", OutputParameterGroupIndex.Total,0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "TemperatureAverage-Group", ModelUnits.UnitKelvin, ModelUnits.UnitCelsius);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TemperatureAverage-Group", "TemperatureAverage", OutputParameterGroupIndex.None,0, ParameterDataType.Double, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TemperatureAverage-Group", "TemperatureAverage", OutputParameterGroupIndex.Total,0, ParameterDataType.Double, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "HumidityAverage-Group", ModelUnits.UnitPercent, ModelUnits.UnitPercent);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "HumidityAverage-Group", "HumidityAverage", OutputParameterGroupIndex.None,0, ParameterDataType.Double, ModelUnits.UnitPercent, ModelUnits.UnitPercent);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "HumidityAverage-Group", "HumidityAverage", OutputParameterGroupIndex.Total,0, ParameterDataType.Double, ModelUnits.UnitPercent, ModelUnits.UnitPercent);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "PressureAverage-Group", ModelUnits.UnithPa, ModelUnits.UnithPa);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PressureAverage-Group", "PressureAverage", OutputParameterGroupIndex.None,0, ParameterDataType.Double, ModelUnits.UnithPa, ModelUnits.UnithPa);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PressureAverage-Group", "PressureAverage", OutputParameterGroupIndex.Total,0, ParameterDataType.Double, ModelUnits.UnithPa, ModelUnits.UnithPa);
 			// ===========================================================================
 			CreateAddGroupOutputParameter(model, outputParameters, "RainGaugeAverage-Group", ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "RainGaugeAverage-Group", "RainGaugeAverage", OutputParameterGroupIndex.None,0, ParameterDataType.Double, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "RainGaugeAverage-Group", "RainGaugeAverage", OutputParameterGroupIndex.Total,0, ParameterDataType.Double, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter);
 
 			// The group and member are declared with dB100 as the stored unit and dB as the output
 			// unit, the same pair used by the other level results.
 			CreateAddGroupOutputParameter(model, outputParameters, "MaxLAeqdT-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			// ===========================================================================
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "MaxLAeqdT-Group", "MaxLAeqdT", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "MaxLAeqdT-Group", "MaxLAeqdT", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			//Microphone full scale level [dB(Micro Pascal)], used in microphone mode
 			IParameter fullScaleLevel = ParameterFactory.CreateScalarParameter("FullScaleLevel", ParameterDataType.Double);
 			// Only UnitOutput is set here, whereas MaxInputLevel below sets both Unit and
@@ -396,7 +396,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// LAeqdT is built as a group with a member here, like the saved results, although it
 			// is created among the no-save parameters.
 			CreateAddGroupOutputParameter(model, outputParameters, "LAeqdT-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAeqdT-Group", "LAeqdT", OutputParameterGroupIndex.None, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAeqdT-Group", "LAeqdT", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
 
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Globalization;
 using PRIROLOR.BasicEnv.Application;
+using NMTStreamer;
 
 namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
@@ -109,7 +110,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       eventLevels[0].triggerType = EventTriggerType.Leq;
       
 			microphone = false;
-			microphoneType = MicrophoneType._1_2_Inch;
+			microphoneType = MicrophoneType.M4189;
 			microphoneSerialNumber = "1234567";
 
 			soundField = SoundField.FreeField;
@@ -123,12 +124,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			completeEventSpectra = true;
       halfSecond = true;
-      noiseEventReportType = EnmNoiseTypes.Lmax;
+      noiseEventReportType = EnmNoiseTypes.EVENT_HALF_SECOND_REPORT_TYPE;
 			actuator = false;
       indicateCalibration = false;
       eventMaxWindSpeed = false;
-      shortReportType = EnmNoiseTypes.Lavg;
-      oneHourReportType = EnmNoiseTypes.Leq;
+      shortReportType = EnmNoiseTypes.SHORT_REPORT_TYPE;
+      oneHourReportType = EnmNoiseTypes.ONE_HOUR_REPORT_TYPE;
     }
 
 		/// <summary>
@@ -324,54 +325,54 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               microphone = false;
               break;
             case "2": // 2638_0L08 + 1_2 INCH
-              microphoneType = MicrophoneType._1_2_Inch;
+              microphoneType = MicrophoneType.M4189;
               soundField = SoundField.FreeField;
               windscreenCorrection = WindScreenCorrection.UA1404;
               break;
             case "3": // 4165 PWR_POL + 1_2 INCH
-              microphoneType = MicrophoneType._1_2_Inch;
+              microphoneType = MicrophoneType.M4189;
               soundField = SoundField.FreeField;
               windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "5":	// 4189-0L06 + 1_2 INCH
-              microphoneType = MicrophoneType._1_2_Inch;
+              microphoneType = MicrophoneType.M4189;
               soundField = SoundField.FreeField;
               windscreenCorrection = WindScreenCorrection.UA0237;
               break;
             case "6":	// RANDOM + 1_2 INCH UA_1439
-              microphoneType = MicrophoneType._1_2_Inch;
+              microphoneType = MicrophoneType.M4189;
               soundField = SoundField.DifuseField;
               windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "8":	// DIFFUSE + 1_2 INCH UA_1440
-              microphoneType = MicrophoneType._1_2_Inch;
+              microphoneType = MicrophoneType.M4189;
               soundField = SoundField.DifuseField;
               windscreenCorrection = WindScreenCorrection.UA0237;
               break;
             case "9":	// 4179_0L08 + 1_4 INCH
-              microphoneType = MicrophoneType._1_4_Inch_Prepolarized;
+              microphoneType = MicrophoneType.M4939;
               soundField = SoundField.FreeField;
               windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "10":	// 4180_0L05 + 1_4 INCH WS	
-              microphoneType = MicrophoneType._1_4_Inch_External;
+              microphoneType = MicrophoneType.M4939;
               soundField = SoundField.FreeField;
               windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "11":	// DIFFUSE + 1_4_INCH	
-              microphoneType = MicrophoneType._1_4_Inch_Prepolarized;
+              microphoneType = MicrophoneType.M4939;
               soundField = SoundField.DifuseField;
               windscreenCorrection = WindScreenCorrection.NoCorrection;
               break;
             case "12":	// 4188-0L06 + 1_2_INCH Nyboe	
-              microphoneType = MicrophoneType._1_2_Inch_Nyboer;
+              microphoneType = MicrophoneType.M4190;
               soundField = SoundField.FreeField;
-              windscreenCorrection = WindScreenCorrection.UA_1475;
+              windscreenCorrection = WindScreenCorrection.UA1404;
               break;
             case "13":	// 4952 0.7 INCH MIDBORASS	
-              microphoneType = MicrophoneType._0_7_Inch_MidBor;
+              microphoneType = MicrophoneType.M49520;
               soundField = SoundField.FreeField;
-              windscreenCorrection = WindScreenCorrection.UA_1475;
+              windscreenCorrection = WindScreenCorrection.UA1404;
               break;
           }
         }
@@ -458,15 +459,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
               switch (type)
               {
-                case EnmNoiseTypes.L4_Max:
+                case EnmNoiseTypes.EVENT_HALF_SECOND_REPORT_TYPE:
                   noiseEventReportType = type;
                   break;
-                case EnmNoiseTypes._1MinL:
-                case EnmNoiseTypes._5MinL:
+                case EnmNoiseTypes.SHORT_REPORT_TYPE:
+                case EnmNoiseTypes.SHORT_REPORT_SWP27_TYPE:
                   shortReportType = type;
                   break;
-                case EnmNoiseTypes._1HourL:
-                case EnmNoiseTypes._8_24_00:
+                case EnmNoiseTypes.ONE_HOUR_REPORT_TYPE:
+                case EnmNoiseTypes.ONE_HOUR_REPORT_SWP27_TYPE:
                   oneHourReportType = type;
                   break;
               }

@@ -189,7 +189,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			noOfL2PerSource				=	noOfL2PerSourceParam == null ? 5 : noOfL2PerSourceParam.ValueInt32;
 			noOfT2PerSource				=	noOfT2PerSourceParam == null ? 3 : noOfT2PerSourceParam.ValueInt32;
 			MeasL1andL2					=	measL1andL2Param == null ? SimmultaneousSeparate.Separately : (SimmultaneousSeparate)measL1andL2Param.Value;
-			baFunction					=	bAFunctionParam == null ? SuppFunc.None : (SuppFunc)bAFunctionParam.Value;
+			baFunction					=	bAFunctionParam == null ? SuppFunc.NoOfFuncs : (SuppFunc)bAFunctionParam.Value;
 			bothChannels				=	channelUsedParam == null ? false : ChannelUsed.BothChannels == (ChannelUsed)channelUsedParam.Value;
 			timerTriggerEnable			=	timerTriggerEnableParam == null ? false : timerTriggerEnableParam.ValueBoolean;
 			timerTriggerDuration		=	timerTriggerDurationParam == null ? 0 : ((TimeSpan)timerTriggerDurationParam.Value).Ticks;
@@ -299,7 +299,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				// With a level trigger, the start duration is recorded before the trigger point,
 				// so start duration plus pre-recording time must fit in the pre-recording budget.
-				if (recordingMode == SoundRecordingMode.Logging || (recordingMode == SoundRecordingMode.Enhancedlogging && (ILTrigger)internalLevelTriggerParam.Value == ILTrigger.On) )
+				if (recordingMode == SoundRecordingMode.Level || (recordingMode == SoundRecordingMode.AllEvents && (ILTrigger)internalLevelTriggerParam.Value == ILTrigger.On) )
 				{
 					// A start duration longer than the whole budget is cut to the budget and
 					// leaves no room for pre-recording.
@@ -329,7 +329,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				
 				
 				// Logging mode needs the level trigger, so it is switched on when it is off.
-				if (  (SoundRecordingMode)recordingModeParam.Value == SoundRecordingMode.Logging && internalLevelTrigger == ILTrigger.Off ) 
+				if (  (SoundRecordingMode)recordingModeParam.Value == SoundRecordingMode.Level && internalLevelTrigger == ILTrigger.Off ) 
 				{
 					newInternalLevelTrigger = ILTrigger.On;
 				}
@@ -349,7 +349,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 				}
 
-				if ( recordingMode == SoundRecordingMode.Logging || (recordingMode == SoundRecordingMode.Enhancedlogging && tmpILTrigger == ILTrigger.On) ) 
+				if ( recordingMode == SoundRecordingMode.Level || (recordingMode == SoundRecordingMode.AllEvents && tmpILTrigger == ILTrigger.On) ) 
 				{
 					int maxStart	= 0;
 					int maxStop		= 0;
@@ -380,7 +380,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 
 				// Logging mode with all triggers off turns on only the first trigger.
-				if (  recordingMode == SoundRecordingMode.Logging && tmpILTrigger == ILTrigger.Off ) 
+				if (  recordingMode == SoundRecordingMode.Level && tmpILTrigger == ILTrigger.Off ) 
 				{
 					newInternalLevelTriggerArray[0] = ILTrigger.On;
 				}
@@ -479,21 +479,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			
 
-			// Scenario 1
-			if ( (SoundRecordingMode)recordingModeParam.Value == SoundRecordingMode.ExtendedLogging 
-				&& (TriggerInputType)triggerInputTypeParam.Value == TriggerInputType.SyncPulse
-				&& this.limitedRecordingTime == LimitedRecordingTimeType.Min )
-			{
-				newLimitedRecordingTime 	= LimitedRecordingTimeType.Max;
-			}
-
-
 			// Scenario 2
-			if ( (SoundRecordingMode)recordingModeParam.Value == SoundRecordingMode.ExtendedLogging )
+			if ( (SoundRecordingMode)recordingModeParam.Value == SoundRecordingMode.AllEvents )
 			{
-				if( ( (TriggerInputType)triggerInputTypeParam.Value == TriggerInputType.ExternalInput )
-					|| ( (TriggerInputType)triggerInputTypeParam.Value == TriggerInputType.BKExternal )
-					|| ( (TriggerInputType)triggerInputTypeParam.Value == TriggerInputType.ExternalTrigger ) )
+				if( ( (TriggerInputType)triggerInputTypeParam.Value == TriggerInputType.VoltageLevel )
+					|| ( (TriggerInputType)triggerInputTypeParam.Value == TriggerInputType.VoltageAt )
+					|| ( (TriggerInputType)triggerInputTypeParam.Value == TriggerInputType.ZH0666 ) )
 				{
 					pendingWarnings.Add( new WarningArgs( lm.GetString("GUI.Warning.ExternalEventNoTriggerInput") ) );
 				}
@@ -507,7 +498,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 
 			// Scenario 4
-			if ( newTimerTriggerEnable && newLimitedRecordingTime == LimitedRecordingTimeType.Min )
+			if ( newTimerTriggerEnable && newLimitedRecordingTime == LimitedRecordingTimeType.On )
 			{
 				if (timerTriggerDuration < newMinimumRecordingTime)
 				{
@@ -522,8 +513,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Standard Sound Logger AND Sound Quality Template
 			if ( statisticsCpbLoggingSelectorParam != null && statisticsCpbLoggingSelectorParam.ValueBoolean )
 			{
-				if ( (ParametersToLog)cpbLoggingSelectorParam.Value == ParametersToLog.UserDefined
-					|| ( ((ParametersToLog)cpbLoggingSelectorParam.Value == ParametersToLog.DefaultParameters) && cpbLoggingParameter1Param.ValueString == "None" && cpbLoggingParameter2Param.ValueString == "None" && ((string)cpbLoggingParameter3Param.ValueString) == "None")
+				if ( (ParametersToLog)cpbLoggingSelectorParam.Value == ParametersToLog.None
+					|| ( ((ParametersToLog)cpbLoggingSelectorParam.Value == ParametersToLog.Selected) && cpbLoggingParameter1Param.ValueString == "None" && cpbLoggingParameter2Param.ValueString == "None" && ((string)cpbLoggingParameter3Param.ValueString) == "None")
 				)
 				{
 					newStatisticsCpbLoggingSelector = false;
@@ -534,46 +525,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if ( excitationParam != null )
 			{
 				// BKAT or FRA
-				if ( SuppFunc.T2 == baFunction || model.TemplateModel.TemplateTypeName == PRIROLOR.BasicEnv.Application.ReverberationTimeModel.TemplateModelTemplateTypeName )
+				if ( SuppFunc.T2 == baFunction || model.TemplateModel.TemplateTypeName == ReverberationTimeModel.TemplateModelTemplateTypeName )
 				{
 					CheckT2MeasMode( lm );
 				
-					switch ((Excitation)excitationParam.Value)
-					{
-						case Excitation.Internal:
-							if (AUXOutputType.RecordingTrig == (AUXOutputType)auxOutputParam.Value)
-							{
-								newAuxOutput = AUXOutputType.Off;
-							}
-						break;
-
-						case Excitation.External:
-							newAuxOutput = AUXOutputType.RecordingTrig;
-						break;
-						default:
-						break;
-					}
-				}
-			}
-
-			if (bAStandardParam != null && bATaskParam != null && ((OffOn)levelPlannedParam.Value == OffOn.off) )
-			{
-				if ( ((SuppStd)bAStandardParam.Value == SuppStd.Pressure && (SuppTask)bATaskParam.Value == SuppTask.Effect)
-					|| ((SuppStd)bAStandardParam.Value == SuppStd.IntensityISO9614 || ((SuppStd)bAStandardParam.Value == SuppStd.IntensityISO3740 && (SuppTask)bATaskParam.Value != SuppTask.Reverberation) )
-					)
-				{
-					newLevelPlanned = OffOn.on;
-				}
-			}
-
-			if (noOfLevelSourcesParam != null && noOfLevelSourcesParam.ValueInt32 < 2 )
-			{
-				if ( bAStandardParam != null )
-				{
-					if ( (SuppStd)bAStandardParam.Value == SuppStd.Pressure && bATaskParam != null && (SuppTask)bATaskParam.Value == SuppTask.Effect )
-					{
-						newNoOfLevelSources = 2;
-					}
 				}
 			}
 
@@ -589,18 +544,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				
 				if (bATaskParam != null && measL1andL2Param != null)
 				{
-					if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.Internal && (SuppTask)bATaskParam.Value != SuppTask.Insulation )
+					if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.Internal && (SuppTask)bATaskParam.Value != SuppTask.Airborne )
 					{
 						newGeneratorType = GeneratorType.Off;
 					}
-					else if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.Internal && (SuppTask)bATaskParam.Value == SuppTask.Insulation )
+					else if ( (GeneratorType)generatorTypeParam.Value == GeneratorType.Internal && (SuppTask)bATaskParam.Value == SuppTask.Airborne )
 					{
 						newMeasL1andL2 = SimmultaneousSeparate.Simultaneously;
 					}
-					else if ( (SuppTask)bATaskParam.Value == SuppTask.Reverberation )
-					{
-						newMeasL1andL2 = SimmultaneousSeparate.Separately;						
-					}				
 				}
 			}
 
@@ -789,15 +740,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			if ( isFFTTemplate )
 			{
-				if( (TriggerInputType)triggerInputTypeParam.Value != TriggerInputType.BKExternal )
+				if( (TriggerInputType)triggerInputTypeParam.Value != TriggerInputType.VoltageAt )
 				{
 					// On FFT templates, a free-running measurement or Tacho Off forces the trigger
 					// input to BKExternal. This is the last step, so returning here skips nothing
 					// else.
-					if( ((MeasMode)measurementModeParam.Value == MeasMode.Measure && (TriggerType)triggerTypeParam.Value == TriggerType.FreeRunning) 
+					if( ((MeasMode)measurementModeParam.Value == MeasMode.Manual && (TriggerType)triggerTypeParam.Value == TriggerType.Internal) 
 						|| ((TachoEnable)tachoParam.Value) == TachoEnable.Off)
 					{
-						newtriggerInputType = TriggerInputType.BKExternal;
+						newtriggerInputType = TriggerInputType.VoltageAt;
 						return;
 					}
 				}
@@ -975,10 +926,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						case SoundSampleFrequency.SF24kHz:
 							res = (bits == SoundBitsPerSample.Bits16 ? 2300000000L : 1500000000L);
 							break;
-						case SoundSampleFrequency.F12000:
+						case SoundSampleFrequency.SF16kHz:
 							res = (bits == SoundBitsPerSample.Bits16 ? 1500000000L : 960000000L);
 							break;
-						case SoundSampleFrequency.F4000:
+						case SoundSampleFrequency.SF8kHz:
 							res = (bits == SoundBitsPerSample.Bits16 ? 700000000L : 430000000L);
 							break;
 						default:
@@ -1009,7 +960,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								res = 300000000;
 							}
 							break;
-						case SoundSampleFrequency.F12000:
+						case SoundSampleFrequency.SF16kHz:
 							if (bits == SoundBitsPerSample.Bits16)
 							{
 								res = 300000000;
@@ -1019,7 +970,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								res = 160000000;
 							}
 							break;
-						case SoundSampleFrequency.F4000:
+						case SoundSampleFrequency.SF8kHz:
 							if (bits == SoundBitsPerSample.Bits16)
 							{
 								res = 100000000;
@@ -1126,35 +1077,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{			
 			if ( T2MeasureModeParam != null && T2GeneratorTypeParam != null )
 			{
-				MeasurementMode tmpMeasurementMode = (MeasurementMode)T2MeasureModeParam.Value;
-				if ( MeasurementMode.Sweep == tmpMeasurementMode || MeasurementMode.E_MLS ==tmpMeasurementMode )
-				{
-					if ( Excitation.External != (Excitation)excitationParam.Value || GeneratorType.Off != (GeneratorType)T2GeneratorTypeParam.Value )
-					{
-						string tempWarning					= lm.GetString("GUI.SetupConflict") + "\\n";
-						tempWarning							= tempWarning + T2MeasureModeParam.LocalName + " = " + T2MeasureModeParam.Text() + "\\n";
-						tempWarning							= tempWarning + excitationParam.LocalName + " = " + excitationParam.Text() + "\\n";
-						tempWarning							= tempWarning + T2GeneratorTypeParam.LocalName + " = " + T2GeneratorTypeParam.Text() + "\\n\\n";
-
-						string newMeasTypeRes			= "Not found";
-						IValueDomainListCollection vlst	= T2MeasureModeParam.ValueDomain.List;
-						// Finds the display text of Impulse for the message. If the value list has
-						// no Impulse entry, the text reads "Not found" but the value is still set
-						// on OK.
-						for ( int n = vlst.Count, i=0; i<n; ++i )
-						{
-							if ((MeasurementMode)vlst[i].Value == MeasurementMode.Impulse )
-							{
-								newMeasTypeRes = vlst[i].Text;
-								break;
-							}
-						}
-
-						tempWarning							= tempWarning + lm.GetString("GUI.SetupParamWillBeChanged") + T2MeasureModeParam.LocalName + " = " + newMeasTypeRes + "\\n";
-						tempWarning							= tempWarning + lm.GetString("GUI.SI.DoContinue") + "?\\n";
-						pendingWarnings.Add( new WarningArgs(tempWarning, T2MeasureModeParam, MeasurementMode.Impulse) );
-					}
-				}
+				// MeasurementMode has no Sweep, E_MLS or Impulse mode, so no conflict can arise here.
 			}
 		}
 
@@ -1166,27 +1089,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			if ( LevelMeasModeParam != null )
 			{
-				MeasurementMode tmpMeasurementMode = (MeasurementMode)LevelMeasModeParam.Value;
-				if ( MeasurementMode.Sweep == tmpMeasurementMode || MeasurementMode.E_MLS == tmpMeasurementMode )
-				{
-					string tempWarning					= lm.GetString("GUI.SetupConflict") + "\\n";
-					tempWarning							= tempWarning + LevelMeasModeParam.LocalName + " = " + LevelMeasModeParam.Text() + "\\n";
-					tempWarning							= tempWarning + generatorTypeParam.LocalName + " = " + generatorTypeParam.Text() + "\\n\\n";
-					string newMeasTypeRes				= "Not found";
-					IValueDomainListCollection vlst		= LevelMeasModeParam.ValueDomain.List;
-					for (int n=vlst.Count, i=0; i<n; ++i)
-					{
-						if ((MeasurementMode)vlst[i].Value == MeasurementMode.Impulse )
-						{
-							newMeasTypeRes = vlst[i].Text;
-							break;
-						}
-					}
-                					
-					tempWarning							= tempWarning + lm.GetString("GUI.SetupParamWillBeChanged") + LevelMeasModeParam.LocalName + " = " + newMeasTypeRes + "\\n";
-					tempWarning							= tempWarning + lm.GetString("GUI.SI.DoContinue") + "?\\n";
-					pendingWarnings.Add( new WarningArgs(tempWarning, LevelMeasModeParam, MeasurementMode.Impulse) );
-				}
+				// MeasurementMode has no Sweep, E_MLS or Impulse mode, so no conflict can arise here.
 			}
 		}
 

@@ -4,6 +4,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 	using System;
 	using PRIROLOR.Platform.Data;
+	using CommandType = PRIROLOR.BasicEnv.Application.CommandType;
 	using PRIROLOR.BasicEnv.DebugTraces;
 
 	#endregion
@@ -117,10 +118,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case CommandType.Start:
 					((MeasurementMachineNMT) this.measurementMachine).CurrentTime = System.DateTime.UtcNow;
 					break;
-				case CommandType.TimerExpired:
+				case CommandType.Compute:
                     // Other timers are ignored; data must be a FrontendBase.Timers value or the
                     // cast throws.
-                    if (((FrontendBase.Timers) data) == FrontendBase.Timers.PreviewTimer)
+                    if (((FrontendBase.Timers) data) == FrontendBase.Timers.Timer3)
 					{
 						this.Compute();
 					}

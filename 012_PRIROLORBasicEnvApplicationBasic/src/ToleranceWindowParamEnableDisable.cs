@@ -68,11 +68,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
    /// </summary>
    protected override void Conditions()
    {
-     // For Warning, everything except the window number stays editable only with a Custom check.
+     // For the FFT windows, everything except the window number stays editable only with the check On.
      // Other checks disable the caption, both ranges and the value.
-     if ((ToleranceFor)toleranceFor.Value == ToleranceFor.Warning)
+     if ((ToleranceFor)toleranceFor.Value == ToleranceFor.FFT)
      {
-       if ((ToleranceCheck)toleranceWindowCheck.Value != ToleranceCheck.Custom)
+       if ((ToleranceCheck)toleranceWindowCheck.Value != ToleranceCheck.On)
        {
 	 this.disableParameters.Add(toleranceCaption);
 	 this.disableParameters.Add(toleranceFreqRangeUpperLimit);
@@ -88,7 +88,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
        this.disableParameters.Add(toleranceFreqRangeUpperLimit);
        this.disableParameters.Add(toleranceFreqRangeLowerLimit);
        this.disableParameters.Add(toleranceWindowValue);
-       if ((ToleranceCheck)toleranceWindowCheck.Value != ToleranceCheck.Custom)
+       if ((ToleranceCheck)toleranceWindowCheck.Value != ToleranceCheck.On)
        {
 	 this.disableParameters.Add(toleranceCaption);
 	 this.disableParameters.Add(toleranceWindowUpperLimit);

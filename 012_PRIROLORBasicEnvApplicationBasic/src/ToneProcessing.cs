@@ -749,7 +749,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // the cast throws.
             PropertyInfo elapsedTimeParam = typeMeasurementMachine.GetProperty("ElapsedTime");
             long elapsedTimeVal = (long)elapsedTimeParam.GetValue(measMachine, null);
-            // Defaults are restored only while tone assessment is On and CPB bandwidth is None,
+            // Defaults are restored only while tone assessment is On and CPB bandwidth is third octaves,
             // and only before the measurement has started (elapsed time 0 and not Running) or once
             // it is Stored.
             if ((CPBToneAssessmentState)model.SetupParameters["CPBToneAssessmentStatus"].Value == CPBToneAssessmentState.On)
@@ -757,7 +757,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if ((elapsedTimeVal == 0 && stateMachine.CurrentState != MeasurementStateMachine.States.Running)
                     || stateMachine.CurrentState == MeasurementStateMachine.States.Stored)
                 {                
-                    if ((CpbBandwidth)this.model.SetupParameters["CPBBandwidth"].Value == CpbBandwidth.None)
+                    if ((CpbBandwidth)this.model.SetupParameters["CPBBandwidth"].Value == CpbBandwidth.ThirdOctaves)
                     {
                         RestoreDefaultSetupForStandard();
                     }
@@ -770,10 +770,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             PropertyInfo elapsedTimeParam = typeMeasurementMachine.GetProperty("ElapsedTime");
             long elapsedTimeVal = (long)elapsedTimeParam.GetValue(measMachine, null);
             // Restores only at the very start of a running measurement (elapsed time 0), with tone
-            // assessment On and CPB bandwidth None.
+            // assessment On and CPB bandwidth third octaves.
             if ((CPBToneAssessmentState)model.SetupParameters["CPBToneAssessmentStatus"].Value == CPBToneAssessmentState.On
                 && stateMachine.CurrentState == MeasurementStateMachine.States.Running && elapsedTimeVal == 0
-                && (CpbBandwidth)this.model.SetupParameters["CPBBandwidth"].Value == CpbBandwidth.None)
+                && (CpbBandwidth)this.model.SetupParameters["CPBBandwidth"].Value == CpbBandwidth.ThirdOctaves)
             {
                 // isResetCalled is true only during this call; it lets
                 // RestoreDefaultSetupForStandard notify the running engine.

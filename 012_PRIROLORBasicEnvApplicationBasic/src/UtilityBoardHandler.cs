@@ -81,29 +81,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     // A non-zero return means the read failed. The ref value may have been partly
                     // written, so it is forced back to NaN.
-                    if (m_utilityBoard.GetMainsVoltage(ref mainsVoltage) != 0)
+                    if (m_utilityBoard.GetMainsVoltage(out mainsVoltage) != 0)
                     {
                         mainsVoltage = Single.NaN;
                     }
 
-                    if (m_utilityBoard.GetBatteryVoltage(ref batteryVoltage) != 0)
+                    if (m_utilityBoard.GetBatteryVoltage(out batteryVoltage) != 0)
                     {
                         batteryVoltage = Single.NaN;
                     }
 
-                    if (m_utilityBoard.GetDcVoltage(ref dcVoltage) != 0)
+                    if (m_utilityBoard.GetDcVoltage(out dcVoltage) != 0)
                     {
                         dcVoltage = Single.NaN;
                     }
 
 
-                    if (m_utilityBoard.GetTemperature(ref temperature) != 0)
+                    if (m_utilityBoard.GetTemperature(out temperature) != 0)
                     {
                         temperature = Single.NaN;
                     }
                     
                     bool b = false;
-                    if (m_utilityBoard.GetDoorOpenState(ref b) != 0)
+                    if (m_utilityBoard.GetDoorOpenState(out b) != 0)
                     {
                         doorOpen = -1;
                     }
@@ -114,7 +114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 
                     bool on = false;
-                    if (m_utilityBoard.GetModemPower(ref on) != 0)
+                    if (m_utilityBoard.GetModemPower(out on) != 0)
                     {
                         modemOn = -1;
                     }

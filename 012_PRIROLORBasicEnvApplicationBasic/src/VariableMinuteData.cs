@@ -5,6 +5,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     using System;
     using PRIROLOR.BasicEnv.Calculations;
     using PRIROLOR.Platform.Data;
+    using CommandType = PRIROLOR.BasicEnv.Application.CommandType;
 
 	#endregion
 
@@ -244,8 +245,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case CommandType.Start:
 					this.Reset();
                     break;
-				case CommandType.TimerExpired:
-                    if (((FrontendBase.Timers) data) == FrontendBase.Timers.PreviewTimer)
+				case CommandType.Compute:
+                    if (((FrontendBase.Timers) data) == FrontendBase.Timers.Timer3)
 					{
 						this.Compute();
 					}
@@ -400,7 +401,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			this.distribution[this.distribution.Length - 1] += this.overRangeCounter;
 			this.overRangeCounter = 0;
 
-			short[] lnValue = Statistics.LnValues(this.lnPercentages, this.distribution, 0, this.distribution.Length, 
+			short[] lnValue = PRIROLOR.BasicEnv.Calculations.Statistics.LnValues(this.lnPercentages, this.distribution, 0, this.distribution.Length, 
 				this.totalCounter, this.underRangeCounter, this.overRangeCounter, this.underRangeLimit, this.overRangeLimit, classWidth);
 
             for (int i = 0; i < lnValue.Length; i++)

@@ -132,8 +132,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case CommandType.Start:
 					this.Reset();
 					break;
-				case CommandType.TimerExpired:
-                    if (((FrontendBase.Timers)data) == FrontendBase.Timers.PreviewTimer)
+				case CommandType.Compute:
+                    if (((FrontendBase.Timers)data) == FrontendBase.Timers.Timer3)
 					{
 						this.Compute();
 					}

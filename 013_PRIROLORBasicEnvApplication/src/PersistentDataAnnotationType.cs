@@ -32,6 +32,22 @@ namespace PRIROLOR.BasicEnv.Application
         /// <summary>
         /// Thumbnail annotation
         /// </summary>
-        Thumbnail = 5
+        Thumbnail = 5,
+        /// <summary>
+        /// Event annotation of a logging
+        /// </summary>
+        Event = 6,
+        /// <summary>
+        /// Automatic 5 second annotation of a logging
+        /// </summary>
+        Auto5Secs = 7,
+        /// <summary>
+        /// Automatic 10 second annotation of a logging
+        /// </summary>
+        Auto10Secs = 8,
+        /// <summary>
+        /// Automatic 20 second annotation of a logging
+        /// </summary>
+        Auto20Secs = 9
 	}
 }

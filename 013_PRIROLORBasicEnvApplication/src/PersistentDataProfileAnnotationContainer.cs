@@ -94,6 +94,22 @@ namespace PRIROLOR.BasicEnv.Application
             get { return annotations.Count > 0; }
         }
 
+        /// <summary>
+        /// The annotation with the given number and type, or null if there is none.
+        /// </summary>
+        public IPersistentDataProfileAnnotation GetAnnotation(int annotationIndex, PersistentDataAnnotationType annotationType)
+        {
+            lock (persistentData.lockObject)
+            {
+                foreach (PersistentDataProfileAnnotation annotation in annotations)
+                {
+                    if (annotation.AnnotationIndex == annotationIndex && annotation.Type == annotationType)
+                        return annotation;
+                }
+                return null;
+            }
+        }
+
         public int GetAnnotationCounter(PersistentDataAnnotationType annotationType)
         {
             return nextIndex;

@@ -50,7 +50,16 @@ namespace PRIROLOR.BasicEnv.Application
         PresetTimeAfterCIC,         /// <summary> Do CIC after the measurement with preset waiting time between the measurement and the cic </summary>
         ExpectPresetTimeAfterCIC,   /// <summary> Do CIC after the measurement and when measurements are expected but not ready with preset waiting time between the measurement and the cic </summary>
         OnTimeCIC,                  /// <summary> Do CIC a preset time after the measurement </summary>
-        StoreAfterMeasCIC          /// <summary> Make a CIC after the first part of a storage measurement </summary>
+        StoreAfterMeasCIC,         /// <summary> Make a CIC after the first part of a storage measurement </summary>
+        FirstLeqdT,                 /// <summary> First CIC of a logging; sound recording is off while it runs </summary>
+        FirstSPLT,                  /// <summary> First CIC of a logging; becomes FirstSPLTCIC once started </summary>
+        FirstSPLTCIC,               /// <summary> FirstSPLT CIC that is running </summary>
+        Second,                     /// <summary> Second CIC of a logging; open markers and events are closed first </summary>
+        SecondSPLT,                 /// <summary> Second CIC of a logging, handled as Second </summary>
+        SPLStart,                   /// <summary> CIC at the start of a logging </summary>
+        SPLStartSPLT,               /// <summary> CIC at the start of a logging, closing open markers and events first </summary>
+        Reserved,                   /// <summary> No startup CIC pending; a later preset time may start one </summary>
+        CICInTemplateWork           /// <summary> CIC started by pause while the logging runs </summary>
     }
 
     /// <summary>

@@ -426,5 +426,150 @@ namespace PRIROLOR.BasicEnv.Calculations
 
 		}
 
+		// Band 1 (50 Hz) of the tables is array index 6 of the 33 band spectrum (12.5 Hz to 20 kHz).
+		private const short BandOffset = 5;
+
+		// PNL and PNLT of one 1/3 octave spectrum, levels in 0.1 dB
+		public void GetPNLT(ref short[] iSPL)
+		{
+			double[] dSPL = new double[26];
+			double[] dS = new double[26];
+			double[] dSPL1 = new double[26];
+			double[] dS1 = new double[27];
+			double[] dSPL2 = new double[26];
+			double dN = 0;
+			double dNmax = 0;
+			double dC = 0;
+			double dF;
+			double dCf;
+			short i;
+
+			mvarPNLTBusyStatus = BusyCodes.Busy;
+			mvarDataError = DataErrorCodes.No_DataError;
+			mvarCk = 0;
+			CkIndex = 0;
+
+			// noy value per band
+			for (i = 1; i <= 24; i++) {
+				dSPL[i] = iSPL[i + BandOffset] / 10.0;
+				double dn = 0;
+				if (dSPL[i] >= iSPLa[i] / 10.0) {
+					dn = Math.Pow(10, dMc[i] * (dSPL[i] - iSPLc[i] / 10.0));
+				} else if (dSPL[i] >= iSPLb[i] / 10.0) {
+					dn = Math.Pow(10, dMb[i] * (dSPL[i] - iSPLb[i] / 10.0));
+				} else if (dSPL[i] >= iSPLe[i] / 10.0) {
+					dn = 0.3 * Math.Pow(10, dMe[i] * (dSPL[i] - iSPLe[i] / 10.0));
+				} else if (dSPL[i] >= iSPLd[i] / 10.0) {
+					dn = 0.1 * Math.Pow(10, dMd[i] * (dSPL[i] - iSPLd[i] / 10.0));
+				}
+				dN = dN + dn;
+				if (dn > dNmax) dNmax = dn;
+			}
+			// total noisiness
+			dN = 0.85 * dNmax + 0.15 * dN;
+			if (dN <= 0) {
+				// no band above the noy table
+				mvarDataError = DataErrorCodes.PNLT_DataError;
+				mvarPNL = 0;
+				mvarPNLT = 0;
+				mvarPNLTBusyStatus = BusyCodes.Ready;
+				return;
+			}
+			double dPNL = 40 + 10 / Math.Log10(2) * Math.Log10(dN);
+
+			// tone correction, slope method, from SIStartBand (80 Hz) up
+			short iStart = mvarSIStartBand;
+			for (i = (short)(iStart + 1); i <= 24; i++) {
+				dS[i] = dSPL[i] - dSPL[i - 1];
+			}
+			for (i = iStart; i <= 24; i++) {
+				dSPL1[i] = dSPL[i];
+			}
+			for (i = (short)(iStart + 2); i <= 24; i++) {
+				if (Math.Abs(dS[i] - dS[i - 1]) > 5) {
+					if (dS[i] > 0 && dS[i] > dS[i - 1]) {
+						dSPL1[i] = i == 24 ? dSPL[23] + dS[23] : (dSPL[i - 1] + dSPL[i + 1]) / 2;
+					} else if (dS[i] <= 0 && dS[i - 1] > 0) {
+						dSPL1[i - 1] = (dSPL[i - 2] + dSPL[i]) / 2;
+					}
+				}
+			}
+			for (i = (short)(iStart + 1); i <= 24; i++) {
+				dS1[i] = dSPL1[i] - dSPL1[i - 1];
+			}
+			dS1[iStart] = dS1[iStart + 1];
+			dS1[25] = dS1[24];
+			dSPL2[iStart] = dSPL[iStart];
+			for (i = (short)(iStart + 1); i <= 24; i++) {
+				dSPL2[i] = dSPL2[i - 1] + (dS1[i - 1] + dS1[i] + dS1[i + 1]) / 3;
+			}
+			for (i = iStart; i <= 24; i++) {
+				dF = dSPL[i] - dSPL2[i];
+				if (dF < 1.5) continue;
+				// 500 Hz to 5 kHz (bands 11 to 21) count double
+				if (dF < 3) {
+					dCf = dF / 3 - 0.5;
+				} else if (dF < 20) {
+					dCf = dF / 6;
+				} else {
+					dCf = 10.0 / 3;
+				}
+				if (i >= 11 && i <= 21) dCf = 2 * dCf;
+				if (dCf > dC) {
+					dC = dCf;
+					CkIndex = i;
+				}
+			}
+
+			mvarCk = (short)Math.Round(dC * 10);
+			mvarPNL = (short)Math.Round(dPNL * 10);
+			mvarPNLT = (short)Math.Round((dPNL + dC) * 10);
+			mvarPNLTBusyStatus = BusyCodes.Ready;
+		}
+
+		// EPNL of the spectra 0 to iLast (one every 0.5 s), levels in 0.1 dB
+		public short GetEPNL(ref short[,] iSPL, short iLast)
+		{
+			short[] iPNLT = new short[iLast + 1];
+			short[] iRow = new short[iSPL.GetLength(1)];
+			short k;
+			short j;
+			double dSum = 0;
+
+			mvarEPNLBusyStatus = BusyCodes.Busy;
+			mvarPNLTM = short.MinValue;
+			mvarPNLTMIndex = 0;
+			for (k = 0; k <= iLast; k++) {
+				for (j = 0; j < iRow.Length; j++) {
+					iRow[j] = iSPL[k, j];
+				}
+				GetPNLT(ref iRow);
+				iPNLT[k] = mvarPNLT;
+				if (mvarPNLT > mvarPNLTM) {
+					mvarPNLTM = mvarPNLT;
+					mvarPNLTMIndex = k;
+				}
+			}
+			if (iLast < 0) {
+				mvarDataError = DataErrorCodes.EPNL_DataError;
+				mvarEPNLBusyStatus = BusyCodes.Ready;
+				return mvarEPNL;
+			}
+
+			// energy within the 10 dB down points, normalised to 10 s
+			short iFirst = mvarPNLTMIndex;
+			while (iFirst > 0 && iPNLT[iFirst - 1] >= mvarPNLTM - 100) iFirst--;
+			short iEnd = mvarPNLTMIndex;
+			while (iEnd < iLast && iPNLT[iEnd + 1] >= mvarPNLTM - 100) iEnd++;
+			for (k = iFirst; k <= iEnd; k++) {
+				dSum = dSum + Math.Pow(10, iPNLT[k] / 100.0);
+			}
+			double dEPNL = 10 * Math.Log10(dSum * 0.5 / 10);
+			mvarD = (int)Math.Round(dEPNL * 10) - mvarPNLTM;
+			mvarEPNL = (short)Math.Round(dEPNL * 10);
+			mvarEPNLBusyStatus = BusyCodes.Ready;
+			return mvarEPNL;
+		}
+
 	}
 }

@@ -3,7 +3,7 @@ namespace PRIROLOR.BasicEnv.Application
     public enum MicrophoneType
     {
         /// <summary>
-        /// Unknown is 0 and is the default. NoOfMicrophoneTypes (13) counts every member before it.
+        /// Unknown is 0 and is the default. NoOfMicrophoneTypes (15) counts every member before it.
         /// </summary>
         Unknown = 0,
         M4189 = 1,
@@ -18,6 +18,8 @@ namespace PRIROLOR.BasicEnv.Application
         M4939 = 10,
         M4181 = 11,
         M4184A90 = 12,
-        NoOfMicrophoneTypes = 13
+        Mic_ACTUATOR = 13,
+        Actuator = 14,
+        NoOfMicrophoneTypes = 15
     }
 }

@@ -5,14 +5,16 @@ namespace PRIROLOR.BasicEnv.Hardware
 		Unknown = -1,
 		Microphone = 0,
 		Accelerometer = 1,
-		Auxiliary = 2
+		Auxiliary = 2,
+		Built_inTransducers = 3
 	}
 
 	public enum InputEnum
 	{
 		Unknown = -1,
 		TopSocket = 0,
-		RearSocket = 1
+		RearSocket = 1,
+		TransducerCCLD = 2
 	}
 
 	/// <summary>

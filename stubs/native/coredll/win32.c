@@ -312,6 +312,35 @@ int WaitForSingleObject(void *h, int ms)
     return WAIT_OBJECT_0;
 }
 
+/* Waits for any (or, with waitAll, each in turn) of the handles; polls every 10 ms. */
+int WaitForMultipleObjects(int count, void **handles, int waitAll, int ms)
+{
+    struct timespec start, now;
+    clock_gettime(CLOCK_MONOTONIC, &start);
+    for (;;) {
+        int left = ms;
+        if (ms != INFINITE) {
+            clock_gettime(CLOCK_MONOTONIC, &now);
+            left = ms - (int)((now.tv_sec - start.tv_sec) * 1000 + (now.tv_nsec - start.tv_nsec) / 1000000);
+            if (left < 0) left = 0;
+        }
+        if (waitAll) {
+            for (int i = 0; i < count; i++) {
+                int r = WaitForSingleObject(handles[i], left);
+                if (r != WAIT_OBJECT_0) return r;
+            }
+            return WAIT_OBJECT_0;
+        }
+        for (int i = 0; i < count; i++) {
+            int r = WaitForSingleObject(handles[i], 0);
+            if (r == WAIT_OBJECT_0) return WAIT_OBJECT_0 + i;
+            if (r == WAIT_FAILED) return r;
+        }
+        if (left == 0) return WAIT_TIMEOUT;
+        usleep(10000);
+    }
+}
+
 /* ---- point-to-point message queues ----
  * A queue is shared by all handles made with its name (an unnamed queue has one handle). A
  * handle reads or writes, as MSGQUEUEOPTIONS.bReadAccess says; a read handle is signalled while

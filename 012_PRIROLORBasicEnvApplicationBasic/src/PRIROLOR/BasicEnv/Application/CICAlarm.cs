@@ -14,7 +14,7 @@ namespace PRIROLOR.BasicEnv.Application
 		private PRIROLOR.Platform.Utility.IParameter autoCICCheckOn = null;
 
 		public CICAlarm(IModel model, PRIROLOR.Platform.Utility.IParameter cicStatusParameter)
-			: base(model, Alarm.Type.Static)
+			: base(model, Alarm.Type.Latched)
 		{
 			// With a null status parameter, no handler is attached and the alarm never changes.
 			if (cicStatusParameter != null)
@@ -47,7 +47,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			switch (eventArgs.Part)
 			{
-				case ParameterChange.Status:
+				case ParameterChange.Value:
 					{
 						// Assumes the parameter value is a CICStatusInformation; any other type
 						// throws InvalidCastException.
@@ -57,20 +57,15 @@ namespace PRIROLOR.BasicEnv.Application
 
 						switch (cicStatus)
 						{
-							case CICStatusInformation.Disabled: { Set = true; } break;
-							case CICStatusInformation.Failed: { Set = true; } break;
-							case CICStatusInformation.Overridden: { Set = true; } break;
-							case CICStatusInformation.Undetermined: { Set = true; } break;
-							case CICStatusInformation.Passed: { Set = false; } break;
-							case CICStatusInformation.PassedWithOverload: { Set = false; } break;
+							case CICStatusInformation.ReferenceUndefined: { Set = true; } break;
+							case CICStatusInformation.DeviationFromReference: { Set = true; } break;
+							case CICStatusInformation.DeviationFromReferenceTolerance: { Set = true; } break;
+							case CICStatusInformation.Undefined: { Set = true; } break;
+							case CICStatusInformation.Success: { Set = false; } break;
+							case CICStatusInformation.BackgroundNoiseTooHigh: { Set = false; } break;
 							// Unlisted statuses leave Set as it is.
 							default: { break; }
 						}
-						break;
-					}
-				// Only status changes affect the alarm; value changes are ignored.
-				case ParameterChange.Value:
-					{
 						break;
 					}
 				default: { break; }

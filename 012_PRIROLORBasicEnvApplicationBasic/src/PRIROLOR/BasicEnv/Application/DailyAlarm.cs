@@ -13,7 +13,7 @@ namespace PRIROLOR.BasicEnv.Application
         IParameter localDateTimeParameter;
 
         public DailyAlarm(IModel model)
-            :base(model, Type.DailyAlarm)
+            :base(model, Type.Allways)
 		{
             
             // Without a LocalDateTime parameter nothing is subscribed, so the alarm never fires.

@@ -13,7 +13,7 @@ namespace PRIROLOR.BasicEnv.Application
         private bool running;
 
         public MeasStateAlarm(IModel model)
-            : base(model, Type.Notification)
+            : base(model, Type.Allways)
         {
             // Without a "MeasState" output the alarm never subscribes and never fires.
             if (model.OutputParameters["MeasState"] != null)
@@ -43,21 +43,12 @@ namespace PRIROLOR.BasicEnv.Application
 
                     switch (state)
                     {
-                        case States.None:
+                        case States.Stopped:
                         case States.Paused:
-                        case States.Interrupted:
-                        case States.Aborted:
-                        case States.Failed:
-                        case States.GeneratorOverload:
-                        case States.GeneratorCurrentOutOfRange:
-                        case States.SoundLevelHigh:
-                        case States.SoundLevelLow:
-                        case States.SoundTestSignalStable:
-                        case States.SoundTestSignalUnstable:
-                        case States.SoundLevelReferenceOutOfRange:
-                        case States.StartToGenerateOver:
-                        case States.Resetting:
-                        case States.WaitForTriggerOrGenerate:
+                        case States.Halted:
+                        case States.Escape:
+                        case States.Error:
+                        case States.WaitForTrigger:
                             // Every listed state counts as stopped; Set fires only on the
                             // running-to-stopped transition, so repeated stop states just Clear.
                             if (running)
@@ -72,7 +63,7 @@ namespace PRIROLOR.BasicEnv.Application
                             break;
                         // Only this state counts as started; states not listed in either group
                         // leave running untouched and touch neither Set nor Clear.
-                        case States.TriggeredAndWaitingToStart:
+                        case States.Running:
                             if (!running)
                             {
                                 Set = true;
@@ -86,7 +77,7 @@ namespace PRIROLOR.BasicEnv.Application
                     }
 
                     break;
-                case ParameterChange.IsEnabled:
+                case ParameterChange.Enabled:
                     break;
             }
         }

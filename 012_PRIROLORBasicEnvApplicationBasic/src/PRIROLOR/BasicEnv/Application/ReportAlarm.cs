@@ -18,7 +18,7 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         /// <param name="model">Model containing locale information</param>
         public ReportAlarm(IModel model)
-            : base(model, Type.PayLoad)
+            : base(model, Type.Allways)
         {
             // Setups without this parameter get no subscription, and Dispose then has nothing to
             // detach.
@@ -45,9 +45,9 @@ namespace PRIROLOR.BasicEnv.Application
 
             switch (eventArgs.Part)
             {
-                // Only the Previous part of the change can raise the alarm. Other parts fall
+                // Only the Value part of the change can raise the alarm. Other parts fall
                 // through without effect.
-                case ParameterChange.Previous:
+                case ParameterChange.Value:
                     //Notification for level exceeded?
                     if ((bool)model.SystemParameters["ReportLevelNotificationAlarm"].Value &&
                         model.OutputParameters["LACeq-Report"].ValueInt16 >= (model.SystemParameters["ReportLevelNotificationThreshold"].ValueSingle * 100))
@@ -59,7 +59,7 @@ namespace PRIROLOR.BasicEnv.Application
                     }
                     break;
 
-                case ParameterChange.Resource:
+                case ParameterChange.Unit:
                     // No changes
                     break;
             }

@@ -81,15 +81,15 @@ namespace PRIROLOR.BasicEnv.Application
 
 				// Post-processing adds its parameters to the same noSaveParameters collection
 				// after the measurement machine has been created.
-				postProcessing = new PostProcessing(model, false, OutputParameterGroupIndex.ApplicationOutput);
+				postProcessing = new PostProcessing(model, false, OutputParameterGroupIndex.Total);
 				postProcessing.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 
 				// The indexer is dereferenced directly, so FullScaleLevel and its channel 2
 				// counterpart must already be in outputParameters when this line runs.
 				outputParameters["FullScaleLevel"].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
-				outputParameters["FullScaleLevel" + ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
+				outputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].AfterChange += new ParameterEventHandler(FullScaleLevelAfterChangeHandler);
 
-				postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.ApplicationOutput);
+				postProcessingOccHealth = new PostProcessingOccHealth(model, false, OutputParameterGroupIndex.Total);
 				postProcessingOccHealth.CreateNoSaveParameters(model, noSaveParameters, outputParameters);
 
 				model.SetupParameters["ExposureTime"].AfterChange += new ParameterEventHandler(ExposureTimeAfterChangeHandler);
@@ -454,57 +454,57 @@ namespace PRIROLOR.BasicEnv.Application
 				// (Slow) become mo.Signal, which picks the row of lmaxCpbInput in Compute. Each
 				// output carries 36 values.
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LmaxCpb, 0, 36,
-                                                                AnalysisType.Linear, DetectorType.Fast, EParameterType.maxmax, EParameterGroup.ParameterGroup20, EDisplayType.DisplayResultSingleDigit,
-																"CPBLACZFmax-Result", "LACFmax-Result", "LCZFmax-Result", measurementsSupported, TChannels.noOfChannels));
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 0, 36,
+                                                                AnalysisType.CPB, DetectorType.Fast, EParameterType.maxmax, EParameterGroup.CpbLmax, EDisplayType.CPBSlow,
+																"CPBLACZFmax-Result", "LACFmax-Result", "LCZFmax-Result", measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LmaxCpb, 1, 36,
-                                                                AnalysisType.Linear, DetectorType.Slow, EParameterType.maxmax, EParameterGroup.ParameterGroup20, EDisplayType.DisplayResultSingleDigit,
-																"CPBLACZSmax-Result", "LACSmax-Result", "LCZSmax-Result", measurementsSupported, TChannels.noOfChannels));
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 1, 36,
+                                                                AnalysisType.CPB, DetectorType.Slow, EParameterType.maxmax, EParameterGroup.CpbLmax, EDisplayType.CPBSlow,
+																"CPBLACZSmax-Result", "LACSmax-Result", "LCZSmax-Result", measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LminCpb, 0, 36,
-                                                                AnalysisType.Linear, DetectorType.Fast, EParameterType.minmin, EParameterGroup.ParameterGroup21, EDisplayType.DisplayResultSingleDigit,
-																"CPBLACZFmin-Result", "LACFmin-Result", "LCZFmin-Result", measurementsSupported, TChannels.noOfChannels));
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 0, 36,
+                                                                AnalysisType.CPB, DetectorType.Fast, EParameterType.minmin, EParameterGroup.CpbLmin, EDisplayType.CPBSlow,
+																"CPBLACZFmin-Result", "LACFmin-Result", "LCZFmin-Result", measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LminCpb, 1, 36,
-                                                                AnalysisType.Linear, DetectorType.Slow, EParameterType.minmin, EParameterGroup.ParameterGroup21, EDisplayType.DisplayResultSingleDigit,
-																"CPBLACZSmin-Result", "LACSmin-Result", "LCZSmin-Result", measurementsSupported, TChannels.noOfChannels));
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 1, 36,
+                                                                AnalysisType.CPB, DetectorType.Slow, EParameterType.minmin, EParameterGroup.CpbLmin, EDisplayType.CPBSlow,
+																"CPBLACZSmin-Result", "LACSmin-Result", "LCZSmin-Result", measurementsSupported, TChannels.Ch1));
 
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LeqCpb, 0, 36,
-                                                                AnalysisType.Linear, DetectorType.Leq, EParameterType.eq, EParameterGroup.ParameterGroup19, EDisplayType.DisplayResultSingleDigit,
-																"CPBLACZeq-Result", "LACeq-Result", "LCZeq-Result", measurementsSupported, TChannels.noOfChannels));
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqCpb, 0, 36,
+                                                                AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Leq, EDisplayType.CPBSlow,
+																"CPBLACZeq-Result", "LACeq-Result", "LCZeq-Result", measurementsSupported, TChannels.Ch1));
 
 				// Signal 0 and count 0 are used because Compute reads the single element
 				// leqSILInput[mo.Signal] for these bar-graph outputs. The count never indexes
 				// anything here.
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBSIL-Group", "CPBSIL-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LeqSIL, 0, 0,
-                                                                AnalysisType.Undefined, DetectorType.Leq, EParameterType.eq, EParameterGroup.ParameterGroup11, EDisplayType.DisplayResultBarGraph,
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL, 0, 0,
+                                                                AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBSIL",
-																measurementsSupported, TChannels.noOfChannels));
+																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBPSIL-Group", "CPBPSIL-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LeqPSIL, 0, 0,
-                                                                AnalysisType.Undefined, DetectorType.Leq, EParameterType.eq, EParameterGroup.ParameterGroup11, EDisplayType.DisplayResultBarGraph,
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqPSIL, 0, 0,
+                                                                AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBPSIL",
-																measurementsSupported, TChannels.noOfChannels));
+																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBSIL3-Group", "CPBSIL3-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LeqSIL3, 0, 0,
-																AnalysisType.Undefined, DetectorType.Leq, EParameterType.eq, EParameterGroup.ParameterGroup11, EDisplayType.DisplayResultBarGraph,
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL3, 0, 0,
+																AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBSIL3",
-																measurementsSupported, TChannels.noOfChannels));
+																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Result",
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0,
-                                                                AnalysisType.Undefined, DetectorType.Leq, EParameterType.eq, EParameterGroup.ParameterGroup11, EDisplayType.DisplayResultBarGraph,
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0,
+                                                                AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBTaiSIL",
-																measurementsSupported, TChannels.noOfChannels));
+																measurementsSupported, TChannels.Ch1));
 
 				// The size is noLevelCountersPlusExtras multiplied by the 36 used by each spectrum
 				// output above. The result name is null and no display names are given.
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "LANCPB-Group", null,
-																OutputParameterGroupIndex.MeasurementOutput, (int)MeasurementInputSelector.StatisticsCpb, 0, PostProcessingCpb.noLevelCountersPlusExtras * 36,
-																AnalysisType.StatisticCount, DetectorType.Undefined, EParameterType.N, EParameterGroup.Undefined, EDisplayType.DisplayResultSingleDigit,
-																measurementsSupported, TChannels.noOfChannels));
+																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.StatisticsCpb, 0, PostProcessingCpb.noLevelCountersPlusExtras * 36,
+																AnalysisType.StatisticsCpb, DetectorType.Leq, EParameterType.N, EParameterGroup.LN, EDisplayType.CPBSlow,
+																measurementsSupported, TChannels.Ch1));
 
 				return measurementOutputs;
 			}
