@@ -15,6 +15,9 @@ for dir in stubs/native/*/; do
       done
     done
 done
-# The program's data (DSP recordings of the front-end simulator) goes beside it.
-cp -r data/Dsp bin/
+# The program's data goes beside it: DSP recordings of the front-end simulator, the apps folder with
+# the factory-default data, the device registry; at the first build the data folder is installed from
+# the factory defaults, as the update tool does.
+cp -r data/. bin/
+[ -d bin/2270Data ] || cp -r "data/BKAPPS/BasicEnv/DefaultData/Flash Disk/2270Data" bin/
 dotnet build BasicEnv.slnx -nologo -v q -clp:ErrorsOnly
