@@ -673,7 +673,7 @@ namespace PRIROLOR.BasicEnv.Application
       this.InitializeMenu();
       try
       {
-        form.Invoke(new EventHandler(InvokeChangeUISafeMode), (Object[])null);
+        form.Invoke(new EventHandler(InvokeChangeUISafeMode));
       }
       catch (Exception ex)
       {

@@ -121,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application
 				colors.Add ("Orchid", Color.Orchid);
 				colors.Add ("LightGoldenrodYellow", Color.LightGoldenrodYellow);
 				break;
-			case ColorScheme.Outdoor:
+			case ColorScheme.Indoor:
 				colors.Add ("LightGreen", Color.FromArgb (200, 238, 194));
 				colors.Add ("DarkGreen", Color.FromArgb (41, 59, 47));
 				colors.Add ("DarkDarkGreen", Color.FromArgb (31, 49, 37));
@@ -137,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application
 				colors.Add ("LightGoldenrodYellow", Color.LightGoldenrodYellow);
 				colors.Add ("AverageGreen", Color.FromArgb (87, 168, 92));
 				break;
-			case ColorScheme.Indoor:
+			case ColorScheme.Outdoor:
 				colors.Add ("DarkDarkGrey", Color.FromArgb (150, 150, 150));
 				colors.Add ("SuperDarkGrey", Color.FromArgb (100, 100, 100));
 				colors.Add ("LightGray", Color.LightGray);

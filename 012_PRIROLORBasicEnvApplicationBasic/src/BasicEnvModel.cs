@@ -2043,7 +2043,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
     /// <returns>the newly created Parameter</returns>
 	internal static IParameter CreateAddGroupOutputParameter(ITemplateModelSupport model, IParameterCollection parameters, string name, PRIROLOR.Platform.Utility.IUnit unit, PRIROLOR.Platform.Utility.IUnit unitOutput)
 		{
-		IParameter newParameter = CreateOutputParameter(model.Localization, name, 1, ParameterDataType.None, unit, unitOutput, false);
+		IParameter newParameter = CreateOutputParameter(model.Localization, name, 1, ParameterDataType.Array, unit, unitOutput, false);
 
 		parameters.Add(newParameter);
 		return newParameter;
@@ -2759,7 +2759,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel
 		cpbTAStatus.Undefined = false;
 
 		CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "NumberOfTones", 0, PRIROLOR.Platform.Utility.ParameterDataType.Int32, null, null);
-		CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ToneSelectedStatus", 0, PRIROLOR.Platform.Utility.ParameterDataType.Byte, null, null);
+		CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "ToneSelectedStatus", 0, PRIROLOR.Platform.Utility.ParameterDataType.Int32, null, null);
 
 		IParameter isToneOptionSelected = ParameterFactory.CreateScalarParameter("IsToneOptionSelected", PRIROLOR.Platform.Utility.ParameterDataType.Boolean, false);
 		isToneOptionSelected.Value = false;

@@ -105,6 +105,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						this.Compute();
 					break;
 
+                case CommandType.AxisDescriptor:
                 case CommandType.None:
 					break;
 

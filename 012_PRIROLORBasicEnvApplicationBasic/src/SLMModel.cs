@@ -1206,7 +1206,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Create the measurement state information
             IParameter parameter = ParameterFactory.CreateScalarParameter(
                 "MeasurementMachine",
-                ParameterDataType.Int16,
+                ParameterDataType.Enum,
                 MeasurementStateMachine.States.Error,
                 MeasurementStateMachine.States.Halted,
                 MeasurementStateMachine.States.Paused,

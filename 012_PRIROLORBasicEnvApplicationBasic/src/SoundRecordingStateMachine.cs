@@ -20,7 +20,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Every state except readyToOpen is registered with DoCloseOpen as its output;
 			// readyToOpen gets no transitions here, so it cannot be reached from closed.
-			RegisterState( (int)RecordingStates.NotRecording, (int)RecordingOutputs.DoNothing );
+			RegisterState( (int)RecordingStates.Error, (int)RecordingOutputs.DoNothing );
 			RegisterState( (int)RecordingStates.NotRecording, (int)RecordingOutputs.DoCloseOpen );
 			RegisterState( (int)RecordingStates.Recording, (int)RecordingOutputs.DoCloseOpen );
 			RegisterState( (int)RecordingStates.WaitForRecordingDone, (int)RecordingOutputs.DoCloseOpen );

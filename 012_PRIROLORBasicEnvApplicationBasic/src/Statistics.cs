@@ -150,6 +150,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (this.backEraseBufferFull == true || this.backEraseWrite > 1)
                         this.RecallBackErase();
                     break;
+                case CommandType.AxisDescriptor:
                 case CommandType.None:
                     break;
                 default:

@@ -100,6 +100,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						Compute();
 					}
 					break;
+                case CommandType.AxisDescriptor:
                 case CommandType.None:
 					break;
 				default:

@@ -432,7 +432,7 @@ namespace PRIROLOR.BasicEnv.Application
 
         public double AmbientTemperature
         {
-            get { return settings.GetDouble("AmbientTemperature", 20.0); }
+            get { return settings.GetDouble("AmbientTemperature", 293.15); }
             set { SetSetting("AmbientTemperature", value.ToString(System.Globalization.CultureInfo.InvariantCulture), PersistentDataEventType.AmbientTemperatureChanged); }
         }
 

@@ -77,7 +77,7 @@ namespace PRIROLOR.BasicEnv.Application
       // which names exist.
       for (int i = 1; i <= 7; i++)
       {
-        p = ParameterFactory.CreateScalarParameter(StatisticsPercentileBaseName + i.ToString(), ParameterDataType.Double, 0.0f, 100f);
+        p = ParameterFactory.CreateScalarParameter(StatisticsPercentileBaseName + i.ToString(), ParameterDataType.Single, 0.0f, 100f);
         p.UnitOutput = ModelUnits.UnitPercent;
         p.Unit = ModelUnits.UnitPercent;
         lm.Localize(p, p.Name);

@@ -370,12 +370,12 @@ namespace PRIROLOR.BasicEnv.Application
                 // phase corrections default to 0.
                 Version = 5;
                 p = ParameterFactory.CreateParameter(PressureResidualIntensityIndexOctavesName + channelName,
-                    ParameterDataType.Array, 1, true);
+                    ParameterDataType.Int16, 1, true);
                 p.DefaultValue = PersistentDataMicrophonePartTransducer.PressureResidualIntensityIndexOctaves6mm;
                 lm.Localize(p, PressureResidualIntensityIndexOctavesName);
                 Parameters.Add(p);
                 p = ParameterFactory.CreateParameter(PressureResidualIntensityIndexThirdOctaveName + channelName,
-                    ParameterDataType.Array, 1, true);
+                    ParameterDataType.Int16, 1, true);
                 p.DefaultValue = PersistentDataMicrophonePartTransducer.PressureResidualIntensityIndexThirdOctave6mm;
                 lm.Localize(p, PressureResidualIntensityIndexThirdOctaveName);
                 Parameters.Add(p);

@@ -77,8 +77,7 @@ namespace PRIROLOR.BasicEnv.Application
                             properties[i].SetValue(user.Preferences, ToPreference(parameters[i].Value, properties[i].PropertyType), null);
                         continue;
                     }
-                    object value = properties[i].GetValue(user.Preferences, null);
-                    parameters[i].Value = value is IPAddress ? value.ToString() : value;
+                    parameters[i].Value = FromPreference(properties[i].GetValue(user.Preferences, null), parameters[i]);
                 }
             }
             finally
@@ -100,6 +99,21 @@ namespace PRIROLOR.BasicEnv.Application
                 properties[i].SetValue(user.Preferences, ToPreference(parameters[i].Value, properties[i].PropertyType), null);
         }
 
+        /// <summary>
+        /// Preferences keep addresses as IPAddress, enum choices as their names and times of day as
+        /// ticks; the parameters keep them as text, enum values and TimeSpan.
+        /// </summary>
+        private static object FromPreference(object value, IParameter parameter)
+        {
+            if (value is IPAddress)
+                return value.ToString();
+            if (value is string && parameter.DataType == ParameterDataType.Enum)
+                return Enum.Parse(parameter.DefaultValue.GetType(), (string)value);
+            if (value is long && parameter.DataType == ParameterDataType.TimeSpan)
+                return new TimeSpan((long)value);
+            return value;
+        }
+
         private static object ToPreference(object value, Type type)
         {
             if (value == null || type.IsInstanceOfType(value))
@@ -107,7 +121,9 @@ namespace PRIROLOR.BasicEnv.Application
             if (type.IsEnum)
                 return Enum.Parse(type, value.ToString());
             if (type == typeof(IPAddress))
-                return IPAddress.Parse(value.ToString());
+                return value.ToString().Length == 0 ? null : IPAddress.Parse(value.ToString());
+            if (value is TimeSpan)
+                return ((TimeSpan)value).Ticks;
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 

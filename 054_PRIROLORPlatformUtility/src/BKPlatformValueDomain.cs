@@ -62,7 +62,7 @@ namespace PRIROLOR.Platform.Utility
 					}
 
 					// Keeps Min <= Max; a value equal to Max is allowed.
-					if (null != max && ParameterUtil.Compare(valueDomain.DataType, value, max, "ValueDomainInterval.Min") > 0)
+					if (null != max && ParameterUtil.Compare(valueDomain.DataType, ParameterUtil.ValueToDataType(valueDomain.DataType, value), max, "ValueDomainInterval.Min") > 0)
 					{
 						throw new ArgumentException(
 							String.Format("Min value: '{0}' must be smaller than or equal to the current Max property: {1}", value, max));
@@ -123,7 +123,7 @@ namespace PRIROLOR.Platform.Utility
 					}
 
 					// Keeps Min <= Max; a value equal to Min is allowed.
-					if (null != min && ParameterUtil.Compare(valueDomain.DataType, min, value, "ValueDomainInterval.Max") > 0)
+					if (null != min && ParameterUtil.Compare(valueDomain.DataType, min, ParameterUtil.ValueToDataType(valueDomain.DataType, value), "ValueDomainInterval.Max") > 0)
 					{
 						throw new ArgumentException(
 							String.Format("Max value: '{0}' must be greater than or equal to the current Min property: {1}", value, min));

@@ -1869,12 +1869,21 @@ namespace PRIROLOR.Platform.Utility
                     // The unsupported types follow.
                     break;
 
+                // Enum: the enum values from one bound to the other (either order) make the enum list
+                // of the list creator; the first bound is the default.
+                case ParameterDataType.Enum:
+                    long low = Convert.ToInt64(minValue), high = Convert.ToInt64(maxValue);
+                    List<object> enumValues = new List<object> { minValue };
+                    foreach (object v in Enum.GetValues(minValue.GetType()))
+                        if (!v.Equals(minValue) && (Convert.ToInt64(v) - low) * (Convert.ToInt64(v) - high) <= 0)
+                            enumValues.Add(v);
+                    return CreateScalarParameter(name, dataType, enumValues.ToArray());
+
                 // Byte, along with these others, has no range-limited scalar and Parameter reaches the
                 // default case.
                 case ParameterDataType.Char:
                 case ParameterDataType.Byte:
                 case ParameterDataType.Decimal:
-                case ParameterDataType.Enum:
                 case ParameterDataType.Array:
                 case ParameterDataType.Marker:
                     // Falls through to the null check that follows.

@@ -1455,6 +1455,10 @@ namespace PRIROLOR.Platform.Utility
 				case ParameterDataType.Marker:
 					result = typeParameterMarker;
 					break;
+
+				case ParameterDataType.Array:
+					result = typeArray;
+					break;
 			}
 			return result;
 		}

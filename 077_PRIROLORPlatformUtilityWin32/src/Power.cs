@@ -136,9 +136,9 @@ namespace PRIROLOR.Platform.Utility.Win32
 		[DllImport("CoreDll.dll")] public static extern int SetSystemPowerState(string psState, int StateFlags, int Options);
 
 		/// <summary>
-		/// Buffer is a managed string, so any name written into it may not come back to the caller.
+		/// Buffer is the caller's string, which receives the state name (CE strings are UTF-16).
 		/// </summary>
-		[DllImport("CoreDll.dll")] public static extern int GetSystemPowerState(string Buffer, int Length, ref int Flags);
+		[DllImport("CoreDll.dll", CharSet = CharSet.Unicode)] public static extern int GetSystemPowerState(string Buffer, int Length, ref int Flags);
 
 		/// <summary>
 		/// Header of a notification message; Length gives the number of bytes of payload that

@@ -833,9 +833,10 @@ int GetSystemPowerStatusEx2(SYSTEM_POWER_STATUS_EX2 *ps, int len, int update)
 #define POWER_STATE_ON 0x00010000
 
 /* This machine is running: state "on". */
-int GetSystemPowerState(void *buffer, int length, int *flags)
+int GetSystemPowerState(uint16_t *buffer, int length, int *flags)
 {
-    (void)buffer; (void)length;
+    static const char name[] = "on";
+    for (int i = 0; buffer && i < length && i < (int)sizeof name; i++) buffer[i] = (uint16_t)name[i];
     if (flags) *flags = POWER_STATE_ON;
     return 0;
 }
