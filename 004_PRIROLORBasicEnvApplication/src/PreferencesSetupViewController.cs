@@ -15,7 +15,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// Starts with one empty choice; the real choices are copied in when the leaf is
 			// clicked.
 			string[] enumString = { "" };
-			lANNearbyAccessPointsParameter = ParameterFactory.CreateScalarParameter("DummyNearbyAccessPoints", ParameterDataType.Enum, enumString);
+			lANNearbyAccessPointsParameter = ParameterFactory.CreateScalarParameter("DummyNearbyAccessPoints", ParameterDataType.String, enumString);
 			lANNearbyAccessPointsParameter.AfterChange += new ParameterEventHandler(myParameter_AfterChange);
 		}
 

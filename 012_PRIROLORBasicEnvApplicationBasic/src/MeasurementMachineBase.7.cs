@@ -673,18 +673,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public void UpdateUnitOfCalibrationParameters(FamilyEnum transducer, TChannels channel)
         {
-            // The Prepol1615 family shows volts, Prepol1613 shows m/s², and ICP and all other
+            // The Auxiliary family shows volts, Accelerometer shows m/s², and Microphone and all other
             // families show dB.
             IUnit unit = null;
             if (transducer == FamilyEnum.Auxiliary)
             {
                 unit = ModelUnits.UnitV;
             }
-            else if ( transducer == FamilyEnum.Microphone)
+            else if ( transducer == FamilyEnum.Accelerometer)
             {
                 unit = ModelUnits.UnitmPers2;
             }
-            else if (transducer == FamilyEnum.Accelerometer)
+            else if (transducer == FamilyEnum.Microphone)
             {
                 unit = ModelUnits.UnitdB;
             }
@@ -696,16 +696,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter outputMaxInputLevel = this.outputParameters["MaxInputLevel" + ch];
             IParameter setupMaxInputLevel = this.setupParameters["MaxInputLevel" + ch];
             IParameter setupMaxPeakRecording = this.setupParameters["MaxPeakRecordingLevel" + ch];            
-            // On the FFT template the Prepol1613 unit follows the system physical unit.
-            // Acceleration keeps m/s² and any other value switches to g. If the system parameter
+            // On the FFT template the Accelerometer unit follows the system physical unit.
+            // SI keeps m/s² and any other value switches to g. If the system parameter
             // is missing, m/s² stays.
             if (this.templateModel.TemplateModelType == BasicEnvTemplateModel.FFT)
             {
                 IParameter sysPhysUnit = this.model.SystemParameters["PhysicalUnit"];
-                if( (transducer == FamilyEnum.Microphone) && (sysPhysUnit != null))
+                if( (transducer == FamilyEnum.Accelerometer) && (sysPhysUnit != null))
                 {
                     PhysicalUnit sysUnit = (PhysicalUnit)sysPhysUnit.Value;
-                    if (sysUnit == PhysicalUnit.USUK)
+                    if (sysUnit == PhysicalUnit.SI)
                     {
                         unit = ModelUnits.UnitmPers2;
                     }

@@ -107,6 +107,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 case CommandType.AxisDescriptor:
                 case CommandType.None:
+                case CommandType.Reset:
+                case CommandType.BackErase:
 					break;
 
 				default:

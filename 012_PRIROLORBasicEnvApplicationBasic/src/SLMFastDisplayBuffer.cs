@@ -51,19 +51,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The fifth argument is the index into linstInput. The indices used are 0, 1, 3 and 4,
             // so linstInput needs at least 5 elements.
             measurementOutputList.Add(new MeasurementOutput(outputParameters, "LACF(100ms)", null, OutputParameterGroupIndex.None,
-                                                            (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.CPB, DetectorType.Fast,
+                                                            (int)MeasurementInputSelector.Linst, 0, 0, AnalysisType.BroadBand, DetectorType.Fast,
                                                             EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LACF", null, null,
                                                             measurementsSupported, TChannels.Ch1));
             measurementOutputList.Add(new MeasurementOutput(outputParameters, "LACS(100ms)", null, OutputParameterGroupIndex.None,
-                                                            (int)MeasurementInputSelector.Linst, 1, 0, AnalysisType.CPB, DetectorType.Slow,
+                                                            (int)MeasurementInputSelector.Linst, 1, 0, AnalysisType.BroadBand, DetectorType.Slow,
                                                             EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LACS", null, null,
                                                             measurementsSupported, TChannels.Ch1));
             measurementOutputList.Add(new MeasurementOutput(outputParameters, "LCZF(100ms)", null, OutputParameterGroupIndex.None,
-                                                            (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.CPB, DetectorType.Fast,
+                                                            (int)MeasurementInputSelector.Linst, 3, 0, AnalysisType.BroadBand, DetectorType.Fast,
                                                             EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LCZF", null, null,
                                                             measurementsSupported, TChannels.Ch1));
             measurementOutputList.Add(new MeasurementOutput(outputParameters, "LCZS(100ms)", null, OutputParameterGroupIndex.None,
-                                                            (int)MeasurementInputSelector.Linst, 4, 0, AnalysisType.CPB, DetectorType.Slow,
+                                                            (int)MeasurementInputSelector.Linst, 4, 0, AnalysisType.BroadBand, DetectorType.Slow,
                                                             EParameterType.Inst, EParameterGroup.None, EDisplayType.BroadBandFast, "LCZS", null, null,
                                                             measurementsSupported, TChannels.Ch1));
 
@@ -121,7 +121,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ForceAxisDescriptorUpdate();
                     break;
 
-                case CommandType.Start:
+                case CommandType.Reset:
                     // While updates are suspended, the displayed values are kept over a new run.
                     if (!SuspendUpdate)
                         ResetParameters();
@@ -136,6 +136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case CommandType.None:
+                case CommandType.Start:
                 case CommandType.Stop:
                 case CommandType.Continue:
                 case CommandType.BackErase:

@@ -1526,9 +1526,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             break;
                 }
 
-                // Compute(o) runs for every output, including selectors that have no case above.
-                // Those outputs keep their previous value.
-                Compute(o);
+                // Selectors from noOfMeasurementInputSelectors on belong to a derived buffer,
+                // which computes them in its Compute(o) override.
+                if (o.SignalGroup >= (int)MeasurementInputSelector.noOfMeasurementInputSelectors)
+                    Compute(o);
             }
                         
             // elapsedTime is shared with the ElapsedTime getter and UpdateParameters through this

@@ -1515,8 +1515,8 @@ namespace PRIROLOR.BasicEnv.Application
             #region datastore params
 
 			// Available space
-			p = ParameterFactory.CreateScalarParameter(AvailableSpaceName, ParameterDataType.UInt32);
-            // The available space is an unsigned value, so it can never be negative.
+			p = ParameterFactory.CreateScalarParameter(AvailableSpaceName, ParameterDataType.Int64);
+            // Set through ValueInt64 from the device and read back as a long.
             lm.Localize(p, p.Name);
 			Parameters.Add(p);
 

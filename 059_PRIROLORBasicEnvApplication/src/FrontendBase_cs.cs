@@ -718,10 +718,15 @@ namespace PRIROLOR.BasicEnv.Application
             if (onExecuteCommand != null)
             {
                 System.Threading.Monitor.Exit(this);
-                for (Int32 i = 0, n = executeCommandEventHandlers.Length; i < n; i++)
-                    ((FrontendBase.DelegateExecuteCommand)executeCommandEventHandlers[i])(command, data);
-                
-                System.Threading.Monitor.Enter(this);
+                try
+                {
+                    for (Int32 i = 0, n = executeCommandEventHandlers.Length; i < n; i++)
+                        ((FrontendBase.DelegateExecuteCommand)executeCommandEventHandlers[i])(command, data);
+                }
+                finally
+                {
+                    System.Threading.Monitor.Enter(this);
+                }
             }
         }
 

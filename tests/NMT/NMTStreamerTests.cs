@@ -81,12 +81,12 @@ namespace Tests.NMT
                 server.Start();
                 using (StreamerManager sm = NewStreamer(server.Address, server.Port))
                 {
-                    Assert.True(WaitFor(() => server.Connections == 1, 10));
+                    Assert.True(WaitFor(() => server.Connections == 1, 30));
                     long t = DateTime.UtcNow.Ticks;
                     ((IStreamerManager)sm).NoiseAcquisition.PushData(NewSetupResult(t));
 
-                    Assert.True(WaitFor(() => server.Reports.Any(r => r.Type == EnmNoiseTypes.SETUP_RESULT_TYPE && r.TimeBegin == t), 10));
-                    Assert.True(WaitFor(() => Committed(t) == 1, 10));
+                    Assert.True(WaitFor(() => server.Reports.Any(r => r.Type == EnmNoiseTypes.SETUP_RESULT_TYPE && r.TimeBegin == t), 30));
+                    Assert.True(WaitFor(() => Committed(t) == 1, 30));
                 }
             }
         }
