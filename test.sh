@@ -4,6 +4,7 @@ set -uo pipefail
 cd "$(dirname "$0")"
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
+export MONO_REGISTRY_PATH="$PWD/bin/registry"   # the device registry that build.sh copies from data/
 xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -xml bin/test-results.xml "$@"
 python3 - <<'PY'
 import sys, xml.etree.ElementTree as ET
