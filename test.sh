@@ -5,11 +5,20 @@ cd "$(dirname "$0")"
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH="$PWD/bin/registry"   # the device registry that build.sh copies from data/
-xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -xml bin/test-results.xml "$@"
+xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -noclass Tests.Start.StartTests -xml bin/test-results.xml "$@"
+# The program's start runs in a process of its own: its model lives on (the program ends by power-off), so the
+# process is ended once xunit has written its results.
+rm -f bin/start-results.xml
+setsid xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -class Tests.Start.StartTests -xml bin/start-results.xml "$@" &
+start=$!
+for i in $(seq 240); do [ -s bin/start-results.xml ] && break; sleep 1; done
+sleep 1; kill -KILL -- -$start 2>/dev/null
 python3 - <<'PY'
 import sys, xml.etree.ElementTree as ET
-t = ET.parse("bin/test-results.xml").getroot()
-p = sum(int(a.get("passed", 0)) for a in t.iter("assembly")); f = sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for a in t.iter("assembly"))
+import os
+runs = [ET.parse(x).getroot() for x in ("bin/test-results.xml", "bin/start-results.xml") if os.path.exists(x)]
+p = sum(int(a.get("passed", 0)) for t in runs for a in t.iter("assembly")); f = sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for t in runs for a in t.iter("assembly"))
+f += 2 - len(runs)
 print(f"{p} passed, {f} failed")
 sys.exit(1 if f or not p else 0)
 PY

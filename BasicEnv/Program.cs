@@ -45,6 +45,7 @@ namespace PRIROLOR.BasicEnv.Application
 			ModelPerformance.End(ModelPerformanceType.RemoteCreate);
 			ModelPerformance.Start(ModelPerformanceType.UpDownSlmServerCreate);
 			UpDownSlmServer upDown = new UpDownSlmServer(model.PersistentData.MainTopDirectoryPath, model, false);
+			upDown.Initialize();
 			ModelPerformance.End(ModelPerformanceType.UpDownSlmServerCreate);
 			ModelPerformance.Start(ModelPerformanceType.InstrumentDetectServerCreate);
 			int typeNo = model.InstrumentType == InstrumentTypes.Type2250Light ? 1125 : model.InstrumentType == InstrumentTypes.Type2250MatronLight ? 1126 : model.InstrumentType == InstrumentTypes.Type2270 ? 2270 : 2250;

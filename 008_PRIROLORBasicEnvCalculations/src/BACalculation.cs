@@ -91,13 +91,8 @@ namespace PRIROLOR.BasicEnv.Calculations
             // The labels depend on the final bw, so they are built after the switch, which may
             // have forced the bandwidth.
             var fromat = new FrequencyFromIndex(" Hz", " kHz", ".");
-            // Only non-ISO standards get labels from here; for ISO the caller's lowerFrequencyStr
-            // and higherFrequencyStr come back exactly as they were passed in.
-            if( standard != SuppStd.ISO )
-            {
-                lowerFrequencyStr = fromat.Get(bw, lowerFrequency);
-                higherFrequencyStr = fromat.Get(bw, higherFrequency);
-            }
+            lowerFrequencyStr = fromat.Get(bw, lowerFrequency);
+            higherFrequencyStr = fromat.Get(bw, higherFrequency);
         }
 
         /// <summary>

@@ -345,7 +345,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									measurementOutput.SetString(model.SystemParameters["TransducerSerialNo" + parameterName].ValueString);
 									break;
 								case 2:
-									measurementOutput.SetDateTimeZoneValue((DateTimeZone)model.SystemParameters["CalibrationTime" + parameterName].Value);
+									if (!model.SystemParameters["CalibrationTime" + parameterName].Undefined) measurementOutput.SetDateTimeZoneValue((DateTimeZone)model.SystemParameters["CalibrationTime" + parameterName].Value);
 									break;
 								case 3:
 									measurementOutput.SetString((model.SystemParameters["TransducerPreampSerialNo" + parameterName]).ValueString);
@@ -358,7 +358,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									measurementOutput.SetString(model.SystemParameters["TransducerSerialNo" + parameterName].ValueString);
 									break;
 								case 6:
-									measurementOutput.SetDateTimeZoneValue((DateTimeZone)model.SystemParameters["CalibrationTime" + parameterName].Value);
+									if (!model.SystemParameters["CalibrationTime" + parameterName].Undefined) measurementOutput.SetDateTimeZoneValue((DateTimeZone)model.SystemParameters["CalibrationTime" + parameterName].Value);
 									break;
 								case 7:
 									measurementOutput.SetString((model.SystemParameters["TransducerPreampSerialNo" + parameterName]).ValueString);

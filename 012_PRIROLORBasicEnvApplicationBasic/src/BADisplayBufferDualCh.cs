@@ -426,7 +426,7 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                                     break;
 
                                 case 2:
-                                    measurementOutput.SetDateTimeZoneValue ( (DateTimeZone)model.SystemParameters [ "CalibrationTime" + channelPostfix ].Value );
+                                    if ( !model.SystemParameters [ "CalibrationTime" + channelPostfix ].Undefined ) measurementOutput.SetDateTimeZoneValue ( (DateTimeZone)model.SystemParameters [ "CalibrationTime" + channelPostfix ].Value );
                                     break;
 
                                 case 3:
@@ -443,7 +443,7 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                                     break;
 
                                 case 6:
-                                    measurementOutput.SetDateTimeZoneValue ( (DateTimeZone)model.SystemParameters [ "CalibrationTime" + channelPostfix ].Value );
+                                    if ( !model.SystemParameters [ "CalibrationTime" + channelPostfix ].Undefined ) measurementOutput.SetDateTimeZoneValue ( (DateTimeZone)model.SystemParameters [ "CalibrationTime" + channelPostfix ].Value );
                                     break;
 
                                 case 7:

@@ -112,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.Descriptors:
                     // Descriptor 13 is read as the frequency axis throughout this class. When it
                     // is null, the outputs keep their current axis.
-                    freqAxis = (AxisDescriptor)parameterSave.Descriptors[13];
+                    freqAxis = (AxisDescriptor)parameterSave.Descriptors[13L];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrumStatus, freqAxis);
@@ -146,7 +146,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     return;
                 case ParameterChange.Descriptors:
-                    freqAxis = (AxisDescriptor)parameterSave.Descriptors[13];
+                    freqAxis = (AxisDescriptor)parameterSave.Descriptors[13L];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrumStatus, freqAxis);
@@ -207,7 +207,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     return;
                 case ParameterChange.Descriptors:
-                    freqAxis = (AxisDescriptor)parameterSave.Descriptors[13];
+                    freqAxis = (AxisDescriptor)parameterSave.Descriptors[13L];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterSpectrumStatus, freqAxis);
@@ -245,7 +245,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     return;
                 case ParameterChange.Descriptors:
-                    freqAxis = (AxisDescriptor)parameterL1.Descriptors[13];
+                    freqAxis = (AxisDescriptor)parameterL1.Descriptors[13L];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDiffStatus, freqAxis);
@@ -305,7 +305,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     return;
                 case ParameterChange.Descriptors:
-                    freqAxis = (AxisDescriptor)parameterL1.Descriptors[13];
+                    freqAxis = (AxisDescriptor)parameterL1.Descriptors[13L];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDiffStatus, freqAxis);
@@ -434,7 +434,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     return;
                 case ParameterChange.Descriptors:
-                    freqAxis = (AxisDescriptor)parameterLeq.Descriptors[13];
+                    freqAxis = (AxisDescriptor)parameterLeq.Descriptors[13L];
                     if (freqAxis == null)
                         break;
                     ((MeasurementMachineBA)measurementMachine).SetAxisDescriptor(parameterDLeqStatus, freqAxis);
@@ -500,7 +500,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameterDtrStatus = model.OutputParameters["DtrStatus"];
             // The axis is read from the parameter that raised the event, whichever of the two it
             // is. This axis also sets numBands in the value branch below.
-            AxisDescriptor freqAxis = (AxisDescriptor)parameterThis.Descriptors[13];
+            AxisDescriptor freqAxis = (AxisDescriptor)parameterThis.Descriptors[13L];
             switch (eventArgs.Part)
             {
                 default:
@@ -675,7 +675,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public void CheckStandardDeviation(short[] standardDeviation, int[] spectrumStatus, BACalculation.SuppFunc function)
         {
-            AxisDescriptor freqAxis = (AxisDescriptor)((IModel)model).OutputParameters["Leq"].Descriptors[13];
+            AxisDescriptor freqAxis = (AxisDescriptor)((IModel)model).OutputParameters["Leq"].Descriptors[13L];
             if ((OffOn)model.SetupParameters["ApplyStandardDeviationCheck"].Value == OffOn.off ||
                  (BACalculation.SuppStd)model.SetupParameters["BAStandard"].Value == BACalculation.SuppStd.None ||
                  freqAxis.Delta == 1)

@@ -159,6 +159,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 case CommandType.BackErase:
                 case CommandType.None:
+                case CommandType.AxisDescriptor:
                 case CommandType.ResetLogging:
                 case CommandType.ResetPeriodReport:
                 case CommandType.ResetTotalPeriod:

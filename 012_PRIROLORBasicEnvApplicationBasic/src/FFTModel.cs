@@ -568,6 +568,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                     null);
             outputParameter.Unit = ModelUnits.UnitRPM;
             outputParameter.UnitOutput = ModelUnits.UnitRPM;
+            // MinValue marks the RPM as not measured (no tacho).
+            outputParameter.Value = double.MinValue;
 
             // Processed IRPM
             outputParameter = CreateAddSimpleOutputParameter(model.Localization,
@@ -580,6 +582,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                     null);
             outputParameter.Unit = ModelUnits.UnitRPM;
             outputParameter.UnitOutput = ModelUnits.UnitRPM;
+            // MinValue marks the RPM as not measured (no tacho).
+            outputParameter.Value = double.MinValue;
 
             outputParameter = CreateAddSimpleOutputParameter(model.Localization,
                                                                     parameters,

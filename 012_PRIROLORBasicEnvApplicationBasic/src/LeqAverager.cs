@@ -84,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             this.channel = channel;
             this.frontend = frontend;
-            this.outputs = new LeqAveragerInOut(noOfFrequencyWeights, 1, 1, 1);
+            this.outputs = new LeqAveragerInOut(noOfFrequencyWeights, 1, 2, 1);
             this.backEraseBuffer = new State[backEraseLength];
             for (int i = 0; i < backEraseLength; i++)
             {
@@ -321,8 +321,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.outputs.oLPct[0] = seconds > 0 ? (short)(this.state.overloadPercentSum / seconds) : short.MinValue;
             this.outputs.latchedOverload[0] = this.state.latchedOverload;
             this.outputs.overload[0] = this.overloadInput != null && this.overloadInput[0];
-            this.outputs.elapsedTime[0] = seconds;
-            this.outputs.measurementTime[0] = seconds;
+            this.outputs.elapsedTime[0] = seconds * 1000;       // milliseconds, as the display buffers read them
+            this.outputs.measurementTime[0] = seconds * 1000;
             this.outputs.timeRemaining[0] = this.timeRemainingInput != null ? this.timeRemainingInput[0] : -1;
 
             // Occupational health values of the first weighting, with the reference time Tc and the
@@ -349,15 +349,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (seconds > 0 && referenceHours > 0)
             {
                 double doseFraction = this.state.lavSum / (referenceHours * 3600.0);
-                this.outputs.dosePercentage[0] = (int)Math.Round(100.0 * doseFraction);
-                this.outputs.pROJPercentage[0] = (int)Math.Round(100.0 * doseFraction * exposureHours * 3600.0 / seconds);
+                // Dose [0] (ISO/EU) is equal-energy on Leq; dose [1] (US) uses the exchange rate q.
+                double isoFraction = this.state.leqCount[0] > 0 ? hours / referenceHours * Math.Pow(10.0, (this.outputs.leq[0] / 100.0 - this.criterionLevel) / 10.0) : 0.0;
+                this.outputs.dosePercentage[0] = (int)Math.Round(100.0 * isoFraction);
+                this.outputs.pROJPercentage[0] = (int)Math.Round(100.0 * isoFraction * exposureHours * 3600.0 / seconds);
+                this.outputs.dosePercentage[1] = (int)Math.Round(100.0 * doseFraction);
+                this.outputs.pROJPercentage[1] = (int)Math.Round(100.0 * doseFraction * exposureHours * 3600.0 / seconds);
                 this.outputs.lav[0] = this.state.lavSum > 0 ? ToDB100(this.criterionLevel + q * Math.Log(this.state.lavSum / seconds, 2.0)) : short.MinValue;
                 this.outputs.tWA[0] = doseFraction > 0 ? ToDB100(this.criterionLevel + q * Math.Log(doseFraction, 2.0)) : short.MinValue;
             }
             else
             {
-                this.outputs.dosePercentage[0] = int.MinValue;
-                this.outputs.pROJPercentage[0] = int.MinValue;
+                this.outputs.dosePercentage[0] = this.outputs.dosePercentage[1] = int.MinValue;
+                this.outputs.pROJPercentage[0] = this.outputs.pROJPercentage[1] = int.MinValue;
                 this.outputs.lav[0] = short.MinValue;
                 this.outputs.tWA[0] = short.MinValue;
             }

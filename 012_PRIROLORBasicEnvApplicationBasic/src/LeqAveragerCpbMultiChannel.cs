@@ -228,6 +228,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         Compute();
                     }
                     goto case CommandType.BackErase;
+                case CommandType.AxisDescriptor:
                 case CommandType.BackErase:
                     for (int channel = 0; channel < numberOfChannels; channel++)
                     {

@@ -1246,6 +1246,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 			}
 
+			// Statistics (level distribution) of each logging period
+			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAN-Group", "LAN-Profile",
+				OutputParameterGroupIndex.Logged, PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null, true, 1);
+
 			// Time, duration and overload of each logging period (logged and fast logged)
 			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StartDateTime-Group", "StartDateTime-Profile",
 				OutputParameterGroupIndex.Logged, 0, ParameterDataType.DateTimeZone, null, null, true);
@@ -1294,7 +1298,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// <param name="outputParameters">the output parameter collection to create parameter within.</param>
 		public static new void CreateNoSaveParameters(ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters)
 		{
-			SLMModelBase.CreateNoSaveParameters(model, parameters, outputParameters);
+			SLMModel.CreateNoSaveParameters(model, parameters, outputParameters);
 			CreateExtraNoSaveParameters(model, parameters, outputParameters);
 		}
 
@@ -1331,6 +1335,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				OutputParameterGroupIndex.Logged, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true, 1);
 			CreateAddResultOutputParameter(model, parameters, outputParameters, "LAeqdT-Group", "LAeqdT-Result",
 				0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+		}
+
+		/// <summary>
+		/// Creates the trigger input voltage no-save parameter of the logging templates: the voltage
+		/// as the total member of its group, with the group's result.
+		/// </summary>
+		public static new void CreateTriggerInputVoltageNoSaveParameter(ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters)
+		{
+			CreateAddGroupOutputParameter(model, outputParameters, "TriggerInputVoltage-Group", ModelUnits.UnitV, ModelUnits.UnitV);
+			IParameter par = CreateAddToGroupOutputParameter(model, parameters, outputParameters, "TriggerInputVoltage-Group", "TriggerInputVoltage",
+				OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitV, ModelUnits.UnitV);
+			((UserObject)par.UserObject).ParameterGroup = EParameterGroup.None | EParameterGroup.EnvInst;
+			AddUserObjectInfo(par, par.Name, 1);
+			CreateAddResultOutputParameter(model, parameters, outputParameters, "TriggerInputVoltage-Group", "TriggerInputVoltage-Result",
+				0, ParameterDataType.Double, ModelUnits.UnitV, ModelUnits.UnitV);
 		}
 
 		/// <summary>

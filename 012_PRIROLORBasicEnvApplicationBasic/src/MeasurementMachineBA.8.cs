@@ -1037,6 +1037,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // parameters it initializes.
       base.Initialize( false ); // Includes call to InitializeSetupParameters();
 
+      currentTask = (BACalculation.SuppTask)setupParameters["BATask"].Value;
+      currentStandard = (BACalculation.SuppStd)setupParameters["BAStandard"].Value;
       AdjustFrequencyRange( AdjustFreqType.SetBandwidth );
       
       InitializeBASetupParameters();

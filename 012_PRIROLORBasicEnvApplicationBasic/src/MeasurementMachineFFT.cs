@@ -4080,9 +4080,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = setupParameters["SoundRecordingMode"];
             ValueDomainListRecord record = null;
 
-            // The Remove calls index by enum value into a list that shrinks as it goes. This
-            // assumes list order matches the enum and that earlier removals do not shift later
-            // indices.
+            // The Remove calls index by enum value into a list that shrinks as it goes. The list
+            // order matches the enum, so the entries are removed from the highest position down
+            // and earlier removals do not shift later indices.
             soundRecordingBlock.PostRecordingOffset = 1;
 
             //if ONLINEIMAGICA support is disabled then remove ONLINEIMAGICA option
@@ -4092,16 +4092,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 parameter.List.Remove(record);
             }
 
-            record = parameter.List[(int)SoundRecordingMode.Timer];
+            record = parameter.List[(int)SoundRecordingMode.AllEvents];
             parameter.List.Remove(record);
 
-            record = parameter.List[(int)SoundRecordingMode.Exclude];
+            record = parameter.List[(int)SoundRecordingMode.Timer];
             parameter.List.Remove(record);
 
             record = parameter.List[(int)SoundRecordingMode.Level];
             parameter.List.Remove(record);
 
-            record = parameter.List[(int)SoundRecordingMode.AllEvents];
+            record = parameter.List[(int)SoundRecordingMode.Exclude];
             parameter.List.Remove(record);
 
             record = parameter.List[(int)SoundRecordingMode.Automatic];

@@ -915,6 +915,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         frontend.Settings.BroadBandFreqWeight = broadBandFreqWeight;
                         broadBandFreqWeight = frontend.Settings.BroadBandFreqWeight;
+                        // The recording weighting may just have moved between Z and C.
+                        frontend.Settings.SoundRecordingFreqWeight = (FreqWeight)setupParameters["SoundRecordingFrequencyWeighting"].Value;
 
                         loggingOverview.FreqWeight = broadBandFreqWeight;
                     }

@@ -788,13 +788,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.Descriptors:
+                case ParameterChange.Synchronized:
                     if (sourceParameter.Undefined)
                         resultParameter.Undefined = true;
                     break;
 
-                case ParameterChange.Synchronized:
-                    // DtHist changes always come with ParameterDescriptorEventArgs; the cast
+                case ParameterChange.Descriptors:
+                    // Descriptor changes always come with ParameterDescriptorEventArgs; the cast
                     // throws for any other argument type.
                     ParameterDescriptorEventArgs descriptorEventArgs = (ParameterDescriptorEventArgs)extensionEventArgs;
                     switch (descriptorEventArgs.PartDescriptor)
@@ -909,7 +909,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     break;
 
-                case ParameterChange.Synchronized:
+                case ParameterChange.Descriptors:
                     ParameterDescriptorEventArgs descriptorEventArgs = (ParameterDescriptorEventArgs)eventArgs;
                     switch (descriptorEventArgs.PartDescriptor)
                     {
@@ -926,7 +926,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             break;
                     }
                     break;
-                case ParameterChange.Descriptors:
+                case ParameterChange.Synchronized:
                     // Only an undefined total clears the result here; a defined total with a
                     // descriptor change leaves the result as it is. The CPB noise results also
                     // have their post-processing reset.

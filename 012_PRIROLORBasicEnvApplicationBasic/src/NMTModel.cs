@@ -928,7 +928,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter stateParameter =
                 ParameterFactory.CreateScalarParameter(
                     "MeasurementMachine",
-                    ParameterDataType.Int16,
+                    ParameterDataType.Enum,
                     States.Paused,
                     States.Running,
                     States.Halted,
@@ -1040,7 +1040,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             #endregion
 
             #region Setup_Times
-            IParameter setupUpdateParameter = ParameterFactory.CreateScalarParameter("SetupUpdate", ParameterDataType.DateTime);
+            IParameter setupUpdateParameter = ParameterFactory.CreateScalarParameter("SetupUpdate", ParameterDataType.DateTimeZone);
             setupUpdateParameter.Undefined = true;
             setupUpdateParameter.UserObject = new UserObject();
             if (model != null)
@@ -1049,7 +1049,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(setupUpdateParameter);
 
-            IParameter setupBeginParameter = ParameterFactory.CreateScalarParameter("SetupBegin", ParameterDataType.DateTime);
+            IParameter setupBeginParameter = ParameterFactory.CreateScalarParameter("SetupBegin", ParameterDataType.DateTimeZone);
             setupBeginParameter.Undefined = true;
             setupBeginParameter.UserObject = new UserObject();
             if (model != null)
@@ -1058,7 +1058,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(setupBeginParameter);
 
-            IParameter nextSetupBeginParameter = ParameterFactory.CreateScalarParameter("NextSetupBegin", ParameterDataType.DateTime);
+            IParameter nextSetupBeginParameter = ParameterFactory.CreateScalarParameter("NextSetupBegin", ParameterDataType.DateTimeZone);
             nextSetupBeginParameter.Undefined = true;
             nextSetupBeginParameter.UserObject = new UserObject();
             if (model != null)
@@ -1067,7 +1067,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(nextSetupBeginParameter);
 
-            IParameter setupEndParameter = ParameterFactory.CreateScalarParameter("SetupEnd", ParameterDataType.DateTime);
+            IParameter setupEndParameter = ParameterFactory.CreateScalarParameter("SetupEnd", ParameterDataType.DateTimeZone);
             setupEndParameter.Undefined = true;
             setupEndParameter.UserObject = new UserObject();
             if (model != null)
@@ -1127,7 +1127,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(connectResponseParameter);
 
-            IParameter lastCommitParameter = ParameterFactory.CreateScalarParameter("LastCommit", ParameterDataType.DateTime);
+            IParameter lastCommitParameter = ParameterFactory.CreateScalarParameter("LastCommit", ParameterDataType.DateTimeZone);
             lastCommitParameter.Undefined = true;
             lastCommitParameter.UserObject = new UserObject();
             if (model != null)
@@ -1161,7 +1161,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 resendStates[index] = Enum.ToObject(typeof(NMTStreamer.ResendStatus_type), index);
             }
-            IParameter resendStatusParameter = ParameterFactory.CreateScalarParameter("ResendStatus", ParameterDataType.Int16, resendStates);
+            IParameter resendStatusParameter = ParameterFactory.CreateScalarParameter("ResendStatus", ParameterDataType.Enum, resendStates);
             resendStatusParameter.Undefined = true;
             resendStatusParameter.UserObject = new UserObject();
             if (model != null)
@@ -1191,7 +1191,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
             }
 
-            IParameter dataStatusClearTimeParameter = ParameterFactory.CreateScalarParameter("NMTDataStatusClearTime", ParameterDataType.DateTime);
+            IParameter dataStatusClearTimeParameter = ParameterFactory.CreateScalarParameter("NMTDataStatusClearTime", ParameterDataType.DateTimeZone);
             dataStatusClearTimeParameter.Undefined = true;
             dataStatusClearTimeParameter.UserObject = new UserObject();
             if (model != null)
@@ -1209,7 +1209,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             outputParameters.Add(nmtStatusParameter);
 
-            IParameter streamerStartParameter = ParameterFactory.CreateScalarParameter("StreamerStart", ParameterDataType.DateTime);
+            IParameter streamerStartParameter = ParameterFactory.CreateScalarParameter("StreamerStart", ParameterDataType.DateTimeZone);
             streamerStartParameter.Undefined = true;
             streamerStartParameter.UserObject = new UserObject();
             if (model != null)
@@ -1226,7 +1226,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 serviceStates[index] = Enum.ToObject(typeof(NMTServiceStates), index);
             }
-            IParameter serviceStateParameter = ParameterFactory.CreateScalarParameter("ServiceState", ParameterDataType.Int16, serviceStates);
+            IParameter serviceStateParameter = ParameterFactory.CreateScalarParameter("ServiceState", ParameterDataType.Enum, serviceStates);
             serviceStateParameter.Undefined = true;
             serviceStateParameter.UserObject = new UserObject();
             if (model != null)
@@ -1395,7 +1395,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             #endregion
 
             #region Measurement_Data_Time
-            IParameter measurementDataTimeParameter = ParameterFactory.CreateScalarParameter("MeasurementDataTime", ParameterDataType.DateTime);
+            IParameter measurementDataTimeParameter = ParameterFactory.CreateScalarParameter("MeasurementDataTime", ParameterDataType.DateTimeZone);
             measurementDataTimeParameter.Undefined = true;
             measurementDataTimeParameter.UserObject = new UserObject();
             if (model != null)

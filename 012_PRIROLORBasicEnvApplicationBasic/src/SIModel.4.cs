@@ -148,7 +148,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The channel suffix comes from Model.ChannelName, so the stored name depends on that
             // mapping; changing it renames the persisted parameter.
-            fullScaleLevelCh1 = ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.Ch1), ParameterDataType.Double);
+            fullScaleLevelCh1 = ParameterFactory.CreateScalarParameter("FullScaleLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             fullScaleLevelCh1.Value = 140d;
             fullScaleLevelCh1.UnitOutput = ModelUnits.UnitdB;
             fullScaleLevelCh1.UserObject = new UserObject();
@@ -163,7 +163,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameters.Add(fullScaleLevelCh1);
             outputParameters.Add(fullScaleLevelCh1);
 
-            maxInputLevelCh1 = ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.Ch1), ParameterDataType.Double);
+            maxInputLevelCh1 = ParameterFactory.CreateScalarParameter("MaxInputLevel" + Model.ChannelName(TChannels.Ch2), ParameterDataType.Double);
             maxInputLevelCh1.Unit = ModelUnits.UnitdB;
             maxInputLevelCh1.UnitOutput = ModelUnits.UnitdB;
             maxInputLevelCh1.UserObject = new UserObject();

@@ -193,7 +193,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //copy all necessary information from the template folder to the temporary project folder
             foreach (IStorageNode node in template.StorageFolder.Nodes)
             {
-                if (node.Type == StorageNodeType.File)
+                if (node.Type == StorageNodeType.File && node.Name != "IAnnotations.xml")
                 {
                     node.CopyTo(temporaryProject.StorageFolder);
                 }
@@ -213,7 +213,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (measurementsSupported)
             {
-                IStorageFolder file = temporaryProject.StorageFolder.GetFolder("Surfaces");
+                IStorageFolder file = temporaryProject.StorageFolder.GetFolder("Surfaces") ?? temporaryProject.StorageFolder.CreateFolder("Surfaces");
                 // Segment files are converted before the total surface is built from that path, so
                 // the surface reads the converted files.
                 SurfaceManager.ConvertSegmentFiles(file);

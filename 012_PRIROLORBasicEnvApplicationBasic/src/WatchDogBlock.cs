@@ -64,6 +64,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					break;
                 case CommandType.BackErase:
                 case CommandType.Continue:
+                case CommandType.AxisDescriptor:
+                case CommandType.None:
+                case CommandType.ResetLogging:
 					break;
 				// Commands not listed above throw, so any new command must be added as a case.
 				default:

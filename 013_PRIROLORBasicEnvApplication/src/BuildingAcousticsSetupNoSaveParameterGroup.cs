@@ -60,7 +60,7 @@ namespace PRIROLOR.BasicEnv.Application
             param.DefaultValue = GeneratorSetupParameterGroup.FrequencyList[0];
             
             // Working project
-            param = ParameterFactory.CreateParameter(WorkingProjectName, ParameterDataType.Int32, 0, true);
+            param = ParameterFactory.CreateParameter(WorkingProjectName, ParameterDataType.Object, 0, true);
             Parameters.Add(param);
 
             // Relation pointer

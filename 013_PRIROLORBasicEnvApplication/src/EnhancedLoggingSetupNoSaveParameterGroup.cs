@@ -104,7 +104,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // Set and Result both use the CurrentLoggingTime localization text;
             // RemoveAutoLocalization maps them back to it.
-            p = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameSet, ParameterDataType.DateTime);
+            p = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameSet, ParameterDataType.DateTimeZone);
 
             Parameters.Add(p);
             // AlwaysUpdate is set on the parameter after it has been added to the collection, and
@@ -113,7 +113,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             lm.Localize(p, CurrentLoggingTimeName);
 
-            p = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameResult, ParameterDataType.DateTime);
+            p = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameResult, ParameterDataType.DateTimeZone);
             Parameters.Add(p);
             p.AlwaysUpdate = true;
 
@@ -154,7 +154,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // The four entries below are filled by index into an array parameter, so their order
             // (Total, Logged, Fast, Report) must match the order of the result selector enum.
-            p = ParameterFactory.CreateParameter(EnhancedLoggingSetupParameterGroup.LoggingPeriodTimespanNameGroup, ParameterDataType.Parameter, 1, false);
+            p = ParameterFactory.CreateParameter(EnhancedLoggingSetupParameterGroup.LoggingPeriodTimespanNameGroup, ParameterDataType.Array, 1, false);
             Parameters.Add(p);
             lm.Localize(p, EnhancedLoggingSetupParameterGroup.LoggingPeriodTimespanName);
             IParameterArray array = Parameters[EnhancedLoggingSetupParameterGroup.LoggingPeriodTimespanNameGroup] as IParameterArray;

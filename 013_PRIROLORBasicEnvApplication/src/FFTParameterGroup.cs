@@ -220,10 +220,9 @@ namespace PRIROLOR.BasicEnv.Application
                 p.UserObject = ro2;
                 Parameters.Add(p);
 
-				p=ParameterFactory.CreateScalarParameter(SaveAsRefName, ParameterDataType.Int32);
+				p=ParameterFactory.CreateScalarParameter(SaveAsRefName, ParameterDataType.String);
 				lm.Localize(p, p.Name);
 				p.Enabled=true;
-				// An empty string is the default of an Integer parameter here.
 				p.DefaultValue="";
 				Parameters.Add(p);
 
@@ -271,7 +270,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // The obsolete broadband weighting is kept, unlocalized, only so that a version 1
                 // setup can copy its value into the new parameter.
-                p = ParameterFactory.CreateScalarParameter(FFTBroadBandFreqWeightObsoleteName, ParameterDataType.Enum, BroadBandFreqWeight.CZ);
+                p = ParameterFactory.CreateScalarParameter(FFTBroadBandFreqWeightObsoleteName, ParameterDataType.Enum, BroadBandFreqWeight.CZ, BroadBandFreqWeight.BZ);
                 Parameters.Add(p);
 
                 Version = 2;

@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // The DC output level is limited to 0 to 200, with dB as its unit, and it is added
             // together with AuxOutputObsolete2 as part of version 1.
-            p = ParameterFactory.CreateScalarParameter(AuxDCOutputLevelName, ParameterDataType.Double, 0.0f, 200.0f);
+            p = ParameterFactory.CreateScalarParameter(AuxDCOutputLevelName, ParameterDataType.Single, 0.0f, 200.0f);
             p.UnitOutput = ModelUnits.UnitdB;
             p.Unit = ModelUnits.UnitdB;
 

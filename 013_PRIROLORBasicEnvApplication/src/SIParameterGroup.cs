@@ -70,14 +70,14 @@ namespace PRIROLOR.BasicEnv.Application
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
     
-      parameter = ParameterFactory.CreateScalarParameter(PhysicalUnitName, ParameterDataType.String, new object[] { 
+      parameter = ParameterFactory.CreateScalarParameter(PhysicalUnitName, ParameterDataType.Enum, new object[] { 
         PhysicalUnit.SI, PhysicalUnit.USUK });
       lm.Localize(parameter, parameter.Name);
       parameter.Enabled = true;
       parameter.DefaultValue = PhysicalUnit.SI;
       Parameters.Add(parameter);
       
-      parameter = ParameterFactory.CreateScalarParameter(AuralFeedbackName, ParameterDataType.String, new object[] { 
+      parameter = ParameterFactory.CreateScalarParameter(AuralFeedbackName, ParameterDataType.Enum, new object[] { 
         OffOn.off, OffOn.on });
       lm.Localize(parameter, parameter.Name);
       parameter.Enabled = true;
@@ -94,14 +94,14 @@ namespace PRIROLOR.BasicEnv.Application
       parameter.UserObject = neg;
       Parameters.Add(parameter);
 
-      parameter = ParameterFactory.CreateScalarParameter(AutoSaveName, ParameterDataType.String, new object[] { 
+      parameter = ParameterFactory.CreateScalarParameter(AutoSaveName, ParameterDataType.Enum, new object[] { 
         OffOn.off, OffOn.on });
       lm.Localize(parameter, parameter.Name);
       parameter.Enabled = true;
       parameter.DefaultValue = OffOn.off;
       Parameters.Add(parameter);
 
-      parameter = ParameterFactory.CreateScalarParameter(SurfaceTypeName, ParameterDataType.String, new object[] {
+      parameter = ParameterFactory.CreateScalarParameter(SurfaceTypeName, ParameterDataType.Enum, new object[] {
         SurfaceType.Plane, SurfaceType.Box });
       lm.Localize(parameter, parameter.Name);
       parameter.Enabled = true;
@@ -123,7 +123,7 @@ namespace PRIROLOR.BasicEnv.Application
       ((UserObject)parameter.UserObject).AffixDDNotRequired = true;
       Parameters.Add(parameter);
 
-      parameter = ParameterFactory.CreateScalarParameter(SegmentOrderName, ParameterDataType.String, new object[] {
+      parameter = ParameterFactory.CreateScalarParameter(SegmentOrderName, ParameterDataType.Enum, new object[] {
         SegmentOrder.RightUpLeft, SegmentOrder.RightDownLeft, SegmentOrder.RightUpRight,
         SegmentOrder.RightDownRight, SegmentOrder.LeftUpRight, SegmentOrder.LeftDownRight,
         SegmentOrder.LeftUpLeft, SegmentOrder.LeftDownLeft, SegmentOrder.DownRightUp,
@@ -139,7 +139,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 1 
       Version = 1;
-      IParameter param = ParameterFactory.CreateScalarParameter("GradeObsolete", ParameterDataType.String, new object[] 
+      IParameter param = ParameterFactory.CreateScalarParameter("GradeObsolete", ParameterDataType.Enum, new object[] 
       { GradeTypeObsolete.Survey, GradeTypeObsolete.Engineering });
       lm.Localize(param, param.Name);
       param.DefaultValue = GradeTypeObsolete.Engineering;
@@ -186,7 +186,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 4
       Version = 4;
-      param = ParameterFactory.CreateScalarParameter("SurfaceResultRenderModeObsolete", ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter("SurfaceResultRenderModeObsolete", ParameterDataType.Enum, new object[] { 
         RenderMode.None, RenderMode.Number, 
         RenderMode.Curve, RenderMode.Contour, RenderMode.List
       });
@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 6
       Version = 6;
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultContourBlendModeName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultContourBlendModeName, ParameterDataType.Enum, new object[] { 
         BlendMode.None, BlendMode.Low
         , BlendMode.Medium, BlendMode.High, BlendMode.Full});
       lm.Localize(param, param.Name);
@@ -216,7 +216,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 7
       Version = 7;
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultLevelStepName, ParameterDataType.String, new object[] {
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultLevelStepName, ParameterDataType.Enum, new object[] {
         LevelStep.None, LevelStep.TenthDB, LevelStep.FifthDB, 
         LevelStep.HalfDB, LevelStep.OneDB, LevelStep.TwoDB, 
         LevelStep.FourDB, LevelStep.FiveDB, LevelStep.SixDB, 
@@ -229,7 +229,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 8
       Version = 8;
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultDynamicRangeName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultDynamicRangeName, ParameterDataType.Enum, new object[] { 
         DynamicRange.None, DynamicRange.OneDB, DynamicRange.TwoDB, 
         DynamicRange.FiveDB, DynamicRange.TenDB, DynamicRange.TwentyDB, 
         DynamicRange.FourtyDB, DynamicRange.SixtyDB, DynamicRange.EightyDB, 
@@ -242,7 +242,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 9
       Version = 9;
-      param = ParameterFactory.CreateScalarParameter(StandardName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(StandardName, ParameterDataType.Enum, new object[] { 
         SIStandard.None, SIStandard.ISO9614_1, SIStandard.ISO9614_2, 
         SIStandard.ANSIs12_2, SIStandard.ECMA160 });
       lm.Localize(param, param.Name);
@@ -254,7 +254,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 10
       Version = 10;
-      param = ParameterFactory.CreateScalarParameter(GradeName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(GradeName, ParameterDataType.Enum, new object[] { 
         SIGradeType.Survey, SIGradeType.Engineering, SIGradeType.Presision});
       lm.Localize(param, param.Name);
       param.Enabled = true;
@@ -264,7 +264,7 @@ namespace PRIROLOR.BasicEnv.Application
       
       #region Version 11
       Version = 11;
-      param = ParameterFactory.CreateScalarParameter(SIFunctionName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(SIFunctionName, ParameterDataType.Enum, new object[] { 
         SIFunctionObsolete.SP, SIFunctionObsolete.TV });
       lm.Localize(param, param.Name);
       param.Enabled = true;
@@ -274,7 +274,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 12
       Version = 12;
-      param = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(AuxOutputObsoleteName, ParameterDataType.Enum, new object[] { 
         AUXOutputType.Off, AUXOutputType.InputAWeighted, AUXOutputType.InputCWeighted, AUXOutputType.InputZWeighted });
       Parameters.Add(param);
       param = ParameterFactory.CreateScalarParameter(ZeroVoltagedBValueName, ParameterDataType.Int16, (short)-20, (short)160);
@@ -287,7 +287,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 13
       Version = 13;
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultAutoScaleName, ParameterDataType.String, new object[] 
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultAutoScaleName, ParameterDataType.Enum, new object[] 
       { 
         AutoScale.Off, AutoScale.Always 
       });
@@ -300,7 +300,7 @@ namespace PRIROLOR.BasicEnv.Application
       param.DefaultValue = true;
       Parameters.Add(param);
       
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultContourTransparencyName, ParameterDataType.String, new object[] 
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultContourTransparencyName, ParameterDataType.Enum, new object[] 
       { 
         Transparency.None, Transparency.Percent10, Transparency.Percent25, 
         Transparency.Percent50, Transparency.Percent75, Transparency.Full 
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application
       param.DefaultValue = Transparency.Percent50;
       Parameters.Add(param);
 
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultColorScaleSchemeName, ParameterDataType.String, new object[] 
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultColorScaleSchemeName, ParameterDataType.Enum, new object[] 
       { 
         ColorScaleScheme.None, ColorScaleScheme.MultiColor,
         ColorScaleScheme.RedBlue, ColorScaleScheme.BlueRed
@@ -332,7 +332,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 15
       Version = 15;
-      param = ParameterFactory.CreateScalarParameter(SITaskName, ParameterDataType.String, new object[] 
+      param = ParameterFactory.CreateScalarParameter(SITaskName, ParameterDataType.Enum, new object[] 
       { 
         SITask.SP, SITask.TV, SITask.CP
       });
@@ -359,7 +359,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 17
       Version = 17;
-      param = ParameterFactory.CreateScalarParameter(SurfaceResultRenderModeName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(SurfaceResultRenderModeName, ParameterDataType.Enum, new object[] { 
         RenderMode.Number, 
         RenderMode.Curve, RenderMode.Contour
       });
@@ -368,7 +368,7 @@ namespace PRIROLOR.BasicEnv.Application
       lm.Localize(param, "RenderMode");
       Parameters.Add(param);
 
-      param = ParameterFactory.CreateScalarParameter(TotalSurfaceRenderModeName, ParameterDataType.String, new object[] { 
+      param = ParameterFactory.CreateScalarParameter(TotalSurfaceRenderModeName, ParameterDataType.Enum, new object[] { 
         RenderMode.Number, RenderMode.Curve, 
         RenderMode.Contour, RenderMode.List 
       });
@@ -380,7 +380,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       #region Version 18
       Version = 18;
-      param = ParameterFactory.CreateScalarParameter(SurfaceMeasurementContourTransparencyName, ParameterDataType.String, new object[] 
+      param = ParameterFactory.CreateScalarParameter(SurfaceMeasurementContourTransparencyName, ParameterDataType.Enum, new object[] 
       { 
         Transparency.None, Transparency.Percent10, Transparency.Percent25, 
         Transparency.Percent50, Transparency.Percent75, Transparency.Full 

@@ -517,12 +517,12 @@ namespace PRIROLOR.BasicEnv.Application
       Version = -1;
       IParameter parameter = null;
 
-      parameter = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameSet, ParameterDataType.DateTime);
+      parameter = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameSet, ParameterDataType.DateTimeZone);
       parameter.AlwaysUpdate = true;
       lm.Localize(parameter, CurrentLoggingTimeName);
       Parameters.Add(parameter);
 
-      parameter = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameResult, ParameterDataType.DateTime);
+      parameter = ParameterFactory.CreateScalarParameter(CurrentLoggingTimeNameResult, ParameterDataType.DateTimeZone);
       parameter.AlwaysUpdate = true;
       lm.Localize(parameter, CurrentLoggingTimeName);
       Parameters.Add(parameter);
@@ -562,7 +562,7 @@ namespace PRIROLOR.BasicEnv.Application
 
       // Builds a reference array named like the period parameters. Localization of each entry uses
       // the shared LoggingPeriodTimespan label, which RemoveAutoLocalization maps back to.
-      parameter = ParameterFactory.CreateParameter(LoggingSetupParameterGroup.LoggingPeriodTimespanNameGroup, ParameterDataType.Parameter, 1, false);
+      parameter = ParameterFactory.CreateParameter(LoggingSetupParameterGroup.LoggingPeriodTimespanNameGroup, ParameterDataType.Array, 1, false);
       Parameters.Add(parameter);
       lm.Localize(parameter, LoggingSetupParameterGroup.LoggingPeriodTimespanName);
       // Fills the first three slots of the reference array with the saved Total, Logged and Fast

@@ -192,7 +192,7 @@ namespace Tests.Comm
             }
         }
 
-        static Connection Connect(int port, string channel)
+        internal static Connection Connect(int port, string channel)
         {
             for (int attempt = 0; ; attempt++)
             {
@@ -228,7 +228,7 @@ namespace Tests.Comm
             return folder;
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -38,7 +38,7 @@ namespace Tests.Templates
 
             Assert.Equal(8740, averager.LeqOutput[0]);      // 10 lg((10 * 10^8 + 10 * 10^9) / 20)
             Assert.Equal(10041, averager.LAEOutput[0]);     // Leq + 10 lg(20 s)
-            Assert.Equal(20, averager.ElapsedTimeOutput[0]);
+            Assert.Equal(20000, averager.ElapsedTimeOutput[0]);   // milliseconds
         }
 
         [Fact]
@@ -50,7 +50,7 @@ namespace Tests.Templates
             Seconds(10, 9000);
 
             Assert.Equal(8000, averager.LeqOutput[0]);
-            Assert.Equal(10, averager.ElapsedTimeOutput[0]);
+            Assert.Equal(10000, averager.ElapsedTimeOutput[0]);
         }
 
         [Fact]
@@ -62,7 +62,7 @@ namespace Tests.Templates
             averager.CommandHandler(CommandType.BackErase, null);
 
             Assert.Equal(8000, averager.LeqOutput[0]);
-            Assert.Equal(10, averager.ElapsedTimeOutput[0]);
+            Assert.Equal(10000, averager.ElapsedTimeOutput[0]);
         }
     }
 }

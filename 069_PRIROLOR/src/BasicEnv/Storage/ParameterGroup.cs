@@ -84,6 +84,10 @@ namespace PRIROLOR.BasicEnv.Storage
                 case ParameterDataType.Double:
                 case ParameterDataType.Decimal:
                 case ParameterDataType.DateTime:
+                case ParameterDataType.DateTimeZone:
+                case ParameterDataType.TimeSpan:
+                case ParameterDataType.Enum:
+                case ParameterDataType.String:
                     {
                         return true;
                     }
