@@ -27,6 +27,7 @@ namespace Tests.Start
             Assert.Equal(short.MinValue, levels[0]);
             Assert.InRange(levels[1], (short)7000, (short)9000);
             Assert.Equal(1, levels[2]);
+            Assert.Equal(short.MinValue, levels[3]);
         }
 
         static void Copy(string from, string to)
@@ -68,7 +69,7 @@ namespace Tests.Start
             return null;
         }
 
-        /// <summary>Starts, is refused at the licence check, measures behind it, pauses and saves: LACeq refused, LACeq measured, projects added.</summary>
+        /// <summary>Starts, is refused at the licence check, measures behind it, pauses, saves and resets: LACeq refused, LACeq measured, projects added, LACeq reset.</summary>
         public short[] Measure(string root)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
@@ -79,7 +80,7 @@ namespace Tests.Start
             displayManager.ShowMain();
             CommandDispatcher keys = displayManager.MainView.MainForm.Dispatcher;
             int step = 0, projects = 0;
-            object refused = null, measured = null;
+            object refused = null, measured = null, reset = null;
             DateTime t = DateTime.MaxValue;
             Run(displayManager, delegate
                 {
@@ -100,11 +101,12 @@ namespace Tests.Start
                             step++; break;
                         case 2: if (elapsed.TotalSeconds >= 3) { keys.PutCommand("PauseContinue"); measured = leq.Value; step++; t = DateTime.Now; } break;
                         case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
-                        case 4: return DateTime.Now > t.AddSeconds(3);
+                        case 4: if (DateTime.Now > t.AddSeconds(3)) { keys.PutCommand("Reset"); step++; t = DateTime.Now; } break;
+                        case 5: if (DateTime.Now > t.AddSeconds(2)) { reset = leq.Value; return true; } break;
                     }
                     return false;
                 });
-            return new short[] { (short)refused, (short)measured, (short)(model.CurrentJob.Projects.Count - projects) };
+            return new short[] { (short)refused, (short)measured, (short)(model.CurrentJob.Projects.Count - projects), (short)reset };
         }
     }
 }
