@@ -14,8 +14,7 @@ start=$!
 for i in $(seq 240); do [ -s bin/start-results.xml ] && break; sleep 1; done
 sleep 1; kill -KILL -- -$start 2>/dev/null
 python3 - <<'PY'
-import sys, xml.etree.ElementTree as ET
-import os
+import os, sys, xml.etree.ElementTree as ET
 runs = [ET.parse(x).getroot() for x in ("bin/test-results.xml", "bin/start-results.xml") if os.path.exists(x)]
 p = sum(int(a.get("passed", 0)) for t in runs for a in t.iter("assembly")); f = sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for t in runs for a in t.iter("assembly"))
 f += 2 - len(runs)

@@ -22,7 +22,7 @@ namespace Tests.Comm
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             string root = Path.Combine(Path.GetTempPath(), "comm-" + Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine("BKAPPS", "BasicEnv", "DefaultData", "Flash Disk", "2270Data"), root);
+            Tests.Start.StartTests.Copy(Path.Combine("BKAPPS", "BasicEnv", "DefaultData", "Flash Disk", "2270Data"), root);
             File.WriteAllText(Path.Combine(root, "PersistentData.xml"),
                 "<Settings><Value Name=\"InstrumentName\">Unit7</Value><Value Name=\"LocationID\">Lab 3</Value></Settings>");
             int port = CommTests.FreePort();
@@ -75,13 +75,6 @@ namespace Tests.Comm
                 AppDomain.Unload(domain);
                 try { Directory.Delete(root, true); } catch (IOException) { }
             }
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-            foreach (string d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
         }
     }
 

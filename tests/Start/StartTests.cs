@@ -30,7 +30,7 @@ namespace Tests.Start
             Assert.Equal(short.MinValue, levels[3]);
         }
 
-        static void Copy(string from, string to)
+        internal static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
@@ -51,7 +51,7 @@ namespace Tests.Start
                     if (box.MessageBoxControl.Visible) box.MessageBoxControl.OkButton.InvokeClick(1, 1);
                 bool finished = true;
                 try { finished = done() || DateTime.Now > end; }
-                catch (Exception e) { failure = e; Console.Error.WriteLine(e); }
+                catch (Exception e) { failure = e; }
                 if (finished) { timer.Stop(); form.Close(); }
             };
             timer.Start();
