@@ -5,19 +5,23 @@ cd "$(dirname "$0")"
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH="$PWD/bin/registry"   # the device registry that build.sh copies from data/
-xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -noclass Tests.Start.StartTests -xml bin/test-results.xml "$@"
-# The program's start runs in a process of its own: its model lives on (the program ends by power-off), so the
-# process is ended once xunit has written its results.
-rm -f bin/start-results.xml
-setsid xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -class Tests.Start.StartTests -xml bin/start-results.xml "$@" &
-start=$!
-for i in $(seq 240); do [ -s bin/start-results.xml ] && break; sleep 1; done
-sleep 1; kill -KILL -- -$start 2>/dev/null
-python3 - <<'PY'
+xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -nonamespace Tests.Start -xml bin/test-results.xml "$@"
+# Each test class of tests/Start runs the program's start in a process of its own: its model lives on (the program
+# ends by power-off), so the process is ended once xunit has written its results.
+classes=$(sed -n 's/^ *public class \([A-Za-z]*\) : InstrumentTest.*/\1/p' tests/Start/*.cs)
+for c in $classes; do
+    rm -f bin/$c-results.xml
+    setsid xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -class Tests.Start.$c -xml bin/$c-results.xml "$@" &
+    pid=$!
+    for i in $(seq 240); do [ -s bin/$c-results.xml ] && break; sleep 1; done
+    sleep 1; kill -KILL -- -$pid 2>/dev/null
+done
+python3 - $classes <<'PY'
 import os, sys, xml.etree.ElementTree as ET
-runs = [ET.parse(x).getroot() for x in ("bin/test-results.xml", "bin/start-results.xml") if os.path.exists(x)]
+xmls = ["bin/test-results.xml"] + [f"bin/{c}-results.xml" for c in sys.argv[1:]]
+runs = [ET.parse(x).getroot() for x in xmls if os.path.exists(x)]
 p = sum(int(a.get("passed", 0)) for t in runs for a in t.iter("assembly")); f = sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for t in runs for a in t.iter("assembly"))
-f += 2 - len(runs)
+f += len(xmls) - len(runs)
 print(f"{p} passed, {f} failed")
 sys.exit(1 if f or not p else 0)
 PY

@@ -22,7 +22,7 @@ namespace Tests.Comm
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             string root = Path.Combine(Path.GetTempPath(), "comm-" + Guid.NewGuid().ToString("N"));
-            Tests.Start.StartTests.Copy(Path.Combine("BKAPPS", "BasicEnv", "DefaultData", "Flash Disk", "2270Data"), root);
+            Tests.Start.InstrumentTest.Copy(Path.Combine("BKAPPS", "BasicEnv", "DefaultData", "Flash Disk", "2270Data"), root);
             File.WriteAllText(Path.Combine(root, "PersistentData.xml"),
                 "<Settings><Value Name=\"InstrumentName\">Unit7</Value><Value Name=\"LocationID\">Lab 3</Value></Settings>");
             int port = CommTests.FreePort();

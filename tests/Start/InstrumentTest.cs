@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Presentation;
+using PRIROLOR.BasicEnv.Application.BasicEnv;
+
+namespace Tests.Start
+{
+    /// <summary>
+    /// The program's start as Main joins it (model, display manager, main form), on a copy of the factory data. The
+    /// program ends by power-off, never by disposing its model: each test class of this folder runs in a process of
+    /// its own (test.sh), its instrument in an application domain that stays.
+    /// </summary>
+    public abstract class InstrumentTest : MarshalByRefObject
+    {
+        protected Model Model;
+        protected DisplayManager DisplayManager;
+
+        /// <summary>Copies the factory data, its user starting on the given template (null: the user's own), and calls the named method of this class with the data folder in the instrument's domain.</summary>
+        protected object InInstrument(string template, string method)
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            string root = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+            Copy(Path.Combine("BKAPPS", "BasicEnv", "DefaultData", "Flash Disk", "2270Data"), root);
+            if (template != null)
+                File.WriteAllText(Path.Combine(root, "Users", "User", "User.xml"),
+                    "<Settings><Value Name=\"LastTemplate\">User@Templates:\\" + template + "</Value></Settings>");
+            AppDomain domain = AppDomain.CreateDomain("instrument", null, AppDomain.CurrentDomain.SetupInformation);
+            InstrumentTest host = (InstrumentTest)domain.CreateInstanceAndUnwrap(GetType().Assembly.FullName, GetType().FullName);
+            return host.Call(method, root);
+        }
+
+        public object Call(string method, string root)
+        {
+            try { return GetType().GetMethod(method).Invoke(this, new object[] { root }); }
+            catch (TargetInvocationException e) { throw new Exception(e.InnerException.ToString()); }
+        }
+
+        internal static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+            foreach (string d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
+        }
+
+        /// <summary>Powers on as Main does.</summary>
+        protected void PowerOn(string root)
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            if (CppMessageWindow.MessageWindow == null) new CppMessageWindow();
+            Model = new Model(typeof(Program).Assembly, Program.ResourceContext, root, null, ModelMode.Instrument, ModelFlags.None, InstrumentTypes.Type2270);
+            DisplayManager = new DisplayManager(Model);
+            Model.ModelUsers.Add(DisplayManager);
+            DisplayManager.ShowMain();
+        }
+
+        protected CommandDispatcher Keys { get { return DisplayManager.MainView.MainForm.Dispatcher; } }
+
+        protected bool Running { get { return ((ModelStateMachine)Field(Model, "stateMachine")).CurrentState == ModelState.Running; } }
+
+        /// <summary>Runs the main form until done returns true (or the seconds pass), answering every popup with its OK button.</summary>
+        protected void Run(Func<bool> done, int seconds = 60)
+        {
+            DynamicForm form = DisplayManager.MainView.MainForm;
+            MessageBoxClass[] boxes = (MessageBoxClass[])typeof(DynamicForm).GetField("MessageBoxes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            Timer timer = new Timer { Interval = 200 };
+            Exception failure = null;
+            timer.Tick += delegate
+            {
+                foreach (MessageBoxClass box in boxes)
+                    if (box.MessageBoxControl.Visible) box.MessageBoxControl.OkButton.InvokeClick(1, 1);
+                bool finished = true;
+                try { finished = done() || DateTime.Now > end; }
+                catch (Exception e) { failure = e; }
+                if (finished) { timer.Stop(); form.Close(); }
+            };
+            timer.Start();
+            System.Windows.Forms.Application.Run(form);
+            if (failure != null) throw new Exception("while running", failure);
+        }
+
+        protected static object Field(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(o);
+            }
+            return null;
+        }
+
+        protected object Machine { get { return Field(Model.TemplateModel, "measurementMachine"); } }
+
+        /// <summary>What a start (PauseContinue) does after its checks: the step after the licence check.</summary>
+        protected void StartBehindLicenceCheck()
+        {
+            object machine = Machine;
+            machine.GetType().GetMethod("Enter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, null);
+            ((MeasurementStateMachine)Field(machine, "stateMachine")).DoTransition(MeasurementStateMachine.StateTransitions.PauseContinue);
+            machine.GetType().GetMethod("Leave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, null);
+        }
+    }
+}
