@@ -969,6 +969,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         frontend.Reset();
                         Unlock = false;
                         postProcessing.ResetParameters();
+                        SetDspAverageNumber();
                         model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
                         model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetYAxisParameters].SetValue(true);
 

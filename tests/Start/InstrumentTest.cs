@@ -18,7 +18,7 @@ namespace Tests.Start
         protected Model Model;
         protected DisplayManager DisplayManager;
 
-        /// <summary>Copies the factory data, its user starting on the given template (null: the user's own), and calls the named method of this class with the data folder in the instrument's domain.</summary>
+        /// <summary>Copies the factory data, its user starting on the template of the given name (e.g. "FFT"; null: the user's own), and calls the named method of this class with the data folder in the instrument's domain.</summary>
         protected object InInstrument(string template, string method)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);

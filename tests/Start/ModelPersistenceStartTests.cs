@@ -13,7 +13,7 @@ namespace Tests.Start
         [Fact]
         public void JobSetupTimerAndProjectAreWrittenAndReadBack()
         {
-            string[] r = (string[])InInstrument("Sound Level Meter.SLM.Template", "Persist");
+            string[] r = (string[])InInstrument("Sound Level Meter", "Persist");
             Assert.Equal(new[] { "Road", "SLM", "Sound Level Meter", "Night", "True", "False" }, r.Take(6).ToArray());
             Assert.Contains(@"\Top.TemplateFolder\Sound Level Meter.SLM.Template\Setup.setup", r);
             Assert.Contains(@"\Top.Job\001.SLM.Project\UI.xml", r);

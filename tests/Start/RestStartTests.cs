@@ -13,7 +13,7 @@ namespace Tests.Start
         [Fact]
         public void RestRequestIsAnsweredWithTheTemplatesSetupAsJson()
         {
-            string[] r = (string[])InInstrument("Sound Level Meter.SLM.Template", "Request");
+            string[] r = (string[])InInstrument("Sound Level Meter", "Request");
             Assert.Equal("{\"Parameters\":[{\"Name\":\"PresetTimespan\",\"Value\":" + r[1] + ",\"Undefined\":false}]}", r[0]);
             Assert.Contains("Command not allowed", r[2]);
         }

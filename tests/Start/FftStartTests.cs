@@ -1,0 +1,59 @@
+using System;
+using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Application.BasicEnv;
+using PRIROLOR.Platform.Utility;
+using Xunit;
+
+namespace Tests.Start
+{
+    /// <summary>The program's start on the factory data's FFT template, measuring on the front-end simulator's FFT recording.</summary>
+    public class FftStartTests : InstrumentTest
+    {
+        [Fact]
+        public void StartsOnTheFftTemplateAndMeasuresBehindTheLicenceCheck()
+        {
+            double[] r = (double[])InInstrument("FFT", "Measure");
+            Assert.Equal(1, r[0]);                       // the FFT template model is loaded
+            Assert.Equal(0, r[1]);                       // Start refused at the licence check: still paused
+            Assert.Equal(0, r[2]);                       // and nothing averaged
+            Assert.True(r[3] > 2, "averages: " + r[3]);  // behind the check the averaging count runs
+            Assert.InRange(r[4], 9000, 9800);            // the recording's 94 dB line reaches the spectrum output, dB100
+            Assert.InRange(r[5], 1000, 15000);           // overall value of the spectrum, dB100
+        }
+
+        /// <summary>Starts, is refused at the licence check, measures behind it: [model is FFT, running after the refusal, averages then,
+        /// averages measured, highest line of Proc_FFT, TOTAL_FFT].</summary>
+        public double[] Measure(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0;
+            double[] r = new double[6];
+            DateTime t = DateTime.MaxValue;
+            Run(delegate
+                {
+                    if (!Running || !(model.TemplateModel is FFTModel)) return false;
+                    IParameter averages = model.OutputParameters["CurrentAverageNumber"];
+                    switch (step)
+                    {
+                        case 0: Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 1:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            r[1] = (MeasurementStateMachine.States)model.OutputParameters["MeasurementMachine"].Value == MeasurementStateMachine.States.Running ? 1 : 0;
+                            r[2] = averages.ValueInt32;
+                            StartBehindLicenceCheck();
+                            step++; break;
+                        case 2:
+                            if (averages.ValueInt32 <= 2) break;
+                            r[3] = averages.ValueInt32;
+                            foreach (double v in (double[])model.OutputParameters["Proc_FFT"].Value) r[4] = Math.Max(r[4], v);
+                            r[5] = model.OutputParameters["TOTAL_FFT"].ValueDouble;
+                            return true;
+                    }
+                    return false;
+                });
+            r[0] = model.TemplateModel is FFTModel ? 1 : 0;
+            return r;
+        }
+    }
+}
