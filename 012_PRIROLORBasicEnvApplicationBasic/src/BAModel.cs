@@ -3671,6 +3671,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         case PersistentDataProjectEventType.Renamed:
                         case PersistentDataProjectEventType.AnnotationAdded:
+                        case PersistentDataProjectEventType.RelationAdded:
                         case PersistentDataProjectEventType.AnnotationDeleted:
                             selector = this.UpdateRelationSelectorValueDomain();
                             string selectedRelation = selector.ValueString;

@@ -126,12 +126,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             set { this.higherFrequencyIndex = value; this.UpdateOutputs(); }
         }
 
-        /// <summary>Only the bands lowerIndex..higherIndex are averaged; the others are not measured.</summary>
+        /// <summary>Only the bands lowerIndex..higherIndex are averaged, which the input then holds from its first line (CPBRangeAdjust); the others are not measured.</summary>
         public void FrequencyRange(CpbBandwidth bandwidth, short lowerIndex, short higherIndex)
         {
             this.bandwidth = bandwidth;
-            this.rangeLower = Math.Max((int)lowerIndex, 0);
-            this.rangeHigher = Math.Min((int)higherIndex, noOfSpectralLines - 1);
+            this.rangeLower = 0;
+            this.rangeHigher = Math.Min(higherIndex - lowerIndex, noOfSpectralLines - 1);
             this.UpdateOutputs();
         }
 

@@ -484,6 +484,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public override void StartUp()
         {
+            // The function the setup starts with is applied, as a change to it would be, once the
+            // template's working project exists.
+            BAFunctionAfterChange(setupParameters["BAFunction"], new ParameterEventArgs(ParameterChange.Value));
             // Init and refCount are cleared before the first Start.
             Init = false;
             refCount = 0;

@@ -80,13 +80,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				int surfaceCount = NumberOfSurfaces;
 
 				// Type None means TotalSurface.xml was missing or unreadable. This is treated as
-				// first use: the file is written as Single with surface 1 selected.
+				// first use: the file is written as Custom with surface 1, which the loop below
+				// creates, selected.
 				if( type == TotalSurfaceType.Undefined )
 				{
 					Type = TotalSurfaceType.Custom;
 					SelectedSurface = 1;
 					Save();
 					justWritten = true;
+					surfaceCount = 1;
 				}
 
 				string[] surfNames = new String[surfaceCount];

@@ -87,6 +87,7 @@ namespace PRIROLOR.BasicEnv.Hardware
         TOnOff matronEnable = TOnOff.EOff;
 
         int fastTimerCount = 0;
+        short[] recording;
         bool gpSync = false;
         int par_GaiSOR = 0;
         const int octaveBase = 2;
@@ -163,6 +164,7 @@ namespace PRIROLOR.BasicEnv.Hardware
                         dataBuffer[c++] = binaryReader.ReadInt16();
                         count--;
                     }
+                    recording = (short[])dataBuffer.Clone();
                     // The band layout reported by GetDspCon follows the program name. Names that
                     // match no pattern get the 4/11/1 layout.
                     if (dSPProgram.IndexOf("BZ22703") != -1)
@@ -1109,6 +1111,23 @@ namespace PRIROLOR.BasicEnv.Hardware
                         // If no closing footer is found before totalLength, endIndex keeps its
                         // earlier value, and the length may then be zero or stale.
                         Length = endIndex - index;
+                        // The recordings are made with timer1 the fast timer and timer3 the one-second
+                        // timer. A program whose fast timer is timer3 (Par_TiPre, RT) replays them with
+                        // the two timers traded in each frame's header and footer.
+                        if (timer3 < timer1 && (dataBuffer[index] & 0x7f) == (byte)MeasIds.Header)
+                        {
+                            int recorded = (recording[index + 1] >> 8) & 0xf0;
+                            tc = (byte)((recorded & 0x50) | ((recorded & 0x20) << 2) | ((recorded & 0x80) >> 2));
+                            for (i = index; i < endIndex; i += 2)
+                            {
+                                MeasIds record = (MeasIds)(dataBuffer[i] & 0x7f);
+                                if (record == MeasIds.Header || record == MeasIds.Footer)
+                                    dataBuffer[i + 1] = (short)((dataBuffer[i + 1] & 0x0fff) | (tc << 8));
+                                if (record == MeasIds.Header)
+                                    i += 2;
+                            }
+                            footerTimer = tc;
+                        }
                     }
                 }
             }
