@@ -1343,24 +1343,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             const int cpbCounterCount = 36;
 
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.Total, cpbCounterCount, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
             // The SIL-type groups are created with a count of 0.
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBPSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL3-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateAddGroupOutputParameter(model, outputParameters, "CPBTaiSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 	        // LANCPB holds noLevelCountersPlusExtras × 36 floats, meaning every level counter for
 	        // every band. For example, with 10 counters that is 360 values.
 	        switch (model.InstrumentType)
@@ -1368,7 +1368,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			case InstrumentTypes.Type2250:
 			case InstrumentTypes.Type2270:
 		        CreateAddGroupOutputParameter(model, outputParameters, "LANCPB-Group", null, null);
-		        CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LANCPB-Group", "LANCPB", OutputParameterGroupIndex.Total, PostProcessingCpb.noLevelCountersPlusExtras * cpbCounterCount, ParameterDataType.Array, null, null);
+		        CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LANCPB-Group", "LANCPB", OutputParameterGroupIndex.Total, PostProcessingCpb.noLevelCountersPlusExtras * cpbCounterCount, ParameterDataType.Int32, null, null);
 		        break;
 	        }
 		}
@@ -1389,10 +1389,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Live band levels use the same 36-band length as the saved CPB arrays, so a change to
             // one count must also be made to the other.
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Array, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             CreateNoSaveNoiseParameters(model.Localization, parameters, outputParameters);
         }
 

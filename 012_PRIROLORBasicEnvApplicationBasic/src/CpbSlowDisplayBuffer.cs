@@ -75,18 +75,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			mos.Add (new MeasurementOutput (outputParameters, "CPBLACZeq-Group", null, OutputParameterGroupIndex.Total, 37, 0, (int)CpbBandwidth.MaxNoOfBands, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.CpbLeq, EDisplayType.CPBSlow,
 				"CPBLACZeq", "LACeq", "LCZeq", 1, measurementsSupported, TChannels.Ch1));
 
-			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL-Group", null, OutputParameterGroupIndex.Total, 38, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL-Group", null, OutputParameterGroupIndex.Total, 38, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
 				EDisplayType.CPBSlow,
 				"CPBSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
-			mos.Add (new MeasurementOutput (outputParameters, "CPBPSIL-Group", null, OutputParameterGroupIndex.Total, 39, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+			mos.Add (new MeasurementOutput (outputParameters, "CPBPSIL-Group", null, OutputParameterGroupIndex.Total, 39, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
 				EDisplayType.CPBSlow,
 				"CPBPSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
 			// Outputs are matched by signal group and not by position, so SIL3 (42) can be listed
 			// before TaiSIL (40).
-			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL3-Group", null, OutputParameterGroupIndex.Total, 42, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+			mos.Add (new MeasurementOutput (outputParameters, "CPBSIL3-Group", null, OutputParameterGroupIndex.Total, 42, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
 				EDisplayType.CPBSlow,
 				"CPBSIL3", null, null, 1, measurementsSupported, TChannels.Ch1));
-			mos.Add (new MeasurementOutput (outputParameters, "CPBTaiSIL-Group", null, OutputParameterGroupIndex.Total, 40, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
+			mos.Add (new MeasurementOutput (outputParameters, "CPBTaiSIL-Group", null, OutputParameterGroupIndex.Total, 40, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special,
 				EDisplayType.CPBSlow,
 				"CPBTaiSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
 			mos.Add (new MeasurementOutput (outputParameters, "LANCPB-Group", null, OutputParameterGroupIndex.Total, 41, 0, PostProcessingCpb.noLevelCountersPlusExtras*(int)CpbBandwidth.MaxNoOfBands, AnalysisType.StatisticsCpb, DetectorType.None, EParameterType.None, EParameterGroup.CpbLN, EDisplayType.CPBSlow,

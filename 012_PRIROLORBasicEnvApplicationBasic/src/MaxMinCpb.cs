@@ -199,6 +199,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                break;
             //---------------------------------------------------------------
 
+            case CommandType.AxisDescriptor:
             case CommandType.None:
                // Not used
                break;

@@ -1279,6 +1279,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // These commands need nothing here. They are listed only so they don't reach
                     // the default branch, which throws.
                     case CommandType.None:
+                    case CommandType.BackErase:
                         {
                         }
                         break;

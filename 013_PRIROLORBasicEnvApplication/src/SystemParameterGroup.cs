@@ -734,6 +734,7 @@ namespace PRIROLOR.BasicEnv.Application
 			Parameters.Add(p);
             lm.Localize(p, p.Name);
             p.Undefined = true;
+            p.UndefinedValue = defaultDecimalPoint;
 
 			// NoOFDecimals
 			NumberUserObject userObject;

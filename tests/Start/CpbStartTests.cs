@@ -1,0 +1,76 @@
+using System;
+using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.Platform.Utility;
+using Xunit;
+
+namespace Tests.Start
+{
+    /// <summary>The program's start on the factory data's frequency analyser (CPB) template.</summary>
+    public class CpbStartTests : InstrumentTest
+    {
+        [Fact]
+        public void StartsOnTheFrequencyAnalyserAndMeasuresBandsBehindTheLicenceCheck()
+        {
+            int[] r = (int[])InInstrument("Frequency Analyzer", "Measure");
+            Assert.Equal(new[] { 0, short.MinValue }, new[] { r[0], r[1] });     // refused at the licence check: no band measured
+            Assert.Equal(new[] { 33, 8000 }, new[] { r[2], r[3] });             // 1/3 octaves: the recording's 33 bands, its 80 dB tone band
+            Assert.InRange(r[4], 4, 5);                                          // paused after 4-5 s
+            Assert.Equal(new[] { 0, 0, short.MinValue }, new[] { r[5], r[6], r[7] }); // back-erase takes the last 5 s back out
+            Assert.Equal(new[] { 33, 8000 }, new[] { r[13], r[14] });          // continued (behind the check) from there
+            Assert.InRange(r[12], 2, 3);
+            Assert.Equal(new[] { 0, short.MinValue }, new[] { r[8], r[9] });     // reset clears the bands
+            Assert.Equal(new[] { 11, 8000 }, new[] { r[10], r[11] });           // 1/1 octaves: 11 bands
+        }
+
+        /// <summary>
+        /// Starts (refused), measures 1/3 octaves behind the licence check, pauses, back-erases, continues, pauses,
+        /// resets, switches the setup's bandwidth to octaves and measures again: the defined bands and top band level
+        /// at each step, and the elapsed seconds around the back-erase.
+        /// </summary>
+        public int[] Measure(string root)
+        {
+            PowerOn(root);
+            CommandDispatcher keys = Keys;
+            Model model = Model;
+            IParameter bands = null, elapsed = null;
+            int step = 0;
+            int[] r = new int[15];
+            DateTime t = DateTime.MinValue;
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    if (bands == null) { bands = model.OutputParameters["CPBLACZeq"]; elapsed = model.OutputParameters["ElapsedTime"]; }
+                    int seconds = (int)((TimeSpan)elapsed.Value).TotalSeconds;
+                    bool waited = DateTime.Now > t.AddSeconds(2);
+                    switch (step)
+                    {
+                        case 0: keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 1: if (waited) { Bands(bands, r, 0); StartBehindLicenceCheck(); step++; } break;
+                        case 2: if (seconds >= 4) { keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
+                        case 3: if (waited) { Bands(bands, r, 2); r[4] = seconds; keys.PutCommand("BackErase"); step++; t = DateTime.Now; } break;
+                        case 4: if (waited) { r[5] = seconds; Bands(bands, r, 6); StartBehindLicenceCheck(); step = 20; } break;
+                        case 20: if (seconds >= 2) { keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
+                        case 21: if (waited) { r[12] = seconds; Bands(bands, r, 13); keys.PutCommand("Reset"); step = 5; t = DateTime.Now; } break;
+                        case 5:
+                            if (!waited) break;
+                            Bands(bands, r, 8);
+                            model.SetupParameters["CPBBandwidth"].Value = CpbBandwidth.Octaves;
+                            step++; t = DateTime.Now; break;
+                        case 6: if (waited) { StartBehindLicenceCheck(); step++; } break;
+                        case 7: if (seconds >= 3) { keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
+                        case 8: if (waited) { Bands(bands, r, 10); return true; } break;
+                    }
+                    return false;
+                }, 90);
+            return r;
+        }
+
+        /// <summary>The number of defined bands and the highest band level (dB100).</summary>
+        static void Bands(IParameter p, int[] r, int i)
+        {
+            r[i] = 0; r[i + 1] = short.MinValue;
+            foreach (short level in (short[])p.Value)
+                if (level != short.MinValue) { r[i]++; r[i + 1] = Math.Max(r[i + 1], level); }
+        }
+    }
+}
