@@ -1421,11 +1421,11 @@ namespace PRIROLOR.BasicEnv.Application
 				} else {
 					ParameterDataType datatype = currentParameter.DataType;
 
-					// Integral and boolean values are written only if the parameter has a value
+					// Integral, enum and boolean values are written only if the parameter has a value
 					// list; floating-point and file-name lists are always written.
 					if (datatype  == ParameterDataType.String
 						|| ParameterUtil.IsFloatingPointDataType(datatype) 
-						|| (((datatype == ParameterDataType.Boolean) 
+						|| (((datatype == ParameterDataType.Boolean) || (datatype == ParameterDataType.Enum)
 							|| (ParameterUtil.IsIntegralDataType(datatype)))
 					        && ((int)(currentParameter.ValueDomain.List).Count > 0)))
 					{

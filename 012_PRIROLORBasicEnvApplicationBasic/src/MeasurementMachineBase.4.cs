@@ -58,6 +58,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The comment below explains why this matters.
             this.NewValueListMaxPeakRecordingLevel(maxInputLevel0, level0, PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
             this.NewValueListMaxPeakRecordingLevel(maxInputLevel1, level1, PRIROLOR.BasicEnv.Hardware.TChannels.Ch2);
+            // Without a frontend (the viewer) the lists are not the ones a project was measured with: its levels are taken as saved.
+            this.setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1)].Validating = this.measurementsSupported;
+            this.setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(PRIROLOR.BasicEnv.Hardware.TChannels.Ch2)].Validating = this.measurementsSupported;
 
             /*
              * Why not: this.setupParameters["MaxPeakRecordingLevel" + this.model.ChannelName(BasicEnv.Hardware.TChannels.A)].Value = level0;

@@ -56,12 +56,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (validation)
             {
                 parameter = ParameterFactory.CreateScalarParameter(SoundRecordingFrequencyWeightingName, ParameterDataType.Enum, new object[] {
-                    FreqWeight.A, FreqWeight.C, FreqWeight.Z, FreqWeight.Input });
+                    FreqWeight.A, FreqWeight.C, FreqWeight.Z, FreqWeight.Input, FreqWeight.NoFreqWeight });
             }
             else
             {
                 parameter = ParameterFactory.CreateScalarParameter(SoundRecordingFrequencyWeightingName, ParameterDataType.Enum, new object[] {
-                    FreqWeight.A, FreqWeight.C, FreqWeight.Z, FreqWeight.B, FreqWeight.Input });
+                    FreqWeight.A, FreqWeight.C, FreqWeight.Z, FreqWeight.B, FreqWeight.Input, FreqWeight.NoFreqWeight });
             }
             Add(parameter);
 
@@ -103,19 +103,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 LimitedRecordingTimeType.Off, LimitedRecordingTimeType.On });
             Add(parameter);
 
-            AddChannelParameters("");
+            AddChannelParameters("", validation);
             if (instrumentType == InstrumentTypes.Type2270 || instrumentType == InstrumentTypes.TypeUnknown)
             {
-                AddChannelParameters(Model.ChannelName(TChannels.Ch2));
+                AddChannelParameters(Model.ChannelName(TChannels.Ch2), validation);
             }
         }
 
-        private void AddChannelParameters(string channelName)
+        private void AddChannelParameters(string channelName, bool validation)
         {
             IParameter parameter = ParameterFactory.CreateScalarParameter(MaxPeakRecordingLevelName + channelName, ParameterDataType.Double, peakRecordingLevels);
             parameter.Unit = ModelUnits.UnitdB;
             parameter.UnitOutput = ModelUnits.UnitdB;
             parameter.DefaultValue = peakRecordingLevels[0];
+            // The levels follow the frontend's input range: a setup read without validation takes them as saved.
+            parameter.Validating = validation;
             Add(parameter);
 
             parameter = ParameterFactory.CreateScalarParameter(MaxInputLevelName + channelName, ParameterDataType.Double);

@@ -144,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         target = ParameterFactory.CreateScalarParameter(
                             InputName + channelName,
-                            ParameterDataType.Enum, new object[] { InputEnum.TopSocket, InputEnum.Direct });
+                            ParameterDataType.Enum, new object[] { InputEnum.TopSocket, InputEnum.Direct, InputEnum.Unknown });
                         break;
                     }
                 case InstrumentTypes.Type2250Light:                 // Intentional fall-through
@@ -152,7 +152,7 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         target = ParameterFactory.CreateScalarParameter(
                             InputName + channelName,
-                            ParameterDataType.Enum, new object[] { InputEnum.TopSocket });
+                            ParameterDataType.Enum, new object[] { InputEnum.TopSocket, InputEnum.Unknown });
                         break;
                     }
             }

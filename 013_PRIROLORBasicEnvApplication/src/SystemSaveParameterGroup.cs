@@ -249,7 +249,7 @@ namespace PRIROLOR.BasicEnv.Application
       IParameter parameter = null;
 
       parameter = ParameterFactory.CreateScalarParameter(BroadBandFreqWeightName, ParameterDataType.Enum, new object[] {
-                                                         BroadBandFreqWeight.AZ , BroadBandFreqWeight.AC , BroadBandFreqWeight.CZ , BroadBandFreqWeight.BZ });
+                                                         BroadBandFreqWeight.AZ , BroadBandFreqWeight.AC , BroadBandFreqWeight.CZ , BroadBandFreqWeight.BZ , BroadBandFreqWeight.BC , BroadBandFreqWeight.ZZ });
       lm.Localize(parameter, parameter.Name);
       Parameters.Add(parameter);
 
