@@ -970,6 +970,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         Unlock = false;
                         postProcessing.ResetParameters();
                         SetDspAverageNumber();
+                        // The setup's axis, scaling and broadband weighting reach post-processing, frontend
+                        // and display buffers here: a setup equal to the defaults raises no change event.
+                        postProcessing.YAxisDisplay = (Application.YaxisDisplay)model.SetupParameters["YaxisDisplay"].Value;
+                        postProcessing.ScalingType = (Application.Scaling)model.SetupParameters["Scaling"].Value;
+                        frontend.Settings.BroadBandFreqWeight = (Application.BroadBandFreqWeight)model.SetupParameters["BroadBandFreqWeight"].Value;
+                        DisplayBufferBase.SetBroadBandFreqWeight(model, slowMeasurementOutputs, frontend.Settings.BroadBandFreqWeight);
+                        DisplayBufferBase.SetBroadBandFreqWeight(model, fastMeasurementOutputs, frontend.Settings.BroadBandFreqWeight);
                         model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SuspendYaxisUpdate].SetValue(true);
                         model.OutputParameters[Application.BasicEnv.CommonParametersSupport.SetYAxisParameters].SetValue(true);
 

@@ -47,7 +47,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private FFTTone fftTone;
 
         private PostWeighting postWeightingType = PostWeighting.Z;
-        private Scaling scalingType = Scaling.Peak;
+        private Scaling scalingType = Scaling.RMS;
         private FrequencyRangeType frequencyRangeType;
         private TInput inputType;
         private bool measurementSupported = false;
@@ -1760,12 +1760,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter paramLevel = model.SetupParameters["Level"];
 
             string sUnit = "";
-            if (YAxisDisplay == YaxisDisplay.dB)
+            if (YAxisDisplay == YaxisDisplay.Engineering)
             {
                 model.SetupParameters["Unit"].Value = vibrationUnitConversionScaled.UnitString;
                 sUnit = vibrationUnitConversionScaled.UnitString;
 
-                // In dB display, non-SI velocity replaces the unit string with inch-based text
+                // In engineering display, non-SI velocity replaces the unit string with inch-based text
                 // that depends on the scaling. Other cases keep the converter's own string.
                 if (SpectrumDisplayType == SpectrumDisplay.Velocity
                     && PhysicalUnitType != PhysicalUnit.SI)
@@ -1799,7 +1799,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 unitConversionScale = ModelUnits.UnitScaling;
-                // With a linear Y axis, a Signal input shows plain "dB". Other inputs show dB
+                // With a dB Y axis, a Signal input shows plain "dB". Other inputs show dB
                 // followed by the converter's unit string.
                 if (inputType == TInput.Direct)
                 {
@@ -1892,7 +1892,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // levels. Only an accelerometer switches them away from dB.
             string transducerType = ((FFTModel)templateModel).GetTypeOfTransducer(channel);
 
-            if (YAxisDisplay == YaxisDisplay.dB)
+            if (YAxisDisplay == YaxisDisplay.Engineering)
             {
                 if (transducerType == DIRECT)
                    unitConversionScale = ModelUnits.UnitV;
@@ -2229,7 +2229,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case Scaling.Pwr:
                     case Scaling.PSD:
                     case Scaling.ESD:
-                    case Scaling.Peak:
+                    case Scaling.RMS:
                         {
                             local_totalRMS = this.vibrationUnitConversionScaled.ConvertAbsTodBValue(local_totalRMS) / DB100;
                             break;
@@ -2374,9 +2374,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         scaledFFTDataBuffer[i] = fftScaledTempBuffer[i];
                     }
 
-                    // In dB display the copy is passed through UpdateSpectrum before integration.
+                    // In engineering display the copy is passed through UpdateSpectrum before integration.
                     // The raw scaled values in fftScaledTempBuffer stay untouched.
-                    if ((YaxisDisplay)model.SetupParameters["YaxisDisplay"].Value == YaxisDisplay.dB)
+                    if ((YaxisDisplay)model.SetupParameters["YaxisDisplay"].Value == YaxisDisplay.Engineering)
                     {
                         this.vibrationUnitConversionScaled.UpdateSpectrum(scaledFFTDataBuffer);
                     }
@@ -2751,9 +2751,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (deltaSumValue != double.MinValue)
                 {
-                     // In dB display the delta sum is converted to dB before the comparison.
+                     // In engineering display the delta sum is converted to dB before the comparison.
                      // Otherwise it is compared as given.
-                     if ((YaxisDisplay)model.SetupParameters["YaxisDisplay"].Value == YaxisDisplay.dB)
+                     if ((YaxisDisplay)model.SetupParameters["YaxisDisplay"].Value == YaxisDisplay.Engineering)
                     {
                         deltaSum = vibrationUnitConversionScaled.GetdBValue(deltaSumValue, (float)0);
                     }

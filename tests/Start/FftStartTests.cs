@@ -18,17 +18,19 @@ namespace Tests.Start
             Assert.Equal(0, r[2]);                       // and nothing averaged
             Assert.True(r[3] > 2, "averages: " + r[3]);  // behind the check the averaging count runs
             Assert.InRange(r[4], 9000, 9800);            // the recording's 94 dB line reaches the spectrum output, dB100
-            Assert.InRange(r[5], 1000, 15000);           // overall value of the spectrum, dB100
+            Assert.Equal(94 - 10 * Math.Log10(1.5), r[5], 1); // overall value of that one line in dB: RMS total over Hanning's 1.5
+            for (int i = 6; i < 9; i++)
+                Assert.InRange(r[i], 9000, 9800);        // the recording's 94 dB broadband levels reach LACF, LCZF, LACIeq (dB100)
         }
 
         /// <summary>Starts, is refused at the licence check, measures behind it: [model is FFT, running after the refusal, averages then,
-        /// averages measured, highest line of Proc_FFT, TOTAL_FFT].</summary>
+        /// averages measured, highest line of Proc_FFT, TOTAL_FFT, LACF, LCZF, LACIeq].</summary>
         public double[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            double[] r = new double[6];
+            double[] r = new double[9];
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -48,6 +50,9 @@ namespace Tests.Start
                             r[3] = averages.ValueInt32;
                             foreach (double v in (double[])model.OutputParameters["Proc_FFT"].Value) r[4] = Math.Max(r[4], v);
                             r[5] = model.OutputParameters["TOTAL_FFT"].ValueDouble;
+                            string[] broadband = { "LACF", "LCZF", "LACIeq" };
+                            for (int i = 0; i < broadband.Length; i++)
+                                r[6 + i] = model.OutputParameters[broadband[i]].Undefined ? -32768 : Convert.ToDouble(model.OutputParameters[broadband[i]].Value);
                             return true;
                     }
                     return false;
