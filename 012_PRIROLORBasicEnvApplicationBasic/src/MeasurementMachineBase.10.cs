@@ -386,7 +386,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		public virtual void GUIFeedBack(FeedBack feedBack)
 		{
 			this.Enter();
-			outputParameters["FeedBack"].Value = FeedBack.NoFeedBack;
+			outputParameters["FeedBack"].Value = feedBack;
 			this.Leave();
 		}
 

@@ -441,6 +441,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             switch (eventArgs.Part)
             {
                 case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     IParameter stopTime = this.setupParameters["PresetTimespan"];
 
                     switch ((StopMode)parameter.Value)
@@ -2002,6 +2003,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void InitializeSLMSetupParameters()
         {
             /* Setup parameters */
+            // Undefined first, so the write of the default value reaches the handler, which turns the frontend's preset off.
+            this.setupParameters["StopMode"].Undefined = true;
             this.setupParameters["StopMode"].Value = StopMode.Manual;
             this.setupParameters["PresetTimespan"].Enabled = false;
             this.setupParameters["PresetTimespan"].Active = false;
