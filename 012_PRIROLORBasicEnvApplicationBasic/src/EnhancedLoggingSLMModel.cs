@@ -1656,10 +1656,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public static void CreateNoSaveParameters(ITemplateModelSupport model, IParameterCollection parameters,
                 IParameterCollection outputParameters)
         {
-            // Order: logging no-save, logging extra no-save, the enhanced Report parameters, then
+            // Order: logging no-save (with its extra no-save), the enhanced Report parameters, then
             // the noise-indicator and daily-check Result parameters.
             LoggingSLMModel.CreateNoSaveParameters(model, parameters, outputParameters);
-            LoggingSLMModel.CreateExtraNoSaveParameters(model, parameters, outputParameters);
             CreateEnhancedNoSaveParameters(model, parameters, outputParameters);
             CreateExtraEnhancedNoSaveParameters(model, parameters, outputParameters);
         }
@@ -1783,11 +1782,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.StartDateTime + "-" + Nomenclature2270.Group, Nomenclature2270.StartDateTime + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTimeZone, null, null, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.StopDateTime + "-" + Nomenclature2270.Group, Nomenclature2270.StopDateTime + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTimeZone, null, null, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.PersistentOverload + "-" + Nomenclature2270.Group, Nomenclature2270.PersistentOverload + "-" + Nomenclature2270.Report,
@@ -1839,7 +1838,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     OutputParameterGroupIndex.Report, 0, ParameterDataType.Int32, ModelUnits.UnitNoUnit, ModelUnits.UnitNoUnit, true, 1);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.TACZpeak + "-" + Nomenclature2270.Group, Nomenclature2270.TACZpeak + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTime, null, null, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.DateTimeZone, null, null, true, 1);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindDirectionAverage + "-" + Nomenclature2270.Group, Nomenclature2270.WindDirectionAverage + "-" + Nomenclature2270.Report,
@@ -1956,7 +1955,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             calStatusParam = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ThirdCICTimeZone + "-" + Nomenclature2270.Group,
                     Nomenclature2270.ThirdCICTimeZone + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.DateTime, null, null);
+                    0, ParameterDataType.DateTimeZone, null, null);
             BasicEnvModel.AddUserObjectInfo(calStatusParam, Nomenclature2270.ThirdCICTimeZone + "-" + Nomenclature2270.Result,
                     null, null);
 
@@ -2022,7 +2021,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             calStatusParam = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.FourthCICTimeZone + "-" + Nomenclature2270.Group,
                     Nomenclature2270.FourthCICTimeZone + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.DateTime, null, null);
+                    0, ParameterDataType.DateTimeZone, null, null);
             BasicEnvModel.AddUserObjectInfo(calStatusParam, Nomenclature2270.FourthCICTimeZone + "-" + Nomenclature2270.Result,
                     null, null);
 
@@ -2129,7 +2128,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.ThirdCICTimeZone + "-" + Nomenclature2270.Group, Nomenclature2270.ThirdCICTimeZone,
                     OutputParameterGroupIndex.Total, 0,
-                    ParameterDataType.DateTime, null, null, false, 100, typeof(CICStatusInformation));
+                    ParameterDataType.DateTimeZone, null, null, false, 100, typeof(CICStatusInformation));
             // An unset time zone reads as the default CIC reference time zone.
             calStatusParam.UndefinedValue = PersistentDataCICCalibration.CICDefaultReferenceTimeZone;
 
@@ -2201,7 +2200,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             calStatusParam = BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.FourthCICTimeZone + "-" + Nomenclature2270.Group, Nomenclature2270.FourthCICTimeZone,
                     OutputParameterGroupIndex.Total, 0,
-                    ParameterDataType.DateTime, null, null, false, 100, typeof(CICStatusInformation));
+                    ParameterDataType.DateTimeZone, null, null, false, 100, typeof(CICStatusInformation));
             calStatusParam.UndefinedValue = PersistentDataCICCalibration.CICDefaultReferenceTimeZone;
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, Nomenclature2270.FourthCICLevel + "-" + Nomenclature2270.Group, null, null);

@@ -77,7 +77,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			list.Add(new MeasurementOutput(outputParameters, name, null, OutputParameterGroupIndex.None,
 				(int)selector, signal, 0, AnalysisType.BroadBand, detector, type, group, EDisplayType.BroadBandFast,
-				name, null, null, 1, measurementsSupported, TChannels.Ch1));
+				name, null, null, measurementsSupported, TChannels.Ch1));
 		}
 
 		/// <summary>

@@ -627,6 +627,71 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		}
 
 		/// <summary>
+		/// Saves the measurement: the temporary project that holds the logging recordings becomes
+		/// the project of the job, with the setup.
+		/// </summary>
+		public override bool SaveToProject(bool shutdown, out bool moveAnnotations)
+		{
+			moveAnnotations = true;
+			if (measurementMachine.CantStore)
+			{
+				if (model.CurrentProject != null)
+				{
+					SaveSetup(model.CurrentProject.StorageFolder, false);
+					model.SaveModelToProject();
+					model.SystemParameters[SystemParameterGroup.ProjectDirtyName].SetValue(false);
+					return true;
+				}
+				if (!shutdown)
+				{
+					measurementMachine.GUIFeedBack(FeedBack.NoFunction);
+				}
+				return false;
+			}
+
+			ModelPerformance.Start(ModelPerformanceType.ModelSaveProject);
+			measurementMachine.Store();
+			IPersistentDataJob job = model.CurrentJob;
+			IPersistentDataProject temporaryProject = model.TemporaryProject;
+			if (job == null || temporaryProject == null)
+			{
+				throw new InvalidOperationException("LoggingSLMModel.SaveToProject - no current job or no logged data");
+			}
+			string projectName = model.SystemParameters[SystemParameterGroup.ProjectNameName].ValueString;
+			IPersistentDataProject existingProject = job.GetProject(projectName);
+			if (existingProject != null && !existingProject.IsValid)
+			{
+				existingProject.Delete();
+			}
+			IPersistentDataProject project = (IPersistentDataProject)temporaryProject.MoveTo(job, projectName);
+			model.CurrentProject = project;
+			SaveSetup(project.StorageFolder, false);
+			SaveGpsAnnotation(project);
+			model.SaveModelToProject();
+			model.SystemParameters[SystemParameterGroup.ProjectDirtyName].SetValue(false);
+			measurementMachine.DataStored();
+			currentProjectIsSaved = true;
+			ModelPerformance.End(ModelPerformanceType.ModelSaveProject);
+			return true;
+		}
+
+		/// <summary>
+		/// Adds the UI file of the current template to the temporary project, so the logged
+		/// project opens with the views it was measured with.
+		/// </summary>
+		public override bool AddUITemplateToTemporaryProject()
+		{
+			IPersistentDataTemplate template = model.CurrentTemplate;
+			IStorageFolder projectStorage = model.TemporaryProject.StorageFolder;
+			if (template == null || projectStorage.GetFile(template.UI.Name) != null)
+			{
+				return false;
+			}
+			template.UI.CopyTo(projectStorage);
+			return true;
+		}
+
+		/// <summary>
 		/// The data sets of the current project: the total data, the logged and the fast logged
 		/// recordings and the marker file.
 		/// </summary>
@@ -1329,6 +1394,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			CreateAddGroupOutputParameter(model, outputParameters, "LoggingOverview-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
 			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LoggingOverview-Group", "LoggingOverview",
 				OutputParameterGroupIndex.Total, (int)LoggingOverview.dataLength, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+
+			// Results of the first and second daily checks (CIC), as the machine writes them
+			foreach (string cic in new string[] { "FirstCIC", "SecondCIC" })
+			{
+				CreateAddGroupOutputParameter(model, outputParameters, cic + "Status-Group", null, null);
+				IParameter status = CreateAddToGroupOutputParameter(model, parameters, outputParameters, cic + "Status-Group", cic + "Status",
+					OutputParameterGroupIndex.Total, 0, ParameterDataType.Enum, null, null, false, 100, typeof(CICStatusInformation));
+				status.UndefinedValue = CICStatusInformation.Undefined;
+				CreateAddGroupOutputParameter(model, outputParameters, cic + "TimeZone-Group", null, null);
+				CreateAddToGroupOutputParameter(model, parameters, outputParameters, cic + "TimeZone-Group", cic + "TimeZone",
+					OutputParameterGroupIndex.Total, 0, ParameterDataType.DateTimeZone, null, null).UndefinedValue = PersistentDataCICCalibration.CICDefaultReferenceTimeZone;
+				foreach (string level in new string[] { "Level", "BackgroundLevelBefore", "MeasureLevel", "GeneratorLevel", "BackgroundLevelAfter", "DeviationFromReference" })
+				{
+					CreateAddGroupOutputParameter(model, outputParameters, cic + level + "-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
+					CreateAddToGroupOutputParameter(model, parameters, outputParameters, cic + level + "-Group", cic + level,
+						OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+				}
+			}
 
 			// LAeq of the LAeqdT periods, logged
 			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAeqdT-Group", "LAeqdT-Profile",

@@ -136,6 +136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case CommandType.None:
+                case CommandType.ResetLogging:
                 case CommandType.Start:
                 case CommandType.Stop:
                 case CommandType.Continue:

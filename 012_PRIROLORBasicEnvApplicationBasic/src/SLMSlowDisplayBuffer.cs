@@ -1280,6 +1280,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // the default branch, which throws.
                     case CommandType.None:
                     case CommandType.BackErase:
+                    case CommandType.ResetLogging:
                         {
                         }
                         break;

@@ -151,6 +151,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.RecallBackErase();
                     break;
                 case CommandType.AxisDescriptor:
+                case CommandType.ResetLogging:
                 case CommandType.None:
                     break;
                 default:

@@ -90,6 +90,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.RecallBackErase();
                     break;
                 case CommandType.AxisDescriptor:
+                case CommandType.ResetLogging:
                 case CommandType.None:
                     break;
                 default:

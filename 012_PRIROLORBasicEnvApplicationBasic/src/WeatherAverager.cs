@@ -101,6 +101,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					break;
                 case CommandType.AxisDescriptor:
+                case CommandType.ResetLogging:
                 case CommandType.None:
 					break;
 				default:

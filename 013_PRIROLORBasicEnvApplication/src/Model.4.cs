@@ -364,7 +364,8 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // Only the major version is passed, meaning the text before the first dot. For
                 // example, "3.1" gives 3.
-                valid &= PersistentData.ResourceManagement.Valid(AndLicence[i], int.Parse(AndLicenceVersion[i].Substring(0, AndLicenceVersion[i].IndexOf("."))));
+                // A module this instrument does not know (no version) is not licensed.
+                valid &= AndLicenceVersion[i] != null && PersistentData.ResourceManagement.Valid(AndLicence[i], int.Parse(AndLicenceVersion[i].Substring(0, AndLicenceVersion[i].IndexOf("."))));
             }
 
             // Without any '|' entry, the OR group places no restriction.
