@@ -346,6 +346,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // its own function blocks.
             InitializeSISetupParameterEvents();
             InitializeSISetupParameter();
+            // The front end follows the setup's bandwidth, as after a change of it.
+            CpbBandwidthAfterChangeHandler(setupParameters["CPBBandwidth"], new ParameterEventArgs(ParameterChange.Value));
             InitializeSIOutputParameterEvents();
             InitializeSIOutputParameter();
             base.Initialize(false);

@@ -37,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "MomentaryUnderrange", 0, ParameterDataType.Boolean, null, null);
             parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentStatus", 0, ParameterDataType.Int16, null, null);
             parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentAmbientTemperature", 0, ParameterDataType.Double, null, null);
-            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentAmbientPressure", 0, ParameterDataType.Single, null, null);
+            parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentAmbientPressure", 0, ParameterDataType.Int32, null, null);
             parameter = CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "SegmentTransducerPreampSerialNo", 0, ParameterDataType.String, null, null);
 
             // Undefined is listed among the allowed values so that a segment without a known

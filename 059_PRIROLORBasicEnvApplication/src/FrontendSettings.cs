@@ -152,7 +152,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// <summary>
 		/// The DSP program file of a band layout; FFTAnalyzer names none.
 		/// </summary>
-		private static string ProgramName(DSPCpbBandwidth program)
+		protected virtual string ProgramName(DSPCpbBandwidth program)
 		{
 			switch (program)
 			{

@@ -23,6 +23,36 @@ namespace PRIROLOR.BasicEnv.Application
 			get { return bandwidth == 3 ? noOfBands + 3 : noOfBands + 1; }
 		}
 
+		/// <summary>
+		/// The sound intensity programs (of the SI licence, BZ7233): 27 third octaves from 25 Hz or 9
+		/// octaves from 31.5 Hz, the bands of the SI frequency lists and A-weighting tables.
+		/// </summary>
+		protected override string ProgramName(DSPCpbBandwidth program)
+		{
+			return program == DSPCpbBandwidth.Octaves ? "BZ72331" : "BZ72333";
+		}
+
+		/// <summary>
+		/// The band layout of another program is announced to the front end under its lock, as
+		/// FrontendSI.Initialize does.
+		/// </summary>
+		public override DSPCpbBandwidth DSPProgram
+		{
+			get { return base.DSPProgram; }
+			set
+			{
+				base.DSPProgram = value;
+				FrontendSI frontend = Frontend as FrontendSI;
+				if (frontend != null)
+				{
+					lock (frontend)
+					{
+						frontend.OnCPBBandsChanged(firstBandIndex, noOfBands, bandwidth, octaveBase, NoOfBandsToReceive);
+					}
+				}
+			}
+		}
+
 		public double AcousticPhaseCorrectionLF
 		{
 			get { return acousticPhaseCorrectionLF; }

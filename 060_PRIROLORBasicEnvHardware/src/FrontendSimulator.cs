@@ -227,6 +227,19 @@ namespace PRIROLOR.BasicEnv.Hardware
                         bandwidth = 3;
                         noOfBands = 27;
                     }
+                    else if (dSPProgram.IndexOf("BZ72333") != -1)
+                    {
+                        // Sound intensity: 25 Hz to 10 kHz in third octaves, 31.5 Hz to 8 kHz in octaves.
+                        firstBandIndex = 14;
+                        bandwidth = 3;
+                        noOfBands = 27;
+                    }
+                    else if (dSPProgram.IndexOf("BZ72331") != -1)
+                    {
+                        firstBandIndex = 5;
+                        noOfBands = 9;
+                        bandwidth = 1;
+                    }
                     else
                     {
                         firstBandIndex = 4;
