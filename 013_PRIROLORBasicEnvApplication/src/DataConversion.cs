@@ -33,7 +33,7 @@ namespace PRIROLOR.BasicEnv.Application
             // The layout is a 4-byte length prefix in machine byte order, then the chars with no
             // terminator. For example, "AB" at offset 10 with a 2-byte char size returns
             // 10+4+4=18.
-            int retVal = 4 + (l * Marshal.SystemDefaultCharSize) + offset;
+            int retVal = 4 + (l * sizeof(char)) + offset;
             // The size check runs before any write, so a string that is too long leaves the buffer
             // untouched.
             if (retVal > buffer.Length)
@@ -51,8 +51,7 @@ namespace PRIROLOR.BasicEnv.Application
                     char[] c = val.ToCharArray();
                     fixed(byte* b = &(buffer[offset + 4]))
                     {
-                        // Marshal.Copy writes l chars of two bytes each, so the size reserved
-                        // above matches only when SystemDefaultCharSize is 2.
+                        // Marshal.Copy writes l chars of two bytes each, the size reserved above.
                         Marshal.Copy(c, 0, (IntPtr)b, l);
                     }
                 }
@@ -86,7 +85,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 // The sum is done in long so that a huge length read from corrupt data cannot
                 // overflow into a passing check.
-                if ((long)offset + (long)l * Marshal.SystemDefaultCharSize > buffer.Length)
+                if ((long)offset + (long)l * sizeof(char) > buffer.Length)
                 {
                     throw new ArgumentOutOfRangeException("FromBinary(string): String length exceeds the bounds of the 'buffer' array");
                 }
@@ -98,7 +97,7 @@ namespace PRIROLOR.BasicEnv.Application
                         val = Marshal.PtrToStringUni((IntPtr)b, l);
                     }
                 }
-                offset += (l * Marshal.SystemDefaultCharSize);
+                offset += (l * sizeof(char));
             }
             else
             {

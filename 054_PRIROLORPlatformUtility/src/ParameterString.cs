@@ -75,7 +75,7 @@ namespace PRIROLOR.Platform.Utility
 				// Convert from string to a byte array
 				int value = (s != null ? s.Length : 0);
 				// Note: Length is stored in addition to characters to distinguish between 0 and null
-				int length = Parameter<string>.sizeValue + value * Marshal.SystemDefaultCharSize;
+				int length = Parameter<string>.sizeValue + value * sizeof(char);
 				// Layout is a length prefix followed by the characters; "ab" with 2-byte chars
 				// takes sizeValue + 4 bytes.
 				byte[] array = new byte[length];
@@ -92,7 +92,7 @@ namespace PRIROLOR.Platform.Utility
                     // Convert char array to byte array
                     fixed (byte* pb = &array[Parameter<string>.sizeValue])
                     {
-                        // Copies value chars, meaning value * SystemDefaultCharSize bytes, which
+                        // Copies value chars, meaning value * sizeof(char) bytes, which
                         // fits the space allocated above.
                         Marshal.Copy(chars, 0, new IntPtr(pb), value);
                     }
@@ -230,11 +230,11 @@ namespace PRIROLOR.Platform.Utility
 			else if (value > 0)
 			{
 				// Dividing the remaining bytes avoids the overflow that value *
-				// SystemDefaultCharSize could reach with a large length.
-				if (value > (array.Length - offset) / Marshal.SystemDefaultCharSize)
+				// sizeof(char) could reach with a large length.
+				if (value > (array.Length - offset) / sizeof(char))
 				{
 					throw ErrorUtility.Argument("array", "{0} - 'array' argument must at least be of length {1} from offset: {2}",
-						"ParameterString.FromBinaryOverride", (long)value * Marshal.SystemDefaultCharSize, offset);
+						"ParameterString.FromBinaryOverride", (long)value * sizeof(char), offset);
 				}
 
                 // Convert byte array to string
@@ -244,7 +244,7 @@ namespace PRIROLOR.Platform.Utility
                     SetValueT(Marshal.PtrToStringUni(new IntPtr(pb), value));
                 }
 				// Adjust offset to reflect the number of bytes obtained for string
-				offset = offset + value * Marshal.SystemDefaultCharSize;
+				offset = offset + value * sizeof(char);
 			}
 			else
 			{

@@ -110,7 +110,7 @@ namespace PRIROLOR.Platform.Utility {
 						// which store -1 and no characters.
 						stringLength += sizeLength; // string size info. 
 						if ( thisVal[ i ] != null )
-							stringLength += thisVal[ i ].Length * Marshal.SystemDefaultCharSize;
+							stringLength += thisVal[ i ].Length * sizeof(char);
 					}
 				}
 
@@ -138,7 +138,7 @@ namespace PRIROLOR.Platform.Utility {
 							fixed ( byte* arr = &byteValue[ offset ] ) {
 								Marshal.Copy( carr, 0, new IntPtr(arr), size );
 							}
-							offset += size * Marshal.SystemDefaultCharSize;
+							offset += size * sizeof(char);
 						}
 					}
 				}
@@ -241,15 +241,15 @@ namespace PRIROLOR.Platform.Utility {
 				else if ( strLen > 0 ) {
 					// Division avoids overflow in strLen times char size when a corrupt length is
 					// very large.
-					if ( strLen > ( array.Length - offset ) / Marshal.SystemDefaultCharSize )
+					if ( strLen > ( array.Length - offset ) / sizeof(char) )
 						throw ErrorUtility.Argument( "array", "{0} - string length {1} read at offset {2} does not fit in 'array'", "ParameterVectorString.FromBinaryOverride", strLen, offset - sizeLength );
 
 					fixed ( byte* arr = &array[ offset ] ) {
-						// PtrToStringUni reads 2-byte characters, while the offset advances by
-						// SystemDefaultCharSize; both must stay consistent with the writer.
+						// PtrToStringUni reads 2-byte characters and the offset advances by
+						// sizeof(char), as the writer stores them.
 						value[ i ] = Marshal.PtrToStringUni( new IntPtr(arr), strLen );
 					}
-					offset += ( strLen ) * Marshal.SystemDefaultCharSize;
+					offset += ( strLen ) * sizeof(char);
 				}
 				else
 					value[ i ] = null;

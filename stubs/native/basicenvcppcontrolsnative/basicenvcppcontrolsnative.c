@@ -799,7 +799,6 @@ int CppSetFFTGraph(void* cppControl, int16_t* graph, uint8_t graphNumber)
     if (!c) return 0;
     arg_ptr(&k, "graph", graph);
     arg_num(&k, "graphNumber", (double)graphNumber);
-    *graph = 0;
     remember(c, &k);
     return 1;
 }
@@ -858,7 +857,6 @@ int CppDrawTones(void* cppControl, int16_t* tonePixelPosition, int32_t toneCount
     arg_ptr(&k, "tonePixelPosition", tonePixelPosition);
     arg_num(&k, "toneCount", (double)toneCount);
     arg_num(&k, "isToneOn", (double)isToneOn);
-    *tonePixelPosition = 0;
     remember(c, &k);
     return 1;
 }
@@ -869,7 +867,6 @@ int CppSetNumberOfTones(void* cppControl, int16_t* toneResult)
     struct call k = {"NumberOfTones", 0, "SetNumberOfTones"};
     if (!c) return 0;
     arg_ptr(&k, "toneResult", toneResult);
-    *toneResult = 0;
     remember(c, &k);
     return 1;
 }
@@ -892,7 +889,6 @@ int CppDrawMultipleCursors(void* cppControl, int16_t* position)
     struct call k = {"DrawMultipleCursors", 0, "DrawMultipleCursors"};
     if (!c) return 0;
     arg_ptr(&k, "position", position);
-    *position = 0;
     remember(c, &k);
     return 1;
 }
@@ -2012,8 +2008,6 @@ int CppSetGraph(void* cppControl, int32_t* graph, int32_t* broadBands, int32_t g
     arg_ptr(&k, "graph", graph);
     arg_ptr(&k, "broadBands", broadBands);
     arg_num(&k, "graphNumber", (double)graphNumber);
-    *graph = 0;
-    *broadBands = 0;
     remember(c, &k);
     return 1;
 }
@@ -2028,10 +2022,6 @@ int CppSetGraphSI(void* cppControl, int32_t* graph, int32_t* broadBands, int32_t
     arg_ptr(&k, "directionValues", directionValues);
     arg_ptr(&k, "bbDirections", bbDirections);
     arg_num(&k, "graphNumber", (double)graphNumber);
-    *graph = 0;
-    *broadBands = 0;
-    *directionValues = 0;
-    *bbDirections = 0;
     remember(c, &k);
     return 1;
 }
@@ -2044,7 +2034,6 @@ int CppSetSerialMeasureIcons(void* cppControl, int16_t* hasSerialMeasureIcon, in
     arg_ptr(&k, "hasSerialMeasureIcon", hasSerialMeasureIcon);
     arg_num(&k, "lines", (double)lines);
     arg_str(&k, "serialIcon", utf8_of(serialIcon));
-    *hasSerialMeasureIcon = 0;
     remember(c, &k);
     return 1;
 }
@@ -2057,7 +2046,6 @@ int CppSetStatus(void* cppControl, int32_t* status, int32_t number, int32_t grap
     arg_ptr(&k, "status", status);
     arg_num(&k, "number", (double)number);
     arg_num(&k, "graphNumber", (double)graphNumber);
-    *status = 0;
     remember(c, &k);
     return 1;
 }
@@ -2071,9 +2059,6 @@ int CppSetValues(void* cppControl, int32_t* xPositions, int32_t* yPositions, int
     arg_ptr(&k, "yPositions", yPositions);
     arg_ptr(&k, "overload", overload);
     arg_num(&k, "length", (double)length);
-    *xPositions = 0;
-    *yPositions = 0;
-    *overload = 0;
     remember(c, &k);
     return 1;
 }
@@ -2088,9 +2073,6 @@ int CppSetValues2(void* cppControl, int32_t nr, int32_t* xPositions, int32_t* yP
     arg_ptr(&k, "yPositions", yPositions);
     arg_ptr(&k, "overload", overload);
     arg_num(&k, "length", (double)length);
-    *xPositions = 0;
-    *yPositions = 0;
-    *overload = 0;
     remember(c, &k);
     return 1;
 }
@@ -2174,8 +2156,6 @@ int CppSetDrawCurve(void* cppControl, int32_t enableCurve, int32_t* graph, int32
     arg_ptr(&k, "graph", graph);
     arg_ptr(&k, "visibleValue", visibleValue);
     arg_num(&k, "graphNumber", (double)graphNumber);
-    *graph = 0;
-    *visibleValue = 0;
     remember(c, &k);
     return 1;
 }
@@ -2191,10 +2171,6 @@ int CppSetDrawCurveNoise(void* cppControl, int32_t enableCurve, int32_t* graph, 
     arg_ptr(&k, "lowerLimitCurve", lowerLimitCurve);
     arg_ptr(&k, "visibleValue", visibleValue);
     arg_num(&k, "graphNumber", (double)graphNumber);
-    *graph = 0;
-    *upperLimitCurve = 0;
-    *lowerLimitCurve = 0;
-    *visibleValue = 0;
     remember(c, &k);
     return 1;
 }
@@ -2362,7 +2338,6 @@ int CppFFTSetLogScale(void* cppControl, int32_t isFFTXAxisLogScale, int16_t* log
     if (!c) return 0;
     arg_num(&k, "isFFTXAxisLogScale", (double)isFFTXAxisLogScale);
     arg_ptr(&k, "logticksPixel", logticksPixel);
-    *logticksPixel = 0;
     remember(c, &k);
     return 1;
 }
@@ -2407,8 +2382,6 @@ int CppFFTSetRange(void* cppControl, int16_t noOfTicks, double minValue, double 
     arg_num(&k, "maxValue", (double)maxValue);
     arg_ptr(&k, "tickMarkValue", tickMarkValue);
     arg_ptr(&k, "realTickMarkValue", realTickMarkValue);
-    *tickMarkValue = 0;
-    *realTickMarkValue = 0;
     remember(c, &k);
     return 1;
 }
@@ -2554,7 +2527,6 @@ int CppDraw(void* cppControl, int16_t* data)
     struct call k = {"Draw", 0, "Draw"};
     if (!c) return 0;
     arg_ptr(&k, "data", data);
-    *data = 0;
     remember(c, &k);
     return 1;
 }
