@@ -1972,8 +1972,8 @@ namespace PRIROLOR.BasicEnv.Application {
 		/// </summary>
 		private void TransducerChanged(IPersistentDataTransducer myTransducer)
 		{
-			// Ignore events generated if the transducer is temporary
-			if (myTransducer == null || myTransducer.IsTemporaryTransducer == true) {
+			// Ignore events generated if the transducer is temporary, or not (yet) added by AddTransducer
+			if (myTransducer == null || myTransducer.IsTemporaryTransducer == true || !myParameters.Contains(myTransducer.Id + "TransducerName")) {
 				return;
 			}
 			int nodeIndex =

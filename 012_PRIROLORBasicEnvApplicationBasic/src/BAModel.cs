@@ -2793,6 +2793,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Sensitivity time
             electroAcousticalParameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, extraSaveParameters,
                             outputParameters, "CalibrationTime", 0, ParameterDataType.DateTimeZone, null, null);
+            electroAcousticalParameter.UndefinedValue = dtz;
             BasicEnvModel.AddBasicEnvUserObjectInfo(electroAcousticalParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
             model.Localization.Localize(electroAcousticalParameter, electroAcousticalParameter.Name);
 

@@ -1673,100 +1673,100 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // create 'result' output parameters
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAFTeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LAFTeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACFmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LACFmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACSmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LACSmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACImaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LACImaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZFmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZFmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZSmaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZSmaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZImaxName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZImaxName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACFminName + "-" + Nomenclature2270.Group, Nomenclature2270.LACFminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACSminName + "-" + Nomenclature2270.Group, Nomenclature2270.LACSminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACIminName + "-" + Nomenclature2270.Group, Nomenclature2270.LACIminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZFminName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZFminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZSminName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZSminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZIminName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZIminName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACZpeakName + "-" + Nomenclature2270.Group, Nomenclature2270.LACZpeakName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACIeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LACIeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZIeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZIeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LACeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LACEName + "-" + Nomenclature2270.Group, Nomenclature2270.LACEName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCZEName + "-" + Nomenclature2270.Group, Nomenclature2270.LCZEName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAIeqminusLAeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LAIeqminusLAeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LCeqminusLAeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LCeqminusLAeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAFTeqminusLAeqName + "-" + Nomenclature2270.Group, Nomenclature2270.LAFTeqminusLAeqName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.OLpct + "-" + Nomenclature2270.Group, Nomenclature2270.OLpct + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitPercent100, ModelUnits.UnitPercent, true);
 
             // LAN is the only Report parameter here sized by
             // PostProcessing.noLevelCountersPlusExtras instead of 0. It is held as Int32 with no
@@ -1794,19 +1794,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.LAFSavQName + "-" + Nomenclature2270.Group, Nomenclature2270.LAFSavQName + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.TWA + "-" + Nomenclature2270.Group, Nomenclature2270.TWA + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                    Nomenclature2270.TWAv + "-" + Nomenclature2270.Group, Nomenclature2270.TWAv + "-" + Nomenclature2270.Report,
-                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.EA + "-" + Nomenclature2270.Group, Nomenclature2270.EA + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h, true, 1);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitPa2h, ModelUnits.UnitPa2h, true, 1);
 
             // The dose values are Int32, with Percent100 as the first unit and Percent as the
             // second.
@@ -1842,49 +1842,49 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindDirectionAverage + "-" + Nomenclature2270.Group, Nomenclature2270.WindDirectionAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                    Nomenclature2270.WindDirectionMin + "-" + Nomenclature2270.Group, Nomenclature2270.WindDirectionMin + "-" + Nomenclature2270.Report,
-                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindDirectionMax + "-" + Nomenclature2270.Group, Nomenclature2270.WindDirectionMax + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitDeg, ModelUnits.UnitDeg, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindSpeedAverage + "-" + Nomenclature2270.Group, Nomenclature2270.WindSpeedAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                    Nomenclature2270.WindSpeedMin + "-" + Nomenclature2270.Group, Nomenclature2270.WindSpeedMin + "-" + Nomenclature2270.Report,
-                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                   OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.WindSpeedMax + "-" + Nomenclature2270.Group, Nomenclature2270.WindSpeedMax + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitmPers, ModelUnits.UnitmPers, true);
 
             // Temperature is the only entry here whose two units differ in kind: Kelvin first,
             // Celsius second. For example, 293.15 K corresponds to 20 °C.
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.TemperatureAverage + "-" + Nomenclature2270.Group, Nomenclature2270.TemperatureAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitKelvin, ModelUnits.UnitCelsius, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.HumidityAverage + "-" + Nomenclature2270.Group, Nomenclature2270.HumidityAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitPercent, ModelUnits.UnitPercent, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitPercent, ModelUnits.UnitPercent, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.PressureAverage + "-" + Nomenclature2270.Group, Nomenclature2270.PressureAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnithPa, ModelUnits.UnithPa, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnithPa, ModelUnits.UnithPa, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.RainGaugeAverage + "-" + Nomenclature2270.Group, Nomenclature2270.RainGaugeAverage + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Single, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitMilliMeter, ModelUnits.UnitMilliMeter, true);
 
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.MaxLAeqdT + "-" + Nomenclature2270.Group, Nomenclature2270.MaxLAeqdT + "-" + Nomenclature2270.Report,
-                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+                    OutputParameterGroupIndex.Report, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
 
             // This is the only Report parameter created without the trailing true argument, and
             // the only one whose return value is kept.

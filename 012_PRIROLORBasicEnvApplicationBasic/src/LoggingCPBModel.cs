@@ -1326,23 +1326,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public static new void CreateExtraSaveParameters(ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters)
         {
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax", OutputParameterGroupIndex.Total, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmax-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax", OutputParameterGroupIndex.Total, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZFmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin", OutputParameterGroupIndex.Total, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZSmin-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin", OutputParameterGroupIndex.Total, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBLACZeq-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.Total, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq", OutputParameterGroupIndex.Total, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBPSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBSIL3-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters, "CPBTaiSIL-Group", ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL", OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             switch (model.InstrumentType)
             {
                 case InstrumentTypes.Type2270:
@@ -1353,7 +1353,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                   "LANCPB-Group", "LANCPB", 
                                                                   OutputParameterGroupIndex.Total, 
                                                                   PostProcessingCpb.noLevelCountersPlusExtras * 36, 
-                                                                  ParameterDataType.Double, null, null);
+                                                                  ParameterDataType.Int32, null, null);
                     break;
                 default:
                 break;
@@ -1382,37 +1382,37 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <param name="outputParameters">the output parameter collection to create parameter within.</param>
         public static new void CreateExtraNoSaveParameters(ITemplateModelSupport model, IParameterCollection parameters, IParameterCollection outputParameters)
         {
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
-            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF(100ms)", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS(100ms)", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZF", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CPBLACZS", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            IParameter result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            IParameter result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Result", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZFmax-Result", "LACFmax-Result", "LCZFmax-Result");
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Result", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZSmax-Result", "LACSmax-Result", "LCZSmax-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Result", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZFmin-Result", "LACFmin-Result", "LCZFmin-Result");
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Result", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZSmin-Result", "LACSmin-Result", "LCZSmin-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Result", 36, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Profile", OutputParameterGroupIndex.Logged, 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Result", 36, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBLACZeq-Result", "LACeq-Result", "LCZeq-Result");
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL-Group", "CPBSIL-Result", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBSIL-Result", null, null);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBPSIL-Group", "CPBPSIL-Result", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBPSIL-Result", null, null);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBSIL3-Group", "CPBSIL3-Result", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBSIL3-Result", null, null);
-            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
-            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Result", 0, ParameterDataType.Single, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+            BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Profile", OutputParameterGroupIndex.Logged, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB, true);
+            result = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Result", 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.AddUserObjectInfo(result, "CPBTaiSIL-Result", null, null);
             BasicEnvModel.CreateNoSaveNoiseParameters(model.Localization, parameters, outputParameters);
             switch (model.InstrumentType)
@@ -1424,7 +1424,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                                   "LANCPB-Group", "LANCPB-Profile",
                                                                   OutputParameterGroupIndex.Logged,
                                                                   PostProcessingCpb.noLevelCountersPlusExtras * 36, 
-                                                                  ParameterDataType.Double,
+                                                                  ParameterDataType.Int32,
                                                                   null, null, 
                                                                   true, 1);
                     break;

@@ -43,13 +43,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
          EParameterGroup.Leq, EDisplayType.CPBSlow, "CPBLACZeq", "LACeq", "LCZeq", 1, measurementsSupported, TChannels.Ch1));
 
       // Single-value outputs with a vector length of 0 and no band display type.
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
         EParameterGroup.Special, EDisplayType.CPBSlow, "CPBSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBPSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqPSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBPSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqPSIL, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
         EParameterGroup.Special, EDisplayType.CPBSlow, "CPBPSIL", null, null, 1,  measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL3-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL3, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBSIL3-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL3, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
         EParameterGroup.Special, EDisplayType.CPBSlow, "CPBSIL3", null, null, 1,measurementsSupported, TChannels.Ch1));
-      outputs.Add(new MeasurementOutput(outputParameters,"CPBTaiSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0, AnalysisType.CPB, DetectorType.Leq, EParameterType.eq,
+      outputs.Add(new MeasurementOutput(outputParameters,"CPBTaiSIL-Group",null, OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
         EParameterGroup.Special, EDisplayType.CPBSlow, "CPBTaiSIL", null, null, 1, measurementsSupported, TChannels.Ch1));
 
       // Its length is the number of counters per band times 36 bands; ForceAxisDescriptorUpdate

@@ -664,8 +664,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             case ReverberationDecay.ReverberationDecayState.Activated:
                 {
-                    // With interrupted noise excitation the activation itself counts as the trigger.
-                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.InterruptedNoise)
+                    // With impulsive excitation the activation itself counts as the trigger.
+                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.Impulsive)
                     {
                         stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.Trigged);
                     }
@@ -673,8 +673,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
             case ReverberationDecay.ReverberationDecayState.NextEnsemble:
                 {
-                    // With impulsive excitation each new ensemble ends the escape period.
-                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.Impulsive)
+                    // With interrupted noise excitation each new ensemble ends the escape period.
+                    if ((Excitation)(int)setupParameters["Excitation"].Value == Excitation.InterruptedNoise)
                     {
                         stateMachine.DoTransition(RTMeasurementStateMachine.StateTransitions.EscapeTimeReached);
                     }

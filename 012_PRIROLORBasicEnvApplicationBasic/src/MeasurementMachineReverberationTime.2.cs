@@ -498,16 +498,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       int relations = workingProject.Functions[measurementFunctionName].Relations.Count;
       int rtRelations = workingProject.Functions[rtMeasurementFunctionName].Relations.Count;
 
-      // With no relations under "T2", everything is undefined and saved. RelationsLoaded is still
-      // set, so listeners see the load as finished.
-      if (rtRelations == 0)
-      {
-        UndefineRelationAndRoomParameters();
-        outputParameters["RelationsLoaded"].Value = true;
-				SaveRoomParameters();
-        return;
-      }
-
       // This first pass only counts relations with data so the flat arrays and relationNames can
       // be sized. The second pass must see the same HasData results, or the sizes no longer fit.
       int definedMeasurementRelations = 0;
@@ -517,6 +507,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				if (relation.HasData)
 					definedMeasurementRelations++;
 			}
+
+      // With no relations under "T2", or none with data, everything is undefined and saved. RelationsLoaded is still
+      // set, so listeners see the load as finished.
+      if (rtRelations == 0 || definedMeasurementRelations == 0)
+      {
+        UndefineRelationAndRoomParameters();
+        outputParameters["RelationsLoaded"].Value = true;
+				SaveRoomParameters();
+        return;
+      }
 
       // The progress indicator is switched on only after the early exits above. It is switched off
       // again at the end of the load.

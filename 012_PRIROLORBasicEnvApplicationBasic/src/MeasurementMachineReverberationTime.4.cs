@@ -595,9 +595,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Ch2)].Value = 
                 setupParameters["MaxPeakRecordingLevel" + Model.ChannelName(TChannels.Ch2)].List[0].Value;
 
-            setupParameters["GeneratorType"].Value = GeneratorType.Off;
+            setupParameters["GeneratorType"].Value = GeneratorType.Internal;
             setupParameters["NoiseType"].Value = NoiseType.Pink;
-            // Noise level defaults to -3, with the generator type set to None_.
+            // Noise level defaults to -3, with the internal generator.
             setupParameters["NoiseLevel"].Value = -3f;
 
             setupParameters["EscapeTime"].Value = 3;

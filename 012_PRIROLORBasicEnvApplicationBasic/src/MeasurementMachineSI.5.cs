@@ -122,17 +122,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     );
             }
 
-            // Every path after Enter reaches Leave, except the early returns in the start checks
-            // below.
+            // Every path after Enter reaches Leave, the early returns of the start checks below too.
             Enter();
             if (!stateMachine.Running)
             {
                 // These checks apply only when the machine is not running, that is when
                 // continuing. Pausing is never blocked by them. Any failing check returns at once
                 // and skips the transition.
-                if (!lC.Valid()) return;
-                if (!SpeedTestResult()) return;
-                if (!setupParamValidation.Validate()) return;
+                if (!lC.Valid()) { Leave(); return; }
+                if (!SpeedTestResult()) { Leave(); return; }
+                if (!setupParamValidation.Validate()) { Leave(); return; }
 
                 // A zero elapsed time means nothing has been averaged yet, so post-processing
                 // resume is reset before the first start.

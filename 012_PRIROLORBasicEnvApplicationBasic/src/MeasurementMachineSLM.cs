@@ -92,7 +92,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         // Init is raised so the nested parameter writes below do not trigger stop
@@ -168,7 +168,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     IParameter timeWeightingParam = this.setupParameters["TimeWeightingUS"];
                     exchangeRateParameter = (ExchangeRateType)parameter.Value;
 
@@ -205,7 +205,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     // Only the seconds component (0 to 59) is checked and removed; minutes and
                     // hours are kept. 2 min 30 s becomes 2 min, while 45 s becomes 0 and is raised
                     // to the 1 minute minimum. Whole-minute values pass unchanged.
@@ -251,7 +251,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     IParameter exchangeRateParam = this.setupParameters["ExchangeRate"];
                     timeWeightingParameter = (TimeWeight)parameter.Value;
 
@@ -286,7 +286,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         this.leqAverager.ExposureTime = (TimeSpan)parameter.Value;
@@ -313,7 +313,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         this.leqAverager.ReferenceTime = (TimeSpan)parameter.Value;
@@ -341,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         this.leqAverager.ThresholdLevel = (double)parameter.Value;
@@ -369,7 +369,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         this.leqAverager.CriterionLevel = (double)parameter.Value;
@@ -397,7 +397,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (measurementsSupported)
                     {
                         double peakExposureLimitThresholdLevel = (double)parameter.Value;
@@ -494,7 +494,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (this.measurementsSupported)
                     {
                         // Written to the frontend even in manual stop mode, where preset time mode
@@ -523,7 +523,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     broadBandFreqWeight = (BroadBandFreqWeight)parameter.Value;
 
                     // The dependent lists are adjusted before the frontend is set, so the value it
@@ -573,7 +573,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     peakFreqWeight = (FreqWeight)parameter.Value;
 
                     if (this.measurementsSupported)
@@ -611,7 +611,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     if (this.measurementsSupported)
                     {
                         this.frontend.Settings.StatisticsBase = (StatisticsBase)parameter.Value;
@@ -653,7 +653,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (eventArgs.Part)
             {
-                case ParameterChange.ValueDomain:
+                case ParameterChange.Value:
                     // Change percentile n
                     PostProcessing.GetSetPercentile(model, parameter.Name);
                     // Non-critical: one percentile is recalculated without stopping the
@@ -992,7 +992,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // This is a bitwise test, so any change that includes the ValueDomain flag passes.
-            if ((eventArgs.Part & ParameterChange.ValueDomain) == 0)
+            if ((eventArgs.Part & ParameterChange.Value) == 0)
             {
                 return;
             }
@@ -1792,12 +1792,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Handlers are attached before the initial values are written, so change events from
             // those writes reach them.
             this.InitializeSLMSetupParameterEvents();
-            this.InitializeSLMSetupParameters();
 
             this.InitializeOccupationalHealthSetupParameterEvents();
             this.InitializeOccupationalHealthSetupParameters();
 
             base.Initialize(false /* we'll do it right below, every time, hence there's no need to do it from here */);
+            // After the sound recording defaults, so the broadband weighting's lists take them in.
+            this.InitializeSLMSetupParameters();
             
             this.StopActiveEvents();
             
@@ -2011,12 +2012,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // 30 s default. The parameter is disabled because StopMode starts as Manual.
             this.setupParameters["PresetTimespan"].ValueTimeSpan = TimeSpan.FromSeconds(30);
 
-            this.setupParameters["BroadBandFreqWeight"].Value = this.measurementsSupported ? this.frontend.Settings.BroadBandFreqWeight : BroadBandFreqWeight.ZZ;
             this.setupParameters["PeakFreqWeight"].Value = this.measurementsSupported ? this.frontend.Settings.PeakFreqWeight : FreqWeight.Z;
 
             // LevelZ is used when no statistics block exists, which is the case without
             // measurement support.
             this.setupParameters["StatisticsBase"].Value = this.statistics != null ? this.statistics.StatisticsBase : StatisticsBase.Leq;
+            // After the values its lists hold, so a value that leaves a list moves to its counterpart.
+            this.setupParameters["BroadBandFreqWeight"].Value = this.measurementsSupported ? this.frontend.Settings.BroadBandFreqWeight : BroadBandFreqWeight.ZZ;
 
             // Defaults for StatisticsPercentile1 to StatisticsPercentile7, in that order.
             float[] percentiles = new float[7] { 1, 5, 10, 50, 90, 95, 99 };

@@ -143,8 +143,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     break;
 
+                case CommandType.BackErase: case CommandType.None: case CommandType.AxisDescriptor: case CommandType.ResetLogging:
+                case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod: case CommandType.BufferOverrun:
+                    break;
+
                 default:
-                    // Any command not listed above is rejected rather than ignored silently.
                     throw new ArgumentOutOfRangeException("OnTimeCICCheck: Unknown command:" + command);
             }
         }

@@ -388,7 +388,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									break;
 
 								case 12:
-									measurementOutput.SetDateTimeZoneValue((DateTimeZone)model.SystemParameters["CalibrationTime" + channelString].Value);
+									if (!model.SystemParameters["CalibrationTime" + channelString].Undefined) measurementOutput.SetDateTimeZoneValue((DateTimeZone)model.SystemParameters["CalibrationTime" + channelString].Value);
 									break;
 
 								case 13:

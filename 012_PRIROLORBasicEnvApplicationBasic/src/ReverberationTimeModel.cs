@@ -1851,7 +1851,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
 			model.Localization.Localize(p, p.Name);
 
-			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CalibrationTime", 0, ParameterDataType.DateTime, null, null);
+			p = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "CalibrationTime", 0, ParameterDataType.DateTimeZone, null, null);
+			// Without a calibration the time is undefined; it is saved as DateTime.MinValue in the zone at index 1.
+			p.UndefinedValue = new DateTimeZone(DateTime.MinValue, PRIROLOR.Platform.Utility.DotNETExtensions.System.BKTimeZone.GetTimeZoneByIndex(1), false);
 			BasicEnvModel.AddBasicEnvUserObjectInfo(p, EParameterType.None, (EParameterGroup)0, (EDisplayType)0);
 			model.Localization.Localize(p, p.Name);
 

@@ -114,6 +114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case CommandType.BufferOverrun:
                 case CommandType.BackErase:
                 case CommandType.None:
+                case CommandType.AxisDescriptor: case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod:
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException("TimerTrigger: Unknown command:" + command);

@@ -92,7 +92,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // The working project is created through CreateParameter rather than
             // CreateScalarParameter and is not localized, so it has no display name.
-            p = ParameterFactory.CreateParameter(WorkingProjectName, ParameterDataType.String, 0, true);
+            p = ParameterFactory.CreateParameter(WorkingProjectName, ParameterDataType.Object, 0, true);
             Parameters.Add(p);
 
             // The value is set directly as well as passed to the factory, so the lock starts off

@@ -196,7 +196,7 @@ namespace PRIROLOR.BasicEnv.Application
             p = ParameterFactory.CreateScalarParameter(CPBBandwidthName, ParameterDataType.Enum, CpbBandwidth.ThirdOctaves, CpbBandwidth.Octaves);
             lm.Localize(p, p.Name);
             Parameters.Add(p);
-            p.DefaultValue = CpbBandwidth.Octaves;
+            p.DefaultValue = CpbBandwidth.ThirdOctaves;
 
             // Unlike the other on/off settings, this is set to AlwaysUpdate.
             p = ParameterFactory.CreateScalarParameter(EnsembleAveragingName, ParameterDataType.Enum, EnsembleAveraging.on, EnsembleAveraging.off);

@@ -24,12 +24,33 @@ namespace PRIROLOR.BasicEnv.Application
 		}
 
 		/// <summary>
-		/// The decay the measurement expects (impulse or interrupted noise).
+		/// On the simulator the loaded program replays the decay of the current simulation type;
+		/// building acoustics (SettingsBA) keeps replaying the program's own level recording.
+		/// </summary>
+		public override DSPCpbBandwidth DSPProgram
+		{
+			get { return base.DSPProgram; }
+			set
+			{
+				base.DSPProgram = value;
+				if (!(this is SettingsBA))
+					SimulationTypeRT = simulationTypeRT;
+			}
+		}
+
+		/// <summary>
+		/// The decay the measurement expects (impulse or interrupted noise). Only the simulator has
+		/// a decay recording of the program, which it replays instead of the program's own.
 		/// </summary>
 		public SimulationTypeRT SimulationTypeRT
 		{
 			get { return simulationTypeRT; }
-			set { simulationTypeRT = value; }
+			set
+			{
+				simulationTypeRT = value;
+				if (SetupInterface.Simulator() && ProgramName(dspProgram) != null)
+					SetupInterface.Load = dspProgramPath + @"BasicEnv\" + ProgramName(dspProgram) + value + ".BIN";
+			}
 		}
 	}
 }

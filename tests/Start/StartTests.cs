@@ -18,16 +18,18 @@ namespace Tests.Start
             Assert.InRange(levels[1], (short)7000, (short)9000);
             Assert.Equal(1, levels[2]);
             Assert.Equal(short.MinValue, levels[3]);
+            Assert.Equal((short)States.Running, levels[4]);
+            Assert.Equal((short)States.Paused, levels[5]);
         }
 
-        /// <summary>Starts, is refused at the licence check, measures behind it, pauses, saves and resets: LACeq refused, LACeq measured, projects added, LACeq reset.</summary>
+        /// <summary>Starts, is refused at the licence check, measures behind it, pauses, saves and resets: LACeq refused, LACeq measured, projects added, LACeq reset, MeasState while running and paused.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             CommandDispatcher keys = Keys;
             Model model = Model;
             int step = 0, projects = 0;
-            object refused = null, measured = null, reset = null;
+            object refused = null, measured = null, reset = null, running = null, paused = null;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -42,14 +44,14 @@ namespace Tests.Start
                             refused = leq.Value;
                             StartBehindLicenceCheck();
                             step++; break;
-                        case 2: if (elapsed.TotalSeconds >= 3) { keys.PutCommand("PauseContinue"); measured = leq.Value; step++; t = DateTime.Now; } break;
-                        case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 2: if (elapsed.TotalSeconds >= 3) { running = model.OutputParameters["MeasState"].Value; keys.PutCommand("PauseContinue"); measured = leq.Value; step++; t = DateTime.Now; } break;
+                        case 3: if (DateTime.Now > t.AddSeconds(1)) { paused = model.OutputParameters["MeasState"].Value; projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 4: if (DateTime.Now > t.AddSeconds(3)) { keys.PutCommand("Reset"); step++; t = DateTime.Now; } break;
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { reset = leq.Value; return true; } break;
                     }
                     return false;
                 });
-            return new short[] { (short)refused, (short)measured, (short)(model.CurrentJob.Projects.Count - projects), (short)reset };
+            return new short[] { (short)refused, (short)measured, (short)(model.CurrentJob.Projects.Count - projects), (short)reset, (short)(States)running, (short)(States)paused };
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Tests.Templates
         }
 
         /// <summary>Builds up at 80 dB, switches the generator off and decays by dropPerSample down to a 20 dB floor.</summary>
-        void Play(int dropPerSample, int overloadAtSample = -1)
+        void Play(int dropPerSample, int overloadAtSample = -1, short floor = 2000)
         {
             for (int i = 0; i < 250; i++)
                 Tick(8000);
@@ -41,13 +41,13 @@ namespace Tests.Templates
             for (int i = 0; i < 1000 && !decay.DataAvailableOutput[0]; i++)
             {
                 overload[0] = i == overloadAtSample;
-                Tick((short)System.Math.Max(8000 - dropPerSample * i, 2000));
+                Tick((short)System.Math.Max(8000 - dropPerSample * i, floor));
             }
         }
 
-        void Record(int dropPerSample, int overloadAtSample = -1)
+        void Record(int dropPerSample, int overloadAtSample = -1, short floor = 2000)
         {
-            Play(dropPerSample, overloadAtSample);
+            Play(dropPerSample, overloadAtSample, floor);
             Assert.True(decay.DataAvailableOutput[0]);
         }
 
@@ -84,6 +84,16 @@ namespace Tests.Templates
 
             Assert.Equal(short.MinValue, decay.T20Output[0]);
             Assert.Equal(0, decay.T20Status[0] & CalculationSupport.DATAPRESENT);
+        }
+
+        [Fact]
+        public void DecayTooShortForT30IsReplacedByT20()
+        {
+            Record(30, floor: 5000);
+
+            Assert.Equal(0, decay.T20Status[0] & CalculationSupport.T30REPBYT20);
+            Assert.NotEqual(0, decay.T30Status[0] & CalculationSupport.T30REPBYT20);
+            Assert.Equal(decay.T20Output[0], decay.T30Output[0]);
         }
 
         [Fact]

@@ -480,22 +480,22 @@ namespace PRIROLOR.BasicEnv.Application
 				// anything here.
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBSIL-Group", "CPBSIL-Result",
 																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL, 0, 0,
-                                                                AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
+                                                                AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBSIL",
 																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBPSIL-Group", "CPBPSIL-Result",
 																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqPSIL, 0, 0,
-                                                                AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
+                                                                AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBPSIL",
 																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBSIL3-Group", "CPBSIL3-Result",
 																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL3, 0, 0,
-																AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
+																AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBSIL3",
 																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Result",
 																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0,
-                                                                AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
+                                                                AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBTaiSIL",
 																measurementsSupported, TChannels.Ch1));
 

@@ -1,0 +1,78 @@
+using System;
+using System.Reflection;
+using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Application.BasicEnv;
+using PRIROLOR.Platform.Utility;
+using Xunit;
+
+namespace Tests.Start
+{
+    /// <summary>The program's start on the factory data's reverberation time template.</summary>
+    public class RtStartTests : InstrumentTest
+    {
+        [Fact]
+        public void StartsOnReverberationTimeAndMeasuresADecayBehindTheLicenceCheck()
+        {
+            string[] r = (string[])InInstrument("Reverberation Time", "Measure");
+            Assert.Equal("ReverberationTimeModel Stopped", r[0]);
+            Assert.Equal("RunningImpulse", r[1]);
+            foreach (string t in r[2].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
+            foreach (string t in r[3].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
+        }
+
+        /// <summary>
+        /// Starts (refused at the licence check), then starts behind it: the simulator's decay recording triggers the
+        /// impulse decay. Returns the template model and state after the refused start, the state while the decay is
+        /// recorded, and T20 and T30 per band (10 ms) as the decay recorder evaluates them.
+        /// </summary>
+        public string[] Measure(string root)
+        {
+            PowerOn(root);
+            int step = 0;
+            string refused = null, recording = null;
+            short[] t20 = null, t30 = null;
+            DateTime t = DateTime.MaxValue;
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    RTMeasurementStateMachine.States state = ((RTMeasurementStateMachine)Field(Machine, "stateMachine")).CurrentState;
+                    object decay = Field(Machine, "reverberationDecay");
+                    switch (step)
+                    {
+                        case 0: Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 1:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
+                            refused = Model.TemplateModel.GetType().Name + " " + state;
+                            StartBehindLicenceCheck();
+                            step++; break;
+                        case 2:
+                            if ((int)Field(decay, "decayCount") == 0 || state == RTMeasurementStateMachine.States.WaitForTrigger) break;
+                            recording = state.ToString();
+                            // The evaluated decay, taken as the recorder reports it.
+                            System.Windows.Forms.Form form = DisplayManager.MainView.MainForm;
+                            ((ReverberationDecay)decay).StateChange += delegate(ReverberationDecay.ReverberationDecayState change, object data)
+                            {
+                                if (change != ReverberationDecay.ReverberationDecayState.Stopped) return;
+                                t20 = (short[])((ReverberationDecay)decay).T20Output.Clone();
+                                t30 = (short[])((ReverberationDecay)decay).T30Output.Clone();
+                                form.BeginInvoke((Action)form.Close);
+                            };
+                            step++; break;
+                    }
+                    return false;
+                }, 90);
+            return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30) };
+        }
+
+        /// <summary>What PauseContinue does after the licence check, on the reverberation time state machine.</summary>
+        void StartBehindLicenceCheck()
+        {
+            object machine = Machine;
+            bool impulse = (Excitation)Model.SetupParameters["Excitation"].Value == Excitation.Impulsive;
+            machine.GetType().GetMethod("Enter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, null);
+            ((RTMeasurementStateMachine)Field(machine, "stateMachine")).DoTransition(impulse
+                ? RTMeasurementStateMachine.StateTransitions.StartImpulse : RTMeasurementStateMachine.StateTransitions.StartInterrupted);
+            machine.GetType().GetMethod("Leave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, null);
+        }
+    }
+}
