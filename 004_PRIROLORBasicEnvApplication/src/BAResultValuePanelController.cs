@@ -257,7 +257,7 @@ namespace PRIROLOR.BasicEnv.Application
 							else
 								panel.ValueText = model.Localization.GetString("GUI.Undefined");
 						}
-						else if(par.DataType == ParameterDataType.Single)
+						else if(par.DataType == ParameterDataType.Int16)
 						{
 							if(panel.SmileyInUse)
 							{

@@ -2727,7 +2727,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             model.Localization.Localize(parameter, parameter.Name);
             ((UserObject)parameter.UserObject).SpecificUserObject = new BasicEnvUserObject(parameter.Name);
 
-            // StartDateTime and StopDateTime share one undefined value.
+            // StartDateTime, StopDateTime and CalibrationTime share one undefined value.
             DateTimeZone dtz = new DateTimeZone(DateTime.MinValue, PRIROLOR.Platform.Utility.DotNETExtensions.System.BKTimeZone.GetTimeZoneByIndex(1), false);
             parameter = BasicEnvModel.CreateAddSimpleOutputParameter(model.Localization, parameters, outputParameters, "StartDateTime", 0, ParameterDataType.DateTimeZone, null, null);
             parameter.UndefinedValue = dtz;

@@ -1085,6 +1085,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 model.Localization.Localize(templateParameter, "CalibrationSensitivity");
 
                 templateParameter = CreateAddSimpleOutputParameter(model.Localization, extraSaveParametersCh2, outputParameters, "CalibrationTime-Ch2", 0, ParameterDataType.DateTimeZone, null, null);
+                templateParameter.UndefinedValue = new DateTimeZone(DateTime.MinValue, BKTimeZone.GetTimeZoneByIndex(1), false);
                 AddBasicEnvUserObjectInfo(templateParameter, EParameterType.None, EParameterGroup.None, EDisplayType.BroadBandSlow);
                 ((BasicEnvUserObject)((UserObject)templateParameter.UserObject).SpecificUserObject).BaseLocalName = "CalibrationTime";
                 model.Localization.Localize(templateParameter, "CalibrationTime");

@@ -850,6 +850,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             ( stateMachine.CurrentState == States.Halted );
           return powerOff;
 
+        // A setup change the machine itself makes (ChannelUsed from the function's input) goes ahead.
+        case ConfirmedChange.Setup:
+          return true;
+
         default:
           // Any change not listed here is refused.
           return false;
