@@ -3667,7 +3667,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case PersistentDataObjectType.Project:
                     selector = null;
                     function = ((object)this.model.SetupParameters["BAFunction"].Value).ToString();
-                    string relation = ((object)this.model.SetupParameters["RelationSelector" + function].Value).ToString();
+                    // L1andL2 shares the L1 selector.
+                    string relation = ((object)this.model.SetupParameters["RelationSelector" + function.Replace("L1andL2", "L1")].Value).ToString();
                     switch ((PersistentDataProjectEventType)eventType)
                     {
                         case PersistentDataProjectEventType.Renamed:

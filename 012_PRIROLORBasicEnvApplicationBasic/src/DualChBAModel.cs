@@ -1033,7 +1033,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
             //Leq section
             IParameter par = CreateAddSimpleOutputParameter(model.Localization, saveParametersLeqCh2, outputParameters, "Leq-Ch2", 1, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             updateAxisDescriptorParameters.Add(par);
-            par = CreateAddSimpleOutputParameter(model.Localization, saveParametersLeqCh2, outputParameters, "LeqStatus-Ch2", 1, ParameterDataType.Int16, null, null);
+            par = CreateAddSimpleOutputParameter(model.Localization, saveParametersLeqCh2, outputParameters, "LeqStatus-Ch2", 1, ParameterDataType.Int32, null, null);
             updateAxisDescriptorParameters.Add(par);
 
             //RT section
@@ -1065,7 +1065,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 if (paramName != NoneName) {
                     par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "-Ch2", 1, ParameterDataType.Int16, ModelUnits.Units100, ModelUnits.Units);
                     updateAxisDescriptorParameters.Add(par);
-                    par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "Status-Ch2", 1, ParameterDataType.Int16, null, null);
+                    par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "Status-Ch2", 1, ParameterDataType.Int32, null, null);
                     updateAxisDescriptorParameters.Add(par);
                     par = CreateAddSimpleOutputParameter(model.Localization, saveParametersRTCh2, outputParameters, paramName + "Regression-Ch2", 1, ParameterDataType.Int16, null, null);
                     updateAxisDescriptorParameters.Add(par);

@@ -1064,10 +1064,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (this.frontendCommandEnabled)
             {
-                // Commands go only to the chain that matches the current mode. The other chain
-                // receives nothing.
+                // Commands go only to the chain that matches the current mode, except the axis
+                // descriptor: it reaches both, so each chain has its band offset when the mode changes.
                 bool simultaneously = (ChannelUsed)this.model.SetupParameters["ChannelUsed"].Value == ChannelUsed.BothChannels;
-                if (!simultaneously)
+                if (!simultaneously || CommandType.AxisDescriptor == command)
                 {
                     this.reverberationDecay.CommandHandler(command, data);
                     this.cpbRangeAdjust.CommandHandler(command, data);
@@ -1086,7 +1086,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.baStateFunctionBlock.CommandHandler(command, data);
                     }
                 }
-                else
+                if (simultaneously || CommandType.AxisDescriptor == command)
                 {
                     this.reverberationDecayDualCh.CommandHandler(command, data);
                     this.cpbRangeAdjustDualCh.CommandHandler(command, data);

@@ -1,0 +1,109 @@
+using System;
+using System.Reflection;
+using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Application.BasicEnv;
+using PRIROLOR.BasicEnv.Presentation;
+using PRIROLOR.Platform.Utility;
+using Xunit;
+
+namespace Tests.Start
+{
+    /// <summary>The program's start on the factory dual-channel building acoustics template: the source and receiving room levels measured at once on the simulator's two channels, saved as L1 and L2 positions, and their level difference on the result page.</summary>
+    public class DualChBaStartTests : InstrumentTest
+    {
+        [Fact]
+        public void MeasuresBothRoomsOnTheTwoChannelsBehindTheLicenceCheckAndShowsTheResult()
+        {
+            short[] r = (short[])InInstrument("Dual Channel Building Acoustics", "Measure");
+            Assert.Equal(7700, r[0]);               // one channel (L1 separately): the recording's tone in its band
+            Assert.Equal(0, r[1]);                  // refused at the licence check: nothing measured
+            Assert.Equal(16, r[2]);                 // ISO: 100 Hz .. 3.15 kHz in third octaves
+            Assert.Equal(7000, r[3]);               // both channels at the 10 dB input gain of two-channel operation: the tone on channel 1
+            Assert.Equal(6700, r[4]);               // and on channel 2, where the recording is 3 dB lower
+            Assert.Equal(1, r[5]);                  // one L1 position with data in the project
+            Assert.Equal(1, r[6]);                  // one L2 position with data, from the same measurement
+            Assert.Equal(7000, r[7]);               // L1 room average at the tone, from channel 1
+            Assert.Equal(6700, r[8]);               // L2 room average at the tone, from channel 2
+            Assert.Equal(300, r[9]);                // level difference D = L1 - L2 at the tone
+            Assert.Equal(1, r[10]);                 // the result page entered
+            Assert.Equal(1, r[11]);                 // its value panel shows the computed single-number rating, a number
+        }
+
+        /// <summary>The tone band of the instantaneous spectrum with one channel; then L1 and L2 at once: start (refused), start behind the check, pause, save; result page. Returns the values asserted above.</summary>
+        public short[] Measure(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0;
+            short[] r = new short[12];
+            DateTime t = DateTime.Now.AddSeconds(3);
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    PageController page = (PageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "resultPageController");
+                    switch (step)
+                    {
+                        case 0:
+                            if (DateTime.Now < t) break;
+                            r[0] = ((short[])model.OutputParameters["CPBLACZF"].Value)[13];
+                            model.SetupParameters["MeasL1andL2"].Value = SimmultaneousSeparate.Simultaneously;
+                            Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 1:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            r[1] = (short)((TimeSpan)model.OutputParameters["ElapsedTime"].Value).TotalSeconds;
+                            Behind(); step++; break;
+                        case 2:
+                            if (((TimeSpan)model.OutputParameters["ElapsedTime"].Value).TotalSeconds < 4) break;
+                            foreach (short l in (short[])model.OutputParameters["Leq"].Value) if (l != short.MinValue) r[2]++;
+                            r[3] = Level(model, "Leq"); r[4] = Level(model, "Leq-Ch2");
+                            Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 3: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 4:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            r[5] = Positions(model, "L1"); r[6] = Positions(model, "L2");
+                            r[7] = Level(model, "L1RoomAverageSave"); r[8] = Level(model, "L2RoomAverageSave"); r[9] = Level(model, "ReductionSpectrum");
+                            page.OnEnter(new PageEnterArgs { ExitPreviousPage = true });
+                            r[10] = (short)(page is BAResultPageController ? 1 : 0);
+                            page.CurrentViewIndex = 1;
+                            step++; t = DateTime.Now; break;
+                        case 5:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
+                            foreach (object c in (System.Collections.IEnumerable)Field(((BAResultPageController)page).ViewList[1], "controllers"))
+                                if (c is BAResultValuePanelController)
+                                {
+                                    string text = ((CppValuePanel)Field(c, "panel")).ValueText;
+                                    r[11] = (short)(text.Length > 0 && char.IsDigit(text[0]) ? 1 : 0);
+                                }
+                            return true;
+                    }
+                    return false;
+                });
+            return r;
+        }
+
+        /// <summary>The positions with data of a function in the working project.</summary>
+        private static short Positions(Model model, string function)
+        {
+            short n = 0;
+            foreach (IPersistentDataRelation relation in (System.Collections.IEnumerable)((IPersistentDataFunctionProject)model.SetupParameters["WorkingProject"].Value).Functions[function].Relations)
+                if (relation.HasData) n++;
+            return n;
+        }
+
+        /// <summary>The tone band's value of a band output parameter (short.MinValue when undefined).</summary>
+        private static short Level(Model model, string name)
+        {
+            IParameter p = model.OutputParameters[name];
+            return p.Undefined ? short.MinValue : ((short[])p.Value)[13];
+        }
+
+        /// <summary>What PauseContinue does after the licence check, on the building acoustics state machine.</summary>
+        private void Behind()
+        {
+            object machine = Machine;
+            machine.GetType().GetMethod("Enter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, null);
+            ((BAMeasurementStateMachine)Field(machine, "stateMachine")).DoTransition(BAMeasurementStateMachine.StateTransitions.PauseContinue);
+            machine.GetType().GetMethod("Leave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, null);
+        }
+    }
+}
