@@ -200,6 +200,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //---------------------------------------------------------------
 
             case CommandType.AxisDescriptor:
+            case CommandType.ResetLogging:
             case CommandType.None:
                // Not used
                break;

@@ -2400,9 +2400,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <param name="freqWeight">BroadBandFreqWeight</param>
         protected void AdjustParametersToNewBBFreqWeight(BroadBandFreqWeight freqWeight)
         {
-            // A and C turn every Z entry in the dependent lists into its C or AC counterpart, and
-            // Cz and Zero do the reverse. Lists are rebuilt position by position, and a selected
-            // value that leaves a list is moved to its counterpart after the new list is set.
+            // A pair without Z (AC, BC) turns every Z entry in the dependent lists into its C or A
+            // counterpart, and a pair with Z (AZ, CZ, BZ, ZZ) does the reverse. Lists are rebuilt
+            // position by position, and a selected value that leaves a list is moved to its
+            // counterpart after the new list is set.
             IParameter parameter;
             FreqWeight broadBandSelected;
             IValueDomainExplicitList valueDomain;
@@ -2426,8 +2427,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int ih;
             FreqWeight cpbFreqWeight;
 
-            if (freqWeight == BroadBandFreqWeight.CZ ||
-                 freqWeight == BroadBandFreqWeight.AC)
+            if (freqWeight == BroadBandFreqWeight.AC ||
+                 freqWeight == BroadBandFreqWeight.BC)
             {
                 // PeakFreqWeight
                 parameter = this.setupParameters["PeakFreqWeight"];
@@ -2678,8 +2679,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                 }
             }
-            else if (freqWeight == BroadBandFreqWeight.CZ ||
-                      freqWeight == BroadBandFreqWeight.ZZ)
+            else if (freqWeight == BroadBandFreqWeight.AZ || freqWeight == BroadBandFreqWeight.CZ ||
+                      freqWeight == BroadBandFreqWeight.BZ || freqWeight == BroadBandFreqWeight.ZZ)
             {
                 // PeakFreqWeight
                 parameter = this.setupParameters["PeakFreqWeight"];

@@ -121,6 +121,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.RecallBackErase();
                     break;
                 
+                case CommandType.ResetLogging:
                 case CommandType.None:
                     // Returns instead of breaking; the effect is the same because nothing follows
                     // the switch.

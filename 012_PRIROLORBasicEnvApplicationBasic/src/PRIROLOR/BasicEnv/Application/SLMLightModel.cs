@@ -454,24 +454,24 @@ namespace PRIROLOR.BasicEnv.Application
 				// (Slow) become mo.Signal, which picks the row of lmaxCpbInput in Compute. Each
 				// output carries 36 values.
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZFmax-Group", "CPBLACZFmax-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 0, 36,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LmaxCpb, 0, 36,
                                                                 AnalysisType.CPB, DetectorType.Fast, EParameterType.maxmax, EParameterGroup.CpbLmax, EDisplayType.CPBSlow,
 																"CPBLACZFmax-Result", "LACFmax-Result", "LCZFmax-Result", measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZSmax-Group", "CPBLACZSmax-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LmaxCpb, 1, 36,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LmaxCpb, 1, 36,
                                                                 AnalysisType.CPB, DetectorType.Slow, EParameterType.maxmax, EParameterGroup.CpbLmax, EDisplayType.CPBSlow,
 																"CPBLACZSmax-Result", "LACSmax-Result", "LCZSmax-Result", measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZFmin-Group", "CPBLACZFmin-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 0, 36,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LminCpb, 0, 36,
                                                                 AnalysisType.CPB, DetectorType.Fast, EParameterType.minmin, EParameterGroup.CpbLmin, EDisplayType.CPBSlow,
 																"CPBLACZFmin-Result", "LACFmin-Result", "LCZFmin-Result", measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZSmin-Group", "CPBLACZSmin-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LminCpb, 1, 36,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LminCpb, 1, 36,
                                                                 AnalysisType.CPB, DetectorType.Slow, EParameterType.minmin, EParameterGroup.CpbLmin, EDisplayType.CPBSlow,
 																"CPBLACZSmin-Result", "LACSmin-Result", "LCZSmin-Result", measurementsSupported, TChannels.Ch1));
 
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBLACZeq-Group", "CPBLACZeq-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqCpb, 0, 36,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LeqCpb, 0, 36,
                                                                 AnalysisType.CPB, DetectorType.Leq, EParameterType.eq, EParameterGroup.Leq, EDisplayType.CPBSlow,
 																"CPBLACZeq-Result", "LACeq-Result", "LCZeq-Result", measurementsSupported, TChannels.Ch1));
 
@@ -479,22 +479,22 @@ namespace PRIROLOR.BasicEnv.Application
 				// leqSILInput[mo.Signal] for these bar-graph outputs. The count never indexes
 				// anything here.
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBSIL-Group", "CPBSIL-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL, 0, 0,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LeqSIL, 0, 0,
                                                                 AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBSIL",
 																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBPSIL-Group", "CPBPSIL-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqPSIL, 0, 0,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LeqPSIL, 0, 0,
                                                                 AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBPSIL",
 																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBSIL3-Group", "CPBSIL3-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqSIL3, 0, 0,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LeqSIL3, 0, 0,
 																AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBSIL3",
 																measurementsSupported, TChannels.Ch1));
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "CPBTaiSIL-Group", "CPBTaiSIL-Result",
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.LeqTaiSIL, 0, 0,
                                                                 AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq, EParameterGroup.Special, EDisplayType.CPBSlow,
 																"CPBTaiSIL",
 																measurementsSupported, TChannels.Ch1));
@@ -502,7 +502,7 @@ namespace PRIROLOR.BasicEnv.Application
 				// The size is noLevelCountersPlusExtras multiplied by the 36 used by each spectrum
 				// output above. The result name is null and no display names are given.
 				measurementOutputs.Add(new MeasurementOutput(	outputParameters, "LANCPB-Group", null,
-																OutputParameterGroupIndex.Total, (int)MeasurementInputSelector.StatisticsCpb, 0, PostProcessingCpb.noLevelCountersPlusExtras * 36,
+																OutputParameterGroupIndex.Logged, (int)MeasurementInputSelector.StatisticsCpb, 0, PostProcessingCpb.noLevelCountersPlusExtras * 36,
 																AnalysisType.StatisticsCpb, DetectorType.Leq, EParameterType.N, EParameterGroup.LN, EDisplayType.CPBSlow,
 																measurementsSupported, TChannels.Ch1));
 
