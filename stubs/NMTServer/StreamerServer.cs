@@ -7,6 +7,10 @@
 //   carries the streamer's messages, each a BasicHeader followed by its payload.
 // - Keep-alive requests are answered with the same count, time sync requests with the entry and
 //   this machine's UTC time (SYSTEMTIME order).
+// - A setup inventory (service point 3, message 102: UInt16 count, then type and id of each setup the
+//   streamer holds) that lacks the server's setup is answered with it (message 100: Int64 time begin,
+//   Int64 time end, type, id, then the XML document).
+// - Realtime levels (service point 1: Int64 ticks, then the level) are kept as they come, unanswered.
 // - Data (service point 2) is committed (Int64 time begin, UInt16 state 1) under the report type:
 //   a message under a report type id is one record whose payload begins with its begin ticks; any
 //   other id is the report type + 30 and carries a record in segments (a 24-byte segment header,
@@ -35,8 +39,10 @@ namespace NMTServer
     public class StreamerServer : IDisposable
     {
         private const ushort CommitOK = 1;
+        private const uint RealtimeServicePoint = 1;
         private const uint DataServicePoint = 2;
         private const uint ControlServicePoint = 0;
+        private const uint SetupServicePoint = 3;
 
         private readonly string m_instanceName;
         private readonly TcpListener m_listener;
@@ -76,6 +82,12 @@ namespace NMTServer
 
         /// <summary>When false, the GET handshake is answered with another session id.</summary>
         public bool EchoHandshake { get; set; }
+
+        /// <summary>The setting type of a terminal setup, as the streamer checks it.</summary>
+        public static readonly Guid SetupType = new Guid("8f383ad6-4cc9-44da-a533-742b44d36ed0");
+
+        /// <summary>The setup this server gives the streamers whose inventory lacks it (null: none).</summary>
+        public Setting Setup { get; set; }
 
         public IPAddress Address { get { return ((IPEndPoint)m_listener.LocalEndpoint).Address; } }
 
@@ -270,6 +282,17 @@ namespace NMTServer
             {
                 Send(session, ControlServicePoint, 3, TimeSyncResponse(payload));
             }
+            else if (servicePoint == RealtimeServicePoint)
+            {
+                lock (m_lock)
+                    m_reports.Add(new ReceivedReport { Type = (EnmNoiseTypes)idMessage, TimeBegin = BitConverter.ToInt64(payload, 0), Payload = payload });
+            }
+            else if (servicePoint == SetupServicePoint && idMessage == 102)
+            {
+                Setting setup = Setup;
+                if (setup != null && !Inventory(payload).Contains(setup.Id))
+                    Send(session, SetupServicePoint, 100, SetupMessage(setup));
+            }
             else if (servicePoint == DataServicePoint && idMessage != (uint)EnmNoiseTypes.RESEND_COMPLETE)
             {
                 if (Enum.IsDefined(typeof(EnmNoiseTypes), (int)idMessage))
@@ -310,6 +333,30 @@ namespace NMTServer
             Array.Copy(BitConverter.GetBytes(report.TimeBegin), 0, commit, 0, 8);
             Array.Copy(BitConverter.GetBytes(CommitOK), 0, commit, 8, 2);
             Send(session, DataServicePoint, (uint)report.Type, commit);
+        }
+
+        /// <summary>The setup ids of an inventory: UInt16 count, then a 16-byte type and a 16-byte id each.</summary>
+        private static List<Guid> Inventory(byte[] payload)
+        {
+            List<Guid> ids = new List<Guid>();
+            for (int i = 0, count = BitConverter.ToUInt16(payload, 0); i < count; i++)
+                ids.Add(new Guid(Sub(payload, 2 + 32 * i + 16, 16)));
+            return ids;
+        }
+
+        private static byte[] SetupMessage(Setting setup)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            using (BinaryWriter w = new BinaryWriter(ms))
+            {
+                w.Write(setup.TimeBegin);
+                w.Write(setup.TimeEnd);
+                w.Write(setup.Type.ToByteArray());
+                w.Write(setup.Id.ToByteArray());
+                w.Write(setup.Document);
+                w.Flush();
+                return ms.ToArray();
+            }
         }
 
         /// <summary>UInt32 entry of the request, then UTC now as eight UInt16 in SYSTEMTIME order.</summary>

@@ -32,7 +32,13 @@ namespace Tests.NMT
 
         private StreamerManager NewStreamer(IPAddress address, int port)
         {
-            Datasource ds = new Datasource();
+            Datasource ds;
+            return NewStreamer(address, port, out ds);
+        }
+
+        private StreamerManager NewStreamer(IPAddress address, int port, out Datasource ds)
+        {
+            ds = new Datasource();
             StreamerManager sm = new StreamerManager(address.ToString(), port, Instance, 0x0E37, 'A', 100001, m_dir,
                 null, ds, true, 10, false, true, 3);
             ((IStreamerManager)sm).RegisterDatasource(ds);
@@ -125,6 +131,27 @@ namespace Tests.NMT
         }
 
         [Fact]
+        public void Server_setup_is_validated_applied_when_valid_and_refused_with_its_reason()
+        {
+            Func<string, Setting> setup = filter => new Setting(Guid.NewGuid(), StreamerServer.SetupType, DateTime.UtcNow.AddDays(-1).Ticks, 0, System.Text.Encoding.UTF8.GetBytes(
+                "<TerminalSetup><WeightingFilter>" + filter + "</WeightingFilter><MeasurementControl><type id=\"3\" measure=\"true\"/></MeasurementControl></TerminalSetup>"));
+            Func<StreamerServer, string> result = server => string.Concat(server.Reports.Where(r => r.Type == EnmNoiseTypes.SETUP_RESULT_TYPE).Select(r => System.Text.Encoding.UTF8.GetString(r.Payload)));
+            foreach (string filter in new[] { "CA", "A" })
+                using (StreamerServer server = new StreamerServer(0, Instance) { Setup = setup(filter) })
+                {
+                    server.Start();
+                    Datasource ds;
+                    using (StreamerManager sm = NewStreamer(server.Address, server.Port, out ds))
+                    {
+                        ((IStreamerManager)sm).ReadyForMeasurementSetup();
+                        Assert.True(WaitFor(() => result(server).Contains("ValidationResult"), 30));
+                        Assert.Equal(filter == "A", result(server).Contains(">Success<"));
+                        Assert.Equal(filter == "A", WaitFor(() => ds.Document != null, filter == "A" ? 20 : 8));
+                    }
+                }
+        }
+
+        [Fact]
         public void Datastore_retention_deletes_temporal_files_older_than_retention()
         {
             Func<int, string> file = days => Path.Combine(m_dir, "temporaldata" + DateTime.UtcNow.AddDays(-days).ToString("yyyyMMddHHmmss") + ".db");
@@ -157,7 +184,8 @@ namespace Tests.NMT
             public void HttpResponse(uint attempts, string response) { }
             public void KeepAliveRoundTrip(int Time_ms) { }
             public void WindowsSocket2ErrorCode(uint attempts, int ErrorCode) { }
-            public void Setup(Guid SetupId, long TimeBegin, long TimeEnd, byte[] Document, bool ForceResourceInfoReport) { }
+            public volatile byte[] Document;
+            public void Setup(Guid SetupId, long TimeBegin, long TimeEnd, byte[] Document, bool ForceResourceInfoReport) { this.Document = Document; }
             public void TimeSync(long TimeBegin, long Deviation, uint Latency) { }
             public void ResendStatus(ResendStatus_type status) { }
             public void LastCommit() { }
