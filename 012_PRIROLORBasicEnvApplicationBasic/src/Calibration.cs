@@ -240,7 +240,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					break;
 				case CommandType.BackErase:
 				case CommandType.BufferOverrun:
-				case CommandType.ResetLogging:
+				case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod:
 				case CommandType.None:
 					break;
 				default:

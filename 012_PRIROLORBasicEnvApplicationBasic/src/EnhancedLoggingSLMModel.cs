@@ -1914,23 +1914,23 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // in CreateExtraEnhancedSaveParameters.
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lday + "-" + Nomenclature2270.Group, Nomenclature2270.Lday + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Levening + "-" + Nomenclature2270.Group, Nomenclature2270.Levening + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lnight + "-" + Nomenclature2270.Group, Nomenclature2270.Lnight + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lden + "-" + Nomenclature2270.Group, Nomenclature2270.Lden + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Ldn + "-" + Nomenclature2270.Group, Nomenclature2270.Ldn + "-" + Nomenclature2270.Result,
-                    0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             // The status result uses the CICStatusInformation data type and object type.
             IParameter calStatusParam = BasicEnvModel.CreateAddResultOutputParameter(model, parameters, outputParameters,
@@ -2085,31 +2085,31 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Nomenclature2270.Lday + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lday + "-" + Nomenclature2270.Group, Nomenclature2270.Lday,
-                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Levening + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Levening + "-" + Nomenclature2270.Group, Nomenclature2270.Levening,
-                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Lnight + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lnight + "-" + Nomenclature2270.Group, Nomenclature2270.Lnight,
-                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Lden + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Lden + "-" + Nomenclature2270.Group, Nomenclature2270.Lden,
-                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             BasicEnvModel.CreateAddGroupOutputParameter(model, outputParameters,
                 Nomenclature2270.Ldn + "-" + Nomenclature2270.Group, ModelUnits.UnitdB100, ModelUnits.UnitdB);
             BasicEnvModel.CreateAddToGroupOutputParameter(model, parameters, outputParameters,
                     Nomenclature2270.Ldn + "-" + Nomenclature2270.Group, Nomenclature2270.Ldn,
-                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Double, ModelUnits.UnitdB100, ModelUnits.UnitdB);
+                    OutputParameterGroupIndex.Total, 0, ParameterDataType.Int16, ModelUnits.UnitdB100, ModelUnits.UnitdB);
 
             // The daily-check parameters pass false and 100 after the units, where the noise
             // indicators stop at the units.

@@ -84,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             this.channel = channel;
             this.frontend = frontend;
-            this.outputs = new LeqAveragerInOut(noOfFrequencyWeights, 1, 2, 1);
+            this.outputs = new LeqAveragerInOut(noOfFrequencyWeights, 1, 2, 5);
             this.backEraseBuffer = new State[backEraseLength];
             for (int i = 0; i < backEraseLength; i++)
             {

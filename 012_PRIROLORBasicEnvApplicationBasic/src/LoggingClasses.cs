@@ -330,7 +330,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					break;
 				case CommandType.None:
 				case CommandType.BackErase:
-				case CommandType.ResetLogging:
+				case CommandType.ResetLogging: case CommandType.ResetPeriodReport:
 				case CommandType.AxisDescriptor:
 				case CommandType.BufferOverrun:
 					break;

@@ -289,7 +289,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //---------------------------------------------------------------
 
             case CommandType.AxisDescriptor:
-            case CommandType.ResetLogging:
+            case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod:
             case CommandType.None:
                // Not used
                break;

@@ -866,6 +866,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				((SettingsEnhancedLogging)frontend.Settings).TotalPeriodLogging = true;
 				((SettingsEnhancedLogging)frontend.Settings).TotalPeriodLogRate = 1L * 60 * 60 * 24;
+				((SettingsEnhancedLogging)frontend.Settings).EnhancedLogRate = (long)setupParameters["LoggingPeriodTimespan-Report"].ValueTimeSpan.TotalSeconds;
 			}
 
 			// Event handlers are connected before the setup parameters are initialized, so the

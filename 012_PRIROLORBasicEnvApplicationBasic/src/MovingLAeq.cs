@@ -230,7 +230,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// added to the ignored group.
 				default : 
 					throw new System.ArgumentOutOfRangeException("LeqAveragerXMin: Unknown command:" + command);
-				case CommandType.ResetLogging:
+				case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod:
 				case CommandType.None :
 				case CommandType.BufferOverrun:
 				case CommandType.AxisDescriptor:

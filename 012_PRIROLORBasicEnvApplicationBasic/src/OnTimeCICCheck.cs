@@ -144,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case CommandType.BackErase: case CommandType.None: case CommandType.AxisDescriptor: case CommandType.ResetLogging:
-                case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod: case CommandType.BufferOverrun:
+                case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod: case CommandType.ResetTotalPeriodEarlyWarning: case CommandType.BufferOverrun:
                     break;
 
                 default:

@@ -136,7 +136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case CommandType.None:
-                case CommandType.ResetLogging:
+                case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod: case CommandType.ResetTotalPeriodEarlyWarning:
                 case CommandType.Start:
                 case CommandType.Stop:
                 case CommandType.Continue:

@@ -1280,7 +1280,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // the default branch, which throws.
                     case CommandType.None:
                     case CommandType.BackErase:
-                    case CommandType.ResetLogging:
+                    case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod: case CommandType.ResetTotalPeriodEarlyWarning:
                         {
                         }
                         break;

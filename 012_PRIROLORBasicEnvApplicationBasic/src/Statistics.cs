@@ -151,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.RecallBackErase();
                     break;
                 case CommandType.AxisDescriptor:
-                case CommandType.ResetLogging:
+                case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod:
                 case CommandType.None:
                     break;
                 default:

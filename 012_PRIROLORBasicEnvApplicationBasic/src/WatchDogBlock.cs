@@ -66,7 +66,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case CommandType.Continue:
                 case CommandType.AxisDescriptor:
                 case CommandType.None:
-                case CommandType.ResetLogging:
+                case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod: case CommandType.ResetTotalPeriodEarlyWarning:
 					break;
 				// Commands not listed above throw, so any new command must be added as a case.
 				default:

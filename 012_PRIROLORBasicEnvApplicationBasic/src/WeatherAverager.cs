@@ -101,7 +101,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 					break;
                 case CommandType.AxisDescriptor:
-                case CommandType.ResetLogging:
+                case CommandType.ResetLogging: case CommandType.ResetPeriodReport: case CommandType.ResetTotalPeriod:
                 case CommandType.None:
 					break;
 				default:

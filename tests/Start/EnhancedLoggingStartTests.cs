@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.Platform.Utility;
+using Xunit;
+
+namespace Tests.Start
+{
+    /// <summary>The program's start on the enhanced logging template.</summary>
+    public class EnhancedLoggingStartTests : InstrumentTest
+    {
+        [Fact]
+        public void EnhancedLoggingLoadsAndLogsBehindTheLicenceCheck()
+        {
+            int[] r = (int[])InInstrument("Enhanced Logging", "Log");
+            Assert.Equal(0, r[0]);
+            Assert.InRange(r[1], 1, 100);
+            Assert.InRange(r[2], 1, 1000);
+            Assert.Equal(1, r[3]);
+            Assert.Equal(1, r[4]);
+        }
+
+        /// <summary>
+        /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
+        /// logged intervals, overview values set, projects added, logging recording in the saved project.
+        /// </summary>
+        public int[] Log(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0;
+            DateTime t = DateTime.MaxValue;
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    IParameterTimeHistory profile = (IParameterTimeHistory)model.OutputParameters["LACeq-Profile"];
+                    switch (step)
+                    {
+                        case 0: Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 1:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
+                            refused = profile.NumberEntries;
+                            StartBehindLicenceCheck();
+                            step++; t = DateTime.Now; break;
+                        case 2:
+                            if (profile.NumberEntries >= 1 || DateTime.Now > t.AddSeconds(30))
+                            {
+                                Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now;
+                                logged = profile.NumberEntries;
+                                overview = ((short[])model.OutputParameters["LoggingOverview"].Value).Count(v => v != 0);
+                            }
+                            break;
+                        case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 4: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                    }
+                    return false;
+                }, 90);
+            bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0 };
+        }
+    }
+}
