@@ -328,9 +328,9 @@ using System.Collections;using PRIROLOR.Platform.Utility;
       for (TChannels channel = TChannels.Ch1; (int)channel < 2; channel++)
       {
         Hardware.FamilyEnum transducerFamily = model.GetCurrentTransducer(channel).Family;
-        // Microphones calibrate in volts and accelerometers in m/s². Every other family falls back
-        // to dB.
-        if (transducerFamily == Hardware.FamilyEnum.Microphone)
+        // Auxiliary (direct) inputs calibrate in volts and accelerometers in m/s². Every other
+        // family, the probe's microphones too, falls back to dB.
+        if (transducerFamily == Hardware.FamilyEnum.Auxiliary)
         {
             calibrationLegalMeasurementUnit = ModelUnits.UnitV;
         }

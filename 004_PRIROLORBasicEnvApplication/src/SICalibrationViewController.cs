@@ -161,6 +161,10 @@ namespace PRIROLOR.BasicEnv.Application
                                         case CalibrationState.Failed:
                                         case CalibrationState.LevelStableOutOfRange:
                                         case CalibrationState.UserReject:
+                                        case CalibrationState.Calib4231:
+                                        case CalibrationState.Calib3541:
+                                        case CalibrationState.Calib4297:
+                                        case CalibrationState.CalibCustom:
                                             calibrationButton.Text = loc.GetString("GUI.Calibration.SIStart");
                                             calibrationButton.Enabled = true;
                                             break;
@@ -168,10 +172,6 @@ namespace PRIROLOR.BasicEnv.Application
                                         // including failures, move the page to Calibrating and
                                         // turn the button into Stop. Only the connection and
                                         // signal states just above leave it as Start.
-                                        case CalibrationState.Calib4231:
-                                        case CalibrationState.Calib3541:
-                                        case CalibrationState.Calib4297:
-                                        case CalibrationState.CalibCustom:
                                         case CalibrationState.LevelDetect4231Ch1Ch2:
                                         case CalibrationState.LevelDetect4297Ch1Ch2:
                                         case CalibrationState.LevelDetectCustomCh2:
@@ -219,7 +219,6 @@ namespace PRIROLOR.BasicEnv.Application
                                         break;
                                     // An intermediate phase finished; Wait makes the next click
                                     // send ContinueCalibration.
-                                    case CalibrationState.MeasurementDone:
                                     case CalibrationState.PhaseMeasurementDone:
                                         (pageController as SICalibrationPageController).UserState = SICalibrationPageController.userStates.Wait;
                                         calibrationButton.Text = loc.GetString("GUI.Calibration.Continue");
@@ -352,7 +351,7 @@ namespace PRIROLOR.BasicEnv.Application
                 // We have to update the units here, for we could be in Phase 2.
                 Hardware.FamilyEnum family = model.GetCurrentTransducer(chIndex).Family;
                 // Unknown transducer families fall back to dB, the same as sound intensity.
-                if (family == Hardware.FamilyEnum.Microphone)
+                if (family == Hardware.FamilyEnum.Auxiliary)
                 {
                     unitSel = ModelUnits.UnitV;
                 }

@@ -482,6 +482,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 new ParameterEventHandler(RangeSettingAfterChangeHandler);
             setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].BeforeChange +=
                 new ParameterBeforeChangeEventHandler(RangeSettingBeforeChangeHandler);
+            // The right channel (the probe's second microphone) hands its sensitivity to the front
+            // end as the left one does.
+            setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch2)].AfterChange +=
+                new ParameterEventHandler(SensitivityAfterChangeHandler);
+            setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch2)].BeforeChange +=
+                new ParameterBeforeChangeEventHandler(SensitivityBeforeChangeHandler);
 
             setupParameters["AuralFeedback"].AfterChange +=
                 new ParameterEventHandler(AuralFeedbackAfterChangeHandler);

@@ -68,6 +68,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // External channel variant, so both must be detached.
             setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].AfterChange -= this.RangeSettingAfterChangeHandler;
             setupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].BeforeChange -= this.RangeSettingBeforeChangeHandler;            
+            setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch2)].AfterChange -= this.SensitivityAfterChangeHandler;
+            setupParameters["Sensitivity" + Model.ChannelName(TChannels.Ch2)].BeforeChange -= this.SensitivityBeforeChangeHandler;
             setupParameters["AuralFeedback"].AfterChange -= this.AuralFeedbackAfterChangeHandler;
             setupParameters["AuralFeedbackGain"].AfterChange -= this.AuralFeedbackGainAfterChangeHandler;
             systemParameters["AmbientTemperature"].AfterChange -= this.AmbientTemperatureAfterChangeHandler;

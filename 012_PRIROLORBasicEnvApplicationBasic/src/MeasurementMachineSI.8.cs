@@ -787,6 +787,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             siCalibration.AutomaticCalibration = false;
             siCalibration.FrequencyWeight = FreqWeight.Z;
             this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.ZZ;
+            frontend.Settings.BroadBandFreqWeight = BroadBandFreqWeight.ZZ;
 
             // Calibrator types not listed leave CalibratorLevel unchanged.
             switch (calibrator.CalibratorType)

@@ -73,7 +73,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (siCalibration.CurrentCalibrationState)
             {
-                case CalibrationState.Success:
+                case CalibrationState.MeasurementDone:
 
                     // The initial-calibration range check applies only when both channels are
                     // microphones, both are on the Top socket now and both were on the Top socket
@@ -337,6 +337,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected virtual void RestoreSettingsAfterCalibration()
         {
             this.model.SetupParameters["BroadBandFreqWeight"].Value = this.oldBroadBandFreqWeightParameter;
+            frontend.Settings.BroadBandFreqWeight = this.oldBroadBandFreqWeightParameter;
             this.model.SetupParameters["StopMode"].Value = this.oldStopMode;
             this.model.SetupParameters["RangeSetting"].Value = this.oldRangeSetting;
             this.model.SetupParameters["AutoSave"].Value = this.oldAutoSave;

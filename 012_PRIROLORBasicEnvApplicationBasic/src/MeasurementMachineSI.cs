@@ -891,6 +891,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         switch ((CalibrationState)parameter.Value)
                         {
                             case CalibrationState.Stopped:
+                            case CalibrationState.MeasurementDone:
                             case CalibrationState.Failed:
                                 // StopCalibration runs on its own thread, so this parameter-change
                                 // handler returns without waiting for calibration to stop. This
