@@ -124,7 +124,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			completeEventSpectra = true;
       halfSecond = true;
-      noiseEventReportType = EnmNoiseTypes.EVENT_HALF_SECOND_REPORT_TYPE;
+      noiseEventReportType = EnmNoiseTypes.EVENT_HALF_SECOND_REPORT_SWP27_TYPE;
 			actuator = false;
       indicateCalibration = false;
       eventMaxWindSpeed = false;

@@ -26,6 +26,7 @@ namespace Tests.Start
             Assert.InRange(r[4], 1, 1000);
             Assert.InRange(r[5], 1, 1000);
             Assert.InRange(r[6], 1, 1000);
+            Assert.Equal(1, r[7]);
         }
 
         string m_data;
@@ -35,7 +36,7 @@ namespace Tests.Start
         /// settings and creates the streamer as CreateStreamer does after its check; the server gives it a setup (realtime
         /// levels, half-second Leq, one-minute short reports). Measures behind the check, stops the server and starts another
         /// on its port: streamer refused (1), handshakes answered, streamer connections, realtime levels received while
-        /// measuring, short reports buffered in SQLite while the server is away, short and half-second reports resent.
+        /// measuring, short reports buffered in SQLite while the server is away, short and half-second reports resent, its setup saved to the template (1).
         /// </summary>
         public int[] Stream(string root)
         {
@@ -49,7 +50,7 @@ namespace Tests.Start
             int port = server.Port;
             PowerOn(root);
             Model model = Model;
-            int step = 0, refused = 0, handshakes = 0, connections = 0, received = 0, buffered = 0;
+            int step = 0, refused = 0, handshakes = 0, connections = 0, received = 0, buffered = 0, saved = 0;
             Func<NMTServer.StreamerServer, EnmNoiseTypes, int> resent = (s, type) => s == null ? 0 : s.Reports.Count(r => r.Type == type && r.Segmented);
             Run(delegate
                 {
@@ -59,6 +60,7 @@ namespace Tests.Start
                     {
                         case 0:
                             refused = Field(machine, "m_StreamerManager") == null ? 1 : 0;
+                            saved = (bool)typeof(Model).GetMethod("ModelSaveTemplate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(model, null) ? 1 : 0;
                             model.SystemParameters["ServerName"].Value = "127.0.0.1";
                             model.SystemParameters["PortNumber"].Value = port;
                             model.SystemParameters["InstanceName"].Value = "nmt";
@@ -86,7 +88,7 @@ namespace Tests.Start
                     return false;
                 }, 210);
             if (restarted != null) restarted.Stop();
-            return new int[] { refused, handshakes, connections, received, buffered, resent(restarted, EnmNoiseTypes.SHORT_REPORT_TYPE), resent(restarted, EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE) };
+            return new int[] { refused, handshakes, connections, received, buffered, resent(restarted, EnmNoiseTypes.SHORT_REPORT_TYPE), resent(restarted, EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE), saved };
         }
 
         /// <summary>Reports of the type stored in the streamer's temporal data and not committed by a server.</summary>

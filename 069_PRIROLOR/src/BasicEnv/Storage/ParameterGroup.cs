@@ -78,6 +78,7 @@ namespace PRIROLOR.BasicEnv.Storage
                 case ParameterDataType.Byte:
                 case ParameterDataType.Int16:
                 case ParameterDataType.Int32:
+                case ParameterDataType.Int64:
                 case ParameterDataType.UInt16:
                 case ParameterDataType.UInt32:
                 case ParameterDataType.Single:
