@@ -627,6 +627,34 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		}
 
 		/// <summary>
+		/// Saves the total results to the data recording of the temporary project that holds the
+		/// logging recordings: the save parameters that are neither a time history (the profiles and
+		/// markers, kept in the logging recordings and the marker file) nor the result of a logged
+		/// period.
+		/// </summary>
+		public override void SaveTotalParameterRecording()
+		{
+			IParameterCollection totalParameters = new ParameterCollection();
+			for (int i = 0; i < saveParameters.Count; i++)
+			{
+				if (!(saveParameters[i] is IParameterTimeHistory) && !saveParameters[i].Name.EndsWith(ResultNameSuffix))
+				{
+					totalParameters.Add(saveParameters[i]);
+				}
+			}
+			IStorageFolder storageFolder = model.TemporaryProject.StorageFolder;
+			IStorageRecording recording = storageFolder.GetRecording(DataName);
+			if (recording == null)
+			{
+				recording = storageFolder.CreateRecording(DataName);
+			}
+			using (ParameterRecording parameterRecording = new ParameterRecording(model, false, recording, totalParameters))
+			{
+				parameterRecording.Write(null);
+			}
+		}
+
+		/// <summary>
 		/// Saves the measurement: the temporary project that holds the logging recordings becomes
 		/// the project of the job, with the setup.
 		/// </summary>
@@ -657,6 +685,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				throw new InvalidOperationException("LoggingSLMModel.SaveToProject - no current job or no logged data");
 			}
+			// The recordings are written completely and closed before their folder moves into the job.
+			SaveTotalParameterRecording();
+			((MeasurementMachineLoggingSLM)measurementMachine).CloseRecordings();
 			string projectName = model.SystemParameters[SystemParameterGroup.ProjectNameName].ValueString;
 			IPersistentDataProject existingProject = job.GetProject(projectName);
 			if (existingProject != null && !existingProject.IsValid)
@@ -1302,7 +1333,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				IUnit unit = total != null ? total.Unit : ModelUnits.UnitdB100;
 				IUnit unitOutput = total != null ? total.UnitOutput : ModelUnits.UnitdB;
 				CreateAddToGroupOutputParameter(model, parameters, outputParameters, groupName, name + ProfileNameSuffix,
-					OutputParameterGroupIndex.Logged, 0, dataType, unit, unitOutput, true, 1);
+					OutputParameterGroupIndex.Logged, 0, dataType, unit, unitOutput, true);
 				if (outputParameters[name + ResultNameSuffix] == null)
 				{
 					IParameter result = CreateAddResultOutputParameter(model, parameters, outputParameters, groupName, name + ResultNameSuffix,
@@ -1313,7 +1344,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Statistics (level distribution) of each logging period
 			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "LAN-Group", "LAN-Profile",
-				OutputParameterGroupIndex.Logged, PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null, true, 1);
+				OutputParameterGroupIndex.Logged, PostProcessing.noLevelCountersPlusExtras, ParameterDataType.Int32, null, null, true);
 
 			// Time, duration and overload of each logging period (logged and fast logged)
 			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "StartDateTime-Group", "StartDateTime-Profile",

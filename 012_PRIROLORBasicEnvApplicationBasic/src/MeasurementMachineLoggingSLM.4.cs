@@ -378,6 +378,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			InitializeLoggingSetupParameterEvents();
 			InitializeLoggingSetupParameters();
+			// A default logging period equal to the initial value raises no change, so it is handed
+			// to the frontend here.
+			if (loggingDisplayBuffer != null)
+			{
+				((SettingsLogging)frontend.Settings).LogRate = (long)setupParameters["LoggingPeriodTimespan-Logged"].ValueTimeSpan.TotalSeconds;
+			}
 			InitializeMarkerParameterEvents();
 
 			ModelPerformance.End(ModelPerformanceType.MeasurementMachineLoggingInitialize);

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using PRIROLOR.BasicEnv.Storage;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
@@ -15,15 +17,16 @@ namespace Tests.Start
         {
             int[] r = (int[])InInstrument("Logging", "Log");
             Assert.Equal(0, r[0]);
-            Assert.InRange(r[1], 1, 100);
+            Assert.InRange(r[1], 55, 70);
             Assert.InRange(r[2], 1, 1000);
             Assert.Equal(1, r[3]);
-            Assert.Equal(1, r[4]);
+            Assert.Equal(r[1], r[4]);
         }
 
         /// <summary>
-        /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
-        /// logged intervals, overview values set, projects added, logging recording in the saved project.
+        /// Starts (refused at the licence check), logs 65 s of 1 s intervals behind it (past the minute save), pauses
+        /// and saves: logged intervals when refused, profile entries, overview values set, projects added, entries
+        /// of the saved project's logging recording.
         /// </summary>
         public int[] Log(string root)
         {
@@ -45,20 +48,41 @@ namespace Tests.Start
                             StartBehindLicenceCheck();
                             step++; t = DateTime.Now; break;
                         case 2:
-                            if (profile.NumberEntries >= 1 || DateTime.Now > t.AddSeconds(30))
+                            if (DateTime.Now > t.AddSeconds(65))
                             {
                                 keys.PutCommand("PauseContinue"); step++; t = DateTime.Now;
-                                logged = profile.NumberEntries;
                                 overview = ((short[])model.OutputParameters["LoggingOverview"].Value).Count(v => v != 0);
                             }
                             break;
-                        case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 3:
+                            if (DateTime.Now > t.AddSeconds(1))
+                            {
+                                logged = profile.NumberEntries;
+                                projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now;
+                            }
+                            break;
                         case 4: if (DateTime.Now > t.AddSeconds(3)) return true; break;
                     }
                     return false;
-                }, 90);
-            bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0 };
+                }, 120);
+            IStorageRecording recording = model.CurrentProject == null ? null : model.CurrentProject.StorageFolder.GetRecording("LoggingData");
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recording == null ? -1 : Entries(recording) };
+        }
+
+        /// <summary>Number of entries in a saved recording, read back the way the program reads one.</summary>
+        private static int Entries(IStorageRecording recording)
+        {
+            IStorageOpenRecording open = (IStorageOpenRecording)recording.Open(FileAccess.Read);
+            try
+            {
+                long oldest, newest;
+                open.Rewind();
+                if (open.GetTimes(out oldest, out newest)) return 0;
+                int n = 1;
+                while (!open.NextRecord()) n++;
+                return n;
+            }
+            finally { open.Close(); }
         }
     }
 }
