@@ -393,10 +393,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             if (!noRoomCorrection)
             {
-                // With ensemble averaging on, the ensemble curves and status must also be present.
-                // Otherwise only the reverberation times, their tolerances and the test flags are
-                // required.
-                if (ensembleAveraging == EnsembleAveraging.on)
+                // With ensemble averaging off (regression, as the relations are loaded), the ensemble
+                // curves and status must also be present. Otherwise only the reverberation times, their
+                // tolerances and the test flags are required.
+                if (ensembleAveraging == EnsembleAveraging.off)
                 {
                     ((RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[BACalculation.SuppFunc.T2])
                                                                 .GetAverageRTEnsemble(out RSTarr, out TOREL20, out TeststArr, out ensembleCurves, out ensembleStatus);

@@ -12,10 +12,10 @@ namespace PRIROLOR.BasicEnv.Application
     public class BuildingAcousticsSetupParameterGroup : ModelParameterGroup, IDisposable
     {
         /// <summary>
-        /// The reverberation times measured for each relation; the last entry, "None", is no
-        /// reverberation time.
+        /// The reverberation times measured for each relation (the decay gives T20 and T30); the
+        /// last entry, "None", is no reverberation time.
         /// </summary>
-        public static readonly string[] rtInternalParamNames = new[] { "T20", "T30", "EDT", "None" };
+        public static readonly string[] rtInternalParamNames = new[] { "T20", "T30", "None" };
 
         public const string RelationSelectorName = "RelationSelector";
 
@@ -211,7 +211,7 @@ namespace PRIROLOR.BasicEnv.Application
             foreach (string name in new string[] { "SelectedReductionParameter", "SelectedReductionRatingParameterVP1",
                 "SelectedReductionRatingParameterVP2", "SelectedReductionRatingParameterVP3" })
             {
-                p = ParameterFactory.CreateScalarParameter(name, ParameterDataType.Int32, new object[] { 0 });
+                p = ParameterFactory.CreateScalarParameter(name, ParameterDataType.Int32);
                 p.DefaultValue = 0;
                 AddLocalized(p);
             }

@@ -16,7 +16,16 @@ namespace PRIROLOR.BasicEnv.Application
 		public SimulationTypeBA SimulationTypeBA
 		{
 			get { return simulationTypeBA; }
-			set { simulationTypeBA = value; }
+			set
+			{
+				// The decays replay the program's decay recording, the levels its own recording.
+				bool decay = simulationTypeBA == SimulationTypeBA.T2Impulse || simulationTypeBA == SimulationTypeBA.T2InterruptedNoise;
+				simulationTypeBA = value;
+				if (value == SimulationTypeBA.T2Impulse || value == SimulationTypeBA.T2InterruptedNoise)
+					SimulationTypeRT = value == SimulationTypeBA.T2Impulse ? SimulationTypeRT.T2Impulse : SimulationTypeRT.T2InterruptedNoise;
+				else if (decay && SetupInterface.Simulator() && ProgramName(dspProgram) != null)
+					SetupInterface.Load = dspProgramPath + @"BasicEnv\" + ProgramName(dspProgram) + ".BIN";
+			}
 		}
 
 		public bool Leq1Sec

@@ -8,7 +8,7 @@ timer 1 the fast timer and timer 3 the one-second timer, which the simulator tra
 correction of 145.15 dB: 1 s at 40 dB, a step to 90 dB, a straight decay of 60 dB per second down to
 40 dB, then 2 s at 40 dB (T20 = T30 = 1 s). The simulator stamps the run state into the low byte of
 each header and footer word, so the noise generator flag cannot be replayed: both types hold the same
-levels."""
+levels. addright.py then adds the right channel (building acoustics measures on it)."""
 import os, struct
 
 CORRECTION = 14515

@@ -9,11 +9,11 @@ using Xunit;
 
 namespace Tests.Start
 {
-    /// <summary>The program's start on the factory building acoustics template: the source and receiving room levels (L1, L2) measured on the simulator and their level difference on the result page.</summary>
+    /// <summary>The program's start on the factory building acoustics template: the source and receiving room levels (L1, L2), the receiving room's reverberation time (T2, the simulator's decay recording) and background (B2) measured, their level difference and DnT on the result page.</summary>
     public class BaStartTests : InstrumentTest
     {
         [Fact]
-        public void MeasuresTheSourceAndReceivingRoomLevelsBehindTheLicenceCheckAndShowsTheLevelDifference()
+        public void MeasuresLevelsReverberationAndBackgroundBehindTheLicenceCheckAndShowsTheLevelDifferenceAndDnT()
         {
             short[] r = (short[])InInstrument("Building Acoustics", "Measure");
             Assert.Equal(0, r[0]);                  // refused at the licence check: nothing measured
@@ -26,15 +26,19 @@ namespace Tests.Start
             Assert.Equal(0, r[7]);                  // level difference D = L1 - L2 at 1 kHz (the same recording)
             Assert.Equal(1, r[8]);                  // the result page entered
             Assert.Equal(1, r[9]);                  // its value panel shows the computed single-number rating, a number
+            Assert.Equal(16, r[10]);                // T2: T20 of the decay recording, 1 s (95..105 x 10 ms) in every band
+            Assert.Equal(100, r[11]);               // T20 room average at 1 kHz, from the saved T2 position
+            Assert.Equal(7700, r[12]);              // B2 room average at 1 kHz, from the saved B2 position
+            Assert.Equal(430, r[13]);               // DnT at 1 kHz: D corrected for B2 (L2 - B2 < 6 dB: 1.3 dB) + 10 lg(T2 / 0.5 s)
         }
 
-        /// <summary>L1: start (refused), start behind the check, pause, save; L2 likewise; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown.</summary>
+        /// <summary>L1: start (refused), start behind the check, pause, save; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0;
+            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -66,12 +70,33 @@ namespace Tests.Start
                             if (DateTime.Now < t.AddSeconds(3)) break;
                             l2 = Level(model, "L2RoomAverageSave");
                             d = Level(model, "ReductionSpectrum");
+                            model.SetupParameters["Excitation"].Value = Excitation.Impulsive;
+                            model.SetupParameters["BAFunction"].Value = BACalculation.SuppFunc.T2;
+                            step++; t = DateTime.Now; break;
+                        case 9: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
+                        case 10:
+                            if (model.OutputParameters["T20"].Undefined && DateTime.Now < t.AddSeconds(20)) break;
+                            if (!model.OutputParameters["T20"].Undefined) foreach (short v in (short[])model.OutputParameters["T20"].Value) if (v >= 95 && v <= 105) t20++;
+                            Keys.PutCommand("Save"); step++; t = DateTime.Now; break;
+                        case 11:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            t2 = Level(model, "T20RoomAverage");
+                            model.SetupParameters["BAFunction"].Value = BACalculation.SuppFunc.B2;
+                            step++; t = DateTime.Now; break;
+                        case 12: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
+                        case 13: if (DateTime.Now > t.AddSeconds(5)) { Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
+                        case 14: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 15:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            b2 = Level(model, "B2RoomAverageSave");
+                            model.SetupParameters["SelectedReductionParameter"].Value = (int)BACalculation.Airb_Formula.DnT;
+                            dnt = Level(model, "ReductionSpectrum");
                             PageController page = (PageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "resultPageController");
                             page.OnEnter(new PageEnterArgs { ExitPreviousPage = true });
                             result = (short)(page is BAResultPageController ? 1 : 0);
                             page.CurrentViewIndex = 1;
                             step++; t = DateTime.Now; break;
-                        case 9:
+                        case 16:
                             if (DateTime.Now < t.AddSeconds(2)) break;
                             BAResultViewController view = (BAResultViewController)((BAResultPageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "resultPageController")).ViewList[1];
                             foreach (object c in (System.Collections.IEnumerable)Field(view, "controllers"))
@@ -83,8 +108,8 @@ namespace Tests.Start
                             return true;
                     }
                     return false;
-                });
-            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown };
+                }, 150);
+            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt };
         }
 
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
