@@ -168,6 +168,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public short[] LeqTaiSIL1sOutput { get { return this.leqTaiSIL1sOutput; } }
         public long[] ElapsedTimeOutput { get { return this.elapsedTimeOutput; } }
 
+        /// <summary>True for the averager of the whole measurement in logging mode: its results stay over
+        /// the logging intervals. Otherwise each logging interval (ResetLogging) starts it anew.</summary>
+        public bool Total { set { this.total = value; } }
+        private bool total;
+
         #endregion
 
         public void CommandHandler(CommandType command, object data)
@@ -193,6 +198,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.running = false;
                     this.ResetBackErase();
                     this.UpdateOutputs();
+                    break;
+                case CommandType.ResetLogging:
+                    if (!this.total)
+                    {
+                        this.state.Clear();
+                        this.ResetBackErase();
+                    }
                     break;
                 case CommandType.Compute:
                     // The one-second band values come with the one-second timer.

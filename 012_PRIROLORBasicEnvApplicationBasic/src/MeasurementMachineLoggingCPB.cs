@@ -1327,6 +1327,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
       maxMinCpb.IgnoreBackErase = true;
       leqAveragerCpb.IgnoreBackErase = true;
+      leqAveragerCpb.Total = true;
       statisticsCpb.IgnoreBackErase = true;
     }
 

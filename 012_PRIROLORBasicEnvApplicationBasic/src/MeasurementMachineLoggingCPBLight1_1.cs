@@ -404,6 +404,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // Back erase is ignored on every CPB block in this machine.
       maxMinCpb.IgnoreBackErase = true;
       leqAveragerCpb.IgnoreBackErase = true;
+      leqAveragerCpb.Total = true;
     }
 
     protected void CreateLoggingCPBLightFunctionBlocks()

@@ -404,6 +404,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // same setting.
             maxMinCpb.IgnoreBackErase = true;
             leqAveragerCpb.IgnoreBackErase = true;
+            leqAveragerCpb.Total = true;
         }
 
         protected void CreateLoggingCPBLightFunctionBlocks()

@@ -295,6 +295,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             leqAveragerCpb = new LeqAveragerCpb();
             // Both non-logging CPB blocks ignore back-erase.
             leqAveragerCpb.IgnoreBackErase = true;
+            leqAveragerCpb.Total = true;
             maxMinCpb.IgnoreBackErase = true;
         }
 

@@ -10,13 +10,16 @@ namespace Tests.Templates
         private readonly short[,] bands = new short[2, 36];
         private readonly LeqAveragerCpb averager = new LeqAveragerCpb();
         private readonly MaxMinCpb maxMin = new MaxMinCpb();
+        private readonly LeqAveragerCpb total = new LeqAveragerCpb { Total = true };    // a logging machine's whole-measurement averager
 
         public CpbAveragingTests()
         {
             averager.LeqCpbInput = bands;
+            total.LeqCpbInput = bands;
             maxMin.CpbMaxInput = bands;
             maxMin.CpbMinInput = bands;
             averager.CommandHandler(CommandType.Start, null);
+            total.CommandHandler(CommandType.Start, null);
             maxMin.CommandHandler(CommandType.Start, null);
         }
 
@@ -31,6 +34,7 @@ namespace Tests.Templates
                     bands[row, 11] = short.MinValue;
                 }
                 averager.CommandHandler(CommandType.Compute, FrontendBase.Timers.Timer3);
+                total.CommandHandler(CommandType.Compute, FrontendBase.Timers.Timer3);
                 maxMin.CommandHandler(CommandType.Compute, FrontendBase.Timers.Timer3);
             }
         }
@@ -64,6 +68,21 @@ namespace Tests.Templates
             Assert.Equal(8000, averager.LeqCpbOutput[0, 10]);
             Assert.Equal(10000, averager.ElapsedTimeOutput[0]);
             Assert.Equal(8000, maxMin.CpbMaxOutput[0, 10]);
+        }
+
+        [Fact]
+        public void ALoggingIntervalRestartsTheLoggedBandsWhileTheTotalKeepsAll()
+        {
+            Seconds(10, 8000);
+            averager.CommandHandler(CommandType.ResetLogging, null);
+            total.CommandHandler(CommandType.ResetLogging, null);
+            Assert.Equal(8000, averager.LeqCpbOutput[0, 10]);    // the interval ended stays there to be logged
+            Seconds(10, 9000);
+
+            Assert.Equal(9000, averager.LeqCpbOutput[0, 10]);
+            Assert.Equal(10000, averager.ElapsedTimeOutput[0]);
+            Assert.Equal(8740, total.LeqCpbOutput[0, 10]);
+            Assert.Equal(20000, total.ElapsedTimeOutput[0]);
         }
     }
 }
