@@ -365,7 +365,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 reductionFormulatsParameter.ValueDomain.List.Add(record);
             }
             // Set default formula.
-            reductionFormulatsParameter.Value = this.formulars[this.defaultFormular];
+            reductionFormulatsParameter.Value = (Int32)this.formulars[this.defaultFormular];
             this.SetupParameterChanged(true);
 
             IParameter refCurveReductionParameter = this.setupParameters["SelectedRefCurveReductionSpectrum"];

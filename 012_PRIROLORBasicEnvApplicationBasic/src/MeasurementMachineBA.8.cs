@@ -1043,6 +1043,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
       currentTask = (BACalculation.SuppTask)setupParameters["BATask"].Value;
       currentStandard = (BACalculation.SuppStd)setupParameters["BAStandard"].Value;
+      UpdateValueDomainResultSpectrum();
       AdjustFrequencyRange( AdjustFreqType.SetBandwidth );
       
       InitializeBASetupParameters();

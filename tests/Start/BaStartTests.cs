@@ -30,15 +30,17 @@ namespace Tests.Start
             Assert.Equal(100, r[11]);               // T20 room average at 1 kHz, from the saved T2 position
             Assert.Equal(7700, r[12]);              // B2 room average at 1 kHz, from the saved B2 position
             Assert.Equal(430, r[13]);               // DnT at 1 kHz: D corrected for B2 (L2 - B2 < 6 dB: 1.3 dB) + 10 lg(T2 / 0.5 s)
+            Assert.True(r[14] > 1);                 // the result formula list offers the standard's formulas from the start
         }
 
-        /// <summary>L1: start (refused), start behind the check, pause, save; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz.</summary>
+        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
+            IParameter formula = null;
             int step = 0;
-            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0;
+            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -46,7 +48,7 @@ namespace Tests.Start
                     short[] leq = model.OutputParameters["Leq"].Value as short[];
                     switch (step)
                     {
-                        case 0: Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 0: formula = model.SetupParameters["SelectedReductionParameter"]; formulas = (short)formula.ValueDomain.List.Count; Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
                         case 1:
                             if (DateTime.Now < t.AddSeconds(3)) break;
                             refused = (short)((TimeSpan)model.OutputParameters["ElapsedTime"].Value).TotalSeconds;
@@ -62,6 +64,7 @@ namespace Tests.Start
                             foreach (IPersistentDataRelation relation in (System.Collections.IEnumerable)((IPersistentDataFunctionProject)model.SetupParameters["WorkingProject"].Value).Functions["L1"].Relations)
                                 if (relation.HasData) positions++;
                             l1 = Level(model, "L1RoomAverageSave");
+                            Choose(formula, BACalculation.Airb_Formula.D);
                             model.SetupParameters["BAFunction"].Value = BACalculation.SuppFunc.L2;
                             step++; t = DateTime.Now; break;
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
@@ -89,14 +92,17 @@ namespace Tests.Start
                         case 15:
                             if (DateTime.Now < t.AddSeconds(3)) break;
                             b2 = Level(model, "B2RoomAverageSave");
-                            model.SetupParameters["SelectedReductionParameter"].Value = (int)BACalculation.Airb_Formula.DnT;
+                            Choose(formula, BACalculation.Airb_Formula.DnT);
+                            step++; t = DateTime.Now; break;
+                        case 16:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
                             dnt = Level(model, "ReductionSpectrum");
                             PageController page = (PageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "resultPageController");
                             page.OnEnter(new PageEnterArgs { ExitPreviousPage = true });
                             result = (short)(page is BAResultPageController ? 1 : 0);
                             page.CurrentViewIndex = 1;
                             step++; t = DateTime.Now; break;
-                        case 16:
+                        case 17:
                             if (DateTime.Now < t.AddSeconds(2)) break;
                             BAResultViewController view = (BAResultViewController)((BAResultPageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "resultPageController")).ViewList[1];
                             foreach (object c in (System.Collections.IEnumerable)Field(view, "controllers"))
@@ -109,7 +115,7 @@ namespace Tests.Start
                     }
                     return false;
                 }, 150);
-            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt };
+            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas };
         }
 
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
@@ -117,6 +123,13 @@ namespace Tests.Start
         {
             IParameter p = model.OutputParameters[name];
             return p.Undefined ? short.MinValue : ((short[])p.Value)[13];
+        }
+
+        /// <summary>Chooses a result formula from the list the result page offers, as the user does.</summary>
+        private void Choose(IParameter formula, BACalculation.Airb_Formula chosen)
+        {
+            foreach (ValueDomainListRecord record in formula.ValueDomain.List)
+                if ((int)record.Value == (int)chosen) Keys.PutParameter(formula, record.Value);
         }
 
         /// <summary>What PauseContinue does after the licence check, on the building acoustics state machine.</summary>

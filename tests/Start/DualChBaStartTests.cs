@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
+using PRIROLOR.BasicEnv.Calculations;
 using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Xunit;
@@ -29,7 +30,7 @@ namespace Tests.Start
             Assert.Equal(1, r[11]);                 // its value panel shows the computed single-number rating, a number
         }
 
-        /// <summary>The tone band of the instantaneous spectrum with one channel; then L1 and L2 at once: start (refused), start behind the check, pause, save; result page. Returns the values asserted above.</summary>
+        /// <summary>The tone band of the instantaneous spectrum with one channel; then D chosen from the result formula list, L1 and L2 at once: start (refused), start behind the check, pause, save; result page. Returns the values asserted above.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
@@ -47,6 +48,8 @@ namespace Tests.Start
                             if (DateTime.Now < t) break;
                             r[0] = ((short[])model.OutputParameters["CPBLACZF"].Value)[13];
                             model.SetupParameters["MeasL1andL2"].Value = SimmultaneousSeparate.Simultaneously;
+                            foreach (ValueDomainListRecord record in model.SetupParameters["SelectedReductionParameter"].ValueDomain.List)
+                                if ((int)record.Value == (int)BACalculation.Airb_Formula.D) Keys.PutParameter(model.SetupParameters["SelectedReductionParameter"], record.Value);
                             Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
                         case 1:
                             if (DateTime.Now < t.AddSeconds(3)) break;
