@@ -7,7 +7,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     /// Averages the one-second broadband values of the frontend over the measurement: Leq and LIeq
     /// of each frequency weighting (energy mean), LE, the overload percentage and flags, the
     /// elapsed time, and the occupational health values of the first weighting (Lav, TWA, dose,
-    /// projected dose, Lep,d, projected Lep,d and the exposure EA). Levels are in hundredths of a dB;
+    /// projected dose, Lep,d, projected Lep,d and the exposure EA), and the noise indicators Lday,
+    /// Levening, Lnight, Lden and Ldn of the first weighting. Levels are in hundredths of a dB;
     /// short.MinValue marks an undefined value. The last five seconds can be erased (back-erase).
     /// </summary>
     public class LeqAverager : IDisposable
@@ -43,6 +44,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         private DateTime nightStartHour;
         private short eveningPenalty;
         private short nightPenalty;
+        private DateTime startTime;     // local time of the start
+        private long secondsFromStart;  // one-second frames since the start, paused ones too
 
         /// <summary>The accumulated state, one set for the measurement and one per back-erase step.</summary>
         private class State
@@ -55,6 +58,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             public long seconds;
             public long overloadPercentSum;
             public bool latchedOverload;
+            public double[] periodEnergy = new double[3];   // first weighting in the day, evening and night
+            public int[] periodCount = new int[3];
 
             public void CopyTo(State other)
             {
@@ -66,6 +71,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 other.seconds = seconds;
                 other.overloadPercentSum = overloadPercentSum;
                 other.latchedOverload = latchedOverload;
+                Array.Copy(periodEnergy, other.periodEnergy, periodEnergy.Length);
+                Array.Copy(periodCount, other.periodCount, periodCount.Length);
             }
 
             public void Clear()
@@ -189,6 +196,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case CommandType.Start:
                     this.state.Clear();
                     this.running = true;
+                    // The frames are placed in the day, evening or night by the local time of the start.
+                    this.startTime = this.frontend.startDateTime.ToLocalTime();
+                    this.secondsFromStart = 0;
                     this.ResetBackErase();
                     this.UpdateOutputs();
                     break;
@@ -219,6 +229,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The one-second values come with the one-second timer.
                     if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
                     {
+                        this.secondsFromStart++;
                         this.Compute();
                     }
                     break;
@@ -257,6 +268,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.state.limCount[i]++;
                     }
                 }
+                if (this.leqInput[0] != short.MinValue)
+                {
+                    // The frame ending secondsFromStart after the start covers the second before.
+                    int period = this.PeriodOf(this.startTime.AddSeconds(this.secondsFromStart - 1).TimeOfDay);
+                    this.state.periodEnergy[period] += Energy(this.leqInput[0]);
+                    this.state.periodCount[period]++;
+                }
                 if (this.leqInput[0] != short.MinValue && this.leqInput[0] / 100.0 >= this.thresholdLevel)
                 {
                     this.state.lavSum += Math.Pow(2.0, (this.leqInput[0] / 100.0 - this.criterionLevel) / this.ExchangeRateDB);
@@ -292,6 +310,28 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
         }
 
+        /// <summary>0 day, 1 evening, 2 night: the period, from its start hour up to the next one's, a time of day falls in.</summary>
+        private int PeriodOf(TimeSpan timeOfDay)
+        {
+            if (InPeriod(timeOfDay, this.dayStartHour.TimeOfDay, this.eveningStartHour.TimeOfDay))
+            {
+                return 0;
+            }
+            return InPeriod(timeOfDay, this.eveningStartHour.TimeOfDay, this.nightStartHour.TimeOfDay) ? 1 : 2;
+        }
+
+        private static bool InPeriod(TimeSpan timeOfDay, TimeSpan from, TimeSpan to)
+        {
+            return from <= to ? timeOfDay >= from && timeOfDay < to : timeOfDay >= from || timeOfDay < to;
+        }
+
+        /// <summary>Hours from one start hour to the next, over midnight if need be.</summary>
+        private static double Hours(DateTime from, DateTime to)
+        {
+            double hours = (to.TimeOfDay - from.TimeOfDay).TotalHours;
+            return hours < 0 ? hours + 24.0 : hours;
+        }
+
         /// <summary>10^(L/10) of a level in hundredths of a dB.</summary>
         private static double Energy(short dB100)
         {
@@ -324,6 +364,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.outputs.elapsedTime[0] = seconds * 1000;       // milliseconds, as the display buffers read them
             this.outputs.measurementTime[0] = seconds * 1000;
             this.outputs.timeRemaining[0] = this.timeRemainingInput != null ? this.timeRemainingInput[0] : -1;
+
+            // Noise indicators: Lday, Levening and Lnight are the energy means of the frames in each period;
+            // Lden weighs them by the periods' hours, with the evening and night penalties, over 24 h, and
+            // Ldn likewise with the day and evening as one day; they are set once each period that lasts has frames.
+            double[] periodHours = new double[] { Hours(this.dayStartHour, this.eveningStartHour), Hours(this.eveningStartHour, this.nightStartHour), Hours(this.nightStartHour, this.dayStartHour) };
+            double[] penalties = new double[] { 0.0, this.eveningPenalty / 100.0, this.nightPenalty / 100.0 };
+            double den = 0.0, nightTerm = 0.0;
+            bool denDefined = true;
+            for (int i = 0; i < 3; i++)
+            {
+                double energy = this.state.periodCount[i] > 0 ? this.state.periodEnergy[i] / this.state.periodCount[i] : 0.0;
+                this.outputs.leqden[i] = this.state.periodCount[i] > 0 ? ToDB100(10.0 * Math.Log10(energy)) : short.MinValue;
+                denDefined &= this.state.periodCount[i] > 0 || periodHours[i] == 0.0;
+                nightTerm = periodHours[i] * energy * Math.Pow(10.0, penalties[i] / 10.0);     // the night's at the end
+                den += nightTerm;
+            }
+            int dayCount = this.state.periodCount[0] + this.state.periodCount[1];
+            double dn = nightTerm + (dayCount > 0 ? (periodHours[0] + periodHours[1]) * (this.state.periodEnergy[0] + this.state.periodEnergy[1]) / dayCount : 0.0);
+            bool dnDefined = (dayCount > 0 || periodHours[0] + periodHours[1] == 0.0) && (this.state.periodCount[2] > 0 || periodHours[2] == 0.0);
+            this.outputs.leqden[3] = denDefined && den > 0 ? ToDB100(10.0 * Math.Log10(den / 24.0)) : short.MinValue;
+            this.outputs.leqden[4] = dnDefined && dn > 0 ? ToDB100(10.0 * Math.Log10(dn / 24.0)) : short.MinValue;
 
             // Occupational health values of the first weighting, with the reference time Tc and the
             // exposure time Te: Lep,d = Leq + 10 lg(T/Tc), projected with Te; EA = p0² 10^(Leq/10) T in

@@ -18,17 +18,19 @@ namespace Tests.Start
             Assert.InRange(r[2], 1, 1000);
             Assert.Equal(1, r[3]);
             Assert.Equal(1, r[4]);
+            Assert.InRange(r[5], 1, short.MaxValue);
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
-        /// logged intervals, overview values set, projects added, logging recording in the saved project.
+        /// logged intervals, overview values set, projects added, logging recording in the saved project, and
+        /// Lday, Levening or Lnight, the one the clock falls in.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0;
+            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -48,6 +50,7 @@ namespace Tests.Start
                                 Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now;
                                 logged = profile.NumberEntries;
                                 overview = ((short[])model.OutputParameters["LoggingOverview"].Value).Count(v => v != 0);
+                                indicator = Convert.ToInt32(model.OutputParameters[CurrentPeriod(model)].Value);
                             }
                             break;
                         case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
@@ -56,7 +59,16 @@ namespace Tests.Start
                     return false;
                 }, 90);
             bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0 };
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator };
+        }
+
+        /// <summary>The indicator of the period, from its setup start hour to the next one's, the clock falls in now.</summary>
+        static string CurrentPeriod(Model model)
+        {
+            TimeSpan now = DateTime.Now.TimeOfDay, day = model.SetupParameters["DayStartHour"].ValueDateTime.TimeOfDay,
+                evening = model.SetupParameters["EveningStartHour"].ValueDateTime.TimeOfDay, night = model.SetupParameters["NightStartHour"].ValueDateTime.TimeOfDay;
+            Func<TimeSpan, TimeSpan, bool> within = (from, to) => from <= to ? now >= from && now < to : now >= from || now < to;
+            return within(day, evening) ? "Lday" : within(evening, night) ? "Levening" : "Lnight";
         }
     }
 }
