@@ -370,18 +370,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Ldn likewise with the day and evening as one day; they are set once each period that lasts has frames.
             double[] periodHours = new double[] { Hours(this.dayStartHour, this.eveningStartHour), Hours(this.eveningStartHour, this.nightStartHour), Hours(this.nightStartHour, this.dayStartHour) };
             double[] penalties = new double[] { 0.0, this.eveningPenalty / 100.0, this.nightPenalty / 100.0 };
-            double den = 0.0, nightTerm = 0.0;
+            double[] terms = new double[3];     // each period's hours times its penalized energy
+            double den = 0.0;
             bool denDefined = true;
             for (int i = 0; i < 3; i++)
             {
                 double energy = this.state.periodCount[i] > 0 ? this.state.periodEnergy[i] / this.state.periodCount[i] : 0.0;
                 this.outputs.leqden[i] = this.state.periodCount[i] > 0 ? ToDB100(10.0 * Math.Log10(energy)) : short.MinValue;
                 denDefined &= this.state.periodCount[i] > 0 || periodHours[i] == 0.0;
-                nightTerm = periodHours[i] * energy * Math.Pow(10.0, penalties[i] / 10.0);     // the night's at the end
-                den += nightTerm;
+                terms[i] = periodHours[i] * energy * Math.Pow(10.0, penalties[i] / 10.0);
+                den += terms[i];
             }
             int dayCount = this.state.periodCount[0] + this.state.periodCount[1];
-            double dn = nightTerm + (dayCount > 0 ? (periodHours[0] + periodHours[1]) * (this.state.periodEnergy[0] + this.state.periodEnergy[1]) / dayCount : 0.0);
+            double dn = terms[2] + (dayCount > 0 ? (periodHours[0] + periodHours[1]) * (this.state.periodEnergy[0] + this.state.periodEnergy[1]) / dayCount : 0.0);
             bool dnDefined = (dayCount > 0 || periodHours[0] + periodHours[1] == 0.0) && (this.state.periodCount[2] > 0 || periodHours[2] == 0.0);
             this.outputs.leqden[3] = denDefined && den > 0 ? ToDB100(10.0 * Math.Log10(den / 24.0)) : short.MinValue;
             this.outputs.leqden[4] = dnDefined && dn > 0 ? ToDB100(10.0 * Math.Log10(dn / 24.0)) : short.MinValue;
