@@ -12,11 +12,12 @@ namespace Tests.Tools
     {
         static string BinDir => Path.GetDirectoryName(typeof(DiskPerformance.DiskPerformanceToolsCs).Assembly.Location);
 
-        /// <summary>Runs DiskPerformance.exe in a new folder holding an "SD Card" volume folder and the given test lines.</summary>
+        /// <summary>Runs DiskPerformance.exe in a new folder holding an "SD Card" volume folder and the given test lines (none: its config as shipped).</summary>
         static (int exit, string output, string log) Run(string dir, params string[] tests)
         {
             File.Copy(Path.Combine(BinDir, "DiskPerformance.exe"), Path.Combine(dir, "DiskPerformance.exe"));
-            File.WriteAllText(Path.Combine(dir, "DiskPerformance.exe.config"),
+            if (tests.Length == 0) File.Copy(Path.Combine(BinDir, "DiskPerformance.exe.config"), Path.Combine(dir, "DiskPerformance.exe.config"));
+            else File.WriteAllText(Path.Combine(dir, "DiskPerformance.exe.config"),
                 "<configuration><appSettings>" +
                 "<add key=\"LogFile\" value=\"perf.log\" /><add key=\"SDRoot\" value=\"SD Card/\" /><add key=\"SDVolume\" value=\"SD Card\" />" +
                 "<add key=\"CFRoot\" value=\"\" /><add key=\"USBRoot\" value=\"\" />" +
@@ -40,12 +41,12 @@ namespace Tests.Tools
             }
         }
 
-        /// <summary>A new folder holding "SD Card", a 2 MB card (a tmpfs), so no test can fill this machine's disk.</summary>
-        static string NewDir()
+        /// <summary>A new folder holding "SD Card", a small card (a tmpfs, 2 MB unless given), so no test can fill this machine's disk.</summary>
+        static string NewDir(string size = "2m")
         {
             string dir = Path.Combine(Path.GetTempPath(), "diskperf-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "SD Card"));
-            Shell("mount", "-t tmpfs -o size=2m tmpfs \"" + Path.Combine(dir, "SD Card") + "\"");
+            Shell("mount", "-t tmpfs -o size=" + size + " tmpfs \"" + Path.Combine(dir, "SD Card") + "\"");
             return dir;
         }
 
@@ -79,6 +80,14 @@ namespace Tests.Tools
                 Assert.Equal(2, Regex.Matches(r.log, "Total: 1966080 bytes").Count);
                 Assert.Empty(Directory.GetFileSystemEntries(card));
             }
+            finally { Remove(dir); }
+        }
+
+        [Fact]
+        public void TheShippedConfigWritesAndTimesDataInEachWriteTestOnTheReadmesVolume()
+        {
+            string dir = NewDir("16m");
+            try { Assert.Equal(3, Regex.Matches(Run(dir).output, "Total: [1-9][0-9]* bytes").Count); }
             finally { Remove(dir); }
         }
 
