@@ -707,6 +707,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		}
 
 		/// <summary>
+		/// Saves the setup into the template, without the transducer groups.
+		/// </summary>
+		public override bool SaveToTemplate(IPersistentDataTemplate template)
+		{
+			if (template == null)
+			{
+				throw new InvalidOperationException("LoggingSLMModel.SaveToTemplate - no template specified");
+			}
+			SaveSetup(template.StorageFolder, true);
+			return true;
+		}
+
+		/// <summary>
 		/// Adds the UI file of the current template to the temporary project, so the logged
 		/// project opens with the views it was measured with.
 		/// </summary>

@@ -19,12 +19,13 @@ namespace Tests.Start
             Assert.Equal(1, r[3]);
             Assert.Equal(1, r[4]);
             Assert.InRange(r[5], 1, short.MaxValue);
+            Assert.Equal(new[] { 7, 19, 23 }, r.Skip(6));
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
         /// logged intervals, overview values set, projects added, logging recording in the saved project, and
-        /// Lday, Levening or Lnight, the one the clock falls in.
+        /// Lday, Levening or Lnight, the one the clock falls in, and the day, evening and night start hours of the template as shipped.
         /// </summary>
         public int[] Log(string root)
         {
@@ -50,7 +51,7 @@ namespace Tests.Start
                                 Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now;
                                 logged = profile.NumberEntries;
                                 overview = ((short[])model.OutputParameters["LoggingOverview"].Value).Count(v => v != 0);
-                                indicator = Convert.ToInt32(model.OutputParameters[CurrentPeriod(model)].Value);
+                                indicator = Convert.ToInt32(model.OutputParameters[CurrentPeriod()].Value);
                             }
                             break;
                         case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
@@ -59,16 +60,15 @@ namespace Tests.Start
                     return false;
                 }, 90);
             bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator };
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator }
+                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).ToArray();
         }
 
-        /// <summary>The indicator of the period, from its setup start hour to the next one's, the clock falls in now.</summary>
-        static string CurrentPeriod(Model model)
+        /// <summary>The indicator of the period the clock falls in now, by the factory template's day from 07:00, evening from 19:00 and night from 23:00.</summary>
+        static string CurrentPeriod()
         {
-            TimeSpan now = DateTime.Now.TimeOfDay, day = model.SetupParameters["DayStartHour"].ValueDateTime.TimeOfDay,
-                evening = model.SetupParameters["EveningStartHour"].ValueDateTime.TimeOfDay, night = model.SetupParameters["NightStartHour"].ValueDateTime.TimeOfDay;
-            Func<TimeSpan, TimeSpan, bool> within = (from, to) => from <= to ? now >= from && now < to : now >= from || now < to;
-            return within(day, evening) ? "Lday" : within(evening, night) ? "Levening" : "Lnight";
+            int hour = DateTime.Now.Hour;
+            return hour >= 7 && hour < 19 ? "Lday" : hour >= 19 && hour < 23 ? "Levening" : "Lnight";
         }
     }
 }
