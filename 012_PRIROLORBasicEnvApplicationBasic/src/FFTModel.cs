@@ -2042,7 +2042,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     if (shutdown == false)
                     {
-                        this.measurementMachine.GUIFeedBack(FeedBack.Store);
+                        this.measurementMachine.GUIFeedBack(FeedBack.NoFunction);
                     }
 
                     return false;
@@ -2881,7 +2881,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public override bool CommandAllowed(string cmdName)
         {
             if (cmdName == "Save" &&
-                ((MeasMode)(this.model.SetupParameters["MeasurementMode"].Value) == MeasMode.Manual) &&
+                ((MeasMode)(this.model.SetupParameters["MeasurementMode"].Value) == MeasMode.Triggered) &&
                 ((States)(this.model.OutputParameters["MeasurementMachine"].Value) != States.Stored) &&
                 ((AutoSaveMeasurement)(this.model.SetupParameters["AutoSaveMeasurement"].Value) == AutoSaveMeasurement.Off))
             {

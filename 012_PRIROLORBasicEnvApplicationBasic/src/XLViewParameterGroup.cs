@@ -6,7 +6,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 {
     /// <summary>
     /// Saved FFT XL (overall) view setup, GroupId 58, Version 0: the X axis type of the bar graph,
-    /// its zoom and scale counters and the limits of the log axis.
+    /// its zoom and scale counters, the limits of the log axis and whether they are those of a voltage axis.
     /// </summary>
     public class XLViewParameterGroup : ModelParameterGroup, IDisposable
     {
@@ -16,6 +16,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public const string XLViewScaleUpCounterName = "XLViewScaleUpCounter";
         public const string MaxValueLogAxisName = "MaxValueLogAxis";
         public const string MinValueLogAxisName = "MinValueLogAxis";
+        public const string AxisVoltageName = "AxisVoltage";
 
         protected override void Dispose(bool disposing)
         {
@@ -53,6 +54,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 lm.Localize(parameter, parameter.Name);
                 Parameters.Add(parameter);
             }
+
+            // Set by FFTModel as a setup is saved: the view drops log axis limits saved for the other kind of axis.
+            parameter = ParameterFactory.CreateScalarParameter(AxisVoltageName, ParameterDataType.Boolean);
+            parameter.DefaultValue = false;
+            parameter.UndefinedValue = false;
+            lm.Localize(parameter, parameter.Name);
+            Parameters.Add(parameter);
         }
 
         protected override void SetupLoaded(int savedVersion)

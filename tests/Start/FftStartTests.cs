@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 using PRIROLOR.Platform.Utility;
@@ -10,7 +11,7 @@ namespace Tests.Start
     public class FftStartTests : InstrumentTest
     {
         [Fact]
-        public void StartsOnTheFftTemplateAndMeasuresBehindTheLicenceCheck()
+        public void StartsOnTheFftTemplateMeasuresBehindTheLicenceCheckAndSaves()
         {
             double[] r = (double[])InInstrument("FFT", "Measure");
             Assert.Equal(1, r[0]);                       // the FFT template model is loaded
@@ -21,16 +22,19 @@ namespace Tests.Start
             Assert.Equal(94 - 10 * Math.Log10(1.5), r[5], 1); // overall value of that one line in dB: RMS total over Hanning's 1.5
             for (int i = 6; i < 9; i++)
                 Assert.InRange(r[i], 9000, 9800);        // the recording's 94 dB broadband levels reach LACF, LCZF, LACIeq (dB100)
+            Assert.InRange(r[11], -2, 0.5);              // the elapsed time counts the seconds measured
+            Assert.Equal(new double[] { 1, 1 }, new[] { r[9], r[10] }); // the paused measurement saved: one project of the job, on disk
         }
 
         /// <summary>Starts, is refused at the licence check, measures behind it: [model is FFT, running after the refusal, averages then,
-        /// averages measured, highest line of Proc_FFT, TOTAL_FFT, LACF, LCZF, LACIeq].</summary>
+        /// averages measured, highest line of Proc_FFT, TOTAL_FFT, LACF, LCZF, LACIeq, projects after pause and save, FFT project folders,
+        /// elapsed time less the time measured in seconds].</summary>
         public double[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            double[] r = new double[9];
+            double[] r = new double[12];
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -44,15 +48,23 @@ namespace Tests.Start
                             r[1] = (MeasurementStateMachine.States)model.OutputParameters["MeasurementMachine"].Value == MeasurementStateMachine.States.Running ? 1 : 0;
                             r[2] = averages.ValueInt32;
                             StartBehindLicenceCheck();
-                            step++; break;
+                            step++; t = DateTime.Now; break;
                         case 2:
-                            if (averages.ValueInt32 <= 2) break;
+                            TimeSpan elapsed = (TimeSpan)model.OutputParameters["ElapsedTime"].Value;
+                            if (averages.ValueInt32 <= 2 || elapsed.TotalSeconds < 2) break;
+                            r[11] = elapsed.TotalSeconds - (DateTime.Now - t).TotalSeconds;
                             r[3] = averages.ValueInt32;
                             foreach (double v in (double[])model.OutputParameters["Proc_FFT"].Value) r[4] = Math.Max(r[4], v);
                             r[5] = model.OutputParameters["TOTAL_FFT"].ValueDouble;
                             string[] broadband = { "LACF", "LCZF", "LACIeq" };
                             for (int i = 0; i < broadband.Length; i++)
                                 r[6 + i] = model.OutputParameters[broadband[i]].Undefined ? -32768 : Convert.ToDouble(model.OutputParameters[broadband[i]].Value);
+                            Keys.PutCommand("PauseContinue"); t = DateTime.Now; step++; break;
+                        case 3: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); t = DateTime.Now; step++; } break;
+                        case 4:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            r[9] = model.CurrentJob.Projects.Count;
+                            r[10] = Directory.GetDirectories(root, "*.FFT.Project", SearchOption.AllDirectories).Length;
                             return true;
                     }
                     return false;
