@@ -1864,26 +1864,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             SLMSlowDisplayBuffer slowDisplayBuffer;
             SLMFastDisplayBuffer fastDisplayBuffer;
 
-            // All SLM inputs take element 1 of the frontend output arrays.
+            // The SLM inputs take element 0 of the frontend output arrays: channel 1, as LeqAverager and MaxMinPeak.
             OutputsCPB out2CPB = (OutputsCPB)this.frontend.Outputs;
 
             /* Attach 'data available' handler for fast events (10 Hz)*/
             fastDisplayBuffer = (SLMFastDisplayBuffer)(this.fastDisplayBuffer);
 
             /* From instantaneous sound pressure level */
-            fastDisplayBuffer.LinstInput = out2CPB.LInstOutput[1];
+            fastDisplayBuffer.LinstInput = out2CPB.LInstOutput[0];
 
             /* Attach 'data available' handler for slow events (1 Hz)*/
             slowDisplayBuffer = (SLMSlowDisplayBuffer)(this.slowDisplayBuffer);
 
             /* from Lpeak1s */
-            slowDisplayBuffer.Lpeak1sInput = out2CPB.LpkOutput[1];
+            slowDisplayBuffer.Lpeak1sInput = out2CPB.LpkOutput[0];
 
             /* from inst. sound pressure level */
-            slowDisplayBuffer.LinstInput = out2CPB.LInstOutput[1];
+            slowDisplayBuffer.LinstInput = out2CPB.LInstOutput[0];
 
             /* from max sound pressure level */
-            slowDisplayBuffer.LsplInput = out2CPB.LMaxOutput[1];
+            slowDisplayBuffer.LsplInput = out2CPB.LMaxOutput[0];
         }
 
         virtual protected void ConnectFunctionBlocksToFrontend()
@@ -1899,17 +1899,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.maxMinPeak.FrontendInputs = out2CPB;
 
             /* TaktMax */
-            this.taktMax.LMaxInput = out2CPB.LMaxOutput[1]; // lmax
+            this.taktMax.LMaxInput = out2CPB.LMaxOutput[0]; // lmax
 
             /* LeqAverager */
             this.leqAverager.FrontendInputs = out2CPB;
             
             /* MovingLAeq */
-            this.movingLAeq.LeqInput = out2CPB.LeqOutput[1];
+            this.movingLAeq.LeqInput = out2CPB.LeqOutput[0];
 
             /* Statistics */
-            this.statistics.LInst10msInput = out2CPB.LInst10msOutput[1];
-            this.statistics.Leq1sInput = out2CPB.LeqOutput[1];
+            this.statistics.LInst10msInput = out2CPB.LInst10msOutput[0];
+            this.statistics.Leq1sInput = out2CPB.LeqOutput[0];
 
             /* Calibration */
             this.calibration.Leq100msInput = out2CPB.CalibrationLeq100msOutput[1];

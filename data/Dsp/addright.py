@@ -5,8 +5,9 @@ A recording is the DSP result stream as the splitters of 059 read it: little-end
 (id, value) pairs, the id in the low 7 bits of the first word. Ids 0-31 are the left broadband
 results (L1, L2), 32-63 the right ones (R1, R2), 64-70 the left CPB spectra and 71-77 the right CPB
 spectra (in SI the right CPB ids carry the intensity, bit 7 of the id word its sign); 124/125 are the
-header/footer of each timer frame (the pair after a header belongs to it). The recordings of the SLM start hold the left channel only. This
-script copies every left result within its frame to the matching right id (id + 32 for the
+header/footer of each timer frame (the pair after a header belongs to it). The recordings were made with the left channel
+only, the one that the SLM, CPB, logging and NMT templates measure; building acoustics reads the right one (dual-channel
+BA both). This script copies every left result within its frame to the matching right id (id + 32 for the
 broadband, id + 7 for the CPB spectra) with the level lowered by 3 dB (flags, 0, and "no value", -32768, stay), so that a second channel and
 an intensity spectrum (pressure 3 dB above intensity, flowing away from the probe) are replayed.
 Run from the repository root; a recording that already holds right-channel ids is left as it is.

@@ -20,16 +20,17 @@ namespace Tests.Start
             Assert.Equal(short.MinValue, levels[3]);
             Assert.Equal((short)States.Running, levels[4]);
             Assert.Equal((short)States.Paused, levels[5]);
+            Assert.Equal(levels[1], levels[6]);   // the steady tone's fast level is its Leq
         }
 
-        /// <summary>Starts, is refused at the licence check, measures behind it, pauses, saves and resets: LACeq refused, LACeq measured, projects added, LACeq reset, MeasState while running and paused.</summary>
+        /// <summary>Starts, is refused at the licence check, measures behind it, pauses, saves and resets: LACeq refused, LACeq measured, projects added, LACeq reset, MeasState while running and paused, LACF beside the measured LACeq.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             CommandDispatcher keys = Keys;
             Model model = Model;
             int step = 0, projects = 0;
-            object refused = null, measured = null, reset = null, running = null, paused = null;
+            object refused = null, measured = null, reset = null, running = null, paused = null, fast = null;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -44,14 +45,14 @@ namespace Tests.Start
                             refused = leq.Value;
                             StartBehindLicenceCheck();
                             step++; break;
-                        case 2: if (elapsed.TotalSeconds >= 3) { running = model.OutputParameters["MeasState"].Value; keys.PutCommand("PauseContinue"); measured = leq.Value; step++; t = DateTime.Now; } break;
+                        case 2: if (elapsed.TotalSeconds >= 3) { running = model.OutputParameters["MeasState"].Value; keys.PutCommand("PauseContinue"); measured = leq.Value; fast = model.OutputParameters["LACF"].Value; step++; t = DateTime.Now; } break;
                         case 3: if (DateTime.Now > t.AddSeconds(1)) { paused = model.OutputParameters["MeasState"].Value; projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 4: if (DateTime.Now > t.AddSeconds(3)) { keys.PutCommand("Reset"); step++; t = DateTime.Now; } break;
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { reset = leq.Value; return true; } break;
                     }
                     return false;
                 });
-            return new short[] { (short)refused, (short)measured, (short)(model.CurrentJob.Projects.Count - projects), (short)reset, (short)(States)running, (short)(States)paused };
+            return new short[] { (short)refused, (short)measured, (short)(model.CurrentJob.Projects.Count - projects), (short)reset, (short)(States)running, (short)(States)paused, (short)fast };
         }
     }
 }
