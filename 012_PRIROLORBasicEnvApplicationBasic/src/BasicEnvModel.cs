@@ -18,7 +18,7 @@ using PRIROLOR.BasicEnv.Storage;
 /// <summary>
 /// Summary description for BasicEnvModel.
 /// </summary>
-public class BasicEnvModel : IBasicEnvTemplateModel
+public class BasicEnvModel : IBasicEnvTemplateModel, IDisposable
 	{
 	public const string SetupName = "Setup.setup";
 	public const int DefaultTimeHistoryCapacity = 100;

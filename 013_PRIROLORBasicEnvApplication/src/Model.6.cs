@@ -215,8 +215,8 @@ namespace PRIROLOR.BasicEnv.Application {
 					}
 					// Try cleaning up
 					templateModel.Stop();
-					// Template models do not have to implement IDisposable; Stop is the only
-					// cleanup every template model receives.
+					// A template model that implements IDisposable is disposed after Stop: its
+					// measurement machine's threads end with it.
 					IDisposable disp = templateModel as IDisposable;
 					if (disp != null) {
 						disp.Dispose();
