@@ -7,7 +7,8 @@ FFT simulator (060) sleeps 100 ms for each frame it hands out, so one timer fram
 200 ms. SplitterFFT reads bit 0x4000 of a header or footer as timer2 and 0x8000 as timer3 (the one-second
 timer that the FFT's Leq averager and so its elapsed time count). This script lays each recording out anew
 from its first timer and FFT frame: five of them (one second), numbered 1 to 5, timer2 in each and timer3
-in the fifth only. Run from the repository root; running it again gives the same files.
+in the fifth only, then the stop footer, marked stopped (2) as the simulator hands it out at a stop. Run from the
+repository root; running it again gives the same files.
 """
 import glob, struct
 
@@ -23,7 +24,7 @@ for path in sorted(glob.glob("data/Dsp/BasicEnv/BZ72221_*.SIM")):
         i += 4 if words[i] & 0x7F == 124 else 2
     fft = i
     end = fft + ((((words[fft + 3] & 0xFF) << 8) | words[fft + 2]) << 1) + 4
-    stop = words[-2:]
+    stop = [words[-2], 2]
     out = []
     for k in range(1, CYCLES + 1):
         cycle = words[:end]
