@@ -6,9 +6,12 @@ namespace PRIROLOR.BasicEnv.Application
 {
 	/// <summary>
 	/// Serves the model's persistent data to a remote client (IPersistentDataFacade, published by
-	/// Remote through StubIPersistentDataFacade). The instrument-level settings, the user list, the
-	/// licence and resource counts and refreshes come from the model's IPersistentData; the user,
-	/// device, job, project, template, annotation, preference and transducer operations are not
+	/// Remote through StubIPersistentDataFacade). The instrument-level settings, the users with their
+	/// devices, template folders and preferences, and the selected calibrators' levels come from the
+	/// model's IPersistentData (a user named by its name, a device by its Guid or name, a template node
+	/// by its FullPath; a setter writes through the 013 object, which saves and announces the change);
+	/// the licences and resources from its resource management, argument for argument. A name that
+	/// names nothing is passed back to the client as an ArgumentException. The other operations are not
 	/// served and throw NotSupportedException, which the remote channel passes back to the client.
 	/// </summary>
 	public class PersistentDataServer : IPersistentDataFacade, IDisposable
@@ -56,7 +59,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public void SetAccelerometerCalibratorLevel(int transducerLevel)
 		{
-			throw new NotSupportedException("PersistentDataServer.SetAccelerometerCalibratorLevel is not served");
+			persistentData.TransducerDatabase.CalibrationSetup.SelectedCalibrator(PRIROLOR.BasicEnv.Hardware.FamilyEnum.Accelerometer).ReferenceLevel = transducerLevel;
 		}
 
 		public string[] ProjectProjects(string executableFolder, Guid currentDeviceGuid, string permission, out bool[] includeSubProjects, out bool[] includeSnapShots, out string[] projectNames, out long[] projectDates, out long[] projectTimes, out long[] lastWriteTimeUTC, out long[] creationTimeUTC, out long[] projectSizes, out bool[] isValidProjects)
@@ -76,92 +79,92 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public int PreferencesGetVelocityUnit(string unitId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetVelocityUnit is not served");
+			return (int)PreferencesOf(unitId).VelocityUnit;
 		}
 
 		public void PreferencesSetVelocityUnit(string unitId, int unit)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetVelocityUnit is not served");
+			PreferencesOf(unitId).VelocityUnit = (PhysicalUnit)unit;
 		}
 
 		public int PreferencesGetTemperatureUnit(string unitId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetTemperatureUnit is not served");
+			return (int)PreferencesOf(unitId).TemperatureUnit;
 		}
 
 		public void PreferencesSetTemperatureUnit(string unitId, int unit)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetTemperatureUnit is not served");
+			PreferencesOf(unitId).TemperatureUnit = (PhysicalUnit)unit;
 		}
 
 		public int PreferencesGetLengthUnit(string unitId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetLengthUnit is not served");
+			return (int)PreferencesOf(unitId).LengthUnit;
 		}
 
 		public void PreferencesSetLengthUnit(string unitId, int unit)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetLengthUnit is not served");
+			PreferencesOf(unitId).LengthUnit = (PhysicalUnit)unit;
 		}
 
 		public ExternalPowerType PreferencesGetExternalPower(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetExternalPower is not served");
+			return PreferencesOf(settingId).ExternalPower;
 		}
 
 		public void PreferencesSetExternalPower(string settingId, ExternalPowerType value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetExternalPower is not served");
+			PreferencesOf(settingId).ExternalPower = value;
 		}
 
 		public string PreferencesGetServerName(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetServerName is not served");
+			return PreferencesOf(settingId).ServerName;
 		}
 
 		public void PreferencesSetServerName(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetServerName is not served");
+			PreferencesOf(settingId).ServerName = value;
 		}
 
 		public int PreferencesGetPortNumber(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetPortNumber is not served");
+			return PreferencesOf(settingId).PortNumber;
 		}
 
 		public void PreferencesSetPortNumber(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetPortNumber is not served");
+			PreferencesOf(settingId).PortNumber = value;
 		}
 
 		public string PreferencesGetInstanceName(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetInstanceName is not served");
+			return PreferencesOf(settingId).InstanceName;
 		}
 
 		public void PreferencesSetInstanceName(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetInstanceName is not served");
+			PreferencesOf(settingId).InstanceName = value;
 		}
 
 		public int PreferencesGetAutoConnect(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetAutoConnect is not served");
+			return (int)PreferencesOf(settingId).AutoConnect;
 		}
 
 		public void PreferencesSetAutoConnect(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetAutoConnect is not served");
+			PreferencesOf(settingId).AutoConnect = (NMTAutoConnect)value;
 		}
 
 		public int PreferencesGetDatastoreRetention(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetDatastoreRetention is not served");
+			return PreferencesOf(settingId).DatastoreRetention;
 		}
 
 		public void PreferencesSetDatastoreRetention(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetDatastoreRetention is not served");
+			PreferencesOf(settingId).DatastoreRetention = value;
 		}
 
 		public int TemplateInstrumentType(string templatePath, string applicationName)
@@ -186,12 +189,12 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string PreferencesGetUpgradeServer(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetUpgradeServer is not served");
+			return PreferencesOf(settingId).UpgradeServer;
 		}
 
 		public void PreferencesSetUpgradeServer(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetUpgradeServer is not served");
+			PreferencesOf(settingId).UpgradeServer = value;
 		}
 
 		public bool PersistentDataEvent(out string[] externalDataShare, out string[] userName, out string[] fileName, out string[] path, out long[] creationTimeUTC, out long[] lastWriteTimeUTC)
@@ -201,32 +204,37 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public int LicenseManagementCount()
 		{
-			return persistentData.LicenseManagement.Count;
+			return persistentData.ResourceManagement.Count;
 		}
 
 		public bool LicenseManagementInstallLicense(string licenseString)
 		{
-			return persistentData.LicenseManagement.InstallLicense(licenseString);
+			return persistentData.ResourceManagement.AddResource(licenseString);
 		}
 
 		public bool LicenseManagementRemoveLicense(string licenseString, int isHardDrive)
 		{
-			throw new NotSupportedException("PersistentDataServer.LicenseManagementRemoveLicense is not served");
+			return persistentData.ResourceManagement.RemoveResource(licenseString, isHardDrive);
 		}
 
 		public bool LicenseManagementValid(string licenseString, int silent)
 		{
-			throw new NotSupportedException("PersistentDataServer.LicenseManagementValid is not served");
+			return persistentData.ResourceManagement.Valid(licenseString, silent);
 		}
 
 		public void LicenseManagementRefresh()
 		{
-			persistentData.LicenseManagement.Refresh();
+			persistentData.ResourceManagement.Refresh();
 		}
 
 		public void LicenseManagementIndex(int index, out string description, out int licenseType, out string id, out long licenseExpirationDate, out bool isHardDrive)
 		{
-			throw new NotSupportedException("PersistentDataServer.LicenseManagementIndex is not served");
+			PRIROLOR.BasicEnv.Utility.ResourceManagementClass.RESOURCE_INFO info = persistentData.ResourceManagement[index];
+			description = info.Feature;
+			licenseType = info.Version;
+			id = info.Host;
+			licenseExpirationDate = info.ExpireDate.Ticks;
+			isHardDrive = info.Permanent;
 		}
 
 		public int ResourceManagementCount()
@@ -241,12 +249,12 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public bool ResourceManagementRemoveResource(string fileName, int resourceType)
 		{
-			throw new NotSupportedException("PersistentDataServer.ResourceManagementRemoveResource is not served");
+			return persistentData.ResourceManagement.RemoveResource(fileName, resourceType);
 		}
 
 		public bool ResourceManagementValid(string resourceFileName, int silent)
 		{
-			throw new NotSupportedException("PersistentDataServer.ResourceManagementValid is not served");
+			return persistentData.ResourceManagement.Valid(resourceFileName, silent);
 		}
 
 		public void ResourceManagementRefresh()
@@ -256,22 +264,30 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public void ResourceManagementIndex(int index, out string description, out int resourceType, out string refFileName, out long resourceExpirationDate, out bool valid, out int flags)
 		{
-			throw new NotSupportedException("PersistentDataServer.ResourceManagementIndex is not served");
+			string requirement;
+			ResourceManagementIndex(index, out description, out resourceType, out refFileName, out resourceExpirationDate, out valid, out flags, out requirement);
 		}
 
 		public void ResourceManagementIndex(int index, out string description, out int resourceType, out string refFileName, out long resourceExpirationDate, out bool valid, out int flags, out string alternativeRefFileName)
 		{
-			throw new NotSupportedException("PersistentDataServer.ResourceManagementIndex is not served");
+			PRIROLOR.BasicEnv.Utility.ResourceManagementClass.RESOURCE_INFO info = persistentData.ResourceManagement[index];
+			description = info.Feature;
+			resourceType = info.Version;
+			refFileName = info.Host;
+			resourceExpirationDate = info.ExpireDate.Ticks;
+			valid = info.Permanent;
+			flags = (int)info.State;
+			alternativeRefFileName = info.Requirement;
 		}
 
 		public bool ResourceManagementMoveResourceIn(string refFileName, string alternativeRefFileName, int resourceType)
 		{
-			throw new NotSupportedException("PersistentDataServer.ResourceManagementMoveResourceIn is not served");
+			return persistentData.ResourceManagement.MoveResourceIn(refFileName, alternativeRefFileName, resourceType);
 		}
 
 		public bool ResourceManagementMoveResourceOut(string refFileName, int resourceType)
 		{
-			throw new NotSupportedException("PersistentDataServer.ResourceManagementMoveResourceOut is not served");
+			return persistentData.ResourceManagement.MoveResourceOut(refFileName, resourceType);
 		}
 
 		public int ResourceManagementErrorCode()
@@ -286,17 +302,19 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public int ResourceManagementResourceState(string refFileName, int state)
 		{
-			throw new NotSupportedException("PersistentDataServer.ResourceManagementResourceState is not served");
+			return (int)persistentData.ResourceManagement.ResourceState(refFileName, state);
 		}
 
 		public string ServiceCode()
 		{
-			throw new NotSupportedException("PersistentDataServer.ServiceCode is not served");
+			return persistentData.SystemInfo.ServiceCode;
 		}
 
 		public void HardwareVersion(out int hardwareId, out int build)
 		{
-			throw new NotSupportedException("PersistentDataServer.HardwareVersion is not served");
+			PRIROLOR.BasicEnv.Hardware.HardwareVersion version = persistentData.SystemInfo.HardwareVersion;
+			hardwareId = version.MajorVersion;
+			build = version.MinorVersion;
 		}
 
 		public void WindowsBuildVersion(out int major, out int minor, out int build)
@@ -339,7 +357,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public void SetMicrophoneCalibratorLevel(int transducerLevel)
 		{
-			throw new NotSupportedException("PersistentDataServer.SetMicrophoneCalibratorLevel is not served");
+			persistentData.TransducerDatabase.CalibrationSetup.SelectedCalibrator(PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone).ReferenceLevel = transducerLevel;
 		}
 
 		public bool JobProjectAnnotationMoveTo(string executableFolder, Guid originalJobGuid, string originalAnnotationName, string newJobName, string newAnnotationName, Guid performedOnDevice, string permission)
@@ -664,72 +682,72 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public void PreferencesSetTimeZoneIndex(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetTimeZoneIndex is not served");
+			PreferencesOf(settingId).TimeZoneIndex = value;
 		}
 
 		public int PreferencesGetKeyboard(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetKeyboard is not served");
+			return PreferencesOf(settingId).Keyboard;
 		}
 
 		public void PreferencesSetKeyboard(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetKeyboard is not served");
+			PreferencesOf(settingId).Keyboard = value;
 		}
 
 		public int PreferencesGetHeadphoneOutput(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetHeadphoneOutput is not served");
+			return (int)PreferencesOf(settingId).HeadphoneOutput;
 		}
 
 		public void PreferencesSetHeadphoneOutput(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetHeadphoneOutput is not served");
+			PreferencesOf(settingId).HeadphoneOutput = (HeadphoneOutputType)value;
 		}
 
 		public int PreferencesGetHeadphoneAutomaticGainControl(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetHeadphoneAutomaticGainControl is not served");
+			return (int)PreferencesOf(settingId).HeadphoneAutomaticGainControl;
 		}
 
 		public void PreferencesSetHeadphoneAutomaticGainControl(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetHeadphoneAutomaticGainControl is not served");
+			PreferencesOf(settingId).HeadphoneAutomaticGainControl = (AutomaticGainControlType)value;
 		}
 
 		public float PreferencesGetHeadphoneGainAnnotation(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetHeadphoneGainAnnotation is not served");
+			return PreferencesOf(settingId).HeadphoneGainAnnotation;
 		}
 
 		public void PreferencesSetHeadphoneGainAnnotation(string settingId, float value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetHeadphoneGainAnnotation is not served");
+			PreferencesOf(settingId).HeadphoneGainAnnotation = value;
 		}
 
 		public float PreferencesGetHeadphoneGainInput(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetHeadphoneGainInput is not served");
+			return PreferencesOf(settingId).HeadphoneGainInput;
 		}
 
 		public void PreferencesSetHeadphoneGainInput(string settingId, float value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetHeadphoneGainInput is not served");
+			PreferencesOf(settingId).HeadphoneGainInput = value;
 		}
 
 		public bool PreferencesCopyTo(string nonGuiFolder, string preferences)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesCopyTo is not served");
+			return PreferencesOf(preferences).CopyTo(UserOf(nonGuiFolder)) != null;
 		}
 
 		public string PreferencesBeginDiskAccess(string preferences, System.IO.FileAccess access)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesBeginDiskAccess is not served");
+			return PreferencesOf(preferences).BeginDiskAccess(access);
 		}
 
 		public void PreferencesEndDiskAccess(string preferences, bool copyChanges)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesEndDiskAccess is not served");
+			PreferencesOf(preferences).EndDiskAccess(copyChanges);
 		}
 
 		public string ProjectLastProjectPath(string settingId)
@@ -824,197 +842,204 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public float PreferencesGetHeadphoneCompressedGain(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetHeadphoneCompressedGain is not served");
+			return PreferencesOf(settingId).HeadphoneCompressedGain;
 		}
 
 		public void PreferencesSetHeadphoneCompressedGain(string settingId, float value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetHeadphoneCompressedGain is not served");
+			PreferencesOf(settingId).HeadphoneCompressedGain = value;
 		}
 
 		public int PreferencesGetModemEnable(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetModemEnable is not served");
+			return PreferencesOf(settingId).ModemEnable;
 		}
 
 		public void PreferencesSetModemEnable(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetModemEnable is not served");
+			PreferencesOf(settingId).ModemEnable = value;
 		}
 
 		public string PreferencesGetModemInit(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetModemInit is not served");
+			return PreferencesOf(settingId).ModemInit;
 		}
 
 		public void PreferencesSetModemInit(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetModemInit is not served");
+			PreferencesOf(settingId).ModemInit = value;
 		}
 
 		public int PreferencesGetNoOfDecimals(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetNoOfDecimals is not served");
+			return PreferencesOf(settingId).NoOfDecimals;
 		}
 
 		public void PreferencesSetNoOfDecimals(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetNoOfDecimals is not served");
+			PreferencesOf(settingId).NoOfDecimals = value;
 		}
 
 		public int PreferencesGetPrinterUsed(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetPrinterUsed is not served");
+			return PreferencesOf(settingId).PrinterUsed;
 		}
 
 		public void PreferencesSetPrinterUsed(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetPrinterUsed is not served");
+			PreferencesOf(settingId).PrinterUsed = value;
 		}
 
 		public float PreferencesGetPrintHeight(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetPrintHeight is not served");
+			return PreferencesOf(settingId).PrintHeight;
 		}
 
 		public void PreferencesSetPrintHeight(string settingId, float value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetPrintHeight is not served");
+			PreferencesOf(settingId).PrintHeight = value;
 		}
 
 		public float PreferencesGetPrintLeftMargin(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetPrintLeftMargin is not served");
+			return PreferencesOf(settingId).PrintLeftMargin;
 		}
 
 		public void PreferencesSetPrintLeftMargin(string settingId, float value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetPrintLeftMargin is not served");
+			PreferencesOf(settingId).PrintLeftMargin = value;
 		}
 
 		public float PreferencesGetPrintTopMargin(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetPrintTopMargin is not served");
+			return PreferencesOf(settingId).PrintTopMargin;
 		}
 
 		public void PreferencesSetPrintTopMargin(string settingId, float value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetPrintTopMargin is not served");
+			PreferencesOf(settingId).PrintTopMargin = value;
 		}
 
 		public float PreferencesGetPrintWidth(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetPrintWidth is not served");
+			return PreferencesOf(settingId).PrintWidth;
 		}
 
 		public void PreferencesSetPrintWidth(string settingId, float value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetPrintWidth is not served");
+			PreferencesOf(settingId).PrintWidth = value;
 		}
 
 		public int PreferencesGetColorScheme(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetColorScheme is not served");
+			return PreferencesOf(settingId).ColorScheme;
 		}
 
 		public void PreferencesSetColorScheme(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetColorScheme is not served");
+			PreferencesOf(settingId).ColorScheme = value;
 		}
 
 		public string PreferencesGetUILanguage(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetUILanguage is not served");
+			return PreferencesOf(settingId).UILanguage;
 		}
 
 		public void PreferencesSetUILanguage(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetUILanguage is not served");
+			PreferencesOf(settingId).UILanguage = value;
 		}
 
 		public int PreferencesGetBackLightOnIntensity(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetBackLightOnIntensity is not served");
+			return PreferencesOf(settingId).BackLightOnIntensity;
 		}
 
 		public void PreferencesSetBackLightOnIntensity(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetBackLightOnIntensity is not served");
+			PreferencesOf(settingId).BackLightOnIntensity = value;
 		}
 
 		public int PreferencesGetIntensitiesKeysBackLight(string settingId, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetIntensitiesKeysBackLight is not served");
+			Intensity intensity;
+			PreferencesOf(settingId).GetIntensities(name, out intensity);
+			return intensity.KeysBackLight;
 		}
 
 		public int PreferencesGetIntensitiesTrafficLight(string settingId, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetIntensitiesTrafficLight is not served");
+			Intensity intensity;
+			PreferencesOf(settingId).GetIntensities(name, out intensity);
+			return intensity.TrafficLight;
 		}
 
 		public string PreferencesGetDecimalPoint(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetDecimalPoint is not served");
+			return PreferencesOf(settingId).DecimalPoint;
 		}
 
 		public void PreferencesSetDecimalPoint(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetDecimalPoint is not served");
+			PreferencesOf(settingId).DecimalPoint = value;
 		}
 
 		public void PreferencesSetIntensities(string settingId, string name, int keysBackLight, int trafficLight)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetIntensities is not served");
+			Intensity intensity;
+			intensity.KeysBackLight = keysBackLight;
+			intensity.TrafficLight = trafficLight;
+			PreferencesOf(settingId).SetIntensities(name, intensity);
 		}
 
 		public string PreferencesGetDateSeparator(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetDateSeparator is not served");
+			return PreferencesOf(settingId).DateSeparator;
 		}
 
 		public void PreferencesSetDateSeparator(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetDateSeparator is not served");
+			PreferencesOf(settingId).DateSeparator = value;
 		}
 
 		public int PreferencesGetTimeZoneIndex(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetTimeZoneIndex is not served");
+			return PreferencesOf(settingId).TimeZoneIndex;
 		}
 
 		public string UserName(string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserName is not served");
+			return UserOf(name).Name;
 		}
 
 		public long UserAvailableSpace(string name, Guid parent)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserAvailableSpace is not served");
+			return (parent == Guid.Empty ? UserOf(name).MainDevice : DeviceOf(name, parent)).AvailableSpace;
 		}
 
 		public long UserTotalSpace(string name, Guid parent)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserTotalSpace is not served");
+			return (parent == Guid.Empty ? UserOf(name).MainDevice : DeviceOf(name, parent)).TotalSpace;
 		}
 
 		public bool UserLock(string dataPath, PersistentDataLockType lockType, out Guid lockObject)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserLock is not served");
+			return AddLock(UserOf(dataPath).Lock(lockType), out lockObject);
 		}
 
 		public bool UserDeviceLock(string dataPath, Guid deviceGuid, PersistentDataLockType lockType, out Guid lockObject)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserDeviceLock is not served");
+			return AddLock(DeviceOf(dataPath, deviceGuid).Lock(lockType), out lockObject);
 		}
 
 		public bool UserDeviceIsReadOnly(string executableFolder, Guid deviceGuid)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserDeviceIsReadOnly is not served");
+			return DeviceOf(executableFolder, deviceGuid).IsReadOnly;
 		}
 
 		public bool UserDeviceIsValid(string executableFolder, Guid deviceGuid)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserDeviceIsValid is not served");
+			return DeviceOf(executableFolder, deviceGuid).IsValid;
 		}
 
 		public string JobCreateJob(string executableFolder, Guid deviceGuid, string jobName, string devicePath)
@@ -1074,72 +1099,72 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public int PreferencesGetTurnOffAfter(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetTurnOffAfter is not served");
+			return PreferencesOf(settingId).TurnOffAfter;
 		}
 
 		public void PreferencesSetTurnOffAfter(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetTurnOffAfter is not served");
+			PreferencesOf(settingId).TurnOffAfter = value;
 		}
 
 		public int PreferencesGetBackLightDim(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetBackLightDim is not served");
+			return PreferencesOf(settingId).BackLightDim;
 		}
 
 		public void PreferencesSetBackLightDim(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetBackLightDim is not served");
+			PreferencesOf(settingId).BackLightDim = value;
 		}
 
 		public int PreferencesGetBackLightDimPeriod(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetBackLightDimPeriod is not served");
+			return PreferencesOf(settingId).BackLightDimPeriod;
 		}
 
 		public void PreferencesSetBackLightDimPeriod(string settingId, int value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetBackLightDimPeriod is not served");
+			PreferencesOf(settingId).BackLightDimPeriod = value;
 		}
 
 		public string PreferencesGetDateTimeFormat(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetDateTimeFormat is not served");
+			return PreferencesOf(settingId).DateTimeFormat;
 		}
 
 		public void PreferencesSetDateTimeFormat(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetDateTimeFormat is not served");
+			PreferencesOf(settingId).DateTimeFormat = value;
 		}
 
 		public string PreferencesGetProjectPrefix(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetProjectPrefix is not served");
+			return PreferencesOf(settingId).ProjectPrefix;
 		}
 
 		public void PreferencesSetProjectPrefix(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetProjectPrefix is not served");
+			PreferencesOf(settingId).ProjectPrefix = value;
 		}
 
 		public string PreferencesGetProjectPrefixFromDate(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetProjectPrefixFromDate is not served");
+			return PreferencesOf(settingId).ProjectPrefixFromDate;
 		}
 
 		public void PreferencesSetProjectPrefixFromDate(string settingId, string value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetProjectPrefixFromDate is not served");
+			PreferencesOf(settingId).ProjectPrefixFromDate = value;
 		}
 
 		public ProjectPrefixSelectorType PreferencesGetProjectPrefixSelector(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesGetProjectPrefixSelector is not served");
+			return PreferencesOf(settingId).ProjectPrefixSelector;
 		}
 
 		public void PreferencesSetProjectPrefixSelector(string settingId, ProjectPrefixSelectorType value)
 		{
-			throw new NotSupportedException("PersistentDataServer.PreferencesSetProjectPrefixSelector is not served");
+			PreferencesOf(settingId).ProjectPrefixSelector = value;
 		}
 
 		public int PersistentDataRemoteVersion()
@@ -1154,7 +1179,8 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string GetUser(string executableFolder)
 		{
-			throw new NotSupportedException("PersistentDataServer.GetUser is not served");
+			IPersistentDataUser user = persistentData.GetUser(executableFolder);
+			return user == null ? null : user.FullPath;
 		}
 
 		public bool IsValidName(string user)
@@ -1187,87 +1213,157 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public void UserDeleteUser(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserDeleteUser is not served");
+			UserOf(user).Delete();
 		}
 
 		public void UserRename(string user, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserRename is not served");
+			UserOf(user).Rename(name);
 		}
 
 		public void UserSetPassword(string user, string password)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserSetPassword is not served");
+			UserOf(user).Password = password;
 		}
 
 		public string UserGetPassword(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserGetPassword is not served");
+			return UserOf(user).Password;
 		}
 
 		public string UserGetTemplateFromPath(string user, string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserGetTemplateFromPath is not served");
+			return FullPathOf(UserOf(user).GetTemplateFromPath(path));
 		}
 
 		public string UserLastTemplateFolder(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserLastTemplateFolder is not served");
+			return FullPathOf(UserOf(user).LastTemplateFolder);
 		}
 
 		public string UserTopTemplateFolder(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserTopTemplateFolder is not served");
+			return UserOf(user).TopTemplateFolder.FullPath;
 		}
 
 		public string UserCreateTemplateFolderFromPath(string user, string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserCreateTemplateFolderFromPath is not served");
+			return FullPathOf(UserOf(user).CreateTemplateFolderFromPath(path));
 		}
 
 		public string UserGetTemplateFolderFromPath(string user, string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserGetTemplateFolderFromPath is not served");
+			return FullPathOf(UserOf(user).GetTemplateFolderFromPath(path));
 		}
 
 		public bool UserTemplateFolderHasAnnotations(string user, string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserTemplateFolderHasAnnotations is not served");
+			return TemplateFolderOf(user, path).HasAnnotations;
 		}
 
 		public string[] UserTemplateFolderCollection(string user, string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserTemplateFolderCollection is not served");
+			IPersistentDataTemplateFolderCollection folders = TemplateFolderOf(user, path).TemplateFolders;
+			string[] paths = new string[folders.Count];
+			for (int i = 0; i < paths.Length; i++)
+				paths[i] = folders[i].FullPath;
+			return paths;
 		}
 
 		public string[] UserDevices(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserDevices is not served");
+			IPersistentDataDeviceCollection devices = UserOf(user).Devices;
+			string[] names = new string[devices.Count];
+			for (int i = 0; i < names.Length; i++)
+				names[i] = devices[i].Name;
+			return names;
 		}
 
 		public Guid UserDeviceGuid(string user, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserDeviceGuid is not served");
+			IPersistentDataDevice device = UserOf(user).GetDeviceByName(name);
+			return device == null ? Guid.Empty : device.Guid;
 		}
 
 		public string UserDeviceName(string user, Guid guid)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserDeviceName is not served");
+			return DeviceOf(user, guid).Name;
 		}
 
 		public bool UserIsMainDevice(string user, Guid guid)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserIsMainDevice is not served");
+			return DeviceOf(user, guid).IsMainDevice;
 		}
 
 		public void UserSetDeviceName(string user, Guid guid, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserSetDeviceName is not served");
+			DeviceOf(user, guid).Name = name;
 		}
 
 		public Guid UserMainDevice(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.UserMainDevice is not served");
+			return UserOf(user).MainDevice.Guid;
+		}
+
+		/// <summary>
+		/// The user of that name (a user is named by its name, its FullPath); a name of no user is
+		/// passed back to the client as an ArgumentException.
+		/// </summary>
+		private IPersistentDataUser UserOf(string name)
+		{
+			IPersistentDataUser user = persistentData.GetUser(name);
+			if (user == null)
+				throw new ArgumentException("PersistentDataServer: there is no user '" + name + "'", "name");
+			return user;
+		}
+
+		/// <summary>
+		/// The preferences of the user that the setting id names.
+		/// </summary>
+		private IPersistentDataPreferences PreferencesOf(string settingId)
+		{
+			return UserOf(settingId).Preferences;
+		}
+
+		private IPersistentDataDevice DeviceOf(string user, Guid guid)
+		{
+			IPersistentDataDevice device = UserOf(user).GetDevice(guid);
+			if (device == null)
+				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no device " + guid.ToString("B"), "guid");
+			return device;
+		}
+
+		private IPersistentDataTemplateFolder TemplateFolderOf(string user, string path)
+		{
+			IPersistentDataTemplateFolder folder = UserOf(user).GetTemplateFolderFromPath(path);
+			if (folder == null)
+				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no template folder '" + path + "'", "path");
+			return folder;
+		}
+
+		/// <summary>
+		/// The path a template node is named by (user@Templates:\Folder\Name), or null for none.
+		/// </summary>
+		private static string FullPathOf(IPersistentDataTemplateNode node)
+		{
+			return node == null ? null : node.FullPath;
+		}
+
+		/// <summary>
+		/// Keeps a granted lock under a new Guid, the lock object by which the client unlocks it; a
+		/// refused lock (null) gives false and the empty Guid.
+		/// </summary>
+		private bool AddLock(IPersistentDataLock dataLock, out Guid lockObject)
+		{
+			lockObject = dataLock == null ? Guid.Empty : Guid.NewGuid();
+			if (dataLock != null)
+			{
+				lock (locks)
+				{
+					locks[lockObject] = dataLock;
+				}
+			}
+			return dataLock != null;
 		}
 
 		public void Dispose()
@@ -1280,5 +1376,6 @@ namespace PRIROLOR.BasicEnv.Application
 		private IModel model;
 		private ServerConnectionHandler serverConnectionHandler;
 		private Connection connection;
+		private readonly System.Collections.Hashtable locks = new System.Collections.Hashtable();
 	}
 }
