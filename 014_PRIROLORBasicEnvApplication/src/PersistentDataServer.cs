@@ -6,10 +6,11 @@ namespace PRIROLOR.BasicEnv.Application
 {
 	/// <summary>
 	/// Serves the model's persistent data to a remote client (IPersistentDataFacade, published by
-	/// Remote through StubIPersistentDataFacade). The instrument-level settings, the user list, the
-	/// licence and resource counts and refreshes come from the model's IPersistentData; the user,
-	/// device, job, project, template, annotation, preference and transducer operations are not
-	/// served and throw NotSupportedException, which the remote channel passes back to the client.
+	/// Remote through StubIPersistentDataFacade). The calls work on the model's IPersistentData and
+	/// the users, devices, jobs, projects, templates and annotations it holds, named by the paths
+	/// the persistent data gives them; its changes are kept until the client asks for them
+	/// (PersistentDataEvent). An exception of a call (e.g. a path of nothing) is passed back to the
+	/// client by the remote channel.
 	/// </summary>
 	public class PersistentDataServer : IPersistentDataFacade, IDisposable
 	{
@@ -18,6 +19,234 @@ namespace PRIROLOR.BasicEnv.Application
 			this.model = model;
 			this.serverConnectionHandler = serverConnectionHandler;
 			this.connection = connection;
+			model.PersistentData.Changed += persistentData_Changed;
+		}
+
+		/// <summary>
+		/// The user of that name (a user is named by its name, its FullPath); a name of no user is
+		/// passed back to the client as an ArgumentException.
+		/// </summary>
+		private IPersistentDataUser UserOf(string name)
+		{
+			IPersistentDataUser user = persistentData.GetUser(name);
+			if (user == null)
+				throw new ArgumentException("PersistentDataServer: there is no user '" + name + "'", "name");
+			return user;
+		}
+
+		private IPersistentDataDevice DeviceOf(string user, Guid guid)
+		{
+			IPersistentDataDevice device = UserOf(user).GetDevice(guid);
+			if (device == null)
+				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no device " + guid.ToString("B"), "guid");
+			return device;
+		}
+
+		private IPersistentDataTemplateFolder TemplateFolderOf(string user, string path)
+		{
+			IPersistentDataTemplateFolder folder = UserOf(user).GetTemplateFolderFromPath(path);
+			if (folder == null)
+				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no template folder '" + path + "'", "path");
+			return folder;
+		}
+
+		/// <summary>
+		/// The path a template node is named by (user@Templates:\Folder\Name), or null for none.
+		/// </summary>
+		private static string FullPathOf(IPersistentDataTemplateNode node)
+		{
+			return node == null ? null : node.FullPath;
+		}
+
+		/// <summary>
+		/// Keeps a granted lock under a new Guid, the lock object by which the client unlocks it; a
+		/// refused lock (null) gives false and the empty Guid.
+		/// </summary>
+		private bool AddLock(IPersistentDataLock dataLock, out Guid lockObject)
+		{
+			lockObject = dataLock == null ? Guid.Empty : Guid.NewGuid();
+			if (dataLock != null)
+			{
+				lock (locks)
+				{
+					locks[lockObject] = dataLock;
+				}
+			}
+			return dataLock != null;
+		}
+
+		private readonly System.Collections.Hashtable locks = new System.Collections.Hashtable();
+
+		/// <summary>
+		/// The job or project at the path. The calls name the user first (whatever the argument is
+		/// called), then the device by its Guid, then the path: the full path that the persistent
+		/// data gives (user@{device}:\Job\Project) or the path in the device (\Job\Project, \ for the
+		/// top job). A path of nothing is passed back to the client as an ArgumentException.
+		/// </summary>
+		private IPersistentDataNode NodeOf(string user, Guid device, string path)
+		{
+			IPersistentDataNode node = DeviceOf(user, device).GetNodeFromPath(path);
+			if (node == null)
+				throw new ArgumentException("PersistentDataServer: there is no job or project '" + path + "'", "path");
+			return node;
+		}
+
+		private IPersistentDataJob JobOf(string user, Guid device, string path)
+		{
+			IPersistentDataJob job = NodeOf(user, device, path) as IPersistentDataJob;
+			if (job == null)
+				throw new ArgumentException("PersistentDataServer: '" + path + "' is no job", "path");
+			return job;
+		}
+
+		/// <summary>
+		/// The job of that name in the job at the path.
+		/// </summary>
+		private IPersistentDataJob JobOf(string user, Guid device, string path, string name)
+		{
+			IPersistentDataJob job = JobOf(user, device, path).GetJob(name);
+			if (job == null)
+				throw new ArgumentException("PersistentDataServer: there is no job '" + name + "' in '" + path + "'", "name");
+			return job;
+		}
+
+		private IPersistentDataProject ProjectOf(string user, Guid device, string path)
+		{
+			IPersistentDataProject project = NodeOf(user, device, path) as IPersistentDataProject;
+			if (project == null)
+				throw new ArgumentException("PersistentDataServer: '" + path + "' is no project", "path");
+			return project;
+		}
+
+		/// <summary>
+		/// The annotation of that name of the job or project at the path.
+		/// </summary>
+		private IPersistentDataAnnotation AnnotationOf(string user, Guid device, string path, string name)
+		{
+			IPersistentDataAnnotation annotation = NodeOf(user, device, path).Annotations[name];
+			if (annotation == null)
+				throw new ArgumentException("PersistentDataServer: '" + path + "' has no annotation '" + name + "'", "name");
+			return annotation;
+		}
+
+		/// <summary>
+		/// The template or template folder at the path in the user's templates: the full path
+		/// (user@Templates:\Folder\Template) or the path in the templates (\Folder\Template, \ for
+		/// the top folder). The client sends the user first, then the path.
+		/// </summary>
+		private IPersistentDataTemplateNode TemplateNodeOf(string user, string path)
+		{
+			IPersistentDataTemplateNode node = UserOf(user).GetTemplateNodeFromPath(path);
+			if (node == null)
+				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no template or template folder '" + path + "'", "path");
+			return node;
+		}
+
+		private IPersistentDataTemplate TemplateOf(string user, string path)
+		{
+			IPersistentDataTemplate template = UserOf(user).GetTemplateFromPath(path);
+			if (template == null)
+				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no template '" + path + "'", "path");
+			return template;
+		}
+
+		/// <summary>
+		/// The path a job or project is named by (user@{device}:\Job\Project), or null for none.
+		/// </summary>
+		private static string FullPathOf(IPersistentDataNode node)
+		{
+			return node == null ? null : node.FullPath;
+		}
+
+		/// <summary>
+		/// The full paths of the jobs, projects or templates of a collection, in its order.
+		/// </summary>
+		private static string[] FullPaths(System.Collections.ICollection containers)
+		{
+			string[] paths = new string[containers.Count];
+			int i = 0;
+			foreach (IPersistentDataAnnotationContainer container in containers)
+				paths[i++] = container.FullPath;
+			return paths;
+		}
+
+		private static string[] NamesOf(IPersistentDataAnnotationCollection annotations)
+		{
+			string[] names = new string[annotations.Count];
+			for (int i = 0; i < names.Length; i++)
+				names[i] = annotations[i].Name;
+			return names;
+		}
+
+		/// <summary>
+		/// One change of the persistent data as PersistentDataEvent hands it to the client: the
+		/// share of the changed object's full path (the device's Guid, Templates, or none), its
+		/// user, name and path, and its times.
+		/// </summary>
+		private class PersistentDataChange
+		{
+			public string Share, User, Name, Path;
+			public long CreationTimeUtc, LastWriteTimeUtc;
+		}
+
+		private readonly System.Collections.Generic.List<PersistentDataChange> changes = new System.Collections.Generic.List<PersistentDataChange>();
+
+		/// <summary>
+		/// Keeps each change of the model's persistent data until the client asks. For an annotation
+		/// the job, project or template that holds it gives the share and path.
+		/// </summary>
+		private void persistentData_Changed(PersistentDataObjectType objectType, object changedObject, object eventType, string oldFullPath, object userObject)
+		{
+			PersistentDataChange change = new PersistentDataChange();
+			IPersistentDataAnnotation annotation = changedObject as IPersistentDataAnnotation;
+			object holder = annotation != null ? annotation.ParentContainer : changedObject;
+			// The handler runs inside the operation that made the change: what an object that the
+			// change has taken away can no longer tell stays empty, and nothing is thrown back.
+			try
+			{
+				if (holder is IPersistentDataNode)
+				{
+					IPersistentDataNode node = (IPersistentDataNode)holder;
+					change.Share = node.Device.Guid.ToString("B");
+					change.User = node.Device.User.Name;
+					change.Name = node.Name;
+					change.Path = node.Path;
+					change.CreationTimeUtc = node.CreationTimeUtc.Ticks;
+					change.LastWriteTimeUtc = node.LastWriteTimeUtc.Ticks;
+				}
+				else if (holder is IPersistentDataTemplateNode)
+				{
+					IPersistentDataTemplateNode node = (IPersistentDataTemplateNode)holder;
+					change.Share = "Templates";
+					change.User = node.User.Name;
+					change.Name = node.Name;
+					change.Path = node.Path;
+					change.CreationTimeUtc = node.CreationTimeUtc.Ticks;
+					change.LastWriteTimeUtc = node.LastWriteTimeUtc.Ticks;
+				}
+				else if (holder is IPersistentDataDevice)
+				{
+					change.Share = ((IPersistentDataDevice)holder).Guid.ToString("B");
+					change.User = ((IPersistentDataDevice)holder).User.Name;
+				}
+				else if (holder is IPersistentDataUser)
+				{
+					change.User = ((IPersistentDataUser)holder).Name;
+				}
+				if (annotation != null)
+				{
+					change.Name = annotation.Name;
+					change.CreationTimeUtc = annotation.CreationTimeUtc.Ticks;
+					change.LastWriteTimeUtc = annotation.LastWriteTimeUtc.Ticks;
+				}
+			}
+			catch (Exception)
+			{
+			}
+			lock (changes)
+			{
+				changes.Add(change);
+			}
 		}
 
 		private IPersistentData persistentData
@@ -61,17 +290,78 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string[] ProjectProjects(string executableFolder, Guid currentDeviceGuid, string permission, out bool[] includeSubProjects, out bool[] includeSnapShots, out string[] projectNames, out long[] projectDates, out long[] projectTimes, out long[] lastWriteTimeUTC, out long[] creationTimeUTC, out long[] projectSizes, out bool[] isValidProjects)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectProjects is not served");
+			IPersistentDataProjectCollection projects = JobOf(executableFolder, currentDeviceGuid, permission).Projects;
+			includeSubProjects = new bool[projects.Count];
+			includeSnapShots = new bool[projects.Count];
+			projectNames = new string[projects.Count];
+			projectDates = new long[projects.Count];
+			projectTimes = new long[projects.Count];
+			lastWriteTimeUTC = new long[projects.Count];
+			creationTimeUTC = new long[projects.Count];
+			projectSizes = new long[projects.Count];
+			isValidProjects = new bool[projects.Count];
+			for (int i = 0; i < projects.Count; i++)
+			{
+				IPersistentDataProject project = projects[i];
+				includeSubProjects[i] = project is IPersistentDataFunctionProject;
+				includeSnapShots[i] = project.HasAnnotations;
+				projectNames[i] = project.Name;
+				projectDates[i] = project.CreationTime.Ticks;
+				projectTimes[i] = project.LastWriteTime.Ticks;
+				lastWriteTimeUTC[i] = project.LastWriteTimeUtc.Ticks;
+				creationTimeUTC[i] = project.CreationTimeUtc.Ticks;
+				projectSizes[i] = project.Size;
+				isValidProjects[i] = project.IsValid;
+			}
+			return FullPaths(projects);
 		}
 
 		public string[] JobJobs(string executableFolder, Guid currentDeviceGuid, string permission, out bool[] includeReports, out bool[] includeAnnotations, out long[] jobDates, out long[] jobTimes, out long[] lastWriteTimeUTC, out long[] creationTimeUTC, out long[] jobSizes, out bool[] isValidJobs)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobJobs is not served");
+			IPersistentDataJobCollection jobs = JobOf(executableFolder, currentDeviceGuid, permission).Jobs;
+			includeReports = new bool[jobs.Count];
+			includeAnnotations = new bool[jobs.Count];
+			jobDates = new long[jobs.Count];
+			jobTimes = new long[jobs.Count];
+			lastWriteTimeUTC = new long[jobs.Count];
+			creationTimeUTC = new long[jobs.Count];
+			jobSizes = new long[jobs.Count];
+			isValidJobs = new bool[jobs.Count];
+			for (int i = 0; i < jobs.Count; i++)
+			{
+				IPersistentDataJob job = jobs[i];
+				includeReports[i] = job.Projects.Count > 0;
+				includeAnnotations[i] = job.HasAnnotations;
+				jobDates[i] = job.CreationTime.Ticks;
+				jobTimes[i] = job.LastWriteTime.Ticks;
+				lastWriteTimeUTC[i] = job.LastWriteTimeUtc.Ticks;
+				creationTimeUTC[i] = job.CreationTimeUtc.Ticks;
+				jobSizes[i] = job.Size;
+				isValidJobs[i] = job.IsValid;
+			}
+			return FullPaths(jobs);
 		}
 
 		public string[] JobProjectAnnotations(string executableFolder, Guid currentDeviceGuid, string permission, out long[] annotationDates, out long[] annotationTimes, out long[] lastWriteTimeUTC, out long[] creationTimeUTC, out long[] annotationSizes, out int[] annotationTypes)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotations is not served");
+			IPersistentDataAnnotationCollection annotations = NodeOf(executableFolder, currentDeviceGuid, permission).Annotations;
+			annotationDates = new long[annotations.Count];
+			annotationTimes = new long[annotations.Count];
+			lastWriteTimeUTC = new long[annotations.Count];
+			creationTimeUTC = new long[annotations.Count];
+			annotationSizes = new long[annotations.Count];
+			annotationTypes = new int[annotations.Count];
+			for (int i = 0; i < annotations.Count; i++)
+			{
+				IPersistentDataAnnotation annotation = annotations[i];
+				annotationDates[i] = annotation.CreationTime.Ticks;
+				annotationTimes[i] = annotation.LastWriteTime.Ticks;
+				lastWriteTimeUTC[i] = annotation.LastWriteTimeUtc.Ticks;
+				creationTimeUTC[i] = annotation.CreationTimeUtc.Ticks;
+				annotationSizes[i] = annotation.Size;
+				annotationTypes[i] = (int)annotation.Type;
+			}
+			return NamesOf(annotations);
 		}
 
 		public int PreferencesGetVelocityUnit(string unitId)
@@ -166,22 +456,24 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public int TemplateInstrumentType(string templatePath, string applicationName)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateInstrumentType is not served");
+			return (int)TemplateOf(templatePath, applicationName).InstrumentType;
 		}
 
 		public string TemplateEnvVersion(string templatePath, string applicationName)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateEnvVersion is not served");
+			return TemplateOf(templatePath, applicationName).EnvVersion;
 		}
 
 		public string TemplateApplicationDescription(string templatePath, string applicationName)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateApplicationDescription is not served");
+			return TemplateOf(templatePath, applicationName).ApplicationDescription;
 		}
 
 		public string TemplateTitle(string templatePath, string applicationName, string defaultTitle)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateTitle is not served");
+			string textID;
+			string title = TemplateOf(templatePath, applicationName).GetTemplateTitle(out textID, model.Localization);
+			return title != null ? title : defaultTitle;
 		}
 
 		public string PreferencesGetUpgradeServer(string settingId)
@@ -196,7 +488,28 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public bool PersistentDataEvent(out string[] externalDataShare, out string[] userName, out string[] fileName, out string[] path, out long[] creationTimeUTC, out long[] lastWriteTimeUTC)
 		{
-			throw new NotSupportedException("PersistentDataServer.PersistentDataEvent is not served");
+			PersistentDataChange[] asked;
+			lock (changes)
+			{
+				asked = changes.ToArray();
+				changes.Clear();
+			}
+			externalDataShare = new string[asked.Length];
+			userName = new string[asked.Length];
+			fileName = new string[asked.Length];
+			path = new string[asked.Length];
+			creationTimeUTC = new long[asked.Length];
+			lastWriteTimeUTC = new long[asked.Length];
+			for (int i = 0; i < asked.Length; i++)
+			{
+				externalDataShare[i] = asked[i].Share;
+				userName[i] = asked[i].User;
+				fileName[i] = asked[i].Name;
+				path[i] = asked[i].Path;
+				creationTimeUTC[i] = asked[i].CreationTimeUtc;
+				lastWriteTimeUTC[i] = asked[i].LastWriteTimeUtc;
+			}
+			return asked.Length > 0;
 		}
 
 		public int LicenseManagementCount()
@@ -344,322 +657,382 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public bool JobProjectAnnotationMoveTo(string executableFolder, Guid originalJobGuid, string originalAnnotationName, string newJobName, string newAnnotationName, Guid performedOnDevice, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationMoveTo is not served");
+			// The same order as JobProjectAnnotationCopyTo: the source's path and name, the destination's path, device and name.
+			return AnnotationOf(executableFolder, originalJobGuid, originalAnnotationName, newJobName).MoveTo(NodeOf(executableFolder, performedOnDevice, newAnnotationName), permission) != null;
 		}
 
 		public bool JobProjectAnnotationLock(string executableFolder, Guid lockObject, string annotationDirectoryPath, string name, PersistentDataLockType lockType, out Guid newLockObject)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationLock is not served");
+			return AddLock(AnnotationOf(executableFolder, lockObject, annotationDirectoryPath, name).Lock(lockType), out newLockObject);
 		}
 
 		public void JobProjectAnnotationCreationTimeUTC(string executableFolder, Guid lockObject, string annotationDirectoryPath, string name, long creationTime)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationCreationTimeUTC is not served");
+			AnnotationOf(executableFolder, lockObject, annotationDirectoryPath, name).CreationTimeUtc = new DateTime(creationTime, DateTimeKind.Utc);
 		}
 
 		public void JobProjectAnnotationCreationTime(string executableFolder, Guid lockObject, string annotationDirectoryPath, string name, long creationTime)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationCreationTime is not served");
+			AnnotationOf(executableFolder, lockObject, annotationDirectoryPath, name).CreationTime = new DateTime(creationTime);
 		}
 
 		public void JobProjectAnnotationLastWriteTimeUTC(string executableFolder, Guid lockObject, string annotationDirectoryPath, string name, long lastWriteTime)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationLastWriteTimeUTC is not served");
+			AnnotationOf(executableFolder, lockObject, annotationDirectoryPath, name).LastWriteTimeUtc = new DateTime(lastWriteTime, DateTimeKind.Utc);
 		}
 
 		public void JobProjectAnnotationLastWriteTime(string executableFolder, Guid lockObject, string annotationDirectoryPath, string name, long lastWriteTime)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationLastWriteTime is not served");
+			AnnotationOf(executableFolder, lockObject, annotationDirectoryPath, name).LastWriteTime = new DateTime(lastWriteTime);
 		}
 
 		public string TemplatePath(string templatePath, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplatePath is not served");
+			return TemplateOf(templatePath, name).TemplatePath;
 		}
 
 		public string TemplateParentTemplateFolder(string templatePath, string folderName)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateParentTemplateFolder is not served");
+			return FullPathOf(TemplateNodeOf(templatePath, folderName).ParentTemplateFolder);
 		}
 
 		public void TemplateRename(string templatePath, string newTemplateName, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateRename is not served");
+			// The client sends the user, the template's path and the new name. A template is renamed
+			// as the template explorer does it, by its title (UI.xml and folder); a folder by its name.
+			IPersistentDataTemplateNode node = TemplateNodeOf(templatePath, newTemplateName);
+			if (node is IPersistentDataTemplate)
+				((IPersistentDataTemplate)node).Title = permission;
+			else
+				node.Rename(permission);
 		}
 
 		public void TemplateDelete(string templatePath, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateDelete is not served");
+			TemplateNodeOf(templatePath, permission).Delete();
 		}
 
 		public bool TemplateHasAnnotation(string templatePath, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateHasAnnotation is not served");
+			return TemplateNodeOf(templatePath, permission).HasAnnotations;
 		}
 
 		public string[] TemplateCollection(string templatePath, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateCollection is not served");
+			return FullPaths(TemplateFolderOf(templatePath, permission).Templates);
 		}
 
 		public void TemplateInformation(string templatePath, string permission, out long creationTime, out long lastWriteTime, out long creationTimeUTC, out long lastWriteTimeUTC, out long size)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateInformation is not served");
+			IPersistentDataTemplateNode node = TemplateNodeOf(templatePath, permission);
+			creationTime = node.CreationTime.Ticks;
+			lastWriteTime = node.LastWriteTime.Ticks;
+			creationTimeUTC = node.CreationTimeUtc.Ticks;
+			lastWriteTimeUTC = node.LastWriteTimeUtc.Ticks;
+			size = node.Size;
 		}
 
 		public string TemplateCreateTemplateBegin(string executableFolder, string parentFolder, string newTemplateName)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateCreateTemplateBegin is not served");
+			return TemplateFolderOf(executableFolder, parentFolder).CreateTemplateBegin(newTemplateName).FullPath;
 		}
 
 		public void TemplateCreateTemplateEnd(string executableFolder, string newTemplatePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateCreateTemplateEnd is not served");
+			TemplateOf(executableFolder, newTemplatePath).CreateTemplateEnd();
 		}
 
 		public string TemplateTemplateType(string templatePath, string applicationName)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateTemplateType is not served");
+			return TemplateOf(templatePath, applicationName).TemplateType;
 		}
 
 		public void TemplateTemplateType(string templatePath, string applicationName, string id)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateTemplateType is not served");
+			TemplateOf(templatePath, applicationName).TemplateType = id;
 		}
 
 		public bool TemplateLock(string dataPath, string name, PersistentDataLockType lockType, out Guid lockObject)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateLock is not served");
+			return AddLock(TemplateNodeOf(dataPath, name).Lock(lockType), out lockObject);
 		}
 
 		public string TemplateBeginDiskAccess(string temporaryPath, string dataPath, System.IO.FileAccess access)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateBeginDiskAccess is not served");
+			return TemplateNodeOf(temporaryPath, dataPath).BeginDiskAccess(access);
 		}
 
 		public void TemplateEndDiskAccess(string temporaryPath, string dataPath, bool copyChanges)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateEndDiskAccess is not served");
+			TemplateNodeOf(temporaryPath, dataPath).EndDiskAccess(copyChanges);
 		}
 
 		public bool TemplateCopyTo(string destinationExecutableFolder, string destinationTemplateFolder, string sourceTemplatePath, string subtemplates, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateCopyTo is not served");
+			// The client sends the source's user and path, the destination's user and folder, and the new name.
+			return TemplateNodeOf(destinationExecutableFolder, destinationTemplateFolder).CopyTo(TemplateFolderOf(sourceTemplatePath, subtemplates), permission) != null;
 		}
 
 		public bool TemplateCopyTo(string destinationTemplatePath, string sourceExecutableFolder, string sourceTemplatePath, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateCopyTo is not served");
+			// The client sends the source's user and path, and the destination's user and folder.
+			return TemplateNodeOf(destinationTemplatePath, sourceExecutableFolder).CopyTo(TemplateFolderOf(sourceTemplatePath, permission)) != null;
 		}
 
 		public bool TemplateMoveTo(string destinationExecutableFolder, string destinationTemplateFolder, string sourceTemplatePath, string permission, string newTemplateName)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateMoveTo is not served");
+			// The client sends the source's user and path, the destination's user and folder, and the new name.
+			return TemplateNodeOf(destinationExecutableFolder, destinationTemplateFolder).MoveTo(TemplateFolderOf(sourceTemplatePath, permission), newTemplateName) != null;
 		}
 
 		public bool TemplateMoveTo(string destinationTemplatePath, string sourceExecutableFolder, string sourceTemplatePath, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateMoveTo is not served");
+			// The client sends the source's user and path, and the destination's user and folder.
+			return TemplateNodeOf(destinationTemplatePath, sourceExecutableFolder).MoveTo(TemplateFolderOf(sourceTemplatePath, permission)) != null;
 		}
 
 		public string TemplateTemplateTypeName(string templatePath, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateTemplateTypeName is not served");
+			return TemplateOf(templatePath, permission).TemplateTypeName;
 		}
 
 		public void TemplateTemplateTypeName(string templatePath, string permission, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateTemplateTypeName is not served");
+			TemplateOf(templatePath, permission).TemplateTypeName = name;
 		}
 
 		public bool TemplateIsValid(string templatePath, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateIsValid is not served");
+			return TemplateOf(templatePath, permission).IsValid;
 		}
 
 		public void TemplateIsValid(string templatePath, string permission, bool isValid)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateIsValid is not served");
+			TemplateOf(templatePath, permission).IsValid = isValid;
 		}
 
 		public void TemplateCreationTimeUTC(string templatePath, string permission, long creationTimeUTC)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateCreationTimeUTC is not served");
+			TemplateNodeOf(templatePath, permission).CreationTimeUtc = new DateTime(creationTimeUTC, DateTimeKind.Utc);
 		}
 
 		public void TemplateCreationTime(string templatePath, string permission, long creationTime)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateCreationTime is not served");
+			TemplateNodeOf(templatePath, permission).CreationTime = new DateTime(creationTime);
 		}
 
 		public void TemplateLastWriteTimeUTC(string templatePath, string permission, long lastWriteTimeUTC)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateLastWriteTimeUTC is not served");
+			TemplateNodeOf(templatePath, permission).LastWriteTimeUtc = new DateTime(lastWriteTimeUTC, DateTimeKind.Utc);
 		}
 
 		public void TemplateLastWriteTime(string templatePath, string permission, long lastWriteTime)
 		{
-			throw new NotSupportedException("PersistentDataServer.TemplateLastWriteTime is not served");
+			TemplateNodeOf(templatePath, permission).LastWriteTime = new DateTime(lastWriteTime);
 		}
 
 		public bool ProjectCopyTo(string executableFolder, Guid sourceProjectGuid, string sourcePermission, string destinationPermission, Guid destinationProjectGuid, string newProjectName)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectCopyTo is not served");
+			return ProjectOf(executableFolder, sourceProjectGuid, sourcePermission).CopyTo(JobOf(executableFolder, destinationProjectGuid, destinationPermission), newProjectName) != null;
 		}
 
 		public bool ProjectMoveTo(string executableFolder, Guid sourceProjectGuid, string sourcePermission, string destinationPermission, Guid destinationProjectGuid, string newProjectName, string destinationPath)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectMoveTo is not served");
+			// The last argument names the user of the destination.
+			return ProjectOf(executableFolder, sourceProjectGuid, sourcePermission).MoveTo(JobOf(destinationPath, destinationProjectGuid, destinationPermission), newProjectName) != null;
 		}
 
 		public bool ProjectMoveTo(string executableFolder, Guid sourceProjectGuid, string sourcePermission, string destinationPermission, Guid destinationProjectGuid, string newProjectName)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectMoveTo is not served");
+			return ProjectOf(executableFolder, sourceProjectGuid, sourcePermission).MoveTo(JobOf(executableFolder, destinationProjectGuid, destinationPermission), newProjectName) != null;
 		}
 
 		public void ProjectCreateProjectEnd(string executableFolder, Guid projectGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectCreateProjectEnd is not served");
+			ProjectOf(executableFolder, projectGuid, permission).CreateProjectEnd();
 		}
 
 		public bool ProjectIsValid(string executableFolder, Guid projectGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectIsValid is not served");
+			return ProjectOf(executableFolder, projectGuid, permission).IsValid;
 		}
 
 		public void ProjectIsValid(string executableFolder, Guid projectGuid, string permission, bool isValid)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectIsValid is not served");
+			ProjectOf(executableFolder, projectGuid, permission).IsValid = isValid;
 		}
 
 		public void JobProjectRename(string executableFolder, Guid projectGuid, string permission, string newProjectName)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectRename is not served");
+			NodeOf(executableFolder, projectGuid, permission).Rename(newProjectName);
 		}
 
 		public long JobProjectSize(string executableFolder, Guid projectGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectSize is not served");
+			return NodeOf(executableFolder, projectGuid, permission).Size;
 		}
 
 		public void JobProjectParentJob(string executableFolder, Guid projectGuid, string permission, out string parentJobPath, out string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectParentJob is not served");
+			IPersistentDataJob parentJob = NodeOf(executableFolder, projectGuid, permission).ParentJob;
+			parentJobPath = FullPathOf(parentJob);
+			name = parentJob == null ? null : parentJob.Name;
 		}
 
 		public void JobProjectDelete(string executableFolder, Guid projectGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectDelete is not served");
+			NodeOf(executableFolder, projectGuid, permission).Delete();
 		}
 
 		public string[] JobProjectAnnotations(string executableFolder, Guid projectGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotations is not served");
+			return NamesOf(NodeOf(executableFolder, projectGuid, permission).Annotations);
 		}
 
 		public bool JobProjectHasAnnotations(string executableFolder, Guid projectGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectHasAnnotations is not served");
+			return NodeOf(executableFolder, projectGuid, permission).HasAnnotations;
 		}
 
 		public void JobProjectInformation(string executableFolder, Guid projectGuid, string permission, out string projectName, out bool isHidden, out string templateName, out string[] annotations, out long creationTime, out long creationTimeUTC, out long lastWriteTime, out long lastWriteTimeUTC, out long projectSize, out bool isValid)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectInformation is not served");
+			IPersistentDataNode node = NodeOf(executableFolder, projectGuid, permission);
+			IPersistentDataProject project = node as IPersistentDataProject;
+			projectName = node.Name;
+			isHidden = node.IsHidden;
+			templateName = project == null ? null : project.TemplateName;
+			annotations = NamesOf(node.Annotations);
+			creationTime = node.CreationTime.Ticks;
+			creationTimeUTC = node.CreationTimeUtc.Ticks;
+			lastWriteTime = node.LastWriteTime.Ticks;
+			lastWriteTimeUTC = node.LastWriteTimeUtc.Ticks;
+			projectSize = node.Size;
+			isValid = project == null ? ((IPersistentDataJob)node).IsValid : project.IsValid;
 		}
 
 		public void JobProjectUpdateInformation(string executableFolder, Guid projectGuid, string permission, out long projectTime, out long projectDate, out long lastWriteTime, out long lastWriteTimeUTC, out long creationTime, out bool isValid)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectUpdateInformation is not served");
+			IPersistentDataNode node = NodeOf(executableFolder, projectGuid, permission);
+			IPersistentDataProject project = node as IPersistentDataProject;
+			projectTime = node.LastWriteTime.Ticks;
+			projectDate = node.CreationTime.Ticks;
+			lastWriteTime = node.LastWriteTime.Ticks;
+			lastWriteTimeUTC = node.LastWriteTimeUtc.Ticks;
+			creationTime = node.CreationTime.Ticks;
+			isValid = project == null ? ((IPersistentDataJob)node).IsValid : project.IsValid;
 		}
 
 		public bool JobProjectIsHidden(string executableFolder, Guid projectGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectIsHidden is not served");
+			return NodeOf(executableFolder, projectGuid, permission).IsHidden;
 		}
 
 		public string JobProjectBeginDiskAccess(string temporaryPath, Guid projectGuid, string dataPath, System.IO.FileAccess access)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectBeginDiskAccess is not served");
+			return NodeOf(temporaryPath, projectGuid, dataPath).BeginDiskAccess(access);
 		}
 
 		public void JobProjectEndDiskAccess(string temporaryPath, Guid projectGuid, string permission, bool copyChanges)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectEndDiskAccess is not served");
+			NodeOf(temporaryPath, projectGuid, permission).EndDiskAccess(copyChanges);
 		}
 
 		public bool JobProjectLock(string executableFolder, Guid projectGuid, string permission, PersistentDataLockType lockType, out Guid lockObject)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectLock is not served");
+			return AddLock(NodeOf(executableFolder, projectGuid, permission).Lock(lockType), out lockObject);
 		}
 
 		public void LockObjectFinalize(Guid lockObject)
 		{
-			throw new NotSupportedException("PersistentDataServer.LockObjectFinalize is not served");
+			// The client's lock object is gone: its lock is released (if still held) and forgotten.
+			IPersistentDataLock dataLock;
+			lock (locks)
+			{
+				dataLock = (IPersistentDataLock)locks[lockObject];
+				locks.Remove(lockObject);
+			}
+			if (dataLock != null)
+				dataLock.Dispose();
 		}
 
 		public void LockObjectUnlock(Guid lockObject)
 		{
-			throw new NotSupportedException("PersistentDataServer.LockObjectUnlock is not served");
+			IPersistentDataLock dataLock;
+			lock (locks)
+			{
+				dataLock = (IPersistentDataLock)locks[lockObject];
+			}
+			if (dataLock == null)
+				throw new ArgumentException("PersistentDataServer: there is no lock " + lockObject.ToString("B"), "lockObject");
+			dataLock.Unlock();
 		}
 
 		public void JobProjectCreationTime(string executableFolder, Guid projectGuid, string permission, long projectDate)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectCreationTime is not served");
+			NodeOf(executableFolder, projectGuid, permission).CreationTime = new DateTime(projectDate);
 		}
 
 		public void JobProjectCreationTimeUTC(string executableFolder, Guid projectGuid, string permission, long lastProjectTimeUTC)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectCreationTimeUTC is not served");
+			NodeOf(executableFolder, projectGuid, permission).CreationTimeUtc = new DateTime(lastProjectTimeUTC, DateTimeKind.Utc);
 		}
 
 		public void JobProjectLastWriteTime(string executableFolder, Guid projectGuid, string permission, long lastProjectTime)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectLastWriteTime is not served");
+			NodeOf(executableFolder, projectGuid, permission).LastWriteTime = new DateTime(lastProjectTime);
 		}
 
 		public void JobProjectLastWriteTimeUTC(string executableFolder, Guid projectGuid, string permission, long lastProjectTimeUTC)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectLastWriteTimeUTC is not served");
+			NodeOf(executableFolder, projectGuid, permission).LastWriteTimeUtc = new DateTime(lastProjectTimeUTC, DateTimeKind.Utc);
 		}
 
 		public long JobProjectAnnotationType(string executableFolder, Guid projectGuid, string permission, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationType is not served");
+			return (long)AnnotationOf(executableFolder, projectGuid, permission, name).Type;
 		}
 
 		public void JobProjectAnnotationRename(string executableFolder, Guid projectGuid, string permission, string name, string newName)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationRename is not served");
+			AnnotationOf(executableFolder, projectGuid, permission, name).Rename(newName);
 		}
 
 		public long JobProjectAnnotationSize(string executableFolder, Guid projectGuid, string permission, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationSize is not served");
+			return AnnotationOf(executableFolder, projectGuid, permission, name).Size;
 		}
 
 		public void JobProjectAnnotationDelete(string executableFolder, Guid projectGuid, string permission, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationDelete is not served");
+			AnnotationOf(executableFolder, projectGuid, permission, name).Delete();
 		}
 
 		public void JobProjectAnnotationInformation(string executableFolder, Guid projectGuid, string permission, string name, out long creationTime, out long creationTimeUTC, out long lastWriteTime, out long lastWriteTimeUTC, out long annotationSize, out PersistentDataAnnotationType annotationType)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationInformation is not served");
+			IPersistentDataAnnotation annotation = AnnotationOf(executableFolder, projectGuid, permission, name);
+			creationTime = annotation.CreationTime.Ticks;
+			creationTimeUTC = annotation.CreationTimeUtc.Ticks;
+			lastWriteTime = annotation.LastWriteTime.Ticks;
+			lastWriteTimeUTC = annotation.LastWriteTimeUtc.Ticks;
+			annotationSize = annotation.Size;
+			annotationType = annotation.Type;
 		}
 
 		public bool JobProjectAnnotationCopyTo(string executableFolder, Guid sourceProjectGuid, string sourcePermission, string sourceAnnotationName, string destinationPermission, Guid destinationProjectGuid, string destinationAnnotationName, string destinationFolder)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationCopyTo is not served");
+			// The last argument names the user of the destination.
+			return AnnotationOf(executableFolder, sourceProjectGuid, sourcePermission, sourceAnnotationName).CopyTo(NodeOf(destinationFolder, destinationProjectGuid, destinationPermission), destinationAnnotationName) != null;
 		}
 
 		public bool JobProjectAnnotationCopyTo(string executableFolder, Guid sourceProjectGuid, string sourcePermission, string sourceAnnotationName, string destinationPermission, Guid destinationProjectGuid, string destinationAnnotationName)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationCopyTo is not served");
+			return AnnotationOf(executableFolder, sourceProjectGuid, sourcePermission, sourceAnnotationName).CopyTo(NodeOf(executableFolder, destinationProjectGuid, destinationPermission), destinationAnnotationName) != null;
 		}
 
 		public bool JobProjectAnnotationMoveTo(string executableFolder, Guid originalJobGuid, string originalAnnotationName, string originalPermission, string newPermission, Guid newJobGuid, string newAnnotationName, string newJobName)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobProjectAnnotationMoveTo is not served");
+			// The same order as JobProjectAnnotationCopyTo: the source's path and name, the destination's path, device, name and user.
+			return AnnotationOf(executableFolder, originalJobGuid, originalAnnotationName, originalPermission).MoveTo(NodeOf(newJobName, newJobGuid, newPermission), newAnnotationName) != null;
 		}
 
 		public void PreferencesSetTimeZoneIndex(string settingId, int value)
@@ -734,92 +1107,94 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string ProjectLastProjectPath(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectLastProjectPath is not served");
+			return FullPathOf(UserOf(settingId).LastProject);
 		}
 
 		public Guid ProjectLastProjectDeviceGuid(string settingId)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectLastProjectDeviceGuid is not served");
+			IPersistentDataProject project = UserOf(settingId).LastProject;
+			return project == null ? Guid.Empty : project.Device.Guid;
 		}
 
 		public string ProjectGetProject(string executableFolder, Guid currentDeviceGuid, string permission, string projectDirectoryPath)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectGetProject is not served");
+			return FullPathOf(JobOf(executableFolder, currentDeviceGuid, permission).GetProject(projectDirectoryPath));
 		}
 
 		public string ProjectCreateProject(string executableFolder, Guid currentDeviceGuid, string permission, string functionProjectPath)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectCreateProject is not served");
+			return JobOf(executableFolder, currentDeviceGuid, permission).CreateProjectBegin(functionProjectPath).FullPath;
 		}
 
 		public string ProjectCreateFunctionProject(string executableFolder, Guid currentDeviceGuid, string permission, string referencePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectCreateFunctionProject is not served");
+			return JobOf(executableFolder, currentDeviceGuid, permission).CreateFunctionProjectBegin(referencePath).FullPath;
 		}
 
 		public string ProjectCreateProjectHidden(string executableFolder, Guid currentDeviceGuid, string permission, string projectDirectoryPath, bool hidden)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectCreateProjectHidden is not served");
+			return JobOf(executableFolder, currentDeviceGuid, permission).CreateProjectBegin(projectDirectoryPath, hidden).FullPath;
 		}
 
 		public string[] ProjectProjects(string folder, Guid currentDeviceGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectProjects is not served");
+			return FullPaths(JobOf(folder, currentDeviceGuid, permission).Projects);
 		}
 
 		public string ProjectTemplateTypeName(string projectPath, Guid currentDeviceGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateTypeName is not served");
+			return ProjectOf(projectPath, currentDeviceGuid, permission).TemplateTypeName;
 		}
 
 		public void ProjectTemplateTypeName(string currentProjectPath, Guid currentDeviceGuid, string permission, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateTypeName is not served");
+			ProjectOf(currentProjectPath, currentDeviceGuid, permission).TemplateTypeName = name;
 		}
 
 		public string ProjectTemplateName(string projectDirectoryPath, Guid currentDeviceGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateName is not served");
+			return ProjectOf(projectDirectoryPath, currentDeviceGuid, permission).TemplateName;
 		}
 
 		public void ProjectTemplateName(string currentProjectPath, Guid currentDeviceGuid, string permission, string name)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateName is not served");
+			ProjectOf(currentProjectPath, currentDeviceGuid, permission).TemplateName = name;
 		}
 
 		public string ProjectTemplateType(string projectDirectoryPath, Guid currentDeviceGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateType is not served");
+			return ProjectOf(projectDirectoryPath, currentDeviceGuid, permission).TemplateType;
 		}
 
 		public void ProjectTemplateType(string projectDirectoryPath, Guid currentDeviceGuid, string permission, string id)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateType is not served");
+			ProjectOf(projectDirectoryPath, currentDeviceGuid, permission).TemplateType = id;
 		}
 
 		public string ProjectTemplateTypeVersion(string projectDirectoryPath, Guid currentDeviceGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateTypeVersion is not served");
+			return ProjectOf(projectDirectoryPath, currentDeviceGuid, permission).TemplateTypeVersion;
 		}
 
 		public void ProjectTemplateTypeVersion(string projectDirectoryPath, Guid currentDeviceGuid, string permission, string version)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplateTypeVersion is not served");
+			ProjectOf(projectDirectoryPath, currentDeviceGuid, permission).TemplateTypeVersion = version;
 		}
 
 		public string ProjectTemplatePath(string currentProjectPath, Guid currentDeviceGuid, string permission)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplatePath is not served");
+			return ProjectOf(currentProjectPath, currentDeviceGuid, permission).TemplatePath;
 		}
 
 		public void ProjectTemplatePath(string currentProjectPath, Guid currentDeviceGuid, string permission, string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectTemplatePath is not served");
+			ProjectOf(currentProjectPath, currentDeviceGuid, permission).TemplatePath = path;
 		}
 
 		public bool ProjectCopyTo(string executableFolder, Guid sourceProjectGuid, string sourcePermission, string destinationPermission, Guid destinationProjectGuid, string newProjectName, string destinationPath)
 		{
-			throw new NotSupportedException("PersistentDataServer.ProjectCopyTo is not served");
+			// The last argument names the user of the destination.
+			return ProjectOf(executableFolder, sourceProjectGuid, sourcePermission).CopyTo(JobOf(destinationPath, destinationProjectGuid, destinationPermission), newProjectName) != null;
 		}
 
 		public float PreferencesGetHeadphoneCompressedGain(string settingId)
@@ -1019,57 +1394,58 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string JobCreateJob(string executableFolder, Guid deviceGuid, string jobName, string devicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobCreateJob is not served");
+			return JobOf(executableFolder, deviceGuid, devicePath).CreateJob(jobName).FullPath;
 		}
 
 		public string[] JobJobs(string executableFolder, Guid deviceGuid, string devicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobJobs is not served");
+			return FullPaths(JobOf(executableFolder, deviceGuid, devicePath).Jobs);
 		}
 
 		public string JobGetJob(string executableFolder, Guid deviceGuid, string originalJobPath, string originalRelativeDevicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobGetJob is not served");
+			// The job of that name in the job at the path; null when there is none.
+			return FullPathOf(JobOf(executableFolder, deviceGuid, originalRelativeDevicePath).GetJob(originalJobPath));
 		}
 
 		public bool JobCopyTo(string executableFolder, Guid originalDeviceGuid, string originalJobPath, string originalRelativeDevicePath, Guid newDeviceGuid, string newJobName, string newRelativeDevicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobCopyTo is not served");
+			return JobOf(executableFolder, originalDeviceGuid, originalRelativeDevicePath, originalJobPath).CopyTo(JobOf(executableFolder, newDeviceGuid, newRelativeDevicePath), newJobName) != null;
 		}
 
 		public bool JobCopyTo(string executableFolder, Guid originalDeviceGuid, string originalJobName, string originalRelativeDevicePath, Guid newDeviceGuid, string newRelativeDevicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobCopyTo is not served");
+			return JobOf(executableFolder, originalDeviceGuid, originalRelativeDevicePath, originalJobName).CopyTo(JobOf(executableFolder, newDeviceGuid, newRelativeDevicePath)) != null;
 		}
 
 		public bool JobMoveTo(string executableFolder, Guid originalDeviceGuid, string originalJobPath, string originalRelativeDevicePath, Guid newDeviceGuid, string newJobName, string newRelativeDevicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobMoveTo is not served");
+			return JobOf(executableFolder, originalDeviceGuid, originalRelativeDevicePath, originalJobPath).MoveTo(JobOf(executableFolder, newDeviceGuid, newRelativeDevicePath), newJobName) != null;
 		}
 
 		public bool JobMoveTo(string executableFolder, Guid originalDeviceGuid, string originalJobName, string originalRelativeDevicePath, Guid newDeviceGuid, string newRelativeDevicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobMoveTo is not served");
+			return JobOf(executableFolder, originalDeviceGuid, originalRelativeDevicePath, originalJobName).MoveTo(JobOf(executableFolder, newDeviceGuid, newRelativeDevicePath)) != null;
 		}
 
 		public bool JobIsValid(string executableFolder, Guid deviceGuid, string jobPath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobIsValid is not served");
+			return JobOf(executableFolder, deviceGuid, jobPath).IsValid;
 		}
 
 		public void JobIsValid(string executableFolder, Guid deviceGuid, string jobPath, bool silent)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobIsValid is not served");
+			JobOf(executableFolder, deviceGuid, jobPath).IsValid = silent;
 		}
 
 		public string JobCreateJobBegin(string executableFolder, Guid deviceGuid, string jobName, string devicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobCreateJobBegin is not served");
+			return JobOf(executableFolder, deviceGuid, devicePath).CreateJobBegin(jobName, false, false).FullPath;
 		}
 
 		public void JobCreateJobEnd(string executableFolder, Guid deviceGuid, string devicePath)
 		{
-			throw new NotSupportedException("PersistentDataServer.JobCreateJobEnd is not served");
+			JobOf(executableFolder, deviceGuid, devicePath).CreateJobEnd();
 		}
 
 		public int PreferencesGetTurnOffAfter(string settingId)
@@ -1144,7 +1520,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public int PersistentDataRemoteVersion()
 		{
-			throw new NotSupportedException("PersistentDataServer.PersistentDataRemoteVersion is not served");
+			return persistentData.Version.Major;
 		}
 
 		public string GetPersistentDataVersion()
@@ -1164,17 +1540,17 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string CreateUser(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.CreateUser is not served");
+			return persistentData.CreateUser(user).FullPath;
 		}
 
 		public string CreateUserBegin(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.CreateUserBegin is not served");
+			return persistentData.CreateUserBegin(user).FullPath;
 		}
 
 		public void CreateUserEnd(string user)
 		{
-			throw new NotSupportedException("PersistentDataServer.CreateUserEnd is not served");
+			UserOf(user).CreateUserEnd();
 		}
 
 		public string[] Users()
@@ -1272,6 +1648,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public void Dispose()
 		{
+			model.PersistentData.Changed -= persistentData_Changed;
 			model = null;
 			serverConnectionHandler = null;
 			connection = null;

@@ -273,6 +273,7 @@ namespace Tests.Comm
                         { "PasswordProtectBZ5503", true },
                         { "WebServerUserName", user },
                         { "WebServerPassword", password },
+                        { "add_Changed", null },
                     }) },
             });
             servers.Add(new Remote(model, port));

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -45,14 +46,16 @@ namespace Tests.Start
             foreach (string d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
         }
 
-        /// <summary>Powers on as Main does.</summary>
-        protected void PowerOn(string root)
+        /// <summary>Powers on as Main does; with remote, remote access on its RemotePort too.</summary>
+        protected void PowerOn(string root, bool remote = false)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             if (CppMessageWindow.MessageWindow == null) new CppMessageWindow();
             Model = new Model(typeof(Program).Assembly, Program.ResourceContext, root, null, ModelMode.Instrument, ModelFlags.None, InstrumentTypes.Type2270);
             DisplayManager = new DisplayManager(Model);
             Model.ModelUsers.Add(DisplayManager);
+            if (remote)
+                Model.ModelUsers.Add(new Remote(Model, int.Parse(ConfigurationManager.AppSettings["RemotePort"])));
             DisplayManager.ShowMain();
         }
 
