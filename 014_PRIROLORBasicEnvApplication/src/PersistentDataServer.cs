@@ -6,11 +6,10 @@ namespace PRIROLOR.BasicEnv.Application
 {
 	/// <summary>
 	/// Serves the model's persistent data to a remote client (IPersistentDataFacade, published by
-	/// Remote through StubIPersistentDataFacade). The calls work on the model's IPersistentData and
-	/// the users, devices, jobs, projects, templates and annotations it holds, named by the paths
-	/// the persistent data gives them; its changes are kept until the client asks for them
-	/// (PersistentDataEvent). An exception of a call (e.g. a path of nothing) is passed back to the
-	/// client by the remote channel.
+	/// Remote through StubIPersistentDataFacade). The instrument-level settings, the user list, the
+	/// licence and resource counts and refreshes come from the model's IPersistentData; the user,
+	/// device, job, project, template, annotation, preference and transducer operations are not
+	/// served and throw NotSupportedException, which the remote channel passes back to the client.
 	/// </summary>
 	public class PersistentDataServer : IPersistentDataFacade, IDisposable
 	{
@@ -176,6 +175,18 @@ namespace PRIROLOR.BasicEnv.Application
 			for (int i = 0; i < names.Length; i++)
 				names[i] = annotations[i].Name;
 			return names;
+		}
+
+		/// <summary>
+		/// The calibrator of the family whose type is named (e.g. 4231), as the calibration page
+		/// chooses one by its type.
+		/// </summary>
+		private IPersistentDataCalibrator CalibratorOf(PRIROLOR.BasicEnv.Hardware.FamilyEnum family, string type)
+		{
+			foreach (IPersistentDataCalibrator calibrator in persistentData.TransducerDatabase.CalibrationSetup.GetCalibrators(family))
+				if (calibrator.CalibratorTypeString == type)
+					return calibrator;
+			throw new ArgumentException("PersistentDataServer: there is no " + family + " calibrator '" + type + "'", "type");
 		}
 
 		/// <summary>
@@ -622,32 +633,35 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string CreateMicrophone(int ID)
 		{
-			throw new NotSupportedException("PersistentDataServer.CreateMicrophone is not served");
+			// A microphone as the transducers page creates it (no part of a pair); the answer is its Id.
+			return persistentData.TransducerDatabase.CreateTransducer((MicrophoneType)ID, MicrophonePartType.NonePart).Id;
 		}
 
 		public string CreateAccelerometer(int ID)
 		{
-			throw new NotSupportedException("PersistentDataServer.CreateAccelerometer is not served");
+			return persistentData.TransducerDatabase.CreateTransducer((AccelerometerType)ID).Id;
 		}
 
 		public string CreateDirect()
 		{
-			throw new NotSupportedException("PersistentDataServer.CreateDirect is not served");
+			return persistentData.TransducerDatabase.CreateTransducer().Id;
 		}
 
 		public void DeleteTransducer(string transducerFolder, bool deleteCalibrator)
 		{
-			throw new NotSupportedException("PersistentDataServer.DeleteTransducer is not served");
+			// Through the model's command, as the transducers page deletes one by its Id: the
+			// transducer's files (its calibrations with it) go, its sockets get the none transducer.
+			model.Commands["DeleteTransducer"].Execute(transducerFolder);
 		}
 
 		public void SelectMicrophoneCalibrator(string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.SelectMicrophoneCalibrator is not served");
+			persistentData.TransducerDatabase.CalibrationSetup.SelectCalibrator(CalibratorOf(PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone, path));
 		}
 
 		public void SelectAccelerometerCalibrator(string path)
 		{
-			throw new NotSupportedException("PersistentDataServer.SelectAccelerometerCalibrator is not served");
+			persistentData.TransducerDatabase.CalibrationSetup.SelectCalibrator(CalibratorOf(PRIROLOR.BasicEnv.Hardware.FamilyEnum.Accelerometer, path));
 		}
 
 		public void SetMicrophoneCalibratorLevel(int transducerLevel)
