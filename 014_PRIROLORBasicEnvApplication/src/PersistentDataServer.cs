@@ -10,9 +10,10 @@ namespace PRIROLOR.BasicEnv.Application
 	/// devices, template folders and preferences, and the selected calibrators' levels come from the
 	/// model's IPersistentData (a user named by its name, a device by its Guid or name, a template node
 	/// by its FullPath; a setter writes through the 013 object, which saves and announces the change);
-	/// the licences and resources from its resource management, argument for argument. A name that
-	/// names nothing is passed back to the client as an ArgumentException. The other operations are not
-	/// served and throw NotSupportedException, which the remote channel passes back to the client.
+	/// the licences and resources from its resource management, argument for argument; the jobs,
+	/// projects, annotations and templates as the PC client's classes address them (user, device Guid,
+	/// path), and the changes since the client last asked. A name or path that names nothing is passed
+	/// back to the client as an ArgumentException.
 	/// </summary>
 	public class PersistentDataServer : IPersistentDataFacade, IDisposable
 	{
@@ -23,61 +24,6 @@ namespace PRIROLOR.BasicEnv.Application
 			this.connection = connection;
 			model.PersistentData.Changed += persistentData_Changed;
 		}
-
-		/// <summary>
-		/// The user of that name (a user is named by its name, its FullPath); a name of no user is
-		/// passed back to the client as an ArgumentException.
-		/// </summary>
-		private IPersistentDataUser UserOf(string name)
-		{
-			IPersistentDataUser user = persistentData.GetUser(name);
-			if (user == null)
-				throw new ArgumentException("PersistentDataServer: there is no user '" + name + "'", "name");
-			return user;
-		}
-
-		private IPersistentDataDevice DeviceOf(string user, Guid guid)
-		{
-			IPersistentDataDevice device = UserOf(user).GetDevice(guid);
-			if (device == null)
-				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no device " + guid.ToString("B"), "guid");
-			return device;
-		}
-
-		private IPersistentDataTemplateFolder TemplateFolderOf(string user, string path)
-		{
-			IPersistentDataTemplateFolder folder = UserOf(user).GetTemplateFolderFromPath(path);
-			if (folder == null)
-				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no template folder '" + path + "'", "path");
-			return folder;
-		}
-
-		/// <summary>
-		/// The path a template node is named by (user@Templates:\Folder\Name), or null for none.
-		/// </summary>
-		private static string FullPathOf(IPersistentDataTemplateNode node)
-		{
-			return node == null ? null : node.FullPath;
-		}
-
-		/// <summary>
-		/// Keeps a granted lock under a new Guid, the lock object by which the client unlocks it; a
-		/// refused lock (null) gives false and the empty Guid.
-		/// </summary>
-		private bool AddLock(IPersistentDataLock dataLock, out Guid lockObject)
-		{
-			lockObject = dataLock == null ? Guid.Empty : Guid.NewGuid();
-			if (dataLock != null)
-			{
-				lock (locks)
-				{
-					locks[lockObject] = dataLock;
-				}
-			}
-			return dataLock != null;
-		}
-
-		private readonly System.Collections.Hashtable locks = new System.Collections.Hashtable();
 
 		/// <summary>
 		/// The job or project at the path. The calls name the user first (whatever the argument is

@@ -65,7 +65,12 @@ namespace Tests.Start
                 Assert.Contains("User@Templates:\\FFT Remote", templates);
                 Assert.DoesNotContain("User@Templates:\\FFT", templates);
 
-                // preference step (20B)
+                // A preference set by the client (PreferencesSetProjectPrefix) is saved in the user's Preferences.xml and read back
+                // (PreferencesGetProjectPrefix); a user of nothing is refused.
+                pc.Call("115", "User", "Remote");
+                Assert.Contains("<Value Name=\"ProjectPrefix\">Remote</Value>", File.ReadAllText(Path.Combine(root, "Users", "User", "Preferences.xml")));
+                Assert.Equal("Remote", pc.Call("116", "User").String());
+                Assert.Throws<ArgumentException>(() => pc.Call("116", "No Such User"));
 
                 // A path of nothing: no job of that name (JobGetJob), the error of the path passed back (JobJobs), and
                 // the instrument answers on.
