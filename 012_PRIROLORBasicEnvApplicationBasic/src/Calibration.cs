@@ -498,7 +498,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// branch never runs.
 				if (calibrationActive && running)
 				{
-					if (calibrationState == CalibrationState.InternalCalibration ||
+					if (calibrationState == CalibrationState.LevelStable ||
 						calibrationState == CalibrationState.InternalCalibration)
 					{
 						// Check input levels
@@ -524,9 +524,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								if (useLowerLevelForTest)
 								{
 									// Start calibration levels
-									if (calibrationState != CalibrationState.InternalCalibration)
+									if (calibrationState != CalibrationState.LevelStable)
 									{
-										calibrationState = CalibrationState.InternalCalibration;
+										calibrationState = CalibrationState.LevelStable;
 										ResetCalibrationCountersAndSums();
 									}
 								}
@@ -543,9 +543,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 								if (!useLowerLevelForTest)
 								{
 									// Start calibration levels
-									if (calibrationState != CalibrationState.InternalCalibration)
+									if (calibrationState != CalibrationState.LevelStable)
 									{
-										calibrationState = CalibrationState.InternalCalibration;
+										calibrationState = CalibrationState.LevelStable;
 										ResetCalibrationCountersAndSums();
 									}
 								}
@@ -564,15 +564,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						}
 						else
 						{
-							if (calibrationState != CalibrationState.InternalCalibration)
+							if (calibrationState != CalibrationState.LevelStable)
 							{
-								calibrationState = CalibrationState.InternalCalibration;
+								calibrationState = CalibrationState.LevelStable;
 								ResetCalibrationCountersAndSums();
 							}
 						}
 					}
 
-					if (calibrationState == CalibrationState.InternalCalibration ||
+					if (calibrationState == CalibrationState.LevelStable ||
 						calibrationState == CalibrationState.InternalCalibration)
 					{
 						// Check input levels
@@ -600,7 +600,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 							if (stdDeviation < 0.1)
 							{
-								if (calibrationState == CalibrationState.InternalCalibration)
+								if (calibrationState == CalibrationState.LevelStable)
 								{
 									// The new sensitivity shifts the current one by the measured
 									// error. For example, 50.0 + (94.0 - 93.6) gives 50.4.

@@ -412,8 +412,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     switch ((CalibrationState)parameter.Value)
                     {
                         case CalibrationState.Success:
+                        case CalibrationState.MeasurementDone:
                             // StopCalibration runs on its own named thread so that this handler
-                            // returns without waiting for calibration to stop.
+                            // returns without waiting for calibration to stop. After the level
+                            // was measured (MeasurementDone) it evaluates the new sensitivity.
                             Thread thread = new Thread(this.StopCalibration);
                             thread.Name = "CalibrationStop";
                             thread.Start();
@@ -434,9 +436,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             calibration.CurrentCalibrationState = CalibrationState.Stopped;
                             break;
 
-                        // Every final result, whether success or any kind of failure, returns the
-                        // calibration to Idle, so the next calibration starts from a known state.
-                        case CalibrationState.MeasurementDone:
+                        // Every failure returns the calibration to Idle, so the next calibration
+                        // starts from a known state.
                         case CalibrationState.Failed:
                         case CalibrationState.FailedFieldCheckLevel:
                         case CalibrationState.LevelStableOutOfRange:

@@ -1912,7 +1912,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.statistics.Leq1sInput = out2CPB.LeqOutput[1];
 
             /* Calibration */
-            this.calibration.Leq100msInput = out2CPB.CalibrationLeq100msOutput[1];
+            this.calibration.Leq100msInput = out2CPB.CalibrationLeq100msOutput[0];
             this.calibration.LeqCpbInput = out2CPB.CpbLeqOutput[1];
         }
 
@@ -4499,7 +4499,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // level as it is, converted to dB for non-microphones.
                 if (inputEnum == InputEnum.TopSocket && calibrator.CalibratorType == PersistentDataCalibratorType.Type4231)
                 {
-                    this.calibration.FrequencyWeight = FreqWeight.A;
+                    // The calibration reads C, a weighting of the CZ pair that the front end
+                    // measures during calibration.
+                    this.calibration.FrequencyWeight = FreqWeight.C;
                     this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.CZ;
                     this.calibration.AutomaticCalibration = true;
 
@@ -4520,7 +4522,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     if (this.model.GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                     {
-                        this.calibration.FrequencyWeight = FreqWeight.A;
+                        this.calibration.FrequencyWeight = FreqWeight.C;
                         this.model.SetupParameters["BroadBandFreqWeight"].Value = BroadBandFreqWeight.CZ;
                         this.calibration.AutomaticCalibration = false;
                         this.calibration.CalibratorLevel = calibrator.ReferenceLevel;
@@ -4567,10 +4569,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             lastCalibrationOK = true;
 
-            // Any state other than Immediately or RangesControlFailed counts as a failed
-            // calibration. The old sensitivity goes back into both the system and the setup
-            // parameter, and the measurement is stopped.
-            if ((this.calibration.CurrentCalibrationState != CalibrationState.Success) &&
+            // Any state other than MeasurementDone (the level measured) or LevelStableOutOfRange
+            // counts as a failed calibration. The old sensitivity goes back into both the system
+            // and the setup parameter, and the measurement is stopped.
+            if ((this.calibration.CurrentCalibrationState != CalibrationState.MeasurementDone) &&
                 (this.calibration.CurrentCalibrationState != CalibrationState.LevelStableOutOfRange))
             {
                 // Init is lowered only for the Stop transition and then put back to the caller's

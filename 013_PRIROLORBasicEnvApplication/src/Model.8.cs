@@ -195,23 +195,20 @@ namespace PRIROLOR.BasicEnv.Application
                         currentParam.ValueDouble = value;
                 }
 
-                // Everything below needs a calibration, so CalibrationSensitivity on the set-up
-                // side and the CIC parameters keep their previous values when there is none. The
-                // later calibration == null branches cannot be reached.
-                if (calibration == null)
-                    return;
+                // Only a calibration sets the set-up Sensitivity; without one it keeps its value,
+                // and the CIC and phase parameters below show that nothing was measured.
+                if (calibration != null)
+                {
+                    // The set-up Sensitivity parameter is stored as a single-precision copy of the
+                    // calibration sensitivity. The exception names the current template, because the
+                    // template is expected to define this parameter.
+                    PRIROLOR.Platform.Utility.IParameter sensitivity = setupParameters["Sensitivity" + channelName];
+                    if (sensitivity == null)
+                        throw new InvalidOperationException(String.Format("Model.UpdateCurrentCalibration - the template model: '{0}' must define the 'Sensitivity' set-up parameter", this.currentTemplate.Name));
+                    sensitivity.ValueSingle = Convert.ToSingle(calibration.Sensitivity);
+                }
 
-                // The set-up Sensitivity parameter is stored as a single-precision copy of the
-                // calibration sensitivity. The exception names the current template, because the
-                // template is expected to define this parameter.
-                PRIROLOR.Platform.Utility.IParameter sensitivity = setupParameters["Sensitivity" + channelName];
-                if (sensitivity == null)
-                    throw new InvalidOperationException(String.Format("Model.UpdateCurrentCalibration - the template model: '{0}' must define the 'Sensitivity' set-up parameter", this.currentTemplate.Name));
-                sensitivity.ValueSingle = Convert.ToSingle(calibration.Sensitivity);
-
-                // The transducer is non-null here, because a calibration was only read when a
-                // transducer was found.
-                IPersistentDataCICCalibration cicCal = transducer.CalibrationHistory.CICCalibration;
+                IPersistentDataCICCalibration cicCal = transducer == null ? null : transducer.CalibrationHistory.CICCalibration;
 
                 currentParam = systemParameters["CICLevel" + channelName];
                 // Double.MinValue marks a CIC level as never measured and is shown as undefined
