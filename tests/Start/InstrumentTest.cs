@@ -85,6 +85,22 @@ namespace Tests.Start
             if (failure != null) throw new Exception("while running", failure);
         }
 
+        /// <summary>Picks an entry of the main menu as a tap on its line does.</summary>
+        protected void Menu(string key)
+        {
+            DisplayManager.MainView.MainForm.BottomPanel.MenuButton.InvokeClick(1, 1);
+            Pick(Model.Localization.GetString(key));
+        }
+
+        /// <summary>Taps the line of the open drop-down list that shows the text.</summary>
+        protected void Pick(string text)
+        {
+            DynamicForm form = DisplayManager.MainView.MainForm;
+            foreach (CppLabel label in (CppLabel[])Field(form.DropDownLists[form.ActiveDropDown], "myLabels"))
+                if (label.Text == text) { label.InvokeClick(1, 1); return; }
+            throw new Exception("no line " + text);
+        }
+
         protected static object Field(object o, string name)
         {
             for (Type t = o.GetType(); t != null; t = t.BaseType)

@@ -92,13 +92,6 @@ namespace Tests.Start
             return pages.ToArray();
         }
 
-        /// <summary>Picks an entry of the main menu as a tap on its line does.</summary>
-        void Menu(string key)
-        {
-            DisplayManager.MainView.MainForm.BottomPanel.MenuButton.InvokeClick(1, 1);
-            Pick(Model.Localization.GetString(key));
-        }
-
         /// <summary>Taps a parameter's line in the tree of the setup (or preferences) page and the value's line in the list it opens.</summary>
         void Choose(IParameter parameter, string value)
         {
@@ -107,15 +100,6 @@ namespace Tests.Start
             view.TreeView.InvokeClick(1, (int)Field(view.TreeView, "activeAt") * CppControlStyle.LineHeight + 1);
             for (int i = 0; i < parameter.ValueDomain.List.Count; i++)
                 if (parameter.ValueDomain.List[i].Value.ToString() == value) Pick(parameter.ValueDomain.List[i].Text);
-        }
-
-        /// <summary>Taps the line of the open drop-down list that shows the text.</summary>
-        void Pick(string text)
-        {
-            DynamicForm form = DisplayManager.MainView.MainForm;
-            foreach (CppLabel label in (CppLabel[])Field(form.DropDownLists[form.ActiveDropDown], "myLabels"))
-                if (label.Text == text) { label.InvokeClick(1, 1); return; }
-            throw new Exception("no line " + text);
         }
 
         /// <summary>Types a text on the keyboard panel and presses its enter key.</summary>

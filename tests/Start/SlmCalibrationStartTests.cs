@@ -125,21 +125,5 @@ namespace Tests.Start
         {
             return ((CppLabel)Field(Field(Field(view, panel), "panel"), "valueLabel")).Text;
         }
-
-        /// <summary>Picks an entry of the main menu as a tap on its line does.</summary>
-        void Menu(string key)
-        {
-            DisplayManager.MainView.MainForm.BottomPanel.MenuButton.InvokeClick(1, 1);
-            Pick(Model.Localization.GetString(key));
-        }
-
-        /// <summary>Taps the line of the open drop-down list that shows the text.</summary>
-        void Pick(string text)
-        {
-            DynamicForm form = DisplayManager.MainView.MainForm;
-            foreach (CppLabel label in (CppLabel[])Field(form.DropDownLists[form.ActiveDropDown], "myLabels"))
-                if (label.Text == text) { label.InvokeClick(1, 1); return; }
-            throw new Exception("no line " + text);
-        }
     }
 }
