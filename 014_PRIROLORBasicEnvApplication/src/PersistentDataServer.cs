@@ -99,9 +99,10 @@ namespace PRIROLOR.BasicEnv.Application
 		}
 
 		/// <summary>
-		/// The path a job or project is named by (user@{device}:\Job\Project), or null for none.
+		/// The path a job, project or template node is named by (user@{device}:\Job\Project,
+		/// user@Templates:\Folder\Name), or null for none.
 		/// </summary>
-		private static string FullPathOf(IPersistentDataNode node)
+		private static string FullPathOf(IPersistentDataAnnotationContainer node)
 		{
 			return node == null ? null : node.FullPath;
 		}
@@ -1599,11 +1600,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string[] UserTemplateFolderCollection(string user, string path)
 		{
-			IPersistentDataTemplateFolderCollection folders = TemplateFolderOf(user, path).TemplateFolders;
-			string[] paths = new string[folders.Count];
-			for (int i = 0; i < paths.Length; i++)
-				paths[i] = folders[i].FullPath;
-			return paths;
+			return FullPaths(TemplateFolderOf(user, path).TemplateFolders);
 		}
 
 		public string[] UserDevices(string user)
@@ -1675,14 +1672,6 @@ namespace PRIROLOR.BasicEnv.Application
 			if (folder == null)
 				throw new ArgumentException("PersistentDataServer: the user '" + user + "' has no template folder '" + path + "'", "path");
 			return folder;
-		}
-
-		/// <summary>
-		/// The path a template node is named by (user@Templates:\Folder\Name), or null for none.
-		/// </summary>
-		private static string FullPathOf(IPersistentDataTemplateNode node)
-		{
-			return node == null ? null : node.FullPath;
 		}
 
 		/// <summary>
