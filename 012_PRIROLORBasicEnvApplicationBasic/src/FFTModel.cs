@@ -2882,7 +2882,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (cmdName == "Save" &&
                 ((MeasMode)(this.model.SetupParameters["MeasurementMode"].Value) == MeasMode.Triggered) &&
-                ((States)(this.model.OutputParameters["MeasurementMachine"].Value) != States.Stored) &&
+                ((MeasurementStateMachine.States)(this.model.OutputParameters["MeasurementMachine"].Value) != MeasurementStateMachine.States.Stored) &&
                 ((AutoSaveMeasurement)(this.model.SetupParameters["AutoSaveMeasurement"].Value) == AutoSaveMeasurement.Off))
             {
                 this.measurementMachine.GUIFeedBack(FeedBack.Store);

@@ -24,17 +24,18 @@ namespace Tests.Start
                 Assert.InRange(r[i], 9000, 9800);        // the recording's 94 dB broadband levels reach LACF, LCZF, LACIeq (dB100)
             Assert.InRange(r[11], -2, 0.5);              // the elapsed time counts the seconds measured
             Assert.Equal(new double[] { 1, 1 }, new[] { r[9], r[10] }); // the paused measurement saved: one project of the job, on disk
+            Assert.Equal(new double[] { 1, 0, 1 }, new[] { r[12], r[13], r[14] }); // Triggered, no auto-save: Save refused while running, allowed once Stored
         }
 
         /// <summary>Starts, is refused at the licence check, measures behind it: [model is FFT, running after the refusal, averages then,
         /// averages measured, highest line of Proc_FFT, TOTAL_FFT, LACF, LCZF, LACIeq, projects after pause and save, FFT project folders,
-        /// elapsed time less the time measured in seconds].</summary>
+        /// elapsed time less the time measured in seconds, then in Triggered mode without auto-save: running, Save allowed then, Save allowed once stored].</summary>
         public double[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            double[] r = new double[12];
+            double[] r = new double[15];
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -65,6 +66,15 @@ namespace Tests.Start
                             if (DateTime.Now < t.AddSeconds(3)) break;
                             r[9] = model.CurrentJob.Projects.Count;
                             r[10] = Directory.GetDirectories(root, "*.FFT.Project", SearchOption.AllDirectories).Length;
+                            model.SetupParameters["MeasurementMode"].SetValue(MeasMode.Triggered);
+                            model.SetupParameters["AutoSaveMeasurement"].SetValue(AutoSaveMeasurement.Off);
+                            StartBehindLicenceCheck(); step++; break;
+                        case 5:
+                            r[12] = (MeasurementStateMachine.States)model.OutputParameters["MeasurementMachine"].Value == MeasurementStateMachine.States.Running ? 1 : 0;
+                            r[13] = model.TemplateModel.CommandAllowed("Save") ? 1 : 0;
+                            IMeasurementMachine machine = (IMeasurementMachine)Machine;
+                            machine.Store(); machine.DataStored();   // what the model's save does around writing the project
+                            r[14] = model.TemplateModel.CommandAllowed("Save") ? 1 : 0;
                             return true;
                     }
                     return false;
