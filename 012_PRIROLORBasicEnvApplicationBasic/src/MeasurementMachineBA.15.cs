@@ -145,7 +145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 frontend.Settings.SetHighPassFilter(channel, Hardware.THpfFrequency.DC);
-                calibration.CurrentCalibrationState = CalibrationState.LevelDetect;
+                calibration.CurrentCalibrationState = CalibrationState.InternalCalibration;
             }
 
             else
@@ -153,9 +153,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 bool store = true;
 
 
-                // Any state other than aborted or failed reaching this branch means the user left
+                // Any state other than measured or out of range reaching this branch means the user left
                 // mid-calibration. The old sensitivity is put back and no result is offered.
-                if (calibration.CurrentCalibrationState != CalibrationState.LevelStable &&
+                if (calibration.CurrentCalibrationState != CalibrationState.MeasurementDone &&
                    calibration.CurrentCalibrationState != CalibrationState.LevelStableOutOfRange)
                 {
 

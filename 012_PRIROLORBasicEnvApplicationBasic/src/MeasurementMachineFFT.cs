@@ -2864,7 +2864,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 frontend.Settings.SetHighPassFilter(channel, Hardware.THpfFrequency.Hz5);
-                calibration.CurrentCalibrationState = Application.CalibrationState.LevelDetect;
+                calibration.CurrentCalibrationState = Application.CalibrationState.InternalCalibration;
                 return;
             }
             else
@@ -2876,7 +2876,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // continue as appropriate
                 // when the internal calibration process has been stopped, suppress any further calcucations
                 // or interpretation
-                if (calibration.CurrentCalibrationState != Application.CalibrationState.Stopped &&
+                if (calibration.CurrentCalibrationState != Application.CalibrationState.MeasurementDone &&
                         calibration.CurrentCalibrationState != Application.CalibrationState.LevelStableOutOfRange)
                 {
                     bool backupInit = Init;

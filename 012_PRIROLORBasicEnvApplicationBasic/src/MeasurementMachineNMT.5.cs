@@ -180,9 +180,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// and puts it back. The caller's Init state must survive the Stop unchanged.
 				bool bWasInit = false; // stateMachine must not be disturbed by the event Init: used by ActionsBeforeChange
 				double deviationFromInitialCalibration = 0.0;
-				// Any state other than Calibrated or CalibrationError counts as an incomplete run.
+				// Any state other than MeasurementDone or LevelStableOutOfRange counts as an incomplete run.
 				// The old sensitivity is put back and no acceptance dialog is shown.
-				if((CalibrationState.Success != calibration.CurrentCalibrationState) && 
+				if((CalibrationState.MeasurementDone != calibration.CurrentCalibrationState) && 
 				   (CalibrationState.LevelStableOutOfRange != calibration.CurrentCalibrationState))
 				{
 					// the calibration did not complete (e.g. it was cancelled by the user),

@@ -152,16 +152,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Both the high-pass filter and the transducer type are restored in the reset
                 // branch.
                 frontend.Settings.SetHighPassFilter(channel, THpfFrequency.Hz01);
-                calibration.CurrentCalibrationState = CalibrationState.LevelDetect;
+                calibration.CurrentCalibrationState = CalibrationState.InternalCalibration;
             }
             else // Re-setting
             {
                 bool storeWarningStopMeasurement = true;
 
-                // Any state other than LevelStable or LevelStableOutOfRange means the
+                // Any state other than MeasurementDone or LevelStableOutOfRange means the
                 // calibration never reached a result. It is treated as unsuccessful and the saved
                 // sensitivity is restored without asking the user.
-                if (calibration.CurrentCalibrationState != CalibrationState.LevelStable &&
+                if (calibration.CurrentCalibrationState != CalibrationState.MeasurementDone &&
                     CalibrationState.LevelStableOutOfRange != calibration.CurrentCalibrationState)
                 {
                     // Init is cleared around the Stop transition and then restored to its previous
