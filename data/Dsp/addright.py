@@ -9,8 +9,11 @@ header/footer of each timer frame (the pair after a header belongs to it). The r
 only, the one that the SLM, CPB, logging and NMT templates measure; building acoustics reads the right one (dual-channel
 BA both). This script copies every left result within its frame to the matching right id (id + 32 for the
 broadband, id + 7 for the CPB spectra) with the level lowered by 3 dB (flags, 0, and "no value", -32768, stay), so that a second channel and
-an intensity spectrum (pressure 3 dB above intensity, flowing away from the probe) are replayed.
-Run from the repository root; a recording that already holds right-channel ids is left as it is.
+an intensity spectrum (pressure 3 dB above intensity, flowing away from the probe) are replayed. The calibrator recordings (*CALIB)
+get the right channel at the left's level: a calibration runs on one channel with the front end stacked on it, both halves
+measuring the calibrator's microphone, and building acoustics reads the stacked channel from the right ids.
+Run from the repository root on the left-only recordings (those of commit 47335ce); a recording that already holds
+right-channel ids is left as it is.
 """
 import glob, struct
 
@@ -19,6 +22,7 @@ DROP = 300  # dB/100
 for path in sorted(glob.glob("data/Dsp/BasicEnv/BZ7222[1-4]*.SIM")):
     if "_" in path.rsplit("/", 1)[1]:
         continue  # FFT recordings have their own layout
+    drop = 0 if path.endswith("CALIB.SIM") else DROP
     data = open(path, "rb").read()
     words = list(struct.unpack("<%dh" % (len(data) // 2), data))
     pairs = [(words[i], words[i + 1]) for i in range(0, len(words) - 1, 2)]
@@ -37,9 +41,9 @@ for path in sorted(glob.glob("data/Dsp/BasicEnv/BZ7222[1-4]*.SIM")):
             right = []
         out.append((w, v))
         if mid < 32:
-            right.append(((w & ~0x7F) | (mid + 32), v if v in (0, -32768) else v - DROP))
+            right.append(((w & ~0x7F) | (mid + 32), v if v in (0, -32768) else v - drop))
         elif 64 <= mid <= 70:
-            right.append(((w & ~0x7F) | (mid + 7), v if v in (0, -32768) else v - DROP))
+            right.append(((w & ~0x7F) | (mid + 7), v if v in (0, -32768) else v - drop))
     out.extend(right)
     flat = [x for p in out for x in p]
     open(path, "wb").write(struct.pack("<%dh" % len(flat), *flat))
