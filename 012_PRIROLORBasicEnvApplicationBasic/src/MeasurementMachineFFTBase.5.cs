@@ -121,10 +121,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         // Value
         case PRIROLOR.Platform.Utility.ParameterChange.Value:
-          // A level change caused by a physical unit change is not confirmed separately. Only a
-          // direct user change asks for confirmation. If the user declines, the change is
-          // cancelled through Fail and ActionsBeforeChange is not run.
-          if (this.physicalUnitChanged == false)
+          // A level change caused by a physical unit change, or made while Init is set (the machine's
+          // own rebuild of the level list), is not confirmed separately. Only a direct user change
+          // asks for confirmation. If the user declines, the change is cancelled through Fail and
+          // ActionsBeforeChange is not run.
+          if (this.physicalUnitChanged == false && !Init)
           {
             if (ConfirmChange(ConfirmedChange.Setup))
             {
