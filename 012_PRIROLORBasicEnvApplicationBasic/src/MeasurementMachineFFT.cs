@@ -2336,30 +2336,30 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case MeasurementStateMachine.States.Buildup:
                         break;
 
-                    // Same as Paused
+                    // Same as Halted
                     case MeasurementStateMachine.States.Error:
-                        outputParameters["MeasState"].Value = Application.States.Paused;
-                        model.CurrentUser.LastMeasState = Application.States.Paused;
+                        outputParameters["MeasState"].Value = Application.States.Stopped;
+                        model.CurrentUser.LastMeasState = Application.States.Stopped;
                         break;
 
                     case MeasurementStateMachine.States.Halted:
-                        outputParameters["MeasState"].Value = Application.States.Paused;
-                        model.CurrentUser.LastMeasState = Application.States.Paused;
+                        outputParameters["MeasState"].Value = Application.States.Stopped;
+                        model.CurrentUser.LastMeasState = Application.States.Stopped;
                         break;
 
                     case MeasurementStateMachine.States.Paused:
                     case MeasurementStateMachine.States.wfstore:
-                        // A paused measurement with data reports Pending; one with no elapsed time
-                        // reports plain Paused.
+                        // A paused measurement with data reports Paused; one with no elapsed time
+                        // reports Stopped, as idle.
                         if (fftDisplayBuffer.ElapsedTime == 0)
-                        {
-                            outputParameters["MeasState"].Value = Application.States.Paused;
-                            model.CurrentUser.LastMeasState = Application.States.Paused;
-                        }
-                        else
                         {
                             outputParameters["MeasState"].Value = Application.States.Stopped;
                             model.CurrentUser.LastMeasState = Application.States.Stopped;
+                        }
+                        else
+                        {
+                            outputParameters["MeasState"].Value = Application.States.Paused;
+                            model.CurrentUser.LastMeasState = Application.States.Paused;
                         }
 
                         break;
@@ -2370,8 +2370,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         break;
 
                     case MeasurementStateMachine.States.Stored:
-                        outputParameters["MeasState"].Value = Application.States.Paused; //continue button need change to pause button ..
-                        model.CurrentUser.LastMeasState = Application.States.Paused;
+                        outputParameters["MeasState"].Value = Application.States.Stopped; //continue button need change to pause button ..
+                        model.CurrentUser.LastMeasState = Application.States.Stopped;
                         break;
 
                     case MeasurementStateMachine.States.WaitForTrigger:
