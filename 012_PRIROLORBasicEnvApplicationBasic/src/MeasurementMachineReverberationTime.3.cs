@@ -191,12 +191,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 }
                 return true;
             // Setup parameters can never change while a timer-driven auto start is active.
-            // Otherwise they can change only in an idle state: Paused, Stored or Stopped.
+            // Otherwise they can change only in an idle state: Halted, Paused, Stored or Stopped.
             case ConfirmedChange.Setup:
                 bool changeAllowed =
                     autoStarter != null && autoStarter.RunByTimer
                         ? false
-                        : stateMachine.CurrentState == RTMeasurementStateMachine.States.Paused ||
+                        : stateMachine.CurrentState == RTMeasurementStateMachine.States.Halted ||
+                          stateMachine.CurrentState == RTMeasurementStateMachine.States.Paused ||
                           stateMachine.CurrentState == RTMeasurementStateMachine.States.Stored ||
                           stateMachine.CurrentState == RTMeasurementStateMachine.States.Stopped;
 

@@ -663,7 +663,8 @@ namespace PRIROLOR.BasicEnv.Hardware
                 }
                 // A pending state change is applied only after the whole block has been read and
                 // the block ended on a footer carrying mCrosB. This keeps the new state out of a
-                // half-delivered block.
+                // half-delivered block. The replay goes on from there, so its timers keep their
+                // phase; only a load or a start from Stopped replays from the beginning.
                 if (newdspState != dspState)
                 {
                     if (index == endIndex)
@@ -671,7 +672,7 @@ namespace PRIROLOR.BasicEnv.Hardware
                         if ((footerTimer & mCrosB) == mCrosB)
                         {
                             dspState = newdspState;
-                            UpdateStateInBuffer(false);
+                            UpdateStateInBuffer(true);
 
                         }
                     }
