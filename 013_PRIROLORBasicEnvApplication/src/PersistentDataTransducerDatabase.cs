@@ -48,8 +48,11 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 noneTransducer = new PersistentDataTransducer(this, NewFileName());
                 noneTransducer.IsNoneTransducer = true;
+                noneTransducer.CreationTimeZone = new PRIROLOR.Platform.Utility.DateTimeZone();
                 noneTransducer.SaveTransducer();
                 transducers.Add(noneTransducer);
+                // Its first calibration, as the model gives each transducer created later: nobody listens yet.
+                noneTransducer.CalibrationHistory.CreateCalibration(noneTransducer.CreationTimeZone, noneTransducer.NominalSensitivity, noneTransducer.CreationTimeZone, "", PersistentDataDefaults.DefaultUserName, InputEnum.TopSocket, PersistentDataCalibrationType.Internal, "", "");
             }
             transducers.Sort();
         }

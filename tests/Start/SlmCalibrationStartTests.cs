@@ -19,6 +19,9 @@ namespace Tests.Start
             Assert.Equal(new[]
             {
                 "CIC level undefined True", "CIC deviation undefined True", // fresh factory data: no CIC measured
+                "history 1",                                            // "None", set to 50 mV/Pa: its first entry follows it
+                "calibration InternalCalibration LevelStable MeasurementDone Success",
+                "sensitivity 50.00 history 2 50.00 today True",         // the program goes on; no free-field microphone: 94.00 dB
                 "history 1",                                            // the new microphone's entry of 50 mV/Pa
                 "calibration InternalCalibration LevelStable MeasurementDone Success", // 94 dB found, stable, accepted
                 "sensitivity 50.87 history 2 50.87 today True",         // 4231 on a free-field microphone: 93.85 dB
@@ -29,7 +32,7 @@ namespace Tests.Start
             }, (string[])InInstrument(null, "Calibrate"));
         }
 
-        /// <summary>The CIC tab on fresh data; a microphone of 50 mV/Pa made on the Transducers page; a calibration, its history page, a measurement with its sensitivity; a calibration on the steady recording, cancelled.</summary>
+        /// <summary>The CIC tab on fresh data; a calibration of "None", the transducer a new instrument starts with; a microphone of 50 mV/Pa made on the Transducers page; a calibration, its history page, a measurement with its sensitivity; a calibration on the steady recording, cancelled.</summary>
         public string[] Calibrate(string root)
         {
             PowerOn(root);
@@ -38,6 +41,7 @@ namespace Tests.Start
             var r = new List<string>();
             string states = null;
             int step = 0;
+            string none = null;
             DateTime t = DateTime.MinValue, started = DateTime.MinValue;
             Run(delegate
             {
@@ -58,11 +62,12 @@ namespace Tests.Start
                         string undefined = model.Localization.GetString("GUI.Undefined");
                         r.Add("CIC level undefined " + Value(page.CurrentViewController, "setupPanelCICLevel").StartsWith(undefined));
                         r.Add("CIC deviation undefined " + Value(page.CurrentViewController, "setupPanelDeviationFromRef").StartsWith(undefined));
-                        Menu("GUI.MainMenu.Transducers"); break;
+                        Menu("GUI.MainMenu.Transducers"); step = 4; break;   // first "None", with no new microphone
                     case 3:
                         ((CppTransducerStatusPanel)Field(page.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
                         Pick(model.Localization.GetString("GUI.Transducers.Microphone")); break;
-                    case 4:   // the user enters the new microphone's sensitivity
+                    case 4:   // the user enters the sensitivity of None, then of the new microphone once it is current
+                        if (transducer.Id == none) { step--; break; }
                         Keys.PutParameter((IParameter)((System.Collections.Hashtable)Field(page.CurrentViewController, "myParameters"))[transducer.Id + "TransducerNominalSensitivity"], 0.05);
                         break;
                     case 5:
@@ -79,6 +84,7 @@ namespace Tests.Start
                         IPersistentDataCalibration entry = transducer.CalibrationHistory.CurrentCalibration;
                         r.Add(states);
                         r.Add(result + string.Format(CultureInfo.InvariantCulture, " {0:f2} today {1}", 1000 * entry.Sensitivity, entry.CalibrationTimeZone.DateTime >= started && entry.CalibrationTimeZone.DateTime <= DateTime.Now));
+                        if (none == null) { none = transducer.Id; Menu("GUI.MainMenu.Transducers"); step = 3; break; }   // then a new microphone
                         foreach (object c in (System.Collections.ArrayList)Field(page.CurrentViewController, "controllers"))   // the history link
                             if (c is SetupLinkController) ((CppLabel)Field(c, "label")).InvokeClick(1, 1);
                         break;
