@@ -239,14 +239,15 @@ namespace PRIROLOR.BasicEnv.Application
 
 		/// <summary>
 		/// The DSP sends levels relative to its full scale; the front end adds this correction of
-		/// each channel to every level it stores.
+		/// each channel to every level it stores. While stacked, both converters measure the stack
+		/// channel's transducer, so its correction serves both.
 		/// </summary>
 		protected void UpdateDBCorrection()
 		{
 			int value;
 			for (TChannels ch = TChannels.Ch1; ch < TChannels.NoOfChannels; ch++)
 			{
-				setupInterface.GetdBCorrection(ch, out value);
+				setupInterface.GetdBCorrection(stacked ? stackChannel : ch, out value);
 				frontend.SetDBCorrection(ch, (short)value);
 			}
 		}
