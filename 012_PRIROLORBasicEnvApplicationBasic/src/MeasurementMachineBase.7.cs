@@ -474,16 +474,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             TInputSignal returnValue = TInputSignal.Direct;
             string ch = Model.ChannelName(channel);
 
-            // At the SoundField input every path returns Voltage. At Input the Prepol1613,
-            // Prepol1615 and ICP families return Pressure with CCLD and Direct without it. Every
-            // other case returns Voltage.
+            // At the top socket every path returns Microphone. At the direct input the three
+            // families return Microphone with CCLD and Direct without it. Every other case
+            // returns Direct.
             switch (input)
             {
                 case InputEnum.TopSocket:
                     switch (family)
                     {
                         case FamilyEnum.Microphone:
-                            returnValue = TInputSignal.Direct;
+                            returnValue = TInputSignal.Microphone;
                             this.setupParameters["SoundField" + ch].Enabled = false;
                             this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                             this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;
@@ -491,7 +491,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             break;
 
                         case FamilyEnum.Auxiliary:
-                            returnValue = TInputSignal.Direct;
+                            returnValue = TInputSignal.Microphone;
                             this.setupParameters["SoundField" + ch].Enabled = false;
                             this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
                             this.setupParameters["WindScreenAutoDetect" + ch].Enabled = false;                            
@@ -499,7 +499,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             break;
 
                         case FamilyEnum.Accelerometer:
-                            returnValue = TInputSignal.Direct;
+                            returnValue = TInputSignal.Microphone;
 
                             // With no microphone type stored, all three sound field settings are
                             // disabled, as for the prepolarized families.
@@ -564,9 +564,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                             break;                            
 
-                        // Other families change no parameter states here and fall back to Voltage.
+                        // Other families change no parameter states here and fall back to Microphone.
                         default:
-                            returnValue = TInputSignal.Direct;
+                            returnValue = TInputSignal.Microphone;
                             break;
                     }
 
