@@ -2030,7 +2030,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             switch (change)
             {
-                case Application.ConfirmedChange.AutoSuspend:
+                case Application.ConfirmedChange.Setup:
                     return true;
 
                 case Application.ConfirmedChange.Project:
@@ -2145,7 +2145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     return true;
 
-                case Application.ConfirmedChange.Setup:
+                case Application.ConfirmedChange.AutoSuspend:
                     if (autoStarter != null && autoStarter.RunByTimer)
                     {
                         return false;
