@@ -17,14 +17,14 @@ namespace Tests.Start
         public void CalibratesOnEachTemplateToTheCalibratorsSensitivity()
         {
             string[] r = (string[])InInstrument(null, "Calibrate");
-            // each: 94 dB found and measured, the new sensitivity accepted (4231 on a free-field microphone: 93.85 dB) and held by the history's new entry
-            Assert.Equal(Array.ConvertAll(new[] { "FFT", "Reverberation Time", "Noise Monitoring", "Building Acoustics", "Dual Channel Building Acoustics", "Dual Channel Building Acoustics Ch2" },
+            // each: 94 dB found and measured, the new sensitivity accepted (4231 on a free-field microphone: 93.85 dB) and held by the history's new entry; the loaded FFT reads the microphone's 50 mV/Pa and calibrates twice in a row
+            Assert.Equal(Array.ConvertAll(new[] { "FFT loaded 50.00", "FFT again", "Reverberation Time", "Noise Monitoring", "Building Acoustics", "Dual Channel Building Acoustics", "Dual Channel Building Acoustics Ch2" },
                 name => name + " CalibrationPageController MeasurementDone Success sensitivity 50.87 history +1 50.87"), r);
         }
 
         static readonly string[] templates = { "FFT", "Reverberation Time", "Noise Monitoring", "Building Acoustics", "Dual Channel Building Acoustics" };
 
-        /// <summary>A microphone of 50 mV/Pa made on the Transducers page; each template loaded, its Calibration page, the calibration on the simulator's calibrator recording to its end; dual BA's second channel chosen on the page's channel panel.</summary>
+        /// <summary>A microphone of 50 mV/Pa made on the Transducers page; each template loaded, its Calibration page, the calibration on the simulator's calibrator recording to its end (on FFT twice in a row); dual BA's second channel chosen on the page's channel panel.</summary>
         public string[] Calibrate(string root)
         {
             PowerOn(root);
@@ -70,7 +70,9 @@ namespace Tests.Start
                         name = templates[template];
                         Keys.PutCommand("LoadTemplateCommand", "User@Templates:\\" + name);
                         t = DateTime.Now.AddSeconds(5); break;
-                    case 5: Menu("GUI.MainMenu.Calibration"); if (channel == TChannels.Ch2) step = 20; break;
+                    case 5:
+                        if (template == 0) name += string.Format(CultureInfo.InvariantCulture, " loaded {0:f2}", 1000 * model.SetupParameters[sensitivity].ValueSingle);
+                        Menu("GUI.MainMenu.Calibration"); if (channel == TChannels.Ch2) step = 20; break;
                     case 6:   // the calibrator on the microphone: the simulator's calibrator recording
                         name += " " + page.GetType().Name;
                         entries = transducer.CalibrationHistory.Calibrations.Count;
@@ -80,6 +82,7 @@ namespace Tests.Start
                         if (!states.EndsWith("Success") && !states.EndsWith("Failed") && !states.EndsWith("UserReject")) { step--; break; }
                         r.Add(string.Format(CultureInfo.InvariantCulture, "{0}{1} sensitivity {2:f2} history +{3} {4:f2}", name, states.Replace(" LevelStable", "").Replace(" InternalCalibration", ""),
                             1000 * model.SetupParameters[sensitivity].ValueSingle, transducer.CalibrationHistory.Calibrations.Count - entries, 1000 * transducer.CalibrationHistory.CurrentCalibration.Sensitivity));
+                        if (template == 0 && r.Count == 1) { name = "FFT again"; step = 6; break; }   // FFT: the same calibration again on its page
                         form.TitlePanel.ReturnButton.InvokeClick(1, 1);
                         if (channel == TChannels.Ch1 && name.StartsWith("Dual")) { channel = TChannels.Ch2; step = 0; break; }   // a microphone on channel 2
                         channel = TChannels.Ch1; sensitivity = "Sensitivity";
