@@ -49,6 +49,7 @@ namespace PRIROLOR.BasicEnv.Application
                 noneTransducer = new PersistentDataTransducer(this, NewFileName());
                 noneTransducer.IsNoneTransducer = true;
                 noneTransducer.CreationTimeZone = new PRIROLOR.Platform.Utility.DateTimeZone();
+                noneTransducer.nominalSensitivity = 0.05;   // the 50 mV/Pa that the machines set up a channel with
                 noneTransducer.SaveTransducer();
                 transducers.Add(noneTransducer);
                 // Its first calibration, as the model gives each transducer created later: nobody listens yet.

@@ -19,7 +19,7 @@ namespace Tests.Start
             Assert.Equal(new[]
             {
                 "CIC level undefined True", "CIC deviation undefined True", // fresh factory data: no CIC measured
-                "history 1",                                            // "None", set to 50 mV/Pa: its first entry follows it
+                "history 1",                                            // "None" at 50 mV/Pa: its first entry, from its creation
                 "calibration InternalCalibration LevelStable MeasurementDone Success",
                 "sensitivity 50.00 history 2 50.00 today True",         // the program goes on; no free-field microphone: 94.00 dB
                 "history 1",                                            // the new microphone's entry of 50 mV/Pa
@@ -71,7 +71,7 @@ namespace Tests.Start
                         Keys.PutParameter((IParameter)((System.Collections.Hashtable)Field(page.CurrentViewController, "myParameters"))[transducer.Id + "TransducerNominalSensitivity"], 0.05);
                         break;
                     case 5:
-                        if (model.SetupParameters["Sensitivity"].ValueSingle != 0.05f || !Paused) { step--; break; }
+                        if (model.SetupParameters["Sensitivity"].ValueSingle != 0.05f || !Paused || ((System.Collections.ICollection)Field(form, "locks")).Count != 0) { step--; break; }   // the entry taken
                         Menu("GUI.MainMenu.Calibration"); break;
                     case 6: ((CppLabel[])Field(form.ViewTabPanel, "myLabels"))[0].InvokeClick(1, 1); break;   // the details tab
                     case 7:   // the calibrator on the microphone: the simulator's calibrator recording
