@@ -52,7 +52,8 @@ namespace PRIROLOR.BasicEnv.Application
                 noneTransducer.nominalSensitivity = 0.05;   // the 50 mV/Pa that the machines set up a channel with
                 noneTransducer.SaveTransducer();
                 transducers.Add(noneTransducer);
-                // Its first calibration, as the model gives each transducer created later: nobody listens yet.
+                // Its first calibration, as the model gives each transducer created later on its Created event;
+                // that event is not sent from here, while the database is still being built.
                 noneTransducer.CalibrationHistory.CreateCalibration(noneTransducer.CreationTimeZone, noneTransducer.NominalSensitivity, noneTransducer.CreationTimeZone, "", PersistentDataDefaults.DefaultUserName, InputEnum.TopSocket, PersistentDataCalibrationType.Internal, "", "");
             }
             transducers.Sort();
