@@ -657,9 +657,9 @@ namespace PRIROLOR.BasicEnv.Application
         spectrum.DisplayRangeInUse = false;
         if (parameter != null)
         {
-          // Descriptor slot 13 holds the x-axis description; a parameter without it leaves the
+          // The axis descriptor holds the x-axis description; a parameter without it leaves the
           // axis as it was, but the display range is still cleared.
-          AxisDescriptor xAxisValues = (AxisDescriptor)parameter.Descriptors[13];
+          AxisDescriptor xAxisValues = (AxisDescriptor)parameter.Descriptors[AxisDescriptor.DescriptorType];
           if (xAxisValues != null)
           {
             CppSpectrumView.AllBandWidths bandWidth;

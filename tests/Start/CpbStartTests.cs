@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Xunit;
 
@@ -20,12 +22,14 @@ namespace Tests.Start
             Assert.InRange(r[12], 2, 3);
             Assert.Equal(new[] { 0, short.MinValue }, new[] { r[8], r[9] });     // reset clears the bands
             Assert.Equal(new[] { 11, 8000 }, new[] { r[10], r[11] });           // 1/1 octaves: 11 bands
+            Assert.Equal(new[] { 11, 8000 }, new[] { r[15], r[16] });          // saved, opened from the Explorer: the viewer's spectrum has them
         }
 
         /// <summary>
         /// Starts (refused), measures 1/3 octaves behind the licence check, pauses, back-erases, continues, pauses,
         /// resets, switches the setup's bandwidth to octaves and measures again: the defined bands and top band level
-        /// at each step, and the elapsed seconds around the back-erase.
+        /// at each step, and the elapsed seconds around the back-erase; then saves and taps the project's line on the
+        /// Explorer page: the bands of the viewer's spectrum (-1: no spectrum view).
         /// </summary>
         public int[] Measure(string root)
         {
@@ -34,7 +38,7 @@ namespace Tests.Start
             Model model = Model;
             IParameter bands = null, elapsed = null;
             int step = 0;
-            int[] r = new int[15];
+            int[] r = new int[17];
             DateTime t = DateTime.MinValue;
             Run(delegate
                 {
@@ -58,11 +62,27 @@ namespace Tests.Start
                             step++; t = DateTime.Now; break;
                         case 6: if (waited) { StartBehindLicenceCheck(); step++; } break;
                         case 7: if (seconds >= 3) { keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
-                        case 8: if (waited) { Bands(bands, r, 10); return true; } break;
+                        case 8: if (waited) { Bands(bands, r, 10); keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 9: if (waited) { DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now.AddSeconds(-1); } break;
+                        case 10: if (waited) { TapInExplorer(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now.AddSeconds(18); } break;
+                        case 11:
+                            ArrayList views = (ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "viewerPageController"), "viewList");
+                            if (views.Count < 2 && !waited) break;
+                            IParameter shown = views.Count < 2 ? null : ((SpectrumController)((ArrayList)Field(views[1], "controllers"))[3]).MainParameter(0);
+                            r[15] = -1;
+                            if (shown != null) Bands(shown, r, 15);
+                            return true;
                     }
                     return false;
                 }, 90);
             return r;
+        }
+
+        /// <summary>Taps the project's line on the Explorer page, as SlmJobsStartTests does.</summary>
+        void TapInExplorer(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>The number of defined bands and the highest band level (dB100).</summary>

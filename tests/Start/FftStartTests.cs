@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
+using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Xunit;
 
@@ -25,17 +27,19 @@ namespace Tests.Start
             Assert.InRange(r[11], -2, 0.5);              // the elapsed time counts the seconds measured
             Assert.Equal(new double[] { 1, 1 }, new[] { r[9], r[10] }); // the paused measurement saved: one project of the job, on disk
             Assert.Equal(new double[] { 1, 0, 1 }, new[] { r[12], r[13], r[14] }); // Triggered, no auto-save: Save refused while running, allowed once Stored
+            Assert.Equal(r[15], r[16]);                  // the saved project opened from the Explorer: the viewer's FFT spectrum is the one saved
         }
 
         /// <summary>Starts, is refused at the licence check, measures behind it: [model is FFT, running after the refusal, averages then,
         /// averages measured, highest line of Proc_FFT, TOTAL_FFT, LACF, LCZF, LACIeq, projects after pause and save, FFT project folders,
-        /// elapsed time less the time measured in seconds, then in Triggered mode without auto-save: running, Save allowed then, Save allowed once stored].</summary>
+        /// elapsed time less the time measured in seconds, then in Triggered mode without auto-save: running, Save allowed then, Save allowed once stored,
+        /// highest line of Proc_FFT saved, of the spectrum in the viewer once the saved project's line is tapped on the Explorer page (-1: no view)].</summary>
         public double[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            double[] r = new double[15];
+            double[] r = new double[17];
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -64,6 +68,7 @@ namespace Tests.Start
                         case 3: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); t = DateTime.Now; step++; } break;
                         case 4:
                             if (DateTime.Now < t.AddSeconds(3)) break;
+                            foreach (double v in (double[])model.OutputParameters["Proc_FFT"].Value) r[15] = Math.Max(r[15], v);
                             r[9] = model.CurrentJob.Projects.Count;
                             r[10] = Directory.GetDirectories(root, "*.FFT.Project", SearchOption.AllDirectories).Length;
                             model.SetupParameters["MeasurementMode"].SetValue(MeasMode.Triggered);
@@ -75,12 +80,27 @@ namespace Tests.Start
                             IMeasurementMachine machine = (IMeasurementMachine)Machine;
                             machine.Store(); machine.DataStored();   // what the model's save does around writing the project
                             r[14] = model.TemplateModel.CommandAllowed("Save") ? 1 : 0;
+                            DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); t = DateTime.Now; step++; break;
+                        case 6: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(model.CurrentJob.Projects[0].Name); t = DateTime.Now; step++; } break;
+                        case 7:
+                            ArrayList views = (ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "viewerPageController"), "viewList");
+                            if (views.Count == 0 && DateTime.Now < t.AddSeconds(20)) break;
+                            r[16] = -1;
+                            if (views.Count > 0)
+                                foreach (double v in (double[])((FFTSpectrumController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter(0).Value) r[16] = Math.Max(r[16], v);
                             return true;
                     }
                     return false;
                 });
             r[0] = model.TemplateModel is FFTModel ? 1 : 0;
             return r;
+        }
+
+        /// <summary>Taps the project's line on the Explorer page, as SlmJobsStartTests does.</summary>
+        void TapInExplorer(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
     }
 }
