@@ -549,7 +549,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					// The temporary relation "SxRy" is stored under its measurement name; any
 					// other selector is already the relation name.
 					string relationName = relationSelector == "SxRy" ? existingRelation.MeasurementName : relationSelector;
-					IPersistentDataRelation existingRelationbyName = this.model.CurrentFunctionProject.Functions["T2"].Relations[relationName];
+					IPersistentDataRelation existingRelationbyName = existingRelation = this.model.CurrentFunctionProject.Functions["T2"].Relations[relationName];
 					MeasurementMode measModeObj = (MeasurementMode)this.model.SetupParameters["ReverbMeasurementMode"].Value;
 					bool serialMeas = MeasurementMode.Serial == measModeObj;
 

@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Reflection;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
+using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Xunit;
 
@@ -18,18 +20,20 @@ namespace Tests.Start
             Assert.Equal("RunningImpulse", r[1]);
             foreach (string t in r[2].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
             foreach (string t in r[3].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
+            Assert.Equal(r[2], r[4]);   // saved, opened from the Explorer: the viewer's RT spectrum holds the T20 measured
         }
 
         /// <summary>
         /// Starts (refused at the licence check), then starts behind it: the simulator's decay recording triggers the
         /// impulse decay. Returns the template model and state after the refused start, the state while the decay is
-        /// recorded, and T20 and T30 per band (10 ms) as the decay recorder evaluates them.
+        /// recorded, and T20 and T30 per band (10 ms) as the decay recorder evaluates them; then saves and taps the project's
+        /// line on the Explorer page: the viewer's RT spectrum per band.
         /// </summary>
         public string[] Measure(string root)
         {
             PowerOn(root);
             int step = 0;
-            string refused = null, recording = null;
+            string refused = null, recording = null, viewed = "no view";
             short[] t20 = null, t30 = null;
             DateTime t = DateTime.MaxValue;
             Run(delegate
@@ -49,19 +53,34 @@ namespace Tests.Start
                             if ((int)Field(decay, "decayCount") == 0 || state == RTMeasurementStateMachine.States.WaitForTrigger) break;
                             recording = state.ToString();
                             // The evaluated decay, taken as the recorder reports it.
-                            System.Windows.Forms.Form form = DisplayManager.MainView.MainForm;
                             ((ReverberationDecay)decay).StateChange += delegate(ReverberationDecay.ReverberationDecayState change, object data)
                             {
                                 if (change != ReverberationDecay.ReverberationDecayState.Stopped) return;
-                                t20 = (short[])((ReverberationDecay)decay).T20Output.Clone();
+                                t = DateTime.Now;
                                 t30 = (short[])((ReverberationDecay)decay).T30Output.Clone();
-                                form.BeginInvoke((Action)form.Close);
+                                t20 = (short[])((ReverberationDecay)decay).T20Output.Clone();
                             };
                             step++; break;
+                        case 3: if (t20 != null && DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); t = DateTime.Now; step++; } break;
+                        case 4: if (DateTime.Now > t.AddSeconds(3)) { DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); t = DateTime.Now; step++; } break;
+                        case 5: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(Model.CurrentJob.Projects[0].Name); t = DateTime.Now; step++; } break;
+                        case 6:
+                            ArrayList views = (ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "viewerPageController"), "viewList");
+                            if (views.Count == 0 && DateTime.Now < t.AddSeconds(20)) break;
+                            IParameter shown = views.Count == 0 ? null : ((RTSpectrumController)((ArrayList)Field(views[0], "controllers"))[3]).MainParameter(0);
+                            if (shown != null) viewed = shown.Undefined ? "undefined" : string.Join(",", (short[])shown.Value);
+                            return true;
                     }
                     return false;
                 }, 90);
-            return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30) };
+            return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30), viewed };
+        }
+
+        /// <summary>Taps the project's line on the Explorer page, as SlmJobsStartTests does.</summary>
+        void TapInExplorer(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>What PauseContinue does after the licence check, on the reverberation time state machine.</summary>
