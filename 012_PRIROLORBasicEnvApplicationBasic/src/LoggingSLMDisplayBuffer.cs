@@ -322,6 +322,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					recording.StartTime = periodStart;
 					recording.CreateEnd();
+					recording.Rewind();   // written and, for the views, read back while it is written: both in random-access mode
 				}
 				recording.SetTime(BKDateTime.FromSeconds((periodStart - recording.StartTime).TotalSeconds));
 				for (int i = 0; i < outputs.Length; i++)

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Linq;
 using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Xunit;
 
@@ -19,19 +21,21 @@ namespace Tests.Start
             Assert.Equal(1, r[3]);
             Assert.Equal(1, r[4]);
             Assert.InRange(r[5], 1, short.MaxValue);
-            Assert.Equal(new[] { 7, 19, 23 }, r.Skip(6));
+            Assert.InRange(r[6], 7000, 9000);            // the profile view's graph: LACeq logged (dB100)
+            Assert.InRange(r[7], 7000, 9000);            // the overview view's parameter: the first interval's maximum
+            Assert.Equal(new[] { 7, 19, 23 }, r.Skip(8));
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
         /// logged intervals, overview values set, projects added, logging recording in the saved project, and
-        /// Lday, Levening or Lnight, the one the clock falls in, and the day, evening and night start hours of the template as shipped.
+        /// Lday, Levening or Lnight, the one the clock falls in, the first level of the profile view's graph and the first maximum of the overview view, and the day, evening and night start hours of the template as shipped.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0;
+            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -54,13 +58,15 @@ namespace Tests.Start
                                 indicator = Convert.ToInt32(model.OutputParameters[CurrentPeriod()].Value);
                             }
                             break;
-                        case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
-                        case 4: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                        case 3: if (DateTime.Now > t.AddSeconds(1)) { Tab(1); step++; t = DateTime.Now; } break;   // the profile
+                        case 4: if (DateTime.Now > t.AddSeconds(2)) { profiled = ((short[])Field(((ArrayList)Field(Panel(), "graphs"))[0], "yValues"))[0]; Tab(2); step++; t = DateTime.Now; } break;   // the overview
+                        case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 6: if (DateTime.Now > t.AddSeconds(3)) return true; break;
                     }
                     return false;
                 }, 90);
             bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator }
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator, profiled, overviewed }
                 .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).ToArray();
         }
 
@@ -70,5 +76,11 @@ namespace Tests.Start
             int hour = DateTime.Now.Hour;
             return hour >= 7 && hour < 19 ? "Lday" : hour >= 19 && hour < 23 ? "Levening" : "Lnight";
         }
+
+        /// <summary>Taps the measurement page's tab of the view of that index.</summary>
+        void Tab(int view) { ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1); }
+
+        /// <summary>The first panel controller of the view that the measurement page shows.</summary>
+        static object Panel() { return ((ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Linq;
 using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Xunit;
 
@@ -19,17 +21,20 @@ namespace Tests.Start
             Assert.InRange(r[3], 1, 1000);
             Assert.Equal(1, r[4]);
             Assert.Equal(1, r[5]);
+            Assert.InRange(r[6], 7000, 9000);            // the profile view's graph: LACeq logged (dB100)
+            Assert.InRange(r[7], 7000, 9000);            // the overview view's parameter: the first interval's maximum
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs behind it, pauses and saves: logged spectra when refused, logged
-        /// spectra, bands in a logged spectrum, overview values set, projects added, logging recording in the saved project.
+        /// spectra, bands in a logged spectrum, overview values set, projects added, logging recording in the saved project,
+        /// the first level of the profile view's graph and the first maximum of the overview view.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, bands = 0, overview = 0;
+            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, bands = 0, overview = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -52,13 +57,21 @@ namespace Tests.Start
                                 overview = ((short[])model.OutputParameters["LoggingOverview"].Value).Count(v => v != 0);
                             }
                             break;
-                        case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
-                        case 4: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                        case 3: if (DateTime.Now > t.AddSeconds(1)) { Tab(1); step++; t = DateTime.Now; } break;   // the profile
+                        case 4: if (DateTime.Now > t.AddSeconds(2)) { profiled = ((short[])Field(((ArrayList)Field(Panel(), "graphs"))[0], "yValues"))[0]; Tab(2); step++; t = DateTime.Now; } break;   // the overview
+                        case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 6: if (DateTime.Now > t.AddSeconds(3)) return true; break;
                     }
                     return false;
                 }, 90);
             bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
-            return new int[] { refused, logged, bands, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0 };
+            return new int[] { refused, logged, bands, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, profiled, overviewed };
         }
+
+        /// <summary>Taps the measurement page's tab of the view of that index.</summary>
+        void Tab(int view) { ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1); }
+
+        /// <summary>The first panel controller of the view that the measurement page shows.</summary>
+        static object Panel() { return ((ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
     }
 }

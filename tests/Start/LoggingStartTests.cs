@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using PRIROLOR.BasicEnv.Storage;
@@ -21,19 +22,21 @@ namespace Tests.Start
             Assert.InRange(r[2], 1, 1000);
             Assert.Equal(1, r[3]);
             Assert.Equal(r[1], r[4]);
+            Assert.InRange(r[5], 7000, 9000);            // the profile view's graph: the recording's 80 dB (LACeq, dB100) logged
+            Assert.InRange(r[6], 7000, 9000);            // the overview view's parameter: the first interval's maximum
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs 65 s of 1 s intervals behind it (past the minute save), pauses
         /// and saves: logged intervals when refused, profile entries, overview values set, projects added, entries
-        /// of the saved project's logging recording.
+        /// of the saved project's logging recording, the first level of the profile view's graph and the first maximum of the overview view.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             CommandDispatcher keys = Keys;
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0;
+            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -58,15 +61,17 @@ namespace Tests.Start
                             if (DateTime.Now > t.AddSeconds(1))
                             {
                                 logged = profile.NumberEntries;
-                                projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now;
+                                Tab(1); step++; t = DateTime.Now;   // the profile
                             }
                             break;
-                        case 4: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                        case 4: if (DateTime.Now > t.AddSeconds(2)) { profiled = ((short[])Field(((ArrayList)Field(Panel(), "graphs"))[0], "yValues"))[0]; Tab(2); step++; t = DateTime.Now; } break;   // the overview
+                        case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 6: if (DateTime.Now > t.AddSeconds(3)) return true; break;
                     }
                     return false;
                 }, 120);
             IStorageRecording recording = model.CurrentProject == null ? null : model.CurrentProject.StorageFolder.GetRecording("LoggingData");
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recording == null ? -1 : Entries(recording) };
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recording == null ? -1 : Entries(recording), profiled, overviewed };
         }
 
         /// <summary>Number of entries in a saved recording, read back the way the program reads one.</summary>
@@ -84,5 +89,11 @@ namespace Tests.Start
             }
             finally { open.Close(); }
         }
+
+        /// <summary>Taps the measurement page's tab of the view of that index.</summary>
+        void Tab(int view) { ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1); }
+
+        /// <summary>The first panel controller of the view that the measurement page shows.</summary>
+        static object Panel() { return ((ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
     }
 }

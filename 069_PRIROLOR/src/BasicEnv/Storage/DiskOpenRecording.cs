@@ -456,7 +456,7 @@ namespace PRIROLOR.BasicEnv.Storage
 
 				try
 				{
-					if (!randomAccess)
+					if (randomAccess)
 						CloseBlock();		// seeks to end of data
 
 					// dispose signal groups first
@@ -1434,7 +1434,7 @@ namespace PRIROLOR.BasicEnv.Storage
 		/// </summary>
 		private void WriteBlock()
 		{
-			RequireRandomAccess(false);
+			RequireRandomAccess(true);
 
 			dataFileStream.Seek(0, SeekOrigin.End);
 
@@ -2167,7 +2167,7 @@ namespace PRIROLOR.BasicEnv.Storage
 		/// </summary>
 		public void CloseBlock()
 		{
-			RequireRandomAccess(false);
+			RequireRandomAccess(true);
 			lock (this)
 			{
 				if (writeInfo.isDirty)
