@@ -1379,7 +1379,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			CreateAddToGroupOutputParameter(model, parameters, outputParameters, "PersistentOverload-Group", "PersistentOverload-ProfileFast",
 				OutputParameterGroupIndex.Fast, 0, ParameterDataType.Boolean, null, null, true);
 			CreateAddResultOutputParameter(model, parameters, outputParameters, "PersistentOverload-Group", "PersistentOverload-Result",
-				0, ParameterDataType.Boolean, null, null);
+				0, ParameterDataType.Boolean, null, null).UndefinedValue = false;
 
 			// Fast (100 ms) logged values
 			string[] fastNames = { "LAeq100ms", "LAF100ms", "LAS100ms" };

@@ -884,7 +884,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       BroadBandFreqWeight broadBandFreqWeight;
       FreqWeight peakFreqWeight;
 
-      // Without measurement support every weighting is set to None instead of being read from the
+      // Without measurement support every weighting is set to Z instead of being read from the
       // front-end settings.
       if ( measurementsSupported )
       {
@@ -893,8 +893,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
       else
       {
-        broadBandFreqWeight = BroadBandFreqWeight.NoOfBroadBandFreqWeights;
-        peakFreqWeight = FreqWeight.NoFreqWeight;
+        broadBandFreqWeight = BroadBandFreqWeight.ZZ;
+        peakFreqWeight = FreqWeight.Z;
       }
 
       DisplayBufferBase.SetBroadBandFreqWeight( model, slowMeasurementOutputs, broadBandFreqWeight );
@@ -911,7 +911,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       }
       else
       {
-        cpbFreqWeight = FreqWeight.NoFreqWeight;
+        cpbFreqWeight = FreqWeight.Z;
       }
 
       DisplayBufferBase.SetCPBFreqWeight( model, slowMeasurementOutputs, cpbFreqWeight );

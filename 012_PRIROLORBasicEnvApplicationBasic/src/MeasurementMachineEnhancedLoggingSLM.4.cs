@@ -266,7 +266,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			BroadBandFreqWeight broadBandFreqWeight;
 			FreqWeight peakFreqWeight;
-			// Without measurement results, the weightings are shown as undefined rather than as
+			// Without measurement results, the weightings are Z rather than
 			// the current front end settings.
 			if (measurementsSupported == true)
 			{
@@ -275,8 +275,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			else
 			{
-				broadBandFreqWeight = BroadBandFreqWeight.NoOfBroadBandFreqWeights;
-				peakFreqWeight = FreqWeight.NoFreqWeight;
+				broadBandFreqWeight = BroadBandFreqWeight.ZZ;
+				peakFreqWeight = FreqWeight.Z;
 			}
 
 			DisplayBufferBase.SetBroadBandFreqWeight(this.model, this.slowMeasurementOutputs, broadBandFreqWeight);

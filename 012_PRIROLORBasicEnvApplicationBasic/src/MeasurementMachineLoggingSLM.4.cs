@@ -695,7 +695,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			else
 			{
 				bfw = BroadBandFreqWeight.ZZ;
-				pfw = FreqWeight.NoFreqWeight;
+				pfw = FreqWeight.Z;
 			}
 			
 			// Handle output parameters with broadband frequency weight

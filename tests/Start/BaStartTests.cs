@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Reflection;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
@@ -31,16 +32,17 @@ namespace Tests.Start
             Assert.Equal(7700, r[12]);              // B2 room average at 1 kHz, from the saved B2 position
             Assert.Equal(430, r[13]);               // DnT at 1 kHz: D corrected for B2 (L2 - B2 < 6 dB: 1.3 dB) + 10 lg(T2 / 0.5 s)
             Assert.True(r[14] > 1);                 // the result formula list offers the standard's formulas from the start
+            Assert.Equal(130, r[15]);               // the saved project opened in the Viewer: its result view holds the project's D at 1 kHz (the formula saved with it), corrected for B2 (1.3 dB)
         }
 
-        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start.</summary>
+        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start; then the project opened from the Explorer: the D at 1 kHz that the Viewer's result view holds.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             IParameter formula = null;
             int step = 0;
-            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0;
+            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0, viewed = short.MinValue;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -111,11 +113,23 @@ namespace Tests.Start
                                     string text = ((CppValuePanel)Field(c, "panel")).ValueText;
                                     shown = (short)(text.Length > 0 && char.IsDigit(text[0]) ? 1 : 0);
                                 }
-                            return true;
+                            DisplayManager.MainView.ApplicationController.OnEnterExplorerPage();
+                            step++; t = DateTime.Now; break;
+                        case 18: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 19:
+                            ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "viewerPageController");
+                            ArrayList views = (ArrayList)Field(viewer, "viewList");
+                            if (viewer.currentModel != null && views.Count > 0)
+                            {
+                                IParameter spectrum = ((BAResultSpectrumController)((ArrayList)Field(views[0], "controllers"))[3]).MainParameter(0);
+                                viewed = spectrum.Undefined ? short.MinValue : ((short[])spectrum.Value)[13];
+                                return true;
+                            }
+                            return DateTime.Now > t.AddSeconds(20);
                     }
                     return false;
                 }, 150);
-            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas };
+            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas, viewed };
         }
 
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
@@ -123,6 +137,13 @@ namespace Tests.Start
         {
             IParameter p = model.OutputParameters[name];
             return p.Undefined ? short.MinValue : ((short[])p.Value)[13];
+        }
+
+        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
+        private void TapSavedProject(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.MainForm.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>Chooses a result formula from the list the result page offers, as the user does.</summary>

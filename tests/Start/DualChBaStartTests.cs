@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Reflection;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
@@ -28,15 +29,16 @@ namespace Tests.Start
             Assert.Equal(300, r[9]);                // level difference D = L1 - L2 at the tone
             Assert.Equal(1, r[10]);                 // the result page entered
             Assert.Equal(1, r[11]);                 // its value panel shows the computed single-number rating, a number
+            Assert.Equal(r[9], r[12]);              // the saved project opened in the Viewer: its result view holds the project's D at the tone
         }
 
-        /// <summary>The tone band of the instantaneous spectrum with one channel; then D chosen from the result formula list, L1 and L2 at once: start (refused), start behind the check, pause, save; result page. Returns the values asserted above.</summary>
+        /// <summary>The tone band of the instantaneous spectrum with one channel; then D chosen from the result formula list, L1 and L2 at once: start (refused), start behind the check, pause, save; result page; the saved project opened from the Explorer in the Viewer. Returns the values asserted above.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            short[] r = new short[12];
+            short[] r = new short[13];
             DateTime t = DateTime.Now.AddSeconds(3);
             Run(delegate
                 {
@@ -77,11 +79,30 @@ namespace Tests.Start
                                     string text = ((CppValuePanel)Field(c, "panel")).ValueText;
                                     r[11] = (short)(text.Length > 0 && char.IsDigit(text[0]) ? 1 : 0);
                                 }
-                            return true;
+                            DisplayManager.MainView.MainForm.ApplicationController.OnEnterExplorerPage();
+                            step++; t = DateTime.Now; break;
+                        case 6: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 7:
+                            ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "viewerPageController");
+                            ArrayList views = (ArrayList)Field(viewer, "viewList");
+                            r[12] = short.MinValue;
+                            if (viewer.currentModel != null && views.Count > 0)
+                            {
+                                r[12] = Level(((BAResultSpectrumController)((ArrayList)Field(views[0], "controllers"))[3]).MainParameter(0));
+                                return true;
+                            }
+                            return DateTime.Now > t.AddSeconds(20);
                     }
                     return false;
                 });
             return r;
+        }
+
+        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
+        private void TapSavedProject(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.MainForm.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>The positions with data of a function in the working project.</summary>
@@ -94,9 +115,10 @@ namespace Tests.Start
         }
 
         /// <summary>The tone band's value of a band output parameter (short.MinValue when undefined).</summary>
-        private static short Level(Model model, string name)
+        private static short Level(Model model, string name) { return Level(model.OutputParameters[name]); }
+
+        private static short Level(IParameter p)
         {
-            IParameter p = model.OutputParameters[name];
             return p.Undefined ? short.MinValue : ((short[])p.Value)[13];
         }
 

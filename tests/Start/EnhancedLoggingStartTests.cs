@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Linq;
 using PRIROLOR.BasicEnv.Application;
+using PRIROLOR.BasicEnv.Presentation;
 using PRIROLOR.Platform.Utility;
 using Xunit;
 
@@ -19,19 +21,22 @@ namespace Tests.Start
             Assert.Equal(1, r[3]);
             Assert.Equal(1, r[4]);
             Assert.InRange(r[5], 1, short.MaxValue);
-            Assert.Equal(new[] { 7, 19, 23 }, r.Skip(6));
+            Assert.Equal(new[] { 7, 19, 23 }, r.Skip(6).Take(3));
+            Assert.Equal(r[9], r[10]);  // the saved project opened in the Viewer: its value panel holds the project's LAeq
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
         /// logged intervals, overview values set, projects added, logging recording in the saved project, and
-        /// Lday, Levening or Lnight, the one the clock falls in, and the day, evening and night start hours of the template as shipped.
+        /// Lday, Levening or Lnight, the one the clock falls in, the day, evening and night start hours of the template as shipped,
+        /// and LAeq when saved and the LAeq that the Viewer's first value panel holds once the saved project is opened from the Explorer.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0;
+            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0, saved = 0, viewed = short.MinValue;
+            bool recorded = false;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -55,13 +60,34 @@ namespace Tests.Start
                             }
                             break;
                         case 3: if (DateTime.Now > t.AddSeconds(1)) { projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
-                        case 4: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                        case 4:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
+                            saved = Convert.ToInt32(model.OutputParameters["LACeq"].Value);
+                            DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now; break;
+                        case 5: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 6:
+                            ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.ApplicationController, "viewerPageController");
+                            ArrayList views = (ArrayList)Field(viewer, "viewList");
+                            if (viewer.currentModel != null && views.Count > 0)
+                            {
+                                IParameter shown = ((ValuePanelController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter;
+                                viewed = shown.Undefined ? short.MinValue : Convert.ToInt32(shown.Value);
+                                return true;
+                            }
+                            return DateTime.Now > t.AddSeconds(20);
                     }
                     return false;
                 }, 90);
-            bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
             return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator }
-                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).ToArray();
+                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).Concat(new[] { saved, viewed }).ToArray();
+        }
+
+        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
+        private void TapSavedProject(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>The indicator of the period the clock falls in now, by the factory template's day from 07:00, evening from 19:00 and night from 23:00.</summary>

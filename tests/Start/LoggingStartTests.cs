@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using PRIROLOR.BasicEnv.Storage;
@@ -21,19 +22,21 @@ namespace Tests.Start
             Assert.InRange(r[2], 1, 1000);
             Assert.Equal(1, r[3]);
             Assert.Equal(r[1], r[4]);
+            Assert.Equal(r[5], r[6]);   // the saved project opened in the Viewer: its value panel holds the project's LAeq
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs 65 s of 1 s intervals behind it (past the minute save), pauses
         /// and saves: logged intervals when refused, profile entries, overview values set, projects added, entries
-        /// of the saved project's logging recording.
+        /// of the saved project's logging recording; then opens the saved project from the Explorer: LAeq when saved
+        /// and the LAeq that the Viewer's first value panel holds.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             CommandDispatcher keys = Keys;
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0;
+            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, saved = 0, viewed = short.MinValue, entries = -1;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -61,12 +64,34 @@ namespace Tests.Start
                                 projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now;
                             }
                             break;
-                        case 4: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                        case 4:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            IStorageRecording recording = model.CurrentProject == null ? null : model.CurrentProject.StorageFolder.GetRecording("LoggingData");
+                            entries = recording == null ? -1 : Entries(recording);
+                            saved = Convert.ToInt32(model.OutputParameters["LACeq"].Value);
+                            DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now; break;
+                        case 5: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 6:
+                            ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.ApplicationController, "viewerPageController");
+                            ArrayList views = (ArrayList)Field(viewer, "viewList");
+                            if (viewer.currentModel != null && views.Count > 0)
+                            {
+                                IParameter shown = ((ValuePanelController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter;
+                                viewed = shown.Undefined ? short.MinValue : Convert.ToInt32(shown.Value);
+                                return true;
+                            }
+                            return DateTime.Now > t.AddSeconds(20);
                     }
                     return false;
                 }, 120);
-            IStorageRecording recording = model.CurrentProject == null ? null : model.CurrentProject.StorageFolder.GetRecording("LoggingData");
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recording == null ? -1 : Entries(recording) };
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, entries, saved, viewed };
+        }
+
+        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
+        private void TapSavedProject(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>Number of entries in a saved recording, read back the way the program reads one.</summary>
