@@ -23,19 +23,20 @@ namespace Tests.Start
             Assert.InRange(r[5], 1, short.MaxValue);
             Assert.Equal(new[] { 7, 19, 23 }, r.Skip(6).Take(3));
             Assert.Equal(r[9], r[10]);  // the saved project opened in the Viewer: its value panel holds the project's LAeq
+            Assert.Equal(0, r[11]);     // and the Viewer's waiting page is gone: the project's status is shown
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
         /// logged intervals, overview values set, projects added, logging recording in the saved project, and
         /// Lday, Levening or Lnight, the one the clock falls in, the day, evening and night start hours of the template as shipped,
-        /// and LAeq when saved and the LAeq that the Viewer's first value panel holds once the saved project is opened from the Explorer.
+        /// LAeq when saved, the LAeq that the Viewer's first value panel holds once the saved project is opened from the Explorer and whether its waiting page is still shown.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0, saved = 0, viewed = short.MinValue;
+            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0, saved = 0, viewed = short.MinValue, waiting = -1;
             bool recorded = false;
             DateTime t = DateTime.MaxValue;
             Run(delegate
@@ -73,6 +74,7 @@ namespace Tests.Start
                             {
                                 IParameter shown = ((ValuePanelController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter;
                                 viewed = shown.Undefined ? short.MinValue : Convert.ToInt32(shown.Value);
+                                waiting = DisplayManager.MainView.MainForm.LoadPage.Visible ? 1 : 0;
                                 return true;
                             }
                             return DateTime.Now > t.AddSeconds(20);
@@ -80,7 +82,7 @@ namespace Tests.Start
                     return false;
                 }, 90);
             return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator }
-                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).Concat(new[] { saved, viewed }).ToArray();
+                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).Concat(new[] { saved, viewed, waiting }).ToArray();
         }
 
         /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>

@@ -23,20 +23,21 @@ namespace Tests.Start
             Assert.Equal(1, r[3]);
             Assert.Equal(r[1], r[4]);
             Assert.Equal(r[5], r[6]);   // the saved project opened in the Viewer: its value panel holds the project's LAeq
+            Assert.Equal(0, r[7]);      // and the Viewer's waiting page is gone: the project's status is shown
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs 65 s of 1 s intervals behind it (past the minute save), pauses
         /// and saves: logged intervals when refused, profile entries, overview values set, projects added, entries
         /// of the saved project's logging recording; then opens the saved project from the Explorer: LAeq when saved
-        /// and the LAeq that the Viewer's first value panel holds.
+        /// the LAeq that the Viewer's first value panel holds and whether its waiting page is still shown.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             CommandDispatcher keys = Keys;
             Model model = Model;
-            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, saved = 0, viewed = short.MinValue, entries = -1;
+            int step = 0, projects = 0, refused = -1, logged = 0, overview = 0, saved = 0, viewed = short.MinValue, waiting = -1, entries = -1;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -78,13 +79,14 @@ namespace Tests.Start
                             {
                                 IParameter shown = ((ValuePanelController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter;
                                 viewed = shown.Undefined ? short.MinValue : Convert.ToInt32(shown.Value);
+                                waiting = DisplayManager.MainView.MainForm.LoadPage.Visible ? 1 : 0;
                                 return true;
                             }
                             return DateTime.Now > t.AddSeconds(20);
                     }
                     return false;
                 }, 120);
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, entries, saved, viewed };
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, entries, saved, viewed, waiting };
         }
 
         /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
