@@ -23,19 +23,24 @@ namespace Tests.Start
             Assert.InRange(r[5], 1, short.MaxValue);
             Assert.InRange(r[6], 7000, 9000);            // the profile view's graph: LACeq logged (dB100)
             Assert.InRange(r[7], 7000, 9000);            // the overview view's parameter: the first interval's maximum
-            Assert.Equal(new[] { 7, 19, 23 }, r.Skip(8));
+            Assert.Equal(new[] { 7, 19, 23 }, r.Skip(8).Take(3));
+            Assert.Equal(r[11], r[12]); // the saved project opened in the Viewer: its value panel holds the project's LAeq
+            Assert.Equal(0, r[13]);     // and the Viewer's waiting page is gone: the project's status is shown
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs behind it, pauses and saves: logged intervals when refused,
         /// logged intervals, overview values set, projects added, logging recording in the saved project, and
-        /// Lday, Levening or Lnight, the one the clock falls in, the first level of the profile view's graph and the first maximum of the overview view, and the day, evening and night start hours of the template as shipped.
+        /// Lday, Levening or Lnight, the one the clock falls in, the first level of the profile view's graph and the first maximum of the
+        /// overview view, the day, evening and night start hours of the template as shipped, LAeq when saved, the LAeq that the
+        /// Viewer's first value panel holds once the saved project is opened from the Explorer and whether its waiting page is still shown.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             Model model = Model;
-            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0;
+            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0, saved = 0, viewed = short.MinValue, waiting = -1;
+            bool recorded = false;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -61,13 +66,35 @@ namespace Tests.Start
                         case 3: if (DateTime.Now > t.AddSeconds(1)) { Tab(1); step++; t = DateTime.Now; } break;   // the profile
                         case 4: if (DateTime.Now > t.AddSeconds(2)) { profiled = ((short[])Field(((ArrayList)Field(Panel(), "graphs"))[0], "yValues"))[0]; Tab(2); step++; t = DateTime.Now; } break;   // the overview
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
-                        case 6: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                        case 6:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
+                            saved = Convert.ToInt32(model.OutputParameters["LACeq"].Value);
+                            DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now; break;
+                        case 7: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 8:
+                            ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.ApplicationController, "viewerPageController");
+                            ArrayList views = (ArrayList)Field(viewer, "viewList");
+                            if (viewer.currentModel != null && views.Count > 0)
+                            {
+                                IParameter shown = ((ValuePanelController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter;
+                                viewed = shown.Undefined ? short.MinValue : Convert.ToInt32(shown.Value);
+                                waiting = DisplayManager.MainView.MainForm.LoadPage.Visible ? 1 : 0;
+                                return true;
+                            }
+                            return DateTime.Now > t.AddSeconds(20);
                     }
                     return false;
                 }, 90);
-            bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
             return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator, profiled, overviewed }
-                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).ToArray();
+                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).Concat(new[] { saved, viewed, waiting }).ToArray();
+        }
+
+        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
+        private void TapSavedProject(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>The indicator of the period the clock falls in now, by the factory template's day from 07:00, evening from 19:00 and night from 23:00.</summary>

@@ -24,19 +24,22 @@ namespace Tests.Start
             Assert.Equal(r[1], r[4]);
             Assert.InRange(r[5], 7000, 9000);            // the profile view's graph: the recording's 80 dB (LACeq, dB100) logged
             Assert.InRange(r[6], 7000, 9000);            // the overview view's parameter: the first interval's maximum
+            Assert.Equal(r[7], r[8]);   // the saved project opened in the Viewer: its value panel holds the project's LAeq
+            Assert.Equal(0, r[9]);      // and the Viewer's waiting page is gone: the project's status is shown
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs 65 s of 1 s intervals behind it (past the minute save), pauses
         /// and saves: logged intervals when refused, profile entries, overview values set, projects added, entries
-        /// of the saved project's logging recording, the first level of the profile view's graph and the first maximum of the overview view.
+        /// of the saved project's logging recording, the first level of the profile view's graph and the first maximum of the
+        /// overview view; then opens the saved project from the Explorer: LAeq when saved, the LAeq that the Viewer's first value panel holds and whether its waiting page is still shown.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             CommandDispatcher keys = Keys;
             Model model = Model;
-            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0;
+            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, saved = 0, viewed = short.MinValue, waiting = -1, entries = -1;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -66,12 +69,35 @@ namespace Tests.Start
                             break;
                         case 4: if (DateTime.Now > t.AddSeconds(2)) { profiled = ((short[])Field(((ArrayList)Field(Panel(), "graphs"))[0], "yValues"))[0]; Tab(2); step++; t = DateTime.Now; } break;   // the overview
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
-                        case 6: if (DateTime.Now > t.AddSeconds(3)) return true; break;
+                        case 6:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            IStorageRecording recording = model.CurrentProject == null ? null : model.CurrentProject.StorageFolder.GetRecording("LoggingData");
+                            entries = recording == null ? -1 : Entries(recording);
+                            saved = Convert.ToInt32(model.OutputParameters["LACeq"].Value);
+                            DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now; break;
+                        case 7: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 8:
+                            ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.ApplicationController, "viewerPageController");
+                            ArrayList views = (ArrayList)Field(viewer, "viewList");
+                            if (viewer.currentModel != null && views.Count > 0)
+                            {
+                                IParameter shown = ((ValuePanelController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter;
+                                viewed = shown.Undefined ? short.MinValue : Convert.ToInt32(shown.Value);
+                                waiting = DisplayManager.MainView.MainForm.LoadPage.Visible ? 1 : 0;
+                                return true;
+                            }
+                            return DateTime.Now > t.AddSeconds(20);
                     }
                     return false;
                 }, 120);
-            IStorageRecording recording = model.CurrentProject == null ? null : model.CurrentProject.StorageFolder.GetRecording("LoggingData");
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recording == null ? -1 : Entries(recording), profiled, overviewed };
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, entries, profiled, overviewed, saved, viewed, waiting };
+        }
+
+        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
+        private void TapSavedProject(string name)
+        {
+            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>Number of entries in a saved recording, read back the way the program reads one.</summary>
