@@ -733,14 +733,14 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			switch (tFamily)
 			{
-				case FamilyEnum.Unknown:
+				case FamilyEnum.Auxiliary:
 					
 					directTransducerDataAvailable = true;
 
 					break;
 
 				
-				case FamilyEnum.Auxiliary:				
+				case FamilyEnum.Accelerometer:				
 					
 					transducerDataAvailable = true;
 					
@@ -935,6 +935,7 @@ namespace PRIROLOR.BasicEnv.Application
 					break;
 
 				
+				case FamilyEnum.Accelerometer:
 				case FamilyEnum.Auxiliary:				
 
 					//For garded mode in FFTOverall UI
@@ -1003,7 +1004,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		/// <summary>
 		/// As a side effect, this sets AbsoluteDisplay from YaxisDisplay, so every caller sees the
-		/// current display mode. With two channels, Direct outranks AX, which outranks Undefined,
+		/// current display mode. With two channels, Auxiliary outranks Accelerometer, which outranks Unknown,
 		/// because later checks overwrite earlier ones.
 		/// </summary>
 		private FamilyEnum GetTransducerFamily()
@@ -1027,9 +1028,9 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						tFamily = FamilyEnum.Unknown;
 					}
-					if (model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary )
+					if (model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Accelerometer )
 					{
-						tFamily = FamilyEnum.Auxiliary;
+						tFamily = FamilyEnum.Accelerometer;
 					}
 					if (model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary)
 					{
@@ -1045,9 +1046,9 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						tFamily = FamilyEnum.Unknown;
 					}
-					if(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary)
+					if(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Accelerometer)
 					{
-						tFamily = FamilyEnum.Auxiliary;
+						tFamily = FamilyEnum.Accelerometer;
 					}
 					if(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary )
 					{
@@ -1062,10 +1063,10 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						tFamily = FamilyEnum.Unknown;
 					}
-					if ((model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary) || 
-						(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary))
+					if ((model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Accelerometer) || 
+						(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Accelerometer))
 					{
-						tFamily = FamilyEnum.Auxiliary;
+						tFamily = FamilyEnum.Accelerometer;
 					}
 					if ((model.GetCurrentTransducer( TChannels.Ch1 ).Family == Hardware.FamilyEnum.Auxiliary) || 
 						(model.GetCurrentTransducer( TChannels.Ch2 ).Family == Hardware.FamilyEnum.Auxiliary))

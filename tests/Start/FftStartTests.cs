@@ -27,6 +27,45 @@ namespace Tests.Start
             Assert.Equal(new double[] { 1, 0, 1 }, new[] { r[12], r[13], r[14] }); // Triggered, no auto-save: Save refused while running, allowed once Stored
         }
 
+        [Fact]
+        public void TheOverallViewShowsTheFftTotalOnTheMicrophonesScale()
+        {
+            double[] r = (double[])InInstrument("FFT", "OverallView");
+            Assert.Equal(94 - 10 * Math.Log10(1.5), r[0], 1); // the Overall tab's bar graph follows TOTAL_FFT, the one line's overall value in dB
+            Assert.Equal(new double[] { 1, 1, 20000, 0 }, new[] { r[1], r[2], r[3], r[4] }); // a microphone: neither the accelerometer's nor
+                                                     // the direct input's branch, its dB scale ends at the full scale level, linear axis
+        }
+
+        /// <summary>Measures behind the licence check and taps the Overall tab: [its bar-graph parameter's value, the transducer is a microphone,
+        /// the bar graph's full scale is the full scale level (dB100), its total range, its axis is logarithmic].</summary>
+        public double[] OverallView(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0;
+            double[] r = new double[5];
+            Run(delegate
+                {
+                    if (!Running || !(model.TemplateModel is FFTModel) || model.IsLoadingTemplateOrProject) return false;
+                    if (step == 0) { StartBehindLicenceCheck(); step++; return false; }
+                    if (model.OutputParameters["CurrentAverageNumber"].ValueInt32 <= 2) return false;
+                    if (step++ == 1) { ((PRIROLOR.BasicEnv.Presentation.CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[1].InvokeClick(1, 1); return false; }
+                    foreach (object c in (System.Collections.ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))
+                    {
+                        if (!(c is FFTOverallViewController)) continue;
+                        EnhancedBarGraphController bar = (EnhancedBarGraphController)Field(c, "theBarGraph");
+                        r[0] = ((IParameter[])Field(c, "parameters"))[FFTOverallViewController.OverallParameterGroup.BarGraphParameter].ValueDouble;
+                        r[1] = model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone ? 1 : 0;
+                        r[2] = bar.FullScale == (short)(model.OutputParameters["FullScaleLevel"].ValueDouble * 100.0) ? 1 : 0;
+                        r[3] = bar.TotalRangeDouble;
+                        r[4] = bar.IsXAxisLog ? 1 : 0;
+                        return true;
+                    }
+                    return false;
+                });
+            return r;
+        }
+
         /// <summary>Starts, is refused at the licence check, measures behind it: [model is FFT, running after the refusal, averages then,
         /// averages measured, highest line of Proc_FFT, TOTAL_FFT, LACF, LCZF, LACIeq, projects after pause and save, FFT project folders,
         /// elapsed time less the time measured in seconds, then in Triggered mode without auto-save: running, Save allowed then, Save allowed once stored].</summary>

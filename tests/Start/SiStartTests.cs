@@ -33,6 +33,49 @@ namespace Tests.Start
             }, (string[])InInstrument("Sound Intensity", "Measure"));
         }
 
+        [Fact]
+        public void TheSpectrumViewShowsTheMeasuredBands()
+        {
+            Assert.Equal(new[] { "IntensityCPBLZeq 6700", "PressureCPBLZeq 7000" }, // its two graphs at 1 kHz, as measured behind the check
+                (string[])InInstrument("Sound Intensity", "SpectrumView"));
+        }
+
+        /// <summary>Third octaves, measured behind the check; the Spectrum tab tapped: each graph's parameter and its 1 kHz band.</summary>
+        public string[] SpectrumView(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            var r = new System.Collections.Generic.List<string>();
+            int step = 0;
+            DateTime t = DateTime.MinValue;
+            Run(delegate
+                {
+                    if (!Running || model.IsLoadingTemplateOrProject || DateTime.Now < t) return false;
+                    t = DateTime.Now.AddSeconds(1);
+                    switch (step++)
+                    {
+                        case 0: Keys.PutParameter(model.SetupParameters["CPBBandwidth"], CpbBandwidth.ThirdOctaves); return false;
+                        case 1: Behind(); return false;
+                        case 2:
+                            if (((TimeSpan)model.OutputParameters["ElapsedTime"].Value).TotalSeconds < 4) step--;
+                            else ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[1].InvokeClick(1, 1);
+                            return false;
+                    }
+                    foreach (object c in (System.Collections.ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))
+                        if (c is SISpectrumController)
+                        {
+                            for (int g = 0; g < 2; g++)
+                            {
+                                IParameter p = ((SISpectrumController)c).MainParameter(g);
+                                r.Add(p.Name + " " + ((short[])p.Value)[16]);
+                            }
+                            return true;
+                        }
+                    return false;
+                }, 60);
+            return r.ToArray();
+        }
+
         /// <summary>Third octaves; start behind the check; a probe pair made on the Transducers page; Start (refused); the new pair measured; the SI calibration page, its view tabs and a calibration.</summary>
         public string[] Measure(string root)
         {
