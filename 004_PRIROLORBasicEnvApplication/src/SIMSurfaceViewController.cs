@@ -14,6 +14,8 @@ namespace PRIROLOR.BasicEnv.Application
 			ArrayList selectionCollections, BKXmlTextReader xmlReader)
 			: base(model, parent, form, viewController, selectionCollections, xmlReader, "SIMSurfaceViewController", "SurfaceView")
 		{
+			selectedParameterName = model.SetupParameters["SelectedParameter"];
+			UpdateSelectedParameter(selectedParameterName, parameterName);
 		}
 	}
 }

@@ -87,7 +87,7 @@ namespace PRIROLOR.BasicEnv.Application
                 model.Localization.GetString("GUI.Undefined");
 
             this.toolBarPanel = new CppToolBarPanel(
-                parent, CppToolBarPanel.ToolBarPanelType.spectrum);
+                parent, CppToolBarPanel.ToolBarPanelType.surface);
             this.toolBarPanel.ElementClass = ElementClass.ToolBarPanel;
             this.toolBarPanel.ParameterLabelIsVisible = true;
             this.toolBarPanel.UnitText = "dB";
@@ -361,7 +361,7 @@ namespace PRIROLOR.BasicEnv.Application
                         this.GetParameter("PressureCPBZInst100ms");
 
                     AxisDescriptor freqDescr =
-                        (AxisDescriptor) parameter.Descriptors[13];
+                        (AxisDescriptor) parameter.Descriptors[AxisDescriptor.DescriptorType];
 
                     if (freqDescr != null)
                     {

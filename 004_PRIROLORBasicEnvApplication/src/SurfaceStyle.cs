@@ -80,7 +80,7 @@ namespace PRIROLOR.BasicEnv.Application
 		public override void Apply(CppControl target)
 	  {
 		  base.Apply(target);
-		  CppSurfaceGraph postTarget = (CppSurfaceGraph)target;
+		  CppSurfaceView postTarget = (CppSurfaceView)target;
 		  // Six slots, one per ColorIndex used below; each index must be below 6 or the assignment
 		  // throws.
 		  Color[] colors = new Color[6];

@@ -34,13 +34,17 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void TheSpectrumViewShowsTheMeasuredBands()
+        public void TheSpectrumAndSurfaceViewsShowTheMeasuredBands()
         {
-            Assert.Equal(new[] { "IntensityCPBLZeq 6700", "PressureCPBLZeq 7000" }, // its two graphs at 1 kHz, as measured behind the check
-                (string[])InInstrument("Sound Intensity", "SpectrumView"));
+            Assert.Equal(new[]
+            {
+                "IntensityCPBLZeq 6700", "PressureCPBLZeq 7000", // the Spectrum tab: its two graphs at 1 kHz, as measured behind the check
+                "surface IntensityCPBLZeq 0 1700",               // the Surface tab: the spectrum's selected parameter at the cursor's band (25 Hz)
+            }, (string[])InInstrument("Sound Intensity", "SpectrumView"));
         }
 
-        /// <summary>Third octaves, measured behind the check; the Spectrum tab tapped: each graph's parameter and its 1 kHz band.</summary>
+        /// <summary>Third octaves, measured behind the check; the Spectrum tab tapped: each graph's parameter and its 1 kHz band; the Surface tab
+        /// tapped: its cursor parameter, the cursor's band and the value there.</summary>
         public string[] SpectrumView(string root)
         {
             PowerOn(root);
@@ -62,13 +66,19 @@ namespace Tests.Start
                             return false;
                     }
                     foreach (object c in (System.Collections.ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))
-                        if (c is SISpectrumController)
+                        if (c is SISpectrumController && step == 4)
                         {
                             for (int g = 0; g < 2; g++)
                             {
                                 IParameter p = ((SISpectrumController)c).MainParameter(g);
                                 r.Add(p.Name + " " + ((short[])p.Value)[16]);
                             }
+                            ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[2].InvokeClick(1, 1);
+                        }
+                        else if (c is SIMSurfaceViewController)
+                        {
+                            IParameter p = ((IParameter[])Field(c, "parameters"))[5];
+                            r.Add("surface " + p.Name + " " + Field(c, "cursorIndex") + " " + ((short[])p.Value)[(int)Field(c, "cursorIndex")]);
                             return true;
                         }
                     return false;
