@@ -475,14 +475,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string ch = Model.ChannelName(channel);
 
             // At the top socket every path returns Microphone. At the direct input the three
-            // families return Microphone with CCLD and Direct without it. Every other case
+            // families return CCLD with CCLD and Direct without it. Every other case
             // returns Direct.
             switch (input)
             {
                 case InputEnum.TopSocket:
                     switch (family)
                     {
-                        case FamilyEnum.Microphone:
+                        case FamilyEnum.Accelerometer:
                             returnValue = TInputSignal.Microphone;
                             this.setupParameters["SoundField" + ch].Enabled = false;
                             this.setupParameters["WindScreenAutoDetect" + ch].Value = WindScreenAutoDetect.Off;
@@ -498,11 +498,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             break;
 
-                        case FamilyEnum.Accelerometer:
+                        case FamilyEnum.Microphone:
                             returnValue = TInputSignal.Microphone;
 
                             // With no microphone type stored, all three sound field settings are
-                            // disabled, as for the prepolarized families.
+                            // disabled, as for the accelerometer and auxiliary families.
                             if (this.systemParameters["MicrophoneType" + ch].Value == null)
                             {
 
@@ -575,10 +575,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case InputEnum.Direct:
                     switch (family)
                     {
-                        case FamilyEnum.Microphone:
+                        case FamilyEnum.Accelerometer:
                             if (useCCLD)
                             {
-                                returnValue = TInputSignal.Microphone;
+                                returnValue = TInputSignal.CCLD;
                             }
                             else
                             {
@@ -594,7 +594,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         case FamilyEnum.Auxiliary:
                             if (useCCLD)
                             {
-                                returnValue = TInputSignal.Microphone;
+                                returnValue = TInputSignal.CCLD;
                             }
                             else
                             {
@@ -607,17 +607,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             this.setupParameters["WindScreenCorrection" + ch].Enabled = false;
                             break;
 
-                        case FamilyEnum.Accelerometer:
+                        case FamilyEnum.Microphone:
                             if (useCCLD)
                             {
-                                returnValue = TInputSignal.Microphone;
+                                returnValue = TInputSignal.CCLD;
                             }
                             else
                             {
                                 returnValue = TInputSignal.Direct;
                             }
-                            // At the Input connector the remaining ICP types get the correction
-                            // enabled and auto detect forced off, unlike the SoundField branch
+                            // At the direct input the remaining microphone types get the correction
+                            // enabled and auto detect forced off, unlike the top socket branch
                             // above, which keeps the auto detect value.
                             if ((MicrophoneType)this.systemParameters["MicrophoneType" + ch].Value == MicrophoneType.Unknown)
                             {

@@ -22,6 +22,7 @@ namespace Tests.Start
                 "history 1",                                            // "None" at 50 mV/Pa: its first entry, from its creation
                 "calibration InternalCalibration LevelStable MeasurementDone Success",
                 "sensitivity 50.00 history 2 50.00 today True",         // the program goes on; no free-field microphone: 94.00 dB
+                "M4189 SoundField True WindScreenCorrection True WindScreenAutoDetect True", // the new microphone, a 4189 on the top socket: its sound field and windscreen open to the user
                 "history 1",                                            // the new microphone's entry of 50 mV/Pa
                 "calibration InternalCalibration LevelStable MeasurementDone Success", // 94 dB found, stable, accepted
                 "sensitivity 50.87 history 2 50.87 today True",         // 4231 on a free-field microphone: 93.85 dB
@@ -72,6 +73,7 @@ namespace Tests.Start
                         break;
                     case 5:
                         if (model.SetupParameters["Sensitivity"].ValueSingle != 0.05f || !Paused || ((System.Collections.ICollection)Field(form, "locks")).Count != 0) { step--; break; }   // the entry taken
+                        if (none != null) r.Add(((IPersistentDataMicrophoneTransducer)transducer).MicrophoneType + string.Concat(Array.ConvertAll(new[] { "SoundField", "WindScreenCorrection", "WindScreenAutoDetect" }, s => " " + s + " " + model.SetupParameters[s].Enabled)));
                         Menu("GUI.MainMenu.Calibration"); break;
                     case 6: ((CppLabel[])Field(form.ViewTabPanel, "myLabels"))[0].InvokeClick(1, 1); break;   // the details tab
                     case 7:   // the calibrator on the microphone: the simulator's calibrator recording

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.Application.BasicEnv;
 using PRIROLOR.BasicEnv.Hardware;
@@ -19,7 +20,7 @@ namespace Tests.Start
             string[] r = (string[])InInstrument(null, "Calibrate");
             // each: 94 dB found and measured, the new sensitivity accepted (4231 on a free-field microphone: 93.85 dB) and held by the history's new entry; the loaded FFT reads the microphone's 50 mV/Pa and calibrates twice in a row
             Assert.Equal(Array.ConvertAll(new[] { "FFT loaded 50.00", "FFT again", "Reverberation Time", "Noise Monitoring", "Building Acoustics", "Dual Channel Building Acoustics", "Dual Channel Building Acoustics Ch2" },
-                name => name + " CalibrationPageController MeasurementDone Success sensitivity 50.87 history +1 50.87"), r);
+                name => name + " CalibrationPageController MeasurementDone Success sensitivity 50.87 history +1 50.87").Concat(new[] { "FFT Accelerometer Direct CCLD BZ72221_800_acc.BIN" }), r);   // last, a new accelerometer on the FFT, CCLD on: the accelerometer recording
         }
 
         static readonly string[] templates = { "FFT", "Reverberation Time", "Noise Monitoring", "Building Acoustics", "Dual Channel Building Acoustics" };
@@ -86,7 +87,7 @@ namespace Tests.Start
                         form.TitlePanel.ReturnButton.InvokeClick(1, 1);
                         if (channel == TChannels.Ch1 && name.StartsWith("Dual")) { channel = TChannels.Ch2; step = 0; break; }   // a microphone on channel 2
                         channel = TChannels.Ch1; sensitivity = "Sensitivity";
-                        if (++template == templates.Length) return true;
+                        if (++template == templates.Length) { Keys.PutCommand("LoadTemplateCommand", "User@Templates:\\FFT"); t = DateTime.Now.AddSeconds(5); step = 30; break; }
                         step = 4; break;
                     case 20: ((CppLabel[])Field(form.ViewTabPanel, "myLabels"))[1].InvokeClick(1, 1); break;   // the page's second tab: its channel panel
                     case 21:
@@ -95,6 +96,24 @@ namespace Tests.Start
                             if ((ChannelUsed)record.Value == ChannelUsed.Channel2) Pick(record.Text);
                         name = templates[template] + " Ch2";
                         step = 6; break;
+                    case 30: Menu("GUI.MainMenu.Transducers"); break;   // the FFT again: a new accelerometer on channel 1, its CCLD on
+                    case 31:
+                        ((CppTransducerStatusPanel)Field(page.CurrentViewController, "myStatusPanel")).channel.InvokeClick(1, 1);
+                        foreach (ValueDomainListRecord record in model.SystemParameters["TransducerChannelUsed"].ValueDomain.List)
+                            if ((ChannelUsed)record.Value == ChannelUsed.Channel1) Pick(record.Text);
+                        break;
+                    case 32:
+                        ((CppTransducerStatusPanel)Field(page.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
+                        Pick(model.Localization.GetString("GUI.Transducers.Accelerometer")); break;
+                    case 33:
+                        if (transducer.Family != FamilyEnum.Accelerometer) { step--; break; }
+                        Keys.PutParameter((IParameter)((System.Collections.Hashtable)Field(page.CurrentViewController, "myParameters"))[transducer.Id + "TransducerIsCCLDPowered"], true); break;
+                    case 34:
+                        if (!transducer.IsCCLDPowered || ((System.Collections.ICollection)Field(form, "locks")).Count != 0) { step--; break; }   // the change taken
+                        string recording = (string)Field(Field(Field(Machine, "frontend"), "setupInterface"), "dSPProgram");   // what the FFT simulator replays
+                        r.Add("FFT " + transducer.Family + " " + model.SetupParameters["Input"].Value + " CCLD " + recording.Substring(recording.LastIndexOf('\\') + 1));
+                        break;
+                    case 35: return true;   // a popup the change raised is answered before the form closes
                 }
                 return false;
             }, 300);
