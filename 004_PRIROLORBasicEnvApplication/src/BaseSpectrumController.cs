@@ -1394,7 +1394,7 @@ namespace PRIROLOR.BasicEnv.Application
 
           if (parameter != null)
           {
-            xAxisValues = (AxisDescriptor)parameter.Descriptors[13];
+            xAxisValues = (AxisDescriptor)parameter.Descriptors[13L];
 
             if (xAxisValues != null)
             {

@@ -4,9 +4,11 @@ using PRIROLOR.Platform.Utility;
 namespace PRIROLOR.BasicEnv.Application
 {
 	/// <summary>
-	/// Parameters that exist only in the user interface: a headline line ("_HEADLINE_...") of a
-	/// parameter list, and a placeholder for a name of a view that no collection knows, so that a
-	/// list never holds an empty entry. Each name is created once and found again by name.
+	/// Parameters that exist only in the user interface: whether the reverberation time status panel
+	/// shows its view mode selector (ShowViewModeSelector, set while the room overview is shown), a
+	/// headline line ("_HEADLINE_...") of a parameter list, and a placeholder without a value for a
+	/// name of a view that no collection knows ("None" among them), so that a list never holds an
+	/// empty entry. Each name is created once and found again by name.
 	/// </summary>
 	public class GUIParameterCollection : ParameterCollection
 	{
@@ -19,6 +21,9 @@ namespace PRIROLOR.BasicEnv.Application
 			this.model = model;
 			this.form = form;
 			this.displayManager = displayManager;
+			IParameter p = ParameterFactory.CreateScalarParameter("ShowViewModeSelector", ParameterDataType.Boolean);
+			p.ValueBoolean = false;
+			Add(p);
 		}
 
 		public IParameter AddHeadlineParameter(string name)
@@ -39,7 +44,8 @@ namespace PRIROLOR.BasicEnv.Application
 			if (p == null)
 			{
 				p = ParameterFactory.CreateScalarParameter(name, ParameterDataType.String);
-				p.SetValue("");
+				p.UndefinedValue = "";
+				p.Undefined = true;
 				Add(p);
 			}
 			return p;

@@ -118,7 +118,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			if (currentView >= viewList.Count)
 				currentView = 0;
-			form.ViewTabPanel.SelectedIndex = currentView;
+			CurrentViewIndex = currentView;
 			((ViewController)viewList[currentView]).OnEnter();
 		}
 

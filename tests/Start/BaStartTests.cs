@@ -31,16 +31,19 @@ namespace Tests.Start
             Assert.Equal(7700, r[12]);              // B2 room average at 1 kHz, from the saved B2 position
             Assert.Equal(430, r[13]);               // DnT at 1 kHz: D corrected for B2 (L2 - B2 < 6 dB: 1.3 dB) + 10 lg(T2 / 0.5 s)
             Assert.True(r[14] > 1);                 // the result formula list offers the standard's formulas from the start
+            Assert.Equal(600, r[15]);               // T2's Decay tab: the decay, 3 s in 5 ms
+            Assert.Equal(100, r[16]);               // its Spectrum tab: T20 at 1 kHz
+            Assert.Equal(2700, r[17]);              // L2's Overview tab: the position's level at the selected 100 Hz
         }
 
-        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start.</summary>
+        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. The Overview tab is opened once L2 is saved, T2's Decay and Spectrum tabs once its decay is measured. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start, the decay view's points, the RT spectrum's T20 and the room overview's L2 position at 100 Hz.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             IParameter formula = null;
             int step = 0;
-            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0;
+            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0, decayPoints = 0, band = 0, position = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -71,6 +74,7 @@ namespace Tests.Start
                         case 6: if (DateTime.Now > t.AddSeconds(5)) { Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
                         case 8:
                             if (DateTime.Now < t.AddSeconds(3)) break;
+                            if (position == 0) { Tab(1); step = 102; t = DateTime.Now; break; }    // L2's Overview tab (step 102), then on
                             l2 = Level(model, "L2RoomAverageSave");
                             d = Level(model, "ReductionSpectrum");
                             model.SetupParameters["Excitation"].Value = Excitation.Impulsive;
@@ -79,6 +83,7 @@ namespace Tests.Start
                         case 9: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
                         case 10:
                             if (model.OutputParameters["T20"].Undefined && DateTime.Now < t.AddSeconds(20)) break;
+                            if (decayPoints == 0) { Tab(1); step = 100; t = DateTime.Now; break; }    // T2's Decay and Spectrum tabs (steps 100, 101), then on
                             if (!model.OutputParameters["T20"].Undefined) foreach (short v in (short[])model.OutputParameters["T20"].Value) if (v >= 95 && v <= 105) t20++;
                             Keys.PutCommand("Save"); step++; t = DateTime.Now; break;
                         case 11:
@@ -112,10 +117,13 @@ namespace Tests.Start
                                     shown = (short)(text.Length > 0 && char.IsDigit(text[0]) ? 1 : 0);
                                 }
                             return true;
+                        case 100: if (DateTime.Now > t.AddSeconds(2)) { decayPoints = ((short[])((RTDecayController)Open()).MainParameter(1).Value)[6]; Tab(2); step++; t = DateTime.Now; } break;
+                        case 101: if (DateTime.Now > t.AddSeconds(2)) { band = ((short[])((System.Collections.IList)Field(Field(Open(), "spectrum"), "myValues"))[0])[10]; step = 10; } break;
+                        case 102: if (DateTime.Now > t.AddSeconds(2)) { position = Overview(Open()); step = 8; } break;
                     }
                     return false;
                 }, 150);
-            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas };
+            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas, decayPoints, band, position };
         }
 
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
@@ -130,6 +138,24 @@ namespace Tests.Start
         {
             foreach (ValueDomainListRecord record in formula.ValueDomain.List)
                 if ((int)record.Value == (int)chosen) Keys.PutParameter(formula, record.Value);
+        }
+
+        /// <summary>Taps the measurement page's tab of that view.</summary>
+        private void Tab(int view)
+        {
+            ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1);
+        }
+
+        /// <summary>The first controller of the view that the measurement page shows.</summary>
+        private static object Open()
+        {
+            return ((System.Collections.IList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0];
+        }
+
+        /// <summary>The room overview's value of the position just measured (SxRy), at the selected band.</summary>
+        private static short Overview(object overview)
+        {
+            return (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
         }
 
         /// <summary>What PauseContinue does after the licence check, on the building acoustics state machine.</summary>

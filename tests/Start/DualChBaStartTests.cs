@@ -28,15 +28,18 @@ namespace Tests.Start
             Assert.Equal(300, r[9]);                // level difference D = L1 - L2 at the tone
             Assert.Equal(1, r[10]);                 // the result page entered
             Assert.Equal(1, r[11]);                 // its value panel shows the computed single-number rating, a number
+            Assert.Equal(600, r[12]);               // T2 measured: its Decay tab has the decay, 3 s in 5 ms
+            Assert.Equal(100, r[13]);               // its Spectrum tab: T20 at 1 kHz
+            Assert.Equal(2000, r[14]);              // the Overview tab after the save: L1's position (channel 1) at the selected 100 Hz
         }
 
-        /// <summary>The tone band of the instantaneous spectrum with one channel; then D chosen from the result formula list, L1 and L2 at once: start (refused), start behind the check, pause, save; result page. Returns the values asserted above.</summary>
+        /// <summary>The tone band of the instantaneous spectrum with one channel; then D chosen from the result formula list, L1 and L2 at once: start (refused), start behind the check, pause, save (then the Overview tab); result page; T2 (impulse) chosen and measured: its Decay and Spectrum tabs. Returns the values asserted above.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            short[] r = new short[12];
+            short[] r = new short[15];
             DateTime t = DateTime.Now.AddSeconds(3);
             Run(delegate
                 {
@@ -63,6 +66,7 @@ namespace Tests.Start
                         case 3: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 4:
                             if (DateTime.Now < t.AddSeconds(3)) break;
+                            if (r[14] == 0) { Tab(1); step = 102; t = DateTime.Now; break; }    // the Overview tab (step 102), then on
                             r[5] = Positions(model, "L1"); r[6] = Positions(model, "L2");
                             r[7] = Level(model, "L1RoomAverageSave"); r[8] = Level(model, "L2RoomAverageSave"); r[9] = Level(model, "ReductionSpectrum");
                             page.OnEnter(new PageEnterArgs { ExitPreviousPage = true });
@@ -77,7 +81,18 @@ namespace Tests.Start
                                     string text = ((CppValuePanel)Field(c, "panel")).ValueText;
                                     r[11] = (short)(text.Length > 0 && char.IsDigit(text[0]) ? 1 : 0);
                                 }
-                            return true;
+                            model.SetupParameters["Excitation"].Value = Excitation.Impulsive;
+                            model.SetupParameters["BAFunction"].Value = BACalculation.SuppFunc.T2;
+                            step++; t = DateTime.Now; break;
+                        case 6: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
+                        case 7: if (!model.OutputParameters["T20"].Undefined || DateTime.Now > t.AddSeconds(20)) { Tab(1); step++; t = DateTime.Now; } break;
+                        case 8: if (DateTime.Now > t.AddSeconds(2)) { r[12] = ((short[])((RTDecayController)Open()).MainParameter(1).Value)[6]; Tab(2); step++; t = DateTime.Now; } break;
+                        case 9: if (DateTime.Now > t.AddSeconds(2)) { r[13] = ((short[])((System.Collections.IList)Field(Field(Open(), "spectrum"), "myValues"))[0])[10]; return true; } break;
+                        case 102:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
+                            object overview = Open();
+                            r[14] = (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
+                            step = 4; break;
                     }
                     return false;
                 });
@@ -98,6 +113,18 @@ namespace Tests.Start
         {
             IParameter p = model.OutputParameters[name];
             return p.Undefined ? short.MinValue : ((short[])p.Value)[13];
+        }
+
+        /// <summary>Taps the measurement page's tab of that view.</summary>
+        private void Tab(int view)
+        {
+            ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1);
+        }
+
+        /// <summary>The first controller of the view that the measurement page shows.</summary>
+        private static object Open()
+        {
+            return ((System.Collections.IList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0];
         }
 
         /// <summary>What PauseContinue does after the licence check, on the building acoustics state machine.</summary>

@@ -18,18 +18,20 @@ namespace Tests.Start
             Assert.Equal("RunningImpulse", r[1]);
             foreach (string t in r[2].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
             foreach (string t in r[3].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
+            Assert.Equal(new[] { "600", "100", "100" }, new[] { r[4], r[5], r[6] }); // its tabs: the decay (3 s in 5 ms), T20 per band, the position's T30 in the room overview
         }
 
         /// <summary>
         /// Starts (refused at the licence check), then starts behind it: the simulator's decay recording triggers the
         /// impulse decay. Returns the template model and state after the refused start, the state while the decay is
-        /// recorded, and T20 and T30 per band (10 ms) as the decay recorder evaluates them.
+        /// recorded, T20 and T30 per band (10 ms) as the decay recorder evaluates them; then, from the measurement page's tabs,
+        /// the points of the decay view's curve, the RT spectrum's T20 at 1 kHz and the room overview's value of the position.
         /// </summary>
         public string[] Measure(string root)
         {
             PowerOn(root);
             int step = 0;
-            string refused = null, recording = null;
+            string refused = null, recording = null, decayPoints = null, band = null, position = null;
             short[] t20 = null, t30 = null;
             DateTime t = DateTime.MaxValue;
             Run(delegate
@@ -49,19 +51,31 @@ namespace Tests.Start
                             if ((int)Field(decay, "decayCount") == 0 || state == RTMeasurementStateMachine.States.WaitForTrigger) break;
                             recording = state.ToString();
                             // The evaluated decay, taken as the recorder reports it.
-                            System.Windows.Forms.Form form = DisplayManager.MainView.MainForm;
                             ((ReverberationDecay)decay).StateChange += delegate(ReverberationDecay.ReverberationDecayState change, object data)
                             {
                                 if (change != ReverberationDecay.ReverberationDecayState.Stopped) return;
                                 t20 = (short[])((ReverberationDecay)decay).T20Output.Clone();
                                 t30 = (short[])((ReverberationDecay)decay).T30Output.Clone();
-                                form.BeginInvoke((Action)form.Close);
                             };
                             step++; break;
+                        case 3: if (t30 != null) { Tab(1); step++; t = DateTime.Now; } break;
+                        case 4: case 5: case 6:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
+                            object view = ((System.Collections.IList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0];
+                            if (step == 4) decayPoints = ((short[])((RTDecayController)view).MainParameter(1).Value)[6].ToString();
+                            if (step == 5) band = ((short[])((System.Collections.IList)Field(Field(view, "spectrum"), "myValues"))[0])[10].ToString();
+                            if (step == 6) { position = view.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { "SxRy" }).ToString(); return true; }
+                            Tab(++step - 3); t = DateTime.Now; break;
                     }
                     return false;
                 }, 90);
-            return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30) };
+            return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30), decayPoints, band, position };
+        }
+
+        /// <summary>Taps the measurement page's tab of that view.</summary>
+        private void Tab(int view)
+        {
+            ((PRIROLOR.BasicEnv.Presentation.CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1);
         }
 
         /// <summary>What PauseContinue does after the licence check, on the reverberation time state machine.</summary>
