@@ -33,16 +33,19 @@ namespace Tests.Start
             Assert.Equal(430, r[13]);               // DnT at 1 kHz: D corrected for B2 (L2 - B2 < 6 dB: 1.3 dB) + 10 lg(T2 / 0.5 s)
             Assert.True(r[14] > 1);                 // the result formula list offers the standard's formulas from the start
             Assert.Equal(130, r[15]);               // the saved project opened in the Viewer: its result view holds the project's D at 1 kHz (the formula saved with it), corrected for B2 (1.3 dB)
+            Assert.Equal(600, r[16]);               // T2's Decay tab: the decay, 3 s in 5 ms
+            Assert.Equal(100, r[17]);               // its Spectrum tab: T20 at 1 kHz
+            Assert.Equal(2700, r[18]);              // L2's Overview tab: the position's level at the selected 100 Hz
         }
 
-        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start; then the project opened from the Explorer: the D at 1 kHz that the Viewer's result view holds.</summary>
+        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. The Overview tab is opened once L2 is saved, T2's Decay and Spectrum tabs once its decay is measured. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start; the project opened from the Explorer: the D at 1 kHz that the Viewer's result view holds; the decay view's points, the RT spectrum's T20 and the room overview's L2 position at 100 Hz.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             IParameter formula = null;
             int step = 0;
-            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0, viewed = short.MinValue;
+            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0, viewed = short.MinValue, decayPoints = 0, band = 0, position = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -73,6 +76,7 @@ namespace Tests.Start
                         case 6: if (DateTime.Now > t.AddSeconds(5)) { Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
                         case 8:
                             if (DateTime.Now < t.AddSeconds(3)) break;
+                            if (position == 0) { Tab(1); step = 102; t = DateTime.Now; break; }    // L2's Overview tab (step 102), then on
                             l2 = Level(model, "L2RoomAverageSave");
                             d = Level(model, "ReductionSpectrum");
                             model.SetupParameters["Excitation"].Value = Excitation.Impulsive;
@@ -81,6 +85,7 @@ namespace Tests.Start
                         case 9: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
                         case 10:
                             if (model.OutputParameters["T20"].Undefined && DateTime.Now < t.AddSeconds(20)) break;
+                            if (decayPoints == 0) { Tab(1); step = 100; t = DateTime.Now; break; }    // T2's Decay and Spectrum tabs (steps 100, 101), then on
                             if (!model.OutputParameters["T20"].Undefined) foreach (short v in (short[])model.OutputParameters["T20"].Value) if (v >= 95 && v <= 105) t20++;
                             Keys.PutCommand("Save"); step++; t = DateTime.Now; break;
                         case 11:
@@ -115,7 +120,7 @@ namespace Tests.Start
                                 }
                             DisplayManager.MainView.ApplicationController.OnEnterExplorerPage();
                             step++; t = DateTime.Now; break;
-                        case 18: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 18: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
                         case 19:
                             ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "viewerPageController");
                             ArrayList views = (ArrayList)Field(viewer, "viewList");
@@ -126,10 +131,13 @@ namespace Tests.Start
                                 return true;
                             }
                             return DateTime.Now > t.AddSeconds(20);
+                        case 100: if (DateTime.Now > t.AddSeconds(2)) { decayPoints = ((short[])((RTDecayController)Panel()).MainParameter(1).Value)[6]; Tab(2); step++; t = DateTime.Now; } break;
+                        case 101: if (DateTime.Now > t.AddSeconds(2)) { band = ((short[])((System.Collections.IList)Field(Field(Panel(), "spectrum"), "myValues"))[0])[10]; step = 10; } break;
+                        case 102: if (DateTime.Now > t.AddSeconds(2)) { position = Overview(Panel()); step = 8; } break;
                     }
                     return false;
                 }, 150);
-            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas, viewed };
+            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas, viewed, decayPoints, band, position };
         }
 
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
@@ -139,18 +147,17 @@ namespace Tests.Start
             return p.Undefined ? short.MinValue : ((short[])p.Value)[13];
         }
 
-        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
-        private void TapSavedProject(string name)
-        {
-            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.MainForm.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
-            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
-        }
-
         /// <summary>Chooses a result formula from the list the result page offers, as the user does.</summary>
         private void Choose(IParameter formula, BACalculation.Airb_Formula chosen)
         {
             foreach (ValueDomainListRecord record in formula.ValueDomain.List)
                 if ((int)record.Value == (int)chosen) Keys.PutParameter(formula, record.Value);
+        }
+
+        /// <summary>The room overview's value of the position just measured (SxRy), at the selected band.</summary>
+        private static short Overview(object overview)
+        {
+            return (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
         }
 
         /// <summary>What PauseContinue does after the licence check, on the building acoustics state machine.</summary>

@@ -78,13 +78,6 @@ namespace Tests.Start
             return r;
         }
 
-        /// <summary>Taps the project's line on the Explorer page, as SlmJobsStartTests does.</summary>
-        void TapInExplorer(string name)
-        {
-            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
-            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
-        }
-
         /// <summary>The number of defined bands and the highest band level (dB100).</summary>
         static void Bands(IParameter p, int[] r, int i)
         {

@@ -30,15 +30,18 @@ namespace Tests.Start
             Assert.Equal(1, r[10]);                 // the result page entered
             Assert.Equal(1, r[11]);                 // its value panel shows the computed single-number rating, a number
             Assert.Equal(r[9], r[12]);              // the saved project opened in the Viewer: its result view holds the project's D at the tone
+            Assert.Equal(600, r[13]);               // T2 measured: its Decay tab has the decay, 3 s in 5 ms
+            Assert.Equal(100, r[14]);               // its Spectrum tab: T20 at 1 kHz
+            Assert.Equal(2000, r[15]);              // the Overview tab after the save: L1's position (channel 1) at the selected 100 Hz
         }
 
-        /// <summary>The tone band of the instantaneous spectrum with one channel; then D chosen from the result formula list, L1 and L2 at once: start (refused), start behind the check, pause, save; result page; the saved project opened from the Explorer in the Viewer. Returns the values asserted above.</summary>
+        /// <summary>The tone band of the instantaneous spectrum with one channel; then D chosen from the result formula list, L1 and L2 at once: start (refused), start behind the check, pause, save (then the Overview tab); result page; T2 (impulse) chosen and measured: its Decay and Spectrum tabs; the saved project opened from the Explorer in the Viewer. Returns the values asserted above.</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             int step = 0;
-            short[] r = new short[13];
+            short[] r = new short[16];
             DateTime t = DateTime.Now.AddSeconds(3);
             Run(delegate
                 {
@@ -65,6 +68,7 @@ namespace Tests.Start
                         case 3: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 4:
                             if (DateTime.Now < t.AddSeconds(3)) break;
+                            if (r[15] == 0) { Tab(1); step = 102; t = DateTime.Now; break; }    // the Overview tab (step 102), then on
                             r[5] = Positions(model, "L1"); r[6] = Positions(model, "L2");
                             r[7] = Level(model, "L1RoomAverageSave"); r[8] = Level(model, "L2RoomAverageSave"); r[9] = Level(model, "ReductionSpectrum");
                             page.OnEnter(new PageEnterArgs { ExitPreviousPage = true });
@@ -79,10 +83,15 @@ namespace Tests.Start
                                     string text = ((CppValuePanel)Field(c, "panel")).ValueText;
                                     r[11] = (short)(text.Length > 0 && char.IsDigit(text[0]) ? 1 : 0);
                                 }
-                            DisplayManager.MainView.MainForm.ApplicationController.OnEnterExplorerPage();
+                            model.SetupParameters["Excitation"].Value = Excitation.Impulsive;
+                            model.SetupParameters["BAFunction"].Value = BACalculation.SuppFunc.T2;
                             step++; t = DateTime.Now; break;
-                        case 6: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
-                        case 7:
+                        case 6: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
+                        case 7: if (!model.OutputParameters["T20"].Undefined || DateTime.Now > t.AddSeconds(20)) { Tab(1); step++; t = DateTime.Now; } break;
+                        case 8: if (DateTime.Now > t.AddSeconds(2)) { r[13] = ((short[])((RTDecayController)Panel()).MainParameter(1).Value)[6]; Tab(2); step++; t = DateTime.Now; } break;
+                        case 9: if (DateTime.Now > t.AddSeconds(2)) { r[14] = ((short[])((System.Collections.IList)Field(Field(Panel(), "spectrum"), "myValues"))[0])[10]; DisplayManager.MainView.MainForm.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now; } break;
+                        case 10: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 11:
                             ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.MainForm.ApplicationController, "viewerPageController");
                             ArrayList views = (ArrayList)Field(viewer, "viewList");
                             r[12] = short.MinValue;
@@ -92,17 +101,15 @@ namespace Tests.Start
                                 return true;
                             }
                             return DateTime.Now > t.AddSeconds(20);
+                        case 102:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
+                            object overview = Panel();
+                            r[15] = (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
+                            step = 4; break;
                     }
                     return false;
-                });
+                }, 120);
             return r;
-        }
-
-        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
-        private void TapSavedProject(string name)
-        {
-            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.MainForm.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
-            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
         }
 
         /// <summary>The positions with data of a function in the working project.</summary>

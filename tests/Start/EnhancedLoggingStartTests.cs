@@ -71,7 +71,7 @@ namespace Tests.Start
                             recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
                             saved = Convert.ToInt32(model.OutputParameters["LACeq"].Value);
                             DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now; break;
-                        case 7: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 7: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
                         case 8:
                             ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.ApplicationController, "viewerPageController");
                             ArrayList views = (ArrayList)Field(viewer, "viewList");
@@ -90,24 +90,11 @@ namespace Tests.Start
                 .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).Concat(new[] { saved, viewed, waiting }).ToArray();
         }
 
-        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
-        private void TapSavedProject(string name)
-        {
-            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
-            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
-        }
-
         /// <summary>The indicator of the period the clock falls in now, by the factory template's day from 07:00, evening from 19:00 and night from 23:00.</summary>
         static string CurrentPeriod()
         {
             int hour = DateTime.Now.Hour;
             return hour >= 7 && hour < 19 ? "Lday" : hour >= 19 && hour < 23 ? "Levening" : "Lnight";
         }
-
-        /// <summary>Taps the measurement page's tab of the view of that index.</summary>
-        void Tab(int view) { ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1); }
-
-        /// <summary>The first panel controller of the view that the measurement page shows.</summary>
-        static object Panel() { return ((ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
     }
 }

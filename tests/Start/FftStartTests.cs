@@ -134,12 +134,5 @@ namespace Tests.Start
             r[0] = model.TemplateModel is FFTModel ? 1 : 0;
             return r;
         }
-
-        /// <summary>Taps the project's line on the Explorer page, as SlmJobsStartTests does.</summary>
-        void TapInExplorer(string name)
-        {
-            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
-            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
-        }
     }
 }

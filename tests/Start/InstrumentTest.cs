@@ -111,6 +111,19 @@ namespace Tests.Start
             return null;
         }
 
+        /// <summary>Taps the measurement page's tab of the view of that index.</summary>
+        protected void Tab(int view) { ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1); }
+
+        /// <summary>The first controller of the view that the measurement page shows.</summary>
+        protected static object Panel() { return ((System.Collections.IList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
+
+        /// <summary>Taps the line of that name in the Explorer page's file list, as the user does.</summary>
+        protected void TapInExplorer(string name)
+        {
+            CppFileList list = (CppFileList)Field(((System.Collections.IList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
+            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
+        }
+
         protected object Machine { get { return Field(Model.TemplateModel, "measurementMachine"); } }
 
         /// <summary>What a start (PauseContinue) does after its checks: the step after the licence check.</summary>

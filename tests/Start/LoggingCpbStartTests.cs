@@ -67,11 +67,5 @@ namespace Tests.Start
             bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
             return new int[] { refused, logged, bands, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, profiled, overviewed };
         }
-
-        /// <summary>Taps the measurement page's tab of the view of that index.</summary>
-        void Tab(int view) { ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1); }
-
-        /// <summary>The first panel controller of the view that the measurement page shows.</summary>
-        static object Panel() { return ((ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
     }
 }

@@ -75,7 +75,7 @@ namespace Tests.Start
                             entries = recording == null ? -1 : Entries(recording);
                             saved = Convert.ToInt32(model.OutputParameters["LACeq"].Value);
                             DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); step++; t = DateTime.Now; break;
-                        case 7: if (DateTime.Now > t.AddSeconds(1)) { TapSavedProject(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
+                        case 7: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(model.CurrentJob.Projects[0].Name); step++; t = DateTime.Now; } break;
                         case 8:
                             ViewerPageController viewer = (ViewerPageController)Field(DisplayManager.MainView.ApplicationController, "viewerPageController");
                             ArrayList views = (ArrayList)Field(viewer, "viewList");
@@ -93,13 +93,6 @@ namespace Tests.Start
             return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, entries, profiled, overviewed, saved, viewed, waiting };
         }
 
-        /// <summary>Taps the line of the saved project in the Explorer's file list, as the user does.</summary>
-        private void TapSavedProject(string name)
-        {
-            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
-            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
-        }
-
         /// <summary>Number of entries in a saved recording, read back the way the program reads one.</summary>
         private static int Entries(IStorageRecording recording)
         {
@@ -115,11 +108,5 @@ namespace Tests.Start
             }
             finally { open.Close(); }
         }
-
-        /// <summary>Taps the measurement page's tab of the view of that index.</summary>
-        void Tab(int view) { ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[view].InvokeClick(1, 1); }
-
-        /// <summary>The first panel controller of the view that the measurement page shows.</summary>
-        static object Panel() { return ((ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
     }
 }

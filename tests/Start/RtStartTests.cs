@@ -21,19 +21,21 @@ namespace Tests.Start
             foreach (string t in r[2].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
             foreach (string t in r[3].Split(',')) Assert.InRange(int.Parse(t), 95, 105);
             Assert.Equal(r[2], r[4]);   // saved, opened from the Explorer: the viewer's RT spectrum holds the T20 measured
+            Assert.Equal(new[] { "600", "100", "100" }, new[] { r[5], r[6], r[7] }); // its tabs: the decay (3 s in 5 ms), T20 per band, the position's T30 in the room overview
         }
 
         /// <summary>
         /// Starts (refused at the licence check), then starts behind it: the simulator's decay recording triggers the
         /// impulse decay. Returns the template model and state after the refused start, the state while the decay is
-        /// recorded, and T20 and T30 per band (10 ms) as the decay recorder evaluates them; then saves and taps the project's
-        /// line on the Explorer page: the viewer's RT spectrum per band.
+        /// recorded, T20 and T30 per band (10 ms) as the decay recorder evaluates them; then, from the measurement page's tabs,
+        /// the points of the decay view's curve, the RT spectrum's T20 at 1 kHz and the room overview's value of the position;
+        /// then saves and taps the project's line on the Explorer page: the viewer's RT spectrum per band.
         /// </summary>
         public string[] Measure(string root)
         {
             PowerOn(root);
             int step = 0;
-            string refused = null, recording = null, viewed = "no view";
+            string refused = null, recording = null, viewed = "no view", decayPoints = null, band = null, position = null;
             short[] t20 = null, t30 = null;
             DateTime t = DateTime.MaxValue;
             Run(delegate
@@ -61,10 +63,17 @@ namespace Tests.Start
                                 t20 = (short[])((ReverberationDecay)decay).T20Output.Clone();
                             };
                             step++; break;
-                        case 3: if (t20 != null && DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); t = DateTime.Now; step++; } break;
-                        case 4: if (DateTime.Now > t.AddSeconds(3)) { DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); t = DateTime.Now; step++; } break;
-                        case 5: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(Model.CurrentJob.Projects[0].Name); t = DateTime.Now; step++; } break;
-                        case 6:
+                        case 3: if (t20 != null) { Tab(1); step++; t = DateTime.Now; } break;
+                        case 4: case 5: case 6:
+                            if (DateTime.Now < t.AddSeconds(2)) break;
+                            object view = ((System.Collections.IList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0];
+                            if (step == 4) decayPoints = ((short[])((RTDecayController)view).MainParameter(1).Value)[6].ToString();
+                            if (step == 5) band = ((short[])((System.Collections.IList)Field(Field(view, "spectrum"), "myValues"))[0])[10].ToString();
+                            if (step == 6) { position = view.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { "SxRy" }).ToString(); Keys.PutCommand("Save"); step++; t = DateTime.Now; break; }
+                            Tab(++step - 3); t = DateTime.Now; break;
+                        case 7: if (DateTime.Now > t.AddSeconds(3)) { DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); t = DateTime.Now; step++; } break;
+                        case 8: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(Model.CurrentJob.Projects[0].Name); t = DateTime.Now; step++; } break;
+                        case 9:
                             ArrayList views = (ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "viewerPageController"), "viewList");
                             if (views.Count == 0 && DateTime.Now < t.AddSeconds(20)) break;
                             IParameter shown = views.Count == 0 ? null : ((RTSpectrumController)((ArrayList)Field(views[0], "controllers"))[3]).MainParameter(0);
@@ -73,14 +82,7 @@ namespace Tests.Start
                     }
                     return false;
                 }, 90);
-            return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30), viewed };
-        }
-
-        /// <summary>Taps the project's line on the Explorer page, as SlmJobsStartTests does.</summary>
-        void TapInExplorer(string name)
-        {
-            CppFileList list = (CppFileList)Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "explorerPageController"), "viewList"))[0], "fileExplorer");
-            list.InvokeClick(30, Array.IndexOf((string[])Field(list, "fileNames"), name) * CppControlStyle.LineHeight);
+            return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30), viewed, decayPoints, band, position };
         }
 
         /// <summary>What PauseContinue does after the licence check, on the reverberation time state machine.</summary>
