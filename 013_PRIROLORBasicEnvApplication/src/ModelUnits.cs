@@ -80,7 +80,7 @@ namespace PRIROLOR.BasicEnv.Application
             UnitNumber100 = new PRIROLOR.Platform.Utility.Unit("0.01", PhysicalQuantities.Number);
             UnitPercent = new PRIROLOR.Platform.Utility.Unit("1 %", PhysicalQuantities.Number);
             UnitPercent100 = new PRIROLOR.Platform.Utility.Unit("0.01 %", PhysicalQuantities.Number);
-            UnitdB = new PRIROLOR.Platform.Utility.Unit("1 dB");
+            UnitdB = new UnitWithCustomConversion(new PRIROLOR.Platform.Utility.Unit("1 dB"));
             UnitdB100 = new PRIROLOR.Platform.Utility.Unit("0.01 dB");
             UnitScaling = new PRIROLOR.Platform.Utility.Unit("1 dB");
             Units = new PRIROLOR.Platform.Utility.Unit("1 s", PhysicalQuantities.Time);
@@ -112,6 +112,8 @@ namespace PRIROLOR.BasicEnv.Application
             UnitmilesPerh = new PRIROLOR.Platform.Utility.Unit("1 mph", PhysicalQuantities.Velocity);
             UnitmPers2 = new PRIROLOR.Platform.Utility.Unit("1 m/s²", PhysicalQuantities.Acceleration);
             Unitg = new PRIROLOR.Platform.Utility.Unit("1 g", PhysicalQuantities.Acceleration);
+            ((UnitWithCustomConversion)UnitdB).AddCustomCoversion(UnitmPers2, new VibrationUnitCustomConversion(UnitdB, UnitmPers2));
+            ((UnitWithCustomConversion)UnitdB).AddCustomCoversion(Unitg, new VibrationUnitCustomConversion(UnitdB, Unitg));
             UnitDeg = new PRIROLOR.Platform.Utility.Unit("1 deg", PhysicalQuantities.PlanarAngle);
             UnitCelsius = new PRIROLOR.Platform.Utility.Unit("1 °C", PhysicalQuantities.Temperature);
             UnitFahrenheit = new PRIROLOR.Platform.Utility.Unit("1 °F", PhysicalQuantities.Temperature);

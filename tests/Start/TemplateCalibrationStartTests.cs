@@ -20,7 +20,7 @@ namespace Tests.Start
             string[] r = (string[])InInstrument(null, "Calibrate");
             // each: 94 dB found and measured, the new sensitivity accepted (4231 on a free-field microphone: 93.85 dB) and held by the history's new entry; the loaded FFT reads the microphone's 50 mV/Pa and calibrates twice in a row
             Assert.Equal(Array.ConvertAll(new[] { "FFT loaded 50.00", "FFT again", "Reverberation Time", "Noise Monitoring", "Building Acoustics", "Dual Channel Building Acoustics", "Dual Channel Building Acoustics Ch2" },
-                name => name + " CalibrationPageController MeasurementDone Success sensitivity 50.87 history +1 50.87").Concat(new[] { "FFT Accelerometer Direct CCLD BZ72221_800_acc.BIN" }), r);   // last, a new accelerometer on the FFT, CCLD on: the accelerometer recording
+                name => name + " CalibrationPageController MeasurementDone Success sensitivity 50.87 history +1 50.87").Concat(new[] { "FFT Accelerometer Direct CCLD BZ72221_800_acc.BIN 1 m/s²", "Overall full scale 28000 range 35000" }), r);   // last, a new accelerometer on the FFT, CCLD on: the accelerometer recording, the peak recording level in m/s² (no popup broke off the unit change), and the Overall tab's bar graph on the accelerometer's scale
         }
 
         static readonly string[] templates = { "FFT", "Reverberation Time", "Noise Monitoring", "Building Acoustics", "Dual Channel Building Acoustics" };
@@ -111,9 +111,17 @@ namespace Tests.Start
                     case 34:
                         if (!transducer.IsCCLDPowered || ((System.Collections.ICollection)Field(form, "locks")).Count != 0) { step--; break; }   // the change taken
                         string recording = (string)Field(Field(Field(Machine, "frontend"), "setupInterface"), "dSPProgram");   // what the FFT simulator replays
-                        r.Add("FFT " + transducer.Family + " " + model.SetupParameters["Input"].Value + " CCLD " + recording.Substring(recording.LastIndexOf('\\') + 1));
-                        break;
-                    case 35: return true;   // a popup the change raised is answered before the form closes
+                        r.Add("FFT " + transducer.Family + " " + model.SetupParameters["Input"].Value + " CCLD " + recording.Substring(recording.LastIndexOf('\\') + 1) + " " + model.SetupParameters["MaxPeakRecordingLevel"].UnitOutput.Text);
+                        form.TitlePanel.ReturnButton.InvokeClick(1, 1); break;
+                    case 35: ((CppLabel[])Field(form.ViewTabPanel, "myLabels"))[1].InvokeClick(1, 1); break;   // the measurement page's Overall tab
+                    case 36:
+                        foreach (object c in (System.Collections.ArrayList)Field(page.CurrentViewController, "controllers"))
+                            if (c is FFTOverallViewController)
+                            {
+                                EnhancedBarGraphController bar = (EnhancedBarGraphController)Field(c, "theBarGraph");
+                                r.Add(string.Format(CultureInfo.InvariantCulture, "Overall full scale {0} range {1}", bar.FullScale, bar.TotalRangeDouble));
+                            }
+                        return true;
                 }
                 return false;
             }, 300);
