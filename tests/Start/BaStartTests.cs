@@ -154,12 +154,6 @@ namespace Tests.Start
                 if ((int)record.Value == (int)chosen) Keys.PutParameter(formula, record.Value);
         }
 
-        /// <summary>The room overview's value of the position just measured (SxRy), at the selected band.</summary>
-        private static short Overview(object overview)
-        {
-            return (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
-        }
-
         /// <summary>What PauseContinue does after the licence check, on the building acoustics state machine.</summary>
         private void Behind()
         {

@@ -103,8 +103,7 @@ namespace Tests.Start
                             return DateTime.Now > t.AddSeconds(20);
                         case 102:
                             if (DateTime.Now < t.AddSeconds(2)) break;
-                            object overview = Panel();
-                            r[15] = (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
+                            r[15] = Overview(Panel());
                             step = 4; break;
                     }
                     return false;

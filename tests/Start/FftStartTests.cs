@@ -52,7 +52,7 @@ namespace Tests.Start
                     if (!Running || !(model.TemplateModel is FFTModel) || model.IsLoadingTemplateOrProject) return false;
                     if (step == 0) { StartBehindLicenceCheck(); step++; return false; }
                     if (model.OutputParameters["CurrentAverageNumber"].ValueInt32 <= 2) return false;
-                    if (step++ == 1) { ((PRIROLOR.BasicEnv.Presentation.CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[1].InvokeClick(1, 1); return false; }
+                    if (step++ == 1) { Tab(1); return false; }
                     foreach (object c in (System.Collections.ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))
                     {
                         if (!(c is FFTOverallViewController)) continue;

@@ -117,6 +117,12 @@ namespace Tests.Start
         /// <summary>The first controller of the view that the measurement page shows.</summary>
         protected static object Panel() { return ((System.Collections.IList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0]; }
 
+        /// <summary>The room overview's value of the position just measured (SxRy), at the selected band.</summary>
+        protected static short Overview(object overview)
+        {
+            return (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
+        }
+
         /// <summary>Taps the line of that name in the Explorer page's file list, as the user does.</summary>
         protected void TapInExplorer(string name)
         {

@@ -66,10 +66,10 @@ namespace Tests.Start
                         case 3: if (t20 != null) { Tab(1); step++; t = DateTime.Now; } break;
                         case 4: case 5: case 6:
                             if (DateTime.Now < t.AddSeconds(2)) break;
-                            object view = ((System.Collections.IList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))[0];
+                            object view = Panel();
                             if (step == 4) decayPoints = ((short[])((RTDecayController)view).MainParameter(1).Value)[6].ToString();
                             if (step == 5) band = ((short[])((System.Collections.IList)Field(Field(view, "spectrum"), "myValues"))[0])[10].ToString();
-                            if (step == 6) { position = view.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { "SxRy" }).ToString(); Keys.PutCommand("Save"); step++; t = DateTime.Now; break; }
+                            if (step == 6) { position = Overview(view).ToString(); Keys.PutCommand("Save"); step++; t = DateTime.Now; break; }
                             Tab(++step - 3); t = DateTime.Now; break;
                         case 7: if (DateTime.Now > t.AddSeconds(3)) { DisplayManager.MainView.ApplicationController.OnEnterExplorerPage(); t = DateTime.Now; step++; } break;
                         case 8: if (DateTime.Now > t.AddSeconds(1)) { TapInExplorer(Model.CurrentJob.Projects[0].Name); t = DateTime.Now; step++; } break;

@@ -62,7 +62,7 @@ namespace Tests.Start
                         case 1: Behind(); return false;
                         case 2:
                             if (((TimeSpan)model.OutputParameters["ElapsedTime"].Value).TotalSeconds < 4) step--;
-                            else ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[1].InvokeClick(1, 1);
+                            else Tab(1);
                             return false;
                     }
                     foreach (object c in (System.Collections.ArrayList)Field(PageController.CurrentPageController.CurrentViewController, "controllers"))
@@ -73,7 +73,7 @@ namespace Tests.Start
                                 IParameter p = ((SISpectrumController)c).MainParameter(g);
                                 r.Add(p.Name + " " + ((short[])p.Value)[16]);
                             }
-                            ((CppLabel[])Field(DisplayManager.MainView.MainForm.ViewTabPanel, "myLabels"))[2].InvokeClick(1, 1);
+                            Tab(2);
                         }
                         else if (c is SIMSurfaceViewController)
                         {

@@ -113,7 +113,7 @@ namespace Tests.Start
                         string recording = (string)Field(Field(Field(Machine, "frontend"), "setupInterface"), "dSPProgram");   // what the FFT simulator replays
                         r.Add("FFT " + transducer.Family + " " + model.SetupParameters["Input"].Value + " CCLD " + recording.Substring(recording.LastIndexOf('\\') + 1) + " " + model.SetupParameters["MaxPeakRecordingLevel"].UnitOutput.Text);
                         form.TitlePanel.ReturnButton.InvokeClick(1, 1); break;
-                    case 35: ((CppLabel[])Field(form.ViewTabPanel, "myLabels"))[1].InvokeClick(1, 1); break;   // the measurement page's Overall tab
+                    case 35: Tab(1); break;   // the measurement page's Overall tab
                     case 36:
                         foreach (object c in (System.Collections.ArrayList)Field(page.CurrentViewController, "controllers"))
                             if (c is FFTOverallViewController)
