@@ -349,6 +349,7 @@ namespace PRIROLOR.BasicEnv.Application
         if (parameter != null)
         {
           parameter.AfterChange += BAFunction_AfterChange;
+          BAFunction_AfterChange(parameter, new ParameterEventArgs(ParameterChange.Value));
         }
 
         parameter = this.model.SetupParameters[Tags.SITask];

@@ -36,16 +36,17 @@ namespace Tests.Start
             Assert.Equal(600, r[16]);               // T2's Decay tab: the decay, 3 s in 5 ms
             Assert.Equal(100, r[17]);               // its Spectrum tab: T20 at 1 kHz
             Assert.Equal(2700, r[18]);              // L2's Overview tab: the position's level at the selected 100 Hz
+            Assert.Equal(1, r[19]);                 // right after the load (L1): the BALevel task's page, its Overview tab on the room overview
         }
 
-        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. The Overview tab is opened once L2 is saved, T2's Decay and Spectrum tabs once its decay is measured. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start; the project opened from the Explorer: the D at 1 kHz that the Viewer's result view holds; the decay view's points, the RT spectrum's T20 and the room overview's L2 position at 100 Hz.</summary>
+        /// <summary>L1: start (refused), start behind the check, pause, save; D chosen from the result formula list; L2 likewise; T2 (impulse) started, its decay measured, saved; B2 as L2; DnT chosen from the result formula list; result page. The Overview tab is opened once L2 is saved, T2's Decay and Spectrum tabs once its decay is measured. Right after the load the Overview tab is opened (step 103), then the BA tab again. Returns: elapsed when refused, bands, 1 kHz and 100 Hz levels, L1 positions, L1 and L2 room averages and D at 1 kHz, result page shown, rating shown, T2 bands of 1 s, T20 and B2 room averages and DnT at 1 kHz, formulas in the list at start; the project opened from the Explorer: the D at 1 kHz that the Viewer's result view holds; the decay view's points, the RT spectrum's T20 and the room overview's L2 position at 100 Hz; the load's Overview tab on the room overview (1).</summary>
         public short[] Measure(string root)
         {
             PowerOn(root);
             Model model = Model;
             IParameter formula = null;
             int step = 0;
-            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0, viewed = short.MinValue, decayPoints = 0, band = 0, position = 0;
+            short refused = -1, bands = 0, tone = 0, low = 0, positions = 0, l1 = 0, l2 = 0, d = 0, result = 0, shown = 0, t20 = 0, t2 = 0, b2 = 0, dnt = 0, formulas = 0, viewed = short.MinValue, decayPoints = 0, band = 0, position = 0, loaded = 0;
             DateTime t = DateTime.MaxValue;
             Run(delegate
                 {
@@ -53,7 +54,9 @@ namespace Tests.Start
                     short[] leq = model.OutputParameters["Leq"].Value as short[];
                     switch (step)
                     {
-                        case 0: formula = model.SetupParameters["SelectedReductionParameter"]; formulas = (short)formula.ValueDomain.List.Count; Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
+                        case 0:
+                            if (loaded == 0) { Tab(1); step = 103; t = DateTime.Now; break; }    // right after the load: the Overview tab (step 103), then on
+                            formula = model.SetupParameters["SelectedReductionParameter"]; formulas = (short)formula.ValueDomain.List.Count; Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; break;
                         case 1:
                             if (DateTime.Now < t.AddSeconds(3)) break;
                             refused = (short)((TimeSpan)model.OutputParameters["ElapsedTime"].Value).TotalSeconds;
@@ -134,10 +137,11 @@ namespace Tests.Start
                         case 100: if (DateTime.Now > t.AddSeconds(2)) { decayPoints = ((short[])((RTDecayController)Panel()).MainParameter(1).Value)[6]; Tab(2); step++; t = DateTime.Now; } break;
                         case 101: if (DateTime.Now > t.AddSeconds(2)) { band = ((short[])((System.Collections.IList)Field(Field(Panel(), "spectrum"), "myValues"))[0])[10]; step = 10; } break;
                         case 102: if (DateTime.Now > t.AddSeconds(2)) { position = Overview(Panel()); step = 8; } break;
+                        case 103: if (DateTime.Now > t.AddSeconds(2)) { loaded = (short)(Panel() is RoomOverviewController ? 1 : -1); Tab(0); step = 0; } break;
                     }
                     return false;
                 }, 150);
-            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas, viewed, decayPoints, band, position };
+            return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas, viewed, decayPoints, band, position, loaded };
         }
 
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
