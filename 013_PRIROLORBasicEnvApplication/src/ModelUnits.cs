@@ -1,3 +1,4 @@
+using System.Collections;
 using PRIROLOR.Platform.Utility;
 
 namespace PRIROLOR.BasicEnv.Application
@@ -55,6 +56,7 @@ namespace PRIROLOR.BasicEnv.Application
         public static IUnit UnitmAh;
         public static IUnit UnitPhon;
         public static IUnit UnitSone;
+        private static Hashtable units;
 
         /// <summary>
         /// Adds a unit to the unit table unless it is known already.
@@ -81,7 +83,7 @@ namespace PRIROLOR.BasicEnv.Application
             UnitPercent = new PRIROLOR.Platform.Utility.Unit("1 %", PhysicalQuantities.Number);
             UnitPercent100 = new PRIROLOR.Platform.Utility.Unit("0.01 %", PhysicalQuantities.Number);
             UnitdB = new UnitWithCustomConversion(new PRIROLOR.Platform.Utility.Unit("1 dB"));
-            UnitdB100 = new PRIROLOR.Platform.Utility.Unit("0.01 dB");
+            UnitdB100 = new UnitWithCustomConversion(new PRIROLOR.Platform.Utility.Unit("0.01 dB"));
             UnitScaling = new PRIROLOR.Platform.Utility.Unit("1 dB");
             Units = new PRIROLOR.Platform.Utility.Unit("1 s", PhysicalQuantities.Time);
             Units100 = new PRIROLOR.Platform.Utility.Unit("0.01 s", PhysicalQuantities.Time);
@@ -112,8 +114,13 @@ namespace PRIROLOR.BasicEnv.Application
             UnitmilesPerh = new PRIROLOR.Platform.Utility.Unit("1 mph", PhysicalQuantities.Velocity);
             UnitmPers2 = new PRIROLOR.Platform.Utility.Unit("1 m/s²", PhysicalQuantities.Acceleration);
             Unitg = new PRIROLOR.Platform.Utility.Unit("1 g", PhysicalQuantities.Acceleration);
-            ((UnitWithCustomConversion)UnitdB).AddCustomCoversion(UnitmPers2, new VibrationUnitCustomConversion(UnitdB, UnitmPers2));
-            ((UnitWithCustomConversion)UnitdB).AddCustomCoversion(Unitg, new VibrationUnitCustomConversion(UnitdB, Unitg));
+            units = new Hashtable();
+            string[] texts = { "Pa", "V", "m/s²", "g", "m/s", "in/s", "m", "Mil" };
+            IUnit[] linearUnits = { UnitPa, UnitV, UnitmPers2, Unitg, UnitmPers, UnitinPers, Unitm, UnitMil };
+            for (int i = 0; i < texts.Length; i++)
+                GetUnit(texts[i], linearUnits[i]);
+            ((UnitWithCustomConversion)UnitdB100).AddCustomCoversion(UnitmPers2, new dB100UnitCustomConversion(UnitdB100, UnitmPers2));
+            ((UnitWithCustomConversion)UnitdB100).AddCustomCoversion(Unitg, new dB100UnitCustomConversion(UnitdB100, Unitg));
             UnitDeg = new PRIROLOR.Platform.Utility.Unit("1 deg", PhysicalQuantities.PlanarAngle);
             UnitCelsius = new PRIROLOR.Platform.Utility.Unit("1 °C", PhysicalQuantities.Temperature);
             UnitFahrenheit = new PRIROLOR.Platform.Utility.Unit("1 °F", PhysicalQuantities.Temperature);
@@ -131,11 +138,18 @@ namespace PRIROLOR.BasicEnv.Application
         }
 
         /// <summary>
-        /// A unit made from its text, e.g. "(m/s)² s/Hz".
+        /// The unit of that text, e.g. "(m/s)² s/Hz", made once with its conversion from dB.
         /// </summary>
         public static IUnit GetUnit(string unitText)
         {
-            return new PRIROLOR.Platform.Utility.Unit("1 " + unitText);
+            return (IUnit)units[unitText] ?? GetUnit(unitText, new PRIROLOR.Platform.Utility.Unit("1 " + unitText));
+        }
+
+        private static IUnit GetUnit(string unitText, IUnit unit)
+        {
+            units[unitText] = unit;
+            ((UnitWithCustomConversion)UnitdB).AddCustomCoversion(unit, new VibrationUnitCustomConversion(UnitdB, unit));
+            return unit;
         }
     }
 }

@@ -39,6 +39,35 @@ namespace Tests.Start
                                                      // the direct input's branch, its dB scale ends at the full scale level, linear axis
         }
 
+        [Fact]
+        public void TheEngineeringYAxisShowsTheFftTotalInPascal()
+        {
+            string[] r = (string[])InInstrument("FFT", "Engineering");
+            Assert.Equal("Pa", r[1]);                    // the microphone's engineering unit on the total, not its dB label
+            Assert.InRange(double.Parse(r[0], System.Globalization.CultureInfo.InvariantCulture), 0.79, 0.85); // the one 94 dB line's RMS total (92.24 dB) in Pa
+        }
+
+        /// <summary>Chooses the Engineering Y axis on the loaded FFT as a setup change and measures behind the licence check: [TOTAL_FFT's text, its unit].</summary>
+        public string[] Engineering(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0;
+            string[] r = new string[2];
+            Run(delegate
+                {
+                    if (!Running || !(model.TemplateModel is FFTModel) || model.IsLoadingTemplateOrProject) return false;
+                    if (step == 0) { Keys.PutParameter(model.SetupParameters["YaxisDisplay"], YaxisDisplay.Engineering); step++; return false; }
+                    if (step == 1 && ((ICollection)Field(DisplayManager.MainView.MainForm, "locks")).Count == 0) { StartBehindLicenceCheck(); step++; return false; }
+                    if (step == 1 || model.OutputParameters["CurrentAverageNumber"].ValueInt32 <= 2) return false;
+                    IParameter total = model.OutputParameters["TOTAL_FFT"];
+                    r[0] = total.Text("f2");
+                    r[1] = total.UnitOutput.UnitText;
+                    return true;
+                });
+            return r;
+        }
+
         /// <summary>Measures behind the licence check and taps the Overall tab: [its bar-graph parameter's value, the transducer is a microphone,
         /// the bar graph's full scale is the full scale level (dB100), its total range, its axis is logarithmic].</summary>
         public double[] OverallView(string root)
