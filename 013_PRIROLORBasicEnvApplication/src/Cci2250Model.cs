@@ -127,6 +127,7 @@ namespace PRIROLOR.BasicEnv.Application
                     case "dB100":
                         yAxisDisplay = YaxisDisplay.dB;
                         break;
+                    case "Pa":
                     case "m/s²":
                     case "(m/s²)²":                
                     case "(m/s²)²/Hz":

@@ -70,8 +70,9 @@ namespace PRIROLOR.BasicEnv.Application
         public static void InitializeUnits()
         {
             // In the model "g" is the standard acceleration of gravity (accelerometers in mV/g),
-            // not the gram.
-            UnitFactory.Modes |= UnitModes.GIsAcceleration;
+            // not the gram. Unit texts keep their powers as superscripts ("m/s²", not "m/s^2"),
+            // the texts that the dB conversions compare.
+            UnitFactory.Modes |= UnitModes.GIsAcceleration | UnitModes.CalculateAndUsePhysicalQuantityExponents;
             // The US/UK units of length and speed are not in the table of known units.
             DefineUnit("in", "Displacement", 0.0254, "m", "Displacement (inch)");
             DefineUnit("ft", "Displacement", 0.3048, "m", "Displacement (foot)");

@@ -45,25 +45,54 @@ namespace Tests.Start
             string[] r = (string[])InInstrument("FFT", "Engineering");
             Assert.Equal("Pa", r[1]);                    // the microphone's engineering unit on the total, not its dB label
             Assert.InRange(double.Parse(r[0], System.Globalization.CultureInfo.InvariantCulture), 0.79, 0.85); // the one 94 dB line's RMS total (92.24 dB) in Pa
+            Assert.Equal("200 Pa", r[2]);                // the upper tolerance limit's 140 dB (re 20 µPa) in Pa
+            Assert.Equal("m/s²", r[3]);                  // a new CCLD accelerometer, Engineering chosen again: LACeq in m/s²
+            Assert.InRange(double.Parse(r[4], System.Globalization.CultureInfo.InvariantCulture), 0, 1000); // a finite acceleration, not -1.8E+308
         }
 
-        /// <summary>Chooses the Engineering Y axis on the loaded FFT as a setup change and measures behind the licence check: [TOTAL_FFT's text, its unit].</summary>
+        /// <summary>Chooses the Engineering Y axis on the loaded FFT as a setup change and measures behind the licence check; then a new CCLD accelerometer
+        /// on the Transducers page, Engineering again and measured: [TOTAL_FFT's text, its unit, the upper tolerance limit with its unit, LACeq's unit, its text].</summary>
         public string[] Engineering(string root)
         {
             PowerOn(root);
             Model model = Model;
+            ICollection locks = (ICollection)Field(DisplayManager.MainView.MainForm, "locks");
             int step = 0;
-            string[] r = new string[2];
+            DateTime t = DateTime.MinValue;
+            string[] r = new string[5];
             Run(delegate
                 {
-                    if (!Running || !(model.TemplateModel is FFTModel) || model.IsLoadingTemplateOrProject) return false;
-                    if (step == 0) { Keys.PutParameter(model.SetupParameters["YaxisDisplay"], YaxisDisplay.Engineering); step++; return false; }
-                    if (step == 1 && ((ICollection)Field(DisplayManager.MainView.MainForm, "locks")).Count == 0) { StartBehindLicenceCheck(); step++; return false; }
-                    if (step == 1 || model.OutputParameters["CurrentAverageNumber"].ValueInt32 <= 2) return false;
-                    IParameter total = model.OutputParameters["TOTAL_FFT"];
-                    r[0] = total.Text("f2");
-                    r[1] = total.UnitOutput.UnitText;
-                    return true;
+                    if (!Running || !(model.TemplateModel is FFTModel) || model.IsLoadingTemplateOrProject || DateTime.Now < t) return false;
+                    t = DateTime.Now.AddSeconds(1);
+                    IPersistentDataTransducer transducer = model.GetCurrentTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1);
+                    bool measured = model.OutputParameters["CurrentAverageNumber"].ValueInt32 > 2;
+                    switch (step++)
+                    {
+                        case 0: case 6: Keys.PutParameter(model.SetupParameters["YaxisDisplay"], YaxisDisplay.Engineering); break;
+                        case 1: case 7: if (locks.Count != 0) step--; else StartBehindLicenceCheck(); break;
+                        case 2:
+                            if (!measured) { step--; break; }
+                            IParameter total = model.OutputParameters["TOTAL_FFT"], limit = model.SetupParameters["ToleranceWindowUpperLimit"];
+                            r[0] = total.Text("f2");
+                            r[1] = total.UnitOutput.UnitText;
+                            r[2] = limit.Text("g4") + " " + limit.UnitOutput.UnitText;
+                            Menu("GUI.MainMenu.Transducers"); break;
+                        case 3:
+                            ((CppTransducerStatusPanel)Field(PageController.CurrentPageController.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
+                            Pick(model.Localization.GetString("GUI.Transducers.Accelerometer")); break;
+                        case 4:
+                            if (transducer.Family != PRIROLOR.BasicEnv.Hardware.FamilyEnum.Accelerometer) { step--; break; }
+                            Keys.PutParameter((IParameter)((Hashtable)Field(PageController.CurrentPageController.CurrentViewController, "myParameters"))[transducer.Id + "TransducerIsCCLDPowered"], true); break;
+                        case 5:
+                            if (!transducer.IsCCLDPowered || locks.Count != 0) { step--; break; }
+                            DisplayManager.MainView.MainForm.TitlePanel.ReturnButton.InvokeClick(1, 1); break;
+                        case 8:
+                            if (!measured) { step--; break; }
+                            r[3] = model.OutputParameters["LACeq"].UnitOutput.UnitText;
+                            r[4] = model.OutputParameters["LACeq"].Text("r");
+                            return true;
+                    }
+                    return false;
                 });
             return r;
         }
