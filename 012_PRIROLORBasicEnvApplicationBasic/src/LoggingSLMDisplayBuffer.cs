@@ -36,6 +36,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			LTeq_LAeq,
 			Weather,
 			LAeqdT,
+			StartDateTime,
 			noOfMeasurementInputSelectors = 23
 		}
 
@@ -140,6 +141,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				Add(list, groupIndex, outputParameters, weatherNames[i] + "-Group", (int)MeasurementInputSelector.Weather, i, 0, DetectorType.None, EParameterType.None, EParameterGroup.EnvInst, measurementsSupported);
 			}
 			Add(list, groupIndex, outputParameters, "LAeqdT-Group", (int)MeasurementInputSelector.LAeqdT, 0, 0, DetectorType.Leq, EParameterType.eq, EParameterGroup.Leq, measurementsSupported);
+			// The start of each period: the machine's window of the shown range follows its last entry (not a broadband value, so never saved as a signal)
+			IParameterArray startDateTimeGroup = outputParameters["StartDateTime-Group"] as IParameterArray;
+			if (startDateTimeGroup != null && startDateTimeGroup[(int)groupIndex] != null)
+			{
+				list.Add(new MeasurementOutput(outputParameters, "StartDateTime-Group", null, groupIndex, (int)MeasurementInputSelector.StartDateTime, 0, 0, AnalysisType.Unknown,
+					DetectorType.None, EParameterType.None, EParameterGroup.HouseKeeping, EDisplayType.BroadBandSlow, "StartDateTime", null, null, 1, measurementsSupported, TChannels.Ch1));
+			}
 			return list;
 		}
 
@@ -289,6 +297,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		}
 
 		/// <summary>
+		/// Publishes the stored periods; while live, raises this buffer's UpdateFinished member, from which the
+		/// machine moves the current logging time and the loaded range to the last period.
+		/// </summary>
+		protected internal override void UpdateParameters()
+		{
+			base.UpdateParameters();
+			if (!freezeMode && updateFinished != null)
+			{
+				updateFinished.Value = true;
+			}
+		}
+
+		/// <summary>
 		/// The recording the logged values are written to.
 		/// </summary>
 		protected virtual IStorageOpenRecording CurrentRecording()
@@ -374,6 +395,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					break;
 				case MeasurementInputSelector.LAeqdT:
 					SetLevel(mo, lAeqdTInput, time);
+					break;
+				case MeasurementInputSelector.StartDateTime:
+					mo.SetDateTimeZoneValue(time, time);
 					break;
 				case MeasurementInputSelector.Leq:
 					SetLevel(mo, leqAveragerInputs == null ? null : leqAveragerInputs.leq, time);

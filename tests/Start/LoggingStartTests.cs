@@ -26,21 +26,22 @@ namespace Tests.Start
             Assert.InRange(r[6], 7000, 9000);            // the overview view's parameter: the first interval's maximum
             Assert.Equal(r[7], r[8]);   // the saved project opened in the Viewer: its value panel holds the project's LAeq
             Assert.Equal(0, r[9]);      // and the Viewer's waiting page is gone: the project's status is shown
+            Assert.Equal(r[1], r[10]);  // the profile view's graph: every logged interval, in the recording's range, at its level
         }
 
         /// <summary>
         /// Starts (refused at the licence check), logs 65 s of 1 s intervals behind it (past the minute save), pauses
         /// and saves: logged intervals when refused, profile entries, overview values set, projects added, entries
         /// of the saved project's logging recording, the first level of the profile view's graph and the first maximum of the
-        /// overview view; then opens the saved project from the Explorer: LAeq when saved, the LAeq that the Viewer's first value panel holds and whether its waiting page is still shown.
+        /// overview view, the defined points of that graph (80 dB, within the logged intervals' times); then opens the saved project from the Explorer: LAeq when saved, the LAeq that the Viewer's first value panel holds and whether its waiting page is still shown.
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             CommandDispatcher keys = Keys;
             Model model = Model;
-            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, saved = 0, viewed = short.MinValue, waiting = -1, entries = -1;
-            DateTime t = DateTime.MaxValue;
+            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, saved = 0, viewed = short.MinValue, waiting = -1, entries = -1, points = -1;
+            DateTime t = DateTime.MaxValue, first = DateTime.MinValue, last = DateTime.MaxValue;
             Run(delegate
                 {
                     if (!Running) return false;
@@ -64,10 +65,21 @@ namespace Tests.Start
                             if (DateTime.Now > t.AddSeconds(1))
                             {
                                 logged = profile.NumberEntries;
+                                first = profile.Values(0).Time.ToLocalTime(); last = profile.Values(logged - 1).Time.ToLocalTime();
                                 Tab(1); step++; t = DateTime.Now;   // the profile
                             }
                             break;
-                        case 4: if (DateTime.Now > t.AddSeconds(2)) { profiled = ((short[])Field(((ArrayList)Field(Panel(), "graphs"))[0], "yValues"))[0]; Tab(2); step++; t = DateTime.Now; } break;   // the overview
+                        case 4:
+                            if (DateTime.Now > t.AddSeconds(2))
+                            {
+                                object graph = ((ArrayList)Field(Panel(), "graphs"))[0];
+                                short[] y = (short[])Field(graph, "yValues");
+                                DateTime[] x = (DateTime[])Field(graph, "xValues");
+                                profiled = y[0];
+                                points = Enumerable.Range(0, y.Length).Count(i => y[i] >= 7000 && y[i] <= 9000 && x[i] >= first && x[i] <= last);
+                                Tab(2); step++; t = DateTime.Now;   // the overview
+                            }
+                            break;
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 6:
                             if (DateTime.Now < t.AddSeconds(3)) break;
@@ -90,7 +102,7 @@ namespace Tests.Start
                     }
                     return false;
                 }, 120);
-            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, entries, profiled, overviewed, saved, viewed, waiting };
+            return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, entries, profiled, overviewed, saved, viewed, waiting, points };
         }
 
         /// <summary>Number of entries in a saved recording, read back the way the program reads one.</summary>
