@@ -557,10 +557,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				return;
 			}
 
-			// Only the array-level notification carries this sentinel part; any other part is a
-			// plain element change and is ignored here, so eventArgs2 is expected to be a
-			// ParameterArrayEventArgs from this point on.
-			if (eventArgs.Part != (ParameterChange)int.MinValue)
+			// The array raises an element's change with the part Value; any other part is ignored
+			// here, so eventArgs2 is expected to be a ParameterArrayEventArgs from this point on.
+			if (eventArgs.Part != ParameterChange.Value)
 			{
 				return;
 			}
