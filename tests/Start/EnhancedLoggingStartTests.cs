@@ -26,6 +26,7 @@ namespace Tests.Start
             Assert.Equal(new[] { 7, 19, 23 }, r.Skip(8).Take(3));
             Assert.Equal(r[11], r[12]); // the saved project opened in the Viewer: its value panel holds the project's LAeq
             Assert.Equal(0, r[13]);     // and the Viewer's waiting page is gone: the project's status is shown
+            Assert.Equal(r[14], r[15]); // the profile view's graph: every logged interval, in the recording's range, at its level
         }
 
         /// <summary>
@@ -33,15 +34,16 @@ namespace Tests.Start
         /// logged intervals, overview values set, projects added, logging recording in the saved project, and
         /// Lday, Levening or Lnight, the one the clock falls in, the first level of the profile view's graph and the first maximum of the
         /// overview view, the day, evening and night start hours of the template as shipped, LAeq when saved, the LAeq that the
-        /// Viewer's first value panel holds once the saved project is opened from the Explorer and whether its waiting page is still shown.
+        /// Viewer's first value panel holds once the saved project is opened from the Explorer and whether its waiting page is still shown;
+        /// the profile's entries when it is opened and the defined points of its graph (80 dB, within the logged intervals' times).
         /// </summary>
         public int[] Log(string root)
         {
             PowerOn(root);
             Model model = Model;
-            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0, saved = 0, viewed = short.MinValue, waiting = -1;
+            int step = 0, profiled = 0, overviewed = 0, projects = 0, refused = -1, logged = 0, overview = 0, indicator = 0, saved = 0, viewed = short.MinValue, waiting = -1, entries = -1, points = -1;
             bool recorded = false;
-            DateTime t = DateTime.MaxValue;
+            DateTime t = DateTime.MaxValue, first = DateTime.MinValue, last = DateTime.MaxValue;
             Run(delegate
                 {
                     if (!Running) return false;
@@ -55,7 +57,7 @@ namespace Tests.Start
                             StartBehindLicenceCheck();
                             step++; t = DateTime.Now; break;
                         case 2:
-                            if (profile.NumberEntries >= 1 || DateTime.Now > t.AddSeconds(30))
+                            if (profile.NumberEntries >= 3 || DateTime.Now > t.AddSeconds(30))
                             {
                                 Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now;
                                 logged = profile.NumberEntries;
@@ -63,8 +65,25 @@ namespace Tests.Start
                                 indicator = Convert.ToInt32(model.OutputParameters[CurrentPeriod()].Value);
                             }
                             break;
-                        case 3: if (DateTime.Now > t.AddSeconds(1)) { Tab(1); step++; t = DateTime.Now; } break;   // the profile
-                        case 4: if (DateTime.Now > t.AddSeconds(2)) { profiled = ((short[])Field(((ArrayList)Field(Panel(), "graphs"))[0], "yValues"))[0]; Tab(2); step++; t = DateTime.Now; } break;   // the overview
+                        case 3:
+                            if (DateTime.Now > t.AddSeconds(1))
+                            {
+                                entries = profile.NumberEntries;
+                                first = profile.Values(0).Time.ToLocalTime(); last = profile.Values(entries - 1).Time.ToLocalTime();
+                                Tab(1); step++; t = DateTime.Now;   // the profile
+                            }
+                            break;
+                        case 4:
+                            if (DateTime.Now > t.AddSeconds(2))
+                            {
+                                object graph = ((ArrayList)Field(Panel(), "graphs"))[0];
+                                short[] y = (short[])Field(graph, "yValues");
+                                DateTime[] x = (DateTime[])Field(graph, "xValues");
+                                profiled = y[0];
+                                points = Enumerable.Range(0, y.Length).Count(i => y[i] >= 7000 && y[i] <= 9000 && x[i] >= first && x[i] <= last);
+                                Tab(2); step++; t = DateTime.Now;   // the overview
+                            }
+                            break;
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 6:
                             if (DateTime.Now < t.AddSeconds(3)) break;
@@ -87,7 +106,7 @@ namespace Tests.Start
                     return false;
                 }, 90);
             return new int[] { refused, logged, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, indicator, profiled, overviewed }
-                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).Concat(new[] { saved, viewed, waiting }).ToArray();
+                .Concat(new[] { "DayStartHour", "EveningStartHour", "NightStartHour" }.Select(n => model.SetupParameters[n].ValueDateTime.Hour)).Concat(new[] { saved, viewed, waiting, entries, points }).ToArray();
         }
 
         /// <summary>The indicator of the period the clock falls in now, by the factory template's day from 07:00, evening from 19:00 and night from 23:00.</summary>
