@@ -142,17 +142,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			Add(list, groupIndex, outputParameters, "LAeqdT-Group", (int)MeasurementInputSelector.LAeqdT, 0, 0, DetectorType.Leq, EParameterType.eq, EParameterGroup.Leq, measurementsSupported);
 			// The start of each period: the machine's window of the shown range follows its last entry (not a broadband value, so never saved as a signal)
-			IParameterArray startDateTimeGroup = outputParameters["StartDateTime-Group"] as IParameterArray;
-			if (startDateTimeGroup != null && startDateTimeGroup[(int)groupIndex] != null)
-			{
-				list.Add(new MeasurementOutput(outputParameters, "StartDateTime-Group", null, groupIndex, (int)MeasurementInputSelector.StartDateTime, 0, 0, AnalysisType.Unknown,
-					DetectorType.None, EParameterType.None, EParameterGroup.HouseKeeping, EDisplayType.BroadBandSlow, "StartDateTime", null, null, 1, measurementsSupported, TChannels.Ch1));
-			}
+			Add(list, groupIndex, outputParameters, "StartDateTime-Group", (int)MeasurementInputSelector.StartDateTime, 0, 0, DetectorType.None, EParameterType.None, EParameterGroup.HouseKeeping, measurementsSupported, AnalysisType.Unknown);
 			return list;
 		}
 
 		internal static void Add(ArrayList list, OutputParameterGroupIndex groupIndex, IParameterCollection outputParameters, string groupName, int selector, int signal, int count,
-			DetectorType detector, EParameterType type, EParameterGroup group, bool measurementsSupported)
+			DetectorType detector, EParameterType type, EParameterGroup group, bool measurementsSupported, AnalysisType analysis = AnalysisType.BroadBand)
 		{
 			// Groups without a member at this index are not logged by this template.
 			IParameterArray groupParameter = outputParameters[groupName] as IParameterArray;
@@ -163,7 +158,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			string name = groupName.Substring(0, groupName.Length - BasicEnvModel.GroupNameSuffix.Length);
 			string resultName = outputParameters[name + BasicEnvModel.ResultNameSuffix] != null ? name + BasicEnvModel.ResultNameSuffix : null;
 			list.Add(new MeasurementOutput(outputParameters, groupName, resultName, groupIndex,
-				selector, signal, count, AnalysisType.BroadBand, detector, type, group, EDisplayType.BroadBandSlow,
+				selector, signal, count, analysis, detector, type, group, EDisplayType.BroadBandSlow,
 				name, null, null, 1, measurementsSupported, TChannels.Ch1));
 		}
 
