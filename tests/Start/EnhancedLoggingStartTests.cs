@@ -73,17 +73,7 @@ namespace Tests.Start
                                 Tab(1); step++; t = DateTime.Now;   // the profile
                             }
                             break;
-                        case 4:
-                            if (DateTime.Now > t.AddSeconds(2))
-                            {
-                                object graph = ((ArrayList)Field(Panel(), "graphs"))[0];
-                                short[] y = (short[])Field(graph, "yValues");
-                                DateTime[] x = (DateTime[])Field(graph, "xValues");
-                                profiled = y[0];
-                                points = Enumerable.Range(0, y.Length).Count(i => y[i] >= 7000 && y[i] <= 9000 && x[i] >= first && x[i] <= last);
-                                Tab(2); step++; t = DateTime.Now;   // the overview
-                            }
-                            break;
+                        case 4: if (DateTime.Now > t.AddSeconds(2)) { points = ProfilePoints(first, last, out profiled); Tab(2); step++; t = DateTime.Now; } break;   // the overview
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 6:
                             if (DateTime.Now < t.AddSeconds(3)) break;

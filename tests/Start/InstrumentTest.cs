@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PRIROLOR.BasicEnv.Application;
@@ -121,6 +122,16 @@ namespace Tests.Start
         protected static short Overview(object overview)
         {
             return (short)overview.GetType().GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, new object[] { "SxRy" });
+        }
+
+        /// <summary>The profile view's graph: the number of its points at the recording's 80 dB (7000 to 9000) within first..last, and its first level.</summary>
+        protected static int ProfilePoints(DateTime first, DateTime last, out int firstLevel)
+        {
+            object graph = ((System.Collections.IList)Field(Panel(), "graphs"))[0];
+            short[] y = (short[])Field(graph, "yValues");
+            DateTime[] x = (DateTime[])Field(graph, "xValues");
+            firstLevel = y[0];
+            return Enumerable.Range(0, y.Length).Count(i => y[i] >= 7000 && y[i] <= 9000 && x[i] >= first && x[i] <= last);
         }
 
         /// <summary>Taps the line of that name in the Explorer page's file list, as the user does.</summary>
