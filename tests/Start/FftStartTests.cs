@@ -78,11 +78,10 @@ namespace Tests.Start
                             r[2] = limit.Text("g4") + " " + limit.UnitOutput.UnitText;
                             Menu("GUI.MainMenu.Transducers"); break;
                         case 3:
-                            ((CppTransducerStatusPanel)Field(PageController.CurrentPageController.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
-                            Pick(model.Localization.GetString("GUI.Transducers.Accelerometer")); break;
+                            NewTransducer("GUI.Transducers.Accelerometer"); break;
                         case 4:
                             if (transducer.Family != PRIROLOR.BasicEnv.Hardware.FamilyEnum.Accelerometer) { step--; break; }
-                            Keys.PutParameter((IParameter)((Hashtable)Field(PageController.CurrentPageController.CurrentViewController, "myParameters"))[transducer.Id + "TransducerIsCCLDPowered"], true); break;
+                            EnterTransducer(transducer, "TransducerIsCCLDPowered", true); break;
                         case 5:
                             if (!transducer.IsCCLDPowered || locks.Count != 0) { step--; break; }
                             DisplayManager.MainView.MainForm.TitlePanel.ReturnButton.InvokeClick(1, 1); break;

@@ -102,6 +102,19 @@ namespace Tests.Start
             throw new Exception("no line " + text);
         }
 
+        /// <summary>Taps New on the Transducers page and picks the family of that text key, e.g. "GUI.Transducers.Microphone".</summary>
+        protected void NewTransducer(string family)
+        {
+            ((CppTransducerStatusPanel)Field(PageController.CurrentPageController.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
+            Pick(Model.Localization.GetString(family));
+        }
+
+        /// <summary>Enters a setting of that transducer on the Transducers page, e.g. "TransducerNominalSensitivity".</summary>
+        protected void EnterTransducer(IPersistentDataTransducer transducer, string setting, object value)
+        {
+            Keys.PutParameter((PRIROLOR.Platform.Utility.IParameter)((System.Collections.Hashtable)Field(PageController.CurrentPageController.CurrentViewController, "myParameters"))[transducer.Id + setting], value);
+        }
+
         protected static object Field(object o, string name)
         {
             for (Type t = o.GetType(); t != null; t = t.BaseType)

@@ -120,8 +120,7 @@ namespace Tests.Start
                         case 3: Keys.PutCommand("Reset"); break;
                         case 4: Menu("GUI.MainMenu.Transducers"); break;
                         case 5:
-                            ((CppTransducerStatusPanel)Field(page.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
-                            Pick(model.Localization.GetString("GUI.Transducers.MicrophonePair")); break;  // its Yes is answered by Run
+                            NewTransducer("GUI.Transducers.MicrophonePair"); break;  // its Yes is answered by Run
                         case 6:   // the user enters the pair's sensitivities, 50 mV/Pa each
                             if (!Model.IsProbe(model.GetCurrentTransducer(TChannels.Ch1), model.GetCurrentTransducer(TChannels.Ch2))) { step--; break; }
                             System.Collections.Hashtable leaves = (System.Collections.Hashtable)Field(page.CurrentViewController, "myParameters");

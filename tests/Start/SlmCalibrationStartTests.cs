@@ -65,11 +65,10 @@ namespace Tests.Start
                         r.Add("CIC deviation undefined " + Value(page.CurrentViewController, "setupPanelDeviationFromRef").StartsWith(undefined));
                         Menu("GUI.MainMenu.Transducers"); step = 4; break;   // first "None", with no new microphone
                     case 3:
-                        ((CppTransducerStatusPanel)Field(page.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
-                        Pick(model.Localization.GetString("GUI.Transducers.Microphone")); break;
+                        NewTransducer("GUI.Transducers.Microphone"); break;
                     case 4:   // the user enters the sensitivity of None, then of the new microphone once it is current
                         if (transducer.Id == none) { step--; break; }
-                        Keys.PutParameter((IParameter)((System.Collections.Hashtable)Field(page.CurrentViewController, "myParameters"))[transducer.Id + "TransducerNominalSensitivity"], 0.05);
+                        EnterTransducer(transducer, "TransducerNominalSensitivity", 0.05);
                         break;
                     case 5:
                         if (model.SetupParameters["Sensitivity"].ValueSingle != 0.05f || !Paused || ((System.Collections.ICollection)Field(form, "locks")).Count != 0) { step--; break; }   // the entry taken

@@ -57,10 +57,9 @@ namespace Tests.Start
                             sensitivity = "Sensitivity-Ch2";
                             step--; break;
                         }
-                        ((CppTransducerStatusPanel)Field(page.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
-                        Pick(model.Localization.GetString("GUI.Transducers.Microphone")); break;
+                        NewTransducer("GUI.Transducers.Microphone"); break;
                     case 2:   // the user enters the new microphone's sensitivity
-                        Keys.PutParameter((IParameter)((System.Collections.Hashtable)Field(page.CurrentViewController, "myParameters"))[transducer.Id + "TransducerNominalSensitivity"], 0.05);
+                        EnterTransducer(transducer, "TransducerNominalSensitivity", 0.05);
                         break;
                     case 3:
                         if (model.SetupParameters[sensitivity].ValueSingle != 0.05f) { step--; break; }
@@ -103,11 +102,10 @@ namespace Tests.Start
                             if ((ChannelUsed)record.Value == ChannelUsed.Channel1) Pick(record.Text);
                         break;
                     case 32:
-                        ((CppTransducerStatusPanel)Field(page.CurrentViewController, "myStatusPanel")).newButton.InvokeClick(1, 1);
-                        Pick(model.Localization.GetString("GUI.Transducers.Accelerometer")); break;
+                        NewTransducer("GUI.Transducers.Accelerometer"); break;
                     case 33:
                         if (transducer.Family != FamilyEnum.Accelerometer) { step--; break; }
-                        Keys.PutParameter((IParameter)((System.Collections.Hashtable)Field(page.CurrentViewController, "myParameters"))[transducer.Id + "TransducerIsCCLDPowered"], true); break;
+                        EnterTransducer(transducer, "TransducerIsCCLDPowered", true); break;
                     case 34:
                         if (!transducer.IsCCLDPowered || ((System.Collections.ICollection)Field(form, "locks")).Count != 0) { step--; break; }   // the change taken
                         string recording = (string)Field(Field(Field(Machine, "frontend"), "setupInterface"), "dSPProgram");   // what the FFT simulator replays
