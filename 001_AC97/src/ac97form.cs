@@ -228,6 +228,7 @@ namespace AC97
 
 		private void comboBox1_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
+			if (this.comboBox1.SelectedItem == null) return;
 			int offset = ((AC97Register)this.comboBox1.SelectedItem).Offset;
 			int register = this.AC97GetRegister(offset);
 			// X4 pads to at least four hex digits, so 0x1F shows as 001F. The "0x" label sits
@@ -237,6 +238,7 @@ namespace AC97
 
 		private void comboBox2_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
+			if (this.comboBox2.SelectedItem == null) return;
 			int offset = ((AC97Register)this.comboBox2.SelectedItem).Offset;
 			int register = this.AC97GetRegister(offset);
 			this.textBox2.Text = register.ToString("X4");
@@ -244,6 +246,7 @@ namespace AC97
 
 		private void comboBox3_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
+			if (this.comboBox3.SelectedItem == null) return;
 			int offset = ((AC97Register)this.comboBox3.SelectedItem).Offset;
 			int register = this.AC97GetRegister(offset);
 			this.textBox3.Text = register.ToString("X4");
@@ -251,6 +254,7 @@ namespace AC97
 
 		private void comboBox4_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
+			if (this.comboBox4.SelectedItem == null) return;
 			int offset = ((AC97Register)this.comboBox4.SelectedItem).Offset;
 			int register = this.AC97GetRegister(offset);
 			this.textBox4.Text = register.ToString("X4");
@@ -306,6 +310,8 @@ namespace AC97
 
 		private void button2_Click(object sender, System.EventArgs e)
 		{
+			if (this.comboBox1.SelectedItem == null || this.comboBox2.SelectedItem == null ||
+				this.comboBox3.SelectedItem == null || this.comboBox4.SelectedItem == null) return;
 			int offset = ((AC97Register)this.comboBox1.SelectedItem).Offset;
 			// Base-16 Convert.ToInt32 accepts an optional 0x prefix and throws on text that isn't
 			// hex. Eight-digit values above 7FFFFFFF come back negative, so FFFFFFFF gives -1.
@@ -328,7 +334,7 @@ namespace AC97
 				// The parse only tests the text. Its result is discarded, and the Write handler
 				// parses the text again.
 				int x = Convert.ToInt32(this.textBox1.Text, 16);
-				this.button2.Enabled = true;
+				this.button2.Enabled = this.AllHexValid();
 			}
 			catch
 			{
@@ -341,7 +347,7 @@ namespace AC97
 			try
 			{
 				int x = Convert.ToInt32(this.textBox2.Text, 16);
-				this.button2.Enabled = true;
+				this.button2.Enabled = this.AllHexValid();
 			}
 			catch
 			{
@@ -354,7 +360,7 @@ namespace AC97
 			try
 			{
 				int x = Convert.ToInt32(this.textBox3.Text, 16);
-				this.button2.Enabled = true;
+				this.button2.Enabled = this.AllHexValid();
 			}
 			catch
 			{
@@ -367,11 +373,27 @@ namespace AC97
 			try
 			{
 				int x = Convert.ToInt32(this.textBox4.Text, 16);
-				this.button2.Enabled = true;
+				this.button2.Enabled = this.AllHexValid();
 			}
 			catch
 			{
 				this.button2.Enabled = false;
+			}
+		}
+
+		private bool AllHexValid()
+		{
+			try
+			{
+				Convert.ToInt32(this.textBox1.Text, 16);
+				Convert.ToInt32(this.textBox2.Text, 16);
+				Convert.ToInt32(this.textBox3.Text, 16);
+				Convert.ToInt32(this.textBox4.Text, 16);
+				return true;
+			}
+			catch
+			{
+				return false;
 			}
 		}
 	}
