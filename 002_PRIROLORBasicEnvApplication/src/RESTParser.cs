@@ -865,7 +865,7 @@ namespace PRIROLOR.BasicEnv.Application
                     break;
 
                 case ParameterDataType.Double:
-                    if (token.Type == JTokenType.Float)
+                    if (token.Type == JTokenType.Float || token.Type == JTokenType.Integer)
                     {
                         parameter.ValueDouble = (double)token;
                     }
@@ -893,7 +893,7 @@ namespace PRIROLOR.BasicEnv.Application
                     break;
 
                 case ParameterDataType.Single:
-                    if (token.Type == JTokenType.Float)
+                    if (token.Type == JTokenType.Float || token.Type == JTokenType.Integer)
                     {
                         parameter.ValueSingle = (float)token;
                     }
