@@ -309,9 +309,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 					if (myXValuesG0.Length > 0) {
 						// Thinning step: the number of raw samples per displayed point, truncated
 						// toward zero. For example, 1050 samples give 10 and 100 samples give 1.
-						// Fewer than 100 samples give 0, and the division by reSampleVal below
-						// then throws.
-						reSampleVal0 = (int)((float)myXValuesG0.Length / (float)numOfDisplayPoints);
+						// Fewer than 100 samples also give 1, the smallest step.
+						reSampleVal0 = Math.Max(1, (int)((float)myXValuesG0.Length / (float)numOfDisplayPoints));
 						reSampleVal = reSampleVal0;
 
 						// When a second curve is present with a different step, curve 0 is thinned
@@ -341,7 +340,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				}
 				else {
 					if (myXValuesG1.Length > 0) {
-						reSampleVal1 = (int)((float)myXValuesG1.Length / (float)numOfDisplayPoints);
+						reSampleVal1 = Math.Max(1, (int)((float)myXValuesG1.Length / (float)numOfDisplayPoints));
 						reSampleVal = reSampleVal1;
 						// Curve 1's step now drives the shared axis, so curve 0 is thinned again
 						// with that step whenever the two steps differ.
@@ -359,9 +358,12 @@ namespace PRIROLOR.BasicEnv.Presentation
 							myYValuesG0Res = tempMyYValues;
 	 					}
 
-						// Always fills exactly numOfDisplayPoints entries of curve 1. Index i *
-						// reSampleVal must stay inside myXValuesG1 for every i below 100.
-						for (int i = 0 ; i < numOfDisplayPoints ; i++) {
+						// Fills at most numOfDisplayPoints entries of curve 1. Index i *
+						// reSampleVal must stay inside myXValuesG1 for every i below count1.
+						int count1 = Math.Min(myXValuesG1.Length / reSampleVal, numOfDisplayPoints);
+						tempX = new DateTime[count1];
+						tempY = new Int16[count1];
+						for (int i = 0 ; i < count1 ; i++) {
 							tempX[i] = myXValuesG1[i * reSampleVal];
 							tempY[i] = myYValuesG1[i * reSampleVal];
 						}
@@ -398,6 +400,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 		private void ScaleData(int graphNo, DateTime[] myXValues, Int16[] myYValues) {
 			DateTime start = myXAxis.StartValue;
 			DateTime stop = myXAxis.EndValue;
+			startIndex = -1;
+			stopIndex = -1;
 			
 			// The count of thinned points for the most recently scaled curve. posToCursorIndex
 			// treats zero as "no data".
@@ -924,7 +928,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				downButton.Location = new Point(0, Height - downButton.Height);
 				
 				if (maxValue > minValue)
-					handleButton.Location = new Point(handleButton.Location.X, upButton.Bottom + value * (Height - upButton.Height - downButton.Height - handleButton.Height) / (maxValue - minValue));
+					handleButton.Location = new Point(handleButton.Location.X, upButton.Bottom + myValue * (Height - upButton.Height - downButton.Height - handleButton.Height) / (maxValue - minValue));
 				else
 					handleButton.Location = new Point(handleButton.Location.X, upButton.Bottom);
 			}
