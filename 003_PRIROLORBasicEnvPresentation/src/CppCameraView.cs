@@ -274,11 +274,13 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{		
 			set 
 			{	
-				// The assigned value is not read. Any assignment, true or false, shows panel 1 and
-				// hides the other two.
-				helpPanel1.Visible= true;
-				helpPanel2.Visible = false;
-				helpPanel3.Visible = false;
+				// Showing panel 1 hides the other two. Hiding it leaves panels 2 and 3 as they were.
+				helpPanel1.Visible= value;
+				if (value)
+				{
+					helpPanel2.Visible = false;
+					helpPanel3.Visible = false;
+				}
 			}
 		
 		}
@@ -555,8 +557,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 		/// </summary>
 		public string LabelCaptureImage
 		{
-			// The getter returns this control's own Text, not the label text.
-			get {return base.Text;}
+			// The getter returns the label text.
+			get {return labelSecond.Text;}
 			set 
 			{
 				labelSecond.Text = value;
@@ -568,7 +570,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		/// </summary>
 		public string LabelCaptureTheImage
 		{
-			get {return base.Text;}
+			get {return labelThird.Text;}
 			set 
 			{
 				labelThird.Text = value;
@@ -579,7 +581,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		/// </summary>
 		public string LabelConfirmImage
 		{
-			get {return base.Text;}
+			get {return labelFourth.Text;}
 			set 
 			{
 				labelFourth.Text = value;
@@ -590,7 +592,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		/// </summary>
 		public string LabelSaveCapturedImage
 		{
-			get {return base.Text;}
+			get {return labelFifth.Text;}
 			set 
 			{
 				labelFifth.Text = value;
@@ -601,7 +603,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		/// </summary>
 		public string LabelRejectCapturedImage
 		{
-			get {return base.Text;}
+			get {return labelSixth.Text;}
 			set 
 			{
 				labelSixth.Text = value;
