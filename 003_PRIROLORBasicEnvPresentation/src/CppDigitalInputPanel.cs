@@ -1039,8 +1039,12 @@ namespace PRIROLOR.BasicEnv.Presentation
                         {
                             // Converts the 12-hour display to 24-hour for the DateTime: with pm
                             // selected, 1..11 become 13..23 and 12 stays 12. With am selected, 12
-                            // is passed unchanged.
+                            // becomes 0.
                             hour = (hour == 12 ? hour : hour + 12);
+                        }
+                        else if (!timeType24 && TimeSuffixIndex == 0 && hour == 12)
+                        {
+                            hour = 0;
                         }
 
                         DateTime localDateTime =
