@@ -396,7 +396,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             {
                 return maxLength;
             }
-            set { maxLength = value; }
+            set { maxLength = Math.Min(value, myPanels.Length); }
         }
         /// <summary>
         /// Gives 0 instead of the -1 used before any list has been set up.
@@ -631,12 +631,13 @@ namespace PRIROLOR.BasicEnv.Presentation
                 noOfItems = totalLength;
                 scroll = false;
                 start = 0;
-                this.Height = lineHeight * noOfItems + myBorderWidth + 4;
+                this.Height = lineHeight * (noOfItems + ((title != null && title.Length > 0 && noOfItems < maxLength - 1) ? 1 : 0)) + myBorderWidth + 4;
             }
             MarkVisible(start);
-            // Keyboard focus starts on the prior choice's slot. When that choice is outside the
-            // window, the value can point outside the visible rows.
-            activeIndex = markIndex;
+            // Keyboard focus starts on the prior choice's slot; without scrolling on its entry
+            // index, as the caller adds the title row. When that choice is outside the window, the
+            // value can point outside the visible rows.
+            activeIndex = (scroll ? markIndex : priorIndex);
             labelWidth = 8;
             if (mark)
             {
@@ -723,10 +724,10 @@ namespace PRIROLOR.BasicEnv.Presentation
                 noOfItems = totalLength;
                 scroll = false;
                 start = 0;
-                this.Height = lineHeight * noOfItems + myBorderWidth + 4;
+                this.Height = lineHeight * (noOfItems + ((title != null && title.Length > 0 && noOfItems < maxLength - 1) ? 1 : 0)) + myBorderWidth + 4;
             }
             MarkVisible(start);
-            activeIndex = markIndex;
+            activeIndex = (scroll ? markIndex : priorIndex);
             panelWidth = 40;
             labelWidth = 0;
             this.Width = panelWidth + (myBorderWidth * 4);
@@ -741,9 +742,9 @@ namespace PRIROLOR.BasicEnv.Presentation
                 case DropDownType.TextOnly:
                     break;
                 case DropDownType.ImageOnly:
-                    // Loads images into slots by entry index, so this assumes no more images than
-                    // slots.
-                    for (int i = 0; i < contents.SelectionImages.Length; i++)
+                    // Loads images into slots by entry index; images past the last slot are left
+                    // out.
+                    for (int i = 0; i < contents.SelectionImages.Length && i < myImageButtons.Length; i++)
                     {
                         myImageButtons[i].ImageName = contents.SelectionImages[i];
                     }
@@ -771,7 +772,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 case DropDownType.ImageOnly:
                     // Images are assigned here before population. fillDropDownImageList then
                     // reassigns them per visible window.
-                    for (int i = 0; i < contents.SelectionImages.Length; i++)
+                    for (int i = 0; i < contents.SelectionImages.Length && i < myImageButtons.Length; i++)
                     {
                         myImageButtons[i].ImageName = contents.SelectionImages[i];
                     }
@@ -806,7 +807,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     PopulateList(location, rightAlignList, rightAlignText, minWidth);
                     break;
                 case DropDownType.ImageOnly:
-                    for (int i = 0; i < contents.SelectionImages.Length; i++)
+                    for (int i = 0; i < contents.SelectionImages.Length && i < myImageButtons.Length; i++)
                     {
                         myImageButtons[i].ImageName = contents.SelectionImages[i];
                         myImageButtons[i].ImageAlign = CppTextAlign.MiddleCenter;
@@ -967,7 +968,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             offset = (scroll ? 1 : 0);
             // A title takes slot 0 only when the entries leave room for it. It is disabled so it
             // cannot be picked, and the default pick moves to slot 1.
-            if (title != null && title.Length > 0 && noOfItems < maxLength - 1)
+            if (!scroll && title != null && title.Length > 0 && noOfItems < maxLength - 1)
             {
                 myLabels[0].ActivePossible = false;
                 myLabels[0].Text = title;
@@ -1017,7 +1018,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             }
             else
             {
-                for (int i = noOfItems; i < myLabels.Length; i++)
+                for (int i = noOfItems + offset; i < myLabels.Length; i++)
                 {
                     myPanels[i].Visible = false;
                 }
@@ -1038,7 +1039,7 @@ namespace PRIROLOR.BasicEnv.Presentation
         private void fillDropDownImageList()
         {
             offset = (scroll ? 1 : 0);
-            if (title != null && title.Length > 0 && noOfItems < maxLength - 1)
+            if (!scroll && title != null && title.Length > 0 && noOfItems < maxLength - 1)
             {
                 myLabels[0].ActivePossible = false;
                 myLabels[0].Text = title;
@@ -1089,7 +1090,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             }
             else
             {
-                for (int i = noOfItems; i < myLabels.Length; i++)
+                for (int i = noOfItems + offset; i < myLabels.Length; i++)
                 {
                     myPanels[i].Visible = false;
                 }
@@ -1112,7 +1113,7 @@ namespace PRIROLOR.BasicEnv.Presentation
         /// </summary>
         private bool MarkVisible(int start)
         {
-            markIndex = (scroll ? 1 + priorIndex - start : priorIndex);
+            markIndex = (scroll ? 1 + priorIndex - start : priorIndex + ((title != null && title.Length > 0 && noOfItems < maxLength - 1) ? 1 : 0));
             mark = priorIndex >= 0 && (priorIndex >= start && priorIndex < start + noOfItems);
             return mark;
         }
@@ -1134,8 +1135,15 @@ namespace PRIROLOR.BasicEnv.Presentation
                 start = ((start + noOfItems) > totalLength) ? totalLength - noOfItems : start;
             }
             MarkVisible(start);
-            // Redraws with the text filler for image lists too.
-            fillDropDownList();
+            // Redraws with the filler that matches the list type.
+            if (contents.dropDownType == DropDownType.ImageOnly)
+            {
+                fillDropDownImageList();
+            }
+            else
+            {
+                fillDropDownList();
+            }
             if (click)
             {
                 if (start != before)
@@ -1253,9 +1261,9 @@ namespace PRIROLOR.BasicEnv.Presentation
                         {
                             if (sender == CppControls[i])
                             {
-                                // Looks up the submenu flag using the row index found in
-                                // CppControls.
-                                if (contents.SubMenuIndication != null && contents.SubMenuIndication[i])
+                                // Maps the row index found in CppControls to its entry and
+                                // looks up that entry's submenu flag.
+                                if (contents.SubMenuIndication != null && contents.SubMenuIndication[i - offset + start])
                                 {
                                     paramPanel_Click(sender, null);
                                 }
@@ -1288,7 +1296,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                         {
                             if (sender == CppControls[i])
                             {
-                                if (contents.SubMenuIndication != null && contents.SubMenuIndication[i])
+                                if (i > top && i < bottom && contents.SubMenuIndication != null && contents.SubMenuIndication[i - offset + start])
                                 {
                                     paramPanel_Click(sender, null);
                                 }
