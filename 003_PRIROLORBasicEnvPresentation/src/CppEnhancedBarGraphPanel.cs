@@ -506,7 +506,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
         public double UpperLimitValue
         {
-            get { return (double)(blocks.UpperLimitValue + (short)(minValue - TicksSpacingDouble)); }
+            get { return (double)(blocks.UpperLimitValue + (double)(minValue - TicksSpacingDouble)); }
             set
             {
                 blocks.UpperLimitValue = (double)(value - (double)(minValue - TicksSpacingDouble));
@@ -515,7 +515,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
         public double LowerLimitValue
         {
-            get { return (double)(blocks.LowerLimitValue + (short)(minValue - TicksSpacingDouble)); }
+            get { return (double)(blocks.LowerLimitValue + (double)(minValue - TicksSpacingDouble)); }
             set
             {
                 blocks.LowerLimitValue = (double)(value - (double)(minValue - TicksSpacingDouble));
@@ -768,12 +768,15 @@ namespace PRIROLOR.BasicEnv.Presentation
         {
             valueIndex++;
 
-            // At the largest decade, valueIndex may step past the end of yEnggValues; callers then
-            // index out of range.
+            // At the largest decade, valueIndex stays at the last entry of yEnggValues.
             if (valueIndex > yEnggValues.Length - 1 && rangeIndex > 0)
             {
                 rangeIndex--;
                 valueIndex = 0;
+            }
+            else if (valueIndex > yEnggValues.Length - 1)
+            {
+                valueIndex--;
             }
         }
 
