@@ -253,12 +253,14 @@ namespace PRIROLOR.BasicEnv.Presentation
                     if (fftXAxis.IsExpanded && CheckForScrollForToneCursor())
                     {
                         fftXAxis.PerformScrolling(cursorProperties.ToneCursorFFTLineNo);
+                        FindToneBucket(toneLines, toneCursor.toneCount);
                     }
                 }
             }
             
-            // Draws from the pixel positions cached by FindToneBucket. Those are stale if the axis
-            // has scrolled or been rescaled since.
+            // Draws from the pixel positions cached by FindToneBucket, which are computed again
+            // above when the axis scrolls to the tone cursor. All tones are kept, also when
+            // toneCount is 0.
             fftSpectrum.DrawTones(tonePixelPosition, toneCount,true);
             DrawCursor();
         }
