@@ -68,7 +68,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             {
                 this.EnableAuxilaryCursor(true, true);
                 this.selectedCursor = this.toneCursor;
-                this.selectedCursorName = this.toneFrequencyText;
+                this.selectedCursorName = "Tone";
                 ((CppButton)signatureLabels[1]).Visible = false;
                 #region Show or hide Up / Down jump arrows near softkeys
 
@@ -771,7 +771,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 double value2 = ((double[])fftValues[0])[(int)cursorProperties.SymmetricDeltaCursorFFTLineNo[1]];
 
                 // -327.68 is short.MinValue divided by 100, the no-value marker after dB scaling.
-                if (value1 != short.MinValue && value1 != -327.68)
+                if (value1 != short.MinValue && value1 != -327.68 && value2 != short.MinValue && value2 != -327.68)
                 {
                     amplitudeValue = value1 - value2;
                     if (this.YaxisInDb)
