@@ -148,17 +148,17 @@ namespace PRIROLOR.BasicEnv.Presentation
             // Keys outside the digit row can also start with 9 when their last field holds a
             // capital, as ú and Ú do here.
             keyTable.Add("1a", "9\t\tú\t/\t\0\t\t÷\tÚ");
-            keyTable.Add("1b", "0\t\t)\t(\t\0\t\t×  \0");
+            keyTable.Add("1b", "0\t\t)\t(\t\0\t\t×\t\0");
 
             keyTable.Add("1e", "1\t\ta\t\tA\t\t\0\t\t\0\t\0");
-            keyTable.Add("1f", "1\t\ts\t\tS\t\t\0\t\tđ  \0");
-            keyTable.Add("20", "1\t\td\t\tD\t\t\0\t\tĐ  \0");
-            keyTable.Add("21", "1\t\tf\t\tF\t\t\0\t\t[  \0");
-            keyTable.Add("22", "1\t\tg\t\tG\t\t\0\t\t]  \0");
+            keyTable.Add("1f", "1\t\ts\t\tS\t\t\0\t\tđ\t\0");
+            keyTable.Add("20", "1\t\td\t\tD\t\t\0\t\tĐ\t\0");
+            keyTable.Add("21", "1\t\tf\t\tF\t\t\0\t\t[\t\0");
+            keyTable.Add("22", "1\t\tg\t\tG\t\t\0\t\t]\t\0");
             keyTable.Add("23", "1\t\th\t\tH\t\t\0\t\t\0\t\0");
             keyTable.Add("24", "1\t\tj\t\tJ\t\t\0\t\t\0\t\0");
-            keyTable.Add("25", "1\t\tk\t\tK\t\t\0\t\tł  \0");
-            keyTable.Add("26", "1\t\tl\t\tL\t\t\0\t\tŁ  \0");
+            keyTable.Add("25", "1\t\tk\t\tK\t\t\0\t\tł\t\0");
+            keyTable.Add("26", "1\t\tl\t\tL\t\t\0\t\tŁ\t\0");
             keyTable.Add("27", "9\t\tů\t\"\t\0\t\t$\tŮ");
             keyTable.Add("28", "0\t\t§\t!\t\0\t\tß\t\0");
             keyTable.Add("29", "0\t\t;\t°@\t\0\t\t\0\t\0");
