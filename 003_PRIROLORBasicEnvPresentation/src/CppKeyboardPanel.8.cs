@@ -165,7 +165,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 					else
 					{
 						Location = new Point(0, inputLocation.Y);
-						inputPanel.Location = new Point(0, inputLocation.Y - 1);
+						inputPanel.Location = new Point(0, titlePanel.Size.Height);
 						inputPanel.Border = BorderStyle.BorderTop;
 						keyPanel.Location = new Point(0, inputPanel.Location.Y + inputPanel.Size.Height);
 						titlePanel.Location = new Point(0, inputPanel.Location.Y - titlePanel.Size.Height );
