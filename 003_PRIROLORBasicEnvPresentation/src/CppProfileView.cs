@@ -2031,7 +2031,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 					// pixels, so small jitter during a click draws nothing.
 					if (Math.Abs(mouseDownX - pos) > limit)
 					{
-						myProfile.NewMarker(mouseDownX, pos + startIndex * 2, mouseDownY);
+						myProfile.NewMarker(mouseDownX, pos, mouseDownY);
 						firstDraw = false;
 						timeLabel.Visible = true;
 					}
