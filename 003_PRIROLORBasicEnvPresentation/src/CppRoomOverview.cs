@@ -826,7 +826,20 @@ namespace PRIROLOR.BasicEnv.Presentation
 						relationIcon.relationSmiley.ActiveElementColor = activeElementColor;
 					}
 				}
-				else if (activatedSource != null)
+				else
+				{
+					node.thePanel.ForeColor = foreColor;
+					node.theLabel.ForeColor = foreColor;
+					node.thePanel.BackColor = backColor;
+					node.theLabel.BackColor = backColor;
+					node.theAnnotationsImage.BackColor = backColor;
+					node.theIcon.BackColor = backColor;
+					node.thePanel.ActiveElementColor = activeElementColor;
+					node.thePanel.ChangeActiveBorderColor();
+					node.theAnnotationsImage.ImageName = active ? "ANNOTATIONSSMALL_WHITE" : "ANNOTATIONSSMALL";
+				}
+
+				if (!(node is SourceNode) && activatedSource != null)
 				{
 					int relationNumber = measureAllPositions ? activatedSourceIndex : 0;
 
@@ -987,6 +1000,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 						activatedSource = null;
 						activatedSourceIndex = -1;
 					}
+					else if (activatedSource != null && i < activatedSourceIndex)
+						activatedSourceIndex --;
 
 					// FindNearestAndSetActive runs while the node is still in the list. It skips
 					// the active node explicitly, so this order is needed.
@@ -1249,6 +1264,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 					relationNode.relationLabel.Click -= new EventHandler(browseReceiverPanel_Click);
 					relationNode.relationSmiley.Click -= new EventHandler(relationSmiley_Click);
 					
+					if (relationNode == activeSourcePanel)
+						activeSourcePanel = null;
+
 					receiverPanel.CppControls.Remove(relationNode);
 					receiverNode.sources.Remove(relationNode);
 					receiverNode.sourceNames.Remove(name);
@@ -1347,6 +1365,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 						activatedReceiver = null;
 						activatedReceiverIndex = -1;
 					}
+
+					if (receiverNode == browseReceiver)
+						BrowseReceiver(null);
 
 					if (activeNode == receiverNode)
 						FindNearestAndSetActive();
@@ -1799,7 +1820,12 @@ namespace PRIROLOR.BasicEnv.Presentation
 			}
 			else if (direction == MoveDirection.EnterTop)
 			{
-				activeRow = Int32.MinValue;
+				activeRow = Int32.MaxValue;
+				foreach (SourceReceiverNode node in sources)
+					activeRow = Min(activeRow, node.thePanel.Row);
+				foreach (SourceReceiverNode node in receivers)
+					activeRow = Min(activeRow, node.thePanel.Row);
+				activeRow --;
 				activeColumn = 0;
 				direction = MoveDirection.Down;
 			}
@@ -1808,6 +1834,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 				activeRow = activeSourcePanel.Row;
 				activeColumn = activeSourcePanel.Column;
 			}
+			else if (activeNode == null)
+				return SetNearestActive(direction == MoveDirection.Up ? MoveDirection.EnterBottom : MoveDirection.EnterTop);
 			else
 			{
 				activeRow = activeNode.thePanel.Row;
