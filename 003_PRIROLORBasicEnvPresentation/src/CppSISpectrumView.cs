@@ -279,7 +279,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// calculate new spectrum graph
 			myYAxis.ValuesToPositions((short[]) myBBValues[graph], (int[]) myBBPositions[graph]);
 			((bool[])myBBPositionDirections[graph])[bbNo] = direction;
-			mySpectrum.SetGraph((int[]) myPositions[graph], (int[]) myBBPositions[graph], (bool[])myPositionDirections[graph], (bool[])myBBPositionDirections[graph], graph);
+			mySpectrum.SetGraph((int[]) myPositions[graph], (int[]) myBBPositions[graph], (bool[])myPositionDirections[graph], (bool[])myBBPositionDirections[graph], (showBarOnGraphOne == true && graph == 1) ? 0 : graph);
 
 			UpdateCursorValueLabel(graph);
 		}
