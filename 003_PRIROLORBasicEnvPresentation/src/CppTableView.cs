@@ -856,7 +856,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             if (paramNo < 1 || paramNo > noOfParameters)
                 throw new IndexOutOfRangeException("SetTableValues: paramNo out of bounds.");
 
-            short[] displayRangeValues = DisplayRangeValues(newValues);
+            short[] displayRangeValues = (!spectrum.DisplayRangeInUse && newValues.Length == noOfValues * 2) ? newValues : DisplayRangeValues(newValues);
 
 			if (displayRangeValues == null)
 				return;
