@@ -707,10 +707,13 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 				parameterLabel.ImageScheme = value;
 				frequencySelector.ImageScheme = value;
-				nextFrequencyImage.ImageScheme = value;
-				previousFrequencyImage.ImageScheme = value;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.ImageScheme = value;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.ImageScheme = value;
 				valueLabel.ImageScheme = value;
-				currentSmiley.ImageScheme = value;
+				if(currentSmiley!=null)
+					currentSmiley.ImageScheme = value;
 			}
 		}
 
@@ -722,8 +725,10 @@ namespace PRIROLOR.BasicEnv.Presentation
 			set{
 				base.ImageVariant = value;
 
-				nextFrequencyImage.ImageVariant = value;
-				previousFrequencyImage.ImageVariant = value;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.ImageVariant = value;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.ImageVariant = value;
 				if(toolBarPanelType != ToolBarPanelType.overview && signatureLabel!=null)
 					signatureLabel.ImageVariant = value;
 			}
@@ -754,11 +759,14 @@ namespace PRIROLOR.BasicEnv.Presentation
 				}
 
 				parameterLabel.BackColor = color;
-				nextFrequencyImage.BackColor = color;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.BackColor = color;
 				frequencySelector.BackColor = color;
-				previousFrequencyImage.BackColor = color;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.BackColor = color;
 				valueLabel.BackColor = color;
-				currentSmiley.BackColor = color;
+				if(currentSmiley!=null)
+					currentSmiley.BackColor = color;
 			}
 		}
 
@@ -779,11 +787,14 @@ namespace PRIROLOR.BasicEnv.Presentation
 				}				
 
 				parameterLabel.ForeColor = value;
-				nextFrequencyImage.ForeColor = value;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.ForeColor = value;
 				frequencySelector.ForeColor = value;
-				previousFrequencyImage.ForeColor = value;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.ForeColor = value;
 				valueLabel.ForeColor = value;
-				currentSmiley.ForeColor = value;
+				if(currentSmiley!=null)
+					currentSmiley.ForeColor = value;
 			}
 		}
 
@@ -804,10 +815,13 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 				parameterLabel.ActiveElementColor = value;
 				frequencySelector.ActiveElementColor = value;
-				nextFrequencyImage.ActiveElementColor = value;
-				previousFrequencyImage.ActiveElementColor = value;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.ActiveElementColor = value;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.ActiveElementColor = value;
 				valueLabel.ActiveElementColor = value;
-				currentSmiley.ActiveElementColor = value;
+				if(currentSmiley!=null)
+					currentSmiley.ActiveElementColor = value;
 			}
 		}
 
@@ -830,10 +844,13 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 				parameterLabel.ActiveElementWidth = 1;
 				frequencySelector.ActiveElementWidth = 1;
-				nextFrequencyImage.ActiveElementWidth = 1;
-				previousFrequencyImage.ActiveElementWidth = 1;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.ActiveElementWidth = 1;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.ActiveElementWidth = 1;
 				valueLabel.ActiveElementWidth = 1;
-				currentSmiley.ActiveElementWidth = 1;
+				if(currentSmiley!=null)
+					currentSmiley.ActiveElementWidth = 1;
 			}
 		}
 
@@ -849,9 +866,12 @@ namespace PRIROLOR.BasicEnv.Presentation
 				else if(signatureLabel!=null)
 					signatureLabel.ActiveElementColor = value;
 
-				nextFrequencyImage.ActiveElementColor = value;
-				previousFrequencyImage.ActiveElementColor = value;
-				currentSmiley.ActiveElementColor = value;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.ActiveElementColor = value;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.ActiveElementColor = value;
+				if(currentSmiley!=null)
+					currentSmiley.ActiveElementColor = value;
 			}
 		}
 
@@ -867,9 +887,12 @@ namespace PRIROLOR.BasicEnv.Presentation
 				else if(signatureLabel!=null)
 					signatureLabel.ActiveElementWidth = value;
 
-				nextFrequencyImage.ActiveElementWidth = 1;
-				previousFrequencyImage.ActiveElementWidth = 1;
-				currentSmiley.ActiveElementWidth = 1;
+				if(nextFrequencyImage!=null)
+					nextFrequencyImage.ActiveElementWidth = 1;
+				if(previousFrequencyImage!=null)
+					previousFrequencyImage.ActiveElementWidth = 1;
+				if(currentSmiley!=null)
+					currentSmiley.ActiveElementWidth = 1;
 			}
 		}
 
