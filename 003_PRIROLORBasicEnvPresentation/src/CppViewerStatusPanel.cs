@@ -951,6 +951,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 						annotationButton.Location=new Point(overloadButton.Location.X+overloadButton.Width+CppControlStyle.Margin, CppControlStyle.LineHeight);
 						break;
 					case"ReverberationTime":
+						previousRelationImage.Column=Column;
+						nextRelationImage.Column=Column+3;
+						annotationButton.Column=Column+5;
 						previousRelationImage.Location=new Point(CppControlStyle.Margin+52, CppControlStyle.LineHeight);
 						nextRelationImage.Location=new Point(relationSmiley.Location.X+relationSmiley.Width+3, CppControlStyle.LineHeight);
 
@@ -958,6 +961,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 						annotationButton.Location=new Point(overloadButton.Location.X+overloadButton.Width+CppControlStyle.Margin, CppControlStyle.LineHeight);
 						break;
 					case"BuildingAcoustics":
+						previousRelationImage.Column=Column;
+						nextRelationImage.Column=Column+3;
+						annotationButton.Column=Column+5;
 						previousRelationImage.Location=new Point(CppControlStyle.Margin+52, CppControlStyle.LineHeight);
 						nextRelationImage.Location=new Point(relationSmiley.Location.X+relationSmiley.Width+3, CppControlStyle.LineHeight);
 
