@@ -214,7 +214,7 @@ namespace PRIROLOR
 						// disposal can wait about that long.
 						while(popupThread!=null)
 						{
-							Thread.Sleep(250);
+							System.Threading.Monitor.Wait(this, 250);
 						}
 
 						disposed = true;
@@ -615,7 +615,7 @@ namespace PRIROLOR
 
 					// A cancelled wait leaves the panel as it is; only a timeout that really ran
 					// out hides or cancels it.
-					if (!cancelWait)
+					if (!cancelWait && buttons==0)
 					{
 						// A direct message only hides itself, while a panel opened through
 						// ShowPanel reports the timeout as a Closing(false).
