@@ -130,7 +130,7 @@ namespace PRIROLOR.BasicEnv.Application
                     model.OutputParameters["LastCalibration"].FormatOutput = p.ValueString;
                     model.OutputParameters["NextCalibration"].FormatOutput = p.ValueString;
                     ((SetupPanelController)controllers[1]).UpdateValue(0);
-                    ((SetupPanelController)controllers[2]).UpdateValue(0);
+                    ((SetupPanelController)controllers[0]).UpdateValue(0);
                     break;
             }
         }
