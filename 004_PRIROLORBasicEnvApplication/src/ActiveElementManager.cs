@@ -58,9 +58,8 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 ActiveElementManager.managers = new ArrayList();
             }
-            // Initialize sets currentActive to 0 even when no control is ActivePossible, so
-            // CurrentActive, the Move methods and the key handlers index an empty list in that
-            // case.
+            // Initialize sets currentActive to -1 when no control is ActivePossible, and the key
+            // handlers then ignore keys; CurrentActive and the Move methods expect a control.
             Initialize(Controls, form, noOfRows, noOfColumns, wrapping);
         }
 
@@ -154,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application
             myForm = form;
             myControls = new ArrayList();
             AddElements(Controls);
-            currentActive = 0;
+            currentActive = myControls.Count > 0 ? 0 : -1;
         }
         #endregion Initialization
 
@@ -181,6 +180,8 @@ namespace PRIROLOR.BasicEnv.Application
             if (control.ActivePossible)
             {
                 myControls.Add(control);
+                if (currentActive < 0)
+                    currentActive = 0;
                 control.GotActive += new System.EventHandler(ActiveElementManager_GotActive);
             }
         }
@@ -200,6 +201,8 @@ namespace PRIROLOR.BasicEnv.Application
                 if (((CppControl)controls[i]).ActivePossible)
                 {
                     myControls.Add(controls[i]);
+                    if (currentActive < 0)
+                        currentActive = 0;
                     ((CppControl)controls[i]).GotActive += new System.EventHandler(ActiveElementManager_GotActive);
                 }
                 // The child list is read without a null check, so every CppControl is expected to
@@ -220,9 +223,14 @@ namespace PRIROLOR.BasicEnv.Application
                 if (((CppControl)controls[i]).ActivePossible)
                 {
                     ((CppControl)controls[i]).GotActive -= new System.EventHandler(ActiveElementManager_GotActive);
-                    // currentActive is not adjusted here, so after a removal it may point at a
-                    // different control or past the end of the list.
+                    // currentActive is shifted to keep pointing at the same control, or at a
+                    // remaining one when the active control itself is removed.
+                    int index = myControls.IndexOf(controls[i]);
                     myControls.Remove(controls[i]);
+                    if (index >= 0 && (index < currentActive || currentActive >= myControls.Count))
+                    {
+                        currentActive--;
+                    }
 
                 }
                 RemoveElements(((CppControl)controls[i]).CppControls);
@@ -285,7 +293,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // The element is saved before the running check, so calling Stop on a suspended
             // manager overwrites the value stored by Suspend with the current element.
-            savedActive = myControls[currentActive];
+            savedActive = currentActive >= 0 ? myControls[currentActive] : null;
             lock (managers)
             {
                 if (running)
@@ -325,7 +333,7 @@ namespace PRIROLOR.BasicEnv.Application
                 running = false;
                 // The highlighted element is remembered so that Resume can restore it through
                 // SetActive.
-                savedActive = myControls[currentActive];
+                savedActive = currentActive >= 0 ? myControls[currentActive] : null;
             }
 
         }
@@ -490,13 +498,13 @@ namespace PRIROLOR.BasicEnv.Application
             for (int i = 1; i < noOfColumns; i++)
             {
                 int column = currentColumn + i;
-                // As in NextDown, column noOfColumns is treated as valid before wrapping. For
-                // example, with noOfColumns = 3, column 4 becomes 0.
-                if (column > noOfColumns)
+                // As in MoveLeft, columns run from 0 to noOfColumns-1 before wrapping. For
+                // example, with noOfColumns = 3, column 3 becomes 0.
+                if (column >= noOfColumns)
                 {
                     if (!wrapping)
                         break;
-                    column = column - noOfColumns - 1;
+                    column = column - noOfColumns;
                 }
                 CppControl control = (CppControl)GetElement(currentRow, column);
                 if (control != null
@@ -688,6 +696,8 @@ namespace PRIROLOR.BasicEnv.Application
 
         protected virtual void ReceiveKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
+            if (currentActive < 0)
+                return;
             switch (e.KeyData)
             {
                 case Keys.Left:
@@ -717,7 +727,7 @@ namespace PRIROLOR.BasicEnv.Application
 
         protected virtual void ReceiveKeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            if (running)
+            if (running && currentActive >= 0)
             {
                 ((CppControl)myControls[currentActive]).OnKeyUp(e);
             }
