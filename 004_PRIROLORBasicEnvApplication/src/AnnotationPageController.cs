@@ -52,8 +52,8 @@ namespace PRIROLOR.BasicEnv.Application
 			for(int i = viewList.Count, j = 0; j < i; j++)
 				((ViewController)viewList[j]).TabbedView = (i > 1);
 
-			// Starts on index 1, which exists only when the metadata view was added.
-			this.currentViewIndex = 1;
+			// Starts on index 1 when the metadata view was added, otherwise on index 0.
+			this.currentViewIndex = (viewList.Count > 1) ? 1 : 0;
 
 			Enter += new PageController.EnterPageHandler(EnterAnnotationPage);
 			Exit += new System.EventHandler(ExitAnnotationPage);
