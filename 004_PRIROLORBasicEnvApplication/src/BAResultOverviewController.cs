@@ -129,7 +129,8 @@ namespace PRIROLOR.BasicEnv.Application
                   else
                     otherColumn = 0;
                   rel = pdProject.Functions[functionNames[otherColumn]].Relations[(string)ea.Arg];
-                  form.Dispatcher.PutCallback(new CommandDispatcher.CallbackDelegate(DispatchedExclude), rel, true, false);
+                  if (rel != null)
+                    form.Dispatcher.PutCallback(new CommandDispatcher.CallbackDelegate(DispatchedExclude), rel, true, false);
                 }
               }
             }
