@@ -311,6 +311,8 @@ namespace PRIROLOR.BasicEnv.Application
 								(BACalculation.SuppStd.ISO == (BACalculation.SuppStd)model.SetupParameters["BAStandard"].Value)
 								&&
 									(bool)model.SetupParameters["LevelPlannedMeas"].ValueBoolean
+								&&
+									AveragePerSourceNeeded
 								)
 							{
 								if (AveragePerSourceNeeded)
@@ -344,7 +346,7 @@ namespace PRIROLOR.BasicEnv.Application
 						case BACalculation.SuppTask.Facade:
 							if (IsTraffic)
 							{
-								availableParameters = availableParametersTrafficBothCh;
+								availableParameters = inBothChannels ? availableParametersTrafficBothCh : availableParametersTraffic;
 							}
 							else
 							{
