@@ -1264,7 +1264,7 @@ namespace PRIROLOR.BasicEnv.Application
                 selectedParameter = (IParameter)(dropDownSelectedObject);
                 if (selectedParameter != null)
                 {
-                  availableParameters.OnParameterChanged(availableParameters[availableParameters.Count - 1], selectedParameter);
+                  availableParameters.OnParameterChanged(parameters[0], selectedParameter);
                   ConnectAllParameters(selectedParameter.Name);
                 }
                 CloseAll();
