@@ -103,7 +103,10 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public string FormatLocalTime (DateTime datTime, bool shortFormat, bool showFraction)
 		{
-			return datTime.ToString (GetFormatString (shortFormat, showFraction), Thread.CurrentThread.CurrentCulture);
+			string format = GetFormatString (shortFormat, showFraction);
+			if (format.Length == 0)
+				return "";
+			return datTime.ToString (format, Thread.CurrentThread.CurrentCulture);
 		}
 
 		public string GetFormatString (bool shortFormat, bool showFraction)
