@@ -127,12 +127,12 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // When exactly one item is held in item, it is cleared whatever the argument is; there
             // is no check that it matches.
-            if(ItemCount == 1)
+            if(this.item != null)
             {
                 //there is only 1 item
                 this.item = null;
             }
-            else if(ItemCount > 1)
+            else if(ItemCount > 0)
             {
                 int index = items.FindIndex(o =>
                 {
@@ -423,9 +423,8 @@ namespace PRIROLOR.BasicEnv.Application
         {
             get
             {
-                // This is true whenever item is null, so a clipboard that holds only the
-                // multi-item list still reports as empty.
-                return (item == null || (ItemCount <= 0));
+                // This is true only when item is null and the multi-item list holds no entries.
+                return (item == null && (ItemCount <= 0));
             }
         }
         /// <summary>
