@@ -340,6 +340,10 @@ namespace PRIROLOR.BasicEnv.Application
 				myScrollBarStyle.Apply (target);
 				return;
 
+			case ElementClass.cursorSelectionPanel:
+				cursorSelectionPanelStyle.Apply (target);
+				return;
+
 			case ElementClass.Login:
 				myLoginStyle.Apply (target);
 				return;
