@@ -89,13 +89,12 @@ namespace PRIROLOR.BasicEnv.Application
 			// Clear runThread before waking the thread so that it sees the flag and exits instead
 			// of draining the queue. Setting releaseEvent also frees a thread that is waiting
 			// inside an external lock.
-			runThread = false;
-			syncEvent.Set();
-			releaseEvent.Set();
-			syncEvent.Close();
-			releaseEvent.Close();
-			syncEvent = null;
-			releaseEvent = null;
+			lock (this)
+			{
+				runThread = false;
+				syncEvent.Set();
+				releaseEvent.Set();
+			}
 		}
 		
 		
@@ -486,6 +485,15 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // No more events
             }
+
+			// Under the lock that Dispose holds while it sets both events.
+			lock (this)
+			{
+				syncEvent.Close();
+				releaseEvent.Close();
+				syncEvent = null;
+				releaseEvent = null;
+			}
 		}
 	}
 }
