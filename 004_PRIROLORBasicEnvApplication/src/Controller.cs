@@ -1194,8 +1194,8 @@ namespace PRIROLOR.BasicEnv.Application
                 if ((elements[0] is IValueDomainList) || (elements[0] is IValueDomainInterval))
                 {
                     IUnit valueUnit = parameter.Unit;
-                    short min = (short)((IValueDomainInterval)elements[0]).Min;
-                    short max = (short)((IValueDomainInterval)elements[0]).Max;
+                    short min = (elements[0] is IValueDomainList) ? (short)((IValueDomainList)elements[0]).Min : (short)((IValueDomainInterval)elements[0]).Min;
+                    short max = (elements[0] is IValueDomainList) ? (short)((IValueDomainList)elements[0]).Max : (short)((IValueDomainInterval)elements[0]).Max;
                     string sMin = min.ToString();
                     string sMax = max.ToString();
                     // These units store hundredths in the short value, so the raw bounds are
