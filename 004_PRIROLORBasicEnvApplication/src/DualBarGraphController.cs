@@ -745,9 +745,10 @@ namespace PRIROLOR.BasicEnv.Application
             xmlTextWriter.WriteString(graph.Column.ToString() + "," + graph.Row.ToString());
             xmlTextWriter.WriteEndElement();
             xmlTextWriter.WriteStartElement("Parameter");
-            // Saves the resolved name of slot 0; the Location text is "column,row", matching
-            // ParseLocation.
-            xmlTextWriter.WriteString(GetParameter(parameterNames[0]).Name);
+            // Saves the resolved name of slot 0, or the stored name when it does not resolve;
+            // the Location text is "column,row", matching ParseLocation.
+            IParameter parameter0 = GetParameter(parameterNames[0]);
+            xmlTextWriter.WriteString(parameter0 != null ? parameter0.Name : parameterNames[0]);
             xmlTextWriter.WriteEndElement();
             xmlTextWriter.WriteEndElement();
         }
