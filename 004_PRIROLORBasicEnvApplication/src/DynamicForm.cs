@@ -1158,7 +1158,8 @@ namespace PRIROLOR.BasicEnv.Application
 
         long secondsRemaining = 0;
         /// <summary>
-        /// Runs on a thread-pool thread once a second while a sound note is recording. It stops the
+        /// Called on a thread-pool thread once a second while a sound note is recording, and does
+        /// its work on the UI thread. It stops the
         /// recording when the countdown reaches zero or free space falls to the reserved minimum.
         /// Otherwise it reports the new remaining time.
         /// </summary>
@@ -1168,6 +1169,11 @@ namespace PRIROLOR.BasicEnv.Application
 			// to null. This check drops that late tick before taking the lock.
 			if (myTimer == null || this.SoundAnnotationsContainer == null) // guard..
 			{
+				return;
+			}
+			if (this.InvokeRequired)
+			{
+				Invoke(new EventHandler(InvokeTick));
 				return;
 			}
 			// StopRecording also locks on this form, so a key release and a timer tick cannot stop
@@ -1191,6 +1197,11 @@ namespace PRIROLOR.BasicEnv.Application
                 }
 			}
 		}
+
+        private void InvokeTick(object o, EventArgs e)
+        {
+            this.Tick(null);
+        }
 
         /// <summary>
         /// A hint to unlock is shown only under a user lock. Other lock levels stay silent.
