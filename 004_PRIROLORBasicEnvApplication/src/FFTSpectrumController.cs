@@ -806,11 +806,11 @@ namespace PRIROLOR.BasicEnv.Application
 				{
 					if (MainParameter.Name == "Proc_FFT")
 					{
-						currentRawParameter = GetParameter("Proc_FFT");
+						currentRawParameter = GetParameter("Raw_FFT");
 					}
 					else if (MainParameter.Name == "Proc_MAX")
 					{
-						currentRawParameter = GetParameter("Proc_MAX");
+						currentRawParameter = GetParameter("Raw_MAX");
 					}
 					else
 					{
@@ -2030,7 +2030,7 @@ namespace PRIROLOR.BasicEnv.Application
 								int toneStatus = (int) toneStatusIndicator.ValueInt16;
 								// Unless the tone is flagged no longer calculable, the "might be
 								// improved" bit is set during the first minute, unless the "less
-								// averaging" bit is already set. It is cleared at one minute.
+								// averaging" bit is already set. It is cleared from one minute on.
 								// toneStatus != (toneStatus | X) holds exactly when bit X is
 								// clear.
 								if ((toneStatus & (int)bkToneStatuses.ToneClaculationRunning) != (int)bkToneStatuses.ToneClaculationRunning)
@@ -2042,7 +2042,7 @@ namespace PRIROLOR.BasicEnv.Application
 										toneStatus = toneStatus | (int) bkToneStatuses.UnableToAssectYet;
 										toneStatusIndicator.SetValue((short)toneStatus);
 									}
-									else if (GetParameter("ElapsedTime").ValueTimeSpan.TotalMinutes == 1)
+									else if (GetParameter("ElapsedTime").ValueTimeSpan.TotalMinutes >= 1 && (toneStatus & (int)bkToneStatuses.UnableToAssectYet) != 0)
 									{										
 										toneStatus = toneStatus & (~(int)bkToneStatuses.UnableToAssectYet);
 										toneStatusIndicator.SetValue((short)toneStatus);
