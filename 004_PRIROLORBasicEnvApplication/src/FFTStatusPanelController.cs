@@ -445,7 +445,7 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                   TimeSpan elapsedTime = GetParameter("ElapsedTime").ValueTimeSpan;
                   // During a running measurement, bit 1 is set for the first minute unless bit 6
-                  // is set. It is cleared only when the elapsed time equals exactly 1.0 minute.
+                  // is set. It is cleared once the elapsed time reaches 1.0 minute.
                   if (((statusCodeValue & (1 << 6)) != (1 << 6))
                       && (elapsedTime.TotalMinutes < 1.0))
                   {
@@ -458,7 +458,7 @@ namespace PRIROLOR.BasicEnv.Application
                   else
                   {
                     TimeSpan currentMeasurementTime = GetParameter("ElapsedTime").ValueTimeSpan;
-                    if (currentMeasurementTime.TotalMinutes == 1.0)
+                    if (currentMeasurementTime.TotalMinutes >= 1.0 && (statusCodeValue & (1 << 1)) != 0)
                     {
                       statusCodeValue = (statusCodeValue & ~(1 << 1));
 
