@@ -28,9 +28,9 @@ namespace PRIROLOR.BasicEnv.Application
         bool wasFrozen = false;
         Thread freezeThread;
         /// <summary>
-        /// Set by the animation thread when it starts. Dispose clears it to make the loop end.
+        /// Set before the animation thread starts. Dispose clears it to make the loop end.
         /// </summary>
-        bool freezeThreadRunning = false;
+        volatile bool freezeThreadRunning = false;
         /// <summary>
         /// Signalled by the animation thread as its very last step. Dispose waits on it so the
         /// thread has finished before base disposal.
@@ -49,6 +49,7 @@ namespace PRIROLOR.BasicEnv.Application
             // frozen.
             freezeThread = new Thread(new System.Threading.ThreadStart(this.doFreeze));
             freezeThread.Name = "Freeze/Live Icon";
+            freezeThreadRunning = true;
             freezeThread.Start();
 
             statusPanel.FreezeButton.Click += new EventHandler(FreezeButton_Click);
@@ -104,7 +105,6 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         private void doFreeze()
         {
-            freezeThreadRunning = true;
             while (freezeThreadRunning)
             {
                 // When frozen the loop keeps sleeping but leaves the image alone, so the frame set
