@@ -410,12 +410,13 @@ namespace PRIROLOR.BasicEnv.Application
 					xmlTextWriter.WriteString(LocalHelp);
 					xmlTextWriter.WriteEndElement();
 				}
-				else
+				else if (!string.IsNullOrEmpty(base.Help))
 				{
 					xmlTextWriter.WriteStartElement(Element.Help);
-					// This reads the Help property, so the generated auto-help links are written
-					// out together with the layout help.
-					xmlTextWriter.WriteString(Help);
+					// This writes only the layout help; the generated auto-help links are rebuilt
+					// when the layout is parsed again. Without layout help no Help is written, as
+					// an empty one reads back as "Undefined".
+					xmlTextWriter.WriteString(base.Help);
 					xmlTextWriter.WriteEndElement();
 				}
 
