@@ -748,14 +748,15 @@ namespace PRIROLOR.BasicEnv.Application
         public bool Localize(ILocalizationManager lm, Assembly assembly, string contextName, string componentName)
         {
             int noOfChkBoxes = messageBox.NoOfCheckBoxes;
-            // The texts are written to indexes 0 to 2, so any count of 2 throws
-            // IndexOutOfRangeException. Counts above 3 leave the extra labels null.
+            // The texts are written to indexes 0 to 2, as far as the count allows. Counts above 3
+            // leave the extra labels null.
             if (noOfChkBoxes > 1)
             {
                 string[] chkBoxTexts = new string[noOfChkBoxes];
                 chkBoxTexts[0] = lm.GetString("GUI.SI.AdjustSettings");
                 chkBoxTexts[1] = lm.GetString("GUI.SI.DoubleNumberOfRows");
-                chkBoxTexts[2] = lm.GetString("GUI.SI.DoubleNumberOfCols");
+                if (noOfChkBoxes > 2)
+                    chkBoxTexts[2] = lm.GetString("GUI.SI.DoubleNumberOfCols");
                 (messageBox as CppCheckBoxPopUpPanel).InitializeCheckBoxes(chkBoxTexts);
             }
             return true;
