@@ -87,7 +87,6 @@ namespace PRIROLOR.BasicEnv.Application
                     <ParameterGroup>_INTERNAL_ Metadata</ParameterGroup>
                 </Node>
                 <LocalHelp>Help2270.MetadataEdit</LocalHelp>
-                </Node>
             </View>";
             }
             else
@@ -101,7 +100,6 @@ namespace PRIROLOR.BasicEnv.Application
                     <ParameterGroup>_INTERNAL_ Metadata</ParameterGroup>
                 </Node>
                 <LocalHelp>Help.MetadataEdit</LocalHelp>
-                </Node>
             </View>";
             }
             // If no match, perhaps an error ==> stop debugging
