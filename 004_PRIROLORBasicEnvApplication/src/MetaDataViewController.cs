@@ -194,6 +194,8 @@ namespace PRIROLOR.BasicEnv.Application
 			for(int i = 0;i <10;i++) {
 				IParameter parameter = model.ParameterFromMetaData(i + 1);
 				if(parameter != null && parameter.Enabled) {
+					panels[i].ParamText = parameter.LocalName;
+					panels[i].ValueText = parameter.Text();
 					parameter.AfterChange += new ParameterEventHandler(param_AfterChange);
 					// EditClick is attached even for empty or disabled slots so they can still be
 					// edited. ValueClick is attached only for enabled parameters.
@@ -238,12 +240,13 @@ namespace PRIROLOR.BasicEnv.Application
 				IDisposable parameter = null;
 				for(int x=0;x<10;x++) {
 					parameter = metaDataParameters[x] as IDisposable;
-					// Handlers are detached and the parameter disposed only for entries that
-					// implement IDisposable.
+					// Handlers are detached for every slot; the parameter is disposed only for
+					// entries that implement IDisposable.
+					panels[x].EditClick -= new EventHandler(MetaDataViewController_EditClick);
+					panels[x].ValueClick -= new EventHandler(MetaDataViewController_ValueClick);
+					if(metaDataParameters[x] != null)
+						metaDataParameters[x].AfterChange -= new ParameterEventHandler(param_AfterChange);
 					if(parameter != null && parameter is IDisposable) {
-						panels[x].EditClick -= new EventHandler(MetaDataViewController_EditClick);
-						panels[x].ValueClick -= new EventHandler(MetaDataViewController_ValueClick);
-                        metaDataParameters[x].AfterChange -= new ParameterEventHandler(param_AfterChange);
 						parameter.Dispose();
 						metaDataParameters[x] = null;			
 					}
@@ -260,10 +263,11 @@ namespace PRIROLOR.BasicEnv.Application
 			if(metaDataParameters != null) {
 
 				IDisposable parameter = metaDataParameters[index] as IDisposable;
+				panels[index].EditClick -= new EventHandler(MetaDataViewController_EditClick);
+				panels[index].ValueClick -= new EventHandler(MetaDataViewController_ValueClick);
+				if(metaDataParameters[index] != null)
+					metaDataParameters[index].AfterChange -= new ParameterEventHandler(param_AfterChange);
 				if(parameter is IDisposable) {
-					panels[index].EditClick -= new EventHandler(MetaDataViewController_EditClick);
-					panels[index].ValueClick -= new EventHandler(MetaDataViewController_ValueClick);
-                    metaDataParameters[index].AfterChange -= new ParameterEventHandler(param_AfterChange);
 					parameter.Dispose();
 					metaDataParameters[index] = null;			
 				}
