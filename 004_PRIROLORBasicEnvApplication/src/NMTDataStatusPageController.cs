@@ -11,6 +11,7 @@ namespace PRIROLOR.BasicEnv.Application {
         private string localName;
 
         private DateTime m_clearTime;
+        private bool m_connected;
         
         public NMTDataStatusPageController(IModel model, DynamicForm parent, BKXmlTextReader xmlReader, ArrayList parameterGroups)
             : base(model, parent) {
@@ -88,11 +89,12 @@ namespace PRIROLOR.BasicEnv.Application {
             // Removing the handler before adding it keeps a single subscription when the page is
             // entered again without an exit in between.
             form.ViewTabPanel.Selected -= new CppViewTabPanel.OnSelected(ViewTabPanel_Selected);
-            // A back-navigation keeps the existing connection and Clear handler, so connecting or
-            // subscribing again would duplicate them.
-            if (!e.BackPage) {
+            // A back-navigation without an exit in between keeps the existing connection and Clear
+            // handler, so connecting or subscribing again would duplicate them.
+            if (!e.BackPage || !m_connected) {
                 Connect();
                 statusPanel.Clear.Click += new EventHandler(Clear_Click);
+                m_connected = true;
             }
             form.TitlePanel.ChangeApplicationPossible(false, false);
             form.StatusPanel.Visible = false;
@@ -119,6 +121,7 @@ namespace PRIROLOR.BasicEnv.Application {
             form.ViewTabPanel.Selected -= new CppViewTabPanel.OnSelected(ViewTabPanel_Selected);
             ((NMTDataStatusViewController)viewList[currentView]).OnExit();
             Disconnect();
+            m_connected = false;
         }
 
         private void Clear_Click(object sender, EventArgs e) {
