@@ -212,7 +212,7 @@ namespace PRIROLOR.BasicEnv.Application
                         if (activePageControllers != null)
                         {
                             activePageControllers.Remove(this);
-                            if (activePageControllers.Count == 0)
+                            if (activePageControllers.Count == 0 && pageControllers == null)
                             {
                                 // Once this is null, PreviousPageController, ActivePageControllers
                                 // and OnEnter would throw until a new page is constructed.
