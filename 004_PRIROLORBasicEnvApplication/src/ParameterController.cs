@@ -1473,6 +1473,10 @@ namespace PRIROLOR.BasicEnv.Application
 						form.Dispatcher.PutParameter(currentParameter, new DateTime(timeInputPanelSelectedTimeSpan.Ticks), true, false);
 					}	
 				}
+			} else if (fullDateTime) {
+				form.DigitalInputPanel.LocalDateTimeChanged  -= 
+					new CppDigitalInputPanel.DateTimeChangedEventHandler(this.DateTime_Changed);
+				fullDateTime = false;
 			}
 			currentParameter = null;
 		}
@@ -1588,7 +1592,7 @@ namespace PRIROLOR.BasicEnv.Application
 					if (!parameter.ValueDomain.Validate(newValue)) {
 						mess = model.Localization.GetString("GUI.General.NumberOutOfRange") + numberInputPanelString;
 						if (valueDomainElements.Count > 0) {
-							if (valueDomainElements[0] is IValueDomainList || valueDomainElements[0] is IValueDomainInterval) {
+							if (valueDomainElements[0] is IValueDomainInterval) {
 								double itemMin = (double)((IValueDomainInterval)valueDomainElements[0]).Min;
 								double itemMax = (double)((IValueDomainInterval)valueDomainElements[0]).Max;
 								if (parameter.Unit != null && parameter.UnitOutput != null) {
@@ -2271,7 +2275,7 @@ namespace PRIROLOR.BasicEnv.Application
 				if (parameter == null) {
 						allPriorIndex = i;
 					}
-				} else if (allowToneParameter && i == count - 2) {
+				} else if (allowToneParameter && i == count - (allowNoneParameter ? 2 : 1)) {
 					allSelectionNames[i] = model.Localization.GetString("GUI.DropDownList.CPBTone");
 					allSelectionObjects[i] = new ParameterController.Command(Tone_Click);
 					if (parameter == null) {
@@ -2330,17 +2334,22 @@ namespace PRIROLOR.BasicEnv.Application
 			bool[] submenuIndication = new bool[parCountChildSel];
 
 			bool nested = false;
+			int src = 0;
 			for (int i = 0; i < parCountChildSel; i++) {
-				// Names are taken from the first parCountChildSel collections, while the count
-				// above skips filtered groups wherever they are.
-				names[i] = ((UserInterfaceParameterCollection)selectionCollection[i]).Name;
+				// Filtered groups are skipped, so names[i] comes from the i-th included
+				// collection.
+				while (!ParameterGroupsIncluded(((UserInterfaceParameterCollection)selectionCollection[src]).Name)) {
+					src++;
+				}
+				UserInterfaceParameterCollection groupCollection = (UserInterfaceParameterCollection)selectionCollection[src++];
+				names[i] = groupCollection.Name;
+				nested = false;
 				for (int j = 0; j < selectionCollections.Count; j++) {
-					if (((UserInterfaceParameterCollection)selectionCollection[i]).Name == ((ParameterSelection)selectionCollections[j]).collection.Name) {
+					if (groupCollection.Name == ((ParameterSelection)selectionCollections[j]).collection.Name) {
 						ILocalizationManager lm = model.Localization;
 						names[i] = lm.GetString(names[i]);
 						objects[i] = new ParameterController.Command(this.ShowGroups);
-						// Once one entry links to a nested collection, nested stays true for the
-						// rest of the loop, and all later entries also reopen ShowGroups.
+						// An entry that links to a nested collection reopens ShowGroups.
 						nested = true;
 						break;
 					}
