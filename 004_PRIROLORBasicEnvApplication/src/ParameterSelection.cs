@@ -124,8 +124,8 @@ namespace PRIROLOR.BasicEnv.Application
 				xmlTextWriter.WriteStartElement("ParameterSelection");
 				xmlTextWriter.WriteStartElement("Selectable");
 				// selectable is set only by parsing, so an object built from a group collection
-				// writes the Selectable element with no text.
-				xmlTextWriter.WriteString(selectable);
+				// writes the Name of that collection instead.
+				xmlTextWriter.WriteString(selectable == null && collection != null ? collection.Name : selectable);
 				xmlTextWriter.WriteEndElement();
 				int count = selectionCollections.Count;
 				for (int i = 0 ; i < count ; i++)
