@@ -1057,7 +1057,6 @@ namespace PRIROLOR.BasicEnv.Application
                     <ParameterGroup>_INTERNAL_ Image</ParameterGroup>
                 </Node>
                 <LocalHelp>Help2270.Preferences</LocalHelp>
-                </Node>
             </View>";
                 }
                 // The IT4435 view is the IT4437 view without the Image node, and it uses the help
@@ -1118,7 +1117,6 @@ namespace PRIROLOR.BasicEnv.Application
                     <ParameterGroup>_INTERNAL_ NMTServer</ParameterGroup>
                 </Node>
                 <LocalHelp>Help.Preferences</LocalHelp>
-                </Node>
             </View>";
                 }
                 // This is the fallback view at generation 4 and above, also used by IT4107. It has
@@ -1234,7 +1232,6 @@ namespace PRIROLOR.BasicEnv.Application
                     <ParameterGroup>_INTERNAL_ Image</ParameterGroup>
                 </Node>
                 <LocalHelp>Help2270.Preferences</LocalHelp>
-                </Node>
             </View>";
                 }
                 // IT4435 below generation 4 has the NMTServer node, which matches the only group
@@ -1294,7 +1291,6 @@ namespace PRIROLOR.BasicEnv.Application
                     <ParameterGroup>_INTERNAL_ NMTServer</ParameterGroup>
                 </Node>
                 <LocalHelp>Help.Preferences</LocalHelp>
-                </Node>
             </View>";
                 }
 
