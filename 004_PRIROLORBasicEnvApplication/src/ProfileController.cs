@@ -2136,6 +2136,8 @@ namespace PRIROLOR.BasicEnv.Application
 					if (lockObjectList[i] == null)
 					{
 						success = false;
+						for (int k = 0; k < i; ++k)
+							lockObjectList[k].Unlock();
 						break;
 					}
 					files[i] = current.StorageFile;
