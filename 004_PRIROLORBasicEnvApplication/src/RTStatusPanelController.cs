@@ -53,6 +53,7 @@ namespace PRIROLOR.BasicEnv.Application
 			lock (lockEH)
 			{
 				statusPanel.ProjectSmiley.Click += new System.EventHandler(this.ProjectSmiley_Click);
+				statusPanel.ProjectSmiley.SetSmiley(EvaluateRTStatus(projStatus), false);
 				statusPanel.ViewSelector.Click += new EventHandler(this.ViewSelector_Click);
 				statusPanel.NextRelationButton.Click += new System.EventHandler(this.NextRelationButton_Click);
 				statusPanel.RelationSelector.Click += new System.EventHandler(this.RelationSelector_Click);
