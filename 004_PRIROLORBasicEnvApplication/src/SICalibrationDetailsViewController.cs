@@ -147,6 +147,10 @@ namespace PRIROLOR.BasicEnv.Application
 					// The type list is cleared and refilled so it offers only the calibrators
 					// available for the current transducer. Without the clear, entries from a
 					// previous transducer would remain.
+					myInput = (InputEnum)model.SetupParameters["Input"].Value;
+					myTransducer = (myInput == InputEnum.Direct)
+						? myDatabase.GetRearSocketTransducer(TChannels.Ch1, UseProbe())
+						: myDatabase.GetTopSocketTransducer(TChannels.Ch1, UseProbe());
 					IParameter calibratorTypeParameter = (IParameter) CalibratorCollection[(int)CalibratorParameters.Type];
 					// Kill old enums
 					calibratorTypeParameter.ValueDomain.List.Clear();
