@@ -99,6 +99,7 @@ namespace PRIROLOR.BasicEnv.Application
             siStandard = model.SetupParameters["Standard"];
             siTask = model.SetupParameters["SITask"];
             form.SIStatePanel.InUse = false;
+            InitNewState();
         }
 
         protected override void UpdateResultLabel()
@@ -133,16 +134,15 @@ namespace PRIROLOR.BasicEnv.Application
                         // and leaves its loop instead of doing another pass.
                         threadOverloadUnderrangeRunning = false;
                         eventOverloadUnderrange.Set();
-                        // The event is closed before the thread is joined. A thread still in a
-                        // one-second sleep inside a pass would then reach Reset on a closed or
-                        // null event.
-                        eventOverloadUnderrange.Close();
-                        eventOverloadUnderrange = null;
+                        // The thread is joined before the event is closed, so a thread still in a
+                        // one-second sleep inside a pass can finish its Reset first.
                         if (myThread != null)
                         {
                             myThread.Join();
                             myThread = null;
                         }
+                        eventOverloadUnderrange.Close();
+                        eventOverloadUnderrange = null;
                     }
                 }
                 finally
