@@ -153,11 +153,10 @@ namespace PRIROLOR.BasicEnv.Application
                     {
                         if (disposing)
                         {
-                            // The afterChange handler is detached only while the cursor parameter
-                            // is still defined. The slot is then reset so later updates find no
+                            // The afterChange handler is detached whenever a cursor parameter is
+                            // attached. The slot is then reset so later updates find no
                             // parameter.
-                            if (this.parameters[spIndex] != null &&
-                                !this.parameters[spIndex].Undefined)
+                            if (this.parameters[spIndex] != null)
                             {
                                 this.parameters[spIndex].AfterChange -=
                                     this.afterChange;
@@ -428,7 +427,6 @@ namespace PRIROLOR.BasicEnv.Application
                 this.outputParameter.AfterChange -= 
                     new ParameterEventHandler(
                     this.OutputParameter_AfterChange);
-                this.outputParameter = null;
             }
         }
 
