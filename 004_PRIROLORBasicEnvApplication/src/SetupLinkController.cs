@@ -167,13 +167,13 @@ namespace PRIROLOR.BasicEnv.Application
 			xmlTextWriter.WriteStartElement("SetupLink");
 
 			xmlTextWriter.WriteStartElement("Location");
-			// The location is written as "column,row". Text writes the localized label text, not
-			// the text ID.
+			// The location is written as "column,row". Text writes the text ID, not the localized
+			// label text.
 			xmlTextWriter.WriteString(label.Column.ToString() + "," + label.Row.ToString());
 			xmlTextWriter.WriteEndElement();
 			
 			xmlTextWriter.WriteStartElement("Text");
-			xmlTextWriter.WriteString(label.Text);
+			xmlTextWriter.WriteString(textID);
 			xmlTextWriter.WriteEndElement();
 
 			xmlTextWriter.WriteEndElement();
