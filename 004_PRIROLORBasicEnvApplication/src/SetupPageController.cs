@@ -557,11 +557,11 @@ namespace PRIROLOR.BasicEnv.Application
 				if (setupLockMode.ValueBoolean) 
 				{
 					// Excluded Params are still active.
-					if (IsParamExculdedOnLock((IParameter)clickedObject))
+					if (clickedObject is IParameter && IsParamExculdedOnLock((IParameter)clickedObject))
 					{
 						return false;
 					}
-					else if (!((IParameter)clickedObject).Enabled)
+					else if (clickedObject is IParameter && !((IParameter)clickedObject).Enabled)
 					{
 						return false;
 					}
@@ -614,6 +614,10 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						shortSetupView = (SetupViewController) viewList[i];
 					}
+				}
+				if (shortSetupView == null)
+				{
+					return;
 				}
 				if (p != null) 
 				{
@@ -708,8 +712,8 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 					}
 
-					// Uses sg.selection directly, so this path expects a selection to be present.
-					shortSetupView.AddNode(sg.selection.collection, nodeLocalName, newParameter);
+					// Uses the collection chosen above, so this path also works without a selection.
+					shortSetupView.AddNode(uc, nodeLocalName, newParameter);
 				}
 			}
 		}
