@@ -772,7 +772,7 @@ namespace PRIROLOR.BasicEnv.Application
                         model.OutputParameters["LastCalibration"].FormatOutput  =   parameter.ValueString;
                         model.OutputParameters["NextCalibration"].FormatOutput  =   parameter.ValueString;
                         ((SetupPanelController)controllers[1]).UpdateValue(0);
-                        ((SetupPanelController)controllers[2]).UpdateValue(0);
+                        ((SetupPanelController)controllers[0]).UpdateValue(0);
                     }
                     break;
             }
