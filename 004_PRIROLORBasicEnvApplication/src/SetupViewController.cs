@@ -332,12 +332,12 @@ namespace PRIROLOR.BasicEnv.Application
 
           int i = 0;
           int boxes = checkBoxes.Length;
-          // This finds the first unchecked box after box 0. With boxes {true, false, true} it
-          // stops at 1, which selects SurfaceNo; if both later boxes are checked, i equals Length
+          // This finds the first checked box after box 0. With boxes {true, false, true} it
+          // stops at 2, which selects SurfaceNo; if neither later box is checked, i equals Length
           // and nothing happens.
           while (++i < boxes)
           {
-            if (!checkBoxes[i])
+            if (checkBoxes[i])
             {
               break;
             }
