@@ -1077,10 +1077,10 @@ namespace PRIROLOR.BasicEnv.Application
                 var auxType = (AUXOutputType) param.Value;
                 if (AUXOutputType.Generator == auxType)
                 {
-                    // Color leaves Enabled as it is. The external case disables the button, and
-                    // nothing in this method enables it again.
+                    // Color enables the button again after the external case disabled it.
                     generatorImageOffset = 0;
                     statusPanel.MakeGeneratorVisible = true;
+                    statusPanel.GeneratorButton.Enabled = true;
                 }
                 else if (AUXOutputType.Input == auxType)
                 {
@@ -1312,9 +1312,9 @@ namespace PRIROLOR.BasicEnv.Application
                             {
                             }
                         }
-                        // The new name is written through the parameter at index 5 of the list
-                        // built in ActivateStatusPanel.
-                        form.Dispatcher.PutParameter(parameters[5], keyBoardInputPanelString, false, false);
+                        // The new name is written through the ProjectName parameter, which the
+                        // derived panels' lists hold at other indexes than ActivateStatusPanel's.
+                        form.Dispatcher.PutParameter(GetParameter("ProjectName"), keyBoardInputPanelString, false, false);
                     }
                 }
                 else
@@ -1331,7 +1331,7 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         protected void OnMessageBoxAnswered(PopUpAnswer answer)
         {
-            if (answer == PopUpAnswer.Ok) ShowKeyBoardInputPanel(parameters[5], statusPanel.PathLabel.GlobalLocation, keyBoardInputPanelString);
+            if (answer == PopUpAnswer.Ok) ShowKeyBoardInputPanel(GetParameter("ProjectName"), statusPanel.PathLabel.GlobalLocation, keyBoardInputPanelString);
         }
 
         /// <summary>
