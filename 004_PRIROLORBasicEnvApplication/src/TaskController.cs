@@ -48,6 +48,8 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 this.model = model;
                 ParseObject(xmlReader, "ParameterGroup");
+                if (parameterNames == null)
+                    parameterNames = new ArrayList();
 
                 collection = new UserInterfaceParameterCollection(model);
                 collection.Name = name;                
@@ -212,7 +214,7 @@ namespace PRIROLOR.BasicEnv.Application
                         xmlTextWriter.WriteString(name);    // Already localized.
                         xmlTextWriter.WriteEndElement();
                     }
-                    for (int i = 0, count = parameterNames.Count; i < count; i++)
+                    for (int i = 0, count = collection.Count; i < count; i++)
                     {
                         xmlTextWriter.WriteStartElement("Parameter");
                         // The names written are taken from the live collection by position, not
@@ -2245,12 +2247,8 @@ namespace PRIROLOR.BasicEnv.Application
                 }
                 catch (System.InvalidOperationException)
                 {
-                    // For FFT, a selection that cannot be built is skipped and the rest are still
-                    // added. For every other template, building stops at the first failure.
-                    if (TemplateType == "FFT")
-                        continue;
-                    else
-                        break;
+                    // A selection that cannot be built is skipped and the rest are still added.
+                    continue;
                 }
                 // A template selection replaces an earlier selection whose collection has the same
                 // name. Only the first match is removed.
