@@ -657,6 +657,12 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 case CppFileList.FileClickParts.Name:
                     // Load the template pressed upon
+                    if (model.InstrumentType != InstrumentTypes.Type2270 && inputTemplate.InstrumentType == InstrumentTypes.Type2270)
+                    {
+                        ShowMessageBox(model.Localization.GetString("GUI.Warning.LoadTemplateWrongInstrumentType") + ": " + InstrumentTypes.Type2270.ToString(),
+                            PopUpButtons.Ok, PopUpSeverity.Warning, null);
+                        break;
+                    }
                     DoChangeTemplate();
                     break;
 
