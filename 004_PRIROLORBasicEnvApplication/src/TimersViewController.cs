@@ -131,10 +131,12 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public override void OnEnter(PageEnterArgs e)
 		{
-			// Button handlers are attached only on a forward entry. OnExit detaches them, and
-			// removing a handler that was never attached has no effect.
-			if(!e.BackPage)
+			// Button handlers are attached on every entry, because OnExit detaches them. They are
+			// removed first so only one subscription exists; removing a handler that was never
+			// attached has no effect.
 			{
+				statusPanel.NewButtonClick -= new EventHandler(NewTimerClicked);
+				statusPanel.DeleteButtonClick -= new EventHandler(DeleteTimerClicked);
 				statusPanel.NewButtonClick += new EventHandler(NewTimerClicked);
 				statusPanel.DeleteButtonClick += new EventHandler(DeleteTimerClicked);
 			}
@@ -222,8 +224,8 @@ namespace PRIROLOR.BasicEnv.Application
 					if(myParameters == null)
 						return;
 
-					// Every date and time-span parameter follows the system format, so changing it
-					// reformats start, stop, duration and interval for all timers.
+					// Every date parameter follows the system format, so changing it
+					// reformats start and stop for all timers.
 					foreach(System.Collections.DictionaryEntry entry in myParameters)
 					{
 						parameter = (PRIROLOR.Platform.Utility.IParameter)entry.Value;
@@ -231,7 +233,7 @@ namespace PRIROLOR.BasicEnv.Application
 						if(parameter != null)
 						{
 							PRIROLOR.Platform.Utility.ParameterDataType type = parameter.DataType;
-							if (type == PRIROLOR.Platform.Utility.ParameterDataType.DateTime || type == PRIROLOR.Platform.Utility.ParameterDataType.TimeSpan)
+							if (type == PRIROLOR.Platform.Utility.ParameterDataType.DateTime)
 							{
 								parameter.FormatOutput = senderValue.ValueString;
 							}
@@ -846,11 +848,11 @@ namespace PRIROLOR.BasicEnv.Application
 		#region localization
 		public override bool Localize(PRIROLOR.Platform.Utility.ILocalizationManager lm, System.Reflection.Assembly assembly, string contextName, string componentName)
 		{
-			// Returns early when no timers have been built yet, for example when localization runs
-			// during construction before AddTimer.
+			// Skips the template refresh when no timers have been built yet, for example when
+			// localization runs during construction before AddTimer.
 			if (myParameters.Count == 0)
 			{
-				return true;
+				return base.Localize(lm, assembly, contextName, contextName);
 			}
 			for (int i=0; i<model.Timers.Count; i++)
 			{
