@@ -308,8 +308,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			for (int i = 0; i < count && i < 20; i++) {
 				IPersistentDataTransducer checkTransducer = myDatabase.Transducers[i];
 
-				// Temporary transducers never get a node. RemoveTransducer's node-index count
-				// relies on this.
+				// Temporary transducers never get a node.
 				if (false == myDatabase.Transducers[i].IsTemporaryTransducer) {
 					if (myDatabase.Transducers[i].Family == Hardware.FamilyEnum.Accelerometer) {
 						AddTransducer(myDatabase.Transducers[i], nodeIndex++);
@@ -433,7 +432,6 @@ namespace PRIROLOR.BasicEnv.Application {
 			if (myDatabase == null || myTreeView == null) {
 				return true;
 			}
-			int leafNr = 0;
 			for (int i = 0; i < myDatabase.Transducers.Count && i < 20; i++) {
 
 				switch (myDatabase.Transducers[i].Family) {
@@ -471,11 +469,13 @@ namespace PRIROLOR.BasicEnv.Application {
 						}
 						break;
 				}
-				// leafNr is used as the node index, so it only advances once per database entry
-				// within the first 20.
-				myTreeView.SetLeafText(
-					leafNr++, fieldNr, "",
-								model.Localization.GetString("GUI.Transducers.CalibrationHistoryLink"));
+				// Only transducers that got parameter leaves have a link; their node is looked up
+				// by Id.
+				if (myParameters.ContainsKey(myDatabase.Transducers[i].Id + "TransducerSerialNo")) {
+					myTreeView.SetLeafText(
+						myTreeView.GetNodeIndex(myDatabase.Transducers[i].Id), fieldNr, "",
+									model.Localization.GetString("GUI.Transducers.CalibrationHistoryLink"));
+				}
 
 				if (false == myDatabase.Transducers[i].IsValid) {
 
@@ -651,26 +651,9 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			}
 
-			// The node index counts only the non-temporary transducers that come before the
-			// target, the same way nodes were skipped when they were added.
-			IPersistentDataTransducerCollection transducers = model.PersistentData.TransducerDatabase.Transducers;
-			int count = transducers.Count;
-			int nodeIndex = 0; // Represents the index in the tree view node to be deleted
-							   // NB! This is not the same as the transducer index.
-
-			count = transducers.Count;
-
-			for (int i = 0; i < count; i++) {
-				if (transducers[i].Equals(myTransducer)) {
-					break;
-				}
-				else {
-					if (false == transducers[i].IsTemporaryTransducer) {
-						nodeIndex++;
-					}
-				}
-			}
-
+			// The node to delete is looked up by Id: not every transducer before it got a node,
+			// so its index is not the transducer index.
+			int nodeIndex = myTreeView.GetNodeIndex(myTransducer.Id);
 			myTreeView.RemoveNode(nodeIndex);
 			// Parameters exist only for valid transducers, because AddTransducer creates none for
 			// invalid ones.
@@ -1266,7 +1249,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			myParameter = (IParameter)myParameters[idstr +
 				"TransducerNominalSensitivity"];
 			// This guarded block only runs when parameters exist. The second pass below repeats
-			// the same rules by family and looks the parameters up without a null check.
+			// the same rules by family and returns when the parameters are missing.
 			if (myParameter != null) {
 				myParameter.Enabled = local;
 				myParameter = (IParameter)myParameters[idstr +
@@ -1326,6 +1309,9 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			myParameter = (IParameter)myParameters[idstr +
 				"TransducerNominalSensitivity"];
+			if (myParameter == null) {
+				return;
+			}
 			myParameter.Enabled = local;
 			myParameter = (IParameter)myParameters[idstr +
 				"TransducerPreampSerialNo"];
@@ -2252,9 +2238,11 @@ namespace PRIROLOR.BasicEnv.Application {
 					"TransducerIsCCLDPowered"]).Value =
 								myTransducer.IsCCLDPowered;
 						}
-						((IParameter)myParameters[myTransducer.Id +
-							"TransducerWeight"]).Value =
-							((IPersistentDataAccelerometerTransducer)myTransducer).Weight;
+						if (instrumentIsFull) {
+							((IParameter)myParameters[myTransducer.Id +
+								"TransducerWeight"]).Value =
+								((IPersistentDataAccelerometerTransducer)myTransducer).Weight;
+						}
 						UpdateEnabled(myTransducer);
 						break;
 					case "TransducerDescription":
