@@ -41,12 +41,15 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
         /// <summary>
         /// Scratch fields that carry a value to or from the control's thread. A member writes its
         /// field, runs the matching Get or Set handler there, then reads the field after Invoke
-        /// returns. Each field is shared by several members; for example, invokeInt serves Bottom,
-        /// Height, Left and Right.
+        /// returns. Most fields are shared by several members; for example, invokeInt serves Bottom
+        /// and Right.
         /// </summary>
         private bool      invokeBool;
         private Color     invokeColor;
         private int       invokeInt;
+        private int       invokeHeight;
+        private int       invokeLeft;
+        private Font      invokeFont;
         private object    invokeObject;
         private Point     invokePoint;
         private Rectangle invokeRect;
@@ -209,12 +212,12 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
                 } else {
                     GetFont(this, EventArgs.Empty);
                 }
-                // The cast reads back what GetFont stored in invokeObject on the control's thread.
-                // The same field also carries Parent, TopLevelControl and CreateGraphics results.
-                return (Font)invokeObject;
+                // Reads back what GetFont stored in invokeFont on the control's thread.
+                // No other member uses that field.
+                return invokeFont;
             }
             set {
-                invokeObject = value;
+                invokeFont = value;
 
                 if (this.InvokeRequired) {
                     Invoke(new EventHandler(this.SetFont));
@@ -249,10 +252,10 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
                 } else {
                     GetHeight(this, EventArgs.Empty);
                 }
-                return invokeInt;
+                return invokeHeight;
             }
             set {
-                invokeInt = value;
+                invokeHeight = value;
 
                 if (this.InvokeRequired) {
                     Invoke(new EventHandler(this.SetHeight));
@@ -268,10 +271,10 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
                 } else {
                     GetLeft(this, EventArgs.Empty);
                 }
-                return invokeInt;
+                return invokeLeft;
             }
             set {
-                invokeInt = value;
+                invokeLeft = value;
 
                 if (this.InvokeRequired) {
                     Invoke(new EventHandler(this.SetLeft));
@@ -590,7 +593,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
             }
 
             private   bool   completed = false;
-            private   System.Threading.AutoResetEvent   completedEvent = null;
+            private   System.Threading.ManualResetEvent   completedEvent = null;
             private   System.EventHandler   method;
             public    System.EventHandler    Method {
                 get {
@@ -611,7 +614,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
                     if (completedEvent == null) {
                         lock(this) {
                             if (completedEvent == null)
-                                completedEvent = new System.Threading.AutoResetEvent(completed);
+                                completedEvent = new System.Threading.ManualResetEvent(completed);
                         }
                     }
                     return completedEvent;
@@ -999,11 +1002,11 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
         }
 
         private void GetFont(object sender, System.EventArgs e) {
-            this.invokeObject = base.Font;
+            this.invokeFont = base.Font;
         }
 
         private void SetFont(object sender, System.EventArgs e) {
-            base.Font = (System.Drawing.Font)invokeObject;
+            base.Font = invokeFont;
             base.Invalidate();
         }
 
@@ -1017,20 +1020,20 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
         }
 
         private void GetHeight(object sender, System.EventArgs e) {
-            this.invokeInt = base.Height;
+            this.invokeHeight = base.Height;
         }
 
         private void SetHeight(object sender, System.EventArgs e) {
-            base.Height = invokeInt;
+            base.Height = invokeHeight;
             base.Invalidate();
         }
 
         private void GetLeft(object sender, System.EventArgs e) {
-            this.invokeInt = base.Left;
+            this.invokeLeft = base.Left;
         }
 
         private void SetLeft(object sender, System.EventArgs e) {
-            base.Left = invokeInt;
+            base.Left = invokeLeft;
             base.Invalidate();
         }
 
