@@ -38,12 +38,17 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 		{
 			// Paints into an off-screen bitmap first and copies it in one step, so the fill and
 			// border show together.
-			Bitmap bmp = new Bitmap(Width, Height);
-			Graphics g = Graphics.FromImage(bmp);
-			g.FillRectangle(new SolidBrush(BackColor), new Rectangle(0, 0, Width, Height));
-			g.FillRectangle(new SolidBrush(ForeColor), new Rectangle(0, 0, ValueToPosition(myValue), Height));
-			g.DrawRectangle(new Pen(ForeColor), new Rectangle(0, 0, Width-1, Height-1));
-			e.Graphics.DrawImage(bmp, 0, 0);
+			using (Bitmap bmp = new Bitmap(Width, Height))
+			using (Graphics g = Graphics.FromImage(bmp))
+			using (SolidBrush backBrush = new SolidBrush(BackColor))
+			using (SolidBrush foreBrush = new SolidBrush(ForeColor))
+			using (Pen forePen = new Pen(ForeColor))
+			{
+				g.FillRectangle(backBrush, new Rectangle(0, 0, Width, Height));
+				g.FillRectangle(foreBrush, new Rectangle(0, 0, ValueToPosition(myValue), Height));
+				g.DrawRectangle(forePen, new Rectangle(0, 0, Width-1, Height-1));
+				e.Graphics.DrawImage(bmp, 0, 0);
+			}
 		}
 		
 		public int Maximum
