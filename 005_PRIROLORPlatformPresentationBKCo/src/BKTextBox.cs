@@ -34,6 +34,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 		private System.Drawing.Size invokeSize;
 		private System.Drawing.Rectangle invokeRect;
 		private int invokeInt;
+		private int invokeMaxLength;
 		private System.Drawing.Color invokeColor;
 		private object invokeObject;
 		private string invokeText;
@@ -47,12 +48,12 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 					Invoke(new EventHandler(GetMaxLength));
 				else
 					GetMaxLength(this, EventArgs.Empty);
-				// The getter returns whatever GetMaxLength left in the shared slot.
-				return invokeInt;
+				// The getter returns whatever GetMaxLength left in its own slot.
+				return invokeMaxLength;
 			}
 			set
 			{
-				invokeInt = value;
+				invokeMaxLength = value;
 				if(InvokeRequired)
 					Invoke(new EventHandler(SetMaxLength));
 				else
@@ -828,11 +829,11 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 		#region TextBox Methods
 		private void GetMaxLength(object sender, System.EventArgs e)
 		{
-			invokeInt = base.MaxLength;
+			invokeMaxLength = base.MaxLength;
 		}
 		private void SetMaxLength(object sender, System.EventArgs e)
 		{
-			base.MaxLength = invokeInt;
+			base.MaxLength = invokeMaxLength;
 		}
 		private void GetModified(object sender, System.EventArgs e)
 		{
@@ -1191,7 +1192,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 
 		private class AsyncResult : IAsyncResult {
 			private bool completed = false;
-			private System.Threading.AutoResetEvent completedEvent = null;
+			private System.Threading.ManualResetEvent completedEvent = null;
 			private EventHandler method;
 
 			public bool Completed {
@@ -1234,7 +1235,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 					if (completedEvent == null) {
 						lock(this) {
 							if (completedEvent == null)
-								completedEvent = new System.Threading.AutoResetEvent(completed);
+								completedEvent = new System.Threading.ManualResetEvent(completed);
 						}
 					}
 					return completedEvent;
