@@ -12,7 +12,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
 		#region private types
 		private class AsyncResult : IAsyncResult {
 			private bool completed = false;
-			private AutoResetEvent completedEvent = null;
+			private ManualResetEvent completedEvent = null;
 			private EventHandler method;
 
 			public bool Completed {
@@ -61,7 +61,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
 					if (completedEvent == null) {
 						lock (this) {
 							if (completedEvent == null) {
-								completedEvent = new AutoResetEvent(false);
+								completedEvent = new ManualResetEvent(completed);
 							}
 						}
 					}
