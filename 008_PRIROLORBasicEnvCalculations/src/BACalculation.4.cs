@@ -55,7 +55,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                     // Each band's DATAPRESENT flag is ANDed in, so one missing band in the 18
                     // clears the whole check.
                     is_overload = CalculationSupport.Get(Res_PosStatus, CalculationSupport.DATAPRESENT);
-                    for (i = 0; i < NoOfBands; i++)
+                    for (i = 0; i < NoOfBands && (Res_Start_BandIndex <= 20) && (Res_Stop_BandIndex >= 37); i++)
                     {
                         is_overload &= CalculationSupport.Get(pRes_Status[i + OffsetHz], CalculationSupport.DATAPRESENT);
                     }
@@ -99,7 +99,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 else                        // 1/1 octave band computating
                 {
                     is_overload = CalculationSupport.Get(Res_PosStatus, CalculationSupport.DATAPRESENT);
-                    for (i = 0; i < Weight_NoOf_Bands; i++)
+                    for (i = 0; i < Weight_NoOf_Bands && (Res_Start_BandIndex <= Weight_Start_BandIndex) && (Res_Stop_BandIndex >= Weight_Stop_BandIndex); i++)
                     {
                         // Here the status index uses Offset because the octave result and the
                         // weighting curve already share one band grid.
@@ -123,6 +123,12 @@ namespace PRIROLOR.BasicEnv.Calculations
                     }
                 }
 
+
+                // No band was compared, so the sentinel outputs are kept.
+                if (hxMaxUnfDev == -10000)
+                {
+                    return;
+                }
 
                 // x is 30 dB less the worst shortfall. For example, a worst shortfall of 200 gives
                 // x = 2800, which falls in the lowest class.
@@ -232,7 +238,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 hxsumUnfDev = -300;
 
                 hx0 = CalculationSupport.Get(Res_PosStatus, CalculationSupport.DATAPRESENT);
-                for (i = 0; i < nobands_fullcurve; i++)
+                for (i = 0; i < nobands_fullcurve && (Res_Start_BandIndex <= Ref_Curve_Start_BandIndex) && (Res_Stop_BandIndex >= Ref_Curve_Stop_BandIndex); i++)
                 {
                     hx0 &= CalculationSupport.Get(pRes_Status[i + OffsetStart], CalculationSupport.DATAPRESENT);
                 }
@@ -372,7 +378,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 hxMshOffset = 0;
 
                 int isoverload = CalculationSupport.Get(Res_PosStatus, CalculationSupport.DATAPRESENT);
-                for (i = 0; i < nobands_fullcurve; i++)
+                for (i = 0; i < nobands_fullcurve && (Res_Start_BandIndex <= Ref_Curve_Start_BandIndex) && (Res_Stop_BandIndex >= Ref_Curve_Stop_BandIndex); i++)
                 {
                     isoverload &= CalculationSupport.Get(pRes_Status[i + OffsetStart], CalculationSupport.DATAPRESENT);
                 }
