@@ -747,7 +747,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                     case Impact_SingleVal.L_nwCi50_2500:
                         
                         // Only the "8" variants apply the extra 250 Hz rule in the fit.
-                        bReinforce250HzCnst = (SingleVal == Impact_SingleVal.L_nTw8 || SingleVal == Impact_SingleVal.L_nw8);
+                        bReinforce250HzCnst = (SingleVal == Impact_SingleVal.L_nTw8 || SingleVal == Impact_SingleVal.L_nw8 || SingleVal == Impact_SingleVal.Lnw8);
 
                         AdjustCurve_(Result_Curve_Start_BandIndex, Result_Curve_Stop_BandIndex, ref pResult_Curve,
                                         ref pResult_Status, Result_PosStatus, BW,
