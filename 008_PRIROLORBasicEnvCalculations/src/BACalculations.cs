@@ -348,7 +348,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                         // Turns the NEN energy sum back into a level, or divides the BREW sum into
                         // a mean. Worked example for NEN with two positions of 40.00 and 50.00 dB:
                         // (10^-4 + 10^-5)/2 = 5.5·10^-5, which gives about 42.6 dB.
-                        if ((Standard == BACalculation.SuppStd.NEN) || (Standard == BACalculation.SuppStd.NEN2006) || (Standard == BACalculation.SuppStd.BREW))
+                        if (((Standard == BACalculation.SuppStd.NEN) || (Standard == BACalculation.SuppStd.NEN2006) || (Standard == BACalculation.SuppStd.BREW)) && (iCountCompleteResult > 0))
                         {
                             if ((Standard == BACalculation.SuppStd.NEN) || (Standard == BACalculation.SuppStd.NEN2006))
                                 R_Result[iBand] = (short)-BACalculation.Log10(CompleteResult / iCountCompleteResult);
@@ -473,7 +473,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 short nWeight = (short)(Weight_Stop_Index - Weight_Start_Index + 1);
                 short offsetRes = (short)(Weight_Start_Index - Res_Start_Index);
 
-                if ((offsetRes < 0) || (nWeight > pRes_Curve.Length))
+                if ((offsetRes < 0) || (offsetRes + nWeight > pRes_Curve.Length))
                 {
                     pSingleValue = CalculationSupport.BAUNASSIGNEDINT16;
                     return;
@@ -527,7 +527,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 short nWeight = (short)(Weight_Stop_Index - Weight_Start_Index + 1);
                 short offsetRes = (short)(Weight_Start_Index - Res_Start_Index);
 
-                if ((offsetRes < 0) || (nWeight > pRes_Curve.Length))
+                if ((offsetRes < 0) || (offsetRes + nWeight > pRes_Curve.Length))
                 {
                     pSingleValue = CalculationSupport.BAUNASSIGNEDINT16;
                     return;
@@ -640,7 +640,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 pMaxUnfDev_BandIndex = Weight_Start_BandIndex;
 
                 int DataPresent = CalculationSupport.Get(Res_PosStatus, CalculationSupport.DATAPRESENT);
-                for (i = 0; i < nWeight; i++)
+                for (i = 0; (Res_Start_BandIndex <= Weight_Start_BandIndex) && (Res_Stop_BandIndex >= Weight_Stop_BandIndex) && (i < nWeight); i++)
                     DataPresent &= CalculationSupport.Get(pRes_Status[i + offsetRes], CalculationSupport.DATAPRESENT);
                 if ((DataPresent != 0) && (Res_Start_BandIndex <= Weight_Start_BandIndex) && (Res_Stop_BandIndex >= Weight_Stop_BandIndex))
                 {
@@ -710,7 +710,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 short offsetRes = (short)(Weight_Start_Index - Res_Start_Index);
 
                 int DataPresent = CalculationSupport.Get(Res_PosStatus, CalculationSupport.DATAPRESENT);
-                for (i = 0; i < nGA; i++)
+                for (i = 0; (Res_Start_Index <= Weight_Start_Index) && (Res_Stop_Index >= Weight_Stop_Index) && (i < nGA); i++)
                     DataPresent &= CalculationSupport.Get(pRes_Status[i + offsetRes], CalculationSupport.DATAPRESENT);
                 if ((DataPresent != 0) && (Res_Start_Index <= Weight_Start_Index) && (Res_Stop_Index >= Weight_Stop_Index))
                 {
@@ -745,7 +745,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                     // taken, and 1 dB (100) is subtracted from the result.
                     if (SingleVal == 32)
                     {
-                        double newArea50 = Volume / (T0 * 15d);
+                        double newArea50 = Volume / (T0 / 100.0 * 15d);
                         if (Area < newArea50)
                             Area = (int)(newArea50);
                     }
@@ -781,7 +781,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                     // replaced by 0.16·V/(2.5·T0).
                     if (SingleVal == 10 && Area < 700)
                     {
-                        double newArea50 = 0.16 * Volume / (2.5 * T0);
+                        double newArea50 = 0.16 * Volume / (2.5 * (T0 / 100.0));
                         iCharacteristic = newArea50;
                     }
 
