@@ -196,9 +196,9 @@ namespace PRIROLOR.BasicEnv.Calculations
 		/// </summary>
 		public void Clear()
 		{
-			// Only the flag is reset. The accumulators keep their sums until InitAverageLeq
-			// allocates new arrays, so a new averaging needs InitAverageLeq and not just Clear.
+			// The flag is reset and the accumulators are reallocated with the current sizes.
 			hasData = false;
+			InitAverageLeq(noSources, noSpectralLines);
 		}
 
 
@@ -342,15 +342,16 @@ namespace PRIROLOR.BasicEnv.Calculations
 				standardDeviationForAllSources[bandNumber] = StandardDeviation(sumSquared, sumForStdDev, totalDoseCount);
 
 				// combine status of all sources
+				int combinedAnd = statusAnd[0][bandNumber];
+				int combinedOr = statusOr[0][bandNumber];
 				for (int sourceNumber = 1; sourceNumber < noSources; ++sourceNumber)
 				{
-					// This writes into source 0's per-source status arrays.
-					statusAnd[0][bandNumber] &= statusAnd[sourceNumber][bandNumber];
-					statusOr[0][bandNumber] |= statusOr[sourceNumber][bandNumber];
+					combinedAnd &= statusAnd[sourceNumber][bandNumber];
+					combinedOr |= statusOr[sourceNumber][bandNumber];
 				}
 				// The combined AND/OR pair is mapped to report flags the same way as the
 				// per-source status.
-				SetAverageStatus(statusAnd[0][bandNumber], statusOr[0][bandNumber], out statusForAllSources[bandNumber]);
+				SetAverageStatus(combinedAnd, combinedOr, out statusForAllSources[bandNumber]);
 			}
 		}
 
@@ -415,12 +416,14 @@ namespace PRIROLOR.BasicEnv.Calculations
 				standardDeviationForAllSources[bandNumber] = StandardDeviation(sumSquared, sumForStdDev, totalDoseCount);
 
 				// combine status of all sources
+				int combinedAnd = statusAnd[0][bandNumber];
+				int combinedOr = statusOr[0][bandNumber];
 				for (int sourceNumber = 1; sourceNumber < noSources; ++sourceNumber)
 				{
-					statusAnd[0][bandNumber] &= statusAnd[sourceNumber][bandNumber];
-					statusOr[0][bandNumber] |= statusOr[sourceNumber][bandNumber];
+					combinedAnd &= statusAnd[sourceNumber][bandNumber];
+					combinedOr |= statusOr[sourceNumber][bandNumber];
 				}
-				SetAverageStatus(statusAnd[0][bandNumber], statusOr[0][bandNumber], out statusForAllSources[bandNumber]);
+				SetAverageStatus(combinedAnd, combinedOr, out statusForAllSources[bandNumber]);
 			}
 		}
 
