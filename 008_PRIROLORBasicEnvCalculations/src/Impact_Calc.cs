@@ -406,7 +406,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 											LogSumLnTx_L0 += Math.Pow (10.0, (L2_Avg [j][i] + Corr)/1000.0);
 											// The status of the averaged band is the union over
 											// all contributing positions.
-											LogStatusLnTx_L0 |= L_Status [i];
+											LogStatusLnTx_L0 |= L_Status [i] | CalculationSupport.DATAPRESENT;
 											LogNumLnTx_L0++;
 										}
 										// Set status bit
@@ -419,7 +419,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 									}
 								}
 							}
-							if (Standard == SuppStd.NEN2006)
+							if (Standard == SuppStd.NEN2006 && LogNumLnTx_L0 > 0)
 							{
 								// The mean energy is converted back to a level with the same Log10
 								// helper; the accumulators are then cleared so the next band
@@ -511,7 +511,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 			                                                                CalculationSupport.DATAPRESENT);
 			                        // All five corrected bands and the position itself must hold
 			                        // data, otherwise no band is corrected.
-			                        for (j = 0; j < 5; j++)
+			                        for (j = 0; j < 5 && (StartFreqIndex <= 7) && ((StartFreqIndex + Dummy) > 11); j++)
 			                               dataAvailable = dataAvailable & CalculationSupport.Get(L_Status[j + BandStart],
 			                                                                      CalculationSupport.DATAPRESENT);
 
@@ -520,7 +520,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 			                               // The measured range has to cover absolute bands 7 to
 			                               // 11, otherwise the five-band table would not line up
 			                               // with the result.
-			                               if ((StartFreqIndex <= 7) && ((StartFreqIndex + Dummy) >= 11))
+			                               if ((StartFreqIndex <= 7) && ((StartFreqIndex + Dummy) > 11))
 			                               {
                                                // Stone_Floor and Wooden_Floor each supply one
                                                // additive value per corrected band, in hundredths
@@ -603,7 +603,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 				status = CalculationSupport.Get(Res_PosStatus, CalculationSupport.DATAPRESENT);
 				// The status starts from the position DATAPRESENT bit, and every weighted band
 				// must also hold data, because a single gap blocks the result.
-				for (i = 0; i < number_Of_Bands; i++)
+				for (i = 0; i < number_Of_Bands && (Res_Start_Index <= Weight_Start_Index) && (Res_Stop_Index >= Weight_Stop_Index); i++)
 				{
 					 status = status & CalculationSupport.Get(pRes_Status[i + offset_Res_and_Weight], CalculationSupport.DATAPRESENT);
 				}
@@ -792,7 +792,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 				
 				// A negative offset or more weighted bands than result bands would index outside
 				// pRes_Curve, so the method returns with the defaults set above.
-				if (offset_Res_and_Weight < 0 || number_Of_Bands > pRes_Curve.Length)
+				if (offset_Res_and_Weight < 0 || offset_Res_and_Weight + number_Of_Bands > pRes_Curve.Length)
 					return;
 				
 			    // Copy curve to the arrays - even when data cannot be used for calculations
@@ -897,7 +897,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 
 				// The same bounds check as in Calc_Ico applies, but the reference curve is left
 				// untouched when it fails.
-				if (offset_Res_and_Weight < 0 || number_Of_Bands > pRes_Curve.Length)
+				if (offset_Res_and_Weight < 0 || offset_Res_and_Weight + number_Of_Bands > pRes_Curve.Length)
 				{
 					pSingleValue = short.MinValue;
 					return;
