@@ -934,14 +934,20 @@ namespace PRIROLOR.BasicEnv.Calculations
                     int num_point = 0;
                     if (j < decayLengthA)
                     {
-                        decay_level += noEnsembleAveragesA * PRIROLOR.Platform.Data.DB100.FromdB100((short)(decayA[headerLength + i * decayAheaderLength + index_A] - relativLevelA[i]));
-                        num_point += noEnsembleAveragesA;
+                        if (decayA[headerLength + i * decayAheaderLength + index_A] != short.MinValue)
+                        {
+                            decay_level += noEnsembleAveragesA * PRIROLOR.Platform.Data.DB100.FromdB100((short)(decayA[headerLength + i * decayAheaderLength + index_A] - relativLevelA[i]));
+                            num_point += noEnsembleAveragesA;
+                        }
                         index_A++;
                     }
                     if (j < decayLengthB)
                     {
-                        decay_level += noEnsembleAveragesB * PRIROLOR.Platform.Data.DB100.FromdB100((short)(decayB[headerLength + i * decayBheaderLength + index_B] - relativLevelB[i]));
-                        num_point += noEnsembleAveragesB;
+                        if (decayB[headerLength + i * decayBheaderLength + index_B] != short.MinValue)
+                        {
+                            decay_level += noEnsembleAveragesB * PRIROLOR.Platform.Data.DB100.FromdB100((short)(decayB[headerLength + i * decayBheaderLength + index_B] - relativLevelB[i]));
+                            num_point += noEnsembleAveragesB;
+                        }
                         index_B++;
                     }
 
@@ -999,6 +1005,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 
                 // A MANUAL bit on B is kept through the reset; all other B bits are rebuilt from
                 // the merge.
+                int oldStatusB = statusB[line];
                 if ((statusB[line] & CalculationSupport.MANUAL) == 0)
                 {
                     statusB[line] = 0;
@@ -1007,8 +1014,8 @@ namespace PRIROLOR.BasicEnv.Calculations
 
                 // When only one side is a serial measurement, the result gets TASKDIFFSER in place
                 // of SERIALMEAS.
-                if (((statusA[line] | statusB[line]) & CalculationSupport.SERIALMEAS) != 0 &&
-                    (((statusA[line] & statusB[line]) & CalculationSupport.SERIALMEAS) == 0))
+                if (((statusA[line] | oldStatusB) & CalculationSupport.SERIALMEAS) != 0 &&
+                    (((statusA[line] & oldStatusB) & CalculationSupport.SERIALMEAS) == 0))
                 {
                     statusB[line] &= ~CalculationSupport.SERIALMEAS;
                     statusB[line] |= CalculationSupport.TASKDIFFSER;
