@@ -525,7 +525,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 // however, is guarded by T0 != 0.
                 if (Svg < 700)
                 {
-                    L_climatic = 0.16 * V / (2.5 * T0);
+                    L_climatic = 0.16 * V / (2.5 * ((double)T0 / 100.0));
                 }
                 else
                 {
