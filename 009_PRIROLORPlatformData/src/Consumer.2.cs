@@ -28,7 +28,7 @@ namespace PRIROLOR.Platform.Data
 				index = timeAxis.TimeToIndex(time);
 			}
 			// Check our time limits
-			if (ConnecteeToDatabufferIndex(index) + number > windowLength)
+			if (DatabufferToConnecteeIndex(index) + number > windowLength)
 				throw new ArgumentOutOfRangeException("number, time", "Client is not allowed to access data outside its time window");
 
 			return databuffer.ValueReadPointer(signalNumber, index, number);
@@ -59,7 +59,7 @@ namespace PRIROLOR.Platform.Data
 				index = timeAxis.TimeToIndex(time);
 			}
 			// Check our time limits
-			if (ConnecteeToDatabufferIndex(index) + number > windowLength)
+			if (DatabufferToConnecteeIndex(index) + number > windowLength)
 				throw new ArgumentOutOfRangeException("number, time", "Client is not allowed to access data outside its time window");
 
 			// The same array is returned on every call, so callers must copy any pointers they
