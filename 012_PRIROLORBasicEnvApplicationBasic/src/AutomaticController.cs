@@ -183,11 +183,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						model.ModelUsers[user_index].WaitBusy(true);
 					}
 
-					model.Commands["PauseContinue"].Execute();
-
-					for (int user_index = 0; user_index < model.ModelUsers.Count; ++user_index)
+					try
 					{
-						model.ModelUsers[user_index].WaitBusy(false);
+						model.Commands["PauseContinue"].Execute();
+					}
+					finally
+					{
+						for (int user_index = 0; user_index < model.ModelUsers.Count; ++user_index)
+						{
+							model.ModelUsers[user_index].WaitBusy(false);
+						}
 					}
 				}
 			}
