@@ -223,9 +223,11 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
         public override void CommandHandler(CommandType command, object data)
         {
             // All commands are serialized with UpdateParameters through this lock. Timer runs
-            // Compute while the lock is held. The default case throws without reaching Leave, so
-            // an unknown command leaves the section entered.
+            // Compute while the lock is held. The section is left in the finally block, also when
+            // the default case throws for an unknown command.
             criticalSectionupdateParameters.Enter();
+            try
+            {
             switch (command)
             {
                 case CommandType.Start:
@@ -285,7 +287,11 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                     // Include and Marker are accepted and have no effect in this mode.
                     throw new ArgumentOutOfRangeException("BARTDisplayBuffer: Unknown command:" + command);
             }
-            criticalSectionupdateParameters.Leave();
+            }
+            finally
+            {
+                criticalSectionupdateParameters.Leave();
+            }
         }
 
         private void ForceAxisDescriptorUpdate(AxisDescriptor axisDescriptor)
