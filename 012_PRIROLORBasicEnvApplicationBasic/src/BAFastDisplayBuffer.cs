@@ -151,6 +151,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Shares the lock with UpdateParameters, so Compute never runs while the base class is
             // reading the outputs.
             criticalSectionupdateParameters.Enter();
+            try
+            {
             switch (command)
             {
                 case CommandType.AxisDescriptor:
@@ -195,7 +197,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     throw new ArgumentOutOfRangeException("FastDisplayBuffer: Unknown command:" + command);
             }
-            criticalSectionupdateParameters.Leave();
+            }
+            finally
+            {
+                criticalSectionupdateParameters.Leave();
+            }
         }
 
 
