@@ -1865,7 +1865,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IPersistentDataFunctionProject tempBAProject = this.model.TemporaryProject as IPersistentDataFunctionProject;
 
             if (tempBAProject == null)
+            {
                 DebugPrint.Trace("tempProject == null");
+                return false;
+            }
 
             //add the template name, description, version etc
             tempBAProject.TemplateType = this.TemplateType;
