@@ -716,6 +716,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 theoVolCase = 4;
                 theoVol -= 100;
             }
+            else
+            {
+                theoVolCase = 5;
+                theoVol = 0;
+            }
 
             // There is one limit per checked band, index 20 to 37 on the axis, 18 values in all.
             double[] theoreticalVals = new double[18];
@@ -725,7 +730,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             for (ii = 0; ii < theoreticalVals.Length; ii++)
             {
                 // See Rosetta document ref. BK 10095 Ver. F
-                theoreticalVals[ii] = 3 * theoreticalStandardDeviations[theoVolCase][ii] + theoVol * slopeStandardDeviations[theoVolCase][ii];
+                theoreticalVals[ii] = 3 * theoreticalStandardDeviations[theoVolCase][ii] + (theoVolCase < slopeStandardDeviations.Length ? theoVol * slopeStandardDeviations[theoVolCase][ii] : 0.0);
             }
 
 
