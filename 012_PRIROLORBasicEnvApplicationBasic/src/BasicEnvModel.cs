@@ -961,7 +961,7 @@ public class BasicEnvModel : IBasicEnvTemplateModel, IDisposable
 		bool needsRestart = false;
 
 		// Updates are resumed while the recording is read in and suspended again at the end. An
-		// early return when there is no data recording skips the suspend.
+		// early return when there is no data recording also suspends them.
 		PostProcessingResumeUpdate(true);
 
 		IStorageFolder projectFolder = project.StorageFolder;
@@ -989,6 +989,8 @@ public class BasicEnvModel : IBasicEnvTemplateModel, IDisposable
 			}
 		else
 			{
+			PostProcessingSuspendUpdate();
+			ModelPerformance.End(ModelPerformanceType.ModelLoadProject);
 			return false;
 			}
 
