@@ -13,6 +13,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	/// Per-user data holding the template base name. Serialized both by .NET and as XML, with a
 	/// version tag.
 	/// </summary>
+	[Serializable]
 	public class BasicEnvUserObject : ISerializable, IBKXmlSerializable
 	{
 		/// <summary>
