@@ -550,7 +550,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     return null;
                 }
 
-                if (row < rows && column < columns)
+                if (row < rows && column < columns && row < segments.GetLength(0) && column < segments.GetLength(1))
                     return segments[row, column];
 
                 return null;
@@ -563,7 +563,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     return;
                 }
 
-                if (row < rows && column < columns)
+                if (row < rows && column < columns && row < segments.GetLength(0) && column < segments.GetLength(1))
                     segments[row, column] = value;
             }
         }
@@ -584,7 +584,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get { return surfaceHeight; }
             set {
-                if(surfaceHeight != value){
+                if(surfaceHeight != value || segmentHeight != value / rows){
                     surfaceHeight = value;
                     // segmentHeight is derived from the surface size, e.g. 2.0 over 4 rows gives
                     // 0.5. With rows 0, float division gives Infinity, as in the default
@@ -597,7 +597,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             get { return surfaceWidth; }
             set {
-                if(surfaceWidth != value){
+                if(surfaceWidth != value || segmentWidth != value / columns){
                     surfaceWidth = value;
                     // Same derivation per column, e.g. 3.0 over 6 columns gives 0.5. With columns
                     // 0 the result is Infinity.
