@@ -69,8 +69,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		protected override void SetXml(string xml)
 		{
-			// The loaded radius and height are not pushed to the surface because this setter does
-			// not call Update.
+			// The loaded radius and height are pushed to the surface by the Update call at the
+			// end.
 			base.SetXml(xml);
 			XmlDocument xmldoc = new XmlDocument();
 			xmldoc.InnerXml = xml;
@@ -78,6 +78,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			radius = Utility.GetAttributeDouble(baseItem, "radius");
 			height = Utility.GetAttributeDouble(baseItem, "height");
+			Update();
 		}
 		#endregion
 
