@@ -1394,6 +1394,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				string s = string.Format("Could not open setup file: {0}", setupFile.FullPath);
 				DebugPrint.Trace(s);
+				LoadingSetup = false;
 				// Reconnect te wind screen parameter because the disconnect at the beginning of this method
 				measurementMachine.ConnectWindScreenParameters();
 				throw new InvalidOperationException(s, e);
