@@ -1271,6 +1271,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         (setupFile as IStorageNode).FullPath);
 
                 DebugPrint.Trace(sMessage);
+                LoadingSetup = false;
                 // Reconnect before rethrowing, so a failed open does not leave the wind-screen
                 // parameters disconnected.
                 measurementMachine.ConnectWindScreenParameters();
