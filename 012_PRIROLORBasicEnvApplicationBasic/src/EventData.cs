@@ -817,8 +817,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			tgCount							= maxDurationCount;
 			FinalDataProcessing();
 
-			backgroundDose 					+= DB100.FromdB100(leq);
-			countBackground++;
 			outputs.soundTrigger[0]			= NMTSoundRecording.SoundTriggerType.StoppedByEvent;
 			state 							= EventState.Idle;
 			if(model != null)
