@@ -606,6 +606,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public override void CommandHandler(CommandType command, object data)
         {
             this.CriticalSectionUpdateParameters.Enter();
+            try
+            {
             switch (command)
             {
                 case CommandType.Start:
@@ -730,7 +732,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     throw new System.ArgumentOutOfRangeException("Unknown command:" + command);
             }
-            this.CriticalSectionUpdateParameters.Leave();
+            }
+            finally
+            {
+                this.CriticalSectionUpdateParameters.Leave();
+            }
         }
 
         /// <summary>
