@@ -27,6 +27,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
          this.model = model;
          this.rows = rows;
          this.columns = columns;
+         parameterCursor = model.SetupParameters[ "GridCursor" ];
+         parameterSegmentState = model.SetupParameters[ "SegmentState" ]; 
          currentIndex = 0;
          _Initialize();
       }
@@ -1086,6 +1088,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
          {
             // create new file
             recording = new SIRecording( recordingPath, FileMode.Create );
+            recording.Close();
          }
       }
       
@@ -1586,7 +1589,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       /// Moves the segment state shown at the cursor from the old cell to the new one and sets the
       /// old cell to SegmentEmpty. It publishes both cells (old first) and then stores the packed
       /// cursor value. It does nothing when the cursor parameter was never bound, which is the case
-      /// after the (rows, columns, model) constructor.
+      /// after the default constructor.
       /// </summary>
       private void _SetCursorParameter( short row, short column )
       {
