@@ -63,9 +63,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         #region Trend periods parameter
         private short noOfTrends;
         /// <summary>
-        /// Setting this reallocates both slot arrays to zero but leaves trendIndex alone. If
-        /// trendIndex is at or above the new size, the next Compute throws. A value of zero also
-        /// breaks Compute.
+        /// Setting this reallocates both slot arrays to zero and moves trendIndex back to the
+        /// first slot. A value of zero breaks Compute.
         /// </summary>
         public short TrendPeriods
         {
@@ -78,6 +77,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 this.noOfTrends = value;
                 this.trendDose = new double[noOfTrends];
                 this.trendDoseCount = new long[noOfTrends];
+                this.trendIndex = 0;
             }
         }
         #endregion
