@@ -413,6 +413,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                // used afterwards.
                backEraseBuffer = null;
             }
+            else if (backEraseBuffer == null)
+            {
+               backEraseBuffer = new short[6, 2 * NoOfOutputs * noOfSpectralLines];
+            }
          }
       }
       #endregion
