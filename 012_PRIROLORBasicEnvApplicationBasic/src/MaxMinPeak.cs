@@ -577,6 +577,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                // The back-erase methods check ignoreBackErase before touching the null ring.
                backEraseBuffer = null;
             }
+            else if (backEraseBuffer == null)
+            {
+               backEraseBuffer = new int[6, maxValue.Length + minValue.Length + peakMaxValue.Length
+                                            + peaksOverLimitValue.Length + peaksUpperLimitValue.Length
+                                            + peaksLowerLimitValue.Length + 1];
+               backEraseWrite      = 0;
+               backEraseRead       = 0;
+               backEraseBufferFull = false;
+            }
          }
       }
       #endregion
