@@ -207,8 +207,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         }
 
         /// <summary>
-        /// Unlike SetupParameterChanged, this sets TemplateDirty to the flag itself. A non-template
-        /// change therefore clears it to false.
+        /// Like SetupParameterChanged, only a template parameter marks the template dirty. A
+        /// non-template change leaves the flag as it is.
         /// </summary>
         protected override void SetupParameterNotCriticalChanged(bool templateParameter)
         {
@@ -219,12 +219,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (model.CurrentProject.TemplateTypeName == templateModel.TemplateTypeName)
                     {
                         SaveSetupToProject(false);
-                        systemParameters["TemplateDirty"].SetValue(templateParameter);
+                        if (templateParameter)
+                        {
+                            systemParameters["TemplateDirty"].SetValue(true);
+                        }
                     }
                 }
                 else
                 {
-                    systemParameters["TemplateDirty"].SetValue(templateParameter);
+                    if (templateParameter)
+                    {
+                        systemParameters["TemplateDirty"].SetValue(true);
+                    }
                 }        
             }
         }
@@ -265,9 +271,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             BACalculation.SuppFunc function = (BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value;
             suppFuncString = function.ToString();
             IPersistentDataFunctionProject functionProject = model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
-            if (functionProject != null)
+            if (functionProject != null && functionProject.Functions[suppFuncString] != null)
             {
-                // No null check is made on Functions[...] here, unlike in ClearTemporaryRelation.
+                // Functions[...] is checked for null here, as in ClearTemporaryRelation.
                 IPersistentDataRelation relation = functionProject.Functions[suppFuncString].Relations["SxRy"];
                 if (relation != null)
                 {
