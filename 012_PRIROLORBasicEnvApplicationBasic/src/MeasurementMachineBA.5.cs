@@ -386,6 +386,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			IPersistentDataFunction T2Function = project.Functions[functionName];
 			if (T2Function == null) {
 				DebugPrint.Trace("project.Functions["+functionName+"] is NULL");
+				return;
 			}
 			IStorageRecording recording = T2Function.StorageFolder.GetRecording("Data");
 			if (recording == null)
