@@ -405,11 +405,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (relations[j].HasData)
             {
               // A measurement name is split at 'S' and 'R'. For example, "S2R3" gives "", "2" and
-              // "3", so the source is 2 and the position is 3. int.Parse throws if a name does not
-              // have this form.
+              // "3", so the source is 2 and the position is 3. A name without a numbered source and
+              // position (such as "Pos 07") is skipped.
               String[] sermeas = relations[j].MeasurementName.Split(splitChars);
-              int src = int.Parse(sermeas[1]);
-              int pos = int.Parse(sermeas[2]);
+              int src;
+              int pos;
+              if (sermeas.Length < 3 || !int.TryParse(sermeas[1], out src) || !int.TryParse(sermeas[2], out pos))
+              {
+                continue;
+              }
               if (src > highestSource)
               {
                 highestSource = src;
