@@ -162,9 +162,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					rel.Excluded = true;
 					rel.CreateRelationEnd();
 				}
-				else
+				else if (selectorParameter.ValueString != "SxRy")
 				{
-					rel.MeasurementName = "SxRy";
+					// While the selector still names the temporary relation (a paused
+					// measurement continued), the relation keeps its measurement name.
+					rel.MeasurementName = selectorParameter.ValueString;
 				}
 			}
 			else
