@@ -93,8 +93,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// below; any instrument type not named in the switch keeps the default true.
 			bool enabled = true;
 
-			// A null model leaves enabled true here, but the second switch reads
-			// model.InstrumentType without this check.
+			// A null model leaves enabled true here, and the second switch is skipped the same
+			// way.
 			if (this.model != null)
 			{
 				switch (this.model.InstrumentType)
@@ -138,6 +138,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// frontend high-pass filter at ThreeLEQ; every other type, and any case without
 			// measurement support, leaves it false.
 			bool isThis3LEQ = false;
+			if (model != null)
 			switch (model.InstrumentType)
 			{
 				case InstrumentTypes.Type2250:
