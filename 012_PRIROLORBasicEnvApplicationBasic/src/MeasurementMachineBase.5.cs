@@ -23,8 +23,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			// Detach every per-channel handler on both channels first, so the loop further down
 			// can attach them again for only the channels in use. Without this, each change would
-			// add one more subscription and handlers would fire several times.
-			for (int i = 0; i < 2; i++)
+			// add one more subscription and handlers would fire several times. A text change
+			// leaves the handlers attached, since it does not reach that loop.
+			for (int i = 0; i < 2 && eventArgs.Part != ParameterChange.Text; i++)
 			{
 				string channel = Model.ChannelName((TChannels)i);
 				systemParameters["MicrophonePart" + channel].AfterChange -= new ParameterEventHandler(MicrophonePartAfterChangeHandler);
