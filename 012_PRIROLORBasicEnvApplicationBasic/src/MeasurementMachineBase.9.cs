@@ -695,20 +695,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		public void DeleteTransducer(string transducerId)
 		{
-			// The lock is not released if the delete throws, since there is no try/finally around
-			// it.
+			// The finally block releases the lock even if the delete throws.
 			Enter();
-			bool preload = false;
-			// The preload flag is passed as true only for the SI template type.
-			if (((IModel)model).TemplateModel.TemplateTypeName == "SI")
+			try
 			{
-				preload = true;
-			}
+				bool preload = false;
+				// The preload flag is passed as true only for the SI template type.
+				if (((IModel)model).TemplateModel.TemplateTypeName == "SI")
+				{
+					preload = true;
+				}
 
-			((IModel)model).PersistentData.TransducerDatabase.DeleteTransducer(
-				((IModel)model).PersistentData.TransducerDatabase.GetTransducerById(transducerId),
-				preload);
-			Leave();
+				((IModel)model).PersistentData.TransducerDatabase.DeleteTransducer(
+					((IModel)model).PersistentData.TransducerDatabase.GetTransducerById(transducerId),
+					preload);
+			}
+			finally
+			{
+				Leave();
+			}
 
 		}
 
