@@ -640,6 +640,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             frontend.Settings.DSPProgram = dSPCpbBandwidth;
                         }
+                        SetDspCpbBandwidth(dSPCpbBandwidth);
                         // Number of tones is reset to 0 only in octave mode.
                         if ((CpbBandwidth)parameter.Value == CpbBandwidth.Octaves &&
                             model.OutputParameters["NumberOfTones"] != null)
