@@ -523,13 +523,25 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 case ParameterChange.Undefined:
                     {
-                        // An undefined value defaults to frozen. Unlike the Value branch, this
-                        // branch does not check the buffers for null.
+                        // An undefined value defaults to frozen. Like the Value branch, this
+                        // branch checks the buffers for null.
                         this.freezeMode = true;
-                        loggingDisplayBuffer.FreezeMode = true;
-                        this.reportLoggingDisplayBuffer.FreezeMode = true;
-                        this.fastLoggingDisplayBuffer.FreezeMode = true;
-                        this.slowDisplayBuffer.FreezeMode = true;
+                        if (loggingDisplayBuffer != null)
+                        {
+                            loggingDisplayBuffer.FreezeMode = true;
+                        }
+                        if (this.reportLoggingDisplayBuffer != null)
+                        {
+                            this.reportLoggingDisplayBuffer.FreezeMode = true;
+                        }
+                        if (this.fastLoggingDisplayBuffer != null)
+                        {
+                            this.fastLoggingDisplayBuffer.FreezeMode = true;
+                        }
+                        if (this.slowDisplayBuffer != null)
+                        {
+                            this.slowDisplayBuffer.FreezeMode = true;
+                        }
                         break;
                     }
             }
