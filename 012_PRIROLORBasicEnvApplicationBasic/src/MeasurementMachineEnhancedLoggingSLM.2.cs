@@ -442,10 +442,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ParameterChange.ValueDomain:
                     // A reset always leaves the machine and all display buffers frozen.
                     freezeMode = true;
-                    loggingDisplayBuffer.FreezeMode = true;
-                    reportLoggingDisplayBuffer.FreezeMode = true;
-                    fastLoggingDisplayBuffer.FreezeMode = true;
-                    slowDisplayBuffer.FreezeMode = true;
+                    if (loggingDisplayBuffer != null)
+                    {
+                        loggingDisplayBuffer.FreezeMode = true;
+                    }
+                    if (reportLoggingDisplayBuffer != null)
+                    {
+                        reportLoggingDisplayBuffer.FreezeMode = true;
+                    }
+                    if (fastLoggingDisplayBuffer != null)
+                    {
+                        fastLoggingDisplayBuffer.FreezeMode = true;
+                    }
+                    if (slowDisplayBuffer != null)
+                    {
+                        slowDisplayBuffer.FreezeMode = true;
+                    }
                     break;
             }
         }
