@@ -3808,7 +3808,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
 
                             if (hysterysisValue > MAX_HYSTERISIS || hysterysisValue < 0)
+                            {
+                                hysterysisValue = MAX_HYSTERISIS;
                                 parameter.SetValue(MAX_HYSTERISIS);
+                            }
                             
 
                             if (measurementsSupported)
