@@ -671,7 +671,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // State changes are therefore seen with up to one second of delay.
             this.bTriggerThreadRunning = true;
 
-            while (this.bTriggerThreadRunning)
+            while (this.bTriggerThreadRunning && Thread.CurrentThread == this.triggerThread)
             {
                 // Handle the trigger traffic light
                 //
