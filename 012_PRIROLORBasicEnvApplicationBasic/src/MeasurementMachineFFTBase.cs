@@ -569,8 +569,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				//set max full scale levels
 				this.postProcessing.MaxFullScaleLevel = 200;
                 float maxInputLevel = frontend.Settings.GetMaxInputLevel(channel);
-				this.outputParameters["MaxInputLevel"].SetValue(maxInputLevel);
-				this.setupParameters["MaxInputLevel"].Value = maxInputLevel;
+				maxInputLevelOutputParam.SetValue(maxInputLevel);
+				maxInputLevelSetupParam.Value = maxInputLevel;
 				this.outputParameters["FullScaleLevel" + channelName].SetValue(frontend.Settings.GetFullScaleLevel(channel));
 				this.postProcessing.YMax = this.frontend.Settings.GetFullScaleLevel(channel);
 			}
