@@ -811,9 +811,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             // Both the log rate and the buffer period are read from the Logging
                             // group entry, not from the changed parameter. The group is expected
-                            // to hold the same value by now. frontend is used without a null check
-                            // inside this block.
-                            frontend.LogRate = (long)pLoggingPeriodTimeSpan[(int)OutputParameterGroupIndex.Logging].ValueTimeSpan.TotalSeconds;
+                            // to hold the same value by now. The log rate is sent only when
+                            // frontend exists.
+                            if (frontend != null)
+                                frontend.LogRate = (long)pLoggingPeriodTimeSpan[(int)OutputParameterGroupIndex.Logging].ValueTimeSpan.TotalSeconds;
                             // The logging buffer lock is held across both recording-size updates.
                             // Statistics data types depend on the period and must change together
                             // with the profile size.
