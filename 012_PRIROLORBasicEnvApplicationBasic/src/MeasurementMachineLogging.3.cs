@@ -305,9 +305,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (null != markerFile[currentMarkerFile])
             {
                 IParameterTimeHistoryMarker parameter = parameter1 as IParameterTimeHistoryMarker;
-                // annoIndex starts at -1 and is only set when a record carries an annotation. It
-                // is not reset between records in a loop, so a record without an annotation keeps
-                // the index of the previous one.
+                // annoIndex starts at -1 and is set again for every record in a loop: to the
+                // record's annotation index, or to -1 when the record carries no annotation.
                 int annoIndex = -1;
                 switch (args.PartTimeHistory)
                 {
@@ -325,8 +324,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // DateTime.MaxValue as its stop time.
                                 DateTime stop = null == insertRecord.ValueMarker.EndTime ? DateTime.MaxValue : insertRecord.ValueMarker.EndTime.DateTime;
                                 IPersistentDataProfileAnnotation annoMarker = insertRecord.UserObject as IPersistentDataProfileAnnotation;
-                                if (null != annoMarker)
-                                    annoIndex = annoMarker.AnnotationIndex;
+                                annoIndex = null != annoMarker ? annoMarker.AnnotationIndex : -1;
                                 markerFile[currentMarkerFile].InsertEntry((short) desc.Id, start, stop, annoIndex);
                             }
                         break;
@@ -336,8 +334,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             ITimeHistoryRecord removedRecord =  args.DeletedRecords[j];
                             DateTime start = removedRecord.ValueMarker.StartTime.DateTime;
                             IPersistentDataProfileAnnotation annomarker = removedRecord.UserObject as IPersistentDataProfileAnnotation;
-                            if (null != annomarker)
-                                annoIndex = annomarker.AnnotationIndex;
+                            annoIndex = null != annomarker ? annomarker.AnnotationIndex : -1;
                             markerFile[currentMarkerFile].DeleteEntry((short) desc.Id, start, annoIndex);
                             // On removal the annotation's storage file is deleted as well; a
                             // clear, below, only removes the marker file entries.
@@ -357,9 +354,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         record = parameter.Values(args.Index);
                         IParameterMarkerData value = record.ValueMarker;
                         DateTime newStartTime = value.StartTime.DateTime;
-                        // A moved marker is expected to have an end time; unlike insertion, a
-                        // missing one is not turned into DateTime.MaxValue.
-                        DateTime newEndTime = value.EndTime.DateTime;
+                        // As on insertion, a moved marker without an end time is stored as open
+                        // ended, using DateTime.MaxValue as its stop time.
+                        DateTime newEndTime = null == value.EndTime ? DateTime.MaxValue : value.EndTime.DateTime;
                         markerFile[currentMarkerFile].UpdateEntry((short) desc.Id, oldTimeStamp, annoIndex, newStartTime, newEndTime);
                         break;
                     case ParameterTimeHistoryChange.ClearRecord:
@@ -368,8 +365,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							ITimeHistoryRecord removedRecord =  args.DeletedRecords[j];
                             DateTime start = removedRecord.ValueMarker.StartTime.DateTime; 
                             IPersistentDataProfileAnnotation annomarker = removedRecord.UserObject as IPersistentDataProfileAnnotation;
-                            if (null != annomarker)
-                                annoIndex = annomarker.AnnotationIndex;
+                            annoIndex = null != annomarker ? annomarker.AnnotationIndex : -1;
                             markerFile[currentMarkerFile].DeleteEntry((short) desc.Id, start, annoIndex);
                         }
                         break;
