@@ -488,11 +488,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // delete all old descriptors
             IDescriptorCollection descriptors = resultParam.Descriptors;
             int count = descriptors.Count;
-            // The loop always reads element 0, because each Remove shifts the remaining
-            // descriptors down. It runs as many times as there were descriptors at the start.
-            for (int i = 0; i < count; i++)
+            // The loop walks from the last element down, so each Remove only shifts elements
+            // that have already been visited.
+            for (int i = count - 1; i >= 0; i--)
             {
-                IDataDescriptor current = descriptors[0] as IDataDescriptor;
+                IDataDescriptor current = descriptors[i] as IDataDescriptor;
                 if (current != null)
                     resultParam.Descriptors.Remove(current);
             }
