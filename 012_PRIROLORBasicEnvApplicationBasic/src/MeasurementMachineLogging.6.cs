@@ -415,10 +415,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// then to 100 ns ticks (seconds * 1e7).
 			DateTime start = openLoggingRecording[currentLoggingRecording].StartTime + new TimeSpan((long)(BKDateTime.ToSeconds(fileStartTimeTicks) * 1e7));
 			DateTime end = openLoggingRecording[currentLoggingRecording].StartTime + new TimeSpan((long)(BKDateTime.ToSeconds(fileEndTimeTicks) * 1e7));
-			// Begin is given the end time and End the start time, exactly as read from the
+			// Begin is given the start time and End the end time, exactly as read from the
 			// recording.
-			setupParameters["LoadLoggingTimeBegin"].ValueDateTime = end;
-			setupParameters["LoadLoggingTimeEnd"].ValueDateTime = start;
+			setupParameters["LoadLoggingTimeBegin"].ValueDateTime = start;
+			setupParameters["LoadLoggingTimeEnd"].ValueDateTime = end;
 			IParameter totalStartTime = outputParameters["StartDateTime"];
 			BKTimeZone tz = ((DateTimeZone) totalStartTime.Value).TimeZone;
 			bool relative = totalStartTime.ValueBoolean;
