@@ -850,12 +850,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             descriptors = resultParameter.Descriptors;
             descriptorCount = descriptors.Count;
-            for (int i = 0; i < descriptorCount; i++)
+            for (int i = descriptorCount - 1; i >= 0; i--)
             {
-                // The index stays 0 because every removal shifts the collection down. An entry at
-                // index 0 that is not an IDataDescriptor is never removed, so the later passes see
-                // the same entry again and the remaining data descriptors behind it stay in place.
-                IDataDescriptor descriptor = descriptors[0] as IDataDescriptor;
+                // Walking backwards keeps the lower indices valid after each removal, so every
+                // data descriptor is removed while descriptors of other kinds stay in place.
+                IDataDescriptor descriptor = descriptors[i] as IDataDescriptor;
                 if (descriptor != null)
                     resultParameter.Descriptors.Remove(descriptor);
             }
