@@ -148,14 +148,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (model.CurrentProject.TemplateTypeName == templateModel.TemplateTypeName)
                 {
                     templateModel.SaveSetup(model.CurrentProject.StorageFolder,false);
-                    // For non-critical changes the dirty flag is set to exactly templateParameter,
-                    // so a non-template change clears it.
-                    systemParameters["TemplateDirty"].SetValue(templateParameter);
+                    // As for critical changes, only a template parameter marks the template dirty;
+                    // a non-template change leaves the flag as it is.
+                    if (templateParameter)
+                    {
+                        systemParameters["TemplateDirty"].SetValue(true);
+                    }
                 }
             }
             else
             {
-                systemParameters["TemplateDirty"].SetValue(templateParameter);
+                if (templateParameter)
+                {
+                    systemParameters["TemplateDirty"].SetValue(true);
+                }
             }
         }
 
@@ -247,9 +253,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        // An existing temporary relation is renamed to its key rather than
-                        // recreated.
-                        relation.MeasurementName = "SxRy";
+                        // An existing temporary relation is renamed rather than recreated. While
+                        // the selector still names it, it keeps its measurement name.
+                        if (name != "SxRy")
+                            relation.MeasurementName = name;
                     }
                     // The selector always ends on the temporary relation, so results are written
                     // there until it is stored.
@@ -948,9 +955,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public override void MeasurementDone()
         {
-            // Entered only through TryEnter. If the critical section is already held, this
-            // completion notice is dropped without any transition, and nothing retries it.
-            if (criticalSection.TryEnter())
+            // TryEnter reports whether the lock was taken, so TryLeave releases only what this
+            // call acquired. The completion notice is handled either way.
+            bool TL = TryEnter();
             {
                 if (stateMachine.CurrentState == RTMeasurementStateMachine.States.RunningImpulse ||
                     stateMachine.CurrentState == RTMeasurementStateMachine.States.RunningInterrupted)
@@ -993,7 +1000,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                 }
-                criticalSection.Leave();
+                TryLeave(TL);
             }
         }
 
