@@ -177,7 +177,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // This is refreshed before Start so the value matches the calibration state at
                     // the moment the measurement begins.
                     UpdateResidualPIIndex(); // used for calculation of mediumSPLdBABalanced when pressure balancing (current calibration, difference noreficalibrationsincestart - noselficalibrationssincestart)
+                    Unlock = true;
                     frontend.Start();
+                    Unlock = false;
                     break;
                 case SISimpleStateMachine.StateOutputs.Pause:
                     outputParameters["FeedBack"].Value = FeedBack.ResetStart;
