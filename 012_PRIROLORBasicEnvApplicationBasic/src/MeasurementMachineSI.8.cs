@@ -631,6 +631,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             Enter();
 
+            try
+            {
             // Measurement is stopped before the frontend is switched to internal calibration and
             // the calibration signal.
             stateMachine.DoTransition(SIStateMachine.StateTransitions.Stop);
@@ -649,7 +651,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             siCalibration.TransducerFamilyCh2 = model.GetCurrentTransducer(TChannels.Ch2).Family;
 
             // Runs after the Stop transition and frontend setup, and before the calibration flag
-            // is set and measurement restarts. Any exception it throws leaves Enter without a
+            // is set and measurement restarts. Any exception it throws still reaches the
             // matching Leave.
             BeforeCalibrationActions();
 
@@ -660,8 +662,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             Init = false;
 
             stateMachine.DoTransition(SIStateMachine.StateTransitions.StartAfterInternalCalib);
-
-            Leave();
+            }
+            finally
+            {
+                Leave();
+            }
         }
 
         public override void ContinueCalibration()
