@@ -224,7 +224,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         // and then the save parameters are cleared.
                                         SetupParameterChanged(false);
                                         this.Enter();
-                                        stateMachine.DoTransition(SIStateMachine.StateTransitions.Reset);
+                                        if (measurementsSupported)
+                                            stateMachine.DoTransition(SIStateMachine.StateTransitions.Reset);
                                         this.Leave();
 
                                         // Reset the setup paramters that need saving to an annotation.
@@ -332,7 +333,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         SetSIFreqSelector(bandwidth, frequencies);
 
                         // Excluded Bands - i.e. frequency range corrections
+                        setupParameters["OctExcludedBands"].AfterChange -= this.ExcludedBandsAfterChangeHandler;
                         setupParameters["OctExcludedBands"].AfterChange += this.ExcludedBandsAfterChangeHandler;
+                        setupParameters["ExcludedBands"].AfterChange -= this.ExcludedBandsAfterChangeHandler;
                         setupParameters["ExcludedBands"].AfterChange += this.ExcludedBandsAfterChangeHandler;
 
                         // Sound power is recomputed for the current surface and for all surfaces,
