@@ -1292,8 +1292,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// the buffer is empty, so the first call of a batch always moves to record 0. After that,
         /// add=false returns the current record again, so later scalar setters overwrite the same
         /// slot. Only add=true, used by the overloads that take a time stamp, moves on to a fresh
-        /// record. Example with bufferSize 20: at index 19 an add=true call moves to 20 and throws,
-        /// so at most 20 time-stamped values fit between two UpdateParameter calls.
+        /// record. Example with bufferSize 20: at index 19 an add=true call throws and the index
+        /// stays at 19, so at most 20 time-stamped values fit between two UpdateParameter calls.
         /// </summary>
         private DataRecordBase CheckDataRecordIndex(bool add)
         {
@@ -1313,7 +1313,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The record read above is discarded when add is true. The record returned is
                     // the one after the increment.
                     if (add) 
+                    {
+                        if (this.dataRecordIndex + 1 >= this.bufferSize)
+                        {
+                            throw new System.IndexOutOfRangeException("dataRecordIndex + 1 >= bufferSize dataRecordIndex : " + this.dataRecordIndex.ToString() + "bufferSize : " + this.bufferSize.ToString());
+                        }
                         this.dataRecordIndex++;
+                    }
                 }
                 else
                 {
@@ -1443,7 +1449,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         // FreeBufferSize returns True if there is free DataRecords in the DataRecords!!!
         public bool FreeBufferSize()
         {
-            if (this.dataRecordIndex >= this.bufferSize)
+            if (this.dataRecordIndex >= this.bufferSize - 1)
             {
                 return false;
             }
