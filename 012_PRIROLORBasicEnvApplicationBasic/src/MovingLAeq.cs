@@ -86,6 +86,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				period = (short)(periodTimeSpan.TotalSeconds);
 				doseLeq = new double[period];
 				ResetLeqAverager();
+				backEraseCount = backEraseCountEmpty;
 				movinglAeqOutput[0] = NaN;
 				maxMovinglAeqOutput[0] = maxValue;
 			}
