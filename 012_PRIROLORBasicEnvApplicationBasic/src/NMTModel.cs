@@ -618,6 +618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // finally block below is never reached on this path. Without this they would stay
                 // disconnected after the exception.
                 measurementMachine.ConnectWindScreenParameters();
+                LoadingSetup = false;
 
                 // Create a new exception with the error message and the exception that was thrown
                 throw new InvalidOperationException(msg, exc);
