@@ -187,6 +187,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		void Compute()
 		{
       criticalSection.Enter();
+      try
+      {
 			if (!disabled && recordingMode != NMTSoundRecordingMode.Off)
 			{
 				if (idle)
@@ -240,7 +242,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							RecordSound();
 							// Stops after duration seconds of blocks, e.g. 10 s at 2 per second
 							// stops at the 20th block.
-							if (durationCount == duration * samplesPerSecond)
+							if (durationCount >= duration * samplesPerSecond)
 							{
 								StopSound();
 							}
@@ -248,8 +250,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 				}
 			}
-
-      criticalSection.Leave();
+      }
+      finally
+      {
+        criticalSection.Leave();
+      }
       
       // Advanced outside the lock and also while idle or disabled, so the clock keeps time whether
       // or not recording is on.
