@@ -194,8 +194,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (disposing)
                 {
                     // A null job is the stop marker for processJobList, and the thread ends once
-                    // it sees it. If the queue is full, AddJob drops the marker.
-                    AddJob(null);
+                    // it sees it. It is added regardless of the queue cap.
+                    lock (m_jobListLock)
+                    {
+                        m_jobList.Add(null);
+                    }
                     m_consumerEvent.Set();
                     if (m_consumerThread != null)
                     {
