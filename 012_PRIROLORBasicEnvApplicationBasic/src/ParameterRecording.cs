@@ -310,7 +310,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         hashtable[i] = parameter;
                         string signalName =
                             Application.Model.RemoveChannelName(signalCollection[0].Name);
-                        ((BasicEnvUserObject)((UserObject)(object)parameter.UserObject).SpecificUserObject).BaseLocalName = signalName;
+                        if ((UserObject)(object)parameter.UserObject != null && ((UserObject)(object)parameter.UserObject).SpecificUserObject != null)
+                            ((BasicEnvUserObject)((UserObject)(object)parameter.UserObject).SpecificUserObject).BaseLocalName = signalName;
                         // Only the localization key gets "(SPL)" turned into "-SPL". BaseLocalName
                         // keeps the stored form, for example "Level (SPL)" stays as is, while the
                         // key becomes "Level -SPL".
