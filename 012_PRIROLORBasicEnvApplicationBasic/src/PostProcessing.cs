@@ -575,9 +575,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							{
 								IParameterTimeHistory pth = piix as IParameterTimeHistory;
 								// Skips the calculation for a time-history parameter that has no
-								// entries, and for an undefined value. In both cases the outputs
-								// keep whatever values they had before.
-								if ((pth == null || pth.NumberEntries != 0) && !piix.Undefined)
+								// entries, for an undefined value and while the percentages are
+								// not set. In these cases the outputs keep whatever values they
+								// had before.
+								if ((pth == null || pth.NumberEntries != 0) && !piix.Undefined && lnPercentage != null)
 								{
 									int[] value = (int[])piix.Value;
 									// The profile holds size level classes followed by
@@ -800,11 +801,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					case ParameterChange.Undefined:  // occurs whenever a new step is begun in execute
 						{
-							// Clearing the percentages marks them as not configured. The Undefined
-							// event that follows then sets every output undefined instead of
-							// computing with stale percentages.
+							// Clearing the percentages marks them as not configured. Every output
+							// is then set undefined instead of computing with stale percentages.
 							lnPercentage = null;
-							this.paramLN_AfterChange(this.paramLN, new ParameterEventArgs(ParameterChange.Undefined));
+							Undefined();
 							break;
 						}
 				}
@@ -874,7 +874,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					}
 				}
 
-				if (null == value)
+				if (null == value || null == lnPercentage)
 				{
 					Undefined();
 				}
