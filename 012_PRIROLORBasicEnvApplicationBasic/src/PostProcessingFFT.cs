@@ -1206,9 +1206,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             if (!isUndefined)
                             {
                                 strAssessmentInProgressOn = "TW";
-                                // A tolerance-window assessment sets bits 0 to 2 together, so the
-                                // FFT and MAX caches are treated as taken as well.
-                                toneAssessmentPerformedOnGraph |= 7;
+                                // A tolerance-window assessment sets bit 2 only, so the FFT and
+                                // MAX caches are left untouched.
+                                toneAssessmentPerformedOnGraph |= 4;
                             }
                             break;
                         }
