@@ -210,9 +210,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <param name="data"></param>
         public override void CommandHandler(CommandType command, object data)
         {
-            // Enter and Leave are not in try/finally here, so the unknown-command exception leaves
-            // with the section still entered.
+            // Leave runs in finally, so the unknown-command exception does not leave the section
+            // entered.
             criticalSectionupdateParameters.Enter();
+            try
+            {
             switch (command)
             {
                 case CommandType.Start:
@@ -247,7 +249,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     throw new ArgumentOutOfRangeException("FastDisplayBuffer: Unknown command:" + command);
             }
-            criticalSectionupdateParameters.Leave();
+            }
+            finally { criticalSectionupdateParameters.Leave(); }
         }
 
         /// <summary>
