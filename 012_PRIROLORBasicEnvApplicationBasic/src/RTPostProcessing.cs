@@ -194,8 +194,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IParameter parameter = (IParameter)sender;
             switch (eventArgs.Part)
             {
-                // Unlike reverberation times, status changes recompute only on Value, not on
-                // Validity.
+                // As for reverberation times, status changes recompute on both Value and
+                // Undefined.
+                case ParameterChange.Undefined:
                 case ParameterChange.Value:
                     SetFrequencyAverageStatusParameter(parameter);
                     break;
