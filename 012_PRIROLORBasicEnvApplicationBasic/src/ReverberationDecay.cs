@@ -556,6 +556,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							{
 								// The first decay stays in decayOutputTemp. Later members are
 								// recorded into the second buffer and averaged into it.
+								if ((preRecordingFull) && (preRecordingRead != 0))
+									ReshufflePreRecording();
+
 								multibuffer = ensembleAveragingInputBuffer;
 								ensembleAveragingCount = 1;
 							}
