@@ -194,6 +194,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			criticalSectionupdateParameters.Enter();
 
+			try
+			{
 			switch (command)
 			{
 				case CommandType.Start:
@@ -231,15 +233,26 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case CommandType.Compute:
 					if ((FrontendBase.Timers)data == FrontendBase.Timers.Timer3)
 					{
-						this.Compute();
+						try
+						{
+							this.Compute();
+						}
+						catch
+						{
+							updateDoneEvent.Set();
+							throw;
+						}
 					}
 					break;
 
 				default:
 					break;
 			}
-
-			criticalSectionupdateParameters.Leave();
+			}
+			finally
+			{
+				criticalSectionupdateParameters.Leave();
+			}
 		}
 
 		/// <summary>
