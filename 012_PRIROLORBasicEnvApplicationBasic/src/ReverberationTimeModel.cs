@@ -658,13 +658,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
 					try
 					{
-						// A failing write is not thrown here; doThrow routes it to the common
-						// device removed handling below so the recording is still disposed first.
+						// A failing write is passed on as an IOException to the common device
+						// removed handling below; the recording is still disposed first.
 						this.WriteRecording(recording);
 					}
-					catch (Exception)
+					catch (Exception e)
 					{
 						doThrow = true;
+						throw new IOException("Could not write recording.", e);
 					}
 					finally
 					{
