@@ -1479,6 +1479,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Sensitivity moves by the level error in dB. Example: current -26.0, calibrator
                 // 94.0, measured 93.6, which gives -25.6.
                 calculatedSensitivity[(int)channel] = currentSensitivity[(int)channel] + (calibratorLevel - leqAverage[(int)channel]);
+                // When the upper window (calibrator +16 to +24 dB) was used, 20 dB is added.
+                if (automaticCalibration == true && useLowerLevelForTest == false)
+                {
+                  calculatedSensitivity[(int)channel] += 20.0;
+                }
                 break;
               case PersistentDataCalibratorType.Custom:
                 calculatedSensitivity[(int)channel] = currentSensitivity[(int)channel] + (calibratorLevel - leqAverage[(int)channel]);
