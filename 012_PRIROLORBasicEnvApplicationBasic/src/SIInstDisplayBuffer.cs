@@ -245,9 +245,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		public override void CommandHandler(CommandType command, object data)
 		{
 			// Every command runs under the update lock, so Compute and the axis changes never
-			// overlap UpdateParameters. A thrown unknown command leaves the section without
-			// calling Leave.
+			// overlap UpdateParameters. The section is left even when a command throws.
 			criticalSectionupdateParameters.Enter();
+			try
+			{
 			switch (command)
 			{
 				case CommandType.Reset:
@@ -289,7 +290,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				default:
 					throw new System.ArgumentOutOfRangeException("SIInstDisplayBuffer: Unknown command:"+command);
 			}	
-			criticalSectionupdateParameters.Leave();
+			}
+			finally
+			{
+				criticalSectionupdateParameters.Leave();
+			}
 		}
 
 		/// <summary>
