@@ -335,9 +335,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		public override void CommandHandler(CommandType command, object data)
 		{
-		    // Every case must reach the Leave below. A case that returns early or throws keeps the
-		    // section entered.
+		    // The section is left in the finally below, also when a case throws.
 		    criticalSectionupdateParameters.Enter();
+		    try
+		    {
 
 			switch (command)
 			{
@@ -418,7 +419,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					throw new ArgumentOutOfRangeException("SLMSlowDisplayBuffer: Unknown command:" + command);
 			}
 
+		    }
+		    finally
+		    {
             criticalSectionupdateParameters.Leave();
+		    }
 		}
 
 		protected void Compute()
