@@ -123,8 +123,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ConfirmedChange.Template:
                 case ConfirmedChange.Project:
-                    // Unlike the cases below, these cases do not check measurementMachine for null
-                    // before using it.
+                    // Like the cases below, these cases return false when there is no
+                    // measurementMachine.
+                    if (measurementMachine == null)
+                    {
+                        return false;
+                    }
                     bool rtMaxInputLevel = measurementMachine.ConfirmChange(change);
                     if (rtMaxInputLevel)
                     {
@@ -159,6 +163,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     return true;
                 case ConfirmedChange.CurrentTransducer:
+                    if (measurementMachine == null)
+                    {
+                        return false;
+                    }
                     bool rtInputTransducer = measurementMachine.ConfirmChange(change);
 
                     if (rtInputTransducer)
