@@ -224,6 +224,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // An open failure leaves through this throw, so the wind screen link must be
                 // restored here rather than in the finally block below.
                 measurementMachine.ConnectWindScreenParameters();
+                this.LoadingSetup = false;
 
                 throw(new InvalidOperationException(msg, ex));
             }
@@ -479,14 +480,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (projectData.Setup != null)
             {
                 this.LoadSetup(projectData.Setup, systemParameters, setupParameters);
+
+                // The surfaces folder is built from the device path, then the setup's parent folder
+                // path, then "Surfaces\". For example, "D:" and "\Projects\P1" give
+                // "D:\Projects\P1\Surfaces\".
+                string path = ((IStorageNode)projectData.Setup).Device.DevicePath + ((IStorageNode)((IStorageNode)projectData.Setup).ParentFolder).FullPath + @"\Surfaces\";
+
+                LoadNoSaveSetup(this.model, path, setupParameters, totalSurface);
             }
-
-            // The surfaces folder is built from the device path, then the setup's parent folder
-            // path, then "Surfaces\". For example, "D:" and "\Projects\P1" give
-            // "D:\Projects\P1\Surfaces\".
-            string path = ((IStorageNode)projectData.Setup).Device.DevicePath + ((IStorageNode)((IStorageNode)projectData.Setup).ParentFolder).FullPath + @"\Surfaces\";
-
-            LoadNoSaveSetup(this.model, path, setupParameters, totalSurface);
 
             IParameter fullScaleLevel = outputParameters["FullScaleLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1)];
             IParameter fullScaleLevelCh2 = outputParameters["FullScaleLevel" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)];
