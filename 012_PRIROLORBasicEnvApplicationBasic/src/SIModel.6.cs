@@ -88,9 +88,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             exportParameters.Add(valueParameter);
             exportParameters.Add(directionParameter);
 
-            // For LAeq, only the value is exported here, not the direction.
+            // For LAeq, the value and the direction are exported here.
             CreateParametersSICpb(model, outputParameters["IntensityCPBLAeq"], out valueParameter, out directionParameter, out statusParameter);
             exportParameters.Add(valueParameter);
+            exportParameters.Add(directionParameter);
 
             // other parameters
             exportParameters.Add(outputParameters["ScanDifferenceCPB"]);
