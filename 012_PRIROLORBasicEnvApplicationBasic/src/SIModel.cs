@@ -505,6 +505,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     totalSurface.CurrentPath = path;
                     totalSurface.Save();
                     SaveSetup(model.CurrentProject.StorageFolder, false);
+                    temporalRecording = project.StorageFolder.GetRecording("Data1");
+                    if (temporalRecording == null)
+                        temporalRecording = project.StorageFolder.CreateRecording("Data1");
                 }
 
                 IParameterCollection postProcParams = new ParameterCollection();
