@@ -84,7 +84,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <summary>
 		/// Send events to listeners for measurement control
 		/// </summary>
-		private TransitionEventHandler eventHandler;
+		private TransitionEventHandler eventHandler = delegate { };	// never null, also with no listener attached
 
 		/// <summary>
 		/// override the send event handler for this class
