@@ -118,6 +118,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				}
 
 				currSurf = saveSel;
+				if( currSurf < 1 || currSurf > surfaceCount )
+					currSurf = 1;
 				fillParam( surfNames, surfNumbers);
 			}
 		}
@@ -610,8 +612,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			pSelSurf.Validating = false;
 
 			((IValueDomainExplicitList)pSelSurf.ValueDomain.Elements[ 0 ]).ListValues = surfNames;
-			// Requires currSurf to lie in 1..surfNames.Length.
-			pSelSurf.ValueString = surfNames[ currSurf-1 ];
+			// Requires currSurf to lie in 1..surfNames.Length when the list is not empty.
+			if( surfNames.Length > 0 )
+				pSelSurf.ValueString = surfNames[ currSurf-1 ];
 
 			((IValueDomainExplicitList)pSurfNo.ValueDomain.Elements[ 0 ]).ListValues = surfNumbers;
 			pSurfNo.ValueInt32 = currSurf;
