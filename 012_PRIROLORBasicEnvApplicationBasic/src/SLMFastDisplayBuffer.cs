@@ -112,6 +112,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public override void CommandHandler(CommandType command, object data)
         {
             criticalSectionupdateParameters.Enter();
+            try
+            {
             switch (command)
             {
                 case CommandType.AxisDescriptor:
@@ -148,7 +150,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 default:
                     throw new ArgumentOutOfRangeException("SLMFastDisplayBuffer: Unknown command:" + command.ToString());
             }
-            criticalSectionupdateParameters.Leave();
+            }
+            finally
+            {
+                criticalSectionupdateParameters.Leave();
+            }
         }
 
         /// <summary>
