@@ -72,6 +72,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected override void SetXml(string xml)
         {
+            base.SetXml(xml);
             XmlDocument baseItemNode = new XmlDocument();
             baseItemNode.InnerXml = xml; 
             XmlNode ret = baseItemNode.FirstChild;
