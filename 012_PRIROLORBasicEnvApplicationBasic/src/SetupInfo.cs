@@ -45,8 +45,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     // Event Levels
 		public int noEventLevels;
 		/// <summary>
-		/// Fixed room for 24 event levels, but Update replaces it with an array of exactly
-		/// noEventLevels, so a later parse past that count fails inside ParseSetupNode.
+		/// Fixed room for 24 event levels; Update keeps at least that room, or more when the
+		/// copied setup uses more levels.
 		/// </summary>
 		public EventLevels[] eventLevels = new EventLevels[24];
 
@@ -542,8 +542,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       broadBandFreqWeight = si.broadBandFreqWeight;
 
 			noEventLevels = si.noEventLevels;
-			// Only the used levels are copied, so this array can be shorter than 24.
-			eventLevels = new EventLevels[noEventLevels];
+			// Only the used levels are copied, but the array keeps room for at least 24.
+			eventLevels = new EventLevels[Math.Max(noEventLevels, 24)];
 			for( int i = 0; i < noEventLevels; i++)
 			{
 				eventLevels[i].hourFrom = new TimeSpan( si.eventLevels[i].hourFrom.Ticks);
