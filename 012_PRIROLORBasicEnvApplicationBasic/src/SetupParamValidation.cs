@@ -244,7 +244,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					startDurationArray[i]					 = ((int)startDurationParamArray[i].Value) * 10000000L;
 					stopDurationArray[i]					 = ((int)stopDurationParamArray[i].Value) * 10000000L;
 					newInternalLevelTriggerArray[i]			 = internalLevelTriggerArray[i];
-					newInternalLevelTriggerStopTimeArray[i]  = internalLevelTriggerStartTimeArray[i];
+					newInternalLevelTriggerStopTimeArray[i]  = internalLevelTriggerStopTimeArray[i];
 					newStartDurationArray[i]				 = startDurationArray[i];
 					newStopDurationArray[i]					 = stopDurationArray[i];
 				}
@@ -343,7 +343,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				for (int i=0; i < internalLevelTriggerArrayLength; i++)
 				{
-					if ((ILTrigger)internalLevelTriggerParamArray[i].Value == ILTrigger.On)  
+					if (internalLevelTriggerArray[i] == ILTrigger.On)  
 					{
 						tmpILTrigger			= ILTrigger.On;
 					}
@@ -351,13 +351,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				if ( recordingMode == SoundRecordingMode.Level || (recordingMode == SoundRecordingMode.AllEvents && tmpILTrigger == ILTrigger.On) ) 
 				{
-					int maxStart	= 0;
-					int maxStop		= 0;
 					for (int i = 0; i < internalLevelTriggerArrayLength; i++)
 					{
 						// For each trigger the same budget rule applies as in the single-trigger
-						// case, evaluated one trigger after another, so a later trigger can
-						// overwrite the pre- and post-recording values set by an earlier one.
+						// case; pre-recording keeps the shortest and post-recording the longest
+						// value that any trigger asks for.
 						if ( internalLevelTriggerArray[i] == ILTrigger.On && tmpMaxPre < startDurationArray[i] )
 						{
 							newStartDurationArray[i] = tmpMaxPre;
@@ -365,12 +363,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 						else if ( tmpMaxPre < ( startDurationArray[i] + preRecordingTime ) ) 
 						{
-							newPreRecordingTime = tmpMaxPre - Math.Max(maxStart, (long)startDurationArray[i]);
+							newPreRecordingTime = Math.Max(0L, Math.Min(newPreRecordingTime, tmpMaxPre - (long)startDurationArray[i]));
 						}
 						
 						if ( postRecordingTime < stopDurationArray[i] ) 
 						{
-							newPostRecordingTime = Math.Max(maxStop, (long)stopDurationArray[i]);
+							newPostRecordingTime = Math.Max(newPostRecordingTime, (long)stopDurationArray[i]);
 						}
 					}
 				}
@@ -504,7 +502,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					newTimerTriggerDuration = newMinimumRecordingTime;
 				}
-				else if ( timerTriggerDuration > maximumRecordingTime )
+				else if ( maximumRecordingTime > 0 && timerTriggerDuration > maximumRecordingTime )
 				{
 					newTimerTriggerDuration = maximumRecordingTime;
 				}
