@@ -759,9 +759,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (markerFile[currentMarkerFile] != null)
             {
                 IParameterTimeHistoryMarker markerTimeHistory = marker as IParameterTimeHistoryMarker;
-                // The annotation index is not reset inside the loops. A record without an
-                // annotation reuses the index of an earlier record in the same event; -1 is used
-                // only until the first annotation is found.
+                // The annotation index is set again for every record in the loops: to the
+                // record's annotation index, or to -1 when the record carries no annotation.
                 Int32 annotationIndex = -1;
 
                 switch (parameterTimeHistoryEventArgs.PartTimeHistory)
@@ -779,10 +778,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             DateTime endTime = record.ValueMarker.EndTime != null ? record.ValueMarker.EndTime.DateTime : DateTime.MaxValue;
                             //Find annotation
                             IPersistentDataProfileAnnotation annotation = record.UserObject as IPersistentDataProfileAnnotation;
-                            if (annotation != null)
-                            {
-                                annotationIndex = annotation.AnnotationIndex;
-                            }
+                            annotationIndex = annotation != null ? annotation.AnnotationIndex : -1;
 
                             markerFile[currentMarkerFile].InsertEntry((short)description.Id, startTime, endTime, annotationIndex);
                         }
@@ -794,10 +790,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             DateTime startTime = record.ValueMarker.StartTime.DateTime;
                             //Find annotation
                             IPersistentDataProfileAnnotation annotation = record.UserObject as IPersistentDataProfileAnnotation;
-                            if (annotation != null)
-                            {
-                                annotationIndex = annotation.AnnotationIndex;
-                            }
+                            annotationIndex = annotation != null ? annotation.AnnotationIndex : -1;
 
                             // Delete also removes the annotation file and its thumbnail from disk.
                             // DiscardHistory below only drops the file entries and leaves the
@@ -814,8 +807,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         break;
                     case ParameterTimeHistoryChange.Move:
                         // The moved entry is found by its old start time and annotation, then
-                        // rewritten with the new start and end. The end time is dereferenced
-                        // without a check here, unlike in Add.
+                        // rewritten with the new start and end. As in Add, a marker without an
+                        // end time is written with DateTime.MaxValue as its end.
                         ITimeHistoryRecord temp = parameterTimeHistoryEventArgs.MovedRecord;
                         IPersistentDataProfileAnnotation oldAnnotation = temp.UserObject as IPersistentDataProfileAnnotation;
                         DateTime tempDateTime = temp.ValueMarker.StartTime.DateTime;
@@ -826,7 +819,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ITimeHistoryRecord record2 = markerTimeHistory.Values(parameterTimeHistoryEventArgs.Index);
                         IParameterMarkerData data = record2.ValueMarker;
                         DateTime startTime1 = data.StartTime.DateTime;
-                        DateTime endTime1 = data.EndTime.DateTime;
+                        DateTime endTime1 = data.EndTime != null ? data.EndTime.DateTime : DateTime.MaxValue;
                         markerFile[currentMarkerFile].UpdateEntry((short)description.Id, tempDateTime, annotationIndex, startTime1, endTime1);
                         break;
                     case ParameterTimeHistoryChange.Remove:
@@ -836,10 +829,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             DateTime startTime = record.ValueMarker.StartTime.DateTime;
                             //Find annotation
                             IPersistentDataProfileAnnotation annotation = record.UserObject as IPersistentDataProfileAnnotation;
-                            if (annotation != null)
-                            {
-                                annotationIndex = annotation.AnnotationIndex;
-                            }
+                            annotationIndex = annotation != null ? annotation.AnnotationIndex : -1;
 
                             markerFile[currentMarkerFile].DeleteEntry((short)description.Id, startTime, annotationIndex);
                         }
