@@ -1332,10 +1332,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Outputs that are not saved contribute nothing to the record size.
                 if (measurementOutput.Save)
                 {
-                    // These are per-value size weights: Float32 counts as 1, UInt16 as 2 and
+                    // These are per-value size weights: Float32 counts as 4, UInt16 as 2 and
                     // UInt32 as 4. A value of any other data type adds 0 to the total.
                     if (measurementOutput.SaveDataType == DataType.Float)
-                        measurementSize = 1;
+                        measurementSize = 4;
                     if (measurementOutput.SaveDataType == DataType.Short)
                         measurementSize = 2;
                     if (measurementOutput.SaveDataType == DataType.Int)
