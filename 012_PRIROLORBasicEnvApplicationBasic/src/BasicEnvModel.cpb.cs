@@ -1039,10 +1039,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				string errorString = string.Format("Could not open setup file: {0}", setupFile.FullPath);
                 DebugPrint.Trace(errorString);
-                // An open failure reconnects the wind screen parameters before rethrowing.
-                // LoadingSetup stays true on this path, because the finally block below has not
-                // been reached.
+                // An open failure reconnects the wind screen parameters and clears LoadingSetup
+                // before rethrowing, because the finally block below is not reached.
                 this.measurementMachine.ConnectWindScreenParameters();
+                this.LoadingSetup = false;
 				throw new InvalidOperationException(errorString, e);
 			}
 
