@@ -611,6 +611,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 string message = String.Format("Could not open setup file: {0}", setupFile.FullPath);
                 DebugPrint.Trace(message);
                 measurementMachine.ConnectWindScreenParameters();
+                LoadingSetup = false;
                 // The wind screen parameters are reconnected here because this exit leaves before
                 // the finally block that would otherwise do it.
                 throw new InvalidOperationException(message, e);
