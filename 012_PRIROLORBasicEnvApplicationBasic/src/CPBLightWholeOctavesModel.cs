@@ -557,6 +557,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Reconnect before rethrowing, because the finally block below is not reached when
 				// opening fails.
 				this.measurementMachine.ConnectWindScreenParameters();
+				LoadingSetup = false;
 				throw new InvalidOperationException(msg, exception);
 			}
 
