@@ -1889,6 +1889,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 string errormessage = string.Format("Could not open setup file: {0}", setupFile.FullPath);
                 DebugPrint.Trace(errormessage);
                 this.measurementMachine.ConnectWindScreenParameters();
+                LoadingSetup = false;
 
                 throw new System.InvalidOperationException(errormessage, exception);
             }
