@@ -1062,6 +1062,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				string info = string.Format("Could not open setup file: {0}", setupFile.FullPath);
 				DebugPrint.Trace(info);
 				this.measurementMachine.ConnectWindScreenParameters();
+				this.LoadingSetup = false;
 				throw new InvalidOperationException(info, exc);
 			}
 
