@@ -36,7 +36,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					{
 						outputParameters["FeedBack"].Value = (FeedBack.Recording);
 						UpdateResidualPIIndex();
+						Unlock = true;
 						frontend.Start();
+						Unlock = false;
 						break;
 					}
 				case SIScanStateMachine.StateOutputs.PauseScan1:
@@ -354,7 +356,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 						setupParameters["TVShortAvgTime"].Enabled = false;
 						outputParameters["FeedBack"].Value = FeedBack.Recording;
 						UpdateResidualPIIndex();
+						Unlock = true;
 						frontend.Start();
+						Unlock = false;
 						setupParameters["TempVarInputs"].Value = TVinputs.start;
 						break;
 					}
