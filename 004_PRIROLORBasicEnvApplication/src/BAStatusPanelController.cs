@@ -372,6 +372,7 @@ namespace PRIROLOR.BasicEnv.Application
         statusPanel.RelationSmiley.Click += new EventHandler (RelationSmiley_Click);
         statusPanel.PreviousRelationButton.Click += new EventHandler (PreviousRelationButton_Click);
         statusPanel.ProjectSmiley.Click += new EventHandler (ProjectSmiley_Click);
+        statusPanel.ProjectSmiley.SetSmiley (EvaluateRTStatus (projStatus), false);
         statusPanel.FunctionLabel.Click += new EventHandler(FunctionLabel_Click);
         statusPanel.ResultLabel.Click += new EventHandler(ResultLabel_Click);
         form.TitlePanel.StandardLabel.Click += new EventHandler(StandardLabel_Click);
