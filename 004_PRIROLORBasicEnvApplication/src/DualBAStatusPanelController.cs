@@ -351,6 +351,7 @@ namespace PRIROLOR.BasicEnv.Application
 				statusPanel.RelationSmiley.Click += new System.EventHandler(this.RelationSmiley_Click);
 				statusPanel.PreviousRelationButton.Click += new System.EventHandler(this.PreviousRelationButton_Click);
 				statusPanel.ProjectSmiley.Click += new System.EventHandler(this.ProjectSmiley_Click);
+				statusPanel.ProjectSmiley.SetSmiley(this.EvaluateRTStatus(projStatus), false);
 				statusPanel.FunctionLabel.Click += new System.EventHandler(this.FunctionLabel_Click);
 				statusPanel.ResultLabel.Click += new System.EventHandler(this.ResultLabel_Click);
 				form.TitlePanel.StandardLabel.Click += new System.EventHandler(this.StandardLabel_Click);
