@@ -111,6 +111,38 @@ namespace Tests.Start
             return r;
         }
 
+        [Fact]
+        public void TheGeneratorButtonIsEnabledAgainWhenTheInternalGeneratorIsChosenAfterAnExternalOne()
+        {
+            Assert.Equal("Input False, Generator True", (string)InInstrument("Dual Channel Building Acoustics", "Generator"));
+        }
+
+        /// <summary>The external generator chosen, L1 and L2 at once (the aux output passes the input on), then the internal generator: the aux output and whether the status panel's generator button is enabled, each time.</summary>
+        public string Generator(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            CppStatusPanel panel = DisplayManager.MainView.MainForm.StatusPanel;
+            string r = "";
+            int step = 0;
+            DateTime t = DateTime.MinValue;
+            Run(delegate
+                {
+                    if (!Running || DateTime.Now < t) return false;
+                    t = DateTime.Now.AddSeconds(1);
+                    switch (step++)
+                    {
+                        case 0: Keys.PutParameter(model.SetupParameters["GeneratorTypeBAL"], GeneratorType.External); return false;
+                        case 1: Keys.PutParameter(model.SetupParameters["MeasL1andL2"], SimmultaneousSeparate.Simultaneously); return false;
+                        case 2:
+                            r = model.SetupParameters["AuxOutput"].Value + " " + panel.GeneratorButton.Enabled;
+                            Keys.PutParameter(model.SetupParameters["GeneratorTypeBAL"], GeneratorType.Internal); return false;
+                        default: r += ", " + model.SetupParameters["AuxOutput"].Value + " " + panel.GeneratorButton.Enabled; return true;
+                    }
+                });
+            return r;
+        }
+
         /// <summary>The positions with data of a function in the working project.</summary>
         private static short Positions(Model model, string function)
         {
