@@ -886,6 +886,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 DebugPrint.Trace(errorMessage);
                 // Connect wind screen parameters to notifier
                 this.measurementMachine.ConnectWindScreenParameters();
+                LoadingSetup = false;
                 throw new System.InvalidOperationException(errorMessage, exception);
             }
 
