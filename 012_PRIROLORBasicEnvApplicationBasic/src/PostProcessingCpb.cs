@@ -375,8 +375,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					case ParameterChange.Value :
                         // Nothing is calculated when no one is subscribed to the outputs, and
-                        // nothing is calculated for an empty history or an undefined input, so the
-                        // last outputs are left as they were.
+                        // nothing is calculated for an empty history, an undefined input or unset
+                        // percentages, so the last outputs are left as they were.
                         if( !AnyEventHandler( parameterSender ) )
                         {
                             return;
@@ -390,7 +390,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                         }
 
-                        if( parameterSender.Undefined )
+                        if( parameterSender.Undefined || null == lnPercentage )
                         {
                             return;
                         }
@@ -583,7 +583,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         paramLNCpb_AfterChange(paramLNCpb, new ParameterEventArgs(ParameterChange.Value));
                         break;
                     case ParameterChange.Undefined :
-                        paramLNCpb_AfterChange(paramLNCpb, new ParameterEventArgs(ParameterChange.Undefined));
+                        Undefined();
                         break;
                 }
             }
@@ -654,7 +654,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
 
-                if( null == profileValueObject )
+                if( null == profileValueObject || null == lnPercentage )
                 {
                     Undefined();
                     return;
