@@ -36,6 +36,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected override void SetXml(string xml)
         {
+            base.SetXml(xml);
             XmlDocument xmlDocument = new XmlDocument();
             // A malformed string throws XmlException.
             xmlDocument.InnerXml = xml;
