@@ -39,6 +39,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected override void SetXml(string xml)
         {
+            base.SetXml(xml);
             XmlDocument xmlDocument = new XmlDocument();
             // A malformed string throws XmlException.
             xmlDocument.InnerXml = xml;
