@@ -168,6 +168,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// The update lock is held for the whole command, including the Compute call, so
 			// Compute never overlaps UpdateParameters.
 			criticalSectionupdateParameters.Enter();
+			try
+			{
 			switch (command)
 			{
 				case CommandType.Start:
@@ -222,7 +224,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				default:
 					throw new ArgumentOutOfRangeException("BARTDisplayBuffer: Unknown command:"+command);
 			}
-			criticalSectionupdateParameters.Leave();
+			}
+			finally
+			{
+				criticalSectionupdateParameters.Leave();
+			}
 		}
 
 		private void ForceAxisDescriptorUpdate(AxisDescriptor axisDescriptor)
