@@ -145,9 +145,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         public override void CommandHandler(CommandType command, object data)
         {
-            // Held for the whole switch. The unknown-command path throws before Leave is reached,
-            // so the lock is not released on that path.
+            // Held for the whole switch and left in finally, also when an unknown command throws.
             criticalSectionupdateParameters.Enter();
+            try
+            {
             switch (command)
             {
                 case CommandType.Reset:
@@ -180,7 +181,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     throw new ArgumentOutOfRangeException("FastDisplayBuffer: Unknown command:" + command);
 
             }
-            criticalSectionupdateParameters.Leave();
+            }
+            finally
+            {
+                criticalSectionupdateParameters.Leave();
+            }
         }
 
         /// <summary>
