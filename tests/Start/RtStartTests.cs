@@ -85,6 +85,47 @@ namespace Tests.Start
             return new string[] { refused, recording, string.Join(",", t20), string.Join(",", t30), viewed, decayPoints, band, position };
         }
 
+        [Fact]
+        public void ResetUndefinesTheStatusAverageWithTheAverage()
+        {
+            Assert.Equal(new[]
+            {
+                "T20Average 100", "T20StatusAverage 1",                 // the impulse decay measured behind the check: T20 1 s over the range
+                "T20Average undefined", "T20StatusAverage undefined",   // after Reset the range's status goes with its T20
+            }, (string[])InInstrument("Reverberation Time", "MeasureAndReset"));
+        }
+
+        /// <summary>Starts behind the licence check, waits for the decay's T20, then Reset: the T20 average over the range and its status average, before and after.</summary>
+        public string[] MeasureAndReset(string root)
+        {
+            PowerOn(root);
+            var r = new System.Collections.Generic.List<string>();
+            Action averages = delegate
+            {
+                foreach (string n in new[] { "T20Average", "T20StatusAverage" })
+                {
+                    IParameter p = Model.OutputParameters[n];
+                    r.Add(n + " " + (p.Undefined ? "undefined" : Convert.ToString(p.Value)));
+                }
+            };
+            int step = 0;
+            DateTime t = DateTime.MinValue;
+            Run(delegate
+                {
+                    if (!Running || DateTime.Now < t) return false;
+                    t = DateTime.Now.AddSeconds(1);
+                    switch (step++)
+                    {
+                        case 0: StartBehindLicenceCheck(); return false;
+                        case 1:
+                            if (Model.OutputParameters["T20"].Undefined) { step--; return false; }
+                            averages(); Keys.PutCommand("Reset"); return false;
+                    }
+                    averages(); return true;
+                }, 60);
+            return r.ToArray();
+        }
+
         /// <summary>What PauseContinue does after the licence check, on the reverberation time state machine.</summary>
         void StartBehindLicenceCheck()
         {
