@@ -20,6 +20,41 @@ namespace Tests.Start
             Assert.Contains(@"\Top.Job\001.SLM.Project\Setup.setup", r);
         }
 
+        [Fact]
+        public void AViewsHelpNamesItsGeneratedLinksOnceAfterTheTemplateIsSavedAndLoaded()
+        {
+            // each time: the value panels' and the bar graph's generated help links once, after no "Undefined"
+            Assert.Equal(new[] { "1 1 False", "1 1 False" }, (string[])InInstrument("Sound Level Meter", "SaveAndLoad"));
+        }
+
+        /// <summary>Saves the template and loads it again, twice; each time the measurement view's help, as the help key shows it: how often it links the value panel's and
+        /// the bar graph's generated help, and whether it starts with "Undefined".</summary>
+        public string[] SaveAndLoad(string root)
+        {
+            PowerOn(root);
+            var r = new System.Collections.Generic.List<string>();
+            int step = 0;
+            DateTime t = DateTime.MinValue;
+            Run(delegate
+            {
+                if (!Running || Model.TemplateModel == null || Model.IsLoadingTemplateOrProject || DateTime.Now < t) return false;
+                t = DateTime.Now.AddSeconds(3);
+                switch (step++)
+                {
+                    case 0: Keys.PutCommand("SaveTemplate"); break;
+                    case 1: Keys.PutCommand("LoadTemplateCommand", "User@Templates:\\Sound Level Meter"); break;
+                    case 2:
+                        string help = PageController.CurrentPageController.CurrentViewController.Help ?? "";
+                        r.Add(string.Format("{0} {1} {2}", help.Split(new[] { "Auto.SLM.ValuePanel[" }, StringSplitOptions.None).Length - 1,
+                            help.Split(new[] { "Auto.SLM.BarGraph[" }, StringSplitOptions.None).Length - 1, help.StartsWith("Undefined")));
+                        if (r.Count == 2) return true;
+                        step = 0; break;
+                }
+                return false;
+            }, 90);
+            return r.ToArray();
+        }
+
         /// <summary>Makes a job, saves the template's setup, adds a timer, measures and saves a project; returns what a new reading of the data folder finds, and the instrument's verdict on two template types.</summary>
         public string[] Persist(string root)
         {
