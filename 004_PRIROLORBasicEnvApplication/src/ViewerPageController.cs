@@ -506,7 +506,7 @@ namespace PRIROLOR.BasicEnv.Application
 										param2.SetValue((short) toneStatusIndicator); 
 									}
 								}
-								else if (elTime.ValueTimeSpan.TotalMinutes == 1.0)
+								else if (elTime.ValueTimeSpan.TotalMinutes >= 1.0 && (toneStatusIndicator & (int) bkToneStatuses.UnableToAssectYet) != 0)
 								{
 									toneStatusIndicator = toneStatusIndicator & (~ (int)bkToneStatuses.UnableToAssectYet);
 									param2.SetValue((short) toneStatusIndicator);
