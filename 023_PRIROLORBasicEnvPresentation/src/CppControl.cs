@@ -1530,7 +1530,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{
 			private EventHandler method;
 			private bool completed;
-			private AutoResetEvent completedEvent;
+			private ManualResetEvent completedEvent;
 
 			public bool Completed
 			{
@@ -1594,9 +1594,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 							if (this.completedEvent == null)
 							{
 								// Created in the signalled state if the work has already finished,
-								// so a late EndInvoke does not wait forever. As an AutoResetEvent
-								// it releases one wait per signal.
-								this.completedEvent = new AutoResetEvent(this.completed);
+								// so a late EndInvoke does not wait forever. It stays signalled, so
+								// every wait after completion returns.
+								this.completedEvent = new ManualResetEvent(this.completed);
 							}
 						}
 					}
