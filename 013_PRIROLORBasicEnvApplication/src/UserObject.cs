@@ -8,6 +8,7 @@ using SerializationException = PRIROLOR.Platform.Utility.DotNETExtensions.System
 
 namespace PRIROLOR.BasicEnv.Application
 {
+    [Serializable]
     public class UserObject : ISerializable, IBKXmlSerializable
     {
         #region Serialization
@@ -153,6 +154,7 @@ namespace PRIROLOR.BasicEnv.Application
         public bool IsCalibrationSensitivity;
         public bool AffixDDNotRequired;
     }
+    [Serializable]
     public class NumberUserObject : ISerializable, IBKXmlSerializable
     {
         #region Serialization
