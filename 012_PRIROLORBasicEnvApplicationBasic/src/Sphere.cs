@@ -85,9 +85,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			document.InnerXml = xml;
 
 			XmlNode node = document.FirstChild;
-			// The loaded radius reaches the surface only when Update runs; the Xml setter does not
-			// call it.
+			// The loaded radius is pushed to the surface by the Update call at the end.
 			this.radius = Utility.GetAttributeDouble(node, "radius");
+			Update();
 		}
 
 		#endregion
@@ -133,8 +133,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			set
 			{
-				// Update is not called here, so the surface keeps its old radius until the radius
-				// is set again.
+				// SetXml ends with Update, so the surface takes the loaded radius.
 				SetXml(value);
 			}
 			get
