@@ -144,6 +144,52 @@ namespace Tests.Start
             return new short[] { refused, bands, tone, low, positions, l1, l2, d, result, shown, t20, t2, b2, dnt, formulas, viewed, decayPoints, band, position, loaded };
         }
 
+        [Fact]
+        public void TheStandardDeviationCheckOfALargeSourceRoomFlagsNoBandOfASteadyTone()
+        {
+            short[] r = (short[])InInstrument("Building Acoustics", "LargeRoom");
+            Assert.Equal(16, r[0]);                 // the L1 room average saved, its 16 bands checked
+            Assert.Equal(0, r[1]);                  // 300 m³ (the table's last row, 250 m³ and up): a tone measured at one position deviates in no band
+        }
+
+        /// <summary>DIN, whose setup offers the standard deviation check: the check on, the source room 300 m³; L1 measured behind the licence check, paused and saved. Returns: the bands of the L1 room average's status, those flagged as exceeding the standard deviation.</summary>
+        public short[] LargeRoom(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0;
+            short bands = 0, exceeded = -1;
+            DateTime t = DateTime.MaxValue;
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    switch (step)
+                    {
+                        case 0:
+                            model.SetupParameters["BAStandard"].Value = BACalculation.SuppStd.DIN;
+                            model.SetupParameters["ApplyStandardDeviationCheck"].Value = OffOn.on;
+                            model.SetupParameters["SourceRoomVolume"].Value = 300.0;
+                            step = 100; t = DateTime.Now; break;
+                        case 100: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step = 1; t = DateTime.Now; } break;
+                        case 1: if (((TimeSpan)model.OutputParameters["ElapsedTime"].Value).TotalSeconds >= 4) { Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
+                        case 2: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 3:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            IParameter status = model.OutputParameters["L1RoomAverageSaveStatus"];
+                            if (status.Undefined) return true;
+                            exceeded = 0;
+                            foreach (int s in (int[])status.Value)
+                            {
+                                bands++;
+                                if ((s & CalculationSupport.STANDARDDEVIATIONEXCEEDED) != 0) exceeded++;
+                            }
+                            return true;
+                    }
+                    return false;
+                }, 60);
+            return new short[] { bands, exceeded };
+        }
+
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
         private static short Level(Model model, string name)
         {
