@@ -775,7 +775,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         {
             // The project gets dirty if we change the template
             systemParameters["ProjectDirty"].SetValue(true);
-            systemParameters["TemplateDirty"].SetValue(templateParameter);
+            if (templateParameter)
+            {
+                systemParameters["TemplateDirty"].SetValue(true);
+            }
         }
 
         #endregion
