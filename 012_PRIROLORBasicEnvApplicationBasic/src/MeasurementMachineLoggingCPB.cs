@@ -541,6 +541,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
           if(measurementsSupported) {
             frontend.Settings.DSPProgram = dsp;
           }
+          SetDspCpbBandwidth(dsp);
 
           // if current parameter is octave band then set number of tones to zero
           if ((CpbBandwidth)param.Value == CpbBandwidth.Octaves) {
