@@ -831,13 +831,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     }
                     break;
-                // A value check forces freeze mode on all three display buffers; these buffers are
-                // dereferenced here without a null test.
+                // A value check forces freeze mode on all three display buffers; as in the value
+                // branch, a buffer that does not exist is skipped.
                 case ParameterChange.Validating:
                     freezeMode = true;
-                    loggingDisplayBuffer.FreezeMode = true;
-                    fastLoggingDisplayBuffer.FreezeMode = true;
-                    slowDisplayBuffer.FreezeMode = true;
+                    if (loggingDisplayBuffer != null)
+                    {
+                        loggingDisplayBuffer.FreezeMode = true;
+                    }
+                    if (fastLoggingDisplayBuffer != null)
+                    {
+                        fastLoggingDisplayBuffer.FreezeMode = true;
+                    }
+                    if (slowDisplayBuffer != null)
+                    {
+                        slowDisplayBuffer.FreezeMode = true;
+                    }
                     break;
                 default:
                     break;
