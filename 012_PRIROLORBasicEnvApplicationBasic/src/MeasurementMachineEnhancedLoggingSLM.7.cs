@@ -48,7 +48,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		public bool LoadPeriodLiveData()
 		{
 			//Don't load if last measurement is not saved
-			if (openLoggingRecording[currentReportLoggingRecording] == null || openLoggingRecording[currentReportLoggingRecording].StartTime == DateTime.MinValue)
+			if (openReportLoggingRecording[currentReportLoggingRecording] == null || openReportLoggingRecording[currentReportLoggingRecording].StartTime == DateTime.MinValue)
 				return false;
 
 			//Protect beginning and end of period loading activity for possible updates from ReportLoggingDisplayBuffer.
