@@ -1025,6 +1025,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 string info = string.Format("Could not open setup file: {0}", setupFile.FullPath);
                 DebugPrint.Trace(info);
                 this.measurementMachine.ConnectWindScreenParameters();   // something went wrong and measurement will not be affected, reconnect now.
+                this.LoadingSetup = false;
                 throw new InvalidOperationException(info, exc);
             }
 
