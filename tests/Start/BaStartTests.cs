@@ -190,6 +190,44 @@ namespace Tests.Start
             return new short[] { bands, exceeded };
         }
 
+        [Fact]
+        public void AMeasurementContinuedAtAPlannedPositionIsSavedAtThePositionChosen()
+        {
+            string[] r = (string[])InInstrument("Building Acoustics", "Remeasure");
+            Assert.Equal(new[] { "S1R1", "S1R3" }, r);      // the L1 positions with data: continued at the same position, and at the one chosen before it went on
+        }
+
+        /// <summary>L1 with three planned positions: start behind the check (at S1R1), pause, start again, pause, save; start (at S1R2, the next), pause, choose S1R3, start again, pause, save. Returns the names of the L1 positions with data, in order.</summary>
+        public string[] Remeasure(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0;
+            DateTime t = DateTime.MaxValue;
+            System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    switch (step)
+                    {
+                        case 0: Keys.PutParameter(model.SetupParameters["LevelPlannedMeas"], OffOn.on); Keys.PutParameter(model.SetupParameters["NoOfL1PerSource"], 3); step++; t = DateTime.Now; break;
+                        case 1: case 3: case 7: case 10: if (DateTime.Now > t.AddSeconds(2)) { Behind(); step++; t = DateTime.Now; } break;
+                        case 2: case 4: case 8: case 11: if (DateTime.Now > t.AddSeconds(4)) { Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
+                        case 5: case 12: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 6: if (DateTime.Now > t.AddSeconds(3)) { step++; t = DateTime.Now; } break;
+                        case 9: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutParameter(model.SetupParameters["RelationSelectorL1"], "S1R3"); step++; t = DateTime.Now; } break;
+                        case 13:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            foreach (IPersistentDataRelation relation in (System.Collections.IEnumerable)((IPersistentDataFunctionProject)model.SetupParameters["WorkingProject"].Value).Functions["L1"].Relations)
+                                if (relation.HasData) names.Add(relation.MeasurementName);
+                            return true;
+                    }
+                    return false;
+                }, 120);
+            names.Sort(StringComparer.Ordinal);
+            return names.ToArray();
+        }
+
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
         private static short Level(Model model, string name)
         {
