@@ -228,6 +228,42 @@ namespace Tests.Start
             return names.ToArray();
         }
 
+        [Fact]
+        public void TheSourcesCanBeReducedAgainOnceAnUnplannedPositionIsSaved()
+        {
+            int[] r = (int[])InInstrument("Building Acoustics", "Reduce");
+            Assert.Equal(new[] { 1, 2, 1 }, r);     // L1 positions with data, sources raised to 2, and reduced to 1 again
+        }
+
+        /// <summary>L1 without planned positions: start behind the check, pause, save (a position named by the counter, Pos 01); the level sources raised to 2 and reduced to 1. Returns the L1 positions with data and the sources after each change.</summary>
+        public int[] Reduce(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0, positions = 0, raised = 0;
+            DateTime t = DateTime.MaxValue;
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    IParameter sources = model.SetupParameters["NoOfLevelSources"];
+                    switch (step)
+                    {
+                        case 0: Behind(); step++; t = DateTime.Now; break;
+                        case 1: if (DateTime.Now > t.AddSeconds(4)) { Keys.PutCommand("PauseContinue"); step++; t = DateTime.Now; } break;
+                        case 2: if (DateTime.Now > t.AddSeconds(2)) { Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
+                        case 3:
+                            if (DateTime.Now < t.AddSeconds(3)) break;
+                            foreach (IPersistentDataRelation relation in (System.Collections.IEnumerable)((IPersistentDataFunctionProject)model.SetupParameters["WorkingProject"].Value).Functions["L1"].Relations)
+                                if (relation.HasData) positions++;
+                            Keys.PutParameter(sources, 2); step++; t = DateTime.Now; break;
+                        case 4: if (DateTime.Now > t.AddSeconds(2)) { raised = sources.ValueInt32; Keys.PutParameter(sources, 1); step++; t = DateTime.Now; } break;
+                        case 5: return DateTime.Now > t.AddSeconds(2);
+                    }
+                    return false;
+                }, 90);
+            return new[] { positions, raised, model.SetupParameters["NoOfLevelSources"].ValueInt32 };
+        }
+
         /// <summary>The 1 kHz value of a band output parameter (short.MinValue when undefined).</summary>
         private static short Level(Model model, string name)
         {
