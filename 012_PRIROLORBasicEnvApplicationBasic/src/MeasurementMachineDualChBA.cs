@@ -1839,9 +1839,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             persistentDataRelation2.Excluded = true;
                             persistentDataRelation2.CreateRelationEnd();
                         }
-                        else
+                        else if (parameterValueString != "SxRy")
                         {
-                            // Exist, move
+                            // Exist, move; while the selector still names the temporary relation
+                            // (a paused measurement continued), the relations keep their names.
                             persistentDataRelation.MeasurementName = parameterValueString;
                             persistentDataRelation2.MeasurementName = parameterValueString;
                         }
