@@ -794,18 +794,18 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{
 			if (node != null)
 			{
+				node.thePanel.ForeColor = foreColor;
+				node.theLabel.ForeColor = foreColor;
+				node.thePanel.BackColor = backColor;
+				node.theLabel.BackColor = backColor;
+				node.theAnnotationsImage.BackColor = backColor;
+				node.theIcon.BackColor = backColor;
+				node.thePanel.ActiveElementColor = activeElementColor;
+				node.thePanel.ChangeActiveBorderColor();
+				node.theAnnotationsImage.ImageName = active ? "ANNOTATIONSSMALL_WHITE" : "ANNOTATIONSSMALL";
+
 				if (node is SourceNode)
 				{
-					node.thePanel.ForeColor = foreColor;
-					node.theLabel.ForeColor = foreColor;
-					node.thePanel.BackColor = backColor;
-					node.theLabel.BackColor = backColor;
-					node.theAnnotationsImage.BackColor = backColor;
-					node.theIcon.BackColor = backColor;
-					node.thePanel.ActiveElementColor = activeElementColor;
-					node.thePanel.ChangeActiveBorderColor();
-					node.theAnnotationsImage.ImageName = active ? "ANNOTATIONSSMALL_WHITE" : "ANNOTATIONSSMALL";
-
 					if (activatedReceiver != null)
 					{
 						// With measureAllPositions every receiver has one relation per source, in
@@ -826,20 +826,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 						relationIcon.relationSmiley.ActiveElementColor = activeElementColor;
 					}
 				}
-				else
-				{
-					node.thePanel.ForeColor = foreColor;
-					node.theLabel.ForeColor = foreColor;
-					node.thePanel.BackColor = backColor;
-					node.theLabel.BackColor = backColor;
-					node.theAnnotationsImage.BackColor = backColor;
-					node.theIcon.BackColor = backColor;
-					node.thePanel.ActiveElementColor = activeElementColor;
-					node.thePanel.ChangeActiveBorderColor();
-					node.theAnnotationsImage.ImageName = active ? "ANNOTATIONSSMALL_WHITE" : "ANNOTATIONSSMALL";
-				}
-
-				if (!(node is SourceNode) && activatedSource != null)
+				else if (activatedSource != null)
 				{
 					int relationNumber = measureAllPositions ? activatedSourceIndex : 0;
 
