@@ -479,23 +479,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
 
                             // Set display buffer
-                            this.freezeMode = newFreezeMode;
-                            if (loggingDisplayBuffer != null)
-                            {
-                                loggingDisplayBuffer.FreezeMode = newFreezeMode;
-                            }
-                            if (this.fastLoggingDisplayBuffer != null)
-                            {
-                                this.fastLoggingDisplayBuffer.FreezeMode = newFreezeMode;
-                            }
-                            if (this.reportLoggingDisplayBuffer != null)
-                            {
-                                this.reportLoggingDisplayBuffer.FreezeMode = newFreezeMode;
-                            }
-                            if (this.slowDisplayBuffer != null)
-                            {
-                                this.slowDisplayBuffer.FreezeMode = newFreezeMode;
-                            }
+                            SetFreezeMode(newFreezeMode);
                         }
                         finally
                         {
@@ -523,27 +507,34 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
                 case ParameterChange.Undefined:
                     {
-                        // An undefined value defaults to frozen. Like the Value branch, this
-                        // branch checks the buffers for null.
-                        this.freezeMode = true;
-                        if (loggingDisplayBuffer != null)
-                        {
-                            loggingDisplayBuffer.FreezeMode = true;
-                        }
-                        if (this.reportLoggingDisplayBuffer != null)
-                        {
-                            this.reportLoggingDisplayBuffer.FreezeMode = true;
-                        }
-                        if (this.fastLoggingDisplayBuffer != null)
-                        {
-                            this.fastLoggingDisplayBuffer.FreezeMode = true;
-                        }
-                        if (this.slowDisplayBuffer != null)
-                        {
-                            this.slowDisplayBuffer.FreezeMode = true;
-                        }
+                        // An undefined value defaults to frozen.
+                        SetFreezeMode(true);
                         break;
                     }
+            }
+        }
+
+        /// <summary>
+        /// Sets the freeze flag, then the freeze mode of each display buffer that exists.
+        /// </summary>
+        private void SetFreezeMode(bool frozen)
+        {
+            freezeMode = frozen;
+            if (loggingDisplayBuffer != null)
+            {
+                loggingDisplayBuffer.FreezeMode = frozen;
+            }
+            if (fastLoggingDisplayBuffer != null)
+            {
+                fastLoggingDisplayBuffer.FreezeMode = frozen;
+            }
+            if (reportLoggingDisplayBuffer != null)
+            {
+                reportLoggingDisplayBuffer.FreezeMode = frozen;
+            }
+            if (slowDisplayBuffer != null)
+            {
+                slowDisplayBuffer.FreezeMode = frozen;
             }
         }
 

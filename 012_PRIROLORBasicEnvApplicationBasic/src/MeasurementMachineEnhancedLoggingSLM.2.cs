@@ -401,23 +401,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                         // The flag is set before the buffers change mode, so handlers run by the
                         // buffers already see the new mode.
-                        freezeMode = newFreezeMode;
-                        if (loggingDisplayBuffer != null)
-                        {
-                            loggingDisplayBuffer.FreezeMode = newFreezeMode;
-                        }
-                        if (fastLoggingDisplayBuffer != null)
-                        {
-                            fastLoggingDisplayBuffer.FreezeMode = newFreezeMode;
-                        }
-                        if (reportLoggingDisplayBuffer != null)
-                        {
-                            reportLoggingDisplayBuffer.FreezeMode = newFreezeMode;
-                        }
-                        if (slowDisplayBuffer != null)
-                        {
-                            slowDisplayBuffer.FreezeMode = newFreezeMode;
-                        }
+                        SetFreezeMode(newFreezeMode);
                     }
                     finally
                     {
@@ -441,24 +425,32 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 case ParameterChange.ValueDomain:
                     // A reset always leaves the machine and all display buffers frozen.
-                    freezeMode = true;
-                    if (loggingDisplayBuffer != null)
-                    {
-                        loggingDisplayBuffer.FreezeMode = true;
-                    }
-                    if (reportLoggingDisplayBuffer != null)
-                    {
-                        reportLoggingDisplayBuffer.FreezeMode = true;
-                    }
-                    if (fastLoggingDisplayBuffer != null)
-                    {
-                        fastLoggingDisplayBuffer.FreezeMode = true;
-                    }
-                    if (slowDisplayBuffer != null)
-                    {
-                        slowDisplayBuffer.FreezeMode = true;
-                    }
+                    SetFreezeMode(true);
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Sets the freeze flag, then the freeze mode of each display buffer that exists.
+        /// </summary>
+        private void SetFreezeMode(bool frozen)
+        {
+            freezeMode = frozen;
+            if (loggingDisplayBuffer != null)
+            {
+                loggingDisplayBuffer.FreezeMode = frozen;
+            }
+            if (fastLoggingDisplayBuffer != null)
+            {
+                fastLoggingDisplayBuffer.FreezeMode = frozen;
+            }
+            if (reportLoggingDisplayBuffer != null)
+            {
+                reportLoggingDisplayBuffer.FreezeMode = frozen;
+            }
+            if (slowDisplayBuffer != null)
+            {
+                slowDisplayBuffer.FreezeMode = frozen;
             }
         }
 
