@@ -399,6 +399,13 @@ namespace PRIROLOR.BasicEnv.Presentation
             set { maxLength = Math.Min(value, myPanels.Length); }
         }
         /// <summary>
+        /// True when the list shows its title on a row of its own above the entries.
+        /// </summary>
+        private bool TitleRow
+        {
+            get { return title != null && title.Length > 0 && noOfItems < maxLength - 1; }
+        }
+        /// <summary>
         /// Gives 0 instead of the -1 used before any list has been set up.
         /// </summary>
         public int ActiveIndex
@@ -631,7 +638,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 noOfItems = totalLength;
                 scroll = false;
                 start = 0;
-                this.Height = lineHeight * (noOfItems + ((title != null && title.Length > 0 && noOfItems < maxLength - 1) ? 1 : 0)) + myBorderWidth + 4;
+                this.Height = lineHeight * (noOfItems + (TitleRow ? 1 : 0)) + myBorderWidth + 4;
             }
             MarkVisible(start);
             // Keyboard focus starts on the prior choice's slot; without scrolling on its entry
@@ -724,7 +731,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 noOfItems = totalLength;
                 scroll = false;
                 start = 0;
-                this.Height = lineHeight * (noOfItems + ((title != null && title.Length > 0 && noOfItems < maxLength - 1) ? 1 : 0)) + myBorderWidth + 4;
+                this.Height = lineHeight * (noOfItems + (TitleRow ? 1 : 0)) + myBorderWidth + 4;
             }
             MarkVisible(start);
             activeIndex = (scroll ? markIndex : priorIndex);
@@ -968,7 +975,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             offset = (scroll ? 1 : 0);
             // A title takes slot 0 only when the entries leave room for it. It is disabled so it
             // cannot be picked, and the default pick moves to slot 1.
-            if (!scroll && title != null && title.Length > 0 && noOfItems < maxLength - 1)
+            if (!scroll && TitleRow)
             {
                 myLabels[0].ActivePossible = false;
                 myLabels[0].Text = title;
@@ -1039,7 +1046,7 @@ namespace PRIROLOR.BasicEnv.Presentation
         private void fillDropDownImageList()
         {
             offset = (scroll ? 1 : 0);
-            if (!scroll && title != null && title.Length > 0 && noOfItems < maxLength - 1)
+            if (!scroll && TitleRow)
             {
                 myLabels[0].ActivePossible = false;
                 myLabels[0].Text = title;
@@ -1113,7 +1120,7 @@ namespace PRIROLOR.BasicEnv.Presentation
         /// </summary>
         private bool MarkVisible(int start)
         {
-            markIndex = (scroll ? 1 + priorIndex - start : priorIndex + ((title != null && title.Length > 0 && noOfItems < maxLength - 1) ? 1 : 0));
+            markIndex = (scroll ? 1 + priorIndex - start : priorIndex + (TitleRow ? 1 : 0));
             mark = priorIndex >= 0 && (priorIndex >= start && priorIndex < start + noOfItems);
             return mark;
         }
