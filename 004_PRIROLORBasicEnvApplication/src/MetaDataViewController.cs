@@ -237,24 +237,12 @@ namespace PRIROLOR.BasicEnv.Application
 		private void DisposeMetaData() {
 			if(metaDataParameters != null) {
 				
-				IDisposable parameter = null;
 				for(int x=0;x<10;x++) {
-					parameter = metaDataParameters[x] as IDisposable;
-					// Handlers are detached for every slot; the parameter is disposed only for
-					// entries that implement IDisposable.
-					panels[x].EditClick -= new EventHandler(MetaDataViewController_EditClick);
-					panels[x].ValueClick -= new EventHandler(MetaDataViewController_ValueClick);
-					if(metaDataParameters[x] != null)
-						metaDataParameters[x].AfterChange -= new ParameterEventHandler(param_AfterChange);
-					if(parameter != null && parameter is IDisposable) {
-						parameter.Dispose();
-						metaDataParameters[x] = null;			
-					}
+					DisposeMetaData(x);
 				}
 				// A null array means no parameters are held. CreateMetaData(int) and both
 				// DisposeMetaData overloads then do nothing.
 				metaDataParameters = null;
-				parameter = null;
 
 			}
 		}
