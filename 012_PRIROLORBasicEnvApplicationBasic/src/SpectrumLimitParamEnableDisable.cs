@@ -39,9 +39,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected override void Conditions()
         {
-            // When SpectrumLimitCheck is No, the limit and range type stay editable, and only Auto
-            // range type locks the two bounds; any other value locks all four.
-            if ((SpectrumLimitCheck)spectrumLimitCheck.Value == SpectrumLimitCheck.No)
+            // When SpectrumLimitCheck is not No, the limit and range type stay editable, and only Auto
+            // range type locks the two bounds; No locks all four.
+            if ((SpectrumLimitCheck)spectrumLimitCheck.Value != SpectrumLimitCheck.No)
             {
                 if ((FrequencyRangeType)frequencyRangeType.Value == FrequencyRangeType.Auto)
                 {
