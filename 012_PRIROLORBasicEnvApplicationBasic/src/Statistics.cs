@@ -332,6 +332,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 this.ignoreBackErase = value;
                 if (this.ignoreBackErase == true)
                     this.backEraseBuffer = null;
+                else if (this.backEraseBuffer == null)
+                {
+                    this.backEraseBuffer = new int[6, this.levelCounters.Length + Statistics.noExtraLevelCounters];
+                    this.ResetBackErase();
+                }
             }
         }
 
