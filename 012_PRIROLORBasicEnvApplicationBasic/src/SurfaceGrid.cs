@@ -186,7 +186,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			get
 			{
-				return size;
+				return rows * columns;
 			}
 		}
 		#endregion
