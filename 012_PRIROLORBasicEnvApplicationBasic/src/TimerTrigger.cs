@@ -164,7 +164,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         this.durationTime++;
                         // The first trigger second already counts as 1, so the output stays true
                         // for durationInSec seconds including that one.
-                        if (this.durationTime >= this.durationInSec)
+                        if (this.durationTime > this.durationInSec)
                         {
                             this.timerTriggerOutput[0] = false;
                             this.durationTime = 0;
