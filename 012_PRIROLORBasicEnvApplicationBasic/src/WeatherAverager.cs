@@ -51,6 +51,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					backEraseBuffer=null;
 				}
+				else if(backEraseBuffer==null)
+				{
+					backEraseBuffer=new WeatherData[6];
+					backEraseWrite=0;
+					backEraseRead=0;
+					backEraseBufferFull=false;
+				}
 			} 
 		}
 		public WeatherAverager(WeatherHandler weatherHandler)
@@ -66,6 +73,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Every command, including the tick, runs inside this section, so a back-erase never
 			// interleaves with a save.
 			criticalSectionBackEraseAllowed.Enter();
+			try
+			{
 			switch(command)
 			{
                 case CommandType.BackErase:
@@ -107,7 +116,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				default:
 					throw new ArgumentOutOfRangeException("LeqAverager: Unknown command:" + command);
 			}
-			criticalSectionBackEraseAllowed.Leave();
+			}
+			finally
+			{
+				criticalSectionBackEraseAllowed.Leave();
+			}
 		}
 		private void Compute()
 		{
