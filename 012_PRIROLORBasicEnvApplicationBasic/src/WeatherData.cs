@@ -236,8 +236,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Set start index
                 if (this.countMinutes == 0)
                 {
-                    long timeZoneOffset = (((MeasurementMachineNMT)this.measurementMachine).CurrentLocalTime -
-                                           ((MeasurementMachineNMT)this.measurementMachine).CurrentTime).Minutes *
+                    long timeZoneOffset = (long)Math.Round((((MeasurementMachineNMT)this.measurementMachine).CurrentLocalTime -
+                                           ((MeasurementMachineNMT)this.measurementMachine).CurrentTime).TotalMinutes) *
                                           TimeSpan.TicksPerMinute;
                     // Same alignment as VariableMinuteData but in whole minutes; for duration 10,
                     // a 10:07 start aligns to 10:00 and begins at count 7.
