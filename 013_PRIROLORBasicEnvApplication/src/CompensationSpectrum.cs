@@ -110,15 +110,15 @@ namespace PRIROLOR.BasicEnv.Application
         }
 
         /// <summary>
-        /// Computes A-weighting only, with no offset. The cache key here is only frequency and
-        /// zoom, so it shares the cache with the other overloads and can return a spectrum they
-        /// left behind.
+        /// Computes A-weighting only, with no offset. It shares the cache with the other overloads,
+        /// keyed as offset 0, no integration and A-weighting.
         /// </summary>
         public void Compute(float lowFrequency, int zoomFactor)
         {
             // Check if the spectrum needs to be recomputed
             short i;
-            if ((lowFrequency == oldLowFrequency) && (zoomFactor == oldZoomFactor))
+            if ((lowFrequency == oldLowFrequency) && (zoomFactor == oldZoomFactor) && (0 == oldOffset) &&
+                (TIntOrDifOption.NoIntOrDif == oldIntOrDifOption) && (PostWeighting.A == oldPostWeightingOption))
             {
                 for (i = 0; i < numberOfLines; i++)
                 {
@@ -129,6 +129,9 @@ namespace PRIROLOR.BasicEnv.Application
 
             oldLowFrequency = lowFrequency;
             oldZoomFactor  = zoomFactor;
+            oldOffset = 0;
+            oldIntOrDifOption = TIntOrDifOption.NoIntOrDif;
+            oldPostWeightingOption = PostWeighting.A;
 
             double absOfFactors = 0; // At i=0 we would get log(0) so we start underrange !!!
             double frequencyResolution = ((double)zoomFactor / (double)numberOfLines);
@@ -153,8 +156,8 @@ namespace PRIROLOR.BasicEnv.Application
         }
    
         /// <summary>
-        /// Same as the five-argument overload but without weighting; postWeighting is left out of
-        /// both the cache key and the stored state.
+        /// Same as the five-argument overload but without weighting; the cache is keyed with
+        /// postWeighting Z.
         /// </summary>
         public void Compute(int offset, float lowFrequency, int zoomFactor, TIntOrDifOption intOrDifOption)
         {
@@ -172,7 +175,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // Check if the compensation needs to be recomputed
             if ((offset == oldOffset) && (lowFrequency == oldLowFrequency) && (zoomFactor == oldZoomFactor) &&
-                (intOrDifOption == oldIntOrDifOption))
+                (intOrDifOption == oldIntOrDifOption) && (PostWeighting.Z == oldPostWeightingOption))
             {
                 for (i = 0; i < numberOfLines; i++)
                 {
@@ -184,6 +187,7 @@ namespace PRIROLOR.BasicEnv.Application
             oldLowFrequency = lowFrequency;
             oldZoomFactor = zoomFactor;
             oldIntOrDifOption = intOrDifOption;
+            oldPostWeightingOption = PostWeighting.Z;
 
             double absOfFactors = 0; // At i=0 we would get log(0) so we start underrange !!!
             double frequencyResolution = ((double)zoomFactor / (double)numberOfLines);
