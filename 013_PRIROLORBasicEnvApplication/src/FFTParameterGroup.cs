@@ -315,14 +315,14 @@ namespace PRIROLOR.BasicEnv.Application
 		/// <param name="savedVersion"></param>
 		protected override void SetupLoaded(int savedVersion)
 		{
-            // The checks test Version, which the constructor left at 4, not savedVersion, so these
-            // upgrade branches run according to Version.
-            if (Version < 1)
+            // The checks test savedVersion, the version the setup was saved with, so these
+            // upgrade branches run according to the loaded setup.
+            if (savedVersion < 1)
             {
                 // Setups older than version 1 had no broadband weighting, so it is set to CZ.
                 Parameters[FFTBroadBandFreqWeightName].Value = BroadBandFreqWeight.CZ;
             }
-            else if (Version < 2)
+            else if (savedVersion < 2)
             {
                 // Version 1 setups kept the value in the obsolete parameter, which is carried
                 // over.
@@ -330,11 +330,11 @@ namespace PRIROLOR.BasicEnv.Application
             }
             // These checks are separate ifs, not else-ifs, so an old setup takes every later
             // upgrade step that applies.
-            if (Version < 3)
+            if (savedVersion < 3)
             {
                 Parameters[PreWeightingType].Value = PreWeighting.Z;
             }
-            if (Version < 4)
+            if (savedVersion < 4)
             {
                 Parameters[WeightingType].Value = Weighting.Z;
             }
