@@ -609,7 +609,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters[WindScreenAutoDetect4950Name + channelName].Value = WindScreenAutoDetect.Off;
             }
 
-            if (savedVersion < 5)
+            if (savedVersion >= 1 && savedVersion < 5)
             {
                 // WindScreenCorrection was introuduced in version 5. 
                 // This load tells how to setup the parameter loaded from previous versions of this firmware
