@@ -2080,8 +2080,8 @@ namespace PRIROLOR.BasicEnv.Application
 
          // get UTC time
          int bias = timeZone.Bias;
-         // Bias is in minutes and is added as is. For example, a bias of -60 moves 12:00 to 11:00.
-         dateTime = dateTime.AddMinutes(bias);
+         // Bias is in minutes and is subtracted. For example, a bias of -60 moves 12:00 to 13:00.
+         dateTime = dateTime.AddMinutes(-bias);
 
          DaylightDateTimes daylightDateTimes = null;
          bool inDaylightSavingsPeriod = false;
