@@ -95,9 +95,9 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     count = users.Count;
                     LogAux += "|" + count.ToString() + " users";
-                    // This reuses start, which still holds the backslash index, as the scan
-                    // position. When that index is already at or past count, no user is found.
-                    for (; start < count && (texts[0].CompareTo(users[start].Name) != 0); start++) ;
+                    // This reuses start as the scan position, beginning at the first user.
+                    // When no name matches, start ends at count and no user is found.
+                    for (start = 0; start < count && (texts[0].CompareTo(users[start].Name) != 0); start++) ;
                     
                     if (start < count)
                     {
