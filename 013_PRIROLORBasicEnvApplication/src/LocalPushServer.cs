@@ -367,6 +367,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             if (accepting)
                 return;
+            accepting = true;
             connectionWorker = new Thread(DontRunMe);
             connectionWorker.Name = "ENVStreamerServer - Listener";
             connectionWorker.Start();
@@ -557,7 +558,12 @@ namespace PRIROLOR.BasicEnv.Application
             foreach (var dir in dirList)
             {
                 items.Add(new DirectoryListItem() { Path = dir, Type = ItemTypes.Directory });
-                items.AddRange(GetItems(dir));
+                try
+                {
+                    items.AddRange(GetItems(dir));
+                }
+                catch (UnauthorizedAccessException) { }
+                catch (IOException) { }
             }
             return items.ToArray();
         }
@@ -689,10 +695,13 @@ namespace PRIROLOR.BasicEnv.Application
                     Message m = new Message() { MessageID = (short)0, ResponseID = -1 };
                     m.MessageType = (ushort)StreamerMessage.FileNotFound;
                     m.SerializeData(new StringMessage(file));
-                    destination.WriteMessage(m);
+                    try { destination.WriteMessage(m); }
+                    catch (System.Exception) { break; }
                     continue;
                 }
-                FileAdapter ad = new FileAdapter(file);
+                FileAdapter ad;
+                try { ad = new FileAdapter(file); }
+                catch (System.Exception) { continue; }
                 if (destination.QueueLength >= (50 * destination.MaxRunningTransfers))
                 {
                     while (destination.QueueLength >= (10 * destination.MaxRunningTransfers))
