@@ -599,7 +599,7 @@ namespace PRIROLOR.BasicEnv.Application
               preferences.mdType = MetaDataType.PickList;
               IValueDomainListCollection choices = mdParam.ValueDomain.List;
               int numchoice = choices.Count;
-              int foundchoice = 0;
+              int foundchoice = 1;
               for (int j = 0; j < numchoice; j++)
               {
                 // Only the first 30 choices are copied. Any further choices are ignored.
@@ -608,7 +608,7 @@ namespace PRIROLOR.BasicEnv.Application
                   string choice = choices[j].Text;
                   preferences.mdEntryValues[j] = choice;
                   if (choice == currvalue)
-                    foundchoice = j; // index zero based
+                    foundchoice = j + 1; // entry number one based
                 }
               }
               // Write picker values and current
