@@ -152,9 +152,8 @@ namespace PRIROLOR.BasicEnv.Application
                   int count = projectMetadata.UpdateMetadata(preferencesMeta);
                   currentUser.Metadata.SetMetaData(null, count, preferencesMeta, false);
                }
-               // Cleared so that the save below writes to the project and not to the preferences
-               // again.
-               toPreferences = false;
+               // Returns here so that nothing is written to the project.
+               return;
             }
          }
 
