@@ -484,6 +484,8 @@ namespace PRIROLOR.BasicEnv.Application {
 					break;
 
 				}
+			} catch (System.InvalidOperationException) {
+				throw;
 			} catch {
 			}
 		}
