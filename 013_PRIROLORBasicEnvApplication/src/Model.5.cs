@@ -605,7 +605,6 @@ namespace PRIROLOR.BasicEnv.Application {
 				}
 				saveTemplate.TemplateType = this.templateModel.TemplateType;
 				saveTemplate.TemplateTypeName = this.templateModel.TemplateTypeName;
-				isNewTemplate = true;
 			}
 			if (setupParameters["SetupLockedMode"].ValueBoolean && !templateModel.IgnoreSetupLocked) {
 				ShowMessage(localizationManager.GetString("GUI.General.LockSetupInfo"), PopUpSeverity.Information);
