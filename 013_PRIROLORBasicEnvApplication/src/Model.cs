@@ -960,8 +960,8 @@ namespace PRIROLOR.BasicEnv.Application
 
 					project.Undefined = true;
 					// The project is cleared first, then the job, template and device.
-					// CurrentTemplate throws when no user is set, so with a null user these resets
-					// run in the context of that null user.
+					// With a null user, the template and device are still cleared, and no last
+					// template or device is recorded.
 					this.CurrentProject = null;		// reset project
 					this.CurrentJob = null;			// reset job()
 					this.CurrentTemplate = null;	// reset template
@@ -1068,7 +1068,10 @@ namespace PRIROLOR.BasicEnv.Application
 
 					// The device just selected is recorded on the current user as the last device
 					// used.
-					this.currentUser.LastDevice = value;
+					if (this.currentUser != null)
+					{
+						this.currentUser.LastDevice = value;
+					}
 					if (value != null)
 					{
 						device.SetValue(value.Guid.ToString());
@@ -1094,7 +1097,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				// Setting a template requires a user, because the chosen template is stored as
 				// that user's LastTemplate.
-				if (currentUser == null)
+				if (currentUser == null && value != null)
 				{
 					throw new InvalidOperationException("Model.CurrentTemplate - no current user is set");
 				}
