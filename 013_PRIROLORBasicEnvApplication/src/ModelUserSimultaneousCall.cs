@@ -220,7 +220,10 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 			}
 
-			this.waitCall.WaitOne();
+			if (this.nbrModelUsers > 0)
+			{
+				this.waitCall.WaitOne();
+			}
 			
 			return this.indexAnsweredCall;
 		}
