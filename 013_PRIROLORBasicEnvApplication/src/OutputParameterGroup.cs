@@ -377,10 +377,9 @@ namespace PRIROLOR.BasicEnv.Application
                 }
             }
 
-            // The steps run in sequence, not as alternatives. A version 0 setup passes every
-            // block, so the value mapped above is then overwritten by AuxOutputObsolete2, 3, 4 and
-            // 5 in turn, and the last copy wins.
-            if (savedVersion < 2)
+            // Each step handles exactly one saved version, because only the obsolete parameter of
+            // that version holds a loaded value; the others keep their defaults.
+            if (savedVersion == 1)
             {
                 IParameter p = this.Parameters[OutputParameterGroup.AuxOutputObsoleteName2];
                 IParameter pNew = this.Parameters[OutputParameterGroup.AuxOutputName];
@@ -393,7 +392,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // AuxOutputObsolete3 adds Generator and Input to the list, and this step carries a version
             // 2 value forward into AuxOutput.
-            if (savedVersion < 3)
+            if (savedVersion == 2)
             {
                 IParameter p = this.Parameters[OutputParameterGroup.AuxOutputObsoleteName3];
                 IParameter pNew = this.Parameters[OutputParameterGroup.AuxOutputName];
@@ -402,7 +401,7 @@ namespace PRIROLOR.BasicEnv.Application
             }
 
             // AuxOutputObsolete4 adds ToleranceCheck and LatchedToleranceCheck.
-            if (savedVersion < 4)
+            if (savedVersion == 3)
             {
                 IParameter p = this.Parameters[OutputParameterGroup.AuxOutputObsoleteName4];
                 IParameter pNew = this.Parameters[OutputParameterGroup.AuxOutputName];
@@ -412,7 +411,7 @@ namespace PRIROLOR.BasicEnv.Application
 
             // AuxOutputObsolete5 adds OffTrafficNoise. Only a saved version of 5 or higher skips every
             // step and keeps AuxOutput as loaded.
-            if (savedVersion < 5)
+            if (savedVersion == 4)
             {
                 IParameter p = this.Parameters[OutputParameterGroup.AuxOutputObsoleteName5];
                 IParameter pNew = this.Parameters[OutputParameterGroup.AuxOutputName];
