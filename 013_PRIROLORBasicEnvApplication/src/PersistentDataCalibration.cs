@@ -100,6 +100,7 @@ namespace PRIROLOR.BasicEnv.Application
 		internal PersistentDataCalibration(PersistentDataCalibrationHistory calibrationHistory, BKXmlTextReader reader)
 		{
 			this.calibrationHistory = calibrationHistory;
+			this.calibrationTimeZone = new DateTimeZone();
 			// Phase data and residual indices get defaults first, because records may lack these
 			// elements. The defaults are the shared 6 mm tables, not copies.
 			this.phaseCalibrationTimeZone = new DateTimeZone();
@@ -142,7 +143,7 @@ namespace PRIROLOR.BasicEnv.Application
 								case "CalibrationTimeZone":
 									// A time zone element that fails to parse marks the record
 									// invalid and leaves the field unchanged; here that means
-									// calibrationTimeZone stays null.
+									// calibrationTimeZone keeps its default.
 									try
 									{
 										this.calibrationTimeZone = new DateTimeZone(reader);
