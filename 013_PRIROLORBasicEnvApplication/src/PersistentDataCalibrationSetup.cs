@@ -86,12 +86,16 @@ namespace PRIROLOR.BasicEnv.Application
                                 case ("Calibrator"):
                                     {
                                         // The calibrator constructor reads its own content from
-                                        // the reader. The depth count stays right only if that
-                                        // constructor stops on the Calibrator end tag, which the
-                                        // next loop iteration then counts.
+                                        // the reader. When that constructor stops on the
+                                        // Calibrator end tag, the read loop would skip past it,
+                                        // so it is counted here.
                                         PersistentDataCalibrator calibrator = new PersistentDataCalibrator(calibrationSetup, reader);
                                         calibrators.Add(calibrator);
                                         isValid &= calibrator.IsValid;
+                                        if (reader.NodeType == XmlNodeType.EndElement)
+                                        {
+                                            depth--;
+                                        }
                                     }
                                     break;
                             }
