@@ -20,6 +20,7 @@ namespace PRIROLOR.BasicEnv.Application
         protected bool isBuffered = false;
 
         private IStorageFolder functionFolder;
+        private bool usesProjectFolder = false;
 
         internal PersistentDataFunctionCollection parentFunctionCollection;
 
@@ -37,6 +38,7 @@ namespace PRIROLOR.BasicEnv.Application
             this.parentFunctionProject = parentFunctionProject;
 
             this.functionFolder = projectFolder;
+            this.usesProjectFolder = true;
 
             this.storageFolder = projectFolder;
         }
@@ -144,8 +146,9 @@ namespace PRIROLOR.BasicEnv.Application
 
         #region Path
         /// <summary>
-        /// The path is built once from the parent project path and the folder name and then cached
-        /// in nodePath. A function without a parent project has no path and throws.
+        /// The path is built once from the parent project path and the folder name, or the given
+        /// name for a function without a folder of its own, and then cached in nodePath. A function
+        /// without a parent project has no path and throws.
         /// </summary>
         public override string Path
         {
@@ -161,7 +164,7 @@ namespace PRIROLOR.BasicEnv.Application
                         if (parentFunctionProject == null)
                             throw new InvalidOperationException("PersitentDataFunction Path");
 
-                        nodePath = parentFunctionProject.Path + @"\" + storageFolder.Name;
+                        nodePath = parentFunctionProject.Path + @"\" + (usesProjectFolder ? Name : storageFolder.Name);
                     }
                     return nodePath;
                 }
