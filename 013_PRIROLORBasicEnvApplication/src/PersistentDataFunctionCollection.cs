@@ -122,8 +122,17 @@ namespace PRIROLOR.BasicEnv.Application
         {
             lock (lockCollection)
             {
-                hashTableName.Remove(obj.Name.ToLower(CultureInfo.InvariantCulture));
-                hashTableName.Add(newName.ToLower(CultureInfo.InvariantCulture), obj);
+                string oldKey = obj.Name.ToLower(CultureInfo.InvariantCulture);
+                hashTableName.Remove(oldKey);
+                try
+                {
+                    hashTableName.Add(newName.ToLower(CultureInfo.InvariantCulture), obj);
+                }
+                catch (ArgumentException)
+                {
+                    hashTableName[oldKey] = obj;
+                    throw;
+                }
             }
         }
 
@@ -143,9 +152,19 @@ namespace PRIROLOR.BasicEnv.Application
 				{
                     // The old entry's name key is removed first, so a new value with the same name
                     // does not make Hashtable.Add throw for a duplicate key.
-                    hashTableName.Remove(((IPersistentDataFunction)InnerList[index]).Name.ToLower(CultureInfo.InvariantCulture));
+                    IPersistentDataFunction oldValue = (IPersistentDataFunction)InnerList[index];
+                    string oldKey = oldValue.Name.ToLower(CultureInfo.InvariantCulture);
+                    hashTableName.Remove(oldKey);
 
-                    hashTableName.Add(value.Name.ToLower(CultureInfo.InvariantCulture), value);
+                    try
+                    {
+                        hashTableName.Add(value.Name.ToLower(CultureInfo.InvariantCulture), value);
+                    }
+                    catch (ArgumentException)
+                    {
+                        hashTableName[oldKey] = oldValue;
+                        throw;
+                    }
 
 					InnerList[index] = value;
 				}
