@@ -538,13 +538,13 @@ namespace PRIROLOR.BasicEnv.Application
                     throw new ArgumentOutOfRangeException("CreateProject: Invalid name: '" + projectName + "'");
 
                 // Here the prefix is added before the duplicate check, unlike in CreateJobBegin.
-                // The collection is keyed by the bare name, so this lookup can miss an existing
-                // project.
+                // The collection is keyed by the bare name, so the lookup goes through GetProject,
+                // which removes the prefix.
                 projectName = (hidden ? HiddenPrefix : "") + projectName;
 
                 // Check if Project with the same name does not already exist
                 IPersistentDataProjectCollection existingProjects = Projects;
-                if (existingProjects[projectName] != null)
+                if (GetProject(projectName) != null)
                     throw new ArgumentException("CreateProject: Project already exists: " + projectName);
                 // Create a folder for the new project
                 string folderName = GetFolderName(PersistentDataObjectType.Project, projectName, "", false);
@@ -613,7 +613,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // Check if Project with the same name does not already exist
                 IPersistentDataProjectCollection existingProjects = Projects;
-                if (existingProjects[projectName] != null)
+                if (GetProject(projectName) != null)
                     throw new ArgumentException("CreateProject: Project already exists: " + projectName);
                 // Create a folder for the new project
                 string folderName = GetFolderName(PersistentDataObjectType.Project, projectName, "", false);
@@ -645,7 +645,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 // Check if Project with the same name does not already exist
                 IPersistentDataProjectCollection existingProjects = Projects;
-                if (existingProjects[projectName] != null)
+                if (GetProject(projectName) != null)
                     throw new ArgumentException("CreateProject: Project already exists: " + projectName);
 
                 // Create a folder for the new project
@@ -693,7 +693,8 @@ namespace PRIROLOR.BasicEnv.Application
             string suspendFolder = System.IO.Path.Combine(SuspendedProjectsDirectory, guid + "\\" + System.IO.Path.GetFileName(deviceFolder));
             if (Directory.Exists(suspendFolder))
             {
-                Directory.Delete(deviceFolder, true);
+                if (Directory.Exists(deviceFolder))
+                    Directory.Delete(deviceFolder, true);
                 // Forces collection, pending finalizers and message processing so that lingering
                 // handles on the deleted folder are released before the move.
                 GC.Collect();
