@@ -46,8 +46,13 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		protected internal virtual void Rename(IPersistentDataJob obj, string newName)
 		{
-			this.hashTableName.Remove(obj.Name.ToLower(CultureInfo.InvariantCulture));
-			this.hashTableName.Add(newName.ToLower(CultureInfo.InvariantCulture), obj);
+			string oldKey = obj.Name.ToLower(CultureInfo.InvariantCulture);
+			string newKey = newName.ToLower(CultureInfo.InvariantCulture);
+			if (oldKey != newKey)
+			{
+				this.hashTableName.Add(newKey, obj);
+				this.hashTableName.Remove(oldKey);
+			}
 		}
 
 		public virtual IPersistentDataJobEnumerator GetEnumerator()
