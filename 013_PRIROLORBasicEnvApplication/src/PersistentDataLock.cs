@@ -27,7 +27,7 @@ namespace PRIROLOR.BasicEnv.Application
             this.lockedObject = lockedObject;
 
             // The lock is created already held. The caller must call Unlock or Dispose, or the
-            // finalizer will throw.
+            // finalizer will report an error.
             this.isLocked = true;
         }
 		#region ILock Members
@@ -74,7 +74,7 @@ namespace PRIROLOR.BasicEnv.Application
 			this.Dispose(true);
 		}
 		/// <summary>
-		/// Actual dispose implementation. If the lock is still locked when called from the finalizer it throws an InvalidOperationException.
+		/// Actual dispose implementation. If the lock is still locked when called from the finalizer it reports an error through the trace listeners.
 		/// </summary>
 		/// <param name="disposing">True if being disposed by program</param>
 		public void Dispose(bool disposing)
@@ -91,11 +91,11 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						this.Unlock();
 					}
-					// This throws only when called from the finalizer, because the disposing path
+					// This reports only when called from the finalizer, because the disposing path
 					// has just unlocked.
 					if (this.isLocked)
 					{
-						throw new System.InvalidOperationException("PersistentDataLock: Lock was not unlocked before object was garbage collected! Locktype is " + this.lockType.ToString());
+						System.Diagnostics.Trace.TraceError("PersistentDataLock: Lock was not unlocked before object was garbage collected! Locktype is " + this.lockType.ToString());
 					}
 				}
 			}
