@@ -118,13 +118,13 @@ namespace PRIROLOR.BasicEnv.Application {
 		/// </summary>
 		protected void GetNodeNameAndTemplateType(string folderName, out string nodeName, out string templateTypeName, out bool isValid) {
 			if (folderName.EndsWith(JobFolderExtension)) {
-				// Replace removes every occurrence of the extension, not only the trailing one.
-				nodeName			= folderName.Replace(JobFolderExtension, "");
+				// Only the trailing extension is removed.
+				nodeName			= folderName.Substring(0, folderName.Length - JobFolderExtension.Length);
 				templateTypeName	= null;
 				isValid				= true;
 			}
 			else if (folderName.EndsWith(ProjectFolderExtension)) {
-				string s			= folderName.Replace(ProjectFolderExtension, "");
+				string s			= folderName.Substring(0, folderName.Length - ProjectFolderExtension.Length);
 				// The type is taken after the last dot, so node names may contain dots. A leading
 				// dot, or no dot at all, is rejected.
 				int dotIndex		= s.LastIndexOf('.');
@@ -144,7 +144,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				}
 			}
 			else if (folderName.EndsWith(FunctionFolderExtension)) {
-				nodeName				= folderName.Replace(FunctionFolderExtension, "");
+				nodeName				= folderName.Substring(0, folderName.Length - FunctionFolderExtension.Length);
 				templateTypeName		= null;
 				isValid					= true;
 			}
