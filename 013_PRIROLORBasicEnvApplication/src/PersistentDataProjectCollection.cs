@@ -107,9 +107,13 @@ namespace PRIROLOR.BasicEnv.Application
 		{	
 			// Uses the name the project still has, so call this before the project's Name changes;
 			// afterwards the old key could not be found.
-			hashTableName.Remove(obj.Name.ToLower(CultureInfo.InvariantCulture));
-			
-			hashTableName.Add(newName.ToLower(CultureInfo.InvariantCulture),obj);		
+			string oldKey = obj.Name.ToLower(CultureInfo.InvariantCulture);
+			string newKey = newName.ToLower(CultureInfo.InvariantCulture);
+			if (oldKey != newKey)
+			{
+				hashTableName.Add(newKey,obj);
+				hashTableName.Remove(oldKey);
+			}
 		}
 
 
@@ -160,6 +164,20 @@ namespace PRIROLOR.BasicEnv.Application
 			// Reorders only the list; the name index needs no update because keys do not depend on
 			// position.
 			InnerList.Sort(comparer);
+		}
+
+
+		protected override
+		void OnClearComplete()
+		{
+			hashTableName.Clear();
+		}
+
+
+		protected override
+		void OnRemoveComplete(int index, object value)
+		{
+			hashTableName.Remove(((IPersistentDataProject)value).Name.ToLower(CultureInfo.InvariantCulture));
 		}
 		
 		
