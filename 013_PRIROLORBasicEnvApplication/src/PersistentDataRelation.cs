@@ -72,14 +72,13 @@ namespace PRIROLOR.BasicEnv.Application
 
 		#region Protected Methods
 		/// <summary>
-		/// For example, "Run1.M" gives "Run1". A name containing ".M" elsewhere loses that too,
-		/// because Replace removes every occurrence.
+		/// For example, "Run1.M" gives "Run1". Only the trailing ".M" is removed.
 		/// </summary>
 		protected void GetNodeName(string folderName, out string nodeName, out bool isValid)
 		{
 			if (folderName.EndsWith(RelationFolderExtension))
 			{
-				nodeName = folderName.Replace(RelationFolderExtension, "");
+				nodeName = folderName.Substring(0, folderName.Length - RelationFolderExtension.Length);
 				isValid = true;
 				return;
 			}
@@ -461,7 +460,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// An existing relation with the target name (compared case-insensitively) is deleted
 			// first, so the move overwrites it. This happens outside the lock.
 			IPersistentDataRelation oldRelation = ((PersistentDataRelationCollection)parentFunction.Relations)[newName];
-			if (oldRelation!=null)
+			if (oldRelation!=null && !object.ReferenceEquals(oldRelation, this))
 				oldRelation.Delete();
 
 			// Move relation
