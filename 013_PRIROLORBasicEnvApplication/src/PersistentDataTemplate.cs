@@ -1273,8 +1273,8 @@ namespace PRIROLOR.BasicEnv.Application
                 // skip till we reached the title stuff
                 string tagname = reader.Name;
                 // Skips forward until the reader is positioned on the first Title or LocalTitle
-                // element. If the file has neither, Read eventually fails or loops at end of file,
-                // and the catch below falls back to the node name.
+                // element. If the file has neither, Read throws at end of file, and the catch
+                // below falls back to the node name.
                 while (tagname != "Title" && tagname != "LocalTitle")
                 {
                     reader.Read();
@@ -1391,14 +1391,19 @@ namespace PRIROLOR.BasicEnv.Application
                 {
                     case XmlNodeType.Element:
                         writer.WriteStartElement(reader.Name);
+                        if (reader.IsEmptyElement) writer.WriteEndElement();
                         break;
                     case XmlNodeType.EndElement:
                         writer.WriteEndElement();
                         if (reader.Name == "Application") loop = true;
                         break;
+                    case XmlNodeType.Text:
+                        // The reader has decoded the entities, so the text is escaped again.
+                        writer.WriteString(reader.Value);
+                        break;
                     default:
-                        // Text, whitespace and other nodes are copied unescaped, so they keep the
-                        // exact form they had in the source.
+                        // BKXmlTextReader yields only elements, end tags and text; any other
+                        // node would be copied unescaped.
                         writer.WriteRaw(reader.Value);
                         break;
                 }
