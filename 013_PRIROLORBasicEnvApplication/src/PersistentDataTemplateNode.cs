@@ -154,8 +154,8 @@ namespace PRIROLOR.BasicEnv.Application
       if (obj.GetType () != GetType ())
         return (false);
       node = (PersistentDataTemplateNode)obj;
-      // Nodes are equal when they have the same concrete type and storage path. GetHashCode stays
-      // reference-based, so equal nodes can hash differently in hashed collections.
+      // Nodes are equal when they have the same concrete type and storage path. GetHashCode is
+      // derived from the storage path, so equal nodes hash alike in hashed collections.
       if (storageFolder.FullPath != node.storageFolder.FullPath)
         return (false);
       return (true);
@@ -164,7 +164,9 @@ namespace PRIROLOR.BasicEnv.Application
 
     public override int GetHashCode ()
     {
-      return (base.GetHashCode ());
+      if (storageFolder == null)
+        return (GetType ().GetHashCode ());
+      return (storageFolder.FullPath.GetHashCode ());
     }
 
 
@@ -323,18 +325,17 @@ namespace PRIROLOR.BasicEnv.Application
       {
         OnChanged (objectType, this, PersistentDataTemplateFolderEventType.AnnotationDeleted, oldFullPath, annotation.UserObject);
         // topNodeDeleted is set while a whole subtree is being deleted; the "directly deleted"
-        // events fire only when this annotation was deleted on its own. For folders this and the
-        // check below both fire, so a folder raises two direct-delete events with different event
-        // types.
+        // events fire only when this annotation was deleted on its own. Folders raise only the
+        // folder event type here.
         if (topNodeDeleted == null)
           OnChanged (objectType, this, PersistentDataTemplateFolderEventType.AnnotationDirectlyDeleted, oldFullPath, annotation.UserObject);
       }
       else
       {
         OnChanged (objectType, this, PersistentDataTemplateEventType.AnnotationDeleted, oldFullPath, annotation.UserObject);
+        if (topNodeDeleted == null)
+          OnChanged (objectType, this, PersistentDataTemplateEventType.AnnotationDirectlyDeleted, oldFullPath, annotation.UserObject);
       }
-      if (topNodeDeleted == null)
-        OnChanged (objectType, this, PersistentDataTemplateEventType.AnnotationDirectlyDeleted, oldFullPath, annotation.UserObject);
     }
 
 
