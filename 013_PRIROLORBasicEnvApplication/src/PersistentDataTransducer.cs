@@ -284,6 +284,11 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				this.IsValid = false;
 			}
+			catch(InvalidOperationException)
+			{
+				// BKXmlTextReader reports malformed XML this way.
+				this.IsValid = false;
+			}
 			finally
 			{
 				if(reader != null)
@@ -310,8 +315,9 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				lock(this.PersistentData.LockObject)
 				{
-					if(this.calibrationHistory == null ||
-						!this.calibrationHistory.IsAlive)
+					PersistentDataCalibrationHistory ch = (this.calibrationHistory == null) ? null :
+						(PersistentDataCalibrationHistory) this.calibrationHistory.Target;
+					if(ch == null)
 					{
 						// Get the calibration file
 						string calibrationFile = this.filename.Replace("Trans", "Calib");
@@ -322,12 +328,12 @@ namespace PRIROLOR.BasicEnv.Application
 								!this.transducerDatabase.StorageFolder.Device.IsReadOnly))
 							file = this.transducerDatabase.StorageFolder.CreateFile(calibrationFile);
 						// Create a new calibration history
-						PersistentDataCalibrationHistory ch = new PersistentDataCalibrationHistory(this, file);
+						ch = new PersistentDataCalibrationHistory(this, file);
 						this.calibrationHistory = new WeakReference(ch);
 					}
-					// The strong local reference keeps the new history alive until this return, so
-					// Target cannot be null for a freshly built one.
-					return (PersistentDataCalibrationHistory) this.calibrationHistory.Target;
+					// The strong local reference is returned, so the history cannot be collected
+					// before the caller receives it.
+					return ch;
 				}
 			}
 		}
