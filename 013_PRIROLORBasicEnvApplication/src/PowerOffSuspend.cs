@@ -214,6 +214,10 @@ namespace PRIROLOR.BasicEnv.Application
 			Model.LogMessage("PowerOffSuspend - Power key down, model state: '{0}'", this.model.StateMachine.CurrentState.ToString());
 			lock (this)
 			{
+				if (this.eventPowerOffSuspend == null)
+				{
+					return;
+				}
 				// A new press always restarts the cycle, even in the middle of a countdown. The
 				// worker then resets the key-down tick and the shown values.
 				this.statePowerOffSuspend = PowerOffSuspendMode.PowerOffSuspendStart;
@@ -314,6 +318,13 @@ namespace PRIROLOR.BasicEnv.Application
 							// Cancel clears the active timer.
 							this.model.Timers.ActiveTimer = -1;
 							newState = PowerOffSuspendMode.None;
+							lock (this)
+							{
+								if (this.statePowerOffSuspend == PowerOffSuspendMode.PowerOffSuspendEnd)
+								{
+									this.statePowerOffSuspend = PowerOffSuspendMode.None;
+								}
+							}
 							this.model.StateMachine.DoTransition(ModelStateTransition.TurnOffNotConfirmed);
 						}
 					}
