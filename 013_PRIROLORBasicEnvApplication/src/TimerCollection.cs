@@ -71,6 +71,20 @@ namespace PRIROLOR.BasicEnv.Application
             InnerList.Sort(new TimerComparer());
         }
 
+        /// <summary>
+        /// Keeps the hashtable in step when the inherited Clear is used.
+        /// </summary>
+        protected override void OnClearComplete() {
+            hashTableName.Clear();
+        }
+
+        /// <summary>
+        /// Keeps the hashtable in step when the inherited RemoveAt is used.
+        /// </summary>
+        protected override void OnRemoveComplete(int index, object value) {
+            hashTableName.Remove(((TimerControl.TimerInformation)value).ID);
+        }
+
         #region Constructor
         public TimerCollection() {
             hashTableName =new Hashtable();
