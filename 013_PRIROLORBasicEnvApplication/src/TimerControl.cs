@@ -344,8 +344,9 @@ namespace PRIROLOR.BasicEnv.Application
                 // ActiveTimer is an index into the name-sorted list, so adding or removing a timer
                 // after FindFirstActiveTimer can shift it onto another timer, or past the end,
                 // where the indexer returns null.
-                if (ActiveTimer != -1)
-                    return this[ActiveTimer].UseTemplate;
+                TimerInformation timer = (ActiveTimer != -1) ? this[ActiveTimer] : null;
+                if (timer != null)
+                    return timer.UseTemplate;
 
                 return "";
             }
@@ -356,8 +357,9 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         public string ActiveTimerUser {
             get {
-                if (ActiveTimer != -1)
-                    return this[ActiveTimer].User;
+                TimerInformation timer = (ActiveTimer != -1) ? this[ActiveTimer] : null;
+                if (timer != null)
+                    return timer.User;
 
                 return "";
             }
@@ -379,8 +381,9 @@ namespace PRIROLOR.BasicEnv.Application
         /// </summary>
         public TimeSpan ActiveTimerPresetTime {
             get {
-                if (ActiveTimer != -1)
-                    return this[ActiveTimer].PresetTime;
+                TimerInformation timer = (ActiveTimer != -1) ? this[ActiveTimer] : null;
+                if (timer != null)
+                    return timer.PresetTime;
                 else
                     return new TimeSpan(0);
             }
