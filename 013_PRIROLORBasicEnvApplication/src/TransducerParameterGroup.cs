@@ -338,7 +338,7 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters.Add(p);
 
                 // Version 3 block. In SetupLoaded, the deviation and status defaults are filled in
-                // under the Version < 2 check together with the version 2 levels.
+                // under the savedVersion < 2 check together with the version 2 levels.
                 Version = 3;
                 p = ParameterFactory.CreateScalarParameter(CICDeviationFromReferenceName + channelName, ParameterDataType.Double, double.MinValue);
                 p.UnitOutput = ModelUnits.UnitdB; p.Unit = ModelUnits.UnitdB100;
@@ -475,7 +475,7 @@ namespace PRIROLOR.BasicEnv.Application
             }
 
             // if loading parameters from an older version, use default values where they do not exist
-            if (Version < 2)
+            if (savedVersion < 2)
             {
                 Parameters[CICReferenceLevelName + channelName].Value = Parameters[CICReferenceLevelName + channelName].DefaultValue;
                 Parameters[CICReferenceTimeZoneName + channelName].Value = Parameters[CICReferenceTimeZoneName + channelName].DefaultValue;
@@ -488,22 +488,22 @@ namespace PRIROLOR.BasicEnv.Application
                 Parameters[CICDeviationFromReferenceName + channelName].Value = Parameters[CICDeviationFromReferenceName + channelName].DefaultValue;
                 Parameters[CICStatusName + channelName].Value = Parameters[CICStatusName + channelName].DefaultValue;
             }
-            if (Version < 4)
+            if (savedVersion < 4)
             {
                 Parameters[MicrophonePartName + channelName].Value = Parameters[MicrophonePartName + channelName].DefaultValue;
             }
-            if (Version < 5)
+            if (savedVersion < 5)
             {
                 Parameters[AcousticPhaseCorrectionHFName + channelName].Value = Parameters[AcousticPhaseCorrectionHFName + channelName].DefaultValue;
                 Parameters[AcousticPhaseCorrectionLFName + channelName].Value = Parameters[AcousticPhaseCorrectionLFName + channelName].DefaultValue;
                 Parameters[PressureResidualIntensityIndexOctavesName + channelName].Value = Parameters[PressureResidualIntensityIndexOctavesName + channelName].DefaultValue;
                 Parameters[PressureResidualIntensityIndexThirdOctaveName + channelName].Value = Parameters[PressureResidualIntensityIndexThirdOctaveName + channelName].DefaultValue;
             }
-            if (Version < 6)
+            if (savedVersion < 6)
             {
                 Parameters[PhaseCalibrationTimeName + channelName].Value = Parameters[PhaseCalibrationTimeName + channelName].DefaultValue;
             }
-            if (Version < 7)
+            if (savedVersion < 7)
             {
                 // Older settings count as not calibrated.
                 Parameters[IsCalibratedName + channelName].Value = false;
