@@ -104,6 +104,11 @@ namespace PRIROLOR.BasicEnv.Application
             }
 
             string newFirmwareVersionForDisplay = GetXmlInfo(redirectedUrl, "package.bin", "VersionForDisplay", 2);
+            if (newFirmwareVersionForDisplay == null)
+            {
+                model.SystemParameters["UpgradeState"].Value = false;
+                return;
+            }
 
             //Verify that is a beta build
             if (newFirmwareVersionForDisplay.Contains("Beta") == true)
@@ -363,6 +368,11 @@ namespace PRIROLOR.BasicEnv.Application
             }
 
             string newFirmwareVersionForDisplay = GetXmlInfo(redirectedUrl, "package.bin", "VersionForDisplay", 2);
+            if (newFirmwareVersionForDisplay == null)
+            {
+                model.SystemParameters["UpgradeState"].Value = false;
+                return;
+            }
 
             //Verify that is a beta build
             if (newFirmwareVersionForDisplay.Contains("Beta") == true)
