@@ -572,7 +572,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 devices = new PersistentDataDeviceCollectionRemote();
 
-                for (int i = 0; i < userDevicesPath.Length; i++)
+                for (int i = 0; userDevicesPath != null && i < userDevicesPath.Length; i++)
                 {
                     // Each device path from the service becomes its own remote device with this
                     // user as parent.
