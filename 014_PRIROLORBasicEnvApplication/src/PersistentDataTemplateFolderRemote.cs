@@ -153,7 +153,7 @@ namespace PRIROLOR.BasicEnv.Application
             // with a caller reading the caches.
             lock (persistentData.lockObject)
             {
-                if (objectType == (int)PersistentDataObjectType.TemplateFolder)
+                if (!isDeleted && objectType == (int)PersistentDataObjectType.TemplateFolder)
                 {
                     // A Renamed event is matched on the old path, because FullPath still uses the
                     // old name until the Renamed case below replaces it. The && binds tighter than
@@ -163,8 +163,8 @@ namespace PRIROLOR.BasicEnv.Application
                         // The matching node is handed back to whoever raised the event through the
                         // ref argument.
                         persistentDataObject = this;
-                        // Deleted, Moved and TemplateDeleted rebuild the child-folder cache.
-                        // TemplateCreated, TemplateMoved and TemplateRenamed rebuild the template
+                        // Deleted and Moved rebuild the child-folder cache. TemplateCreated,
+                        // TemplateDeleted, TemplateMoved and TemplateRenamed rebuild the template
                         // cache.
                         switch ((PersistentDataTemplateFolderEventType)eventType)
                         {
@@ -183,7 +183,7 @@ namespace PRIROLOR.BasicEnv.Application
                                 ReloadTemplates();
                                 break;
                             case PersistentDataTemplateFolderEventType.TemplateDeleted:
-                                ReloadTemplateFolders();
+                                ReloadTemplates();
                                 break;
                             case PersistentDataTemplateFolderEventType.TemplateMoved:
                                 ReloadTemplates();
@@ -363,7 +363,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 string[] templatePathes = persistentDataFacade.TemplateCollection(ParentUserName, ParentPath);
                 templates = new PersistentDataTemplateCollectionRemote();
-                for (int index = 0; index < templatePathes.Length; index++)
+                for (int index = 0; templatePathes != null && index < templatePathes.Length; index++)
                 {
                     templates.AddTemplate(new PersistentDataTemplateRemote(this.persistentDataFacade, persistentData, parent, templatePathes[index], this));
                 }
@@ -500,7 +500,7 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 string[] templateFolderPathes = persistentDataFacade.UserTemplateFolderCollection(ParentUserName, ParentPath);
                 templateFolders = new PersistentDataTemplateFolderCollectionRemote();
-                for (int index = 0; index < templateFolderPathes.Length; index++)
+                for (int index = 0; templateFolderPathes != null && index < templateFolderPathes.Length; index++)
                 {
                     templateFolders.AddTemplateFolder(new PersistentDataTemplateFolderRemote(this.persistentDataFacade, persistentData, parent, templateFolderPathes[index], this));
                 }
