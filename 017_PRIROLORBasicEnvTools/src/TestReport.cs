@@ -15,6 +15,7 @@ namespace PRIROLOR.BasicEnv.Tools
         public event TestErrorHandler OnTestFailed;
 
         string s;
+        StringBuilder pending = new StringBuilder();
 
         TextBox textBox;
         Control control;
@@ -68,7 +69,7 @@ namespace PRIROLOR.BasicEnv.Tools
                     return;
             }
 
-            // The shared field s is built, displayed and written under one lock, so log calls from
+            // The shared field s is built, queued for display and written under one lock, so log calls from
             // other threads cannot swap the text between these steps.
             lock (this)
             {
@@ -88,15 +89,18 @@ namespace PRIROLOR.BasicEnv.Tools
                 if (!description.EndsWith("\r\n"))
                     s += "\r\n";
 
-                // Invoke blocks until the UI thread has appended s, which keeps s stable until the
-                // display is done.
-                control.Invoke(outputString);
+                // The text is queued here and appended by the UI thread in the same order.
+                lock (pending)
+                    pending.Append(s);
 
                 if (logToCf)
                     WriteLogFile(cfFilename);
                 if (logToSd)
                     WriteLogFile(sdFilename);
             }
+
+            // Invoke runs outside the lock, so the UI thread is never waited on while the lock is held.
+            control.Invoke(outputString);
         }
 
         public bool LogToCf
@@ -143,7 +147,13 @@ namespace PRIROLOR.BasicEnv.Tools
 
         private void OutputString(Object sender, EventArgs e)
         {
-            textBox.Text += s;
+            string text;
+            lock (pending)
+            {
+                text = pending.ToString();
+                pending.Length = 0;
+            }
+            textBox.Text += text;
             // Trimming keeps the last 4800 characters once the text passes 5000; for example, 5100
             // characters become 4800 after 300 are removed from the front.
             if (textBox.Text.Length > 5000)
