@@ -71,6 +71,7 @@ namespace PRIROLOR.BasicEnv.Communication
 			}
 			catch(Exception )
 			{
+				errorFlag = true;
 				if(dirFileStream!=null)
 				{
 					dirFileStream.Close();
