@@ -104,7 +104,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				{
 					// Taps are converted to Q15 by scaling by 32768, so 0.5 becomes 16384 and
 					// -0.25 becomes -8192. The taps array must hold at least 6 * numBiQuad values.
-					pTaps[i] = (short) Math.Round(taps[i] * 32768F);
+					pTaps[i] = (short) Math.Min(Math.Round(taps[i] * 32768F), (double) Int16.MaxValue);
 				}
 
 				// Add scaling factor for all bi-quads (in case of first-order sections, order >= 1, only two taps and a scale factor is used. The last
@@ -257,7 +257,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				{
 					// Same Q15 scaling as the IIR taps. The taps array must hold at least order
 					// values.
-					pTaps[i] = (short) Math.Round(taps[i] * 32768F);
+					pTaps[i] = (short) Math.Min(Math.Round(taps[i] * 32768F), (double) Int16.MaxValue);
 				}
 
 				// Store length of delay line
@@ -272,7 +272,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				{
 					for(i = 0; i < tmpDelayLineLength; i++)
 					{
-						pDelayLine[i] = (short) Math.Round(delayLine[i] * 32768F);
+						pDelayLine[i] = (short) Math.Min(Math.Round(delayLine[i] * 32768F), (double) Int16.MaxValue);
 					}
 				}
 				// If no delay line is specified, fill it with zeroes to
