@@ -85,8 +85,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 			if (this.IsActive == false)
 				this.IsActive = true;
 
-			// Both gaining and losing activity pass -1 to clear the native selection, but the
-			// managed selected field is left as it was.
+			// Both gaining and losing activity pass -1 to clear the native selection; gaining
+			// activity leaves the managed selected field as it was.
 			if (CppExternal.CppSetBoxSurfaceSelected(this.cppControl, -1) == 0)
 				throw new InvalidOperationException("Could not set the swlected surface for box");
 		}
@@ -98,6 +98,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 
 			if (CppExternal.CppSetBoxSurfaceSelected(this.cppControl, -1) == 0)
 				throw new InvalidOperationException("Could not set the swlected surface for box");
+
+			selected = BoxSurface.Undefined;
 		}
 
 		private void SetWidth(float value)
