@@ -215,27 +215,33 @@ namespace PRIROLOR.BasicEnv.Presentation
 		}
 
 		/// <summary>
-		/// The text is not cached, so the Text getter returns null no matter what was set.
+		/// The text is cached only after the native call succeeds, so the Text getter returns it.
 		/// </summary>
 		private void SetText(string text)
 		{
 			if (CppExternal.CppSetBoxSurfaceText(this.box.Control, (int)this.boxSurface, text) == 0)
 				throw new InvalidOperationException("Could not set value for the box surface");
+
+			this.text = text;
 		}
 
 		/// <summary>
-		/// The value is not cached either; the Value getter always returns the field's default, 0.
+		/// The value is cached too, only after the native call succeeds; the Value getter returns it.
 		/// </summary>
 		private void SetValue(float value)
 		{
 			if (CppExternal.CppSetBoxSurfaceValue(this.box.Control, (int)this.boxSurface, value) == 0)
 				throw new InvalidOperationException("Could not set value for the box surface");
+
+			this.value = value;
 		}
 
 		private void SetValueAndDirection(float value, short direction)
 		{
 			if (CppExternal.CppSetBoxSurfaceValueAndDirection(this.box.Control, (int)this.boxSurface, value, direction) == 0)
 				throw new InvalidOperationException("Could not set value for the box surface");
+
+			this.value = value;
 		}
 
 		private void SetSmiley(Smiley value)
