@@ -480,12 +480,13 @@ namespace PRIROLOR.BasicEnv.Presentation
 			int x = ((System.Windows.Forms.MouseEventArgs)e).X;
 			int y = ((System.Windows.Forms.MouseEventArgs)e).Y;
 			// Rows start 20 pixels down and are 15 pixels high, so y = 50 gives line 2; anything
-			// outside lines 0 to 17 throws rather than moving the cursor.
-			cursorAtLine = (y - 20) / 15;
-			if (cursorAtLine < 0 || cursorAtLine > 17)
+			// outside lines 0 to 17 is ignored rather than moving the cursor.
+			int clickedLine = (y - 20) / 15;
+			if (clickedLine < 0 || clickedLine > 17)
 			{
-				throw new System.InvalidOperationException("Click at illegal position of CppScrollLabel");
+				return;
 			}
+			cursorAtLine = clickedLine;
 			bool isSmiley = false;
 			switch (tableType)
 			{
@@ -588,7 +589,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 					offset += step;
 					scroll++;
 				}
-				if (scroll >= scrollSteps)
+				if (scroll >= scrollSteps && scrollSteps > 0)
 				{
 					offset = noOfValues - noOfRows;
 					scroll = scrollSteps;
@@ -868,7 +869,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{
 			// Left and right only jump between the two wrapped halves; without wrap they return
 			// false.
-			if (wrap && cursorAtLine < noOfRows)
+			if (wrap && cursorAtLine < noOfRows && cursorAtLine + noOfRows < noOfValues)
 			{
 				cursorAtLine += noOfRows;
 				cursorPos = cursorAtLine;
