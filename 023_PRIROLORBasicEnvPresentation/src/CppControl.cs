@@ -1197,7 +1197,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			inRect.right = r.Right;
 			inRect.bottom = r.Bottom;
 			outRect = new RECT();
-			if (CppExternal.CppRectangleToClient(cppControl, ref inRect, ref outRect) == 0)
+			if (CppExternal.CppRectangleToScreen(cppControl, ref inRect, ref outRect) == 0)
 			{
 				throw new InvalidOperationException("Could not translate a rectangle in client coordinates to screen coordinates for a C++ control");
 			}
