@@ -147,7 +147,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			MaxDisplayFrequency = 0;
 			freqResolution = 0;
 			displayResolution = 0;
-
+			GetOctaveFrequencies();
 		}// End of Constructor
 
 		/// <summary>
@@ -168,8 +168,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			MaxDisplayFrequency = 0;
 			freqResolution = 0;
 			displayResolution = 0;
-			// Only this constructor fills the octave tables. An axis built with the Form
-			// constructor has all-zero 1/6, 1/12 and 1/24 tables.
+			// Both constructors fill the 1/6, 1/12 and 1/24 octave tables.
 			GetOctaveFrequencies();
 		}// End of Constructor
 		#endregion
@@ -658,9 +657,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 			realMinValue = minDisplayFrequency;
 			realMaxValue = maxDisplayFrequency;
 			SetTickMarkValues(minDisplayFrequency, maxDisplayFrequency);
-			// OnXAxisScroll is raised directly, so it throws if no handler is attached. The same
-			// applies to OnXAxisExpand and OnXAxisCompress.
-			OnXAxisScroll(this,null);
+			// OnXAxisScroll is raised only when a handler is attached. The same applies to
+			// OnXAxisExpand and OnXAxisCompress.
+			if(OnXAxisScroll != null) OnXAxisScroll(this,null);
 		}// End of PerformScrolling
 		#endregion
 
@@ -733,7 +732,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			AdjustTotalNumberOfLines("Expand",ref totalLinesForExpansion);
 			AdjustParametersForExpandCompress("Expand", startLineToExpand, endLineToExpand, totalLinesForExpansion); 				
 			
-			OnXAxisExpand(this,new ExpandCompressArgs("Expand"));
+			if(OnXAxisExpand != null) OnXAxisExpand(this,new ExpandCompressArgs("Expand"));
 		}// End of Expand
 		
 		/// <summary>
@@ -796,7 +795,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				TotalNoOfDisplayFFTLines = TotalNoOfFFTLines;
 				AdjustParametersForExpandCompress("Compress", MinDisplayFFTLineNumber, MaxDisplayFFTLineNumber, TotalNoOfFFTLines);
 				isExpanded = false;
-				OnXAxisCompress(this,new ExpandCompressArgs("Compress"));
+				if(OnXAxisCompress != null) OnXAxisCompress(this,new ExpandCompressArgs("Compress"));
 			}
 			else if(("Compress" == action) && (TotalNoOfDisplayFFTLines < TotalNoOfFFTLines))
  			{
@@ -807,7 +806,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				{
 					isExpanded = false;
 				}
-				OnXAxisCompress(this,new ExpandCompressArgs("Compress"));
+				if(OnXAxisCompress != null) OnXAxisCompress(this,new ExpandCompressArgs("Compress"));
 			}
 		}// End of Compress
 
