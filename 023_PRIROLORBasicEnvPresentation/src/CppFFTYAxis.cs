@@ -721,7 +721,7 @@ public class CppFFTYAxis : CppAxis
                     // negative peaks, % keeps the sign, so -43 becomes -40.
                     tempModulus=value%10;
                     if(tempModulus != 0)
-                        value = value + 10 - tempModulus;
+                        value = value - tempModulus + (tempModulus > 0 ? 10 : 0);
 
                     value = value > maxValue ? maxValue : value;
                     temp = value - tempRange;
@@ -826,7 +826,7 @@ public class CppFFTYAxis : CppAxis
 
                 tempModulus=value%10;
                 if(tempModulus != 0)
-                    value = value + 10 - tempModulus;
+                    value = value - tempModulus + (tempModulus > 0 ? 10 : 0);
 
                 // Reduces the candidate span list to spans no wider than the full-scale range
                 // rounded up to a whole 10 dB. For example, maxFullScale 16000 rounds to 16000 and
