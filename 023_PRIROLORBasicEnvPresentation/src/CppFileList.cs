@@ -195,7 +195,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 int originalLineAt = lineAt;
                 if(lineAt + this.Scroll >= fileCount)
                 {
-                    lineAt = fileCount-1;
+                    lineAt = fileCount-1-this.Scroll;
                 }
                 else if(lineAt < 0)
                 {
@@ -219,8 +219,8 @@ namespace PRIROLOR.BasicEnv.Presentation
                 }
                 else
                 {
-                    // Uses the unclamped row, converted to an absolute line.
-                    this.SetActive(originalLineAt + this.Scroll, this.column);
+                    // Uses the pointer row, converted to an absolute line and kept within the files.
+                    this.SetActive(Math.Max(0, Math.Min(originalLineAt + this.Scroll, fileCount - 1)), this.column);
                 }
             }
         }
@@ -243,7 +243,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 
             int lineAt = mouse_e.Y / CppControlStyle.LineHeight;
             // A press below the last file clears any range.
-            if(lineAt >= fileCount)
+            if(lineAt + this.Scroll >= fileCount)
             {
                 SelectRange(-1, 0);
                 return;
@@ -260,7 +260,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             {
                 this.column = 1;
             }
-            else if(this.hasAnnotations[lineAt])
+            else if(this.hasAnnotations[lineAt + this.Scroll])
             {
                 this.column = 3;
             }
@@ -295,7 +295,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     throw new ArgumentOutOfRangeException("count",
                                                           "The count argument needs to be LESS that the current number of files in the list");
                 }
-                if (startIndex + count > this.fileCount || startIndex < 0 || startIndex + count < 0)
+                if (startIndex + this.Scroll + count > this.fileCount || startIndex < 0 || startIndex + count < 0)
                 {
                     throw new ArgumentOutOfRangeException("count",
                                                           "The count and startIndex arguments must contain values that are valid for the" +
@@ -684,7 +684,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 // A saved column of -1 falls back to the image column.
                 this.column = this.storedColumn == -1 ? 0 : this.storedColumn;
             }
-            if (!this.hasAnnotations[this.activeAt + this.Scroll] && this.column == 2)
+            if (!this.hasAnnotations[this.activeAt + this.Scroll] && this.column == 3)
             {
                 this.column = 1;
             }
