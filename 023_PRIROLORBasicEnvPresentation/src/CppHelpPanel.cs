@@ -280,7 +280,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                             {
                                 // Breaks the word character by character; each full chunk becomes
                                 // its own line and the remainder starts the next line.
-                                if (GetTextWidth(text + word[l]) > maxWidth)
+                                if (text.Length > 0 && GetTextWidth(text + word[l]) > maxWidth)
                                 {
                                     if (CppExternal.CppAddText(cppControl, text, isLink[i], bold[i]) == 0)
                                         throw new InvalidOperationException("Could not add text to CppHelpPanel: 2");
@@ -349,9 +349,17 @@ namespace PRIROLOR.BasicEnv.Presentation
 
         public override string GetTextLine(int lineNumber, int position)
         {
-            // Indexes texts by screen line plus Scroll, which assumes one line per entry; wrapped
-            // entries make the two differ.
-            return texts[lineNumber*CppControlStyle.LineHeight / internalLineHeight + Scroll];
+            // Maps the screen line plus Scroll to the entry whose wrapped lines contain it, using
+            // the spans from the last UpdatePanel.
+            int line = lineNumber*CppControlStyle.LineHeight / internalLineHeight + Scroll;
+            int sum = 0;
+            for (int i = 0; i < textCount; i++)
+            {
+                sum += lineSpan[i];
+                if (sum > line)
+                    return texts[i];
+            }
+            return null;
         }
 
         public override void Return()
