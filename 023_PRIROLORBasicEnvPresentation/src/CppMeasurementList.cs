@@ -444,10 +444,10 @@ namespace PRIROLOR.BasicEnv.Presentation
                     // The cursor is only moved when it is already active, the line differs and a
                     // column is set. GotActive is then run directly so that the column gets
                     // clipped for the new row.
-                    if (adjustActive && activeAt > -1 && activeAt != i && column > -1)
+                    if (adjustActive && activeAt > -1 && activeAt != i - Scroll && column > -1)
                     {
-                        activeAt = i;
-                        storedActive = i;
+                        activeAt = i - Scroll;
+                        storedActive = i - Scroll;
                         CppMeasurementList_GotActive(null, EventArgs.Empty);
                     }
                     break;
