@@ -390,6 +390,8 @@ namespace PRIROLOR.BasicEnv.Presentation {
 			column = getFunctionColumn ( value );
 				
 			// locate the correct measurement
+			if ( column == -1 )
+				return;
 			for ( i = 0; i < measurementNames [ column ].Length; i ++ ) {
 				if ( measurementNames [ column ] [ i ] == measName ) {
 					// remove old smilie and set the new one
@@ -413,6 +415,8 @@ namespace PRIROLOR.BasicEnv.Presentation {
 			column = getFunctionColumn ( value );
 			
 			// locate the correct measurement
+			if ( column == -1 )
+				return;
 			for ( i = 0; i < measurementNames [ column ].Length; i ++ ) {
 				if ( measurementNames [ column ] [ i ] == measName ) {
 					isExcluded [ column ] [ i ] = excluded;
@@ -435,6 +439,8 @@ namespace PRIROLOR.BasicEnv.Presentation {
 			column = getFunctionColumn ( value );
 			
 			// locate the correct measurement
+			if ( column == -1 )
+				return;
 			for ( i = 0; i < measurementNames [ column ].Length; i ++ ) {
 				if ( measurementNames [ column ] [ i ] == measName ) {
 					hasAnnotations [ column ] [ i ] = annotations;
@@ -712,10 +718,10 @@ namespace PRIROLOR.BasicEnv.Presentation {
 				base.Visible = value;
 				if ( this.IsActive && activeAt > -1 ) {
 					// check for validity of active column/element
-					int columnType = column / 4 ;
+					int columnType = column % 4 ;
 					if ( ! hasAnnotations[ globalColumn ] [ activeAt + Scroll ] ) {
 						if ( columnType == 2 )
-							column = 1;
+							column = 1 + globalColumn * 4;
 					}
 					if ( ! hasSmiley [ globalColumn ] [ activeAt + Scroll ] ) {
 						if ( columnType == 3 ) {
