@@ -125,7 +125,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			{
 				IntPtr retVal = CppExternal.CppGetData(cppControl);
 
-				if (retVal.ToInt32() == 0)
+				if (retVal == IntPtr.Zero)
 				{
 					throw new InvalidOperationException("Could not get bitmap data");
 				}
@@ -140,7 +140,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			{
 				IntPtr retVal = CppExternal.CppGetHData(cppControl);
 
-				if (retVal.ToInt32() == 0)
+				if (retVal == IntPtr.Zero)
 				{
 					throw new InvalidOperationException(
 						"Could not get bitmap data");
