@@ -353,7 +353,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 }
             }
 
-            if (scrollDiff != 0 || scroll > 0)
+            if (activeAt >= 0 && (scrollDiff != 0 || scroll > 0))
             {
                 // Keeps one line visible above the active one instead of putting it on the top
                 // row.
