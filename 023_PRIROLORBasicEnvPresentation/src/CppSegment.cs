@@ -294,6 +294,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{
 			if (CppExternal.CppUpdateSegment(surface.Control, row, column, value, (short)smiley, text) == 0)
 				throw new InvalidOperationException("Could not update the segment");
+
+			this.smiley = smiley;
+			this.text = text;
 		}
 
 		private bool GetExcluded()
