@@ -638,9 +638,8 @@ namespace PRIROLOR.BasicEnv.Presentation
             GetCoordinates(position, out x, out y);
             if (onSegmentClicked != null)
             {
-                // x is passed without the GlobalLocation offset, unlike the click path, which
-                // offsets both axes.
-                onSegmentClicked(position, x,
+                // Both axes are offset by GlobalLocation, as in the click path.
+                onSegmentClicked(position, x + this.GlobalLocation.X,
                     y + this.GlobalLocation.Y);
             }
         }
