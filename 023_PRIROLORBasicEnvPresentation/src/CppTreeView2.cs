@@ -330,14 +330,22 @@ namespace PRIROLOR.BasicEnv.Presentation
             leafTexts[nodeIndex,i,0] = leafTexts[nodeIndex,i+1,0];
             leafTexts[nodeIndex,i,1] = leafTexts[nodeIndex,i+1,1];
             leafRefs[nodeIndex,i] = leafRefs[nodeIndex,i+1];
+            leafImages[nodeIndex,i] = leafImages[nodeIndex,i+1];
+            disabled[nodeIndex,i] = disabled[nodeIndex,i+1];
+            link[nodeIndex,i] = link[nodeIndex,i+1];
           }
         }
 
         leaves[nodeIndex]--;
+        disabled[nodeIndex,leaves[nodeIndex]] = false;
+        link[nodeIndex,leaves[nodeIndex]] = false;
         
         // Update line height
         if(expanded[nodeIndex])
           TotalLines -= 1;
+        
+        UpdateDisabledLeaves();
+        UpdateLinkLeaves();
         
         UpdateEnabledOnScreen();
         OnScrollStepsChanged();
@@ -739,7 +747,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 	        expanded[nodeIndex] = !(expanded[nodeIndex]);
 
           // Update line height
-          TotalLines = (expanded[nodeIndex]?nodeCount+leaves[nodeIndex]:nodeCount);
+          TotalLines = (expanded[nodeIndex]?nodeCount+leaves[nodeIndex]:TotalLines-leaves[nodeIndex]);
           UpdateExpanded();
           // Collapsing can shrink ScrollSteps below Scroll; clamping keeps the view inside the
           // tree.
@@ -1033,9 +1041,8 @@ namespace PRIROLOR.BasicEnv.Presentation
           {
             for(int j=0; j<leaves[i]; j++)
             {
-              // A disabled leaf is never matched, so its line falls through to the leaf branch
-              // with indices 0,0 and returns the first leaf of the first node's text.
-              if(line==offsetline && !disabled[i,j])
+              // A disabled leaf still takes a line, so it is matched like any other leaf.
+              if(line==offsetline)
               {
                 isLeaf = true;
                 nodeIndex = i;
@@ -1422,7 +1429,7 @@ namespace PRIROLOR.BasicEnv.Presentation
           // null.
           int index = imagen.IndexOf("_");
           if(index >= 0)
-            imagen = ("" == imagen.Remove(index, imagen.Length-index) ? null : imagen);
+            imagen = ("" == imagen.Remove(index, imagen.Length-index) ? null : imagen.Remove(index, imagen.Length-index));
         }
         if(CppExternal.CppSetSmileyImageID(cppControl, (int)category, imagen) == 0)
           throw new InvalidOperationException("Could not set image of CppXAxis control");
