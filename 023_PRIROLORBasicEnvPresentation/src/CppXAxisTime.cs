@@ -298,10 +298,10 @@ namespace PRIROLOR.BasicEnv.Presentation
 			string r="";
 			switch (timeFormatString)
 			{
-				// "SecAndMs" does no zero padding, so 5 s and 50 ms shows as "5.50".
+				// "SecAndMs" pads the milliseconds to three digits, so 5 s and 50 ms shows as "5.050".
 				case "SecAndMs":
 				{
-					r = time.Second.ToString() + decimalSeparator + time.Millisecond.ToString();
+					r = time.Second.ToString() + decimalSeparator + time.Millisecond.ToString("000");
 					break;
 				}
 				default:
