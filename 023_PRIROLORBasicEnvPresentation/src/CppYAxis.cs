@@ -136,7 +136,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 				if (value <= maxValue)
 				{
 					yMaxValue = value;
-					SetRange(yMinValue,yMaxValue);
+					if (unitString == "dB")
+						SetRange(yMinValue,yMaxValue);
 				}
 			}
 		}
@@ -148,7 +149,8 @@ namespace PRIROLOR.BasicEnv.Presentation
 				if (value >= minValue)
 				{
 					yMinValue = value;
-					SetRange(yMinValue,yMaxValue);
+					if (unitString == "dB")
+						SetRange(yMinValue,yMaxValue);
 				}
 			}
 		}
