@@ -133,7 +133,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				sign = "";
 			}
 
-			exponent = this.CalculateExponent(actualValue);
+			exponent = (actualValue == 0.0) ? 0 : this.CalculateExponent(actualValue);
 			remainder = (exponent + 24) % 3;
 			actualValue = this.Normalize(actualValue, precision, exponent);
 			switch (this.remainder)
