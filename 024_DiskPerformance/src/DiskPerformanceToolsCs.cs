@@ -45,11 +45,11 @@ namespace DiskPerformance
         }
 
         /// <summary>
-        /// Sleeps for TickCount mod 1000 ms, a value from 0 to 999.
+        /// Sleeps until TickCount reaches the next multiple of 1000 ms, a value from 0 to 999.
         /// </summary>
         private static void WaitForNextSecond()
         {
-            int sleep = Environment.TickCount % 1000;
+            int sleep = (1000 - ((Environment.TickCount % 1000) + 1000) % 1000) % 1000;
             DiskPerformanceToolsCppWrapper.Log("Sleep("+sleep+"\r\n");
             PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread.Sleep(sleep);
         }
