@@ -22,6 +22,15 @@ namespace PRIROLOR.Platform.Tools
         }
 
         /// <summary>
+        /// Writes the indentation on the current line.
+        /// </summary>
+        protected override void WriteIndent()
+        {
+            NeedIndent = false;
+            base.Write(new string(' ', IndentLevel * IndentSize));
+        }
+
+        /// <summary>
         /// Writes the message line.
         /// </summary>
         public override void WriteLine(string message)
