@@ -212,6 +212,7 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
             try
             {
                 Dictionary<Guid, FileOutput> transfers;
+                lock (currentTransfers)
                 if (currentTransfers.TryGetValue(endpoint, out transfers))
                 {
                     FileOutput trans = transfers[fragment.AdapterID];
