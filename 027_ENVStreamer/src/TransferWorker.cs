@@ -55,7 +55,9 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
                 throw new ArgumentNullException("adapter");
             }
 
-            adapters.Add(adapter);
+            lock (adapters) {
+                adapters.Add(adapter);
+            }
         }
 
         public void Pause ()
@@ -87,6 +89,7 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
             // Only spawns a thread when none is running; otherwise clearing paused is enough for
             // the existing loop to carry on.
             if (!running) {
+                running = true;
                 worker = new Thread(DoWork);
                 worker.Name = "TransferWorker Thread";
                 worker.Start();
@@ -106,6 +109,9 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
                 // Whatever adapter was taken off the queue when the thread ends is closed here.
                 if (currentAdapter != null)
                     currentAdapter.Close();
+                currentAdapter = null;
+                // Cleared on every exit, so a later Start spawns a new thread.
+                running = false;
             }
         }
 
@@ -122,6 +128,8 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
                 // The head is taken under the lock because Cancel and the re-queue paths change
                 // the list too.
                 lock (adapters) {
+                    if (paused || adapters.Count < 1)
+                        continue;
                     currentAdapter = adapters.First();
                     adapters.RemoveAt(0);
                 }
@@ -171,6 +179,7 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
                         }
                     }
                 }
+                active = false;
                 currentAdapter = null;
             }
 
@@ -179,15 +188,24 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
 
         public void Clear ()
         {
-            foreach (IENVDataAdapter _a in adapters) {
-                try {
-                    _a.Close();
+            lock (adapters) {
+                foreach (IENVDataAdapter _a in adapters) {
+                    try {
+                        _a.Close();
+                    }
+                    catch {
+                    }
                 }
-                catch {
-                }
-            }
 
-            adapters.Clear();
+                adapters.Clear();
+            }
+        }
+
+        private bool IsCurrent (Guid adapterID)
+        {
+            lock (adapters) {
+                return currentAdapter != null && currentAdapter.AdapterID == adapterID;
+            }
         }
 
         public void Cancel (Guid adapterID)
@@ -196,7 +214,7 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
 
             // Waits for the running transfer to stop. A paused transfer is put back at the head of
             // the queue, so it can be found and removed below.
-            while (active)
+            while (active || IsCurrent(adapterID))
                 Thread.Sleep(10);
 
             int remIndex = -1;
