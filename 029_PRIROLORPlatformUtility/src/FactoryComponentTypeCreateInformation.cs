@@ -64,7 +64,9 @@ namespace PRIROLOR.Platform.Utility
                 // Try for type with on full match
                 foreach ( IFactoryComponentType CompTypeLoop in Source )
                 {
-                    // The first pass needs only the full type name, in whatever assembly it sits.
+                    // The first pass asks for the full assembly name plus the full type name.
+                    if ( CompTypeLoop.ComponentAssembly.AssemblyName != m_assemblyName)
+                        continue;
                     if ( CompTypeLoop.TypeName == m_typeName )
                         return CompTypeLoop;
                 }
