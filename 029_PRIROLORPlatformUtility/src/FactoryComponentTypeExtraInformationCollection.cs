@@ -84,10 +84,10 @@ namespace PRIROLOR.Platform.Utility
 
             if ( ExtraInformation == null )
             {
-                // A new entry is not added to this collection here. It goes only to the
-                // registration XML, so this[id] will not find it until the collection is filled
-                // again.
+                // A new entry is added to this collection and to the registration XML, so this[id]
+                // finds it at once.
                 ExtraInformation    = new FactoryComponentTypeExtraInformation(ComponentType, id, PersistName, PersistText);
+                this.Add(ExtraInformation);
                 ChangesMade         = true;
             }
             else
@@ -127,8 +127,9 @@ namespace PRIROLOR.Platform.Utility
             if ( ExtraInformation == null )
                 return;
 
-            // Only the registration XML is changed and then saved. An unknown id is silently
-            // ignored.
+            // The entry is removed from this collection and from the registration XML, which is
+            // then saved. An unknown id is silently ignored.
+            this.Remove(ExtraInformation);
             FactoryPlatform.RegistrationXml.RemoveTypeExtraInformationXml(ExtraInformation);
             FactoryPlatform.RegistrationXml.WriteComponentRegistrations(FactoryPlatform.ComponentCategories);
         }
