@@ -541,15 +541,14 @@ namespace PRIROLOR.Platform.Utility
             }
 
         /// <summary>
-        /// A type is matched under its assembly by name only. The assembly version is not part of
-        /// this path.
+        /// A type is matched under its assembly by name and version.
         /// </summary>
         public void RemoveTypeXml (IFactoryComponentType type)
             {
             string xPath = string.Format (
                 CultureInfo.InvariantCulture,
-                "/factoryV2:Factory/factoryV2:Category[@Name=\"{0}\"]/factoryV2:Assembly[@Name=\"{1}\"]/factoryV2:Type[@Name=\"{2}\"][@Version=\"{3}\"]",
-                type.Category.Name, type.ComponentAssembly.Name, type.Name, type.Version.ToString (4));
+                "/factoryV2:Factory/factoryV2:Category[@Name=\"{0}\"]/factoryV2:Assembly[@Name=\"{1}\"][@Version=\"{4}\"]/factoryV2:Type[@Name=\"{2}\"][@Version=\"{3}\"]",
+                type.Category.Name, type.ComponentAssembly.Name, type.Name, type.Version.ToString (4), type.ComponentAssembly.Version.ToString (4));
 
             XmlNode typeXml = m_registrationXml.SelectSingleNode (xPath, m_namespaceManager);
             if (typeXml != null)
@@ -566,8 +565,8 @@ namespace PRIROLOR.Platform.Utility
             IFactoryComponentType type = extraInformation.ComponentType;
             string xPath = string.Format (
                 CultureInfo.InvariantCulture,
-                "/factoryV2:Factory/factoryV2:Category[@Name=\"{0}\"]/factoryV2:Assembly[@Name=\"{1}\"]/factoryV2:Type[@Name=\"{2}\"][@Version=\"{3}\"]/factoryV2:ExtraInformation[@Id=\"{4}\"]",
-                type.Category.Name, type.ComponentAssembly.Name, type.Name, type.Version.ToString (4), extraInformation.Id);
+                "/factoryV2:Factory/factoryV2:Category[@Name=\"{0}\"]/factoryV2:Assembly[@Name=\"{1}\"][@Version=\"{5}\"]/factoryV2:Type[@Name=\"{2}\"][@Version=\"{3}\"]/factoryV2:ExtraInformation[@Id=\"{4}\"]",
+                type.Category.Name, type.ComponentAssembly.Name, type.Name, type.Version.ToString (4), extraInformation.Id, type.ComponentAssembly.Version.ToString (4));
 
             XmlNode extraInformationXml = m_registrationXml.SelectSingleNode (xPath, m_namespaceManager);
             if (extraInformationXml != null)
