@@ -194,7 +194,7 @@ namespace PRIROLOR.Platform.Utility
       // When defaultValue is not null, the result is true even if nothing was found. Auto-save
       // stores defaultValue rather than the resource name.
       localizedResource = GetResourceStringFromDb(assembly, contextName, resourceName, uiLanguage);
-      if (autoSave && localizedResource == null)
+      if (autoSave && localizedResource == null && defaultValue != null)
       {
         InsertResourceStringIntoDb(assembly, contextName, resourceName, uiLanguage, defaultValue);
       }
@@ -208,7 +208,7 @@ namespace PRIROLOR.Platform.Utility
     public virtual bool GetString(Assembly assembly, string contextName, string resourceName, string uiLanguageName, string uiLanguageNameForDefault, string defaultValue, out string localizedResource)
     {
       localizedResource = GetResourceStringFromDb(assembly, contextName, resourceName, uiLanguageName);
-      if (autoSave && localizedResource == null)
+      if (autoSave && localizedResource == null && defaultValue != null)
       {
         InsertResourceStringIntoDb(assembly, contextName, resourceName, uiLanguageName, defaultValue);
       }
