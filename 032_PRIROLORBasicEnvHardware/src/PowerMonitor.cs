@@ -81,18 +81,19 @@ namespace PRIROLOR.BasicEnv.Hardware
             // transition, resume and power status change notifications
             hPowerNotifications = Power.RequestPowerNotifications(hPowerMsgQueue, 7);
 
+            // The handles are checked before the thread is started, and any that were opened
+            // are released if this throws.
+            if (IntPtr.Zero == hPowerMsgQueue || IntPtr.Zero == hPowerNotifications)
+            {
+                Terminate();
+                throw new InvalidOperationException("BKPowerMonitor failed in constructor");
+            }
+
             stopBKpmThread = false;
 
             BKpmThread = new PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread(BKpmProc);
             BKpmThread.Name = "Power state monitor";
             BKpmThread.Start();
-
-            // The thread has already been started at this point, so if this throws, Terminate is
-            // the only way to stop it.
-            if (IntPtr.Zero == hPowerMsgQueue || IntPtr.Zero == hPowerNotifications)
-            {
-                throw new InvalidOperationException("BKPowerMonitor failed in constructor");
-            }
 
             Log("PowerMonitor constructor-");
 
@@ -267,7 +268,7 @@ namespace PRIROLOR.BasicEnv.Hardware
                         /* reset the suspend request timer.  it must receive input or trans to
                          * System Idle to be re-enabled */
 
-                        this.suspendRequestTimer = this.currentSuspendRequestTimeout;
+                        this.suspendRequestTimer = 0;
 
                         if (!this.InSystemIdle())
                         {
