@@ -335,7 +335,19 @@ namespace PRIROLOR.Platform.Utility
 		/// <returns>Returns a value to be used for this ogject in hash tables</returns>
 		public override int GetHashCode()
 		{
-			return m_exponents.GetHashCode();
+			unchecked
+			{
+				int hash = (m_id != null) ? m_id.GetHashCode() : 0;
+				hash = hash * 31 + ((m_name != null) ? m_name.GetHashCode() : 0);
+				if (m_exponents != null)
+				{
+					foreach (double e in m_exponents)
+					{
+						hash = hash * 31 + (e == 0.0 ? 0.0 : e).GetHashCode();
+					}
+				}
+				return hash;
+			}
 		}
 
 		/// <summary>
