@@ -326,15 +326,15 @@ namespace PRIROLOR.Platform.Utility
             if (item == null)
                 throw ErrorUtility.NullArgument("item", "PhysicalQuantityTable.SetItem");
 
-            // The old Id is removed first, so replacing an item with one that has the same Id
-            // passes the duplicate check below.
+            // An Id held by the item being replaced is allowed, so replacing an item with one
+            // that has the same Id passes the duplicate check below.
             IPhysicalQuantity oldItem = base[index];
-            if (oldItem != null)
-                m_id2PhysicalQuantity.Remove(oldItem.Id);
 
             IPhysicalQuantity pq = this[item.Id];
-            if (pq != null)
+            if (pq != null && !object.ReferenceEquals(pq, oldItem))
                 throw ErrorUtility.Argument("id", "{0} - The identification: '{1}' has already been registered", "PhysicalQuantityTable.SetItem", item.Id);
+            if (oldItem != null)
+                m_id2PhysicalQuantity.Remove(oldItem.Id);
             m_id2PhysicalQuantity.Add(item.Id, item);
 
             base.SetItem(index, item);
