@@ -380,14 +380,13 @@ namespace PRIROLOR.Platform.Utility
 			if (m_readOnly)
 				throw ErrorUtility.InvalidOperation("{0} - The UnitInfoTable is read-only - no new Unit symbols can be created", "UnitInfoTable.SetItem");
 			IUnitInfo existing = base[index];
-			// The old name is removed first, so an item can be replaced by one with the same name.
-			if (existing != null) m_name2UnitInfo.Remove(existing.Name);
-			existing = this[item.Name];
-			// If the new name clashes with another entry this throws after the old name was
-			// already removed, leaving the old item in the list but missing from the dictionary.
-			if (existing != null)
+			IUnitInfo clash = this[item.Name];
+			// A name held by the item at this index is not a clash, so an item can be replaced by
+			// one with the same name; any other clash throws before the dictionary is changed.
+			if (clash != null && !object.ReferenceEquals(clash, existing))
 				throw ErrorUtility.Argument("name", "{0} - The name: '{1}' has already been registered with the unit definition: '{2}'", 
 					"UnitInfoTable.SetItem", item.Name, item.Definition);
+			if (existing != null) m_name2UnitInfo.Remove(existing.Name);
 			// Dictionary and list are updated together so lookups by name and by index always see
 			// the same items.
 			m_name2UnitInfo.Add(item.Name, item);
