@@ -59,7 +59,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 if (m_unitInfo != null)
                 {
-                    if (string.Compare(m_unitInfo.Name, m_name, StringComparison.InvariantCulture) != 0)	// Bug 7466
+                    if (string.Compare(m_unitInfo.Name, value, StringComparison.InvariantCulture) != 0)	// Bug 7466
                     {
                         throw ErrorUtility.Argument("Name", "{0} - The specified name: '{1}' is different som the name of the associated unit symbol: '{2}'",
                             "UnitPart.Name (set)", value, m_unitInfo.Name);
@@ -98,7 +98,7 @@ namespace PRIROLOR.Platform.Utility
         {
             get
             {
-                if (m_unitInfo != null)
+                if (m_unitInfo == null)
                 {
                     if (!string.IsNullOrEmpty(m_name))
                     {
