@@ -33,6 +33,6 @@ namespace PRIROLOR.Platform.Utility
 		W = 1015,
 		Wb = 1016,
 		sr = 1017,
-		Last = 1016
+		Last = 1017
 	}
 }
