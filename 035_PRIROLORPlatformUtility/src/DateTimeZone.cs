@@ -457,7 +457,7 @@ namespace PRIROLOR.Platform.Utility
                 // A stream without a version field is read as version 1.
                 valueVersion = info.GetString( "Version" );
             }
-            catch( DotNETExtensions.System.Runtime.Serialization.SerializationException )
+            catch( global::System.Runtime.Serialization.SerializationException )
             {
                 valueVersion = "1";
             }
