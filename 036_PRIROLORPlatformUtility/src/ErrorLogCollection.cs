@@ -71,9 +71,13 @@ namespace PRIROLOR.Platform.Utility
 				throw ErrorUtility.NullBlankString("name", "ErrorLogCollection.Create(string)");
 			} // end if
 
-			// GetBaseName returns empty for a name without a log extension. The indexer then
-			// throws on it, so such names fail with the null/blank error instead of a null return.
+			// GetBaseName returns empty for a name without a log extension. Such names are
+			// answered with a null return before the indexer is consulted.
 			string baseName = ErrorHandlingManager.GetBaseName(name);
+			if (string.IsNullOrEmpty(baseName))
+			{
+				return null;
+			} // end if(string.IsNullOrEmpty(baseName))
 
 			// Base names are compared ignoring case, so a text log and a zip log with the same
 			// base name cannot both be held.
