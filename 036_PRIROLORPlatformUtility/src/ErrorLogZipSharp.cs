@@ -173,6 +173,7 @@ namespace PRIROLOR.Platform.Utility
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
