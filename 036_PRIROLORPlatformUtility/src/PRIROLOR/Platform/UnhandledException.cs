@@ -196,25 +196,25 @@ namespace PRIROLOR.Platform
             public virtual void ConstructTexts()
             {
                 // Each section is requested once, with no indentation, while management calls are
-                // still possible. The texts returned here are not kept by this method.
-                Information(UnhandledExceptionType.CurrentProcess, 0);
-                Information(UnhandledExceptionType.CurrentThread, 0);
-                Information(UnhandledExceptionType.ExceptionTrace, 0);
-                Information(UnhandledExceptionType.DotNet, 0);
-                Information(UnhandledExceptionType.Globalization, 0);
-                Information(UnhandledExceptionType.InstalledFonts, 0);
-                Information(UnhandledExceptionType.Machine, 0);
-                Information(UnhandledExceptionType.ExecutingAssembly, 0);
-                Information(UnhandledExceptionType.Memory, 0);
-                Information(UnhandledExceptionType.EnvironmentVariables, 0);
-                Information(UnhandledExceptionType.Assemblies, 0);
-                Information(UnhandledExceptionType.Module, 0);
-                Information(UnhandledExceptionType.OperatingSystem, 0);
-                Information(UnhandledExceptionType.Screen, 0);
-                Information(UnhandledExceptionType.StackTrace, 0);
-                Information(UnhandledExceptionType.Store, 0);
-                Information(UnhandledExceptionType.SystemInformation, 0);
-                Information(UnhandledExceptionType.Thread, 0);
+                // still possible. The texts returned here are kept in the texts array.
+                m_texts[(int) UnhandledExceptionType.CurrentProcess] = Information(UnhandledExceptionType.CurrentProcess, 0);
+                m_texts[(int) UnhandledExceptionType.CurrentThread] = Information(UnhandledExceptionType.CurrentThread, 0);
+                m_texts[(int) UnhandledExceptionType.ExceptionTrace] = Information(UnhandledExceptionType.ExceptionTrace, 0);
+                m_texts[(int) UnhandledExceptionType.DotNet] = Information(UnhandledExceptionType.DotNet, 0);
+                m_texts[(int) UnhandledExceptionType.Globalization] = Information(UnhandledExceptionType.Globalization, 0);
+                m_texts[(int) UnhandledExceptionType.InstalledFonts] = Information(UnhandledExceptionType.InstalledFonts, 0);
+                m_texts[(int) UnhandledExceptionType.Machine] = Information(UnhandledExceptionType.Machine, 0);
+                m_texts[(int) UnhandledExceptionType.ExecutingAssembly] = Information(UnhandledExceptionType.ExecutingAssembly, 0);
+                m_texts[(int) UnhandledExceptionType.Memory] = Information(UnhandledExceptionType.Memory, 0);
+                m_texts[(int) UnhandledExceptionType.EnvironmentVariables] = Information(UnhandledExceptionType.EnvironmentVariables, 0);
+                m_texts[(int) UnhandledExceptionType.Assemblies] = Information(UnhandledExceptionType.Assemblies, 0);
+                m_texts[(int) UnhandledExceptionType.Module] = Information(UnhandledExceptionType.Module, 0);
+                m_texts[(int) UnhandledExceptionType.OperatingSystem] = Information(UnhandledExceptionType.OperatingSystem, 0);
+                m_texts[(int) UnhandledExceptionType.Screen] = Information(UnhandledExceptionType.Screen, 0);
+                m_texts[(int) UnhandledExceptionType.StackTrace] = Information(UnhandledExceptionType.StackTrace, 0);
+                m_texts[(int) UnhandledExceptionType.Store] = Information(UnhandledExceptionType.Store, 0);
+                m_texts[(int) UnhandledExceptionType.SystemInformation] = Information(UnhandledExceptionType.SystemInformation, 0);
+                m_texts[(int) UnhandledExceptionType.Thread] = Information(UnhandledExceptionType.Thread, 0);
             }
 
             /// <summary>
