@@ -180,6 +180,7 @@ namespace PRIROLOR.Platform.Utility
 			this.m_siExponents = null;
 			this.m_siScaleFactor = 1.0;
 			this.m_reference = null;
+			this.m_physicalQuantityExponents = null;
 
 
 			// String.Split always returns at least one element, so this branch cannot be taken; an
@@ -549,9 +550,9 @@ namespace PRIROLOR.Platform.Utility
 
 				// The new UnitParts are those from UnitText
 				this.m_parts = parse.UnitParts;
-				// m_unitText keeps the text as given, including its number, while m_parts holds
-				// only the parsed parts.
-				this.m_unitText = value;
+				// m_unitText keeps the text without its number, which is already in m_number,
+				// while m_parts holds only the parsed parts.
+				this.m_unitText = parse.TextNoNumber;
 
 				// The new Text is the Number + the new UnitText
 				this.m_text = String.Format(m_cultureInfo.NumberFormat, "{0:g} ", m_number) + this.m_unitText;
@@ -918,7 +919,7 @@ namespace PRIROLOR.Platform.Utility
             // Exactly seven SI base exponents are compared, in the order of UnitSIBasic.
             for (int i = 0; i < 7; i++)
             {
-                double exponentA = this.m_siExponents[i];
+                double exponentA = this.SIExponents[i];
                 double exponnentB = unit.SIExponents[i];
 
                 // Both exponents 0 count as equal. Otherwise the relative difference keeps the
@@ -1141,7 +1142,7 @@ namespace PRIROLOR.Platform.Utility
 
 			// Check if we have checked all parts and if no orimetric and fundamenal mismatch
 			// 
-			equal = (equal && (checkCount == thisParts.Count));
+			equal = (equal && (checkCount == thisParts.Count) && (checkCount == referenceParts.Count));
             if (!equal)
             {
                 throw new InvalidOperationException("Unit.Convert - Cannot convert between unit expressions - not compatible");
