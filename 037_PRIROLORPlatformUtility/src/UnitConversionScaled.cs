@@ -131,7 +131,7 @@ namespace PRIROLOR.Platform.Utility {
       ArrayList partsTo = unitNormTo.UnitParts;
 
       // Each target part that has a same-named source part must have the same exponent. The number
-      // of such matches must then equal the number of source parts.
+      // of such matches must then equal the number of source parts and of target parts.
       bool isSimilar = true;
       int cntParts = 0;
       foreach (UnitPart part1 in partsTo) {
@@ -147,7 +147,7 @@ namespace PRIROLOR.Platform.Utility {
         }
       }
 
-      isSimilar = isSimilar && (cntParts == partsFrom.Count);
+      isSimilar = isSimilar && (cntParts == partsFrom.Count) && (cntParts == partsTo.Count);
       if (!isSimilar) {
         throw new InvalidOperationException("UnitConversionScaled.CalculateConversion - Cannot convert between unit expressions - not compatible");
       }
