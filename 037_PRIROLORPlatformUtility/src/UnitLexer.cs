@@ -249,8 +249,17 @@ namespace PRIROLOR.Platform.Utility {
             if (token == UnitToken.First)
               {
               string strName = GetName();
-              token = UnitToken.Name;
-              m_tokenValue = strName;
+              if (strName.Length == 0)
+                {
+                token = UnitToken.Error;
+                m_tokenValue = string.Format("UnitLexer.NextToken - Character: '{0}' at position: {1}", ch, m_nextPos.ToString(CultureInfo.InvariantCulture));
+                m_nextPos++;
+                }
+              else
+                {
+                token = UnitToken.Name;
+                m_tokenValue = strName;
+                }
               }
             }
           else
