@@ -468,18 +468,24 @@ namespace PRIROLOR.Platform.Utility
 			= new Dictionary<string, RegistryKey>();
 
 		/// <summary>
-		/// Caches one key per full key name in the given dictionary. A lookup outside the lock is
-		/// followed by a second one inside it, so only one thread opens and adds a given key. A
-		/// null result from GetRegistryKey is also stored, and CheckRegistryKeyDisposed(null)
-		/// returns false, so that null is returned on later calls.
+		/// Caches one key per full key name in the given dictionary. Every lookup is made under the
+		/// lock, and a miss is looked up again before the add, so only one thread opens and adds a
+		/// given key. A null result from GetRegistryKey is also stored, and
+		/// CheckRegistryKeyDisposed(null) returns false, so that null is returned on later calls.
 		/// </summary>
 		private static RegistryKey GetRegistryKeyComponent
 			(Dictionary<string, RegistryKey> registryKeys,
 			RegistryKey topKey, string keyName, bool writable)
 		{
 			RegistryKey registryKeyTemp;
+			bool found;
 
-			if (registryKeys.TryGetValue(keyName, out registryKeyTemp) == false)
+			lock (m_lockObject)
+			{
+				found = registryKeys.TryGetValue(keyName, out registryKeyTemp);
+			}
+
+			if (found == false)
 			{
 				lock (m_lockObject)
 				{
