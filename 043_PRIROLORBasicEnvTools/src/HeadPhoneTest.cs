@@ -86,6 +86,11 @@ namespace PRIROLOR.BasicEnv.Tools
 
             // The thread updates this form through Invoke, which needs the window handle.
             CreateHandle();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
             this.TestHeadphoneThread.Start();
         }
 
@@ -259,10 +264,10 @@ namespace PRIROLOR.BasicEnv.Tools
             // write it back.
             ushort LeftChannelOriginalVolume = 0, RightChannelOriginalVolume = 0;
 
-            testStatus = "Connect HeadPhone.\r\nInitialising Codec";
-            this.UpdateHeadPhoneForm();
-
             try {
+                testStatus = "Connect HeadPhone.\r\nInitialising Codec";
+                this.UpdateHeadPhoneForm();
+
                 // Start
                 testReport.Log(TestResult.Started, name);
                 
