@@ -155,6 +155,8 @@ namespace PRIROLOR.BasicEnv.Tools
             this.btnDone.Size = new System.Drawing.Size(64, 24);
             this.btnDone.Text = "Done";
             this.btnDone.Click += new System.EventHandler(this.btnDone_Click);
+            this.btnDone.KeyDown += new KeyEventHandler(this.frmKeyboard_KeyDown);
+            this.btnDone.KeyUp += new KeyEventHandler(this.frmKeyboard_KeyUp);
             // 
             // lblInfo
             // 
