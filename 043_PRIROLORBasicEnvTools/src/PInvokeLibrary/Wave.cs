@@ -205,6 +205,11 @@ namespace PInvokeLibrary
 				nLength += (UInt32)(align - (nLength % align));
 			}
 
+			if(lpData != IntPtr.Zero && dwBufferLength < nLength)
+			{
+				Memory.LocalFree(lpData);
+				lpData = IntPtr.Zero;
+			}
 			// Save address of block size field so it can be re-written later
 			dwBufferLength = nLength;
 
@@ -231,6 +236,11 @@ namespace PInvokeLibrary
 		/// </summary>
 		public MMSYSERR Fill(Byte[] Array, uint Length)
 		{
+			if(lpData != IntPtr.Zero && dwBufferLength < Length)
+			{
+				Memory.LocalFree(lpData);
+				lpData = IntPtr.Zero;
+			}
 			dwBufferLength = Length;
 			if(lpData == IntPtr.Zero)
 			{
@@ -239,8 +249,8 @@ namespace PInvokeLibrary
 				{
 					return MMSYSERR.NOMEM;
 				}
-				Marshal.Copy(Array, 0, lpData, Array.Length);
 			}
+			Marshal.Copy(Array, 0, lpData, Array.Length);
 			return MMSYSERR.NOERROR;
 		}
 
