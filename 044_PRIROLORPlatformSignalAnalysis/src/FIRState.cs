@@ -179,7 +179,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				// Calls after the first are no-ops.
 				if (!disposed)
 				{
-					if (disposing)
+					if (disposing || state != IntPtr.Zero)
 					{
 						if (dataType == DataType.Float)
 						{
