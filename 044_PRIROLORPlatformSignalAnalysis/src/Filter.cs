@@ -133,7 +133,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 
 			//Calculations
 			int startPos = 0;
-			// With a rank above 1 already rejected, n ends up as 1 for rank 0 and as length for
+			// With a rank above 1 already rejected, n ends up as 1 for rank 0 and for
 			// rank 1.
 			int n = 0;
 			if(inputBuffer.Dimensions.Length == 0)
@@ -145,18 +145,16 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			}
 			else if(inputBuffer.Dimensions.Length == 1)
 			{
-				// For a rank 1 buffer, the position comes from the vector size, and the call is
-				// repeated length times.
+				// For a rank 1 buffer, the position comes from the vector size, and one
+				// native call handles the whole block.
 				startPos = inputBuffer.Dimensions[0];
-				n = length;
+				n = 1;
 			}
 
 			for(int sig = 0; sig < inputBuffer.NumberOfSignals; sig++)
 			{
 				for(int look = 0; look < n; look++)
 				{
-					// The pointers do not depend on look, so every pass of the inner loop handles
-					// the same samples with the same state object.
 					IntPtr src = inputBuffer.GetValuePointer(sig, startPos, 0);
 					IntPtr dst = outputBuffer.GetValuePointer(sig, startPos, 0);
 					int rank = inputBuffer.Dimensions.Length;
@@ -265,10 +263,10 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			}
 			else if(inputBuffer.Dimensions.Length == 1)
 			{
-				// For a rank 1 buffer, the position comes from the vector size, and the call is
-				// repeated length times.
+				// For a rank 1 buffer, the position comes from the vector size, and one
+				// native call handles the whole block.
 				startPos = inputBuffer.Dimensions[0];
-				n = length;
+				n = 1;
 			}
 
 			for(int sig = 0; sig < inputBuffer.NumberOfSignals; sig++)
