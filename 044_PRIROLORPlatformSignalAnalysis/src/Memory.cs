@@ -49,7 +49,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// engine.
 		/// </summary>
 		[System.CLSCompliant(false)]
-		[DllImport("Kernel32.dll")]
+		[DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
 		unsafe public static extern void CopyMemory(byte* Destination, byte* Source, int Length);
 
 		/// <summary>
