@@ -308,8 +308,15 @@ namespace PRIROLOR.BasicEnv.Communication
             }
 			catch (SocketException sockEx)
 			{
+				this.socket.Close();
 				this.socket = null;
                 throw new NoConnectionException("", sockEx);
+			}
+			catch (FormatException)
+			{
+				this.socket.Close();
+				this.socket = null;
+				throw new NoConnectionException("", new SocketException(10061));
 			}
 
             // so that reader thread doesn't receive the machine name during the connect:
