@@ -31,6 +31,8 @@ namespace PRIROLOR.BasicEnv.Communication
 
 		// Listen port for USB
 		private int listenPort;
+		// set when listening is stopped so a pending listen thread does not create its socket
+		private bool stopRequested;
         #endregion
         [DllImport("coredll.dll")]
         public static extern void OutputDebugString(string s);
@@ -103,6 +105,7 @@ namespace PRIROLOR.BasicEnv.Communication
 			if (listenThread != null)
 				throw new InvalidOperationException("Listening for USB connects can only be started once");
 
+			stopRequested = false;
 			listenThread = new Thread(new ThreadStart(this.ListenThreadProcedure));
             listenThread.Name = "CERemotingExtensions.ChannelAdminUsb.ListenThreadProcedure port: " + listenPort.ToString();
 			listenThread.Start();
@@ -120,6 +123,7 @@ namespace PRIROLOR.BasicEnv.Communication
 			// accept to be completed
 			lock(this)
 			{
+				stopRequested = true;
 				if (listener != null)
 				{
 					listener.Close();
@@ -155,7 +159,12 @@ namespace PRIROLOR.BasicEnv.Communication
 				{
                     System.Threading.Thread.Sleep(15000);
                     OutputDebugString("ListenThreadProc: Creating USB socket for " + listenPort.ToString() + "\r\n");
-					listener = new UsbSocket();
+					lock(this)
+					{
+						if (stopRequested)
+							return;
+						listener = new UsbSocket();
+					}
 				}
                 catch (Exception ex)
                 {
