@@ -17,10 +17,10 @@ namespace PRIROLOR.Platform.Data
         public const long DescriptorType = 13;
 
         /// <summary>
-        /// The total of 14 has to match what Write puts out after the header. Change it together
+        /// The total of 16 has to match what Write puts out after the header. Change it together
         /// with Write.
         /// </summary>
-        private const short descriptorDataLength = 14; //version + firstValue + delta + count + axistype
+        private const short descriptorDataLength = 16; //version + firstValue + delta + count + axistype
 
         protected const short version = 1;
 
