@@ -53,7 +53,7 @@ namespace PRIROLOR.Platform.Data
 
         public override object Clone()
         {
-            return new ConstantBandwidthAxisDescriptor(this.fftLines, this.span, this.centerFrequency, this.transducer, this.preWeightingType);
+            return this.MemberwiseClone();
         }
 
         public ConstantBandwidthAxisDescriptor() : base("ConstantBandwidthAxisDescriptor", DataDescriptorCategory.SignalGroup, 0, 0)
@@ -105,7 +105,7 @@ namespace PRIROLOR.Platform.Data
             {
                 this.fftLines = BKXmlSerializationUtil.ReadElementInt32(xmlReader, "fftLines");
                 this.span = BKXmlSerializationUtil.ReadElementInt32(xmlReader, "span");
-                this.centerFrequency = BKXmlSerializationUtil.ReadElementInt32(xmlReader, "centerFrequency");
+                this.centerFrequency = BKXmlSerializationUtil.ReadElementSingle(xmlReader, "centerFrequency");
                 this.transducer = BKXmlSerializationUtil.ReadElementString(xmlReader, "transducer");
                 this.total = BKXmlSerializationUtil.ReadElementDouble(xmlReader, "Total");
                 this.preWeightingType = BKXmlSerializationUtil.ReadElementInt16(xmlReader, "preWeightingType");
@@ -203,7 +203,7 @@ namespace PRIROLOR.Platform.Data
                 {
                     this.fftLines = GetInt32();
                     this.span = GetInt32();
-                    this.centerFrequency = GetInt32();
+                    this.centerFrequency = GetFloat();
                     this.transducer = GetString();
                     this.total = GetDouble();
                     this.preWeightingType = GetInt16();
