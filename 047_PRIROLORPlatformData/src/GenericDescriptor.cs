@@ -29,9 +29,9 @@ namespace PRIROLOR.Platform.Data
   public enum AcousticWeighting : int
   {
     /// <summary>
-    /// Last is Z, not B, so range checks using Last treat B as out of range.
+    /// Last is B, the highest value, so range checks using Last accept every weighting.
     /// </summary>
-    None = 0, A, C, Z, B, Last = Z
+    None = 0, A, C, Z, B, Last = B
   };
 
   /// <summary>
@@ -225,8 +225,7 @@ namespace PRIROLOR.Platform.Data
         {
           Int32 w = GetInt16();
           // Values outside None..Last fall back to None rather than failing, so an unexpected
-          // weighting code never aborts a read; B lies past Last = Z, so a stored B also reads
-          // back as None.
+          // weighting code never aborts a read.
           if (w >= (int)AcousticWeighting.None && w <= (int)AcousticWeighting.Last)
           {
             weighting = (AcousticWeighting)w;
