@@ -452,7 +452,7 @@ namespace PRIROLOR.Platform.Data
                     // The factor of 2 mirrors the halving done in ToSIRepresentation.
                     return 2 * DB100.TodB100(dataValue / m_reference);
                 case ConversionType.Power:
-                    return (float) Math.Pow((dataValue / m_scaleFactor) - m_offset, 2);
+                    return (float) (((Math.Sign(dataValue) * (double) dataValue * dataValue) / m_scaleFactor) - m_offset);
                 default:
                     throw new ArgumentOutOfRangeException("Conversion type not valid: " + m_conversionType.ToString());
             }
