@@ -18,7 +18,7 @@ namespace PRIROLOR.Platform.Data
 		public const long DescriptorType = 0;
 
       /// <summary>Data length for this block</summary>
-      private const short descriptorDataLength = 10;
+      private const short descriptorDataLength = 15;
 
       /// <summary>Current version for this descriptor</summary>
       protected const short version = 1;
