@@ -87,8 +87,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     dcb.xOnLimit = 1;
                     dcb.xOffLimit = 1;
-                    dcb.xOffChar = 0x20;
-                    dcb.xOnChar = 0x20;
+                    dcb.xOffChar = 0x13;
+                    dcb.xOnChar = 0x11;
                     dcb.errorChar = 0x20;
                     dcb.eofChar = 0x20;
                     dcb.evtChar = 0x20;
