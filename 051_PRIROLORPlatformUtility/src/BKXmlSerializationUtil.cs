@@ -1738,7 +1738,7 @@ namespace PRIROLOR.Platform.Utility
             }
             else if (type.IsEnum)
             {
-                WriteElement(writer, "Value", ((int)content).ToString(invariantNumberFormat));
+                WriteElement(writer, "Value", Convert.ToInt32(content, invariantNumberFormat).ToString(invariantNumberFormat));
             }
             else if (type.IsValueType)
             {
@@ -1827,7 +1827,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 WriteElement(writer, "Type", type.FullName + ", " + type.Assembly.FullName);
 
-                WriteElement(writer, "Value", ((int)content).ToString(invariantNumberFormat));
+                WriteElement(writer, "Value", Convert.ToInt32(content, invariantNumberFormat).ToString(invariantNumberFormat));
             }
             else if (type.IsValueType)
             {
@@ -2377,6 +2377,8 @@ namespace PRIROLOR.Platform.Utility
                     typeName = fullTypeName.Substring(0, index);
                     break;
                 default:
+                    string typeAssembly = ReadElementString(reader, "Assembly");
+
                     if (!m_typeName2Type.TryGetValue(typeName, out elemType))
                     {
                         elemType = null;
@@ -2384,8 +2386,6 @@ namespace PRIROLOR.Platform.Utility
 
                     if (elemType == null)
                     {
-                        string typeAssembly = ReadElementString(reader, "Assembly");
-
                         string fullTypeName2 = typeName + ", " + typeAssembly;
                         
                         elemType = GetTypeOptionallyWithoutVersion(ref fullTypeName2);
