@@ -143,15 +143,20 @@ namespace PRIROLOR.BasicEnv.Hardware
 		}
 		
 		public void Dispose() {
+			Thread grabber = null;
 			lock(this) {
 				if (GrabberThread != null) {
 					StopThread = true;
 					GrabStart = false;
 					// Wakes the loop if it is parked, so it can see StopThread and exit.
 					waitStart.Set();
-					GrabberThread.Join();
+					grabber = GrabberThread;
 					GrabberThread = null;
 				}
+			}
+			if (grabber != null)
+				grabber.Join();
+			lock(this) {
 				// The driver is freed only after InitialiseCamera succeeded, and the flag is
 				// cleared first so this runs at most once.
 				if (driverInitialized) {
