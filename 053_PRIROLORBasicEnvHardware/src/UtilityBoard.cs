@@ -245,13 +245,13 @@ namespace PRIROLOR.BasicEnv.Hardware {
         }
 
         /// <summary>
-        /// Native text is capped by a 100-character buffer, then widened and appended to the
+        /// Native text is capped by a 100-character buffer, then appended to the
         /// caller's buffer, so existing content is kept.
         /// </summary>
         public int GetUnicodeErrorCodeString(string lpLanguage, int StatusCode, StringBuilder lpErrorMessageBuffer) {
             StringBuilder str = new StringBuilder(100);
             int ret = NMTUB_GetUnicodeErrorCodeString(lpLanguage, StatusCode, str, str.Capacity);
-            lpErrorMessageBuffer.Append(ToUnicode(str.ToString()));
+            lpErrorMessageBuffer.Append(str.ToString());
             return ret;
         }
 
