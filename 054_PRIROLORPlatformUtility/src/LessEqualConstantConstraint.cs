@@ -287,6 +287,7 @@ namespace PRIROLOR.Platform.Utility
         /// </summary>
         /// <param name="xmlReader"></param>
 		public LessEqualConstantConstraint(BKXmlTextReader xmlReader)
+			: base(xmlReader)
 		{
 			this.Parameter = null;
 			this.UpperBound = BKXmlSerializationUtil.ReadElementWithType(xmlReader, "UpperBound");

@@ -317,7 +317,7 @@ namespace PRIROLOR.Platform.Utility
 					);
 		}
 		
-		public				ValidateConstraint(BKXmlTextReader xmlReader)
+		public				ValidateConstraint(BKXmlTextReader xmlReader) : this()
 		{
 			// Reads the elements in the order BKXmlSerialize writes them.
 			string version = BKXmlSerializationUtil.ReadElementString(xmlReader, "Version");
