@@ -474,6 +474,7 @@ namespace PRIROLOR.Platform.Utility
             Type type = this.Type;
             if (type.IsPrimitive || type.IsEnum) m_val = par.m_val;
             else if (type.IsValueType)           m_val = (T) (object) par.m_val;
+            else if ((object) par.m_val == null) m_val = par.m_val;
             else                                 m_val = (T) ((ICloneable) (object) par.m_val).Clone();
             // The dirty state is computed from the copied undefined flag and value.
             if (this.IsSetting) this.InternalUpdateIsDirty(undefined, m_val);
