@@ -176,11 +176,32 @@ namespace PRIROLOR.Platform.Utility
                 }
                 // returning the array itself is not save as anyone could possible change its elements; this is not supported by the API
                 // instead we keep around a copy and use this for these return values 
-                if (valCopy == null)
+                bool synchronized = false;
+                if (this.synchronized)
                 {
-                    valCopy = (IParameter[])val.Clone();
+                    synchronized = readerWriterLock.IsWriterLockHeld;
+                    if (!synchronized)
+                    {
+                        readerWriterLock.AcquireReaderLock(-1);
+                    }
                 }
-                return valCopy;
+                try
+                {
+                    IParameter[] copy = valCopy;
+                    if (copy == null)
+                    {
+                        copy = (IParameter[])val.Clone();
+                        valCopy = copy;
+                    }
+                    return copy;
+                }
+                finally
+                {
+                    if (this.synchronized && !synchronized)
+                    {
+                        readerWriterLock.ReleaseReaderLock();
+                    }
+                }
             }
             set
             {
@@ -857,11 +878,13 @@ namespace PRIROLOR.Platform.Utility
         public ParameterArray()
             : base()
         {
+            val = new IParameter[0];
+            valCopy = null;
         }
 
         /// <summary>
-        /// Only this constructor and the copying ones create val. The parameterless constructor
-        /// leaves it null, which the members that read val.Length do not allow for.
+        /// This constructor, the copying ones and the parameterless one create val. The
+        /// parameterless constructor starts it as an empty array as well.
         /// </summary>
         public ParameterArray(String name, IValueDomain valueDomain)
             : base(name, valueDomain)
