@@ -109,10 +109,10 @@ namespace PRIROLOR.Platform.Utility {
 			}
 			// Keys are removed before the list scan. Hashtable.Remove on a missing key does
 			// nothing.
-			if (hashTableName != null) {
+			if (hashTableName != null && hashTableName[par.Name] == (object)par) {
 				hashTableName.Remove(par.Name);
 			}
-			if (hashTableId != null) {
+			if (hashTableId != null && hashTableId[par.Id] == (object)par) {
 				hashTableId.Remove(par.Id);
 			}
 
