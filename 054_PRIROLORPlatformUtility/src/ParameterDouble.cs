@@ -224,6 +224,12 @@ namespace PRIROLOR.Platform.Utility
                         "ParameterDouble.GetNumberAndUnit - operation not possible; no unit registered for parameter: '{0}'",
                         name));
                 }
+                if (Undefined)
+                {
+                    throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture,
+                        "ParameterDouble.GetNumberAndUnit - operation not possible; parameter is undefined: '{0}'",
+                        name));
+                }
                 // The stored value is multiplied by the unit's scale; for example a stored 0.25
                 // with a unit number of 1000 gives 250.
                 number = (double)(m_val * unit.Number);
