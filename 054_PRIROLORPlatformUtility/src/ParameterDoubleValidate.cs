@@ -177,9 +177,10 @@ namespace PRIROLOR.Platform.Utility
         public ParameterDoubleValidate(ParameterDoubleValidate par)
             : base(par)
         {
-            // Cloned instead of shared, so clearing or transferring on the copy does not affect
-            // the source proxy.
-            baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+            // A new staging object bound to this copy instead of shared, so clearing or
+            // transferring on the copy does not affect the source proxy.
+            baseValidateParameter = new ParameterValidate(par.baseValidateParameter.Context,
+                par.baseValidateParameter.ActualParameter, this, par.baseValidateParameter.Mode);
         }
 
         #endregion
