@@ -117,6 +117,9 @@ namespace PRIROLOR.Platform.Utility {
 			// The group's own value is checked and set first, so an invalid value throws before
 			// any member is touched.
 			InternalSetLocalValue(value);
+			if (this.undefined || this.val != value) {
+				return;
+			}
 
 			IgnoreDependentParameterChangeCount++;
 
@@ -232,12 +235,13 @@ namespace PRIROLOR.Platform.Utility {
 			this.parameters = new ParameterCollection(ParameterCollectionType.List);
 			for (int n=((ICollection)par.Parameters).Count, i=0; i<n; i++) {
 				parameters.Add(par.Parameters[i]);
+				par.Parameters[i].AfterChange += new ParameterEventHandler(Parameter_AfterChange);
 			}
 
 			SetupParameters();
 
 			// Setup value after valuedomain and parameters are setup
-			Value = par.Value;
+			val = par.val;
 		}
 
 		/// <summary>
