@@ -50,7 +50,7 @@ namespace PRIROLOR.Platform.Utility
             get
             {
                 // Null unless built with the context constructor.
-                return baseValidateParameter.Context;
+                return baseValidateParameter != null ? baseValidateParameter.Context : null;
             }
         }
         /// <summary>
@@ -176,8 +176,8 @@ namespace PRIROLOR.Platform.Utility
         public ParameterInt16Validate(ParameterInt16Validate par)
             : base(par)
         {
-            // Independent staging copy.
-            baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+            // Independent staging object bound to this copy.
+            baseValidateParameter = new ParameterValidate(par.Context, par.ActualParameter, this, par.Mode);
         }
 
         #endregion
