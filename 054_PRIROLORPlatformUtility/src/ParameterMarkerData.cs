@@ -105,8 +105,8 @@ namespace PRIROLOR.Platform.Utility
         /// <exception cref="System.Security.SecurityException">The caller does not have the required permission. </exception>
         public virtual void GetObjectData( SerializationInfo info, StreamingContext context)
         {
-            // Converts to DateTime when writing, but the deserializing constructor reads
-            // DateTimeZone back. Both sides have to stay compatible.
+            // Converts to DateTime when writing, and the deserializing constructor reads a
+            // DateTime back. Both sides have to stay compatible.
             info.AddValue( "StartTime", (DateTime) startTime );
             info.AddValue( "EndTime", (DateTime) endTime );
         }
@@ -315,8 +315,8 @@ namespace PRIROLOR.Platform.Utility
         {
             // The range check is skipped here, so deserialized data may have its start after its
             // end.
-            startTime = (DateTimeZone)info.GetValue("StartTime", typeof(DateTimeZone));
-            endTime = (DateTimeZone)info.GetValue("EndTime", typeof(DateTimeZone));
+            startTime = new DateTimeZone(info.GetDateTime("StartTime"));
+            endTime = new DateTimeZone(info.GetDateTime("EndTime"));
             this.record = null;
         }
                     
