@@ -310,7 +310,7 @@ namespace PRIROLOR.Platform.Utility
                 if(this.IsSetting && !this.settingIsLoaded) {
                     ((ISetting)this).Load();
                 }
-                if(val != null && !(val is ISerializable)) {
+                if(val != null && !val.GetType().IsSerializable && !(val is ISerializable)) {
                     throw new InvalidOperationException(String.Format("ParameterObject.ToBinary - Cannot construct binary format for Object parameter - the value contained (type: '{0}') is not serializable", val.GetType().FullName));
                 }
                 MemoryStream memoryStream = null;
@@ -428,6 +428,9 @@ namespace PRIROLOR.Platform.Utility
                     this.SetValue(null);
                 }
                 else if(length > 0) {
+                    if (array.Length - offset < length) {
+                        throw ErrorUtility.Argument("array", "{0} - 'array' argument must at least be of length {1} from offset: {2}", "ParameterObject.FromBinaryOverride", length, offset);
+                    }
                     // Copy buffer into byte array:
                     byte[] newArray = new byte[length];
                     fixed(byte* byteArrayPointer = &array[offset]) {
