@@ -82,6 +82,11 @@ namespace PRIROLOR.Platform.Utility
 			{
 				if (m_nameMapping.ContainsKey(createInformation.Name))
 				{
+					bool savedFlag;
+					if (m_isSavedByName.TryGetValue(createInformation.Name, out savedFlag))
+					{
+						m_isSavedByName[m_nameMapping[createInformation.Name]] = savedFlag;
+					}
 					((IParameterCreateInformationInternal)createInformation).Name = m_nameMapping[createInformation.Name];
 				}
 			}
