@@ -141,9 +141,9 @@ namespace PRIROLOR.Platform.Utility
 		public ParameterSingleValidate( ParameterSingleValidate par ) :
 			base(par)
 		{
-			// The cloned ParameterValidate still refers to the source's actual and validate
-			// parameters, not to this new instance.
-			this.baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+			// A new ParameterValidate is created for this instance, sharing the source's context,
+			// actual parameter and mode.
+			this.baseValidateParameter = new ParameterValidate( par.Context, (ParameterSingle)par.ActualParameter, this, par.Mode );
 		}
 
 		#endregion
