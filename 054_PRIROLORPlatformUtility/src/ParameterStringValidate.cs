@@ -141,9 +141,9 @@ namespace PRIROLOR.Platform.Utility
 		public ParameterStringValidate( ParameterStringValidate par ) :
 			base(par)
 		{
-			// The cloned ParameterValidate still refers to the source's actual and validate
-			// parameters.
-			this.baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+			// A new ParameterValidate is created so the copy tracks its own changes against the
+			// same actual parameter.
+			this.baseValidateParameter = new ParameterValidate(par.Context, (ParameterString)par.ActualParameter, this, par.Mode );
 		}
 
 		#endregion
