@@ -692,7 +692,7 @@ namespace PRIROLOR.Platform.Utility
 			bool beginUpdateRaised = false;
 			try {
 				// Values(time) is expected to return the first record at or after the time. The
-				// end record is kept only when its time equals endTime, so the range is [start,
+				// end record is therefore always kept, so the range is [start,
 				// end).
 				ITimeHistoryRecord startRecord = Values(startTime);
 				ITimeHistoryRecord endRecord = Values(endTime);
@@ -705,7 +705,7 @@ namespace PRIROLOR.Platform.Utility
 					// Example: start resolves to 2 and end resolves to 5 with a later time, so the
 					// range is 5 - 2 + 1 - 1 = 3 records (2, 3, 4).
 					count = endRecord.Index - index + 1;
-					if(endRecord.Time.DateTime != endTime)
+					if(endRecord.Time.DateTime >= endTime)
 						count--;
 				} else
 					count = numberEntries - index;
@@ -1032,7 +1032,7 @@ namespace PRIROLOR.Platform.Utility
 				removedIndex = startRecord.Index;
 				if(endRecord != null) {
 					removedCount = endRecord.Index - removedIndex + 1;
-					if(endRecord.Time.DateTime != endTime)
+					if(endRecord.Time.DateTime >= endTime)
 						removedCount--;
 				} else
 					removedCount = numberEntries - removedIndex;
@@ -1619,6 +1619,10 @@ namespace PRIROLOR.Platform.Utility
 						numberNonEquidistant--;
 					if(leftRecord.Time.DateTime + period != firstRecord.Time.DateTime)
 						numberNonEquidistant++;
+				} else if(fittingIndex > 0) {
+					TimeHistoryRecord leftRecord = InternalValues(GetEntry(fittingIndex - 1));
+					if(leftRecord.Time.DateTime + period != firstRecord.Time.DateTime)
+						numberNonEquidistant++;
 				}
 				if(inserted != null)
 					if((lastRecord.Time.DateTime + period) != inserted.Time.DateTime)
@@ -1724,7 +1728,7 @@ namespace PRIROLOR.Platform.Utility
 			if(inserted == null) {
 				AddEntry(time, value, dataBreak, undefined, userObject, addEvent, ref beginUpdateRaised);
 				// AddEntry appends at the end, so the new record's logical index is the last one.
-				// This differs from the slot index returned on the insert path below.
+				// This matches the logical index returned on the insert path below.
 				return numberEntries - 1;
 			}
 
@@ -1796,7 +1800,7 @@ namespace PRIROLOR.Platform.Utility
 			OnAfterChange(addEvent, fittingIndex, 1);
 
 			// Return the fitting index as the 'new record' index
-			return GetEntry(fittingIndex);
+			return fittingIndex;
 		}
 		protected internal int LastEntry() {
 			if(numberEntries == 0)
@@ -2288,6 +2292,7 @@ namespace PRIROLOR.Platform.Utility
 		/// <param name="par">The source Time History Parameter.</param>
 		public ParameterTimeHistory(ParameterTimeHistory par)
 			: base(par) {
+			allowEqualTimes = par.allowEqualTimes;
 			capacity = par.capacity;
 			capacityTime = par.capacityTime;
 			DateTimeZone dateTimeZone = par.endTime;
