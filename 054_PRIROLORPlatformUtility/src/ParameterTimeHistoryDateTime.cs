@@ -1281,6 +1281,7 @@ internal class ParameterTimeHistoryDateTime :
 			// Clones are stored unwrapped in slots 0..n-1 and their index reset to match the new
 			// layout.
 			values[ index ] = (TimeHistoryRecordDateTime) ((ICloneable) record).Clone();
+			values[ index ].Parameter = this;
 			values[ index ].IndexInternal = index;
 		} // for
 
