@@ -822,7 +822,7 @@ namespace PRIROLOR.Platform.Utility
 
 					// A clone is stored so that later changes to the caller's object do not reach
 					// this parameter.
-					undefinedValue = (DateTimeZone)((ICloneable)value).Clone();
+					undefinedValue = value != null ? (DateTimeZone)((ICloneable)value).Clone() : null;
 				}
 				finally
 				{
@@ -1802,6 +1802,7 @@ namespace PRIROLOR.Platform.Utility
 
 				// Explicitly clone each individual entry (so we won't just duplicate the references to the object)
 				values[i] = (TimeHistoryRecordDateTimeZone)((ICloneable)entry).Clone();
+				values[i].Parameter = this;
 				// Each clone is given its new slot, because the slot it held in the source can
 				// differ.
 				values[i].IndexInternal = i;
@@ -1826,7 +1827,7 @@ namespace PRIROLOR.Platform.Utility
 			values = new TimeHistoryRecordDateTimeZone[capacity];
 
 			// Default Value
-			defaultValue = info.GetDateTime("DefaultValue");
+			defaultValue = info.GetValue("DefaultValue", ParameterUtil.typeDateTimeZone);
 
 			// The records must be read under the same keys GetObjectData wrote, "Value0" to
 			// "Value" + (numberEntries - 1).
