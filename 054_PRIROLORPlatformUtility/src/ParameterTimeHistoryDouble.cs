@@ -1214,6 +1214,7 @@ namespace PRIROLOR.Platform.Utility
 			{
 				ITimeHistoryRecordDouble	val = th.Values(i);
 				values[i]		= (TimeHistoryRecordDouble)((ICloneable)val).Clone();
+				values[i].Parameter	= this;
 				values[i].IndexInternal	= i;
 			}
 			for (int i = numberEntries; i < capacity; i++)
