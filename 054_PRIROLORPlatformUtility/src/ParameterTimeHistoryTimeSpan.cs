@@ -915,6 +915,7 @@ namespace PRIROLOR.Platform.Utility {
 			for (int i = 0; i < numberEntries; ++i) {
 				ITimeHistoryRecordTimeSpan value = par_tt.Values(i);
 				values[i] = (TimeHistoryRecordTimeSpan) ((ICloneable) value).Clone();
+				values[i].Parameter = this;
 				values[i].IndexInternal = i;
 			}
 			for (int i = numberEntries; i < capacity; ++i) {
@@ -926,9 +927,9 @@ namespace PRIROLOR.Platform.Utility {
 		/// Initializer: Deserialization - provides a deserialization constructor for this.
 		/// </summary>
 		public ParameterTimeHistoryTimeSpan(SerializationInfo info, StreamingContext context) : base(info, context) {
-			// The default value is read with GetDateTime, which must agree with the type the base
+			// The default value is read as a TimeSpan, which must agree with the type the base
 			// stores under "DefaultValue".
-			defaultValue = info.GetDateTime("DefaultValue");
+			defaultValue = (TimeSpan) info.GetValue("DefaultValue", ParameterUtil.typeTimeSpan);
 			values = new TimeHistoryRecordTimeSpan[capacity];
 			for (int i = 0; i < numberEntries; ++i) {
 				values[i] = (TimeHistoryRecordTimeSpan) info.GetValue("Value" + i.ToString(), ParameterUtil.typeTimeHistoryRecordTimeSpan);
