@@ -87,6 +87,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 ITimeHistoryRecordVectorInt16 timeHistoryRecordVectorInt16 = parameterTimeHistoryVectorInt16.Values(i);
                 values[i] = (TimeHistoryRecordVectorInt16)((ICloneable)timeHistoryRecordVectorInt16).Clone();
+                values[i].Parameter = this;
                 values[i].IndexInternal = i;
             }
            // The remaining slots up to capacity are filled with empty records, so every slot in
@@ -132,7 +133,7 @@ namespace PRIROLOR.Platform.Utility
         public ParameterTimeHistoryVectorInt16(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            defaultValue = info.GetInt16("DefaultValue");
+            defaultValue = (short[])info.GetValue("DefaultValue", ParameterUtil.typeVectorInt16);
 
             // Create the circular buffer
             values = new TimeHistoryRecordVectorInt16[this.capacity];
