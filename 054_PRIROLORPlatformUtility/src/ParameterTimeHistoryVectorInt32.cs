@@ -87,7 +87,7 @@ namespace PRIROLOR.Platform.Utility
                 for(int i = 0; i < numberEntries; i++)
                 {
                     BKXmlSerializationUtil.WriteElementWithKnownType(xmlTextWriter,
-                        "Value" + i.ToString(), ParameterUtil.typeTimeHistoryRecordVectorInt16, Values(i));
+                        "Value" + i.ToString(), ParameterUtil.typeTimeHistoryRecordVectorInt32, Values(i));
                 }
             }
             finally
@@ -1318,6 +1318,7 @@ namespace PRIROLOR.Platform.Utility
                 // Each record is cloned, so changing an entry in the copy does not change the
                 // source.
                 values[i] = (TimeHistoryRecordVectorInt32)((ICloneable)record).Clone();
+                values[i].Parameter = this;
                 values[i].IndexInternal = i;
             }
 
@@ -1334,13 +1335,13 @@ namespace PRIROLOR.Platform.Utility
         {
             this.values = new TimeHistoryRecordVectorInt32[capacity];
 
-            this.defaultValue = info.GetInt16("DefaultValue");
+            this.defaultValue = (int[])info.GetValue("DefaultValue", ParameterUtil.typeVectorInt32);
 
             // Each stored record is linked back to this parameter and given its position, since a
             // deserialized record does not carry a reference to its owner.
             for(int i = 0; i < numberEntries; i++)
             {
-                values[i] = (TimeHistoryRecordVectorInt32)info.GetValue("Value" + i.ToString(), ParameterUtil.typeTimeHistoryRecordVectorInt16);
+                values[i] = (TimeHistoryRecordVectorInt32)info.GetValue("Value" + i.ToString(), ParameterUtil.typeTimeHistoryRecordVectorInt32);
                 values[i].Parameter = this;
                 values[i].IndexInternal = i;
             }
@@ -1365,7 +1366,7 @@ namespace PRIROLOR.Platform.Utility
             for(int i = 0; i < numberEntries; i++)
             {
                 values[i] = (TimeHistoryRecordVectorInt32)BKXmlSerializationUtil.ReadElementWithKnownType(xmlReader,
-                    "Value" + i.ToString(), ParameterUtil.typeTimeHistoryRecordVectorInt16);
+                    "Value" + i.ToString(), ParameterUtil.typeTimeHistoryRecordVectorInt32);
                 values[i].Parameter = this;
                 values[i].IndexInternal = i;
             }
@@ -1409,7 +1410,7 @@ namespace PRIROLOR.Platform.Utility
                 {
                     ITimeHistoryRecordVectorInt32 record = parameter.Values(i);
                     // Undefined entries are skipped, so they never cause validation to fail.
-                    if(!record.Undefined && !Validate((int)record.ValueInt16))
+                    if(!record.Undefined && !Validate(record.Value))
                     {
                         return false;
                     }
