@@ -34,8 +34,8 @@ namespace PRIROLOR.Platform.Utility
 		/// </summary>
 		public override object Clone()
 		{
-			// The copy constructor also clones the inner ParameterValidate, so the clone gets its
-			// own change tracking.
+			// The copy constructor also gives the clone a new inner ParameterValidate, so the clone
+			// gets its own change tracking.
 			return new ParameterTimeSpanValidate( this );
 		}
 
@@ -144,9 +144,9 @@ namespace PRIROLOR.Platform.Utility
 		public ParameterTimeSpanValidate( ParameterTimeSpanValidate par ) :
 			base(par)
 		{
-			// The cloned ParameterValidate still refers to the source's actual and validate
-			// parameters.
-			this.baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+			// A new ParameterValidate shares the source's context, actual parameter and mode but
+			// tracks this copy.
+			this.baseValidateParameter = new ParameterValidate(par.Context, (ParameterTimeSpan)par.ActualParameter, this, par.Mode );
 		}
 
 		#endregion
