@@ -429,7 +429,7 @@ namespace PRIROLOR.Platform.Utility
 				
 			result = ParameterDataType.None;
 			// Decimal is not a primitive in .NET, so the typeDecimal test inside this branch never
-			// matches. Decimal falls to the value-type branch and yields Object. SByte, IntPtr and
+			// matches. Decimal is recognised in the value-type branch instead. IntPtr and
 			// similar types yield NotSet.
 			if( type.IsPrimitive )
 			{
@@ -469,9 +469,9 @@ namespace PRIROLOR.Platform.Utility
 				{
 					result = ParameterDataType.Double;
 				}
-				else if( type == typeByte )
+				else if( type == typeSByte )
 				{
-					result = ParameterDataType.Byte;
+					result = ParameterDataType.SByte;
 				}
 				else if( type == typeUInt16 )
 				{
@@ -506,9 +506,13 @@ namespace PRIROLOR.Platform.Utility
 				{
 					result = ParameterDataType.TimeSpan;
 				}
+				else if( type == typeDecimal )
+				{
+					result = ParameterDataType.Decimal;
+				}
 				else
 				{
-					// Other structs, including Decimal and Guid, are reported as Object.
+					// Other structs, such as Guid, are reported as Object.
 					result = ParameterDataType.Object;
 				}
 			}
@@ -868,12 +872,18 @@ namespace PRIROLOR.Platform.Utility
 			{
 				switch( dataType )
 				{
-					// Every numeric target is reported as fitting a Char without checking its
-					// value, including Byte and SByte, which cannot hold values above 255 or 127.
+					// Byte, SByte and Int16 are checked against the value. Every other numeric
+					// target is reported as fitting a Char without checking its value.
 					case ParameterDataType.Byte:
+						return( val <= Byte.MaxValue );
+
 					case ParameterDataType.SByte:
-					case ParameterDataType.Char:
+						return( val <= SByte.MaxValue );
+
 					case ParameterDataType.Int16:
+						return( val <= Int16.MaxValue );
+
+					case ParameterDataType.Char:
 					case ParameterDataType.Int32:
 					case ParameterDataType.Int64:
 					case ParameterDataType.UInt16:
@@ -932,11 +942,12 @@ namespace PRIROLOR.Platform.Utility
 						return true;
 						
 					case ParameterDataType.UInt32:
-						// UInt32 and UInt64 return true without checking the sign, so a negative
-						// Int16 counts as in range for them.
+						// A negative Int16 is out of range for the unsigned targets.
+						Convert.ToUInt32( val );
 						return true;
 						
 					case ParameterDataType.UInt64:
+						Convert.ToUInt64( val );
 						return true;
 						
 					case ParameterDataType.Enum:
@@ -1003,6 +1014,7 @@ namespace PRIROLOR.Platform.Utility
 						return true;
 						
 					case ParameterDataType.UInt64:
+						Convert.ToUInt64( val );
 						return true;
 						
 					case ParameterDataType.Enum:
@@ -1490,6 +1502,9 @@ namespace PRIROLOR.Platform.Utility
 
 					
 				case ParameterDataType.Boolean:
+					// true counts as 1 and false as 0.
+					return( Convert.ToInt32( ValueToBoolean( value2 ) ) - Convert.ToInt32( ValueToBoolean( value1 ) ) );
+
 				case ParameterDataType.Char:
 				case ParameterDataType.Byte:
 				case ParameterDataType.Int16:
@@ -2668,13 +2683,13 @@ namespace PRIROLOR.Platform.Utility
 			vd2 = param2Copy.ValueDomain;
 
 			// Exactly one of the two value domains is null, so the parameters differ. When both
-			// are null, the next statement dereferences vd1 and throws.
+			// are null, there are no elements to compare.
 			if( ( vd1 == null ) && ( vd2 != null ) )
 				return false;
 			if( ( vd1 != null ) && ( vd2 == null ) )
 				return false;
 
-			if( vd1.Elements.Count != vd2.Elements.Count )
+			if( ( vd1 != null ) && ( vd1.Elements.Count != vd2.Elements.Count ) )
 				return false;
 
 			int					iElement;
@@ -2685,8 +2700,8 @@ namespace PRIROLOR.Platform.Utility
 			iElement = 0;
 			// The elements are paired by position. An element pair that is not Equal still counts
 			// as a match when both are lists of the same non-negative Size whose values are equal
-			// one by one. Any other unequal pair that is not a list is let through here and left
-			// to the final Equals.
+			// one by one. Any other unequal pair is a mismatch.
+			if( vd1 != null )
 			foreach( IValueDomainElement element in vd1.Elements )
 			{
 				elem1 = element;
@@ -2710,6 +2725,8 @@ namespace PRIROLOR.Platform.Utility
 								return false;
 						}
 					}
+					else
+						return false;
 				}
 			}
 
@@ -2724,8 +2741,10 @@ namespace PRIROLOR.Platform.Utility
 
 			// The value domains were already compared element by element above. Clearing them
 			// keeps the final Equals from failing again on elements that differ only by reference.
-			param1Copy.ValueDomain.Elements.Clear();
-			param2Copy.ValueDomain.Elements.Clear();
+			if( param1Copy.ValueDomain != null )
+				param1Copy.ValueDomain.Elements.Clear();
+			if( param2Copy.ValueDomain != null )
+				param2Copy.ValueDomain.Elements.Clear();
 
 			param1Type = param1Copy.Type;
 			// For reference-typed values, distinct instances that are Object.Equals are made to
