@@ -429,7 +429,7 @@ namespace PRIROLOR.Platform.Utility
 			internalChange = false;
 			partsChanged = 0;
 			// Follow actual parameter?
-			if (this.mode == ParameterContextMode.Follow)
+			if ((this.mode & ParameterContextMode.Follow) != 0)
 			{
 				// Register on actual parameter to be able to copy actual parameter into validate parameter
 				actualParameter.AfterChange += new ParameterEventHandler(actualParameter_AfterChange);
