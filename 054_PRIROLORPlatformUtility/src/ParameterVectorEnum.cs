@@ -62,9 +62,9 @@ namespace PRIROLOR.Platform.Utility {
 
     Object[] IParameterVectorObject.Value {
       get {
-        // Going through object allows the cast from T[] to Object[], which works only when T is a
-        // reference type.
-        return (Object[])(object)((IParameterVector<T>)this).Value;
+        // Each element is boxed into a new Object[], which works for value-type members as well.
+        T[] v = ((IParameterVector<T>)this).Value;
+        return v == null ? null : Array.ConvertAll<T, Object>(v, x => x);
       }
       set {
         ((IParameterVector<T>)this).Value = ParameterUtil.ValueVectorToDataType<T>(value);
