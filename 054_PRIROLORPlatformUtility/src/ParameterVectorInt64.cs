@@ -106,10 +106,10 @@ namespace PRIROLOR.Platform.Utility
     /// </summary>
     protected override void FromBinaryOverride( byte[ ] array, ref int offset )
     {
-      // Only the first slot is checked; a count beyond the available bytes makes a later ToInt64
+      // Only the count field is checked; a count beyond the available bytes makes a later ToInt64
       // read throw.
-      if ( array.Length < offset + sizeValue )
-      { throw ErrorUtility.Argument( "array", "{0} - 'array' argument must not be 'null', and must at least be of length {1} from offset: {2}", "ParameterVectorInt64.FromBinaryOverride", sizeValue, offset ); }
+      if ( array.Length < offset + sizeLength )
+      { throw ErrorUtility.Argument( "array", "{0} - 'array' argument must not be 'null', and must at least be of length {1} from offset: {2}", "ParameterVectorInt64.FromBinaryOverride", sizeLength, offset ); }
       int length        = BitConverter.ToInt32( array, offset );
       offset           += sizeLength;
       // A negative count from the data makes this allocation throw.
