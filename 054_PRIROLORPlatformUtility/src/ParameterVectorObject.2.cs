@@ -45,9 +45,17 @@ namespace PRIROLOR.Platform.Utility
     #region IParameterVectorObject members
     object[ ] IParameterVectorObject.Value
     {
-      // The cast through object succeeds only when T[] converts to object[] as an array reference,
-      // which needs T to be a reference type; for a value type T it throws InvalidCastException.
-      get { return ( object[ ] )( object )( ( IParameterVector<T> )this ).Value; }
+      // For a reference type T the stored array is returned as object[] directly; for a value type T
+      // the elements are boxed into a new object[].
+      get
+      {
+        T[ ] data = ( ( IParameterVector<T> )this ).Value;
+        object[ ] boxed = ( object )data as object[ ];
+        if ( boxed != null || data == null ) return boxed;
+        boxed = new object[ data.Length ];
+        Array.Copy( data, boxed, data.Length );
+        return boxed;
+      }
       // Incoming object[] is converted to T[] by ParameterUtil before it is stored.
       set { ( ( IParameterVector<T> )this ).Value = ParameterUtil.ValueVectorToDataType<T>( ( object )value ); }
     }
