@@ -607,7 +607,7 @@ namespace PRIROLOR.Platform.Utility {
 				
 				// !alwaysUpdate: Treat a value as unchanged and return anyway if a change in 
 				// 'value' doesn't change the parameter.
-				if ( !alwaysUpdate && !undefined && this.val == value ) {
+				if ( !alwaysUpdate && !undefined && this.val != value ) {
 					if ( this.val != null && value != null && this.val.Length == value.Length ) {
 						bool equal = true;
 						for ( int i = 0 ; i < this.val.Length ; i++ )
