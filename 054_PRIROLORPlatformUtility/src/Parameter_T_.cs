@@ -218,14 +218,14 @@ namespace PRIROLOR.Platform.Utility
 		// Event handlers for the Descriptor collection
 		protected virtual void			Descriptor_Add(object sender, Data.DescriptorCollectionEventArgs e)
 		{
-			// The event args are built only when someone listens.
-			if (nbrAfterChangeEventHandlers > 0)
+			// The event args are built only when someone listens or parameters are attached.
+			if (nbrAfterChangeEventHandlers > 0 || attachedParameters != null)
 				OnAfterChange(new ParameterDescriptorEventArgs(ParameterChange.Descriptors, ParameterDescriptorChange.Add, e.Descriptor));
 		}
 
 		protected virtual void			Descriptor_Remove(object sender, Data.DescriptorCollectionEventArgs e)
 		{
-			if (nbrAfterChangeEventHandlers > 0)
+			if (nbrAfterChangeEventHandlers > 0 || attachedParameters != null)
 				OnAfterChange(new ParameterDescriptorEventArgs(ParameterChange.Descriptors, ParameterDescriptorChange.Remove, e.Descriptor));
 		}
 
