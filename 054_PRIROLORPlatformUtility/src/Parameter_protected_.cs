@@ -54,19 +54,37 @@ namespace PRIROLOR.Platform.Utility
 
 				Monitor.Exit(this.eventScheduler);
 
-				// Dequeue all event args, and execute them
-				while (tempQueue.Count > 0)
-					this.param.OnAfterChangeDirect((ParameterEventArgs)tempQueue.Dequeue());
+				bool	readyNeeded = false;
+				try
+				{
+					// Dequeue all event args, and execute them
+					while (tempQueue.Count > 0)
+						this.param.OnAfterChangeDirect((ParameterEventArgs)tempQueue.Dequeue());
+				}
+				finally
+				{
+					Monitor.Enter(this.eventScheduler);
 
-				Monitor.Enter(this.eventScheduler);
+					// Put undelivered event args back ahead of newly queued ones
+					if (tempQueue.Count > 0)
+					{
+						readyNeeded = eventArgsQueue.Count == 0;
+						while (eventArgsQueue.Count > 0)
+							tempQueue.Enqueue(eventArgsQueue.Dequeue());
+						eventArgsQueue = tempQueue;
+					}
 
-				// Mark that we're done
-				this.executeRunning = false;
+					// Mark that we're done
+					this.executeRunning = false;
 
-				// Wakes a single Execute waiting for this cycle to end.
-				this.waitExecuteFinished.Set();
+					// Wakes a single Execute waiting for this cycle to end.
+					this.waitExecuteFinished.Set();
 
-				Monitor.Exit(this.eventScheduler);
+					Monitor.Exit(this.eventScheduler);
+
+					if (readyNeeded)
+						((IScheduler)this.eventScheduler).Ready(this);
+				}
 
 				// Return false since we do not have a more specific scheduling
 				return false;
