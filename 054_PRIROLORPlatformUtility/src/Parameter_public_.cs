@@ -283,7 +283,6 @@ namespace PRIROLOR.Platform.Utility
 				enabled							= info.GetBoolean("Enabled");
 				synchronized					= info.GetBoolean("Synchronized");
 				userObject						= info.GetValue("UserObject", ParameterUtil.typeObject);
-				userObject						= null;
 				descriptors						= (Data.IDescriptorCollection)info.GetValue("Descriptors", typeof(Data.IDescriptorCollection));
 
 				// Register event handlers on the restored descriptors
