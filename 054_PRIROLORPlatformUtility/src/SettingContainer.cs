@@ -140,7 +140,7 @@ namespace PRIROLOR.Platform.Utility
 		{
 			get
 			{
-				// Built lazily from each setting's Name and cached until AddSetting clears it; a
+				// Built lazily from each setting's Name and cached until AddSetting or RemoveSetting clears it; a
 				// copy is returned so callers cannot alter the cache.
 				if (this.names == null)
 				{
@@ -306,6 +306,8 @@ namespace PRIROLOR.Platform.Utility
 			// and 2 of a 3-item array.
 			Array.Copy(this.val, 0, items, 0, removeIndex);
 			Array.Copy(this.val, removeIndex + 1, items, removeIndex, newCount - removeIndex - 1);
+			// The cached names must be rebuilt without the removed entry.
+			this.names = null;
 			InternalSetValue(items);
 		}
 
