@@ -131,7 +131,7 @@ namespace PRIROLOR.Platform.Utility
 
 					// A missing DefaultValue falls back to a value built from the parameter type:
 					// an empty string for String, otherwise the result of the public parameterless
-					// constructor.
+					// constructor, or the default instance of a value type.
 					if (value == null)
 						value = GetDefaultValue(((IParameter)setting).Type);
 
@@ -1008,6 +1008,8 @@ namespace PRIROLOR.Platform.Utility
 				ConstructorInfo defaultConstructorInfo = type.GetConstructor(new Type[0]);
 				if (defaultConstructorInfo != null)
 					value = defaultConstructorInfo.Invoke(new object[0]);
+				else if (type.IsValueType)
+					value = Activator.CreateInstance(type);
 				else
 					if (!type.IsClass && !type.IsInterface)
 						throw new ArgumentException(String.Format("SettingsService.GetDefaultValue - The type: '{0}' does not have a default, public constructor", type.Name));
