@@ -54,8 +54,8 @@ namespace PRIROLOR.Platform.Utility
 				return false;
 			}
 			string simpleName = setting.SimpleName;
-			// Check for presence of Value or Length
-			if (parentKey.GetValue(simpleName) == null && parentKey.GetValue(simpleName + SettingsStorageProviderRegistry.Delimiter + "Length") == null )
+			// Check for presence of Value, Length or Undefined
+			if (parentKey.GetValue(simpleName) == null && parentKey.GetValue(simpleName + SettingsStorageProviderRegistry.Delimiter + "Length") == null && parentKey.GetValue(simpleName + SettingsStorageProviderRegistry.Delimiter + "Undefined") == null )
 			{
 				return false;
 			}
@@ -169,8 +169,8 @@ namespace PRIROLOR.Platform.Utility
 				// on the later ones.
 				return false;
 			}
-			// Check for presence of Value or Length
-			if (parentKey.GetValue(simpleName) == null && parentKey.GetValue(simpleName + SettingsStorageProviderRegistry.Delimiter + "Length") == null)
+			// Check for presence of Value, Length or Undefined
+			if (parentKey.GetValue(simpleName) == null && parentKey.GetValue(simpleName + SettingsStorageProviderRegistry.Delimiter + "Length") == null && parentKey.GetValue(simpleName + SettingsStorageProviderRegistry.Delimiter + "Undefined") == null)
 			{
 				return false;
 			}
