@@ -467,22 +467,22 @@ namespace PRIROLOR.Platform.Utility
 				{
 					return;
 				}
-				topRegistryKey = value;
-				string loadedVersion = (string)topRegistryKey.GetValue(SettingsStorageProviderRegistry.VersionKeyValueName, null);
+				string loadedVersion = (string)value.GetValue(SettingsStorageProviderRegistry.VersionKeyValueName, null);
 				// A key with no version value is accepted only if it is completely empty, so a key
 				// holding unrelated data is never taken over.
 				if (loadedVersion == null)
 				{
 					// is a new empty key if no sub items
-					if (topRegistryKey.SubKeyCount > 0 || topRegistryKey.ValueCount > 0)
+					if (value.SubKeyCount > 0 || value.ValueCount > 0)
 					{
-						// The key is already assigned at this point, so after this exception the
-						// provider keeps the rejected key.
+						// The key is not yet assigned at this point, so after this exception the
+						// provider keeps its previous key.
 						throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "SettingsStorageProviderRegistry.RegistryKey - top registry key has no '{0}' value", SettingsStorageProviderRegistry.VersionKeyValueName));
 					}
 					// "1.0" is the two-part form that StringToVersion reads back.
 					loadedVersion = SettingsStorageProviderRegistry.formatVersion.ToString(2); // always use 2 digits
 				}
+				topRegistryKey = value;
 				currentVersion = SettingsStorageSupport.StringToVersion(loadedVersion);
 				// Reset so the version value is written into the new key on the next Save.
 				topRegistryKeySaved = false;
