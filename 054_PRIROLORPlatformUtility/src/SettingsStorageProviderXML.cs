@@ -312,9 +312,9 @@ namespace PRIROLOR.Platform.Utility
 				else
 					{
 					this.xmlDocument = value;
-					// FirstChild is taken as the top node, so a document that begins with an XML
-					// declaration or a comment uses that node. It then fails the "Version" check.
-					this.xmlTopNode = this.xmlDocument.FirstChild;
+					// The root element is taken as the top node, so an XML declaration or a comment
+					// before it is skipped.
+					this.xmlTopNode = this.xmlDocument.DocumentElement;
 					if(this.xmlTopNode == null)
 						{
 						throw new ArgumentException("SettingsStorageProviderXML.XmlDocument - 'XmlDocument' value does not contain any elements");
@@ -331,8 +331,8 @@ namespace PRIROLOR.Platform.Utility
 					// read XmlElements
 
 					this.xmlElements = new Hashtable();
-					// The name-to-node table is rebuilt for each assigned document. Lookups only
-					// see elements that were present at this point.
+					// The name-to-node table is rebuilt for each assigned document. Elements
+					// created later are added to it when they are created.
 					this.ReadXmlElements(this.xmlTopNode, this.xmlTopNode, string.Empty);
 
 					// This makes the next Save write the format version into the newly assigned
@@ -965,6 +965,7 @@ namespace PRIROLOR.Platform.Utility
 				// The element name is the mangled simple name only; the parent path is already
 				// given by parentNode.
 				parentNode.AppendChild(xmlNode);
+				this.AddXmlElement(this.MangleName(this.xmlTopNode.Name + setting.FullName), xmlNode);
 				}
 				
 			// create missing attributes
@@ -1306,6 +1307,26 @@ namespace PRIROLOR.Platform.Utility
 			return (XmlNode) this.xmlElements[elementName];
 			}
 
+		// Method: AddXmlElement
+		// ------------------------------------------------------------
+		private void AddXmlElement(string elementName, XmlNode node)
+			{
+			if(elementName.IndexOf('/') != 0)
+				{
+				if(elementName.IndexOf(this.xmlTopNode.Name) == 0)
+					{
+					elementName = elementName.Substring(this.xmlTopNode.Name.Length);
+					}
+
+				if(elementName.Length > 0 && elementName[0] == '/')
+					{
+					elementName = elementName.Substring(1);
+					}
+				}
+
+			this.xmlElements[elementName] = node;
+			}
+
 		// Method: SelectContainerNode
 		// ------------------------------------------------------------
 		private XmlNode SelectContainerNode(ISettingContainer settingContainer, bool createIfNotExist)
@@ -1325,8 +1346,8 @@ namespace PRIROLOR.Platform.Utility
 			string elementName = this.MangleName(this.xmlTopNode.Name + settingContainer.FullName);
 
 			XmlNode xmlNode = this.SelectSingleNode(elementName);
-			// A node appended later by CreateElement is not added to xmlElements. A later lookup
-			// for the same path therefore still misses it and would create another one.
+			// A node created below is added to xmlElements, so a later lookup for the same path
+			// finds it.
 			if(xmlNode == null)
 				{
 				if(createIfNotExist)
@@ -1354,6 +1375,7 @@ namespace PRIROLOR.Platform.Utility
 
 					xmlNode = this.xmlDocument.CreateElement(this.MangleName(settingContainer.SimpleName));
 					parentNode.AppendChild(xmlNode);
+					this.AddXmlElement(elementName, xmlNode);
 
 					// create 'Container' attribute
 
