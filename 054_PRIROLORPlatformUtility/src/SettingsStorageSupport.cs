@@ -246,10 +246,10 @@ namespace PRIROLOR.Platform.Utility
 						resultValue = SavedValueToValue( savedValue, savedType, setting );
 						break;
 					case 1:
-						// This checks savedType, not the runtime value, so a rank 1 setting needs
-						// savedType to be an array type to pass this step.
-						if ( !savedType.IsArray )
-							throw new System.ArgumentException( string.Format( System.Globalization.CultureInfo.InvariantCulture, "SettingsStorageSupport.StorageToValue - the 'savedType' must be an 'array' (specified type is: '{0}')", savedType.Name ) );
+						// This checks the runtime value, so a rank 1 setting needs
+						// savedValue to be an array to pass this step.
+						if ( !( savedValue is System.Array ) )
+							throw new System.ArgumentException( string.Format( System.Globalization.CultureInfo.InvariantCulture, "SettingsStorageSupport.StorageToValue - the 'savedValue' must be an 'array' (specified type is: '{0}')", savedValue.GetType().Name ) );
 
 						Array savedValues = (Array)savedValue;
 						if ( savedValues.Rank != 1 )
