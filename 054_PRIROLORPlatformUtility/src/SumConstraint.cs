@@ -161,9 +161,9 @@ namespace PRIROLOR.Platform.Utility
 					double secondFloat = ParameterUtil.ValueToDouble(secondParameterValue);
 					double sumFloat = ParameterUtil.ValueToDouble(sumParameterValue);
 					
-					// The double comparison is exact. For example, 0.1 + 0.2 gives
-					// 0.30000000000000004, which fails against a sum of 0.3.
-					if ( (firstFloat + secondFloat) != sumFloat)
+					// The double comparison also accepts a match to 15 significant digits, the
+					// precision a double holds, so 0.1 + 0.2 matches a sum of 0.3.
+					if ( (firstFloat + secondFloat) != sumFloat && (firstFloat + secondFloat).ToString("G15") != sumFloat.ToString("G15"))
 					{
 						return false;
 					}
