@@ -149,7 +149,7 @@ namespace PRIROLOR.Platform.Utility
 			// The key names written here must match the keys read back by the serialization
 			// constructor. SerializationInfo looks values up by key, so their order does not
 			// matter.
-			info.AddValue("DateTimeZone", (DateTime) dateTimeZone);
+			info.AddValue("DateTimeZone", dateTimeZone, ParameterUtil.typeDateTimeZone);
 			info.AddValue("Undefined", undefined);
 			info.AddValue("DataBreak", dataBreak);
 			info.AddValue("Valid", valid);
@@ -1293,8 +1293,10 @@ namespace PRIROLOR.Platform.Utility
 		//
 		// Remarks:
 		public override bool Equals(object obj) {
-			// Cast compared object
-			TimeHistoryRecordBoolean castObj = (TimeHistoryRecordBoolean) obj;
+			// Cast compared object; another type is not equal
+			TimeHistoryRecordBoolean castObj = obj as TimeHistoryRecordBoolean;
+			if (castObj == null)
+				return false;
 
 			// Allow base class to check its matching elements
 			if (!base.Equals(obj))
