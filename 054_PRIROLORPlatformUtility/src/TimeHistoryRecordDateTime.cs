@@ -58,8 +58,9 @@ namespace PRIROLOR.Platform.Utility
 
         public override bool Equals(Object obj)
         {
-            // A non-matching type throws InvalidCastException rather than returning false.
-            TimeHistoryRecordDateTime timeHistoryRecordDateTime = (TimeHistoryRecordDateTime)obj;
+            // A non-matching type returns false.
+            TimeHistoryRecordDateTime timeHistoryRecordDateTime = obj as TimeHistoryRecordDateTime;
+            if (timeHistoryRecordDateTime == null) return false;
             if (!base.Equals(obj)) return false;
             if (val != timeHistoryRecordDateTime.val) return false;
             return true;
