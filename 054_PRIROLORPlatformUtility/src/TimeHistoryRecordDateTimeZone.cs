@@ -61,8 +61,9 @@ namespace PRIROLOR.Platform.Utility
 
         public override bool Equals(Object obj)
         {
-            // A non-matching type throws InvalidCastException rather than returning false.
-            TimeHistoryRecordDateTimeZone timeHistoryRecordDateTimeZone = (TimeHistoryRecordDateTimeZone)obj;
+            // A non-matching type returns false.
+            TimeHistoryRecordDateTimeZone timeHistoryRecordDateTimeZone = obj as TimeHistoryRecordDateTimeZone;
+            if (timeHistoryRecordDateTimeZone == null) return false;
             if (!base.Equals(obj)) return false;
             // This compares with the != operator on DateTimeZone, not Equals.
             if (val != timeHistoryRecordDateTimeZone.val) return false;
@@ -217,9 +218,9 @@ namespace PRIROLOR.Platform.Utility
         public TimeHistoryRecordDateTimeZone(TimeHistoryRecordDateTimeZone obj)
             : base(obj)
         {
-            // This shares the source's DateTimeZone instance; the copy and the original see each
-            // other's in-place field writes.
-            val = obj.val;
+            // The copy gets its own DateTimeZone instance, so in-place field writes on either
+            // record do not reach the other.
+            val = (obj.val == null) ? null : (DateTimeZone)((ICloneable)obj.val).Clone();
         }
 
         public TimeHistoryRecordDateTimeZone(SerializationInfo info, StreamingContext context)
