@@ -312,10 +312,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// Set start index
 				if (this.countMinutes == 0)
 				{
-                    // Only the minutes part of the local-UTC difference is used, so whole-hour
-                    // offsets add nothing and only sub-hour offsets shift alignment.
-                    long timeZoneOffset = (((MeasurementMachineNMT) this.measurementMachine).CurrentLocalTime -
-                                           ((MeasurementMachineNMT) this.measurementMachine).CurrentTime).Minutes*
+                    // The whole local-UTC difference is used, hours included, so periods longer
+                    // than an hour align to local boundaries too.
+                    long timeZoneOffset = (long)Math.Round((((MeasurementMachineNMT) this.measurementMachine).CurrentLocalTime -
+                                           ((MeasurementMachineNMT) this.measurementMachine).CurrentTime).TotalMinutes)*
                                           TimeSpan.TicksPerMinute;
                     // Floors the start to a multiple of duration in local time; for 120 s a start
                     // at 10:03 aligns to 10:02.
