@@ -132,7 +132,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				IntPtr data = CppExternal.CppGetData (this.cppControl);
 				// A null pointer from the native side means there is no bitmap data, so this
 				// throws rather than returning zero.
-				if (data.ToInt32() == 0)
+				if (data == IntPtr.Zero)
 				{
 					throw new InvalidOperationException ("Could not get bitmap data");
 				}
@@ -149,7 +149,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			{
 				// Throws on a null handle, like Data; callers never receive IntPtr.Zero.
 				IntPtr handle = CppExternal.CppGetHData (this.cppControl);
-				if (handle.ToInt32() == 0)
+				if (handle == IntPtr.Zero)
 				{
 					throw new InvalidOperationException ("Could not get bitmap data");
 				}
@@ -165,7 +165,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			get 
 			{
 				IntPtr handle = CppExternal.CppGetThumbnailHData (this.cppControl);
-				if (handle.ToInt32() == 0)
+				if (handle == IntPtr.Zero)
 				{
 					throw new InvalidOperationException ("Could not get bitmap data");
 				}
