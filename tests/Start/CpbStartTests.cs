@@ -78,6 +78,42 @@ namespace Tests.Start
             return r;
         }
 
+        [Fact]
+        public void ATapAboveTheFirstRowOfTheSpectrumTableIsIgnored()
+        {
+            Assert.Equal("tapped", (string)InInstrument("Frequency Analyzer", "TapAboveTable"));
+        }
+
+        /// <summary>Opens the Table page from the measurement page's spectrum and taps its top edge, above the first row.</summary>
+        public string TapAboveTable(string root)
+        {
+            PowerOn(root);
+            string r = "no spectrum";
+            int step = 0;
+            DateTime t = DateTime.Now;
+            Run(delegate
+                {
+                    if (!Running || DateTime.Now < t.AddSeconds(2)) return false;
+                    t = DateTime.Now;
+                    if (step++ == 0)
+                    {
+                        foreach (object view in (IList)Field(PageController.CurrentPageController, "viewList"))
+                            foreach (object c in (IList)Field(view, "controllers"))
+                                if (c is BaseSpectrumController)
+                                {
+                                    c.GetType().GetMethod("TableEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { false });
+                                    return false;
+                                }
+                        return true;
+                    }
+                    object table = Field(((ArrayList)Field(Field(DisplayManager.MainView.ApplicationController, "tablePageController"), "viewList"))[0], "table");
+                    ((CppTableView)table).ScrollLabel.OnClick(100, 2);   // as the message window delivers a tap
+                    r = "tapped";
+                    return true;
+                });
+            return r;
+        }
+
         /// <summary>The number of defined bands and the highest band level (dB100).</summary>
         static void Bands(IParameter p, int[] r, int i)
         {
