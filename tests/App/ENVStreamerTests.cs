@@ -103,6 +103,50 @@ namespace Tests.App
             Assert.False(Directory.Exists(root));
         }
 
+        /// <summary>Accepts every announced transfer.</summary>
+        class InitReceiver : IDataReceiver
+        {
+            public ushort[] Types { get { return new ushort[] { MessageTypes.FILE_TRANSFER_MESSAGE }; } }
+            public void OnMessage(Message m, ICommunicator communicator)
+            {
+                communicator.WriteMessage(Message.GenerateResponse(m, MessageTypes.INIT, MessageSerializer.Serialize(new InitTransferMessage() { FragmentCount = 1 })));
+            }
+        }
+
+        /// <summary>A source whose first fragment cannot be read.</summary>
+        class UnreadableAdapter : IENVDataAdapter
+        {
+            public readonly ManualResetEvent Failed = new ManualResetEvent(false);
+            public event ProgressChangedHandler TransferProgress { add { } remove { } }
+            public uint FragmentCount { get { return 1; } }
+            public int FragmentSize { get; set; }
+            public Message GetFragment(uint fragmentID) { Failed.Set(); throw new IOException("read error"); }
+            public Message GetHeader() { return new Message() { MessageType = MessageTypes.FILE_TRANSFER_MESSAGE }; }
+            public uint NextFragmentID { get { return 0; } }
+            public long ByteCount { get { return 1; } }
+            public string Name { get { return "unreadable"; } }
+            public bool HasData { get { return !Failed.WaitOne(0); } }
+            public bool OnInit(InitTransferMessage initMessage) { return true; }
+            public void Close() { }
+            public Guid AdapterID { get; } = Guid.NewGuid();
+        }
+
+        [Fact]
+        public void LinkStillAnswersAfterACancelThatFollowsAFailedTransfer()
+        {
+            server.Subscribe(new InitReceiver());
+            client.Subscribe(new EchoReceiver());
+            Connect();
+            var adapter = new UnreadableAdapter();
+            client.QueueAdapter(adapter);
+            Assert.True(adapter.Failed.WaitOne(5000));
+
+            server.WriteMessage(new Message() { MessageType = MessageTypes.CANCEL, Data = Guid.NewGuid().ToByteArray() });
+
+            Message answer = server.GetResponse(new Message() { MessageType = Echo, Data = new byte[] { 1 } }, 3000);
+            Assert.Equal(Echo, answer.MessageType);
+        }
+
         [Fact]
         public void DisconnectIsSeenByThePeer()
         {
