@@ -229,14 +229,13 @@ namespace PRIROLOR.Platform.Utility
 			if (item == null)
 				throw ErrorUtility.NullArgument("item", "UnitPrefixTable.SetItem");
 			IUnitPrefix existing = base[index];
-			// The old name is removed first so a prefix can be replaced by one of the same name.
-			if (existing != null) m_name2Prefix.Remove(existing.Name);
-			existing = this[item.Name];
-			// On a clash this throws with the old name already gone from the dictionary while the
-			// old item stays in the list.
-			if (existing != null)
+			IUnitPrefix clash = this[item.Name];
+			// A name held by the prefix at this index is not a clash, so a prefix can be replaced
+			// by one of the same name; any other clash throws before the dictionary is changed.
+			if (clash != null && !object.ReferenceEquals(clash, existing))
 				throw ErrorUtility.Argument("name", "{0} - The name: '{1}' has already been registered", 
 					"UnitPrefixTable.SetItem", item.Name);
+			if (existing != null) m_name2Prefix.Remove(existing.Name);
 			m_name2Prefix.Add(item.Name, item);
 			base.SetItem(index, item);
 		} // end SetItem
