@@ -212,9 +212,8 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				if (!disposed)
 				{
 
-					// If disposing equals true, dispose all managed
-					// and unmanaged resources.
-					if (disposing)
+					// The native state is unmanaged, so it is freed on the finalizer path too.
+					if (disposing || state != IntPtr.Zero)
 					{
 						if (dataType == DataType.Float)
 						{
