@@ -243,6 +243,12 @@ namespace PRIROLOR.Platform.Communication
 				socket = null;
 				throw new NoConnectionException("", e);
 			}
+			catch(FormatException e)
+			{
+				socket.Close();
+				socket = null;
+				throw new NoConnectionException("", e);
+			}
       
 			channelNameExpected = false;
 
