@@ -317,6 +317,7 @@ namespace PRIROLOR.Platform.Utility
 		/// </summary>
 		/// <param name="xmlReader"></param>
 		public LessEqualParameterConstraint(BKXmlTextReader xmlReader)
+			: base(xmlReader)
 		{
 			this.LowerParameter = null;
 			this.UpperParameter = null;
