@@ -48,8 +48,8 @@ namespace PRIROLOR.Platform.Utility
         /// <param name="par">The object to clone</param>
         public ParameterDateTimeValidate(ParameterDateTimeValidate par) : base(par)
         {
-            // The helper is cloned, so the copy does not share change tracking with its source.
-            this.baseValidateParameter = ((ParameterValidate) par.baseValidateParameter.Clone());
+            // A new helper links the real parameter with this copy, so the copy does not share change tracking with its source.
+            this.baseValidateParameter = new ParameterValidate(par.Context, par.ActualParameter, this, par.Mode);
         }
         #endregion
     }
