@@ -172,8 +172,8 @@ namespace PRIROLOR.Platform.Utility
         public ParameterEnumValidate(ParameterEnumValidate par)
             : base(par)
         {
-            // A separate staging copy per proxy.
-            baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+            // A separate staging object per proxy, bound to this copy.
+            baseValidateParameter = new ParameterValidate(par.Context, par.ActualParameter, this, par.Mode);
         }
 
 
