@@ -175,8 +175,8 @@ namespace PRIROLOR.Platform.Utility
         public ParameterInt64Validate(ParameterInt64Validate par)
             : base(par)
         {
-            // Independent staging copy.
-            baseValidateParameter = (ParameterValidate)par.baseValidateParameter.Clone();
+            // Independent staging object bound to this copy.
+            baseValidateParameter = new ParameterValidate(par.Context, par.ActualParameter, this, par.Mode);
         }
 
         #endregion
