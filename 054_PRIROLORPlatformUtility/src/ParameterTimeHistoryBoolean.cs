@@ -753,6 +753,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 				ITimeHistoryRecordBoolean parValuesEntry = parValues.Values(indexEntries);
 				values[indexEntries] = (TimeHistoryRecordBoolean) ((ICloneable) parValuesEntry).Clone();
+				values[indexEntries].Parameter = this;
 				values[indexEntries].IndexInternal = indexEntries;
 				}
 			// Slots beyond the copied entries get fresh records, which keeps the buffer fully
