@@ -100,6 +100,7 @@ namespace PRIROLOR.Platform.Utility
                 ITimeHistoryRecordInt16 iRecord = iPar.Values(i);
                 
                 values[i] = (TimeHistoryRecordInt16)((ICloneable)iRecord).Clone();
+                values[i].Parameter = this;
                 // The clone keeps the source's index, so it is reset to its new slot in this
                 // array.
                 values[i].IndexInternal = i;
