@@ -1085,6 +1085,7 @@ namespace PRIROLOR.Platform.Utility
         ITimeHistoryRecordSingle rec = parTH.Values(i);
         // Each record is cloned, so the copy never shares record objects with the source.
         values[i] = (TimeHistoryRecordSingle) ((ICloneable) rec).Clone();
+        values[i].Parameter = this;
         values[i].IndexInternal = i;
         } // for i
 
