@@ -1115,6 +1115,7 @@ namespace PRIROLOR.Platform.Utility
                 ITimeHistoryRecordInt32 record = ipar.Values(i);
                 // The records are cloned so that the two parameters never share a record.
                 values[i] = (TimeHistoryRecordInt32)((ICloneable) record).Clone();
+                values[i].Parameter = this;
                 values[i].IndexInternal = i;
             } // for
 
