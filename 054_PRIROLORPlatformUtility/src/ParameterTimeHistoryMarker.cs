@@ -1338,6 +1338,7 @@ namespace PRIROLOR.Platform.Utility
 				// Records are cloned rather than shared, so editing the copy does not change the
 				// source.
 				values[i] = (TimeHistoryRecordMarker)((ICloneable)entry).Clone();
+				values[i].Parameter = this;
 				values[i].IndexInternal = i;
 			}
 			for (int i = numberEntries; i < capacity; i++)
