@@ -61,7 +61,7 @@ namespace PRIROLOR.Platform.Utility {
 
 
                 // Check if the generic value is indeed serializable
-                if(m_val != null && !(m_val is ISerializable)) {
+                if(m_val != null && !m_val.GetType().IsSerializable && !(m_val is ISerializable)) {
                     throw new InvalidOperationException(String.Format("ParameterObject.ToBinary - Cannot construct binary format for Object parameter - the value contained (type: '{0}') is not serializable", m_val.GetType().FullName));
                 }
 
