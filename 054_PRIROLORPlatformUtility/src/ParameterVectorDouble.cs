@@ -118,8 +118,8 @@ namespace PRIROLOR.Platform.Utility {
     #region Binary
 
     protected override void FromBinaryOverride(byte[] array, ref int offset) {
-      if (array.Length < (offset + sizeValue)) {
-        throw ErrorUtility.Argument("array", "{0} - 'array' argument must not be 'null', and must at least be of length {1} from offset: {2}", "ParameterVectorDouble.FromBinaryOverride", sizeValue, offset);
+      if (array.Length < (offset + sizeLength)) {
+        throw ErrorUtility.Argument("array", "{0} - 'array' argument must not be 'null', and must at least be of length {1} from offset: {2}", "ParameterVectorDouble.FromBinaryOverride", sizeLength, offset);
       }
       int length = BitConverter.ToInt32(array, offset);
       if (length < 0 || length > (array.Length - offset - sizeLength) / sizeValue) {
