@@ -61,8 +61,9 @@ namespace PRIROLOR.Platform.Utility
 
         public override bool Equals(Object obj)
         {
-            // A non-matching type throws InvalidCastException rather than returning false.
-            TimeHistoryRecordDouble timeHistoryRecordDouble = (TimeHistoryRecordDouble)obj;
+            // A non-matching type returns false.
+            TimeHistoryRecordDouble timeHistoryRecordDouble = obj as TimeHistoryRecordDouble;
+            if (timeHistoryRecordDouble == null) return false;
             if (!base.Equals(obj)) return false;
             // Plain double comparison: NaN never equals NaN, so two records both holding NaN
             // compare unequal.
