@@ -58,8 +58,9 @@ namespace PRIROLOR.Platform.Utility
 
         public override bool Equals(Object obj)
         {
-            // A non-matching type throws InvalidCastException rather than returning false.
-            TimeHistoryRecordInt32 timeHistoryRecordInt16 = (TimeHistoryRecordInt32)obj;
+            // A non-matching type returns false.
+            TimeHistoryRecordInt32 timeHistoryRecordInt16 = obj as TimeHistoryRecordInt32;
+            if (timeHistoryRecordInt16 == null) return false;
             if (!base.Equals(obj)) return false;
             if (val != timeHistoryRecordInt16.val) return false;
             return true;
