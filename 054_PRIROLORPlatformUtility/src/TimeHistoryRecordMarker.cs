@@ -72,9 +72,10 @@ namespace PRIROLOR.Platform.Utility
         // NOTE: don't compare param
         public override bool Equals(object obj)
         {
-            // A direct cast, so comparing with an object of another type throws
-            // InvalidCastException instead of returning false.
-            TimeHistoryRecordMarker casted = (TimeHistoryRecordMarker)obj;
+            // Comparing with an object of another type returns false.
+            TimeHistoryRecordMarker casted = obj as TimeHistoryRecordMarker;
+            if (casted == null)
+                return false;
 
             if (!base.Equals(obj))
                 return false;
