@@ -63,8 +63,10 @@ namespace PRIROLOR.Platform.Utility
         // NOTE: don't compare param
         public override bool Equals(object obj)
         {
-            // A direct cast, so comparing with another type throws rather than returning false.
-            TimeHistoryRecordSingle casted = (TimeHistoryRecordSingle)obj;
+            // Comparing with another type returns false.
+            TimeHistoryRecordSingle casted = obj as TimeHistoryRecordSingle;
+            if (casted == null)
+                return false;
 
             if (!base.Equals(obj))
                 return false;
