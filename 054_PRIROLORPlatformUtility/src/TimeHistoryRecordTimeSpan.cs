@@ -66,8 +66,10 @@ namespace PRIROLOR.Platform.Utility
         // NOTE: don't compare param
         public override bool Equals(object obj)
         {
-            // A direct cast, so comparing with another type throws rather than returning false.
-            TimeHistoryRecordTimeSpan casted = (TimeHistoryRecordTimeSpan)obj;
+            // Comparing with another type returns false.
+            TimeHistoryRecordTimeSpan casted = obj as TimeHistoryRecordTimeSpan;
+            if (casted == null)
+                return false;
 
             if (!base.Equals(obj))
                 return false;
