@@ -71,8 +71,10 @@ namespace PRIROLOR.Platform.Utility
         // NOTE: don't compare param
         public override bool Equals(object obj)
         {
-            // A direct cast, so comparing with another type throws rather than returning false.
-            TimeHistoryRecordVectorInt16 casted = (TimeHistoryRecordVectorInt16)obj;
+            // Comparing with another type returns false.
+            TimeHistoryRecordVectorInt16 casted = obj as TimeHistoryRecordVectorInt16;
+            if (casted == null)
+                return false;
 
             if (!base.Equals(obj))
                 return false;
