@@ -79,9 +79,9 @@ namespace PRIROLOR.Platform.Utility
         /// <returns>True if equal, false if not equal</returns>
         public override bool Equals(object obj)
         {
-            // The cast runs before any check, so a null or a different type is handled by the cast
-            // and base.Equals, not by an explicit test here.
-            TimeHistoryRecordVectorInt32 timeHistoryRecordVectorInt32 = (TimeHistoryRecordVectorInt32)obj;
+            // A null or a different type returns false.
+            TimeHistoryRecordVectorInt32 timeHistoryRecordVectorInt32 = obj as TimeHistoryRecordVectorInt32;
+            if (timeHistoryRecordVectorInt32 == null) { return false; }
             if (!(base.Equals(obj))) { return false; }
 
             // Element-wise comparison: two records holding distinct arrays with the same numbers
