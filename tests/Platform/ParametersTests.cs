@@ -22,6 +22,24 @@ namespace Tests.Platform
         }
 
         [Fact]
+        public void ScheduledChangesAreStillDeliveredAfterAHandlerFailed()
+        {
+            IParameter level = ParameterFactory.Create<double>("Level", 1.0);
+            level.EventScheduler = PRIROLOR.Platform.Data.ExecuteImmediatelyScheduler.TheScheduler;
+            int calls = 0;
+            level.AfterChange += delegate (object sender, ParameterEventArgs e)
+            {
+                if (e.Part == ParameterChange.Value && ++calls == 1)
+                    throw new InvalidOperationException("first delivery fails");
+            };
+
+            Assert.ThrowsAny<Exception>(() => level.Value = 2.0);
+            var next = System.Threading.Tasks.Task.Run(() => level.Value = 3.0);
+            Assert.True(next.Wait(5000), "the next change waits forever for the failed delivery");
+            Assert.Equal(2, calls);
+        }
+
+        [Fact]
         public void DefaultValueIsMovedIntoTheDomain()
         {
             IParameter count = ParameterFactory.Create<int>("Count", new ParameterIntervalValidation<int>(5, true, 9, true));
