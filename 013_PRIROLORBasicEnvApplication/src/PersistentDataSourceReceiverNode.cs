@@ -76,12 +76,12 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			if (folderName.EndsWith(SourceFolderExtension))
 			{
-				nodeName = folderName.Replace(SourceFolderExtension, "");
+				nodeName = folderName.Substring(0, folderName.Length - SourceFolderExtension.Length);
 				isValid  = true;
 			}
 			else if (folderName.EndsWith(ReceiverFolderExtension))
 			{
-				nodeName = folderName.Replace(ReceiverFolderExtension, "");
+				nodeName = folderName.Substring(0, folderName.Length - ReceiverFolderExtension.Length);
 				isValid  = true;
 			}
 			else
