@@ -33,6 +33,28 @@ namespace Tests.Start
             }, (string[])InInstrument(null, "Calibrate"));
         }
 
+        [Fact]
+        public void KeepsTheCalibrationIntervalThatTheUserSetForTheNextStart()
+        {
+            Assert.Equal("Months24", (string)InInstrument(null, "SetInterval"));
+        }
+
+        /// <summary>The user sets the calibration interval to 24 months; returns the interval that a new reading of the data folder finds.</summary>
+        public string SetInterval(string root)
+        {
+            PowerOn(root);
+            int step = 0;
+            Run(delegate
+            {
+                if (!Running || Model.IsLoadingTemplateOrProject) return false;
+                if (step++ == 0) Keys.PutParameter(Model.OutputParameters["CalibrationInterval"], CalibrationInterval.Months24);
+                return (CalibrationInterval)Model.OutputParameters["CalibrationInterval"].Value == CalibrationInterval.Months24
+                    && ((System.Collections.ICollection)Field(DisplayManager.MainView.MainForm, "locks")).Count == 0;
+            });
+            using (PersistentData data = new PersistentData(root, PersistentDataFlags.IsInstrument))
+                return data.TransducerDatabase.CalibrationSetup.CalibrationInterval.ToString();
+        }
+
         /// <summary>The CIC tab on fresh data; a calibration of "None", the transducer a new instrument starts with; a microphone of 50 mV/Pa made on the Transducers page; a calibration, its history page, a measurement with its sensitivity; a calibration on the steady recording, cancelled.</summary>
         public string[] Calibrate(string root)
         {
