@@ -73,7 +73,9 @@ namespace Tests.Start
                                 Tab(1); step++; t = DateTime.Now;   // the profile
                             }
                             break;
-                        case 4: if (DateTime.Now > t.AddSeconds(2)) { points = ProfilePoints(first, last, out profiled); Tab(2); step++; t = DateTime.Now; } break;   // the overview
+                        case 4:   // the profile reloads when the front end is not busy, retried every 2 s; then the overview
+                            if (DateTime.Now > t.AddSeconds(2) && ((points = ProfilePoints(first, last, out profiled)) == entries || DateTime.Now > t.AddSeconds(20))) { Tab(2); step++; t = DateTime.Now; }
+                            break;
                         case 5: if (DateTime.Now > t.AddSeconds(2)) { overviewed = ((short[])((IParameter[])Field(Panel(), "parameters"))[0].Value)[5]; projects = model.CurrentJob.Projects.Count; Keys.PutCommand("Save"); step++; t = DateTime.Now; } break;
                         case 6:
                             if (DateTime.Now < t.AddSeconds(3)) break;
