@@ -69,7 +69,7 @@ namespace PRIROLOR.Platform.Utility
             }
             set
             {
-                SetValue((Single)value);
+                ValueInt32 = value;
             }
         }
 
