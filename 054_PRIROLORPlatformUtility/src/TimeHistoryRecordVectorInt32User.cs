@@ -93,9 +93,9 @@ namespace PRIROLOR.Platform.Utility
             // Undefined source records leave val as it was; the value is only taken when defined.
             if (!(undefined))
             {
-                // The array is taken by reference, not copied, so the copy and the source share it
-                // from here on.
-                val = timeHistoryRecordUser.Value;
+                // The array is cloned, so the copy and the source do not share it.
+                Int32[] sourceVal = timeHistoryRecordUser.Value;
+                val = (sourceVal == null) ? null : (Int32[])sourceVal.Clone();
             }
         }
         #endregion internal members
