@@ -302,6 +302,7 @@ namespace PRIROLOR.Platform.Utility
 		{
 			// This constructor does not chain to the default one, so owner is left null. A
 			// malformed Guid string makes new Guid throw.
+			this.parameters = new ParameterCollection();
 			string version = info.GetString("Version");
 			if (version == ValidateConstraint.version) {
 				// extract the member values
