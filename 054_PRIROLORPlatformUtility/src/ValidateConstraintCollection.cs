@@ -309,12 +309,13 @@ namespace PRIROLOR.Platform.Utility
 
 			// iterate over all constraints in the collection
 			for (int index = 0; index < count; index++) {
-				// Unlike the overload without a message, only constraints whose own mode equals
-				// the requested mode are checked, in Transaction mode as well.
+				// As in the overload without a message, in Transaction mode every constraint is
+				// checked whatever its own mode. Otherwise only constraints whose mode equals the
+				// requested one are checked.
 				IValidateConstraint constraint = (IValidateConstraint) this.InnerList[index];
 
 				// is this constraint in the right mode ?
-				if (constraint.Mode == mode) {
+				if ((mode == ParameterConstraintMode.Transaction) || (constraint.Mode == mode)) {
 					// check if this constraint is valid
 					if (!constraint.Validate(mode, param, value, out message)) {
 						// all done
