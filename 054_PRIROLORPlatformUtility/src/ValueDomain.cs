@@ -138,7 +138,11 @@ namespace PRIROLOR.Platform.Utility
 			// The source field is tested rather than the Elements property, so copying a domain
 			// without elements does not create an empty collection on the source.
 			if (domain.m_elements != null)
+			{
 				m_elements = (IValueDomainElementCollection)((ICloneable)domain.Elements).Clone();
+				m_elements.AfterAdd += new ValueDomainElementCollectionEventHandler(ValueDomainElementCollection_AfterAdd);
+				m_elements.AfterRemove += new ValueDomainElementCollectionEventHandler(ValueDomainElementCollection_AfterRemove);
+			}
 			else
 				m_elements = null;
 			m_valueFormats = (IValueFormatCollection)((ICloneable)domain.ValueFormats).Clone();
@@ -190,6 +194,8 @@ namespace PRIROLOR.Platform.Utility
 					}
 				}
 				m_valueFormats = (IValueFormatCollection)info.GetValue("ValueFormats", typeof(IValueFormatCollection));
+				if (m_formatOutput != null)
+					FormatOutput = m_formatOutput;
 				// Older streams may hold an Enum domain whose type resolved only to System.Object,
 				// so the common enum type is worked out again from the restored elements.
 				if (m_dataType == ParameterDataType.Enum) // Maintain backwards compatibility
@@ -259,6 +265,8 @@ namespace PRIROLOR.Platform.Utility
 				count = m_valueFormats.Count;
 				for (int i = 0; i < count; i ++)
 					m_valueFormats[i].Parent = this;
+				if (m_formatOutput != null)
+					FormatOutput = m_formatOutput;
 				GetUnitConversion();
 			}
 			if (verNumber >= 2)
@@ -1328,12 +1336,12 @@ namespace PRIROLOR.Platform.Utility
 				return;
 			// The cache is static and shared by every ValueDomain in the process, so a unit pair
 			// is asked for its conversion once and then reused by later domains with the same
-			// pair. Lookup compares units by reference.
+			// pair. Lookup compares units with Equals.
 			int count = m_unitConversionCache.Count;
 			for (int i = 0; i < count; i++)
 			{
 				ValueDomainUnitConversion conv = (ValueDomainUnitConversion)m_unitConversionCache[i];
-				if (conv.UnitFrom == m_unit && conv.UnitTo == m_unitOutput)
+				if (object.Equals(conv.UnitFrom, m_unit) && object.Equals(conv.UnitTo, m_unitOutput))
 				{
 					m_unitConversion = conv.UnitConversion;
 					break;
@@ -1342,7 +1350,7 @@ namespace PRIROLOR.Platform.Utility
 			if (m_unitConversion == null)
 			{
 				// Only reached on a cache miss. The new pair is appended, so the cache grows by
-				// one entry for each distinct pair of unit objects ever used.
+				// one entry for each distinct pair of units ever used.
 				m_unitConversion = m_unit.Conversion(m_unitOutput);
 				m_unitConversionCache.Add(new ValueDomainUnitConversion(m_unit, m_unitOutput, m_unitConversion));
 			}
