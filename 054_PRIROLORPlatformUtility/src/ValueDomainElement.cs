@@ -156,7 +156,7 @@ namespace PRIROLOR.Platform.Utility
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (name == null ? 0 : name.GetHashCode()) ^ continuous.GetHashCode();
         }
 
         #endregion
