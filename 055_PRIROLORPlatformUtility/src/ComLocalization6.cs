@@ -397,8 +397,8 @@ namespace PRIROLOR.Platform.Utility {
 			ILocalizedComponent LC = base[index];
 			// Setting the same instance again is a no-op.
 			if (LC != localizedComponent) {
-				base.RemoveItem(index);
-				base.InsertItem(index, localizedComponent);
+				RemoveItem(index);
+				InsertItem(index, localizedComponent);
 			}
 		}
 		#endregion
