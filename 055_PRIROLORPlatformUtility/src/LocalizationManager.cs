@@ -98,6 +98,7 @@ namespace PRIROLOR.Platform.Utility {
         private string uiLanguage;
 
         private bool parentOverride;
+        private bool followingParent;
         private ILocalizationManager parentLocalizationManager;
         private ILocalizationManagerCollection childLocalizationManagers;
 
@@ -304,7 +305,7 @@ namespace PRIROLOR.Platform.Utility {
                 // which this manager also handles. ParentLocalizationManager_UILanguageChanged
                 // returns at once because the language already matches, which keeps the two from
                 // setting each other in a loop.
-                if (parentLocalizationManager != null)
+                if (parentLocalizationManager != null && !followingParent)
                     parentLocalizationManager.UILanguage = name;
             }
         }
@@ -1281,6 +1282,7 @@ namespace PRIROLOR.Platform.Utility {
             }
             foreach (LocalizedComponentInfo li in cx)
                 lc.Add(li);
+            localizationContext = cx;
         }
 
         /// <summary>
@@ -1463,13 +1465,22 @@ namespace PRIROLOR.Platform.Utility {
             string language = parentLocalizationManager.UILanguage;
             if (UILanguage == language)
                 return;
-            if (SupportedUILanguages[language] == null)
-                language = FallbackUILanguage;
-            if (SupportedUILanguages[language] == null)
-                language = CultureInfo.CurrentUICulture.Name;
-            if (SupportedUILanguages[language] == null)
+            ILocalizableLanguageInfoCollection supported = SupportedUILanguages;
+            if (supported == null)
                 return;
-            this.UILanguage = language;
+            if (supported[language] == null)
+                language = FallbackUILanguage;
+            if (supported[language] == null)
+                language = CultureInfo.CurrentUICulture.Name;
+            if (supported[language] == null)
+                return;
+            followingParent = true;
+            try {
+                this.UILanguage = language;
+            }
+            finally {
+                followingParent = false;
+            }
         }
 
         /// <summary>
@@ -1882,7 +1893,7 @@ namespace PRIROLOR.Platform.Utility {
                             logger.Log("{0} - manager: '{1}', auto localizing '{2}' of type: '{3}'", "LocalizationManager.PerformAutoLocalizationObjects", Name, info.ComponentName, obj.GetType().FullName);
                         }
                         LocalizedComponentInfo lci = info.LocalizedComponentInfo;
-                        if (lci != null) {
+                        if (lci != null && lci.LocalizedComponent != null) {
                             // The component's own manager is switched to this language first, so
                             // the component fallback answers in the same language.
                             ILocalizedComponent lc = lci.LocalizedComponent;
@@ -2235,8 +2246,8 @@ namespace PRIROLOR.Platform.Utility {
             }
             public LocalizedComponentInfoList(LocalizedComponentInfoList list) {
                 Active = list.Active;
-                for (int i = 0; i < this.Count; i += 1) {
-                    LocalizedComponentInfo li = this[i];
+                for (int i = 0; i < list.Count; i += 1) {
+                    LocalizedComponentInfo li = list[i];
                     Add(li);
                 }
             }
