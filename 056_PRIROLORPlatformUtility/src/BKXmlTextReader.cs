@@ -126,7 +126,7 @@ namespace PRIROLOR.Platform.Utility {
 				else {
 					nodeType = XmlNodeType.Element;
 				}
-				while (ch != '>' && ch != ' ') {
+				while (ch != '>' && ch != ' ' && ch != '/') {
 					ch = GetChar();
 				}
 				// Excludes the terminator: "<ab>" gives Name "ab".
@@ -194,18 +194,21 @@ namespace PRIROLOR.Platform.Utility {
 					int source = bufferStartIndex;
 					int target = 0;
 					bool read = false;
-					// 'x' means no letter after '&' yet; only that first letter picks the escape.
+					// 'x' means no letter after '&' yet; that first letter picks the escape.
 					char escape = 'x';
+					int escapeStart = 0;
 					while (source<bufferEndIndex) {
 						ch = buffer[source++];
 						if (ch == '&') {
 							read = true;
 							escape = 'x';
+							escapeStart = source;
 						}
 						else if (!read) {
 							destBuffer[target++] = ch;
 						}
 						else if (ch == ';') {
+							string entity = new String(buffer, escapeStart, source - 1 - escapeStart);
 							switch (escape) {
 								case 'l':
 									destBuffer[target++] = '<';
@@ -214,7 +217,16 @@ namespace PRIROLOR.Platform.Utility {
 									destBuffer[target++] = '>';
 									break;
 								case 'a':
-									destBuffer[target++] = '&';
+									destBuffer[target++] = entity == "apos" ? '\'' : '&';
+									break;
+								case 'q':
+									destBuffer[target++] = '"';
+									break;
+								case '#':
+									int code = entity.StartsWith("#x", StringComparison.Ordinal) ? Convert.ToInt32(entity.Substring(2), 16) : Convert.ToInt32(entity.Substring(1));
+									string decoded = Char.ConvertFromUtf32(code);
+									decoded.CopyTo(0, destBuffer, target, decoded.Length);
+									target += decoded.Length;
 									break;
 							}
 							read = false;
