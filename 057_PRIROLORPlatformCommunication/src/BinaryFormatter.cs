@@ -182,10 +182,10 @@ namespace PRIROLOR.Platform.Communication
 
 			int length = ReadInt(buffer, ref offset);
 
-			// check for invalid string length
+			// a negative length marks a null string
 			if (length < 0)
 			{
-				throw new Exception( "BinaryFormatter.ReadString string length < 0" );
+				return null;
 			}
 
 			// short-cut empty string
