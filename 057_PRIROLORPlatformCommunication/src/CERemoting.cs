@@ -74,6 +74,7 @@ namespace PRIROLOR.Platform.Communication
                     {
                         channelAdmin.DisconnectEvent -=
                             new EventHandler(DisconnectEventHandler);
+                        remoteChannelAdmins.Remove(channelAdmin);
                         channelAdmin.Close();
                         channelAdmin = null;
                     }
