@@ -24,6 +24,7 @@ namespace PRIROLOR.Platform.Communication
         private AutoResetEvent answerEvent;
         private byte[] answerMessage;
         private bool connectionClosed;
+        private readonly object sendLock = new object();
 
         ///<summary>Favtory</summary>
         public IFormatter GetFormatter()
@@ -283,7 +284,7 @@ namespace PRIROLOR.Platform.Communication
             byte[] buffer;
             //for the Answer its better to attempt to try to allocate a fixed size 
             //of bytes, we never know how long a serialized object will be. 
-            lock (this)
+            lock (sendLock)
             {
                 buffer = new byte[128];
                 int bufferIndex = 0;
@@ -312,7 +313,7 @@ namespace PRIROLOR.Platform.Communication
         ///beim entfernten Objekt verursacht hat</param>
         public virtual void SendException(int callId, Exception exc)
         {
-            lock (this)
+            lock (sendLock)
             {
                 if (exc == null)
                 {
@@ -351,7 +352,7 @@ namespace PRIROLOR.Platform.Communication
         {
             try
             {
-                lock (this)
+                lock (sendLock)
                 {
                     channel.Send(buffer, bufferLength);
                     if (channel.UpdateLastCommunicationTime)
