@@ -107,8 +107,11 @@ namespace PRIROLOR.Platform.Utility
 				throw new Exception("An open file already exists");
 			fd = Win32.File.CreateFile(fileName,accessMode,0,null,creationMode,
 				Win32.File.FILE_ATTRIBUTE_NORMAL,(IntPtr)0);
-			if(fd == (IntPtr)0)
+			if(fd == (IntPtr)0 || fd == (IntPtr)(-1))
+			{
+				fd = (IntPtr)0;
 				throw new Exception(Error.GetFormatMessage(Error.GetLastError()));
+			}
 		}
 
 		public void CloseFile()
@@ -281,7 +284,8 @@ namespace PRIROLOR.Platform.Utility
 				int bytesWritten;
 				// Byte count is numberOfSamples * 2, matching the 16-bit size in the header; a
 				// multi-channel buffer counts each channel's value as a sample here.
-				Win32.File.WriteFile(fd,buffer,numberOfSamples * 2,out bytesWritten,(IntPtr)0);
+				if(!Win32.File.WriteFile(fd,buffer,numberOfSamples * 2,out bytesWritten,(IntPtr)0))
+					throw new Exception(Error.GetFormatMessage(Error.GetLastError()));
 				// The running total drives the size fields patched by Close, so it must count
 				// every sample written since Open.
 				noOfSamples+=numberOfSamples;
@@ -582,8 +586,8 @@ namespace PRIROLOR.Platform.Utility
 					chuncks.Add(chunk);
 					// Walking stops once a chunk reaches the end of the stream, so the final chunk
 					// is not followed by another header read.
-					ChuncksAvailable = (chunk.contentPosition + chunk.size) < reader.BaseStream.Length;
-					ChunkSize = chunk.size;
+					ChunkSize = chunk.size + (chunk.size & 1);
+					ChuncksAvailable = (chunk.contentPosition + ChunkSize) < reader.BaseStream.Length;
 				}
 			
 				// Let's see which chuncks are available	
