@@ -876,7 +876,7 @@ namespace PRIROLOR.BasicEnv.Application
 					AC97DeinitDll(DEV_AUDIO);
 					// Dividing by 257 takes back the step count written into both bytes.
 					data = data / 257;
-					headphoneOutputAnnotationGain = Math.Abs(data * 3 / 2);
+					headphoneOutputAnnotationGain = -(data * 1.5f);
 				}
 				return headphoneOutputAnnotationGain;
 			}
