@@ -260,7 +260,9 @@ namespace PRIROLOR.BasicEnv.Application
 						else if (vrsta == (byte) MeasIds.Footer)
 						{
 							// If bits are still set, the footer is kept in the buffer and replayed
-							// in order later.
+							// in order later, without the timers that the open frame still had:
+							// the combined footer closes those.
+							ushort closedBits = (ushort) (dB100Value & headerTimerMask);
 							headerTimerMask &= (ushort) ~(dB100Value & timerBits); // briši bitove ulanog footer-a
 							if (headerTimerMask == 0)
 							{
@@ -274,23 +276,29 @@ namespace PRIROLOR.BasicEnv.Application
 								// headerTimerMask already 0, so it takes the closing branch. Its
 								// footer events therefore reach handlers before the records
 								// buffered while the frames overlapped.
+								readState = ReadState.ReadFromDSP;
 								UpdateMeasurementValues (footerValue, id);
 								int i = 0;
-								for (; i < dataBufferLength; )
+								for (; i < dataBufferLength && readState == ReadState.ReadFromDSP; )
 								{
 									id = dataBuffer[i++];
 									dB100Value = dataBuffer[i++];
 									UpdateMeasurementValues (dB100Value, id);
 								}
-								// Buffering ends only after the replay. A footer in the replayed
-								// data may have set BufferDSPData, and that is overridden here.
-								dataBufferLength = 0;
-								readState = ReadState.ReadFromDSP;
+								// A footer in the replayed data may have set BufferDSPData again.
+								// The records after it stay held back in order.
+								if (readState == ReadState.BufferDSPData)
+								{
+									Array.Copy (dataBuffer, i, dataBuffer, 0, dataBufferLength - i);
+									dataBufferLength -= i;
+								}
+								else
+									dataBufferLength = 0;
 							}
-							else
+							else if (closedBits == 0 || (dB100Value & timerBits) != closedBits)
 							{
 								dataBuffer[dataBufferLength++] = id;
-								dataBuffer[dataBufferLength++] = dB100Value;
+								dataBuffer[dataBufferLength++] = (short) (dB100Value & ~closedBits);
 							}
 						}
 						else
