@@ -337,6 +337,8 @@ namespace PRIROLOR.BasicEnv.Application
 						// only once every pending timer is closed.
 						if(measId == MeasIds.Footer)
 						{
+							// Timers of this footer that the open frame still had.
+							ushort closedBits = (ushort)(id & headerTimerMask);
 							headerTimerMask &= (ushort)(~(id & timerBits));
 							if(headerTimerMask==0)
 							{
@@ -349,20 +351,33 @@ namespace PRIROLOR.BasicEnv.Application
 
 								// Buffered pairs are replayed in arrival order, after the combined
 								// footer.
-								for(int i=0; i<dataBufferLength; )
+								readState = ReadState.ReadFromDSP;
+								int i=0;
+								for(; i<dataBufferLength && readState == ReadState.ReadFromDSP; )
 								{
 									dBxValue=dataBuffer[i++];
 									id=dataBuffer[i++];
 									UpdateMeasurementValues(id, dBxValue);
 								}
-								dataBufferLength = 0;
-								readState = ReadState.ReadFromDSP;
+								// A footer in the replayed pairs may have started buffering again.
+								// The pairs after it stay held back in order.
+								if(readState == ReadState.BufferDSPData)
+								{
+									Array.Copy(dataBuffer, i, dataBuffer, 0, dataBufferLength - i);
+									dataBufferLength -= i;
+								}
+								else
+									dataBufferLength = 0;
 								break;
 							}
 
-							// A footer that still leaves timers open is kept for replay.
-							dataBuffer[dataBufferLength++] = dBxValue;
-							dataBuffer[dataBufferLength++] = id;
+							// A footer that still leaves timers open is kept for replay without the
+							// timers that the combined footer closes; one with only those is dropped.
+							if(closedBits == 0 || (id & timerBits) != closedBits)
+							{
+								dataBuffer[dataBufferLength++] = dBxValue;
+								dataBuffer[dataBufferLength++] = (short)(id & ~closedBits);
+							}
 							break;
 
 						}
