@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		private void ResetIDS()
 		{
-			for (int i=0;i<IDS.Length;i++) IDS[i].Valid = false;
+			for (int i=0;i<IDS.Length;i++) IDS[i] = new IDType();
 		}
 
         ~Teds4184A()
