@@ -256,13 +256,15 @@ namespace PRIROLOR.BasicEnv.Hardware
 					dataBuffer = new short[totalLength];
 					long ttt = totalLength;
 					int tt = 0;
-					// Reads the whole file into memory; index and endIndex are not reset here.
+					// Reads the whole file into memory; index and endIndex restart at the top.
 					while(ttt > 0)
 					{
 						dataBuffer[tt++] = br.ReadInt16();
 						ttt--;
 					}
 					br.Close();
+					index = 0;
+					endIndex = 0;
 				}
 			}
 			get
@@ -724,9 +726,8 @@ namespace PRIROLOR.BasicEnv.Hardware
 				// exception is thrown.
 				if( tachoEnable == TOnOff.EOff )
 				{
-					// Stored value is scaled by 1/1000, so reading it back gives a thousandth of
-					// what was set, e.g. 500 reads as 0.5.
-					tachoTrigLevel = (float)value / 1000.0f;
+					// Stored value is kept as set, so reading it back gives the same level.
+					tachoTrigLevel = value;
 				}
 				else
 					throw new Exception("Cannot set tacho trig level. Enable tacho first");
@@ -802,7 +803,7 @@ namespace PRIROLOR.BasicEnv.Hardware
 		{
 			// Sleeps only every noOfFastTimer-th call, to pace replay to the shortest timer.
 			fastTimerCount++;
-			if( fastTimerCount == noOfFastTimer)
+			if( fastTimerCount >= noOfFastTimer)
 			{
 				Thread.Sleep( sleepTime );
 				fastTimerCount = 0;
