@@ -1003,7 +1003,7 @@ namespace PRIROLOR.BasicEnv.Hardware
                 // sleepTime 100 the target advances by 1,000,000 ticks (100 ms) once every
                 // noOfFastTimer calls.
                 fastTimerCount++;
-                if (fastTimerCount == noOfFastTimer)
+                if (fastTimerCount >= noOfFastTimer)
                 {
                     m_utcNowTicksCount += 10000 * sleepTime;
                     while (true)
@@ -1032,7 +1032,7 @@ namespace PRIROLOR.BasicEnv.Hardware
             else
             {
                 fastTimerCount++;
-                if (fastTimerCount == noOfFastTimer)
+                if (fastTimerCount >= noOfFastTimer)
                 {
                     // In plain mode one fixed sleep is taken every noOfFastTimer calls, so time
                     // spent elsewhere adds to the period.
