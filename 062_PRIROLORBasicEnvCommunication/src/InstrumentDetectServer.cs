@@ -250,6 +250,12 @@ namespace PRIROLOR.BasicEnv.Communication
                 {
                     disposed = true;
 
+                    if (listener != null)
+                    {
+                        listener.Close();
+                        listener = null;
+                    }
+
                     if (((int)systemInfo.SlmGeneration <= 3) && (thread != null))
                     {
                         thread.Abort();
