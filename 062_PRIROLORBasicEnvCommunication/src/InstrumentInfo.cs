@@ -142,11 +142,11 @@ namespace PRIROLOR.BasicEnv.Communication
             // A BkUsb entry never equals a non-BkUsb entry, whatever their addresses.
             if (a.BkUsb)
             {
-                return b.BkUsb && (a.UsbAdress == b.UsbAdress);
+                return b.BkUsb && (a.UsbAdress == b.UsbAdress || (a.UsbAdress != null && b.UsbAdress != null && a.UsbAdress.Address == b.UsbAdress.Address));
             }
             else
             {
-                return (!(b.BkUsb) && (a.IpAddr == b.IpAddr));
+                return (!(b.BkUsb) && object.Equals(a.IpAddr, b.IpAddr));
             }
         }
 
@@ -164,7 +164,9 @@ namespace PRIROLOR.BasicEnv.Communication
 
         public override int GetHashCode()
         {
- 	         return base.GetHashCode();
+ 	         if (bkUsb)
+ 	             return 1;
+ 	         return (ipAddr == null) ? 0 : ipAddr.GetHashCode();
         }
     }
 }
