@@ -604,6 +604,11 @@ namespace MelroRen
                         // Begin another read
                         //
                         m_ReadEvent.Set();
+                    }
+                    else
+                    {
+                        FileLog.WriteLine(this, "ReadCompleteCallback: connection closed by server");
+                        _Disconnect();
                     }//if
                 }
             }
