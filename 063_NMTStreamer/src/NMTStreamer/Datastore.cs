@@ -122,6 +122,8 @@ namespace NMTStreamer
             int queueItems = 0;
             lock (m_jobListLocker)
             {
+                // A stop marker that no thread took (it had ended) would stop the new thread at once.
+                m_jobList.Remove(null);
                 queueItems = m_jobList.Count;
             }
             if (m_Datasource != null)
@@ -489,6 +491,7 @@ namespace NMTStreamer
                     if (m_jobList.Contains(null))
                     {
                         FileLog.WriteLine(this, String.Format("Stopping thread"));
+                        m_jobList.Remove(null);
                         return true;
                     }
                 }
