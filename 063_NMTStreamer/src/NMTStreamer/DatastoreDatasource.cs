@@ -87,6 +87,7 @@ namespace NMTStreamer
                     }
                 }
             }
+            job.Completed(job);
         }
 
         // Flush payloads to datastore when they no longer fit nicely into a collection window
