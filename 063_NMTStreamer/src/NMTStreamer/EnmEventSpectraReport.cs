@@ -103,7 +103,7 @@ namespace NMTStreamer
             }
             // NoiseLevelsLength is checked only against the upper bound; negative values are not
             // rejected.
-            if (NoiseLevelsLength > NoiseLevels.Length)
+            if (NoiseLevelsLength >= NoiseLevels.Length)
                 throw new System.ArgumentException(this.ToString() + " NoiseLevelsLength");
             m_TimeBegin = TimeBegin;
             m_TimeEnd = TimeEnd;
