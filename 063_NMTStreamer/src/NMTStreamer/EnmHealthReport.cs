@@ -15,10 +15,9 @@ namespace NMTStreamer
         private ushort m_ThreadCount;
 
         /// <summary>
-        /// TimeBegin is taken as a short and widened into the long field, while free disk space is
-        /// widened from ushort to the uint field that gets written.
+        /// Free disk space is widened from ushort to the uint field that gets written.
         /// </summary>
-        public EnmHealthReport(short TimeBegin, ushort FreeDiskSpaceMB, ushort MemoryUsageMB, ushort VirtualMemoryUsageMB, ushort ThreadCount)
+        public EnmHealthReport(long TimeBegin, ushort FreeDiskSpaceMB, ushort MemoryUsageMB, ushort VirtualMemoryUsageMB, ushort ThreadCount)
         {
             m_TimeBegin = TimeBegin;
             m_FreeDiskSpaceMB = FreeDiskSpaceMB;
