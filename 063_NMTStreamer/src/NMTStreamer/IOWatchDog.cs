@@ -94,7 +94,7 @@ namespace NMTStreamer
                     m_LastMessagesIn = m_MessagesIn;
                     m_LastMessagesOut = m_MessagesOut;
                 }
-                else if (m_ConnectAttemptTickCount - m_LastConnectAttemptTickCount > 0)
+                else if (m_ConnectAttemptTickCount != m_LastConnectAttemptTickCount)
                 {
                     strReport = String.Format("Is trying to connect ({0}-{1}>0)", m_ConnectAttemptTickCount, m_LastConnectAttemptTickCount);
                     // One connect attempt buys only one period; without a newer attempt the next
