@@ -873,6 +873,7 @@ namespace NMTStreamer
                 FileInfo[] logFiles;
                 if (!FindFiles(out logFiles, FileLog.LogFilePath))
                 {
+                    m_working = false;
                     return;
                 }
                 DateTime today = DateTime.UtcNow;
@@ -941,8 +942,8 @@ namespace NMTStreamer
             {
                 FileLog.WriteLine(this, ex.ToString());
             }
-            // The flag is cleared even after an exception, but the early return when no files are
-            // found skips this line and leaves it set.
+            // The flag is cleared even after an exception; the early return when no files are
+            // found clears it before returning.
             m_working = false;
         }
     }
