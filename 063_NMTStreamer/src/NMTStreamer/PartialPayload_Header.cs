@@ -45,7 +45,7 @@ namespace NMTStreamer
       {
         // 32768 is bit 15, so OR-ing it in sets the high-order bit that marks the initial relay.
         // The message index itself must therefore fit in 15 bits.
-        ushort messageIndex = m_messageIndex |= MaxMessageIndex;
+        ushort messageIndex = (ushort)(m_messageIndex | MaxMessageIndex);
         // The layout is fixed at 2+2+8+8+4 = 24 bytes, written little-endian by BinaryWriter, so
         // it can be block-read from a stream.
         bw.Write(messageIndex);
