@@ -134,6 +134,7 @@ namespace NMTStreamer
 		{
 			m_sendMessage = sm;
 			m_abortSend = false;
+			m_waitSendComplete.Reset();
 
 			//  Kill any jobs in the background send thread from last time around
 			lock (m_jobListLocker)
