@@ -477,6 +477,7 @@ namespace NMTStreamer
             set
             {
                 m_clientStreamer.BKType = value;
+                WriteStreamerIni();
             }
         }
 
