@@ -190,7 +190,11 @@ namespace NMTStreamer
 
 								// Only called when the clock was really changed, so the datastore
 								// can move the data file interval to the new time.
-								m_Datasource.TimeSync(TimeBegin, Deviation, msLatency);
+								IDatasourceNotification ds = m_Datasource;
+								if (ds != null)
+								{
+									ds.TimeSync(TimeBegin, Deviation, msLatency);
+								}
 							}
 							else
 							{
