@@ -309,7 +309,7 @@ namespace PDA_Test
 			timerUpdate.Enabled=false;
 			if ((Global.PDAVersion>=13)|| (Global.PDAPartNo=="ZD0881")|| (Global.PDAPartNo=="ZD0882")) //OCA_1_0++
 			{
-				Global.AddLog("- (External voltage= "+(ExternalVoltage/1000).ToString("0.000")+" V )");	//ZD1391
+				Global.AddLog("- (External voltage= "+ExternalVoltage.ToString("0.000")+" V )");	//ZD1391
 			}
 			Global.AddLog("- (Battery voltage= "+(BatteryVoltage/1000).ToString("0.000")+" V )");	//ZD1306
 			Global.AddLog("- (Battery current= "+BatteryCurrent.ToString("0")+" mA )");
@@ -370,6 +370,7 @@ namespace PDA_Test
 				timerUpdate.Enabled=false;
 				this.Visible=false;
 				Close();
+				return;
 			}
 			
 			// Display values
