@@ -190,7 +190,7 @@ namespace PDA_Test.Registry
 			KeyType type = KeyType.REG_SZ;
 			byte[] name = new byte[maxCount];
 			int ret = RegQueryValueExCE(HKEY, valName, 0, ref type, name, ref maxCount);
-			val = Encoding.Unicode.GetString(name, 0, maxCount * Marshal.SystemDefaultCharSize);
+			val = Encoding.Unicode.GetString(name, 0, maxCount);
 			return ret;
 		}
 		/// <summary>
