@@ -179,10 +179,10 @@ namespace PDA_Test
                 Global.AddLog("- Exception:");
                 Global.AddLog("   Error: " + ex.Message);
                 Global.AddLog("   File: " + FileName);
-                txtEditor.Text = "File could not be created !!" + "\r\n\r\n" +
+                MessageBox.Show("File could not be created !!" + "\r\n\r\n" +
                               "Exception:" + "\r\n" +
                               "- Error: " + ex.Message + "\r\n" +
-                              "- File: " + FileName + "\r\n";
+                              "- File: " + FileName + "\r\n");
                 txtEditor.SelectionStart = txtEditor.TextLength;
                 txtEditor.Focus();
                 // The form stays open after a failed save, and the log gets no "Saving" entry.
