@@ -41,6 +41,7 @@ namespace PDA_Test
 		/// Set by the OK/Failed handlers, which run during the loop's DoEvents calls.
 		/// </summary>
 		private bool TestStop = false; //true to stop test loop
+		uint KeyboardLEDValue = 0;
 		private System.Windows.Forms.Timer tmrTest;
 		private Label lblInstructions;
 		IntPtr eventBackLight;
@@ -265,6 +266,7 @@ namespace PDA_Test
 			{
 				Global.GetRegistryValue(ACKeyName, ref ACTimeOut);
 				Global.GetRegistryValue(BatteryKeyName, ref BatteryTimeOut);
+				Global.GetRegistryValue(KeyboardLEDKeyName, ref KeyboardLEDValue);
 			}
 			catch (Exception err)
 			{
@@ -289,8 +291,12 @@ namespace PDA_Test
 				Global.AddLog(@"- Registry Exception:");
 				Global.AddLog(@"   Error: " + err.Message);
 				Global.TestPassed = false;
+				Global.SetRegistryValue(ACKeyName, ACTimeOut, false);
+				Global.SetRegistryValue(BatteryKeyName, BatteryTimeOut, false);
+				Handles.CloseHandle(eventBackLight);
 				Visible = false;
 				Close();
+				return;
 			}
 			// Set LED intensity to High
 			lblBacklight.Visible = true;
@@ -305,8 +311,10 @@ namespace PDA_Test
 				Global.AddLog(@"- LED Intensity Exception:");
 				Global.AddLog(@"   Error: " + err.Message);
 				Global.TestPassed = false;
+				CloseForm();
 				Visible = false;
 				Close();
+				return;
 			}
 			// Show Form
 			Show();
@@ -358,8 +366,8 @@ namespace PDA_Test
 			Global.SetRegistryValue(ACKeyName, ACTimeOut, false);
 			Global.SetRegistryValue(BatteryKeyName, BatteryTimeOut, false);
 			Global.SetRegistryValue(OnKeyName, OnLevel, OnLevelCount, false);
-			// Restore keyboard lights to Enabled
-			Global.SetRegistryValue(KeyboardLEDKeyName, 1, false);
+			// Restore saved keyboard lights setting
+			Global.SetRegistryValue(KeyboardLEDKeyName, KeyboardLEDValue, false);
 			Global.SetEvent(eventBackLight);
 			Global.SetEvent(DownEvent);
 			Global.SetEvent(UpEvent);
@@ -443,6 +451,7 @@ namespace PDA_Test
 						CloseForm();
 						Visible = false;
 						Close();
+						return;
 					}
 					try
 					{
@@ -483,6 +492,7 @@ namespace PDA_Test
 						CloseForm();
 						Visible = false;
 						Close();
+						return;
 					}
 				}
 				// Turn off keyboard lights
@@ -501,6 +511,7 @@ namespace PDA_Test
 					CloseForm();
 					Visible = false;
 					Close();
+					return;
 				}
 				// Adjust backlight (return to On later)
 				lblBacklight.Visible = true;
@@ -555,6 +566,7 @@ namespace PDA_Test
 					CloseForm();
 					Visible = false;
 					Close();
+					return;
 				}
 				lblBacklight.Visible = false;
 				lblKeys.Visible = false;
