@@ -193,8 +193,8 @@ namespace PDA_Test
 		private void frmTracking_Load(object sender, System.EventArgs e)
 		{
 			// Device context of the whole screen, not of this form, so pixels are written in
-			// screen coordinates and land on top of the buttons and labels too. Released only in
-			// btnDone_Click.
+			// screen coordinates and land on top of the buttons and labels too. Released in
+			// btnDone_Click and when the automatic border trace finishes.
 			hDC = GetDC(IntPtr.Zero);
 			
 			base.Show();
@@ -232,8 +232,8 @@ namespace PDA_Test
 
 		private void btnDone_Click(object sender, System.EventArgs e)
 		{
-			// Done and the Return key are the only paths that release the screen DC; finishing
-			// through the automatic border trace closes the form without releasing it.
+			// Done and the Return key release the screen DC here; finishing through the automatic
+			// border trace releases it in timerLoopAll_Tick.
 			ReleaseDC(IntPtr.Zero, hDC);
 			
 			timerFocus.Enabled = false;
@@ -414,6 +414,8 @@ namespace PDA_Test
 
 			// Still runs on the closing tick, after Close has been called.
 			SetPixel(hDC, LoopXpos, LoopYpos, 0xFFFFFF);
+			if (LoopSide == 4)
+				ReleaseDC(IntPtr.Zero, hDC);
 			Application.DoEvents();		
 		}
 	}
