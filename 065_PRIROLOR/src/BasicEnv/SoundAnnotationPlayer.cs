@@ -210,6 +210,7 @@ namespace PRIROLOR.BasicEnv
 			this.myFiles = myFiles;
 			if (myFiles == null)
 			{
+				playingSound = false;
 				return false;
 			}
 			numberOfFiles = myFiles.Length;
@@ -237,6 +238,7 @@ namespace PRIROLOR.BasicEnv
 			this.myFiles = myFiles;
 			if (myFiles == null)
 			{
+				playingSound = false;
 				return false;
 			}
 			numberOfFiles = myFiles.Length;
@@ -428,7 +430,7 @@ namespace PRIROLOR.BasicEnv
                         }
                         else if (currentFileNumber == numberOfFiles - 1)
                         {
-                            noOfSamples = stopTime * samplingFrequency;
+                            noOfSamples = Math.Min(stopTime * samplingFrequency, totalNoOfSamplesInFile);
                             if (noOfSamples <= 0)
                             {
                                 if (playingErrorEventHandler != null)
@@ -488,6 +490,17 @@ namespace PRIROLOR.BasicEnv
 						OnFinished ();
 						return;
 					}
+				}
+				catch (Exception exception)
+				{
+					Console.WriteLine(exception);
+					if (playingErrorEventHandler != null)
+					{
+						playingErrorEventHandler(invalidFileFormat);
+					}
+					LocalStopPlaying();
+					OnFinished ();
+					return;
 				}
 				finally
 				{
