@@ -144,6 +144,7 @@ namespace PRIROLOR.BasicEnv
 					catch(Exception exception)
 					{
 						ErrorHandler(exception.Message);
+						return;
 					}
 
 					currentBufferNo = 0;
