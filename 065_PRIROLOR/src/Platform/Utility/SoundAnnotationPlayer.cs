@@ -265,12 +265,22 @@ namespace PRIROLOR.Platform.Utility
 
 				// This is paired with EndDiskAccess(false) in LocalStopPlaying, which uses the
 				// same currentFileNumber.
-				path = this.myFiles[this.currentFileNumber].BeginDiskAccess(FileAccess.Read);
-				fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-				r = new BinaryReader(fs);
-				WavHeader header = new WavHeader(r);
+				WavHeader header = null;
+				bool headerRead;
+				try
+				{
+					path = this.myFiles[this.currentFileNumber].BeginDiskAccess(FileAccess.Read);
+					fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+					r = new BinaryReader(fs);
+					header = new WavHeader(r);
+					headerRead = header.Read();
+				}
+				catch
+				{
+					headerRead = false;
+				}
 
-				if (!header.Read())
+				if (!headerRead)
 				{
 					if (playingErrorEvent != null)
 						playingErrorEvent(invalidFileFormat);
@@ -348,8 +358,10 @@ namespace PRIROLOR.Platform.Utility
 					else if (currentFileNumber == numberOfFiles - 1)
 					{
 						// The last file plays from its data start up to stopTime. That count is
-						// not compared with the file length.
+						// clipped to the file length.
 						noOfSamples = stopTime * samplingFrequency;
+						if (noOfSamples > totalSamplesInFile)
+							noOfSamples = totalSamplesInFile;
 						if (noOfSamples <= 0)
 						{
 							if (playingErrorEvent != null)
@@ -535,6 +547,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					Win32.Memory.GlobalFree(buffers[i]);
 				}
+				buffers = null;
 			}
 		}
 
