@@ -50,8 +50,9 @@ namespace PRIROLOR.Platform.Hardware
 				}
 				if (myThread != null)
 				{
-                    // Blocks until the receive thread has left its loop, checking every 500 ms.
-                    while (exitThread == false)
+                    // Blocks until the receive thread has left its loop, checking every 500 ms,
+                    // unless called on the receive thread itself.
+                    while (exitThread == false && receiveThreadOwner != this)
                     {
                         Thread.Sleep(500);
                     }
@@ -92,6 +93,7 @@ namespace PRIROLOR.Platform.Hardware
 
 		private void ReceiveThread()
 		{
+			receiveThreadOwner = this;
 			int released = 0;
 			// The loop ends on a negative release result or once endThread is set. exitThread is
 			// set afterwards, and Dispose waits on it.
@@ -161,6 +163,8 @@ namespace PRIROLOR.Platform.Hardware
 		Thread myThread;
 		bool exitThread;
 		bool endThread;
+		[ThreadStatic]
+		static WaveIn receiveThreadOwner;
 		#endregion
 	}
 }
