@@ -77,6 +77,18 @@ namespace PRIROLOR.BasicEnv.Storage
 			hashTableName.Remove(obj.Name);
 			isDirty = true;
 		}
+
+		/// <summary>Keeps the name index in step after the inherited Clear</summary>
+		protected override void OnClearComplete()
+		{
+			hashTableName.Clear();
+		}
+
+		/// <summary>Keeps the name index in step after the inherited RemoveAt</summary>
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			hashTableName.Remove(((IStorageAnnotation)value).Name);
+		}
 		#endregion
 
 		IStorageAnnotationEnumerator IStorageAnnotationCollection.GetEnumerator()
