@@ -577,17 +577,19 @@ namespace PRIROLOR.BasicEnv.Storage
 				// Nothing has been loaded, so there is nothing to save
 				return;
 
+			DiskAnnotationCollection previousAnnotations = annotations;
 			bool dirty = false;
 			int count = 0;
 			int groupCount = annotationsGroups.Length;
 			for (int i=0;i<groupCount;i++)
 			{
 				// Reuses the annotations field to evaluate AnnotationsDirty per group; afterwards
-				// it holds the last group.
+				// its previous value is restored.
 				annotations = annotationsGroups[i];
 				count += annotations.Count;
 				dirty = dirty || AnnotationsDirty;
 			}
+			annotations = previousAnnotations;
 
 			// All ten groups empty removes the file.
 			if (count == 0)
@@ -638,7 +640,7 @@ namespace PRIROLOR.BasicEnv.Storage
 			ExtFile.SetCreationTimeBkUtc(PathName,now);
 			ExtFile.SetLastWriteTimeBkUtc(PathName,now);
 
-			annotations.Dirty = false;
+			annotations = previousAnnotations;
 		}
 		#endregion
 	}
