@@ -157,13 +157,13 @@ namespace PRIROLOR.BasicEnv.Storage
 					// used for both values instead.
 					if ((long)findFileData.ftLastWriteTime == 0) // Vista: left empty as directory already exists
 					{
-						lastWriteTimeUtc = System.DateTime.FromFileTime((long)findFileData.ftCreationTime);
+						lastWriteTimeUtc = System.DateTime.FromFileTimeUtc((long)findFileData.ftCreationTime);
 						creationTimeUtc = lastWriteTimeUtc;
 					}
 					else
 					{
-						lastWriteTimeUtc = System.DateTime.FromFileTime((long)findFileData.ftLastWriteTime);
-						creationTimeUtc = System.DateTime.FromFileTime((long)findFileData.ftCreationTime);
+						lastWriteTimeUtc = System.DateTime.FromFileTimeUtc((long)findFileData.ftLastWriteTime);
+						creationTimeUtc = System.DateTime.FromFileTimeUtc((long)findFileData.ftCreationTime);
 					}
 				}
 				
