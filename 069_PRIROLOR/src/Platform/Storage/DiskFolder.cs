@@ -45,11 +45,11 @@ namespace PRIROLOR.Platform.Storage
 		///
 		private void ValidateName( string name )
 		{
-			// This runs after trimming, so a whitespace-only name counts as empty. Backslash and
-			// colon are rejected because the name is combined straight onto this folder's path,
+			// This runs after trimming, so a whitespace-only name counts as empty. Slashes, colon
+			// and ".." are rejected because the name is combined straight onto this folder's path,
 			// where they would resolve outside this folder.
-			if (name.Length == 0 || name.IndexOf("\\") >= 0 || name.IndexOf(":") >= 0)
-				throw new ArgumentException( "A folder or recording name must not be empty or contain a backslash or colon",name);
+			if (name.Length == 0 || name.IndexOf("\\") >= 0 || name.IndexOf("/") >= 0 || name.IndexOf(":") >= 0 || name == "..")
+				throw new ArgumentException( "A folder or recording name must not be empty, be '..' or contain a slash, backslash or colon",name);
 		}
 		#endregion // Local methods
 
