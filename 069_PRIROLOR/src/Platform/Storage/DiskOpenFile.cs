@@ -70,12 +70,12 @@ namespace PRIROLOR.Platform.Storage
 				return;
 
 			try {
+				stream.Close();
+
 				// tell the file system we modified it
 				if (this.access != FileAccess.Read) {
 					diskFile.Touch();
 				}
-
-				stream.Close();
 			}
 			finally {
 				// always nip it, as we need to GC the class to check state alters
@@ -100,10 +100,11 @@ namespace PRIROLOR.Platform.Storage
 				// file handle that's being disposed-if we had one.
 				disposed = true;
 
-				// disposed is already set, so repeat calls return early. Close runs on both the
-				// Dispose and finalizer paths.
+				// disposed is already set, so repeat calls return early. Close runs only on the
+				// Dispose path.
 				lock (this) {
-					Close();
+					if (disposing)
+						Close();
 				}
 			}
 		}
