@@ -1740,7 +1740,7 @@ namespace PRIROLOR.Platform.Storage
 				{
 					long fileLength = dataFileStream.Length;
 					long entryCount = fileLength / recordSize;
-					newestTime = newestTime + (entryCount - fixedEntryNumber) * PeriodTime;
+					newestTime = newestTime + (entryCount - 1 - fixedEntryNumber) * PeriodTime;
 				}
 			}
 			return false;
