@@ -51,6 +51,8 @@ namespace PRIROLOR.Platform.Storage
 			}
 			set {
 				lock (basicFunctionBlock) {
+					if (value != openRecording)
+						blockCounter = 0;
 					openRecording = value;
 				}
 			}
