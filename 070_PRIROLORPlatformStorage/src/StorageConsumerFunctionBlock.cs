@@ -82,6 +82,7 @@ namespace PRIROLOR.Platform.Storage
 					// the current recording.
 					if (openRecording != null)
 						openRecording.Close();
+					openRecording = null;
 					recording = value;
 					if (recording != null) {
 						// Signal groups are created between CreateBegin and CreateEnd, one per
