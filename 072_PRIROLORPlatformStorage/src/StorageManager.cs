@@ -265,21 +265,26 @@ namespace PRIROLOR.Platform.Storage
 					// Loop through the names.
 					foreach (string medName in medKey.GetValueNames())
 					{
-						// If the value is not a string, this cast throws. That ends the loop, and
-						// the collection comes back holding only the media made before the
-						// failure.
-						string type = (string) medKey.GetValue(medName);
+						try
+						{
+							// If the value is not a string, this cast throws. That entry is
+							// skipped and the loop goes on with the next name.
+							string type = (string) medKey.GetValue(medName);
 
-						IStorageMedia media = CreateMedia(medName, type);
+							IStorageMedia media = CreateMedia(medName, type);
 
-						mediaCollection.Add(media);
+							mediaCollection.Add(media);
+						}
+						catch (Exception)
+						{
+							// An entry that cannot be made is left out of the collection.
+						}
 					}
 				}
 			}
 			catch (Exception)
 			{
-				// A missing key or a failed creation is not raised. The caller gets whatever was
-				// collected so far, which may be empty.
+				// A missing key is not raised. The caller gets an empty collection.
 				return mediaCollection;
 			}
 			return mediaCollection;
