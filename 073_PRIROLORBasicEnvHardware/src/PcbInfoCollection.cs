@@ -50,9 +50,9 @@ namespace PRIROLOR.BasicEnv.Hardware
 				// the uLan driver on pre-G4 instruments.
 				if (pcb == Pcb.Tender)
 				{
-					// Only G4 uses the 2271 reader here, while the constructor uses it for G4 and
-					// later; later generations fall through to the uLan path.
-					if (instrumentGeneration == SlmGeneration.G4)
+					// As in the constructor, G4 and later use the 2271 reader; earlier
+					// generations use the uLan path.
+					if (instrumentGeneration >= SlmGeneration.G4)
 					{
 						return new PcbInfo2271(Pcb.Tender);
 					}
