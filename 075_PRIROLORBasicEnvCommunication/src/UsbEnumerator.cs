@@ -83,6 +83,14 @@ namespace PRIROLOR.BasicEnv.Communication
 		/// <param name="dwErrCode">An application-defined error code.</param>
 		[DllImport("coredll.dll")]
 		private static extern void SetLastError(int dwErrCode);
+
+		/// <summary>
+		/// Retrieves the data value stored with an event.
+		/// </summary>
+		/// <param name="hEvent">Handle to the event.</param>
+		/// <returns>Data value associated with the event.</returns>
+		[DllImport("coredll.dll")]
+		private static extern int GetEventData(IntPtr hEvent);
 		#endregion
 
 		/// <summary>
@@ -113,11 +121,11 @@ namespace PRIROLOR.BasicEnv.Communication
 					// return.
 					if (returnValue == 1)			// connection event has been signalled
 					{
-						AttachCallback(Marshal.ReadInt32(eventHandles[1]));
+						AttachCallback(GetEventData(eventHandles[1]));
 					}
 					if (returnValue == 2)			// disconnection event has been signalled
 					{
-						DetachCallback(Marshal.ReadInt32(eventHandles[2]));
+						DetachCallback(GetEventData(eventHandles[2]));
 					}
 				}
 			}
@@ -169,10 +177,11 @@ namespace PRIROLOR.BasicEnv.Communication
 					// The counter counts calls to this getter, not objects. Each get must be
 					// matched by one Dispose. For example, after three gets, only the third
 					// Dispose stops the thread and closes the handles.
-					if (UsbEnumerator.nInstances++ == 0)
+					if (UsbEnumerator.nInstances == 0)
 					{
 						UsbEnumerator.instance = new UsbEnumerator();
 					}
+					UsbEnumerator.nInstances++;
 				}
 				// The field is volatile, so this read outside the lock sees the stored instance.
 				return UsbEnumerator.instance;
