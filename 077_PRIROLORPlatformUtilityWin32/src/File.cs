@@ -362,9 +362,8 @@ namespace PRIROLOR.Platform.Utility.Win32
 			lpszLongPath.Length = 0;
 			// The path is copied as given; no short-to-long resolution takes place.
 			lpszLongPath.Append(lpszShortPath);
-			// Returns 0 on every path that does not throw, so the return value cannot be used as
-			// the length of the text.
-			return 0;
+			// Returns the number of characters now held in the buffer.
+			return lpszLongPath.Length;
 		}
 
 		/// <summary>
