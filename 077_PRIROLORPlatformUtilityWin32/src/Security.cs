@@ -53,7 +53,7 @@ namespace PRIROLOR.Platform.Utility.Win32
 		/// nLength must hold the marshaled size of this struct; a null descriptor pointer leaves
 		/// the default security in place.
 		/// </summary>
-		[StructLayout(LayoutKind.Sequential, Pack = 4)]
+		[StructLayout(LayoutKind.Sequential)]
 		public struct SECURITY_ATTRIBUTES
 		{
 			public int nLength;
