@@ -59,7 +59,7 @@ namespace PRIROLOR.Platform.Utility.Win32
 			internal General.Fill4Bytes fillStruct1;
 
 			internal General.Fill256Bytes fillStruct2;
-			internal General.Fill256Bytes fillStruct3;
+			internal unsafe fixed byte fillStruct3[248];
 
 			/// <summary>
 			/// Reads chars from chModule onward until the first nul, so the buffer must hold a
@@ -77,8 +77,8 @@ namespace PRIROLOR.Platform.Utility.Win32
 			}
 
 			/// <summary>
-			/// Second inline buffer with the same padding layout as chModule; it begins right after
-			/// the module name's fill structs.
+			/// Second inline buffer with its own padding fields; it begins right after
+			/// the module name's fill fields.
 			/// </summary>
 			internal char chExePath;
 			internal byte fillByte3;
@@ -125,7 +125,7 @@ namespace PRIROLOR.Platform.Utility.Win32
 			public int dwFlags;
 
 			/// <summary>
-			/// Inline executable name buffer laid out like the module name; the fields after it
+			/// Inline executable name buffer laid out like the module exe path; the fields after it
 			/// depend on this padding being exact.
 			/// </summary>
 			internal char chExeFile;
