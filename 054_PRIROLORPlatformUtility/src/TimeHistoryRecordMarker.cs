@@ -179,8 +179,8 @@ namespace PRIROLOR.Platform.Utility
             : base(obj)
         {
             // The copy holds its own clone of the marker, so changes to the copy never reach the
-            // source record. This throws if obj.val is null.
-            val = (IParameterMarkerData)((ICloneable)obj.val).Clone();
+            // source record. A null marker stays null.
+            val = obj.val == null ? null : (IParameterMarkerData)((ICloneable)obj.val).Clone();
             // The cloned marker's back-reference is pointed at this new record, so that its
             // changes are routed to the copy rather than the original.
             if (val is ParameterMarkerData)
