@@ -249,8 +249,8 @@ namespace PRIROLOR.Platform.Utility
         public TimeHistoryRecordVectorInt16(TimeHistoryRecordVectorInt16 obj)
             : base(obj)
         {
-            // The copy constructor clones the array; it throws if obj.val is null.
-            val = (Int16[])obj.val.Clone();
+            // The copy constructor clones the array; a null array stays null.
+            val = obj.val == null ? null : (Int16[])obj.val.Clone();
         }
 
         // deserialization constructor
