@@ -91,10 +91,10 @@ namespace PRIROLOR.Platform.Utility
             // The source is cast to the interface, whose getter returns the live array of the
             // library record.
             ITimeHistoryRecordVectorInt16 rec2 = (ITimeHistoryRecordVectorInt16)rec;
-            // This is read only for a defined source. The array is assigned, not cloned, so the
-            // snapshot shares storage with the source record.
+            // This is read only for a defined source. The array is cloned, so the snapshot and the
+            // source do not share it.
             if (!undefined)
-                val = rec2.Value;
+                val = (rec2.Value == null) ? null : (Int16[])rec2.Value.Clone();
         }
 
         //----------------------------------------------------------------------------------
