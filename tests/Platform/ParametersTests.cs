@@ -83,6 +83,20 @@ namespace Tests.Platform
             Assert.Equal(2.5, steps.Find(3.0, ParameterAdjust.Nearest));
             Assert.Null(steps.Find(3.0, ParameterAdjust.None));
         }
+
+        [Fact]
+        public void MarkerHistoryWithAnUndefinedEntryCanBeCopied()
+        {
+            IParameterTimeHistory markers = ParameterFactory.CreateScalarTimeHistoryParameter("Markers", ParameterDataType.Marker, 4);
+            var second = new DateTimeZone(new DateTime(2020, 1, 1, 0, 0, 2, DateTimeKind.Utc));
+            markers.Create(second, new ParameterMarkerData(second, second), false, null);
+            markers.Create(new DateTimeZone(new DateTime(2020, 1, 1, 0, 0, 1, DateTimeKind.Utc)), false, null);
+
+            IParameterTimeHistory copy = (IParameterTimeHistory)((ICloneable)markers).Clone();
+
+            Assert.Equal(2, copy.NumberEntries);
+            Assert.True(copy.Values(0).Undefined);
+        }
     }
 
     /// <summary>Units (033/037): parsing, conversion, levels, factory modes.</summary>
