@@ -93,6 +93,20 @@ namespace Tests.Platform
             }
         }
 
+        [Fact]
+        public void PreReleaseFormatReadsBackANullString()
+        {
+            var formatter = new BinaryFormatter();
+            byte[] buffer = new byte[4];
+            int offset = 0;
+            formatter.WriteString(null, ref buffer, ref offset);
+            formatter.WriteString("after", ref buffer, ref offset);
+
+            offset = 0;
+            Assert.Null(formatter.ReadString(buffer, ref offset));
+            Assert.Equal("after", formatter.ReadString(buffer, ref offset));
+        }
+
         static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
