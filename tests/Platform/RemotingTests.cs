@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
@@ -105,6 +106,61 @@ namespace Tests.Platform
             offset = 0;
             Assert.Null(formatter.ReadString(buffer, ref offset));
             Assert.Equal("after", formatter.ReadString(buffer, ref offset));
+        }
+
+        /// <summary>Answers only once the other side's call has arrived too, so both calls wait at once.</summary>
+        class MeetingStub : IRemotingStub
+        {
+            public CountdownEvent Both = new CountdownEvent(2);
+            public string ObjectName { get { return "Peer"; } }
+            public object Object { get { return this; } }
+            public void Invoke(string methodName, byte[] argBuffer, IFormatter formatter, ref byte[] answerBuffer, ref int answerBufferLength)
+            {
+                Both.Signal();
+                Both.Wait(10000);
+                answerBufferLength = 0;
+            }
+        }
+
+        [Fact]
+        public void CallsCrossingEachOtherBothGetTheirAnswer()
+        {
+            int port = FreePort();
+            var admin = new ChannelTcpAdmin(port, false);
+            var stubs = new Hashtable { { "Peer", new MeetingStub() } };
+            RemoteChannelAdmin server = null;
+            var accepted = new ManualResetEvent(false);
+            admin.AcceptEvent += (sender, e) =>
+            {
+                server = new RemoteChannelAdmin(e.Channel, stubs);
+                accepted.Set();
+            };
+            admin.StartListen();
+            var client = new ChannelTcp(admin, "TestChannel", port, new BinaryFormatter(), false);
+            try
+            {
+                var clientSide = new RemoteChannelAdmin(client, stubs);
+                ConnectWithRetry(client);
+                Assert.True(accepted.WaitOne(10000), "connection not accepted");
+                int answered = 0;
+                Thread[] calls = Array.ConvertAll(new[] { clientSide, server }, side => new Thread(() =>
+                {
+                    try
+                    {
+                        side.SendCall("Peer", "Meet", null, 0);
+                        Interlocked.Increment(ref answered);
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true });
+                foreach (Thread call in calls) call.Start();
+                foreach (Thread call in calls) call.Join(10000);
+                Assert.Equal(2, answered);
+            }
+            finally
+            {
+                client.Dispose();
+                admin.StopListen();
+            }
         }
 
         static int FreePort()
