@@ -229,6 +229,8 @@ namespace PRIROLOR.BasicEnv.Application
 							}
 							else if (msgid == SplitterRT.MeasIds.Footer)
 							{
+								// Timers of this footer that the open frame still had; the combined footer closes them.
+								ushort closedBits = (ushort) (id & headerTimerMask);
 								headerTimerMask &= (ushort) ~((ushort) id & timerBits);
 
 								if (headerTimerMask == 0)
@@ -236,19 +238,27 @@ namespace PRIROLOR.BasicEnv.Application
 									// Restore correct header bits if lost
 									short footerValue = (short)((footerTimerMask & timerBits) | (id & 4095));
 									UpdateMeasurementValues(footerValue, dB100Value);
-									for (int j = 0; j < dataBufferLength; )
+									readState = SplitterRT.ReadState.ReadFromDSP;
+									int j = 0;
+									for (; j < dataBufferLength && readState == SplitterRT.ReadState.ReadFromDSP; )
 									{
 										dB100Value = dataBuffer[j++];
 										id         = dataBuffer[j++];
 										UpdateMeasurementValues(id, dB100Value);
 									}
-									dataBufferLength = 0;
-									readState = SplitterRT.ReadState.ReadFromDSP;
+									// A footer in the replayed data may have started buffering again; the rest stays held back in order.
+									if (readState == SplitterRT.ReadState.BufferDSPData)
+									{
+										Array.Copy(dataBuffer, j, dataBuffer, 0, dataBufferLength - j);
+										dataBufferLength -= j;
+									}
+									else
+										dataBufferLength = 0;
 								}
-								else // Some of the stopped timers is still running. Wait for data of that timer.
+								else if (closedBits == 0 || ((ushort) id & timerBits) != closedBits) // Some of the stopped timers is still running. Wait for data of that timer.
 								{
 									dataBuffer[dataBufferLength++] = dB100Value;
-									dataBuffer[dataBufferLength++] = id;
+									dataBuffer[dataBufferLength++] = (short) (id & ~closedBits);
 								}
 							}
 							else
