@@ -87,5 +87,26 @@ namespace Tests.Hardware
             Assert.Equal(0, blocks[stop][1] & TimerBits);
             Assert.All(blocks.Skip(stop + 1), b => Assert.Empty(b));
         }
+
+        [Fact]
+        public void FftSimulatorReplaysAShorterRecordingLoadedAfterALineCountChange()
+        {
+            Type type = typeof(IFrontendWrapper).Assembly.GetType("PRIROLOR.BasicEnv.Hardware.FrontendFFTSimulator");
+            var sim = (IFrontendWrapper)Activator.CreateInstance(type);
+            string longer = Recording("BZ72221_6400.SIM"), shorter = Recording("BZ72221_100.SIM");
+            sim.Load = longer.Substring(0, longer.Length - 3) + "BIN";
+            sim.SetDspPar("Par_Mode", ParModeRun);
+            short[] file = Words(shorter);
+            int read = 0;
+            for (int call = 0; call < 1000 && read <= file.Length; call++)
+                read += NextBlock(sim).Length;
+            Assert.True(read > file.Length);
+
+            // 100 lines instead of 6400 loads the shorter recording, as Par_FFTL2N does; replay goes on at its start.
+            sim.Load = shorter.Substring(0, shorter.Length - 3) + "BIN";
+            short[] block = NextBlock(sim);
+            Assert.NotEmpty(block);
+            Assert.Equal(file[0], block[0]);
+        }
     }
 }
