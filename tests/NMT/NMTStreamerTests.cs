@@ -117,6 +117,26 @@ namespace Tests.NMT
         }
 
         [Fact]
+        public void Streamer_reconnects_at_once_after_the_server_closes_the_connection()
+        {
+            int port = FreePort();
+            using (StreamerManager sm = NewStreamer(IPAddress.Loopback, port))
+            {
+                using (StreamerServer server = new StreamerServer(port, Instance))
+                {
+                    server.Start();
+                    Assert.True(WaitFor(() => server.Connections == 1, 30));
+                }
+                // The closed connection is seen when its read ends, not at the keep-alive timeout (30 s).
+                using (StreamerServer server = new StreamerServer(port, Instance))
+                {
+                    server.Start();
+                    Assert.True(WaitFor(() => server.Connections == 1, 15), "no reconnect within 15 s");
+                }
+            }
+        }
+
+        [Fact]
         public void Handshake_with_wrong_echo_is_refused()
         {
             using (StreamerServer server = new StreamerServer(0, Instance) { EchoHandshake = false })
