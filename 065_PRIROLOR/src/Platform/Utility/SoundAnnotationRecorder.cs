@@ -110,6 +110,7 @@ namespace PRIROLOR.Platform.Utility
                     catch (Exception e)
                     {
                         ErrorHandler(e.Message);
+                        return;
                     }
                     currentBufferNo = 0;
                     for (int i = 0; i < maxNoOfBuffers; i++)
