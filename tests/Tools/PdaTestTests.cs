@@ -201,5 +201,42 @@ namespace Tests.Tools
                 if (made != null) Registry.LocalMachine.DeleteSubKeyTree(made, false);
             }
         }
+
+        [Fact]
+        public void LightsTestLeavesTheKeypadLightsAsItFoundThem()
+        {
+            // The backlight values the test saves and restores; keys made here are removed after.
+            string made = new[] { "ControlPanel", @"ControlPanel\BackLight" }
+                .FirstOrDefault(k => Registry.CurrentUser.OpenSubKey(k) == null);
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"ControlPanel\BackLight"))
+                {
+                    key.SetValue("ACTimeout", 60);
+                    key.SetValue("BatteryTimeout", 30);
+                    key.SetValue("OnLevel", new byte[] { 124, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, RegistryValueKind.Binary);
+                    key.SetValue("KeypadLedsAlwaysOff", 0);
+                }
+                using (new TempFolder())
+                using (var form = NewMain("Type2270"))
+                {
+                    new Global();
+                    // One cycle of the lights, as in the remote mode.
+                    Global.LoopAll = true;
+                    Assert.True((bool)Call(form, "TestLights"));
+
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"ControlPanel\BackLight"))
+                    {
+                        Assert.Equal(60, key.GetValue("ACTimeout"));
+                        Assert.Equal(0, key.GetValue("KeypadLedsAlwaysOff"));
+                    }
+                }
+            }
+            finally
+            {
+                Global.LoopAll = false;
+                if (made != null) Registry.CurrentUser.DeleteSubKeyTree(made, false);
+            }
+        }
     }
 }
