@@ -47,6 +47,18 @@ namespace PRIROLOR.Platform.Storage
 			isDirty = true;
 		}
 
+		protected override void OnClearComplete()
+		{
+			// keep the name index in step after the inherited Clear
+			hashTableName.Clear();
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			// keep the name index in step after the inherited RemoveAt
+			hashTableName.Remove(((IStorageAnnotation) value).Name);
+		}
+
 		// ***************************************************************************
 		// Enumerator
 		// ***************************************************************************
