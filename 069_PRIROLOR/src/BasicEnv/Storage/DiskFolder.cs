@@ -29,13 +29,13 @@ namespace PRIROLOR.BasicEnv.Storage
 		/// Validate a folder or recording name
 		/// </summary>
 		/// <param name="name">The name to validate</param>
-		/// <exception cref="ArgumentException">If name is empty or contains a back slash or colon</exception>
+		/// <exception cref="ArgumentException">If name is empty, is '..' or contains a slash, back slash or colon</exception>
 		private void ValidateName(string name)
 		{
 			// Callers trim the name first, so a name of only spaces arrives here empty and is
 			// rejected.
-			if(name.Length == 0 || name.IndexOf("\\") >= 0 || name.IndexOf(":") >= 0)
-				throw new ArgumentException("A folder or recording name must not be empty or contain a backslash or colon", name);
+			if(name.Length == 0 || name.IndexOf("\\") >= 0 || name.IndexOf("/") >= 0 || name.IndexOf(":") >= 0 || name == "..")
+				throw new ArgumentException("A folder or recording name must not be empty, be '..' or contain a slash, backslash or colon", name);
 		}
 
         /// <summary>
