@@ -52,12 +52,12 @@ namespace PRIROLOR.BasicEnv.Storage
             // returns at once.
             try
             {
+                stream.Close();
                 // If mode isn't read, then reset LastWriteTime.
                 if (access != FileAccess.Read)
                 {
                     this.diskFile.Touch();
                 }
-                stream.Close();
             }
             finally
             {
@@ -73,14 +73,15 @@ namespace PRIROLOR.BasicEnv.Storage
         private bool disposed = false;
         protected void Dispose( bool disposing )
         {
-            // The flag is set before Close runs, so Dispose and the finalizer close the stream at
-            // most once between them.
+            // The flag is set before Close runs, so repeat calls return early. Close runs only on
+            // the Dispose path.
             if(!this.disposed)
             {
                 this.disposed = true;
                 lock( this )
                 {
-                    Close();
+                    if (disposing)
+                        Close();
                 }
             }
         }
