@@ -97,5 +97,20 @@ namespace Tests.App
 
             Assert.Throws<ArgumentOutOfRangeException>(() => Top().CreateFolder("JOBS.job"));
         }
+
+        [Fact]
+        public void AnnotationGroupsSavedAndDisposedAreReadBack()
+        {
+            IStorageAnnotationGroup metaData = Top().CreateFolder("Site.Job").GetAnnotationGroup("MetaData");
+            metaData.LoadAnnotationsGroups();
+            metaData.NewAnnotation(1, "MetaDataHeader", "Site");
+            metaData.SaveAnnotationsGroups(false);
+            metaData.Dispose();
+
+            // A new device reads the groups back from disk.
+            IStorageAnnotation header = Top().GetFolder("Site.Job").GetAnnotationGroup("MetaData").GetAnnotation(1, "MetaDataHeader");
+            Assert.NotNull(header);
+            Assert.Equal("Site", header.Value);
+        }
     }
 }
