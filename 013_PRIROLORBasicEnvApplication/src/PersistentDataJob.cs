@@ -543,7 +543,6 @@ namespace PRIROLOR.BasicEnv.Application
                 projectName = (hidden ? HiddenPrefix : "") + projectName;
 
                 // Check if Project with the same name does not already exist
-                IPersistentDataProjectCollection existingProjects = Projects;
                 if (GetProject(projectName) != null)
                     throw new ArgumentException("CreateProject: Project already exists: " + projectName);
                 // Create a folder for the new project
@@ -612,7 +611,6 @@ namespace PRIROLOR.BasicEnv.Application
                 projectName = (hidden ? HiddenPrefix : "") + projectName;
 
                 // Check if Project with the same name does not already exist
-                IPersistentDataProjectCollection existingProjects = Projects;
                 if (GetProject(projectName) != null)
                     throw new ArgumentException("CreateProject: Project already exists: " + projectName);
                 // Create a folder for the new project
@@ -644,7 +642,6 @@ namespace PRIROLOR.BasicEnv.Application
                 projectName = (hidden ? HiddenPrefix : "") + projectName;
 
                 // Check if Project with the same name does not already exist
-                IPersistentDataProjectCollection existingProjects = Projects;
                 if (GetProject(projectName) != null)
                     throw new ArgumentException("CreateProject: Project already exists: " + projectName);
 
