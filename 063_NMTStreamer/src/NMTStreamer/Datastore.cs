@@ -122,7 +122,7 @@ namespace NMTStreamer
             int queueItems = 0;
             lock (m_jobListLocker)
             {
-                // A stop marker that no thread took (it had ended) would stop the new thread at once.
+                // A stop marker left by a thread that ended without taking it would stop the new thread at once.
                 m_jobList.Remove(null);
                 queueItems = m_jobList.Count;
             }
@@ -491,7 +491,6 @@ namespace NMTStreamer
                     if (m_jobList.Contains(null))
                     {
                         FileLog.WriteLine(this, String.Format("Stopping thread"));
-                        m_jobList.Remove(null);
                         return true;
                     }
                 }
