@@ -965,7 +965,7 @@ namespace PRIROLOR.Platform.Utility
 				// The element name is the mangled simple name only; the parent path is already
 				// given by parentNode.
 				parentNode.AppendChild(xmlNode);
-				this.AddXmlElement(this.MangleName(this.xmlTopNode.Name + setting.FullName), xmlNode);
+				this.xmlElements[this.RelativeElementName(this.MangleName(this.xmlTopNode.Name + setting.FullName))] = xmlNode;
 				}
 				
 			// create missing attributes
@@ -1273,6 +1273,24 @@ namespace PRIROLOR.Platform.Utility
 				throw new ArgumentException("SettingsStorageProviderXML.SelectSingleNode - the 'elementName' must not be 'null' or blank");
 				}
 
+			elementName = this.RelativeElementName(elementName);
+			
+			if(elementName.Length == 0)
+				{
+				// root -> return topnode
+
+				return this.xmlTopNode;
+				}
+
+			// The lookup returns null for unknown keys. Keys are relative paths joined with "/",
+			// without the top node name, as ReadXmlElements built them.
+			return (XmlNode) this.xmlElements[elementName];
+			}
+
+		// Method: RelativeElementName
+		// ------------------------------------------------------------
+		private string RelativeElementName(string elementName)
+			{
 			// A name that starts with "/" is used as given. Any other name has the top node name
 			// and one leading separator removed, so it can be looked up in xmlElements by a
 			// relative key.
@@ -1294,37 +1312,8 @@ namespace PRIROLOR.Platform.Utility
 					elementName = elementName.Substring(1);
 					}
 				}
-			
-			if(elementName.Length == 0)
-				{
-				// root -> return topnode
 
-				return this.xmlTopNode;
-				}
-
-			// The lookup returns null for unknown keys. Keys are relative paths joined with "/",
-			// without the top node name, as ReadXmlElements built them.
-			return (XmlNode) this.xmlElements[elementName];
-			}
-
-		// Method: AddXmlElement
-		// ------------------------------------------------------------
-		private void AddXmlElement(string elementName, XmlNode node)
-			{
-			if(elementName.IndexOf('/') != 0)
-				{
-				if(elementName.IndexOf(this.xmlTopNode.Name) == 0)
-					{
-					elementName = elementName.Substring(this.xmlTopNode.Name.Length);
-					}
-
-				if(elementName.Length > 0 && elementName[0] == '/')
-					{
-					elementName = elementName.Substring(1);
-					}
-				}
-
-			this.xmlElements[elementName] = node;
+			return elementName;
 			}
 
 		// Method: SelectContainerNode
@@ -1375,7 +1364,7 @@ namespace PRIROLOR.Platform.Utility
 
 					xmlNode = this.xmlDocument.CreateElement(this.MangleName(settingContainer.SimpleName));
 					parentNode.AppendChild(xmlNode);
-					this.AddXmlElement(elementName, xmlNode);
+					this.xmlElements[this.RelativeElementName(elementName)] = xmlNode;
 
 					// create 'Container' attribute
 
