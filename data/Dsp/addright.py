@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Adds the right channel to the front-end simulator's recordings (data/Dsp/BasicEnv/*.SIM).
 
-A recording is the DSP result stream as the splitters of 059 read it: little-endian 16-bit words in
+A recording is the DSP result stream as the splitters read it: little-endian 16-bit words in
 (id, value) pairs, the id in the low 7 bits of the first word. Ids 0-31 are the left broadband
 results (L1, L2), 32-63 the right ones (R1, R2), 64-70 the left CPB spectra and 71-77 the right CPB
 spectra (in SI the right CPB ids carry the intensity, bit 7 of the id word its sign); 124/125 are the

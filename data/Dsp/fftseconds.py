@@ -5,7 +5,7 @@ An FFT recording is a loop of frames: timer frames (header 124, results, footer 
 its length, time, block number, spectrum number, ..., the spectrum), then the stop footer. The FFT front end
 (059) sets timer2 to 100 ms, timer3 and the FFT frames to 1000 ms; SplitterFFT reads bit 0x4000 of a header
 or footer as timer2 and 0x8000 as timer3 (the one-second timer that the FFT's Leq averager and so its elapsed
-time count, and on which the calibration reads the ten 100 ms Leqs of the second). The FFT simulator (060)
+time count, and on which the calibration reads the ten 100 ms Leqs of the second). The FFT simulator
 sleeps 100 ms for each frame it hands out and changes its state after a timer3 footer or an FFT frame. This
 script lays each recording out anew from its first timer frame and its first FFT frame: five seconds, each
 ten timer frames (timer2 in each, timer3 in the tenth) and an FFT frame numbered with the second (1 to 5),

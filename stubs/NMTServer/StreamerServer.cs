@@ -1,4 +1,4 @@
-// Stand-in for the remote noise monitoring server that the NMT streamer (063 NMTStreamer) sends to.
+// Stand-in for the remote noise monitoring server that the NMT streamer (NMTStreamer) sends to.
 // It speaks the protocol as the streamer's ClientStreamer defines it, on the loopback address only:
 // - GET /{instance}/terminal.xdpx with a 56-byte handshake (session id, protocol id, host id,
 //   payload size, signature size): answered "200 OK" and the handshake echoed with both sizes 0.

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>The disk storage (069): folders and setup files written and read back on disk.</summary>
+    /// <summary>The disk storage: folders and setup files written and read back on disk.</summary>
     public class DiskStorageTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "diskstorage-" + Guid.NewGuid().ToString("N"));

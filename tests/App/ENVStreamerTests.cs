@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>The local push protocol (027): two Communicators over a loopback socket.</summary>
+    /// <summary>The local push protocol: two Communicators over a loopback socket.</summary>
     public class ENVStreamerTests : IDisposable
     {
         const ushort Echo = 300;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>The upgrade download (015) from an HTTP server on 127.0.0.1 that serves byte ranges.</summary>
+    /// <summary>The upgrade download from an HTTP server on 127.0.0.1 that serves byte ranges.</summary>
     public class HttpDownloadTests : IHttpDownloadListener
     {
         readonly ManualResetEvent done = new ManualResetEvent(false);

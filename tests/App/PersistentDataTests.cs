@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>The persistent data (013): users, templates and locks kept as folders and files under the data folder.</summary>
+    /// <summary>The persistent data: users, templates and locks kept as folders and files under the data folder.</summary>
     public class PersistentDataTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "persistentdata-" + Guid.NewGuid().ToString("N"));

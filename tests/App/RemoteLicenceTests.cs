@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>The licence calls of remote access (014 PersistentDataServer) on an instrument that holds no key.</summary>
+    /// <summary>The licence calls of remote access (PersistentDataServer) on an instrument that holds no key.</summary>
     public class RemoteLicenceTests : IDisposable
     {
         /// <summary>An application model whose persistent data is set by the test.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.Calculations
 {
     /// <summary>
-    /// Calculations (008) that the measurement jobs rest on. Levels are in hundredths of a dB.
+    /// Calculations that the measurement jobs rest on. Levels are in hundredths of a dB.
     /// </summary>
     public class CalculationsTests
     {

@@ -18,10 +18,10 @@ using Xunit;
 namespace Tests.Comm
 {
     /// <summary>
-    /// The instrument's remote access as a PC reaches it over 127.0.0.1: the file service (021), the
-    /// model facade (014), discovery (062) and the REST back end of the web pages (002 over 049).
+    /// The instrument's remote access as a PC reaches it over 127.0.0.1: the file service, the
+    /// model facade, discovery and the REST back end of the web pages.
     /// Both ends of the remote-call layer register their channel under one name in the process-wide
-    /// RemotingAdmin, so the servers of 021 and 014 run in an application domain of their own.
+    /// RemotingAdmin, so the file service and model facade servers run in an application domain of their own.
     /// </summary>
     public class CommTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.FrontEnd
 {
-    /// <summary>The SLM/CPB front end (059) on the front-end simulator (060) replaying data/Dsp/BasicEnv/BZ72223.SIM:
+    /// <summary>The SLM/CPB front end on the front-end simulator replaying data/Dsp/BasicEnv/BZ72223.SIM:
     /// a steady 80.00 dB broadband level, 80.00 dB in the 1 kHz third octave and 30.00 dB in the other bands.</summary>
     public class FrontendCPBTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Hardware
 {
-    /// <summary>The front-end simulator (060) replaying the shipped SLM recording (data/Dsp/BasicEnv).</summary>
+    /// <summary>The front-end simulator replaying the shipped SLM recording (data/Dsp/BasicEnv).</summary>
     public class FrontendSimulatorTests
     {
         const int Footer = 125, TimerBits = 0xF000, ParModeRun = 0, ParModeStop = 1;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Hardware
 {
-    /// <summary>The licence check (025 ResourceManagementClass) on an instrument with nothing installed.</summary>
+    /// <summary>The licence check (ResourceManagementClass) on an instrument with nothing installed.</summary>
     public class LicenceTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.NMT
 {
-    /// <summary>The event report type the NMT machine measures with (SetupInfo) against the streamer's band rule (063 EnmNoiseEventReport).</summary>
+    /// <summary>The event report type the NMT machine measures with (SetupInfo) against the streamer's band rule (EnmNoiseEventReport).</summary>
     public class NMTEventTypeTests
     {
         static EnmNoiseEventReport Event(EnmNoiseTypes type, int bands)

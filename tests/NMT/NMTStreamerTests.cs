@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests.NMT
 {
     /// <summary>
-    /// The NMT streamer (063) against the stand-in server (stubs/NMTServer) on the loopback address.
+    /// The NMT streamer against the stand-in server (stubs/NMTServer) on the loopback address.
     /// </summary>
     public class NMTStreamerTests : IDisposable
     {

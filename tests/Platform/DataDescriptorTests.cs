@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>Data descriptors (047): the records a recording stores them in, and the scaling of values.</summary>
+    /// <summary>Data descriptors: the records a recording stores them in, and the scaling of values.</summary>
     public class DataDescriptorTests
     {
         static byte[] Record(IDataDescriptor descriptor)

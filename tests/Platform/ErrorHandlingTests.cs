@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>Error handling (036): the error log file extensions of the manager.</summary>
+    /// <summary>Error handling: the error log file extensions of the manager.</summary>
     public class ErrorHandlingTests
     {
         [Fact]

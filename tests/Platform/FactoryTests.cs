@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>The platform factory (029): class name -> type specification -> new instance.</summary>
+    /// <summary>The platform factory: class name -> type specification -> new instance.</summary>
     public class FactoryTests
     {
         public class Widget

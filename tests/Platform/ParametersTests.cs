@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>Parameters (035/054): value domains, limits, access, undefined values.</summary>
+    /// <summary>Parameters: value domains, limits, access, undefined values.</summary>
     [Collection("Parameters and units")]
     public class ParametersTests
     {
@@ -99,7 +99,7 @@ namespace Tests.Platform
         }
     }
 
-    /// <summary>Units (033/037): parsing, conversion, levels, factory modes.</summary>
+    /// <summary>Units: parsing, conversion, levels, factory modes.</summary>
     [Collection("Parameters and units")]
     public class UnitsTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>The remote-call layer (057): its binary serialization and the TCP channel framing.</summary>
+    /// <summary>The remote-call layer: its binary serialization and the TCP channel framing.</summary>
     public class RemotingTests
     {
         [StructLayout(LayoutKind.Sequential)]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>The fixed-size state machine (048) that the measurement machines run on.</summary>
+    /// <summary>The fixed-size state machine that the measurement machines run on.</summary>
     public class StateMachineTests
     {
         const int Stopped = 10, Running = 20, Start = 1, Stop = 2, Tick = 3;

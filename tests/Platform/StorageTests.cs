@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>The storage manager (072) and the DiskInstaller program (042) that registers its media.</summary>
+    /// <summary>The storage manager and the DiskInstaller program that registers its media.</summary>
     public class StorageTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>Strings in the binary form of parameters (054) and of the data conversion (013): a length, then two bytes a character, whatever the platform's default character size.</summary>
+    /// <summary>Strings in the binary form of parameters and of the data conversion: a length, then two bytes a character, whatever the platform's default character size.</summary>
     [Collection("Parameters and units")]
     public class StringBinaryTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Platform
 {
-    /// <summary>XML serialization through BKXmlSerializationUtil (051) and BKXmlTextReader (056).</summary>
+    /// <summary>XML serialization through BKXmlSerializationUtil and BKXmlTextReader.</summary>
     public class XmlSerializationTests
     {
         static string Write(Action<XmlTextWriter> body)

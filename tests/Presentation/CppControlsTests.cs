@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Presentation
 {
-    /// <summary>The native controls of the presentation layer (023) on the stand-in renderer, with
+    /// <summary>The native controls of the presentation layer on the stand-in renderer, with
     /// their input coming back through CppMessageWindow.</summary>
     public class CppControlsTests : IDisposable
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-    /// <summary>The receiving room quantities of the BA result (008 BACalculation): background correction of L2 by B2 and the standardized level difference DnT from T2.</summary>
+    /// <summary>The receiving room quantities of the BA result (BACalculation): background correction of L2 by B2 and the standardized level difference DnT from T2.</summary>
     public class BAInsulationTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Templates
 {
     /// <summary>The building acoustics level path: the simulator replaying the recording for the BA front end's timers
-    /// (060 FrontendSimulator, Par_TiPre of FrontendRT), and the band averaging over the standard's range (012 LeqAveragerCpb).</summary>
+    /// (FrontendSimulator, Par_TiPre of FrontendRT), and the band averaging over the standard's range (LeqAveragerCpb).</summary>
     public class BALevelTests
     {
         /// <summary>The timer bits of the header of each of the first 100 blocks (one recorded round).</summary>

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-    /// <summary>The frequency range each building acoustics standard requires (008 BACalculation.GetMinimumFrequencyRange), which sets the BA frequency axis.</summary>
+    /// <summary>The frequency range each building acoustics standard requires (BACalculation.GetMinimumFrequencyRange), which sets the BA frequency axis.</summary>
     public class BAStandardTests
     {
         private static string Range(BACalculation.SuppStd standard, BACalculation.SuppTask task, ref BandwidthCpb bandwidth, out short first, out short last)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-    /// <summary>The frequency analyser's band blocks (012 LeqAveragerCpb, MaxMinCpb), fed one-second band levels as the frontend delivers them.</summary>
+    /// <summary>The frequency analyser's band blocks (LeqAveragerCpb, MaxMinCpb), fed one-second band levels as the frontend delivers them.</summary>
     public class CpbAveragingTests
     {
         private readonly short[,] bands = new short[2, 36];

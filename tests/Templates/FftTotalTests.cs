@@ -5,8 +5,8 @@ using Xunit;
 namespace Tests.Templates
 {
     /// <summary>
-    /// The overall value that the FFT template's post-processing (012 PostProcessingFFT) computes from a spectrum,
-    /// through 008 TotalRMSCalculations: lines leftIndex..rightIndex, corrected by the window's noise bandwidth.
+    /// The overall value that the FFT template's post-processing (PostProcessingFFT) computes from a spectrum,
+    /// through TotalRMSCalculations: lines leftIndex..rightIndex, corrected by the window's noise bandwidth.
     /// </summary>
     public class FftTotalTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-    /// <summary>The SLM averaging block (012 LeqAverager), fed one-second levels as the frontend delivers them.</summary>
+    /// <summary>The SLM averaging block (LeqAverager), fed one-second levels as the frontend delivers them.</summary>
     public class LeqAveragerTests
     {
         private readonly short[] leq = new short[4];

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-    /// <summary>The measurement machine's licence check (012 LC) on an instrument with no licence installed.</summary>
+    /// <summary>The measurement machine's licence check (LC) on an instrument with no licence installed.</summary>
     public class LicenceCheckTests
     {
         /// <summary>An application model whose template, persistent data and version table are set by the test.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.Templates
 {
 	/// <summary>
-	/// The logging display state machine (012 LoggingDisplayStateMachine): it decides what happens
+	/// The logging display state machine (LoggingDisplayStateMachine): it decides what happens
 	/// to a logging interval that ends while the measurement is paused.
 	/// </summary>
 	public class LoggingDisplayStateMachineTests

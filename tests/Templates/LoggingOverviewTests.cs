@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-	/// <summary>The overview of a logging run (012 LoggingOverview): 240 LAmax/LAmin pairs whose interval doubles when they are full.</summary>
+	/// <summary>The overview of a logging run (LoggingOverview): 240 LAmax/LAmin pairs whose interval doubles when they are full.</summary>
 	public class LoggingOverviewTests
 	{
 		private const int header = 5;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-    /// <summary>The NMT data status categories (012 NMTDataStatusTypeHelper) of the streamer's report kinds.</summary>
+    /// <summary>The NMT data status categories (NMTDataStatusTypeHelper) of the streamer's report kinds.</summary>
     public class NMTDataStatusTypeHelperTests
     {
         [Fact]

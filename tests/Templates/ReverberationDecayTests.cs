@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests.Templates
 {
     /// <summary>
-    /// The reverberation time template's decay recorder (012 ReverberationDecay) on one octave band
+    /// The reverberation time template's decay recorder (ReverberationDecay) on one octave band
     /// with interrupted noise: 80 dB while the generator is on, then a straight decay after switch-off.
     /// Levels are in hundredths of a dB, one sample every 5 ms; reverberation times are in 10 ms.
     /// </summary>

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Templates
 {
-    /// <summary>The SI instantaneous block (012 SIInstantaneous): intensity and PI index from the probe's pressure and intensity spectra as the frontend delivers them.</summary>
+    /// <summary>The SI instantaneous block (SIInstantaneous): intensity and PI index from the probe's pressure and intensity spectra as the frontend delivers them.</summary>
     public class SIIntensityTests
     {
         private const int Bands = 27;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Tools
 {
-    /// <summary>The DiskPerformance console program (024), run on a volume folder from its config.</summary>
+    /// <summary>The DiskPerformance console program, run on a volume folder from its config.</summary>
     public class DiskPerformanceTests
     {
         static string BinDir => Path.GetDirectoryName(typeof(DiskPerformance.DiskPerformanceToolsCs).Assembly.Location);

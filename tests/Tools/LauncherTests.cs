@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Tools
 {
-    /// <summary>The AC97 register viewer (001) and the two launchers (038, 068), run as a user runs them.</summary>
+    /// <summary>The AC97 register viewer and the two launchers, run as a user runs them.</summary>
     public class LauncherTests
     {
         static object Field(object o, string name) =>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.Tools
 {
-    /// <summary>PDA-Test (064): its test list, the production login and a test run on the stand-ins.</summary>
+    /// <summary>PDA-Test: its test list, the production login and a test run on the stand-ins.</summary>
     public class PdaTestTests
     {
         const string GlobalList = @"\temp\testlist.txt";

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Tools
 {
-    /// <summary>The built-in self-test GUI (017) on its test library (043).</summary>
+    /// <summary>The built-in self-test GUI on its test library.</summary>
     public class SelfTestTests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;

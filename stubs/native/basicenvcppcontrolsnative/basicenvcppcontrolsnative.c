@@ -1,6 +1,6 @@
 /* Stand-in for the native UI library BasicEnvCppControlsNative.dll (the renderer of the Cpp*
  * controls of the presentation layer; its 328 entry points are declared in
- * 023_PRIROLORBasicEnvPresentation/src/CppExternal.cs). Nothing is drawn: every control keeps its
+ * src/PRIROLOR.BasicEnv/Presentation/CppExternal.cs). Nothing is drawn: every control keeps its
  * handle, parent, type name, position, size, visibility, enabled state, text, font and the last
  * values each Set/Add/Draw call gave it, and the Get calls answer from that state. Text is measured
  * with a fixed-width rule: a character is 0.7 x the point size wide and a line 1.6 x the point size

@@ -1,4 +1,4 @@
-/* Stand-in for BKIpp11.dll, the signal processing primitives that 022 FunctionsImpl calls
+/* Stand-in for BKIpp11.dll, the signal processing primitives that FunctionsImpl calls
  * (16-bit fixed point, in the manner of the ipps functions of the same names). All three do the
  * arithmetic here and return 0 (no error). */
 #include <stdint.h>

@@ -1,4 +1,4 @@
-/* Stand-in for CaptureLib.dll, the video capture library for a UVC camera (031 Camera /
+/* Stand-in for CaptureLib.dll, the video capture library for a UVC camera (Camera /
  * CaptureLib). This machine offers no capture device to the instrument: CaptureInit fails with
  * VFW_E_NO_CAPTURE_HARDWARE and gives no handle, and every call on a capture handle fails with
  * E_HANDLE, so the managed side raises the matching exception. */

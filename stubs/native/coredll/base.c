@@ -1,5 +1,5 @@
 /* Stand-in for the Windows CE system library coredll.dll: the process, module, handle, error and
- * local-memory calls of the launchers (038, 068) and the tools. CE is Unicode-only, so strings that
+ * local-memory calls of the launchers and the tools. CE is Unicode-only, so strings that
  * come back to the caller are UTF-16; strings passed in are read as UTF-16 or, from a DllImport that
  * marshals Ansi under Mono, as UTF-8 (stub_utf8). Paths are given back with backslashes, as on the
  * device, and taken in with either separator. Other pieces of coredll live in the other .c files of

@@ -1,4 +1,4 @@
-/* Stand-in for coredll.dll (Windows CE), the pieces the communication parts use (045): the
+/* Stand-in for coredll.dll (Windows CE), the pieces the communication parts use: the
  * debugger output, written to this process's standard error. */
 #include <stdio.h>
 

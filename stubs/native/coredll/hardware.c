@@ -1,6 +1,6 @@
 /* Stand-in for the Windows CE device drivers that the instrument opens by name through coredll
- * CreateFile and drives with DeviceIoControl: the watchdog "DOG1:" (076 Watchdog) and the LED
- * driver "LED1:" (074 LedDevice). The watchdog keeps its enabled state and the time of the last
+ * CreateFile and drives with DeviceIoControl: the watchdog "DOG1:" (Watchdog) and the LED
+ * driver "LED1:" (LedDevice). The watchdog keeps its enabled state and the time of the last
  * kick; it never resets this machine. The LED driver keeps the last settings given per LED.
  *
  * CreateFile (in another file of this folder) hands a device name to stub_device_open first and
@@ -23,7 +23,7 @@ void stub_set_last_error(int e);
 
 #define NO_OF_LEDS 8
 
-/* SettingsInfo of 074 LedDevice.cs: seven 32-bit values. */
+/* SettingsInfo of LedDevice.cs: seven 32-bit values. */
 struct led_settings { uint32_t LedNum; int32_t OffOnBlink, TotalCycleTime, OnTime, OffTime, MetaCycleOn, MetaCycleOff; };
 
 struct device {

@@ -1,4 +1,4 @@
-/* Stand-in for the coredll.dll version resource calls of the NMT streamer (063 VersionInfo):
+/* Stand-in for the coredll.dll version resource calls of the NMT streamer (VersionInfo):
  * GetFileVersionInfoSize, GetFileVersionInfo and VerQueryValue. The version resource
  * (RT_VERSION) is read from the PE file named, as the compilers put it into every .NET assembly;
  * VerQueryValue answers the root block "\" with the VS_FIXEDFILEINFO of that resource. */

@@ -1,4 +1,4 @@
-/* Stand-in for the coredll.dll calls of PDA-Test (064) that no other file of this folder has:
+/* Stand-in for the coredll.dll calls of PDA-Test that no other file of this folder has:
  * - GetSystemInfo describes this machine: page size and processor count from sysconf, the processor
  *   from uname (x86-64, x86 or ARM) with level and revision from /proc/cpuinfo (x86: cpu family and
  *   model; ARM: CPU architecture and CPU revision).

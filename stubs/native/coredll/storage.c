@@ -1,5 +1,5 @@
 /* Stand-in for the Windows CE coredll.dll file search (FindFirstFile, FindNextFile, FindClose), which
- * the disk storage (069) uses to list a folder. It lists the Linux directory of the given path (a
+ * the disk storage uses to list a folder. It lists the Linux directory of the given path (a
  * '\\' is taken as '/'), matches the last part of the path as a pattern without regard to case
  * ("*.*" matches every name, as on the device), and fills WIN32_FIND_DATA as CE lays it out:
  * attributes, creation/last access/last write FILETIMEs (UTC, 100-ns ticks since 1601), size

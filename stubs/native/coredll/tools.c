@@ -1,5 +1,5 @@
-/* Stand-in for the coredll.dll calls of the self-test GUI and library (017, 043) that the power
- * code (032) and the boot keys (073) share: touch calibration, KernelIoControl,
+/* Stand-in for the coredll.dll calls of the self-test GUI and library that the power
+ * code and the boot keys share: touch calibration, KernelIoControl,
  * SetSystemPowerState, and the waveOut sound output of the headphone test.
  * - TouchCalibrate: the pointer of this machine is a mouse, which needs no calibration: success.
  * - KernelIoControl keeps the OEM settings it is given (power-off flag, external power, on/off

@@ -1,4 +1,4 @@
-/* Stand-in for the coredll.dll calls of the Win32 wrappers (077 PRIROLOR.Platform.Utility.Win32)
+/* Stand-in for the coredll.dll calls of the Win32 wrappers (PRIROLOR.Platform.Utility.Win32)
  * that the program uses: files and directory search, events, time and clock, thread times and
  * priority, memory status, debug output, power status and process end. The work is done by this
  * machine: files are files (names taken with either separator), events are pthread condition

@@ -1,4 +1,4 @@
-/* Stand-in for DebugPrintNative.dll, the instrument's trace output (019 DebugPrint). A trace line
+/* Stand-in for DebugPrintNative.dll, the instrument's trace output (DebugPrint). A trace line
  * is written to stderr when the environment variable DEBUGPRINT is set to anything but "0" or "";
  * otherwise it is dropped, as the device does when no debugger is attached. The file flag is only
  * kept: this stand-in writes no trace file. */

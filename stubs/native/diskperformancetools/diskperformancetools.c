@@ -1,5 +1,5 @@
 /* Stand-in for DiskPerformanceTools.dll, the native half of the DiskPerformance console program
- * (024). Log lines are echoed to the console (stdout) and collected; SaveResults appends the
+ *. Log lines are echoed to the console (stdout) and collected; SaveResults appends the
  * collected lines to the log file set by ChangeLogParameters. The log mask selects the detail
  * lines: bit 0x1 the speed of every single write (LogWriteSpeed), bit 0x2 buffer dumps
  * (LogBufferContents); all other lines are always logged. WriteUntillDiskFull does the "Win32"

@@ -1,4 +1,4 @@
-/* Stand-in for DiskTools.dll, the storage-card driver helper behind DiskToolsWrapper (011). On this
+/* Stand-in for DiskTools.dll, the storage-card driver helper behind DiskToolsWrapper. On this
  * machine a storage device is a folder: a device name such as "SD Card" or "\SD Card" names that
  * folder (backslashes taken as '/', a relative name from the working directory). Format empties the
  * folder, ScanFat reads the whole tree, Dismount/Mount take the device out of use and back, and the

@@ -1,4 +1,4 @@
-/* Stand-in for the real-time clock on the I2C bus of I2CEEPROMSupport.dll (064 TestClock): the
+/* Stand-in for the real-time clock on the I2C bus of I2CEEPROMSupport.dll (TestClock): the
  * clock of this machine stands for the RTC, whose 1 Hz output changes at each whole second.
  * WaitForRTCChange waits for the next change, at most timeout ms: 1 when it came, 0 when not. */
 #include <errno.h>

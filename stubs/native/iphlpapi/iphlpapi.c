@@ -1,5 +1,5 @@
 /* Stand-in for iphlpapi.dll (Windows CE IP helper), the ARP lookup that instrument discovery
- * (062) uses to learn the Ethernet address of a PC asking for the instrument's IP address. It
+ * uses to learn the Ethernet address of a PC asking for the instrument's IP address. It
  * reads this machine's ARP table (/proc/net/arp); an address of this machine itself answers with
  * the address of its own interface (/sys/class/net/<name>/address). */
 #include <arpa/inet.h>

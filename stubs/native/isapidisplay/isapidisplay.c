@@ -1,5 +1,5 @@
 /* Stand-in for IsapiDisplay.dll, the web server extension of older (pre-G4) instruments that
- * shows the instrument's screen on a web page (049 Homepage). This machine serves no such page:
+ * shows the instrument's screen on a web page (Homepage). This machine serves no such page:
  * the instrument data the program hands over (serial number, location, type, busy flag) is kept
  * in memory, and a wait for a screen-image request ends only when the extension is shut down. */
 #include <pthread.h>

@@ -1,5 +1,5 @@
 /* Stand-in for ntlmssp.dll (Windows CE), the sign-in account store of the system web server
- * (077 WebServer, set from the web server preferences). Accounts are kept in memory. */
+ * (WebServer, set from the web server preferences). Accounts are kept in memory. */
 #include <pthread.h>
 #include <stdlib.h>
 #include <string.h>

@@ -1,5 +1,5 @@
-/* Stand-in for RemoteAPI.dll, the REST extension of the instrument's web server (049 Homepage,
- * used by 002 RESTParser). A small HTTP listener on 127.0.0.1 takes requests for /REST/...,
+/* Stand-in for RemoteAPI.dll, the REST extension of the instrument's web server (Homepage,
+ * used by RESTParser). A small HTTP listener on 127.0.0.1 takes requests for /REST/...,
  * hands each one to the program the way the extension does (the file \RESTRequest.txt holds
  * method, path info and body; WaitForREST returns where each part ends), waits for
  * RESTResponse and answers with the body the program wrote to \Response.txt. The device paths

@@ -1,6 +1,6 @@
 /* Stand-in for slmapi.dll, the system API of 22x1 (generation G4) instruments: boot options and
- * board identification (073), traffic-light intensity (074), the application-ready signal (062)
- * and the location text (049). This machine has no boot keys and no identification EEPROMs: boot
+ * board identification, traffic-light intensity, the application-ready signal
+ * and the location text. This machine has no boot keys and no identification EEPROMs: boot
  * options are none and every board read fails; the intensity, ready flag and location are kept in
  * memory. */
 #include <stdint.h>
@@ -17,7 +17,7 @@ int SystemGetBootOptions(void)
     return 0;
 }
 
-/* PCB_INFORMATION of 073 PcbInfo2271 (88 bytes). Returns 0: no board record can be read. */
+/* PCB_INFORMATION of PcbInfo2271 (88 bytes). Returns 0: no board record can be read. */
 int SystemGetPcbInformation(int pcb, void *info)
 {
     (void)pcb;

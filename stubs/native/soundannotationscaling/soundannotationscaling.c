@@ -1,4 +1,4 @@
-/* Stand-in for SoundAnnotationScaling.dll, which the sound annotation player (065) uses to turn the
+/* Stand-in for SoundAnnotationScaling.dll, which the sound annotation player uses to turn the
  * PCM samples read from a WAV file into the 16-bit samples it plays, with its digital gain. Input
  * samples are little-endian, 8-bit unsigned or 16/24/32-bit signed; each is multiplied by the
  * scale factor and clipped to the 16-bit range. */

@@ -1,4 +1,4 @@
-/* Stand-in for SoundCardWin32.dll, the sound card wrapper used by 067 WaveInOut (WaveIn/WaveOut).
+/* Stand-in for SoundCardWin32.dll, the sound card wrapper used by WaveInOut (WaveIn/WaveOut).
  * There is no sound card here: a device plays the queued buffers in real time at its sampling
  * frequency (the samples go nowhere) and records silence (zeros) in real time into the queued
  * buffers. Released hands back finished buffers in queue order. Counts are in samples per

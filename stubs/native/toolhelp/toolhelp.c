@@ -1,5 +1,5 @@
 /* Stand-in for the Windows CE ToolHelp.dll process snapshot (CreateToolhelp32Snapshot,
- * Process32First, Process32Next, CloseToolhelp32Snapshot), as 077 ToolHelp and 064 Process use it.
+ * Process32First, Process32Next, CloseToolhelp32Snapshot), as ToolHelp and Process use it.
  * A snapshot lists the processes of this machine from /proc at the time it is made. The name of a
  * process is the file name of the program; for a program run by mono it is the .exe it runs, as the
  * device shows it. PROCESSENTRY32 is filled as CE lays it out (564 bytes, name as UTF-16 in

@@ -1,15 +1,15 @@
 /* Stand-in for uLan2270Driver.dll, the micro-LAN bus driver of 22x0 instruments: board
- * identification records (073 PcbInfo2270) and traffic-light intensity (074). The bus here has no
+ * identification records (PcbInfo2270) and traffic-light intensity. The bus here has no
  * boards on it: every board record comes back blank with the uLan read-error status, and the
  * traffic-light intensity is only kept in memory. */
 #include <stdint.h>
 #include <string.h>
 
-/* PcbInfoStatus.uLanReadError of 073 PcbInfoStatus.cs */
+/* PcbInfoStatus.uLanReadError of PcbInfoStatus.cs */
 #define PCB_STATUS_ULAN_READ_ERROR 2
 #define NO_OF_PCBS 8
 
-/* The record as 073 RawPcbInfo reads it (80 bytes, sequential). */
+/* The record as RawPcbInfo reads it (80 bytes, sequential). */
 struct raw_pcb_info {
     int32_t status;
     int32_t manufacturer;

@@ -1,5 +1,5 @@
 /* Stand-in for UsbSockets.dll, the socket interface of the instrument's USB link to a PC (075,
- * used by the USB channels of 045 and 062). This machine has no USB link: its sockets are local
+ * used by the USB channels of the communication classes). This machine has no USB link: its sockets are local
  * (Unix domain) sockets, one per port number, in the folder /tmp/UsbSockets, so a listener and a
  * client on this machine can talk; no USB host is attached, so the host list is empty. Addresses
  * use the callers' layout: family at 0, port (host order) at 2, address at 4.

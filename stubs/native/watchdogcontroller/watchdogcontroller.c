@@ -1,4 +1,4 @@
-/* Stand-in for WatchdogController.dll, the instrument's software watchdog (018 WatchdogWrapper).
+/* Stand-in for WatchdogController.dll, the instrument's software watchdog (WatchdogWrapper).
  * Threads signal it by id; it keeps each thread's last signal time. There is no hardware watchdog
  * on this machine, so nothing is ever reset: the stand-in only keeps the state the wrapper asks
  * for (initialised, enabled, permanently disabled, the signalled threads). Results are the status

@@ -1,4 +1,4 @@
-/* Stand-in for Win32Wrap.dll, the small native library through which the Win32 wrappers (077)
+/* Stand-in for Win32Wrap.dll, the small native library through which the Win32 wrappers
  * reach calls that CE's coredll has only as macros: GetCurrentProcess, GetCurrentThreadId,
  * SetEvent, ResetEvent, SetFilePointer (exported as BK<name>). The thread id is this machine's
  * thread id (gettid). Events and files are those of the coredll stand-in (libcoredll.so in the
