@@ -137,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// outer arrays are null or too short.
 			switch (dataType)
 			{
-				case ParameterDataType.Boolean: //EP12023, 13023, 22023... Event Counter
+				case ParameterDataType.Boolean: // Event Counter
 					// Only rank-0 booleans are buffered. Any other rank allocates nothing.
 					if (rank == 0 && (RecordsBoolean[i] == null || RecordsBoolean[i].Length != length))
 						RecordsBoolean[i] = new TimeHistoryRecordBooleanUser[length];
@@ -176,15 +176,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							RecordsVectorInt32[i] = new TimeHistoryRecordVectorInt32User[length];
 					}
 					break;
-				case ParameterDataType.Double: // EP11153... // EP11483, c40390
+				case ParameterDataType.Double:
 					if (rank == 0 && (RecordsDouble[i] == null || RecordsDouble[i].Length != length))
 						RecordsDouble[i] = new TimeHistoryRecordDoubleUser[length];
 					break;
-				case ParameterDataType.DateTimeZone: // EP11473, c40650
+				case ParameterDataType.DateTimeZone:
 					if (rank == 0 && (RecordsDateTimeZone[i] == null || RecordsDateTimeZone[i].Length != length))
 						RecordsDateTimeZone[i] = new TimeHistoryRecordDateTimeZoneUser[length];
 					break;
-				case ParameterDataType.TimeSpan: // EP31103, c40870
+				case ParameterDataType.TimeSpan:
 					if (rank == 0 && (RecordsTimeSpan[i] == null || RecordsTimeSpan[i].Length != length))
 						RecordsTimeSpan[i] = new TimeHistoryRecordTimeSpanUser[length];
 					break;
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					overview = overviewOutput;
 					running = true;
 					break;
-				case CommandType.Stop: // EP40490.3, c40600
+				case CommandType.Stop:
 					// The output stops changing here. Readers of OverviewOutput see the values
 					// from the moment of the pause until the run continues.
 					overviewOutput.CopyTo(overviewPause, 0);
@@ -434,7 +434,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						overview[index + 1] = Math.Min(leqInput[3], overview[index + 1]);
 					}
 				}
-				else // EP40490.3, c40600
+				else
 				{
 					// While paused, the pair gets the reverse of the reset values (max =
 					// short.MaxValue, min = short.MinValue). This marks the interval as paused, as
@@ -538,7 +538,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.ResetLogging, (int)LoggingDisplayStates.PausedWhitoutData, DoPauseResetLogging);
 			// Both continue transitions lead back to Running, but only the one from
 			// PauseWithoutData signals an action. This one signals Nothing.
-			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.Continue, (int)LoggingDisplayStates.Running, DoNothing); // EP40510, c40620
+			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.Continue, (int)LoggingDisplayStates.Running, DoNothing);
 			// Reset from either pause state returns to Setup, while Reset in Setup or Running
 			// keeps the current state.
 			RegisterTransition((int)LoggingDisplayStates.Paused, (int)LoggingDisplayStateTransitions.Reset, (int)LoggingDisplayStates.Stopped, DoReset);

@@ -364,7 +364,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 stateMachine.DoTransition(SIStateMachine.StateTransitions.Reset);
                 Leave();
             }
-            // FB01, BZ 12505
             // pop-up information about new measurement starting
             else if (stateMachine.Measuring)
             {
@@ -496,7 +495,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         stateMachine.DoTransition(SIStateMachine.StateTransitions.Reset);
                         Leave();
 
-                        /* FB01 : to qualify the parameter list as "unchanged", no call to
+                        /* To qualify the parameter list as "unchanged", no call to
                          * SetupParameterChanged should be done. Parameters should be reset
                          * because we are non longer in a measurement (whatever the run
                          * history could be).
@@ -587,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Ask other states to do their own calibrate functionality, if any
             SaveSettingsBeforeCalibration();
 
-            // Enable all analog channels background run for pressure calibration (BZ6753)
+            // Enable all analog channels background run for pressure calibration
             ((FrontendSI)frontend).TwoChannelPressure = true;
 
             // The calibrator is chosen from the channel 1 transducer only. A null result fails on
@@ -616,7 +615,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             siCalibration.CalibrationActive = false;
 
-            // Restore the dual analog channels background setting to false (BZ6753)
+            // Restore the dual analog channels background setting to false
             ((FrontendSI)frontend).TwoChannelPressure = false;
 
             Leave();
