@@ -1304,15 +1304,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // For T2 the two entries are the T20 and T30 result parameters, not frequency
                 // bands. Other functions back up Leq only.
                 nNoOfBands = 2;
-                string[] name2 = { "T20" + chName, "T30" + chName };
-                nameLeq = name2;
+                nameLeq = new string[] { "T20" + chName, "T30" + chName };
             }
             // Other 1 band
             else
             {
                 nNoOfBands = 1;
-                string[] name1 = { "Leq" + chName };
-                nameLeq = name1;
+                nameLeq = new string[] { "Leq" + chName };
             }
             // Alloc  ParallelData
             this.ParallelData = new short[nNoOfBands][];
@@ -1400,21 +1398,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (function == BACalculation.SuppFunc.T2)
             {
                 nNoOfBands = 2;
-                string[] name2 = { "T20" + chName, "T30" + chName };
-                nameLeq = name2;
+                nameLeq = new string[] { "T20" + chName, "T30" + chName };
                 // One index entry per band. An entry equal to short.MinValue means the band was
                 // not part of the serial run.
-                short[] s2 = (short[])this.model.SetupParameters["ReverbSerialMeasurementIndexes"].Value;
-                shortResultParallel = s2;
+                shortResultParallel = (short[])this.model.SetupParameters["ReverbSerialMeasurementIndexes"].Value;
             }
             // Other 1 band
             else
             {
                 nNoOfBands = 1;
-                string[] name1 = { "Leq" + chName };
-                nameLeq = name1;
-                short[] s1 = (short[])this.model.SetupParameters["LevelSerialMeasurementIndexes"].Value;
-                shortResultParallel = s1;
+                nameLeq = new string[] { "Leq" + chName };
+                shortResultParallel = (short[])this.model.SetupParameters["LevelSerialMeasurementIndexes"].Value;
             }
             // For each band
             for (i = 0; i < nNoOfBands; i++)
@@ -1474,56 +1468,54 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     model.OutputParameters[nameRegression].Value = this.ParallelRegression[i];
                 }
                 // START  ReverberationDecay Background/Trailing (start/end index in ReverberationDecay)
-                int startNew = this.ParallelReverberationDecay[6];
+                int backupBlockLength = this.ParallelReverberationDecay[6];
                 // Slot 6 of a decay buffer is used as the length of one spectrum's block and slot
                 // 1 as the offset of the first block, so block i2 starts at slot1 + i2 * slot6.
-                // With slot 6 = 100 and slot 1 = 8, block 2 covers indexes 208 to 307. Values
-                // named New are read from the backup, and those named Old from the fresh
-                // measurement now in the output parameter.
-                int stopNew = this.ParallelReverberationDecay[1];
+                // With slot 6 = 100 and slot 1 = 8, block 2 covers indexes 208 to 307. The backup's
+                // layout is read first, then the fresh measurement's from the output parameter.
+                int backupBlockOffset = this.ParallelReverberationDecay[1];
                 shortResult = (short[])model.OutputParameters["ReverberationDecay" + chName].Value;
-                int startOld = shortResult[6];
-                int stopOld = shortResult[1];
+                int freshBlockLength = shortResult[6];
+                int freshBlockOffset = shortResult[1];
                 // When the backup's blocks are longer than the fresh ones, each flagged fresh
                 // block is copied in and its last sample repeats to fill the rest. Example: a
                 // fresh block of 80 copied into a backup block of 100 fills positions 80 to 99
                 // with fresh sample 79.
-                short oldVal = 0;
+                short freshValue = 0;
                 // If start has moved, then backward fill and forward fill again
-                if (startOld < startNew)
+                if (freshBlockLength < backupBlockLength)
                 {
                     // for each spectrum
                     for (int i2 = 0; i2 < shortResultParallel.Length; i2++)
                     {
-                        // -32768 is short.MinValue, the same "not in the serial run" flag as
-                        // above.
-                        if (shortResultParallel[i2] != (short)-32768)
+                        // The same "not in the serial run" flag as above.
+                        if (shortResultParallel[i2] != short.MinValue)
                         {
                             // BACK fill from old start until new sample (then new sample btw)
-                            for (int j = 0; j < startOld; j++)
+                            for (int j = 0; j < freshBlockLength; j++)
                             {
-                                oldVal = shortResult[j + stopOld + i2 * startOld];
-                                this.ParallelReverberationDecay[j + stopNew + i2 * startNew] = oldVal;
+                                freshValue = shortResult[j + freshBlockOffset + i2 * freshBlockLength];
+                                this.ParallelReverberationDecay[j + backupBlockOffset + i2 * backupBlockLength] = freshValue;
                             }
                             // if new is larger than old, FORWARD fill the difference
-                            for (int j = startOld; j < startNew; j++)
+                            for (int j = freshBlockLength; j < backupBlockLength; j++)
                             {
-                                this.ParallelReverberationDecay[j + stopNew + i2 * startNew] = oldVal;
+                                this.ParallelReverberationDecay[j + backupBlockOffset + i2 * backupBlockLength] = freshValue;
                             }
                         }
                     }
                 }
                 else
                 {
-                    // When the fresh blocks are as long or longer, the first startNew samples of
+                    // When the fresh blocks are as long or longer, the first backupBlockLength samples of
                     // each flagged block are copied and any further fresh samples are dropped.
                     for (int i2 = 0; i2 < shortResultParallel.Length; i2++)
                     {
-                        if (shortResultParallel[i2] != (short)-32768)
+                        if (shortResultParallel[i2] != short.MinValue)
                         {
-                            for (int j = 0; j < startNew; j++)
+                            for (int j = 0; j < backupBlockLength; j++)
                             {
-                                this.ParallelReverberationDecay[j + stopNew + i2 * startNew] = shortResult[j + stopOld + i2 * startOld];
+                                this.ParallelReverberationDecay[j + backupBlockOffset + i2 * backupBlockLength] = shortResult[j + freshBlockOffset + i2 * freshBlockLength];
                             }
                         }
                     }
