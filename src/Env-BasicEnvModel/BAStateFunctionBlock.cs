@@ -189,7 +189,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// The threshold is full scale less 10 dB, less a further 30 dB on
 						// High_Range, then times 100 to compare with the short peak values.
 						// Example: full scale 130 gives 12000, or 9000 on High_Range.
-						double threshold = (fullScale-10);
+						double threshold = (fullScale-overloadHeadroom);
 						if (rangeSetting == RangeSetting.High)
 							threshold -= 30;
 						threshold *= 100;
