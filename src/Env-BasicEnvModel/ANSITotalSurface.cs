@@ -418,8 +418,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // if the result is not an IANSISurfaceManager.
             int checkSurfNo = (surfaceNumber == 0) ? currSurf : surfaceNumber;
             int twin = checkSurfNo + (((checkSurfNo % 2) == 0 ? -1 : 1));
-            ISurfaceManager twinSurface = this.Surface(twin);
-            return twinSurface as IANSISurfaceManager;
+            return this.Surface(twin) as IANSISurfaceManager;
         }
 
         /// <summary>

@@ -315,8 +315,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				int column = -1;
 				this._GetRowAndColumnFromIndex(ref row, ref column, currentIndex);
 
-				IGridCoordinates gridCoordinates = new GridCoordinates(row, column);
-				return gridCoordinates;
+				return new GridCoordinates(row, column);
 			}
 		}
 
@@ -328,8 +327,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				int column = -1;
 				this._GetRowAndColumnFromIndex(ref row, ref column, 0);
 
-				IGridCoordinates gridCoordinates = new GridCoordinates(row, column);
-				return gridCoordinates;
+				return new GridCoordinates(row, column);
 			}
 		}
 
@@ -341,8 +339,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				int column = -1;
 				this._GetRowAndColumnFromIndex(ref row, ref column, this.rows * this.columns - 1);
 
-				IGridCoordinates gridCoordinates = new GridCoordinates(row, column);
-				return gridCoordinates;
+				return new GridCoordinates(row, column);
 			}
 		}
 

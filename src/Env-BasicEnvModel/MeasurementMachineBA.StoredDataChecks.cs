@@ -849,10 +849,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
           }
           
-          bool powerOff = ( stateMachine.CurrentState == States.Stopped ) ||
+          return ( stateMachine.CurrentState == States.Stopped ) ||
             ( stateMachine.CurrentState == States.Stored ) ||
             ( stateMachine.CurrentState == States.Halted );
-          return powerOff;
 
         // A setup change the machine itself makes (ChannelUsed from the function's input) goes ahead.
         case ConfirmedChange.Setup:

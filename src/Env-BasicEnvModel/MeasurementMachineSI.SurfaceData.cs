@@ -332,8 +332,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // The result is the device path plus the folder path, with a trailing backslash so
             // callers can append file names directly.
-            string path = storageFolder.Device.DevicePath + storageFolder.FullPath + @"\";
-            return path;
+            return storageFolder.Device.DevicePath + storageFolder.FullPath + @"\";
         }
 
         /// <summary>
