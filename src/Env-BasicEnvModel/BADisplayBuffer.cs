@@ -242,7 +242,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				if (measurementOutput.IsBuildingAcoustics)
 				{
 					// for Hydra (REQ-H-5-KP), if axis was changed in other TM, BA ABSENT should be included in calculations (data axis descriptor forced to be updated).
-					IDescriptor descriptor=measurementOutput.Parameter.Descriptors[AxisDescriptor.DescriptorType,((AxisDescriptor)axisDescriptor).Category];
+					IDescriptor descriptor=measurementOutput.Parameter.Descriptors[AxisDescriptor.DescriptorType,axisDescriptor.Category];
 					// Any existing descriptor of the same category is removed first, so each
 					// parameter keeps at most one axis descriptor per category.
 					if (descriptor != null)

@@ -59,7 +59,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // only be set after construction.
                 if (dSPCpbBandwidth == DSPCpbBandwidth.ThirdOctaves            ||
                     dSPCpbBandwidth == DSPCpbBandwidth.ExtendedLowThirdOctaves ||
-                    ((IModel)model).TemplateModel is BAModel)
+                    model.TemplateModel is BAModel)
                 {
                     lInstUpdatesPerSec = 5;
                 }

@@ -748,8 +748,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // If not the same template
-            string srcName = ((IStorageNode)sourceProject.StorageFolder).Name.ToUpper();
-            string destName = ((IStorageNode)destinationProject.StorageFolder).Name.ToUpper();
+            string srcName = sourceProject.StorageFolder.Name.ToUpper();
+            string destName = destinationProject.StorageFolder.Name.ToUpper();
             // The template family is recognised from the storage folder name, upper-cased,
             // containing ".BA." or ".DUALCHBA.".
             if ((srcName.IndexOf(".BA.") >= 0) || (srcName.IndexOf(".DUALCHBA.") >= 0))
@@ -876,8 +876,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // If not the same template
-            string srcName = ((IStorageNode)sourceProject.StorageFolder).Name.ToUpper();
-            string destName = ((IStorageNode)destinationProject.StorageFolder).Name.ToUpper();
+            string srcName = sourceProject.StorageFolder.Name.ToUpper();
+            string destName = destinationProject.StorageFolder.Name.ToUpper();
             if ((srcName.IndexOf(".BA.") >= 0) || (srcName.IndexOf(".DUALCHBA.") >= 0))
             {
                 if ((destName.IndexOf(".BA.") >= 0) || (destName.IndexOf(".DUALCHBA.") >= 0))
@@ -2038,7 +2038,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if ((this.currentProjectIsSaved) && this.measurementMachine.CantStore)
                     {
                         ((PRIROLOR.BasicEnv.Application.Model)this.model).currentProjectIsSaved = false;
-                        ((PRIROLOR.BasicEnv.Application.IModel)this.model).Commands["ResetBA"].Execute();
+                        this.model.Commands["ResetBA"].Execute();
                     }
                     return true;
 
@@ -2564,17 +2564,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     openSetupFile.Close();
             }
 
-            ((ModelParameterGroup)tempSystemSaveParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempBasicEnvSetupParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempInputParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempInputParameterGroupCh2).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempOutputParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempTransducerParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempTransducerParameterGroupCh2).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempSoundRecordSetupParamBAGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempBuildingAcousticsSetupParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempGeneratorBALSetupParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)tempGeneratorSetupParameterGroup).RemoveAutoLocalization();
+            tempSystemSaveParameterGroup.RemoveAutoLocalization();
+            tempBasicEnvSetupParameterGroup.RemoveAutoLocalization();
+            tempInputParameterGroup.RemoveAutoLocalization();
+            tempInputParameterGroupCh2.RemoveAutoLocalization();
+            tempOutputParameterGroup.RemoveAutoLocalization();
+            tempTransducerParameterGroup.RemoveAutoLocalization();
+            tempTransducerParameterGroupCh2.RemoveAutoLocalization();
+            tempSoundRecordSetupParamBAGroup.RemoveAutoLocalization();
+            tempBuildingAcousticsSetupParameterGroup.RemoveAutoLocalization();
+            tempGeneratorBALSetupParameterGroup.RemoveAutoLocalization();
+            tempGeneratorSetupParameterGroup.RemoveAutoLocalization();
         }
         /// <summary>
         /// Loads a setup file, when the machine is on.
@@ -3377,11 +3377,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // sat at index 2 or later.
             if (oldValue == "SxRy" && !hasSxRyMeasDefined)
             {
-                for (i = 0; i < ((object[])list.ListValues).Length; i++)
+                for (i = 0; i < list.ListValues.Length; i++)
                 {
-                    if (((string)((object[])list.ListValues)[i] == oldValue) && (i > 1))
+                    if (((string)list.ListValues[i] == oldValue) && (i > 1))
                     {
-                        defaultValue = (string)((object[])list.ListValues)[i - 1];
+                        defaultValue = (string)list.ListValues[i - 1];
                         break;
                     }
                 }
@@ -3389,11 +3389,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The same rule applies to "SzRy".
             if (oldValue == "SzRy" && !hasSzRyMeasDefined)
             {
-                for (i = 0; i < ((object[])list.ListValues).Length; i++)
+                for (i = 0; i < list.ListValues.Length; i++)
                 {
-                    if (((string)((object[])list.ListValues)[i] == oldValue) && (i > 1))
+                    if (((string)list.ListValues[i] == oldValue) && (i > 1))
                     {
-                        defaultValue = (string)((object[])list.ListValues)[i - 1];
+                        defaultValue = (string)list.ListValues[i - 1];
                         break;
                     }
                 }
@@ -3661,9 +3661,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case PersistentDataObjectType.Project:
                     selector = null;
-                    function = ((object)this.model.SetupParameters["BAFunction"].Value).ToString();
+                    function = this.model.SetupParameters["BAFunction"].Value.ToString();
                     // L1andL2 shares the L1 selector.
-                    string relation = ((object)this.model.SetupParameters["RelationSelector" + function.Replace("L1andL2", "L1")].Value).ToString();
+                    string relation = this.model.SetupParameters["RelationSelector" + function.Replace("L1andL2", "L1")].Value.ToString();
                     switch ((PersistentDataProjectEventType)eventType)
                     {
                         case PersistentDataProjectEventType.Renamed:

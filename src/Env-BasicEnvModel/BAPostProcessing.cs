@@ -182,7 +182,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // as the status of that single position.
                         allStatus[0] |= status_i[0][k];
                     }
-                    if(((IModel)model).SetupParameters["CorrectForBackgroundNoise"].ValueBoolean)
+                    if(model.SetupParameters["CorrectForBackgroundNoise"].ValueBoolean)
                         ((MeasurementMachineBA)measurementMachine).BackgroundCorrection(ref U_i, ref status_i, ref allStatus, ref backgroundNoise);
 
                     parameterSpectrumStatus.Value = status_i[0];
@@ -586,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             // Background correction is applied to the L2 block alone, once per
                             // position, before the difference is formed.
-                            if (((IModel)model).SetupParameters["CorrectForBackgroundNoise"].ValueBoolean)
+                            if (model.SetupParameters["CorrectForBackgroundNoise"].ValueBoolean)
                                 ((MeasurementMachineBA)measurementMachine).BackgroundCorrection(ref U_i, ref status_i, ref allstat, ref bgN);
 
 
@@ -675,7 +675,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public void CheckStandardDeviation(short[] standardDeviation, int[] spectrumStatus, BACalculation.SuppFunc function)
         {
-            AxisDescriptor freqAxis = (AxisDescriptor)((IModel)model).OutputParameters["Leq"].Descriptors[13L];
+            AxisDescriptor freqAxis = (AxisDescriptor)model.OutputParameters["Leq"].Descriptors[13L];
             if ((OffOn)model.SetupParameters["ApplyStandardDeviationCheck"].Value == OffOn.off ||
                  (BACalculation.SuppStd)model.SetupParameters["BAStandard"].Value == BACalculation.SuppStd.None ||
                  freqAxis.Delta == 1)

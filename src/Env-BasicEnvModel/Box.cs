@@ -112,11 +112,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// </summary>
 		protected override void Update()
 		{
-            IBoxSurface frontInterface = front as IBoxSurface;
-            IBoxSurface backInterface = back as IBoxSurface;
-            IBoxSurface leftInterface = left as IBoxSurface;
-            IBoxSurface rightInterface = right as IBoxSurface;
-            IBoxSurface topInterface = top as IBoxSurface;
+            IBoxSurface frontInterface = front;
+            IBoxSurface backInterface = back;
+            IBoxSurface leftInterface = left;
+            IBoxSurface rightInterface = right;
+            IBoxSurface topInterface = top;
 
             // Face names follow the box name, so renaming the box and calling Update renames the
             // faces.
@@ -166,15 +166,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			Utility.CreateAttribute(box, "depth", depth, ref xmldoc);
 
 			string xmlString = "";
-            IBoxSurface frontSurface = front as IBoxSurface;
+            IBoxSurface frontSurface = front;
             xmlString += frontSurface.Xml;
-            IBoxSurface backSurface = back as IBoxSurface;
+            IBoxSurface backSurface = back;
             xmlString += backSurface.Xml;
-            IBoxSurface leftSurface = left as IBoxSurface;
+            IBoxSurface leftSurface = left;
             xmlString += leftSurface.Xml;
-            IBoxSurface rightSurface = right as IBoxSurface;
+            IBoxSurface rightSurface = right;
             xmlString += rightSurface.Xml; ;
-            IBoxSurface topSurface = top as IBoxSurface;
+            IBoxSurface topSurface = top;
             xmlString += topSurface.Xml;
 			// Replacing the inner XML with the face XML drops any child nodes the base XML had put
 			// in.
@@ -260,7 +260,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (front == null)
                     return null;
                 else
-                    return front as IBoxSurface;
+                    return front;
 			}
 		}
 
@@ -282,7 +282,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (back == null)
                     return null;
                 else
-                    return back as IBoxSurface;
+                    return back;
 			}
 		}
 
@@ -304,7 +304,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (left == null)
                     return null;
                 else
-                    return left as IBoxSurface;
+                    return left;
 			}
 		}
 
@@ -326,7 +326,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (right == null)
                     return null;
                 else
-                    return right as IBoxSurface;
+                    return right;
 
 			}
 		}
@@ -349,7 +349,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (top == null)
                     return null;
                 else
-                    return top as IBoxSurface;
+                    return top;
 
 			}
 		}

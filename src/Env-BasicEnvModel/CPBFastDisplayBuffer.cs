@@ -62,7 +62,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // The reverberation time model always uses 5, whatever the bandwidth.
                 if ((dSPCpbBandwidth == DSPCpbBandwidth.ThirdOctaves) ||
                     (dSPCpbBandwidth == DSPCpbBandwidth.Octaves) ||
-                    (((IModel)model).TemplateModel is ReverberationTimeModel))
+                    (model.TemplateModel is ReverberationTimeModel))
                 {
                     lInstUpdatesPerSec = 5;
                 }

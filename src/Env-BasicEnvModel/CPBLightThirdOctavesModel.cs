@@ -146,8 +146,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     setup.Delete(false);
                 }
-				setup = (IStorageSetup)storageFolder.CreateSetup(SetupName);
-				openSetup = (IStorageOpenSetup)setup.CreateBegin();
+				setup = storageFolder.CreateSetup(SetupName);
+				openSetup = setup.CreateBegin();
                 openSetup.AddGroup(model.SystemSaveParameterGroup);
                 openSetup.AddGroup(setupParameterGroup);
                 openSetup.AddGroup(slmParameterGroup);

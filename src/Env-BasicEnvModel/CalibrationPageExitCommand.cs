@@ -19,7 +19,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         public override void Execute()
         {
-            ((BasicEnv.SIModel)((PRIROLOR.BasicEnv.Application.IModel)model).TemplateModel).UpdateDisplayFromCurrentProject();
+            ((BasicEnv.SIModel)model.TemplateModel).UpdateDisplayFromCurrentProject();
         }
 
 

@@ -47,7 +47,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		protected override void Update()
 		{
 			// Each setter on the surface rebuilds its segments, so this runs the layout twice.
-			ICylinderSurface surfaceInterface = (ICylinderSurface)surface;
+			ICylinderSurface surfaceInterface = surface;
 			surfaceInterface.Radius = radius;
 			surfaceInterface.Height = height;
 		}
@@ -115,7 +115,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			get
 			{
-				return (ICylinderSurface)surface;
+				return surface;
 			}
 		}
 		#endregion

@@ -1153,11 +1153,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 switch (channel) {
                     case TChannels.Ch1:
                         model.OutputParameters["FullScaleLevelShadow"].Value = par.ValueDouble;
-                        model.OutputParameters["MaxInputLevelShadow"].Value = ((IModel)model).OutputParameters["MaxInputLevel"].ValueDouble; 
+                        model.OutputParameters["MaxInputLevelShadow"].Value = model.OutputParameters["MaxInputLevel"].ValueDouble; 
                         break;
                     case TChannels.Ch2: 
                         model.OutputParameters["FullScaleLevelShadow-Ch2"].Value = par.ValueDouble;
-                        model.OutputParameters["MaxInputLevelShadow-Ch2"].Value = ((IModel)model).OutputParameters["MaxInputLevel-Ch2"].ValueDouble; 
+                        model.OutputParameters["MaxInputLevelShadow-Ch2"].Value = model.OutputParameters["MaxInputLevel-Ch2"].ValueDouble; 
                         break;
                 }
 

@@ -268,7 +268,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				// Any existing setup of the same name is deleted first. A fresh file is then
 				// created, so nothing from an older layout remains, including sub folders.
-				setupFile = (IStorageSetup)storageFolder.GetSetup(SetupName);
+				setupFile = storageFolder.GetSetup(SetupName);
 				if (setupFile != null)
 				{
 					try
@@ -285,10 +285,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 				// This reassignment ensures the error message in the catch reports the path of the
 				// file actually being written.
-				setupFile = (IStorageSetup)storageFolder.CreateSetup(SetupName);
+				setupFile = storageFolder.CreateSetup(SetupName);
 				// Groups may only be added between CreateBegin and CreateEnd. The data is written
 				// to storage by WriteToStorageSetup after CreateEnd.
-				writeSetup = (IStorageOpenSetup)setupFile.CreateBegin();
+				writeSetup = setupFile.CreateBegin();
                 				
 				// The system save group is written first. The instance LoadSetup does not read it
 				// back, but the static LoadSetup does, into a local group connected to the system
@@ -489,7 +489,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					info += model.Localization.GetString("NotificationMsg." + messageTag + ".ReportThresholdLevel");
 					info += " ";
 					// Find the set-up value
-					IParameter ntParameter = (IParameter)model.SystemParameters[Nomenclature2270.ReportLevelNotificationThresholdName];
+					IParameter ntParameter = model.SystemParameters[Nomenclature2270.ReportLevelNotificationThresholdName];
 					// An undefined threshold is shown as the localized "Undefined" text instead of
 					// a number. The unit is still appended.
 					if (ntParameter.Undefined)
@@ -504,7 +504,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					info += ntParameter.UnitOutput.UnitText;
                     
 					// Find the parameter, which caused the alarm
-					IParameter logLAeqParameter = (IParameter)model.OutputParameters[LoggingSLMModel.LACeqReportName];
+					IParameter logLAeqParameter = model.OutputParameters[LoggingSLMModel.LACeqReportName];
 					info += "\r\n";
 					info += model.Localization.GetString("NotificationMsg." + messageTag + ".ReportLevel");
 					info += " ";
@@ -2285,7 +2285,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// The channel is derived from the parameter name. A change on a channel
 						// that is not in use is ignored.
 						TChannels ch = Model.GetChannel(param.Name);
-						if (((ITemplateModelSupport)model).ValidChannelUsed(ch))
+						if (model.ValidChannelUsed(ch))
 							enhancedLoggingPostProcessing.FullScaleLevel = param.ValueDouble;
 					}
 					break;

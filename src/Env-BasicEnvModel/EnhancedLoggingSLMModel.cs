@@ -328,7 +328,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // rethrow exception as InvalidOperationException
                 String sMessage = String.Format("Could not write set-up to file: {0}",
-                        setupFile != null ? (setupFile as IStorageNode).FullPath : SetupName);
+                        setupFile != null ? setupFile.FullPath : SetupName);
 
                 // The message names the full path when a setup node exists, and SetupName
                 // otherwise.
@@ -341,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // only an opened setup is closed. Close also runs after a successful save.
                 if (setupFileOpen != null)
                 {
-                    (setupFileOpen as IStorageOpenNode).Close();
+                    setupFileOpen.Close();
                 }
 
                 setupFileOpen = null;
@@ -1268,7 +1268,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // rethrow exception as InvalidOperationException
                 String sMessage = String.Format("Could not open setup file: {0}",
-                        (setupFile as IStorageNode).FullPath);
+                        setupFile.FullPath);
 
                 DebugPrint.Trace(sMessage);
                 LoadingSetup = false;
@@ -1316,7 +1316,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // rethrow exception as InvalidOperationException
                 String sMessage = String.Format("Could not read set-up from file: {0}",
-                        (setupFile as IStorageNode).FullPath);
+                        setupFile.FullPath);
 
                 DebugPrint.Trace(sMessage);
                 throw new InvalidOperationException(sMessage, e);
@@ -1328,7 +1328,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 LoadingSetup = false;
                 if (opensetup)
                 {
-                    (setupFileOpen as IStorageOpenNode).Close();
+                    setupFileOpen.Close();
                 }
                 
                 // Both channels use the same physical unit parameter. The Ch2 sensitivity names
@@ -1418,7 +1418,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // rethrow exception as InvalidOperationException
                 String msg = String.Format("Could not open setup file: {0}",
-                        (setupFile as IStorageNode).FullPath);
+                        setupFile.FullPath);
 
                 DebugPrint.Trace(msg);
                 throw new InvalidOperationException(msg, e);
@@ -1534,7 +1534,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // rethrow exception as InvalidOperationException
                 String msg = String.Format("Could not read set-up from file: {0}",
-                        (setupFile as IStorageNode).FullPath);
+                        setupFile.FullPath);
 
                 DebugPrint.Trace(msg);
                 throw new InvalidOperationException(msg, e);
@@ -1543,7 +1543,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 if (opensetup)
                 {
-                    (setupFileOpen as IStorageOpenNode).Close();
+                    setupFileOpen.Close();
                 }
 
                 // Here the physical unit comes from setupParameters and the sensitivities from
@@ -2292,7 +2292,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // A change on a channel not in use is dropped, leaving the value set from
                         // the other channel.
                         enhancedLoggingPostProcessing.FullScaleLevel =
-                                ((IParameter)param).ValueDouble;
+                                param.ValueDouble;
                     }
                     break;
             }

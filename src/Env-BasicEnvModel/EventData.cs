@@ -1054,8 +1054,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					eventLeq1s 	= new short[noLeq1s];
 					for(int n = 0; n < noLeq1s; n++)
 					{
-						eventLeq1s[n] = (short)(DB100.TodB100((DB100.FromdB100(eventLeq[2 * n])+
-																			DB100.FromdB100(eventLeq[2 * n + 1])) / 2.0));
+						eventLeq1s[n] = DB100.TodB100((DB100.FromdB100(eventLeq[2 * n])+
+																			DB100.FromdB100(eventLeq[2 * n + 1])) / 2.0);
 					}
 				}
 				else	// t0 had odd milliseconds
@@ -1066,12 +1066,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					startTime1s = outputs.startTime - new TimeSpan(5000000);	// minus 500 ms
 					noLeq1s	 	= (short)(this.tgCount / 2);
 					eventLeq1s 	= new short[noLeq1s];
-					eventLeq1s[0] = (short)(DB100.TodB100((DB100.FromdB100((short)(outputs.samples[0] * 10))+	// Use 1/2 sec sample from event analysis
-																		DB100.FromdB100(eventLeq[0])) / 2.0));
+					eventLeq1s[0] = DB100.TodB100((DB100.FromdB100((short)(outputs.samples[0] * 10))+	// Use 1/2 sec sample from event analysis
+																		DB100.FromdB100(eventLeq[0])) / 2.0);
 					for(int n = 1; n < noLeq1s; n++)
 					{
-						eventLeq1s[n] = (short)(DB100.TodB100((DB100.FromdB100(eventLeq[2 * n - 1])+
-																			DB100.FromdB100(eventLeq[2 * n])) / 2.0));
+						eventLeq1s[n] = DB100.TodB100((DB100.FromdB100(eventLeq[2 * n - 1])+
+																			DB100.FromdB100(eventLeq[2 * n])) / 2.0);
 					}
 				}
 

@@ -943,7 +943,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // measurement stops. The spectrum number also freezes during calibration.
                 if (running)
                 {
-                    LrpmParameter.SetValue((double)lrpm);
+                    LrpmParameter.SetValue(lrpm);
                 }
 
                 internalFlagParameter.SetValue(internalFlagValue);

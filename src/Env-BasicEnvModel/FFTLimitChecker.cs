@@ -524,7 +524,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             for (int i = 0; i <= noOfLines; i++)
                             {
                                 // Copies the raw input, not the converted buffer.
-                                tolWinSpectrum[j - 1][i] = (Int16)fftSpectrumInput[i];
+                                tolWinSpectrum[j - 1][i] = fftSpectrumInput[i];
                             }
 
                             // irpmInput must hold at least one value, and linstInput at least ten.

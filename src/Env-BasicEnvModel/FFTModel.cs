@@ -2809,40 +2809,40 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
             }
 
-            ((ModelParameterGroup)systemSaveParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)setupParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)slmParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)inputParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)inputParameterGroupCh2).RemoveAutoLocalization();
-            ((ModelParameterGroup)outputParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)statisticsParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)transducerParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)transducerParameterGroupCh2).RemoveAutoLocalization();
-            ((ModelParameterGroup)soundRecordingSetupParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)triggerInputSetupParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)FFTunitParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)measurementControlParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)triggerParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)toleranceWindowSingleValueParameterGroupLAeq).RemoveAutoLocalization();
-            ((ModelParameterGroup)toleranceWindowSingleValueParameterGroupLBeq).RemoveAutoLocalization();
-            ((ModelParameterGroup)toleranceWindowSingleValueParameterGroupLAF).RemoveAutoLocalization();
-            ((ModelParameterGroup)toleranceWindowSingleValueParameterGroupLBF).RemoveAutoLocalization();
-            ((ModelParameterGroup)toleranceWindowSingleValueParameterGroupRPM).RemoveAutoLocalization();
-            ((ModelParameterGroup)toleranceWindowSingleValueParameterGroupInstRPM).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup1).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup2).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup3).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup4).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup5).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup6).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup7).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup8).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup9).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftToleranceWindowParameterGroup10).RemoveAutoLocalization();
-            ((ModelParameterGroup)fftYaxisParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)toneAssessmentParameterGroup).RemoveAutoLocalization();
-            ((ModelParameterGroup)xlViewParameterGroup).RemoveAutoLocalization();
+            systemSaveParameterGroup.RemoveAutoLocalization();
+            setupParameterGroup.RemoveAutoLocalization();
+            slmParameterGroup.RemoveAutoLocalization();
+            inputParameterGroup.RemoveAutoLocalization();
+            inputParameterGroupCh2.RemoveAutoLocalization();
+            outputParameterGroup.RemoveAutoLocalization();
+            statisticsParameterGroup.RemoveAutoLocalization();
+            transducerParameterGroup.RemoveAutoLocalization();
+            transducerParameterGroupCh2.RemoveAutoLocalization();
+            soundRecordingSetupParameterGroup.RemoveAutoLocalization();
+            triggerInputSetupParameterGroup.RemoveAutoLocalization();
+            FFTunitParameterGroup.RemoveAutoLocalization();
+            fftParameterGroup.RemoveAutoLocalization();
+            measurementControlParameterGroup.RemoveAutoLocalization();
+            triggerParameterGroup.RemoveAutoLocalization();
+            toleranceWindowSingleValueParameterGroupLAeq.RemoveAutoLocalization();
+            toleranceWindowSingleValueParameterGroupLBeq.RemoveAutoLocalization();
+            toleranceWindowSingleValueParameterGroupLAF.RemoveAutoLocalization();
+            toleranceWindowSingleValueParameterGroupLBF.RemoveAutoLocalization();
+            toleranceWindowSingleValueParameterGroupRPM.RemoveAutoLocalization();
+            toleranceWindowSingleValueParameterGroupInstRPM.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup1.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup2.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup3.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup4.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup5.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup6.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup7.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup8.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup9.RemoveAutoLocalization();
+            fftToleranceWindowParameterGroup10.RemoveAutoLocalization();
+            fftYaxisParameterGroup.RemoveAutoLocalization();
+            toneAssessmentParameterGroup.RemoveAutoLocalization();
+            xlViewParameterGroup.RemoveAutoLocalization();
         }
 
         // internal helper methods

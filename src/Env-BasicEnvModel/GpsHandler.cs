@@ -742,8 +742,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // For example, 12:35:19 gives 12·3600e7 + 35·60e7 + 19e7 ticks. The seconds value is
             // always whole.
-            get { return new TimeSpan((long)(gpggaUtcHour * TimeSpan.TicksPerHour +
-                gpggaUtcMin * TimeSpan.TicksPerMinute + (long)Math.Round(gpggaUtcSec * 10000000.0))); }
+            get { return new TimeSpan(gpggaUtcHour * TimeSpan.TicksPerHour +
+                gpggaUtcMin * TimeSpan.TicksPerMinute + (long)Math.Round(gpggaUtcSec * 10000000.0)); }
         }
 
         public char PositionStatus

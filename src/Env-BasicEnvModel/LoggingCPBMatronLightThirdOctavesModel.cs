@@ -259,7 +259,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             //Important: MomentaryOverload not parameter, must get cleared when file gets loaded
-            ((IModel)model).OutputParameters["MomentaryOverload"].ValueBoolean = false; // clear
+            model.OutputParameters["MomentaryOverload"].ValueBoolean = false; // clear
             // True only when a setup named SetupName was found and loaded. A project holding only
             // a recording returns true from neither branch, but falls through to here with false.
             return retval;
@@ -272,7 +272,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public override string SetupParameterGroups()
         {
             // Delegates to the static overload using the model's current instrument type.
-            return SetupParameterGroups(((IModel)model).InstrumentType);
+            return SetupParameterGroups(model.InstrumentType);
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public override string SetupParameterNodes()
         {
             // Delegates to the static overload using the model's current instrument type.
-            return SetupParameterNodes(((IModel)model).InstrumentType);
+            return SetupParameterNodes(model.InstrumentType);
         }
 
         /// <summary>
@@ -533,7 +533,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             templateTypeVersion = TemplateModelTemplateTypeVersion;
             // The description includes the version recorded for the same licence key that
             // DefaultRequiredLicense returns.
-            applicationDescription = "BZ7141 Version " + ((IModel)model).VersionInformation["BZ7141"];
+            applicationDescription = "BZ7141 Version " + model.VersionInformation["BZ7141"];
         }
 
         internal static string TemplateModelTemplateType

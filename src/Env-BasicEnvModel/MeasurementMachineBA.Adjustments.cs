@@ -86,15 +86,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             AdjustAxisdescriptor(axisDescriptor);
             IParameter parameter;
 
-            parameter = ((IModel)model).OutputParameters["ReductionSpectrum"];
+            parameter = model.OutputParameters["ReductionSpectrum"];
             if (parameter != null)
                 SetAxisDescriptor(parameter, axisDescriptor);
 
-            parameter = ((IModel)model).OutputParameters["ReductionSpectrumStatus"];
+            parameter = model.OutputParameters["ReductionSpectrumStatus"];
             if (parameter != null)
                 SetAxisDescriptor(parameter, axisDescriptor);
 
-            parameter = ((IModel)model).OutputParameters["RefCurveReductionSpectrum"];
+            parameter = model.OutputParameters["RefCurveReductionSpectrum"];
             if (parameter != null)
                 SetAxisDescriptor(parameter, axisDescriptor);
 
@@ -175,15 +175,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             IParameter parameter;
             
-            parameter = ((IModel)model).OutputParameters["ReductionSpectrum"];
+            parameter = model.OutputParameters["ReductionSpectrum"];
             if (parameter != null)
                 SetAxisDescriptor(parameter, axisDescriptor);
 
-            parameter = ((IModel)model).OutputParameters["ReductionSpectrumStatus"];
+            parameter = model.OutputParameters["ReductionSpectrumStatus"];
             if (parameter != null)
                 SetAxisDescriptor(parameter, axisDescriptor);
 
-            parameter = ((IModel)model).OutputParameters["RefCurveReductionSpectrum"];
+            parameter = model.OutputParameters["RefCurveReductionSpectrum"];
             if (parameter != null)
                 SetAxisDescriptor(parameter, axisDescriptor);
 
@@ -192,9 +192,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // supported, and this also restarts serial progress.
             if (this.measurementsSupported)
             {
-                parameter = ((IModel)model).SetupParameters["LevelSerialMeasurementIndexes"];
+                parameter = model.SetupParameters["LevelSerialMeasurementIndexes"];
                 AdjustSerialMeasurementIndexes(parameter, axisDescriptor.FirstValue, axisDescriptor.Count);
-                parameter = ((IModel)model).SetupParameters["ReverbSerialMeasurementIndexes"];
+                parameter = model.SetupParameters["ReverbSerialMeasurementIndexes"];
                 AdjustSerialMeasurementIndexes(parameter, axisDescriptor.FirstValue, axisDescriptor.Count);
             }
             oldFrequencyFirstIndex = newIndex;
@@ -526,7 +526,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             allow = false;
             // Reverberation measurements never allow a preset-time pause.
-            bool reverberationMeasurement = (((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.T2);
+            bool reverberationMeasurement = (((BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.T2);
             if (reverberationMeasurement)
                 return;
             // The lock is tried without blocking. If it is busy, allow stays false and the request
@@ -759,7 +759,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 if (calibration.CalibrationActive == false)
                 {
-                    bool reverberationMeasurement = (((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.T2);
+                    bool reverberationMeasurement = (((BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value) == BACalculation.SuppFunc.T2);
                     if (reverberationMeasurement)
                     {
                         result = true;
@@ -787,11 +787,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             long spaceNeeded = 0; //the space needed to finish saving the result
             try
             {
-                ((IModel)model).SystemParameters["AvailableSpace"].ValueInt64 =
-                (((IModel)model).CurrentDevice.AvailableSpace);
+                model.SystemParameters["AvailableSpace"].ValueInt64 =
+                (model.CurrentDevice.AvailableSpace);
                 // This reserve is kept back to finish saving a result: 2,000,000 with sound
                 // recording, else 512,000. It is doubled when a measurement is starting.
-                if (((SoundRecordingMode)((IModel)model).SetupParameters["SoundRecordingMode"].Value) != SoundRecordingMode.Off)
+                if (((SoundRecordingMode)model.SetupParameters["SoundRecordingMode"].Value) != SoundRecordingMode.Off)
                 {
                     spaceNeeded = 2000000;
                 }
@@ -801,12 +801,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 if (StartMeasurement)
                     spaceNeeded = spaceNeeded * 2;
-                long freeSpace = ((IModel)model).CurrentDevice.AvailableSpace;
+                long freeSpace = model.CurrentDevice.AvailableSpace;
                 // At least 5 percent of total space is kept free, and the division comes first, so
                 // a total of 1,999 gives 19*5 = 95. With a total of 1,000,000,000 the minimum is
                 // 50,000,000, which beats 1,024,000, so free space of 60,000,000 leaves
                 // 10,000,000.
-                long minFreeSpace = (((IModel)model).CurrentDevice.TotalSpace / 100) * 5;
+                long minFreeSpace = (model.CurrentDevice.TotalSpace / 100) * 5;
                 if (minFreeSpace > spaceNeeded)
                     spaceNeeded = minFreeSpace;
                 availableDiskSpace = freeSpace - spaceNeeded;
@@ -859,7 +859,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         Leave();
                     }
-                    model.QueryUser(((IModel)model).Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.Ok, PopUpSeverity.Warning);
+                    model.QueryUser(model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.Ok, PopUpSeverity.Warning);
                 }
             }
             return remainingTime;

@@ -41,7 +41,7 @@
                      param = setupParameters["GeneratorType" + bal];
                      // suppfunc4 drives both outputs only for a simultaneous task with a
                      // continuous generator; every other combination uses the sound source alone.
-                     if ((BACalculation.SuppTask)((IModel)this.model).SetupParameters["BATask"].Value == BACalculation.SuppTask.Airborne && (GeneratorType)param.Value == GeneratorType.External)
+                     if ((BACalculation.SuppTask)this.model.SetupParameters["BATask"].Value == BACalculation.SuppTask.Airborne && (GeneratorType)param.Value == GeneratorType.External)
                      {
                          auxOutput = AUXOutputType.Input;
                      }
@@ -640,21 +640,21 @@
                 if (((BACalculation.SuppTask)eventArgs.NewValue == BACalculation.SuppTask.Impact &&
                     (this.SavedDataInProject(BACalculation.SuppFunc.L1.ToString()) ||
                      (this.SavedDataInProject(BACalculation.SuppFunc.L2.ToString()) &&
-                     (GeneratorType)((IModel)this.model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Off ))) ||
+                     (GeneratorType)this.model.SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Off ))) ||
                     // changing from lef -> ... is insofar not allowed, as it would enforce recalulation 
                     ((BACalculation.SuppTask)eventArgs.NewValue != BACalculation.SuppTask.Impact &&
                     (BACalculation.SuppTask)this.setupParameters["BATask"].Value == BACalculation.SuppTask.Impact &&
                     this.SavedDataInProject(BACalculation.SuppFunc.L2.ToString())) ||
                     // changinge STD (with this.model.TemplateModel.TemplateType because the parameter is tricky 
-                    ((((IModel)this.model).TemplateModel.TemplateTypeName == "DUALCHBA" &&
-                     (SimmultaneousSeparate)((IModel)this.model).SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately ) &&
-                    (GeneratorType)((IModel)this.model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.External &&
+                    ((this.model.TemplateModel.TemplateTypeName == "DUALCHBA" &&
+                     (SimmultaneousSeparate)this.model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately ) &&
+                    (GeneratorType)this.model.SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.External &&
                     (BACalculation.SuppTask)this.setupParameters["BATask"].Value == BACalculation.SuppTask.Airborne &&
                     (BACalculation.SuppTask)eventArgs.NewValue != BACalculation.SuppTask.Airborne &&
                     (this.SavedDataInProject(BACalculation.SuppFunc.L1.ToString()) || this.SavedDataInProject(BACalculation.SuppFunc.L2.ToString()))))
                 {
                     // Fail
-                    string msg = ((IModel)this.model).Localization.GetString("GUI.Warning.CannotChangeSetup");
+                    string msg = this.model.Localization.GetString("GUI.Warning.CannotChangeSetup");
                     // The warning is shown before the veto, so the user learns why the task stays
                     // unchanged.
                     this.model.QueryUser(msg, PopUpButtons.Ok, PopUpSeverity.Warning);
@@ -701,12 +701,12 @@
                         {
                             // This replaces the frequency result, which is already true at this
                             // point, so a cleared LevelPlannedMeas alone refuses the change.
-                            allowChange = (bool)((IModel)this.model).SetupParameters["LevelPlannedMeas"].ValueBoolean;
+                            allowChange = this.model.SetupParameters["LevelPlannedMeas"].ValueBoolean;
 
                             // Standard B also needs at least two level sources: a NoOfLevelSources
                             // of 0 or 1 refuses the change.
                             if (allowChange && newStd == BACalculation.SuppStd.ISO &&
-                                (int)((IModel)this.model).SetupParameters["NoOfLevelSources"].Value < 2)
+                                (int)this.model.SetupParameters["NoOfLevelSources"].Value < 2)
                             {
                                 allowChange = false;
                             }
@@ -720,7 +720,7 @@
                 if (existingData && !allowChange)
                 {
                     // Fail
-                    string msg = ((IModel)this.model).Localization.GetString("GUI.Warning.CannotChangeSetup");
+                    string msg = this.model.Localization.GetString("GUI.Warning.CannotChangeSetup");
                     this.model.QueryUser(msg, PopUpButtons.Ok, PopUpSeverity.Warning);
                     eventArgs.Fail = true;
                     return;
@@ -1242,50 +1242,50 @@
                         {
                           //if possible, redirect to more meaningfull (but not freaking out the user) State (after an interrupted meas state)
                            outputParameters["MeasState"].Value = States.Stopped;
-                           ((IModel)this.model).CurrentUser.LastMeasState = States.Stopped;
+                           this.model.CurrentUser.LastMeasState = States.Stopped;
                             break;
                         }
                         else
                         {
                         outputParameters["MeasState"].Value = States.Paused;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Paused;
+                        this.model.CurrentUser.LastMeasState = States.Paused;
                         }
                         break;
                     // AbortingDown is displayed and stored as Ready, the same as Ready and
                     // Aborting below.
                     case States.Error:
                         outputParameters["MeasState"].Value = States.Stopped;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Stopped;
+                        this.model.CurrentUser.LastMeasState = States.Stopped;
                         break;
                     // Calibration runs are displayed as an ordinary Running state.
                     case States.Running:
                     case States.RunningCalib:
                         outputParameters["MeasState"].Value = States.Running;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
+                        this.model.CurrentUser.LastMeasState = States.Running;
                         break;
                     // Preparing, Stopping, Pausing and Reporting are displayed as themselves, but
                     // LastMeasState records Running. From this handler LastMeasState only ever
                     // receives Ready, Paused or Running.
                     case States.Escape:
                         outputParameters["MeasState"].Value = States.Escape;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
+                        this.model.CurrentUser.LastMeasState = States.Running;
                         break;
                     case States.BuildUp:
                         outputParameters["MeasState"].Value = States.BuildUp;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
+                        this.model.CurrentUser.LastMeasState = States.Running;
                         break;
                     case States.WaitForTrigger:
                         outputParameters["MeasState"].Value = States.WaitForTrigger;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
+                        this.model.CurrentUser.LastMeasState = States.Running;
                         break;
                     case States.Autorange:
                         outputParameters["MeasState"].Value = States.Autorange;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Running;
+                        this.model.CurrentUser.LastMeasState = States.Running;
                         break;
                     case States.Stopped:
                     case States.Halted:
                         outputParameters["MeasState"].Value = States.Stopped;
-                        ((IModel)this.model).CurrentUser.LastMeasState = States.Stopped;
+                        this.model.CurrentUser.LastMeasState = States.Stopped;
                         break;
                     // Any state not listed is ignored.
                     default:

@@ -147,9 +147,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Start;
                     // A sound player is only present on some models; it is stopped before the
                     // frontend is reset so a replay does not overlap the new measurement.
-                    if ((model as IModel).SoundPlayer != null)
+                    if (model.SoundPlayer != null)
                     {
-                        (model as IModel).SoundPlayer.StopPlaying();
+                        model.SoundPlayer.StopPlaying();
                     }
                     frontend.Reset();
 
@@ -339,7 +339,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // followed by the current function name.
             get
             {
-                BACalculation.SuppFunc func = (BACalculation.SuppFunc)((IModel)model).SetupParameters[SetupDefinition.BAFunction].Value;
+                BACalculation.SuppFunc func = (BACalculation.SuppFunc)model.SetupParameters[SetupDefinition.BAFunction].Value;
 
                 // In case of flutter, use the TW1 setup...
                 if (BACalculation.SuppFunc.L1andL2 == func)
@@ -347,7 +347,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     func = BACalculation.SuppFunc.L1;
                 }
 
-                return ((IModel)model).SetupParameters[SetupDefinition.RelationSelector + func.ToString()];
+                return model.SetupParameters[SetupDefinition.RelationSelector + func.ToString()];
             }
         }
 
@@ -402,7 +402,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoPausewfpause:
-                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = true;
+                    model.SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = true;
                     SaveTemporaryRelation(true);
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
@@ -423,7 +423,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ClearTemporaryRelation();
                     InitStarMeasurement(outputState);
                     FE_ResetStart();
-                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
+                    model.SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoStartAfterInternalCalibStopped:
@@ -438,18 +438,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Recording;
                     InitStarMeasurement(outputState);
                     FE_ResetStart();
-                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
+                    model.SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoStartStored:
-                    if ((model as IModel).SoundPlayer != null)
+                    if (model.SoundPlayer != null)
                     {
-                        (model as IModel).SoundPlayer.StopPlaying();
+                        model.SoundPlayer.StopPlaying();
                     }
                     outputParameters[OutputParameterType.FeedBack].Value = FeedBack.Start;
                     InitStarMeasurement(outputState);
                     FE_ResetStart();
-                    (model as IModel).SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
+                    model.SetupParameters[SetupDefinition.RTDataAvailable].ValueBoolean = false;
                     goto case BARTImpulseMeasurementStateMachine.StateOutputs.DoNoFunction;
 
                 case BARTImpulseMeasurementStateMachine.StateOutputs.DoMeasurementDone:

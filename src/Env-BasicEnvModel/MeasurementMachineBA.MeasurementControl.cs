@@ -106,7 +106,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // measurement starts.
                     if (model.CurrentTemplate == null)
                     {
-                        ((IModel)model).Commands["SaveTemplate"].Execute();
+                        model.Commands["SaveTemplate"].Execute();
                     }
                 }
 
@@ -145,7 +145,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             if (SerialFrequencyBandIndex == -1)
                             {
                                 NextBandToMeasureSerially();
-                                if (BkIndexToMeasureSerially == (short)Int16.MinValue)
+                                if (BkIndexToMeasureSerially == Int16.MinValue)
                                 {
                                     model.QueryUser(model.Localization.GetString("GUI.NoSerialBandsSelected"), PopUpButtons.Ok, PopUpSeverity.Warning);
                                     return;
@@ -165,10 +165,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // Continuing a reverberation (diffuse) measurement from Paused starts a new
                     // one from the beginning, so the user must confirm that the current relation
                     // may be discarded.
-                    bool diffuse = ((BACalculation.SuppFunc)((IModel)model).SetupParameters["BAFunction"].Value == BACalculation.SuppFunc.T2);
+                    bool diffuse = ((BACalculation.SuppFunc)model.SetupParameters["BAFunction"].Value == BACalculation.SuppFunc.T2);
                     if (diffuse && stateMachine.CurrentState == States.Paused)
                     { // going to start a new diffuse meas from beginning => might need to erase the current relation
-                        string msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
+                        string msg = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
                         PopUpAnswer ansResult = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                         if (ansResult == PopUpAnswer.Cancel)
                             return;
@@ -637,11 +637,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                    stateMachine.CurrentState == States.Escape)
                 {
                     // need to identify current template and function
-                    IPersistentDataFunctionProject project = ((IModel)model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
+                    IPersistentDataFunctionProject project = model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
 
                     if (project != null)
                     {
-                        string function = ((IModel)model).SetupParameters["BAFunction"].Value.ToString();
+                        string function = model.SetupParameters["BAFunction"].Value.ToString();
 
                         // Sound reduction records its annotation in the NoiseIsolation function's
                         // relation.
@@ -690,18 +690,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Returns false when there is no working project or the user cancels; true when no
             // SxRy relation exists or the user confirms. The confirmation is asked even when
             // delete is false, and then nothing is deleted.
-            IPersistentDataFunctionProject project = (IPersistentDataFunctionProject)((IModel)model).SetupParameters["WorkingProject"].Value;
+            IPersistentDataFunctionProject project = (IPersistentDataFunctionProject)model.SetupParameters["WorkingProject"].Value;
 
             if (project == null)
             { // no active project
                 return false;
             }
 
-            IPersistentDataRelation relation = (IPersistentDataRelation)project.Functions[currentFunction.ToString()].Relations["SxRy"];
+            IPersistentDataRelation relation = project.Functions[currentFunction.ToString()].Relations["SxRy"];
 
             if (relation != null)
             {// here, we need to get confirmation before deleting a previously saved relation - possibly discarding previous measurements
-                string msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
+                string msg = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
                 PopUpAnswer ansResult = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                 if (ansResult == PopUpAnswer.Ok)
                 {

@@ -19,7 +19,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		/// </summary>
 		public virtual void LoadRelationParametersLeq( SuppFunc function, bool signalUI ) {
 			( (RoomAverageLeq)(templateModel as BAModel).BAPostProcessing.RoomAverage[ function ] ).Clear();
-            IPersistentDataFunctionProject project = (((Application.IModel)this.model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
+            IPersistentDataFunctionProject project = (this.model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
             if (project == null)
                 return;
 
@@ -156,7 +156,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					case 2: types = "B2"; break;
 					case 3: types = "T2"; break;
 				}
-				stg += (string)(types+" ");
+				stg += (types+" ");
 				if (project.Functions[types] != null)
 					stg += (project.Functions[types].MeasurementCounter.ToString());
 				else
@@ -184,7 +184,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			
 			IParameter relationSpectrum = outputParameters[function.ToString()+"RelationSpectrum"];
             IParameter relationStatus = outputParameters[function.ToString() + "RelationStatus"];
-            IPersistentDataFunctionProject project = (((Application.IModel)this.model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
+            IPersistentDataFunctionProject project = (this.model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
             if ((project == null) || (relationSpectrum == null) || relationSpectrum.Undefined)
                 return;
 
@@ -303,7 +303,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
                     }
 
-                    if (((Application.IModel)this.model).SetupParameters["CorrectForBackgroundNoise"].ValueBoolean)
+                    if (this.model.SetupParameters["CorrectForBackgroundNoise"].ValueBoolean)
                         BackgroundCorrection(ref L2_Accumulated, ref L2_Status_Accumulated, ref L2_PosStatus_Accumulated, ref L2_Accumulated_Exact);
                     //Copy back the accumulated values
                     for (int sourceIter = 0; sourceIter < noSources; sourceIter++)
@@ -337,7 +337,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 							
 							// Source outputs are numbered from 1, giving names such as "S1L2" and
 							// "S1L2Status".
-							string resultName = ((int)(i+1)).ToString();
+							string resultName = (i+1).ToString();
 
 							outputParameters["S" + resultName + function.ToString() + "Status"].Value = AvgLeqStatusGroup[i];
                             outputParameters["S" + resultName + function.ToString()].Value = avgLeqPerSource[i];
@@ -350,7 +350,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 					outputParameters[function.ToString()+"RoomAverageSave"].Undefined = true;
 					if (noSources > 1 && function != SuppFunc.B2) {
 						for (int i = 0; i < noSources; i++) {
-							string resultName = ((int)(i+1)).ToString();
+							string resultName = (i+1).ToString();
 							outputParameters["S" + resultName + function.ToString()+"Status"].Undefined = true;
 							outputParameters["S" + resultName + function.ToString()].Undefined = true;
 						}
@@ -379,7 +379,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 			( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).Clear();
 			( (RoomAverageRT)(templateModel as BAModel).BAPostProcessing.RoomAverage[function] ).ClearEnsemble();
 			
-			IPersistentDataFunctionProject project = (((Application.IModel)this.model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
+			IPersistentDataFunctionProject project = (this.model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
 			if (project == null)
 				return;
 			string functionName = function.ToString();
@@ -617,7 +617,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		/// recording first if it does not exist.
 		/// </summary>
 		protected virtual void SaveReductionParameters() {
-			IPersistentDataFunctionProject project = ((IModel)this.model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
+			IPersistentDataFunctionProject project = this.model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject;
 			if (project != null) {
 				IStorageFolder folder = project.StorageFolder;
 				IStorageRecording recording = folder.GetRecording("Data");

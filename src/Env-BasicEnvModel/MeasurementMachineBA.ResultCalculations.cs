@@ -125,10 +125,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Separate wide-band and narrow-band isolation applies only to the dual-channel
             // template, when L1 and L2 are measured separately, the task is facade insulation and
             // the generator is multitone.
-            if (((IModel)model).TemplateModel.TemplateTypeName == "DUALCHBA" &&
-                (SimmultaneousSeparate)((IModel)model).SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately &&
-                (BACalculation.SuppTask)functionX == BACalculation.SuppTask.Facade &&
-                (GeneratorType)((IModel)model).SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Internal)
+            if (model.TemplateModel.TemplateTypeName == "DUALCHBA" &&
+                (SimmultaneousSeparate)model.SetupParameters["MeasL1andL2"].Value == SimmultaneousSeparate.Separately &&
+                functionX == BACalculation.SuppTask.Facade &&
+                (GeneratorType)model.SetupParameters["GeneratorTypeBAL"].Value == GeneratorType.Internal)
             {
                 SeparateIsolationForWideNarrowBand = true;
             }
@@ -150,8 +150,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // In the separate narrow-band case the source levels come from the Dtr output and
                 // its status instead of the room average.
-                IParameter paramDtr = ((IModel)model).OutputParameters["Dtr"];
-                IParameter paramStat = ((IModel)model).OutputParameters["DtrStatus"];
+                IParameter paramDtr = model.OutputParameters["Dtr"];
+                IParameter paramStat = model.OutputParameters["DtrStatus"];
 
                 // A missing or undefined Dtr or status leaves nothing to calculate from, so the
                 // display is cleared.
@@ -475,14 +475,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case BACalculation.SuppTask.Airborne:
                     value_Sound_Insulation_Calc.Calculate_Airborne_Sound_Insulation
-                        ((BACalculation.SuppStd)standard, (BACalculation.Airb_Formula)selectedReductionParameter,
+                        (standard, (BACalculation.Airb_Formula)selectedReductionParameter,
                         VR, S, T0, ReducedArea,
                         Leq_st1, Statu_st1, StatusImpactSource, Leq_st, Statu_st, StatusBackground1,
                         TOREL, Testst, Status,
                         Difram, DifFold1, out RI);
                     // The reference-curve increment bit is added to the reduction status before it
                     // is published, so the status shows which increment was used.
-                    UpdateRefCurveIncrementStatus(ref RI, (BACalculation.SuppStd)standard);
+                    UpdateRefCurveIncrementStatus(ref RI, standard);
                     // The spectrum is published before the ratings are computed. All three rating
                     // calls read the same Difram and DifFold1.
                     outputParameterReductionSpectrum.Value = Difram;
@@ -494,9 +494,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // display.
                     index = (int)setupParameters["SelectedReductionRatingParameterVP1"].Value;
 
-                    value_Sound_Insulation_Calc.Calc_Airborne_SingleValue((BACalculation.SuppStd)standard,
+                    value_Sound_Insulation_Calc.Calc_Airborne_SingleValue(standard,
                                         (BACalculation.Airb_SingleVal)index, VR, S, T0, LocationROI_DnT, Bandwidth,
-                                        Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                                        Difram, DifFold1, iS, iE, RI, refCurve,
                                         out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP1"].SetValue(ST);
 
@@ -511,17 +511,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     index = (int)setupParameters["SelectedReductionRatingParameterVP2"].Value;
 
-                    value_Sound_Insulation_Calc.Calc_Airborne_SingleValue((BACalculation.SuppStd)standard,
+                    value_Sound_Insulation_Calc.Calc_Airborne_SingleValue(standard,
                                 (BACalculation.Airb_SingleVal)index, VR, S, T0, LocationROI_DnT, Bandwidth,
-                                Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                                Difram, DifFold1, iS, iE, RI, refCurve,
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP2"].SetValue(ST);
 
                     index = (int)setupParameters["SelectedReductionRatingParameterVP3"].Value;
 
-                    value_Sound_Insulation_Calc.Calc_Airborne_SingleValue((BACalculation.SuppStd)standard,
+                    value_Sound_Insulation_Calc.Calc_Airborne_SingleValue(standard,
                                 (BACalculation.Airb_SingleVal)index, VR, S, T0, LocationROI_DnT, Bandwidth,
-                                Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                                Difram, DifFold1, iS, iE, RI, refCurve,
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP3"].SetValue(ST);
                     break;
@@ -529,7 +529,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The facade calculation also takes the operator corrections and the Cr and CL
                     // values in addition to the room data.
                     value_Sound_Insulation_Calc.Calculate_Facade_Sound_Insulation
-                        ((BACalculation.SuppStd)standard, (BACalculation.Facade_Formula)selectedReductionParameter,
+                        (standard, (BACalculation.Facade_Formula)selectedReductionParameter,
                         VR, S, T0, corrOILR, corrOITL, Cr, CL,
                         Leq_st1, Statu_st1, StatusImpactSource, Leq_st, Statu_st, StatusBackground1,
                         TOREL, Testst, Status,
@@ -541,9 +541,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     index = (int)setupParameters["SelectedReductionRatingParameterVP1"].Value;
 
 
-                    value_Sound_Insulation_Calc.Calc_Facade_SingleValue((BACalculation.SuppStd)standard,
+                    value_Sound_Insulation_Calc.Calc_Facade_SingleValue(standard,
                         (BACalculation.Facade_SingleVal)index, VR, S, T0, TrafficType, LocationROIL_DnT, Bandwidth,
-                        Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                        Difram, DifFold1, iS, iE, RI, refCurve,
                         out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
 
                     outputParameters["ReductionRatingVP1"].SetValue(ST);
@@ -553,17 +553,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     RefCurveOnOff(Diflefttosee, Difram, SPL, ST_a);
 
                     index = (int)setupParameters["SelectedReductionRatingParameterVP2"].Value;
-                    value_Sound_Insulation_Calc.Calc_Facade_SingleValue((BACalculation.SuppStd)standard,
+                    value_Sound_Insulation_Calc.Calc_Facade_SingleValue(standard,
                                 (BACalculation.Facade_SingleVal)index, VR, S, T0, TrafficType, LocationROIL_DnT, Bandwidth,
-                                Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                                Difram, DifFold1, iS, iE, RI, refCurve,
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP2"].SetValue(ST);
 
 
                     index = (int)setupParameters["SelectedReductionRatingParameterVP3"].Value;
-                    value_Sound_Insulation_Calc.Calc_Facade_SingleValue((BACalculation.SuppStd)standard,
+                    value_Sound_Insulation_Calc.Calc_Facade_SingleValue(standard,
                                 (BACalculation.Facade_SingleVal)index, VR, S, T0, TrafficType, LocationROIL_DnT, Bandwidth,
-                                Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                                Difram, DifFold1, iS, iE, RI, refCurve,
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP3"].SetValue(ST);
                     break;
@@ -571,12 +571,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The impact calculation uses only receiver-room data together with the rubber
                     // hammer and floor settings. It does not use the partition area.
                     value_Impact_calc.Calculate_Impact_Sound_Insulation
-                        ((BACalculation.SuppStd)standard, (BACalculation.Impact_Formula)selectedReductionParameter,
+                        (standard, (BACalculation.Impact_Formula)selectedReductionParameter,
                         VR, T0, iS, rubberHammerOnOff, Floor,
                         Leq_st, Statu_st, StatusBackground1,
                         TOREL, Testst, Status,
                         Difram, DifFold1, out RI);
-                    UpdateRefCurveIncrementStatus(ref RI, (BACalculation.SuppStd)standard);
+                    UpdateRefCurveIncrementStatus(ref RI, standard);
                     outputParameterReductionSpectrum.Value = Difram;
                     outputParameters["ReductionStatus"].SetValue(RI);
                     outputParameters["ReductionSpectrumStatus"].SetValue(DifFold1);
@@ -584,9 +584,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     index = (int)setupParameters["SelectedReductionRatingParameterVP1"].Value;
 
 
-                    value_Impact_calc.Calc_Impact_SingleValue((BACalculation.SuppStd)standard,
+                    value_Impact_calc.Calc_Impact_SingleValue(standard,
                         (BACalculation.Impact_SingleVal)index, VR, T0, Bandwidth, rubberHammerOnOff, Floor,
-                        Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                        Difram, DifFold1, iS, iE, RI, refCurve,
                         out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
 
                     outputParameters["ReductionRatingVP1"].SetValue(ST);
@@ -597,16 +597,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     RefCurveOnOff(Diflefttosee, Difram, SPL, ST_a);
                     index = (int)setupParameters["SelectedReductionRatingParameterVP2"].Value;
-                    value_Impact_calc.Calc_Impact_SingleValue((BACalculation.SuppStd)standard,
+                    value_Impact_calc.Calc_Impact_SingleValue(standard,
                                 (BACalculation.Impact_SingleVal)index, VR, T0, Bandwidth, rubberHammerOnOff, Floor,
-                                Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                                Difram, DifFold1, iS, iE, RI, refCurve,
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP2"].SetValue(ST);
 
                     index = (int)setupParameters["SelectedReductionRatingParameterVP3"].Value;
-                    value_Impact_calc.Calc_Impact_SingleValue((BACalculation.SuppStd)standard,
+                    value_Impact_calc.Calc_Impact_SingleValue(standard,
                                 (BACalculation.Impact_SingleVal)index, VR, T0, Bandwidth, rubberHammerOnOff, Floor,
-                                Difram, DifFold1, (short)iS, (short)iE, RI, refCurve,
+                                Difram, DifFold1, iS, iE, RI, refCurve,
                                 out SPL, out ST_a, out ST, out RST, out DiffStat, out dummy);
                     outputParameters["ReductionRatingVP3"].SetValue(ST);
                     break;
@@ -614,7 +614,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Results are saved only outside template or project loading, so loading does not
             // write back the values it is restoring.
-            if (((IModel)model).IsLoadingTemplateOrProject == false && measurementsSupported)
+            if (model.IsLoadingTemplateOrProject == false && measurementsSupported)
             {
                 SaveReductionParameters();
             }
@@ -630,7 +630,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (standard != BACalculation.SuppStd.NEN2006 &&
                 standard != BACalculation.SuppStd.NEN)
             {
-                IParameter reductionIncrementParam = ((IModel)model).SetupParameters["ReferenceCurveIncrement"];
+                IParameter reductionIncrementParam = model.SetupParameters["ReferenceCurveIncrement"];
                 switch ((ReferenceCurveIncrement)reductionIncrementParam.Value)
                 {
                     case ReferenceCurveIncrement.OneTenthDB:

@@ -580,7 +580,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // simultaneous measurement it keeps its current state.
                                 if ((SimmultaneousSeparate)setupParameters[SetupDefinition.MeasL1andL2].Value != SimmultaneousSeparate.Simultaneously)
                                 {
-                                    ((IParameter)setupParameters[SetupDefinition.L1Input]).Enabled = true;
+                                    setupParameters[SetupDefinition.L1Input].Enabled = true;
                                 }
 
                                 break;
@@ -604,7 +604,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 setupParameters[SetupDefinition.GeneratorTypeBAL].Value = GeneratorType.External;
                                 setupParameters[SetupDefinition.GeneratorTypeBAL].Enabled = false;
                                 setupParameters[SetupDefinition.NoOfL1PerSource].Enabled = false;
-                                ((IParameter)setupParameters[SetupDefinition.L1Input]).Enabled = false;
+                                setupParameters[SetupDefinition.L1Input].Enabled = false;
                                 break;
                         }
                     }
@@ -821,9 +821,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     this.doResultCalculations = false;
                     // defaultRatingParameter holds indexes into ratingParameters and needs at
                     // least three entries. Each index must be less than ratingParameters.Length.
-                    setupParameters[SetupDefinition.SelectedReductionRatingParameterVP1].Value = ratingParameters[(int)defaultRatingParameter[0]];
-                    setupParameters[SetupDefinition.SelectedReductionRatingParameterVP2].Value = ratingParameters[(int)defaultRatingParameter[1]];
-                    setupParameters[SetupDefinition.SelectedReductionRatingParameterVP3].Value = ratingParameters[(int)defaultRatingParameter[2]];
+                    setupParameters[SetupDefinition.SelectedReductionRatingParameterVP1].Value = ratingParameters[defaultRatingParameter[0]];
+                    setupParameters[SetupDefinition.SelectedReductionRatingParameterVP2].Value = ratingParameters[defaultRatingParameter[1]];
+                    setupParameters[SetupDefinition.SelectedReductionRatingParameterVP3].Value = ratingParameters[defaultRatingParameter[2]];
                     this.doResultCalculations = doResultCalc;
 
                     ResultCalculations();

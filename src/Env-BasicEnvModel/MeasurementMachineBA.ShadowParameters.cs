@@ -25,7 +25,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             IParameter parameter = sender as IParameter;
-            IPersistentDataFunctionProject project = (((IModel)model).SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
+            IPersistentDataFunctionProject project = (model.SetupParameters["WorkingProject"].Value as IPersistentDataFunctionProject);
             // Without a working project there is no storage folder to write into, so this is
             // treated as a program error.
             if (project == null)
@@ -85,8 +85,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IStorageFolder folder;
             if (roomAverage)
             {
-                file = ((IPersistentDataAnnotationContainer)project.Functions[md.function.ToString()]).StorageFolder.GetRecording("Data");
-                folder = ((IPersistentDataAnnotationContainer)project.Functions[md.function.ToString()]).StorageFolder;
+                file = project.Functions[md.function.ToString()].StorageFolder.GetRecording("Data");
+                folder = project.Functions[md.function.ToString()].StorageFolder;
 
                 ((BAModel)templateModel).FunctionRoomAverageParameters(md.function, parametersRO);
                 ((BAModel)templateModel).CreateParametersClone(parametersRO, parameters);
@@ -95,8 +95,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 String relationName = RelationSelectorParameter.ValueString;
-                file = ((IPersistentDataAnnotationContainer)project.Functions[md.function.ToString()].Relations[relationName]).StorageFolder.GetRecording("Data");
-                folder = ((IPersistentDataAnnotationContainer)project.Functions[md.function.ToString()].Relations[relationName]).StorageFolder;
+                file = project.Functions[md.function.ToString()].Relations[relationName].StorageFolder.GetRecording("Data");
+                folder = project.Functions[md.function.ToString()].Relations[relationName].StorageFolder;
 
                 ((BAModel)templateModel).FunctionSaveParameters(md.function, parametersRO);
                 ((BAModel)templateModel).CreateParametersClone(parametersRO, parameters);
@@ -490,20 +490,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (measurementsSupported)
             {
-                TInput family = (TInput)((IModel)model).GetCurrentTransducer(TChannels.Ch1).Family;
-                TInput family2 = (TInput)((IModel)model).GetCurrentTransducer(TChannels.Ch2).Family;
+                TInput family = (TInput)model.GetCurrentTransducer(TChannels.Ch1).Family;
+                TInput family2 = (TInput)model.GetCurrentTransducer(TChannels.Ch2).Family;
 
                 // The collection is built once and reused; later calls only refresh the transducer
                 // family on the existing entries.
                 if (unitParameters == null)
                 {
                     unitParameters = new ParameterCollection();
-                    unitParameters.Add(((IModel)model).SetupParameters["MaxPeakRecordingLevel"]);
-                    unitParameters.Add(((IModel)model).SetupParameters["MaxInputLevel"]);
-                    unitParameters.Add(((IModel)model).SetupParameters["MaxPeakRecordingLevel" + Application.Model.ChannelName(TChannels.Ch2)]);
-                    unitParameters.Add(((IModel)model).SetupParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.Ch2)]);
-                    unitParameters.Add(((IModel)model).OutputParameters["LCZF"]);
-                    IParameter TSF_ExposureParameter = ((IModel)model).OutputParameters["LCZF-Ch2"];
+                    unitParameters.Add(model.SetupParameters["MaxPeakRecordingLevel"]);
+                    unitParameters.Add(model.SetupParameters["MaxInputLevel"]);
+                    unitParameters.Add(model.SetupParameters["MaxPeakRecordingLevel" + Application.Model.ChannelName(TChannels.Ch2)]);
+                    unitParameters.Add(model.SetupParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.Ch2)]);
+                    unitParameters.Add(model.OutputParameters["LCZF"]);
+                    IParameter TSF_ExposureParameter = model.OutputParameters["LCZF-Ch2"];
                     // The second channel level output may not exist in this model, so it is added
                     // only when found.
                     if (TSF_ExposureParameter != null) { unitParameters.Add(TSF_ExposureParameter); };
@@ -557,7 +557,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // The output level parameters are handled separately from the setup ones of the
                 // same name and get the family of their channel directly.
-                IParameter parameter1 = ((IModel)model).OutputParameters["MaxInputLevel"];
+                IParameter parameter1 = model.OutputParameters["MaxInputLevel"];
                 if (parameter1.Unit != null)
                 {
                     if (parameter1.Unit.UserObject == null) { parameter1.Unit.UserObject = new UnitUserObjectForUnitConversion(); };
@@ -582,7 +582,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         ((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.SI;
                     }
                 }
-                parameter1 = ((IModel)model).OutputParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.Ch2)];
+                parameter1 = model.OutputParameters["MaxInputLevel" + Application.Model.ChannelName(TChannels.Ch2)];
                 if (parameter1.Unit != null)
                 {
                     if (parameter1.Unit.UserObject == null) { parameter1.Unit.UserObject = new UnitUserObjectForUnitConversion(); };

@@ -747,7 +747,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // This takes the first element of the domain as an explicit list and selects its first
             // value. The cast throws if the domain has another form.
             IValueDomainExplicitList vd = ( IValueDomainExplicitList )relationSelector.ValueDomain.Elements[0];
-            relationSelector.Value = ( ( object[] )vd.ListValues )[0];
+            relationSelector.Value = vd.ListValues[0];
 
             LoadRelationParametersAll();
 

@@ -122,10 +122,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public void SetCalibratorType()
         {
             Enter();
-            IPersistentDataTransducerDatabase td = ((IModel)model).PersistentData.TransducerDatabase;
+            IPersistentDataTransducerDatabase td = model.PersistentData.TransducerDatabase;
             IPersistentDataTransducer socket = null;
             String acCh = Model.ChannelName(TChannels.Ch1);
-            InputEnum input = (InputEnum)((IModel)model).SetupParameters["Input" + acCh].Value;
+            InputEnum input = (InputEnum)model.SetupParameters["Input" + acCh].Value;
             switch (input)
             {
                 case InputEnum.TopSocket: socket = td.GetTopSocketTransducer(TChannels.Ch1, true); break;
@@ -160,14 +160,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // Every model user is held busy while the recovered project's markers are
                 // repaired. The same users are released in a second loop.
-                for (int i = 0; i < ((IModel)model).ModelUsers.Count; i++) ((IModel)model).ModelUsers[i].WaitBusy(true); // nobody wants this event - we just want to clean the trace data        
-                ((IModel)model).SystemParameters["ProjectDirty"].SetValue(false);
+                for (int i = 0; i < model.ModelUsers.Count; i++) model.ModelUsers[i].WaitBusy(true); // nobody wants this event - we just want to clean the trace data        
+                model.SystemParameters["ProjectDirty"].SetValue(false);
                 templateModel.RepairMarkers();
-                for (int i = 0; i < ((IModel)model).ModelUsers.Count; i++) ((IModel)model).ModelUsers[i].WaitBusy(false);
+                for (int i = 0; i < model.ModelUsers.Count; i++) model.ModelUsers[i].WaitBusy(false);
             }
 
             // First check if meas is running. At a power outage in Pause mode nothing will happen.
-            bool measRun = ((IModel)model).Timers.TimerStart;
+            bool measRun = model.Timers.TimerStart;
 
             // Restart only when no timer-driven measurement is running. A measurement paused at
             // the power loss is left alone.
@@ -177,27 +177,27 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 bool autoProjectRestart = ConfigurationManager.AppSettings["RestartProjectAutomatic"].ToUpper() == "YES";
 
                 // Only logging templates whose last state was Run are restarted.
-                if (((IModel)model).CurrentUser.initialLastMeasState == States.Running &&
-                    (((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingCPB" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingSLM" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPB" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingSLM" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingSLMLight" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPBLight1_1" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPBLight1_3" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingSLM-M" ||
-                    ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPB-M1_3"))
+                if (model.CurrentUser.initialLastMeasState == States.Running &&
+                    (model.CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingCPB" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingSLM" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPB" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingSLM" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingSLMLight" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPBLight1_1" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPBLight1_3" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingSLM-M" ||
+                    model.CurrentUser.LastTemplate.TemplateTypeName == "LoggingCPB-M1_3"))
                 {
                     if (autoProjectRestart)
                     {
-                        for (int i = 0; i < ((IModel)model).ModelUsers.Count; i++)
-                            ((IModel)model).ModelUsers[i].WaitBusy(true);
+                        for (int i = 0; i < model.ModelUsers.Count; i++)
+                            model.ModelUsers[i].WaitBusy(true);
 
                         bool continueLogging = false;
                         // Continuous logging applies only to the Enhanced templates. All other
                         // logging templates always take the remaining-time path.
-                        if (((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingCPB" ||
-                            ((IModel)model).CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingSLM")
+                        if (model.CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingCPB" ||
+                            model.CurrentUser.LastTemplate.TemplateTypeName == "EnhancedLoggingSLM")
                         {
                             continueLogging = setupParameters["ContinuousLogging"].ValueBoolean;
                         }
@@ -230,10 +230,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 PauseContinue();
                             }
                         }
-                        ((IModel)model).CurrentUser.initialLastMeasState = States.Paused;
+                        model.CurrentUser.initialLastMeasState = States.Paused;
 
-                        for (int i = 0; i < ((IModel)model).ModelUsers.Count; i++)
-                            ((IModel)model).ModelUsers[i].WaitBusy(false);
+                        for (int i = 0; i < model.ModelUsers.Count; i++)
+                            model.ModelUsers[i].WaitBusy(false);
                     }
                 }
             }
@@ -328,12 +328,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ConfirmedChange.CurrentDevice:
                     if (IsMeasuring())
                     {
-                        String msg = ((IModel)model).Localization.GetString("GUI.Warning.NoDeviceChangeWhenMeasuring");
+                        String msg = model.Localization.GetString("GUI.Warning.NoDeviceChangeWhenMeasuring");
                         model.ShowMessage(msg, PopUpSeverity.Warning);
                         return false;
                     }
                     IPersistentDataProject project = null;
-                    IPersistentDataProject currProject = ((IModel)model).CurrentProject;
+                    IPersistentDataProject currProject = model.CurrentProject;
 
                     if (currProject != null)
                     {
@@ -349,7 +349,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ConfirmedChange.CurrentJob:
                     if (IsMeasuring())
                     {
-                        string msg = ((IModel)model).Localization.GetString("GUI.Warning.NoJobChangeWhenMeasuring");
+                        string msg = model.Localization.GetString("GUI.Warning.NoJobChangeWhenMeasuring");
                         model.ShowMessage(msg, PopUpSeverity.Warning);
                         return false;
                     }
@@ -361,7 +361,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ConfirmedChange.CurrentJobSameDevice:
 
                     IPersistentDataProject oldProjectSI = model.TemporaryProject;
-                    if (((IModel)model).CurrentProject != null)
+                    if (model.CurrentProject != null)
                     {
                         // Remove all temporary projects.
                         model.DeleteTemporaryProjects();
@@ -370,7 +370,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         oldProjectSI = model.TemporaryProject;
 
                         // Copy all sound recordings in the projhect to the new temporary project.
-                        foreach (IStorageNode node in ((IModel)model).CurrentProject.StorageFolder.Nodes)
+                        foreach (IStorageNode node in model.CurrentProject.StorageFolder.Nodes)
                         {
                             if (node.Type == StorageNodeType.Recording)
                             {
@@ -379,7 +379,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
 
                         // Remove device level annotations.
-                        IPersistentDataAnnotationCollection deviceAnnotations = ((IModel)model).CurrentDevice.AnnotationJob.Annotations;
+                        IPersistentDataAnnotationCollection deviceAnnotations = model.CurrentDevice.AnnotationJob.Annotations;
                         // Delete always the first item until the collection is empty, because
                         // deleting shifts the indexes.
                         while (deviceAnnotations.Count > 0)
@@ -388,19 +388,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
 
                         // Move all current project annotations to the device level.
-                        IPersistentDataAnnotationCollection projectAnnotations = ((IModel)model).CurrentProject.Annotations;
+                        IPersistentDataAnnotationCollection projectAnnotations = model.CurrentProject.Annotations;
                         // MoveTo removes the item from the project collection, so the loop always
                         // takes the first item.
                         while (projectAnnotations.Count > 0)
                         {
-                            projectAnnotations[0].MoveTo(((IModel)model).CurrentDevice.AnnotationJob);
+                            projectAnnotations[0].MoveTo(model.CurrentDevice.AnnotationJob);
                         }
 
                         // Copy the device level annotations to the project level.
-                        projectAnnotations = ((IModel)model).CurrentDevice.AnnotationJob.Annotations;
+                        projectAnnotations = model.CurrentDevice.AnnotationJob.Annotations;
                         for (int i = 0; i < projectAnnotations.Count; i++)
                         {
-                            projectAnnotations[i].CopyTo(((IModel)model).CurrentProject);
+                            projectAnnotations[i].CopyTo(model.CurrentProject);
                         }
                     }
 
@@ -412,7 +412,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         LoadSurfaceData(GetPath(oldProjectSI, true, true));
                     }
 
-                    ((IModel)model).CurrentProject = null;
+                    model.CurrentProject = null;
 
                     SetupParameterChanged(false);
 
@@ -448,13 +448,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // is allowed only when CantStore is true.
                     if (HasBeenMeasuringForLongPeriod())
                     {
-                        String msg = ((IModel)model).Localization.GetString("GUI.Warning.NoPowerOffWhenMeasuring");
+                        String msg = model.Localization.GetString("GUI.Warning.NoPowerOffWhenMeasuring");
                         model.ShowMessage(msg, PopUpSeverity.Warning);
                         return false;
                     }
                     else if (CantStore == false)
                     {
-                        String msg = ((IModel)model).Localization.GetString("GUI.Warning.NoPowerOffWhenUnsavedData");
+                        String msg = model.Localization.GetString("GUI.Warning.NoPowerOffWhenUnsavedData");
                         model.ShowMessage(msg, PopUpSeverity.Warning);
                         return false;
                     }
@@ -467,7 +467,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case ConfirmedChange.Save:
                     if (SetupChangeWarningNeeded() == true)
                     {
-                        String msg = ((IModel)model).Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
+                        String msg = model.Localization.GetString("GUI.Warning.NoChangeWhenUnsavedData");
                         model.ShowMessage(msg, PopUpSeverity.Warning, 5);
                         return false;
                     }
@@ -475,7 +475,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         Enter();
 
-                        if (((IModel)model).CurrentProject != null)
+                        if (model.CurrentProject != null)
                         {
                             if (change == ConfirmedChange.Project ||
                                 change == ConfirmedChange.Template)
@@ -506,7 +506,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 msgKey = "GUI.Warning.NoTimeZoneChangeWhenMeasuring";
                                 break;
                         }
-                        string msg = ((IModel)model).Localization.GetString(msgKey);
+                        string msg = model.Localization.GetString(msgKey);
                         model.ShowMessage(msg, PopUpSeverity.Warning);
                         return false;
                     }
@@ -535,7 +535,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // the change is checked like any setup change.
                         if (TotalSurface.CurrentSurface.SegmentRecordings > 0)
                         {
-                            String msg = ((IModel)model).Localization.GetString("GUI.Warning.SegmentsMeasured");
+                            String msg = model.Localization.GetString("GUI.Warning.SegmentsMeasured");
                             model.ShowMessage(msg, PopUpSeverity.Warning);
                             return false;
                         }
@@ -551,7 +551,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         if (TotalSurface.AnyData() == true)
                         {
-                            String msg = ((IModel)model).Localization.GetString("GUI.Warning.SegmentsMeasured");
+                            String msg = model.Localization.GetString("GUI.Warning.SegmentsMeasured");
                             model.ShowMessage(msg, PopUpSeverity.Warning);
                             return false;
                         }
@@ -603,7 +603,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 stopMeasurement = true;
 
-                String msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
+                String msg = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
                 PopUpAnswer ans = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
 
                 if (ans == PopUpAnswer.Cancel)
@@ -641,7 +641,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (SetupChangeWarningNeeded() == true)
             {
-                string msg = ((IModel)model).Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
+                string msg = model.Localization.GetString("GUI.Warning.ResetCurrentMeasurement");
                 PopUpAnswer ans = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
                 if (ans == PopUpAnswer.Cancel)
                 {
@@ -651,7 +651,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 Enter();
-                if (((IModel)model).CurrentProject != null)
+                if (model.CurrentProject != null)
                 {
                     if (change == ConfirmedChange.Project ||
                         change == ConfirmedChange.Template)
@@ -689,11 +689,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (measurementsSupported)
             {
-                if (((IModel)model).CurrentProject != null)
+                if (model.CurrentProject != null)
                 {
                     // The setup is written to the project only when the project was made with the
                     // same template.
-                    if (((IModel)model).CurrentProject.TemplateTypeName == templateModel.TemplateTypeName)
+                    if (model.CurrentProject.TemplateTypeName == templateModel.TemplateTypeName)
                     {
                         SaveSetupToProject(false);
 
@@ -713,8 +713,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected void SaveSetupToProject(bool finalChangesMade)
         {
             if (measurementsSupported &&
-                ((IModel)model).CurrentProject != null &&
-                ((IModel)model).IsLoadingTemplateOrProject == false)
+                model.CurrentProject != null &&
+                model.IsLoadingTemplateOrProject == false)
             {
                 if (finalChangesMade == true)
                 {
@@ -724,7 +724,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 if (awaitChangesToSetup == 0)
                 {
-                    templateModel.SaveSetup(((IModel)model).CurrentProject.StorageFolder, false);
+                    templateModel.SaveSetup(model.CurrentProject.StorageFolder, false);
                 }
             }
             else
@@ -747,17 +747,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     case ChannelUsed.Channel1:
                     case ChannelUsed.Channel2:
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = false;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+                        model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = false;
+                        model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
                         break;
                     
                     // For both channels the range settings are enabled. For a single channel they
                     // are disabled.
                     case ChannelUsed.BothChannels:
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = false;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = true;
-                        ((IModel)model).SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+                        model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = false;
+                        model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+                        model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch1)].Enabled = true;
+                        model.SetupParameters["RangeSetting" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
                         break;
                 }
 
@@ -904,7 +904,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                autoStore = (AutoSave)((IModel)model).SetupParameters["AutoSave"].Value == AutoSave.on;
+                autoStore = (AutoSave)model.SetupParameters["AutoSave"].Value == AutoSave.on;
                 if (TotalSurface.CurrentSurface != null)
                 {
                     TotalSurface.CurrentSurface.State = SegmentState.Paused;

@@ -170,7 +170,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     break;
                                 }
 
-                                if ((DoubleWhat)DoubleWhat.Columns == (DoubleWhat)setupParameters["DoubleNoOf"].Value)
+                                if (DoubleWhat.Columns == (DoubleWhat)setupParameters["DoubleNoOf"].Value)
                                 {
                                     // A doubled column count may not exceed 14, so 7 columns are
                                     // accepted and 8 are refused.
@@ -767,11 +767,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         // Setting ChangingSurfaceSurface to true keeps the rows, columns and
                         // height after-change handlers from resizing surfaces while the surface
                         // set is being replaced. It is reset to false after the rebuild.
-                        if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
+                        if (false == model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                         {
-                            ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean = true;
+                            model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean = true;
 
-                            SIStandard standard = (SIStandard)((IModel)model).SetupParameters["Standard"].Value;
+                            SIStandard standard = (SIStandard)model.SetupParameters["Standard"].Value;
                             // Removes every surface from the highest number down to 1 before the
                             // new layout is built.
                             int count = TotalSurface.NumberOfSurfaces;
@@ -785,7 +785,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 // The label is the localized plane text with the number 1
                                 // appended.
                                 string planeString =
-                                    ((IModel)model).Localization.GetString("GUI.SI.Plane") + 1;
+                                    model.Localization.GetString("GUI.SI.Plane") + 1;
                                 if (SIStandard.ANSIs12_2 != standard)
                                 {
                                     TotalSurface.AddSurface(1, planeString);
@@ -811,19 +811,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         switch (i)
                                         {
                                             case 0:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Front");
+                                                planeString = model.Localization.GetString("GUI.SI.Front");
                                                 break;
                                             case 1:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Left");
+                                                planeString = model.Localization.GetString("GUI.SI.Left");
                                                 break;
                                             case 2:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Back");
+                                                planeString = model.Localization.GetString("GUI.SI.Back");
                                                 break;
                                             case 3:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Right");
+                                                planeString = model.Localization.GetString("GUI.SI.Right");
                                                 break;
                                             case 4:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Top");
+                                                planeString = model.Localization.GetString("GUI.SI.Top");
                                                 break;
                                         } //  switch
                                         TotalSurface.AddSurface(i + 1, planeString);
@@ -839,19 +839,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         switch (i)
                                         {
                                             case 1:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Front");
+                                                planeString = model.Localization.GetString("GUI.SI.Front");
                                                 break;
                                             case 3:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Left");
+                                                planeString = model.Localization.GetString("GUI.SI.Left");
                                                 break;
                                             case 5:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Back");
+                                                planeString = model.Localization.GetString("GUI.SI.Back");
                                                 break;
                                             case 7:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Right");
+                                                planeString = model.Localization.GetString("GUI.SI.Right");
                                                 break;
                                             case 9:
-                                                planeString = ((IModel)model).Localization.GetString("GUI.SI.Top");
+                                                planeString = model.Localization.GetString("GUI.SI.Top");
                                                 break;
                                         } //  switch
                                         TotalSurface.AddSurfaces(i, planeString);
@@ -866,9 +866,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             TotalSurface.Save();
                             TotalSurface.LoadData();
 
-                            ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean = false;
+                            model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean = false;
                         }
-                        ((IModel)model).SetupParameters["NumberOfSurfaces"].Enabled =
+                        model.SetupParameters["NumberOfSurfaces"].Enabled =
                             (TotalSurfaceType)parameter.Value == TotalSurfaceType.Custom;
 
                         ActionsAfterChange();
@@ -920,7 +920,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             // While a rebuild is in progress, the surface is not resized.
                             // SegmentHeight is still refreshed from the surface.
-                            if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
+                            if (false == model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                             {
                                 IGridCoordinates cursor = currentSurface.CurrentSegment;
                                 // The cursor is parked at 0,0 before resizing so that it never
@@ -977,7 +977,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (0 == DontStopStartMeasurement)
                         {
                             ActionsAfterChange();
-                            if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean &&
+                            if (false == model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean &&
                                 null != model.CurrentProject &&
                                 null != currentSurface)
                             {
@@ -1034,7 +1034,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 
                             // Resizing is skipped during a surface rebuild, as for rows.
-                            if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
+                            if (false == model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                             {
                                 IGridCoordinates cursor = currentSurface.CurrentSegment;
                                 // The cursor is parked at 0,0 while the column count changes, and
@@ -1056,7 +1056,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     twin.CurrentSegment = zero;
 
                                     //  rows or columns have been doubled.
-                                    if ((DoubleWhat)DoubleWhat.Columns == (DoubleWhat)setupParameters["DoubleNoOf"].Value)
+                                    if (DoubleWhat.Columns == (DoubleWhat)setupParameters["DoubleNoOf"].Value)
                                     {
                                         // The twin has twice the columns when columns are doubled.
                                         // For example, 6 columns give the twin 12.
@@ -1082,7 +1082,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (0 == DontStopStartMeasurement)
                         {
                             ActionsAfterChange();
-                            if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean &&
+                            if (false == model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean &&
                                 null != model.CurrentProject &&  
                                 null != currentSurface)
                             {
@@ -1189,7 +1189,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             bool isANSI = (SIStandard)setupParameters["Standard"].Value == SIStandard.ANSIs12_2;
                             float newDim = parameter.ValueSingle;
 
-                            if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
+                            if (false == model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                             {
                                 currentSurface.SurfaceHeight = newDim;
                                 currentSurface.SaveSurfaceInfo();
@@ -1278,7 +1278,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (0 == DontStopStartMeasurement)
                         {
                             ActionsAfterChange();
-                            if (false == ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean &&
+                            if (false == model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean &&
                                 null != model.CurrentProject &&  
                                 null != currentSurface)
                             {
@@ -1350,7 +1350,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             prePause = true;
                             if (null != TotalSurface && null != TotalSurface.CurrentSurface)
                             {
-                                prevState = TotalSurface.CurrentSurface.SegmentInfo(((IModel)model).SetupParameters["GridCursor"].ValueInt32).State;
+                                prevState = TotalSurface.CurrentSurface.SegmentInfo(model.SetupParameters["GridCursor"].ValueInt32).State;
                             }
                         }
 
@@ -1359,8 +1359,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         setupParameters["GridCursor"].Value = 0;
                         // The earlier ChangingSurfaceSurface value is kept and restored at the
                         // end, so nested switches during a rebuild do not clear the flag early.
-                        bool wasChanging = ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean;
-                        ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean = true;
+                        bool wasChanging = model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean;
+                        model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean = true;
 
                         int newVal = parameter.ValueInt32;
                         // Only internal and initial changes actually select, save and load the new
@@ -1418,7 +1418,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             }
                         }
 
-                        ((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean = wasChanging;
+                        model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean = wasChanging;
                         if ((int)ParameterChange.Value == (int)eventArgs.Part)
                         {
                             systemParameters["TemplateDirty"].SetValue(true);

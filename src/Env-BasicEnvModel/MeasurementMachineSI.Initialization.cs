@@ -36,9 +36,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
 
             if ((SIStandard)setupParameters["Standard"].Value == SIStandard.ANSIs12_2 &&
-                !((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
+                !model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
             {
-                string message = ((IModel)model).Localization.GetString("GUI.Warning.SegmentsMeasured");
+                string message = model.Localization.GetString("GUI.Warning.SegmentsMeasured");
 
                 if (ConfirmChange(ConfirmedChange.Setup))
                 {
@@ -66,12 +66,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         if (doubleWhat == DoubleWhat.Columns &&
                             14 < 2 * outerSurface.Columns)
                         {
-                            message = ((IModel)model).Localization.GetString("GUI.Warning.TooManyCols");
+                            message = model.Localization.GetString("GUI.Warning.TooManyCols");
                         }
                         else if (doubleWhat == DoubleWhat.Rows &&
                             14 < 2 * outerSurface.Rows)
                         {
-                            message = ((IModel)model).Localization.GetString("GUI.Warning.TooManyRows");
+                            message = model.Localization.GetString("GUI.Warning.TooManyRows");
                         }
                         else
                         {// command ok
@@ -102,13 +102,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         *****************************************************************************/
         public override void PauseContinue()
         {
-            IPersistentDataTransducer transducerLeft = ((IModel)model).GetCurrentTransducer(TChannels.Ch1);
-            IPersistentDataTransducer transducerRight = ((IModel)model).GetCurrentTransducer(TChannels.Ch2);
+            IPersistentDataTransducer transducerLeft = model.GetCurrentTransducer(TChannels.Ch1);
+            IPersistentDataTransducer transducerRight = model.GetCurrentTransducer(TChannels.Ch2);
             // A measurement cannot be started or continued unless the left and right transducers
             // form a probe. The user is informed and nothing changes.
             if (!Model.IsProbe(transducerLeft, transducerRight))
             {
-                model.QueryUser(((IModel)model).Localization.GetString("GUI.SelectMicrophonePairBeforeStartMeasurement"),
+                model.QueryUser(model.Localization.GetString("GUI.SelectMicrophonePairBeforeStartMeasurement"),
                    PopUpButtons.Ok, PopUpSeverity.Information);
                 return;
             }
@@ -138,9 +138,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (slowDisplayBuffer.ElapsedTime == 0)
                     templateModel.PostProcessingResumeUpdate(false);
                 // Without a current template, one is saved before measuring starts.
-                if (((IModel)model).CurrentTemplate == null)
+                if (model.CurrentTemplate == null)
                 {
-                    ((IModel)model).Commands["SaveTemplate"].Execute();
+                    model.Commands["SaveTemplate"].Execute();
                 }
             }
             stateMachine.DoTransition(SIStateMachine.StateTransitions.PauseContinue);
@@ -213,12 +213,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     name = "LCZF-Ch2";
 
 
-                ((IModel)model).Localization.RemoveAutoLocalization(output.Parameter,
+                model.Localization.RemoveAutoLocalization(output.Parameter,
                     ((BasicEnvUserObject)((UserObject)output.Parameter.UserObject).SpecificUserObject).BaseLocalName);
 
                 ((BasicEnvUserObject)((UserObject)output.Parameter.UserObject).SpecificUserObject).BaseLocalName = name;
 
-                ((IModel)model).Localization.Localize(output.Parameter, name);
+                model.Localization.Localize(output.Parameter, name);
             }
         }
         #endregion
@@ -303,7 +303,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     leqDisplay.SIScanAveragerInputs = siScanAverager.Outputs;
                     // The time remaining is read from the common frontend output set, which needs
                     // a cast from OutputsSI.
-                    leqDisplay.TimeRemainingInput = ((FrontendOutputs)outputs).TimeRemainingOutput;
+                    leqDisplay.TimeRemainingInput = outputs.TimeRemainingOutput;
 
                     //									 leqSignalOutputs[0], short time averaging Inst values for bar graphs and running spectrum
                     instDisplay.LInstBarGraphInputCh1 = outputs.LInstOutput[0];
@@ -369,7 +369,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                                           AUXOutputType.Generator,
                                                           AUXOutputType.IntensityZWeighted
                                                      };
-            ((IModel)model).Localization.Localize(auxOutput, auxOutput.Name);
+            model.Localization.Localize(auxOutput, auxOutput.Name);
         }
         #endregion //SI_Ajusting
 

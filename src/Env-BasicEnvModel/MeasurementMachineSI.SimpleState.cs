@@ -115,9 +115,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 Init = true;
                 ((SIModel)templateModel).UpdateNumberOfSurfacesDomain(noOfSurfaces);
                 Init = temp;
-                IParameter parSurfaceNames = ((IModel)this.model).SetupParameters["SurfaceNames"];
+                IParameter parSurfaceNames = this.model.SetupParameters["SurfaceNames"];
                 ((IValueDomainExplicitList)parSurfaceNames.ValueDomain.Elements[0]).ListValues = names;
-                IParameter parSurface = ((IModel)this.model).SetupParameters["SurfaceNumber"];
+                IParameter parSurface = this.model.SetupParameters["SurfaceNumber"];
                 // Assigning the same value would not count as a change, so the after-change
                 // handler would not run. When the number is unchanged, the handler is called
                 // directly instead, so the surface data still follows the new names and domain.

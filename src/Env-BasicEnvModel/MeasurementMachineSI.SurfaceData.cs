@@ -404,7 +404,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // surfaceNumber is 1-based, so surface 1 takes list entry 0. The first element of the
             // value domain must be an explicit list whose values are an object array, or the casts
             // fail.
-            string currentName = (string)((object[])(surfaceNames.ValueDomain.Elements[0] as IValueDomainExplicitList).ListValues)[surfaceNumber - 1];
+            string currentName = (string)(surfaceNames.ValueDomain.Elements[0] as IValueDomainExplicitList).ListValues[surfaceNumber - 1];
             surfaceNames.ValueString = currentName;
             // SurfaceName holds only the base name from ANSISurfaceManager.GetBaseName, whatever
             // the standard.

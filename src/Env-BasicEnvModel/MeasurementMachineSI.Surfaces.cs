@@ -885,7 +885,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 case ParameterChange.Value:
                 case ParameterChange.Undefined:
-                    if (!Init && TotalSurface != null && !((IModel)model).SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
+                    if (!Init && TotalSurface != null && !model.SetupParameters["ChangingSurfaceSurface"].ValueBoolean)
                     {
                         int no = parameter.ValueInt32;
                         for (int i = oldNumberOfSurfaces; i > no; i--)

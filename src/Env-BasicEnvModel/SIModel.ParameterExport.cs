@@ -476,7 +476,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             newData = new short[axis.Count];
             // translate to direction 1 or -1
             for (int i = 0; i < newData.Length; i++)
-                newData[i] = (((((Int16)data[i + newData.Length]) & 0x1000) == 0) ?
+                newData[i] = (((data[i + newData.Length] & 0x1000) == 0) ?
                     ((short)1) : ((short)(-1)));
 
             directionParameter.Descriptors.Add(axis);

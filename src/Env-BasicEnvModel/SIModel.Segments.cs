@@ -478,11 +478,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 bool doubleRow = (DoubleWhat.Rows == sm2.DoubleRowsOrCols);
                 // Cursor positions pack the row into the upper 16 bits and the column into the
                 // lower 16; for example row 2, column 3 gives (2 << 16) + 3 = 131075.
-                int row = (int)(cursorPosition >> 16);
+                int row = cursorPosition >> 16;
                 // Shifting left by 16 and then arithmetic-shifting right by 16 keeps only the
                 // lower 16 bits, so 131075 gives column 3; a column with bit 15 set would come out
                 // negative.
-                int col = (int)(cursorPosition << 16) >> 16;
+                int col = (cursorPosition << 16) >> 16;
                 int cursor2;
 
                 // On an even-numbered surface each segment in the twin surface covers two segments
@@ -495,7 +495,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // halving below lands on the same twin segment.
                     if ((doubleRow) ? (0 == col % 2) : (0 == row % 2))
                     {
-                        cursor2 = (doubleRow) ? (int)((row << 16) + (col + 1)) : (int)(((row + 1) << 16) + col);
+                        cursor2 = (doubleRow) ? ((row << 16) + (col + 1)) : (((row + 1) << 16) + col);
                     }
                     else
                     {
@@ -508,22 +508,22 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             row--;
                         }
-                        cursor2 = (int)((row << 16) + col);
+                        cursor2 = (row << 16) + col;
                     }
 
                     sm.Exclude(cursor2, exclude, true);
 
                     // Integer halving maps both members of a pair to one twin index; for example
                     // columns 4 and 5 both map to column 2.
-                    cursor2 = (doubleRow) ? (int)((row << 16) + col / 2) : (int)((row / 2 << 16) + col);
+                    cursor2 = (doubleRow) ? ((row << 16) + col / 2) : ((row / 2 << 16) + col);
                     sm2.Exclude(cursor2, exclude, false);
                 }
                 else
                 {
                     // if odd (we exclude floor), exclude the segment opposite to passed in position
-                    cursor2 = (doubleRow) ? (int)((row << 16) + col * 2) : (int)(row * 2 << 16) + col;
+                    cursor2 = (doubleRow) ? ((row << 16) + col * 2) : (row * 2 << 16) + col;
                     sm2.Exclude(cursor2, exclude, false);
-                    cursor2 = (doubleRow) ? (int)((row << 16) + (col * 2 + 1)) : (int)((row * 2 + 1) << 16) + col;
+                    cursor2 = (doubleRow) ? ((row << 16) + (col * 2 + 1)) : ((row * 2 + 1) << 16) + col;
                     sm2.Exclude(cursor2, exclude, false);
                 }
             }

@@ -484,7 +484,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // The surfaces folder is built from the device path, then the setup's parent folder
                 // path, then "Surfaces\". For example, "D:" and "\Projects\P1" give
                 // "D:\Projects\P1\Surfaces\".
-                string path = ((IStorageNode)projectData.Setup).Device.DevicePath + ((IStorageNode)((IStorageNode)projectData.Setup).ParentFolder).FullPath + @"\Surfaces\";
+                string path = projectData.Setup.Device.DevicePath + projectData.Setup.ParentFolder.FullPath + @"\Surfaces\";
 
                 LoadNoSaveSetup(this.model, path, setupParameters, totalSurface);
             }

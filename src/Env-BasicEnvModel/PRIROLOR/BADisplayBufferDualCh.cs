@@ -306,12 +306,12 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
                         // Any existing frequency-weighting descriptor of the same category is
                         // removed before the new one is added, so each parameter holds at most one
                         // of them.
-                        IDescriptor D = (IDescriptor)output.Parameter.Descriptors[AxisDescriptor.DescriptorType, ((DataDescriptorBase)axisDescriptor).Category];
+                        IDescriptor D = output.Parameter.Descriptors[AxisDescriptor.DescriptorType, axisDescriptor.Category];
                         if (D != null)
                         {
                             output.Parameter.Descriptors.Remove(D);
                         }
-                        output.Parameter.Descriptors.Add((IDescriptor)axisDescriptor);
+                        output.Parameter.Descriptors.Add(axisDescriptor);
                     }
                 }
             }
