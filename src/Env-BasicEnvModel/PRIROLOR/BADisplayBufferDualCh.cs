@@ -681,15 +681,15 @@ namespace PRIROLOR . BasicEnv . Application . BasicEnv
             get
             {
                 criticalSectionElapsedTime.Enter();
-                long f1 = elapsedTime;
-                long f2 = elapsedTimeCh2;
+                long elapsedCh1 = elapsedTime;
+                long elapsedCh2 = elapsedTimeCh2;
                 criticalSectionElapsedTime.Leave();
                 // In dual-channel RTDecay mode the larger of the two channel times is reported, so
                 // the display shows the longer-running channel. Example: 4000 ms and 6000 ms give
                 // 6000.
-                if (dualChT2 && f2 > f1)
-                    return f2;
-                return f1;
+                if (dualChT2 && elapsedCh2 > elapsedCh1)
+                    return elapsedCh2;
+                return elapsedCh1;
             }
         }
         #endregion

@@ -46,12 +46,12 @@ namespace PRIROLOR.BasicEnv.Application
                     // not a bool.
                     if ((bool)model.SystemParameters["DailyNotificationAlarm"].Value)
                     {
-                        long l1, l2;
-                        l1 = parameter.ValueDateTime.TimeOfDay.Ticks;
-                        l2 = model.SystemParameters["DailyNotificationAlarmTime"].ValueTimeSpan.Ticks;
+                        long clockTicks, alarmTicks;
+                        clockTicks = parameter.ValueDateTime.TimeOfDay.Ticks;
+                        alarmTicks = model.SystemParameters["DailyNotificationAlarmTime"].ValueTimeSpan.Ticks;
                         // This is an exact tick match, so a clock update that skips the exact
                         // alarm instant, including sub-second ticks, never fires.
-                        if (l1 == l2)
+                        if (clockTicks == alarmTicks)
                         {
                             // text message
                             this.Text = model.Localization.GetString("NotificationMsg." +
