@@ -379,7 +379,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				weatherHandler	= ((MeasurementMachineNMT)measurementMachine).WeatherHandler;
 			
 			running 		= false;
-			frequencyWeighting	= (FreqWeight)0;
+			frequencyWeighting	= FreqWeight.A;
 			frequencyWeighting	= FreqWeight.C;
 			timeWeighting	= 0;
             WeightingIndex();

@@ -474,124 +474,124 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACeq-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Leq, 0, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
                 EParameterGroup.Leq, EDisplayType.BroadBandSlow, "LACeq", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZeq-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Leq, 1, 0, AnalysisType.BroadBand, DetectorType.Leq, EParameterType.eq,
                 EParameterGroup.Leq, EDisplayType.BroadBandSlow, "LCZeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACZpeak-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Lpeak, 0, 0, AnalysisType.BroadBand, DetectorType.Peak, EParameterType.pkmax,
                 EParameterGroup.Lpeak, EDisplayType.BroadBandSlow, "LACZpeak", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACFmin-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Lmin, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.minmin,
                 EParameterGroup.Lmin, EDisplayType.BroadBandSlow, "LACFmin", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZFmin-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Lmin, 3, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.minmin,
                 EParameterGroup.Lmin, EDisplayType.BroadBandSlow, "LCZFmin", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACFmax-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Lmax, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.maxmax,
                 EParameterGroup.Lmax, EDisplayType.BroadBandSlow, "LACFmax", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZFmax-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Lmax, 3, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.maxmax,
                 EParameterGroup.Lmax, EDisplayType.BroadBandSlow, "LCZFmax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LACIeq-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.LIeq, 0, 0, AnalysisType.BroadBand, DetectorType.ILeq, EParameterType.Im,
                 EParameterGroup.Special, EDisplayType.BroadBandSlow, "LACIeq", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LCZIeq-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.LIeq, 1, 0, AnalysisType.BroadBand, DetectorType.ILeq, EParameterType.Im,
                 EParameterGroup.Special, EDisplayType.BroadBandSlow, "LCZIeq", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "LAFTeq-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.LTeq, 0, 0, AnalysisType.BroadBand, DetectorType.Fast, EParameterType.Tm5,
                 EParameterGroup.Special, EDisplayType.BroadBandSlow, "LAFTeq", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "OLpct-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.OLPct, 0, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.Other, EParameterGroup.HouseKeeping, EDisplayType.BroadBandSlow, "OLpct", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindDirectionAverage-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 0, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "WindDirectionAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindDirectionMin-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 1, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "WindDirectionMin", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindDirectionMax-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 2, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "WindDirectionMax", null, null, 1, measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindSpeedAverage-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 3, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "WindSpeedAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindSpeedMin-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 4, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "WindSpeedMin", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "WindSpeedMax-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 5, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "WindSpeedMax", measurementsSupported, TChannels.Ch1));
 
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "TemperatureAverage-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 6, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "TemperatureAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "HumidityAverage-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 7, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "HumidityAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "PressureAverage-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 8, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "PressureAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
             measurementOutputs.Add(new MeasurementOutput(outputParameters,
                 "RainGaugeAverage-Group", null,
-                (OutputParameterGroupIndex)0,
+                OutputParameterGroupIndex.Total,
                 (int)MeasurementInputSelector.Weather, 9, 0, AnalysisType.BroadBand,
                 DetectorType.None, EParameterType.None,
                 EParameterGroup.Weather, EDisplayType.Weather, "RainGaugeAverage", null, null, 1, measurementsSupported, TChannels.Ch1));
