@@ -507,10 +507,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 	public class LoggingDisplayStateMachine : StateMachine
 	{
 		/// <summary>
-		/// m is invoked directly by every transition action, so at least one LoggingDisplayControl
-		/// handler must be attached before any transition runs.
+		/// loggingDisplayControl is invoked directly by every transition action, so at least one
+		/// LoggingDisplayControl handler must be attached before any transition runs.
 		/// </summary>
-		private LoggingDisplayTransitionEventHandler m;
+		private LoggingDisplayTransitionEventHandler loggingDisplayControl;
 
 		/// <summary>
 		/// create a new instance
@@ -609,7 +609,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.Start);
 			// The output is delivered synchronously on the caller's thread while the lock is still
 			// held.
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -618,7 +618,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoReset()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.Reset);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -627,7 +627,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoRunningResetLogging()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.RunningResetLogging);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -636,7 +636,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoRunningResetTotalPeriod()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.RunningResetTotalPeriod);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -645,7 +645,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoPauseResetLogging()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.PauseResetLogging);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -654,7 +654,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoPauseResetTotalPeriod()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.PauseResetTotalPeriod);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -663,7 +663,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoPauseWithoutDataContinue()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.PauseWithoutDataContinue);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -672,7 +672,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoPauseSave()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.PauseSave);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -681,7 +681,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private void DoPauseWithoutDataSave()
 		{
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.PauseWithoutDataSave);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -691,7 +691,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// Handlers are notified even for no-op transitions, with the Nothing output.
 			LoggingDisplayTransitionArgs args = new LoggingDisplayTransitionArgs(LoggingDisplayStateOutputs.Nothing);
-			m(this, args);
+			loggingDisplayControl(this, args);
 		}
 
 		/// <summary>
@@ -701,9 +701,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		{
 			// Synchronized accessors lock on this, the same object used by DoTransition.
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { m += value; }
+			add { loggingDisplayControl += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { m -= value; }
+			remove { loggingDisplayControl -= value; }
 		}
 
 		/// <summary>
