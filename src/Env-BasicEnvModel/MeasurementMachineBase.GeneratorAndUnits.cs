@@ -719,19 +719,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The conversion user object hangs on the unit instance. It is read before the unit is
             // replaced and then attached to the new unit, so the conversion context carries over
             // to the new unit.
-            object obj;
-            obj = outputMaxInputLevel.UnitOutput.UserObject;
+            object userObject;
+            userObject = outputMaxInputLevel.UnitOutput.UserObject;
             outputMaxInputLevel.UnitOutput = unit;
-            outputMaxInputLevel.UnitOutput.UserObject = obj;
-            obj = setupMaxInputLevel.UnitOutput.UserObject;
+            outputMaxInputLevel.UnitOutput.UserObject = userObject;
+            userObject = setupMaxInputLevel.UnitOutput.UserObject;
             setupMaxInputLevel.UnitOutput = unit;
-            setupMaxInputLevel.UnitOutput.UserObject = obj;
+            setupMaxInputLevel.UnitOutput.UserObject = userObject;
             // only fft handles acceleration
             if (this.templateModel.TemplateModelType == BasicEnvTemplateModel.FFT)
             {
-                obj = setupMaxPeakRecording.UnitOutput.UserObject;
+                userObject = setupMaxPeakRecording.UnitOutput.UserObject;
                 setupMaxPeakRecording.UnitOutput = unit;
-                setupMaxPeakRecording.UnitOutput.UserObject = obj;
+                setupMaxPeakRecording.UnitOutput.UserObject = userObject;
             }            
             
         }

@@ -394,12 +394,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         public virtual bool SameTransducerUsedForBothChannels {
             get {
                 string transducerIdA = model.SystemParameters["TransducerId" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch1)].ValueString;
-                string transducerIDick = model.SystemParameters["TransducerId" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].ValueString;
+                string transducerIdB = model.SystemParameters["TransducerId" + PRIROLOR.BasicEnv.Application.Model.ChannelName(TChannels.Ch2)].ValueString;
                 ChannelUsed channel = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
                 // Reports true only for the Building instrument type with the same transducer ID
                 // on both channels, and then only while calibrating or when both channels are
                 // measured.
-                if ((model.InstrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2270) && (transducerIdA == transducerIDick)) {
+                if ((model.InstrumentType == PRIROLOR.BasicEnv.Application.InstrumentTypes.Type2270) && (transducerIdA == transducerIdB)) {
                     if (calibration.CalibrationActive) {
                         return true;
                     }

@@ -2130,16 +2130,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 case Application.ConfirmedChange.TimeZone:
                     if (HasBeenMeasuringForLongPeriod())
                     {
-                        string text1 = "";
+                        string warningKey = "";
 
                         switch (change)
                         {
-                            case Application.ConfirmedChange.DateTime: text1 = "GUI.Warning.NoDateTimeChangeWhenMeasuring"; break;
-                            case Application.ConfirmedChange.TimeZone: text1 = "GUI.Warning.NoTimeZoneChangeWhenMeasuring"; break;
+                            case Application.ConfirmedChange.DateTime: warningKey = "GUI.Warning.NoDateTimeChangeWhenMeasuring"; break;
+                            case Application.ConfirmedChange.TimeZone: warningKey = "GUI.Warning.NoTimeZoneChangeWhenMeasuring"; break;
                         }
 
-                        string text2 = model.Localization.GetString(text1);
-                        model.ShowMessage(text2, Application.PopUpSeverity.Error);
+                        string warningText = model.Localization.GetString(warningKey);
+                        model.ShowMessage(warningText, Application.PopUpSeverity.Error);
                         return false;
                     }
 
@@ -2942,11 +2942,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (succeeded)
                 {
                     IParameter parameter = model.SystemParameters["CalibrationDeviationFromInitial" + channelName];
-                    string text1 = (parameter.UnitOutput != null && parameter.UnitOutput.UnitText != null) ?
+                    string deviationUnit = (parameter.UnitOutput != null && parameter.UnitOutput.UnitText != null) ?
                                         " " + parameter.UnitOutput.UnitText : "";
 
                     IParameter parameter2 = model.SystemParameters["CalibrationSensitivity" + channelName];
-                    string text4 = (parameter2.UnitOutput != null && parameter2.UnitOutput.UnitText != null) ?
+                    string sensitivityUnit = (parameter2.UnitOutput != null && parameter2.UnitOutput.UnitText != null) ?
                                         " " + parameter2.UnitOutput.UnitText : "";
 
                     string question = string.Empty;
@@ -2970,14 +2970,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     sensitivityParameter.SetValue(newSensitivity);
 
                     question = string.Format(CultureInfo.InvariantCulture, model.Localization.GetString("GUI.Calibration.NewSensitivity"), sensitivityParameter.Text("f2"));
-                    question += text4 + "\r\n";
+                    question += sensitivityUnit + "\r\n";
 
                     double deviation = 0;
                     // A positive deviation means the transducer became more sensitive. For
                     // example, 0.05 → 0.056 gives about +0.98 dB.
                     deviation = 20 * System.Math.Log10(newSensitivity / oldSensitivityParameter);
                     question += string.Format(XThread.CurrentThread.CurrentCulture, model.Localization.GetString("GUI.Calibration.Deviation"), deviation);
-                    question += text1 + "\r\n\r\n";
+                    question += deviationUnit + "\r\n\r\n";
                     question += model.Localization.GetString("GUI.Calibration.AcceptCalibration");
 
                     // The candidate sensitivity is applied before the question is asked. A No

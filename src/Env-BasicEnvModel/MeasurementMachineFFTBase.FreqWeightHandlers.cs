@@ -54,7 +54,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // element is an explicit list, and the cast throws if it is not.
                     IValueDomainExplicitList valueDomainList = (IValueDomainExplicitList)Fparameter.ValueDomain.Elements[0];
                     // new prewighting object array
-                    Object[] obj = new Object[Fparameter.List.Count];
+                    Object[] preWeightings = new Object[Fparameter.List.Count];
                     // The options list is rebuilt in place, entry for entry, so it keeps the same
                     // length and order. Only the A/B slot changes meaning. For example, with
                     // the list [B, X] and AZ selected, the list becomes [A, X].
@@ -69,11 +69,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 PreWeighting temp = (PreWeighting)Fparameter.List[statusIndex].Value;
                                 if (temp == PreWeighting.B)
                                 {
-                                    obj[statusIndex] = PreWeighting.A;
+                                    preWeightings[statusIndex] = PreWeighting.A;
                                 }
                                 else
                                 {
-                                    obj[statusIndex] = temp;
+                                    preWeightings[statusIndex] = temp;
                                 }
                             }
 
@@ -90,11 +90,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 PreWeighting temp = (PreWeighting)Fparameter.List[statusIndex].Value;
                                 if (temp == PreWeighting.A)
                                 {
-                                    obj[statusIndex] = PreWeighting.B;
+                                    preWeightings[statusIndex] = PreWeighting.B;
                                 }
                                 else
                                 {
-                                    obj[statusIndex] = temp;
+                                    preWeightings[statusIndex] = temp;
                                 }
                             }
                             if (p == PreWeighting.A)
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             break;
                     }
-                    valueDomainList.ListValues = obj;
+                    valueDomainList.ListValues = preWeightings;
                     // When PreWeighting is undefined, the value is kept in currentPreWeighting
                     // instead of being assigned. An Undefined result is never stored there, so the
                     // last real choice survives.

@@ -451,15 +451,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
                                 if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
                                 {
-                                    ToleranceCheck value2 = ToleranceCheck.Off;
+                                    ToleranceCheck toleranceCheck = ToleranceCheck.Off;
                                     ToleranceValue indicator = ToleranceValue.Peak;
 
                                     for (short i = 1; i <= MAX_TOL_WINDOWS; i++)
                                     {
-                                        value2 = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
+                                        toleranceCheck = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                                         indicator = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
 
-                                        if ((value2 == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
+                                        if ((toleranceCheck == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
                                         {
                                             callWeightingAfterChange = true;
                                             callResetStartForWeighting = true;

@@ -1371,13 +1371,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     case ToneStandard.ISO:
                         {
-                            PreWeighting value1 = (PreWeighting)paramPreWeight.Value;
-                            switch (value1)
+                            PreWeighting preWeighting = (PreWeighting)paramPreWeight.Value;
+                            switch (preWeighting)
                             {
                                 case PreWeighting.A:
                                     {
-                                        PostWeighting value2 = (PostWeighting)paramPostWeight.Value;
-                                        if (value2 != PostWeighting.Z)
+                                        PostWeighting postWeighting = (PostWeighting)paramPostWeight.Value;
+                                        if (postWeighting != PostWeighting.Z)
                                         {
                                             statusIndicator |= 4096;
                                         }
@@ -1385,8 +1385,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 case PreWeighting.Z:
                                     {
-                                        PostWeighting value2 = (PostWeighting)paramPostWeight.Value;
-                                        if (value2 != PostWeighting.A)
+                                        PostWeighting postWeighting = (PostWeighting)paramPostWeight.Value;
+                                        if (postWeighting != PostWeighting.A)
                                         {
                                             statusIndicator |= 8;
                                         }
@@ -1397,8 +1397,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         }
                     case ToneStandard.DS:
                         {
-                            PreWeighting value1 = (PreWeighting)paramPreWeight.Value;
-                            switch (value1)
+                            PreWeighting preWeighting = (PreWeighting)paramPreWeight.Value;
+                            switch (preWeighting)
                             {
                                 case PreWeighting.A:
                                     {
@@ -1407,8 +1407,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     }
                                 case PreWeighting.Z:
                                     {
-                                        PostWeighting value2 = (PostWeighting)paramPostWeight.Value;
-                                        switch (value2)
+                                        PostWeighting postWeighting = (PostWeighting)paramPostWeight.Value;
+                                        switch (postWeighting)
                                         {
                                             case PostWeighting.A:
                                                 {

@@ -243,11 +243,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				{
 					// user objects release here
 					// measurementMachine. Implements IDisposable so it must be implementing it
-					IDisposable ddd = measurementMachine as IDisposable;
-					if( ddd != null )
+					IDisposable disposable = measurementMachine as IDisposable;
+					if( disposable != null )
 					{
-						ddd.Dispose();
-						ddd = null;
+						disposable.Dispose();
+						disposable = null;
 					}
 					// The measurement machine is cleared before the handlers are removed;
 					// FullScaleLevelAfterChangeHandler reaches the machine through the base class,
