@@ -587,7 +587,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (this.measurementsSupported)
                             {
-                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)((object)preWeightingParam.Value).GetHashCode();
+                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)preWeightingParam.Value.GetHashCode();
                             }
                             this.SetupParameterChanged(true);
                             this.ActionsAfterChange();
@@ -613,7 +613,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (this.measurementsSupported)
                             {
-                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)((object)preWeightingParam.Value).GetHashCode();
+                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)preWeightingParam.Value.GetHashCode();
                             }
                             this.SetupParameterNotCriticalChanged(true);
                             // The measurement is restarted only when the before-change handler
@@ -702,7 +702,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (this.measurementsSupported)
                             {
-                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)((object)preWeightingParam.Value).GetHashCode();
+                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)preWeightingParam.Value.GetHashCode();
                             }
 
                             // handle parameter changed

@@ -39,7 +39,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             string ch = Model.ChannelName(channel);
             IPersistentDataTransducerDatabase transducerDatabase = model.PersistentData.TransducerDatabase;
             IPersistentDataTransducer transducer = null;
-            InputEnum input = (InputEnum)model.SetupParameters[(string)("Input" + ch)].Value;
+            InputEnum input = (InputEnum)model.SetupParameters["Input" + ch].Value;
             switch (input)
             {
                 case InputEnum.TopSocket:

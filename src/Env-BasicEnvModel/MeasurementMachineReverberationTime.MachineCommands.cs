@@ -98,12 +98,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 
                 // The relation domain has to be rebuilt before its first value is picked.
                 // Otherwise the selector could keep a relation from the previous project.
-                ReverberationTimeModel rtModel = (ReverberationTimeModel)(object)this.templateModel;
+                ReverberationTimeModel rtModel = (ReverberationTimeModel)this.templateModel;
                 rtModel.UpdateRelationSelectorValueDomain();
                 IParameter relationParam = model.SetupParameters["RelationSelector"];
                 // Assumes the rebuilt domain has at least one explicit list with at least one
                 // entry. An empty list throws here.
-                IValueDomainExplicitList domain = (IValueDomainExplicitList)(object)relationParam.ValueDomain.Elements[0];
+                IValueDomainExplicitList domain = (IValueDomainExplicitList)relationParam.ValueDomain.Elements[0];
                 relationParam.Value = ((Object[])domain.ListValues)[0];
                 this.LoadRelationParameters();
                 return true;
@@ -528,7 +528,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                 this.UndefineRelationAndRoomParameters();
                 this.outputParameters["ReverberationDecay"].Undefined = true;
                 this.outputParameters["RelationsLoaded"].Value = false;
-                ReverberationTimeModel rtModel = (ReverberationTimeModel)(object)this.templateModel;
+                ReverberationTimeModel rtModel = (ReverberationTimeModel)this.templateModel;
                 rtModel.UpdateRelationSelectorValueDomain();
                 return;
             }

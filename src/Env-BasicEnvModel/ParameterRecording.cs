@@ -101,17 +101,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             signalGroup.Dimensions = new int[1];
                             // A parameter of nonzero rank is stored as one dimension whose length
-                            // is the element count of its array Value. The double cast through
-                            // object lets Value be treated as an Array whatever its declared type.
-                            signalGroup.Dimensions[0] = ((Array)(object)parameter.Value).Length;
+                            // is the element count of its array Value.
+                            signalGroup.Dimensions[0] = ((Array)parameter.Value).Length;
                         }
 
                         // A signal is created only when the parameter carries a BasicEnv user
                         // object. Read accepts exactly one signal per matched group and throws
                         // otherwise, so a group written without a signal cannot be read back into
                         // its parameter.
-                        if ((UserObject)(object)parameter.UserObject != null && ((UserObject)(object)parameter.UserObject).SpecificUserObject != null)
-                            signalGroup.CreateSignal(((BasicEnvUserObject)((UserObject)(object)parameter.UserObject).SpecificUserObject).BaseLocalName);
+                        if ((UserObject)parameter.UserObject != null && ((UserObject)parameter.UserObject).SpecificUserObject != null)
+                            signalGroup.CreateSignal(((BasicEnvUserObject)((UserObject)parameter.UserObject).SpecificUserObject).BaseLocalName);
                         
                     }
 
@@ -303,15 +302,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     
                     if (signalCollection.Count == 1)
                     {
-                        openRecording.ReadParameter((IStorageSignal)(object)signalCollection[0], parameter);
+                        openRecording.ReadParameter((IStorageSignal)signalCollection[0], parameter);
 
                         // Groups are keyed by their boxed int index. Groups that were skipped get
                         // no entry, so descriptors pointing at them are dropped below.
                         hashtable[i] = parameter;
                         string signalName =
                             Application.Model.RemoveChannelName(signalCollection[0].Name);
-                        if ((UserObject)(object)parameter.UserObject != null && ((UserObject)(object)parameter.UserObject).SpecificUserObject != null)
-                            ((BasicEnvUserObject)((UserObject)(object)parameter.UserObject).SpecificUserObject).BaseLocalName = signalName;
+                        if ((UserObject)parameter.UserObject != null && ((UserObject)parameter.UserObject).SpecificUserObject != null)
+                            ((BasicEnvUserObject)((UserObject)parameter.UserObject).SpecificUserObject).BaseLocalName = signalName;
                         // Only the localization key gets "(SPL)" turned into "-SPL". BaseLocalName
                         // keeps the stored form, for example "Level (SPL)" stays as is, while the
                         // key becomes "Level -SPL".
@@ -395,7 +394,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
               }
               ISignalCollection signalCollection = signalGroup.Signals;                  
               // Only the first signal of the named group is read.
-              openRecording.ReadParameter((IStorageSignal)(object)signalCollection[0], parameter);      
+              openRecording.ReadParameter((IStorageSignal)signalCollection[0], parameter);      
             
           }
 
