@@ -125,7 +125,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // The DC level is read from the model's setup parameter, so
                                     // the front-end gets the stored level rather than the 0 forced
                                     // for the DAC types.
-                                    frontend.Settings.AUXDCOutputLevel = ((IModel)model).SetupParameters["AuxDCOutputLevel"].ValueSingle;
+                                    frontend.Settings.AUXDCOutputLevel = model.SetupParameters["AuxDCOutputLevel"].ValueSingle;
                                 }
                             }
                             break;
@@ -280,7 +280,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 string channelName = Model.ChannelName(channel);
                 float sens = 0;
-                if (((IModel)model).GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
+                if (model.GetCurrentTransducer(channel).Family == PRIROLOR.BasicEnv.Hardware.FamilyEnum.Microphone)
                 {
                     // Worked example: a value of 50 gives 93.98 - 20*log10(50) = 93.98 - 33.98,
                     // which is about 60.0, and a value of 1 gives 93.98. Larger sensitivities

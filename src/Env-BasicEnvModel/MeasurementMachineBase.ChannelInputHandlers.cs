@@ -53,7 +53,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// end, so the caller's Init state survives this handler.
 					bool oldInit = Init;
 					Init = true;
-					IParameter channelUsedParameter = ((IModel)model).SystemParameters["TransducerChannelUsed"];
+					IParameter channelUsedParameter = model.SystemParameters["TransducerChannelUsed"];
 					// This assumes the first element of the value domain is an explicit list.
 					IValueDomainExplicitList channelUsedValueDomainExplicitList = (IValueDomainExplicitList)channelUsedParameter.ValueDomain.Elements[0];
 					object[] channelUsedValueDomainExplicitListValues = null;
@@ -64,7 +64,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						case ChannelUsed.Channel1:
 							// A Class0 instrument still offers both channels in the list while
 							// only one is active.
-							if (((IModel)model).InstrumentType == InstrumentTypes.Type2270)
+							if (model.InstrumentType == InstrumentTypes.Type2270)
 							{
 								channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Channel1, ChannelUsed.Channel2 };
 							}
@@ -75,17 +75,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// isCombined marks which channels get handlers and forced refreshes in
 							// the loops below.
 							isCombined[0] = true;
-							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel1;
-							((IModel)model).SetupParameters["Input"].Enabled = true;
-							((IModel)model).SystemParameters["TransducerId"].Enabled = true;
-							((IModel)model).SetupParameters["SoundField"].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenAutoDetect"].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenCorrection"].Enabled = true;
-							((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
-							((IModel)model).SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
-							((IModel)model).SetupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
-							((IModel)model).SetupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
-							((IModel)model).SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+							model.SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel1;
+							model.SetupParameters["Input"].Enabled = true;
+							model.SystemParameters["TransducerId"].Enabled = true;
+							model.SetupParameters["SoundField"].Enabled = true;
+							model.SetupParameters["WindScreenAutoDetect"].Enabled = true;
+							model.SetupParameters["WindScreenCorrection"].Enabled = true;
+							model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+							model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+							model.SetupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+							model.SetupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
+							model.SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = false;
 
 							if (measurementsSupported)
 							{
@@ -96,10 +96,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								frontend.Settings.Stacked = true;
 								frontend.Settings.HighPassFilter = highPassFilter;
 							}
-							((IModel)model).OutputParameters["CalibrationChannel"].Value = ChannelUsed.Channel1;
+							model.OutputParameters["CalibrationChannel"].Value = ChannelUsed.Channel1;
 							break;
 						case ChannelUsed.Channel2:
-							if (((IModel)model).InstrumentType == InstrumentTypes.Type2270)
+							if (model.InstrumentType == InstrumentTypes.Type2270)
 							{
 								channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Channel1, ChannelUsed.Channel2 };
 							}
@@ -108,17 +108,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								channelUsedValueDomainExplicitListValues = new object[1] { ChannelUsed.Channel2 };
 							}
 							isCombined[1] = true;
-							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel2;
-							((IModel)model).SetupParameters["Input"].Enabled = false;
-							((IModel)model).SystemParameters["TransducerId"].Enabled = false;
-							((IModel)model).SetupParameters["SoundField"].Enabled = false;
-							((IModel)model).SetupParameters["WindScreenAutoDetect"].Enabled = false;
-							((IModel)model).SetupParameters["WindScreenCorrection"].Enabled = false;
-							((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SetupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel2;
+							model.SetupParameters["Input"].Enabled = false;
+							model.SystemParameters["TransducerId"].Enabled = false;
+							model.SetupParameters["SoundField"].Enabled = false;
+							model.SetupParameters["WindScreenAutoDetect"].Enabled = false;
+							model.SetupParameters["WindScreenCorrection"].Enabled = false;
+							model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
 
 							// Same stacking sequence as for Ch1, with Ch2 as the stacked channel.
 							if (measurementsSupported)
@@ -128,7 +128,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								frontend.Settings.Stacked = true;
 								frontend.Settings.HighPassFilter = highPassFilter;
 							}
-							((IModel)model).OutputParameters["CalibrationChannel"].Value = ChannelUsed.Channel2;
+							model.OutputParameters["CalibrationChannel"].Value = ChannelUsed.Channel2;
 							break;
 						case ChannelUsed.BothChannels:
 							// With both channels active, the list always offers both entries,
@@ -136,17 +136,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							channelUsedValueDomainExplicitListValues = new object[2] { ChannelUsed.Channel1, ChannelUsed.Channel2 };
 							isCombined[0] = true;
 							isCombined[1] = true;
-							((IModel)model).SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel2;
-							((IModel)model).SetupParameters["Input"].Enabled = true;
-							((IModel)model).SystemParameters["TransducerId"].Enabled = true;
-							((IModel)model).SetupParameters["SoundField"].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenAutoDetect"].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenCorrection"].Enabled = true;
-							((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SetupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
-							((IModel)model).SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["SoundRecordingChannel"].Value = ChannelUsed.Channel2;
+							model.SetupParameters["Input"].Enabled = true;
+							model.SystemParameters["TransducerId"].Enabled = true;
+							model.SetupParameters["SoundField"].Enabled = true;
+							model.SetupParameters["WindScreenAutoDetect"].Enabled = true;
+							model.SetupParameters["WindScreenCorrection"].Enabled = true;
+							model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SystemParameters["TransducerId" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["SoundField" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["WindScreenAutoDetect" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
+							model.SetupParameters["WindScreenCorrection" + Model.ChannelName(TChannels.Ch2)].Enabled = true;
 
 							// Stacking is switched off first. StackChannel is written twice and
 							// ends as Ch2. The high-pass filter is then restored as in the
@@ -164,7 +164,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The list shown for TransducerChannelUsed is replaced. It is then localized
 					// again so the display texts match the new entries.
 					channelUsedValueDomainExplicitList.ListValues = channelUsedValueDomainExplicitListValues;
-					((IModel)model).Localization.Localize(channelUsedParameter, channelUsedParameter.Name);
+					model.Localization.Localize(channelUsedParameter, channelUsedParameter.Name);
 					// For each channel in use, the handlers are attached again and AlwaysUpdate is
 					// set on its transducer, calibration and input parameters. This makes the
 					// assignment of Input and MaxPeakRecordingLevel to their own value raise
@@ -189,45 +189,45 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							setupParameters["WindScreenAutoDetect" + channel].AfterChange += new ParameterEventHandler(WindScreenAutoDetectAfterChangeHandler);
 							setupParameters["WindScreenAutoDetect" + channel].BeforeChange += new ParameterBeforeChangeEventHandler(WindScreenAutoDetectBeforeChangeHandler);
 
-							((IModel)model).SystemParameters["TransducerFriendlyName" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["TransducerSerialNo" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["TransducerNominalSensitivity" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["TransducerSensitivityUnit" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["TransducerCapacitance" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["TransducerWeight" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["TransducerPreampSerialNo" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["TransducerDescription" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationTime" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationSensitivity" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationPreampSerialNo" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationUser" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationInput" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationType" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["IsCalibrated" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationCalibratorSerialNo" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationComment" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationDeviationFromInitial" + chNo].AlwaysUpdate = true;
-							((IModel)model).SystemParameters["CalibrationDeviationFromLast" + chNo].AlwaysUpdate = true;
-							((IModel)model).SetupParameters["Input" + chNo].AlwaysUpdate = true;
-							((IModel)model).SetupParameters["Input" + chNo].Value = ((IModel)model).SetupParameters["Input" + chNo].Value;
-							((IModel)model).SetupParameters["MaxPeakRecordingLevel" + chNo].AlwaysUpdate = true;
-							((IModel)model).SetupParameters["MaxPeakRecordingLevel" + chNo].Value = ((IModel)model).SetupParameters["MaxPeakRecordingLevel" + chNo].Value;
+							model.SystemParameters["TransducerFriendlyName" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["TransducerSerialNo" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["TransducerNominalSensitivity" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["TransducerSensitivityUnit" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["TransducerCapacitance" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["TransducerWeight" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["TransducerPreampSerialNo" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["TransducerDescription" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationTime" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationSensitivity" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationPreampSerialNo" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationUser" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationInput" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationType" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["IsCalibrated" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationCalibratorSerialNo" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationComment" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationDeviationFromInitial" + chNo].AlwaysUpdate = true;
+							model.SystemParameters["CalibrationDeviationFromLast" + chNo].AlwaysUpdate = true;
+							model.SetupParameters["Input" + chNo].AlwaysUpdate = true;
+							model.SetupParameters["Input" + chNo].Value = model.SetupParameters["Input" + chNo].Value;
+							model.SetupParameters["MaxPeakRecordingLevel" + chNo].AlwaysUpdate = true;
+							model.SetupParameters["MaxPeakRecordingLevel" + chNo].Value = model.SetupParameters["MaxPeakRecordingLevel" + chNo].Value;
 
 							// The current transducer is re-applied to the hardware only when
 							// measurements are supported.
 							if (measurementsSupported)
 							{
-								((IModel)model).SetCurrentTransducer((TChannels)i, ((IModel)model).GetCurrentTransducer((TChannels)i));
+								model.SetCurrentTransducer((TChannels)i, model.GetCurrentTransducer((TChannels)i));
 							}
 						}
 					}
 
-					((IModel)model).SetupParameters["BroadBandFreqWeight"].AlwaysUpdate = true;
-					((IModel)model).SetupParameters["BroadBandFreqWeight"].Value = ((IModel)model).SetupParameters["BroadBandFreqWeight"].Value;
-					((IModel)model).SetupParameters["PeakFreqWeight"].AlwaysUpdate = true;
-					((IModel)model).SetupParameters["PeakFreqWeight"].Value = ((IModel)model).SetupParameters["PeakFreqWeight"].Value;
-					((IModel)model).SetupParameters["ExtendedLowFrequency"].AlwaysUpdate = true;
-					((IModel)model).SetupParameters["ExtendedLowFrequency"].Value = ((IModel)model).SetupParameters["ExtendedLowFrequency"].Value;
+					model.SetupParameters["BroadBandFreqWeight"].AlwaysUpdate = true;
+					model.SetupParameters["BroadBandFreqWeight"].Value = model.SetupParameters["BroadBandFreqWeight"].Value;
+					model.SetupParameters["PeakFreqWeight"].AlwaysUpdate = true;
+					model.SetupParameters["PeakFreqWeight"].Value = model.SetupParameters["PeakFreqWeight"].Value;
+					model.SetupParameters["ExtendedLowFrequency"].AlwaysUpdate = true;
+					model.SetupParameters["ExtendedLowFrequency"].Value = model.SetupParameters["ExtendedLowFrequency"].Value;
 
 					// The derived hook runs while AlwaysUpdate is still true, so assignments it
 					// makes to the same value still notify.
@@ -239,33 +239,33 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						string chNo = Model.ChannelName((TChannels)i);
 						if (isCombined[i])
 						{
-							((IModel)model).SystemParameters["TransducerId" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerFriendlyName" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerSerialNo" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerNominalSensitivity" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerSensitivityUnit" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerCapacitance" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerWeight" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerPreampSerialNo" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["TransducerDescription" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationTime" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationSensitivity" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationPreampSerialNo" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationUser" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationInput" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationType" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["IsCalibrated" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationCalibratorSerialNo" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationComment" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationDeviationFromInitial" + chNo].AlwaysUpdate = false;
-							((IModel)model).SystemParameters["CalibrationDeviationFromLast" + chNo].AlwaysUpdate = false;
-							((IModel)model).SetupParameters["Input" + chNo].AlwaysUpdate = false;
-							((IModel)model).SetupParameters["MaxPeakRecordingLevel" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerId" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerFriendlyName" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerSerialNo" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerNominalSensitivity" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerSensitivityUnit" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerCapacitance" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerWeight" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerPreampSerialNo" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["TransducerDescription" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationTime" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationSensitivity" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationPreampSerialNo" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationUser" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationInput" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationType" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["IsCalibrated" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationCalibratorSerialNo" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationComment" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationDeviationFromInitial" + chNo].AlwaysUpdate = false;
+							model.SystemParameters["CalibrationDeviationFromLast" + chNo].AlwaysUpdate = false;
+							model.SetupParameters["Input" + chNo].AlwaysUpdate = false;
+							model.SetupParameters["MaxPeakRecordingLevel" + chNo].AlwaysUpdate = false;
 						}
 					}
-					((IModel)model).SetupParameters["BroadBandFreqWeight"].AlwaysUpdate = false;
-					((IModel)model).SetupParameters["PeakFreqWeight"].AlwaysUpdate = false;
-					((IModel)model).SetupParameters["ExtendedLowFrequency"].AlwaysUpdate = false;
+					model.SetupParameters["BroadBandFreqWeight"].AlwaysUpdate = false;
+					model.SetupParameters["PeakFreqWeight"].AlwaysUpdate = false;
+					model.SetupParameters["ExtendedLowFrequency"].AlwaysUpdate = false;
 
 					SetGuiTransducerIcons();
 					// Init is restored before ActionsAfterChange runs, so the after-change actions
@@ -312,13 +312,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case ParameterChange.LocalName:
 					// For a channel that is not in use, only the after-change actions run. No
 					// hardware update is made and the setup is not marked as changed.
-					if (!((IModel)model).ValidChannelUsed(channel))
+					if (!model.ValidChannelUsed(channel))
 					{
 						ActionsAfterChange();
 						return;
 					}
 
-					((IModel)model).UpdateCurrentTransducer(channel);
+					model.UpdateCurrentTransducer(channel);
 
 					bool oldInit = Init;
 					Init = true;

@@ -150,7 +150,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             if (SetupChangeWarningNeeded())
             {
-                string msg = ((IModel)model).Localization.GetString("GUI.Warning.WindscreenChanged");
+                string msg = model.Localization.GetString("GUI.Warning.WindscreenChanged");
                 PopUpAnswer answer = model.QueryUser(msg, PopUpButtons.OkAndCancel, PopUpSeverity.Information);
                 if (answer == PopUpAnswer.Cancel)
                 {
@@ -252,7 +252,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         internal void SetNoiseGenerator(bool on)
         {
-            IParameter parameter = ((IModel)model).OutputParameters["NoiseGenerator"];
+            IParameter parameter = model.OutputParameters["NoiseGenerator"];
             if (parameter != null)
             {
                 parameter.SetValue(on);
@@ -283,7 +283,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         internal void SetGuiFullScale()
         {
             bool excludeCh1 = false;
-            ChannelUsed channelUsed = (ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value;
+            ChannelUsed channelUsed = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
             string channel = "";
             short number = 14000;
 
@@ -291,8 +291,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 channel = Model.ChannelName(channelUsed == ChannelUsed.Channel1 ? TChannels.Ch1 : TChannels.Ch2);
 
-                IParameter paramFamily = ((IModel)model).SystemParameters["TransducerFamily" + channel];
-                IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
+                IParameter paramFamily = model.SystemParameters["TransducerFamily" + channel];
+                IParameter paramMicType = model.SystemParameters["MicrophoneType" + channel];
 
                 if (paramFamily.Undefined || paramMicType.Undefined)
                 {
@@ -308,14 +308,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 if (!excludeCh1)
                 {
-                    number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + channel].Value + 0.5));
+                    number = (short)(100 * ((double)model.OutputParameters["FullScaleLevel" + channel].Value + 0.5));
                 }
             }
             else
             {
                 channel = Model.ChannelName(TChannels.Ch1);
-                IParameter paramType = ((IModel)model).SystemParameters["TransducerFamily" + channel];
-                IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
+                IParameter paramType = model.SystemParameters["TransducerFamily" + channel];
+                IParameter paramMicType = model.SystemParameters["MicrophoneType" + channel];
                 if (paramType.Undefined || paramMicType.Undefined)
                 {
                     return;
@@ -340,8 +340,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
 
                 channel = Model.ChannelName(TChannels.Ch2);
-                paramType = ((IModel)model).SystemParameters["TransducerFamily" + channel];
-                paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + channel];
+                paramType = model.SystemParameters["TransducerFamily" + channel];
+                paramMicType = model.SystemParameters["MicrophoneType" + channel];
                 if (paramType.Undefined || paramMicType.Undefined)
                 {
                     return;
@@ -371,19 +371,19 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (!excludeCh1)
                 {
-                    if ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch1)].Value >=
-                        (double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].Value)
+                    if ((double)model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch1)].Value >=
+                        (double)model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].Value)
                     {
-                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch1)].Value + 0.5));
+                        number = (short)(100 * ((double)model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch1)].Value + 0.5));
                     }
                     else
                     {
-                        number = (short)(100 * ((double)((IModel)model).OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].Value + 0.5));
+                        number = (short)(100 * ((double)model.OutputParameters["FullScaleLevel" + Model.ChannelName(TChannels.Ch2)].Value + 0.5));
                     }
                 }
             }
 
-            ((IModel)model).OutputParameters["GuiFullScale"].SetValue(number);
+            model.OutputParameters["GuiFullScale"].SetValue(number);
         }
 
         private void SetGuiTransducerIcon(ChannelUsed channels, TChannels channel)
@@ -392,11 +392,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             bool addSpacer = false;
             TransducerIcon icon = TransducerIcon.NotActive;
-            IParameter paramType = ((IModel)model).SystemParameters["TransducerFamily" + strChannel];
-            IParameter paramMicType = ((IModel)model).SystemParameters["MicrophoneType" + strChannel];
-            IParameter paramWind = ((IModel)model).SetupParameters["WindScreenCorrection" + strChannel];
-            IParameter paramSoundField = ((IModel)model).SetupParameters["SoundField" + strChannel];
-            IParameter paramMicPart = ((IModel)model).SystemParameters["MicrophonePart" + strChannel];
+            IParameter paramType = model.SystemParameters["TransducerFamily" + strChannel];
+            IParameter paramMicType = model.SystemParameters["MicrophoneType" + strChannel];
+            IParameter paramWind = model.SetupParameters["WindScreenCorrection" + strChannel];
+            IParameter paramSoundField = model.SetupParameters["SoundField" + strChannel];
+            IParameter paramMicPart = model.SystemParameters["MicrophonePart" + strChannel];
 
 
             if (paramType == null || paramType.Undefined || paramMicType == null || paramMicType.Undefined || paramWind == null || paramWind.Undefined
@@ -405,9 +405,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return;
             }
 
-            if (((IModel)model).SetupParameters["Spacer"] != null && !((IModel)model).SetupParameters["Spacer"].Undefined)
+            if (model.SetupParameters["Spacer"] != null && !model.SetupParameters["Spacer"].Undefined)
             {
-                if ((double)((IModel)model).SetupParameters["Spacer"].Value > 0.012)
+                if ((double)model.SetupParameters["Spacer"].Value > 0.012)
                 {
                     addSpacer = true;
                 }
@@ -535,7 +535,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             String otherChannel;
-            if (((IModel)model).InstrumentType != InstrumentTypes.TypeUnknown)
+            if (model.InstrumentType != InstrumentTypes.TypeUnknown)
             {
                 // The icon channels are swapped, except on the 2270/T instrument
                 otherChannel = (strChannel == Model.ChannelName(TChannels.Ch1)) ? Model.ChannelName(TChannels.Ch2) : Model.ChannelName(TChannels.Ch1);
@@ -544,12 +544,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 otherChannel = strChannel;
             }
-            ((IModel)model).OutputParameters["TransducerIcon" + otherChannel].SetValue(icon);
+            model.OutputParameters["TransducerIcon" + otherChannel].SetValue(icon);
         }
 
         internal void SetGuiTransducerIcons()
         {
-            ChannelUsed channel = (ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value;
+            ChannelUsed channel = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
             SetGuiTransducerIcon(channel, TChannels.Ch1);
             SetGuiTransducerIcon(channel, TChannels.Ch2);
         }
@@ -595,24 +595,24 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             InputEnum input2 = InputEnum.Unknown;
             IParameter systemParam2 = null;
             bool isCCLDpowered2 = false;
-            switch ((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
+            switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
             {
                 case ChannelUsed.Channel1:
-                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value;
+                    input1 = (InputEnum)model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value;
                     systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch1)];
                     isCCLDpowered1 = systemParam1.ValueBoolean;
                     break;
                 case ChannelUsed.Channel2:
-                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value;
+                    input2 = (InputEnum)model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value;
                     systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch2)];
                     isCCLDpowered2 = systemParam2.ValueBoolean;
                     break;
                 case ChannelUsed.BothChannels:
-                    input1 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value;
+                    input1 = (InputEnum)model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch1)].Value;
                     systemParam1 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch1)];
                     isCCLDpowered1 = systemParam1.ValueBoolean;
 
-                    input2 = (InputEnum)((IModel)model).SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value;
+                    input2 = (InputEnum)model.SetupParameters["Input" + Model.ChannelName(TChannels.Ch2)].Value;
                     systemParam2 = systemParameters["TransducerIsCCLDPowered" + Model.ChannelName(TChannels.Ch2)];
                     isCCLDpowered2 = systemParam2.ValueBoolean;
                     break;
@@ -633,10 +633,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected virtual bool TransducerCCLDPowered()
         {
             bool retValue = false;
-            IPersistentDataTransducer tran1 = ((IModel)model).GetCurrentTransducer(TChannels.Ch1);
-            IPersistentDataTransducer tran2 = ((IModel)model).GetCurrentTransducer(TChannels.Ch2);
+            IPersistentDataTransducer tran1 = model.GetCurrentTransducer(TChannels.Ch1);
+            IPersistentDataTransducer tran2 = model.GetCurrentTransducer(TChannels.Ch2);
 
-            switch ((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
+            switch ((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
             {
                 case ChannelUsed.Channel1:
                     if (tran1 != null && tran1.IsCCLDPowered)

@@ -145,8 +145,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// The calibration units follow the family of the transducer currently fitted on
 				// each channel. This is done only when measurements are supported, since the
 				// model's transducer data is used only on that path.
-				UpdateUnitOfCalibrationParameters((FamilyEnum)((IModel)model).GetCurrentTransducer(Channels.Ch1).Family, Channels.Ch1);
-				UpdateUnitOfCalibrationParameters((FamilyEnum)((IModel)model).GetCurrentTransducer(Channels.Ch2).Family, Channels.Ch2);
+				UpdateUnitOfCalibrationParameters((FamilyEnum)model.GetCurrentTransducer(Channels.Ch1).Family, Channels.Ch1);
+				UpdateUnitOfCalibrationParameters((FamilyEnum)model.GetCurrentTransducer(Channels.Ch2).Family, Channels.Ch2);
 			}
 
 			// Without measurement support, loopback is forced off rather than read from the front

@@ -21,7 +21,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				case ParameterChange.Value:
 					DateTime lastCalibration = param.ValueDateTime;
-					((IModel)model).PersistentData.TransducerDatabase.CalibrationSetup.LastCalibration = lastCalibration;
+					model.PersistentData.TransducerDatabase.CalibrationSetup.LastCalibration = lastCalibration;
 					// The next calibration is one year after the last for OneYear and two years
 					// for any other interval. Example: last calibration 2.3 with OneYear gives
 					// next 2.3 one year later and an accredited reminder date two months earlier.
@@ -36,8 +36,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The accredited reminder date is two months before the next calibration, and
 					// the reminder is set back to pending so it fires again for the new date.
 					outputParameters["NextCalibration"].Value = lastCalibration;
-					((IModel)model).PersistentData.TransducerDatabase.CalibrationSetup.NextAccreditedCalibrationDateTime = lastCalibration.AddMonths(-2);
-					((IModel)model).PersistentData.TransducerDatabase.CalibrationSetup.AccreditedReminder = AutomaticCalibrationReminder.On;
+					model.PersistentData.TransducerDatabase.CalibrationSetup.NextAccreditedCalibrationDateTime = lastCalibration.AddMonths(-2);
+					model.PersistentData.TransducerDatabase.CalibrationSetup.AccreditedReminder = AutomaticCalibrationReminder.On;
 					break;
 			}
 		}
@@ -50,7 +50,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			switch (eventArgs.Part)
 			{
 				case ParameterChange.Value:
-					((IModel)model).PersistentData.TransducerDatabase.CalibrationSetup.NextCalibration = param.ValueDateTime;
+					model.PersistentData.TransducerDatabase.CalibrationSetup.NextCalibration = param.ValueDateTime;
 					break;
 			}
 		}
@@ -444,7 +444,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				else
 				{
 					broadBandWeight = (BroadBandFreqWeight)setupParameters["BroadBandFreqWeight"].Value;
-					peakWeight = (FreqWeight)((IModel)model).SetupParameters["PeakFreqWeight"].Value;
+					peakWeight = (FreqWeight)model.SetupParameters["PeakFreqWeight"].Value;
 				}
 				DisplayBufferBase.SetBroadBandFreqWeight(model, slowMeasurementOutputs, broadBandWeight);
 				DisplayBufferBase.SetBroadBandFreqWeight(model, fastMeasurementOutputs, broadBandWeight);
@@ -657,11 +657,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
 					// Dispose commands
-					if (((IModel)model).Commands != null && ((IModel)model).Commands.Count > 0)
+					if (model.Commands != null && model.Commands.Count > 0)
 					{
 						// Commands are walked as dictionary entries; entries whose value is not a
 						// BasicEnvModelCommand are skipped.
-						System.Collections.IEnumerator myEnumerator = ((IModel)model).Commands.GetEnumerator();
+						System.Collections.IEnumerator myEnumerator = model.Commands.GetEnumerator();
 						while (myEnumerator.MoveNext())
 						{
 							BasicEnvModelCommand command = ((System.Collections.DictionaryEntry)myEnumerator.Current).Value as BasicEnvModelCommand;
@@ -701,13 +701,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				bool preload = false;
 				// The preload flag is passed as true only for the SI template type.
-				if (((IModel)model).TemplateModel.TemplateTypeName == "SI")
+				if (model.TemplateModel.TemplateTypeName == "SI")
 				{
 					preload = true;
 				}
 
-				((IModel)model).PersistentData.TransducerDatabase.DeleteTransducer(
-					((IModel)model).PersistentData.TransducerDatabase.GetTransducerById(transducerId),
+				model.PersistentData.TransducerDatabase.DeleteTransducer(
+					model.PersistentData.TransducerDatabase.GetTransducerById(transducerId),
 					preload);
 			}
 			finally
@@ -761,7 +761,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				if (calibration.CalibrationActive)
 					return;
-				InstrumentTypes instrumentType = ((IModel)model).InstrumentType;
+				InstrumentTypes instrumentType = model.InstrumentType;
 				// The voltage level drives image recording only when the trigger source is Event.
 				if (actualRecordingMode == SoundRecordingMode.ImageEvent &&
 					triggerInputSource == TriggerInputType.VoltageLevel)

@@ -243,7 +243,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Names for channels that are not in use are ignored, as are all names when no sound
             // recording block exists.
-            if (!((IModel)model).ValidChannelUsed(channel) || soundRecordingBlock == null)
+            if (!model.ValidChannelUsed(channel) || soundRecordingBlock == null)
             {
                 return;
             }
@@ -288,7 +288,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Names are collected in a first pass and deleted in a second, so the collection
                 // is never changed while it is being read by index. Deleting inside the loop would
                 // shift the indexes and skip entries.
-                IPersistentDataAnnotationCollection annotations = ((IModel)model).CurrentDevice.AnnotationJob.Annotations;
+                IPersistentDataAnnotationCollection annotations = model.CurrentDevice.AnnotationJob.Annotations;
 
                 ArrayList list = new ArrayList();
                 int count = annotations.Count;
@@ -319,7 +319,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             try
             {
-                IParameter imageControl = ((IModel)model).SystemParameters["ImageControl"];
+                IParameter imageControl = model.SystemParameters["ImageControl"];
                 ImageControlMode imageMode = (ImageControlMode)imageControl.Value;
                 // A recording on capture is made only in the two modes that react to an image
                 // trigger; in any other mode this method does nothing.

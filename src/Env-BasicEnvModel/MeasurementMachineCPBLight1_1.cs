@@ -119,7 +119,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 		protected override void InitializeTriggerInputSetupParameters()
 		{
-			if ((int)((IModel)model).SlmGeneration >= 4)
+			if ((int)model.SlmGeneration >= 4)
 			{
 				setupParameters["TriggerInputType"].Enabled = true;
 				setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageLevel;
@@ -163,7 +163,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			param.List.Remove(record);
 			record = param.List[5];
 			param.List.Remove(record);
-			if ((int)((IModel)model).SlmGeneration < 4)
+			if ((int)model.SlmGeneration < 4)
 			{
 				record = param.List[4];
 				param.List.Remove(record);

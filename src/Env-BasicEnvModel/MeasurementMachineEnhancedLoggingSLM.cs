@@ -731,7 +731,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // An unused channel returns after the base update, without changing the enhanced
                 // logging statistics.
-                if (!((IModel)model).ValidChannelUsed(channel))
+                if (!model.ValidChannelUsed(channel))
                 {
                     return;
                 }

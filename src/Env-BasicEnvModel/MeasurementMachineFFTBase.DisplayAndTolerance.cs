@@ -347,7 +347,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     private void UpdateFCValueDomainList(WindowType windowtype)
     {
 
-      PRIROLOR.Platform.Utility.IParameter fcparam = ((IModel)model).SetupParameters["FrequencyCorrection"];
+      PRIROLOR.Platform.Utility.IParameter fcparam = model.SetupParameters["FrequencyCorrection"];
       // The list is cleared before records are added, so repeated calls do not produce duplicate
       // entries.
       fcparam.ValueDomain.List.Clear();
@@ -358,20 +358,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       {
         case PRIROLOR.BasicEnv.Application.WindowType.Hanning:
           rec1.Value = FrequencyCorrection.Off;
-          rec1.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.FCOff");
+          rec1.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.FCOff");
           rec2.Value = FrequencyCorrection.On;
-          rec2.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.FCOn");
+          rec2.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.FCOn");
           fcparam.ValueDomain.List.Add(rec1);
           fcparam.ValueDomain.List.Add(rec2);
           break;
         case PRIROLOR.BasicEnv.Application.WindowType.Rectangular:
           rec1.Value = FrequencyCorrection.Off;
-          rec1.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.FCOff");
+          rec1.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.FCOff");
           fcparam.ValueDomain.List.Add(rec1);
           break;
         default:
           rec1.Value = FrequencyCorrection.Off;
-          rec1.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.FCOff");
+          rec1.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.FCOff");
           fcparam.ValueDomain.List.Add(rec1);
           break;
       }
@@ -410,7 +410,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             PRIROLOR.Platform.Utility.ValueDomainListRecord recPressure = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             PRIROLOR.Platform.Utility.ValueDomainListRecord recWithoutCalib = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             recPressure.Value = SpectrumDisplay.Sound;
-            recPressure.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Snd");
+            recPressure.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.Snd");
             IpparamSpectrumDisplay.ValueDomain.List.Add(recPressure);
             // A microphone allows only Sound on a dB axis. Both fields are locked and the physical
             // unit cannot be chosen.
@@ -419,7 +419,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             IpparamYAxisDisplay.ValueDomain.List.Clear();
             recWithoutCalib.Value = YaxisDisplay.dB;
-            recWithoutCalib.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.dB");
+            recWithoutCalib.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.dB");
             IpparamYAxisDisplay.ValueDomain.List.Add(recWithoutCalib);
             IpparamYAxisDisplay.Value = YaxisDisplay.dB;
             IpparamYAxisDisplay.Enabled = false;
@@ -436,11 +436,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             PRIROLOR.Platform.Utility.ValueDomainListRecord recDis = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
 
             recAcc.Value = SpectrumDisplay.Acceleration;
-            recAcc.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Acc");
+            recAcc.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.Acc");
             recVel.Value = SpectrumDisplay.Velocity;
-            recVel.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Vel");
+            recVel.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.Vel");
             recDis.Value = SpectrumDisplay.Displacement;
-            recDis.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Dis");
+            recDis.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.Dis");
             IpparamSpectrumDisplay.ValueDomain.List.Add(recAcc);
             IpparamSpectrumDisplay.ValueDomain.List.Add(recVel);
             IpparamSpectrumDisplay.ValueDomain.List.Add(recDis);
@@ -455,9 +455,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             PRIROLOR.Platform.Utility.ValueDomainListRecord rec32 = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             PRIROLOR.Platform.Utility.ValueDomainListRecord rec42 = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             rec32.Value = YaxisDisplay.dB;
-            rec32.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.dB");
+            rec32.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.dB");
             rec42.Value = YaxisDisplay.Engineering;
-            rec42.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Engineering");
+            rec42.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.Engineering");
             IpparamYAxisDisplay.ValueDomain.List.Add(rec32);
             IpparamYAxisDisplay.ValueDomain.List.Add(rec42);
             // The Y-axis value is not reset here. A dB or ENG choice made earlier stays valid
@@ -475,7 +475,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             IpparamSpectrumDisplay.ValueDomain.List.Clear();
             PRIROLOR.Platform.Utility.ValueDomainListRecord recVol = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             recVol.Value = SpectrumDisplay.Voltage;
-            recVol.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.V");
+            recVol.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.V");
             IpparamSpectrumDisplay.ValueDomain.List.Add(recVol);
             IpparamSpectrumDisplay.Enabled = false;
             IpparamSpectrumDisplay.Value = SpectrumDisplay.Voltage;
@@ -484,9 +484,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             PRIROLOR.Platform.Utility.ValueDomainListRecord rec31 = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             PRIROLOR.Platform.Utility.ValueDomainListRecord rec41 = new PRIROLOR.Platform.Utility.ValueDomainListRecord();
             rec31.Value = YaxisDisplay.dB;
-            rec31.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.dB");
+            rec31.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.dB");
             rec41.Value = YaxisDisplay.Engineering;
-            rec41.Text = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.Engineering");
+            rec41.Text = model.Localization.GetString("GUI.FFTSpectrum.Graph.Engineering");
             IpparamYAxisDisplay.ValueDomain.List.Add(rec31);
             IpparamYAxisDisplay.ValueDomain.List.Add(rec41);
             IpparamYAxisDisplay.Enabled = true;
@@ -526,12 +526,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             this.toleranceWindowParamEnableDisable.Update();
 
             // Get parameters
-            PRIROLOR.Platform.Utility.IParameter toleranceCheckParam = ((IModel)this.model).SetupParameters["ToleranceCheck"];
-            PRIROLOR.Platform.Utility.IParameter toleranceValueParam = ((IModel)this.model).SetupParameters["ToleranceValue"];
-            PRIROLOR.Platform.Utility.IParameter toleranceWindowUpperLimitParam = ((IModel)this.model).SetupParameters["ToleranceWindowUpperLimit"];
-            PRIROLOR.Platform.Utility.IParameter toleranceWindowLowerLimitParam = ((IModel)this.model).SetupParameters["ToleranceWindowLowerLimit"];
-            PRIROLOR.Platform.Utility.IParameter toleranceCaptionParam = ((IModel)this.model).SetupParameters["ToleranceCaption"];
-            bool inToleranceBatchMode = (bool)((IModel)this.model).SetupParameters["ToleranceSetupBatchMode"].Value;
+            PRIROLOR.Platform.Utility.IParameter toleranceCheckParam = this.model.SetupParameters["ToleranceCheck"];
+            PRIROLOR.Platform.Utility.IParameter toleranceValueParam = this.model.SetupParameters["ToleranceValue"];
+            PRIROLOR.Platform.Utility.IParameter toleranceWindowUpperLimitParam = this.model.SetupParameters["ToleranceWindowUpperLimit"];
+            PRIROLOR.Platform.Utility.IParameter toleranceWindowLowerLimitParam = this.model.SetupParameters["ToleranceWindowLowerLimit"];
+            PRIROLOR.Platform.Utility.IParameter toleranceCaptionParam = this.model.SetupParameters["ToleranceCaption"];
+            bool inToleranceBatchMode = (bool)this.model.SetupParameters["ToleranceSetupBatchMode"].Value;
 
             // Step 2 : Get right windowValue to use depending on toleranveForValue
             string windowValueToUse = "";
@@ -545,9 +545,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // GetHashCode is used to get the enum's underlying number; for an int-based enum
                 // this is that value. A window number of 3 gives the suffix "3", so the lookup
                 // reads "ToleranceValue3".
-                short toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
+                short toleranceWindowNumber = (short)((ToleranceWindowNumber)this.model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
                 windowValueToUse = toleranceWindowNumber.ToString();
-                toleranceValueParam.Value = ((IModel)this.model).SetupParameters["ToleranceValue" + windowValueToUse].Value;
+                toleranceValueParam.Value = this.model.SetupParameters["ToleranceValue" + windowValueToUse].Value;
                 break;
               case ToleranceFor.LAeq:
                 windowValueToUse = "LAeq";
@@ -578,29 +578,29 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
 
             // Step 3 : Set all parameters
-            toleranceCheckParam.Value = (ToleranceCheck)((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value;
+            toleranceCheckParam.Value = (ToleranceCheck)this.model.SetupParameters["ToleranceCheck" + windowValueToUse].Value;
 
             // The units are cleared before the value is copied and set again afterwards. This
             // keeps the incoming value from being converted using the unit of the previously shown
             // window.
             toleranceWindowUpperLimitParam.Unit = null;
             toleranceWindowUpperLimitParam.UnitOutput = null;
-            toleranceWindowUpperLimitParam.Value = ((IModel)this.model).SetupParameters["ToleranceWindowUpperLimit" + windowValueToUse].Value;
-            toleranceWindowUpperLimitParam.Unit = ((IModel)this.model).SetupParameters["ToleranceWindowUpperLimit" + windowValueToUse].Unit;
-            toleranceWindowUpperLimitParam.UnitOutput = ((IModel)this.model).SetupParameters["ToleranceWindowUpperLimit" + windowValueToUse].UnitOutput;
+            toleranceWindowUpperLimitParam.Value = this.model.SetupParameters["ToleranceWindowUpperLimit" + windowValueToUse].Value;
+            toleranceWindowUpperLimitParam.Unit = this.model.SetupParameters["ToleranceWindowUpperLimit" + windowValueToUse].Unit;
+            toleranceWindowUpperLimitParam.UnitOutput = this.model.SetupParameters["ToleranceWindowUpperLimit" + windowValueToUse].UnitOutput;
 
             toleranceWindowLowerLimitParam.Unit = null;
             toleranceWindowLowerLimitParam.UnitOutput = null;
-            toleranceWindowLowerLimitParam.Value = ((IModel)this.model).SetupParameters["ToleranceWindowLowerLimit" + windowValueToUse].Value;
-            toleranceWindowLowerLimitParam.Unit = ((IModel)this.model).SetupParameters["ToleranceWindowLowerLimit" + windowValueToUse].Unit;
-            toleranceWindowLowerLimitParam.UnitOutput = ((IModel)this.model).SetupParameters["ToleranceWindowLowerLimit" + windowValueToUse].UnitOutput;
+            toleranceWindowLowerLimitParam.Value = this.model.SetupParameters["ToleranceWindowLowerLimit" + windowValueToUse].Value;
+            toleranceWindowLowerLimitParam.Unit = this.model.SetupParameters["ToleranceWindowLowerLimit" + windowValueToUse].Unit;
+            toleranceWindowLowerLimitParam.UnitOutput = this.model.SetupParameters["ToleranceWindowLowerLimit" + windowValueToUse].UnitOutput;
 
-            toleranceCaptionParam.Value = ((IModel)this.model).SetupParameters["ToleranceCaption" + windowValueToUse].Value;
+            toleranceCaptionParam.Value = this.model.SetupParameters["ToleranceCaption" + windowValueToUse].Value;
 
             // Step 7 : Set the YellowWire setup dirty flags
             if (inToleranceBatchMode)
             {
-              ((IModel)this.model).SetupParameters["ToleranceSetupBatchMode"].SetValue(true);
+              this.model.SetupParameters["ToleranceSetupBatchMode"].SetValue(true);
             }
             SetupParameterChanged(true);
             return;
@@ -615,7 +615,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
     private void ToleranceCheckAfterChangeHandler(object sender, PRIROLOR.Platform.Utility.ParameterEventArgs eventArgs)
     {
       // Step 0 : Set initial parameters
-      short toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
+      short toleranceWindowNumber = (short)((ToleranceWindowNumber)this.model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
       // The suffix is computed up front because the Raw_TW output reset below always uses the
       // numbered window, even when a single-value target is selected.
       string windowValueToUse = ""; 
@@ -638,7 +638,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           ToleranceCheck newToleranceCheck = (ToleranceCheck)param.Value;
 
           // Step 4 : Get ToleranceFor
-          PRIROLOR.Platform.Utility.IParameter toleranceForParam = ((IModel)this.model).SetupParameters["ToleranceFor"];
+          PRIROLOR.Platform.Utility.IParameter toleranceForParam = this.model.SetupParameters["ToleranceFor"];
 
           // Step 5 : Decide which windows should use
           switch ((ToleranceFor)toleranceForParam.Value)
@@ -647,38 +647,38 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // single-value targets the matching value is then checked at once against its window.
             // Both rms targets check "LACeq" and both exp targets check "LACF".
             case ToleranceFor.FFT:
-              ((IModel)this.model).SetupParameters["ToleranceCheck" + toleranceWindowNumber].Value = (ToleranceCheck)param.Value;
+              this.model.SetupParameters["ToleranceCheck" + toleranceWindowNumber].Value = (ToleranceCheck)param.Value;
               windowValueToUse = toleranceWindowNumber.ToString();
               break;
 
             case ToleranceFor.LAeq:
                windowValueToUse = "LAeq";
-               ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
+               this.model.SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACeq");
                break;
             case ToleranceFor.LBeq:
                windowValueToUse = "LBeq";
-               ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
+               this.model.SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACeq");
                break;
             case ToleranceFor.LAF:
                windowValueToUse = "LAF";
-               ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
+               this.model.SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACF");
                break;
             case ToleranceFor.LBF:
                windowValueToUse = "LBF";
-               ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
+               this.model.SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("LACF");
                break;
             case ToleranceFor.AverageRPM:
                windowValueToUse = "RPM";
-               ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
+               this.model.SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("Proc_LRPM");
                break;
             case ToleranceFor.InstantaneousRPM:
                windowValueToUse = "InstRPM";
-               ((IModel)this.model).SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
+               this.model.SetupParameters["ToleranceCheck" + windowValueToUse].Value = (ToleranceCheck)param.Value;
                postProcessing.CheckSingleValueOnToleranceWindow("Proc_IRPM");
                break;
           }
@@ -686,14 +686,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Step 6 : Update enable disable handling
             this.toleranceWindowParamEnableDisable.Update();
 
-            bool inToleranceBatchMode = (bool)((IModel)this.model).SetupParameters["ToleranceSetupBatchMode"].Value;
+            bool inToleranceBatchMode = (bool)this.model.SetupParameters["ToleranceSetupBatchMode"].Value;
 
           // Step 7 : Toggle the Momentory_Exceedence off
             if (newToleranceCheck != ToleranceCheck.Off)
             {
-              PRIROLOR.Platform.Utility.IParameter paramMomExceedence = ((IModel)this.model).OutputParameters["Momentory_Exceedence"];
+              PRIROLOR.Platform.Utility.IParameter paramMomExceedence = this.model.OutputParameters["Momentory_Exceedence"];
               paramMomExceedence.SetValue(ToleranceResult.None);
-              ((IModel)this.model).OutputParameters["Raw_TW" + toleranceWindowNumber.ToString()].Undefined = true;
+              this.model.OutputParameters["Raw_TW" + toleranceWindowNumber.ToString()].Undefined = true;
             }
 
             // Exceedance is only evaluated here when the measurement is stopped and no batch setup
@@ -735,7 +735,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       {
         // Value
         case PRIROLOR.Platform.Utility.ParameterChange.Value:
-          short toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
+          short toleranceWindowNumber = (short)((ToleranceWindowNumber)this.model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
           // Only the Appearance part is evaluated. The stored result is used by the after-change
           // handler that follows.
           tw_rms_setupChanged = RMS_TWSetupChanged("ToleranceCheck", toleranceWindowNumber, eventArgs);
@@ -768,14 +768,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
           this.toleranceWindowParamEnableDisable.Update();
 
           // Step 2 : Get ToleranceFor
-          toleranceForParam = ((IModel)this.model).SetupParameters["ToleranceFor"];
+          toleranceForParam = this.model.SetupParameters["ToleranceFor"];
           ToleranceFor toleranceForValue = (ToleranceFor)toleranceForParam.Value;
 
           // Step 3 : Nip out value if only TW0
           if (toleranceForValue == ToleranceFor.FFT)
           {
-            toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
-            ((IModel)this.model).SetupParameters["ToleranceValue" + toleranceWindowNumber].Value = (ToleranceValue)param.Value;
+            toleranceWindowNumber = (short)((ToleranceWindowNumber)this.model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
+            this.model.SetupParameters["ToleranceValue" + toleranceWindowNumber].Value = (ToleranceValue)param.Value;
           }
           if (!IsRunning())
           {
@@ -818,7 +818,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       {
         // Value
         case PRIROLOR.Platform.Utility.ParameterChange.Value:
-          short toleranceWindowNumber = (short)((ToleranceWindowNumber)((IModel)this.model).SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
+          short toleranceWindowNumber = (short)((ToleranceWindowNumber)this.model.SetupParameters["ToleranceWindowNumber"].Value).GetHashCode();
           // The result is kept for ToleranceValueAfterChangeHandler, which resets the measurement
           // and resumes it when it is set.
           tw_rms_setupChanged = RMS_TWSetupChanged("ToleranceValue", toleranceWindowNumber, eventArgs);

@@ -48,7 +48,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     #region V/L/T8 PreWeighting Adjustments
                     //---------------------------------------------------------------------
                     // Description	: Adjust PreWeigting and paramter list based on BB Freq Weighting selected
-                    IParameter Fparameter = ((IModel)model).SetupParameters["PreWeighting"];
+                    IParameter Fparameter = model.SetupParameters["PreWeighting"];
                     PreWeighting p = (PreWeighting)Fparameter.Value;
                     // Only the first element of the value domain is rewritten. This assumes that
                     // element is an explicit list, and the cast throws if it is not.
@@ -276,7 +276,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 }
                 valueDomainList.ListValues = valueList;
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
                 // The value is moved after the list is replaced, so Z is already a valid option
                 // when it is assigned.
                 if (freqWeightValue == FreqWeight.NoFreqWeight)
@@ -332,7 +332,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 {
                     parameter.Value = HeadphoneOutputType.InputAWeighted;
                 }
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
 
                 //  SoundRecordingFrequencyWeighting:
                 parameter = setupParameters["SoundRecordingFrequencyWeighting"];
@@ -358,7 +358,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = FreqWeight.Z;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
 
                 //  AuxOutput:
                 parameter = setupParameters["AuxOutput"];
@@ -395,7 +395,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = AUXOutputType.IntensityAWeighted;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
                 //  StatisticsBase:
                 parameter = setupParameters["StatisticsBase"];
                 statistValue = (StatisticsBase)parameter.Value;
@@ -441,7 +441,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = StatisticsBase.LAS;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
 
                 //  CpbFreqWeight:
                 parameter = setupParameters["CpbFreqWeight"];
@@ -466,7 +466,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     }
                     valueDomainList.ListValues = valueList;
-                    ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                    model.Localization.Localize(parameter, parameter.Name);
                     if (freqCpbValue == FreqWeight.NoFreqWeight)
                     {
                         parameter.Value = FreqWeight.Z;
@@ -492,7 +492,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     valueList[3] = ToleranceFor.AverageRPM;
                     valueList[4] = ToleranceFor.InstantaneousRPM;
                     valueDomainList.ListValues = valueList;
-                    ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                    model.Localization.Localize(parameter, parameter.Name);
 
                     // Change weighting List	:
                     if (toleranceValue == ToleranceFor.LBeq)
@@ -510,17 +510,17 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     // Change the Localization Name of Graph for the Edit Tolerance Screen
-                    ((IModel)model).OutputParameters["ToleranceResultLACeq"].LocalName = (String)((IModel)model).SetupParameters["ToleranceCaptionLBeq"].Value;
-                    ((IModel)model).OutputParameters["ToleranceResultLACF"].LocalName = (String)((IModel)model).SetupParameters["ToleranceCaptionLBF"].Value;
+                    model.OutputParameters["ToleranceResultLACeq"].LocalName = (String)model.SetupParameters["ToleranceCaptionLBeq"].Value;
+                    model.OutputParameters["ToleranceResultLACF"].LocalName = (String)model.SetupParameters["ToleranceCaptionLBF"].Value;
 
                     // Change localization of Tolerance curve
-                    localLAF = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.TWLBF");
+                    localLAF = model.Localization.GetString("GUI.FFTSpectrum.Graph.TWLBF");
                     // Tolerance windows are numbered from 1 up to and including MAX_TOL_WINDOWS.
                     // For example, with 3 windows the keys are TW_LAF1 to TW_LAF3, each captioned
                     // with ToleranceCaption1 to ToleranceCaption3 plus the localized suffix.
                     for (iNumTolWin = 1; iNumTolWin <= MAX_TOL_WINDOWS; iNumTolWin++)
                     {
-                        ((IModel)model).OutputParameters["TW_LAF" + iNumTolWin].LocalName = ((IModel)model).SetupParameters["ToleranceCaption" + iNumTolWin].Value + localLAF;     
+                        model.OutputParameters["TW_LAF" + iNumTolWin].LocalName = model.SetupParameters["ToleranceCaption" + iNumTolWin].Value + localLAF;     
                     }
                 }
                 #endregion Tolerance Localization and Adjustments
@@ -556,7 +556,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = FreqWeight.NoFreqWeight;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
 
                 //  HeadphoneOutput:
                 parameter = systemParameters["HeadphoneOutput"];
@@ -605,7 +605,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = HeadphoneOutputType.InputZWeighted;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
                 //  SoundRecordingFrequencyWeighting:
                 parameter = setupParameters["SoundRecordingFrequencyWeighting"];
                 freqImpulse = (FreqWeight)parameter.Value;
@@ -630,7 +630,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = FreqWeight.NoFreqWeight;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
 
                 //  AuxOutput:
                 parameter = setupParameters["AuxOutput"];
@@ -666,7 +666,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = AUXOutputType.IntensityZWeighted;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
                 //  StatisticsBase:
                 parameter = setupParameters["StatisticsBase"];
                 tempStatistBase = (StatisticsBase)parameter.Value;
@@ -712,7 +712,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     parameter.Value = StatisticsBase.LBS;
                 }
 
-                ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                model.Localization.Localize(parameter, parameter.Name);
 
                 //  CpbFreqWeight:
                 parameter = setupParameters["CpbFreqWeight"];
@@ -740,7 +740,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         parameter.Value = FreqWeight.NoFreqWeight;
                     }
 
-                    ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                    model.Localization.Localize(parameter, parameter.Name);
                 }
 
                 #region Tolerance Localization and Adjustments
@@ -761,7 +761,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     valueList[3] = ToleranceFor.AverageRPM;
                     valueList[4] = ToleranceFor.InstantaneousRPM;
                     valueDomainList.ListValues = valueList;
-                    ((IModel)model).Localization.Localize(parameter, parameter.Name);
+                    model.Localization.Localize(parameter, parameter.Name);
 
                     // Change weighting List	:
                     if (toleranceValue == ToleranceFor.LAeq)
@@ -779,14 +779,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     // Change the Localization Name of Graph for the Edit Tolerance Screen
-                    ((IModel)model).OutputParameters["ToleranceResultLACeq"].LocalName = (String)((IModel)model).SetupParameters["ToleranceCaptionLAeq"].Value;
-                    ((IModel)model).OutputParameters["ToleranceResultLACF"].LocalName = (String)((IModel)model).SetupParameters["ToleranceCaptionLAF"].Value;
+                    model.OutputParameters["ToleranceResultLACeq"].LocalName = (String)model.SetupParameters["ToleranceCaptionLAeq"].Value;
+                    model.OutputParameters["ToleranceResultLACF"].LocalName = (String)model.SetupParameters["ToleranceCaptionLAF"].Value;
 
                     // Change localization of Tolerance curve
-                    localLAF = ((IModel)model).Localization.GetString("GUI.FFTSpectrum.Graph.TWLAF");
+                    localLAF = model.Localization.GetString("GUI.FFTSpectrum.Graph.TWLAF");
                     for (iNumTolWin = 1; iNumTolWin <= MAX_TOL_WINDOWS; iNumTolWin++)
                     {
-                        ((IModel)model).OutputParameters["TW_LAF" + iNumTolWin].LocalName = ((IModel)model).SetupParameters["ToleranceCaption" + iNumTolWin].Value + localLAF;
+                        model.OutputParameters["TW_LAF" + iNumTolWin].LocalName = model.SetupParameters["ToleranceCaption" + iNumTolWin].Value + localLAF;
                     }
                 }
                 #endregion Tolerance Localization and Adjustments

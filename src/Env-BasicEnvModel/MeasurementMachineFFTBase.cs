@@ -192,7 +192,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// including postProcessing, transducer and stateMachine, which later methods use.
 			if((model == null) || (templateModel == null))
 				return;
-			paramRawReference = (IParameter)((IModel)model).RetriveValue("REFSPECTRUM_KEY");
+			paramRawReference = (IParameter)model.RetriveValue("REFSPECTRUM_KEY");
             
 			postProcessing = new PostProcessingFFT(model, templateModel, measurementsSupported);
 			postProcessing.UpdateUnitOutputUserobject();
@@ -201,7 +201,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Get frontend input and transducer parameters
 			TChannels channel = TChannels.Ch1;
 			// BothChannels throws. Any value not listed keeps the Channel1 default.
-			switch((ChannelUsed)((IModel)model).SetupParameters["ChannelUsed"].Value)
+			switch((ChannelUsed)model.SetupParameters["ChannelUsed"].Value)
 			{
 				case ChannelUsed.Channel1:
 					channel = TChannels.Ch1;
@@ -213,8 +213,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					throw new NotSupportedException();
 			}
 			string channelName = Model.ChannelName(channel);
-			inputSignal = (InputEnum)((IModel)model).SetupParameters["Input" + channelName].Value;
-			transducerDatabase = ((IModel)model).PersistentData.TransducerDatabase;
+			inputSignal = (InputEnum)model.SetupParameters["Input" + channelName].Value;
+			transducerDatabase = model.PersistentData.TransducerDatabase;
 			measurementControl = new MeasurementControlParamEnableDisable(setupParameters);
 
 			#region Update objects which may be in the culture change list
@@ -259,9 +259,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			outputParameters["MeasurementMachine"].Value = stateMachine != null
 				? this.stateMachine.CurrentState
 				: MeasurementStateMachine.States.Halted;
-			((IModel)model).OutputParameters["Raw_LRPM"].AfterChange += LatchedRPM_AfterChangeHandler;
-			((IModel)model).OutputParameters["Raw_IRPM"].AfterChange += InstantaneousRPM_AfterChangeHandler;
-			((IModel)model).OutputParameters["LACF"].AfterChange += LACFAfterChangeHandler;
+			model.OutputParameters["Raw_LRPM"].AfterChange += LatchedRPM_AfterChangeHandler;
+			model.OutputParameters["Raw_IRPM"].AfterChange += InstantaneousRPM_AfterChangeHandler;
+			model.OutputParameters["LACF"].AfterChange += LACFAfterChangeHandler;
 			RemoveUnusedTriggerInputSetupParameters();
 			base.Initialize(false);
 		}
@@ -418,7 +418,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			case ParameterChange.Value:
 			case ParameterChange.Undefined:
                 // Changes for a channel that is not in use are ignored.
-                if (false == ((IModel)model).ValidChannelUsed(channel))
+                if (false == model.ValidChannelUsed(channel))
                 {
                     break;
                 }
@@ -447,7 +447,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				    }
 				    #region check on total (spectrum difference DASY3)
 				    
-                    IParameter paramRef = (IParameter)((IModel)model).RetriveValue("REFSPECTRUM_KEY");
+                    IParameter paramRef = (IParameter)model.RetriveValue("REFSPECTRUM_KEY");
 				    // Expects the reference parameter to carry a constant bandwidth axis
 				    // descriptor. ForceAxisDescriptor creates one when it is absent.
 				    ConstantBandwidthAxisDescriptor axisDescriptor = (ConstantBandwidthAxisDescriptor)paramRef.Descriptors[(long)ConstantBandwidthAxisDescriptor.DescriptorType];
@@ -455,8 +455,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				    // the same transducer type. Otherwise double.MinValue is written as the
 				    // no-reference value.
 				    if(axisDescriptor.Transducer == transducerType)
-					    ((IModel)model).OutputParameters["TOTAL_REF"].SetValue(axisDescriptor.Total);
-				    else ((IModel)model).OutputParameters["TOTAL_REF"].SetValue(double.MinValue);
+					    model.OutputParameters["TOTAL_REF"].SetValue(axisDescriptor.Total);
+				    else model.OutputParameters["TOTAL_REF"].SetValue(double.MinValue);
 				    #endregion check on total (spectrum difference DASY3)
                 }
 				break;
@@ -506,7 +506,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			{
 				// With measurement support, a family other than the three listed returns an empty
 				// string.
-				switch(((IModel)this.model).GetCurrentTransducer(channel).Family)
+				switch(this.model.GetCurrentTransducer(channel).Family)
 				{
 					case Hardware.FamilyEnum.Accelerometer:
 						transducer = ACCELEROMETER;
@@ -521,7 +521,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 			else
 			{
-				IParameter transducerParameter = ((IModel)this.model).SystemParameters["TransducerFamily" + channelName];
+				IParameter transducerParameter = this.model.SystemParameters["TransducerFamily" + channelName];
 				// Without measurement support, an undefined family defaults to Microphone rather
 				// than to an empty string.
 				if(transducerParameter.Undefined)
@@ -550,7 +550,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		protected void UpdateInputSignalParameters(Hardware.TInputSignal inputSignal, TChannels channel)
 		{
 			// For a channel not in use nothing is changed.
-			if(((IModel)this.model).ValidChannelUsed(channel))
+			if(this.model.ValidChannelUsed(channel))
 			{
 				string channelName = Model.ChannelName(channel);
 				IParameter maxInputLevelOutputParam = (IParameter)outputParameters["MaxInputLevel" + channelName];
@@ -563,8 +563,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				if(systemParameters["TransducerFamily" + channelName].Value != null)
 					frontend.Settings.SetTransducerFamily(channel, (FamilyEnum)systemParameters["TransducerFamily" + channelName].Value);
 				//update unit to display
-				PhysicalUnit newUnit = (PhysicalUnit)((IModel)model).SetupParameters["PhysicalUnit"].Value;
-				((IModel)model).SystemParameters["PhysicalUnit"].SetValue(newUnit);
+				PhysicalUnit newUnit = (PhysicalUnit)model.SetupParameters["PhysicalUnit"].Value;
+				model.SystemParameters["PhysicalUnit"].SetValue(newUnit);
 
 				//set max full scale levels
 				this.postProcessing.MaxFullScaleLevel = 200;
@@ -586,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		private bool ValidateAverageSpectra(ref int averageSpectra)
 		{
 			bool isAveraggeInRange = true;
-			IParameter averagingType = ((IModel)this.model).SetupParameters["AveragingType"];
+			IParameter averagingType = this.model.SetupParameters["AveragingType"];
 			if(AveragingType.Exponential == (AveragingType)averagingType.Value)
 			{
 				// Exponential averaging is capped at 1000 and linear averaging at 2^23-1. Other

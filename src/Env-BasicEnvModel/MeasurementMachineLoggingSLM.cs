@@ -280,15 +280,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             base.LAeqdTName();
             // The period length in whole minutes replaces the "xx" placeholder in each localized
             // name.
-            string time = ((IModel)model).SetupParameters["LAeqdTPeriodTime"].ValueTimeSpan.TotalMinutes.ToString();
-            IParameter outputParameter = ((IModel)model).OutputParameters["LAeqdT-Profile"];
-            outputParameter.LocalName = ((IModel)model).Localization.GetString("LAeqdT.LocalName");
+            string time = model.SetupParameters["LAeqdTPeriodTime"].ValueTimeSpan.TotalMinutes.ToString();
+            IParameter outputParameter = model.OutputParameters["LAeqdT-Profile"];
+            outputParameter.LocalName = model.Localization.GetString("LAeqdT.LocalName");
             outputParameter.LocalName = outputParameter.LocalName.Replace("xx", time);
-            outputParameter = ((IModel)model).OutputParameters["LAeqdT-Result"];
-            outputParameter.LocalName = ((IModel)model).Localization.GetString("LAeqdT.LocalName");
+            outputParameter = model.OutputParameters["LAeqdT-Result"];
+            outputParameter.LocalName = model.Localization.GetString("LAeqdT.LocalName");
             outputParameter.LocalName = outputParameter.LocalName.Replace("xx", time);
-            outputParameter = ((IModel)model).OutputParameters["MaxLAeqdT-Result"];
-            outputParameter.LocalName = ((IModel)model).Localization.GetString("MaxLAeqdT.LocalName");
+            outputParameter = model.OutputParameters["MaxLAeqdT-Result"];
+            outputParameter.LocalName = model.Localization.GetString("MaxLAeqdT.LocalName");
             outputParameter.LocalName = outputParameter.LocalName.Replace("xx", time);
         }
 

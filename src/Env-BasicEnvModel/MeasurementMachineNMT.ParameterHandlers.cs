@@ -40,7 +40,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							bool oldInit = Init;
 							Init = true;
 							frontend.Settings.SoundRecordingAGC = true;
-							((IModel)model).SetupParameters["SoundBitsPerSample"].Value =
+							model.SetupParameters["SoundBitsPerSample"].Value =
 								SoundBitsPerSample.Bits24;
 							nmtSoundRecordingBlock.EnableBKChunk = false;
 							//Remove 16Bit from the enabled bits
@@ -98,8 +98,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						if (frontend.Settings.SoundBitsPerSample == SoundBitsPerSample.Bits16)
 						{
 							PRIROLOR.BasicEnv.Hardware.TChannels channel =
-								(PRIROLOR.BasicEnv.Hardware.TChannels)((IModel)model).SetupParameters["SoundRecordingChannel"].Value;
-							IParameter maxPeakRecording = ((IModel)model).SetupParameters["MaxPeakRecordingLevel" +
+								(PRIROLOR.BasicEnv.Hardware.TChannels)model.SetupParameters["SoundRecordingChannel"].Value;
+							IParameter maxPeakRecording = model.SetupParameters["MaxPeakRecordingLevel" +
 								Model.ChannelName(channel)];
 							// -60 ... +10dB = index 0
 							maxPeakRecording.Value = maxPeakRecording.List[0].Value;
@@ -363,7 +363,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						if ((NMTServiceStates)outputParameters["ServiceState"].Value == NMTServiceStates.Init)
 						{
 							outputParameters["ServiceMessage"].ValueString =
-								((IModel)model).Localization.GetString("GUI.NMT.Service.Ready");
+								model.Localization.GetString("GUI.NMT.Service.Ready");
 						}
 						outputParameters["NMTStatus"].ValueInt32 |= (int)NMTStatusBitMask.NMTConnDisabled;
 					}
@@ -916,13 +916,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					if (HardwareCCLDIncompatible)
 					{
 						// Warn about incompatible CCLD hardware is selected
-						model.QueryUser(((IModel)model).Localization.GetString("GUI.CCLDRequireUpdate"),
+						model.QueryUser(model.Localization.GetString("GUI.CCLDRequireUpdate"),
 							PopUpButtons.Ok, PopUpSeverity.Warning);
 					}
 					if (CCLDTransducerOnTopSocket())
 					{
 						PopUpAnswer answer = model.QueryUser(
-						((IModel)model).Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
+						model.Localization.GetString("GUI.Warning.CCLDTransducerSelected"),
 						PopUpButtons.OkAndCancel, PopUpSeverity.Warning);
 						// Cancel aborts the start before Enter, leaving the state machine
 						// untouched.
@@ -932,12 +932,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						}
 					}
 				}
-				if (((IModel)model).CurrentTemplate == null)
+				if (model.CurrentTemplate == null)
 				{
 					// If no current template selected, save automatically to
 					// Default template ...
 					// ... without reprocessing documentation!
-					((IModel)model).Commands["SaveTemplate"].Execute();
+					model.Commands["SaveTemplate"].Execute();
 				}
 			}
 

@@ -432,7 +432,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                         }
                     }
                     if(model.CurrentTemplate == null) {
-                        ((IModel)model).Commands["SaveTemplate"].Execute();
+                        model.Commands["SaveTemplate"].Execute();
                     }
                     // Restarting from Paused discards the paused result, so the user has to
                     // confirm it.

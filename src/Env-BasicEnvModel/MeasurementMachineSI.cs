@@ -137,7 +137,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // If a temporary project holds a logging template (SLM or CPB,
                                     // plain or enhanced), its annotations are left alone. The
                                     // temporary projects are then neither deleted nor restored.
-                                    IPersistentDataJob InitialJob = ((IModel)model).CurrentDevice.AnnotationJob;
+                                    IPersistentDataJob InitialJob = model.CurrentDevice.AnnotationJob;
                                     bool saveAnnotation = false;
                                     if (InitialJob != null)
                                     {
@@ -166,12 +166,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                         model.DeleteTemporaryProjects();
                                         IPersistentDataProject dest = model.TemporaryProject;
 
-                                        if (((IModel)model).CurrentProject != null)
+                                        if (model.CurrentProject != null)
                                         {
                                             // Every file in the current project's folder is copied
                                             // into the temporary project, so surface data can be
                                             // loaded from there.
-                                            foreach (IStorageNode node in ((IPersistentDataAnnotationContainer)((IModel)model).CurrentProject).StorageFolder.Nodes)
+                                            foreach (IStorageNode node in ((IPersistentDataAnnotationContainer)model.CurrentProject).StorageFolder.Nodes)
                                             {
                                                 // copy files regardly of it is *.2270ann which doesn't matter in temporary
                                                 if (node.Type == StorageNodeType.File)
@@ -181,21 +181,21 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                             // Annotations already on the device's annotation job
                                             // are deleted before the project's annotations are
                                             // moved in, so the two sets never mix.
-                                            IPersistentDataAnnotationCollection oldAnnotations = ((IPersistentDataAnnotationContainer)((IModel)model).CurrentDevice.AnnotationJob).Annotations;
+                                            IPersistentDataAnnotationCollection oldAnnotations = ((IPersistentDataAnnotationContainer)model.CurrentDevice.AnnotationJob).Annotations;
                                             while (oldAnnotations.Count > 0)
                                                 oldAnnotations[0].Delete();
-                                            IPersistentDataAnnotationCollection annotations = ((IPersistentDataAnnotationContainer)((IModel)model).CurrentProject).Annotations;
+                                            IPersistentDataAnnotationCollection annotations = ((IPersistentDataAnnotationContainer)model.CurrentProject).Annotations;
                                             // The loop always removes index 0, because MoveTo
                                             // takes each item out of the collection and the count
                                             // shrinks to zero.
                                             while (annotations.Count > 0)
-                                                annotations[0].MoveTo(((IPersistentDataAnnotationContainer)((IModel)model).CurrentDevice.AnnotationJob));
+                                                annotations[0].MoveTo(((IPersistentDataAnnotationContainer)model.CurrentDevice.AnnotationJob));
 
                                             // The annotations now on the device job are copied
                                             // back, so the project keeps its own copies as well.
-                                            annotations = ((IPersistentDataAnnotationContainer)((IModel)model).CurrentDevice.AnnotationJob).Annotations;
+                                            annotations = ((IPersistentDataAnnotationContainer)model.CurrentDevice.AnnotationJob).Annotations;
                                             for (int i = 0; i < annotations.Count; i++)
-                                                annotations[i].CopyTo(((IPersistentDataAnnotationContainer)((IModel)model).CurrentProject));
+                                                annotations[i].CopyTo(((IPersistentDataAnnotationContainer)model.CurrentProject));
 
                                             // Surface data is read from the temporary copy, not
                                             // from the project itself.
@@ -218,7 +218,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                             }
 
                                         }
-                                        ((IModel)model).CurrentProject = null;
+                                        model.CurrentProject = null;
                                         // The steps run in this order: setup is marked unchanged,
                                         // the simple state machine is reset inside Enter/Leave,
                                         // and then the save parameters are cleared.
@@ -237,7 +237,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                             // so the cursor never points into data from the
                                             // previous project.
                                             TotalSurface.CurrentSurface.CurrentSegment = TotalSurface.CurrentSurface.FirstSegment;
-                                            if (((IModel)model).CurrentProject != null)
+                                            if (model.CurrentProject != null)
                                             {
                                                 TotalSurface.RecalculateSegmentValues();
                                                 TotalSurface.RecalculateSurfaceValues();
@@ -248,13 +248,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 }
                                 catch
                                 {
-                                    ((IModel)model).CurrentProject = null;
+                                    model.CurrentProject = null;
                                     // On any failure the project is dropped. The current template
                                     // is reloaded and the machine restarted with Init cleared, so
                                     // measurement starts from template defaults.
-                                    if (((IModel)model).CurrentTemplate != null)
+                                    if (model.CurrentTemplate != null)
                                     {
-                                        templateModel.LoadFromTemplate(((IModel)model).CurrentTemplate);
+                                        templateModel.LoadFromTemplate(model.CurrentTemplate);
                                         Init = false;
                                         Start();
                                     }
@@ -279,7 +279,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 else
                                 {
                                     // set safe mode
-                                    ((IModel)model).SetSafeMode();
+                                    model.SetSafeMode();
                                 }
                             }
                         }
@@ -463,7 +463,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 freq.Add(frequencies[i]);
             }
 
-            IParameter broadBandParameter = ((IModel)model).SetupParameters["BroadBandFreqWeight"];
+            IParameter broadBandParameter = model.SetupParameters["BroadBandFreqWeight"];
             // If the weighting parameter is missing or undefined, the SI selector keeps its old
             // list and value.
             if (broadBandParameter == null || broadBandParameter.Undefined) return;
@@ -565,15 +565,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 if (channel == TChannels.Ch1)
                 {
-                    transducer1 = ((IModel)model).GetCurrentTransducer(channel);
+                    transducer1 = model.GetCurrentTransducer(channel);
                     channel = TChannels.Ch2;
-                    transducer2 = ((IModel)model).GetCurrentTransducer(channel);
+                    transducer2 = model.GetCurrentTransducer(channel);
                 }
                 else
                 {
-                    transducer2 = ((IModel)model).GetCurrentTransducer(channel);
+                    transducer2 = model.GetCurrentTransducer(channel);
                     channel = TChannels.Ch1;
-                    transducer1 = ((IModel)model).GetCurrentTransducer(channel);
+                    transducer1 = model.GetCurrentTransducer(channel);
                 }
                 isProbe = Model.IsProbe(transducer1, transducer2);
             }
@@ -713,7 +713,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         switch (channel)
                         {
                             case TChannels.Ch1:
-                                transducer1 = ((IModel)model).GetCurrentTransducer(channel);
+                                transducer1 = model.GetCurrentTransducer(channel);
                                 if (transducer1 != null && transducer1 is IPersistentDataMicrophonePartTransducer)
                                 {
                                     transducer2 = ((IPersistentDataMicrophonePartTransducer)transducer1).OtherPart;
@@ -728,7 +728,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                                 break;
                             case TChannels.Ch2:
-                                transducer2 = ((IModel)model).GetCurrentTransducer(channel);
+                                transducer2 = model.GetCurrentTransducer(channel);
                                 if (transducer2 != null && transducer2 is IPersistentDataMicrophonePartTransducer)
                                 {
                                     transducer1 = ((IPersistentDataMicrophonePartTransducer)transducer2).OtherPart;

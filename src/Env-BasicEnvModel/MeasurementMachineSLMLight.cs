@@ -59,7 +59,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Trigger input recording stays only on G3 or later. On older generations it is
             // removed here, still in descending order, before index 3.
-            if (((IModel)model).SlmGeneration < SlmGeneration.G3)
+            if (model.SlmGeneration < SlmGeneration.G3)
             {
                 item = par.List[(int)SoundRecordingMode.TriggerInput];               // 4
                 par.List.Remove(item);
@@ -88,7 +88,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         protected override void InitializeTriggerInputSetupParameters()
         {
             // Before G3, the trigger input parameter keeps its base setup untouched.
-            if (((IModel)model).SlmGeneration >= SlmGeneration.G3)
+            if (model.SlmGeneration >= SlmGeneration.G3)
             {
                 setupParameters["TriggerInputType"].Enabled = true;
                 setupParameters["TriggerInputType"].Value = TriggerInputType.VoltageLevel;
