@@ -400,8 +400,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
         protected virtual long AvailableDiskSpace(bool startMeasurement)
         {
-            long diskSpaceBytes = 0;
-            return diskSpaceBytes;
+            return 0;
         }
 
         protected override TimeSpan TimeRemaining()

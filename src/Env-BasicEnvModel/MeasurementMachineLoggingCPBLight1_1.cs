@@ -281,8 +281,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
       // The bandwidth is read here but does not change the result; the Light frequency list is
       // always returned.
       CpbBandwidth cpbBw = (CpbBandwidth)this.setupParameters["CPBBandwidth"].Value;
-      string[] frequencyList = CPBParameterGroup.LightFrequencyList;
-      return frequencyList;
+      return CPBParameterGroup.LightFrequencyList;
     }
 
     public override void InitializeExtraSetupParameters()

@@ -163,8 +163,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // The bandwidth is read but the result never depends on it; the light third-octave
             // list is always returned.
             CpbBandwidth bandwidth = (CpbBandwidth)setupParameters["CPBBandwidth"].Value;
-            String[] result = CPBParameterGroup.LightThirdFrequencyList;
-            return result;
+            return CPBParameterGroup.LightThirdFrequencyList;
         }
         #endregion
         #endregion

@@ -385,9 +385,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <returns></returns>
         private int FindFrequencyIndex(string frequency)
         {
-            IParameter setupParameter = (IParameter)model.SetupParameters["FrequencySelector"];
-            int frequencyIndex = ModelParameterGroup.ValueDomainIndexString(setupParameter, frequency);
-            return frequencyIndex;
+            IParameter setupParameter = model.SetupParameters["FrequencySelector"];
+            return ModelParameterGroup.ValueDomainIndexString(setupParameter, frequency);
         }
 
         #endregion
