@@ -553,9 +553,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if(this.model.ValidChannelUsed(channel))
 			{
 				string channelName = Model.ChannelName(channel);
-				IParameter maxInputLevelOutputParam = (IParameter)outputParameters["MaxInputLevel" + channelName];
-				IParameter maxInputLevelSetupParam = (IParameter)setupParameters["MaxInputLevel" + channelName];
-				IParameter maxPeakRecordingLevelSetupParam = (IParameter)setupParameters["MaxPeakRecordingLevel" + channelName];
+				IParameter maxInputLevelOutputParam = outputParameters["MaxInputLevel" + channelName];
+				IParameter maxInputLevelSetupParam = setupParameters["MaxInputLevel" + channelName];
+				IParameter maxPeakRecordingLevelSetupParam = setupParameters["MaxPeakRecordingLevel" + channelName];
 
 				//Set FrontEndData
 				frontend.Settings.SetInput(channel ,inputSignal, (InputEnum)(setupParameters["Input" + channelName].Value));

@@ -1645,7 +1645,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         string transducer = axisDescriptor.Transducer;
                         short preWeighting = axisDescriptor.PreWeightingType;
 
-                        IParameter solidParam = (IParameter)model.OutputParameters["Proc_TW" + i.ToString()];
+                        IParameter solidParam = model.OutputParameters["Proc_TW" + i.ToString()];
 
                         // The axis descriptor is only rewritten for a defined processed window.
                         // The processed values are stored either way.

@@ -84,13 +84,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 if (rtParamName != BasicEnvModel.NoneName)
                 {
-                    IParameter p1 = (IParameter)model.OutputParameters[rtParamName];
+                    IParameter p1 = model.OutputParameters[rtParamName];
                     p1.AfterChange += new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                    IParameter p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage];
+                    IParameter p = model.OutputParameters[rtParamName + Parameters.RoomAverage];
                     p.AfterChange += new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                    p = (IParameter)model.OutputParameters[rtParamName + Parameters.Status];
+                    p = model.OutputParameters[rtParamName + Parameters.Status];
                     p.AfterChange += new ParameterEventHandler(ParamReverberationStatus_AfterChange);
-                    p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage + Parameters.Status];
+                    p = model.OutputParameters[rtParamName + Parameters.RoomAverage + Parameters.Status];
                     p.AfterChange += new ParameterEventHandler(ParamReverberationStatus_AfterChange);
                 }
             }
@@ -364,14 +364,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     string averageParameterPostfix = string.Format(" ({0}-{1})", lowerFrequency.Replace(".", decimalPoint),
                         upperFrequency.Replace(".", decimalPoint));
 
-                    IParameter inputParameter = (IParameter)model.OutputParameters[rtParamName];
-                    IParameter averageParameter = (IParameter)model.OutputParameters[rtParamName + Parameters.Average];
+                    IParameter inputParameter = model.OutputParameters[rtParamName];
+                    IParameter averageParameter = model.OutputParameters[rtParamName + Parameters.Average];
                     string localName = inputParameter.LocalName + averageParameterPostfix;
                     averageParameter.LocalName = localName;
                     // Room averages go into RoomAverageAverage, not RoomAverage plus Average as in
                     // the calculation methods.
-                    inputParameter = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage];
-                    averageParameter = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverageAverage];
+                    inputParameter = model.OutputParameters[rtParamName + Parameters.RoomAverage];
+                    averageParameter = model.OutputParameters[rtParamName + Parameters.RoomAverageAverage];
                     localName = inputParameter.LocalName + averageParameterPostfix;
                     averageParameter.LocalName = localName;
                 }
@@ -432,15 +432,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             if (rtParamName != BasicEnvModel.NoneName)
                             {
-                                IParameter p = (IParameter)model.OutputParameters[rtParamName];
+                                IParameter p = model.OutputParameters[rtParamName];
                                 // Removal works with a new delegate instance because delegates to
                                 // the same method and target compare equal.
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                                p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage];
+                                p = model.OutputParameters[rtParamName + Parameters.RoomAverage];
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationTime_AfterChange);
-                                p = (IParameter)model.OutputParameters[rtParamName + Parameters.Status];
+                                p = model.OutputParameters[rtParamName + Parameters.Status];
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationStatus_AfterChange);
-                                p = (IParameter)model.OutputParameters[rtParamName + Parameters.RoomAverage + Parameters.Status];
+                                p = model.OutputParameters[rtParamName + Parameters.RoomAverage + Parameters.Status];
                                 p.AfterChange -= new ParameterEventHandler(ParamReverberationStatus_AfterChange);
                             }
                         }

@@ -24,7 +24,7 @@ namespace PRIROLOR.BasicEnv.Application
             // detach.
             if (model.SetupParameters["LoggingPeriodReached"] != null)
             {
-                loggingReportReached = (IParameter)model.SetupParameters["LoggingPeriodReached"];
+                loggingReportReached = model.SetupParameters["LoggingPeriodReached"];
                 loggingReportReached.AfterChange += new ParameterEventHandler(LoggingReportReachedAfterChangeHandler);
             }
         }
