@@ -836,7 +836,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The spectrum name's first seven characters are dropped and the remainder is
                     // appended to "Raw_TW" and "Proc_TW". Names shorter than seven characters
                     // throw.
-                    string x = ((string)spectrumType).ToString().Substring(7);
+                    string x = spectrumType.Substring(7);
                     oV = model.OutputParameters["Raw_TW" + x];
                     ConstantBandwidthAxisDescriptor z = (ConstantBandwidthAxisDescriptor)model.OutputParameters["Proc_TW" + x].Descriptors[ConstantBandwidthAxisDescriptorIndex];
                     spec = model.OutputParameters["Proc_TW" + x];

@@ -566,7 +566,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             setupParameters["CPBBandwidth"].Value = CpbBandwidth.ThirdOctaves;
 
             // This reads the locale decimal point, but the strings below do not use it.
-            string localeDecimalPoint = (string)systemParameters["DecimalPoint"].ValueString;
+            string localeDecimalPoint = systemParameters["DecimalPoint"].ValueString;
 
             // Frequencies are set as display strings, so they must match the list texts exactly.
             setupParameters["LowerFrequency"].Value = "100 Hz";
