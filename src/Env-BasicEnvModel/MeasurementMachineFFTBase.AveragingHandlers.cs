@@ -138,7 +138,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // The change is always rejected when the limit is exceeded, whichever button
                     // the user presses. The Cancel branch sets Fail again without changing the
                     // result.
-                    if (totalNumOfSpectra > 8388607) // Max number of average spectra
+                    if (totalNumOfSpectra > MAX_ALLOWED) // Max number of average spectra
                     {
                         eventArgs.Fail = true;
 
@@ -290,7 +290,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (AveragingType.Exponential == (AveragingType)param.Value)
                     {
                         ((IValueDomainInterval)numOfAvgSpectraParam.ValueDomain.Elements[0]).Min = 0;
-                        ((IValueDomainInterval)numOfAvgSpectraParam.ValueDomain.Elements[0]).Max = 1000;
+                        ((IValueDomainInterval)numOfAvgSpectraParam.ValueDomain.Elements[0]).Max = AVG_NO_EXPO;
                         // Exponential and linear averaging each keep their own remembered count.
                         // Switching the type loads that type's count back into the parameter.
                         numOfAvgSpectraParam.ValueInt32 = this.expoAvgSpectra;
@@ -303,7 +303,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     else
                     {
                         ((IValueDomainInterval)numOfAvgSpectraParam.ValueDomain.Elements[0]).Min = 0;
-                        ((IValueDomainInterval)numOfAvgSpectraParam.ValueDomain.Elements[0]).Max = 8388607; // Max number of average spectra
+                        ((IValueDomainInterval)numOfAvgSpectraParam.ValueDomain.Elements[0]).Max = MAX_ALLOWED; // Max number of average spectra
                         numOfAvgSpectraParam.ValueInt32 = this.linearAvgSpectra;
 
                         // For linear only to make sure we update the dsp if we have switched to exp, then back to linear without having changed the
@@ -738,7 +738,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // two factors swapped.
                     float totalNumOfSpectra = numberOfTriggersParam * (short)eventArgs.NewValue;
 
-                    if (totalNumOfSpectra > 8388607) // Max number of average spectra
+                    if (totalNumOfSpectra > MAX_ALLOWED) // Max number of average spectra
                     {
                         eventArgs.Fail = true;
 
@@ -865,9 +865,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 // The total is clamped to the processor's maximum only when it is sent to the
                 // hardware.
-                if (this.linAvgSpectraTotal > 8388607) // Max number of average spectra
+                if (this.linAvgSpectraTotal > MAX_ALLOWED) // Max number of average spectra
                 {
-                    this.linAvgSpectraTotal = 8388607;
+                    this.linAvgSpectraTotal = MAX_ALLOWED;
                 }
 
                 ((SettingsFFT)this.frontend.Settings).NoOfAverageSpectra = (int)this.linAvgSpectraTotal;

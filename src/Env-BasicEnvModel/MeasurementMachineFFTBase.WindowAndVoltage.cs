@@ -445,20 +445,20 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									break;
 
 								case ToleranceResult.AboveLimit:
-									frontend.Settings.AUXDCOutputLevel = 165;
+									frontend.Settings.AUXDCOutputLevel = DC_OUPUT_VOLTAGE;
 									break;
 
 								case ToleranceResult.BelowLimit:
-									frontend.Settings.AUXDCOutputLevel = -165;
+									frontend.Settings.AUXDCOutputLevel = -DC_OUPUT_VOLTAGE;
 									break;
 
 								// None alternates the level between +165 and -165 on every
 								// pass, which is every 500 ms because of the sleep below.
 								case ToleranceResult.None:
 									if (first)
-										frontend.Settings.AUXDCOutputLevel = 165;
+										frontend.Settings.AUXDCOutputLevel = DC_OUPUT_VOLTAGE;
 									else
-										frontend.Settings.AUXDCOutputLevel = -165;
+										frontend.Settings.AUXDCOutputLevel = -DC_OUPUT_VOLTAGE;
 									first = !first;
 									break;
 							}
@@ -500,18 +500,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 									break;
 
 								case ToleranceResult.AboveLimit:
-									frontend.Settings.AUXDCOutputLevel = 165;
+									frontend.Settings.AUXDCOutputLevel = DC_OUPUT_VOLTAGE;
 									break;
 
 								case ToleranceResult.BelowLimit:
-									frontend.Settings.AUXDCOutputLevel = -165;
+									frontend.Settings.AUXDCOutputLevel = -DC_OUPUT_VOLTAGE;
 									break;
 
 								case ToleranceResult.None:
 									if (firstLatched)
-										frontend.Settings.AUXDCOutputLevel = 165;
+										frontend.Settings.AUXDCOutputLevel = DC_OUPUT_VOLTAGE;
 									else
-										frontend.Settings.AUXDCOutputLevel = -165;
+										frontend.Settings.AUXDCOutputLevel = -DC_OUPUT_VOLTAGE;
 									firstLatched = !firstLatched;
 									break;
 							}
@@ -750,7 +750,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							// Reaching the last spectrum, or the value 8388607, starts
 							// LinearPauseMeasurementControl on its own thread so this handler does
 							// not block.
-							if (parameter.ValueDouble == linAvgSpectraTotal || parameter.ValueDouble == 8388607)
+							if (parameter.ValueDouble == linAvgSpectraTotal || parameter.ValueDouble == MAX_ALLOWED)
 							{
 								Thread serialPortThread =
 									new Thread(new System.Threading.ThreadStart(LinearPauseMeasurementControl))
@@ -792,7 +792,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// never during a recall.
 						if (measurementsSupported && ((FFTModel)templateModel).isRecall == false && (AveragingType)averageType.Value == AveragingType.Linear)
 						{
-							if (parameter.ValueDouble == linAvgSpectraTotal || parameter.ValueDouble == 8388607)
+							if (parameter.ValueDouble == linAvgSpectraTotal || parameter.ValueDouble == MAX_ALLOWED)
 							{
 								Thread serialPortThread = new Thread(new System.Threading.ThreadStart(LinearPauseMeasurementControl)) { Name = "LinearPauseMeasurementControl" };
 								serialPortThread.Start();
