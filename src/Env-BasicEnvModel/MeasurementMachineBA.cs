@@ -625,7 +625,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						// Only a pure Value change updates the relation list. A Both change only
 						// marks the setup as changed.
-						if ((ParameterChange.Value == e.Part))  //  Description:  after bug fix 2270_164
+						if ((ParameterChange.Value == e.Part))
 						{
 							switch (param.Name)
 							{
@@ -697,7 +697,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					{
 						// As with the position counts, only a pure Value change rebuilds the
 						// relation list.
-						if ((ParameterChange.Value == e.Part))  //  Description:  after bug fix 2270_164
+						if ((ParameterChange.Value == e.Part))
 						{
 							switch (param.Name)
 							{

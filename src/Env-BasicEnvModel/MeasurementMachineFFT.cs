@@ -1029,7 +1029,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // resumes with Continue.
                     if (fftDisplayBuffer.ElapsedTime == 0)
                     {
-                        outputParameters["FeedBack"].Value = Application.FeedBack.Start; //WF-0201-0010 Setting back the sensor feedback parameter to new value when measurement is started.
+                        outputParameters["FeedBack"].Value = Application.FeedBack.Start; //Setting back the sensor feedback parameter to new value when measurement is started.
                         Unlock = true;
                         frontend.Start();
                         Unlock = false;
@@ -1039,7 +1039,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
                     else
                     {
-                        outputParameters["FeedBack"].Value = Application.FeedBack.Continue;//WF-0201-0010 Setting back the sensor feedback parameter to new value when measurement is resumed.
+                        outputParameters["FeedBack"].Value = Application.FeedBack.Continue;//Setting back the sensor feedback parameter to new value when measurement is resumed.
                         Unlock = true;
                         frontend.Continue();
                         Unlock = false;
@@ -1097,7 +1097,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case MeasurementStateMachine.StateOutputs.PauseStore:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Store;//WF-0201-0010 Setting back the sensor feedback parameter to new value when measurement is stored.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.Store;//Setting back the sensor feedback parameter to new value when measurement is stored.
                     outputParameters["SaveYAxisParameters"].SetValue(true);
                     suspendSoundRecording = true;
                     outputParameters["SaveYAxisParameters"].SetValue(true);
@@ -1114,7 +1114,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case MeasurementStateMachine.StateOutputs.ResetStart:       // triggered from watchdog
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Reset;//WF-0201-0010 Setting back the sensor feedback parameter to new value when reset is done.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.Reset;//Setting back the sensor feedback parameter to new value when reset is done.
                     postProcessing.SuspendUpdate = true;
                     suspendSoundRecording = true;
                     Unlock = true;
@@ -1150,11 +1150,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                 case MeasurementStateMachine.StateOutputs.PauseBackErase:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//WF-0201-0010 Setting back the sensor feedback parameter to default value when Erase Back is selected.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//Setting back the sensor feedback parameter to default value when Erase Back is selected.
                     break;
 
                 case MeasurementStateMachine.StateOutputs.PresetPause:  // triggered from threaded PresetTimer
-                    outputParameters["FeedBack"].Value = Application.FeedBack.PresetPause;//WF-0201-0010 Setting back the sensor feedback parameter to new value when preset time is reached.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.PresetPause;//Setting back the sensor feedback parameter to new value when preset time is reached.
                     StopActiveEvents();
                     break;
 
@@ -1184,12 +1184,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     soundRecordingBlock.WaitForSoundDone();
                     Unlock = false;
                     outputParameters["SaveYAxisParameters"].SetValue(true);
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Pause;//WF-0201-0010 Setting back the sensor feedback parameter to new value when preset time is reached and when measurement is stored.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.Pause;//Setting back the sensor feedback parameter to new value when preset time is reached and when measurement is stored.
                     outputParameters["SaveYAxisParameters"].SetValue(false);
                     break;
 
                 case MeasurementStateMachine.StateOutputs.BackErase:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//WF-0201-0010 Setting back the sensor feedback parameter to default value when Erase Back is selected.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//Setting back the sensor feedback parameter to default value when Erase Back is selected.
                     break;
 
                 // Restarting after a store mirrors ResetStart. The extra Reset before Start clears
@@ -1201,7 +1201,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     }
 
                     postProcessing.SuspendUpdate = true;
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Reset;//WF-0201-0010 Setting back the sensor feedback parameter to new value when reset is done.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.Reset;//Setting back the sensor feedback parameter to new value when reset is done.
                     if (simulator == null || simulator != "on") 
                     {
                         frontend.Stop();
@@ -1235,7 +1235,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     ((FFTModel)this.templateModel).isRecall = false;
                     postProcessing.SuspendUpdate = true;
                     RemoveSoundRecordingAnnotations();
-                    outputParameters["FeedBack"].Value = Application.FeedBack.Reset;//WF-0201-0010 Setting back the sensor feedback parameter to new value when reset button is selected.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.Reset;//Setting back the sensor feedback parameter to new value when reset button is selected.
                     postProcessing.ResetParameters();
                     
                     // The frontend is only stopped and paused when it is not already stopped.
@@ -1258,7 +1258,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     Unlock = false;
 
                     model.CurrentProject = null;
-                    model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;//WF-0201-0010 If reset is pressed the ToneDetected parameter has to be false
+                    model.OutputParameters[Application.BasicEnv.CommonParametersSupport.IsToneDetected].Value = false;//If reset is pressed the ToneDetected parameter has to be false
                     currentTrigger = 0;
                     isResetMeasurement = false;
                     break;
@@ -1274,7 +1274,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     break;
 
                case MeasurementStateMachine.StateOutputs.NoFunction:
-                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//Added for Jira issue WF-0201-0010 to set feedback-null during general setup.
+                    outputParameters["FeedBack"].Value = Application.FeedBack.NoFeedBack;//Set feedback-null during general setup.
                     break;
                 // Listed before the no-op cases, but switch order does not matter here: those
                 // outputs still match their own case.
@@ -1737,7 +1737,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         {
             // Only an averaging time longer than one minute counts as matching the standard. The
             // parameter default is not relied on for this.
-            System.TimeSpan AvgTimeWithOutBackgroundNoise = new System.TimeSpan(0, 1, 0);// SW00145294, fix, parameter's default can't be trusted so avoid using them
+            System.TimeSpan AvgTimeWithOutBackgroundNoise = new System.TimeSpan(0, 1, 0);// parameter's default can't be trusted so avoid using them
 
             PreWeighting PreWeight = PreWeighting.Undefined;
             IParameter toneStandard = model.SetupParameters[Application.BasicEnv.CommonParametersSupport.ToneStandard];
@@ -1759,7 +1759,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                      (Application.AveragingType)model.SetupParameters["AveragingType"].Value == Application.AveragingType.Linear &&
                      (Application.WindowType)model.SetupParameters["WindowType"].Value == Application.WindowType.Rectangular
                      && System.TimeSpan.Compare(model.SetupParameters["TotalAveragingTime"].ValueTimeSpan,
-                                                               AvgTimeWithOutBackgroundNoise) > 0 // SW00145294, fix, parameter's default can't be trusted so avoid using them
+                                                               AvgTimeWithOutBackgroundNoise) > 0 // parameter's default can't be trusted so avoid using them
                 )
             {
 
@@ -4155,7 +4155,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             setupParameters["PreRecordingTime"].AlwaysUpdate = true;
 
-                            // WORKAROUND (JIRA: DSBFK-471) to make sure that all pre-recording-samples
+                            // WORKAROUND to make sure that all pre-recording-samples
                             // are at least 15sec long to be stored in the WAV-buffers:
                             if (actualRecordingMode == Application.SoundRecordingMode.ToleranceExceedance)
                             {

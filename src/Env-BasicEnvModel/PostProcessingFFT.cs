@@ -570,7 +570,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             this.model.OutputParameters["ToneStatusIndicator"].SetValue((short)0);
                             this.model.OutputParameters["IsToneDetected"].SetValue(false);
 
-                            //Bug : 10568
                             switch (strAssessmentInProgressOn)
                             {
                                 case "FFT":
@@ -1113,7 +1112,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (!isUndefined)
                             {
-                                //Bug : 10568
                                 if (1 == (toneAssessmentPerformedOnGraph & 1))
                                 {
                                     this.model.OutputParameters["ToneStatusIndicator"].SetValue((short)fftStatusIndicator);
@@ -1136,7 +1134,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (!isUndefined)
                             {
-                                //Bug : 10568
                                 if (2 == (toneAssessmentPerformedOnGraph & 2))
                                 {
                                     this.model.OutputParameters["ToneStatusIndicator"].SetValue((short)maxStatusIndicator);
@@ -1845,7 +1842,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 model.OutputParameters["TOTAL_RMS" + i].UnitOutput = unitConversionScale;
                 model.OutputParameters["TOTAL_RMS" + i].Unit = unitConversionScale;
 
-                //Bug 15329: MAX_RMS is used to update TOLERANCE_ACTUAL_VALUE parameter
+                //MAX_RMS is used to update TOLERANCE_ACTUAL_VALUE parameter
                 model.OutputParameters["MAX_RMS" + i].Unit = null;
                 model.OutputParameters["MAX_RMS" + i].UnitOutput = unitConversionScale;
                 model.OutputParameters["MAX_RMS" + i].Unit = unitConversionScale;
@@ -1862,7 +1859,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             model.SetupParameters["ToleranceWindowUpperLimitLBF"].UnitOutput = unitConversionScale;
 
 
-            //bug 18274: Framework issue. For this to get updated correctly, calling like below
+            //Framework issue. For this to get updated correctly, calling like below
             //is required
             model.OutputParameters["TOTAL_FFT"].Unit = null;
             model.OutputParameters["TOTAL_MAX"].Unit = null;
@@ -2177,12 +2174,12 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     {
                         // Hanning uses 1.5 and Rectangular 1.0. Any other window leaves the
                         // previous factor in place.
-                        TotalRMSCalculations.WindowTypeFactor = 1.5; //Bug 11700
+                        TotalRMSCalculations.WindowTypeFactor = 1.5;
                         break;
                     }
                 case WindowType.Rectangular:
                     {
-                        TotalRMSCalculations.WindowTypeFactor = 1.0; //Bug 11700
+                        TotalRMSCalculations.WindowTypeFactor = 1.0;
                         break;
                     }
             }
@@ -2213,7 +2210,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             if (yAxisType == YaxisDisplay.dB)
             {
-                // Bug 18389 For A scaling noise bandwidth has to be calculated. CalculateTotal takes the abs spectrum values. To avoid corruption in spectrum call this function. 
+                // For A scaling noise bandwidth has to be calculated. CalculateTotal takes the abs spectrum values. To avoid corruption in spectrum call this function. 
 
                 for (int i = 0; i <= rightIndex; i++)
                     this.absTempBuff[i] = tempBuff[i];
@@ -2524,7 +2521,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 model.OutputParameters[localName + singleValueName].SetValue(ToleranceResult.None);
             }
-            // Requirement HPBF-148: Tolerance Mode-1 : Inactive , 2 : active -->> Always want the LACF to be unselected.
+            // Requirement: Tolerance Mode-1 : Inactive , 2 : active -->> Always want the LACF to be unselected.
             //for the toleranceWindow, only LACF is the parameter always selected. Hence LACF is evaluated separately. 
             //This issue is specificly towards toleranceFor LRPM/IRPM,which evlautes tolerance for LRPM . 
             //And when manipulating the parameters of LACF,it evlauates tolerance and turns toggle to selected for LACF. Hence this is resetted specifically in recall. 
