@@ -451,15 +451,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                             {
                                 if ((AveragingType)model.SetupParameters["AveragingType"].Value == AveragingType.Exponential)
                                 {
-                                    ToleranceCheck value2 = ToleranceCheck.Off;
+                                    ToleranceCheck toleranceCheck = ToleranceCheck.Off;
                                     ToleranceValue indicator = ToleranceValue.Peak;
 
                                     for (short i = 1; i <= MAX_TOL_WINDOWS; i++)
                                     {
-                                        value2 = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
+                                        toleranceCheck = (ToleranceCheck)model.SetupParameters["ToleranceCheck" + i].Value;
                                         indicator = (ToleranceValue)model.SetupParameters["ToleranceValue" + i].Value;
 
-                                        if ((value2 == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
+                                        if ((toleranceCheck == ToleranceCheck.On) && (indicator == ToleranceValue.Sum))
                                         {
                                             callWeightingAfterChange = true;
                                             callResetStartForWeighting = true;
@@ -587,7 +587,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (this.measurementsSupported)
                             {
-                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)((object)preWeightingParam.Value).GetHashCode();
+                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)preWeightingParam.Value.GetHashCode();
                             }
                             this.SetupParameterChanged(true);
                             this.ActionsAfterChange();
@@ -613,7 +613,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (this.measurementsSupported)
                             {
-                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)((object)preWeightingParam.Value).GetHashCode();
+                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)preWeightingParam.Value.GetHashCode();
                             }
                             this.SetupParameterNotCriticalChanged(true);
                             // The measurement is restarted only when the before-change handler
@@ -702,7 +702,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                             if (this.measurementsSupported)
                             {
-                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)((object)preWeightingParam.Value).GetHashCode();
+                                ((SettingsFFT)frontend.Settings).PreWeighting = (Int16)preWeightingParam.Value.GetHashCode();
                             }
 
                             // handle parameter changed
