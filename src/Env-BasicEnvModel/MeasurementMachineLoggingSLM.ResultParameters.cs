@@ -155,8 +155,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     case ParameterTimeHistoryChange.EntryUndefined:
                         break;
                     case ParameterTimeHistoryChange.Delete:
-                        int num = parameterTimeHistoryEventArgs.DeletedRecords.Length;
-                        for (int i = 0; i < num; i++)
+                        int deletedCount = parameterTimeHistoryEventArgs.DeletedRecords.Length;
+                        for (int i = 0; i < deletedCount; i++)
                         {
                             // Each deleted marker record is passed to the recording block by its
                             // start and end time. Value, descriptor and time changes are ignored.

@@ -109,44 +109,44 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// </summary>
         protected override long AvailableDiskSpace(bool StartMeasurement)
         {
-            long num = 0L;
+            long usableSpace = 0L;
             try
             {
                 base.model.SystemParameters["AvailableSpace"].ValueInt64 = base.model.CurrentDevice.AvailableSpace;
-                long num2 = 0L;
+                long reservedSpace = 0L;
                 // The reserve is 4,000,000 bytes when sound recording is on and 2,000,000 bytes
                 // when it is off. It is doubled when a measurement is about to start.
                 if ((SoundRecordingMode)base.model.SetupParameters["SoundRecordingMode"].Value != SoundRecordingMode.Off)
                 {
-                    num2 = 0x3d0900L;
+                    reservedSpace = 0x3d0900L;
                 }
                 else
                 {
-                    num2 = 0x1e8480L;
+                    reservedSpace = 0x1e8480L;
                 }
                 if (StartMeasurement)
                 {
-                    num2 *= 2L;
+                    reservedSpace *= 2L;
                 }
                 long availableSpace = base.model.CurrentDevice.AvailableSpace;
                 // Five percent of the total space replaces the fixed reserve when it is larger.
                 // For example, a 1,000,000,000-byte disk gives a reserve of 50,000,000 bytes.
-                long num4 = (base.model.CurrentDevice.TotalSpace / 100L) * 5L;
-                if (num4 > num2)
+                long fivePercentOfTotal = (base.model.CurrentDevice.TotalSpace / 100L) * 5L;
+                if (fivePercentOfTotal > reservedSpace)
                 {
-                    num2 = num4;
+                    reservedSpace = fivePercentOfTotal;
                 }
-                num = availableSpace - num2;
-                if (num < 0L)
+                usableSpace = availableSpace - reservedSpace;
+                if (usableSpace < 0L)
                 {
-                    num = 0L;
+                    usableSpace = 0L;
                 }
             }
             catch (IOException)
             {
-                num = 0L;
+                usableSpace = 0L;
             }
-            return num;
+            return usableSpace;
         }
 
         /// <summary>
@@ -166,61 +166,61 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 return new TimeSpan(((long)this.measurementTimeRemaining) * 0x989680L);
             }
             base.Leave();
-            long num = this.AvailableDiskSpace(false);
-            int num2 = 0;
+            long diskSpaceAvailable = this.AvailableDiskSpace(false);
+            int maxExtraSpaceUsed = 0;
             // Audio bytes per second are added only while sound is actually being recorded.
             if (base.soundRecordingBlock.RecStateMachine.CurrentState != RecordingStates.NotRecording)
             {
                 // The sample rate in Hz defaults to 48 kHz for any frequency not listed.
-                int num3 = 0xbb80;
+                int recordSpeed = 0xbb80;
                 SoundSampleFrequency soundSampleFreq = base.frontend.Settings.SoundSampleFreq;
                 if (soundSampleFreq == SoundSampleFrequency.SF8kHz)
                 {
-                    num3 = 0x1f40;
+                    recordSpeed = 0x1f40;
                 }
                 else if (soundSampleFreq == SoundSampleFrequency.SF16kHz)
                 {
-                    num3 = 0x3e80;
+                    recordSpeed = 0x3e80;
                 }
                 else if (soundSampleFreq == SoundSampleFrequency.SF24kHz)
                 {
-                    num3 = 0x5dc0;
+                    recordSpeed = 0x5dc0;
                 }
                 else if (soundSampleFreq == SoundSampleFrequency.SF48kHz)
                 {
-                    num3 = 0xbb80;
+                    recordSpeed = 0xbb80;
                 }
                 // The audio rate is the sample rate times 2 bytes for 16-bit samples, or times 3
                 // bytes otherwise. For example, 48,000 Hz at 24 bits gives 144,000 bytes per
                 // second.
                 if ((SoundBitsPerSample)this.setupParameters["SoundBitsPerSample"].Value == SoundBitsPerSample.Bits16)
                 {
-                    num2 = num3 * 2;
+                    maxExtraSpaceUsed = recordSpeed * 2;
                 }
                 else
                 {
-                    num2 = num3 * 3;
+                    maxExtraSpaceUsed = recordSpeed * 3;
                 }
             }
             // The divisor is zero if BytesRecordedPerSecond is zero and no sound is being
             // recorded. Integer division by zero throws, so that divisor must stay non-zero.
-            long num5 = (long)(num / (this.BytesRecordedPerSecond + num2));
+            long timeDiskSpace = (long)(diskSpaceAvailable / (this.BytesRecordedPerSecond + maxExtraSpaceUsed));
             // The disk-based estimate usually stays the same between calls, because free space
             // shrinks in steps. While running, the shown value is counted down by one per call
             // instead, so the display keeps moving.
-            if (num5 == this.diskTimeRemainingSeconds)
+            if (timeDiskSpace == this.diskTimeRemainingSeconds)
             {
                 if (base.stateMachine.CurrentState == MeasurementStateMachine.States.Running)
                 {
                     this.timeRemaining -= 1L;
-                    num5 = this.timeRemaining;
+                    timeDiskSpace = this.timeRemaining;
                 }
             }
             else
             {
-                if (num5 != this.diskTimeRemainingSeconds)
+                if (timeDiskSpace != this.diskTimeRemainingSeconds)
                 {
-                    this.diskTimeRemainingSeconds = num5;
+                    this.diskTimeRemainingSeconds = timeDiskSpace;
                 }
             }
             // The disk limit only caps the time when preset time is off. With a preset, the disk
@@ -231,7 +231,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
-                this.timeRemaining = num5;
+                this.timeRemaining = timeDiskSpace;
             }
             base.Enter();
             // During normal calibration the time is returned before the disk-full pause is
@@ -244,13 +244,13 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             base.Leave();
             // A trace is written only while recording sound with less than 1,000,000 bytes of
             // usable space left.
-            if ((num2 > 0) && ((num < 0xf4240L) && (num > 0L)))
+            if ((maxExtraSpaceUsed > 0) && ((diskSpaceAvailable < 0xf4240L) && (diskSpaceAvailable > 0L)))
             {
-                DebugTraces.DebugPrint.Trace("DiskSpaceAvail: " + num.ToString() + ", TimeRemaining " + this.timeRemaining.ToString());
+                DebugTraces.DebugPrint.Trace("DiskSpaceAvail: " + diskSpaceAvailable.ToString() + ", TimeRemaining " + this.timeRemaining.ToString());
             }
             // Zero usable space while running causes the pause. The transition runs under the
             // lock, and the user prompt is shown after the lock is released.
-            if ((num == 0L) && (base.stateMachine.CurrentState == MeasurementStateMachine.States.Running))
+            if ((diskSpaceAvailable == 0L) && (base.stateMachine.CurrentState == MeasurementStateMachine.States.Running))
             {
                 base.Enter();
                 try
@@ -698,14 +698,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     throw new Exception("Unknown output from measurement state machine:" + args.stateOutputs.ToString());
                 }
             }
-            // flag is true when this runs on the wind screen auto detect thread. The preset-time
+            // True when this runs on the wind screen auto detect thread. The preset-time
             // timer is not touched from that thread, and it is not touched for PresetPause either.
-            bool flag = false;
+            bool onWindScreenAutoDetectThread = false;
             if ((this.windScreenAutoDetectThread != null) && ((IntPtr)PRIROLOR.Platform.Utility.Win32.Thread.GetCurrentThreadId() == this.windScreenAutoDetectThread.ThreadId))
             {
-                flag = true;
+                onWindScreenAutoDetectThread = true;
             }
-            if ((args.stateOutputs != MeasurementStateMachine.StateOutputs.PresetPause) && !flag)
+            if ((args.stateOutputs != MeasurementStateMachine.StateOutputs.PresetPause) && !onWindScreenAutoDetectThread)
             {
                 this.TimerPresetTimeReached(args.stateOutputs == MeasurementStateMachine.StateOutputs.PresetTimeReached);
             }
@@ -764,15 +764,15 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             int nbrMarkerDescriptions = LoggingSLMModel.NbrMarkerDescriptions;
             for (int i = 0; i < nbrMarkerDescriptions; i++)
             {
-                LoggingSLMModel.MarkerDescription description2 = LoggingSLMModel.MarkerDescriptions[i];
-                parameter = base.outputParameters[description2.Name];
+                LoggingSLMModel.MarkerDescription markerDescription = LoggingSLMModel.MarkerDescriptions[i];
+                parameter = base.outputParameters[markerDescription.Name];
                 // The handler is removed before it is added, so calling this again never
                 // subscribes twice.
                 parameter.AfterChange -= pHandler;
                 parameter.AfterChange += pHandler;
                 this.descriptors[i] = new PRIROLOR.BasicEnv.Application.MarkerDescriptor();
                 // Unused marker slots get type id 0xff instead of their enum value.
-                this.descriptors[i].TypeID = ((description2.Id != EMarkerIds.Undefined) ? ((byte)description2.Id) : ((byte)0xff));
+                this.descriptors[i].TypeID = ((markerDescription.Id != EMarkerIds.Undefined) ? ((byte)markerDescription.Id) : ((byte)0xff));
                 this.descriptors[i].Name = parameter.LocalName;
             }
             parameter = base.outputParameters["StartDateTime-Group"];
