@@ -33,8 +33,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		  	ArrayList alsingle=new ArrayList();
 			ArrayList almarkers=new ArrayList();
 			MeasurementOutput[] measOutput;
-			bool bstripovl=false;
-			bool bmrkovl=true;
+			bool measurementLoaded=false;
+			bool allMarkersLoaded=true;
 
 			// Nothing can be loaded without an open recording at the current index; the lock is
 			// not taken on this path.
@@ -70,7 +70,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				// Single values load with count 1 and begin equal to end at the current time.
 				if(alsingle.Count>0) {
 					measOutput=(MeasurementOutput[])alsingle.ToArray(typeof(MeasurementOutput));
-					bstripovl=loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording],
+					measurementLoaded=loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording],
 																		measOutput,
 																		enhancedLoggedDataBuffer,
 																		1,
@@ -81,14 +81,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 																		paramStopDateTimeProfileReport,
 																		paramElapsedTimeProfileReport,
 																		paramPersistentOverloadProfileReport,
-						                                     			out bmrkovl);
+						                                     			out allMarkersLoaded);
 				}
 
 				// Running second, this call's result replaces the single-value result as the
 				// return value.
 				if(almarkers.Count>0) {
 					measOutput=(MeasurementOutput[])almarkers.ToArray(typeof(MeasurementOutput));
-					bstripovl=loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording],
+					measurementLoaded=loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording],
 																		measOutput,
 																		enhancedLoggedDataBuffer,
 																		100,
@@ -99,18 +99,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 																		paramStopDateTimeProfileReport,
 																		paramElapsedTimeProfileReport,
 																		paramPersistentOverloadProfileReport,
-						                                     			out bmrkovl);
+						                                     			out allMarkersLoaded);
 					// The marker flag is updated only when profiles were actually loaded.
-					model.SetupParameters["MarkersLoaded"].ValueBoolean=bmrkovl;
+					model.SetupParameters["MarkersLoaded"].ValueBoolean=allMarkersLoaded;
 				}
 
-				return bstripovl;
+				return measurementLoaded;
 			}
 			finally {
 				if(reportLoggingDisplayBuffer!=null)
 				 	reportLoggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();
 				// The finished signal is set after the lock is released, and only on success.
-				if(bstripovl)
+				if(measurementLoaded)
 					model.OutputParameters["UpdateFinished-Report"].ValueBoolean=true;
 			}
 		}
@@ -120,8 +120,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 		/// value.
 		/// </summary>
 		public bool LoadPeriodLoggedData(IParameterTimeHistory paramTimeHistory,DateTime utcLoadTimeBegin,DateTime utcLoadTimeEnd) {
-			bool bstripovl=false;
-			bool bmrkovl;
+			bool measurementLoaded=false;
+			bool allMarkersLoaded;
 
 			if(openReportLoggingRecording[currentReportLoggingRecording]==null)
 				return false;
@@ -136,7 +136,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				else
 					markerscount=100;
 
-				bstripovl=loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording],
+				measurementLoaded=loggedDataAdmin.Load(openReportLoggingRecording[currentReportLoggingRecording],
 																	paramTimeHistory,
 																	enhancedLoggingMeasurementOutputs,
 																	enhancedLoggedDataBuffer,
@@ -149,16 +149,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 																	paramStopDateTimeProfileReport,
 																	paramElapsedTimeProfileReport,
 																	paramPersistentOverloadProfileReport,
-						                                           out bmrkovl);
+						                                           out allMarkersLoaded);
 				// A single-value load leaves the marker flag unchanged.
 				if(utcLoadTimeBegin!=utcLoadTimeEnd)
-					model.SetupParameters["MarkersLoaded"].ValueBoolean=bmrkovl;
-				return bstripovl;
+					model.SetupParameters["MarkersLoaded"].ValueBoolean=allMarkersLoaded;
+				return measurementLoaded;
 			}
 			finally {
 				if(reportLoggingDisplayBuffer!=null)
 				 	reportLoggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();
-				if(bstripovl)
+				if(measurementLoaded)
 					outputParameters["UpdateFinished-Report"].ValueBoolean=true;
 			}
 		}

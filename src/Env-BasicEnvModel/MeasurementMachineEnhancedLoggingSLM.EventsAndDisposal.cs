@@ -558,18 +558,18 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			}
 
 			// The array raises an element's change with the part Value; any other part is ignored
-			// here, so eventArgs2 is expected to be a ParameterArrayEventArgs from this point on.
+			// here, so arrayEventArgs is expected to be a ParameterArrayEventArgs from this point on.
 			if (eventArgs.Part != ParameterChange.Value)
 			{
 				return;
 			}
 
-			ParameterArrayEventArgs eventArgs2 = eventArgs as ParameterArrayEventArgs;
+			ParameterArrayEventArgs arrayEventArgs = eventArgs as ParameterArrayEventArgs;
 
-			switch (eventArgs2.PartArray)
+			switch (arrayEventArgs.PartArray)
 			{
 				case ParameterArrayChange.Change:
-					ParameterChange partChange = eventArgs2.PartElement;
+					ParameterChange partChange = arrayEventArgs.PartElement;
 					// Only Loaded and NotRestored element changes matter; changes on elements
 					// other than the selected group are ignored just below.
 					if ((partChange != ParameterChange.Value) && (partChange != ParameterChange.Validating))
@@ -577,7 +577,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						return;
 					}
 
-					int index = eventArgs2.Index;
+					int index = arrayEventArgs.Index;
 					IParameter parameter = param[index];
 
 					if (index !=  (int)resultSelector)

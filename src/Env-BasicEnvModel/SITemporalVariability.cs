@@ -235,10 +235,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     // 100 × sample standard deviation / |mean|. For two periods with doses 2 and
                     // 4: mean 3, sum of squares 20, (20 - 2·9)/1 = 2, √2 ≈ 1.414, giving 47. A
                     // dose not yet closed into a period is left out.
-                    Double caplights = 100 / Math.Abs(meanIntensity) * Math.Sqrt((intensitySum2Cpb[iBins] - countSum * meanIntensity * meanIntensity) / (countSum - 1));
+                    Double variability = 100 / Math.Abs(meanIntensity) * Math.Sqrt((intensitySum2Cpb[iBins] - countSum * meanIntensity * meanIntensity) / (countSum - 1));
                     // Values above 32767, including infinity from a zero mean, become -32768. So
                     // does NaN, because the comparison is then false.
-                    temporalVariability[iBins] = (caplights <= 32767) ? (short)Math.Round(caplights) : (short)(-32768);
+                    temporalVariability[iBins] = (variability <= 32767) ? (short)Math.Round(variability) : (short)(-32768);
 			    }
             }
 
