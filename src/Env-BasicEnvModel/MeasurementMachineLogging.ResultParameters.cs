@@ -519,7 +519,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             //    the '-Total' collection is only used internally. **
 
             // locals
-            UserObject paramUserObject = (UserObject)((IParameter)param).UserObject;
+            UserObject paramUserObject = (UserObject)param.UserObject;
             IParameter resultParam = paramUserObject.ResultParameter;
 
             // check if we have a '-Result' parameter (just 'safety-first')

@@ -1017,8 +1017,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 // Bytes per second is the logging record size divided by the logging period in
                 // seconds, plus ten fast-logging records per second. Example: a 40 byte record
                 // every 60 s plus a 12 byte fast record gives 40/60 + 120, about 120.7 B/s.
-                float bytesRecordedPerSecond = loggingRecordingSize / (float)p.ValueTimeSpan.TotalSeconds + fastLoggingRecordingSize * 10.0f;
-                return bytesRecordedPerSecond;
+                return loggingRecordingSize / (float)p.ValueTimeSpan.TotalSeconds + fastLoggingRecordingSize * 10.0f;
             }
         }
 

@@ -60,9 +60,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			double add = ((bandWidth + 1) % 2) / 2.0;
 			// Frequency is 10^(0.3 * index / bandWidth). Example: bandWidth 1 and index 8 give
 			// 10^2.4, about 251.
-			double f = Math.Pow(10, 0.3 * (index + add) / bandWidth);
-
-			return f;
+			return Math.Pow(10, 0.3 * (index + add) / bandWidth);
 		}
 
 		/*
@@ -73,9 +71,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			double add = ((bandWidth + 1) % 2) / 2.0;
 			// Inverse of Index2Frequency, rounded to the nearest index. Example: bandWidth 3 and
 			// 25000 give round(3 * 4.398 / 0.3), which is 44.
-			int i = (int) Math.Round(bandWidth * Math.Log10(centerFrequency) / 0.3 - add); 
-
-			return i;
+			return (int) Math.Round(bandWidth * Math.Log10(centerFrequency) / 0.3 - add);
 		}
 
 		public void Test()
