@@ -63,7 +63,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// both ranges are adjusted. Any other value left here would force defaults on the next
         /// bandwidth change.
         /// </summary>
-        private Int16 setLowMidHighFreqToDefault = 0;
+        private Int16 setLowMidHighFreqToDefault = SET_NO_FREQ_TO_DEFAULT;
 
         protected IParameterCollection outputParameters;
         protected IParameterCollection systemParameters;
@@ -524,7 +524,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                         {
                             this.model.SetupParameters["ISOHighBandCriteria"].Value = 5.0;
                         }
-                        if (setLowMidHighFreqToDefault != (Int16)SET_NO_FREQ_TO_DEFAULT)
+                        if (setLowMidHighFreqToDefault != SET_NO_FREQ_TO_DEFAULT)
                         {
                             // SetLower runs first because it may set mid-high to 400 Hz before
                             // SetHigher reads the mid-high value. The flag is cleared afterwards
