@@ -747,7 +747,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                 else
                                 {
                                     // Set to logging snapshot
-                                    currentTime = new DateTime((loadCurrentLoggingTime.Ticks / 10000000L / loggingTimeSpanReport) * loggingTimeSpanReport * 10000000L);
+                                    currentTime = new DateTime((loadCurrentLoggingTime.Ticks / TimeSpan.TicksPerSecond / loggingTimeSpanReport) * loggingTimeSpanReport * TimeSpan.TicksPerSecond);
                                 }
                                 // Set begin and end too
                                 setupParameters["LoadLoggingTimeBegin"].Value = (object)loadReportTimeBegin;

@@ -162,8 +162,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (base.calibration.CICCalibrationActive)
             {
                 base.Leave();
-                // 0x989680 is 10,000,000 ticks, which is one second, so the count is in seconds.
-                return new TimeSpan(((long)this.measurementTimeRemaining) * 0x989680L);
+                // The count is in seconds.
+                return new TimeSpan(((long)this.measurementTimeRemaining) * TimeSpan.TicksPerSecond);
             }
             base.Leave();
             long diskSpaceAvailable = this.AvailableDiskSpace(false);
@@ -239,7 +239,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if (base.calibration.CalibrationActive)
             {
                 base.Leave();
-                return new TimeSpan(this.timeRemaining * 0x989680L);
+                return new TimeSpan(this.timeRemaining * TimeSpan.TicksPerSecond);
             }
             base.Leave();
             // A trace is written only while recording sound with less than 1,000,000 bytes of
@@ -264,7 +264,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 base.model.QueryUser(base.model.Localization.GetString("GUI.MeasPausedDiskFull"), PopUpButtons.Ok, PopUpSeverity.Warning);
             }
-            return new TimeSpan(this.timeRemaining * 0x989680L);
+            return new TimeSpan(this.timeRemaining * TimeSpan.TicksPerSecond);
         }
 
         /// <summary>

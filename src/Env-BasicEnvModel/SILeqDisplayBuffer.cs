@@ -574,7 +574,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// last value. Otherwise the input is whole seconds at 10,000,000 ticks each, so 90
 				// becomes 1 min 30 s.
 				if (timeRemainingInput[0] != -1)
-					timeRemainingParameter.ValueTimeSpan = new TimeSpan(10000000L * timeRemainingInput[0]);
+					timeRemainingParameter.ValueTimeSpan = new TimeSpan(TimeSpan.TicksPerSecond * timeRemainingInput[0]);
 
 				// DateTime.MinValue marks "no start yet". ResetParameters sets it, and a Start
 				// command replaces it.

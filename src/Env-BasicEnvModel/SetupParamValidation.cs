@@ -173,8 +173,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			// Durations are whole seconds and are turned into ticks, with 10,000,000 ticks per
 			// second; 5 s gives 50,000,000. The long literal keeps the product from overflowing
 			// int.
-			startDuration				=	startDurationParam == null ? 0 : ((int)startDurationParam.Value) * 10000000L;
-			stopDuration				=	stopDurationParam == null ? 0 : (int)stopDurationParam.Value  * 10000000L;
+			startDuration				=	startDurationParam == null ? 0 : ((int)startDurationParam.Value) * TimeSpan.TicksPerSecond;
+			stopDuration				=	stopDurationParam == null ? 0 : (int)stopDurationParam.Value  * TimeSpan.TicksPerSecond;
 			// A missing parameter reads as 0, or false, or the stated default, so later
 			// comparisons still work. For counts, 1, 5, 5 and 3 are used when the template has no
 			// such parameter.
@@ -241,8 +241,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// and then reads as Off.
 					internalLevelTriggerStartTimeArray[i]	 = ((TimeSpan)internalLevelTriggerStartTimeParamArray[i].Value).Ticks;
 					internalLevelTriggerStopTimeArray[i]	 = ((TimeSpan)internalLevelTriggerStopTimeParamArray[i].Value).Ticks;
-					startDurationArray[i]					 = ((int)startDurationParamArray[i].Value) * 10000000L;
-					stopDurationArray[i]					 = ((int)stopDurationParamArray[i].Value) * 10000000L;
+					startDurationArray[i]					 = ((int)startDurationParamArray[i].Value) * TimeSpan.TicksPerSecond;
+					stopDurationArray[i]					 = ((int)stopDurationParamArray[i].Value) * TimeSpan.TicksPerSecond;
 					newInternalLevelTriggerArray[i]			 = internalLevelTriggerArray[i];
 					newInternalLevelTriggerStopTimeArray[i]  = internalLevelTriggerStopTimeArray[i];
 					newStartDurationArray[i]				 = startDurationArray[i];
@@ -767,7 +767,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				Update( internalLevelTriggerParam, internalLevelTrigger, newInternalLevelTrigger, newInternalLevelTrigger );
 				// The duration is written back in whole seconds; the division drops any fraction
 				// of a second.
-				Update( startDurationParam, startDuration, newStartDuration, (StartDuration)(newStartDuration / 10000000) );
+				Update( startDurationParam, startDuration, newStartDuration, (StartDuration)(newStartDuration / TimeSpan.TicksPerSecond) );
 			}
 			else
 			{
@@ -777,7 +777,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// Only the stop times were changed for the triggers; start times are never
 					// written.
 					Update( internalLevelTriggerStopTimeParamArray[i], internalLevelTriggerStopTimeArray[i], newInternalLevelTriggerStopTimeArray[i],new TimeSpan(newInternalLevelTriggerStopTimeArray[i]) );
-					Update( startDurationParamArray[i], startDurationArray[i], newStartDurationArray[i], (StartDuration)(newStartDurationArray[i] / 10000000) );
+					Update( startDurationParamArray[i], startDurationArray[i], newStartDurationArray[i], (StartDuration)(newStartDurationArray[i] / TimeSpan.TicksPerSecond) );
 				}
 
 				switch ( dailyCICName )
