@@ -383,7 +383,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					newInternalLevelTriggerArray[0] = ILTrigger.On;
 				}
 				
-				int countTrigger	= 4;
+				int countTrigger	= internalLevelTriggerArrayLength;
 				
 				// Two enabled triggers with the same start time cannot both run; every earlier one
 				// of a pair is turned off, so the last trigger with that start time stays on.
