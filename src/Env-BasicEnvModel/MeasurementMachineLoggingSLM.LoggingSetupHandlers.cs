@@ -120,7 +120,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                                     // The milliseconds are stripped because one millisecond is
                                     // 10000 ticks. For example, 12:00:05.730 becomes 12:00:05.000,
                                     // aligning the time to the start of its second.
-                                    DateTime loadCurrentFastLoggingTimeAdjusted = loadCurrentFastLoggingTime - new TimeSpan(loadCurrentFastLoggingTime.Millisecond * 10000L);
+                                    DateTime loadCurrentFastLoggingTimeAdjusted = loadCurrentFastLoggingTime - new TimeSpan(loadCurrentFastLoggingTime.Millisecond * TimeSpan.TicksPerMillisecond);
                                     // The begin and end bounds are written before
                                     // "CurrentLoggingTime-Set", presumably so the new time is
                                     // checked against the Fast range and not the range of the

@@ -565,9 +565,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// elapsedTimeScan1 is in milliseconds and a TimeSpan tick is 100 ns, so each
 				// millisecond is 10000 ticks. For example, 1500 ms becomes 15,000,000 ticks, which
 				// is 1.5 s.
-				TimeSpan ts = new TimeSpan(10000L * siScanAveragerInputs.elapsedTimeScan1);
+				TimeSpan ts = new TimeSpan(TimeSpan.TicksPerMillisecond * siScanAveragerInputs.elapsedTimeScan1);
 				elapsedTimeParameterScan1.ValueTimeSpan = ts;
-				ts = new TimeSpan(10000L * siAveragerInputs.elapsedTime );
+				ts = new TimeSpan(TimeSpan.TicksPerMillisecond * siAveragerInputs.elapsedTime );
                 elapsedTimeParameter.ValueTimeSpan = ts;
 
 				// A value of -1 means no remaining time is known, and the parameter then keeps its

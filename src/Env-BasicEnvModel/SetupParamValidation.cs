@@ -171,7 +171,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			minimumRecordingTime		=	 ((TimeSpan)minimumRecordingTimeParam.Value).Ticks;
 			maximumRecordingTime		=	 ((TimeSpan)maximumRecordingTimeParam.Value).Ticks;
 			// Durations are whole seconds and are turned into ticks, with 10,000,000 ticks per
-			// second; 5 s gives 50,000,000. The long literal keeps the product from overflowing
+			// second; 5 s gives 50,000,000. The long TicksPerSecond keeps the product from overflowing
 			// int.
 			startDuration				=	startDurationParam == null ? 0 : ((int)startDurationParam.Value) * TimeSpan.TicksPerSecond;
 			stopDuration				=	stopDurationParam == null ? 0 : (int)stopDurationParam.Value  * TimeSpan.TicksPerSecond;
