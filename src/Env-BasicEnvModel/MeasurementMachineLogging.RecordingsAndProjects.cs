@@ -37,7 +37,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 						// ReadEntry advances the file index. Saving it and writing it back keeps
 						// the file positioned right after the entry that was just read.
 						int index = markerFile[currentMarkerFile].Index;
-						if(resultSelector == OutputParameterGroupIndex.RMS || resultSelector == OutputParameterGroupIndex.RMS_Z) //SL-1.05A16
+						if(resultSelector == OutputParameterGroupIndex.RMS || resultSelector == OutputParameterGroupIndex.RMS_Z)
 						{
 							resData.ValueDateTime = cdt.AddMilliseconds(-cdt.Millisecond);
 						}
@@ -53,7 +53,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							if(markerFile[currentMarkerFile].ReadEntry(out mrk, out cdt, out dummyDt, out j))
 								return;
 							index = markerFile[currentMarkerFile].Index;
-							if(resultSelector == OutputParameterGroupIndex.RMS || resultSelector == OutputParameterGroupIndex.RMS_Z) //SL-1.05A16
+							if(resultSelector == OutputParameterGroupIndex.RMS || resultSelector == OutputParameterGroupIndex.RMS_Z)
 							{
 								resData.ValueDateTime = cdt.AddMilliseconds(-cdt.Millisecond);
 							}
@@ -113,7 +113,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				case ConfirmedChange.DeviceChanged:
 				{
 					// The device cannot be changed during a recording.
-					if(IsMeasuring()) //not possible to change device during recording SL-1.05A7
+					if(IsMeasuring()) //not possible to change device during recording
 					{
 						lstr = model.Localization.GetString("GUI.Warning.NoDeviceChangeWhenMeasuring");
 						model.ShowMessage(lstr, PopUpSeverity.Error);
@@ -173,7 +173,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				model.SoundPlayer.StopPlaying();
 		
 			if(isCalibrationActive)
-				return;	//SL-1.0
+				return;
 		
 			if(ConfirmChange(ConfirmedChange.ProjectChanged))
 			{
@@ -609,7 +609,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					// The sound recording reserve is larger, presumably to hold an unfinished
 					// sound file.
-					reservedSpace = 2000000; //Krav p SL-1.05A12, nrmest arbetssprodukt 9802 D48px
+					reservedSpace = 2000000;
 				}
 				else
 				{
