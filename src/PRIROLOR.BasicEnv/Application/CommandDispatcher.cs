@@ -219,9 +219,9 @@ namespace PRIROLOR.BasicEnv.Application
 		}
 
 		
-		public void PutCommand(string command, bool showProgress, bool lockUi, int int1, int int2)
+		public void PutCommand(string command, bool showProgress, bool lockUi, int firstInt, int secondInt)
 		{
-			PutCommand(command, null, showProgress, lockUi, null, null, null, null, null, null, int1, int2);
+			PutCommand(command, null, showProgress, lockUi, null, null, null, null, null, null, firstInt, secondInt);
 		}
 
 
@@ -235,7 +235,7 @@ namespace PRIROLOR.BasicEnv.Application
 		public void PutCommand(string command, string commandParameter, bool showProgress,
                         bool lockUi, IPersistentDataProject project,
                         CommandDelegate commandExecuted, IPersistentDataAnnotation annotation,
-                        DateTimeZone startTime, DateTimeZone stopTime, object obj, int int1, int int2)
+                        DateTimeZone startTime, DateTimeZone stopTime, object obj, int firstInt, int secondInt)
 		{
 			lock (this)
 			{
@@ -252,8 +252,8 @@ namespace PRIROLOR.BasicEnv.Application
                 co.StartTime = startTime;
                 co.StopTime = stopTime;
                 co.ObjectParameter = obj;
-                co.FirstInt = int1;
-                co.SecondInt = int2;
+                co.FirstInt = firstInt;
+                co.SecondInt = secondInt;
                 co.theLock = null;
                 if (co.LockUi == true)
                 {

@@ -3287,9 +3287,9 @@ namespace PRIROLOR.BasicEnv.Application
 			details.SubMenuIndication = subMenuFlags;
 			CppDropDownList so = form.DropDownLists[form.ActiveDropDown];
 			//The sub menu appears next to the selected window entry, but never beyond eight columns.
-			int a = so.Location.X + so.Width;
-			a = (a > 8 * CppControlStyle.ColumnWidth) ? 8 * CppControlStyle.ColumnWidth : (a - 12);
-			Point location = new Point(a, so.Location.Y + so.SelectedIndex * CppControlStyle.LineHeight);
+			int menuX = so.Location.X + so.Width;
+			menuX = (menuX > 8 * CppControlStyle.ColumnWidth) ? 8 * CppControlStyle.ColumnWidth : (menuX - 12);
+			Point location = new Point(menuX, so.Location.Y + so.SelectedIndex * CppControlStyle.LineHeight);
 			ShowDropDownList(details, location, true);
 
 		}

@@ -68,7 +68,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public override void Start()
 		{
-			bool flag = false;
+			bool mustWait = false;
 			lock (this)
 			{
 				presetTimeCounter = 0;
@@ -77,9 +77,9 @@ namespace PRIROLOR.BasicEnv.Application
 				logTime = 0L;
 				totalLogTime = -1L;
 				totalPeriodLogTime = 0L;
-				flag = NewMeasurementInput(msI.start);
+				mustWait = NewMeasurementInput(msI.start);
 			}
-			if (flag)
+			if (mustWait)
 			{
 				WaitDone();
 			}
@@ -106,49 +106,49 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		protected override void ResetLoggingCheck(short DspState)
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool resetLogging = false;
+			bool resetPeriodReport = false;
 			switch ((FrontendBase.DspState)DspState)
 			{
 			case FrontendBase.DspState.Running:
 				totalLogTime++;
 				logTime++;
-				flag = false;
+				resetLogging = false;
 				// With clock sync, resets fall on wall-clock multiples of the rate. For example,
 				// with a start at second 1005 and logRate 60, the first reset comes after 15
 				// ticks, at second 1020.
 				if (syncWithClock)
 				{
-					long num = startDateTimeInSec + totalLogTime;
-					if (num % logRate == 0)
+					long clockSecond = startDateTimeInSec + totalLogTime;
+					if (clockSecond % logRate == 0)
 					{
-						flag = true;
+						resetLogging = true;
 					}
 				}
 				else if (logTime % logRate == 0)
 				{
-					flag = true;
+					resetLogging = true;
 				}
-				if (flag)
+				if (resetLogging)
 				{
 					logTime = 0L;
 					OnExecuteCommand(CommandType.ResetLogging, null);
 				}
 				enhancedLogTime++;
-				flag2 = false;
+				resetPeriodReport = false;
 				if (syncWithClock)
 				{
-					long num2 = startDateTimeInSec + totalLogTime;
-					if (num2 % enhancedLogRate == 0)
+					long clockSecond = startDateTimeInSec + totalLogTime;
+					if (clockSecond % enhancedLogRate == 0)
 					{
-						flag2 = true;
+						resetPeriodReport = true;
 					}
 				}
 				else if (enhancedLogTime % enhancedLogRate == 0)
 				{
-					flag2 = true;
+					resetPeriodReport = true;
 				}
-				if (flag2)
+				if (resetPeriodReport)
 				{
 					enhancedLogTime = 0L;
 					OnExecuteCommand(CommandType.ResetPeriodReport, null);
@@ -159,18 +159,18 @@ namespace PRIROLOR.BasicEnv.Application
 					// The early warning fires 10 ticks before the total-period reset, either by
 					// counter or by time of day. The 86400 term covers the wrap past midnight:
 					// saving at second 5 warns at second 86395.
-					long num3 = 10L;
-					long num4 = (startDateTimeInSec + totalLogTime) % 86400;
-					bool flag3 = false;
-					if (totalPeriodLogTime == totalPeriodLogRate - num3 || saveLoggedDataAtInSec - num4 == num3 || 86400 + saveLoggedDataAtInSec - num4 == num3)
+					long earlyWarningTicks = 10L;
+					long secondOfDay = (startDateTimeInSec + totalLogTime) % 86400;
+					bool resetTotalPeriod = false;
+					if (totalPeriodLogTime == totalPeriodLogRate - earlyWarningTicks || saveLoggedDataAtInSec - secondOfDay == earlyWarningTicks || 86400 + saveLoggedDataAtInSec - secondOfDay == earlyWarningTicks)
 					{
 						OnExecuteCommand(CommandType.ResetTotalPeriodEarlyWarning, null);
 					}
-					if (totalPeriodLogTime == totalPeriodLogRate || saveLoggedDataAtInSec - num4 == 0 || 86400 + saveLoggedDataAtInSec - num4 == 0)
+					if (totalPeriodLogTime == totalPeriodLogRate || saveLoggedDataAtInSec - secondOfDay == 0 || 86400 + saveLoggedDataAtInSec - secondOfDay == 0)
 					{
-						flag3 = true;
+						resetTotalPeriod = true;
 					}
-					if (flag3)
+					if (resetTotalPeriod)
 					{
 						// A total-period reset also restarts the log and period-report counters so
 						// they line up with the new period.
@@ -192,20 +192,20 @@ namespace PRIROLOR.BasicEnv.Application
 				if (totalLogTime != -1 && logTime >= 0)
 				{
 					logTime++;
-					flag = false;
+					resetLogging = false;
 					if (syncWithClock)
 					{
-						long num5 = startDateTimeInSec + totalLogTime;
-						if (num5 % logRate == 0)
+						long clockSecond = startDateTimeInSec + totalLogTime;
+						if (clockSecond % logRate == 0)
 						{
-							flag = true;
+							resetLogging = true;
 						}
 					}
 					else if (logTime % logRate == 0)
 					{
-						flag = true;
+						resetLogging = true;
 					}
-					if (flag)
+					if (resetLogging)
 					{
 						logTime = 0L;
 						OnExecuteCommand(CommandType.ResetLogging, null);
@@ -214,20 +214,20 @@ namespace PRIROLOR.BasicEnv.Application
 				if (totalLogTime != -1 && enhancedLogTime >= 0)
 				{
 					enhancedLogTime++;
-					flag2 = false;
+					resetPeriodReport = false;
 					if (syncWithClock)
 					{
-						long num6 = startDateTimeInSec + totalLogTime;
-						if (num6 % enhancedLogRate == 0)
+						long clockSecond = startDateTimeInSec + totalLogTime;
+						if (clockSecond % enhancedLogRate == 0)
 						{
-							flag2 = true;
+							resetPeriodReport = true;
 						}
 					}
 					else if (enhancedLogTime % enhancedLogRate == 0)
 					{
-						flag2 = true;
+						resetPeriodReport = true;
 					}
-					if (flag2)
+					if (resetPeriodReport)
 					{
 						enhancedLogTime = 0L;
 						OnExecuteCommand(CommandType.ResetPeriodReport, null);
@@ -236,18 +236,18 @@ namespace PRIROLOR.BasicEnv.Application
 				if (totalPeriodLogging && totalPeriodLogRate != -1 && totalPeriodLogTime >= 0)
 				{
 					totalPeriodLogTime++;
-					long num7 = 10L;
-					long num8 = (startDateTimeInSec + totalLogTime) % 86400;
-					bool flag4 = false;
-					if (totalPeriodLogTime == totalPeriodLogRate - num7 || saveLoggedDataAtInSec - num8 == num7 || 86400 + saveLoggedDataAtInSec - num8 == num7)
+					long earlyWarningTicks = 10L;
+					long secondOfDay = (startDateTimeInSec + totalLogTime) % 86400;
+					bool resetTotalPeriod = false;
+					if (totalPeriodLogTime == totalPeriodLogRate - earlyWarningTicks || saveLoggedDataAtInSec - secondOfDay == earlyWarningTicks || 86400 + saveLoggedDataAtInSec - secondOfDay == earlyWarningTicks)
 					{
 						OnExecuteCommand(CommandType.ResetTotalPeriodEarlyWarning, null);
 					}
-					if (totalPeriodLogTime == totalPeriodLogRate || saveLoggedDataAtInSec - num8 == 0 || 86400 + saveLoggedDataAtInSec - num8 == 0)
+					if (totalPeriodLogTime == totalPeriodLogRate || saveLoggedDataAtInSec - secondOfDay == 0 || 86400 + saveLoggedDataAtInSec - secondOfDay == 0)
 					{
-						flag4 = true;
+						resetTotalPeriod = true;
 					}
-					if (flag4)
+					if (resetTotalPeriod)
 					{
 						totalPeriodLogTime = 0L;
 						enhancedLogTime = 0L;
@@ -272,14 +272,14 @@ namespace PRIROLOR.BasicEnv.Application
 					var dTZone = DateTime.UtcNow;
 					// Rounds the start to the nearest whole second (10,000,000 ticks): .4 s rounds
 					// down, .5 s and above round up.
-					long num = dTZone.Ticks % 10000000;
-					if (num < 5000000)
+					long ticksPastSecond = dTZone.Ticks % 10000000;
+					if (ticksPastSecond < 5000000)
 					{
-						dTZone = dTZone.AddTicks(-num);
+						dTZone = dTZone.AddTicks(-ticksPastSecond);
 					}
 					else
 					{
-						dTZone = dTZone.AddTicks(10000000 - num);
+						dTZone = dTZone.AddTicks(10000000 - ticksPastSecond);
 					}
 					startDateTime = new PRIROLOR.Platform.Utility.DateTimeZone(dTZone, PRIROLOR.Platform.Utility.DotNETExtensions.System.BKTimeZone.CurrentTimeZone,
 						PRIROLOR.Platform.Utility.DotNETExtensions.System.BKTimeZone.DaylightSavingsActive);

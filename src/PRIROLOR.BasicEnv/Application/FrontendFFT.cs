@@ -229,16 +229,16 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public override void Start()
 		{
-			bool flag = false;
+			bool mustWait = false;
 			lock (this)
 			{
 				presetTimeCounter = 0;
 				presetTimeReached = false;
-				flag = NewMeasurementInput(msI.start);
+				mustWait = NewMeasurementInput(msI.start);
 			}
 			// WaitDone runs outside the lock so other calls can take the lock while this one
 			// waits.
-			if (flag)
+			if (mustWait)
 			{
 				WaitDone();
 			}
@@ -320,14 +320,14 @@ namespace PRIROLOR.BasicEnv.Application
 
 		internal override void SetDBCorrection(TChannels Ch, short value)
 		{
-			int num = 0;
+			int windowOffset = 0;
 			// The 602 offset is added only for window type 0. The constructor always adds it.
 			if (((SettingsFFT)Settings).WindowType == 0)
 			{
-				num = 602;
+				windowOffset = 602;
 			}
 			dBCorrection[(int)Ch] = value;
-			SetupInterface.SetDspPar("Par_FFTCalRes", (value + num) * 256);
+			SetupInterface.SetDspPar("Par_FFTCalRes", (value + windowOffset) * 256);
 			if (((SettingsFFT)Settings).MeasurementMode == (short)MeasMode.Triggered)
 			{
 				((SettingsFFT)Settings).SetLevel(((SettingsFFT)Settings).InternalTriggerLevel, set: true);

@@ -190,7 +190,7 @@ namespace PRIROLOR.BasicEnv.Application
         private void EnterMetaDataEditPage(object sender, PageEnterArgs e)
         {
             // Index of the instance in the project.
-            int num = 0;
+            int fileNumber = 0;
             // Get the lenght of the selected file in chars.
             IParameter parameter = GetParameter("MetaDataNumber");
             // On a forward entry the one-based file number comes from the args and is written to
@@ -200,16 +200,16 @@ namespace PRIROLOR.BasicEnv.Application
             {
                 MetaDataEditPageEnterArgs args = e as MetaDataEditPageEnterArgs;
                 // For example, index 4 gives file number 5.
-                num = 1 + args.index; // Number of file in project
-                form.Dispatcher.PutParameter(parameter, num, false, true);
+                fileNumber = 1 + args.index; // Number of file in project
+                form.Dispatcher.PutParameter(parameter, fileNumber, false, true);
             }
-            else num = parameter.ValueInt32;
+            else fileNumber = parameter.ValueInt32;
 
             // Title to the specific page            
             form.TitlePanel.ChangeApplicationPossible(false, false);
             // The title is the localized edit title plus the file number, e.g. "<title> 5".
             form.TitlePanel.TitleText = model.Localization.GetString
-                (LocalTitle) + " " + num.ToString();
+                (LocalTitle) + " " + fileNumber.ToString();
 
             // Hide tabs and status panel.
             form.ViewTabPanel.Visible = false;

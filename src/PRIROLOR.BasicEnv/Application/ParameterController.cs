@@ -641,11 +641,11 @@ namespace PRIROLOR.BasicEnv.Application
 			// An indexed name such as "Level[3]" is split into "Level" and index 3, and that
 			// element of the parameter array is returned.
 			if ((parametername.IndexOf('[') != -1 && parametername.IndexOf(']') != -1)) {
-				char[] c1 = new char[1];
-				c1 [0] = '[';
-				string[] s1 = parametername.Split(c1);
-				parametername = s1 [0];
-				indexString = s1 [1].Substring(0, s1 [1].Length - 1);
+				char[] separators = new char[1];
+				separators [0] = '[';
+				string[] nameParts = parametername.Split(separators);
+				parametername = nameParts [0];
+				indexString = nameParts [1].Substring(0, nameParts [1].Length - 1);
 				index = int.Parse(indexString);
 			}
 			IParameter anIParameter = null;

@@ -569,58 +569,58 @@ namespace PRIROLOR.BasicEnv.Application
 							int size = 6; // Size of the control tupple
 							int start = size * freqIndex;
 							short[] values = (short[])parameter.Value;	
-							short value = values[start+1];
-							short value2 = values[start+2];
-							short value3 = values[start+3];
-							short value4 = values[start+4];
+							short xStart = values[start+1];
+							short xStop = values[start+2];
+							short yStart = values[start+3];
+							short yStop = values[start+4];
 							short curvature = values[start+5];
-							string text1;
+							string curvatureText;
 							// short.MinValue marks a curvature that is not available, so the text
 							// stays empty.
 							if (curvature > short.MinValue) 
 							{
-								text1 = curvature.ToString("##,##0.0;-#,##0.0;0");
+								curvatureText = curvature.ToString("##,##0.0;-#,##0.0;0");
 							}
 							else
 							{
-								text1 = "";
+								curvatureText = "";
 							}
 
 							short intValA = (short)values[start+0];
 							double valueA = 0;
-							string text = "";
+							string correlationText = "";
 							if(intValA > short.MinValue) 
 							{
 								valueA = intValA/10.0;
-								text = valueA.ToString("##,##0.0;-#,##0.0;0");
+								correlationText = valueA.ToString("##,##0.0;-#,##0.0;0");
 							}
 							else
 							{
-								text = "";
+								correlationText = "";
 							}
 							// The shorter text is padded on the left so both have the same width.
 							// The first text is then set to empty before it is passed on.
-							if(text.Length > text1.Length)
+							if(correlationText.Length > curvatureText.Length)
 							{
-								while(text.Length > text1.Length) 
+								while(correlationText.Length > curvatureText.Length) 
 								{
-									text1 = " " + text1;
+									curvatureText = " " + curvatureText;
 								}
 							}
 							else 
 							{
-								while(text1.Length > text.Length) 
+								while(curvatureText.Length > correlationText.Length) 
 								{
-									text = " " + text;
+									correlationText = " " + correlationText;
 								}
 							}
 							String percent = model.Localization.GetString("GUI.Graph.PerCent");
 							String curve = model.Localization.GetString("GUI.Graph.Curvature");
-							text1 = curve + text1 + " " + percent;
+							curvatureText = curve + curvatureText + " " + percent;
 
-							text = "";
+							correlationText = "";
 
-							decay.SetRegressionValues(text, value, value2, value3,	value4, text1);
+							decay.SetRegressionValues(correlationText, xStart, xStop, yStart,	yStop, curvatureText);
 							// The values are always handed over first and then cleared again when
 							// the regression line is off, so the view only shows them while the
 							// line is on.
