@@ -589,7 +589,7 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						// Only the primary model subscribed to Changed, so only the primary model
 						// unsubscribes.
-						if (isPrimaryModel)		// Fiex for ticket #1870
+						if (isPrimaryModel)
 						{
 							persistentData.Changed -= new PersistentDataChangedEventHandler(PersistentData_Changed);
 						}

@@ -123,7 +123,7 @@ namespace PRIROLOR.BasicEnv.Application
             CreateCalibratorParameters() ;
 			InitActiveElementManager() ;
 
-            // #309, empty string leads to more focus.
+            // An empty string leads to more focus.
             Controller.viewName = "";
 		}
 
@@ -253,7 +253,7 @@ namespace PRIROLOR.BasicEnv.Application
 				IParameter refLevelParameter = (IParameter) CalibratorCollection[(int)CalibratorParameters.ReferenceLevel];
 
 				// Yes, this channel is okay...
-                // #3381, we should check current transducer...
+                // We should check current transducer...
 				TChannels idOfChannelToCalibrate = TChannels.Ch1;
 
                 if (myCalibrator.UseAutoDetect && model.GetCurrentTransducer(idOfChannelToCalibrate).Family == Hardware.FamilyEnum.Microphone)
