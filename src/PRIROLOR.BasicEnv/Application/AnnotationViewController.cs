@@ -66,7 +66,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			// These panels are shared between pages, do not dispose by ourselves. A1433.
 			cppControls.Add(pathPanel);  
-			((DynamicForm)parent).MainPanel.CppControls.Add(pathPanel);
+			parent.MainPanel.CppControls.Add(pathPanel);
 			pathPanel.PasteButtonClick += new EventHandler(pasteButtonClick);
 			pathPanel.NewNoteButtonClick += new EventHandler(pathPanel_NewNoteButtonClick);
 			pathPanel.NewSoundButtonClick += new EventHandler(pathPanel_NewSoundButtonClick);
@@ -580,7 +580,7 @@ namespace PRIROLOR.BasicEnv.Application
 		private bool NameExists (string name)
 		{
 			IPersistentDataAnnotationCollection annCollection = container.Annotations;
-			IPersistentDataAnnotation ann = (IPersistentDataAnnotation)annCollection[name];
+			IPersistentDataAnnotation ann = annCollection[name];
 			return (ann != null) ;
 		}
 		

@@ -2409,7 +2409,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
           dropDownContent.SelectionNames[inx] = name;
         }
-        ((object[])dropDownContent.SelectionObjects)[inx] = name;
+        dropDownContent.SelectionObjects[inx] = name;
         if (form.NumberInputPanel.AffixString == name)
         {
           dropDownContent.PriorIndex = inx;

@@ -293,7 +293,7 @@ namespace PRIROLOR.BasicEnv.Application
 				SuppFunc function = (SuppFunc)model.SetupParameters["BAFunction"].Value;
 				// With function ImpactLevel, the available set and the selected parameter are left
 				// as they are, and only the reconnect runs.
-				if ((SuppFunc)BACalculation.SuppFunc.B2 != function)
+				if (BACalculation.SuppFunc.B2 != function)
 				{
 					// Cleared before the switch. If no case assigns a set, the Exist call below
 					// dereferences null.
@@ -310,7 +310,7 @@ namespace PRIROLOR.BasicEnv.Application
 							if (
 								(BACalculation.SuppStd.ISO == (BACalculation.SuppStd)model.SetupParameters["BAStandard"].Value)
 								&&
-									(bool)model.SetupParameters["LevelPlannedMeas"].ValueBoolean
+									model.SetupParameters["LevelPlannedMeas"].ValueBoolean
 								&&
 									AveragePerSourceNeeded
 								)
@@ -357,7 +357,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 					if (closeTheLoop)
 					{
-						if ((bool)model.SetupParameters["LevelPlannedMeas"].ValueBoolean
+						if (model.SetupParameters["LevelPlannedMeas"].ValueBoolean
 							&&
 							AveragePerSourceNeeded
 							)
@@ -376,7 +376,7 @@ namespace PRIROLOR.BasicEnv.Application
 						{
 							if (inBothChannels)
 							{
-								if ((SuppFunc)BACalculation.SuppFunc.L1andL2 == function)
+								if (BACalculation.SuppFunc.L1andL2 == function)
 								{
 									availableParameters = availableParametersL1L2BothCh;
 								}

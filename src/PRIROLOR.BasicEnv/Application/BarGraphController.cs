@@ -448,7 +448,7 @@ namespace PRIROLOR.BasicEnv.Application
             for (int i = 0; i < n; i++)
             {
                 if ((values[i] != -32768.0) && (vibrationUnitConversionScaled != null))
-                    values[i] = (double)vibrationUnitConversionScaled.GetAbsValueInAcc(values[i]);
+                    values[i] = vibrationUnitConversionScaled.GetAbsValueInAcc(values[i]);
             }
         }
         #endregion

@@ -42,7 +42,7 @@ namespace PRIROLOR.BasicEnv.Application
             // The selectable band is a UInt32 parameter whose value list holds exactly these two
             // names; the drop-down built in tbpParamLabel_Click offers only these entries, in this
             // order.
-            mySelectedParameter = (IParameter)ParameterFactory.CreateScalarParameter("CompassSelected", ParameterDataType.UInt32,
+            mySelectedParameter = ParameterFactory.CreateScalarParameter("CompassSelected", ParameterDataType.UInt32,
                 new object[] {"IntensityCPBZInst100ms", "IntensityCPBAInst100ms"});
             // Used whenever a stored or chosen value cannot be applied, in SelectedItem and
             // ParseElement.
@@ -197,11 +197,11 @@ namespace PRIROLOR.BasicEnv.Application
             switch (param.Name)
             {
                 case "SIYAxisMax":
-                    barGraphPanel.YMax = (short)model.OutputParameters["SIYAxisMax"].ValueInt16;
+                    barGraphPanel.YMax = model.OutputParameters["SIYAxisMax"].ValueInt16;
                     break;
 
                 case "SIYAxisMin":
-                    barGraphPanel.YMin = (short)model.OutputParameters["SIYAxisMin"].ValueInt16;
+                    barGraphPanel.YMin = model.OutputParameters["SIYAxisMin"].ValueInt16;
                     break;
 
                 default:

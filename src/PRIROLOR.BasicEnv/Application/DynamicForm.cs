@@ -556,7 +556,7 @@ namespace PRIROLOR.BasicEnv.Application
 
         private int GetLastWin32Error(string leadText)
         {
-            int thelasterror = (int) Marshal.GetLastWin32Error();
+            int thelasterror = Marshal.GetLastWin32Error();
             return thelasterror;
         }
 
@@ -1222,7 +1222,7 @@ namespace PRIROLOR.BasicEnv.Application
             
             // The index is not advanced after a removal, because the next element moves into the
             // current slot.
-            int count = (int) this.locks.Count;
+            int count = this.locks.Count;
             UserInterfaceLock theLock;
             int i = 0;
             while (i < count)
@@ -1249,7 +1249,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             // Always removes the first element, count times. This empties the list however many
             // entries it starts with.
-            int count = (int)this.locks.Count;
+            int count = this.locks.Count;
             for (int i = 0; i < count; i++)
             {
                 this.locks.Remove(this.locks[0]);

@@ -550,12 +550,12 @@ namespace PRIROLOR.BasicEnv.Application
                         // Limits saved for one axis type would otherwise be applied to the other.
                         if (model.IsLoadingTemplateOrProject)
                         {
-                            if (((SpectrumDisplay)model.SetupParameters["SpectrumDisplay"].Value != SpectrumDisplay.Voltage) && ((bool)model.SetupParameters["AxisVoltage"].ValueBoolean == true))
+                            if (((SpectrumDisplay)model.SetupParameters["SpectrumDisplay"].Value != SpectrumDisplay.Voltage) && (model.SetupParameters["AxisVoltage"].ValueBoolean == true))
                             {
                                 theBarGraph.MinValueLog = double.MinValue;
                                 theBarGraph.MaxValueLog = double.MinValue;
                             }
-                            else if (((SpectrumDisplay)model.SetupParameters["SpectrumDisplay"].Value == SpectrumDisplay.Voltage) && ((bool)model.SetupParameters["AxisVoltage"].ValueBoolean == false))
+                            else if (((SpectrumDisplay)model.SetupParameters["SpectrumDisplay"].Value == SpectrumDisplay.Voltage) && (model.SetupParameters["AxisVoltage"].ValueBoolean == false))
                             {
                                 theBarGraph.MinValueLog = double.MinValue;
                                 theBarGraph.MaxValueLog = double.MinValue;
@@ -1577,7 +1577,7 @@ namespace PRIROLOR.BasicEnv.Application
 					model.SetupParameters["ToleranceWindowLowerLimit"+i].Name;
 					
 				if(theBarGraph.AbsoluteDisplay &&
-					(int)model.SetupParameters["IsXLViewAxisLinear"].ValueInt32 == (int)XLViewAxisType.Linear)
+					model.SetupParameters["IsXLViewAxisLinear"].ValueInt32 == (int)XLViewAxisType.Linear)
 				{
 					alignLinearAxis = true;
 				}
@@ -1610,7 +1610,7 @@ namespace PRIROLOR.BasicEnv.Application
 				theBarGraph.MaxDeltaSumValue = 
 					-32768.0;		
 				if(theBarGraph.AbsoluteDisplay &&
-					(int)model.SetupParameters["IsXLViewAxisLinear"].ValueInt32 == (int)XLViewAxisType.Linear)
+					model.SetupParameters["IsXLViewAxisLinear"].ValueInt32 == (int)XLViewAxisType.Linear)
 				{
 					alignLinearAxis = true;
 				}
@@ -1642,7 +1642,7 @@ namespace PRIROLOR.BasicEnv.Application
 				theBarGraph.MaxDeltaSumValue = 
 					-32768.0;		
 				if(theBarGraph.AbsoluteDisplay &&
-					(int)model.SetupParameters["IsXLViewAxisLinear"].ValueInt32 == (int)XLViewAxisType.Linear)
+					model.SetupParameters["IsXLViewAxisLinear"].ValueInt32 == (int)XLViewAxisType.Linear)
 				{
 					alignLinearAxis = true;
 				}

@@ -1537,7 +1537,7 @@ namespace PRIROLOR.BasicEnv.Application
 					{
 						channelUsed = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
 						channelName = Model.ChannelName(channelUsed == ChannelUsed.Channel1 ? TChannels.Ch1 : TChannels.Ch2);
-						family = (IParameter) model.SystemParameters["TransducerFamily" + channelName];
+						family = model.SystemParameters["TransducerFamily" + channelName];
 						
 						// Without a known transducer family, the maximum full scale is left as it
 						// is.
@@ -1590,7 +1590,7 @@ namespace PRIROLOR.BasicEnv.Application
 						}
 				
 						channelName = Model.ChannelName(channelUsed == ChannelUsed.Channel1 ? TChannels.Ch1 : TChannels.Ch2);
-						family = (IParameter) model.SystemParameters["TransducerFamily" + channelName];
+						family = model.SystemParameters["TransducerFamily" + channelName];
 						
 						if (family.Undefined)
 						{
@@ -2035,7 +2035,7 @@ namespace PRIROLOR.BasicEnv.Application
 								// clear.
 								if ((toneStatus & (int)bkToneStatuses.ToneClaculationRunning) != (int)bkToneStatuses.ToneClaculationRunning)
 								{
-									TimeSpan timeSpan = (TimeSpan)GetParameter("ElapsedTime").ValueTimeSpan;
+									TimeSpan timeSpan = GetParameter("ElapsedTime").ValueTimeSpan;
 
 									if (timeSpan.TotalMinutes < 1 && toneStatus != (toneStatus | (int)bkToneStatuses.RestartCalClicked))
 									{										
@@ -2454,11 +2454,11 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				if (spectrum.IsToneCursorSelected)
 				{
-					model.OutputParameters["IsToneAssessmentAborted"].SetValue((bool)true);
+					model.OutputParameters["IsToneAssessmentAborted"].SetValue(true);
 					// Same order as in the tone status case: onCursorSelection first, then
 					// IsToneCursorSelected, so the cursor case restores graph 0.
 					onCursorSelection = true;
-					model.OutputParameters["IsToneCursorSelected"].SetValue((bool)false);
+					model.OutputParameters["IsToneCursorSelected"].SetValue(false);
 					onAssessmentCancelled = true;
 					string cursorLabelText =model.Localization.GetString("GUI.FFTSpectrum.Cursor.CurMain");
 					string auxCursorLabelText = model.Localization.GetString("GUI.FFTSpectrum.Cursor.AuxMain");
@@ -2482,7 +2482,7 @@ namespace PRIROLOR.BasicEnv.Application
 			// The setup is told that the change comes from the spectrum graph, for the selected
 			// window. That window's Peak or Sum choice is copied into the shared ToleranceValue
 			// parameter before the limits follow.
-			form.Dispatcher.PutParameter(parameters[TOLERANCE_FOR], (ToleranceFor) ToleranceFor.FFT);
+			form.Dispatcher.PutParameter(parameters[TOLERANCE_FOR], ToleranceFor.FFT);
 			form.Dispatcher.PutParameter(parameters[TOLERANCE_SETUP_CHANGED_FROM_MEAS_PAGE], true);
 			form.Dispatcher.PutParameter(parameters[TOLERANCE_WINDOW_NUMBER], (ToleranceWindowNumber) selectedToleranceWindow);
 			form.Dispatcher.PutParameter(GetParameter("ToleranceValue"), (ToleranceValue) model.SetupParameters["ToleranceValue"+ selectedToleranceWindow].Value);
@@ -2513,7 +2513,7 @@ namespace PRIROLOR.BasicEnv.Application
 				lowerFreqLimit = spectrum.GetValueFromPosition(dragEndY, false);
 			}
 
-			form.Dispatcher.PutParameter(parameters[TOLERANCE_CHECK], (ToleranceCheck) ToleranceCheck.Off);
+			form.Dispatcher.PutParameter(parameters[TOLERANCE_CHECK], ToleranceCheck.Off);
 			//The frequency limits are sent in an order that keeps the lower limit below the upper limit
 			//at every step, so that the other parameters stay primed.
 			if (dragLowerLimit > parameters[FREQUENCY_RANGE_UPPER_LIMIT].ValueSingle)
@@ -2724,7 +2724,7 @@ namespace PRIROLOR.BasicEnv.Application
 					// The first word names the cursor, so "Delta Move" and "Delta" both use the
 					// keys GUI.FFTSpectrum.Cursor.CurDelta and AuxDelta.
 					string[] arrStr = actionText.Split(new char[]{' '});
-					string key = ((string)arrStr[0]);
+					string key = arrStr[0];
 
 					string localKey = model.Localization.GetString("GUI.FFTSpectrum.Cursor.Cur" + key);
 					string auxLocalKey = model.Localization.GetString("GUI.FFTSpectrum.Cursor.Aux" + key);
@@ -2789,12 +2789,12 @@ namespace PRIROLOR.BasicEnv.Application
 					}
 					else if ("ToleranceWindowOn" == actionText)
 					{
-						model.OutputParameters["ToleranceDisplay"].SetValue((bool) true);
+						model.OutputParameters["ToleranceDisplay"].SetValue(true);
 						DrawWindows(true, -1);
 					}
 					else if ("ToleranceWindowOff" == actionText)
 					{
-						model.OutputParameters["ToleranceDisplay"].SetValue((bool) false);
+						model.OutputParameters["ToleranceDisplay"].SetValue(false);
 						DrawWindows(false, -1);
 					}
 					else if ("CentreFreqAtMain" == actionText)
@@ -2924,7 +2924,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		private bool CheckIfSetupLocked()
 		{
-			if ((bool)model.SetupParameters["SetupLockedMode"].ValueBoolean)
+			if (model.SetupParameters["SetupLockedMode"].ValueBoolean)
 			{
 				ShowMessageBox(model.Localization.GetString("GUI.General.LockSetupInfo"), 
 					PopUpSeverity.Warning);
@@ -2968,11 +2968,11 @@ namespace PRIROLOR.BasicEnv.Application
 
 					if ((selectedAction == "Tone") || (selectedAction == "Tone Move" ))
 					{
-						model.OutputParameters["IsToneCursorSelected"].SetValue((bool) true);
+						model.OutputParameters["IsToneCursorSelected"].SetValue(true);
 					}
 					else if(spectrum.SelectedCursorName == "Tone" || spectrum.SelectedCursorName == "Tone Move")
 					{
-						model.OutputParameters["IsToneCursorSelected"].SetValue((bool) false);
+						model.OutputParameters["IsToneCursorSelected"].SetValue(false);
 					}
 
 				}
@@ -2988,7 +2988,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 					if (spectrum.IsToneCursorSelected)
 					{
-						model.OutputParameters["IsToneCursorSelected"].SetValue((bool) false);
+						model.OutputParameters["IsToneCursorSelected"].SetValue(false);
 					}
 				}
 				spectrum.SetCursorType(selectedAction, cursorLabelText,auxCursorLabelText);

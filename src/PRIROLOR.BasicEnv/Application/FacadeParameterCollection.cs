@@ -313,14 +313,14 @@ namespace PRIROLOR.BasicEnv.Application
         case ParameterDataType.Double:
           for (int k = 0; k < numItems; ++k)
           {
-            BitConverter.GetBytes((double)((object[])domElem.ListValues)[k]).CopyTo(preArr, c);
+            BitConverter.GetBytes((double)domElem.ListValues[k]).CopyTo(preArr, c);
             c = c + ret;
           }
           break;
         case ParameterDataType.Int32:
           for (int k = 0; k < numItems; ++k)
           {
-            BitConverter.GetBytes((Int32)((object[])domElem.ListValues)[k]).CopyTo(preArr, c);
+            BitConverter.GetBytes((Int32)domElem.ListValues[k]).CopyTo(preArr, c);
             c = c + ret;
           }
           break;

@@ -620,7 +620,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             for (int i = 0; i < 4; i++)
             {
-                underRangeLimits[(int)Ch][i] = (Int16)Int16.MinValue;
+                underRangeLimits[(int)Ch][i] = Int16.MinValue;
             }
         }
 

@@ -1332,8 +1332,8 @@ namespace PRIROLOR.BasicEnv.Application
 			// SetDigitalHighPassFilter, which the caller runs afterwards.
 			for (int i = 0; i < mc.Length(); i++)
 			{
-				setupInterface.SetDspParArray("Par_TFilL", i, (int)mc.MicCorr(i));
-				setupInterface.SetDspParArray("Par_TFilR", i, (int)mc.MicCorr(i));
+				setupInterface.SetDspParArray("Par_TFilL", i, mc.MicCorr(i));
+				setupInterface.SetDspParArray("Par_TFilR", i, mc.MicCorr(i));
 			}
 			normalHighPassFilter = mc.HPFnormal;
 			extendedHighPassFilter = mc.HPFextended;
@@ -1851,43 +1851,43 @@ namespace PRIROLOR.BasicEnv.Application
 					switch (maxRecordingLevel)
 					{
 						case MaxRecordingLevel.Max140dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)256);
+							setupInterface.SetDspPar("Par_GaiSOR", 256);
 							setupInterface.SetDspSwi("Swi_SndOR", highFilter);
 							break;
 						case MaxRecordingLevel.Max130dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)810);
+							setupInterface.SetDspPar("Par_GaiSOR", 810);
 							setupInterface.SetDspSwi("Swi_SndOR", highFilter);
 							break;
 						case MaxRecordingLevel.Max120dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)2560);
+							setupInterface.SetDspPar("Par_GaiSOR", 2560);
 							setupInterface.SetDspSwi("Swi_SndOR", highFilter);
 							break;
 						case MaxRecordingLevel.Max110dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)8095);
+							setupInterface.SetDspPar("Par_GaiSOR", 8095);
 							setupInterface.SetDspSwi("Swi_SndOR", highFilter);
 							break;
 						case MaxRecordingLevel.Max100dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)25600);
+							setupInterface.SetDspPar("Par_GaiSOR", 25600);
 							setupInterface.SetDspSwi("Swi_SndOR", highFilter);
 							break;
 						case MaxRecordingLevel.Max90dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)640);
+							setupInterface.SetDspPar("Par_GaiSOR", 640);
 							setupInterface.SetDspSwi("Swi_SndOR", lowFilter);
 							break;
 						case MaxRecordingLevel.Max80dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)2024);
+							setupInterface.SetDspPar("Par_GaiSOR", 2024);
 							setupInterface.SetDspSwi("Swi_SndOR", lowFilter);
 							break;
 						case MaxRecordingLevel.Max70dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)6401);
+							setupInterface.SetDspPar("Par_GaiSOR", 6401);
 							setupInterface.SetDspSwi("Swi_SndOR", lowFilter);
 							break;
 						case MaxRecordingLevel.Max60dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)20241);
+							setupInterface.SetDspPar("Par_GaiSOR", 20241);
 							setupInterface.SetDspSwi("Swi_SndOR", lowFilter);
 							break;
 						case MaxRecordingLevel.Max50dB:
-							setupInterface.SetDspPar("Par_GaiSOR", (int)64009);
+							setupInterface.SetDspPar("Par_GaiSOR", 64009);
 							setupInterface.SetDspSwi("Swi_SndOR", lowFilter);
 							break;
 					}

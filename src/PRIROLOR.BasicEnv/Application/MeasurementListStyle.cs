@@ -76,7 +76,7 @@ namespace PRIROLOR.BasicEnv.Application
             base.Apply(target);
             ((CppMeasurementList)target).CurrentBackColor = myActivatedBackColor;
             ((CppMeasurementList)target).CurrentForeColor = myActivatedForeColor;
-            ((CppControl)target).ImageVariant = myImageVariant;
+            target.ImageVariant = myImageVariant;
         }
     }
 }

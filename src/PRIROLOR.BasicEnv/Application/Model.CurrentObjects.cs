@@ -449,7 +449,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				}
 				// Placeholder until the channel's "Input" parameter is read. Channels other than
 				// CH0 and CH1 change nothing.
-				InputEnum input = (InputEnum)unchecked((Int32)(-1));
+				InputEnum input = (InputEnum)unchecked(-1);
 				switch (channel) {
 				  case TChannels.Ch1:
 					input = (InputEnum)parameterInput.Value;
@@ -677,8 +677,8 @@ namespace PRIROLOR.BasicEnv.Application {
 			get {
 				// Index 0 requires the assembly to carry an AssemblyFileVersionAttribute. Without
 				// one, this throws.
-				return new Version(((System.Reflection.AssemblyFileVersionAttribute)(((System.Reflection.Assembly)
-					System.Reflection.Assembly.GetExecutingAssembly()).GetCustomAttributes(typeof(System.Reflection.AssemblyFileVersionAttribute), false)[0])).Version);
+				return new Version(((System.Reflection.AssemblyFileVersionAttribute)(
+					System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(System.Reflection.AssemblyFileVersionAttribute), false)[0])).Version);
 			}
 		}
 

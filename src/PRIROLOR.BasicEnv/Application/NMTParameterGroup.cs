@@ -225,7 +225,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Parameters.Add(parameter);
 
                 // EventMinDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(EventMinDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(EventMinDurationName, ParameterDataType.Int16, (Int16)0, Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "5" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -235,7 +235,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 
                 // EventMaxDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(EventMaxDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(EventMaxDurationName, ParameterDataType.Int16, (Int16)0, Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "10000" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -269,7 +269,7 @@ namespace PRIROLOR.BasicEnv.Application
                 }
         
                 // ShortReportDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(ShortReportDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(ShortReportDurationName, ParameterDataType.Int16, (Int16)0, Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "300" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -282,7 +282,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Version = 2;
 
                 // EventEndDuration: Short: Unit:s Output:s
-                parameter = ParameterFactory.CreateScalarParameter(EventEndDurationName, ParameterDataType.Int16, (Int16)0, (Int16)Int16.MaxValue);
+                parameter = ParameterFactory.CreateScalarParameter(EventEndDurationName, ParameterDataType.Int16, (Int16)0, Int16.MaxValue);
                 parameter.ValueDomain.EnableLocalization = false; // No localization to avoid thousands separator in "5" etc.
                 lm.Localize(parameter, parameter.Name);
                 parameter.Enabled = false;
@@ -341,7 +341,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Parameters.Add(parameter);
 
                 // ModemPowerInterval: Int: Unit:s Output:d
-                parameter = ParameterFactory.CreateScalarParameter(ModemPowerIntervalName, ParameterDataType.Int32, (Int32)86400, (Int32)604800);
+                parameter = ParameterFactory.CreateScalarParameter(ModemPowerIntervalName, ParameterDataType.Int32, 86400, 604800);
                 parameter.Enabled = true;
                 parameter.DefaultValue = 259200;
                 parameter.Unit = ModelUnits.Units;
@@ -373,7 +373,7 @@ namespace PRIROLOR.BasicEnv.Application
                 this.Version = 6;
 
                 // DatastoreRetention: Int: Unit:s Output:d
-                parameter = ParameterFactory.CreateScalarParameter(DatastoreRetentionName, ParameterDataType.Int32, (Int32)86400*10, (Int32)86400*30);
+                parameter = ParameterFactory.CreateScalarParameter(DatastoreRetentionName, ParameterDataType.Int32, 86400*10, 86400*30);
                 parameter.Enabled = true;
                 parameter.DefaultValue = 86400*15;
                 parameter.Unit = ModelUnits.Units;

@@ -174,7 +174,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			// Only the three states below act on a click. Any other state makes the click do
 			// nothing.
-			NMTServiceStates state = (NMTServiceStates)parameters[(int)0].Value;
+			NMTServiceStates state = (NMTServiceStates)parameters[0].Value;
 
 			switch (state)
 			{
@@ -211,7 +211,7 @@ namespace PRIROLOR.BasicEnv.Application
 			{
 				case "ServiceState":
 
-					NMTServiceStates state = (NMTServiceStates)parameters[(int)0].Value;
+					NMTServiceStates state = (NMTServiceStates)parameters[0].Value;
 
 					switch (state)
 					{

@@ -686,11 +686,11 @@ namespace PRIROLOR.BasicEnv.Application
 			// element not all elements.
 			if (anIParameter is IParameterArray) {
 				if (indexString != null) {
-					anIParameter = (IParameter)((IParameterArray)anIParameter) [index];
+					anIParameter = ((IParameterArray)anIParameter) [index];
 				} else {
 					// An array parameter asked for without an index yields its first element,
 					// never the array itself.
-					anIParameter = (IParameter)((IParameterArray)anIParameter) [0];
+					anIParameter = ((IParameterArray)anIParameter) [0];
 				}
 			}
 			return anIParameter;
@@ -1427,7 +1427,7 @@ namespace PRIROLOR.BasicEnv.Application
 						|| ParameterUtil.IsFloatingPointDataType(datatype) 
 						|| (((datatype == ParameterDataType.Boolean) || (datatype == ParameterDataType.Enum)
 							|| (ParameterUtil.IsIntegralDataType(datatype)))
-					        && ((int)(currentParameter.ValueDomain.List).Count > 0)))
+					        && ((currentParameter.ValueDomain.List).Count > 0)))
 					{
 						form.Dispatcher.PutParameter(currentParameter, dropDownSelectedObject, true, lockUi);
 					}

@@ -478,7 +478,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 			for(int n = 0;n < size;n++)
 			{
-				arrValues[n] = (short)short.Parse(splitValues[n+1]);
+				arrValues[n] = short.Parse(splitValues[n+1]);
 			}
 			return arrValues;
 		}
@@ -603,7 +603,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			get 
 			{
-				IPersistentDataCalibration initialCalibration = (IPersistentDataCalibration)calibrationHistory.InitialCalibration;
+				IPersistentDataCalibration initialCalibration = calibrationHistory.InitialCalibration;
 				if(initialCalibration == null)
 					return Double.NaN;
 

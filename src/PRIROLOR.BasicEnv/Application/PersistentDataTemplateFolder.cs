@@ -59,7 +59,7 @@ namespace PRIROLOR.BasicEnv.Application
             else
             {
                 templateFolder = new PersistentDataTemplateFolder(persistentData,
-                    user, folder, (PersistentDataTemplateFolder) this);
+                    user, folder, this);
                 ((PersistentDataTemplateFolderCollection)TemplateFolders).Add(templateFolder);
             }
             return(templateFolder);
@@ -190,7 +190,7 @@ namespace PRIROLOR.BasicEnv.Application
                     if (folder.Name.EndsWith(TemplateFolderFolderExtension))
                     {
                         nodesInStorage.Add(new PersistentDataTemplateFolder(
-                          persistentData, user, folder, (PersistentDataTemplateFolder) this));
+                          persistentData, user, folder, this));
                     }
                 }
             }
@@ -250,7 +250,7 @@ namespace PRIROLOR.BasicEnv.Application
             else
             {
                 template = new PersistentDataTemplate(persistentData,
-                    user, folder, (PersistentDataTemplateFolder) this);
+                    user, folder, this);
                 ((PersistentDataTemplateCollection) Templates).Add(template);
             }
 
@@ -353,7 +353,7 @@ namespace PRIROLOR.BasicEnv.Application
                     if (folder.Name.EndsWith(TemplateFolderExtension))
                     {
                         nodesInStorage.Add(new PersistentDataTemplate(
-                          persistentData, user, folder, (PersistentDataTemplateFolder) this));
+                          persistentData, user, folder, this));
                     }
                 }
             }

@@ -58,7 +58,7 @@ namespace PRIROLOR.BasicEnv.Application
           if (this[iPos].Name.ToLower(CultureInfo.InvariantCulture) ==
             lowerCaseName)
           {
-            return (IPersistentDataTemplateFolder)this[iPos];
+            return this[iPos];
           }
         }
         return null;

@@ -2155,11 +2155,10 @@ namespace PRIROLOR.BasicEnv.Application
 						bool playResult;
 						if (selection)
 						{
-							DateTime offsetTimeStart =  (
-								(ITimeHistoryRecordMarker) markers[0]).ValueMarker.StartTime.
+							DateTime offsetTimeStart =  markers[0].ValueMarker.StartTime.
 								ToLocalTime();
 							long startTicks = offsetTimeStart.Ticks;
-							long stopTicks = ((ITimeHistoryRecordMarker) markers[markers.Length-1]).
+							long stopTicks = markers[markers.Length-1].
 								ValueMarker.StartTime.ToLocalTime().Ticks;
 							// Both offsets are whole seconds, because integer division by
 							// TicksPerSecond truncates. The start offset is measured from the

@@ -771,7 +771,7 @@ namespace PRIROLOR.BasicEnv.Application
                         {
                             if (enumAsIntResponse)
                             {
-                                jsonWriter.WriteValue((object)valueDomainListCollection[i].Value);
+                                jsonWriter.WriteValue(valueDomainListCollection[i].Value);
                             }
                             else
                             {

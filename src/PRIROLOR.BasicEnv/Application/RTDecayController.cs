@@ -586,7 +586,7 @@ namespace PRIROLOR.BasicEnv.Application
 								curvatureText = "";
 							}
 
-							short intValA = (short)values[start+0];
+							short intValA = values[start+0];
 							double valueA = 0;
 							string correlationText = "";
 							if(intValA > short.MinValue) 
@@ -1212,7 +1212,7 @@ namespace PRIROLOR.BasicEnv.Application
 			/// <param name="index"></param>
 			public override void UpdateValue(int index)
 			{
-				IParameter parameter			= (IParameter)parameters[index];
+				IParameter parameter			= parameters[index];
 				
 				switch(index)
 				{

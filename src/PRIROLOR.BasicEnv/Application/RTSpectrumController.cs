@@ -985,9 +985,9 @@ namespace PRIROLOR.BasicEnv.Application
                 string currText = spec.Text;
                 CppDropDownList.DropDownContents ddc = new CppDropDownList.DropDownContents(2);
                 ddc.SelectionNames[0] = currText;
-                ((object[])ddc.SelectionObjects)[0] = "Nothing";
+                ddc.SelectionObjects[0] = "Nothing";
                 ddc.SelectionNames[1] = model.Localization.GetString("GUI.Graph.Reverberation");
-                ((object[])ddc.SelectionObjects)[1] = "Reverberation";
+                ddc.SelectionObjects[1] = "Reverberation";
                 this.dropdownReason = DropdownReasons.rtParamSelector;
                 this.ShowDropDownList(ddc, spec.GlobalLocation, false, true, 0);
             }
@@ -1009,9 +1009,9 @@ namespace PRIROLOR.BasicEnv.Application
                 string currText = spec.Text;
                 CppDropDownList.DropDownContents ddc = new CppDropDownList.DropDownContents(2);
                 ddc.SelectionNames[0] = currText;
-                ((object[])ddc.SelectionObjects)[0] = "Nothing";
+                ddc.SelectionObjects[0] = "Nothing";
                 ddc.SelectionNames[1] = model.Localization.GetString("GUI.Graph.Reverberation");
-                ((object[])ddc.SelectionObjects)[1] = "Reverberation";
+                ddc.SelectionObjects[1] = "Reverberation";
                 this.dropdownReason = DropdownReasons.rtParamSelector;
                 this.ShowDropDownList(ddc, spec.GlobalLocation, false, true, 0);
             }
@@ -1213,17 +1213,17 @@ namespace PRIROLOR.BasicEnv.Application
 					case "DecimalPoint":	// Decimalavskiljare
 						if (parameter.Undefined == true)
 							break;
-						spectrum.Separator = (string)parameter.ValueString;
+						spectrum.Separator = parameter.ValueString;
 						break;
 					case "RTDataAvailable":	// Vardeindikering
 						// With no RT data both graphs switch to sound level; when data returns
 						// they switch back.
-						if ((bool)parameter.ValueBoolean == false)
+						if (parameter.ValueBoolean == false)
                         {
                             ((RTGraphController)graphs[0]).ClearAvailableParameters();
                             ((RTGraphController)graphs[1]).ClearAvailableParameters();
                         }
-						else if ((bool)parameter.ValueBoolean == no)
+						else if (parameter.ValueBoolean == no)
                         {
                             ((RTGraphController)graphs[0]).RestoreAvailableParameters();
                             ((RTGraphController)graphs[1]).RestoreAvailableParameters();

@@ -777,7 +777,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public override void UpdateValueDomain(int index)
 		{
-			IParameter param = (IParameter)parameters[index];
+			IParameter param = parameters[index];
 			if(param == null) {
 				return;
 			}

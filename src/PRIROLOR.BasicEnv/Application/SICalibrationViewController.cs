@@ -151,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Application
                         // The reaction to a state depends on the page's user state as well as the
                         // state reported, so the same CalibrationState can move the button
                         // differently depending on the phase.
-                        switch ((SICalibrationPageController.userStates)(pageController as SICalibrationPageController).UserState)
+                        switch ((pageController as SICalibrationPageController).UserState)
                         {
                             case SICalibrationPageController.userStates.Enter:
                                 {
@@ -311,7 +311,7 @@ namespace PRIROLOR.BasicEnv.Application
             // The sender is cast without a check, so this handler assumes it is attached only to a
             // CppLabel.
             label.IsActive = true;
-            switch ((SICalibrationPageController.userStates)(pageController as SICalibrationPageController).UserState)
+            switch ((pageController as SICalibrationPageController).UserState)
             {
                 case SICalibrationPageController.userStates.Enter:
                     this.form.Dispatcher.PutCommand("StartCalibration");

@@ -75,7 +75,7 @@ namespace PRIROLOR.BasicEnv.Application
 			
 			// Start following the parameter named by the current choice;
 			// timeParameters_AfterChange moves this subscription whenever the choice changes.
-			selectedParameter = this.GetParameter((string)timeParameters.ValueString);
+			selectedParameter = this.GetParameter(timeParameters.ValueString);
 			selectedParameter.AfterChange += new ParameterEventHandler(this.selectedParameter_AfterChange);
 			timeParameters.AfterChange += new ParameterEventHandler(this.timeParameters_AfterChange);
 

@@ -38,7 +38,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public override void UpdateValue(int index)
 		{
-			IParameter parameter = (IParameter)parameters[index];
+			IParameter parameter = parameters[index];
 			if (parameter == null) return;
 		}
 

@@ -136,7 +136,7 @@ namespace PRIROLOR.BasicEnv.Application
 		/// </summary>
 		public override void UpdateValue(int index)
 		{
-			IParameter parameter = (IParameter)parameters[index];
+			IParameter parameter = parameters[index];
 			if (parameter == null) return;
 
 			try

@@ -119,29 +119,29 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public override void UpdateName(int index)
 		{
-			IParameter parameter = (IParameter)parameters[index];
+			IParameter parameter = parameters[index];
 		}
 
 		public override void UpdateText(int index)
 		{
-			IParameter parameter = (IParameter)parameters[index];
+			IParameter parameter = parameters[index];
 		}
 
 		public override void UpdateValue(int index)
 		{
-			IParameter parameter = (IParameter)parameters[index];
+			IParameter parameter = parameters[index];
 			if (parameter == null) return;
 		}
 
 		public override void UpdateUnit(int index)
 		{
-			IParameter parameter = (IParameter)parameters[index];
+			IParameter parameter = parameters[index];
 			if (parameter == null) return;
 		}
 
 		public override void UpdateEnabled(int index)
 		{
-			IParameter parameter = (IParameter)parameters[index];
+			IParameter parameter = parameters[index];
 		}
 		#endregion Protected methods
 

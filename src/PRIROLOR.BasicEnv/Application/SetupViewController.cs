@@ -957,7 +957,7 @@ namespace PRIROLOR.BasicEnv.Application
           case "ParameterGroup":
             ParameterGroup group = new ParameterGroup(model, parent, form, xmlReader, treeView,
               parameterGroups, selectionCollections, nodeIndex, ref leafCount);
-            ((ArrayList)nodeItems).Add(group);
+            nodeItems.Add(group);
             break;
           case "Command":
             string cmd = ParseNode(xmlReader);

@@ -511,7 +511,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 							// Timer bits accumulate in headerTimerMask across headers until a stop
 							// footer clears it.
-							headerTimerMask = (UInt16)((UInt16)headerTimerMask | ((UInt16)dB100Value & timerBits));
+							headerTimerMask = (UInt16)(headerTimerMask | ((UInt16)dB100Value & timerBits));
 							dspMode = (Byte)((UInt16)dB100Value & 3);
 							if (((UInt16)dB100Value & timer2Bit) == timer2Bit)
 							{
@@ -560,7 +560,7 @@ namespace PRIROLOR.BasicEnv.Application
 							break;
 
 						case MeasIds.FFTHeader:
-							headerTimerMask = (UInt16)((UInt16)headerTimerMask | ((UInt16)dB100Value & timerBits));
+							headerTimerMask = (UInt16)(headerTimerMask | ((UInt16)dB100Value & timerBits));
 							dspMode = (Byte)((UInt16)dB100Value & 3);
 							if (((UInt16)dB100Value & timerFFTBit) != timerFFTBit &&
 								((UInt16)dB100Value & timerFFTBit) != 0)

@@ -140,7 +140,7 @@ namespace PRIROLOR.BasicEnv.Application
 		private SplitterRT.ReadState readState = SplitterRT.ReadState.ReadFromDSP;
 
 		private ushort headerTimerMask   = (ushort) 0;
-		private int  dataBufferLength    = (int)   0;
+		private int  dataBufferLength    = 0;
 		private ushort footerTimerMask    = (ushort) 0;
 
 		private bool shortOverload1sR    = false;
@@ -285,7 +285,7 @@ namespace PRIROLOR.BasicEnv.Application
 							setupInterface.WaitForNewData(out length, out failed);
 							try 
 							{
-								length = (int) dataBufferSize;
+								length = dataBufferSize;
 								setupInterface.ReadDspResult(this.buffer, ref length);
 							}
 							catch

@@ -172,7 +172,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		public StubIModelFacade(IModelFacade obj, string objectName) : base(obj, objectName)
 		{
-			this.obj = (IModelFacade)obj;
+			this.obj = obj;
 		}
 
 		private IModelFacade obj;

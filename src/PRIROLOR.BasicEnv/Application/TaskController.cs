@@ -100,9 +100,9 @@ namespace PRIROLOR.BasicEnv.Application
                     if (parameter is IParameterArray)
                     {
                         if (index != null)
-                            parameter = (IParameter)((IParameterArray)parameter)[iindex];
+                            parameter = ((IParameterArray)parameter)[iindex];
                         else
-                            parameter = (IParameter)((IParameterArray)parameter)[0];
+                            parameter = ((IParameterArray)parameter)[0];
                     }
 
                     // A name listed twice is added to the collection only once. However, it stays

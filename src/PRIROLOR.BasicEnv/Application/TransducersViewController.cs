@@ -299,7 +299,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			int count = myDatabase.Transducers.Count;
 			int nodeIndex = 0;
 
-			IParameter module = (IParameter)model.SystemParameters["PhysicalUnit"];
+			IParameter module = model.SystemParameters["PhysicalUnit"];
 			if (null != module) {
 				module.AfterChange += new ParameterEventHandler(physicalUnitparameter_AfterChange);
 			}
@@ -369,7 +369,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			for (int i = 0; i < 2; i++) {
 				String strChannel = Model.ChannelName((TChannels)i);
 
-				IParameter inputParameter = (IParameter)model.SetupParameters["Input" + strChannel];
+				IParameter inputParameter = model.SetupParameters["Input" + strChannel];
 
 				if (inputParameter != null) {
 					inputParameter.AfterChange += new ParameterEventHandler(input_AfterChange);
@@ -381,7 +381,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				transducerNoParam.AfterChange += new ParameterEventHandler(TransducerId_AfterChange);
 			}
 
-			IParameter channel = (IParameter)model.SystemParameters["TransducerChannelUsed"];
+			IParameter channel = model.SystemParameters["TransducerChannelUsed"];
 
 			if (null != channel) {
 				channel.AfterChange += new ParameterEventHandler(channel_AfterChange);
@@ -398,7 +398,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				String strChannel = Model.ChannelName((TChannels)i);
 
 				// Input
-				IParameter inputParameter = (IParameter)model.SetupParameters["Input" + strChannel];
+				IParameter inputParameter = model.SetupParameters["Input" + strChannel];
 
 				if (inputParameter != null) {
 					inputParameter.AfterChange -= new ParameterEventHandler(input_AfterChange);
@@ -408,7 +408,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				transducerNoParam.AfterChange -= new ParameterEventHandler(TransducerId_AfterChange);
 			}
 
-			IParameter channel = (IParameter)model.SystemParameters["TransducerChannelUsed"];
+			IParameter channel = model.SystemParameters["TransducerChannelUsed"];
 
 			if (null != channel) {
 				channel.AfterChange -= new ParameterEventHandler(channel_AfterChange);
@@ -543,20 +543,20 @@ namespace PRIROLOR.BasicEnv.Application {
 								String strChannel = Model.ChannelName((TChannels)i);
 								IParameter transducerNoParam = model.SystemParameters["TransducerId" + strChannel];
 								transducerNoParam.AfterChange -= new ParameterEventHandler(TransducerId_AfterChange);
-								IParameter inputParameter = (IParameter)model.SetupParameters["Input" + strChannel];
+								IParameter inputParameter = model.SetupParameters["Input" + strChannel];
 
 								if (inputParameter != null) {
 									inputParameter.AfterChange -= new ParameterEventHandler(input_AfterChange);
 								}
 							}
 
-							IParameter channel = (IParameter)model.SystemParameters["TransducerChannelUsed"];
+							IParameter channel = model.SystemParameters["TransducerChannelUsed"];
 
 							if (null != channel) {
 								channel.AfterChange -= new ParameterEventHandler(channel_AfterChange);
 							}
 
-							IParameter module = (IParameter)model.SystemParameters["PhysicalUnit"];
+							IParameter module = model.SystemParameters["PhysicalUnit"];
 
 							if (null != module) {
 								module.AfterChange -= new ParameterEventHandler(physicalUnitparameter_AfterChange);
@@ -1203,7 +1203,7 @@ namespace PRIROLOR.BasicEnv.Application {
 					unit = ModelUnits.UnitmVPerPa;
 					break;
 				case SensitivityUnitEnum.V_ms2:
-					param = (IParameter)model.SystemParameters["PhysicalUnit"];
+					param = model.SystemParameters["PhysicalUnit"];
 					if ((PhysicalUnit)param.Value == PhysicalUnit.SI) {
 						unit = ModelUnits.UnitmVPermPers2;
 					}
@@ -1407,8 +1407,8 @@ namespace PRIROLOR.BasicEnv.Application {
 			myStatusPanel.BringToFront();
 			theViewPanel.BringToFront();
 
-			myStatusPanel.InputValue = (string)model.SetupParameters["Input" + Model.ChannelName(channel)].Text();
-			myStatusPanel.ChannelValue = (string)model.SystemParameters["TransducerChannelUsed"].Text();
+			myStatusPanel.InputValue = model.SetupParameters["Input" + Model.ChannelName(channel)].Text();
+			myStatusPanel.ChannelValue = model.SystemParameters["TransducerChannelUsed"].Text();
 
 			if (!e.BackPage) {
 				activeElementManager.SetActive(form.TitlePanel.ReturnButton);
@@ -1654,7 +1654,7 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			for (int i = 0; i < count; i++) {
 				if (false
-					== ((IPersistentDataTransducer)transducers[i]).IsTemporaryTransducer) {
+					== transducers[i].IsTemporaryTransducer) {
 					j++;
 				}
 			}
@@ -1665,8 +1665,8 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			int k = 0;
 			for (int i = 0; i < count; i++) {
-				if (false == ((IPersistentDataTransducer)transducers[i]).IsTemporaryTransducer) {
-					dropDownContents.SelectionNames[k] = ((IPersistentDataTransducer)transducers[i]).FriendlyName;
+				if (false == transducers[i].IsTemporaryTransducer) {
+					dropDownContents.SelectionNames[k] = transducers[i].FriendlyName;
 					dropDownContents.SelectionObjects[k] = transducers[i];
 					k++;
 				}
@@ -1834,7 +1834,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			}
 
 			strChannel = Model.ChannelName(channel);
-			IParameter input = (IParameter)model.SetupParameters["Input" + strChannel];
+			IParameter input = model.SetupParameters["Input" + strChannel];
 
 			if (input == null) {
 				return;
@@ -1846,12 +1846,12 @@ namespace PRIROLOR.BasicEnv.Application {
 				case InputEnum.Direct:
 					myStatusPanel.Value =
 						myDatabase.GetRearSocketTransducer(channel, UseProbe()).FriendlyName;
-					myStatusPanel.InputValue = (string)input.Text();
+					myStatusPanel.InputValue = input.Text();
 					break;
 				case InputEnum.TopSocket:
 					myStatusPanel.Value =
 						myDatabase.GetTopSocketTransducer(channel, UseProbe()).FriendlyName;
-					myStatusPanel.InputValue = (string)input.Text();
+					myStatusPanel.InputValue = input.Text();
 					break;
 			}
 		}
@@ -2323,7 +2323,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				e).Line - myTreeView.Scroll;
 			if (userObject is TreeViewUserObject) {
 				TreeViewUserObject toUser = (TreeViewUserObject)userObject;
-				IParameter myParameter = (IParameter)toUser.parameter;
+				IParameter myParameter = toUser.parameter;
 				IPersistentDataTransducer myTransducer = (IPersistentDataTransducer)myParameter.Owner;
 				ChannelUsed currentChannel = (ChannelUsed)model.SetupParameters["ChannelUsed"].Value;
 

@@ -161,7 +161,7 @@ namespace PRIROLOR.BasicEnv.Application
       checkUpgradeButton.Column = 0;
       checkUpgradeButton.HeightWidth(20,140);
       checkUpgradeButton.Location = new System.Drawing.Point(50,40);
-      checkUpgradeButton.Border = (Presentation.BorderStyle) (BorderStyle.BorderBottom | BorderStyle.BorderAll | 
+      checkUpgradeButton.Border = (BorderStyle.BorderBottom | BorderStyle.BorderAll | 
                                                               BorderStyle.BorderRight | BorderStyle.BorderLeft | BorderStyle.BorderTop);
       checkUpgradeButton.ElementClass = ElementClass.Button;
       checkUpgradeButton.ActivePossible = true;

@@ -257,16 +257,16 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			LocalName="GUI.Viewer.Data";
 
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.ExtraLarge, false));
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.ExtraLarge, false));
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 
 			// The style is applied to all of the parent's controls once every panel exists. The
 			// active element manager is set up last, after all controllers have been added.
@@ -305,7 +305,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			LocalName="GUI.Viewer.CPBData";
 
-			controllers.Add(cpbViewerValuePanel=new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(cpbViewerValuePanel=new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			cpbSpectrumController=new SpectrumController(model,theViewPanel,form, false, false, false);
@@ -367,7 +367,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			LocalName="GUI.Viewer.FFTSpectrum";
 
-			controllers.Add(fftViewerValuePanel=new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(fftViewerValuePanel=new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 			controllers.Add(new FFTSpectrumController(model,theViewPanel,form));
 
 			StyleManager.theManager.UpdateStyle(parent.CppControls);
@@ -627,9 +627,9 @@ namespace PRIROLOR.BasicEnv.Application
 
 			// The true flag marks these value panels as holding panels. The data viewer builds its
 			// panels with false.
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
 			controllers.Add(new RTSpectrumController(model,theViewPanel,form, false, true, false));
 			
 			StyleManager.theManager.UpdateStyle(parent.CppControls);
@@ -666,9 +666,9 @@ namespace PRIROLOR.BasicEnv.Application
 
 			// Each result panel is tied to one named reduction rating, VP1 to VP3, in display
 			// order.
-			controllers.Add(new BAResultValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , "ReductionRatingVP1")); //normal 34 digits
-			controllers.Add(new BAResultValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , "ReductionRatingVP2")); //normal 34 digits
-			controllers.Add(new BAResultValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , "ReductionRatingVP3")); //normal 34 digits
+			controllers.Add(new BAResultValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , "ReductionRatingVP1")); //normal 34 digits
+			controllers.Add(new BAResultValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , "ReductionRatingVP2")); //normal 34 digits
+			controllers.Add(new BAResultValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , "ReductionRatingVP3")); //normal 34 digits
 			controllers.Add(new BAResultSpectrumController(model,theViewPanel,form, true, true, false));
 
 			StyleManager.theManager.UpdateStyle(parent.CppControls);
@@ -706,15 +706,15 @@ namespace PRIROLOR.BasicEnv.Application
 			// The logging overview is added first, so it comes before the value panels in the
 			// controllers list and is connected first.
 			controllers.Add(new LoggingOverviewController(model,theViewPanel,form));
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.ExtraLarge, false));
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.ExtraLarge, false));
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal, false)); //normal 34 digits
 
 			StyleManager.theManager.UpdateStyle(parent.CppControls);
 
@@ -748,9 +748,9 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			LocalName="GUI.Viewer.SIData";
 
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
-			controllers.Add(new ValuePanelController(model,theViewPanel,form,(CppValuePanel.PanelSizes)CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
+			controllers.Add(new ValuePanelController(model,theViewPanel,form,CppValuePanel.PanelSizes.Normal , true)); //Holding 34 digits
 			// The SI spectrum controller also gets this viewer passed in, unlike the other
 			// spectrum controllers.
 			controllers.Add(new SISpectrumController(model,theViewPanel,form, false, true, false, this));

@@ -2481,7 +2481,7 @@ namespace PRIROLOR.BasicEnv.Application
 			((CppControl) sender).IsActive = true;
 
 			IParameter toneStatusIndicator = this.model.OutputParameters["ToneStatusIndicator"];
-			short toneStatusValue = (short) toneStatusIndicator.ValueInt16;
+			short toneStatusValue = toneStatusIndicator.ValueInt16;
 			this.ShowMeasStatusPanel((CppControl)(CppButton) sender, (uint) toneStatusValue);
 
 		}
@@ -2724,10 +2724,10 @@ namespace PRIROLOR.BasicEnv.Application
 					case DropdownReasons.relationSelector:
 						break; // Nothing to do is auto gen.
 					// Reason 0 returns early without closing when no dropdown entry is active.
-					case (int) 0:
+					case 0:
 						if (this.form.ActiveDropDown < 0) return;
 						break;
-					case (int) 11: // RowsSelection controlled by C# DropDown
+					case 11: // RowsSelection controlled by C# DropDown
 					{
 						string temp = this.viewerStatusPanel.ColLabel.Text;
 						// The labels are 1-based with a letter prefix, for example "C3" gives
@@ -2745,7 +2745,7 @@ namespace PRIROLOR.BasicEnv.Application
 						form.Dispatcher.PutParameter( model.SetupParameters["ChangingGridCursor"], false );
 						break;
 					}
-					case (int) 12: // ColSelection controlled by C# DropDown
+					case 12: // ColSelection controlled by C# DropDown
 					{
 						string temp = this.viewerStatusPanel.RowLabel.Text;
 						int rowIndex = int.Parse(temp.Remove(0,1)) - 1;
@@ -2759,7 +2759,7 @@ namespace PRIROLOR.BasicEnv.Application
 						form.Dispatcher.PutParameter( model.SetupParameters["ChangingGridCursor"], false );
 						break;
 					}
-					case ( int ) 15:
+					case 15:
 					{
 						if (this.dropDownSelectedIndex >= 0)
 						{
@@ -2767,7 +2767,7 @@ namespace PRIROLOR.BasicEnv.Application
 							{
 								IParameter param = this.model.SetupParameters["SurfaceNumber"];
 								// Surface numbers are 1-based while the dropdown index is 0-based.
-								this.form.Dispatcher.PutParameter(param, (int)(this.dropDownSelectedIndex + 1), true, true);
+								this.form.Dispatcher.PutParameter(param, this.dropDownSelectedIndex + 1, true, true);
 							}
 						}
 						break;

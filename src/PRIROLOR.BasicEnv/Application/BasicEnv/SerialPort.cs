@@ -168,7 +168,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 int Err = Error.GetLastError();
             }
-            return (int)BytesRead;
+            return BytesRead;
         }
 
         /// <summary>
@@ -183,11 +183,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 fixed (byte* bufferPtr = buffer)
                 {
-                    File.WriteFile(hPort, (IntPtr)bufferPtr, (int)bytesToWrite, out BytesWritten, IntPtr.Zero);
+                    File.WriteFile(hPort, (IntPtr)bufferPtr, bytesToWrite, out BytesWritten, IntPtr.Zero);
                 }
                 int Err = Error.GetLastError();
             }
-            return (int)BytesWritten;
+            return BytesWritten;
         }
 
         public int WriteBytes(byte[] buffer)
