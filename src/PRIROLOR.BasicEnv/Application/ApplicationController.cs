@@ -1234,7 +1234,7 @@ namespace PRIROLOR.BasicEnv.Application
 
     string TVtask()
     {
-      string tvstring = @"
+      return @"
               <Task>
                 <ParameterGroups>no</ParameterGroups>
                 <LocalName>TV</LocalName>
@@ -1321,12 +1321,11 @@ namespace PRIROLOR.BasicEnv.Application
                 </Measurement>
               </Task>
             ";
-      return tvstring;
     }
 
     string CPtask()
     {
-      string cpstring = @"
+      return @"
               <Task>
                 <ParameterGroups>no</ParameterGroups>
                 <LocalName>CP</LocalName>
@@ -1344,7 +1343,6 @@ namespace PRIROLOR.BasicEnv.Application
                 </Measurement>
               </Task>
             ";
-      return cpstring;
     }
 
     public string LocalTitle

@@ -556,8 +556,7 @@ namespace PRIROLOR.BasicEnv.Application
 
         private int GetLastWin32Error(string leadText)
         {
-            int thelasterror = Marshal.GetLastWin32Error();
-            return thelasterror;
+            return Marshal.GetLastWin32Error();
         }
 
         /// <summary>

@@ -26,8 +26,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			get
 			{
-				ExplorerPageEnterArgs epea = new ExplorerPageEnterArgs(null);
-				return epea;
+				return new ExplorerPageEnterArgs(null);
 			}
 		}
 	}

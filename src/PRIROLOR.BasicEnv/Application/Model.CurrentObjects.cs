@@ -531,8 +531,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				// directly with a generated name and no time stamp. A null container while there
 				// is no current container goes to the template model.
 				if (container != CurrentAnnotationContainer) {
-					IPersistentDataAnnotation annotation = container.CreateAnnotationBegin(container.GenerateAnnotationName(type), type);
-					return annotation;
+					return container.CreateAnnotationBegin(container.GenerateAnnotationName(type), type);
 				} else {
 					return templateModel.CreateAnnotation(type, container, dateTimeZone);
 				}

@@ -630,8 +630,7 @@ namespace PRIROLOR.BasicEnv.Application {
 			ModelPerformance.Start(ModelPerformanceType.ModelSaveProject);
 
 			try {
-				bool saved = SaveProject(false);
-				return saved;
+				return SaveProject(false);
 			}
 			finally {
 				ModelPerformance.End(ModelPerformanceType.ModelSaveProject);

@@ -186,9 +186,7 @@ namespace PRIROLOR.BasicEnv.Application
 
         public override bool Localize(ILocalizationManager lm, System.Reflection.Assembly assembly, string contextName, string componentName)
         {
-            bool ret = base.Localize(lm, assembly, contextName, componentName);
-
-			return ret;
+            return base.Localize(lm, assembly, contextName, componentName);
 		}
 	}
 }

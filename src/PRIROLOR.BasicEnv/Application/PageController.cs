@@ -47,8 +47,7 @@ namespace PRIROLOR.BasicEnv.Application
             // another. ExitPreviousPage defaults to true.
             get
             {
-                PageEnterArgs args = new PageEnterArgs();
-                return args;
+                return new PageEnterArgs();
             }
         }
     }

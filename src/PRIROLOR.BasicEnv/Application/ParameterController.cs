@@ -2828,8 +2828,7 @@ namespace PRIROLOR.BasicEnv.Application
 
 		protected virtual string NameOfParameter()
 		{
-			string pName = "";
-			return pName;
+			return "";
 		}
 
 		protected bool IsCPBTemplate(IModel theModel) {

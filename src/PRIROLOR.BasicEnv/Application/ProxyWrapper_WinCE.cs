@@ -271,8 +271,7 @@ namespace PRIROLOR.BasicEnv.Application
 	{
 		try
 		{
-			int ret = WatchDogControllerCleanUp();
-			return ret;
+			return WatchDogControllerCleanUp();
 		}
 		catch
 		{

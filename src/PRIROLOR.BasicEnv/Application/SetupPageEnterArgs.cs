@@ -26,8 +26,7 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			get
 			{
-				SetupPageEnterArgs spea = new SetupPageEnterArgs(null);
-				return spea;
+				return new SetupPageEnterArgs(null);
 			}
 		}
 	}

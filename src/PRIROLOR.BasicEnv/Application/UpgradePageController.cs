@@ -385,8 +385,7 @@ namespace PRIROLOR.BasicEnv.Application
 		#region Localization
     public override bool Localize(ILocalizationManager lm, System.Reflection.Assembly assembly, string contextName, string componentName)
     {
-      bool result = base.Localize (lm,assembly,contextName,componentName);
-      return result;
+      return base.Localize (lm,assembly,contextName,componentName);
     }
     #endregion Localization
   }
