@@ -560,7 +560,7 @@ namespace PRIROLOR.BasicEnv.Application
                     double[] values = new double[] { currentMaxValue };
                     vucs.ConvertdBToAbsValues(values);
                     currentMaxValue = values[0];
-                    double temp1 = ValueToPrefixUnitsValue(currentMaxValue, 4);
+                    double prefixUnitsValue = ValueToPrefixUnitsValue(currentMaxValue, 4);
                     
                     for (; k < (yEnggRanges.Length - 1); k++)
                     {
@@ -572,7 +572,7 @@ namespace PRIROLOR.BasicEnv.Application
                     
                     for (; j < (yEnggValues.Length - 1); j++)
                     {
-                        if (temp1 <= yEnggValues[j])
+                        if (prefixUnitsValue <= yEnggValues[j])
                         {
                             break;
                         }

@@ -2841,10 +2841,10 @@ namespace PRIROLOR.BasicEnv.Application
 			this.currentModel.Commands["NextSegment"].Execute();
 			// The labels are read right after the step command, so they still show the previous
 			// segment unless the command updates them synchronously.
-			string temp = this.viewerStatusPanel.ColLabel.Text;
-			string temp2 = this.viewerStatusPanel.RowLabel.Text;
-			int col = int.Parse(temp.Remove(0,1)) - 1;
-			int row = int.Parse(temp2.Remove(0,1)) - 1;
+			string colLabel = this.viewerStatusPanel.ColLabel.Text;
+			string rowLabel = this.viewerStatusPanel.RowLabel.Text;
+			int col = int.Parse(colLabel.Remove(0,1)) - 1;
+			int row = int.Parse(rowLabel.Remove(0,1)) - 1;
 			form.Dispatcher.PutParameter( model.SetupParameters["ChangingGridCursor"], true );
 			this.currentModel.Commands["SetCurrentSegment"].Execute(row, col);
 			form.Dispatcher.PutParameter( model.SetupParameters["ChangingGridCursor"], false );
@@ -2854,10 +2854,10 @@ namespace PRIROLOR.BasicEnv.Application
 		{
 			((CppControl) sender).IsActive = true;
 			this.currentModel.Commands["PreviousSegment"].Execute();
-			string temp = this.viewerStatusPanel.ColLabel.Text;
-			string temp2 = this.viewerStatusPanel.RowLabel.Text;
-			int col = int.Parse(temp.Remove(0,1)) - 1;
-			int row = int.Parse(temp2.Remove(0,1)) - 1;
+			string colLabel = this.viewerStatusPanel.ColLabel.Text;
+			string rowLabel = this.viewerStatusPanel.RowLabel.Text;
+			int col = int.Parse(colLabel.Remove(0,1)) - 1;
+			int row = int.Parse(rowLabel.Remove(0,1)) - 1;
 			form.Dispatcher.PutParameter( model.SetupParameters["ChangingGridCursor"], true );
 			this.currentModel.Commands["SetCurrentSegment"].Execute(row, col);
 			form.Dispatcher.PutParameter( model.SetupParameters["ChangingGridCursor"], false );
