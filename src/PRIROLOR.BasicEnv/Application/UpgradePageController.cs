@@ -161,7 +161,7 @@ namespace PRIROLOR.BasicEnv.Application
       checkUpgradeButton.Column = 0;
       checkUpgradeButton.HeightWidth(20,140);
       checkUpgradeButton.Location = new System.Drawing.Point(50,40);
-      checkUpgradeButton.Border = (Presentation.BorderStyle) (BorderStyle.BorderBottom | BorderStyle.BorderAll | 
+      checkUpgradeButton.Border = (BorderStyle.BorderBottom | BorderStyle.BorderAll | 
                                                               BorderStyle.BorderRight | BorderStyle.BorderLeft | BorderStyle.BorderTop);
       checkUpgradeButton.ElementClass = ElementClass.Button;
       checkUpgradeButton.ActivePossible = true;
@@ -385,8 +385,7 @@ namespace PRIROLOR.BasicEnv.Application
 		#region Localization
     public override bool Localize(ILocalizationManager lm, System.Reflection.Assembly assembly, string contextName, string componentName)
     {
-      bool result = base.Localize (lm,assembly,contextName,componentName);
-      return result;
+      return base.Localize (lm,assembly,contextName,componentName);
     }
     #endregion Localization
   }

@@ -449,7 +449,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				}
 				// Placeholder until the channel's "Input" parameter is read. Channels other than
 				// CH0 and CH1 change nothing.
-				InputEnum input = (InputEnum)unchecked((Int32)(-1));
+				InputEnum input = (InputEnum)unchecked(-1);
 				switch (channel) {
 				  case TChannels.Ch1:
 					input = (InputEnum)parameterInput.Value;
@@ -531,8 +531,7 @@ namespace PRIROLOR.BasicEnv.Application {
 				// directly with a generated name and no time stamp. A null container while there
 				// is no current container goes to the template model.
 				if (container != CurrentAnnotationContainer) {
-					IPersistentDataAnnotation annotation = container.CreateAnnotationBegin(container.GenerateAnnotationName(type), type);
-					return annotation;
+					return container.CreateAnnotationBegin(container.GenerateAnnotationName(type), type);
 				} else {
 					return templateModel.CreateAnnotation(type, container, dateTimeZone);
 				}
@@ -677,8 +676,8 @@ namespace PRIROLOR.BasicEnv.Application {
 			get {
 				// Index 0 requires the assembly to carry an AssemblyFileVersionAttribute. Without
 				// one, this throws.
-				return new Version(((System.Reflection.AssemblyFileVersionAttribute)(((System.Reflection.Assembly)
-					System.Reflection.Assembly.GetExecutingAssembly()).GetCustomAttributes(typeof(System.Reflection.AssemblyFileVersionAttribute), false)[0])).Version);
+				return new Version(((System.Reflection.AssemblyFileVersionAttribute)(
+					System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(System.Reflection.AssemblyFileVersionAttribute), false)[0])).Version);
 			}
 		}
 
