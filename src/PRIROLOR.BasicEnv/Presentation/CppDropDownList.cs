@@ -74,8 +74,8 @@ namespace PRIROLOR.BasicEnv.Presentation
         /// <summary>
         /// The handler gets true when an entry is picked and false when the list is cancelled.
         /// </summary>
-        private OnClosing ac;
-        public event OnClosing Closing { add{ac+=value;}remove{ac-=value;}}
+        private OnClosing closingHandler;
+        public event OnClosing Closing { add{closingHandler+=value;}remove{closingHandler-=value;}}
 
         private int markIndex = -1;
         private int maxLength = 16;
@@ -1232,9 +1232,9 @@ namespace PRIROLOR.BasicEnv.Presentation
             }
             // Also raised when the sender matches no row; currentIndex keeps its earlier value
             // then.
-            if (ac != null)
+            if (closingHandler != null)
             {
-                ac(true);
+                closingHandler(true);
             }
         }
 
@@ -1245,9 +1245,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 
         public void Cancel()
         {
-            if (ac != null)
+            if (closingHandler != null)
             {
-                ac(false);
+                closingHandler(false);
             }
         }
         /// <summary>

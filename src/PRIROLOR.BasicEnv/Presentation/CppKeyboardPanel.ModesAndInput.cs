@@ -668,14 +668,14 @@ namespace PRIROLOR.BasicEnv.Presentation
 		}
 
 		/// <summary>
-		/// Reports the result to the ao callback, true for accept and false for cancel. With no
+		/// Reports the result to the closingHandler callback, true for accept and false for cancel. With no
 		/// callback attached, closing does nothing.
 		/// </summary>
 		void Close(bool ok)
 		{
-			if (ao != null)
+			if (closingHandler != null)
 			{	
-				ao(ok);
+				closingHandler(ok);
 			}
 
 		}

@@ -222,16 +222,16 @@ namespace PRIROLOR.BasicEnv.Presentation
 		}
 
 		private bool disposed = false;
-		private OnClosing ao;
+		private OnClosing closingHandler;
 
 		public event OnClosing Closing
 		{
 			// Add and remove lock on the instance so concurrent subscribers do not lose each
 			// other's delegates.
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add{ao = (OnClosing)Delegate.Combine(ao, (OnClosing)value);}
+			add{closingHandler = (OnClosing)Delegate.Combine(closingHandler, (OnClosing)value);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove{ao = (OnClosing)Delegate.Remove(ao, (OnClosing)value);}
+			remove{closingHandler = (OnClosing)Delegate.Remove(closingHandler, (OnClosing)value);}
 		}
 		
 		private void KeyTableUSInternational(Hashtable keyTable)

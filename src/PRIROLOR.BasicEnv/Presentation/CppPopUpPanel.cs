@@ -264,20 +264,20 @@ namespace PRIROLOR
 					[MethodImpl( MethodImplOptions.Synchronized )]
 					add
 					{
-						au += value;
+						applyingHandler += value;
 					}
 					[MethodImpl( MethodImplOptions.Synchronized )]
 					remove
 					{
-						au -= value;
+						applyingHandler -= value;
 					}
 				}
 
 				public void Apply(float fValue)
 				{
-					if (au!=null)
+					if (applyingHandler!=null)
 					{
-						au(fValue);
+						applyingHandler(fValue);
 					}
 				}
 
@@ -635,9 +635,9 @@ namespace PRIROLOR
 
 				public void Cancel()
 				{
-					if (at!=null)
+					if (closingHandler!=null)
 					{
-						at(false);
+						closingHandler(false);
 					}
 				}
 				#region popupProperties
@@ -1019,21 +1019,21 @@ namespace PRIROLOR
 					[MethodImpl( MethodImplOptions.Synchronized )]
 					add
 					{ 
-						at = (OnClosing) Delegate.Combine( at , value ) ;
+						closingHandler = (OnClosing) Delegate.Combine( closingHandler , value ) ;
 					}
 					[MethodImpl( MethodImplOptions.Synchronized )]
 					remove
 					{ 
-						at = (OnClosing) Delegate.Remove( at , value ) ;
+						closingHandler = (OnClosing) Delegate.Remove( closingHandler , value ) ;
 					}
 				}
-				private OnClosing at ;
+				private OnClosing closingHandler ;
 
 				#endregion modal popup inteface
 			
 				#region private members
 
-				private CppPopUpPanel.OnApplying au ;
+				private CppPopUpPanel.OnApplying applyingHandler ;
 				private	int					actualTimeout=defaultTimeout;
 				private bool            hasSpinned=false;
 				private float fLowest;
