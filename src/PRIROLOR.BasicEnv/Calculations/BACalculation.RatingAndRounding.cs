@@ -249,7 +249,7 @@ namespace PRIROLOR.BasicEnv.Calculations
         // if the value multipled by 100 cause a number bigger than the max integer an overflow is generated. 
         // so we are using the function Log with base 10 (which has been adjusted to be as accurate in dB100 as possible) which gives result in form B.bbbbbbb
         // by multiply the value by a factor 1e11 (this is at the moment the max possible to avoid overflow as 1000 * 1e11 = integer max)
-        // we possibly take 6 digits through log10. Then only to be taken up to 3. See DCSCR00013494ABA0 for detailed answer.
+        // we possibly take 6 digits through log10. Then only to be taken up to 3.
         public static double Log10(double num)
         {
             // The input is a linear energy sum and the result is 1000 * log10(num), which is 10 *
@@ -280,7 +280,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 
         /// <summary>
         /// The NEN method needs a special rounding
-        /// According to node 142678 for odd dB100 values ending with 50 less than consecutive even dB100 the offseted evalutated value 
+        /// For odd dB100 values ending with 50 less than consecutive even dB100 the offseted evalutated value 
         /// has to be divided by 2, then round up and finally the offset removed again and multiply by 2
         /// </summary>
         private static short RoundNEN1dB(short X)

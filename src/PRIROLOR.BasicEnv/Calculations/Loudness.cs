@@ -38,7 +38,7 @@ namespace PRIROLOR.BasicEnv.Calculations
         ///	Unweight the LZeq data
         /// </summary>
         public void Calculate(Int16[] leqInputForLoudnessCalculation, Boolean isExtendedOn, String frequencyWeight, Int16 soundField, string instrumentName,
-            ref double loudness, ref double loudnessLevel)  //#27830-CR-32,33 : Loudness values are decided by parameter soundField
+            ref double loudness, ref double loudnessLevel)  // Loudness values are decided by parameter soundField
         {
             Int16[] leqTempArray = new Int16[leqInputForLoudnessCalculation.Length];
 
@@ -47,7 +47,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 leqTempArray[i] = (Int16)leqInputForLoudnessCalculation[i];
             }
 
-            //To enable third octave data for loudness calculation, below code has been introduced  //#27830-CR7 
+            //To enable third octave data for loudness calculation, below code has been introduced
             int nBand = 0;
             // In Extended mode the three extra low bands are given their weighting correction here
             // in hundredths of a dB, and nBand = 3 keeps the shared unweighting from touching them
@@ -99,7 +99,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 }
             }
             //Call Zwicker to do loudness calculation
-            CalcZwicker(arrLoudness, soundField, 28, ref loudness, ref loudnessLevel, Ns);  //#27830-CR-32,33
+            CalcZwicker(arrLoudness, soundField, 28, ref loudness, ref loudnessLevel, Ns);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 
                 // Only soundField 1 adds the DDF correction; any other value is treated as a free
                 // field.
-                if (soundField == 1) //#27830-CR32 Freefield and DiffuseField must be considered for loudness
+                if (soundField == 1) // Freefield and DiffuseField must be considered for loudness
                     N1[k] = N1[k] + LookupTableLoudness.DDF[k];
 
                 // At or below the threshold of quiet LTQ a band keeps N = 0, and a negative result
@@ -302,14 +302,14 @@ namespace PRIROLOR.BasicEnv.Calculations
 
             // Values up to 16 sone are rounded to 3 decimals and larger ones to 2, which sets the
             // accuracy of display and printout.
-            if (loudness <= 16)						// #27830-CR33 Start:Changed the loudness calculation in order to obtain values in desired decimal places
+            if (loudness <= 16)						// Changed the loudness calculation in order to obtain values in desired decimal places
             {
                 loudness = Math.Floor((loudness * 1000) + 0.5) / 1000;
             }
             else
             {
                 loudness = Math.Floor((loudness * 100) + 0.5) / 100;
-            }					//end defines display/printout accuracy #27830-CR33 End
+            }					//end defines display/printout accuracy
 
             //calculation of loudness level (phon)
 

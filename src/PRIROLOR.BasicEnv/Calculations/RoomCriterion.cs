@@ -22,7 +22,7 @@ namespace PRIROLOR.BasicEnv.Calculations
         /// </summary>
         public void Calculate(Int16[] leqInputForNoiseCalculation, Boolean isExtendedOn, String bandwidth, String frequencyWeight, Int64 count, String instrumentName,
             ref Int16 roomCriteriondB, ref Int32 roomCriterion, ref Int16[] rcRefCurveValues, ref Int16[] rcRumblyCurveValues, ref Int16[] rcHissyCurveValues,
-            ref Int16[] rcRV1CurveValues, ref Int16[] rcRV2CurveValues, ref ValueOutsideLUTForParameter error)    //#25314-CR11  [to enable RC in Extended mode]
+            ref Int16[] rcRV1CurveValues, ref Int16[] rcRV2CurveValues, ref ValueOutsideLUTForParameter error)    // to enable RC in Extended mode
         {
             Int16 index = 0, count1 = 0, readContinue = 0;
             Int32 sum = 0, j = 0;
@@ -30,7 +30,7 @@ namespace PRIROLOR.BasicEnv.Calculations
             // Normal mode fills eleven octave bands and Extended mode twelve, which moves every
             // band index used below up by one.
             int RCECounter = 11; //Number of octave bands; one more in Extended mode
-            if (isExtendedOn) //#25314-CR11  [to enable RC in Extended mode]
+            if (isExtendedOn) // to enable RC in Extended mode
                 RCECounter = 12;
             rcRefCurveValues = new Int16[leqInputForNoiseCalculation.Length];
             rcRumblyCurveValues = new Int16[leqInputForNoiseCalculation.Length];
@@ -82,9 +82,9 @@ namespace PRIROLOR.BasicEnv.Calculations
 
             // On a third-octave spectrum the octave centres lie three bins apart, so the start bin
             // and the step both depend on the bandwidth.
-            Int32 j1 = 0;        // #25314-CR11  [start index of j1 depends on Extended mode and bandwidth]
+            Int32 j1 = 0;        // start index of j1 depends on Extended mode and bandwidth
 
-            if (isExtendedOn)                // #25314-CR11  [to enable RC in Extended mode]
+            if (isExtendedOn)                // to enable RC in Extended mode
             {
                 j1 = (Int32)(bandwidth == "ThirdOctaves" ? 4 : 1);
             }
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 j1 = (Int32)(bandwidth == "ThirdOctaves" ? j1 + 3 : j1 + 1);
             }
 
-            if (isExtendedOn)                // #25314-CR11  [to enable RC in Extended mode]
+            if (isExtendedOn)                // to enable RC in Extended mode
             {
                 j1 = (Int32)(bandwidth == "ThirdOctaves" ? 4 : 1);
             }
@@ -112,7 +112,7 @@ namespace PRIROLOR.BasicEnv.Calculations
             }
 
 
-            Int32 lowerREdge = 0;               // #25314-CR11  [ lowerEdge is initialized with 1 in Extended mode]
+            Int32 lowerREdge = 0;               // lowerEdge is initialized with 1 in Extended mode
             if (isExtendedOn)
                 lowerREdge = 1;
             // The rumble limit sits 5 dB above the reference on the six lowest octaves, and any
@@ -129,7 +129,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 lowerREdge = lowerREdge + 1;
             }
 
-            if (isExtendedOn)                // #25314-CR11  [to enable RC in Extended mode]
+            if (isExtendedOn)                // to enable RC in Extended mode
             {
                 j1 = (Int32)(bandwidth == "ThirdOctaves" ? 22 : 7);
             }
@@ -140,7 +140,7 @@ namespace PRIROLOR.BasicEnv.Calculations
             // The hiss limit sits 3 dB above the reference on the three octaves after the six
             // rumble bands, read from index 6, or 7 in Extended mode.
             lowerREdge = 6;
-            if (isExtendedOn)               // #25314-CR11  [Lower edge is now decided on Extended mode selected or not]
+            if (isExtendedOn)               // Lower edge is now decided on Extended mode selected or not
                 lowerREdge = 7;
             for (j = 6; j < MAX_CURVE_LINES + 6; j++)
             {
@@ -154,7 +154,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 lowerREdge = lowerREdge + 1;
             }
 
-            if (isExtendedOn)                // #25314-CR11  [to enable RC in Extended mode]
+            if (isExtendedOn)                // to enable RC in Extended mode
             {
                 j1 = (Int32)(bandwidth == "ThirdOctaves" ? 4 : 1);
             }
@@ -163,7 +163,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 j1 = (Int32)(bandwidth == "ThirdOctaves" ? 1 : 0);
             }
 
-            if (isExtendedOn)               // #25314-CR11  [Lower edge is now decided on Extended mode selected or not]
+            if (isExtendedOn)               // Lower edge is now decided on Extended mode selected or not
                 lowerREdge = 1;
             else
                 lowerREdge = 0;
