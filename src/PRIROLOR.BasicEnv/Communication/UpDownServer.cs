@@ -370,8 +370,7 @@ namespace PRIROLOR.BasicEnv.Communication
 
 		public string GetTempDir()
 		{
-			string	temp	=	Path.GetTempPath();
-			return temp;
+			return Path.GetTempPath();
 		}
 
 		public string GetLocalUsersRoot()

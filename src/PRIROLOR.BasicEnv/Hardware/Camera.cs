@@ -241,8 +241,7 @@ namespace PRIROLOR.BasicEnv.Hardware
             Resolution resolution = this.captureLib.GetResolution(Stream.Preview);
             // The preview area always has the cached preview resolution as its size. With upper
             // left (10, 20) and 212x160 the result is Rectangle(10, 20, 212, 160).
-            System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle(previewUpperLeft.X, previewUpperLeft.Y, resolution.Width, resolution.Height);
-            return rectangle;
+            return new System.Drawing.Rectangle(previewUpperLeft.X, previewUpperLeft.Y, resolution.Width, resolution.Height);
         }
     }
 

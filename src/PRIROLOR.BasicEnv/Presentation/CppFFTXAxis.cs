@@ -1253,8 +1253,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{
 			// Line numbers count from the axis minimum, not from the display minimum. Example: a
 			// minimum of 0 with a resolution of 2.5 puts line 4 at 10 Hz.
-			float frequencyValue = (float)(minValue + FFTLineNo * freqResolution);
-			return frequencyValue;
+			return (float)(minValue + FFTLineNo * freqResolution);
 		} //End of GetFrequency(FFTLineNo)
 		
 		/// <summary>

@@ -258,8 +258,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{
 			// This is the inverse of ValueToPosition; positions between points fall onto
 			// fractional ticks rather than snapping to a point.
-			DateTime r = new DateTime((valueIn * ticksBetweenValues/pointSize) + startValue.Ticks);
-			return r;
+			return new DateTime((valueIn * ticksBetweenValues/pointSize) + startValue.Ticks);
 		}
 
 		public DateTime MinValue {

@@ -52,8 +52,7 @@ namespace PRIROLOR.BasicEnv.Storage
 			{
 				// FileMode.Create overwrites an existing recording. ReadWrite access touches the
 				// node when it is opened.
-				IStorageOpenRecording openRecording = new DiskOpenRecording(this, FileAccess.ReadWrite, FileMode.Create);
-				return openRecording;
+				return new DiskOpenRecording(this, FileAccess.ReadWrite, FileMode.Create);
 			}
 		}
                 

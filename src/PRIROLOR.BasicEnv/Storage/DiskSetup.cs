@@ -33,16 +33,14 @@ namespace PRIROLOR.BasicEnv.Storage
         {
             // Opening an existing file creates the reader, and also the writer for ReadWrite.
             // Write-only access throws in InternalOpen.
-            IStorageOpenSetup openFile = new DiskOpenSetup(this, access, FileMode.Open);
-            return openFile;
+            return new DiskOpenSetup(this, access, FileMode.Open);
         }
 
         public IStorageOpenSetup CreateBegin()
         {
             // A created file gets no writer here. Groups must be added and CreateEnd called before
             // WriteToStorageSetup can write.
-            IStorageOpenSetup openFile = new DiskOpenSetup(this, FileAccess.ReadWrite, FileMode.Create);
-            return openFile;
+            return new DiskOpenSetup(this, FileAccess.ReadWrite, FileMode.Create);
         }
     }
 
