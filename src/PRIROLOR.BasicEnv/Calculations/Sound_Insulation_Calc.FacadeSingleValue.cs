@@ -45,7 +45,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                         short single_value_band_index_SumUnfDev = (short)(BW == BandwidthCpb.Octaves ? 9 : 27); //dont care
                         short Max_sum_deviation_SumUnfDev = (short)(BW == BandwidthCpb.Octaves ? -500 : -800);
 
-                        AdjustCurve((short)Result_Curve_Start_BandIndex, (short)Result_Curve_Stop_BandIndex, ref pResult_Curve, ref pResult_Status, Result_PosStatus,
+                        AdjustCurve(Result_Curve_Start_BandIndex, Result_Curve_Stop_BandIndex, ref pResult_Curve, ref pResult_Status, Result_PosStatus,
                             Ref_Curve_Start_BandIndex_SumUnfDev, Ref_Curve_Stop_BandIndex_SumUnfDev, WeightCurve_SumUnfDev, single_value_band_index_SumUnfDev, false, Max_sum_deviation_SumUnfDev, pRef_Curve,
                             ref pRef_Curve_Start_BandIndex, ref pRef_Curve_Stop_BandIndex, out pSingleValue, out pMaxUnfDev, out pMaxUnfDev_BandIndex, out pOffset_From_Fixed_Refcurve, ref SumUnfDev);
                         // For this selector the reported value is the negated sum of unfavourable
@@ -102,7 +102,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 
                         // The reference-curve fit runs first for every weighted index, and the
                         // C/Ctr correction below starts from the pSingleValue it produces.
-                        AdjustCurve((short)Result_Curve_Start_BandIndex, (short)Result_Curve_Stop_BandIndex, ref pResult_Curve, ref pResult_Status, Result_PosStatus,
+                        AdjustCurve(Result_Curve_Start_BandIndex, Result_Curve_Stop_BandIndex, ref pResult_Curve, ref pResult_Status, Result_PosStatus,
                             Ref_Curve_Start_BandIndex, Ref_Curve_Stop_BandIndex, WeightCurve, single_value_band_index, false, Max_sum_deviation, pRef_Curve,
                             ref pRef_Curve_Start_BandIndex, ref pRef_Curve_Stop_BandIndex, out pSingleValue, out pMaxUnfDev, out pMaxUnfDev_BandIndex, out pOffset_From_Fixed_Refcurve, ref SumUnfDev);
 
@@ -255,7 +255,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                         // The fit still runs here so that the reference-curve outputs and
                         // pMaxUnfDev are filled. pSingleValue is then overwritten by the
                         // A-weighted or rose calculation.
-                        AdjustCurve((short)Result_Curve_Start_BandIndex, (short)Result_Curve_Stop_BandIndex, ref pResult_Curve, ref pResult_Status, Result_PosStatus,
+                        AdjustCurve(Result_Curve_Start_BandIndex, Result_Curve_Stop_BandIndex, ref pResult_Curve, ref pResult_Status, Result_PosStatus,
                             Ref_Curve_Start_BandIndex, Ref_Curve_Stop_BandIndex, WeightCurve, single_value_band_index, false, Max_sum_deviation, pRef_Curve,
                             ref pRef_Curve_Start_BandIndex, ref pRef_Curve_Stop_BandIndex, out pSingleValue, out pMaxUnfDev, out pMaxUnfDev_BandIndex, out pOffset_From_Fixed_Refcurve, ref SumUnfDev);
 

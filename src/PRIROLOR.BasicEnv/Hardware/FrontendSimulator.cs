@@ -1325,7 +1325,7 @@ namespace PRIROLOR.BasicEnv.Hardware
             // they are multiplied by 8000 as if seconds. For example, 1,000,000 gives 1000 × 8000
             // samples.
             double ms = ((double)(stopIndex) - (double)(startIndex)) / 1000.0;
-            double samples = (double)samplingFrequency * (double)ms;
+            double samples = (double)samplingFrequency * ms;
             switch (soundSampleFrequency)
             {
                 case TSoundSampleFrequency.SF16kHz:

@@ -267,7 +267,7 @@ namespace PRIROLOR.BasicEnv.Hardware
             success = Kernel.KernelIoControl(
                 16850928,                             // dwIoControlCode: IOCTL_OEM_GET_WAKE_CAUSE
                 IntPtr.Zero,                          // lpInBuf
-                (int)0,                               // nInBufSize
+                0,                                    // nInBufSize
                 outBuffer,                            // lpOutBuf pointer
                 intSize,                              // nOutBufSize
                 outBufferSize);                       // pointer to lpBytesReturned
@@ -298,7 +298,7 @@ namespace PRIROLOR.BasicEnv.Hardware
             success = Kernel.KernelIoControl(
                 16850932,                             // dwIoControlCode: IOCTL_OEM_GET_POWER_UP_MASK
                 IntPtr.Zero,                          // lpInBuf
-                (int)0,                               // nInBufSize
+                0,                                    // nInBufSize
                 outBuffer,                            // lpOutBuf pointer
                 intSize,                              // nOutBufSize
                 outBufferSize);                       // pointer to lpBytesReturned
@@ -643,9 +643,9 @@ namespace PRIROLOR.BasicEnv.Hardware
                 success = Kernel.KernelIoControl(
                     16850852,                                 // dwIoControlCode: IOCTL_OEM_SET_POWEROFFFLAG
                     inBuffer,                                 // lpInBuf
-                    (int)intSize,                             // nInBufSize
+                    intSize,                                  // nInBufSize
                     outBuffer,                                // lpOutBuf
-                    (int)0,                                   // nOutBufSize
+                    0,                                        // nOutBufSize
                     p_outBufferSize);                         // pointer to lpBytesReturned
 
                 // Request system suspend through Win32 API
@@ -685,7 +685,7 @@ namespace PRIROLOR.BasicEnv.Hardware
               inBuffer,                   // lpInBuf
               intSize,                                  // nInBufSize
               outBuffer,                                // lpOutBuf
-              (int)0,                              // nOutBufSize
+              0,                                   // nOutBufSize
               p_outBufferSize);                     // pointer to lpBytesReturned
 
             if (success == 0)
@@ -783,7 +783,7 @@ namespace PRIROLOR.BasicEnv.Hardware
               inBuffer,                                         // lpInBuf
               intSize,                                          // nInBufSize
               outBuffer,                                        // lpOutBuf pointer
-              (int)0,                                           // nOutBufSize
+              0,                                                // nOutBufSize
               p_outBufferSize);                                 // pointer to lpBytesReturned
 
             // Check for IO control call failure

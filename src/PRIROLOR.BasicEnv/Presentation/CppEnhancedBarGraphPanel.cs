@@ -404,7 +404,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             // Value to be used to depict the size of the bargraph.
             get
             {
-                return (double)correctedValue;
+                return correctedValue;
             }
             set
             {

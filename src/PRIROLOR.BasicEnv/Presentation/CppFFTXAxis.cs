@@ -1288,7 +1288,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			short iGetFFTLineNoFromPixelLogScale = 0;
 			// This is the inverse of the log mapping. constantLograthmicScale is 1/200, so the
 			// pixel is turned into a fraction of the axis width.
-			float fFreqInLogScale = (float)logXmaxMinusXmin * (float)(mouseXlogScale * constantLograthmicScale) + logXmin;
+			float fFreqInLogScale = logXmaxMinusXmin * (float)(mouseXlogScale * constantLograthmicScale) + logXmin;
 			fFreqInLogScale = (float)Math.Exp(fFreqInLogScale);
 			if (IsExpanded)
 			{

@@ -307,7 +307,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			((CppLabel)this.numericLabels[13]).Text = numberFormatInfo.NumberDecimalSeparator;
 			// The cursor is placed after the last character, so typed digits append to the
 			// existing value.
-			inputLabel.Cursor = ((CppLabel)inputLabel).Text.Length;
+			inputLabel.Cursor = inputLabel.Text.Length;
 			inputLabel.CursorOn = true;
 			// A new session starts with the spin latch released, so the first Up or Down key can
 			// spin again.
@@ -567,13 +567,13 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// still advanced by the inserted length.
 			if (cursorSave >= 0)
 			{
-				text = ((CppLabel) inputLabel).Text.Substring(0, cursorSave) + text;
-				if (((CppLabel) inputLabel).Text.Length > cursorSave)
+				text = inputLabel.Text.Substring(0, cursorSave) + text;
+				if (inputLabel.Text.Length > cursorSave)
 				{
-					text += ((CppLabel) inputLabel).Text.Substring(cursorSave);
+					text += inputLabel.Text.Substring(cursorSave);
 				}
 			}
-			((CppLabel) inputLabel).Text = text;
+			inputLabel.Text = text;
 			inputLabel.Cursor += insertedLength;
 		}
 
@@ -660,18 +660,18 @@ namespace PRIROLOR.BasicEnv.Presentation
 				inputLabel.Cursor--;
 				// A "&&" pair in the label text is treated as one character. Backspace removes
 				// both characters, and the cursor steps back over both.
-				if (cursorSave > 1 && ((CppLabel) inputLabel).Text.Substring(cursorSave-2, 2) == "&&")
+				if (cursorSave > 1 && inputLabel.Text.Substring(cursorSave-2, 2) == "&&")
 				{
 					inputLabel.Cursor--;
 				}
-				text = ((CppLabel) inputLabel).Text.Substring(0, inputLabel.Cursor);
+				text = inputLabel.Text.Substring(0, inputLabel.Cursor);
 				// Any text after the old cursor position is kept, so deleting in the middle does
 				// not truncate the value.
-				if (((CppLabel) inputLabel).Text.Length > cursorSave)
+				if (inputLabel.Text.Length > cursorSave)
 				{
-					text += ((CppLabel) inputLabel).Text.Substring(cursorSave);
+					text += inputLabel.Text.Substring(cursorSave);
 				}
-				((CppLabel) inputLabel).Text = text;
+				inputLabel.Text = text;
 			}
 		}
 
@@ -683,7 +683,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				case Keys.Left:
 					// Cursor movement skips a "&&" pair as one unit in both directions, so the
 					// cursor never lands between the two ampersands.
-					if (cursorSave > 1 && ((CppLabel) inputLabel).Text.Substring(cursorSave - 2, 2) == "&&")
+					if (cursorSave > 1 && inputLabel.Text.Substring(cursorSave - 2, 2) == "&&")
 					{
 						inputLabel.Cursor -= 2;
 					}
@@ -694,11 +694,11 @@ namespace PRIROLOR.BasicEnv.Presentation
 					break;
 
 				case Keys.Right:
-					if (cursorSave + 2 <= ((CppLabel) inputLabel).Text.Length && ((CppLabel) inputLabel).Text.Substring(cursorSave, 2) == "&&")
+					if (cursorSave + 2 <= inputLabel.Text.Length && inputLabel.Text.Substring(cursorSave, 2) == "&&")
 					{
 						inputLabel.Cursor += 2;
 					}
-					else if (cursorSave < ((CppLabel) inputLabel).Text.Length)
+					else if (cursorSave < inputLabel.Text.Length)
 					{
 						inputLabel.Cursor++;
 					}

@@ -229,9 +229,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// Add and remove lock on the instance so concurrent subscribers do not lose each
 			// other's delegates.
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add{closingHandler = (OnClosing)Delegate.Combine(closingHandler, (OnClosing)value);}
+			add{closingHandler = (OnClosing)Delegate.Combine(closingHandler, value);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove{closingHandler = (OnClosing)Delegate.Remove(closingHandler, (OnClosing)value);}
+			remove{closingHandler = (OnClosing)Delegate.Remove(closingHandler, value);}
 		}
 		
 		private void KeyTableUSInternational(Hashtable keyTable)

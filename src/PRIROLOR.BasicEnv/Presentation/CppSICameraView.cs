@@ -168,9 +168,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 					throw new InvalidOperationException(
 						"Could not set the selection at C++ Camera View");
 				}
-				selection.Location = new Point((int)x0,(int)y0);
-				selection.Width = (int)(x1 - x0);
-				selection.Height = (int)(y1 - y0);
+				selection.Location = new Point(x0,y0);
+				selection.Width = x1 - x0;
+				selection.Height = y1 - y0;
 				return selection;
 			}
 
@@ -267,9 +267,9 @@ namespace PRIROLOR.BasicEnv.Presentation
 							throw new InvalidOperationException(
 								"Could not set the selection at C++ Camera View");
 						}
-						selection.Location = new Point((int)x0,(int)x1);
-						selection.Width = (int)(y0 - x0);
-						selection.Height = (int)(y1 - x1);
+						selection.Location = new Point(x0,x1);
+						selection.Width = y0 - x0;
+						selection.Height = y1 - x1;
 						hasSelection = true;
 						NewSelection(this, new EventArgs());
 					}
