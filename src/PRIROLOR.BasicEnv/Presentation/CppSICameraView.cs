@@ -255,21 +255,21 @@ namespace PRIROLOR.BasicEnv.Presentation
 							"Could not set the selection at C++ Camera View");
 					}
 					
-					int x0,x1,y0,y1;
+					int left,top,right,bottom;
 					// The stored rectangle and HasSelection are refreshed, and NewSelection is
 					// raised, only when there is a subscriber.
 					if (NewSelection != null) 
 					{
 						if ( CppExternal.CppGetSelectionRectangle(
 							(G4) ? this.cppG4Camera.Control : this.cppCamera.Control, 
-							out x0, out x1, out y0, out y1) == 0 )
+							out left, out top, out right, out bottom) == 0 )
 						{
 							throw new InvalidOperationException(
 								"Could not set the selection at C++ Camera View");
 						}
-						selection.Location = new Point(x0,x1);
-						selection.Width = y0 - x0;
-						selection.Height = y1 - x1;
+						selection.Location = new Point(left,top);
+						selection.Width = right - left;
+						selection.Height = bottom - top;
 						hasSelection = true;
 						NewSelection(this, new EventArgs());
 					}
