@@ -403,8 +403,8 @@ namespace PRIROLOR.BasicEnv.Hardware
             
             // Cuts the result at the first NUL. If the API writes no NUL, IndexOf returns -1 and
             // Remove throws.
-            int strange = state.IndexOf("\0");
-            return state.Remove(strange, state.Length - strange);
+            int nulIndex = state.IndexOf("\0");
+            return state.Remove(nulIndex, state.Length - nulIndex);
         }
 
         /// <summary>
