@@ -190,7 +190,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 // The spectrum is refreshed and each graph that is switched on is re-plotted, so
                 // the new compensation factor shows up in the drawn values.
                 this.fftSpectrum.Refresh();
-                for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+                for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
                 {
                     if (!this.isGraphOff[graphNumber])
                     {
@@ -295,13 +295,13 @@ namespace PRIROLOR.BasicEnv.Presentation
             //Else Convert the pixel to Linear
 
             //Grab both graph values
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
-                pixelValues.Add(new double[200]);
+                pixelValues.Add(new double[noOfPositions]);
             }
 
             //Convert the graph value to pixel
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
                 fftXAxis.LinesToPixels((short[])fftRawValues[graphNumber], (double[])pixelValues[graphNumber]);
             }
@@ -312,7 +312,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             this.UpdateToleranceWindows();
 
            //Set the value
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
                SetSpectrumValue((double[])fftValues[graphNumber], (short[])fftRawValues[graphNumber], graphNumber);
             }
@@ -333,7 +333,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             this.UpdateToleranceWindows();
 
             // Adjust tone windows on scale change.
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
                 SetSpectrumValue((double[])fftValues[graphNumber], (short[])fftRawValues[graphNumber], graphNumber);
             }
@@ -361,13 +361,13 @@ namespace PRIROLOR.BasicEnv.Presentation
             //Else Convert the pixel to Linear
 
             //Grab both graph values
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
-                pixelValues.Add(new double[200]);
+                pixelValues.Add(new double[noOfPositions]);
             }
 
             //Convert the graph value to pixel
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
                 fftXAxis.LinesToPixels((short[])fftRawValues[graphNumber], (double[])pixelValues[graphNumber]);
             }
@@ -378,7 +378,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             this.UpdateToleranceWindows();
 
             // Set the value
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
                 if (!isGraphOff[graphNumber])
                 {
@@ -486,7 +486,7 @@ namespace PRIROLOR.BasicEnv.Presentation
         {
             // Exactly 10 tolerance window slots are scanned. Only visible windows are redrawn,
             // using their stored frequencies and limits under the current axis scaling.
-            for (short winIndex = 0; winIndex < 10; winIndex++)
+            for (short winIndex = 0; winIndex < _MAX_WINDOWS; winIndex++)
             {
                 if (this.toleranceWindows[winIndex].ShowWindow)
                 {
@@ -508,7 +508,7 @@ namespace PRIROLOR.BasicEnv.Presentation
         {
             // Each visible window is redrawn with showWindow false, which also stores ShowWindow =
             // false in its slot; after that the chart's own window list is cleared.
-            for (short winIndex = 0; winIndex < 10; winIndex++)
+            for (short winIndex = 0; winIndex < _MAX_WINDOWS; winIndex++)
             {
                 if (this.toleranceWindows[winIndex].ShowWindow)
                 {
@@ -719,7 +719,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                 this.IsXaxisLogScale = false;
             }
 
-            for (int graphNumber = 0; graphNumber < 2; graphNumber++)
+            for (int graphNumber = 0; graphNumber < graphs; graphNumber++)
             {
                 SetSpectrumValue((double[])fftValues[graphNumber], (short[])fftRawValues[graphNumber], graphNumber);
             }
@@ -862,7 +862,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             // range.
             this.fftXAxis.GetLogarithmicValues();
 
-            for (byte index = 0; index < 2; index++)
+            for (byte index = 0; index < graphs; index++)
             {
                 SetSpectrumValue((double[])fftValues[index], (short[])fftRawValues[index], index);
             }
@@ -1009,8 +1009,8 @@ namespace PRIROLOR.BasicEnv.Presentation
             short[] tempPositions = new short[fftXAxis.NoOfPixels];
             // 6401 is the full FFT line buffer size for each graph; -32768 marks every value as
             // empty.
-            double[] tempValues = new double[6401];
-            short[] tempRawValues = new short[6401];
+            double[] tempValues = new double[maxNoOfLines];
+            short[] tempRawValues = new short[maxNoOfLines];
             double[] tempPixelValues = new double[fftXAxis.NoOfPixels];
 
             //Fill the position with an x out of range
@@ -1020,7 +1020,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             }
 
             //Fill the values with -32768 as they are to be reset
-            for (int index = 0; index < 6401; index++)
+            for (int index = 0; index < maxNoOfLines; index++)
             {
                 tempValues[index] = -32768d;
                 tempRawValues[index] = -32768;

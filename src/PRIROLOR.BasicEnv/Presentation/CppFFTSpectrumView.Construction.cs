@@ -8,11 +8,11 @@ namespace PRIROLOR.BasicEnv.Presentation
 {
 	public partial class CppFFTSpectrumView : CppCompositeControl, ILocalizable
 	{
-		private int[] graphPositions = new int[2];
-		private ToleranceWindows[] toleranceWindows = new ToleranceWindows[10];
+		private int[] graphPositions = new int[graphs];
+		private ToleranceWindows[] toleranceWindows = new ToleranceWindows[_MAX_WINDOWS];
 		private int noOfDecimals = 1;
 		private short preWeighting = 3;
-		private double[] ampWithCorFreqOn = new double[2];
+		private double[] ampWithCorFreqOn = new double[graphs];
 		private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 		private string toneFrequencyText = "Tone";
 		private string mostPromToneFreqText = "Prom.Tone";
@@ -38,22 +38,22 @@ namespace PRIROLOR.BasicEnv.Presentation
 			fftRawValues = new ArrayList();
             fftPositions = new ArrayList();
 			fftPixelValues = new ArrayList();
-			isGraphOff = new bool[2];
+			isGraphOff = new bool[graphs];
 
 			// Sets up one buffer set for each of the two channels. Each channel has 6401 line
 			// values, which match FFT line numbers 0 to 6400, and 200 pixel positions, which match
 			// the 200 px spectrum width. Each graph starts switched off.
-			for (int i = 0; i < 2 ; i++)
+			for (int i = 0; i < graphs ; i++)
 			{
-                fftValues.Add(new double[6401]);
-                fftRawValues.Add(new short[6401]);
+                fftValues.Add(new double[maxNoOfLines]);
+                fftRawValues.Add(new short[maxNoOfLines]);
 
-				fftPositions.Add(new Int16[200]);
-				fftPixelValues.Add(new double[200]);
+				fftPositions.Add(new Int16[noOfPositions]);
+				fftPixelValues.Add(new double[noOfPositions]);
 				isGraphOff[i] = true;
 
                 // Every line starts at -32768, the lowest short value.
-                for (int j = 0; j < 6401; j++)
+                for (int j = 0; j < maxNoOfLines; j++)
                 {
                     ((double[])fftValues[i])[j] = -32768;
 
@@ -298,7 +298,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			
 			//======================== deltaCursor labels ==========================
 			this.graphLabels=new ArrayList();
-			for (int i=0;i<2;i++)
+			for (int i=0;i<graphs;i++)
 			{
 				// Row indices are 1 and 2. Each row is placed at index*cursorLineHeight, with a
 				// small upward shift for the second row.
@@ -316,7 +316,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			}
 			///////////////////////////////////////////////////////////////////////////		
 			this.signatureLabels=new ArrayList();
-			for (int i=0; i<2; i++)
+			for (int i=0; i<graphs; i++)
 			{
 				CppButton symbolLabel = new CppButton(this.cursorPanel);
 				int _dashSignature = 13;
@@ -337,7 +337,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			}		
 
 			frequencyLabels=new ArrayList();
-			for (int i=0; i< 2; i++)
+			for (int i=0; i< graphs; i++)
 			{
 				CppLabel frequencyValueLabel=new CppLabel(cursorPanel);
 				CppButton signLabel = (CppButton)this.signatureLabels[i];
@@ -349,7 +349,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			}		
 
 			valueLabels=new ArrayList();
-			for(int i=0; i< 2; i++)
+			for(int i=0; i< graphs; i++)
 			{
 				CppLabel valueLabel=new CppLabel(cursorPanel);
 				CppLabel frequencyLabel = (CppLabel)this.frequencyLabels[i];
@@ -363,7 +363,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			}		
 			
 			this.totalTitleLabels=new ArrayList();
-			for(int i=0; i< 2; i++)
+			for(int i=0; i< graphs; i++)
 			{
 				CppLabel totalTitleLabel=new CppLabel(cursorPanel);
 				CppLabel valueLabel = (CppLabel)this.valueLabels[i];
@@ -525,7 +525,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			this.timer.Tick +=new EventHandler(this.timer_Tick);
 			this.isLeftSoftKeyPressed = false;
 
-			for (short i=0;i<2;i++)
+			for (short i=0;i<graphs;i++)
 			{
 				this.ampWithCorFreqOn[i] = 0.0;
 			}

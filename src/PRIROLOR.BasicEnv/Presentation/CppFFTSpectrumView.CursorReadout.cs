@@ -212,7 +212,7 @@ namespace PRIROLOR.BasicEnv.Presentation
             if (control == cursorPanel)
             {
                 int y = ((MouseEventArgs)e).Y;
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < graphs; i++)
                 {
                     Point p = ((CppControl)graphLabels[i]).Location;
                     if (y >= p.Y && y < p.Y + 20)
@@ -232,7 +232,7 @@ namespace PRIROLOR.BasicEnv.Presentation
         {
             if (isMainCursorSelected)
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < graphs; i++)
                 {
                     UpdateGraphReadOut(i);
                 }

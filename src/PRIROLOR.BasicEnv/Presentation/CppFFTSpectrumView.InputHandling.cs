@@ -1227,7 +1227,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 				symmetricDeltaCursor.valueName  = lm.GetString(componentName + ".Cursor.DeltaValueName");
 				
                 //stringId="Graph.totalLabel"
-                for (int i = 0; i < 2; i++ )
+                for (int i = 0; i < graphs; i++ )
                 {
                     ((CppLabel)totalTitleLabels[i]).Text = lm.GetString (componentName + ".Graph.totalLabel");
                 }
