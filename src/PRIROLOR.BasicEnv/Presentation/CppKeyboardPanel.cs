@@ -151,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			keyPanel  = new CppPanel(this);
 			// Five key rows of lineHeight each, plus one pixel for the bottom border: 5 * 20 + 1 =
 			// 101.
-			keyPanel.Size = new System.Drawing.Size((int)this.Width , lineHeight*5+1);
+			keyPanel.Size = new System.Drawing.Size(this.Width , lineHeight*5+1);
 			base.CppControls.Add( keyPanel );
 
 			inputPanel  = new CppPanel(this);
