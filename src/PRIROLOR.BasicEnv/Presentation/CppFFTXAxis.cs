@@ -1253,8 +1253,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 		{
 			// Line numbers count from the axis minimum, not from the display minimum. Example: a
 			// minimum of 0 with a resolution of 2.5 puts line 4 at 10 Hz.
-			float frequencyValue = (float)(minValue + FFTLineNo * freqResolution);
-			return frequencyValue;
+			return (float)(minValue + FFTLineNo * freqResolution);
 		} //End of GetFrequency(FFTLineNo)
 		
 		/// <summary>
@@ -1289,7 +1288,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			short iGetFFTLineNoFromPixelLogScale = 0;
 			// This is the inverse of the log mapping. constantLograthmicScale is 1/200, so the
 			// pixel is turned into a fraction of the axis width.
-			float fFreqInLogScale = (float)logXmaxMinusXmin * (float)(mouseXlogScale * constantLograthmicScale) + logXmin;
+			float fFreqInLogScale = logXmaxMinusXmin * (float)(mouseXlogScale * constantLograthmicScale) + logXmin;
 			fFreqInLogScale = (float)Math.Exp(fFreqInLogScale);
 			if (IsExpanded)
 			{

@@ -151,7 +151,7 @@ namespace PRIROLOR.BasicEnv.Presentation
 			keyPanel  = new CppPanel(this);
 			// Five key rows of lineHeight each, plus one pixel for the bottom border: 5 * 20 + 1 =
 			// 101.
-			keyPanel.Size = new System.Drawing.Size((int)this.Width , lineHeight*5+1);
+			keyPanel.Size = new System.Drawing.Size(this.Width , lineHeight*5+1);
 			base.CppControls.Add( keyPanel );
 
 			inputPanel  = new CppPanel(this);
@@ -222,16 +222,16 @@ namespace PRIROLOR.BasicEnv.Presentation
 		}
 
 		private bool disposed = false;
-		private OnClosing ao;
+		private OnClosing closingHandler;
 
 		public event OnClosing Closing
 		{
 			// Add and remove lock on the instance so concurrent subscribers do not lose each
 			// other's delegates.
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add{ao = (OnClosing)Delegate.Combine(ao, (OnClosing)value);}
+			add{closingHandler = (OnClosing)Delegate.Combine(closingHandler, value);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove{ao = (OnClosing)Delegate.Remove(ao, (OnClosing)value);}
+			remove{closingHandler = (OnClosing)Delegate.Remove(closingHandler, value);}
 		}
 		
 		private void KeyTableUSInternational(Hashtable keyTable)
