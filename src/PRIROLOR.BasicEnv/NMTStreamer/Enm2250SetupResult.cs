@@ -91,8 +91,7 @@ namespace NMTStreamer
             {
                 // Save the document to the stream.
                 vDoc.Save(ms);
-                byte[] Payload = ms.ToArray();
-                return Payload;
+                return ms.ToArray();
             }
         }
     }

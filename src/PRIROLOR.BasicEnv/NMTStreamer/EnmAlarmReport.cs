@@ -45,8 +45,7 @@ namespace NMTStreamer
 			BinaryWriter bw = new BinaryWriter(ms);
 			bw.Write(m_Alarm);
 
-			byte[] Payload = ms.ToArray();
-			return Payload;
+			return ms.ToArray();
 		}
 
 

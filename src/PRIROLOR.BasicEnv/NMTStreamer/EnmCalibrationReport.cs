@@ -55,8 +55,7 @@ namespace NMTStreamer
             bw.Write(m_LevelBefore);
             bw.Write(m_LevelAfter);
 
-            byte[] Payload = ms.ToArray();
-            return Payload;
+            return ms.ToArray();
         }
     }
 }

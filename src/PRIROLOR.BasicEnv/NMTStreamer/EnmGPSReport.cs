@@ -94,8 +94,7 @@ namespace NMTStreamer
 			bw.Write(m_LatitudeMin);
 			bw.Write(m_LatitudeMax);
 
-			byte[] Payload = ms.ToArray();
-			return Payload;
+			return ms.ToArray();
 		}
 
 		public override long TimeBegin()

@@ -45,8 +45,7 @@ namespace NMTStreamer
                     writer.Write(m_VirtualMemorySizeMB);
                     writer.Write(m_ThreadCount);
 
-                    byte[] representation = ms.ToArray();
-                    return representation;
+                    return ms.ToArray();
                 }
             }
         }

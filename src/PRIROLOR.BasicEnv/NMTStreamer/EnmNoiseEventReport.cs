@@ -217,8 +217,7 @@ namespace NMTStreamer
 				bw.Write(m_Trigger == TriggerType.SPL);
 			}
 
-			byte[] Payload = ms.ToArray();
-			return Payload;
+			return ms.ToArray();
 		}
 
 		public override long TimeBegin()

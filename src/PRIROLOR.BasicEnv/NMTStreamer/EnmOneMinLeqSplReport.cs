@@ -46,8 +46,7 @@ namespace NMTStreamer
                         writer.Write(m_HalfSecondValues[i]);
                     }
 
-                    byte[] representation = ms.ToArray();
-                    return representation;
+                    return ms.ToArray();
                 }
             }
         }

@@ -72,8 +72,7 @@ namespace NMTStreamer
 				bw.Write(m_Values[i]);
 			}
 
-			byte[] Payload = ms.ToArray();
-			return Payload;
+			return ms.ToArray();
 		}
 
 		public override long TimeBegin()

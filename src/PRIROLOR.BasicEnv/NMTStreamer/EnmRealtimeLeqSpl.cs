@@ -30,8 +30,7 @@ namespace NMTStreamer
                     }
                     writer.Write(m_Value);
 
-                    byte[] representation = ms.ToArray();
-                    return representation;
+                    return ms.ToArray();
                 }
             }
         }

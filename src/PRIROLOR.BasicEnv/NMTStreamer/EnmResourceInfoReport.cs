@@ -197,8 +197,7 @@ namespace NMTStreamer
 
 					// ToArray is called before the writer is disposed. It works because
 					// BinaryWriter.Write goes straight to the MemoryStream.
-					byte[] payload = ms.ToArray();
-					return payload;
+					return ms.ToArray();
 				}
 			}
 		}

@@ -109,8 +109,7 @@ namespace NMTStreamer
                         writer.Write(trigger);
                     }
 
-                    byte[] representation = ms.ToArray();
-                    return representation;
+                    return ms.ToArray();
                 }
             }
         }

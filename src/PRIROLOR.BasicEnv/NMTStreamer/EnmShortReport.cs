@@ -115,8 +115,7 @@ namespace NMTStreamer
 				bw.Write(m_Leq2);
 			}
 
-			byte[] Payload = ms.ToArray();
-			return Payload;
+			return ms.ToArray();
 		}
 
 		public override long TimeBegin()

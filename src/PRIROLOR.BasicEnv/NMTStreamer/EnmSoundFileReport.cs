@@ -73,8 +73,7 @@ namespace NMTStreamer
 					// last field.
 					bw.Write(Encoding.Unicode.GetBytes(m_SoundFilePath));
 
-					byte[] Payload = ms.ToArray();
-					return Payload;
+					return ms.ToArray();
 				}
 			}
 		}

@@ -81,8 +81,7 @@ namespace NMTStreamer
 			bw.Write(m_averageValue);
 			bw.Write(m_maxValue);
 
-			byte[] Payload = ms.ToArray();
-			return Payload;
+			return ms.ToArray();
 		}
 
 		public override long TimeBegin()

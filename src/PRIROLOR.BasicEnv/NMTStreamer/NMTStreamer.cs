@@ -105,9 +105,7 @@ namespace NMTStreamer
                         }
                     }
 
-                    byte[] packetPayload = ms.ToArray();
-
-                    return packetPayload;
+                    return ms.ToArray();
                 }
             }
         }
@@ -401,8 +399,7 @@ namespace NMTStreamer
                             writer.Write(m_SpectraValues[j, k]);
                         }
                     }
-                    byte[] packetPayload = ms.ToArray();
-                    return packetPayload;
+                    return ms.ToArray();
                 }
             }
         }
@@ -558,8 +555,7 @@ namespace NMTStreamer
                     writer.Write(m_FreeSpaceStorageDiskKB);
                     writer.Write(m_AvailablePhysicalMemoryKB);
                     writer.Write(m_IdlePercent);
-                    byte[] packetPayload = ms.ToArray();
-                    return packetPayload;
+                    return ms.ToArray();
                 }
             }
         }
@@ -607,8 +603,7 @@ namespace NMTStreamer
                     writer.Write(m_InsertLevel);
                     writer.Write(m_LevelBefore);
                     writer.Write(m_LevelAfter);
-                    byte[] packetPayload = ms.ToArray();
-                    return packetPayload;
+                    return ms.ToArray();
                 }
             }
         }

@@ -31,8 +31,7 @@ namespace NMTStreamer
 					bw.Write((UInt16)now.Second);
 					bw.Write((UInt16)now.Millisecond);
 
-					byte[] bigBuffer = ms.ToArray();
-					return bigBuffer;
+					return ms.ToArray();
 				}
 			}
 		}

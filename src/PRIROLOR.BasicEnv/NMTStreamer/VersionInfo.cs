@@ -103,8 +103,7 @@ namespace NMTStreamer
 					bw.Write((UInt16)m_version.Build);
 					bw.Write((UInt16)m_version.Revision);
 
-					Byte[] bigBuffer = ms.ToArray();
-					return bigBuffer;
+					return ms.ToArray();
 				}
 			}
 		}
