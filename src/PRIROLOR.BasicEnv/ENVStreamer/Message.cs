@@ -333,8 +333,7 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
         {
             if (this.data != null && this.data.Length > 0)
             {
-                T message = MessageSerializer.Deserialize<T>(this.data);
-                return message;
+                return MessageSerializer.Deserialize<T>(this.data);
             }
 
             return default(T);
@@ -398,24 +397,18 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
             {
                 MemoryStream stream = new MemoryStream(data);
 
-                T ret = ProtoBuf.Serializer.Deserialize<T>(stream);
-
-                return ret;
+                return ProtoBuf.Serializer.Deserialize<T>(stream);
             }
         }
 
         public static Message DeserializeBase(byte[] data)
         {
-            Message message = new Message(data);
-
-            return message;
+            return new Message(data);
         }
 
         public static byte[] SerializeBase(Message message)
         {
-            byte[] ret = message.ToBytes();
-
-            return ret;
+            return message.ToBytes();
         }
     }
 }

@@ -438,8 +438,7 @@ namespace MelroRen
                 TemporalDataFileNameBody +
                 String.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second) +
                 TemporalDataFileNameTail;
-            string path = Path.Combine(DatabasePath, filename);
-            return path;
+            return Path.Combine(DatabasePath, filename);
         }
 
         private static string createTemporalDataConnectionString(string filePath)
