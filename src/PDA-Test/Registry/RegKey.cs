@@ -180,17 +180,17 @@ namespace PDA_Test.Registry
 		{
 			KeyType type = KeyType.REG_DWORD;
 			int cnt = 4;
-			byte[] name = new byte[cnt];
-			int ret = RegQueryValueExCE(HKEY, valName, 0, ref type, name, ref cnt);
-			val = BitConverter.ToUInt32(name , 0);
+			byte[] data = new byte[cnt];
+			int ret = RegQueryValueExCE(HKEY, valName, 0, ref type, data, ref cnt);
+			val = BitConverter.ToUInt32(data , 0);
 			return ret;
 		}
 		public int QueryValue(out string val, string valName, ref int maxCount)
 		{
 			KeyType type = KeyType.REG_SZ;
-			byte[] name = new byte[maxCount];
-			int ret = RegQueryValueExCE(HKEY, valName, 0, ref type, name, ref maxCount);
-			val = Encoding.Unicode.GetString(name, 0, maxCount);
+			byte[] data = new byte[maxCount];
+			int ret = RegQueryValueExCE(HKEY, valName, 0, ref type, data, ref maxCount);
+			val = Encoding.Unicode.GetString(data, 0, maxCount);
 			return ret;
 		}
 		/// <summary>
@@ -201,8 +201,7 @@ namespace PDA_Test.Registry
 		{
 			KeyType type = KeyType.REG_BINARY;
 			val = new byte[maxCount];
-			int ret = RegQueryValueExCE(HKEY, valName, 0, ref type, val, ref maxCount);
-			return ret;
+			return RegQueryValueExCE(HKEY, valName, 0, ref type, val, ref maxCount);
 		}
 		#endregion
 
@@ -234,21 +233,20 @@ namespace PDA_Test.Registry
 		{
 			KeyType type = KeyType.REG_DWORD;
 			// BitConverter gives exactly 4 bytes, matching REG_DWORD.
-			byte[] name = BitConverter.GetBytes(val);
-			return RegSetValueExCE(HKEY, valName, 0, type, name, name.Length);
+			byte[] data = BitConverter.GetBytes(val);
+			return RegSetValueExCE(HKEY, valName, 0, type, data, data.Length);
 		}	
 		public int SetValue(byte[] val, string valName, int Count)
 		{
 			KeyType type = KeyType.REG_BINARY;
-			int ret = RegSetValueExCE(HKEY, valName, 0, type, val, Count);
-			return ret;
+			return RegSetValueExCE(HKEY, valName, 0, type, val, Count);
 		}
 		public int SetValue(string val, string valName)
 		{
 			KeyType type = KeyType.REG_SZ;
 			// UTF-16 bytes of val with no terminating null appended.
-			byte[] name = Encoding.Unicode.GetBytes( val );
-			return RegSetValueExCE(HKEY, valName, 0, type, name, name.Length);
+			byte[] data = Encoding.Unicode.GetBytes( val );
+			return RegSetValueExCE(HKEY, valName, 0, type, data, data.Length);
 		}	
 		#endregion
 
