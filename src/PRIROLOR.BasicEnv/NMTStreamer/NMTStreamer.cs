@@ -440,8 +440,8 @@ namespace NMTStreamer
         /// These statics hold the idle time and tick count from the previous report, or from when
         /// the type was first used, so each report gives the idle share since the one before.
         /// </summary>
-        protected static uint m_idleTime1 = SystemIdle.GetIdleTime();
-        protected static uint m_idleTickCount1 = (uint)Environment.TickCount;
+        protected static uint m_previousIdleTime = SystemIdle.GetIdleTime();
+        protected static uint m_previousIdleTickCount = (uint)Environment.TickCount;
        
         public EnmOneHourHealthReport(
         EnmNoiseTypes ent,
@@ -503,18 +503,18 @@ namespace NMTStreamer
             uint tickCountNow = (uint)Environment.TickCount;
             // The tick count is unsigned, so the difference stays correct across the 32-bit
             // wraparound; a zero difference keeps the default of 100 percent.
-            if (tickCountNow - m_idleTickCount1 > 0)
+            if (tickCountNow - m_previousIdleTickCount > 0)
             {
-                uint tickDiff = tickCountNow - m_idleTickCount1;
+                uint tickDiff = tickCountNow - m_previousIdleTickCount;
                 if (tickDiff != 0)
                 {
                     // For example, 2,700,000 ms idle over 3,600,000 ms elapsed gives 75.
-                    m_IdlePercent = (byte)(100.0 * (idleNow - m_idleTime1) / (tickDiff));
+                    m_IdlePercent = (byte)(100.0 * (idleNow - m_previousIdleTime) / (tickDiff));
                 }
             }
             // save values for next call to this function
-            m_idleTickCount1 = tickCountNow;
-            m_idleTime1 = idleNow;
+            m_previousIdleTickCount = tickCountNow;
+            m_previousIdleTime = idleNow;
         }
         public override long TimeBegin()
         {
@@ -874,7 +874,7 @@ namespace NMTStreamer
                 DateTime today = DateTime.UtcNow;
                 Int64 totalLength = 0;
 
-                List<FileInfo> toothlessLogFiles = new List<FileInfo>();                
+                List<FileInfo> recentLogFiles = new List<FileInfo>();                
 
                 foreach (FileInfo file in logFiles)
                 {
@@ -891,20 +891,20 @@ namespace NMTStreamer
                     else
                     {
                         totalLength += file.Length;
-                        toothlessLogFiles.Add(file);
+                        recentLogFiles.Add(file);
                     }
                 }
 
                 // The size budget is maxFileSizeKB per kept day; for example, 100 KB and 7 days
                 // allow up to 699 KB. At least one file is always kept.
-                while (toothlessLogFiles.Count > 1 &&
+                while (recentLogFiles.Count > 1 &&
                     totalLength / 1024 > (m_MaxFileSizeKB * m_logFileAgeDays - 1))
                 {
                     DateTime minLastWriteTime = DateTime.UtcNow;
                     int indexMinLastWriteTime = -1;
-                    for (int index = 0; index < toothlessLogFiles.Count; index++)
+                    for (int index = 0; index < recentLogFiles.Count; index++)
                     {
-                        DateTime lastWriteTime = toothlessLogFiles[index].LastWriteTime.ToUniversalTime();
+                        DateTime lastWriteTime = recentLogFiles[index].LastWriteTime.ToUniversalTime();
                         if (indexMinLastWriteTime == -1 || lastWriteTime < minLastWriteTime)
                         {
                             minLastWriteTime = lastWriteTime;
@@ -916,7 +916,7 @@ namespace NMTStreamer
                     if (today.Day != minLastWriteTime.Day)
                     {
                         // delete the oldest one
-                        FileInfo file = toothlessLogFiles[indexMinLastWriteTime];
+                        FileInfo file = recentLogFiles[indexMinLastWriteTime];
                         totalLength -= file.Length;
 
                         FileLog.WriteLine(this, string.Format(
@@ -925,7 +925,7 @@ namespace NMTStreamer
                             file.Name));
 
                         file.Delete();
-                        toothlessLogFiles.RemoveAt(indexMinLastWriteTime);
+                        recentLogFiles.RemoveAt(indexMinLastWriteTime);
                     }
                     else
                     {
