@@ -505,12 +505,12 @@ namespace HttpDownload {
 		/// InvalidHttpResponse.
 		/// </summary>
 		private void GetResponseFieldValue(string response, string fieldName, int startIndex, out string fieldValue) {
-			int idx2 = CheckResponse(response, fieldName, startIndex);
-			int idx3 = response.IndexOf("\r\n", idx2);
-			if(-1 == idx3) {
+			int fieldIndex = CheckResponse(response, fieldName, startIndex);
+			int lineEnd = response.IndexOf("\r\n", fieldIndex);
+			if(-1 == lineEnd) {
 				throw new HttpDownloadException(HttpDownloadErrorCode.InvalidHttpResponse, "CRLF not found in response");
 			}
-			fieldValue = response.Substring(idx2 + fieldName.Length, idx3 - (idx2 + fieldName.Length));
+			fieldValue = response.Substring(fieldIndex + fieldName.Length, lineEnd - (fieldIndex + fieldName.Length));
 		}
 
 		/// <summary>
