@@ -189,9 +189,9 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
         public void Clear ()
         {
             lock (adapters) {
-                foreach (IENVDataAdapter _a in adapters) {
+                foreach (IENVDataAdapter adapter in adapters) {
                     try {
-                        _a.Close();
+                        adapter.Close();
                     }
                     catch {
                     }
