@@ -292,12 +292,12 @@ namespace MelroRen
                         {
                             while (rdr.Read())
                             {
-                                object foo = rdr.GetValue(0);
+                                object minValue = rdr.GetValue(0);
                                 // min() yields NULL for an empty table, so only an integer value
                                 // is used as ticks.
-                                if (foo is long)
+                                if (minValue is long)
                                 {
-                                    minTimeBegin = new DateTime((long)foo, DateTimeKind.Utc);
+                                    minTimeBegin = new DateTime((long)minValue, DateTimeKind.Utc);
                                 }
                             }
                         }
