@@ -605,10 +605,10 @@ namespace PDA_Test
 						DataLength	= 4;
 						data		= new byte[DataLength];
 						decVal		= Convert.ToDecimal(FIL_Ver);
-						data[0]		= (byte) ((decimal) decimal.Truncate(decVal));
+						data[0]		= (byte) decimal.Truncate(decVal);
 						decVal		= (decVal - data[0]) * 10;
 
-						while (decVal != (decimal) decimal.Truncate((decimal) decVal))
+						while (decVal != decimal.Truncate(decVal))
 						{
 							decVal *= 10;
 						}
@@ -642,10 +642,10 @@ namespace PDA_Test
 						// writing rebuilds "data0.data1", so a value such as "1.05" reads back as
 						// "1.5" and fails.
 						decVal		= Convert.ToDecimal(FIL_HWVer);
-						data[0]		= (byte) ((decimal) decimal.Truncate(decVal));
+						data[0]		= (byte) decimal.Truncate(decVal);
 						decVal		= (decVal - data[0]) * 10;
 
-						while (decVal != (decimal) decimal.Truncate((decimal) decVal))
+						while (decVal != decimal.Truncate(decVal))
 						{
 							decVal *= 10;
 						}

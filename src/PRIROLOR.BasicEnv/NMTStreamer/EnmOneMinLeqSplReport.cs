@@ -41,7 +41,7 @@ namespace NMTStreamer
                         writer.Write(m_TimeBegin);
                     }
 
-                    for (int i = 0; i < (int)m_HalfSecondValues.Length; i++)
+                    for (int i = 0; i < m_HalfSecondValues.Length; i++)
                     {
                         writer.Write(m_HalfSecondValues[i]);
                     }
