@@ -8,7 +8,7 @@ namespace NMTStreamer
     internal class StreamerConstants
     {
         // Main server ID
-        public static readonly Guid SOME_SERVER = new Guid("51809432-b211-4ba7-b010-178a9856660a");
+        public static readonly Guid MAIN_SERVER_ID = new Guid("51809432-b211-4ba7-b010-178a9856660a");
 
         // Supported protocols
         public static readonly Guid STREAMER_PROTOCOL_BASIC = new Guid("d1ff255f-68e8-450b-83a9-f1bb08bebf58");
