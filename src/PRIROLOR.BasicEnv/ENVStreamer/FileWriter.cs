@@ -254,12 +254,10 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
             switch (m.MessageType)
             {
                 case MessageTypes.FILE_TRANSFER_MESSAGE: //Download is starting
-                    Message response = OnHeader(m, communicator);
-                    communicator.WriteMessage(response);
+                    communicator.WriteMessage(OnHeader(m, communicator));
                     break;
                 case MessageTypes.FILE_DATA_MESSAGE: //Next fragment
-                    FileFragment fragment = new FileFragment(m.Data);
-                    OnFragment(fragment, communicator.RemoteEndpointID);
+                    OnFragment(new FileFragment(m.Data), communicator.RemoteEndpointID);
                     break;
                 case MessageTypes.FILE_END_TRANSFER:
                     Guid adapterID = new Guid(m.Data);

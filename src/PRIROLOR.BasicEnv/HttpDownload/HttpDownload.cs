@@ -306,8 +306,7 @@ namespace HttpDownload {
 					GetResponseFieldValue(response, "Location: ", 0, out strLocation);
 					// The replacement keeps label and destination, gets the default MaxRetry, and
 					// runs after every task already queued.
-					IHttpDownloadTask updatedTask = HttpDownloadFactory.CreateHttpDownloadTask(strLocation, task.Label, task.DestinationFilePath);
-					m_Tasks.Enqueue(updatedTask);
+					m_Tasks.Enqueue(HttpDownloadFactory.CreateHttpDownloadTask(strLocation, task.Label, task.DestinationFilePath));
 					nextTask = true;
 					return;
 				} else if(strStatusCode.Contains("404")) {

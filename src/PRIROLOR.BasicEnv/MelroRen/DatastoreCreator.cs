@@ -613,8 +613,7 @@ namespace MelroRen
                                         byte[] buf = new Byte[docLen];
                                         reader.GetBytes(4, 0, buf, 0, (int)docLen);     // Now, read the data.
 
-                                        Setting newSetting = new Setting(id, type, timeBegin, timeEnd, buf);
-                                        settingsList.Enqueue(newSetting);
+                                        settingsList.Enqueue(new Setting(id, type, timeBegin, timeEnd, buf));
                                     }
                                 }
                             }

@@ -384,8 +384,7 @@ namespace NMTStreamer
                 FileLog.WriteLine(this, FileLog.Category.I, string.Format("Available unmanaged {0} KB", memAvailablePhysicalMB));
                 return;
             }
-            string s = string.Format("Out of memory. Available unmanaged {0} KB. Limit {1} KB", memAvailablePhysicalMB, limitKB);
-            FileLog.WriteLine(this, FileLog.Category.E, s);
+            FileLog.WriteLine(this, FileLog.Category.E, string.Format("Out of memory. Available unmanaged {0} KB. Limit {1} KB", memAvailablePhysicalMB, limitKB));
             if (!Restart.Reset("Out of memory"))
             {
                 throw new System.OutOfMemoryException("Out of memory");

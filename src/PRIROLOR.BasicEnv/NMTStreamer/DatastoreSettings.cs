@@ -188,8 +188,7 @@ namespace NMTStreamer
                                 long docLength = reader.GetBytes(4, 0, null, 0, 0);
                                 byte[] doc = new byte[docLength];
                                 reader.GetBytes(4, 0, doc, 0, (int)docLength);
-                                Setting s = new Setting(id,type, timeBegin,timeEnd, doc);
-                                q.Enqueue(s);
+                                q.Enqueue(new Setting(id,type, timeBegin,timeEnd, doc));
                             }
                         }
                     }
@@ -280,8 +279,7 @@ namespace NMTStreamer
                                 long docLength = reader.GetBytes(4, 0, null, 0, 0);
                                 byte[] doc = new byte[docLength];
                                 reader.GetBytes(4, 0, doc, 0, (int)docLength);
-                                Setting s = new Setting(id, type, timeBegin,timeEnd, doc);
-                                q.Enqueue(s);
+                                q.Enqueue(new Setting(id, type, timeBegin,timeEnd, doc));
                             }
                         }
                     }
