@@ -120,8 +120,7 @@ namespace PRIROLOR.BasicEnv.Tools
 					}
 				}
 			}
-			string t = "Unattended testing on " + Tools.GetDateTime();
-			testReport.Log(TestResult.Finished, t);
+			testReport.Log(TestResult.Finished, "Unattended testing on " + Tools.GetDateTime());
 
 			UpdateUI(numberOfErrorsLabel, "Total number of errors: " + nErrors);
 			EnableButton(uatAbortButton, false);
