@@ -82,10 +82,10 @@ namespace NMTStreamer
                     {
                         // Separate counters keep these deletions out of the retention totals
                         // logged below.
-                        int x = 0;
-                        int y = 0;
-                        DeletePath(Path.Combine(m_soundStoragePath, dir), ref y, ref x);
-                        FileLog.WriteLine(this, FileLog.Category.E, String.Format("Deleting unexpected directory {0} and {1} files therein", dir, x));
+                        int unexpectedFiles = 0;
+                        int unexpectedDirectories = 0;
+                        DeletePath(Path.Combine(m_soundStoragePath, dir), ref unexpectedDirectories, ref unexpectedFiles);
+                        FileLog.WriteLine(this, FileLog.Category.E, String.Format("Deleting unexpected directory {0} and {1} files therein", dir, unexpectedFiles));
                     }
 
                 }
