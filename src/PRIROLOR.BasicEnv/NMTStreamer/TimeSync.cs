@@ -170,14 +170,14 @@ namespace NMTStreamer
 							// dividing by 1e9 gives seconds; 30000000 ticks give 3.0 sec.
 							double dblDevationSec = Convert.ToDouble(Deviation) * 100.0 / 1000000000.0;
 
-							string e = "Latency ";
+							string latencies = "Latency ";
 							for (uint i = 0; i < m_NumberOfRequests; ++i)
 							{
 								// Half the round trip is logged as the one-way latency of each
 								// attempt.
-								e = e + (m_tsAttempts[i].cDelay/2).ToString() + " "; 
+								latencies = latencies + (m_tsAttempts[i].cDelay/2).ToString() + " "; 
 							}
-							FileLog.WriteLine(this, e);
+							FileLog.WriteLine(this, latencies);
 
 							if (TimeChanged)
 							{
