@@ -292,12 +292,12 @@ namespace MelroRen
                         {
                             while (rdr.Read())
                             {
-                                object foo = rdr.GetValue(0);
+                                object minValue = rdr.GetValue(0);
                                 // min() yields NULL for an empty table, so only an integer value
                                 // is used as ticks.
-                                if (foo is long)
+                                if (minValue is long)
                                 {
-                                    minTimeBegin = new DateTime((long)foo, DateTimeKind.Utc);
+                                    minTimeBegin = new DateTime((long)minValue, DateTimeKind.Utc);
                                 }
                             }
                         }
@@ -438,8 +438,7 @@ namespace MelroRen
                 TemporalDataFileNameBody +
                 String.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second) +
                 TemporalDataFileNameTail;
-            string path = Path.Combine(DatabasePath, filename);
-            return path;
+            return Path.Combine(DatabasePath, filename);
         }
 
         private static string createTemporalDataConnectionString(string filePath)
@@ -614,8 +613,7 @@ namespace MelroRen
                                         byte[] buf = new Byte[docLen];
                                         reader.GetBytes(4, 0, buf, 0, (int)docLen);     // Now, read the data.
 
-                                        Setting newSetting = new Setting(id, type, timeBegin, timeEnd, buf);
-                                        settingsList.Enqueue(newSetting);
+                                        settingsList.Enqueue(new Setting(id, type, timeBegin, timeEnd, buf));
                                     }
                                 }
                             }

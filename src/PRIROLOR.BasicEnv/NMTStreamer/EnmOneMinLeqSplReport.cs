@@ -41,13 +41,12 @@ namespace NMTStreamer
                         writer.Write(m_TimeBegin);
                     }
 
-                    for (int i = 0; i < (int)m_HalfSecondValues.Length; i++)
+                    for (int i = 0; i < m_HalfSecondValues.Length; i++)
                     {
                         writer.Write(m_HalfSecondValues[i]);
                     }
 
-                    byte[] representation = ms.ToArray();
-                    return representation;
+                    return ms.ToArray();
                 }
             }
         }
