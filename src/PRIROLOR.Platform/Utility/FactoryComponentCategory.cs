@@ -58,25 +58,25 @@ internal class FactoryComponentCategory : IFactoryComponentCategory
 		get
 		{
 			List<Version> list = new List<Version>();
-			foreach (IFactoryComponentType item in this.ComponentTypes)
+			foreach (IFactoryComponentType componentType in this.ComponentTypes)
 			{
-				if (!list.Contains(item.Version))
+				if (!list.Contains(componentType.Version))
 				{
-					list.Add(item.Version);
+					list.Add(componentType.Version);
 				}
 			}
-			foreach (IFactoryComponentAssembly item2 in this.ComponentAssemblies)
+			foreach (IFactoryComponentAssembly componentAssembly in this.ComponentAssemblies)
 			{
-				if (!list.Contains(item2.Version))
+				if (!list.Contains(componentAssembly.Version))
 				{
-					list.Add(item2.Version);
+					list.Add(componentAssembly.Version);
 				}
 			}
 			list.Sort();
 			CollectionEvents<Version> collectionEvents = new CollectionEvents<Version>();
-			foreach (Version item3 in list)
+			foreach (Version version in list)
 			{
-				collectionEvents.Add(item3);
+				collectionEvents.Add(version);
 			}
 			return collectionEvents;
 		}

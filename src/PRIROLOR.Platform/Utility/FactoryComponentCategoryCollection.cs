@@ -53,7 +53,7 @@ internal class FactoryComponentCategoryCollection : CollectionEvents<IFactoryCom
 		}
 		// Tracks whether anything was added, so the registration file is rewritten only when
 		// something changed. A repeat registration is a no-op apart from lookups.
-		bool flag = false;
+		bool registrationChanged = false;
 		IFactoryComponentCategory factoryComponentCategory = this[name];
 		if (factoryComponentCategory == null)
 		{
@@ -62,7 +62,7 @@ internal class FactoryComponentCategoryCollection : CollectionEvents<IFactoryCom
 			// The new category is added in memory and in the registration XML before its children,
 			// so the later AddAssemblyXml can attach beneath it.
 			FactoryPlatform.RegistrationXml.AddCategoryXml(factoryComponentCategory);
-			flag = true;
+			registrationChanged = true;
 		}
 		// The cast assumes the category's collections are the concrete internal types created in
 		// FactoryComponentCategory.
@@ -74,9 +74,9 @@ internal class FactoryComponentCategoryCollection : CollectionEvents<IFactoryCom
 		{
 			factoryComponentAssembly = factoryComponentAssemblyCollection.Create(version, assembly);
 			FactoryPlatform.RegistrationXml.AddAssemblyXml(factoryComponentAssembly);
-			flag = true;
+			registrationChanged = true;
 		}
-		if (flag)
+		if (registrationChanged)
 		{
 			FactoryPlatform.RegistrationXml.WriteComponentRegistrations(FactoryPlatform.ComponentCategories);
 		}
@@ -116,14 +116,14 @@ internal class FactoryComponentCategoryCollection : CollectionEvents<IFactoryCom
 			persistName = persistenceSupportToUse.Name;
 			persistText = persistenceSupportToUse.SaveToText(info);
 		}
-		bool flag = false;
+		bool registrationChanged = false;
 		IFactoryComponentCategory factoryComponentCategory = this[name];
 		if (factoryComponentCategory == null)
 		{
 			factoryComponentCategory = new FactoryComponentCategory(name, string.Empty);
 			this.Add(factoryComponentCategory);
 			FactoryPlatform.RegistrationXml.AddCategoryXml(factoryComponentCategory);
-			flag = true;
+			registrationChanged = true;
 		}
 		FactoryComponentAssemblyCollection factoryComponentAssemblyCollection = (FactoryComponentAssemblyCollection)factoryComponentCategory.ComponentAssemblies;
 		// The owning assembly entry is ensured first, because the type entry is created against
@@ -133,7 +133,7 @@ internal class FactoryComponentCategoryCollection : CollectionEvents<IFactoryCom
 		{
 			factoryComponentAssembly = factoryComponentAssemblyCollection.Create(version, type.Assembly);
 			FactoryPlatform.RegistrationXml.AddAssemblyXml(factoryComponentAssembly);
-			flag = true;
+			registrationChanged = true;
 		}
 		FactoryComponentTypeCollection factoryComponentTypeCollection = (FactoryComponentTypeCollection)factoryComponentCategory.ComponentTypes;
 		IFactoryComponentType factoryComponentType = factoryComponentTypeCollection[version, type.FullName];
@@ -141,7 +141,7 @@ internal class FactoryComponentCategoryCollection : CollectionEvents<IFactoryCom
 		{
 			factoryComponentType = factoryComponentTypeCollection.Create(factoryComponentAssembly, version, type, persistName, persistText);
 			FactoryPlatform.RegistrationXml.AddTypeXml(factoryComponentType);
-			flag = true;
+			registrationChanged = true;
 		}
 		else
 		{
@@ -153,10 +153,10 @@ internal class FactoryComponentCategoryCollection : CollectionEvents<IFactoryCom
 				factoryComponentType2.PersistName = persistName;
 				factoryComponentType2.PersistText = persistText;
 				FactoryPlatform.RegistrationXml.AddTypeXml(factoryComponentType);
-				flag = true;
+				registrationChanged = true;
 			}
 		}
-		if (flag)
+		if (registrationChanged)
 		{
 			FactoryPlatform.RegistrationXml.WriteComponentRegistrations(FactoryPlatform.ComponentCategories);
 		}
