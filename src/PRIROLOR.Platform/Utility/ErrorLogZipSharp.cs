@@ -66,8 +66,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 // Any failure to open the path, including a missing file, a bad path or a non-zip
                 // file, ends in false through the catch below.
-                bool supports = ZipSharpSupport.Supports(path);
-                return supports;
+                return ZipSharpSupport.Supports(path);
             }
             catch (Exception)
             {

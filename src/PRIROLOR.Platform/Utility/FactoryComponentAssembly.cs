@@ -56,13 +56,11 @@ internal class FactoryComponentAssembly : IFactoryComponentAssembly
 	{
 		get
 		{
-			object @lock;
 			// Double-checked lock so that concurrent first readers call Assembly.Load only once.
 			// Entries built from stored names start with no loaded assembly.
 			if (this.m_assembly == null)
 			{
-				@lock = this.m_lock;
-				lock (@lock)
+				lock (this.m_lock)
 				{
 					if (this.m_assembly == null)
 					{

@@ -281,8 +281,7 @@ namespace PRIROLOR.Platform.Utility
                         sb.Append("(null)");
                     }
                 }
-                String res = sb.ToString();
-                return res;
+                return sb.ToString();
             }
             finally
             {
