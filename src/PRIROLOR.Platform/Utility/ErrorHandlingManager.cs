@@ -661,14 +661,14 @@ namespace PRIROLOR.Platform.Utility
 				try
 				{
 					// attempt to get via Kernel32 ...
-					StringBuilder filePath = new StringBuilder(260);
+					StringBuilder filePath = new StringBuilder(General.MAX_PATH);
 
 					// 260 is the buffer size in characters. The result is a full path, which is
 					// reduced to the bare name below when it ends in .exe.
 					length = DLL.GetModuleFileName(
 						IntPtr.Zero,
 						filePath,
-						260);
+						General.MAX_PATH);
 
 					if (length > 0)
 					{

@@ -958,7 +958,7 @@ namespace PRIROLOR.Platform
                 operatingSystemText.Append(textOperatingSystemAddressSize + addressSize + DotNETExtensions.System.Environment.NewLine);
                 // The buffer holds 260 characters. A return value of 0 means the call failed, and
                 // then "<Unknown>" is written in place of the path.
-                StringBuilder windowsDirectory = new StringBuilder(260);
+                StringBuilder windowsDirectory = new StringBuilder(General.MAX_PATH);
                 if (SystemInfo.GetWindowsDirectory(windowsDirectory, windowsDirectory.Capacity) == 0)
                 {
                     windowsDirectory.Insert(0, "<Unknown>");

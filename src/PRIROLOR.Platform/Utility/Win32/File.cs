@@ -439,7 +439,7 @@ namespace PRIROLOR.Platform.Utility.Win32
 			public int nFileSizeHigh;
 			public int nFileSizeLow;
 			public int dwOID;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = General.MAX_PATH)]
 			public string cFileName;
 		}
 	}
