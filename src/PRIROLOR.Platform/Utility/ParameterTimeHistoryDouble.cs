@@ -51,7 +51,6 @@ namespace PRIROLOR.Platform.Utility
 		/// <param name="context">Serialization context</param>
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			//#125072
 			bool	acquiredReaderLock = false;
 			// Reader-lock pattern used throughout: if this thread already holds the writer lock,
 			// no reader lock is taken, and the finally block then releases nothing. Otherwise a
@@ -86,7 +85,6 @@ namespace PRIROLOR.Platform.Utility
 		/// <param name="xmlTextWriter">XmlWriter, where to place serialized data</param>
 		public override void BKXmlSerialize(XmlTextWriter xmlTextWriter)
 		{
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{
@@ -117,7 +115,6 @@ namespace PRIROLOR.Platform.Utility
 		/// <returns>true if the specied object is equal to the current object, otherwise false</returns>
 		public override bool Equals(object obj)
 		{
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{
@@ -196,7 +193,6 @@ namespace PRIROLOR.Platform.Utility
 			if (disposed)
 				ObjectDisposed("SetValue");
 
-			//#125072...
 			bool		acquiredReaderLock	= false;
 			// Writer-lock pattern used throughout: a reader lock held by this thread is upgraded,
 			// and the cookie lets the finally block downgrade back to exactly that reader state.
@@ -260,7 +256,7 @@ namespace PRIROLOR.Platform.Utility
 				ignoreEvents		= false;
 				if (synchronized) 
 				{
-					//#125072 - restore the lock...
+					// restore the lock...
 					if (acquiredReaderLock)
 						readerWriterLock.DowngradeFromWriterLock(ref cookie);
 					else
@@ -284,7 +280,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("UndefinedValue");
 
-				//#125072...
 				bool	acquiredReaderLock = false;
 				if (synchronized) 
 				{
@@ -315,7 +310,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("UndefinedValue");
 
-				//#125072...
 				bool		acquiredReaderLock	= false;
 				LockCookie	cookie				= new LockCookie();
 				if (synchronized) 
@@ -342,7 +336,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					if (synchronized) 
 					{
-						//#125072 - restore the lock...
+						// restore the lock...
 						if (acquiredReaderLock)
 							readerWriterLock.DowngradeFromWriterLock(ref cookie);
 						else
@@ -363,7 +357,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("Value");
 
-				//#125072...
 				bool	acquiredReaderLock = false;
 				if (synchronized) 
 				{
@@ -388,7 +381,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("Value");
 
-				//#125072...
 				bool		acquiredReaderLock	= false;
 				LockCookie	cookie				= new LockCookie();
 				if (synchronized) 
@@ -413,7 +405,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					if (synchronized) 
 					{
-						//#125072 - restore the lock...
+						// restore the lock...
 						if (acquiredReaderLock)
 							readerWriterLock.DowngradeFromWriterLock(ref cookie);
 						else
@@ -436,7 +428,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("ValueDouble");
 
-				//#125072...
 				bool	acquiredReaderLock = false;
 				if (synchronized) 
 				{
@@ -475,7 +466,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("ValueDouble");
 
-				//#125072...
 				bool		acquiredReaderLock	= false;
 				LockCookie	cookie				= new LockCookie();
 				if (synchronized) 
@@ -496,7 +486,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					if (synchronized) 
 					{
-						//#125072 - restore the lock...
+						// restore the lock...
 						if (acquiredReaderLock)
 							readerWriterLock.DowngradeFromWriterLock(ref cookie);
 						else
@@ -514,7 +504,6 @@ namespace PRIROLOR.Platform.Utility
 			if (disposed)
 				ObjectDisposed("Text");
 
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{
@@ -561,7 +550,6 @@ namespace PRIROLOR.Platform.Utility
 			if (disposed)
 				ObjectDisposed("Validate");
 
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{
@@ -600,7 +588,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("UndefinedValue");
 
-				//#125072...
 				bool	acquiredReaderLock = false;
 				if (synchronized) 
 				{
@@ -627,7 +614,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("UndefinedValue");
 
-				//#125072...
 				bool		acquiredReaderLock	= false;
 				LockCookie	cookie				= new LockCookie();
 				if (synchronized) 
@@ -657,7 +643,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					if (synchronized) 
 					{
-						//#125072 - restore the lock...
+						// restore the lock...
 						if (acquiredReaderLock)
 							readerWriterLock.DowngradeFromWriterLock(ref cookie);
 						else
@@ -681,7 +667,6 @@ namespace PRIROLOR.Platform.Utility
 				if (disposed)
 					ObjectDisposed("Value");
 
-				//#125072...
 				bool	acquiredReaderLock = false;
 				if (synchronized) 
 				{
@@ -705,7 +690,6 @@ namespace PRIROLOR.Platform.Utility
 			{
 				if (disposed)
 					ObjectDisposed("Value");
-				//#125072...
 				bool		acquiredReaderLock	= false;
 				LockCookie	cookie				= new LockCookie();
 				if (synchronized) 
@@ -726,7 +710,7 @@ namespace PRIROLOR.Platform.Utility
 				{
 					if (synchronized) 
 					{
-						//#125072 - restore the lock...
+						// restore the lock...
 						if (acquiredReaderLock)
 							readerWriterLock.DowngradeFromWriterLock(ref cookie);
 						else
@@ -747,7 +731,6 @@ namespace PRIROLOR.Platform.Utility
 			if (disposed)
 				ObjectDisposed("Validate");
 
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{
@@ -905,7 +888,6 @@ namespace PRIROLOR.Platform.Utility
 			if (index < 0 || index >= numberEntries)
 				throw new ArgumentOutOfRangeException(string.Format("ParameterTimeHistoryDouble.Values - index must be between: 0 and {0}, has value: {1}", numberEntries, index));
 
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{
@@ -972,7 +954,6 @@ namespace PRIROLOR.Platform.Utility
 			if (disposed)
 				ObjectDisposed("ToBinary");
 
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{
@@ -1030,7 +1011,6 @@ namespace PRIROLOR.Platform.Utility
 			if (time == null)
 				throw new ArgumentNullException("time", "ParameterTimeHistoryDouble.Add - the 'time' argument cannot be 'null'");
 
-			//#125072...
 			bool		acquiredReaderLock	= false;
 			LockCookie	cookie				= new LockCookie();
 			if (synchronized) 
@@ -1086,7 +1066,7 @@ namespace PRIROLOR.Platform.Utility
 				ignoreEvents	= false;
 				if (synchronized) 
 				{
-					//#125072 - restore the lock...
+					// restore the lock...
 					if (acquiredReaderLock)
 						readerWriterLock.DowngradeFromWriterLock(ref cookie);
 					else
@@ -1291,7 +1271,6 @@ namespace PRIROLOR.Platform.Utility
 			if (undefined)
 				return true;
 
-			//#125072...
 			bool	acquiredReaderLock = false;
 			if (synchronized) 
 			{

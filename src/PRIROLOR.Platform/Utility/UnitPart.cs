@@ -59,7 +59,7 @@ namespace PRIROLOR.Platform.Utility
             {
                 if (m_unitInfo != null)
                 {
-                    if (string.Compare(m_unitInfo.Name, value, StringComparison.InvariantCulture) != 0)	// Bug 7466
+                    if (string.Compare(m_unitInfo.Name, value, StringComparison.InvariantCulture) != 0)
                     {
                         throw ErrorUtility.Argument("Name", "{0} - The specified name: '{1}' is different som the name of the associated unit symbol: '{2}'",
                             "UnitPart.Name (set)", value, m_unitInfo.Name);
