@@ -185,7 +185,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 						{
 							// A zero pointer, for example from a constructor that never allocated,
 							// is skipped.
-							if (((IntPtr)state).ToPointer() != (void*)0)
+							if (state.ToPointer() != (void*)0)
 							{
 								int status = Factory.FunctionsImpl.FIRFree_32f(state);
 								if (status != 0)
@@ -200,7 +200,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 						}
 						else
 						{
-							if (((IntPtr)state).ToPointer() != (void*)0)
+							if (state.ToPointer() != (void*)0)
 							{
 								int status = Factory.FunctionsImpl.FIRFree_16s(state);
 								if (status != 0)

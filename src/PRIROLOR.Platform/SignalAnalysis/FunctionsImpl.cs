@@ -67,12 +67,12 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			// The state is a native block of three pointers: [0] the section count, [1] the taps
 			// and [2] the delay line, as built by IIRInitAlloc_BiQuad_16s. Each target is freed
 			// before the block itself, because the block holds the only copies of those pointers.
-			int **pIState = (int **)(IntPtr)pState;
-			this.Free((IntPtr)(*(IntPtr *)pIState));
-			this.Free((IntPtr)(*(IntPtr *)(pIState + 1)));
-			this.Free((IntPtr)(*(IntPtr *)(pIState + 2)));
+			int **pIState = (int **)pState;
+			this.Free(*(IntPtr *)pIState);
+			this.Free(*(IntPtr *)(pIState + 1));
+			this.Free(*(IntPtr *)(pIState + 2));
 			// The block goes last because the frees above still read through it.
-			this.Free((IntPtr)(IntPtr)pIState);
+			this.Free((IntPtr)pIState);
 			return 0;
 		}
 
@@ -95,7 +95,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				int tmpNumTaps = 6 * numBiQuad;
 
 				// Allocate space for taps
-				pTaps = (short *)(IntPtr)(
+				pTaps = (short *)(
 					this.Malloc_16s(tmpNumTaps));
 
 				// Copy over and cast taps.
@@ -120,7 +120,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				int tmpDelayLineLength = 2 * numBiQuad;
 				// The native biquad routine takes an int delay line, unlike the FIR, which uses
 				// shorts.
-				pDelayLine = (int *)(IntPtr)this.Malloc_32s(tmpDelayLineLength);
+				pDelayLine = (int *)this.Malloc_32s(tmpDelayLineLength);
 
 				// Cast and copy delay line if specified.
 				if (delayLine != null)
@@ -141,10 +141,10 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				}
 
 				// Allocate space for state structure
-				int **st = (int **)(IntPtr)malloc(3*Marshal.SizeOf(typeof(IntPtr)));
+				int **st = (int **)malloc(3*Marshal.SizeOf(typeof(IntPtr)));
 				// Allocate space for int values
-				int *i1 = (int *)(IntPtr)malloc(sizeInt);
-				int *i2 = (int *)(IntPtr)malloc(sizeInt);
+				int *i1 = (int *)malloc(sizeInt);
+				int *i2 = (int *)malloc(sizeInt);
 
 				*i1 = numBiQuad;
 				*i2 = 0;
@@ -180,21 +180,21 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <returns>0 if all was well, non-zero value if not</returns>
 		public override unsafe int IIR_16s(IntPtr pSource, IntPtr pDest, int rank, int length, IIRState state)
 		{
-			short *pIIn = (short *)(IntPtr)pSource;
-			short *pIOut = (short *)(IntPtr)pDest;
+			short *pIIn = (short *)pSource;
+			short *pIOut = (short *)pDest;
 			// With rank 1, both arguments point to a pointer to the data, and only that first
 			// pointer is used.
 			if (rank == 1) // Two-dimensional data - special case
 			{
-				pIIn = (short *)(IntPtr)(*(IntPtr *)pIIn);
-				pIOut = (short *)(IntPtr)(*(IntPtr *)(IntPtr)pDest);
+				pIIn = (short *)(*(IntPtr *)pIIn);
+				pIOut = (short *)(*(IntPtr *)pDest);
 			}
 			// This reads the same three-slot layout that IIRInitAlloc_BiQuad_16s writes; a state
 			// from any other init method would be misread here.
-			int **IIRState = (int **)(IntPtr)state.state;
+			int **IIRState = (int **)state.state;
 			int *iNr = (int *)(IntPtr)(*IIRState);
-			short *pTaps = (short *)(IntPtr)(*(IntPtr *)(IIRState + 1));
-			int *pdlIIR = (int *)(IntPtr)(*(IntPtr *)(IIRState + 2));
+			short *pTaps = (short *)(*(IntPtr *)(IIRState + 1));
+			int *pdlIIR = (int *)(*(IntPtr *)(IIRState + 2));
 
 			// The native status code is passed back unchanged, so callers can hand it to
 			// ReportError.
@@ -210,23 +210,23 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		{
 			// The FIR state has four slots: [0] order, [1] taps, [2] delay line and [3] the delay
 			// index. All four are freed before the block.
-			int **pISt = (int **)(IntPtr)pState;
-			this.Free((IntPtr)(*(IntPtr *)pISt));
-			this.Free((IntPtr)(*(IntPtr *)(pISt + 1)));
-			this.Free((IntPtr)(*(IntPtr *)(pISt + 2)));
-			this.Free((IntPtr)(*(IntPtr *)(pISt + 3)));
-			this.Free((IntPtr)(IntPtr)pISt);
+			int **pISt = (int **)pState;
+			this.Free(*(IntPtr *)pISt);
+			this.Free(*(IntPtr *)(pISt + 1));
+			this.Free(*(IntPtr *)(pISt + 2));
+			this.Free(*(IntPtr *)(pISt + 3));
+			this.Free((IntPtr)pISt);
 			return 0;
 		}
 
 		public override unsafe int FIRFree_32f(IntPtr pState)
 		{
 			// The float FIR state has three slots: [0] order, [1] taps and [2] delay line.
-			float **pISt = (float **)(IntPtr)pState;
-			this.Free((IntPtr)(*(IntPtr *)pISt));
-			this.Free((IntPtr)(*(IntPtr *)(pISt + 1)));
-			this.Free((IntPtr)(*(IntPtr *)(pISt + 2)));
-			this.Free((IntPtr)(IntPtr)pISt);
+			float **pISt = (float **)pState;
+			this.Free(*(IntPtr *)pISt);
+			this.Free(*(IntPtr *)(pISt + 1));
+			this.Free(*(IntPtr *)(pISt + 2));
+			this.Free((IntPtr)pISt);
 			return 0;
 		}
  
@@ -249,7 +249,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				int tmpNumTaps = order;
 
 				// Allocate space for taps
-				pTaps = (short *)(IntPtr)(this.Malloc_16s(tmpNumTaps));
+				pTaps = (short *)(this.Malloc_16s(tmpNumTaps));
 
 				// Copy over and cast taps.
 				int i;
@@ -265,7 +265,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 
 				// Allocate space for delay line
 				pDelayLine =
-					(short *)(IntPtr)(this.Malloc_16s(tmpDelayLineLength));
+					(short *)(this.Malloc_16s(tmpDelayLineLength));
 
 				// Cast and copy delay line if specified.
 				if (delayLine != null)
@@ -283,12 +283,12 @@ namespace PRIROLOR.Platform.SignalAnalysis
 				}
 
 				// Allocate space for state structure
-				int **st = (int **)(IntPtr)malloc(4*Marshal.SizeOf(typeof(IntPtr)));
+				int **st = (int **)malloc(4*Marshal.SizeOf(typeof(IntPtr)));
 				// Allocate space for int values
-				int *i1 = (int *)(IntPtr)malloc(sizeInt);
+				int *i1 = (int *)malloc(sizeInt);
 				// This is the delay index handed to the native FIR. It starts at 0 and lives in
 				// native memory, so its value carries from one FIR_16s call to the next.
-				int *i2 = (int *)(IntPtr)malloc(sizeInt);
+				int *i2 = (int *)malloc(sizeInt);
 
 				*i1 = order;
 				*i2 = 0;
@@ -321,16 +321,16 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			try
 			{
 				// Allocate space for taps
-				float *pTaps = (float *)(IntPtr)malloc(order*sizeFloat);
+				float *pTaps = (float *)malloc(order*sizeFloat);
 
 				// Allocate space for delay line
-				float *pDelayLine = (float *)(IntPtr)malloc(order*sizeFloat);
+				float *pDelayLine = (float *)malloc(order*sizeFloat);
 
 				// Allocate space for order
-				int *pOrder = (int *)(IntPtr)malloc(sizeInt);
+				int *pOrder = (int *)malloc(sizeInt);
 
 				// Allocate space for state structure
-				float **st = (float **)(IntPtr)malloc(3*Marshal.SizeOf(typeof(IntPtr)));
+				float **st = (float **)malloc(3*Marshal.SizeOf(typeof(IntPtr)));
 
 				// Copy taps to local storage
 				int i;
@@ -382,20 +382,20 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <returns>0 if nothing went wrong, other value if something did</returns>
 		public override unsafe int FIR_16s(IntPtr pSource, IntPtr pDest, int rank, int length, FIRState state)
 		{
-			short *pI = (short *)(IntPtr)pSource;
-			short *pO = (short *)(IntPtr)pDest;
+			short *pI = (short *)pSource;
+			short *pO = (short *)pDest;
 			if (rank == 1) // Two-dimensional data - special case
 			{
-				pI = (short *)(IntPtr)(*(IntPtr *)pI);
-				pO = (short *)(IntPtr)(*(IntPtr *)(IntPtr)pDest);
+				pI = (short *)(*(IntPtr *)pI);
+				pO = (short *)(*(IntPtr *)pDest);
 			}
 			// The slot order here must match FIRInitAlloc_16s: order, taps, delay line, then
 			// index.
-			int **FIRState = (int **)(IntPtr)state.state;
+			int **FIRState = (int **)state.state;
 			int *iNr = (int *)(IntPtr)(*FIRState);
-			short *pTaps = (short *)(IntPtr)(*(IntPtr *)(FIRState + 1));
-			short *pdlIIR = (short *)(IntPtr)(*(IntPtr *)(FIRState + 2));
-			int *i2 = (int *)(IntPtr)(*(IntPtr *)(FIRState + 3));
+			short *pTaps = (short *)(*(IntPtr *)(FIRState + 1));
+			short *pdlIIR = (short *)(*(IntPtr *)(FIRState + 2));
+			int *i2 = (int *)(*(IntPtr *)(FIRState + 3));
 
 			int retVal = BK_ippsFIR_Direct_16s(pI, pO, length, pTaps, *iNr, pdlIIR, i2);
 			return retVal;
@@ -412,17 +412,17 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <returns>0 if nothing went wrong, other value if something did</returns>
 		public override unsafe int FIR_32f(IntPtr pSource, IntPtr pDest, int rank, int length, FIRState state)
 		{
-			float *pI	= (float *)(IntPtr)pSource;
-			float *pO	= (float *)(IntPtr)pDest;
+			float *pI	= (float *)pSource;
+			float *pO	= (float *)pDest;
 			if (rank == 1) // Two-dimensional data - special case
 			{
-				pI = (float *)(IntPtr)(*(IntPtr *)pI);
-				pO = (float *)(IntPtr)(*(IntPtr *)(IntPtr)pDest);
+				pI = (float *)(*(IntPtr *)pI);
+				pO = (float *)(*(IntPtr *)pDest);
 			}
 
 			// This expects the three-slot layout from FIRInitAlloc_32f, not the four-slot 16s
 			// layout.
-			float **FIRState	= (float **)(IntPtr)state.state;
+			float **FIRState	= (float **)state.state;
 			int *iNr			= (int *)(IntPtr)(*FIRState);
 			float *pTaps		= (float *)(IntPtr)(*(FIRState + 1));
 			float *pdlIIR		= (float *)(IntPtr)(*(FIRState + 2));
@@ -516,9 +516,9 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <returns>0 if everything went ok, Ipp error code otherwise.</returns>
 		public override unsafe int Add_16s(IntPtr pSource1, IntPtr pSource2, IntPtr pDest, int length)
 		{
-			short *pIn1 = (short *)(IntPtr)pSource1;
-			short *pIn2 = (short *)(IntPtr)pSource2;
-			short *pOut = (short *)(IntPtr)pDest;
+			short *pIn1 = (short *)pSource1;
+			short *pIn2 = (short *)pSource2;
+			short *pOut = (short *)pDest;
 			// Only this add goes through the native library, so only this one can return a nonzero
 			// code.
 			return BK_ippsAdd_16s(pIn1, pIn2, pOut, length);
@@ -536,9 +536,9 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <returns>0 if everything went ok, Ipp error code otherwise.</returns>
 		public override unsafe int Add_32f(IntPtr pSource1, IntPtr pSource2, IntPtr pDest, int length)
 		{
-			float *pIn1 = (float *)(IntPtr)pSource1;
-			float *pIn2 = (float *)(IntPtr)pSource2;
-			float *pOut = (float *)(IntPtr)pDest;
+			float *pIn1 = (float *)pSource1;
+			float *pIn2 = (float *)pSource2;
+			float *pOut = (float *)pDest;
 			// The loop is done in managed code and always returns 0. A length of 0 or less leaves
 			// pDest untouched.
 			for (int i = 0; i < length; i++)
@@ -560,9 +560,9 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <returns>0 if everything went ok, Ipp error code otherwise.</returns>
 		public override unsafe int Add_64f(IntPtr pSource1, IntPtr pSource2, IntPtr pDest, int length)
 		{
-			double *pIn1 = (double *)(IntPtr)pSource1;
-			double *pIn2 = (double *)(IntPtr)pSource2;
-			double *pOut = (double *)(IntPtr)pDest;
+			double *pIn1 = (double *)pSource1;
+			double *pIn2 = (double *)pSource2;
+			double *pOut = (double *)pDest;
 			for (int i = 0; i < length; i++)
 			{
 				*(pOut + i) = *(pIn1 + i) + *(pIn2 + i);
@@ -579,7 +579,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <param name="length">Length of the source and destination vectors, slength.</param>
 		public override unsafe int AddC_32f_I(float val, IntPtr pSourceDest, int length)
 		{
-			float *pIn = (float *)(IntPtr)pSourceDest;
+			float *pIn = (float *)pSourceDest;
 			// The vector is updated in place, and 0 is always returned.
 			for (int i = 0; i < length; i++)
 			{
@@ -597,7 +597,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <param name="length">Length of the source and destination vectors, slength.</param>
 		public override unsafe int AddC_64f_I(double val, IntPtr pSourceDest, int length)
 		{
-			double *pIn = (double *)(IntPtr)pSourceDest;
+			double *pIn = (double *)pSourceDest;
 			for (int i = 0; i < length; i++)
 			{
 				*(pIn + i) += val;
@@ -616,8 +616,8 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <param name="length">Length of the source and destination vectors, slength.</param>
 		public override unsafe int MulC_32f(IntPtr pSource1, float val, IntPtr pDest, int length)
 		{
-			float *pIn1 = (float *)(IntPtr)pSource1;
-			float *pOut = (float *)(IntPtr)pDest;
+			float *pIn1 = (float *)pSource1;
+			float *pOut = (float *)pDest;
 			// Source and destination may be the same buffer, because each element is read before
 			// it is written.
 			for (int i = 0; i < length; i++)
@@ -637,8 +637,8 @@ namespace PRIROLOR.Platform.SignalAnalysis
 		/// <param name="length">Length of the source and destination vectors, slength.</param>
 		public override unsafe int MulC_64f(IntPtr pSource1, double val, IntPtr pDest, int length)
 		{
-			double *pIn1 = (double *)(IntPtr)pSource1;
-			double *pOut = (double *)(IntPtr)pDest;
+			double *pIn1 = (double *)pSource1;
+			double *pOut = (double *)pDest;
 			for (int i = 0; i < length; i++)
 			{
 				*(pOut + i) = *(pIn1 + i) * val;

@@ -219,7 +219,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 						{
 							// A zero pointer, for example from an init that never allocated, is
 							// not freed.
-							if (((IntPtr)state).ToPointer() != (void*)0)
+							if (state.ToPointer() != (void*)0)
 							{
 								int status = Factory.FunctionsImpl.IIRFree_32f(state);
 								if (status != 0)
@@ -234,7 +234,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 						}
 						else if (dataType == DataType.Short)
 						{
-							if (((IntPtr)state).ToPointer() != (void*)0)
+							if (state.ToPointer() != (void*)0)
 							{
 								int status = Factory.FunctionsImpl.IIRFree_16s(state);
 								if (status != 0)
