@@ -20,7 +20,7 @@ namespace PRIROLOR.Platform.Communication
 		/// <returns>The data converted to a boolean</returns>
 		public bool ReadBool(byte[] buffer, ref int offset)
 		{
-			return (bool)(buffer[offset++] == 1);
+			return buffer[offset++] == 1;
 		}
 
 
@@ -880,7 +880,7 @@ namespace PRIROLOR.Platform.Communication
 		/// <param name="result">The resulting bool</param>
 		public virtual void Read(byte[] buffer, ref int offset, out bool result)
 		{
-			result = (bool)(buffer[offset++] == 1);
+			result = buffer[offset++] == 1;
 		}
 
 
@@ -1101,7 +1101,7 @@ namespace PRIROLOR.Platform.Communication
 
 			for (int i = 0; i < length; i++)
 			{
-				result[i] = (bool)(buffer[offset++] == 1);
+				result[i] = buffer[offset++] == 1;
 			}
 		}
 

@@ -260,10 +260,10 @@ namespace PRIROLOR.Platform.Data
 				// Version short + (4-byte length + 2 bytes per char) per string. Name "AB" and
 				// info "" give 2 + 4 + 4 + 4 + 0 = 14. The result is cast to short, so payloads
 				// over 32767 bytes wrap.
-				return (short)((short)descriptorDataLength
-					+ Marshal.SizeOf((int)applicationName.Length)
+				return (short)(descriptorDataLength
+					+ Marshal.SizeOf(applicationName.Length)
 					+ sizeof(char) * applicationName.Length
-					+ Marshal.SizeOf((int)applicationDataInfo.Length)
+					+ Marshal.SizeOf(applicationDataInfo.Length)
 					+ sizeof(char) * applicationDataInfo.Length);
 			}
 		}

@@ -676,7 +676,7 @@ namespace PRIROLOR.Platform.Data
 		{
 			// The int form is scaled by a fixed factor into the stored interval, and the getter
 			// divides by the same factor with integer truncation.
-			get { return (int)((long)updateInterval/231211008L); }
+			get { return (int)(updateInterval/231211008L); }
 			set { updateInterval = ((long)value)*231211008L; }
 		}
 		public void SetUpdateInterval(int updateInterval)
@@ -887,21 +887,21 @@ namespace PRIROLOR.Platform.Data
 							{
 								// Copies into the parameter's existing array in place, so that
 								// array must hold at least Dimensions[0] elements.
-								Marshal.Copy(src, (double[])((IParameterVectorDouble)par).Value, 0, length);
+								Marshal.Copy(src, ((IParameterVectorDouble)par).Value, 0, length);
 							}
 							else
 							{
 								IntPtr dest = tempVectors[sig];
 								ipp.MulC_64f(src, scaleFactors[sig], dest, length);
 								ipp.AddC_64f_I((double)offsets[sig], dest, length);
-								Marshal.Copy(dest, (double[])((IParameterVectorDouble)par).Value, 0, length);
+								Marshal.Copy(dest, ((IParameterVectorDouble)par).Value, 0, length);
 							}
-							((IParameterVectorDouble)par).Value = (double[]) ((IParameterVectorDouble)par).Value;
+							((IParameterVectorDouble)par).Value = ((IParameterVectorDouble)par).Value;
 							break;
 						case DataType.Float:
 							if (scaleFactors[sig] == 1.0F && offsets[sig] == 0.0F)
 							{
-								Marshal.Copy(src, (float[])((IParameterVectorSingle)par).Value, 0, length);
+								Marshal.Copy(src, ((IParameterVectorSingle)par).Value, 0, length);
 
 							}
 							else
@@ -910,9 +910,9 @@ namespace PRIROLOR.Platform.Data
 								ipp.MulC_32f(src, scaleFactors[sig], dest, length);
                        
 								ipp.AddC_32f_I(offsets[sig], dest, length);
-								Marshal.Copy(dest, (float[])((IParameterVectorSingle)par).Value, 0, length);
+								Marshal.Copy(dest, ((IParameterVectorSingle)par).Value, 0, length);
 							}
-							((IParameterVectorSingle)par).Value = (float[])((IParameterVectorSingle)par).Value; // Signal that we have updated in a way GUI should be able to recognize
+							((IParameterVectorSingle)par).Value = ((IParameterVectorSingle)par).Value; // Signal that we have updated in a way GUI should be able to recognize
 							break;
 
 						case DataType.Int:
@@ -921,8 +921,8 @@ namespace PRIROLOR.Platform.Data
 								par.Descriptors[0] = signalDescriptors[sig];
 								signalDescriptors[sig] = null;
 							}
-							Marshal.Copy(src, (int[])((IParameterVectorInt32)par).Value, 0, length);
-							((IParameterVectorInt32)par).Value = (int[])((IParameterVectorInt32)par).Value;
+							Marshal.Copy(src, ((IParameterVectorInt32)par).Value, 0, length);
+							((IParameterVectorInt32)par).Value = ((IParameterVectorInt32)par).Value;
 							break;
 
 						case DataType.Long:
@@ -931,8 +931,8 @@ namespace PRIROLOR.Platform.Data
 								par.Descriptors[0] = signalDescriptors[sig];
 								signalDescriptors[sig] = null;
 							}
-							Marshal.Copy(src, (long[])((IParameterVectorInt64)par).Value, 0, length);
-							((IParameterVectorInt64)par).Value = (long[])((IParameterVectorInt64)par).Value;
+							Marshal.Copy(src, ((IParameterVectorInt64)par).Value, 0, length);
+							((IParameterVectorInt64)par).Value = ((IParameterVectorInt64)par).Value;
 							break;
 
 						case DataType.Short:
@@ -941,8 +941,8 @@ namespace PRIROLOR.Platform.Data
 								par.Descriptors[0] = signalDescriptors[sig];
 								signalDescriptors[sig] = null;
 							}
-							Marshal.Copy(src, (short[])((IParameterVectorInt16)par).Value, 0, length);
-							((IParameterVectorInt16)par).Value = (short[])((IParameterVectorInt16)par).Value;
+							Marshal.Copy(src, ((IParameterVectorInt16)par).Value, 0, length);
+							((IParameterVectorInt16)par).Value = ((IParameterVectorInt16)par).Value;
 							break;
 						}
 					}

@@ -401,7 +401,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			byte ret = (byte)tempArray[0];
+			byte ret = tempArray[0];
 			return ret;
 		}
 

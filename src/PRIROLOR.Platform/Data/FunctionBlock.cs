@@ -140,12 +140,12 @@ namespace PRIROLOR.Platform.Data
         {
             // Every output must implement ISignalOutput, or the cast throws InvalidCastException.
             foreach (IParameter param in outputParameters)
-                param.EventScheduler = (IScheduler)scheduler;
+                param.EventScheduler = scheduler;
 
             foreach (IFunctionOutput output in Outputs)
             {
                 foreach (IParameter signalParam in ((ISignalOutput)output).SignalOutputParameters)
-                    signalParam.EventScheduler = (IScheduler)scheduler;
+                    signalParam.EventScheduler = scheduler;
             }
         }
 

@@ -179,7 +179,7 @@ namespace PRIROLOR.Platform.Data
          Write(time, entryNumber);
 
          // Version of the data
-         PutInt16((short)version);
+         PutInt16(version);
 
          // Parameters
          PutInt32(recordingVersion);

@@ -489,9 +489,9 @@ namespace PRIROLOR.Platform.Hardware
 			// Runs only when the output has room for one interleaved block and the input holds one
 			// block per channel.
 			conditions[0] = (ICondition) new GTECondition(
-				((IBasicFunctionOutput) GetOutput(0)).DataControl, blockSize*channels);
+				GetOutput(0).DataControl, blockSize*channels);
 			conditions[1] = (ICondition) new GTECondition(
-				((IBasicFunctionInput) GetInput(0)).DataControl, blockSize);
+				GetInput(0).DataControl, blockSize);
 			((IEventHandlerConfigure) EventHandler).Conditions = conditions;
 		}
 	}
@@ -626,9 +626,9 @@ namespace PRIROLOR.Platform.Hardware
 			base.Initialize();
 			ICondition[] conditions = new ICondition[2];
 			conditions[0] = (ICondition) new GTECondition(
-				((IBasicFunctionOutput) GetOutput(0)).DataControl, blockSize);
+				GetOutput(0).DataControl, blockSize);
 			conditions[1] = (ICondition) new GTECondition(
-				((IBasicFunctionInput) GetInput(0)).DataControl, blockSize*channels);
+				GetInput(0).DataControl, blockSize*channels);
 			((IEventHandlerConfigure) EventHandler).Conditions = conditions;
 		}
 	}

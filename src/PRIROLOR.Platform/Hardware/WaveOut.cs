@@ -158,7 +158,7 @@ namespace PRIROLOR.Platform.Hardware
 
 			// offset counts shorts, at 2 bytes each. For example, offset 100 starts 200 bytes into
 			// the array.
-			IntPtr ptr = new IntPtr(((IntPtr) gch.AddrOfPinnedObject()).ToInt64() + (offset * 2));
+			IntPtr ptr = new IntPtr(gch.AddrOfPinnedObject().ToInt64() + (offset * 2));
 			return myOutput.NewBuffer(ptr, samples);
 		}
 

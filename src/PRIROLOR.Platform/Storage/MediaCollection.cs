@@ -40,7 +40,7 @@ namespace PRIROLOR.Platform.Storage
 			{
 				// The typed foreach casts each element, so a non-IStorageMedia entry throws
 				// InvalidCastException, leaving earlier entries already added.
-				InnerList.Add( (IStorageMedia)objectValue);
+				InnerList.Add( objectValue);
 			}
 		}
 

@@ -504,14 +504,14 @@ namespace PRIROLOR.Platform.Tools
 			{
 				// An explicit setting overrides inheritance and also becomes the level handed on
 				// to derived types.
-				newTraceLevel = newBaseTraceLevel = (int)SwitchSetting - 1;
+				newTraceLevel = newBaseTraceLevel = SwitchSetting - 1;
 			}
             // Updates stop where nothing changed, which also ends the walk down the tree.
             if (traceLevel != newTraceLevel
              || baseTraceLevel != newBaseTraceLevel)
             {
-                traceLevel = (int)newTraceLevel;
-                baseTraceLevel = (int)newBaseTraceLevel;
+                traceLevel = newTraceLevel;
+                baseTraceLevel = newBaseTraceLevel;
                 if (childrenLoggers != null)
                 {
 					foreach (Logger logger in childrenLoggers)

@@ -668,7 +668,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
             // BeginInvoke releases its lock and another call may replace the field.
             AsyncResult  ar = this.asyncResult;
             this.waitBeginInvokeStarted.Set();
-            EventHandler  emhod = (EventHandler) ar.Method;
+            EventHandler  emhod = ar.Method;
             Invoke(emhod);
             // Set only after Invoke has returned, so a wait in EndInvoke covers the whole call on
             // the control's thread.

@@ -113,7 +113,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
 			// While the modal loop runs, closing is requested by posting WM_CLOSE so the loop sees
 			// it and sets closeForm.
 			if (showDialog) {
-				Messages.PostMessage(hWnd, (Int32)Messages.WM_CLOSE, 0, 0);
+				Messages.PostMessage(hWnd, Messages.WM_CLOSE, 0, 0);
 			} else if (InvokeRequired) {
 				Invoke(new EventHandler(DoClose));
 			} else {
@@ -148,9 +148,9 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
 				// Waits at most 100 ms for input, so the loop wakes regularly even with no
 				// messages and can notice a window that was destroyed without a message reaching
 				// this loop.
-				Int32 waitResult = Synchronisation.MsgWaitForMultipleObjectsEx(0, null, 100, (Int32)Synchronisation.QS_ALLINPUT, (Int32)Synchronisation.MWMO_INPUTAVAILABLE);
+				Int32 waitResult = Synchronisation.MsgWaitForMultipleObjectsEx(0, null, 100, Synchronisation.QS_ALLINPUT, Synchronisation.MWMO_INPUTAVAILABLE);
 				switch (waitResult) {
-					case (Int32)Synchronisation.WAIT_TIMEOUT : {
+					case Synchronisation.WAIT_TIMEOUT : {
 						if (!closeForm) {
 							// IsWindow returning zero means the handle no longer names a window,
 							// so the loop ends even if no close message was seen.
@@ -158,11 +158,11 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
 						}
 						break;
 					}
-					case (Int32)Synchronisation.WAIT_OBJECT_0 : {
+					case Synchronisation.WAIT_OBJECT_0 : {
 						Messages.MSG msg = new Messages.MSG();
 						// PM_NOREMOVE only peeks; GetMessage below removes the message, and the
 						// closeForm test stops draining as soon as a close is seen.
-						while (!closeForm && Messages.PeekMessage(ref msg, IntPtr.Zero, 0, 0, (Int32)Messages.PM_NOREMOVE) != 0) {
+						while (!closeForm && Messages.PeekMessage(ref msg, IntPtr.Zero, 0, 0, Messages.PM_NOREMOVE) != 0) {
 							waitResult = Messages.GetMessage(ref msg, IntPtr.Zero, 0, 0);
 							// GetMessage returns 0 for WM_QUIT and -1 on error; both end the modal
 							// loop.
@@ -177,7 +177,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
 							// The && binds tighter than ||, so only WM_CLOSE is matched against
 							// this window's handle; WM_DESTROY and WM_NCDESTROY for any window end
 							// the loop.
-							if (msg.hwnd == handle.ToInt32() && msg.message == (Int32)Messages.WM_CLOSE || msg.message == (Int32)Messages.WM_DESTROY || msg.message == (Int32)Messages.WM_NCDESTROY) {
+							if (msg.hwnd == handle.ToInt32() && msg.message == Messages.WM_CLOSE || msg.message == Messages.WM_DESTROY || msg.message == Messages.WM_NCDESTROY) {
 								closeForm = true;
 							}
 							// IsDialogMessage handles keyboard navigation itself; only messages it
@@ -447,8 +447,8 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
 		private void DoPerformClick(object sender, EventArgs e) {
 			// Sends a left button press and release at client point (1,1) with the left-button
 			// flag set.
-			Messages.SendMessage(Handle, (Int32)Messages.WM_LBUTTONDOWN, 1, General.MakeInt((Int16)1, (Int16)1));
-			Messages.SendMessage(Handle, (Int32)Messages.WM_LBUTTONUP, 1, General.MakeInt((Int16)1, (Int16)1));
+			Messages.SendMessage(Handle, Messages.WM_LBUTTONDOWN, 1, General.MakeInt((Int16)1, (Int16)1));
+			Messages.SendMessage(Handle, Messages.WM_LBUTTONUP, 1, General.MakeInt((Int16)1, (Int16)1));
 		}
 
 		private void DoClose(object sender, EventArgs e) {
