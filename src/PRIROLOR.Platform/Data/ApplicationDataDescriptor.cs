@@ -38,9 +38,8 @@ namespace PRIROLOR.Platform.Data
 		#region Clone
 		public override Object Clone()
 		{
-			ApplicationDataDescriptor descriptor = new ApplicationDataDescriptor(category, groupIndex, index,
+			return new ApplicationDataDescriptor(category, groupIndex, index,
 				applicationName, applicationDataInfo);
-			return descriptor;
 		}
 		#endregion Clone
 

@@ -469,8 +469,7 @@ namespace PRIROLOR.Platform.Data
 				{
 					if (((Consumer)consumers[i]).ClientEvents == clientEventsNew)
 					{
-						string str3 = "SubstituteConsumer - the new consumer (Name " + ((IEventHandlerConfigure)clientEventsNew).Name + ") is already connected";
-						throw new InvalidOperationException(str3);
+						throw new InvalidOperationException("SubstituteConsumer - the new consumer (Name " + ((IEventHandlerConfigure)clientEventsNew).Name + ") is already connected");
 					}
 				}
 				// Find the old consumer and replace it with its descendant

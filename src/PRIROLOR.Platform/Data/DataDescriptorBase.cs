@@ -401,8 +401,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			byte ret = tempArray[0];
-			return ret;
+			return tempArray[0];
 		}
 
 		protected Int16 GetInt16()
@@ -411,9 +410,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			Int16 ret = System.BitConverter.ToInt16(tempArray, 0);
-
-			return ret;
+			return System.BitConverter.ToInt16(tempArray, 0);
 		}
 
 		protected Int32 GetInt32()
@@ -422,8 +419,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			Int32 ret = System.BitConverter.ToInt32(tempArray, 0);
-			return ret;
+			return System.BitConverter.ToInt32(tempArray, 0);
 		}
 
 		protected Int64 GetInt64()
@@ -432,8 +428,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			Int64 ret = System.BitConverter.ToInt64(tempArray, 0);
-			return ret;
+			return System.BitConverter.ToInt64(tempArray, 0);
 		}
 
 		protected float GetFloat()
@@ -442,9 +437,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			float ret = System.BitConverter.ToSingle(tempArray, 0);
-
-			return ret;
+			return System.BitConverter.ToSingle(tempArray, 0);
 		}
 		protected double GetDouble()
 		{
@@ -452,9 +445,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			double ret = System.BitConverter.ToDouble(tempArray, 0);
-
-			return ret;
+			return System.BitConverter.ToDouble(tempArray, 0);
 		}
 
 		protected string GetString()

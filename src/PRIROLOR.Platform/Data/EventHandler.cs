@@ -284,8 +284,7 @@ namespace PRIROLOR.Platform.Data
         {
             get
             {
-                double time = 0.0;
-                return time;
+                return 0.0;
             }
         }
 

@@ -64,8 +64,7 @@ namespace PRIROLOR.Platform.Data
         {
             // The parameterless constructor applies the fixed category and indexes, so a clone
             // cannot differ from the original in these.
-            MeasurementStateDescriptor clone = new MeasurementStateDescriptor(measurementRunning, elapstimeOffset, lastStartTime, lastStopTime, absoluteStartTime);
-            return clone;
+            return new MeasurementStateDescriptor(measurementRunning, elapstimeOffset, lastStartTime, lastStopTime, absoluteStartTime);
         }
 
         #endregion

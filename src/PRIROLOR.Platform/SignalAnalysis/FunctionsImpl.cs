@@ -198,8 +198,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 
 			// The native status code is passed back unchanged, so callers can hand it to
 			// ReportError.
-			int retVal = BK_ippsIIR_BiQuadDirect_16s(pIIn, pIOut, length, pTaps, *iNr, pdlIIR);
-			return retVal;
+			return BK_ippsIIR_BiQuadDirect_16s(pIIn, pIOut, length, pTaps, *iNr, pdlIIR);
 		}
 
 		#endregion IIR
@@ -397,8 +396,7 @@ namespace PRIROLOR.Platform.SignalAnalysis
 			short *pdlIIR = (short *)(*(IntPtr *)(FIRState + 2));
 			int *i2 = (int *)(*(IntPtr *)(FIRState + 3));
 
-			int retVal = BK_ippsFIR_Direct_16s(pI, pO, length, pTaps, *iNr, pdlIIR, i2);
-			return retVal;
+			return BK_ippsFIR_Direct_16s(pI, pO, length, pTaps, *iNr, pdlIIR, i2);
 		}
 
 		/// <summary>

@@ -46,8 +46,7 @@ namespace PRIROLOR.Platform.Storage
 		{
 			// Opening uses FileMode.Open, so the constructor builds a reader, and a writer as well
 			// for ReadWrite; any other access is rejected there.
-			IStorageOpenSetup openSetup = new DiskOpenSetup(this, access, FileMode.Open);
-			return openSetup;
+			return new DiskOpenSetup(this, access, FileMode.Open);
 		}
 
 		/// <summary>
@@ -66,8 +65,7 @@ namespace PRIROLOR.Platform.Storage
 		{
 			// Create always asks for ReadWrite, but no writer exists until CreateEnd runs, so
 			// groups must be added first.
-			IStorageOpenSetup openSetup = new DiskOpenSetup(this, FileAccess.ReadWrite, FileMode.Create);
-			return openSetup;
+			return new DiskOpenSetup(this, FileAccess.ReadWrite, FileMode.Create);
 		}
 
 	}//class DiskSetup
