@@ -1863,10 +1863,10 @@ namespace PRIROLOR.Platform.Storage
 					{
 						DiskSignalGroup signalGroup = (DiskSignalGroup)signalGroups[groupIndex];
 
-						int count1 = signalGroup.Signals.Count;
-						for (int index1 = 0; index1 < count1; index1++)
+						int signalCount = signalGroup.Signals.Count;
+						for (int signalIndex = 0; signalIndex < signalCount; signalIndex++)
 						{
-							DiskSignal signal = (DiskSignal)signalGroup.Signals[index1];
+							DiskSignal signal = (DiskSignal)signalGroup.Signals[signalIndex];
 							int startOffset = signal.GetOffset(writeInfo.blockEntryNumber);
 							// GetOffset(blockSize) is taken as the end of this signal's region in
 							// the block. The padding covers the entries from blockEntryNumber up

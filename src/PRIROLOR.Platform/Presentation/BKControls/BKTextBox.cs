@@ -28,7 +28,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 		/// </summary>
 		private char invokeChar;
 		private System.Windows.Forms.ScrollBars invokeScollBars;
-		private int invokeInt1;
+		private int invokeLength;
 		private bool invokeBool;
 		private System.Drawing.Point invokePoint;
 		private System.Drawing.Size invokeSize;
@@ -671,7 +671,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 			// Both values are staged before the cross-thread call, because DoSelect reads the two
 			// slots.
 			invokeInt = Start;
-			invokeInt1 = Length;
+			invokeLength = Length;
 			if(InvokeRequired)
 				Invoke(new System.EventHandler(DoSelect));
 			else
@@ -915,7 +915,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 		#region New Methods support
 		private void DoSelect(object sender, System.EventArgs e)
 		{
-			base.Select(invokeInt, invokeInt1);
+			base.Select(invokeInt, invokeLength);
 		}
 
 		private void DoSelectAll(object sender, System.EventArgs e)
