@@ -675,8 +675,8 @@ namespace PRIROLOR.Platform.Data
 		{
 			// The int form is scaled by a fixed factor into the stored interval, and the getter
 			// divides by the same factor with integer truncation.
-			get { return (int)(updateInterval/231211008L); }
-			set { updateInterval = ((long)value)*231211008L; }
+			get { return (int)(updateInterval/BKDateTime.OneMilliSecondAsTimeSpan); }
+			set { updateInterval = ((long)value)*BKDateTime.OneMilliSecondAsTimeSpan; }
 		}
 		public void SetUpdateInterval(int updateInterval)
 		{

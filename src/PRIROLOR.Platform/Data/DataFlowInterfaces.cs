@@ -503,7 +503,7 @@ namespace PRIROLOR.Platform.Data
 			signalGroup=null;
 			// Integer division: 231211008000/65536 = 3528000 exactly, the default interval between
 			// samples.
-			periodTime=231211008000/65536;
+			periodTime=BKDateTime.OneSecondAsTimeSpan/65536;
 			numberOfEntries=1024;
 			// Captured when the parameter object is built, not when the time axis is created.
 			startTime=DateTime.Now;
@@ -895,7 +895,7 @@ namespace PRIROLOR.Platform.Data
 			dimensions=new int[0];
 			// Integer division: 231211008000/65536 = 3528000, which makes SamplingFrequency report
 			// 65536.
-			periodTime=231211008000/65536;
+			periodTime=BKDateTime.OneSecondAsTimeSpan/65536;
 		}
 		
 		/// <summary>
@@ -907,14 +907,14 @@ namespace PRIROLOR.Platform.Data
 		{
 			get 
 			{
-				return (int)(231211008000/periodTime);
+				return (int)(BKDateTime.OneSecondAsTimeSpan/periodTime);
 			}
 			set
 			{
 				// Setting 0 throws DivideByZeroException. Rates that do not divide 231211008000
 				// evenly lose the remainder, so reading SamplingFrequency back may not give the
 				// value that was set.
-				periodTime=231211008000/value;
+				periodTime=BKDateTime.OneSecondAsTimeSpan/value;
 			}
 		}
 

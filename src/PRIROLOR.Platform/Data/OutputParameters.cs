@@ -26,8 +26,8 @@ namespace PRIROLOR.Platform.Data
         /// </summary>
         public int UpdateInterval
         {
-            get { return (int)(updateInterval / 231211008L); }
-            set { updateInterval = ((long)value) * 231211008L; }
+            get { return (int)(updateInterval / BKDateTime.OneMilliSecondAsTimeSpan); }
+            set { updateInterval = ((long)value) * BKDateTime.OneMilliSecondAsTimeSpan; }
         }
 
         public void SetUpdateInterval(int updateInterval)
