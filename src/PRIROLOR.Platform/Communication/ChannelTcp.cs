@@ -730,7 +730,7 @@ namespace PRIROLOR.Platform.Communication
         #region Timeout mechanisms
         TimerCallback timerDelegate;
         Timer timer;        //!< Timer used to determine when a port has timed out, due to connection problems, client application receiving data etc.
-        private static System.Byte[] delimiterBytes = {0x1b};
+        private static System.Byte[] delimiterBytes = {delimiterByte};
         const int maxMessageLength = 65536;
         private const byte delimiterByte = 0x1b;
         #endregion

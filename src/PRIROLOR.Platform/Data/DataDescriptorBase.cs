@@ -370,7 +370,7 @@ namespace PRIROLOR.Platform.Data
 					this.CalculateCheckSum();
 					this.CheckSumCheck();
 
-					int len = stream.Read(byteArray, 0, 44);
+					int len = stream.Read(byteArray, 0, DataDescriptorBase.DescriptorRecordLength);
 					if (len != DataDescriptorBase.DescriptorRecordLength)
 						throw new InvalidOperationException("End of file found during read of " + name + " descriptor");
 					this.position = 1;
@@ -672,7 +672,7 @@ namespace PRIROLOR.Platform.Data
         private byte NumberOfExtensionRecords()
         {
             // Extension records are needed once the payload passes 8 bytes.
-            if (DataLength <= 8)
+            if (DataLength <= valueFieldSize)
             {
                 return (0);
             }
