@@ -8,11 +8,10 @@ namespace PRIROLOR.Platform.Data
 	internal class Consumer: Connectee
 	{
 		/// <summary>
-		/// The arguments reach Connectee as (window start, window length), whatever the parameter
-		/// names say.
+		/// The arguments reach Connectee as (window start, window length).
 		/// </summary>
 		internal Consumer(DataBuffer databuffer, IEventHandler clientEvents, long Id,
-			int timeOffset, int windowStart) :base(databuffer, clientEvents, Id, timeOffset,  windowStart)
+			int windowStartIndex, int windowLength) :base(databuffer, clientEvents, Id, windowStartIndex,  windowLength)
 		{
 		}
 
