@@ -71,8 +71,8 @@ namespace PRIROLOR.Platform.Storage
 				{
 					DiskSignalGroup signalGroup = (DiskSignalGroup)signalGroups[group];
 					int dimensionsCount = 1;
-					int dimensionsCountCount = signalGroup.Dimensions.Length;
-					for (int n = 0; n < dimensionsCountCount; n++)
+					int rank = signalGroup.Dimensions.Length;
+					for (int n = 0; n < rank; n++)
 					{
 						dimensionsCount *= signalGroup.Dimensions[n];
 					}
@@ -186,8 +186,8 @@ namespace PRIROLOR.Platform.Storage
 				{
 					IStorageSignalGroup signalGroup = signalGroups[group];
 					int dimensionsCount = 1;
-					int dimensionsCountCount = signalGroup.Dimensions.Length;
-					for (int n = 0; n < dimensionsCountCount; n++)
+					int rank = signalGroup.Dimensions.Length;
+					for (int n = 0; n < rank; n++)
 					{
 						dimensionsCount *= signalGroup.Dimensions[n];
 					}
