@@ -668,8 +668,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls {
             // BeginInvoke releases its lock and another call may replace the field.
             AsyncResult  ar = this.asyncResult;
             this.waitBeginInvokeStarted.Set();
-            EventHandler  emhod = ar.Method;
-            Invoke(emhod);
+            Invoke(ar.Method);
             // Set only after Invoke has returned, so a wait in EndInvoke covers the whole call on
             // the control's thread.
             ar.Completed = true;

@@ -1185,8 +1185,7 @@ namespace PRIROLOR.Platform.Presentation.BKControls
 		private void BeginInvokeThread() {
 			AsyncResult ar = asyncResult;
 			waitBeginInvokeStarted.Set();
-			EventHandler method = ar.Method;
-			Invoke(method);
+			Invoke(ar.Method);
 			ar.Completed = true;
 		}
 
