@@ -370,7 +370,7 @@ namespace PRIROLOR.Platform.Data
 					this.CalculateCheckSum();
 					this.CheckSumCheck();
 
-					int len = stream.Read(byteArray, 0, 44);
+					int len = stream.Read(byteArray, 0, DataDescriptorBase.DescriptorRecordLength);
 					if (len != DataDescriptorBase.DescriptorRecordLength)
 						throw new InvalidOperationException("End of file found during read of " + name + " descriptor");
 					this.position = 1;
@@ -401,8 +401,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			byte ret = (byte)tempArray[0];
-			return ret;
+			return tempArray[0];
 		}
 
 		protected Int16 GetInt16()
@@ -411,9 +410,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			Int16 ret = System.BitConverter.ToInt16(tempArray, 0);
-
-			return ret;
+			return System.BitConverter.ToInt16(tempArray, 0);
 		}
 
 		protected Int32 GetInt32()
@@ -422,8 +419,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			Int32 ret = System.BitConverter.ToInt32(tempArray, 0);
-			return ret;
+			return System.BitConverter.ToInt32(tempArray, 0);
 		}
 
 		protected Int64 GetInt64()
@@ -432,8 +428,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			Int64 ret = System.BitConverter.ToInt64(tempArray, 0);
-			return ret;
+			return System.BitConverter.ToInt64(tempArray, 0);
 		}
 
 		protected float GetFloat()
@@ -442,9 +437,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			float ret = System.BitConverter.ToSingle(tempArray, 0);
-
-			return ret;
+			return System.BitConverter.ToSingle(tempArray, 0);
 		}
 		protected double GetDouble()
 		{
@@ -452,9 +445,7 @@ namespace PRIROLOR.Platform.Data
 			byte[] tempArray = new byte[Len];
 			GetByteArray(ref tempArray, 0);
 
-			double ret = System.BitConverter.ToDouble(tempArray, 0);
-
-			return ret;
+			return System.BitConverter.ToDouble(tempArray, 0);
 		}
 
 		protected string GetString()
@@ -681,7 +672,7 @@ namespace PRIROLOR.Platform.Data
         private byte NumberOfExtensionRecords()
         {
             // Extension records are needed once the payload passes 8 bytes.
-            if (DataLength <= 8)
+            if (DataLength <= valueFieldSize)
             {
                 return (0);
             }

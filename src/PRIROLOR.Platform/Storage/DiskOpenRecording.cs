@@ -71,8 +71,8 @@ namespace PRIROLOR.Platform.Storage
 				{
 					DiskSignalGroup signalGroup = (DiskSignalGroup)signalGroups[group];
 					int dimensionsCount = 1;
-					int dimensionsCountCount = signalGroup.Dimensions.Length;
-					for (int n = 0; n < dimensionsCountCount; n++)
+					int rank = signalGroup.Dimensions.Length;
+					for (int n = 0; n < rank; n++)
 					{
 						dimensionsCount *= signalGroup.Dimensions[n];
 					}
@@ -186,8 +186,8 @@ namespace PRIROLOR.Platform.Storage
 				{
 					IStorageSignalGroup signalGroup = signalGroups[group];
 					int dimensionsCount = 1;
-					int dimensionsCountCount = signalGroup.Dimensions.Length;
-					for (int n = 0; n < dimensionsCountCount; n++)
+					int rank = signalGroup.Dimensions.Length;
+					for (int n = 0; n < rank; n++)
 					{
 						dimensionsCount *= signalGroup.Dimensions[n];
 					}
@@ -1863,10 +1863,10 @@ namespace PRIROLOR.Platform.Storage
 					{
 						DiskSignalGroup signalGroup = (DiskSignalGroup)signalGroups[groupIndex];
 
-						int count1 = signalGroup.Signals.Count;
-						for (int index1 = 0; index1 < count1; index1++)
+						int signalCount = signalGroup.Signals.Count;
+						for (int signalIndex = 0; signalIndex < signalCount; signalIndex++)
 						{
-							DiskSignal signal = (DiskSignal)signalGroup.Signals[index1];
+							DiskSignal signal = (DiskSignal)signalGroup.Signals[signalIndex];
 							int startOffset = signal.GetOffset(writeInfo.blockEntryNumber);
 							// GetOffset(blockSize) is taken as the end of this signal's region in
 							// the block. The padding covers the entries from blockEntryNumber up
