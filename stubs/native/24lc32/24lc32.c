@@ -1,5 +1,5 @@
 /* Stand-in for 24lc32.dll, the 24LC32 I2C EEPROM of generation G4 instruments that holds moved
- * licences (LicenseMemoryG4). The chip here is blank and write-protected: every read returns
+ * licences (025 LicenseMemoryG4). The chip here is blank and write-protected: every read returns
  * erased bytes (0xFF) and every write is refused, so it never holds licence data. */
 #include <string.h>
 

@@ -1,5 +1,5 @@
 /* Stand-in for I2CEEPROMSupport.dll, the I2C EEPROM of generation G0-G3 instruments that holds
- * moved licences (LicenseMemoryG0G1G2G3), and its microphone power switch. The EEPROM
+ * moved licences (025 LicenseMemoryG0G1G2G3), and its microphone power switch (064). The EEPROM
  * here is blank and write-protected: every read returns erased bytes (0xFF) and every write is
  * refused, so it never holds licence data. */
 #include <string.h>

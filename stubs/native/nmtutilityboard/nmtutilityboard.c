@@ -1,4 +1,5 @@
-/* Stand-in for NmtUtilityBoard.dll, the driver of the noise-monitoring utility board (UtilityBoard: supply voltages, temperature, door/heater state, GPS/modem/weather-station power,
+/* Stand-in for NmtUtilityBoard.dll, the driver of the noise-monitoring utility board
+ * (UtilityBoard: supply voltages, temperature, door/heater state, GPS/modem/weather-station power,
  * watchdog, ID and config PROMs). No utility board is attached to this machine: opening fails with
  * NMTUB_NOT_FOUND, every call on a handle reports the same, and the error text says so. */
 #include <stdio.h>
