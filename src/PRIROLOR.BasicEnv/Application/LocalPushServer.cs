@@ -238,8 +238,7 @@ namespace PRIROLOR.BasicEnv.Application
             String localid = System.Configuration.ConfigurationManager.AppSettings["LocalENVStreamerID"];
             if (String.IsNullOrEmpty(localid))
             {
-                Guid g = Guid.NewGuid();
-                System.Configuration.ConfigurationManager.AppSettings["LocalENVStreamerID"] = g.ToString();
+                localID = Guid.NewGuid();
             }
             else
             {
@@ -250,14 +249,12 @@ namespace PRIROLOR.BasicEnv.Application
                 catch
                 {
                     localID = Guid.NewGuid();
-                    System.Configuration.ConfigurationManager.AppSettings["LocalENVStreamerID"] = localID.ToString();
                 }
             }
 
             if (localID == Guid.Empty)
             {
                 localID = Guid.NewGuid();
-                System.Configuration.ConfigurationManager.AppSettings["LocalENVStreamerID"] = localID.ToString();
             }
             DebugWrite("ENVStreamerServer -> LocalID={0}", localID);
         }
@@ -400,7 +397,7 @@ namespace PRIROLOR.BasicEnv.Application
             DebugWrite("ENVStreamer -> OnGetFiles, rID={0}", communicator.RemoteEndpointID);
             StringArrayMessage getFiles = m.DeserializeData<StringArrayMessage>();
             DebugWrite("ENVStreamer -> OnGetFiles, file count={0}", getFiles.Items.Length);
-            ThreadedTransferWorker transferFilesWorker = new ThreadedTransferWorker(communicator, getFiles, m.MessageID);
+            ThreadedTransferWorker transferFilesWorker = new ThreadedTransferWorker(communicator, getFiles, m.MessageID, model.PersistentData.MainTopDirectoryPath);
             transferFilesWorker.Start();
         }
 
@@ -452,6 +449,8 @@ namespace PRIROLOR.BasicEnv.Application
             DebugWrite("ENVStreamer -> OnGetDirectory, rID={0}", communicator.RemoteEndpointID);
 
             var data = MessageSerializer.Deserialize<GetDirectoryMessage>(m.Data);
+            if (!IsWithinRoot(model.PersistentData.MainTopDirectoryPath, data.RootPath))
+                return;
 
             ThreadedTransferWorker worker = new ThreadedTransferWorker(communicator, data, m.MessageID);
             worker.Start();
@@ -466,7 +465,12 @@ namespace PRIROLOR.BasicEnv.Application
 
             GetFileMessage data = MessageSerializer.Deserialize<GetFileMessage>(m.Data);
 
-            if (!File.Exists(data.Filename))
+            if (!IsWithinRoot(model.PersistentData.MainTopDirectoryPath, data.Filename))
+            {
+                data.ErrorCode = ErrorCodes.Access;
+                data.AdditionalInfo = "The specified file is outside of the data folder";
+            }
+            else if (!File.Exists(data.Filename))
             {
                 data.ErrorCode = ErrorCodes.NotFound;
                 data.AdditionalInfo = "The specified file could not be found";
@@ -480,7 +484,7 @@ namespace PRIROLOR.BasicEnv.Application
             FileAdapter ad;
             try 
             {
-                ad = new FileAdapter(data.Filename);
+                ad = data.ErrorCode == ErrorCodes.Access ? null : new FileAdapter(data.Filename);
             }
             catch (System.Exception ex)
             {
@@ -503,7 +507,7 @@ namespace PRIROLOR.BasicEnv.Application
 
                 StringMessage data = p.Message.DeserializeData<StringMessage>();
                 FlatDirectoryList l = new FlatDirectoryList() { Items = new DirectoryListItem[0], Status = ErrorCodes.NotFound };
-                if (data != null && !String.IsNullOrEmpty(data.Value) && Directory.Exists(data.Value))
+                if (data != null && !String.IsNullOrEmpty(data.Value) && Directory.Exists(data.Value) && IsWithinRoot(model.PersistentData.MainTopDirectoryPath, data.Value))
                 {
                     l = new FlatDirectoryList
                     {
@@ -531,7 +535,8 @@ namespace PRIROLOR.BasicEnv.Application
                     resp.RootPath = data.Path;
                     ListItem root = new ListItem() { FullPath = data.Path, Type = ItemTypes.Directory };
                     int currDepth = 0;
-                    FillNode(ref root, data.Recurse, data.MaxDepth, ref currDepth);
+                    if (IsWithinRoot(model.PersistentData.MainTopDirectoryPath, data.Path))
+                        FillNode(ref root, data.Recurse, data.MaxDepth, ref currDepth);
                     resp.Root = root;
 
                     Message respMsg = Message.GenerateResponse(p.Message, (ushort)StreamerMessage.DirectoryTree);
@@ -566,6 +571,19 @@ namespace PRIROLOR.BasicEnv.Application
                 catch (IOException) { }
             }
             return items.ToArray();
+        }
+
+        internal static bool IsWithinRoot(string root, string path)
+        {
+            try
+            {
+                string basePath = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                return (Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
         }
 
         #endregion
@@ -655,13 +673,13 @@ namespace PRIROLOR.BasicEnv.Application
         }
 
         [CLSCompliant(false)]
-        public ThreadedTransferWorker(ICommunicator destination, StringArrayMessage files, short sourceID)
+        public ThreadedTransferWorker(ICommunicator destination, StringArrayMessage files, short sourceID, string root)
         {
             this.destination = destination;
             this.files = files.Items ?? new string[0];
             this.destination.Disconnected += new DisconnectedHandler(destination_Disconnected);
             recurse = false;
-            this.root = null;
+            this.root = root;
             this.sourceID = sourceID;
             worker = new Thread(RunSetQueuer);
         }
@@ -690,7 +708,7 @@ namespace PRIROLOR.BasicEnv.Application
             foreach (var file in files)
             {
                 if (!destination.IsConnected) break;
-                if (!File.Exists(file))
+                if (!File.Exists(file) || !StreamerServer.IsWithinRoot(root, file))
                 {
                     Message m = new Message() { MessageID = (short)0, ResponseID = -1 };
                     m.MessageType = (ushort)StreamerMessage.FileNotFound;
