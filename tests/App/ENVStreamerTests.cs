@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using PRIROLOR.BasicEnv.Application;
 using PRIROLOR.BasicEnv.ENVStreamer;
 using Xunit;
 
@@ -145,6 +147,38 @@ namespace Tests.App
 
             Message answer = server.GetResponse(new Message() { MessageType = Echo, Data = new byte[] { 1 } }, 3000);
             Assert.Equal(Echo, answer.MessageType);
+        }
+
+        /// <summary>Asks the push server that serves the data folder dir/data, for something in dir.</summary>
+        Message AskPushServer<T>(StreamerMessage type, T request)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "data"));
+            File.WriteAllText(Path.Combine(dir, "notes.txt"), "notes");
+            var data = Tests.Comm.StandIn.For<IPersistentData>(new Dictionary<string, object> { { "MainTopDirectoryPath", Path.Combine(dir, "data") } });
+            var push = new StreamerServer(Tests.Comm.StandIn.For<IModel>(new Dictionary<string, object> { { "PersistentData", data } }));
+            try
+            {
+                server.Subscribe(push);
+                Connect();
+                var message = new Message() { MessageType = (ushort)type };
+                message.SerializeData(request);
+                return client.GetResponse(message, 5000);
+            }
+            finally { push.Stop(); }
+        }
+
+        [Fact]
+        public void PushServerSendsNoFileOutsideItsDataFolder()
+        {
+            var answer = AskPushServer(StreamerMessage.GetFile, new GetFileMessage() { Filename = Path.Combine(dir, "notes.txt") }).DeserializeData<GetFileMessage>();
+            Assert.Equal(ErrorCodes.Access, answer.ErrorCode);
+        }
+
+        [Fact]
+        public void PushServerListsNoFolderOutsideItsDataFolder()
+        {
+            var answer = AskPushServer(StreamerMessage.ListDirectory, new StringMessage(dir)).DeserializeData<FlatDirectoryList>();
+            Assert.Equal(ErrorCodes.NotFound, answer.Status);
         }
 
         [Fact]
