@@ -935,7 +935,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
 			    // The T30 result and status may be adjusted against T20, so T20 must be computed
 			    // first.
-			    reverberation.CompareT30T20(t20[i], regressionIndex, t20Regression, T20Status[i], ref t30[i], t30Regression,
+			    reverberation.CompareT30T20(t20[i], regressionIndex, t20Regression, ref T20Status[i], ref t30[i], t30Regression,
 					ref t30Status[i]);
 
 			    // The same call with the range 0..1000 gives the early decay time.

@@ -405,7 +405,7 @@ namespace PRIROLOR.BasicEnv.Calculations
         /// 12.5, which sets the 10 % flag on both. When only T20 has data, T30 takes over the T20
         /// value, its regression data and its status bits.
         /// </summary>
-        public void CompareT30T20(short pT20, int regressionOffset, short[] regressionDataT20, int pT20_Status,
+        public void CompareT30T20(short pT20, int regressionOffset, short[] regressionDataT20, ref int pT20_Status,
                           ref short pT30, short[] regressionDataT30, ref int pT30_Status)
         {
             double x = short.MinValue;

@@ -444,7 +444,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 out roomAverage[1][j], headerOfs, roomAverageRegression[1], ref roomAverageStatus[1][j]);
             // CompareT30T20 can change the second result and its status using the first, so it has
             // to run after both fits and before the third.
-            this.reverberation.CompareT30T20(roomAverage[0][j], headerOfs, roomAverageRegression[0], roomAverageStatus[0][j],
+            this.reverberation.CompareT30T20(roomAverage[0][j], headerOfs, roomAverageRegression[0], ref roomAverageStatus[0][j],
                 ref roomAverage[1][j], roomAverageRegression[1], ref roomAverageStatus[1][j]);
             this.reverberation.CalculateRTX(0, 1000, BACalculation.SuppStd.ISO, this.bandwidth, k,
                 n, this.decayLengthB, this.decayB, this.decayB[7], this.samplingInterval, i, this.decayB[2],
