@@ -374,7 +374,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 
          // Measured before EnsembleAveragingPositions updates delayB, because that call takes
          // delayB by ref; kend is then taken off decayB[7] once the ensemble has been averaged.
-         int kend = delayB > delayA ? (decayB[7] - delayA) : 0;
+         int kend = delayB > delayA ? (delayB - delayA) : 0;
 
          this.reverberation.EnsembleAveragingPositions(this.noSpectralLines, this.headerLength, this.decayLengthA,
              this.noEnsembleAveragesA, this.levelA, this.statusA, this.decayA, this.delayA,
