@@ -859,8 +859,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 										                                          soundPowerLastSegmentZ, soundPowerRepeatTest,
 										                                          intensityRepeatTest);
 										SICalculation.CalculateRepeatabilitySoundPowerDose(no_bands, repeatabilityStatus,
-										                                                   repeatabilityMean,
-										                                                   repeatabilitySum,
+										                                                   ref repeatabilityMean,
+										                                                   ref repeatabilitySum,
 										                                                   intensityRepeatTest);
 									}
 									SICalculation.SetRepeatabilityStatusCPB(full_octave, grade, standard, no_bands, differenceLastSegment,

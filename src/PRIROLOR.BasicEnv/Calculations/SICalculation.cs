@@ -1014,10 +1014,8 @@ namespace PRIROLOR.BasicEnv.Calculations
 		/// <param name="soundPowerDoseForRepeatabilitySet">Sound power dose information for the measurements with status set.</param>
 		/// <param name="soundPowerDoseForRepeatabilityNotSet">Sound power dose information for the measurements with status not set.</param>
 		/// <param name="soundPower">Sound power information.</param>
-		public static void CalculateRepeatabilitySoundPowerDose( int noBands, short status, double soundPowerDoseForRepeatabilitySet, double soundPowerDoseForRepeatabilityNotSet, short[] soundPower )
+		public static void CalculateRepeatabilitySoundPowerDose( int noBands, short status, ref double soundPowerDoseForRepeatabilitySet, ref double soundPowerDoseForRepeatabilityNotSet, short[] soundPower )
 		{
-			// The dose parameters are passed by value, so the sums made here are not seen by the
-			// caller.
 			double value = soundPower[0] != -32768 ? DB100.FromdB100( soundPower[0] ) : 0;
 			if ( ( status & StatusBit.Repeatability ) != 0 )
 				soundPowerDoseForRepeatabilitySet += (soundPower[1] & 0x1000) == 0 ? value : -value;
