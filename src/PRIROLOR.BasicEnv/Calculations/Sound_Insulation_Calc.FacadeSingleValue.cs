@@ -438,11 +438,11 @@ namespace PRIROLOR.BasicEnv.Calculations
 
                     case Facade_SingleVal.OITC:
                         // OITC uses fixed third-octave positions 21–36 and ignores BW. Calc_OITC
-                        // reads pResult_Curve from index 0 onward.
+                        // reads pResult_Curve from band 21 onward.
                         pRef_Curve_Start_BandIndex = 21;    //100 bis 3150 Hz
                         pRef_Curve_Stop_BandIndex = 36;
 
-                        Calc_OITC(pResult_Curve, pRef_Curve_Start_BandIndex, pRef_Curve_Stop_BandIndex, ASTM_FacadeWeightCurveThirdOct, out pSingleValue);
+                        Calc_OITC(pResult_Curve, Result_Curve_Start_BandIndex, pRef_Curve_Start_BandIndex, pRef_Curve_Stop_BandIndex, ASTM_FacadeWeightCurveThirdOct, out pSingleValue);
 
                         break;
 
@@ -582,7 +582,7 @@ namespace PRIROLOR.BasicEnv.Calculations
                 }
             }
 
-            private void Calc_OITC(short[] pRes_Curve, short Weight_Start_BandIndex, short Weight_Stop_BandIndex, short[] pWeightCurve, out short pSingleValue)
+            private void Calc_OITC(short[] pRes_Curve, short Res_Start_BandIndex, short Weight_Start_BandIndex, short Weight_Stop_BandIndex, short[] pWeightCurve, out short pSingleValue)
             {
                 pSingleValue = Int16.MinValue;
                 double AirSum;
@@ -591,18 +591,18 @@ namespace PRIROLOR.BasicEnv.Calculations
                 short Class_Start_BandIndex;
                 int Class_Stop_BandIndex;
                 Class_Start_BandIndex = 0;
-                // The loop bounds are rebased to 0..(stop-start), so pRes_Curve and pWeightCurve
-                // are indexed from their first element, not from band 21. Both arrays must
-                // therefore already start at the first weighting band and hold at least
-                // stop-start+1 entries.
+                // The loop bounds are rebased to 0..(stop-start), so pWeightCurve is indexed from
+                // its first element, and pRes_Curve, which starts at Res_Start_BandIndex, from the
+                // first weighting band.
                 Class_Stop_BandIndex = (short)(Weight_Stop_BandIndex - Weight_Start_BandIndex);
+                short Offset = (short)(Weight_Start_BandIndex - Res_Start_BandIndex);
                 for (IIn = Class_Start_BandIndex; IIn < (Class_Start_BandIndex + Class_Stop_BandIndex + 1); IIn++)
                 {
                     // Bands marked Int16.MinValue are skipped, which shrinks the energy sum. If
                     // every band is missing, X stays 0 and the result stays Int16.MinValue.
-                    if (pRes_Curve[IIn] != Int16.MinValue)
+                    if (pRes_Curve[IIn + Offset] != Int16.MinValue)
                     {
-                        AirSum = ((double)pWeightCurve[IIn] - pRes_Curve[IIn]) / 1000.0;
+                        AirSum = ((double)pWeightCurve[IIn] - pRes_Curve[IIn + Offset]) / 1000.0;
                         AirSum = Math.Pow(10, AirSum);
                         X += AirSum;
                     }
