@@ -119,6 +119,72 @@ namespace Tests.Calculations
             Assert.Equal(-1200, offset);
         }
 
+        /// <summary>A 1 kHz third-octave record, 10 ms samples: 80 dB, the generator off at 'off' and a fall of 0.4 dB per sample from 'off' + 10.</summary>
+        static short[] Record(short off, out short[] regression)
+        {
+            var decay = new short[210];
+            decay[1] = 10; decay[2] = 1; decay[3] = 10; decay[4] = 1; decay[6] = 200; decay[7] = off; decay[9] = 30;
+            for (int i = 0; i < 200; i++)
+                decay[10 + i] = (short)Math.Max(2000, 8000 - 40 * Math.Max(0, i - off - 10));
+            short t, level;
+            int status = 0;
+            regression = new short[(int)Reverberation.RTRegression.NoFields];
+            new Reverberation().Calc_YAvg(10, decay, off, out level);
+            new Reverberation().CalculateRTX(500, 2500, BACalculation.SuppStd.ISO, BandwidthCpb.ThirdOctaves, 30, 10, 200, decay, off, 10, level,
+                1, out t, 0, regression, ref status);
+            return decay;
+        }
+
+        [Fact]
+        public void AnEnsembleShiftedEarlierMovesItsGeneratorOffByTheDelayDifference()
+        {
+            // The second decay comes 20 samples earlier; the running ensemble is moved onto it.
+            short[] regression, decay;
+            var average = new RoomAverageRT();
+            decay = Record(60, out regression);
+            average.InitAverageRTEnsemble(regression, decay, new int[1]);
+            decay = Record(40, out regression);
+            average.AverageRTEnsemble(regression, decay, new int[1]);
+
+            short[][] rt, regressions;
+            double[][] exact;
+            int[][] status;
+            short[] ensemble;
+            average.GetAverageRTEnsemble(out rt, out exact, out status, out regressions, out ensemble);
+            Assert.Equal(40, ensemble[7]);
+        }
+
+        [Fact]
+        public void OutdoorIndoorTransmissionClassReadsTheResultFrom125Hz()
+        {
+            // ASTM facade, third octaves: a flat 30 dB result from 125 Hz (band 21) to 4 kHz (band
+            // 36) rates the same whether the result starts there or at 100 Hz (band 20).
+            Assert.NotEqual(short.MinValue, Oitc(21));
+            Assert.Equal(Oitc(21), Oitc(20));
+        }
+
+        static short Oitc(short start)
+        {
+            var result = new short[37 - start];
+            for (int i = 0; i < result.Length; i++)
+                result[i] = (short)(i + start < 21 ? 0 : 3000);
+            short refStart, refStop, oitc, maxDev, maxDevBand, offset;
+            new BACalculation.Sound_Insulation_Calc().Calc_Facade_SingleValue(BACalculation.SuppStd.ASTM, BACalculation.Facade_SingleVal.OITC, 50, 10, 0.5,
+                BACalculation.TrafficType.road, 0, BandwidthCpb.ThirdOctaves, result, new int[result.Length], start, 36, Present, new short[result.Length],
+                out refStart, out refStop, out oitc, out maxDev, out maxDevBand, out offset);
+            return oitc;
+        }
+
+        [Fact]
+        public void RepeatabilityDoseIsAddedToTheCallersSums()
+        {
+            // 90 dB of sound power flowing outwards, on a segment flagged as not repeatable.
+            object[] args = { 1, StatusBit.Repeatability, 0.0, 0.0, new short[] { 9000, 0 } };
+            typeof(SICalculation).GetMethod("CalculateRepeatabilitySoundPowerDose").Invoke(null, args);
+            Assert.Equal(1e9, (double)args[2], 0);
+            Assert.Equal(0.0, (double)args[3]);
+        }
+
         [Fact]
         public void NoiseRatingIsTheLowestCurveNoBandExceeds()
         {

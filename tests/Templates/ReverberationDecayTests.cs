@@ -97,6 +97,20 @@ namespace Tests.Templates
         }
 
         [Fact]
+        public void T30TenPercentAboveT20MarksBothResults()
+        {
+            // 60 dB/s down to 55 dB, then 30 dB/s: T20 stays at 1 s, T30 is longer.
+            for (int i = 0; i < 250; i++)
+                Tick(8000);
+            generatorOn[0] = false;
+            for (int i = 0; i < 1000 && !decay.DataAvailableOutput[0]; i++)
+                Tick((short)System.Math.Max(i < 84 ? 8000 - 30 * i : 5480 - 15 * (i - 84), 2000));
+
+            Assert.NotEqual(0, decay.T30Status[0] & CalculationSupport.DIFFGT10PCT);
+            Assert.NotEqual(0, decay.T20Status[0] & CalculationSupport.DIFFGT10PCT);
+        }
+
+        [Fact]
         public void CommandsAreIgnoredWhileCalibrating()
         {
             decay.CalibrationActive = true;
