@@ -582,14 +582,6 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 			if(disposed)return; // To protect from more than one call...
 			if (disposing)
 			{
-				if(this.measurementOutputs != null)
-				{
-					for(int i = 0; i < this.measurementOutputs.Length; i++)
-					{
-						measurementOutputs[i].Dispose(disposing);
-					}
-				}
-				this.measurementOutputs = null;
 				// endThread must be set before the wake-up, or the worker would go back to waiting
 				// and the spin below would never end.
 				this.endThread = true;
@@ -599,6 +591,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				{
 					PRIROLOR.Platform.Utility.DotNETExtensions.System.Threading.Thread.Sleep(0);
 				}
+				if(this.measurementOutputs != null)
+				{
+					for(int i = 0; i < this.measurementOutputs.Length; i++)
+					{
+						measurementOutputs[i].Dispose(disposing);
+					}
+				}
+				this.measurementOutputs = null;
 
 				this.autoResetEvent.Close();
 				this.autoResetEvent = null;
