@@ -54,5 +54,35 @@ namespace Tests.Start
                 }, 120);
             return r;
         }
+
+        [Fact]
+        public void DisposesADisplayBufferWhoseWorkerHasNewDataToUpdate()
+        {
+            Assert.True((bool)InInstrument("Sound Level Meter", "DisposeWhileUpdating"));
+        }
+
+        /// <summary>Disposes a display buffer while its worker, woken by new data, waits for the buffer's section: true if Dispose returned.</summary>
+        public bool DisposeWhileUpdating(string root)
+        {
+            PowerOn(root);
+            bool done = false;
+            Run(delegate
+                {
+                    if (!Running || Model.TemplateModel == null) return false;
+                    DisplayBufferBase buffer = new DisplayBufferBase((IMeasurementMachine)Machine, Model, "test buffer");
+                    buffer.MeasurementOutputs = new MeasurementOutput[0];
+                    System.Threading.Thread.Sleep(300);
+                    buffer.CriticalSectionUpdateParameters.Enter();
+                    typeof(DisplayBufferBase).GetMethod("OnNewData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(buffer, null);
+                    System.Threading.Thread.Sleep(300);
+                    System.Threading.Thread dispose = new System.Threading.Thread(buffer.Dispose);
+                    dispose.Start();
+                    System.Threading.Thread.Sleep(300);
+                    buffer.CriticalSectionUpdateParameters.Leave();
+                    done = dispose.Join(5000);
+                    return true;
+                });
+            return done;
+        }
     }
 }
