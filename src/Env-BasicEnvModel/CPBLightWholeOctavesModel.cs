@@ -213,7 +213,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             bool hasSetup = false;
 
-            // Suspend post processing update
+            // Post processing updates are resumed while the project is read in
             this.PostProcessingResumeUpdate(true);
 
             // Reinitialize
@@ -260,7 +260,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // Set only when the "Data" recording was read.
             this.currentProjectIsSaved = true;
 
-            // Resume post processing update
+            // and suspended again at the end
             this.PostProcessingSuspendUpdate();
 
             ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);

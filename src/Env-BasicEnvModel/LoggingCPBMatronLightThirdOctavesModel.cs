@@ -234,7 +234,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             // count as modified.
             currentProjectIsSaved = true;
 
-            // Resume update of post processing and recalculate parameters.
+            // Suspend update of post processing again at the end of the load.
             PostProcessingSuspendUpdate();
 
             // The timing ends before the recalculation and licence steps, so those steps are not
