@@ -394,7 +394,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
               // critical section, so it never sees a size that does not match the flags. With no
               // logging buffer they are changed without locking.
               if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
-              loggingRecordingSize = SaveAllCpbParameters(loggingMeasurementOutputs, true);
+              loggingRecordingSize = SaveAllCpbParameters(loggingMeasurementOutputs, false);
               if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();              
               break;
             case ParametersToLog.All:
@@ -402,7 +402,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
               SetParameterEnabled("CpbLoggingParameter2", false);
               SetParameterEnabled("CpbLoggingParameter3", false);
               if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Enter();
-              loggingRecordingSize = SaveAllCpbParameters(loggingMeasurementOutputs, false);
+              loggingRecordingSize = SaveAllCpbParameters(loggingMeasurementOutputs, true);
               if (loggingDisplayBuffer != null) loggingDisplayBuffer.CriticalSectionUpdateParameters.Leave();
               break;
             // Custom first clears the Save flag of every third-octave output. Only the three
