@@ -1115,9 +1115,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             if ((eventArgs.Part & ParameterChange.Value) != 0)
             {
                 var measState = this.model.OutputParameters["MeasState"];
-                // The language change is refused, with a notice to the user, whenever the state is
-                // missing or is anything other than Measuring.
-                if (measState == null || States.Running != ((States)measState.Value))
+                // The language change is refused, with a notice to the user, while the state is
+                // Measuring.
+                if (measState != null && States.Running == ((States)measState.Value))
                 {
                     string message = this.model.Localization.GetString("GUI.Warning.CannotChangeLanguage");
                     this.model.QueryUser(message, PopUpButtons.Ok, PopUpSeverity.Information);
