@@ -26,9 +26,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 this.Enter();
                 if ((this.actualRecordingMode == SoundRecordingMode.Off) ||
-                    ((stateMachine.CurrentState != Application.States.Running) |
-                               (stateMachine.CurrentState != Application.States.Running) | (stateMachine.CurrentState != Application.States.Running) |
-                     (stateMachine.CurrentState != Application.States.Running)))
+                    ((stateMachine.CurrentState != Application.States.Running) &
+                               (stateMachine.CurrentState != Application.States.BuildUp) & (stateMachine.CurrentState != Application.States.Escape) &
+                     (stateMachine.CurrentState != Application.States.WaitForTrigger)))
                 {
                     return nullDateTimeZone;
                 }
