@@ -67,5 +67,37 @@ namespace Tests.Start
             bool recorded = model.CurrentProject != null && model.CurrentProject.StorageFolder.GetRecording("LoggingData") != null;
             return new int[] { refused, logged, bands, overview, model.CurrentJob.Projects.Count - projects, recorded ? 1 : 0, profiled, overviewed };
         }
+
+        [Fact]
+        public void TheCpbLoggingSelectorSavesNoBandOutputWhenNoneAndEveryOneWhenAll()
+        {
+            int[] r = (int[])InInstrument("Logging Spectrum", "Select");
+            Assert.Equal(0, r[0]);                       // None: no CPB output marked for saving
+            Assert.Equal(r[2], r[1]);                    // All: every CPB output marked
+            Assert.True(r[2] > 0);
+        }
+
+        /// <summary>Sets the CPB logging selector to None, then to All, as the user does. Returns the CPB logging outputs marked for saving after each, and the CPB logging outputs.</summary>
+        public int[] Select(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            int step = 0, none = -1, all = -1;
+            DateTime t = DateTime.MaxValue;
+            Func<bool, int> count = save => ((PRIROLOR.BasicEnv.Application.BasicEnv.MeasurementOutput[])Field(Machine, "loggingMeasurementOutputs")).Count(o => o.AnalysisType == PRIROLOR.Platform.Data.AnalysisType.CPB && (o.Save || !save));
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    IParameter selector = model.SetupParameters["CpbLoggingSelector"];
+                    switch (step)
+                    {
+                        case 0: Keys.PutParameter(selector, ParametersToLog.None); step++; t = DateTime.Now; break;
+                        case 1: if (DateTime.Now > t.AddSeconds(2)) { none = count(true); Keys.PutParameter(selector, ParametersToLog.All); step++; t = DateTime.Now; } break;
+                        case 2: if (DateTime.Now > t.AddSeconds(2)) { all = count(true); return true; } break;
+                    }
+                    return false;
+                }, 60);
+            return new int[] { none, all, count(false) };
+        }
     }
 }
