@@ -252,8 +252,8 @@ namespace PRIROLOR.BasicEnv.Presentation
         private void CppValuePanel_Click(object sender, EventArgs e)
         {
             // ValueClick fires only once the value label has been made ActivePossible. The
-            // constructors set it false, so by default a click is forwarded to the parameter label
-            // instead.
+            // constructors set it false, so by default a click elsewhere on the panel is forwarded
+            // to the parameter label instead; a click on the parameter label itself is not.
             if (labelValue.ActivePossible)
             {
                 if (ValueClick != null)
@@ -262,7 +262,7 @@ namespace PRIROLOR.BasicEnv.Presentation
                     ValueClick(labelValue, vpe);
                 }
             }
-            else
+            else if (sender != labelParam)
                 labelParam.PerformClick();
         }
 
