@@ -143,11 +143,6 @@ namespace PRIROLOR.BasicEnv.Presentation
 			// The scale is one pixel shorter than the box and set at y=1.
 			this.cppColorScale.Height = this.Height - 1;
 
-			// This is reset on every call, so only the else branch runs. The colorScaleSize
-			// argument then has no effect, and the scale is parked at the right edge with zero
-			// width.
-			showColorScale = false;
-
 			if (showColorScale)
 			{
 				this.cppBox.Width = this.Width - colorScaleSize;
