@@ -637,13 +637,11 @@ namespace PRIROLOR.BasicEnv.Presentation
                 UnitsPrefix uPrefix = new UnitsPrefix();
                 for (int i = 0; i < noOfTicks; i++)
                 {
-                    // Labels are drawn only at ticks 0, 3 and 6, and dBValues[i / 3] picks entries
-                    // 0, 1 and 2. This lines up with first, middle and last only when noOfTicks is
-                    // 7. Any other count shifts the labels, and from 10 ticks up the index goes
-                    // past the array.
-                    if (i % 3 == 0)
+                    // Labels are drawn only at the first, middle and last ticks, which take
+                    // entries 0, 1 and 2 of dBValues. For 7 ticks these are ticks 0, 3 and 6.
+                    if (i == 0 || i == noOfTicks / 2 || i == noOfTicks - 1)
                     {
-                        this.tickmarks += uPrefix.ValueToPrefixUnitsCursorValue(dBValues[i / 3], uPrefix.precision, FormatType.Eng, 0);
+                        this.tickmarks += uPrefix.ValueToPrefixUnitsCursorValue(dBValues[(i == 0) ? 0 : (i == noOfTicks - 1) ? 2 : 1], uPrefix.precision, FormatType.Eng, 0);
                     }
                     else
                     {
