@@ -713,7 +713,7 @@ namespace PRIROLOR.BasicEnv.Application {
 
 			ChannelUsed channelUsed = (ChannelUsed) model.OutputParameters["CalibrationChannel"].Value;
 			Hardware.TChannels activeChannel = Hardware.TChannels.Ch1;
-			// Starting with -1 means a channel other than Ch1 or Ch2 falls through to the rear
+			// Starting with -1 means a channel other than Ch1 or Ch2 falls through to the top
 			// socket below.
 			Hardware.InputEnum input = (Hardware.InputEnum) (-1);
 
@@ -731,9 +731,9 @@ namespace PRIROLOR.BasicEnv.Application {
 			}
 
 			CalibrationHistoryEventArgs theArgs;
-			// Only Top_Socket selects the top socket transducer here, whereas Initialize treats
-			// every non-rear input as top socket.
-			if (input == Hardware.InputEnum.TopSocket) {
+			// As in Initialize, every input other than Rear_Socket selects the top socket
+			// transducer.
+			if (input != Hardware.InputEnum.RearSocket) {
 				theArgs = new CalibrationHistoryEventArgs(myDatabase.GetTopSocketTransducer(activeChannel, UseProbe()));
 			} else {
 				theArgs = new CalibrationHistoryEventArgs(myDatabase.GetRearSocketTransducer(activeChannel, UseProbe()));
