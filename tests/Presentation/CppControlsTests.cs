@@ -75,5 +75,34 @@ namespace Tests.Presentation
                 button.Dispose();
             }
         }
+
+        [Fact]
+        public void BoxGraphLayoutGivesTheColourScaleItsWidth()
+        {
+            var form = new CppForm();
+            var graph = new CppBoxGraph(new CppPanel(form), null);
+            graph.Size = new Size(200, 100);
+
+            graph.UpdateLayout(20);
+
+            Assert.Equal(180, ((CppControl)((IBoxGraph)graph).Box).Width);
+            Assert.Equal(20, ((CppControl)((IBoxGraph)graph).ColorScale).Width);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void DualBarGraphLabelsFirstMiddleAndLastOfFiveAbsoluteTicks()
+        {
+            var form = new CppForm();
+            var graph = new CppDualBarGraphPanel(new CppPanel(form));
+            graph.ConvertDbToEngg += (s, e) => { };
+            graph.IsAbsoluteValue = true;
+
+            graph.NoOfTicks = 5;
+
+            string[] ticks = ((string)typeof(CppDualBarGraphPanel).GetField("tickmarks", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(graph)).Split('/');
+            Assert.Equal(new[] { false, true, false, true, false }, Array.ConvertAll(ticks, t => t == " "));
+            form.Dispose();
+        }
     }
 }
