@@ -577,8 +577,7 @@ namespace PRIROLOR.BasicEnv.Application
         {
             try
             {
-                string basePath = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                return (Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
+                return FileWriter.IsWithinRoot(root, path);
             }
             catch (System.Exception)
             {

@@ -89,7 +89,7 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
             string destinationFolder = root + pathsection.Split(Path.VolumeSeparatorChar).Last();
             string destinationFile = Path.Combine(destinationFolder, pathname);
 
-            if (!IsWithinRoot(destinationFolder) || !IsWithinRoot(destinationFile))
+            if (!IsWithinRoot(root, destinationFolder) || !IsWithinRoot(root, destinationFile))
             {
                 throw new UnauthorizedAccessException(string.Format("{0} - is outside of the destination root", h.Filename));
             }
@@ -170,7 +170,7 @@ namespace PRIROLOR.BasicEnv.ENVStreamer
             };
         }
 
-        private bool IsWithinRoot(string path)
+        internal static bool IsWithinRoot(string root, string path)
         {
             string basePath = Path.GetFullPath(string.IsNullOrEmpty(root) ? Path.DirectorySeparatorChar.ToString() : root);
             if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
