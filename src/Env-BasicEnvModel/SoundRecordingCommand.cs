@@ -192,8 +192,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					
 					frontEnd.CloseSoundFile(ChunkNames[1], Chunks[1], length);
 					
-					annotation.StorageFile.EndDiskAccess(true);
-					annotation.CreateAnnotationEnd();
+					if ( annotation != null )
+					{
+						annotation.StorageFile.EndDiskAccess(true);
+						annotation.CreateAnnotationEnd();
+					}
 
 					if ( lockObject != null )
 					{
@@ -228,8 +231,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					
 					frontEnd.CloseSoundFile(ChunkNames[1], Chunks[1], length);
 
-					annotation.StorageFile.EndDiskAccess( true );
-					annotation.CreateAnnotationEnd();
+					if ( annotation != null )
+					{
+						annotation.StorageFile.EndDiskAccess( true );
+						annotation.CreateAnnotationEnd();
+					}
 					
 					if ( lockObject != null )
 					{
@@ -244,8 +250,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				
 					// Create the new sound file
 					annotation = model.TemplateModel.CreateSoundAnnotation( commandRec.currentDateTimeZone );
-					// No null check precedes this lock, unlike the openRecording path.
-					lockObject = annotation.Lock( PersistentDataLockType.Exclusive );
+					if ( annotation != null )
+					{
+						lockObject = annotation.Lock( PersistentDataLockType.Exclusive );
+					}
 
 					// Dock the annotation in all applicable windows.
 					model.TemplateModel.SoundMarker( annotation, commandRec.currentDateTimeZone );
@@ -275,8 +283,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					
 					frontEnd.CloseSoundFile(ChunkNames[1], Chunks[1], length);
 
-					annotation.StorageFile.EndDiskAccess( true );
-					annotation.CreateAnnotationEnd();
+					if ( annotation != null )
+					{
+						annotation.StorageFile.EndDiskAccess( true );
+						annotation.CreateAnnotationEnd();
+					}
 
 					if ( lockObject != null )
 					{
@@ -288,11 +299,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					// The replacement annotation comes from the measurement machine rather than
 					// the template model.
 					annotation = measurementMachine.SwapSound( commandRec.currentDateTimeZone );
-					lockObject = annotation.Lock( PersistentDataLockType.Exclusive );
 
 					string diskPath = null;
 					if ( annotation != null )
 					{
+						lockObject = annotation.Lock( PersistentDataLockType.Exclusive );
 						diskPath = annotation.StorageFile.BeginDiskAccess(FileAccess.ReadWrite);
 						if (this.frontEnd.OpenSoundFile(diskPath) != 0) throw new Exception("OpenSoundFile");
 					}
