@@ -65,5 +65,33 @@ namespace Tests.Start
                 });
             return (string[])r.ToArray(typeof(string));
         }
+
+        [Fact]
+        public void SwitchingTheSoundFileWithoutANewAnnotationClosesTheRecording()
+        {
+            Assert.Equal("switched closed", (string)InInstrument(null, "SwitchSound"));
+        }
+
+        /// <summary>While measuring: the sound recording thread's open, a switch to the annotation that the machine gives (none), and the close.</summary>
+        public string SwitchSound(string root)
+        {
+            PowerOn(root);
+            string r = null;
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    if (r == null) { r = ""; StartBehindLicenceCheck(); return false; }
+                    if (((TimeSpan)Model.OutputParameters["ElapsedTime"].Value).TotalSeconds < 1) return false;
+                    SoundRecordingCommand sound = (SoundRecordingCommand)Field(Field(Machine, "soundRecordingBlock"), "recordingCommandInstance");
+                    DateTimeZone now = new DateTimeZone(DateTime.Now);
+                    sound.DoAction(new SoundRecordingCommandRecord(SoundRecordingCommands.openRecording, now, 0));
+                    try { sound.DoAction(new SoundRecordingCommandRecord(SoundRecordingCommands.switchRecording, now, 0)); r = "switched"; }
+                    catch (Exception e) { r = e.GetType().Name; }
+                    try { sound.DoAction(new SoundRecordingCommandRecord(SoundRecordingCommands.closeRecording, now, 0)); r += " closed"; }
+                    catch (Exception e) { r += " " + e.GetType().Name; }
+                    return true;
+                });
+            return r;
+        }
     }
 }
