@@ -2213,7 +2213,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					break;
 
 				case StateOutputs.Pause:
-					outputParameters["FeedBack"].Value = FeedBack.BufOveRun;
+					outputParameters["FeedBack"].Value = FeedBack.Pause;
                     Unlock = true;
 					frontend.Pause();
                     soundRecordingBlock.WaitForSoundDone();
