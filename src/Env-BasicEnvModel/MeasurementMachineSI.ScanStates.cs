@@ -629,7 +629,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 					{
 						((UnitUserObjectForUnitConversion)end.UnitOutput.UserObject).TInput = family;
 						// UnitOutput is meant for outputs, which are antecedents to PhysicalUnits.
-						((UnitUserObjectForUnitConversion)end.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
+						((UnitUserObjectForUnitConversion)end.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 					}
 				}
 				// The MaxInputLevel output parameters use PO, while the setup parameters above use
@@ -649,7 +649,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				{
 					((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).TInput = family1;
 					// UnitOutput is meant for outputs, which are antecedents to PhysicalUnits.
-					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
+					((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 				}
 				// The channel 2 output must exist. Unlike LCZF-Ch2, it is read without a null
 				// check.
@@ -668,7 +668,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv // DO NOT CHANGE NAMESPACE: The
 				{
 					((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).TInput = family2;
 					// UnitOutput is meant for outputs, which are antecedents to PhysicalUnits.
-					((UnitUserObjectForUnitConversion)parameter1.Unit.UserObject).PhysicalUnitType = PhysicalUnit.SI;
+					((UnitUserObjectForUnitConversion)parameter1.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.SI;
 				}
 			}
 		}
