@@ -768,7 +768,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (maxInputLevel.UnitOutput != null && maxInputLevel.UnitOutput.UserObject != null)
                 {
                     ((UnitUserObjectForUnitConversion)maxInputLevel.UnitOutput.UserObject).TInput = transducerCh1;
-                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
+                    ((UnitUserObjectForUnitConversion)maxInputLevel.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                 }
                 maxInputLevel = this.model.OutputParameters["MaxInputLevel" + Model.ChannelName(TChannels.Ch2)];
                 if (maxInputLevel.Unit != null && maxInputLevel.Unit.UserObject == null)
@@ -787,7 +787,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 if (maxInputLevel.UnitOutput != null && maxInputLevel.UnitOutput.UserObject != null)
                 {
                     ((UnitUserObjectForUnitConversion)maxInputLevel.UnitOutput.UserObject).TInput = transducerCh2;
-                    ((UnitUserObjectForUnitConversion)maxInputLevel.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
+                    ((UnitUserObjectForUnitConversion)maxInputLevel.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                 }
                 // The list is built once and then cached. Parameters added to the model later are
                 // not picked up by this loop.
@@ -858,7 +858,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                     if (parameter.UnitOutput != null && parameter.UnitOutput.UserObject != null)
                     {
                         ((UnitUserObjectForUnitConversion)parameter.UnitOutput.UserObject).TInput = transducer;
-                        ((UnitUserObjectForUnitConversion)parameter.Unit.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
+                        ((UnitUserObjectForUnitConversion)parameter.UnitOutput.UserObject).PhysicalUnitType = PhysicalUnit.USUK;
                     }
                 }
             }
