@@ -122,6 +122,12 @@ namespace Tests.Platform
         }
 
         [Fact]
+        public void AnUnknownReferenceUnitIsReportedAsInvalid()
+        {
+            Assert.Throws<InvalidOperationException>(() => new Unit("dB re 20 xyz"));
+        }
+
+        [Fact]
         public void FactoryModesRejectUnknownFlagsAndSwitchTheMeaningOfG()
         {
             UnitModes old = UnitFactory.Modes;

@@ -755,7 +755,7 @@ namespace PRIROLOR.Platform.Utility {
               }
               // A unit with a reference slot and nothing after it is an error. ReferenceText is
               // cleared so no stale value remains from an earlier parse.
-              if ( m_reference.Parts.Count == 0 ) {
+              else if ( m_reference.Parts.Count == 0 ) {
                 ReferenceText = null;
                 SetError( 
                   string.Format( "UnitParser.ParseExpr - The unit string '{0}' required a reference parameter for the unit part: '{1}', but the reference parameter was not found.",
