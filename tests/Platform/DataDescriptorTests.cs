@@ -41,6 +41,15 @@ namespace Tests.Platform
         }
 
         [Fact]
+        public void MeasurementStateRecordGivesTheLengthOfItsBody()
+        {
+            byte[] bytes = Record(new MeasurementStateDescriptor(true, 1, 2, 3, new DateTime(2024, 1, 1)));
+
+            // The length follows the header at offset 32; the body is the version, the flag and four Int64 values.
+            Assert.Equal(2 + 1 + 4 * 8, BitConverter.ToInt16(bytes, 32));
+        }
+
+        [Fact]
         public void InterpretationScalesLinearAndDb100Values()
         {
             var linear = new InterpretationDescriptor(DataDescriptorCategory.Signal, 0, 0, PhysicalQuantityType.Voltage,

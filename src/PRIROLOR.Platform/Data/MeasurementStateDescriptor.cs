@@ -31,7 +31,7 @@ namespace PRIROLOR.Platform.Data
         /// Byte count of the record body written by Write. It must follow any change to the fields
         /// written there and read in Read.
         /// </summary>
-        private const Int16 descriptorDataLength = 37;
+        private const Int16 descriptorDataLength = 35;
 
         protected const Int16 version = 1;
 
