@@ -77,5 +77,34 @@ namespace Tests.Platform
 
             Assert.Throws<InvalidOperationException>(() => BKXmlSerializationUtil.ReadElementInt32(reader, "Level"));
         }
+
+        public class Spot { public string Where; }
+
+        static void WriteSpot(XmlTextWriter writer, string name, object value)
+        {
+            BKXmlSerializationUtil.WriteElement(writer, name, ((Spot)value).Where);
+        }
+
+        static object ReadSpot(BKXmlTextReader reader, string name, object content)
+        {
+            return new Spot { Where = BKXmlSerializationUtil.ReadElementString(reader, name) };
+        }
+
+        [Fact]
+        public void RegisteredTypesAreReadBackThroughTheirDeserializer()
+        {
+            BKXmlSerializationUtil.RegisterType("Spot", typeof(Spot), WriteSpot, ReadSpot);
+            string xml = Write(w =>
+            {
+                BKXmlSerializationUtil.WriteElement(w, "A", new Spot { Where = "Hall" });
+                BKXmlSerializationUtil.WriteElementWithKnownType(w, "B", typeof(Spot), new Spot { Where = "Foyer" });
+                BKXmlSerializationUtil.WriteElementWithType(w, "C", new Spot { Where = "Stage" });
+            });
+
+            BKXmlTextReader reader = ReaderOnRoot(xml);
+            Assert.Equal("Hall", BKXmlSerializationUtil.ReadElement<Spot>(reader, "A").Where);
+            Assert.Equal("Foyer", ((Spot)BKXmlSerializationUtil.ReadElementWithKnownType(reader, "B", typeof(Spot))).Where);
+            Assert.Equal("Stage", ((Spot)BKXmlSerializationUtil.ReadElementWithType(reader, "C")).Where);
+        }
     }
 }

@@ -907,6 +907,13 @@ namespace PRIROLOR.Platform.Utility
                 return (T)BKXmlSerializationUtil.ReadElementWithType(reader, name, readStartElement);
             }
 
+            SerializationTypeInfo serializationTypeInfo;
+
+            if (m_registeredTypes.TryGetValue(type, out serializationTypeInfo))
+            {
+                return (T)serializationTypeInfo.Deserialize(reader, name, null);
+            }
+
             return (T)BKXmlSerializationUtil.ReadElementWithKnownType(reader, name, type, readStartElement);
         }
 
@@ -1139,6 +1146,10 @@ namespace PRIROLOR.Platform.Utility
                     {
                         val = BKXmlSerializationUtil.ReadElement<CultureInfo>(reader, "Value");
                     }
+                    else if (m_registeredTypes.ContainsKey(type))
+                    {
+                        val = m_registeredTypes[type].Deserialize(reader, "Value", null);
+                    }
                     else
                     {
                         throw new ArgumentException(String.Format("BKXmlSerializationUtil.ReadElementWithType - Cannot de-serialize object of type: '{0}'", type.FullName));
@@ -1281,6 +1292,10 @@ namespace PRIROLOR.Platform.Utility
                         else if (type == typeCultureInfo)
                         {
                             val = BKXmlSerializationUtil.ReadElement<CultureInfo>(reader, "Value");
+                        }
+                        else if (m_registeredTypes.ContainsKey(type))
+                        {
+                            val = m_registeredTypes[type].Deserialize(reader, "Value", null);
                         }
                         else
                         {
