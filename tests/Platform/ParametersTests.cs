@@ -97,6 +97,17 @@ namespace Tests.Platform
             Assert.Equal(2, copy.NumberEntries);
             Assert.True(copy.Values(0).Undefined);
         }
+
+        [Fact]
+        public void IntervalSizeFollowsABoundThatIsClearedAgain()
+        {
+            var interval = new ValueDomainInterval(new ValueDomain(ParameterDataType.Int32), "Range", 1, true, 5, true);
+            Assert.Equal(5, interval.Size);
+
+            interval.Max = null;
+
+            Assert.Equal(-1, interval.Size);
+        }
     }
 
     /// <summary>Units: parsing, conversion, levels, factory modes.</summary>

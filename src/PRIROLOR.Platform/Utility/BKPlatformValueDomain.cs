@@ -714,6 +714,7 @@ namespace PRIROLOR.Platform.Utility
 			// Handle case of undefined Min/Max
 			if (null == min || null == max)
 			{
+				size = -1;
 				return -1;
 			}
 
