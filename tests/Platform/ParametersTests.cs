@@ -99,6 +99,16 @@ namespace Tests.Platform
         }
 
         [Fact]
+        public void MarkerHistoryTakesAnUndefinedEntry()
+        {
+            IParameterTimeHistory markers = ParameterFactory.CreateScalarTimeHistoryParameter("Markers", ParameterDataType.Marker, 4);
+            markers.Add(new DateTimeZone(new DateTime(2020, 1, 1, 0, 0, 1, DateTimeKind.Utc)), false, null);
+
+            Assert.Equal(1, markers.NumberEntries);
+            Assert.True(markers.Values(0).Undefined);
+        }
+
+        [Fact]
         public void IntervalSizeFollowsABoundThatIsClearedAgain()
         {
             var interval = new ValueDomainInterval(new ValueDomain(ParameterDataType.Int32), "Range", 1, true, 5, true);

@@ -354,9 +354,9 @@ namespace PRIROLOR.Platform.Utility
 		public override void Add(DateTimeZone time, bool dataBreak, object userObject)
 		{
 			bool beginUpdateRaised = false;
-			// The cast to IParameterMarkerData picks the typed overload, which rejects a null
-			// value. An undefined entry therefore cannot be added this way.
-			AddEntry(time, (IParameterMarkerData)null, dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
+			// The typed overload rejects a null value, so an empty marker stands in for the value
+			// of the entry, which is added as undefined.
+			AddEntry(time, new ParameterMarkerData(), dataBreak, true, userObject, ParameterTimeHistoryChange.Add, ref beginUpdateRaised);
 			if (beginUpdateRaised)
 			{ // Call EndChange after all operations have been completed.
 				OnAfterChange(ParameterTimeHistoryChange.EndUpdate, -1, 0);
