@@ -14,7 +14,7 @@ namespace PRIROLOR.Platform.Utility
     /// <summary>The user implementation of the time history record Int32 implementation</summary>
     /// <remarks>This class provides a stand alone implementation of the time history record</remarks>
 
-    [Guid("0B429D0A-41B0-4fd1-976E-BC9B97008777"),
+    [Guid("302BF0B7-E8F4-425d-B6A4-7F2D072E874B"),
     ClassInterface(ClassInterfaceType.None)]
 
     public class TimeHistoryRecordInt32User : TimeHistoryRecordUser, ITimeHistoryRecordInt32
