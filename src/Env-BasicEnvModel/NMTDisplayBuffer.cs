@@ -524,12 +524,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 								// negative value never reaches the stream. The weighting cast to
 								// int selects the row in leqInput, lpeakInput and lieqInput.
 								// Signalnumber maps a weighting with the Fast detector to an index
-								// into lsplInput.
+								// into lsplInput. A second weighting of -1 (none) reads the A row,
+								// as OneMinuteData and EventData take A for it.
+								FreqWeight realtimeWeighting2 = ( ( int )frequencyWeighting2 == -1 ) ? FreqWeight.A : frequencyWeighting2;
 								sf = Math.Max( ( short )0, leqInput[ ( int )frequencyWeighting ] );
-								sp = Math.Max( ( short )0, leqInput[ ( int )frequencyWeighting2 ] );
+								sp = Math.Max( ( short )0, leqInput[ ( int )realtimeWeighting2 ] );
 								limf = Math.Max( ( short )0, lsplInput[ FrontendOutputs.Signalnumber( frequencyWeighting,
 																									  TimeWeight.Fast ) ] );
-								limp = Math.Max( ( short )0, lsplInput[ FrontendOutputs.Signalnumber( frequencyWeighting2,
+								limp = Math.Max( ( short )0, lsplInput[ FrontendOutputs.Signalnumber( realtimeWeighting2,
 																									  TimeWeight.Fast ) ] );
 								peakMax = Math.Max( ( short )0, lpeakInput[ ( int )peakFrequencyWeighting ] );
 								li = Math.Max( ( short )0, lieqInput[ ( int )frequencyWeighting ] );

@@ -29,6 +29,12 @@ namespace Tests.Start
             Assert.Equal(1, r[7]);
         }
 
+        [Fact]
+        public void RealtimeLevelsGoOnWithOnlyOneFrequencyWeighting()
+        {
+            Assert.Equal(1, (int)InInstrument("Noise Monitoring", "OneWeighting"));
+        }
+
         string m_data;
 
         /// <summary>
@@ -89,6 +95,50 @@ namespace Tests.Start
                 }, 210);
             if (restarted != null) restarted.Stop();
             return new int[] { refused, handshakes, connections, received, buffered, resent(restarted, EnmNoiseTypes.SHORT_REPORT_TYPE), resent(restarted, EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE), saved };
+        }
+
+        /// <summary>
+        /// Streams as Stream does, measures and, once realtime levels arrive, gives the display buffer one frequency weighting
+        /// (the second none): realtime levels go on (1).
+        /// </summary>
+        public int OneWeighting(string root)
+        {
+            NMTServer.StreamerServer server = new NMTServer.StreamerServer(0, "nmt") { Setup = new Setting(Guid.NewGuid(), NMTServer.StreamerServer.SetupType, DateTime.UtcNow.AddDays(-1).Ticks, 0,
+                Encoding.UTF8.GetBytes("<TerminalSetup><WeightingFilter>A</WeightingFilter><HalfSecond>true</HalfSecond><RecordingMode>Off</RecordingMode>" +
+                "<MeasurementControl><type id=\"8\" measure=\"true\"/></MeasurementControl><UploadControl><type id=\"8\" send=\"true\"/></UploadControl></TerminalSetup>")) };
+            server.Start();
+            PowerOn(root);
+            Model model = Model;
+            int step = 0, received = 0;
+            Func<int> levels = () => server.Reports.Count(r => r.Type == EnmNoiseTypes.REALTIME_LEQ);
+            Run(delegate
+                {
+                    if (!Running || model.TemplateModel == null || model.TemplateModel.GetType().Name != "NMTModel") return false;
+                    object machine = Machine;
+                    switch (step)
+                    {
+                        case 0:
+                            model.SystemParameters["ServerName"].Value = "127.0.0.1";
+                            model.SystemParameters["PortNumber"].Value = server.Port;
+                            model.SystemParameters["InstanceName"].Value = "nmt";
+                            model.SystemParameters["AutoConnect"].Value = NMTAutoConnect.No;
+                            StreamerBehindLicenceCheck(machine);
+                            step++; break;
+                        case 1:
+                            if (server.Handshakes < 1 || server.Connections < 1) break;
+                            MeasureBehindLicenceCheck(machine);
+                            step++; break;
+                        case 2:
+                            if (levels() == 0) break;
+                            ((NMTDisplayBuffer)Field(machine, "slowDisplayBuffer")).FrequencyWeighting2 = FreqWeight.NoFreqWeight;
+                            received = levels();
+                            step++; break;
+                        case 3: return levels() > received + 2;
+                    }
+                    return false;
+                }, 120);
+            server.Stop();
+            return levels() > received + 2 ? 1 : 0;
         }
 
         /// <summary>Reports of the type stored in the streamer's temporal data and not committed by a server.</summary>
