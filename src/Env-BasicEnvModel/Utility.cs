@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using PRIROLOR.BasicEnv.Hardware;
 
@@ -51,6 +52,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         /// <returns>Returns the value of an attribute</returns>
         public static Double GetAttributeDouble(XmlNode node, string name)
         {
+            // Written in the invariant culture; a value written before in the current culture's
+            // form is still read in that form.
+            double value;
+            if (Double.TryParse(node.Attributes[name].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                return value;
             return Convert.ToDouble(node.Attributes[name].Value);
         }
         /// <summary>
@@ -117,9 +123,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
         public static void CreateAttribute(XmlNode node, string name, Double value, ref XmlDocument document)
         {
             XmlAttribute attribute = document.CreateAttribute(name);
-            attribute.Value = value.ToString();
-            // ToString follows the current culture, so files are read back correctly only under a
-            // culture that parses the same decimal separator.
+            // Written in the invariant culture, so it reads back the same under any culture.
+            attribute.Value = value.ToString(CultureInfo.InvariantCulture);
             node.Attributes.Append(attribute);
         }
         /// <summary>

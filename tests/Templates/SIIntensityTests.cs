@@ -73,5 +73,21 @@ namespace Tests.Templates
 
             Assert.Equal(-32768, block.Outputs.intensityZ[0]);
         }
+
+        [Fact]
+        public void ASurfaceSavedUnderACommaCultureReadsBackTheSameUnderAPointCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                string xml = ((IBaseItem)new Sphere("Sphere", 1.5)).Xml;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                Sphere sphere = new Sphere();
+                ((IBaseItem)sphere).Xml = xml;
+                Assert.Equal(1.5, ((ISphere)sphere).Radius);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
     }
 }
