@@ -107,5 +107,21 @@ namespace Tests.App
                 Assert.False(Directory.Exists(Path.Combine(root, "Users", "Anna")));
             }
         }
+
+        [Fact]
+        public void CalibrationHistoryKeepsAnElementItDoesNotKnowThroughTwoCalibrations()
+        {
+            using (PersistentData data = Open())
+                Assert.NotNull(data.TransducerDatabase.GetTopSocketTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1, false));
+            string file = Directory.GetFiles(Path.Combine(root, "Transducers"), "Calib*.xml")[0];
+            File.WriteAllText(file, "<CalibrationHistory><Version>1</Version><Note>kept</Note><Calibrations></Calibrations></CalibrationHistory>");
+            for (int i = 0; i < 2; i++)
+                using (PersistentData data = Open())
+                {
+                    IPersistentDataTransducer transducer = data.TransducerDatabase.GetTopSocketTransducer(PRIROLOR.BasicEnv.Hardware.TChannels.Ch1, false);
+                    transducer.CalibrationHistory.CreateCalibration(new PRIROLOR.Platform.Utility.DateTimeZone(), 0.05, new PRIROLOR.Platform.Utility.DateTimeZone(), "", "User", InputEnum.TopSocket, PersistentDataCalibrationType.Internal, "", "");
+                }
+            Assert.Contains("<Note>kept</Note>", File.ReadAllText(file));
+        }
     }
 }

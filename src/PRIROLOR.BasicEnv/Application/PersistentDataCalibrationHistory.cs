@@ -338,6 +338,13 @@ namespace PRIROLOR.BasicEnv.Application
 				writer.WriteEndElement();
 			}
 
+			if (xmlStorage != null)
+			{
+				// Writes back the unknown top-level elements from the last load, before
+				// Calibrations, where the load stops reading.
+				xmlStorage.Write(writer);
+			}
+
             
             //CalibrationCollection
             writer.WriteStartElement("Calibrations");
@@ -354,13 +361,6 @@ namespace PRIROLOR.BasicEnv.Application
             }
 
             writer.WriteEndElement();
-
-			if (xmlStorage != null)
-			{
-				// Writes back the unknown top-level elements from the last load, after
-				// Calibrations.
-				xmlStorage.Write(writer);
-			}
 
 			writer.WriteEndElement();
 
