@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using PRIROLOR.Platform.Data;
 using Xunit;
 
@@ -61,6 +62,15 @@ namespace Tests.Platform
             var level = new InterpretationDescriptor(DataDescriptorCategory.Signal, 0, 0, PhysicalQuantityType.Voltage,
                 ConversionType.dB100, 1f, 0f, 2f);
             Assert.Equal(2e9, level.ToSIRepresentation((short)18000), 0);
+        }
+
+        [Fact]
+        public void ABufferThatWasNeverInitializedCanBeFinalized()
+        {
+            var buffer = new DataBuffer();
+            // The finalizer is run here instead, where a failure shows without ending the process.
+            GC.SuppressFinalize(buffer);
+            typeof(DataBuffer).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(buffer, null);
         }
     }
 }

@@ -977,8 +977,7 @@ namespace PRIROLOR.Platform.Data
 		/// </summary>
 		~DataBuffer()
 		{
-			// The finalizer path also disposes the signal buffers; the disposing flag is not
-			// consulted.
+			// The finalizer path leaves the signal buffers alone; they are managed objects.
 			Dispose(false);
 		}
 		/// <summary>
@@ -1002,9 +1001,12 @@ namespace PRIROLOR.Platform.Data
 				if (!disposed)
 				{
 					// Release the signalbuffers
-					foreach (ISignal sig in ((ISignalGroup)signalGroup).Signals)
+					if (disposing)
 					{
-						((IDisposable)sig).Dispose();
+						foreach (ISignal sig in ((ISignalGroup)signalGroup).Signals)
+						{
+							((IDisposable)sig).Dispose();
+						}
 					}
 
 					disposed = true;
