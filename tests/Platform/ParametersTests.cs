@@ -118,6 +118,18 @@ namespace Tests.Platform
 
             Assert.Equal(-1, interval.Size);
         }
+
+        [Fact]
+        public void AVetoedLongerListLeavesTheOldListInPlace()
+        {
+            IParameter mode = ParameterFactory.Create<int>("Mode", 1, new ParameterExplicitListValidation<int>(1, 2));
+            var list = (IValueDomainExplicitList)mode.ValueDomain.Elements[0];
+            mode.BeforeChange += (sender, e) => e.Fail = e.Part == ParameterChange.ValueDomain;
+
+            list.ListValues = new object[] { 1, 2, 3 };
+
+            Assert.Equal(2, list.List.Count);
+        }
     }
 
     /// <summary>Units: parsing, conversion, levels, factory modes.</summary>

@@ -440,6 +440,7 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 			object[] oldListValues = listValues;
 			string[] oldListTexts = listTexts;
 			object oldMin = min, oldMax = max;
+			int oldSize = this.size;
 
 			// Clear these, since the SetupList doesn't reset them, it tries to calc a range
 			min = null;	
@@ -476,13 +477,13 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 			IParameter parameter = valueDomain.Parameter;
 			if (parameter != null)
 			{
-				// A true return is a veto: the old list, texts and bounds are restored. The size
-				// field and the cleared cache keep the new state.
+				// A true return is a veto: the old list, texts, size and bounds are restored.
 				if (((Parameter)parameter).OnBeforeChange(ParameterChange.ValueDomain, valueDomain))
 				{
 					// Reset the list, with the current one (this reverts to the old one)
 					this.listValues = oldListValues;
 					this.listTexts = oldListTexts;
+					this.size = oldSize;
 					this.min = oldMin;
 					this.max = oldMax;
 				}
