@@ -163,6 +163,44 @@ namespace Tests.Platform
             }
         }
 
+        [Fact]
+        public void AClientThatDisconnectsLeavesTheOtherClientFromItsHostConnected()
+        {
+            int port = FreePort();
+            var admin = new ChannelTcpAdmin(port, false);
+            var accepted = new BlockingCollection<IChannel>();
+            var received = new BlockingCollection<byte[]>();
+            admin.AcceptEvent += (sender, e) =>
+            {
+                e.Channel.MessageReceivedEvent += (s, m) => received.Add(m.Message);
+                accepted.Add(e.Channel);
+            };
+            admin.StartListen();
+            var first = new ChannelTcp(admin, "First", port, new BinaryFormatter(), false);
+            var second = new ChannelTcp(admin, "Second", port, new BinaryFormatter(), false);
+            try
+            {
+                ConnectWithRetry(first);
+                Assert.True(accepted.TryTake(out _, 10000), "first connection not accepted");
+                ConnectWithRetry(second);
+                Assert.True(accepted.TryTake(out IChannel secondServer, 10000), "second connection not accepted");
+                var gone = new ManualResetEvent(false);
+                secondServer.DisconnectEvent += (s, e) => gone.Set();
+
+                second.Dispose();
+                Assert.True(gone.WaitOne(10000), "disconnect not seen");
+                first.Send(new byte[] { 1, 2, 3 }, 3);
+
+                Assert.True(received.TryTake(out byte[] got, 5000), "the first client's channel was closed");
+            }
+            finally
+            {
+                first.Dispose();
+                second.Dispose();
+                admin.StopListen();
+            }
+        }
+
         static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

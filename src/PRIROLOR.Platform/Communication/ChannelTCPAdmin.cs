@@ -197,7 +197,7 @@ namespace PRIROLOR.Platform.Communication
                 ChannelTcp ch = (ChannelTcp)sender;
                 foreach (ChannelTcp chTcp in channelTcps)
                 {
-                    if (chTcp.RemoteHostName == ch.RemoteHostName)
+                    if (chTcp == ch)
                     {
                         channelTcps.Remove(chTcp);
                         chTcp.Dispose ();
