@@ -130,6 +130,16 @@ namespace Tests.Platform
 
             Assert.Equal(2, list.List.Count);
         }
+
+        [Fact]
+        public void IntervalsMeetingOnlyInAPointOneExcludesHaveAnEmptyIntersection()
+        {
+            var domain = new ValueDomain(ParameterDataType.Int32);
+            var low = new ValueDomainInterval(domain, "Low", 1, true, 3, true);
+            var high = new ValueDomainInterval(domain, "High", 3, false, 5, true);
+
+            Assert.IsType<ValueDomainElementNone>(ValueDomainUtil.ValueDomainElementsIntersect(domain, low, high));
+        }
     }
 
     /// <summary>Units: parsing, conversion, levels, factory modes.</summary>

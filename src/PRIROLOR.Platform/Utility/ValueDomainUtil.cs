@@ -167,11 +167,10 @@ namespace PRIROLOR.Platform.Utility
                                     maxInclusive = maxInclusive1 && maxInclusive2;
                                 }
                                 // An empty overlap such as [1,2] and [4,5] leaves min greater than
-                                // max, and no interval is built. Equal bounds are accepted even
-                                // when either side is exclusive, so [3,3) still produces an
-                                // interval.
+                                // max, and no interval is built. Equal bounds make an interval only
+                                // when both sides include them, so [3,3) is empty as well.
                                 cmp = ParameterUtil.Compare(datatype, min, max, "ValueDomainUtil.ValueDomainElementsIntersect");
-                                if (cmp <= 0)
+                                if (cmp < 0 || (cmp == 0 && minInclusive && maxInclusive))
                                 {
                                     result = new ValueDomainInterval(valueDomain,
                                                                  "Interval", min, minInclusive,
