@@ -243,8 +243,14 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 frontend.Settings.ClearActuator();
             }
 
-            StartCICCalibrationInternal(typeOfCIC);
-            Leave();
+            try
+            {
+                StartCICCalibrationInternal(typeOfCIC);
+            }
+            finally
+            {
+                Leave();
+            }
         }
 
         /// <summary>
