@@ -155,6 +155,26 @@ namespace Tests.Calculations
         }
 
         [Fact]
+        public void AnAverageFetchedOverAnOldManualValueKeepsTheFlagsOfItsMeasurements()
+        {
+            // An overloaded measurement, fetched over an old manual T30; the old value dropped, one more measurement.
+            var average = new RoomAverageRT();
+            average.InitAverageRT(1, 1);
+            average.AverageRT(0, new short[] { 100 }, new[] { CalculationSupport.OVERLOADED });
+            average.SetManualAverageRT(0, new short[] { 200 }, new[] { CalculationSupport.MANUAL });
+            short[][] rt;
+            double[][] exact;
+            int[][] status;
+            average.GetAverageRT(out rt, out exact, out status);
+            Assert.Equal(CalculationSupport.MANUAL, status[0][0]);
+            average.SetManualAverageRT(0, null, null);
+            average.AverageRT(0, new short[] { 120 }, new[] { 0 });
+            average.GetAverageRT(out rt, out exact, out status);
+            Assert.Equal(110, rt[0][0]);
+            Assert.Equal(CalculationSupport.OVERLOADED, status[0][0]);
+        }
+
+        [Fact]
         public void OutdoorIndoorTransmissionClassReadsTheResultFrom125Hz()
         {
             // ASTM facade, third octaves: a flat 30 dB result from 125 Hz (band 21) to 4 kHz (band

@@ -152,14 +152,15 @@ namespace PRIROLOR.BasicEnv.Calculations
 
          average = new short[noParamNames][];
          averageExact = new double[noParamNames][];
+         status = new int[noParamNames][];
          for (int i = 0; i < noParamNames; i++)
          {
             average[i] = new short[noSpectralLines];
             averageExact[i] = new double[noSpectralLines];
+            // A copy of the accumulated flags, so the rewrites below leave rtSpectrumStatus as
+            // it is for the measurements averaged after this call.
+            status[i] = (int[])rtSpectrumStatus[i].Clone();
          }
-         // status is the accumulator array itself, not a copy, so the flag rewrites below also
-         // change rtSpectrumStatus; calling this twice finds MANUAL and COPIED already cleared.
-         status = rtSpectrumStatus;
 
          for (int i = 0; i < noParamNames; i++)
          {
