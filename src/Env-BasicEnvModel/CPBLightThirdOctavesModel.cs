@@ -775,6 +775,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 DisableFrequencyLimitsParameters(setupParameters);    // do not check constraints
                 openSetupFile.ReadFromStorageSetup();
+                EnableFrequencyLimitsParameters(setupParameters);  // do check constraints again
             }
             catch (Exception e)
             {

@@ -755,6 +755,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                 // Read
                 stream.ReadFromStorageSetup();
+
+                // Re-enable the frequency limits parameters
+                EnableFrequencyLimitsParameters(setupParameters);
             }
             catch (Exception exception)
             {

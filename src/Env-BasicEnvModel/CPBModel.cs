@@ -1242,10 +1242,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             try
             {
-                // The frequency limits disabled here are never enabled again on this path, unlike
-                // in the instance LoadSetup.
+                // The frequency limits are disabled for the read and enabled again after it, as in
+                // the instance LoadSetup.
                 DisableFrequencyLimitsParameters(setupParameters);
                 storageSetup.ReadFromStorageSetup();
+                EnableFrequencyLimitsParameters(setupParameters);
             }
             catch (Exception e)
             {

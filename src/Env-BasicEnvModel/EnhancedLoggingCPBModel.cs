@@ -1664,6 +1664,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 				// loader.
 				BasicEnvModel.DisableFrequencyLimitsParameters(setupParameters);
 				readSetup.ReadFromStorageSetup();
+				BasicEnvModel.EnableFrequencyLimitsParameters(setupParameters);
 			}
 			catch (Exception e)
 			{

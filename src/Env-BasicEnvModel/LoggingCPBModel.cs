@@ -1230,6 +1230,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             {
                 DisableFrequencyLimitsParameters(setupParameters);
                 stream.ReadFromStorageSetup();
+                EnableFrequencyLimitsParameters(setupParameters);
             }
             catch (System.Exception exc)
             {

@@ -114,6 +114,36 @@ namespace Tests.Start
             return r;
         }
 
+        [Fact]
+        public void ASetupReadIntoNewCollectionsChecksItsFrequencyLimitsAgain()
+        {
+            Assert.Equal(new[] { "CPB True True", "CPBLIGHT1_1 True True", "CPBLIGHT1_3 True True", "LOGGINGCPB True True", "ENHANCEDLOGGINGCPB True True" },
+                (string[])InInstrument("Frequency Analyzer", "ReadSetup"));
+        }
+
+        /// <summary>The template saved, its setup read by the static loader of each template type that has the frequency limits: whether the limits check a value again.</summary>
+        public string[] ReadSetup(string root)
+        {
+            PowerOn(root);
+            var r = new System.Collections.Generic.List<string>();
+            DateTime t = DateTime.MinValue;
+            Run(delegate
+                {
+                    if (!Running || Model.IsLoadingTemplateOrProject) return false;
+                    if (t == DateTime.MinValue) { Keys.PutCommand("SaveTemplate"); t = DateTime.Now; }
+                    if (DateTime.Now < t.AddSeconds(2)) return false;
+                    foreach (string type in new[] { "CPB", "CPBLIGHT1_1", "CPBLIGHT1_3", "LOGGINGCPB", "ENHANCEDLOGGINGCPB" })
+                    {
+                        ParameterCollection setup = new ParameterCollection();
+                        ArrayList groups;
+                        PRIROLOR.BasicEnv.Application.BasicEnv.BasicEnvModel.LoadSetup(Model.Localization, Model.CurrentTemplate.StorageFolder, new ParameterCollection(), setup, type, "", out groups);
+                        r.Add(type + " " + setup["LACZeqLowerFrequency"].Validating + " " + setup["LACZeqHigherFrequency"].Validating);
+                    }
+                    return true;
+                });
+            return r.ToArray();
+        }
+
         /// <summary>The number of defined bands and the highest band level (dB100).</summary>
         static void Bands(IParameter p, int[] r, int i)
         {
