@@ -217,8 +217,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             bool foundSetup = false;
 
             // Post-processing is resumed before the setup and data are read, so parameter changes
-            // made while loading reach the post-processing objects. It is suspended again only
-            // once the time history has been loaded.
+            // made while loading reach the post-processing objects. It is suspended again once
+            // the time history has been loaded, or when the data record is missing.
             this.PostProcessingResumeUpdate(true);
 
             ((MeasurementMachineLoggingCPB)measurementMachine).TaiSILSetFrequencyNames();
@@ -253,9 +253,11 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 // A project with no "Data" recording returns false even when a setup was found and
-                // already applied. LoadSetup has then run, but no recordings are reloaded and
-                // post-processing is left resumed, because the suspend call further down is
+                // already applied. LoadSetup has then run, but no recordings are reloaded;
+                // post-processing is suspended again here, as the suspend call further down is
                 // skipped.
+                this.PostProcessingSuspendUpdate();
+                ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
                 return false;
             }
 

@@ -243,8 +243,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Get (open) the recordings table and load the data
             IStorageRecording recording = folder.GetRecording("Data");
-            // Without a "Data" recording the method returns false at once, even when the setup
-            // above loaded. The post processing suspend, the recalculation and the clearing of
+            // Without a "Data" recording the method suspends post processing and returns false at
+            // once, even when the setup above loaded. The recalculation and the clearing of
             // MomentaryOverload below are then not reached.
             if (recording != null)
             {
@@ -263,6 +263,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             else
             {
                 // Data missing
+                PostProcessingSuspendUpdate();
+                ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
                 return false;
             }
 

@@ -207,9 +207,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
             // Read recording
             IStorageRecording loggingRecording = folder.GetRecording("Data");
-            // If the project has no "Data" recording, the method returns false here even when a
-            // setup was just loaded. It then skips loading the measurement recordings, the
-            // recalculation, the tone licence handling and the MomentaryOverload reset.
+            // If the project has no "Data" recording, the method suspends post-processing again
+            // and returns false here even when a setup was just loaded. It then skips loading the
+            // measurement recordings, the recalculation, the tone licence handling and the
+            // MomentaryOverload reset.
             if (loggingRecording != null)                 // Start recording from last time
             {
                 // This collection receives the descriptors found in the recording. It is local, so
@@ -225,6 +226,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
             }
             else
             {
+                PostProcessingSuspendUpdate();
+                ModelPerformance.End(ModelPerformanceType.TemplateModelLoadFromProject);
                 return false;
             }
 
