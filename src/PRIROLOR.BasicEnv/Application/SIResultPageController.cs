@@ -141,10 +141,11 @@ namespace PRIROLOR.BasicEnv.Application {
 
 
         private void EnterSIResultPage(object sender, PageEnterArgs e) {
-             // The title panel's task-label mode is saved only on a fresh entry; when coming back
-             // from another page the value saved earlier is kept, so leaving restores the mode
-             // from before the first entry.
-             if (!e.BackPage)
+             // The title panel's task-label mode is saved on a fresh entry, and on a back entry
+             // after the page was left (which cleared it); when coming back from a page opened
+             // over this one the value saved earlier is kept, so leaving restores the mode from
+             // before the first entry.
+             if (!e.BackPage || saveStdTaskInUse < 0)
                 saveStdTaskInUse = form.TitlePanel.StdTaskLabelsInUse;
             
             // Removing the handler first keeps it from being attached twice when the page is
@@ -174,10 +175,10 @@ namespace PRIROLOR.BasicEnv.Application {
             ((SIResultViewController)viewList[currentView]).OnExit();
 
            
-            // Restores the label mode saved on entry and then clears it, so a later entry starts
-            // fresh.
+            // Restores the label mode saved on entry and then clears it, so a later entry, fresh or
+            // back, saves the mode again.
             form.TitlePanel.StdTaskLabelsInUse = saveStdTaskInUse;
-            saveStdTaskInUse = 0;
+            saveStdTaskInUse = -1;
             this.statusPanel.Visible = false;
             
 
