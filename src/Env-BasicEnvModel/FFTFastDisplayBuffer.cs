@@ -85,7 +85,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 DetectorType.Slow, EParameterType.Inst,
                 EParameterGroup.None, EDisplayType.BroadBandFast,
                 "LCZS", null, null, 1, measurementsSupported, TChannels.Ch1));
-            outputs.Add(new MeasurementOutput(outputParameters, "LACF", null, (OutputParameterGroupIndex)(-1), 0, 3, 0, AnalysisType.Unknown,
+            outputs.Add(new MeasurementOutput(outputParameters, "LACF", null, (OutputParameterGroupIndex)(-1), 0, 0, 0, AnalysisType.Unknown,
                 DetectorType.Fast, EParameterType.Inst,
                 EParameterGroup.None, EDisplayType.BroadBandFast,
                 "LACF", null, null, 1, measurementsSupported, TChannels.Ch1));

@@ -50,6 +50,46 @@ namespace Tests.Start
             Assert.InRange(double.Parse(r[4], System.Globalization.CultureInfo.InvariantCulture), 0, 1000); // a finite acceleration, not -1.8E+308
         }
 
+        [Fact]
+        public void TheFastDisplayBufferGivesLacfTheAWeightedFastLevel()
+        {
+            Assert.Equal(new double[] { 6000, 8000 }, (double[])InInstrument("FFT", "FastLevels"));
+        }
+
+        /// <summary>Once the FFT template runs, gives the fast display buffer its outputs as the machine creates them, computes it on
+        /// its 100 ms timer from levels of 60 dB in the A fast slot and 80 dB in the C fast slot, and updates them (the slow buffer
+        /// held): [LACF, LCZF] in dB100.</summary>
+        public double[] FastLevels(string root)
+        {
+            PowerOn(root);
+            Model model = Model;
+            double[] r = new double[2];
+            Run(delegate
+                {
+                    if (!Running || !(model.TemplateModel is FFTModel) || model.IsLoadingTemplateOrProject) return false;
+                    DisplayBufferBase slow = (DisplayBufferBase)Field(Machine, "fftDisplayBuffer");
+                    FFTFastDisplayBuffer fast = (FFTFastDisplayBuffer)Field(Machine, "fastDisplayBuffer");
+                    slow.SuspendUpdate = true;
+                    fast.CriticalSectionUpdateParameters.Enter();
+                    short[] levels = fast.LinstInput;
+                    MeasurementOutput[] outputs = fast.MeasurementOutputs;
+                    fast.MeasurementOutputs = (MeasurementOutput[])FFTFastDisplayBuffer.CreateMeasurementOutputs(model.OutputParameters, true).ToArray(typeof(MeasurementOutput));
+                    fast.LinstInput = new short[12];
+                    fast.LinstInput[0] = 6000;
+                    fast.LinstInput[3] = 8000;
+                    fast.CommandHandler(CommandType.Compute, FrontendBase.Timers.Timer2);
+                    typeof(FFTFastDisplayBuffer).GetMethod("UpdateParameters", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(fast, null);
+                    r[0] = Convert.ToDouble(model.OutputParameters["LACF"].Value);
+                    r[1] = Convert.ToDouble(model.OutputParameters["LCZF"].Value);
+                    fast.LinstInput = levels;
+                    fast.MeasurementOutputs = outputs;
+                    fast.CriticalSectionUpdateParameters.Leave();
+                    slow.SuspendUpdate = false;
+                    return true;
+                });
+            return r;
+        }
+
         /// <summary>Chooses the Engineering Y axis on the loaded FFT as a setup change and measures behind the licence check; then a new CCLD accelerometer
         /// on the Transducers page, Engineering again and measured: [TOTAL_FFT's text, its unit, the upper tolerance limit with its unit, LACeq's unit, its text].</summary>
         public string[] Engineering(string root)
