@@ -186,6 +186,25 @@ namespace Tests.Calculations
         }
 
         [Fact]
+        public void ImpactGradeIsTheClassOfTheCnsClassification()
+        {
+            // CNS 8465, octaves 63 Hz (band 6) to 4 kHz (band 12): a flat 60 dB curve lies 1 dB
+            // under the weighting at its lowest, the class of 60 to 65 dB, grade 6.
+            var result = new short[7];
+            var status = new int[7];
+            for (int i = 0; i < 7; i++)
+            {
+                result[i] = 6000;
+                status[i] = Present;
+            }
+            short start, stop, grade, maxDev, maxDevBand, offset;
+            new BACalculation.Impact_calc().Calc_Impact_SingleValue(BACalculation.SuppStd.ISO, BACalculation.Impact_SingleVal.Ll_Grade, 50, 0.5,
+                BandwidthCpb.Octaves, false, BACalculation.FloorType.stone, result, status, 6, 12, Present, new short[7],
+                out start, out stop, out grade, out maxDev, out maxDevBand, out offset);
+            Assert.Equal(600, grade);
+        }
+
+        [Fact]
         public void NoiseRatingIsTheLowestCurveNoBandExceeds()
         {
             // Octaves 16 Hz to 16 kHz; the NR bands 31.5 Hz to 8 kHz lie on NR 30 (L = a + b * NR)

@@ -860,11 +860,10 @@ namespace PRIROLOR.BasicEnv.Calculations
                         CNS_8465_Classification(Result_Curve_Start_BandIndex, Result_Curve_Stop_BandIndex, ref pResult_Curve,
                                                 ref pResult_Status, Result_PosStatus, 6, 12, ref CNSWeightCurveOneOctave,
                                                 ref pRef_Curve, ref pRef_Curve_Start_BandIndex, ref pRef_Curve_Stop_BandIndex,
-                                                out pSingleValue, pMaxUnfDev /* dummy */);
+                                                out pSingleValue, ref pMaxUnfDev);
 
-                        // For grades, pMaxUnfDev is copied into the result, but the classification
-                        // call receives it only by value. It therefore still holds the
-                        // short.MinValue set above.
+                        // For grades, the class limit that the classification returns in
+                        // pMaxUnfDev is the result.
                         if (SingleVal == Impact_SingleVal.Ll_Grade || SingleVal == Impact_SingleVal.Lh_Grade)
                             pSingleValue = pMaxUnfDev;
                         break;

@@ -884,7 +884,7 @@ namespace PRIROLOR.BasicEnv.Calculations
 			/// <param name="pRef_Curve_Stop_BandIndex"></param>
 			/// <param name="pSingleValue"></param>
 			/// <param name="pMaxUnfDev"></param>
-			private void CNS_8465_Classification(short Res_Start_BandIndex, short Res_Stop_BandIndex, ref short[] pRes_Curve, ref int[] pRes_Status, int Res_PosStatus, short Weight_Start_BandIndex, short Weight_Stop_BandIndex, ref short[] pWeightCurve, ref short[] pRef_Curve, ref short pRef_Curve_Start_BandIndex, ref short pRef_Curve_Stop_BandIndex, out short pSingleValue, short pMaxUnfDev)
+			private void CNS_8465_Classification(short Res_Start_BandIndex, short Res_Stop_BandIndex, ref short[] pRes_Curve, ref int[] pRes_Status, int Res_PosStatus, short Weight_Start_BandIndex, short Weight_Stop_BandIndex, ref short[] pWeightCurve, ref short[] pRef_Curve, ref short pRef_Curve_Start_BandIndex, ref short pRef_Curve_Stop_BandIndex, out short pSingleValue, ref short pMaxUnfDev)
 			{
 				short  i;
 				short  number_Of_Bands, offset_Res_and_Weight;
@@ -903,8 +903,6 @@ namespace PRIROLOR.BasicEnv.Calculations
 					return;
 				}
 				pSingleValue = short.MinValue;
-				// pMaxUnfDev is passed by value, so the class limit assigned below never reaches
-				// the caller.
 				pMaxUnfDev = short.MinValue;
 				Comp_pos = 0;
 				short Comp;
