@@ -57,18 +57,18 @@ namespace PRIROLOR.BasicEnv.Application
 					UpdateValue(GetRelationSelectorParameter().Name);
 
 					// Each function pulls the room average statuses it depends on; D2 refreshes
-					// both L1 and L2, B2 refreshes both T20 and T30 averages, and other values
+					// both L1 and L2, T2 refreshes both T20 and T30 averages, and other values
 					// leave the project face unchanged.
 					switch((BACalculation.SuppFunc)par.Value)
 					{
 					case BACalculation.SuppFunc.L1:
 					case BACalculation.SuppFunc.L2:
-					case BACalculation.SuppFunc.T2: 
+					case BACalculation.SuppFunc.B2: 
 						// The function text doubles as a parameter prefix, so function L1
 						// refreshes "L1RoomAverageStatus".
 						UpdateValue(currFunction + "RoomAverageStatus");
 						break;
-					case BACalculation.SuppFunc.B2:
+					case BACalculation.SuppFunc.T2:
 						UpdateValue("T20RoomAverageStatus");
 						UpdateValue("T30RoomAverageStatus");
 						break;
