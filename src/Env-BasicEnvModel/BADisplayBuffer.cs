@@ -285,9 +285,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 							switch (measurementOutput.Signal)
 							{
 							case 0:
-									// For a two-dimensional array, Length is the total element
-									// count. For example, a 2 x 10 array gives 20.
-									measurementOutput.VectorCount=leqInput.Length;
+									// The vector is one row of the two-dimensional array, so its
+									// length is the row length. For example, a 2 x 10 array gives 10.
+									measurementOutput.VectorCount=leqInput.GetLength(1);
 									measurementOutput.SetDB100(leqInput, measurementOutput.Signal, measurementOutput.Count);
 									break;
 							case 1:
