@@ -189,6 +189,32 @@ namespace Tests.NMT
             }
         }
 
+        [Fact]
+        public void First_start_after_upgrade_keeps_the_legacy_data_and_moves_its_settings()
+        {
+            using (SqliteConnection cnn = new SqliteConnection("Data Source=" + Path.Combine(m_dir, "temporaldata.db") + ";Version=3;Pooling=False"))
+            {
+                cnn.Open();
+                using (SqliteCommand cmd = cnn.CreateCommand())
+                {
+                    cmd.CommandText = "CREATE TABLE TemporalData (id INTEGER PRIMARY KEY, idChannel INTEGER, timeBegin INTEGER, timeEnd INTEGER, payload BLOB, committed INTEGER);" +
+                        "INSERT INTO TemporalData (idChannel, timeBegin, timeEnd, payload) VALUES (3, 630000000000000000, 630000000000000000, x'01');" +
+                        "CREATE TABLE Settings (id TEXT, type TEXT, timeBegin INTEGER, timeEnd INTEGER, doc BLOB);" +
+                        "INSERT INTO Settings VALUES (@id, @type, 0, 0, x'02');";
+                    cmd.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
+                    cmd.Parameters.AddWithValue("@type", StreamerServer.SetupType.ToString());
+                    cmd.ExecuteNonQuery();
+                }
+            }
+
+            // CreateDatastore's own step; its error handling would delete the legacy file and reset.
+            MelroRen.DatastoreCreator.SetStrings(m_dir);
+            typeof(MelroRen.DatastoreCreator).GetMethod("createDatabase", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+            Assert.True(MelroRen.DatastoreCreator.CheckSetupAvailable());
+            Assert.True(File.Exists(Path.Combine(m_dir, "temporaldata19970523160000.db")));
+        }
+
         private static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);

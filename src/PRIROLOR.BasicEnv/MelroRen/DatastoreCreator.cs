@@ -671,18 +671,17 @@ namespace MelroRen
         }
 
         /// <summary>
-        /// Upgrades run before creation so that the legacy file is renamed, and not hidden, by a
-        /// freshly created dated file.
+        /// Upgrades run before the temporal data creation so that the legacy file is renamed, and
+        /// not hidden, by a freshly created dated file.
         /// </summary>
         private static void createDatabase()
         {
-            // moveSettings inserts into settings.db, but createSettings runs later. On a first
-            // upgrade with no settings.db yet, the insert fails and the retry loop decides what
-            // happens next.
+            // moveSettings inserts into settings.db, so its table is made first; on a first
+            // upgrade there is no settings.db yet.
+            createSettings();
             versionUpdate();
 
             CreateTemporaldata(DateTime.UtcNow, false);
-            createSettings();
         }
 
         private static void dropTable(SQLiteConnection cnn, string tableName)
