@@ -99,6 +99,16 @@ namespace Tests.App
         }
 
         [Fact]
+        public void FolderThatRefusesANonRecursiveDeleteStaysInTheTree()
+        {
+            IStorageFolder top = Top();
+            top.CreateFolder("Site.Job").CreateFolder("Day.Job");
+
+            Assert.Throws<IOException>(() => top.GetFolder("Site.Job").Delete(false));
+            Assert.NotNull(top.GetFolder("Site.Job"));
+        }
+
+        [Fact]
         public void AnnotationGroupsSavedAndDisposedAreReadBack()
         {
             IStorageAnnotationGroup metaData = Top().CreateFolder("Site.Job").GetAnnotationGroup("MetaData");

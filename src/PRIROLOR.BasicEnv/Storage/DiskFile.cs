@@ -624,7 +624,6 @@ namespace PRIROLOR.BasicEnv.Storage
             {
                 throw new IOException("Cannot delete the top directory '\\'");
             }
-            this.parentFolder.Nodes.Remove( this );
 
             if( recursive == false )
             {
@@ -646,6 +645,7 @@ namespace PRIROLOR.BasicEnv.Storage
                 Directory.Delete( directoryPath, true );
             }
 
+            this.parentFolder.Nodes.Remove( this );
             this.isDeleted = true;
             this.parentFolder.Touch();
         }
