@@ -604,16 +604,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 					if ( setupInfo.halfSecond )
 					{
 						// A second weighting of -1 means only one Leq/Lmax pair is sent. With a B
-						// or C primary weighting that pair comes from row 1 of the sample arrays,
-						// otherwise from row 0. With two weightings, row 0 and row 1 are both sent
-						// under separate types.
+						// or C primary weighting that pair comes from row 1 of the sample arrays
+						// under the second types, otherwise from row 0. With two weightings, row 0
+						// and row 1 are both sent under separate types.
 						if ( ( int )frequencyWeighting2 == -1 )
 						{
 							if ( frequencyWeighting == FreqWeight.B || frequencyWeighting == FreqWeight.C )
 							{
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.LEQ2_HALF_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.leqSamples[ 1 ] ) );
-								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL_HALF_SECOND_REPORT_TYPE,
+								noiseAcquisition.PushData( new EnmOneMinuteReport( EnmNoiseTypes.SPL2_HALF_SECOND_REPORT_TYPE,
 									oneMinuteInputs.startTime.Ticks, oneMinuteInputs.lmaxSamples[ 1 ] ) );
 							}
 							else

@@ -35,6 +35,12 @@ namespace Tests.Start
             Assert.Equal(1, (int)InInstrument("Noise Monitoring", "OneWeighting"));
         }
 
+        [Fact]
+        public void HalfSecondLevelsOfALoneBWeightingGoOutAsTheSecondTypesAsOneSecondLevelsDo()
+        {
+            Assert.Equal(1, (int)InInstrument("Noise Monitoring", "LoneBWeighting"));
+        }
+
         string m_data;
 
         /// <summary>
@@ -139,6 +145,64 @@ namespace Tests.Start
                 }, 120);
             server.Stop();
             return levels() > received + 2 ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Streams and measures as OneWeighting does, storing half-second Leq of both types; once realtime levels arrive, gives
+        /// the display buffer B and no second weighting: the next minute is stored under the second type only (1).
+        /// </summary>
+        public int LoneBWeighting(string root)
+        {
+            NMTServer.StreamerServer server = new NMTServer.StreamerServer(0, "nmt") { Setup = new Setting(Guid.NewGuid(), NMTServer.StreamerServer.SetupType, DateTime.UtcNow.AddDays(-1).Ticks, 0,
+                Encoding.UTF8.GetBytes("<TerminalSetup><WeightingFilter>A</WeightingFilter><HalfSecond>true</HalfSecond><RecordingMode>Off</RecordingMode>" +
+                "<MeasurementControl><type id=\"8\" measure=\"true\"/><type id=\"72\" measure=\"true\"/><type id=\"63\" measure=\"true\"/></MeasurementControl>" +
+                "<UploadControl><type id=\"8\" send=\"true\"/></UploadControl></TerminalSetup>")) };
+            server.Start();
+            PowerOn(root);
+            Model model = Model;
+            int step = 0, first = 0, second = 0;
+            bool flushed = false;
+            Func<int> firstAdded = () => Uncommitted(EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE) - first;
+            Func<int> secondAdded = () => Uncommitted(EnmNoiseTypes.LEQ2_HALF_SECOND_REPORT_TYPE) - second;
+            // The streamer collects these reports in memory; a flush stores them.
+            Func<object, IDatastore> datastore = machine => ((IStreamerManager)Field(machine, "m_StreamerManager")).Datastore;
+            Run(delegate
+                {
+                    if (!Running || model.TemplateModel == null || model.TemplateModel.GetType().Name != "NMTModel") return false;
+                    object machine = Machine;
+                    switch (step)
+                    {
+                        case 0:
+                            model.SystemParameters["ServerName"].Value = "127.0.0.1";
+                            model.SystemParameters["PortNumber"].Value = server.Port;
+                            model.SystemParameters["InstanceName"].Value = "nmt";
+                            model.SystemParameters["AutoConnect"].Value = NMTAutoConnect.No;
+                            StreamerBehindLicenceCheck(machine);
+                            step++; break;
+                        case 1:
+                            if (server.Handshakes < 1 || server.Connections < 1) break;
+                            MeasureBehindLicenceCheck(machine);
+                            step++; break;
+                        case 2:
+                            if (server.Reports.Count(r => r.Type == EnmNoiseTypes.REALTIME_LEQ) == 0) break;
+                            NMTDisplayBuffer buffer = (NMTDisplayBuffer)Field(machine, "slowDisplayBuffer");
+                            buffer.FrequencyWeighting = FreqWeight.B;
+                            buffer.FrequencyWeighting2 = FreqWeight.NoFreqWeight;
+                            datastore(machine).Enqueue(new FlushCollectionJob(job => flushed = true, true));
+                            step++; break;
+                        case 3:
+                            if (!flushed) break;
+                            first = Uncommitted(EnmNoiseTypes.LEQ_HALF_SECOND_REPORT_TYPE);
+                            second = Uncommitted(EnmNoiseTypes.LEQ2_HALF_SECOND_REPORT_TYPE);
+                            step++; break;
+                        case 4:
+                            datastore(machine).Enqueue(new FlushCollectionJob(job => { }, true));
+                            return firstAdded() + secondAdded() > 0;
+                    }
+                    return false;
+                }, 180);
+            server.Stop();
+            return secondAdded() > 0 && firstAdded() == 0 ? 1 : 0;
         }
 
         /// <summary>Reports of the type stored in the streamer's temporal data and not committed by a server.</summary>
