@@ -396,17 +396,20 @@ namespace PRIROLOR.Platform.Hardware
 			IDataAccess dataAccess = ((IBasicFunctionBlockConfigure) basicFunctionBlock).GetOutput(0).DataAccess;
 
 			int writeStart;
+			IntPtr data;
 			lock(this)
 			{
-				// The write offset is taken and notReleased advanced under one lock, so two
-				// Compute calls cannot hand the driver the same region. The recording call itself
-				// runs outside the lock.
+				// The write offset is taken, notReleased advanced and the pointer got under one
+				// lock, so two Compute calls cannot hand the driver the same region, and Receive
+				// cannot move the window start in between. The recording call itself runs outside
+				// the lock.
 				writeStart = notReleased*channels;
 				notReleased += blockSize;
+
+				// The owner of the data must call Release() to release the data
+				data = dataAccess.GetValuePointer(0, blockSize*channels, writeStart);
 			}
 
-			// The owner of the data must call Release() to release the data
-			IntPtr data = dataAccess.GetValuePointer(0, blockSize*channels, writeStart);
 			myInput.Record(data, blockSize);
 		}
  
@@ -414,25 +417,22 @@ namespace PRIROLOR.Platform.Hardware
 		{
 			IDataControl dataControl = ((IBasicFunctionBlockConfigure) basicFunctionBlock).GetOutput(0).DataControl;
 
-			bool result;
-			lock(this)
-			{
-				// A new recording buffer is requested only when the output has room for one block
-				// beyond the samples still held by the driver.
-				result = (dataControl.WindowLength >= (blockSize + notReleased)*channels);
-			}
-			return result;
+			// A new recording buffer is requested only when the output has room for one block
+			// beyond the samples still held by the driver. No lock is taken: a consumer's release
+			// calls this under the output buffer's lock, which Receive takes while holding this
+			// lock.
+			return (dataControl.WindowLength >= (blockSize + notReleased)*channels);
 		}
 
 		private void Receive(object sender, SoundCardEventArgs args)
 		{
 			IDataAccess dataAccess = ((IBasicFunctionBlockConfigure) basicFunctionBlock).GetOutput(0).DataAccess;
-			// Data is published before notReleased falls. This keeps the next write offset from
-			// moving backwards over samples not yet produced.
-			ProducedData(dataAccess, args.Released*channels);
-
 			lock(this)
 			{
+				// Data is published and notReleased falls under one lock, so Compute sees
+				// neither change alone and its write offset neither moves backwards over samples
+				// not yet produced nor leaves a gap past them.
+				ProducedData(dataAccess, args.Released*channels);
 				notReleased -= args.Released;
 			}
 		}
