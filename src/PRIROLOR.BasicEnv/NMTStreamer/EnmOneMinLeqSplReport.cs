@@ -57,11 +57,11 @@ namespace NMTStreamer
         }
 
         /// <summary>
-        /// A one-minute report exposes only its start, so TimeEnd equals TimeBegin.
+        /// End is the start of the last half second value: begin + 59.5 s.
         /// </summary>
         public override long TimeEnd()
         {
-            return m_TimeBegin;
+            return m_TimeBegin + 60 * 10000000 - 5 * 1000000;
         }
     }
 }
