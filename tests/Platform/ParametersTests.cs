@@ -171,6 +171,12 @@ namespace Tests.Platform
         }
 
         [Fact]
+        public void AReferenceUnitWithAMissingPowerIsReportedAsInvalid()
+        {
+            Assert.Throws<InvalidOperationException>(() => new Unit("dB re^ µPa"));
+        }
+
+        [Fact]
         public void FactoryModesRejectUnknownFlagsAndSwitchTheMeaningOfG()
         {
             UnitModes old = UnitFactory.Modes;

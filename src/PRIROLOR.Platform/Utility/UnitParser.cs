@@ -743,10 +743,10 @@ namespace PRIROLOR.Platform.Utility {
         ParseUnitWithExponent();
         // For each reference slot, the rest of the text up to ')' or the end is parsed into its
         // own context. That context then becomes the reference, and its text is built at once for
-        // ReferenceText.
+        // ReferenceText. After an error NewParseContext pushes nothing, so no reference is read.
         if ( m_currentPart.Parameters != null ) {
           for ( int parameterIndex = 0; parameterIndex < m_currentPart.Parameters.Length; parameterIndex++ ) {
-            if ( (ParseParameters)m_currentPart.Parameters[ parameterIndex ] == ParseParameters.Reference ) {
+            if ( !m_errorOccurred && (ParseParameters)m_currentPart.Parameters[ parameterIndex ] == ParseParameters.Reference ) {
               NewParseContext();
               ParseGroupingOfUnitParts();
               m_reference = PopParseContextAndReturnValue();
