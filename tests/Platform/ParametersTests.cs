@@ -132,6 +132,18 @@ namespace Tests.Platform
         }
 
         [Fact]
+        public void AListWithAValueOfTheWrongTypeLeavesTheOldListInPlace()
+        {
+            IParameter mode = ParameterFactory.Create<int>("Mode", 1, new ParameterExplicitListValidation<int>(1, 2));
+            var list = (IValueDomainExplicitList)mode.ValueDomain.Elements[0];
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => list.ListValues = new object[] { 1, "x", 3 });
+
+            Assert.Equal(2, list.List.Count);
+            Assert.Equal(2, list.Max);
+        }
+
+        [Fact]
         public void IntervalsMeetingOnlyInAPointOneExcludesHaveAnEmptyIntersection()
         {
             var domain = new ValueDomain(ParameterDataType.Int32);

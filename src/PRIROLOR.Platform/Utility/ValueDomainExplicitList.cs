@@ -453,11 +453,16 @@ public class ValueDomainExplicitList: ValueDomainElement, IValueDomainExplicitLi
 			// Now setup and initialise the new one
 			for(int k=0; k < size; k++)
 			{
-				// Each value is checked before any is stored, but listValues was already replaced,
-				// so an exception here leaves the new, partly filled array in place.
+				// Each value is checked before it is stored; listValues was already replaced, so
+				// the old array and bounds are put back before the exception.
 				if (! ParameterUtil.IsValueAssignable(dataType, value[k]))
+				{
+					this.listValues = oldListValues;
+					this.min = oldMin;
+					this.max = oldMax;
 					throw new ArgumentOutOfRangeException("values", 
 						$"ValueDomainExplicitList.ListValues - {k} value '{value[k].ToString()}' is not valid for parameter data type: {dataType}");
+				}
 				// Cloneable values are copied so the caller's objects can change later without
 				// changing the list.
 				if (value[k] is System.ICloneable)
