@@ -144,6 +144,18 @@ namespace Tests.Platform
         }
 
         [Fact]
+        public void MovingAMarkerWithAnOpenEndKeepsTheEndOpen()
+        {
+            IParameterTimeHistory markers = ParameterFactory.CreateScalarTimeHistoryParameter("Markers", ParameterDataType.Marker, 4);
+            var first = new DateTimeZone(new DateTime(2020, 1, 1, 0, 0, 1, DateTimeKind.Utc));
+            markers.Create(first, new ParameterMarkerData(first, null), false, null);
+
+            markers.Move(0, new DateTimeZone(new DateTime(2020, 1, 1, 0, 0, 3, DateTimeKind.Utc)));
+
+            Assert.Null(((IParameterMarkerData)markers.Values(0).Value).EndTime);
+        }
+
+        [Fact]
         public void IntervalsMeetingOnlyInAPointOneExcludesHaveAnEmptyIntersection()
         {
             var domain = new ValueDomain(ParameterDataType.Int32);

@@ -783,8 +783,8 @@ namespace PRIROLOR.Platform.Utility
 				DateTime dateTime = newTime.DateTime;
 				// The new end keeps the marker's length: it is the old end plus the shift of the
 				// start. For example, a 10:00–10:30 marker moved to 11:00 gets an end of 10:30 +
-				// 1:00 = 11:30. The old end must be non-null here, or the dereference throws.
-				DateTime endTime = oldEndTime.DateTime + (((DateTime)newTime) - time.DateTime);
+				// 1:00 = 11:30. An open end (null) stays open.
+				DateTime endTime = oldEndTime == null ? DateTime.MaxValue : oldEndTime.DateTime + (((DateTime)newTime) - time.DateTime);
 				// This code removes the requirement 
 				// for TimeHistoryRecordMarker/ParameterMarkerData to be immutable when 
 				// the Time History record is inserted into the time history parameter.
@@ -793,7 +793,7 @@ namespace PRIROLOR.Platform.Utility
 				// The new start takes the time zone and daylight-saving setting of the old start.
 				// The new end likewise keeps those of the old end.
 				entry.ValueMarker.StartTime = new DateTimeZone(dateTime, time.TimeZone, time.UseDaylightSaving);
-				entry.ValueMarker.EndTime = new DateTimeZone(endTime, oldEndTime.TimeZone, oldEndTime.UseDaylightSaving);
+				if (oldEndTime != null) entry.ValueMarker.EndTime = new DateTimeZone(endTime, oldEndTime.TimeZone, oldEndTime.UseDaylightSaving);
 			}
 			finally
 			{
