@@ -482,8 +482,9 @@ namespace PRIROLOR.Platform.Utility
 			max = null;
 			maxInclusive = true;
 			listValues = null;
-            // Floating-point types are continuous, so List is not supported for them.
-            this.continuous = ParameterUtil.IsFloatingPointDataType(valueDomain.DataType);
+            // Floating-point types are continuous, so List is not supported for them. Without a
+            // value domain yet, the element stays non-continuous.
+            this.continuous = valueDomain != null && ParameterUtil.IsFloatingPointDataType(valueDomain.DataType);
         }
 
 		public ValueDomainInterval(IValueDomain valueDomain, string name, object min, bool minInclusive, object max, bool maxInclusive) :
