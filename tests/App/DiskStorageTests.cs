@@ -109,6 +109,21 @@ namespace Tests.App
         }
 
         [Fact]
+        public void FileAndFolderRenamedOntoATakenNameStayInTheTree()
+        {
+            IStorageFolder top = Top();
+            top.CreateFile("a.dat");
+            top.CreateFile("b.dat");
+            top.CreateFolder("A.Job");
+            top.CreateFolder("B.Job");
+
+            Assert.Throws<IOException>(() => top.GetFile("a.dat").Rename("b.dat"));
+            Assert.Throws<IOException>(() => top.GetFolder("A.Job").Rename("B.Job"));
+            Assert.NotNull(top.GetFile("a.dat"));
+            Assert.NotNull(top.GetFolder("A.Job"));
+        }
+
+        [Fact]
         public void AnnotationGroupsSavedAndDisposedAreReadBack()
         {
             IStorageAnnotationGroup metaData = Top().CreateFolder("Site.Job").GetAnnotationGroup("MetaData");

@@ -141,6 +141,8 @@ namespace PRIROLOR.BasicEnv.Storage
             string newPath = Path.Combine( destFolder.FullPath, newName );
             string oldDevicePath = device.DevicePath + FullPath;
             string newDevicePath = destFolder.Device.DevicePath + newPath;
+            // Move the file
+            File.Move( oldDevicePath, newDevicePath );
             this.parentFolder.Nodes.Remove( this );
             this.parentFolder.Touch();
             this.parentFolder = destFolder;
@@ -149,8 +151,6 @@ namespace PRIROLOR.BasicEnv.Storage
             this.parentFolder.Touch();
             this.parentFolder.Nodes.Add( this );
 
-            // Move the file
-            File.Move( oldDevicePath, newDevicePath );
             // A moved file keeps its attributes, so the read-only bit is cleared at the new place.
             MakeFileWriteable( newDevicePath );
         }
@@ -672,15 +672,14 @@ namespace PRIROLOR.BasicEnv.Storage
             string newPath = Path.Combine( destFolder.FullPath, newName );
             string oldDevicePath = device.DevicePath + FullPath;
             string newDevicePath = destFolder.Device.DevicePath + newPath;
+            // Move the directory
+            DiskDirectoryNode.MoveDir( oldDevicePath, newDevicePath );
             this.parentFolder.Nodes.Remove( this );
             this.parentFolder.Touch();
             this.parentFolder = destFolder;
             this.fileName = newName;
             fullPath = null;
             this.parentFolder.Nodes.Add( this );
-
-            // Move the directory
-            DiskDirectoryNode.MoveDir( oldDevicePath, newDevicePath );
 
             // Virtual, so a derived folder can also drop the cached paths below it. The
             // destination is touched only after the move succeeds.
