@@ -145,12 +145,17 @@ namespace PRIROLOR.Platform.Communication
             }
             listenThread = null;
             OnStopListen();
-            foreach (ChannelTcp ch in channelTcps.ToArray())
+            ChannelTcp[] channels;
+            lock (channelTcps)
+            {
+                channels = channelTcps.ToArray();
+                channelTcps.Clear();
+            }
+            foreach (ChannelTcp ch in channels)
             {
                 if (ch != null)
                     ch.Dispose();
             }
-            channelTcps.Clear();
         }
 
         private List<ChannelTcp> channelTcps = new List<ChannelTcp>();
@@ -179,7 +184,8 @@ namespace PRIROLOR.Platform.Communication
                     Socket socket = listener.AcceptSocket();
                     IFormatter formatter = new BinaryFormatter();
                     ChannelTcp chTcp = new ChannelTcp(this, socket, formatter, fixedIP);
-                    channelTcps.Add(chTcp);
+                    lock (channelTcps)
+                        channelTcps.Add(chTcp);
                     chTcp.DisconnectEvent += new EventHandler(ch_DisconnectEvent);
                 }
             }
@@ -195,15 +201,11 @@ namespace PRIROLOR.Platform.Communication
             try
             {
                 ChannelTcp ch = (ChannelTcp)sender;
-                foreach (ChannelTcp chTcp in channelTcps)
-                {
-                    if (chTcp == ch)
-                    {
-                        channelTcps.Remove(chTcp);
-                        chTcp.Dispose ();
-                        break;
-                    }
-                }
+                bool removed;
+                lock (channelTcps)
+                    removed = channelTcps.Remove(ch);
+                if (removed)
+                    ch.Dispose ();
             }
             catch
             {
