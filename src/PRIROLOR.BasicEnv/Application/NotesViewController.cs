@@ -227,6 +227,7 @@ namespace PRIROLOR.BasicEnv.Application
 				}
 
 				currentAnnotation = model.CreateAnnotation(PersistentDataAnnotationType.Text, container, null);
+				createAnnotation = false;
 			}
 
             // Thrown after the annotation may already have been created, and before the change
