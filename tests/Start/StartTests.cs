@@ -54,5 +54,31 @@ namespace Tests.Start
                 });
             return new short[] { (short)refused, (short)measured, (short)(model.CurrentJob.Projects.Count - projects), (short)reset, (short)(States)running, (short)(States)paused, (short)fast };
         }
+
+        [Fact]
+        public void TheBatteryButtonShowsAFullBatteryAfterCharging()
+        {
+            Assert.Equal("Full", (string)InInstrument(null, "ChargeAndUnplug"));
+        }
+
+        /// <summary>Reports a charging battery, then a full one off the mains, as the battery monitor does: the battery state the bottom panel shows at once.</summary>
+        public string ChargeAndUnplug(string root)
+        {
+            PowerOn(root);
+            IParameter battery = Model.SystemParameters["BatteryStatus"];
+            string shown = null;
+            int step = 0;
+            Run(delegate
+                {
+                    if (!Running) return false;
+                    switch (step++)
+                    {
+                        case 0: battery.Value = BatteryMonitor.BatteryStatus.Charging; break;
+                        case 5: battery.Value = BatteryMonitor.BatteryStatus.Full; shown = DisplayManager.MainView.MainForm.BottomPanel.BatteryState.ToString(); return true;
+                    }
+                    return false;
+                });
+            return shown;
+        }
     }
 }

@@ -375,6 +375,9 @@ namespace PRIROLOR.BasicEnv.Application
           status = (BatteryMonitor.BatteryStatus)par.Value;
           switch (status)
           {
+          case BatteryMonitor.BatteryStatus.Full:
+            form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Full;
+            break;
           case BatteryMonitor.BatteryStatus.Low:
             form.BottomPanel.BatteryState = CppBottomPanel.BatteryStatus.Low;
             break;
