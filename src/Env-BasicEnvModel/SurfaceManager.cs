@@ -582,10 +582,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     System.IO.Path.GetExtension(value);
                 recordingPath = System.IO.Path.Combine(directory, fileName);
 
-                // A missing file is created empty, with CreateNew, when the path is set. An
-                // existing file is left alone.
+                // A missing file is created with only its header, and closed, when the path is
+                // set. An existing file is left alone.
                 if (!File.Exists(recordingPath)) {
-                    recording = SIRecording.GetRecording(recordingPath, FileMode.CreateNew);
+                    recording = SIRecording.GetRecording(recordingPath, FileMode.Create);
                 }
             }
         }

@@ -89,5 +89,19 @@ namespace Tests.Templates
             }
             finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
+
+        [Fact]
+        public void ASurfaceGivenANewRecordingFileCanOpenItForItsSegments()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "surface-" + System.Guid.NewGuid().ToString("N") + ".sgm");
+            try
+            {
+                new SurfaceManager().RecordingPath = path;
+                SIRecording recording = SIRecording.GetRecording(path, System.IO.FileMode.Open);
+                Assert.NotNull(recording);
+                recording.Close();
+            }
+            finally { System.IO.File.Delete(path); }
+        }
     }
 }
