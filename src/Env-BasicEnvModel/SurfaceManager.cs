@@ -736,14 +736,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         //Convert segment files to new format
         public static void ConvertSegmentFiles(IStorageFolder dataFolder)
         {
-            // Converts every .sgm file in the folder. The full path is the device path, the folder
-            // path, a backslash and the file name.
+            // Converts every .sgm file in the folder that can be opened. The full path is the
+            // device path, the folder path, a backslash and the file name.
             for (int index = 0; index < dataFolder.Nodes.Count; ++index)
             {
                 string fileName = dataFolder.Nodes[index].Name;
                 if (Path.GetExtension(fileName) == ".sgm")
                 {
                     SIRecording SegmentRecording = SIRecording.GetRecording(dataFolder.Device.DevicePath + dataFolder.FullPath + "\\" + fileName, FileMode.Open);
+                    if (SegmentRecording == null)
+                        continue;
 
                     SegmentRecording.ConvertData(fileName);
                     SegmentRecording.Close();

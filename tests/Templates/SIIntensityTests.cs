@@ -103,5 +103,21 @@ namespace Tests.Templates
             }
             finally { System.IO.File.Delete(path); }
         }
+
+        [Fact]
+        public void SegmentFilesBesideOneThatCannotBeOpenedAreStillConverted()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "surfaces-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(root);
+            try
+            {
+                System.IO.File.WriteAllBytes(System.IO.Path.Combine(root, "Surface1.sgm"), new byte[0]);                    // no header
+                System.IO.File.WriteAllBytes(System.IO.Path.Combine(root, "Surface2.sgm"), new byte[] { 6, 0, 0xC8, 0x02 }); // version 6, 712-byte chunks, no segment yet
+                // The device path ends in its separator, so that the recording finds its folder by that separator under Mono too.
+                SurfaceManager.ConvertSegmentFiles(new PRIROLOR.BasicEnv.Storage.DiskFolderMedia().CreateDevice("PersistentData", root + System.IO.Path.DirectorySeparatorChar).TopFolder);
+                Assert.Equal(7, System.BitConverter.ToInt16(System.IO.File.ReadAllBytes(System.IO.Path.Combine(root, "Surface2.sgm")), 0));
+            }
+            finally { System.IO.Directory.Delete(root, true); }
+        }
     }
 }
