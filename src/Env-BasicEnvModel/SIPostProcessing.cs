@@ -782,8 +782,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 				for (int neln = 0; neln < totalSurfaceInfos.Count; ++neln) {
 					SurfaceInfo segments = (SurfaceInfo) totalSurfaceInfos[neln];
 					// A null surface keeps the previous surface's volume; with scannedSegments
-					// still zero it only reaches the else branch, which then dereferences the null
-					// surface.
+					// still zero it is skipped and adds nothing.
 					if (segments != null)
 						volume = segments.SegmentHeight*segments.SegmentWidth;
 
@@ -975,7 +974,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
 						statusBroadbandA = 0;
 						repeatabilityBroadband = 0;
 						scannedSegments = 0;
-					} else {
+					} else if (segments != null) {
 						// A surface without usable segments has its values cleared, with
 						// short.MinValue as the unset pressure.
 						segments.PressureZ = short.MinValue;
