@@ -582,10 +582,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
                     System.IO.Path.GetExtension(value);
                 recordingPath = System.IO.Path.Combine(directory, fileName);
 
-                // A missing file is created empty, with CreateNew, when the path is set. An
-                // existing file is left alone.
+                // A missing file is created with only its header, and closed, when the path is
+                // set. An existing file is left alone.
                 if (!File.Exists(recordingPath)) {
-                    recording = SIRecording.GetRecording(recordingPath, FileMode.CreateNew);
+                    recording = SIRecording.GetRecording(recordingPath, FileMode.Create);
                 }
             }
         }
@@ -736,14 +736,16 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv {
         //Convert segment files to new format
         public static void ConvertSegmentFiles(IStorageFolder dataFolder)
         {
-            // Converts every .sgm file in the folder. The full path is the device path, the folder
-            // path, a backslash and the file name.
+            // Converts every .sgm file in the folder that can be opened. The full path is the
+            // device path, the folder path, a backslash and the file name.
             for (int index = 0; index < dataFolder.Nodes.Count; ++index)
             {
                 string fileName = dataFolder.Nodes[index].Name;
                 if (Path.GetExtension(fileName) == ".sgm")
                 {
                     SIRecording SegmentRecording = SIRecording.GetRecording(dataFolder.Device.DevicePath + dataFolder.FullPath + "\\" + fileName, FileMode.Open);
+                    if (SegmentRecording == null)
+                        continue;
 
                     SegmentRecording.ConvertData(fileName);
                     SegmentRecording.Close();
