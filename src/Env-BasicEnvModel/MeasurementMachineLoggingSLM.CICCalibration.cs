@@ -582,6 +582,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
+                    Leave();
                     throw new System.InvalidOperationException("StopCICCalibration: Measurement state NOT Running!");
                 }
             }
