@@ -80,6 +80,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (answer == PopUpAnswer.Cancel)
                     {
+                        if (typeOfCIC == CICType.FirstLeqdT)
+                        {
+                            model.SetupParameters["SoundRecordingMode"].Value = oldSoundRecordingMode;
+                        }
                         currentCICType = CICType.NoCIC;
                         return;
                     }
