@@ -80,6 +80,10 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 
                     if (answer == PopUpAnswer.Cancel)
                     {
+                        if (typeOfCIC == CICType.FirstLeqdT)
+                        {
+                            model.SetupParameters["SoundRecordingMode"].Value = oldSoundRecordingMode;
+                        }
                         currentCICType = CICType.NoCIC;
                         return;
                     }
@@ -582,6 +586,7 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
                 }
                 else
                 {
+                    Leave();
                     throw new System.InvalidOperationException("StopCICCalibration: Measurement state NOT Running!");
                 }
             }
