@@ -178,6 +178,8 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// </summary>
 		private void Compute()
 		{
+			// Reset until UpdateParameters has published this period, as in EndOfPeriod of the logging buffer.
+			updateDoneEvent.Reset();
 			DateTimeZone time = new DateTimeZone(stopDateTimeZone);
 			for (int i = 0, n = measurementOutputs == null ? 0 : measurementOutputs.Length; i < n; i++)
 			{

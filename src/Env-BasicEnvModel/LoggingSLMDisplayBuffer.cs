@@ -280,6 +280,9 @@ namespace PRIROLOR.BasicEnv.Application.BasicEnv
 		/// </summary>
 		private void EndOfPeriod()
 		{
+			// Reset until UpdateParameters has published this period, so a pause waiting for the
+			// buffer is not released by the signal of the period before.
+			updateDoneEvent.Reset();
 			DateTime now = DateTime.UtcNow;
 			stopDateTimeZone = new DateTimeZone(now, startDateTimeZone.TimeZone, startDateTimeZone.UseDaylightSaving);
 			for (int i = 0, n = measurementOutputs == null ? 0 : measurementOutputs.Length; i < n; i++)

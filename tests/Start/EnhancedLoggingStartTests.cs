@@ -91,7 +91,7 @@ namespace Tests.Start
                                 IParameter shown = ((ValuePanelController)((ArrayList)Field(views[0], "controllers"))[1]).MainParameter;
                                 viewed = shown.Undefined ? short.MinValue : Convert.ToInt32(shown.Value);
                                 waiting = DisplayManager.MainView.MainForm.LoadPage.Visible ? 1 : 0;
-                                return true;
+                                return !shown.Undefined || DateTime.Now > t.AddSeconds(20);   // the project's values load after its views
                             }
                             return DateTime.Now > t.AddSeconds(20);
                     }
