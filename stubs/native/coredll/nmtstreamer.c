@@ -112,11 +112,11 @@ int GetFileVersionInfo(const void *fileName, int handle, int len, void *buffer)
 
 /* Only the root block "\": VS_VERSIONINFO is wLength, wValueLength, wType, L"VS_VERSION_INFO",
  * padding to 32 bits, then the VS_FIXEDFILEINFO (signature 0xFEEF04BD). The block name comes as
- * UTF-8 or UTF-16: "\" is 5C 00 in both, followed in UTF-16 by the next character. */
+ * UTF-8 (the declaration has no CharSet): "\" is 5C 00, and nothing past its end is read. */
 int VerQueryValue(const void *block, const void *subBlock, void **buffer, int *len)
 {
     const unsigned char *b = block, *s = subBlock;
-    int root = s && s[0] == '\\' && s[1] == 0 && !(s[2] != 0 && s[3] == 0);
+    int root = s && s[0] == '\\' && s[1] == 0;
     if (!b || !root || u16(b + 2) < 52 || u32(b + 40) != 0xFEEF04BDu) return 0;
     *buffer = (void *)(b + 40);
     *len = u16(b + 2);
