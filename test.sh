@@ -9,12 +9,13 @@ xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -nonamespace T
 # Each test class of tests/Start runs the program's start in a process of its own: its model lives on (the program
 # ends by power-off), so the process is ended once xunit has written its results.
 classes=$(sed -n 's/^ *public class \([A-Za-z]*\) : InstrumentTest.*/\1/p' tests/Start/*.cs)
-# A class whose virtual display could not be opened (a busy machine) runs once more.
+# A class whose virtual display could not be opened (a busy machine) runs once more; a class gets up to 400 s
+# (the NMT start class alone takes about 200 s).
 for c in $classes; do for try in 1 2; do
     rm -f bin/$c-results.xml
     setsid xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -class Tests.Start.$c -xml bin/$c-results.xml "$@" &
     pid=$!
-    for i in $(seq 240); do [ -s bin/$c-results.xml ] && break; sleep 1; done
+    for i in $(seq 400); do [ -s bin/$c-results.xml ] && break; sleep 1; done
     sleep 1; kill -KILL -- -$pid 2>/dev/null
     grep -q "Could not open display" bin/$c-results.xml 2>/dev/null || break
 done; done
